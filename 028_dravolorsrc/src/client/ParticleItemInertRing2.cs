@@ -1,0 +1,163 @@
+using System;
+using System.Linq;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Common.CommandAbbr;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.Util;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Config;
+using Vintagestory.API.Server;
+
+namespace dravolor.src.client; 
+
+/// <summary>
+/// Same flat, motionless ring as ParticleItemInertRing1, with identical settings.
+/// </summary>
+public class ParticleItemInertRing2 : ParticlesProviderBase
+{
+    Random rand = new Random();
+    Random rand1 = new Random();
+    Random rand2 = new Random();
+    Random rand3 = new Random();
+    Random rand4 = new Random();
+
+    public bool Async
+    {
+        get => true;
+    }
+
+    public Vec3d BasePos = new Vec3d();
+    public Vec3d AddPos = new Vec3d();
+    public Vec3f AddVelocity = new Vec3f();
+
+    public override bool DieInLiquid
+    {
+        get => false;
+    }
+
+    public override float GravityEffect
+    {
+        get => 0;
+    }
+
+    public override float LifeLength
+    {
+        get => 0.5f;
+    }
+
+    public override bool SwimOnLiquid
+    {
+        get => true;
+    }
+
+    public override Vec3d Pos
+    {
+        // Y is never randomised, so every particle lies in one horizontal plane.
+        get => new Vec3d(
+            BasePos.X + rand.NextDouble() * AddPos.X,
+            BasePos.Y, //height from equator
+            BasePos.Z + rand.NextDouble() * AddPos.Z
+        );
+    }
+
+    public override float Quantity
+    {
+        // QuantityMul defaults to 0, so no particles are emitted unless a caller sets it.
+        get => 30 * QuantityMul;
+    }
+
+    public override float Size
+    {
+        get => 0.75f;
+    }
+
+    public override EvolvingNatFloat SizeEvolve
+    {
+        get => new EvolvingNatFloat(
+            EnumTransformFunction.LINEAR,
+            -1f
+        );
+    }
+
+    public override EvolvingNatFloat OpacityEvolve
+    {
+        get => new EvolvingNatFloat(
+            EnumTransformFunction.QUADRATIC_REVERSE,
+            -16
+        );
+    }
+
+    public override int VertexFlags
+    {
+        get => 250;
+    }
+
+    /// <summary>
+    /// A random light default colour is used when no flag is set. When several flags are set, the
+    /// last matching one wins, with failure taking precedence.
+    /// </summary>
+    public override int GetRgbaColor(ICoreClientAPI capi)
+    {
+        int a = 0;
+        int b = 0;
+        int e = 0;
+        int g = 0;
+        a = 130 + rand1.Next(125);
+        b = 130 + rand2.Next(125);
+        e = 130 + rand3.Next(125);
+        g = 220 + rand4.Next(35);
+        if (IsAuraTier1){
+            a = 130 + rand.Next(125);
+            b = 130 + rand.Next(125);
+            e = 130 + rand.Next(125);
+            g = 220 + rand4.Next(35);
+        }
+        if (IsAuraTier2){
+            a = rand1.Next(10);
+            b = 130 + rand1.Next(125);
+            e = rand1.Next(10);
+            g = 220 + rand4.Next(35);
+        }
+        if (IsAuraTier3){
+            a = rand1.Next(125);
+            b = 130 + rand2.Next(125);
+            e = 130 + rand3.Next(125);
+            g = 220 + rand4.Next(35);
+        }
+        if (IsAuraTier4){
+            a = 130 + rand1.Next(125);
+            // Next(0) always returns 0, so this channel is fixed at 100.
+            b = 100 + rand2.Next(0);
+            e = 130 + rand3.Next(125);
+            g = 220 + rand4.Next(35);
+        }
+        if (IsAuraFailure){
+            a = 130 + rand1.Next(125);
+            b = 10 + rand2.Next(25);
+            e = 10 + rand3.Next(25);
+            g = 220 + rand4.Next(35);
+        }
+        return ColorUtil.ToRgba(g, a, b, e);
+    }
+    public bool IsAuraTier1;
+    public bool IsAuraTier2;
+    public bool IsAuraTier3;
+    public bool IsAuraTier4;
+    public bool IsAuraFailure;
+
+    public float QuantityMul;
+
+    /// <summary>
+    /// Zero velocity keeps the ring shape; AddVelocity is ignored here.
+    /// </summary>
+    public override Vec3f GetVelocity(Vec3d pos)
+    {
+        return new Vec3f(
+            0f,
+            0f,
+            0f
+        );
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+#nullable disable
+namespace dravolor.src.client.particle.block.magicstation;
+
+/// <summary>
+/// Dark workbench aura. The colour is fixed to one tone and takes no element flags; the a, b, e and
+/// g locals stay unused.
+/// </summary>
+public class ParticleThaumicWorkbenchAreaDark : ParticlesProviderBase
+{
+  private Random rand = new Random();
+  public float QuantityMul;
+  public Vec3d BasePos = new Vec3d();
+  public Vec3d AddPos = new Vec3d();
+  public Vec3f AddVelocity = new Vec3f();
+
+  public bool Async => true;
+
+  public override bool DieInLiquid => false;
+
+  public override float GravityEffect => 0.0f;
+
+  public override float LifeLength => 0.35f;
+
+  public override bool SwimOnLiquid => true;
+
+  public override Vec3d Pos
+  {
+    get
+    {
+      // Particles spawn in a half-block square centred on BasePos at its exact height; AddPos is
+      // ignored.
+      return new Vec3d(this.BasePos.X - 0.25 + this.rand.NextDouble() * 0.5, this.BasePos.Y, this.BasePos.Z - 0.25 + this.rand.NextDouble() * 0.5);
+    }
+  }
+
+  /// <summary>
+  /// QuantityMul defaults to zero, so nothing is emitted until a caller sets it.
+  /// </summary>
+  public override float Quantity => 30f * this.QuantityMul;
+
+  public override float Size => 0.75f;
+
+  public override EnumParticleModel ParticleModel => EnumParticleModel.Quad;
+
+  public override EvolvingNatFloat SizeEvolve
+  {
+    get => new EvolvingNatFloat(EnumTransformFunction.LINEAR, -1f);
+  }
+
+  public override EvolvingNatFloat OpacityEvolve
+  {
+    get => new EvolvingNatFloat(EnumTransformFunction.QUADRATIC, -16f);
+  }
+
+  public override int VertexFlags => 250;
+
+  public override int GetRgbaColor(ICoreClientAPI capi)
+  {
+    int a = 0;
+    int b = 0;
+    int e = 0;
+    int g = 0;
+    // near3 (220 to 254) goes first to ToRgba, then num, near1 and near2, so the argument order
+    // differs from the order of declaration.
+    int num = 140 + this.rand.Next(55);
+    int near1 = capi.World.Rand.Next(25);
+    int near2 = 140 + this.rand.Next(55);
+    int near3 = 220 + capi.World.Rand.Next(35);
+    return ColorUtil.ToRgba(near3, num, near1, near2);
+  }
+
+  public override Vec3f GetVelocity(Vec3d pos)
+  {
+    // Only vertical motion: 0.5 to 0.6 upward plus AddVelocity.Y, while X and Z of AddVelocity are
+    // ignored.
+    return new Vec3f(0.0f, 0.1f * (float) this.rand.NextDouble() + 0.5f + this.AddVelocity.Y, 0.0f);
+  }
+}

@@ -1,0 +1,47 @@
+using System.Text;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Config;
+using Vintagestory.API.Datastructures;
+
+namespace dravolor.src.common.item.resource.dark;
+
+/// <summary>
+/// Resource item whose tooltip shows its lore only once the local player has unlocked magic.
+/// </summary>
+public class ItemDarkEssenceAshRM : Item
+{
+
+  public static string NAME { get; } = "ItemDarkEssenceAshRM";
+  
+  public ItemDarkEssenceAshRM() : base() { }
+
+  #region world interaction
+
+  public override void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo)
+  {
+    string code = inSlot.Itemstack.Collectible.FirstCodePart();
+    // Lore key uses the first two code parts, so each variant needs its own tooltip entry.
+    string code2 = inSlot.Itemstack.Collectible.FirstCodePart(1);
+
+    // The unlock flag comes from the client's own player, so nothing is added on the server.
+    if (api.World.Side.IsClient())
+    {
+      ICoreClientAPI capi = api as ICoreClientAPI;
+      if (capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm") && capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false))
+      {
+        dsc.AppendLine(Lang.Get($"dravolor:tooltip-item-{code}-{code2}-1"));
+      }
+      else
+      {
+        dsc.AppendLine(Lang.Get("dravolor:msg-world-thisisbeyondyourcomprehension"));
+      }
+    }
+    // Blank line separates this text from the info the base class appends after it.
+    dsc.AppendLine(Lang.Get(" "));
+    base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
+  }
+}
+
+#endregion

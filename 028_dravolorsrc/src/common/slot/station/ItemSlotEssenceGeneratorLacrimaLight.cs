@@ -1,0 +1,110 @@
+/*
+ * Essence generator slot that accepts only stacks whose collectible path is exactly
+ * toolessencelacrima-light, optionally narrowed further by a filter set from outside. CanTakeFrom
+ * applies the same test before the base merge rules.
+ */
+using System;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.Config;
+using Vintagestory.API.MathTools;
+using dravolor.src.common.item.equipable;
+using dravolor.src.common.item.resource;
+using dravolor.src.system.interfaces;
+
+
+
+namespace dravolor.src.common.slot.station
+{
+    public class ItemSlotEssenceGeneratorLacrimaLight : ItemSlot
+    {
+
+        /// <summary>
+        /// The owning inventory; CanHold reads its first non-empty slot.
+        /// </summary>
+        private InventoryBase slotinventory;
+
+        Vintagestory.API.Common.Func<ItemSlot, bool> slotFilter = null;
+
+        public ItemSlotEssenceGeneratorLacrimaLight(InventoryBase inventoryIn) : base(inventoryIn)
+        {
+            slotinventory = inventoryIn;
+            // Sets the slot's background tint from a hex color string.
+            HexBackgroundColor = "#1cfabe";
+        }
+
+
+        public override bool CanHold(ItemSlot sourceSlot)
+        {
+            // A filter that returns false rejects the stack outright; with no filter set this is
+            // false, and the path test decides.
+            bool flag = slotFilter != null && !slotFilter(sourceSlot);
+            bool flag2 = false;
+            if (flag)
+            {
+                flag2 = false;
+            }
+            else
+            {
+
+                // All three branches below end in the same path test, so whatever the first
+                // non-empty slot holds, the answer is the same.
+                ItemSlot b = slotinventory.FirstNonEmptySlot;
+                bool flag4 = b == null;
+                if (flag4)
+                {
+
+                    // The comparison is exact and case-sensitive on the path alone; the domain is
+                    // ignored, so any mod's item with this path is accepted. A null stack in
+                    // sourceSlot would be dereferenced here.
+                    if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-light"))
+                    {
+                        flag2 = true;
+                    }
+
+                }
+                else
+                {
+                    bool flag5 = b.Itemstack == null;
+                    if (flag5)
+                    {
+                        if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-light"))
+                        {
+                            flag2 = true;
+                        }
+
+                    }
+                    else
+                    {
+                        bool flag7 = b.Itemstack.Satisfies(sourceSlot.Itemstack);
+
+                        if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-light"))
+                        {
+                            flag2 = true;
+                        }
+                    }
+                }
+            }
+
+            return flag2;
+        }
+
+        public override bool CanTakeFrom(ItemSlot sourceSlot, EnumMergePriority priority = EnumMergePriority.AutoMerge)
+        {
+            // CanHold runs first; if it refuses, the base checks are skipped.
+            return this.CanHold(sourceSlot) && base.CanTakeFrom(sourceSlot, priority);
+        }
+
+        /// <summary> 
+        /// Filter used by CanHold() 
+        /// </summary> 
+        public void setFilter(Vintagestory.API.Common.Func<ItemSlot, bool> filter)
+        {
+            this.slotFilter = filter;
+        }
+
+
+
+    }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Concurrent;
+using System.Reflection.Emit;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Server;
+using Vintagestory.API.Client;
+using Vintagestory.API.Config;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Datastructures;
+using Vintagestory.GameContent;
+using Vintagestory.Common;
+using Vintagestory.Client.NoObf;
+using HarmonyLib;
+using dravolor.src.magic;
+using dravolor.src.custominterface;
+using dravolor.src.spell;
+using dravolor.src.manager;
+using dravolor.src.expandSystem;
+using dravolor.src.Helper;
+using dravolor.src.basefactory;
+using dravolor.src.network;
+using dravolor.src.blockentity;
+using dravolor.src.armor;
+using dravolor.src.relic;
+using dravolor.src.rustanddestiny;
+using dravolor.src.custominterface.gui;
+using dravolor.src.graph;
+using dravolor.src.renderer;
+using dravolor.src.traitlogic;
+
+namespace dravolor.src.system
+{
+    public partial class NetworkMessageRM
+    {
+
+        /// <summary>
+        /// Server-side handler for the incantation settings a client sends at login. The body is
+        /// empty, so the packet is accepted and discarded: no server state changes and nothing is
+        /// sent back, whichever player it comes from and whatever the message holds.
+        /// </summary>
+        public static void ServerPacketSyncSpellConfigsAtLoginSettingsIncantation(IPlayer fromPlayer, PCSyncSpellConfigsAtLoginSettingsIncantation networkMessage)
+        {
+        }
+    }
+}

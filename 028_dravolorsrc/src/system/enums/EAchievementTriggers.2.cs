@@ -1,0 +1,42 @@
+namespace dravolor.src.system.enums
+{
+    public enum EAchievementTriggers
+    {
+        none,
+        achievementharvestriftbloom,
+        achievementunlockmagic,
+        achievementcreatebasicwand,
+        achievementmanainfusioncraftwand,
+        achievementcraftthaumicfoundry,
+        achievementcraftarclightfurnace,
+        achievementcraftthaumicworkbench,
+        achievementcraftarcanus,
+        achievementbasicrituals,
+        achievementessenceandleylines,
+        achievementcelestialprism,
+        achievementdevouringvoid,
+        achievementcreaterunestone,
+        achievementspellforge,
+        achievementoculusandgrimoire,
+        achievementsanctum,
+        achievementmagearmor,
+        achievementlunarmagic,
+        achievementsoulmagic,
+        achievementspellduplication,
+        achievementmeditationinsightfirstresearch,
+        achievementmeditationinsightmagicalblockscomplete,
+        achievementmeditationinsightancientartifactscomplete,
+        achievementutilityblock,
+        achievementelementalcrystal,
+        achievementelementalattunement,
+        achievementrunicscroll1,
+        achievementrunicscroll2,
+        achievementrunicscroll3,
+        achievementastralith,
+        achievementxegonite,
+        achievementnetherite,
+        achievementunlockplayermagictier2,
+        achievementunlockplayermagictier3,
+        achievementcraftgatewaycore
+    }
+}

@@ -1,0 +1,10 @@
+namespace dravolor.src.system.enums
+{
+    public enum EEntityTriggerEvents
+    {
+        none,
+        ravagerexplosion,
+        hollowabilitybreakDoor,
+        unstableabilitydetonate
+    }
+}

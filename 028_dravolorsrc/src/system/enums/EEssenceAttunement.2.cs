@@ -1,0 +1,10 @@
+namespace dravolor.src.system.enums
+{
+    public enum EEssenceAttunement
+    {
+        none,
+        neutral,
+        light,
+        dark
+    }
+}

@@ -1,0 +1,10 @@
+namespace dravolor.src.system.enums
+{
+    public enum ELinkedEssenceProvider
+    {
+        none,
+        neutral,
+        light,
+        dark
+    }
+}

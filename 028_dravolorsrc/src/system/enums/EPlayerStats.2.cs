@@ -1,0 +1,32 @@
+namespace dravolor.src.system.enums
+{
+    public enum EPlayerStats
+    {
+        healingeffectivness,
+        maxhealthExtraPoints,
+        walkspeed,
+        hungerrate,
+        rangedWeaponsAcc,
+        rangedWeaponsSpeed,
+        rangedWeaponsDamage,
+        meleeWeaponsDamage,
+        mechanicalsDamage,
+        animalLootDropRate,
+        forageDropRate,
+        wildCropDropRate,
+        vesselContentsDropRate,
+        oreDropRate,
+        rustyGearDropRate,
+        miningSpeedMul,
+        animalSeekingRange,
+        armorDurabilityLoss,
+        armorWalkSpeedAffectedness,
+        bowDrawingStrength,
+        wholeVesselLootChance,
+        temporalGearTLRepairCost,
+        animalHarvestingTime,
+        gliderLiftMax,
+        gliderSpeedMax,
+        jumpHeightMul
+    }
+}

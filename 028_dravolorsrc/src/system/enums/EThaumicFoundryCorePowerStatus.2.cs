@@ -1,0 +1,10 @@
+namespace dravolor.src.system.enums
+{
+    public enum EThaumicFoundryCorePowerStatus
+    {
+        incomplete,
+        inert,
+        idle,
+        synthesis
+    }
+}

@@ -1,0 +1,9 @@
+namespace dravolor.src.system.enums
+{
+    public enum EUtilityBlockType
+    {
+        RunestoneBottom,
+        RunestoneTop,
+        RunestoneTopAndBottom
+    }
+}

@@ -1,0 +1,10 @@
+namespace dravolor.src.system.interfaces
+{
+    public interface IBuffTimers
+    {
+        public string Id { get; }
+        public float MaxDuration { get; set; }
+        public float RemainingDuration { get; set; }
+        public string EffectedPlayerID { get; set; }
+    }
+}

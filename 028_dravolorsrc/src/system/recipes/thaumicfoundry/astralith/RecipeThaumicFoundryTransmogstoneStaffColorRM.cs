@@ -1,0 +1,34 @@
+namespace dravolor.src.system.recipes.thaumicfoundry.astralith;
+
+using dravolor.src.system.enums;
+using dravolor.src.system.interfaces;
+using Vintagestory.API.Common;
+
+/// <summary>
+/// Has the same ingredients, amounts and cost as the magearmor colour recipe; only the key and
+/// output differ.
+/// </summary>
+public class RecipeThaumicFoundryTransmogstoneStaffColorRM : ThaumicFoundryRecipes
+{
+    /// <summary>
+    /// The base receives the enum member's name as the recipe key.
+    /// </summary>
+    public RecipeThaumicFoundryTransmogstoneStaffColorRM() : base(EThaumicFoundryRecipes.tooltransmogstonestaffcolor.ToString())
+    {
+        
+        RunestoneTier = 1;
+        ChargeCost = 12;
+        TotalTimeToCompleteRecipe = 300;
+
+        IngredientItems.Add(ESynthesisRecipeSlot.ingredientslot1.ToString(), new AssetLocation("dravolor:artifactcore-normal"));
+        IngredientItems.Add(ESynthesisRecipeSlot.ingredientslot2.ToString(), new AssetLocation("dravolor:wildcard-elementalcrystalslarge"));
+
+        IngredientAmounts.Add(ESynthesisRecipeSlot.ingredientslot1.ToString(), 1);
+        IngredientAmounts.Add(ESynthesisRecipeSlot.ingredientslot2.ToString(), 2);
+
+        // This recipe produces an item, so OutputBlockId stays null.
+        OutputItemId = "dravolor:tooltransmogstone-staffcolor";
+        OutputBlockId = null;
+        OutputAmount = 1;
+    }
+}

@@ -1,0 +1,105 @@
+using dravolor.src.system.effects;
+using dravolor.src.system.enums;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.interfaces;
+using System;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.GameContent;
+
+namespace dravolor.src.system.spells.researched.tier2.alteration
+{
+    /// <summary>
+    /// Intellect1 spell implementation.
+    /// Type: Buff | Tier: 2 | School: alteration | Essence: neutral
+    /// </summary>
+    public class Intellect1 : SpellBase
+    {
+        /// <summary>
+        /// The base name comes from the enum member, which serves as this spell's id.
+        /// </summary>
+        public Intellect1() : base(ESpellNames.intellect1.ToString())
+        {
+            this.Tier = 2;
+            this.EssenceType = ESpellEssenceType.neutral.ToString();
+            this.School = ESpellSchool.alteration.ToString();
+            this.ManaCost = DravoLor.configSpell.INTELLECT1_BASE_MANACOST;
+            this.CastTime = DravoLor.configSpell.INTELLECT1_BASE_CASTTIME;
+            this.Duration = DravoLor.configSpell.INTELLECT1_BASE_DURATION;
+            this.Stats = DravoLor.configSpell.INTELLECT1_BASE_STATS;
+            this.EffectsOtherClosePlayers = true;
+            this.RunParticlesCasting = EParticleSpellEffects.castingneutralbuff.ToString();
+            SoundAssetLocationSpellCastingSuccessful = new AssetLocation("dravolor:sounds/effects/castcomplete-" + School.ToLower() + ".ogg");
+        }
+
+        /// <summary>
+        /// OnCastStart hook - no additional behavior for this spell.
+        /// </summary>
+        public override void OnCastStart(ItemSlot itemslot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+        }
+
+        /// <summary>
+        /// OnCastStep hook - no additional behavior for this spell.
+        /// </summary>
+        public override bool OnCastStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Buff-specific cast behavior: applies status effect to caster
+        /// </summary>
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0)
+        {
+            if (byEntity is EntityPlayer playerCaster)
+            {
+                StatusEffects statEffects = new StatusEffects();
+                // 1) Get effect durations    
+                float lastingdurationeffect = GetModifiedDuration(playerCaster, Id);
+                // A positive remaining duration means the buff is being restored after logout, so
+                // the stored time replaces the computed one.
+                if (durationleftafterlogoutIn > 0)
+                {
+                    lastingdurationeffect = durationleftafterlogoutIn;
+                }
+                // dic is shared on the instance and is cleared before this cast adds its entries.
+                dic.Clear();
+                // These keys are plain strings, not EPlayerStats names, so whatever reads them
+                // must match this spelling exactly.
+                if (!dic.ContainsKey("genericmodifierdamage"))
+                {
+                    // The raw Stats value from config is used here, not GetModifiedStats, so
+                    // caster modifiers do not scale this buff; both entries get the same value.
+                    dic.Add("genericmodifierdamage", Stats);
+                }
+                if (!dic.ContainsKey("genericmodifierduration"))
+                {
+                    dic.Add("genericmodifierduration", Stats);
+                }
+                ApplyChangesTypeBuff(lastingdurationeffect, statEffects, dic, playerCaster, isspellscrollIn);
+                if (byEntity.World.Side == EnumAppSide.Server)
+                {
+                    // The sound is played on the server only, so each cast is heard once.
+                    byEntity.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, byEntity.Pos.X, byEntity.Pos.Y, byEntity.Pos.Z, null, pitch: 1f, range: 16, 1f);
+                }
+                //run particles
+                RunParticlesForSpellTypeBuff(playerCaster, EParticleSpellEffects.lightbuffeffect.ToString(), playerCaster.PlayerUID, Id.ToString());
+                //consume mana after first cast
+                if (durationleftafterlogoutIn <= 0)
+                {
+                    // Mana is charged only on a fresh cast, never when restoring after logout.
+                    ConsumeManaForSpell(playerCaster, Id, isspellscrollIn);
+                }
+            }
+        }
+
+        /// <summary>
+        /// OnCastCancel hook - always allows cancelling.
+        /// </summary>
+        public override bool OnCastCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using dravolor.src.common.entity.projectile;
+using dravolor.src.system.enums;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.interfaces;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Server;
+using Vintagestory.GameContent;
+
+namespace dravolor.src.system.spells.researched.tier3.conjuration
+{
+    /// <summary>
+    /// Tier 3 conjuration spell with neutral essence. Aiming marks the target spot, and release
+    /// summons the knife entity there facing the caster's direction. Cost, cast time, damage and
+    /// range come from the spell config.
+    /// </summary>
+    public class SummonObjectKnife2 : SpellBase
+    {
+        public SummonObjectKnife2() : base(ESpellNames.summonobjectknife2.ToString())
+        {
+            Tier = 3;
+            EssenceType = ESpellEssenceType.neutral.ToString();
+            School = ESpellSchool.conjuration.ToString();
+            ManaCost = DravoLor.configSpell.SUMMONOBJECTKNIFE2_BASE_MANACOST;
+            CastTime = DravoLor.configSpell.SUMMONOBJECTKNIFE2_BASE_CASTTIME;
+            Damage = DravoLor.configSpell.SUMMONOBJECTKNIFE2_BASE_DAMAGE;
+		    Range = DravoLor.configSpell.SUMMONOBJECTKNIFE2_BASE_RANGE;
+            // Casting particles use the neutral buff effect to match EssenceType.
+            RunParticlesCasting = EParticleSpellEffects.castingneutralbuff.ToString();
+            // The completion sound path is built from the school name, lowercased, so every
+            // conjuration spell shares one file.
+            SoundAssetLocationSpellCastingSuccessful = new AssetLocation($"{DravoLor.modid}:sounds/effects/castcomplete-{School.ToLower()}.ogg");
+
+        }
+
+        public override void OnCastStart(ItemSlot itemslot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+        {
+        }
+
+        /// <summary>
+        /// Runs each tick while casting. The aimed spot is traced from the player out to Range, and
+        /// marker particles are spawned there only when the trace finds a destination.
+        /// </summary>
+        public override bool OnCastStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+        {
+            if (byEntity is EntityPlayer plr)
+            {
+                if (RayTraceDestination(plr, Range) != null)
+                {
+                    var ray_destination = RayTraceDestination(plr, Range);
+
+                    int minalpha = 150, maxalpha = 150, minred = 150, maxred = 120;
+                    // The destination is cast to Vec3d for the particle helper.
+                    TrySpawnParticlesEntitySelectionSphere(plr, 2, true, 50f, (Vec3d)ray_destination, minalpha, maxalpha, minred, maxred, 0, 0, 0, 135, 0.25f);
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// On release, the burst effects, sounds, summon and mana use all run in that order.
+        /// </summary>
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        {
+            if (byEntity is EntityPlayer plr)
+            {
+                var ray_destination = RayTraceDestination(plr, Range);
+
+                if (plr.World.Side.IsServer())
+                {
+                    WeatherSystemServer weatherSys = plr.Api as ICoreServerAPI != null ? (plr.Api as ICoreServerAPI).ModLoader.GetModSystem<WeatherSystemServer>(true) : null;
+
+                    // With size 15, numMul is 15 / 3 = 5. That gives MinQuantity 100 * 5 = 500 and
+                    // AddQuantity (int)(20 * 15^0.75) = (int)152.4 = 152.
+                    SimpleParticleProperties props = ExplosionParticles.ExplosionFireParticles;
+
+                    int size = 15;
+                    float numMul = size / 3f;
+                    props.MinPos.Set(ray_destination.X, ray_destination.Y, ray_destination.Z);
+                    props.MinQuantity = 100f * numMul;
+                    props.AddQuantity = (int)(20 * Math.Pow(size, 0.75));
+
+                    AdvancedParticleProperties fireTrail = ExplosionParticles.ExplosionFireTrailCubicles;
+                    // With numMul 5, horizontal velocity is 0 ± 1.25 and vertical velocity is 5.02
+                    // ± 0.45, so the trail rises mostly upward.
+                    fireTrail.Velocity = new NatFloat[]
+                    {
+                    NatFloat.createUniform(0f, 1 + numMul * 0.05f),
+                    NatFloat.createUniform(0.02f + numMul, 0.2f + numMul * 0.05f),
+                    NatFloat.createUniform(0f, 1 + numMul * 0.05f)
+                    };
+                    fireTrail.basePos.Set(ray_destination.X, ray_destination.Y, ray_destination.Z);
+                    fireTrail.GravityEffect = NatFloat.createUniform(0.5f, 0);
+                    // Lifetime is 7.5 ± 0.5 and quantity is 25 ± 10.
+                    fireTrail.LifeLength = NatFloat.createUniform(1.5f * numMul, 0.5f);
+                    fireTrail.Quantity = NatFloat.createUniform(5f * numMul, 10);
+                    // posMul is 5^0.75 ≈ 3.34, so the trail size is about 1.17 ± 0.40.
+                    float posMul = (float)Math.Pow(numMul, 0.75f);
+                    fireTrail.Size = NatFloat.createUniform(0.35f * posMul, 0.12f * posMul);
+                    // Secondary particle size is 0.15 * 5^0.15 ≈ 0.19, with ±0.05.
+                    fireTrail.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(numMul, 0.15), 0.015f * posMul);
+                    plr.World.SpawnParticles(fireTrail);
+                }
+
+                var plrdialog = plr.World.PlayerByUid(plr.PlayerUID);
+
+                plr.World.PlaySoundAt(new AssetLocation($"game:sounds/effect/smallexplosion"), plr, plrdialog, false, 16, 0.1f);
+                plr.World.PlaySoundAt(new AssetLocation($"game:sounds/block/heavymetal-hit"), plr, plrdialog, false, 16, 1f);
+
+                if (plr.World.Side.IsServer())
+                {
+                    // Only the server plays the completion sound, at the caster's position,
+                    // audible within 16 blocks at half volume.
+                    plr.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, plr.Pos.X, plr.Pos.Y, plr.Pos.Z, null, 1f, 16, 0.5f);
+                }
+
+                var projectileProperties = plr.World.GetEntityType(new AssetLocation($"{DravoLor.modid}:summonedobject-knife2-unstable"));
+                var projectileInstance = plr.World.ClassRegistry.CreateEntity(projectileProperties) as EntitySpellSummonedObjectRM;
+
+                projectileInstance.Pos.SetPos(ray_destination);
+                projectileInstance.Pos.SetFrom(projectileInstance.Pos);
+                projectileInstance.World = plr.World;
+                // Copying the caster's yaw makes the knife face the way the player looked.
+                projectileInstance.Pos.Yaw = plr.Pos.Yaw;
+                plr.World.SpawnEntity(projectileInstance);
+
+                plr.StartAnimation("throw");
+
+                // Mana is taken only after the knife has been spawned.
+                ConsumeManaForSpell(plr, Id, isspellscrollIn);
+            }
+        }
+
+        public override bool OnCastCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+        {
+            return true;
+        }
+    }
+}

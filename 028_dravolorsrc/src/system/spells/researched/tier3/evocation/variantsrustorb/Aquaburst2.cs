@@ -1,0 +1,123 @@
+using dravolor.src.common.entity.projectile;
+using dravolor.src.system.enums;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.interfaces;
+using System;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+
+namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb;
+// Spell name: "Aquaburst"
+// Assigned to variant: "marea-aspecter"
+
+/// <summary>
+/// Class representing the Aquaburst2 spell in DravoLor.
+/// </summary>
+public class Aquaburst2 : SpellBase
+{
+    /// <summary>
+    /// Stats come from the shared spell config, so tune them there.
+    /// </summary>
+    public Aquaburst2() : base(
+        ESpellNames.aquaburst2.ToString())
+    {
+        Tier = 3;
+        EssenceType = ESpellEssenceType.neutral.ToString();
+        School = ESpellSchool.evocation.ToString();
+        Element = EnumMagicElement.water.ToString();
+        ManaCost = DravoLor.configSpell.AQUABURST2_BASE_MANACOST;
+        CastTime = DravoLor.configSpell.AQUABURST2_BASE_CASTTIME;
+        Damage = DravoLor.configSpell.AQUABURST2_BASE_DAMAGE;
+        Range = DravoLor.configSpell.AQUABURST2_BASE_RANGE;
+        MoveWhileCasting = true;
+        ResearchableBySpellforge = false;
+        RunParticlesCasting = EParticleSpellEffects.castingneutralattackwater.ToString();
+        // The sound path depends on School being set before this line.
+        SoundAssetLocationSpellCastingSuccessful = new AssetLocation($"dravolor:sounds/effects/castcomplete-{School.ToLower()}.ogg");
+    }
+
+    /// <summary>
+    /// Client + server: spell has started casting.
+    /// </summary>
+    public override void OnCastStart(ItemSlot itemslot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+    {
+    }
+    
+    /// <summary>
+    /// Client side: what happens each tick while casting is active.
+    /// </summary>
+    public override bool OnCastStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+    {
+        // Nothing happens per tick, and the orb is only fired on release.
+        return false;
+    }
+
+    /// <summary>
+    /// Client + server: spell has been cancelled.
+    /// </summary>
+    public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+    {
+        if (byEntity is EntityPlayer player)
+        {
+            // Damage is computed once at release and passed on to the projectile.
+            float modifiedDamage = GetModifiedDamage(player, Id);
+            IPlayer byPlayer = player.World.PlayerByUid(player.PlayerUID);
+            // Play sounds
+            player.World.PlaySoundAt(new AssetLocation("dravolor:sounds/energyball-bounce"), player, byPlayer, false, 8, 1.0f);
+
+            // Play end casting dravolor sound
+            if (player.World.Side.IsServer())
+            {
+                // Only the server plays this sound, with no player to skip, so it is heard once.
+                player.World.PlaySoundAt(
+                    SoundAssetLocationSpellCastingSuccessful,
+                    player.Pos.X,
+                    player.Pos.Y,
+                    player.Pos.Z,
+                    null,
+                    1f,
+                    16f,
+                    0.5f);
+            }
+
+            // Spawn tier2 projectile
+            EntityProperties tier2projectile = player.World.GetEntityType(new AssetLocation($"dravolor:spellprojectilerustorb-tier2-{Element.ToLower()}"));
+            // "water" here needs a "spellprojectilerustorb-tier2-water" entity type to exist.
+            EntityProjectileSpellRustOrbRM projectileentity = player.World.ClassRegistry.CreateEntity(tier2projectile) as EntityProjectileSpellRustOrbRM;
+            projectileentity.FiredBy = player;
+            projectileentity.Damage = modifiedDamage;
+            projectileentity.ProjectileStack = slot.Itemstack;
+            projectileentity.Element = Element;
+            // At 0 the spread terms are always 0, giving a perfectly aimed shot.
+            float inaccuracyCircle = 0f;  //adjustable: 0 = perfect, ~0.02–0.1 = small/medium spread, bigger = very scattered
+            // aimingAccuracy 0.8 gives 0.2, while 1 or more is raised to the 0.001 floor.
+            float accuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy"));
+            double pitchSpread = player.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * accuracy * (0.75 * inaccuracyCircle);
+            double yawSpread = player.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * accuracy * (0.75 * inaccuracyCircle);
+            Vec3d from = player.Pos.XYZ.Add(0, player.LocalEyePos.Y - 0.125, 0);
+            Vec3d to = from.AheadCopy(1, player.Pos.Pitch + pitchSpread, player.Pos.Yaw + yawSpread);
+            // The step has length 1, so the starting motion has length 0.42.
+            Vec3d dir = (to - from) * 0.42f;
+            // The spawn point is 0.21 behind the body, at eye height less 0.125.
+            Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, byEntity.LocalEyePos.Y - 0.125, 0);
+            projectileentity.Pos.SetPos(spawnPos);
+            projectileentity.Pos.Motion.Set(dir);
+            // Position and motion must be set before SpawnEntity so the orb starts in flight.
+            projectileentity.Pos.SetFrom(projectileentity.Pos);
+            projectileentity.World = player.World;
+            player.World.SpawnEntity(projectileentity);
+            player.StartAnimation("throw");
+
+            // Consume mana
+            ConsumeManaForSpell(player, Id, isspellscrollIn);
+        }
+    }
+
+    public override bool OnCastCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn)
+    {
+        // Cancelling is always allowed, and mana is taken only in OnCastStop.
+        return true;
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using dravolor.src.common.entity.projectile;
+using dravolor.src.system.enums;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.interfaces;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
+
+namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
+{
+    // -------------------------------------------------------------------------
+    // Shadowbolt 2 :: fighting form
+    // -------------------------------------------------------------------------
+    public class Shadowbolt2 : SpellBase
+    {
+        /// <summary>
+        /// Registers the spell under the shadowbolt2 name with dark essence. Its stats are read
+        /// from config at construction time.
+        /// </summary>
+        public Shadowbolt2()
+            : base
+                  (
+                    ESpellNames.shadowbolt2.ToString()
+                  )
+        {
+            Tier = 3;
+            EssenceType = ESpellEssenceType.dark.ToString();
+            School = ESpellSchool.evocation.ToString();
+            // The arcane element selects the spellprojectilerustorb-tier2-arcane entity type and
+            // is copied onto the orb.
+            Element = EnumMagicElement.arcane.ToString();
+            ManaCost = DravoLor.configSpell.SHADOWBOLT2_BASE_MANACOST;
+            CastTime = DravoLor.configSpell.SHADOWBOLT2_BASE_CASTTIME;
+            Damage = DravoLor.configSpell.SHADOWBOLT2_BASE_DAMAGE;
+            Range = DravoLor.configSpell.SHADOWBOLT2_BASE_RANGE;
+            MoveWhileCasting = true;
+            ResearchableBySpellforge = false;
+            RunParticlesCasting = EParticleSpellEffects.castingdarkattackarcane.ToString();
+            // The sound path is built from School, so School must be assigned first.
+            SoundAssetLocationSpellCastingSuccessful = new AssetLocation("dravolor:sounds/effects/castcomplete-" + School.ToLower() + ".ogg");
+        }
+
+        public override void OnCastStart(ItemSlot itemslot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+
+        }
+
+        /// <summary>
+        /// Returns false on every step; the cast resolves only on stop.
+        /// </summary>
+        public override bool OnCastStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Only an EntityPlayer can cast. Any other entity exits with no sound, orb or mana cost.
+        /// </summary>
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0f)
+        {
+            // Startcode: Check if Player is eligible to cast it
+            if (byEntity is not EntityPlayer playerEligible) return;
+
+            float dmg;
+
+            // Startcode: Calculate Damage for the Spell
+            dmg = GetModifiedDamage(playerEligible, Id);
+
+
+            // Startcode: Actual Casting
+            var byPlayer = playerEligible.World.PlayerByUid(playerEligible.PlayerUID);
+
+            playerEligible.World.PlaySoundAt(new AssetLocation("dravolor:sounds/energyball-bounce"), playerEligible, byPlayer, false, 8, 1);
+
+            // The cast-complete sound plays only on the server side, with range 16 and volume 0.5.
+            if (playerEligible.World.Side.IsServer())
+            {
+                playerEligible.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, playerEligible.Pos.X, playerEligible.Pos.Y, playerEligible.Pos.Z, null, 1f, 16f, 0.5f);
+            }
+
+            // Startcode: Create Projectile
+            EntityProperties entity = playerEligible.World.GetEntityType(new AssetLocation("dravolor:spellprojectilerustorb-tier2-" + Element.ToLower()));
+
+            // The cast assumes the entity type builds an EntityProjectileSpellRustOrbRM.
+            EntityProjectileSpellRustOrbRM bgh = playerEligible.World.ClassRegistry.CreateEntity(entity) as EntityProjectileSpellRustOrbRM;
+            bgh.FiredBy = playerEligible;
+            bgh.Damage = dmg;
+            bgh.ProjectileStack = slot.Itemstack;
+            bgh.Element = Element;
+
+            // Calculate aim vector
+            float projectileSpeed = 0f;
+
+            // Inaccuracy is floored at 0.001. For example, an aimingAccuracy of 0.6 gives 0.4.
+            float num = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
+            // Because projectileSpeed is 0, this product is always 0, so there is no random
+            // spread.
+            double num2 = (playerEligible.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * ((double)0.75f * projectileSpeed));
+            double num3 = (playerEligible.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * ((double)0.75f * projectileSpeed));
+
+            Vec3d pos3 = playerEligible.Pos.XYZ.Add(0, playerEligible.LocalEyePos.Y - 0.125, 0);
+
+            Vec3d aheadPos = pos3.AheadCopy(1, playerEligible.Pos.Pitch + num2, playerEligible.Pos.Yaw + num3);
+
+            // The look direction is one block long, so the orb's motion has a length of 0.42.
+            Vec3d vec33 = (aheadPos - pos3) * 0.42f;
+
+            // The spawn point is 0.21 behind the caster, at eye height minus 0.125.
+            Vec3d pos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, byEntity.LocalEyePos.Y - 0.125, 0);
+
+            bgh.Pos.SetPos(pos);
+            bgh.Pos.Motion.Set(vec33);
+            bgh.Pos.SetFrom(bgh.Pos);
+            bgh.World = playerEligible.World;
+
+            // Spawns the orb once its position, motion and World are in place.
+            playerEligible.World.SpawnEntity(bgh);
+
+            // Using the spell
+            playerEligible.StartAnimation("throw");
+
+            // Consume mana
+            ConsumeManaForSpell(playerEligible, Id, isspellscrollIn);
+        } // Endcode: OnCastStop
+
+        // --------------------------------------
+        // Startcode: OnCastCancel
+        // --------------------------------------
+        public override bool OnCastCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false)
+        {
+            // Cancelling is always allowed.
+            return true;
+        } // Endcode: OnCastCancel
+    } // Endclass: Shadowbolt2
+} // Endnamespace: dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb

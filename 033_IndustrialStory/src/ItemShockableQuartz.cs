@@ -1,0 +1,10 @@
+using Vintagestory.API.Common;
+
+namespace IndustrialStory;
+
+/// <summary>
+/// Shockable quartz item.
+/// </summary>
+public class ItemShockableQuartz : Item
+{
+}

@@ -1,0 +1,32 @@
+using System;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace InputsLib
+{
+    public sealed class InputsLibSystem : ModSystem
+    {
+        public event Action? OnDispose;
+
+        public ActionsListener? ActionsListener { get; private set; }
+
+        /// <summary>
+        /// StartPre runs before entity behaviors are constructed, so the listener exists when
+        /// ActionsManagerPlayerBehavior looks it up. On the server it stays null.
+        /// </summary>
+        public override void StartPre(ICoreAPI api)
+        {
+            if (api is ICoreClientAPI clientApi)
+            {
+                ActionsListener = new ActionsListener(clientApi);
+            }
+
+            return;
+        }
+
+        public override void Dispose()
+        {
+            OnDispose?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using ProtoBuf;
+using Vintagestory.API.Server;
+
+namespace Coinage
+{
+    [ProtoContract]
+    class Config
+    {
+        [ProtoMember(1)]
+        public string CreateCoinPrivilege { get; set; } = Privilege.useblock;
+
+        [ProtoMember(2)]
+        public string CreateCoinCharacterClass { get; set; } = "";
+
+        [ProtoMember(3)]
+        public string CreateCoinTrait { get; set; } = "";
+
+        [ProtoMember(4)]
+        public bool RequireCreateCoinPermissionToCraftCoinageItems { get; set; } = false;
+
+        [ProtoMember(5)]
+        public int RequiredHammerToolTier { get; set; } = 3;
+
+        [ProtoMember(6)]
+        public int HammerCooldownMilliseconds { get; set; } = 1000;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Coinage.Util
+{
+    class LogUtils
+    {
+        public static string GetLogMessage(string message)
+        {
+            return $"[{Constants.ModDomain}] {message}";
+        }
+    }
+}

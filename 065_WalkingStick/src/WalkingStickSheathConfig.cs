@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+
+namespace WalkingStick
+{
+    /// <summary>
+    /// Unlike most stick configs, this one has no HideFromCreativeInventory setting.
+    /// </summary>
+    public sealed class WalkingStickSheathConfig
+    {
+        public string StatsComment { get; set; } = StickConfigHelper.CommentForSingleStick();
+
+        public Dictionary<string, object> Stats { get; set; } = new Dictionary<string, object>
+        {
+            ["WalkingSpeed"] = 5f,
+            ["Hunger"] = -10f,
+            ["AutoStep"] = true
+        };
+
+        /// <summary>
+        /// Not serialized; a missing or unreadable WalkingSpeed reads as 0.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public float WalkSpeedPercent { get => StickConfigHelper.GetFloatStat(Stats, "WalkingSpeed", 0f); }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public float HungerRatePercent { get => StickConfigHelper.GetFloatStat(Stats, "Hunger", 0f); }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public bool AutoStep { get => StickConfigHelper.GetBoolStat(Stats, "AutoStep", false); }
+
+        /// <summary>
+        /// Loads the saved config, or creates and saves defaults when none exists.
+        /// </summary>
+        public static WalkingStickSheathConfig LoadOrCreate(ICoreServerAPI sapi)
+        {
+            string path = StickConfigHelper.BuildPath("walkingstick-sheath");
+            var config = sapi.LoadModConfig<WalkingStickSheathConfig>(path);
+            if (config == null)
+            {
+                config = new WalkingStickSheathConfig();
+                // Defaults are sanitized before storing so the written file matches what loaded
+                // files become.
+                StickConfigHelper.Sanitize(config.Stats);
+                sapi.StoreModConfig(config, path);
+            }
+            else
+            {
+                // Loaded stats are sanitized in memory only; the cleaned values are not written
+                // back.
+                StickConfigHelper.Sanitize(config.Stats);
+            }
+            return config;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using Newtonsoft.Json;
+
+namespace Watersheds.Config
+{
+    public class ErodableLandformsConfig
+    {
+        /// <summary>
+        /// Getter-only, so the serializers can write it out but won't set it on load.
+        /// </summary>
+        [JsonPropertyName("Description")]
+        public string Description { get; }
+        /// <summary>
+        /// Replace makes Newtonsoft.Json discard the existing list on load instead of appending to
+        /// it, so entries aren't duplicated across loads.
+        /// </summary>
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        public List<string> ErodableLandforms { get; set; }
+    }
+}

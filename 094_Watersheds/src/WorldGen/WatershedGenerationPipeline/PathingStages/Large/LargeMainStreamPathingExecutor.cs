@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using Watersheds.WorldGen.Coordinates;
+using Watersheds.WorldGen.WatershedChunks;
+using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue;
+
+namespace Watersheds.WorldGen.WatershedGenerationPipeline.PathingStages.Large;
+
+public class LargeMainStreamPathingExecutor : IWorkUnitExecutor
+{
+    private readonly LargeMainStreamPathingStages stage = new();
+
+    public void Execute(WatershedChunk chunk, int workUnit, IWorkCoordinatorContext coordinator)
+    {
+        var coord = ((LargeWatershedChunk)chunk).Coordinate;
+        var gen = coordinator.GetWatershedGeneration();
+        // The work unit number encodes the pathing iteration, so iteration 0 is
+        // LARGE_MAIN_STREAM_PATH_BASE and each later unit is one step further up the stream.
+        var iteration = workUnit - WorkUnitDefinitions.LARGE_MAIN_STREAM_PATH_BASE;
+
+        var result = stage.TryCompleteIteration(coord, gen, iteration);
+
+        if (result == TryCompleteStageResult.Failed)
+            throw new InvalidOperationException($"LargeMainStreamPathing iteration {iteration} failed for chunk at {coord.X}, {coord.Z}");
+    }
+
+    /// <summary>
+    /// Neighbours must be one iteration behind; the first pathing iteration instead waits on the
+    /// last large water flow iteration.
+    /// </summary>
+    public int GetRequiredNeighborWorkUnit(int targetWorkUnit)
+    {
+        if (targetWorkUnit == WorkUnitDefinitions.LARGE_MAIN_STREAM_PATH_BASE)
+        {
+            return WorkUnitDefinitions.LARGE_WATER_FLOW_BASE + WorkUnitDefinitions.FlowIterations - 1;
+        }
+
+        return targetWorkUnit - 1;
+    }
+
+    public IEnumerable<ExtendedDependency> GetExtendedDependencies(int chunkX, int chunkZ, int targetWorkUnit)
+    {
+        // Not currently used for this system
+        yield break;
+    }
+}
