@@ -1,0 +1,29 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    public delegate void ClientPlayerDelegate(IClientPlayer byPlayer);
+    public delegate void KeyEventDelegate(KeyEvent e);
+    public delegate void MouseEventDelegate(MouseEvent e);
+
+    public interface IClientEventAPI : IEventAPI
+    {
+        event Action LevelFinalize;
+        event Action BlockTexturesLoaded;
+        event Action LeaveWorld;
+        event Action LeftWorld;
+        event ClientPlayerDelegate PlayerJoin;
+        event ClientPlayerDelegate PlayerLeave;
+        event ClientPlayerDelegate PlayerEntitySpawn;
+        event ClientPlayerDelegate PlayerEntityDespawn;
+        event KeyEventDelegate KeyDown;
+        event KeyEventDelegate KeyUp;
+        event MouseEventDelegate MouseDown;
+        event MouseEventDelegate MouseUp;
+        event MouseEventDelegate MouseMove;
+        void RegisterRenderer(IRenderer renderer, EnumRenderStage renderStage, string profilingName = null);
+        void UnregisterRenderer(IRenderer renderer, EnumRenderStage renderStage);
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    public delegate void NetworkServerMessageHandler<T>(T packet);
+
+    public interface IClientNetworkAPI : INetworkAPI
+    {
+        IClientNetworkChannel RegisterChannel(string channelName);
+        new IClientNetworkChannel GetChannel(string channelName);
+    }
+
+    public interface IClientNetworkChannel : INetworkChannel
+    {
+        bool Connected { get; }
+        new IClientNetworkChannel RegisterMessageType(System.Type type);
+        new IClientNetworkChannel RegisterMessageType<T>();
+        IClientNetworkChannel SetMessageHandler<T>(NetworkServerMessageHandler<T> handler);
+        void SendPacket<T>(T message);
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    public delegate void ClientChatCommandDelegate(int groupId, CmdArgs args);
+
+    public interface ICoreClientAPI : ICoreAPI
+    {
+        new IClientEventAPI Event { get; }
+        new IClientNetworkAPI Network { get; }
+        new IClientWorldAccessor World { get; }
+        IInputAPI Input { get; }
+        bool IsSinglePlayer { get; }
+        bool IsGamePaused { get; }
+        long ElapsedMilliseconds { get; }
+        long InWorldEllapsedMilliseconds { get; }
+        void ShowChatMessage(string message);
+        void TriggerIngameError(object sender, string errorCode, string text);
+        void TriggerIngameDiscovery(object sender, string errorCode, string text);
+        void TriggerChatMessage(string message);
+        void SendChatMessage(string message, int groupId, string data = null);
+        void SendChatMessage(string message, string data = null);
+        bool RegisterCommand(string command, string descriptionMsg, string syntaxMsg, ClientChatCommandDelegate handler);
+    }
+}

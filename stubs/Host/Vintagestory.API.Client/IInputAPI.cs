@@ -1,0 +1,41 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    public interface IInputAPI
+    {
+        Dictionary<string, HotKey> HotKeys { get; }
+        bool[] KeyboardKeyStateRaw { get; }
+        bool[] KeyboardKeyState { get; }
+        void RegisterHotKey(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false);
+        void RegisterHotKeyFirst(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false);
+        void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler);
+        HotKey GetHotKeyByCode(string toggleKeyCombinationCode);
+    }
+
+    public enum HotkeyType { HelpAndOverlays, GUIOrOtherControls, InventoryHotkeys, CreativeTool, CreativeOrSpectatorTool, CharacterControls, DevTool, MouseModifiers, MouseControls }
+
+    public class KeyCombination
+    {
+        public int KeyCode;
+        public int? SecondKeyCode;
+        public bool Ctrl;
+        public bool Alt;
+        public bool Shift;
+        public bool OnKeyUp;
+        public override string ToString() => (Ctrl ? "CTRL + " : "") + (Alt ? "ALT + " : "") + (Shift ? "SHIFT + " : "") + (GlKeys)KeyCode;
+    }
+
+    public class HotKey
+    {
+        public string Code;
+        public string Name;
+        public HotkeyType KeyCombinationType;
+        public KeyCombination CurrentMapping;
+        public KeyCombination DefaultMapping;
+        public ActionConsumable<KeyCombination> Handler;
+        public bool TriggerOnUpAlso;
+    }
+}

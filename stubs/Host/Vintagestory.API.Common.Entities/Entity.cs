@@ -1,0 +1,107 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common.Entities
+{
+    public abstract class Entity
+    {
+        public long EntityId;
+        public AssetLocation Code;
+        public IWorldAccessor World;
+        public ICoreAPI Api;
+        public EntityProperties Properties;
+        public EntitySidedProperties SidedProperties = new EntitySidedProperties();
+        public EntityPos Pos = new EntityPos();
+        public EntityPos ServerPos = new EntityPos();
+        public EntityPos PreviousServerPos = new EntityPos();
+        public bool Alive = true;
+        public EnumEntityState State = EnumEntityState.Active;
+        public SyncedTreeAttribute WatchedAttributes = new SyncedTreeAttribute();
+        public TreeAttribute Attributes = new TreeAttribute();
+        public EntityDespawnData DespawnReason;
+        public bool Swimming, FeetInLiquid, OnGround, Collided;
+        public long InChunkIndex3d;
+
+        public EntityPos SidedPos => World?.Side == EnumAppSide.Client ? Pos : ServerPos;
+        public List<EntityBehavior> Behaviors => SidedProperties.Behaviors;
+        public virtual bool IsInteractable => true;
+        public virtual bool ShouldDespawn => !Alive;
+        public virtual string GetName() => Code?.ToString();
+
+        public virtual void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)
+        {
+            Api = api;
+            World = api.World;
+            Properties = properties;
+            if (properties != null && Code == null) Code = properties.Code;
+            this.InChunkIndex3d = InChunkIndex3d;
+            foreach (var b in Behaviors) b.Initialize(properties, properties?.Attributes);
+        }
+
+        public virtual void AfterInitialized(bool onFirstSpawn) { foreach (var b in Behaviors.ToArray()) b.AfterInitialized(onFirstSpawn); }
+        public virtual void OnGameTick(float dt) { foreach (var b in Behaviors.ToArray()) b.OnGameTick(dt); }
+        public virtual void OnEntitySpawn() { foreach (var b in Behaviors.ToArray()) b.OnEntitySpawn(); }
+        public virtual void OnEntityLoaded() { foreach (var b in Behaviors.ToArray()) b.OnEntityLoaded(); }
+        public virtual void OnEntityDespawn(EntityDespawnData despawn) { foreach (var b in Behaviors.ToArray()) b.OnEntityDespawn(despawn); }
+
+        public virtual bool ReceiveDamage(DamageSource damageSource, float damage)
+        {
+            if (!Alive) return false;
+            foreach (var b in Behaviors.ToArray()) b.OnEntityReceiveDamage(damageSource, ref damage);
+            if (damage > 0) WatchedAttributes.SetFloat("onHurt", damage);
+            return damage > 0;
+        }
+
+        public virtual void Die(EnumDespawnReason reason = EnumDespawnReason.Death, DamageSource damageSourceForDeath = null)
+        {
+            if (!Alive) return;
+            Alive = false;
+            if (reason == EnumDespawnReason.Death)
+            {
+                foreach (var b in Behaviors.ToArray()) b.OnEntityDeath(damageSourceForDeath);
+            }
+            DespawnReason = new EntityDespawnData { Reason = reason, DamageSourceForDeath = damageSourceForDeath };
+        }
+
+        public virtual void OnInteract(EntityAgent byEntity, ItemSlot itemslot, Vec3d hitPosition, EnumInteractMode mode)
+        {
+            var handled = EnumHandling.PassThrough;
+            foreach (var b in Behaviors.ToArray())
+            {
+                b.OnInteract(byEntity, itemslot, hitPosition, mode, ref handled);
+                if (handled == EnumHandling.PreventSubsequent) break;
+            }
+        }
+
+        public virtual string GetInfoText()
+        {
+            var sb = new StringBuilder();
+            foreach (var b in Behaviors) b.GetInfoText(sb);
+            return sb.ToString();
+        }
+
+        public virtual void TeleportTo(Vec3d position) { ServerPos.SetPos(position); Pos.SetPos(position); }
+        public virtual void TeleportTo(BlockPos position) => TeleportTo(position.ToVec3d());
+        public virtual void TeleportToDouble(double x, double y, double z, Action onTeleported = null) { TeleportTo(new Vec3d(x, y, z)); onTeleported?.Invoke(); }
+        public virtual void MarkShapeModified() { }
+
+        public T GetBehavior<T>() where T : EntityBehavior => Behaviors.OfType<T>().FirstOrDefault();
+        public EntityBehavior GetBehavior(string name) => Behaviors.FirstOrDefault(b => b.PropertyName() == name);
+        public bool HasBehavior<T>() where T : EntityBehavior => GetBehavior<T>() != null;
+        public bool HasBehavior(string name) => GetBehavior(name) != null;
+        public void AddBehavior(EntityBehavior behavior) => Behaviors.Add(behavior);
+        public void RemoveBehavior(EntityBehavior behavior) => Behaviors.Remove(behavior);
+    }
+
+    public class EntitySidedProperties
+    {
+        public List<EntityBehavior> Behaviors = new List<EntityBehavior>();
+    }
+
+    public enum EnumEntityState { Active = 0, Inactive = 1, Despawned = 2 }
+}

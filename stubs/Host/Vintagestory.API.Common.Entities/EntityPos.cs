@@ -1,0 +1,50 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common.Entities
+{
+    public class EntityPos
+    {
+        public double X, Y, Z;
+        public float Yaw, Pitch, Roll;
+        public float HeadYaw, HeadPitch;
+        public int Dimension;
+        public Vec3d Motion = new Vec3d();
+
+        public EntityPos() { }
+        public EntityPos(double x, double y, double z, float heading = 0, float pitch = 0, float roll = 0) { X = x; Y = y; Z = z; Yaw = heading; Pitch = pitch; Roll = roll; }
+
+        public Vec3d XYZ => new Vec3d(X, Y, Z);
+        public Vec3f XYZFloat => new Vec3f((float)X, (float)Y, (float)Z);
+        public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z), Dimension);
+        public int XInt => (int)Math.Floor(X);
+        public int YInt => (int)Math.Floor(Y);
+        public int ZInt => (int)Math.Floor(Z);
+
+        public EntityPos Copy() { var p = (EntityPos)MemberwiseClone(); p.Motion = Motion.Clone(); return p; }
+        public EntityPos SetPos(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
+        public EntityPos SetPos(Vec3d pos) => SetPos(pos.X, pos.Y, pos.Z);
+        public EntityPos SetPos(BlockPos pos) => SetPos(pos.X, pos.Y, pos.Z);
+        public EntityPos SetPos(EntityPos pos) => SetPos(pos.X, pos.Y, pos.Z);
+        public void SetFrom(EntityPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; Yaw = pos.Yaw; Pitch = pos.Pitch; Roll = pos.Roll; HeadYaw = pos.HeadYaw; HeadPitch = pos.HeadPitch; Dimension = pos.Dimension; Motion.Set(pos.Motion); }
+        public EntityPos Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
+        public EntityPos SetYaw(float yaw) { Yaw = yaw; return this; }
+        public double DistanceTo(Vec3d pos) => Math.Sqrt(SquareDistanceTo(pos));
+        public double DistanceTo(EntityPos pos) => Math.Sqrt(SquareDistanceTo(pos.X, pos.Y, pos.Z));
+        public double SquareDistanceTo(Vec3d pos) => SquareDistanceTo(pos.X, pos.Y, pos.Z);
+        public double SquareDistanceTo(EntityPos pos) => SquareDistanceTo(pos.X, pos.Y, pos.Z);
+        public double SquareDistanceTo(double x, double y, double z) { double dx = X - x, dy = Y - y, dz = Z - z; return dx * dx + dy * dy + dz * dz; }
+        public double HorDistanceTo(Vec3d pos) { double dx = X - pos.X, dz = Z - pos.Z; return Math.Sqrt(dx * dx + dz * dz); }
+        public double HorDistanceTo(EntityPos pos) => HorDistanceTo(pos.XYZ);
+        public bool InRangeOf(EntityPos pos, int squareDistance) => SquareDistanceTo(pos) <= squareDistance;
+        public bool InRangeOf(Vec3d pos, float squareDistance) => SquareDistanceTo(pos) <= squareDistance;
+        public Vec3f GetViewVector() => GetViewVector(Pitch, Yaw);
+        public static Vec3f GetViewVector(float pitch, float yaw)
+        {
+            float cosPitch = (float)Math.Cos(pitch);
+            return new Vec3f(-cosPitch * (float)Math.Sin(yaw), (float)Math.Sin(pitch), -cosPitch * (float)Math.Cos(yaw));
+        }
+        public override string ToString() => $"XYZ: {X}/{Y}/{Z}, YPR {Yaw}/{Pitch}/{Roll}";
+    }
+}

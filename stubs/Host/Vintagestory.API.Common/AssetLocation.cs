@@ -1,0 +1,61 @@
+// Stand-in for the host game's API.
+using System;
+
+namespace Vintagestory.API.Common
+{
+    /// <summary>"domain:path" with the domain defaulting to "game"; compared case-insensitively on the path as the host does with lower case codes.</summary>
+    public class AssetLocation : IEquatable<AssetLocation>, IComparable<AssetLocation>
+    {
+        public const char LocationSeparator = ':';
+        public string Domain;
+        public string Path;
+
+        public AssetLocation() { }
+
+        public AssetLocation(string domainAndPath)
+        {
+            int i = domainAndPath?.IndexOf(':') ?? -1;
+            if (i >= 0) { Domain = domainAndPath.Substring(0, i).ToLowerInvariant(); Path = domainAndPath.Substring(i + 1); }
+            else { Domain = "game"; Path = domainAndPath; }
+        }
+
+        public AssetLocation(string domain, string path) { Domain = (domain ?? "game").ToLowerInvariant(); Path = path; }
+
+        public static AssetLocation Create(string domainAndPath, string defaultDomain = "game")
+            => domainAndPath != null && domainAndPath.Contains(':') ? new AssetLocation(domainAndPath) : new AssetLocation(defaultDomain, domainAndPath);
+
+        public string FirstCodePart() => Path?.Split('-')[0];
+        public string FirstPathPart(int posFromLeft = 0) => Path?.Split('/')[posFromLeft];
+        public string EndVariant() => Path?.Substring(Path.LastIndexOf('-') + 1);
+        public bool IsWildCard => Path != null && (Path.Contains('*') || Path.StartsWith("@"));
+        public bool Valid => !string.IsNullOrEmpty(Path);
+        public string ShortDomain() => Domain == "game" ? "" : Domain;
+        public bool BeginsWith(string domain, string partialPath) => Domain == domain && Path.StartsWith(partialPath);
+        public bool PathStartsWith(string partialPath) => Path.StartsWith(partialPath);
+
+        public AssetLocation Clone() => new AssetLocation(Domain, Path);
+        public AssetLocation CopyWithPath(string path) => new AssetLocation(Domain, path);
+        public AssetLocation WithPathPrefix(string prefix) { Path = prefix + Path; return this; }
+        public AssetLocation WithPathPrefixOnce(string prefix) { if (!Path.StartsWith(prefix)) Path = prefix + Path; return this; }
+        public AssetLocation WithPathAppendix(string appendix) { Path += appendix; return this; }
+        public AssetLocation WithPathAppendixOnce(string appendix) { if (!Path.EndsWith(appendix)) Path += appendix; return this; }
+        public AssetLocation WithPath(string path) { Path = path; return this; }
+
+        public bool WildCardMatch(AssetLocation other)
+        {
+            if (!IsWildCard) return Equals(other);
+            if (other == null || Domain != other.Domain) return false;
+            var pattern = "^" + System.Text.RegularExpressions.Regex.Escape(Path).Replace("\\*", ".*") + "$";
+            return System.Text.RegularExpressions.Regex.IsMatch(other.Path, pattern);
+        }
+
+        public bool Equals(AssetLocation other) => other is not null && Domain == other.Domain && string.Equals(Path, other.Path, StringComparison.OrdinalIgnoreCase);
+        public override bool Equals(object obj) => obj is AssetLocation a && Equals(a);
+        public override int GetHashCode() => (Domain + ":" + Path?.ToLowerInvariant()).GetHashCode();
+        public int CompareTo(AssetLocation other) => string.Compare(ToString(), other?.ToString(), StringComparison.Ordinal);
+        public static bool operator ==(AssetLocation a, AssetLocation b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(AssetLocation a, AssetLocation b) => !(a == b);
+        public static implicit operator string(AssetLocation loc) => loc?.ToString();
+        public override string ToString() => Domain + ":" + Path;
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Datastructures;
+
+namespace Vintagestory.API.Common
+{
+    public abstract class CollectibleBehavior
+    {
+        public CollectibleObject collObj;
+        public string propertiesAtString;
+
+        protected CollectibleBehavior(CollectibleObject collObj) { this.collObj = collObj; }
+
+        public virtual void Initialize(JsonObject properties) { propertiesAtString = properties?.ToString(); }
+        public virtual void OnLoaded(ICoreAPI api) { }
+        public virtual void OnUnloaded(ICoreAPI api) { }
+        public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handHandling, ref EnumHandling handling) { }
+        public virtual bool OnHeldInteractStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandling handling) => true;
+        public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandling handling) { }
+    }
+}

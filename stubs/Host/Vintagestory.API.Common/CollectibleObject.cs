@@ -1,0 +1,94 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using System.Text;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Datastructures;
+
+namespace Vintagestory.API.Common
+{
+    public abstract class CollectibleObject : RegistryObject
+    {
+        public ICoreAPI api;
+        public int MaxStackSize = 64;
+        public int Durability;
+        public JsonObject Attributes;
+        public Dictionary<string, string> VariantStrict = new Dictionary<string, string>();
+        public Dictionary<string, string> Variant => VariantStrict;
+        public CollectibleBehavior[] CollectibleBehaviors = new CollectibleBehavior[0];
+
+        public abstract int Id { get; }
+        public abstract EnumItemClass ItemClass { get; }
+        public bool IsMissing { get; set; }
+
+        public virtual void OnLoaded(ICoreAPI api) { this.api = api; foreach (var b in CollectibleBehaviors) b.OnLoaded(api); }
+        public virtual void OnUnloaded(ICoreAPI api) { }
+
+        public virtual int GetMaxDurability(ItemStack itemstack) => Durability;
+        public virtual int GetRemainingDurability(ItemStack itemstack) => itemstack.Attributes.GetInt("durability", GetMaxDurability(itemstack));
+
+        public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, int amount = 1)
+        {
+            var stack = itemslot.Itemstack;
+            if (stack == null || GetMaxDurability(stack) <= 0) return;
+            int left = GetRemainingDurability(stack) - amount;
+            stack.Attributes.SetInt("durability", System.Math.Max(0, left));
+            if (left <= 0) itemslot.Itemstack = null;
+            itemslot.MarkDirty();
+        }
+
+        public virtual string GetHeldItemName(ItemStack itemStack) => Code?.ToString();
+        public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { }
+
+        public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling)
+        {
+            var handled = EnumHandHandling.NotHandled;
+            foreach (var b in CollectibleBehaviors)
+            {
+                var bh = EnumHandling.PassThrough;
+                b.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handled, ref bh);
+                if (bh == EnumHandling.PreventSubsequent) break;
+            }
+            if (handled != EnumHandHandling.NotHandled) handling = handled;
+        }
+
+        public virtual bool OnHeldInteractStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
+        {
+            bool result = true;
+            foreach (var b in CollectibleBehaviors)
+            {
+                var bh = EnumHandling.PassThrough;
+                bool r = b.OnHeldInteractStep(secondsUsed, slot, byEntity, blockSel, entitySel, ref bh);
+                if (bh != EnumHandling.PassThrough) result = r;
+                if (bh == EnumHandling.PreventSubsequent) break;
+            }
+            return result;
+        }
+
+        public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
+        {
+            foreach (var b in CollectibleBehaviors)
+            {
+                var bh = EnumHandling.PassThrough;
+                b.OnHeldInteractStop(secondsUsed, slot, byEntity, blockSel, entitySel, ref bh);
+                if (bh == EnumHandling.PreventSubsequent) break;
+            }
+        }
+
+        public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason) => true;
+
+        public virtual void OnHeldAttackStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandHandling handling) { }
+        public virtual bool OnHeldAttackStep(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) => false;
+        public virtual void OnHeldAttackStop(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) { }
+        public virtual void OnHeldIdle(ItemSlot slot, EntityAgent byEntity) { }
+        public virtual void OnHeldDropped(IWorldAccessor world, IPlayer byPlayer, ItemSlot slot, int quantity, ref EnumHandling handling) { }
+
+        public T GetCollectibleBehavior<T>(bool withInheritance = false) where T : CollectibleBehavior
+        {
+            foreach (var b in CollectibleBehaviors)
+                if (withInheritance ? b is T : b.GetType() == typeof(T)) return (T)b;
+            return null;
+        }
+
+        public bool HasBehavior<T>(bool withInheritance = false) where T : CollectibleBehavior => GetCollectibleBehavior<T>(withInheritance) != null;
+    }
+}

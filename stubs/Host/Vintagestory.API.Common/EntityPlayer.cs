@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    public class EntityPlayer : EntityAgent
+    {
+        public string PlayerUID;
+        public IPlayer Player => World?.PlayerByUid(PlayerUID);
+        public override ItemSlot ActiveHandItemSlot => Player?.InventoryManager?.ActiveHotbarSlot;
+        public override bool TryGiveItemStack(ItemStack itemstack) => Player?.InventoryManager?.TryGiveItemstack(itemstack) ?? false;
+        public override string GetName() => Player?.PlayerName;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    public interface IAsset
+    {
+        string Name { get; }
+        AssetLocation Location { get; }
+        byte[] Data { get; set; }
+        string ToText();
+        T ToObject<T>(Newtonsoft.Json.JsonSerializerSettings settings = null);
+        bool IsLoaded();
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+
+namespace Vintagestory.API.Common
+{
+    public interface IAssetManager
+    {
+        Dictionary<AssetLocation, IAsset> AllAssets { get; }
+        bool Exists(AssetLocation location);
+        IAsset Get(AssetLocation location);
+        IAsset Get(string location);
+        T Get<T>(AssetLocation location);
+        IAsset TryGet(AssetLocation location, bool loadAsset = true);
+        IAsset TryGet(string location, bool loadAsset = true);
+        List<IAsset> GetMany(string pathBegins, string domain = null, bool loadAsset = true);
+        Dictionary<AssetLocation, T> GetMany<T>(ILogger logger, string pathBegins, string domain = null);
+        List<AssetLocation> GetLocations(string fullPathBeginsWith, string domain = null);
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common
+{
+    public interface IBlockAccessor
+    {
+        int MapSizeX { get; }
+        int MapSizeY { get; }
+        int MapSizeZ { get; }
+        Block GetBlock(BlockPos pos);
+        Block GetBlock(BlockPos pos, int layer);
+        Block GetBlock(int x, int y, int z);
+        Block GetBlock(int blockId);
+        Block GetBlock(AssetLocation code);
+        int GetBlockId(BlockPos pos);
+        void SetBlock(int blockId, BlockPos pos);
+        void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);
+        void SetBlock(int blockId, BlockPos pos, int layer);
+        void ExchangeBlock(int blockId, BlockPos pos);
+        void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
+        BlockEntity GetBlockEntity(BlockPos position);
+        T GetBlockEntity<T>(BlockPos position) where T : BlockEntity;
+        void SpawnBlockEntity(string classname, BlockPos position, ItemStack byItemStack = null);
+        void RemoveBlockEntity(BlockPos position);
+        void MarkBlockDirty(BlockPos pos, IPlayer skipPlayer = null);
+        void MarkBlockEntityDirty(BlockPos pos);
+        void MarkBlockModified(BlockPos pos, bool doRelight = true);
+        void TriggerNeighbourBlockUpdate(BlockPos pos);
+        int GetRainMapHeightAt(int posX, int posZ);
+        int GetTerrainMapheightAt(BlockPos pos);
+        void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false);
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    public interface IMountableSeat
+    {
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common
+{
+    public interface IWorldAccessor
+    {
+        ICoreAPI Api { get; }
+        EnumAppSide Side { get; }
+        Random Rand { get; }
+        long ElapsedMilliseconds { get; }
+        IBlockAccessor BlockAccessor { get; }
+        IGameCalendar Calendar { get; }
+        ILogger Logger { get; }
+        IClassRegistryAPI ClassRegistry { get; }
+        IPlayer[] AllOnlinePlayers { get; }
+        IPlayer[] AllPlayers { get; }
+        IPlayer PlayerByUid(string playerUid);
+        IList<Block> Blocks { get; }
+        IList<Item> Items { get; }
+        List<CollectibleObject> Collectibles { get; }
+        List<EntityProperties> EntityTypes { get; }
+        Block GetBlock(int blockId);
+        Block GetBlock(AssetLocation blockCode);
+        Item GetItem(int itemId);
+        Item GetItem(AssetLocation itemCode);
+        EntityProperties GetEntityType(AssetLocation entityCode);
+        Entity GetEntityById(long entityId);
+        Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
+        Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
+        IPlayer NearestPlayer(double x, double y, double z);
+        void SpawnEntity(Entity entity);
+        Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null);
+        Entity SpawnItemEntity(ItemStack itemstack, BlockPos pos, Vec3d velocity = null);
+        void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null);
+        void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null);
+        long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0);
+        void UnregisterGameTickListener(long listenerId);
+        long RegisterCallback(Action<float> onDelayedCallback, int millisecondDelay);
+        void UnregisterCallback(long listenerId);
+    }
+
+    public delegate bool ActionConsumable<T>(T t);
+    public enum EnumParticleModel { Quad, Cube }
+    public interface IParticlePropertiesProvider { }
+}

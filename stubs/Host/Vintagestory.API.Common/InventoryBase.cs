@@ -1,0 +1,120 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common
+{
+    public abstract class InventoryBase : IInventory
+    {
+        public ICoreAPI Api;
+        public string className;
+        public string instanceID;
+        public BlockPos Pos;
+        public bool TakeLocked { get; set; }
+        public bool PutLocked { get; set; }
+        public bool IsDirty => dirtySlots.Count > 0;
+        public HashSet<int> dirtySlots = new HashSet<int>();
+
+        public event Action<int> SlotModified;
+        public event Action<ItemStack> OnSlotModifiedWithStack;
+
+        protected InventoryBase(string className, string instanceID, ICoreAPI api) { this.className = className; this.instanceID = instanceID; Api = api; }
+        protected InventoryBase(string inventoryID, ICoreAPI api)
+        {
+            int i = inventoryID?.IndexOf('-') ?? -1;
+            className = i < 0 ? inventoryID : inventoryID.Substring(0, i);
+            instanceID = i < 0 ? null : inventoryID.Substring(i + 1);
+            Api = api;
+        }
+
+        public string ClassName => className;
+        public string InventoryID => instanceID == null ? className : className + "-" + instanceID;
+        public abstract int Count { get; }
+        public abstract ItemSlot this[int slotId] { get; set; }
+        public virtual bool Empty => this.All(s => s.Empty);
+        public virtual int CountForNetworkPacket => Count;
+        public virtual float GetTransitionSpeedMul(EnumTransitionType transType, ItemStack stack) => 1;
+
+        public virtual void LateInitialize(string inventoryID, ICoreAPI api)
+        {
+            Api = api;
+            int i = inventoryID.IndexOf('-');
+            className = i < 0 ? inventoryID : inventoryID.Substring(0, i);
+            instanceID = i < 0 ? null : inventoryID.Substring(i + 1);
+        }
+
+        public virtual void MarkSlotDirty(int slotId) => dirtySlots.Add(slotId);
+        public virtual int GetSlotId(ItemSlot slot) { for (int i = 0; i < Count; i++) if (this[i] == slot) return i; return -1; }
+
+        public virtual void DidModifyItemSlot(ItemSlot slot, ItemStack extractedStack = null)
+        {
+            int id = GetSlotId(slot);
+            MarkSlotDirty(id);
+            SlotModified?.Invoke(id);
+            OnSlotModifiedWithStack?.Invoke(extractedStack);
+        }
+
+        public virtual void DiscardAll()
+        {
+            foreach (var slot in this) { if (!slot.Empty) { slot.Itemstack = null; slot.MarkDirty(); } }
+        }
+
+        public virtual void DropAll(Vec3d pos, int maxStackSize = 0)
+        {
+            foreach (var slot in this)
+            {
+                if (slot.Empty) continue;
+                Api?.World.SpawnItemEntity(slot.Itemstack, pos);
+                slot.Itemstack = null;
+                slot.MarkDirty();
+            }
+        }
+
+        public virtual ItemSlot GetBestSuitedSlot(ItemSlot sourceSlot, List<ItemSlot> skipSlots = null)
+        {
+            foreach (var s in this) if ((skipSlots == null || !skipSlots.Contains(s)) && !s.Empty && s.Itemstack.Equals(Api?.World, sourceSlot.Itemstack) && s.GetRemainingSlotSpace(sourceSlot.Itemstack) > 0) return s;
+            foreach (var s in this) if ((skipSlots == null || !skipSlots.Contains(s)) && s.Empty && s.CanHold(sourceSlot)) return s;
+            return null;
+        }
+
+        public ItemSlot FirstNonEmptySlot => this.FirstOrDefault(s => !s.Empty);
+
+        public abstract void FromTreeAttributes(ITreeAttribute tree);
+        public abstract void ToTreeAttributes(ITreeAttribute tree);
+
+        public virtual void OnItemSlotModified(ItemSlot slot) { }
+
+        protected ItemSlot[] SlotsFromTreeAttributes(ITreeAttribute tree, ItemSlot[] slots = null)
+        {
+            int n = tree.GetInt("qslots");
+            if (slots == null || slots.Length != n) slots = Enumerable.Range(0, n).Select(_ => NewSlot(0)).ToArray();
+            var items = tree.GetTreeAttribute("slots");
+            for (int i = 0; i < n; i++)
+            {
+                var stack = items?.GetItemstack(i.ToString());
+                if (stack != null && Api != null) stack.ResolveBlockOrItem(Api.World);
+                slots[i].Itemstack = stack;
+            }
+            return slots;
+        }
+
+        protected void SlotsToTreeAttributes(ItemSlot[] slots, ITreeAttribute tree)
+        {
+            tree.SetInt("qslots", slots.Length);
+            var items = new TreeAttribute();
+            for (int i = 0; i < slots.Length; i++) if (slots[i].Itemstack != null) items.SetItemstack(i.ToString(), slots[i].Itemstack.Clone());
+            tree["slots"] = items;
+        }
+
+        protected virtual ItemSlot NewSlot(int slotId) => new ItemSlot(this);
+
+        public abstract IEnumerator<ItemSlot> GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public enum EnumTransitionType { Perish, Dry, Burn, Cure, Convert, Ripen, Melt, Harden, None }
+}

@@ -1,0 +1,86 @@
+// Stand-in for the host game's API.
+using System.IO;
+using Vintagestory.API.Datastructures;
+
+namespace Vintagestory.API.Common
+{
+    public class ItemStack
+    {
+        public EnumItemClass Class;
+        public int Id;
+        public int StackSize;
+        public CollectibleObject Collectible;
+        public ITreeAttribute Attributes = new TreeAttribute();
+        public ITreeAttribute TempAttributes = new TreeAttribute();
+
+        public ItemStack() { }
+        public ItemStack(CollectibleObject collectible, int stacksize = 1)
+        {
+            Collectible = collectible; Class = collectible.ItemClass; Id = collectible.Id; StackSize = stacksize;
+        }
+        public ItemStack(Block block, int stacksize = 1) : this((CollectibleObject)block, stacksize) { }
+        public ItemStack(Item item, int stacksize = 1) : this((CollectibleObject)item, stacksize) { }
+        public ItemStack(int id, EnumItemClass itemClass, int stacksize, TreeAttribute stackAttributes, IWorldAccessor resolveWorld)
+        {
+            Id = id; Class = itemClass; StackSize = stacksize; Attributes = stackAttributes ?? new TreeAttribute();
+            if (resolveWorld != null) ResolveBlockOrItem(resolveWorld);
+        }
+        public ItemStack(BinaryReader reader) { FromBytes(reader); }
+        public ItemStack(byte[] data) { using var ms = new MemoryStream(data); using var r = new BinaryReader(ms); FromBytes(r); }
+
+        public Block Block => Collectible as Block;
+        public Item Item => Collectible as Item;
+        public int ItemAttributesHash => 0;
+        public string GetName() => Collectible?.GetHeldItemName(this);
+
+        public bool ResolveBlockOrItem(IWorldAccessor resolver)
+        {
+            Collectible = Class == EnumItemClass.Block ? resolver.GetBlock(Id) : resolver.GetItem(Id);
+            return Collectible != null;
+        }
+
+        public ItemStack Clone()
+        {
+            var c = (ItemStack)MemberwiseClone();
+            c.Attributes = Attributes.Clone();
+            c.TempAttributes = TempAttributes.Clone();
+            return c;
+        }
+
+        public ItemStack GetEmptyClone() { var c = Clone(); c.StackSize = 0; return c; }
+
+        public bool Equals(IWorldAccessor worldForResolve, ItemStack sourceStack, params string[] ignoreAttributeSubTrees)
+            => sourceStack != null && sourceStack.Class == Class && sourceStack.Id == Id && sourceStack.Collectible?.Code == Collectible?.Code;
+
+        public bool Satisfies(ItemStack sourceStack) => Equals(null, sourceStack);
+
+        public void ToBytes(BinaryWriter stream)
+        {
+            stream.Write((int)Class);
+            stream.Write(Id);
+            stream.Write(StackSize);
+            stream.Write(Collectible?.Code?.ToString() ?? "");
+            ((TreeAttribute)Attributes).ToBytes(stream);
+        }
+
+        public byte[] ToBytes()
+        {
+            using var ms = new MemoryStream();
+            using (var w = new BinaryWriter(ms)) ToBytes(w);
+            return ms.ToArray();
+        }
+
+        public void FromBytes(BinaryReader stream)
+        {
+            Class = (EnumItemClass)stream.ReadInt32();
+            Id = stream.ReadInt32();
+            StackSize = stream.ReadInt32();
+            stream.ReadString();
+            var t = new TreeAttribute();
+            t.FromBytes(stream);
+            Attributes = t;
+        }
+
+        public override string ToString() => StackSize + "x " + (Collectible?.Code?.ToString() ?? (Class + " " + Id));
+    }
+}

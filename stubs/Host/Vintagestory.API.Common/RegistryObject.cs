@@ -1,0 +1,33 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    public abstract class RegistryObject
+    {
+        public AssetLocation Code;
+        public string Class;
+
+        public string FirstCodePart(int atPosition = 0)
+        {
+            var parts = Code?.Path?.Split('-');
+            return parts != null && atPosition < parts.Length ? parts[atPosition] : null;
+        }
+
+        public string LastCodePart(int posFromRight = 0)
+        {
+            var parts = Code?.Path?.Split('-');
+            return parts != null && posFromRight < parts.Length ? parts[parts.Length - 1 - posFromRight] : null;
+        }
+
+        public bool WildCardMatch(AssetLocation wildCard) => wildCard?.WildCardMatch(Code) ?? false;
+        public bool WildCardMatch(string wildCard) => WildCardMatch(new AssetLocation(wildCard));
+
+        public AssetLocation CodeWithPath(string path) => Code.CopyWithPath(path);
+        public AssetLocation CodeWithParts(params string[] components)
+        {
+            var parts = Code.Path.Split('-');
+            int start = parts.Length - components.Length;
+            for (int i = 0; i < components.Length; i++) parts[start + i] = components[i];
+            return Code.CopyWithPath(string.Join("-", parts));
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Config
+{
+    public static class GlobalConstants
+    {
+        public const int GeneralChatGroup = 0;
+        public const int AllChatGroups = -1;
+        public const int ServerInfoChatGroup = -2;
+        public const int DamageLogChatGroup = -5;
+        public const int InfoLogChatGroup = -4;
+        public const int ConsoleGroup = -3;
+        public const int ChunkSize = 32;
+        public const int MaxWorldSizeXZ = 67108864;
+        public const float GravityPerSecond = 0.37f;
+        public const string DefaultDomain = "game";
+        public const string playerInventoryClassName = "player";
+        public const string hotBarInvClassName = "hotbar";
+        public const string backpackInvClassName = "backpack";
+        public const string characterInvClassName = "character";
+        public const string mousecursorInvClassName = "mouse";
+        public const string craftingInvClassName = "craftinggrid";
+        public const string creativeInvClassName = "creative";
+        public const string groundInvClassName = "ground";
+        public static float PhysicsFrameTime = 1 / 60f;
+        public static float OverallSpeedMultiplier = 1f;
+    }
+}

@@ -1,0 +1,47 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Datastructures
+{
+    public interface ITreeAttribute : IAttribute, IEnumerable<KeyValuePair<string, IAttribute>>
+    {
+        IAttribute this[string key] { get; set; }
+        int Count { get; }
+        IAttribute[] Values { get; }
+        string[] Keys { get; }
+        bool HasAttribute(string key);
+        void RemoveAttribute(string key);
+        void SetAttribute(string key, IAttribute value);
+        void MergeTree(ITreeAttribute sourceTree);
+        new ITreeAttribute Clone();
+        void SetInt(string key, int value);
+        void SetLong(string key, long value);
+        void SetDouble(string key, double value);
+        void SetFloat(string key, float value);
+        void SetString(string key, string value);
+        void SetBool(string key, bool value);
+        void SetBytes(string key, byte[] value);
+        void SetItemstack(string key, ItemStack itemstack);
+        int GetInt(string key, int defaultValue = 0);
+        int? TryGetInt(string key);
+        long GetLong(string key, long defaultValue = 0);
+        long? TryGetLong(string key);
+        double GetDouble(string key, double defaultValue = 0);
+        double? TryGetDouble(string key);
+        float GetFloat(string key, float defaultValue = 0);
+        float? TryGetFloat(string key);
+        string GetString(string key, string defaultValue = null);
+        bool GetBool(string key, bool defaultValue = false);
+        bool? TryGetBool(string key);
+        byte[] GetBytes(string key, byte[] defaultValue = null);
+        ItemStack GetItemstack(string key, ItemStack defaultValue = null);
+        ITreeAttribute GetTreeAttribute(string key);
+        ITreeAttribute GetOrAddTreeAttribute(string key);
+        IAttribute GetAttribute(string key);
+        int GetAsInt(string key, int defaultValue = 0);
+        double GetDecimal(string key, double defaultValue = 0);
+        bool GetAsBool(string key, bool defaultValue = false);
+        string GetAsString(string key, string defaultValue = null);
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for the host game's API.
+using System;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Vintagestory.API.Datastructures
+{
+    /// <summary>A read view on a Newtonsoft JSON token.</summary>
+    public class JsonObject
+    {
+        readonly JToken token;
+
+        public JsonObject(JToken token) { this.token = token; }
+
+        public JToken Token => token;
+        public bool Exists => token != null && token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
+        public JsonObject this[string key] => new JsonObject(token is JObject o ? o[key] : null);
+        public bool KeyExists(string key) => token is JObject o && o[key] != null;
+        public bool IsArray() => token is JArray;
+
+        public static JsonObject FromJson(string json) => new JsonObject(JToken.Parse(json));
+
+        T Value<T>(T defaultValue)
+        {
+            if (!Exists || token is JContainer) return defaultValue;
+            try { return token.ToObject<T>(); } catch (Exception) { return defaultValue; }
+        }
+
+        public string AsString(string defaultValue = null) => Value(defaultValue);
+        public int AsInt(int defaultValue = 0) => Value(defaultValue);
+        public long AsLong(long defaultValue = 0) => Value(defaultValue);
+        public float AsFloat(float defaultValue = 0) => Value(defaultValue);
+        public double AsDouble(double defaultValue = 0) => Value(defaultValue);
+        public bool AsBool(bool defaultValue = false) => Value(defaultValue);
+
+        public JsonObject[] AsArray() => token is JArray a ? a.Select(t => new JsonObject(t)).ToArray() : null;
+        public string[] AsStringArray(string[] defaultValue = null) => token is JArray a ? a.Select(t => t.ToString()).ToArray() : defaultValue;
+
+        public T AsObject<T>(T defaultValue = default)
+        {
+            if (!Exists) return defaultValue;
+            try { return token.ToObject<T>(); } catch (Exception) { return defaultValue; }
+        }
+
+        public T[] AsArray<T>(T[] defaultValue = null) => token is JArray a ? a.ToObject<T[]>() : defaultValue;
+
+        public override string ToString() => token?.ToString(Formatting.None);
+    }
+}

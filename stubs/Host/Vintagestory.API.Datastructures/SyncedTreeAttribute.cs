@@ -1,0 +1,16 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+
+namespace Vintagestory.API.Datastructures
+{
+    public class SyncedTreeAttribute : TreeAttribute
+    {
+        readonly List<(string path, Action handler)> listeners = new List<(string, Action)>();
+
+        public void MarkPathDirty(string path) { foreach (var l in listeners) if (l.path == path) l.handler(); }
+        public void MarkAllDirty() { }
+        public void RegisterModifiedListener(string path, Action listener) => listeners.Add((path, listener));
+        public void UnregisterListener(Action listener) => listeners.RemoveAll(l => l.handler == listener);
+    }
+}

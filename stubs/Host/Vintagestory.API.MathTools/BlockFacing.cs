@@ -1,0 +1,37 @@
+// Stand-in for the host game's API.
+using System.Linq;
+
+namespace Vintagestory.API.MathTools
+{
+    public class BlockFacing
+    {
+        public static readonly BlockFacing NORTH = new BlockFacing("north", 0, new Vec3i(0, 0, -1), 2);
+        public static readonly BlockFacing EAST = new BlockFacing("east", 1, new Vec3i(1, 0, 0), 3);
+        public static readonly BlockFacing SOUTH = new BlockFacing("south", 2, new Vec3i(0, 0, 1), 0);
+        public static readonly BlockFacing WEST = new BlockFacing("west", 3, new Vec3i(-1, 0, 0), 1);
+        public static readonly BlockFacing UP = new BlockFacing("up", 4, new Vec3i(0, 1, 0), 5);
+        public static readonly BlockFacing DOWN = new BlockFacing("down", 5, new Vec3i(0, -1, 0), 4);
+        public static readonly BlockFacing[] ALLFACES = { NORTH, EAST, SOUTH, WEST, UP, DOWN };
+        public static readonly BlockFacing[] HORIZONTALS = { NORTH, EAST, SOUTH, WEST };
+        public static readonly BlockFacing[] VERTICALS = { UP, DOWN };
+
+        readonly int oppositeIndex;
+        public string Code { get; }
+        public int Index { get; }
+        public Vec3i Normali { get; }
+        public Vec3f Normalf => new Vec3f(Normali.X, Normali.Y, Normali.Z);
+        public Vec3d Normald => new Vec3d(Normali.X, Normali.Y, Normali.Z);
+        public int HorizontalAngleIndex => Index < 4 ? Index : -1;
+        public bool IsHorizontal => Index < 4;
+        public bool IsVertical => Index >= 4;
+        public BlockFacing Opposite => ALLFACES[oppositeIndex];
+
+        BlockFacing(string code, int index, Vec3i normal, int opposite) { Code = code; Index = index; Normali = normal; oppositeIndex = opposite; }
+
+        public static BlockFacing FromCode(string code) => ALLFACES.FirstOrDefault(f => f.Code == code?.ToLowerInvariant());
+        public static BlockFacing FromFirstLetter(char c) => ALLFACES.FirstOrDefault(f => f.Code[0] == char.ToLowerInvariant(c));
+        public BlockFacing GetCW() => IsHorizontal ? HORIZONTALS[(Index + 1) % 4] : this;
+        public BlockFacing GetCCW() => IsHorizontal ? HORIZONTALS[(Index + 3) % 4] : this;
+        public override string ToString() => Code;
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for the host game's API.
+using System;
+using ProtoBuf;
+
+namespace Vintagestory.API.MathTools
+{
+    [ProtoContract]
+    public class Vec3d : IEquatable<Vec3d>
+    {
+        [ProtoMember(1)] public double X;
+        [ProtoMember(2)] public double Y;
+        [ProtoMember(3)] public double Z;
+
+        public Vec3d() { }
+        public Vec3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+        public static Vec3d Zero => new Vec3d();
+        public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z));
+        public double this[int index] { get => index == 0 ? X : index == 1 ? Y : Z; set { if (index == 0) X = value; else if (index == 1) Y = value; else Z = value; } }
+
+        public Vec3d Clone() => new Vec3d(X, Y, Z);
+        public Vec3d Set(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
+        public Vec3d Set(Vec3d o) => Set(o.X, o.Y, o.Z);
+        public Vec3d Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
+        public Vec3d Add(double d) => Add(d, d, d);
+        public Vec3d Add(Vec3d o) => Add(o.X, o.Y, o.Z);
+        public Vec3d Add(Vec3f o) => Add(o.X, o.Y, o.Z);
+        public Vec3d AddCopy(double x, double y, double z) => new Vec3d(X + x, Y + y, Z + z);
+        public Vec3d AddCopy(Vec3d o) => AddCopy(o.X, o.Y, o.Z);
+        public Vec3d AddCopy(BlockFacing f) => AddCopy(f.Normali.X, f.Normali.Y, f.Normali.Z);
+        public Vec3d Sub(double x, double y, double z) { X -= x; Y -= y; Z -= z; return this; }
+        public Vec3d Sub(Vec3d o) => Sub(o.X, o.Y, o.Z);
+        public Vec3d Sub(BlockPos o) => Sub(o.X, o.Y, o.Z);
+        public Vec3d SubCopy(double x, double y, double z) => new Vec3d(X - x, Y - y, Z - z);
+        public Vec3d SubCopy(Vec3d o) => SubCopy(o.X, o.Y, o.Z);
+        public Vec3d Mul(double f) { X *= f; Y *= f; Z *= f; return this; }
+        public Vec3d Scale(double f) => Mul(f);
+        public Vec3d Negate() => Mul(-1);
+        public double Length() => Math.Sqrt(X * X + Y * Y + Z * Z);
+        public double LengthSq() => X * X + Y * Y + Z * Z;
+        public Vec3d Normalize() { double l = Length(); if (l > 0) Mul(1 / l); return this; }
+        public double Dot(Vec3d o) => X * o.X + Y * o.Y + Z * o.Z;
+        public double DistanceTo(Vec3d o) => Math.Sqrt(SquareDistanceTo(o));
+        public double DistanceTo(double x, double y, double z) => Math.Sqrt(SquareDistanceTo(x, y, z));
+        public double SquareDistanceTo(Vec3d o) => SquareDistanceTo(o.X, o.Y, o.Z);
+        public double SquareDistanceTo(double x, double y, double z) { double dx = X - x, dy = Y - y, dz = Z - z; return dx * dx + dy * dy + dz * dz; }
+        public double HorizontalSquareDistanceTo(Vec3d o) { double dx = X - o.X, dz = Z - o.Z; return dx * dx + dz * dz; }
+        public double HorizontalSquareDistanceTo(double x, double z) { double dx = X - x, dz = Z - z; return dx * dx + dz * dz; }
+        public Vec3f ToVec3f() => new Vec3f((float)X, (float)Y, (float)Z);
+
+        public bool Equals(Vec3d o) => o is not null && X == o.X && Y == o.Y && Z == o.Z;
+        public override bool Equals(object obj) => obj is Vec3d o && Equals(o);
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+        public static Vec3d operator +(Vec3d a, Vec3d b) => new Vec3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        public static Vec3d operator -(Vec3d a, Vec3d b) => new Vec3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static Vec3d operator *(Vec3d a, double f) => new Vec3d(a.X * f, a.Y * f, a.Z * f);
+        public static Vec3d operator *(double f, Vec3d a) => a * f;
+        public static Vec3d operator /(Vec3d a, double f) => new Vec3d(a.X / f, a.Y / f, a.Z / f);
+        public override string ToString() => "x=" + X + ", y=" + Y + ", z=" + Z;
+    }
+}

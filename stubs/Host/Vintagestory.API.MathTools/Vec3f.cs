@@ -1,0 +1,27 @@
+// Stand-in for the host game's API.
+using System;
+using ProtoBuf;
+
+namespace Vintagestory.API.MathTools
+{
+    [ProtoContract]
+    public class Vec3f
+    {
+        [ProtoMember(1)] public float X;
+        [ProtoMember(2)] public float Y;
+        [ProtoMember(3)] public float Z;
+
+        public Vec3f() { }
+        public Vec3f(float x, float y, float z) { X = x; Y = y; Z = z; }
+
+        public static Vec3f Zero => new Vec3f();
+        public Vec3f Clone() => new Vec3f(X, Y, Z);
+        public Vec3f Set(float x, float y, float z) { X = x; Y = y; Z = z; return this; }
+        public Vec3f Add(float x, float y, float z) { X += x; Y += y; Z += z; return this; }
+        public Vec3f Mul(float f) { X *= f; Y *= f; Z *= f; return this; }
+        public float Length() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
+        public Vec3f Normalize() { float l = Length(); if (l > 0) Mul(1 / l); return this; }
+        public Vec3d ToVec3d() => new Vec3d(X, Y, Z);
+        public override string ToString() => "x=" + X + ", y=" + Y + ", z=" + Z;
+    }
+}

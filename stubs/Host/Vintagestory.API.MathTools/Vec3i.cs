@@ -1,0 +1,26 @@
+// Stand-in for the host game's API.
+using System;
+using ProtoBuf;
+
+namespace Vintagestory.API.MathTools
+{
+    [ProtoContract]
+    public class Vec3i : IEquatable<Vec3i>
+    {
+        [ProtoMember(1)] public int X;
+        [ProtoMember(2)] public int Y;
+        [ProtoMember(3)] public int Z;
+
+        public Vec3i() { }
+        public Vec3i(int x, int y, int z) { X = x; Y = y; Z = z; }
+
+        public Vec3i Clone() => new Vec3i(X, Y, Z);
+        public Vec3i Add(int x, int y, int z) { X += x; Y += y; Z += z; return this; }
+        public Vec3i AddCopy(int x, int y, int z) => new Vec3i(X + x, Y + y, Z + z);
+        public BlockPos AsBlockPos => new BlockPos(X, Y, Z);
+        public bool Equals(Vec3i o) => o is not null && X == o.X && Y == o.Y && Z == o.Z;
+        public override bool Equals(object obj) => obj is Vec3i o && Equals(o);
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+        public override string ToString() => X + ", " + Y + ", " + Z;
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Server
+{
+    public interface IPlayerRole
+    {
+        string Code { get; }
+        string Name { get; }
+        int PrivilegeLevel { get; }
+        List<string> Privileges { get; }
+        EnumGameMode DefaultGameMode { get; }
+    }
+}

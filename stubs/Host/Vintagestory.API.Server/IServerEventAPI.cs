@@ -1,0 +1,35 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Server
+{
+    public delegate void PlayerDelegate(IServerPlayer byPlayer);
+    public delegate void PlayerDeathDelegate(IServerPlayer byPlayer, DamageSource damageSource);
+    public delegate void BlockBreakDelegate(IServerPlayer byPlayer, BlockSelection blockSel, ref float dropQuantityMultiplier, ref EnumHandling handling);
+    public delegate void BlockBrokenDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel);
+    public delegate void BlockPlacedDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel, ItemStack withItemStack);
+    public delegate void BlockUsedDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
+
+    public interface IServerEventAPI : IEventAPI
+    {
+        event PlayerDelegate PlayerCreate;
+        event PlayerDelegate PlayerRespawn;
+        event PlayerDelegate PlayerJoin;
+        event PlayerDelegate PlayerNowPlaying;
+        event PlayerDelegate PlayerLeave;
+        event PlayerDelegate PlayerDisconnect;
+        event PlayerDeathDelegate PlayerDeath;
+        event Action SaveGameLoaded;
+        event Action SaveGameCreated;
+        event Action GameWorldSave;
+        event BlockBreakDelegate BreakBlock;
+        event BlockBrokenDelegate DidBreakBlock;
+        event BlockPlacedDelegate DidPlaceBlock;
+        event BlockUsedDelegate DidUseBlock;
+        void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
+        void Timer(Action handler, double interval);
+    }
+
+    public enum EnumServerRunPhase { Start = 0, Initialization, Configuration, LoadGamePre, GameReady, LoadGame, WorldReady, ModsAndConfigReady, AssetsFinalize, RunGame, Shutdown, Exit }
+}

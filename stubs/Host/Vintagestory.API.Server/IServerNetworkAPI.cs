@@ -1,0 +1,23 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Server
+{
+    public delegate void NetworkClientMessageHandler<T>(IServerPlayer fromPlayer, T packet);
+
+    public interface IServerNetworkAPI : INetworkAPI
+    {
+        IServerNetworkChannel RegisterChannel(string channelName);
+        new IServerNetworkChannel GetChannel(string channelName);
+    }
+
+    public interface IServerNetworkChannel : INetworkChannel
+    {
+        new IServerNetworkChannel RegisterMessageType(System.Type type);
+        new IServerNetworkChannel RegisterMessageType<T>();
+        IServerNetworkChannel SetMessageHandler<T>(NetworkClientMessageHandler<T> handler);
+        void SendPacket<T>(T message, params IServerPlayer[] players);
+        void SendPacket<T>(T message, IServerPlayer player);
+        void BroadcastPacket<T>(T message, params IServerPlayer[] exceptPlayers);
+    }
+}

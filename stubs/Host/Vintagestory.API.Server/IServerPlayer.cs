@@ -1,0 +1,28 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Server
+{
+    public interface IServerPlayer : IPlayer
+    {
+        EnumClientState ConnectionState { get; }
+        IServerPlayerData ServerData { get; }
+        string IpAddress { get; }
+        string LanguageCode { get; }
+        float Ping { get; }
+        IPlayerRole Role { get; set; }
+        int CurrentChunkSentRadius { get; set; }
+        void SendMessage(int groupId, string message, EnumChatType chatType, string data = null);
+        void SendIngameError(string code, string message = null, params object[] langparams);
+        void Disconnect();
+        void Disconnect(string message);
+        void SetModData<T>(string key, T data);
+        T GetModData<T>(string key, T defaultValue = default);
+        void SetModdata(string key, byte[] data);
+        byte[] GetModdata(string key);
+        void RemoveModdata(string key);
+        void BroadcastPlayerData(bool sendInventory = false);
+        void SetRole(string roleCode);
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Server
+{
+    public interface IWorldManagerAPI
+    {
+        ISaveGame SaveGame { get; }
+        int MapSizeX { get; }
+        int MapSizeY { get; }
+        int MapSizeZ { get; }
+        int ChunkSize { get; }
+        int SeaLevel { get; }
+        int GetBlockId(AssetLocation name);
+    }
+
+    public interface ISaveGame
+    {
+        int Seed { get; }
+        string WorldName { get; }
+        string SavegameIdentifier { get; }
+        bool IsNew { get; }
+        void StoreData(string name, byte[] value);
+        void StoreData<T>(string name, T data);
+        byte[] GetData(string name);
+        T GetData<T>(string name, T defaultValue = default);
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the host game's API.
+using System.Text;
+using Newtonsoft.Json;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Common
+{
+    public class Asset : IAsset
+    {
+        public Asset(byte[] data, AssetLocation location) { Data = data; Location = location; }
+        public string Name => Location.Path.Substring(Location.Path.LastIndexOf('/') + 1);
+        public AssetLocation Location { get; }
+        public byte[] Data { get; set; }
+        public string ToText() => Encoding.UTF8.GetString(Data).TrimStart('\uFEFF');
+        public T ToObject<T>(JsonSerializerSettings settings = null) => JsonConvert.DeserializeObject<T>(ToText(), settings);
+        public bool IsLoaded() => Data != null;
+    }
+}

@@ -1,0 +1,104 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.Common
+{
+    /// <summary>An in-memory world: block ids and block entities by position (unset positions hold air, id 0).</summary>
+    public class BlockAccessor : IBlockAccessor
+    {
+        readonly WorldImpl world;
+        public readonly Dictionary<BlockPos, int> BlockIds = new Dictionary<BlockPos, int>();
+        public readonly Dictionary<BlockPos, int> FluidIds = new Dictionary<BlockPos, int>();
+        public readonly Dictionary<BlockPos, BlockEntity> BlockEntities = new Dictionary<BlockPos, BlockEntity>();
+
+        public BlockAccessor(WorldImpl world) { this.world = world; }
+
+        public int MapSizeX => 1024000;
+        public int MapSizeY => 256;
+        public int MapSizeZ => 1024000;
+
+        public Block GetBlock(BlockPos pos) => world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0);
+        public Block GetBlock(BlockPos pos, int layer) => layer == BlockLayersAccess.Fluid ? (FluidIds.TryGetValue(pos, out var f) ? world.GetBlock(f) : world.GetBlock(0)) : GetBlock(pos);
+        public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
+        public Block GetBlock(int blockId) => world.GetBlock(blockId);
+        public Block GetBlock(AssetLocation code) => world.GetBlock(code);
+        public int GetBlockId(BlockPos pos) => BlockIds.TryGetValue(pos, out var id) ? id : 0;
+
+        public void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, (ItemStack)null);
+
+        public void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack)
+        {
+            var key = pos.Copy();
+            var old = GetBlock(key);
+            if (old?.EntityClass != null && BlockEntities.ContainsKey(key)) RemoveBlockEntity(key);
+            if (blockId == 0) BlockIds.Remove(key); else BlockIds[key] = blockId;
+            var block = world.GetBlock(blockId);
+            if (block?.EntityClass != null) SpawnBlockEntity(block.EntityClass, key, byItemstack);
+        }
+
+        public void SetBlock(int blockId, BlockPos pos, int layer)
+        {
+            if (layer == BlockLayersAccess.Fluid) { if (blockId == 0) FluidIds.Remove(pos.Copy()); else FluidIds[pos.Copy()] = blockId; }
+            else SetBlock(blockId, pos);
+        }
+
+        public void ExchangeBlock(int blockId, BlockPos pos) { if (blockId == 0) BlockIds.Remove(pos.Copy()); else BlockIds[pos.Copy()] = blockId; }
+
+        public void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1) => GetBlock(pos).OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+
+        public BlockEntity GetBlockEntity(BlockPos position) => position != null && BlockEntities.TryGetValue(position, out var be) ? be : null;
+        public T GetBlockEntity<T>(BlockPos position) where T : BlockEntity => GetBlockEntity(position) as T;
+
+        public void SpawnBlockEntity(string classname, BlockPos position, ItemStack byItemStack = null)
+        {
+            var be = world.ClassRegistry.CreateBlockEntity(classname);
+            if (be == null) return;
+            var key = position.Copy();
+            be.Pos = key.Copy();
+            be.Block = GetBlock(key);
+            BlockEntities[key] = be;
+            be.Initialize(world.Api);
+            be.OnBlockPlaced(byItemStack);
+        }
+
+        public void RemoveBlockEntity(BlockPos position)
+        {
+            if (!BlockEntities.TryGetValue(position, out var be)) return;
+            BlockEntities.Remove(position);
+            be.OnBlockRemoved();
+        }
+
+        public void MarkBlockDirty(BlockPos pos, IPlayer skipPlayer = null) { }
+        public void MarkBlockEntityDirty(BlockPos pos) { }
+        public void MarkBlockModified(BlockPos pos, bool doRelight = true) { }
+
+        public void TriggerNeighbourBlockUpdate(BlockPos pos)
+        {
+            foreach (var face in BlockFacing.ALLFACES)
+            {
+                var npos = pos.AddCopy(face);
+                GetBlock(npos).OnNeighbourBlockChange(world, npos, pos);
+            }
+        }
+
+        public int GetRainMapHeightAt(int posX, int posZ)
+        {
+            var ys = BlockIds.Keys.Where(p => p.X == posX && p.Z == posZ).Select(p => p.Y);
+            return ys.Any() ? ys.Max() : 0;
+        }
+
+        public int GetTerrainMapheightAt(BlockPos pos) => GetRainMapHeightAt(pos.X, pos.Z);
+
+        public void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false)
+        {
+            for (int x = minPos.X; x <= maxPos.X; x++)
+                for (int y = minPos.Y; y <= maxPos.Y; y++)
+                    for (int z = minPos.Z; z <= maxPos.Z; z++)
+                        onBlock(GetBlock(x, y, z), x, y, z);
+        }
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The stand-in client's API. Chat shown to the player is kept in ChatLines; a sent "/command" runs on the server as the client's player.</summary>
+    public class ClientCoreAPI : CoreAPIBase, ICoreClientAPI
+    {
+        public ClientCoreAPI(string dataPath, AssetManager assets, NetworkHub hub) : base(dataPath, assets)
+        {
+            LoggerImpl = new LoggerBase("[Client] ");
+            EventImpl = new ClientEventAPI();
+            worldImpl = new WorldImpl(this);
+            EventImpl.World = worldImpl;
+            NetworkImpl = new ClientNetworkAPI(hub);
+        }
+
+        readonly WorldImpl worldImpl;
+        public override EnumAppSide Side => EnumAppSide.Client;
+        public ClientEventAPI EventImpl { get; }
+        public override EventApiBase EventBase => EventImpl;
+        public override WorldImpl WorldImpl => worldImpl;
+        public ClientNetworkAPI NetworkImpl { get; }
+        public override INetworkAPI Network => NetworkImpl;
+        public InputAPI InputImpl { get; } = new InputAPI();
+        public IInputAPI Input => InputImpl;
+        public readonly List<string> ChatLines = new List<string>();
+        /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>
+        public Func<string, string> SendToServer;
+
+        IClientEventAPI ICoreClientAPI.Event => EventImpl;
+        IClientNetworkAPI ICoreClientAPI.Network => NetworkImpl;
+        IClientWorldAccessor ICoreClientAPI.World => worldImpl;
+        public bool IsSinglePlayer { get; set; }
+        public bool IsGamePaused { get; set; }
+        public long ElapsedMilliseconds => EventImpl.ElapsedMilliseconds;
+        public long InWorldEllapsedMilliseconds => EventImpl.ElapsedMilliseconds;
+
+        public void ShowChatMessage(string message) => ChatLines.Add(message);
+        public void TriggerIngameError(object sender, string errorCode, string text) => ChatLines.Add(text ?? errorCode);
+        public void TriggerIngameDiscovery(object sender, string errorCode, string text) => ChatLines.Add(text ?? errorCode);
+        public void TriggerChatMessage(string message) => ChatLines.Add(message);
+
+        public void SendChatMessage(string message, int groupId, string data = null)
+        {
+            if (message.StartsWith("/") && SendToServer != null)
+            {
+                var answer = SendToServer(message);
+                if (!string.IsNullOrEmpty(answer)) ChatLines.Add(answer);
+            }
+        }
+
+        public void SendChatMessage(string message, string data = null) => SendChatMessage(message, 0, data);
+
+        public bool RegisterCommand(string command, string descriptionMsg, string syntaxMsg, ClientChatCommandDelegate handler)
+        {
+            ChatCommandsImpl.Create(command).WithDescription(descriptionMsg).HandleWith(args =>
+            {
+                int before = ChatLines.Count;
+                handler(args.Caller.FromChatGroupId, args.RawArgs);
+                return TextCommandResult.Success(string.Join("\n", ChatLines.Skip(before)));
+            });
+            return true;
+        }
+    }
+}

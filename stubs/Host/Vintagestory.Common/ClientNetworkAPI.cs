@@ -1,0 +1,22 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Common
+{
+    public class ClientNetworkAPI : IClientNetworkAPI
+    {
+        readonly NetworkHub hub;
+        public ClientNetworkAPI(NetworkHub hub) { this.hub = hub; }
+
+        public IClientNetworkChannel RegisterChannel(string channelName)
+        {
+            var ch = new NetworkHub.ClientChannel(hub, channelName);
+            hub.ClientChannels[channelName] = ch;
+            return ch;
+        }
+
+        public IClientNetworkChannel GetChannel(string channelName) => hub.ClientChannels.TryGetValue(channelName, out var ch) ? ch : null;
+        INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
+    }
+}

@@ -1,0 +1,290 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    /// <summary>
+    /// The host's part: loads mods, starts their ModSystems on a server and a client stand-in, joins players,
+    /// runs typed chat lines and advances time.
+    /// </summary>
+    public class GameHost : IDisposable
+    {
+        public class LoadedMod
+        {
+            public Assembly Assembly;
+            public string Folder;
+            public ModInfo Info;
+            public Mod ServerMod;
+            public Mod ClientMod;
+            public readonly List<string> Report = new List<string>();
+            public readonly List<Exception> Errors = new List<Exception>();
+        }
+
+        readonly bool ownsDataPath;
+        readonly List<(ModSystem system, LoadedMod mod)> started = new List<(ModSystem, LoadedMod)>();
+        public readonly List<LoadedMod> Mods = new List<LoadedMod>();
+        public readonly NetworkHub Hub = new NetworkHub();
+        public ServerCoreAPI Server { get; }
+        public ClientCoreAPI Client { get; }
+        public string DataPath { get; }
+        public string AdminName = "Admin";
+        public int FrameMs = 50;
+        bool levelFinalized;
+
+        public GameHost(string dataPath = null)
+        {
+            ownsDataPath = dataPath == null;
+            DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "vshost-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataPath);
+            var assets = new AssetManager();
+            assets.AddFolder(Path.Combine(AppContext.BaseDirectory, "hostassets"));
+            Server = new ServerCoreAPI(DataPath, assets, Hub);
+            Client = new ClientCoreAPI(DataPath, assets, Hub);
+            Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
+            Client.SendToServer = line => RunServerLine(line, (ServerPlayer)Hub.ClientPlayer());
+        }
+
+        /// <summary>Adds a mod: its assembly and its folder (modinfo.json, assets/).</summary>
+        public LoadedMod AddMod(Assembly assembly, string folder)
+        {
+            var info = new ModInfo { ModID = Path.GetFileName(folder)?.ToLowerInvariant(), Name = Path.GetFileName(folder) };
+            var infoPath = folder == null ? null : Path.Combine(folder, "modinfo.json");
+            if (infoPath != null && File.Exists(infoPath))
+            {
+                var j = JObject.Parse(File.ReadAllText(infoPath));
+                info.ModID = (string)(j["modid"] ?? j["modID"] ?? j["ModID"]) ?? info.ModID;
+                info.Name = (string)(j["name"] ?? j["Name"]) ?? info.Name;
+                info.Version = (string)(j["version"] ?? j["Version"]) ?? info.Version;
+                info.Type = (string)(j["type"] ?? j["Type"]) ?? info.Type;
+                info.Description = (string)(j["description"] ?? j["Description"]);
+                var side = (string)(j["side"] ?? j["Side"]);
+                if (side != null && Enum.TryParse<EnumAppSide>(side, true, out var s)) info.Side = s;
+            }
+            if (folder != null)
+            {
+                Server.AssetsImpl.AddFolder(Path.Combine(folder, "assets"));
+            }
+            var mod = new LoadedMod { Assembly = assembly, Folder = folder, Info = info };
+            mod.ServerMod = NewMod(mod, Server);
+            mod.ClientMod = NewMod(mod, Client);
+            Mods.Add(mod);
+            return mod;
+        }
+
+        static Mod NewMod(LoadedMod mod, CoreAPIBase api)
+        {
+            var m = new Mod { Info = mod.Info, Logger = new LoggerBase("[" + mod.Info.ModID + "] "), SourcePath = mod.Folder, FileName = mod.Assembly.GetName().Name + ".dll" };
+            api.ModLoaderImpl.ModList.Add(m);
+            return m;
+        }
+
+        public static IEnumerable<Type> SystemTypes(Assembly asm)
+        {
+            Type[] types;
+            try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            return types.Where(t => typeof(ModSystem).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null) != null);
+        }
+
+        /// <summary>Starts every mod's systems on the server, then on the client.</summary>
+        public void Start()
+        {
+            StartSide(Server, m => m.ServerMod);
+            Server.ServerImpl.CurrentRunPhase = EnumServerRunPhase.RunGame;
+            foreach (var phase in new[] { EnumServerRunPhase.Initialization, EnumServerRunPhase.Configuration, EnumServerRunPhase.LoadGamePre, EnumServerRunPhase.ModsAndConfigReady, EnumServerRunPhase.GameReady, EnumServerRunPhase.LoadGame, EnumServerRunPhase.WorldReady, EnumServerRunPhase.RunGame })
+                Guard(null, "RunPhase " + phase, () => Server.EventImpl.TriggerRunPhase(phase));
+            Guard(null, "SaveGameLoaded", () => Server.EventImpl.TriggerSaveGameLoaded());
+            StartSide(Client, m => m.ClientMod);
+            Guard(null, "BlockTexturesLoaded", () => Client.EventImpl.TriggerBlockTexturesLoaded());
+        }
+
+        void StartSide(CoreAPIBase api, Func<LoadedMod, Mod> modOf)
+        {
+            var systems = new List<(ModSystem sys, LoadedMod mod)>();
+            int order = 0;
+            var ordered = new List<(ModSystem, LoadedMod, int)>();
+            foreach (var lm in Mods)
+            {
+                if (!lm.Info.Side.HasFlag(api.Side)) continue;
+                foreach (var t in SystemTypes(lm.Assembly).OrderBy(t => t.FullName, StringComparer.Ordinal))
+                {
+                    ModSystem sys;
+                    try
+                    {
+                        sys = (ModSystem)Activator.CreateInstance(t, true);
+                        sys.Mod = modOf(lm);
+                        if (!sys.ShouldLoad(api)) continue;
+                    }
+                    catch (Exception e) { Record(lm, t.Name + " create/ShouldLoad", e); continue; }
+                    ordered.Add((sys, lm, order++));
+                }
+            }
+            foreach (var (sys, lm, _) in ordered.OrderBy(x => x.Item1.ExecuteOrder()).ThenBy(x => x.Item3))
+            {
+                systems.Add((sys, lm));
+                modOf(lm).SystemsList.Add(sys);
+                api.ModLoaderImpl.SystemList.Add(sys);
+            }
+            foreach (var (sys, lm) in systems) Call(api, sys, lm, "StartPre", () => sys.StartPre(api));
+            foreach (var (sys, lm) in systems) Call(api, sys, lm, "Start", () => sys.Start(api));
+            foreach (var (sys, lm) in systems) Call(api, sys, lm, "AssetsLoaded", () => sys.AssetsLoaded(api));
+            foreach (var (sys, lm) in systems) Call(api, sys, lm, "AssetsFinalize", () => sys.AssetsFinalize(api));
+            foreach (var (sys, lm) in systems)
+            {
+                if (api is ServerCoreAPI s) Call(api, sys, lm, "StartServerSide", () => sys.StartServerSide(s));
+                else Call(api, sys, lm, "StartClientSide", () => sys.StartClientSide((ClientCoreAPI)api));
+                lm.Report.Add($"{api.Side}: {sys.GetType().FullName} started");
+                started.Add((sys, lm));
+            }
+        }
+
+        void Call(CoreAPIBase api, ModSystem sys, LoadedMod lm, string what, Action action)
+        {
+            int regs = api.Registered.Log.Count;
+            var cmds = api.ChatCommandsImpl.Names.ToHashSet();
+            var chans = ChannelNames(api).ToHashSet();
+            try { action(); }
+            catch (Exception e) { Record(lm, $"{api.Side} {sys.GetType().Name}.{what}", e); }
+            foreach (var r in api.Registered.Log.Skip(regs)) lm.Report.Add($"{api.Side}: registered {r}");
+            foreach (var c in api.ChatCommandsImpl.Names.Where(n => !cmds.Contains(n))) lm.Report.Add($"{api.Side}: command {(api.Side == EnumAppSide.Server ? "/" : ".")}{c}");
+            foreach (var c in ChannelNames(api).Where(n => !chans.Contains(n))) lm.Report.Add($"{api.Side}: channel {c}");
+        }
+
+        IEnumerable<string> ChannelNames(CoreAPIBase api) => api is ServerCoreAPI ? Hub.ServerChannels.Keys : Hub.ClientChannels.Keys;
+
+        void Record(LoadedMod lm, string where, Exception e)
+        {
+            if (e is TargetInvocationException tie && tie.InnerException != null) e = tie.InnerException;
+            lm?.Errors.Add(e);
+            lm?.Report.Add($"FAILED {where}: {e.GetType().Name}: {e.Message}");
+            if (lm == null) Errors.Add(e);
+        }
+
+        public readonly List<Exception> Errors = new List<Exception>();
+        public IEnumerable<Exception> AllErrors => Errors.Concat(Mods.SelectMany(m => m.Errors));
+
+        void Guard(LoadedMod lm, string where, Action action)
+        {
+            try { action(); } catch (Exception e) { Record(lm, where, e); if (lm == null) Console.Error.WriteLine($"FAILED {where}: {e}"); }
+        }
+
+        /// <summary>A player joins the server; the first joined (non-admin) player is the stand-in client's own player.</summary>
+        public ServerPlayer Join(string name, string roleCode = null)
+        {
+            var existing = Server.ServerImpl.Players.OfType<ServerPlayer>().FirstOrDefault(p => p.PlayerName == name);
+            if (existing != null) return existing;
+            var uid = "uid-" + name;
+            var sp = new ServerPlayer { PlayerUID = uid, PlayerName = name, ClientId = Server.WorldImpl.Players.Count + 1 };
+            sp.Data.PlayerUID = uid;
+            sp.Data.LastKnownPlayername = name;
+            sp.World.PlayerUID = uid;
+            sp.RoleLookup = code => new PlayerRole { Code = code, Name = code, PrivilegeLevel = code == "admin" ? 99999 : 0, Privileges = code == "admin" ? Privilege.AllCodes().ToList() : new List<string> { Privilege.chat, Privilege.buildblocks, Privilege.useblock, Privilege.attackcreatures, Privilege.attackplayers, Privilege.selfkill, Privilege.ownchatgroups, Privilege.claimland } };
+            sp.SetRole(roleCode ?? (name == AdminName ? "admin" : Server.ServerImpl.ConfigImpl.DefaultRoleCode));
+            sp.Inventory = new PlayerInventoryManager(sp, Server);
+            sp.OnDisconnect = p => Leave(p.PlayerName);
+            var entity = new EntityPlayer { PlayerUID = uid, Code = new AssetLocation("game:player") };
+            entity.ServerPos.SetPos(512000, 120, 512000);
+            sp.Entity = entity;
+            Server.WorldImpl.Players.Add(sp);
+            Server.WorldImpl.SpawnEntity(entity);
+            Guard(null, "PlayerCreate", () => Server.EventImpl.TriggerPlayerCreate(sp));
+            Guard(null, "PlayerJoin", () => Server.EventImpl.TriggerPlayerJoin(sp));
+            Guard(null, "PlayerNowPlaying", () => Server.EventImpl.TriggerPlayerNowPlaying(sp));
+
+            var cp = new ClientPlayer { PlayerUID = uid, PlayerName = name, ClientId = sp.ClientId, Privileges = sp.Privileges, RoleCode = sp.RoleCode };
+            cp.Inventory = new PlayerInventoryManager(cp, Client);
+            var centity = new EntityPlayer { PlayerUID = uid, Code = entity.Code, EntityId = entity.EntityId };
+            centity.ServerPos.SetPos(entity.ServerPos);
+            cp.Entity = centity;
+            Client.WorldImpl.Players.Add(cp);
+            Client.WorldImpl.SpawnEntity(centity);
+            bool own = Hub.ClientPlayer()?.PlayerUID == uid;
+            if (own) Client.WorldImpl.Player = cp;
+            Guard(null, "client PlayerJoin", () => Client.EventImpl.TriggerPlayerJoin(cp));
+            Guard(null, "client PlayerEntitySpawn", () => Client.EventImpl.TriggerPlayerEntitySpawn(cp));
+            if (own && !levelFinalized)
+            {
+                levelFinalized = true;
+                Guard(null, "LevelFinalize", () => Client.EventImpl.TriggerLevelFinalize());
+            }
+            return sp;
+        }
+
+        public void Leave(string name)
+        {
+            var sp = Server.ServerImpl.Players.OfType<ServerPlayer>().FirstOrDefault(p => p.PlayerName == name);
+            if (sp == null) return;
+            Guard(null, "PlayerDisconnect", () => Server.EventImpl.TriggerPlayerDisconnect(sp));
+            Guard(null, "PlayerLeave", () => Server.EventImpl.TriggerPlayerLeave(sp));
+            sp.ConnectionState = EnumClientState.Offline;
+            Server.WorldImpl.Players.Remove(sp);
+            if (sp.Entity != null) Server.WorldImpl.DespawnEntity(sp.Entity, new Vintagestory.API.Common.Entities.EntityDespawnData { Reason = Vintagestory.API.Common.Entities.EnumDespawnReason.Disconnect });
+            var cp = Client.WorldImpl.Players.FirstOrDefault(p => p.PlayerUID == sp.PlayerUID) as ClientPlayer;
+            if (cp != null)
+            {
+                Guard(null, "client PlayerLeave", () => Client.EventImpl.TriggerPlayerLeave(cp));
+                Client.WorldImpl.Players.Remove(cp);
+                if (cp.Entity != null) Client.WorldImpl.LoadedEntities.TryRemove(cp.Entity.EntityId, out _);
+            }
+        }
+
+        /// <summary>"/cmd args" runs a server command as the admin player, ".cmd args" a client command; returns the answer.</summary>
+        public string RunLine(string line)
+        {
+            line = line.Trim();
+            if (line.StartsWith("/")) return RunServerLine(line, Join(AdminName));
+            if (line.StartsWith(".")) return Format(Client.ChatCommandsImpl.Run(line.Substring(1), new Caller { Type = EnumCallerType.Player, Player = Client.WorldImpl.Player, FromChatGroupId = 0 }));
+            return "Type /command on the server or .command on the client";
+        }
+
+        public string RunServerLine(string line, ServerPlayer asPlayer)
+        {
+            var caller = new Caller { Type = EnumCallerType.Player, Player = asPlayer, Entity = asPlayer?.Entity, Pos = asPlayer?.Entity?.ServerPos.XYZ, FromChatGroupId = 0, CallerRole = asPlayer?.RoleCode, CallerPrivileges = asPlayer?.Privileges };
+            return Format(Server.ChatCommandsImpl.Run(line.Substring(1), caller));
+        }
+
+        public static string Format(TextCommandResult r)
+        {
+            if (r == null) return "";
+            return r.Status == EnumCommandStatus.Success ? r.StatusMessage ?? "" : $"{r.Status}: {r.StatusMessage}";
+        }
+
+        /// <summary>Advances both sides by ms in frames: due listeners and callbacks run, loaded entities tick, the calendar moves.</summary>
+        public void Tick(int ms)
+        {
+            while (ms > 0)
+            {
+                int step = Math.Min(FrameMs, ms);
+                ms -= step;
+                Server.EventImpl.Tick(step);
+                Server.WorldImpl.CalendarImpl.Tick(step);
+                foreach (var e in Server.WorldImpl.LoadedEntities.Values.OrderBy(e => e.EntityId).ToList())
+                {
+                    if (!e.Alive) continue;
+                    Guard(null, "entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
+                }
+                Client.EventImpl.Tick(step);
+                Client.WorldImpl.CalendarImpl.TotalHoursValue = Server.WorldImpl.CalendarImpl.TotalHoursValue;
+                Client.EventImpl.RenderFrame(step / 1000f);
+            }
+        }
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+            {
+                var (sys, lm) = started[i];
+                try { sys.Dispose(); } catch (Exception e) { Record(lm, sys.GetType().Name + ".Dispose", e); }
+            }
+            started.Clear();
+            if (ownsDataPath) try { Directory.Delete(DataPath, true); } catch (Exception) { }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The client's hotkeys; Press(code) calls the handler set for it.</summary>
+    public class InputAPI : IInputAPI
+    {
+        public Dictionary<string, HotKey> HotKeys { get; } = new Dictionary<string, HotKey>();
+        public bool[] KeyboardKeyStateRaw { get; } = new bool[512];
+        public bool[] KeyboardKeyState => KeyboardKeyStateRaw;
+
+        public void RegisterHotKey(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false)
+        {
+            var comb = new KeyCombination { KeyCode = (int)key, Alt = altPressed, Ctrl = ctrlPressed, Shift = shiftPressed };
+            HotKeys[hotkeyCode] = new HotKey { Code = hotkeyCode, Name = name, KeyCombinationType = type, CurrentMapping = comb, DefaultMapping = comb };
+        }
+
+        public void RegisterHotKeyFirst(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false)
+            => RegisterHotKey(hotkeyCode, name, key, type, altPressed, ctrlPressed, shiftPressed);
+
+        public void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler)
+        {
+            if (HotKeys.TryGetValue(hotkeyCode, out var hk)) hk.Handler = handler;
+        }
+
+        public HotKey GetHotKeyByCode(string toggleKeyCombinationCode) => toggleKeyCombinationCode != null && HotKeys.TryGetValue(toggleKeyCombinationCode, out var hk) ? hk : null;
+
+        /// <summary>Presses a hotkey: returns what its handler returned, false when none is set.</summary>
+        public bool Press(string hotkeyCode)
+        {
+            var hk = GetHotKeyByCode(hotkeyCode);
+            return hk?.Handler != null && hk.Handler(hk.CurrentMapping);
+        }
+    }
+}

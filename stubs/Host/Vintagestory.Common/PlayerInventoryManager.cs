@@ -1,0 +1,49 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Config;
+
+namespace Vintagestory.Common
+{
+    /// <summary>Hotbar (10 slots, the last the offhand), backpack, character and mouse inventories of one player.</summary>
+    public class PlayerInventoryManager : IPlayerInventoryManager
+    {
+        readonly IPlayer player;
+        public Dictionary<string, IInventory> Inventories { get; } = new Dictionary<string, IInventory>();
+        public int ActiveHotbarSlotNumber { get; set; }
+
+        public PlayerInventoryManager(IPlayer player, ICoreAPI api)
+        {
+            this.player = player;
+            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.backpackInvClassName, 4), (GlobalConstants.characterInvClassName, 15), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.craftingInvClassName, 10), (GlobalConstants.groundInvClassName, 1) })
+                Inventories[name + "-" + player.PlayerUID] = new InventoryGeneric(n, name, player.PlayerUID, api);
+        }
+
+        public IInventory GetOwnInventory(string className) => Inventories.TryGetValue(className + "-" + player.PlayerUID, out var inv) ? inv : null;
+        public IInventory GetHotbarInventory() => GetOwnInventory(GlobalConstants.hotBarInvClassName);
+        public ItemSlot ActiveHotbarSlot => GetHotbarInventory()[ActiveHotbarSlotNumber];
+        public ItemSlot MouseItemSlot => GetOwnInventory(GlobalConstants.mousecursorInvClassName)[0];
+        public ItemStack ActiveTool => ActiveHotbarSlot?.Itemstack;
+        public IInventory OpenedInventory(string inventoryId) => Inventories.TryGetValue(inventoryId, out var inv) ? inv : null;
+
+        public bool TryGiveItemstack(ItemStack itemstack, bool slotNotifyEffect = false)
+        {
+            if (itemstack == null || itemstack.StackSize == 0) return false;
+            var source = new DummyInventory(null);
+            source[0].Itemstack = itemstack.Clone();
+            foreach (var inv in new[] { GetHotbarInventory(), GetOwnInventory(GlobalConstants.backpackInvClassName) })
+            {
+                foreach (var slot in inv.Take(inv == GetHotbarInventory() ? 10 : inv.Count))
+                {
+                    if (source[0].Empty) break;
+                    source[0].TryPutInto(player.Entity?.World, slot, source[0].StackSize);
+                }
+            }
+            itemstack.StackSize = source[0].StackSize;
+            return source[0].Empty;
+        }
+
+        public void DropAllInventoryItems(IInventory inventory) => inventory.DropAll(player.Entity?.Pos?.XYZ ?? new Vintagestory.API.MathTools.Vec3d());
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The server's events; the host's Trigger* methods call their subscribers.</summary>
+    public class ServerEventAPI : EventApiBase, IServerEventAPI
+    {
+        public event PlayerDelegate PlayerCreate;
+        public event PlayerDelegate PlayerRespawn;
+        public event PlayerDelegate PlayerJoin;
+        public event PlayerDelegate PlayerNowPlaying;
+        public event PlayerDelegate PlayerLeave;
+        public event PlayerDelegate PlayerDisconnect;
+        public event PlayerDeathDelegate PlayerDeath;
+        public event Action SaveGameLoaded;
+        public event Action SaveGameCreated;
+        public event Action GameWorldSave;
+        public event BlockBreakDelegate BreakBlock;
+        public event BlockBrokenDelegate DidBreakBlock;
+        public event BlockPlacedDelegate DidPlaceBlock;
+        public event BlockUsedDelegate DidUseBlock;
+
+        public readonly Dictionary<EnumServerRunPhase, List<Action>> RunPhaseHandlers = new Dictionary<EnumServerRunPhase, List<Action>>();
+
+        public void ServerRunPhase(EnumServerRunPhase runPhase, Action handler)
+        {
+            if (!RunPhaseHandlers.TryGetValue(runPhase, out var list)) RunPhaseHandlers[runPhase] = list = new List<Action>();
+            list.Add(handler);
+        }
+
+        public void Timer(Action handler, double interval) => RegisterGameTickListener(dt => handler(), (int)(interval * 1000));
+
+        public void TriggerRunPhase(EnumServerRunPhase phase)
+        {
+            if (RunPhaseHandlers.TryGetValue(phase, out var list)) foreach (var h in list.ToArray()) h();
+        }
+
+        public void TriggerPlayerCreate(IServerPlayer p) => PlayerCreate?.Invoke(p);
+        public void TriggerPlayerRespawn(IServerPlayer p) => PlayerRespawn?.Invoke(p);
+        public void TriggerPlayerJoin(IServerPlayer p) => PlayerJoin?.Invoke(p);
+        public void TriggerPlayerNowPlaying(IServerPlayer p) => PlayerNowPlaying?.Invoke(p);
+        public void TriggerPlayerLeave(IServerPlayer p) => PlayerLeave?.Invoke(p);
+        public void TriggerPlayerDisconnect(IServerPlayer p) => PlayerDisconnect?.Invoke(p);
+        public void TriggerPlayerDeath(IServerPlayer p, DamageSource s) => PlayerDeath?.Invoke(p, s);
+        public void TriggerSaveGameLoaded() => SaveGameLoaded?.Invoke();
+        public void TriggerSaveGameCreated() => SaveGameCreated?.Invoke();
+        public void TriggerGameWorldSave() => GameWorldSave?.Invoke();
+
+        /// <summary>Runs the break-block handlers; true when none of them prevented the break.</summary>
+        public bool TriggerBreakBlock(IServerPlayer p, BlockSelection sel, ref float dropMul)
+        {
+            var handling = EnumHandling.PassThrough;
+            if (BreakBlock != null)
+                foreach (BlockBreakDelegate d in BreakBlock.GetInvocationList())
+                {
+                    d(p, sel, ref dropMul, ref handling);
+                    if (handling == EnumHandling.PreventSubsequent) break;
+                }
+            return handling == EnumHandling.PassThrough || handling == EnumHandling.Handled;
+        }
+
+        public void TriggerDidBreakBlock(IServerPlayer p, int oldId, BlockSelection sel) => DidBreakBlock?.Invoke(p, oldId, sel);
+        public void TriggerDidPlaceBlock(IServerPlayer p, int oldId, BlockSelection sel, ItemStack stack) => DidPlaceBlock?.Invoke(p, oldId, sel, stack);
+        public void TriggerDidUseBlock(IServerPlayer p, BlockSelection sel) => DidUseBlock?.Invoke(p, sel);
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+using Vintagestory.API.Util;
+
+namespace Vintagestory.Common
+{
+    /// <summary>A joined player on the stand-in server. Messages sent to it are kept in Messages.</summary>
+    public class ServerPlayer : IServerPlayer
+    {
+        public string PlayerUID { get; set; }
+        public string PlayerName { get; set; }
+        public EntityPlayer Entity { get; set; }
+        public int ClientId { get; set; }
+        public ServerPlayerData Data { get; } = new ServerPlayerData();
+        public IServerPlayerData ServerData => Data;
+        public WorldPlayerData World { get; } = new WorldPlayerData();
+        public IWorldPlayerData WorldData => World;
+        public PlayerInventoryManager Inventory { get; set; }
+        public IPlayerInventoryManager InventoryManager => Inventory;
+        public EnumClientState ConnectionState { get; set; } = EnumClientState.Playing;
+        public string IpAddress => "127.0.0.1";
+        public string LanguageCode => "en";
+        public float Ping => 0;
+        public int CurrentChunkSentRadius { get; set; }
+        public IPlayerRole Role { get; set; }
+        public string RoleCode => Role?.Code ?? Data.RoleCode;
+        public readonly List<string> Messages = new List<string>();
+        public readonly Dictionary<string, byte[]> ModData = new Dictionary<string, byte[]>();
+        public Func<string, IPlayerRole> RoleLookup;
+        public Action<ServerPlayer> OnDisconnect;
+        public bool IsAdmin => RoleCode == "admin";
+
+        public string[] Privileges => IsAdmin ? Privilege.AllCodes() : (Role?.Privileges ?? new List<string>()).Concat(Data.PermaPrivileges).Except(Data.DeniedPrivileges).ToArray();
+
+        public bool HasPrivilege(string privilegeCode)
+        {
+            if (Data.DeniedPrivileges.Contains(privilegeCode)) return false;
+            return IsAdmin || Data.PermaPrivileges.Contains(privilegeCode) || (Role?.Privileges?.Contains(privilegeCode) ?? false);
+        }
+
+        public void SendMessage(int groupId, string message, EnumChatType chatType, string data = null) { lock (Messages) Messages.Add(message); }
+        public void SendIngameError(string code, string message = null, params object[] langparams) { lock (Messages) Messages.Add(message ?? code); }
+        public void Disconnect() => Disconnect(null);
+        public void Disconnect(string message) { ConnectionState = EnumClientState.Offline; OnDisconnect?.Invoke(this); }
+
+        public void SetModData<T>(string key, T data) => ModData[key] = SerializerUtil.Serialize(data);
+        public T GetModData<T>(string key, T defaultValue = default) => ModData.TryGetValue(key, out var b) ? SerializerUtil.Deserialize<T>(b) : defaultValue;
+        public void SetModdata(string key, byte[] data) => ModData[key] = data;
+        public byte[] GetModdata(string key) => ModData.TryGetValue(key, out var b) ? b : null;
+        public void RemoveModdata(string key) => ModData.Remove(key);
+        public void BroadcastPlayerData(bool sendInventory = false) { }
+
+        public void SetRole(string roleCode)
+        {
+            Data.RoleCode = roleCode;
+            Role = RoleLookup?.Invoke(roleCode) ?? new PlayerRole { Code = roleCode, Name = roleCode };
+        }
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The world of one side: players, blocks, items, entities, calendar and an in-memory block accessor.</summary>
+    public class WorldImpl : IServerWorldAccessor, IClientWorldAccessor
+    {
+        readonly CoreAPIBase api;
+        long nextEntityId = 1;
+        public readonly List<IPlayer> Players = new List<IPlayer>();
+        public readonly List<Block> BlockList = new List<Block>();
+        public readonly List<Item> ItemList = new List<Item>();
+        public readonly List<string> Sounds = new List<string>();
+
+        public WorldImpl(CoreAPIBase api)
+        {
+            this.api = api;
+            BlockAccessorImpl = new BlockAccessor(this);
+            BlockList.Add(new Block { Code = new AssetLocation("game:air"), BlockId = 0, Replaceable = 9999 });
+        }
+
+        public ICoreAPI Api => api;
+        public EnumAppSide Side => api.Side;
+        public Random Rand { get; set; } = new Random(1);
+        public long ElapsedMilliseconds => api.EventBase.ElapsedMilliseconds;
+        public BlockAccessor BlockAccessorImpl { get; }
+        public IBlockAccessor BlockAccessor => BlockAccessorImpl;
+        public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
+        public IGameCalendar Calendar => CalendarImpl;
+        public ILogger Logger => api.Logger;
+        public IClassRegistryAPI ClassRegistry => api.ClassRegistry;
+        public IPlayer[] AllOnlinePlayers => Players.Where(p => !(p is ServerPlayer sp) || sp.ConnectionState == EnumClientState.Playing).ToArray();
+        public IPlayer[] AllPlayers => Players.ToArray();
+        public IPlayer PlayerByUid(string playerUid) => Players.FirstOrDefault(p => p.PlayerUID == playerUid);
+        public IClientPlayer Player { get; set; }
+        public IList<Block> Blocks => BlockList;
+        public IList<Item> Items => ItemList;
+        public List<CollectibleObject> Collectibles => BlockList.Cast<CollectibleObject>().Concat(ItemList).ToList();
+        public List<EntityProperties> EntityTypes { get; } = new List<EntityProperties>();
+        public ConcurrentDictionary<long, Entity> LoadedEntities { get; } = new ConcurrentDictionary<long, Entity>();
+
+        /// <summary>Gives the block an id and a place in the registry, then runs its OnLoaded.</summary>
+        public T AddBlock<T>(T block) where T : Block
+        {
+            block.BlockId = BlockList.Count;
+            BlockList.Add(block);
+            block.OnLoaded(api);
+            return block;
+        }
+
+        public T AddItem<T>(T item) where T : Item
+        {
+            item.ItemId = ItemList.Count + 1;
+            ItemList.Add(item);
+            item.OnLoaded(api);
+            return item;
+        }
+
+        public Block GetBlock(int blockId) => blockId >= 0 && blockId < BlockList.Count ? BlockList[blockId] : null;
+        public Block GetBlock(AssetLocation blockCode) => BlockList.FirstOrDefault(b => b.Code == blockCode);
+        public Item GetItem(int itemId) => ItemList.FirstOrDefault(i => i.ItemId == itemId);
+        public Item GetItem(AssetLocation itemCode) => ItemList.FirstOrDefault(i => i.Code == itemCode);
+        public EntityProperties GetEntityType(AssetLocation entityCode) => EntityTypes.FirstOrDefault(t => t.Code == entityCode);
+        public Entity GetEntityById(long entityId) => LoadedEntities.TryGetValue(entityId, out var e) ? e : null;
+
+        public Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null)
+            => LoadedEntities.Values.Where(e => e.SidedPos.HorDistanceTo(position) <= horRange && Math.Abs(e.SidedPos.Y - position.Y) <= vertRange && (matches == null || matches(e))).OrderBy(e => e.EntityId).ToArray();
+
+        public Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null)
+            => GetEntitiesAround(position, horRange, vertRange, matches).OrderBy(e => e.SidedPos.SquareDistanceTo(position)).FirstOrDefault();
+
+        public IPlayer NearestPlayer(double x, double y, double z)
+            => AllOnlinePlayers.Where(p => p.Entity != null).OrderBy(p => p.Entity.SidedPos.SquareDistanceTo(x, y, z)).FirstOrDefault();
+
+        /// <summary>Gives the entity an id, initializes it on this side and loads it; the spawn event fires.</summary>
+        public void SpawnEntity(Entity entity)
+        {
+            if (entity.EntityId == 0) entity.EntityId = nextEntityId++;
+            else nextEntityId = Math.Max(nextEntityId, entity.EntityId + 1);
+            if (entity.Api == null) entity.Initialize(entity.Properties ?? GetEntityType(entity.Code) ?? new EntityProperties { Code = entity.Code }, api, 0);
+            entity.Pos.SetFrom(entity.ServerPos);
+            LoadedEntities[entity.EntityId] = entity;
+            entity.OnEntitySpawn();
+            entity.AfterInitialized(true);
+            api.EventBase.TriggerEntitySpawn(entity);
+        }
+
+        public Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null)
+        {
+            var e = new EntityItem { Itemstack = itemstack, Code = new AssetLocation("game:item") };
+            e.ServerPos.SetPos(position);
+            if (velocity != null) e.ServerPos.Motion.Set(velocity);
+            SpawnEntity(e);
+            return e;
+        }
+
+        public Entity SpawnItemEntity(ItemStack itemstack, BlockPos pos, Vec3d velocity = null) => SpawnItemEntity(itemstack, pos.ToCenter(), velocity);
+
+        public void DespawnEntity(Entity entity, EntityDespawnData reason)
+        {
+            entity.OnEntityDespawn(reason);
+            entity.State = EnumEntityState.Despawned;
+            LoadedEntities.TryRemove(entity.EntityId, out _);
+            api.EventBase.TriggerEntityDespawn(entity, reason);
+        }
+
+        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null) { }
+        public void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null) { }
+
+        public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0) => api.EventBase.RegisterGameTickListener(onGameTick, millisecondInterval, initialDelayOffsetMs);
+        public void UnregisterGameTickListener(long listenerId) => api.EventBase.UnregisterGameTickListener(listenerId);
+        public long RegisterCallback(Action<float> onDelayedCallback, int millisecondDelay) => api.EventBase.RegisterCallback(onDelayedCallback, millisecondDelay);
+        public void UnregisterCallback(long listenerId) => api.EventBase.UnregisterCallback(listenerId);
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the host game's API.
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    public class WorldManager : IWorldManagerAPI
+    {
+        readonly WorldImpl world;
+        public WorldManager(WorldImpl world, SaveGame saveGame) { this.world = world; SaveGameImpl = saveGame; }
+        public SaveGame SaveGameImpl { get; set; }
+        public ISaveGame SaveGame => SaveGameImpl;
+        public int MapSizeX => 1024000;
+        public int MapSizeY => 256;
+        public int MapSizeZ => 1024000;
+        public int ChunkSize => 32;
+        public int SeaLevel => 110;
+        public int GetBlockId(AssetLocation name) => world.GetBlock(name)?.BlockId ?? 0;
+    }
+}
