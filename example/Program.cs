@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using HarmonyLib;
 using Vintagestory.Common;
 
@@ -14,11 +15,13 @@ namespace Example
     /// </summary>
     public static class Program
     {
+        static string SourceFile([CallerFilePath] string path = null) => path;
+
         public static int Main(string[] args)
         {
             string root = AppContext.BaseDirectory;
             while (root != null && !File.Exists(Path.Combine(root, "parts.props"))) root = Path.GetDirectoryName(root);
-            if (root == null) { Console.Error.WriteLine("Repository root (parts.props) not found"); return 1; }
+            root ??= Path.GetDirectoryName(Path.GetDirectoryName(SourceFile()));
 
             using var host = new GameHost();
             var stubFolders = Directory.GetDirectories(Path.Combine(root, "stubs")).Where(d => File.Exists(Path.Combine(d, "modinfo.json")));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Vintagestory.Common;
 using Xunit;
 
@@ -18,9 +19,11 @@ namespace Tests
             {
                 var dir = AppContext.BaseDirectory;
                 while (dir != null && !File.Exists(Path.Combine(dir, "parts.props"))) dir = Path.GetDirectoryName(dir);
-                return dir;
+                return dir ?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", ".."));
             }
         }
+
+        static string SourceFile([CallerFilePath] string path = null) => path;
 
         public static GameHost Start(Type anchor, string part, Action<GameHost> beforeStart = null)
         {

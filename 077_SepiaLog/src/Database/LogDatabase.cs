@@ -8,6 +8,23 @@ using Vintagestory.API.Server;
 namespace SepiaLog.Database
 {
     /// <summary>
+    /// These numbers are what the action_type column stores, and they are spliced into IN lists
+    /// when filtering. Renumbering or reusing a value would make existing rows read back as a
+    /// different action.
+    /// </summary>
+    public enum ActionType
+    {
+        BlockBreak = 0,
+        BlockPlace = 1,
+        ContainerOpen = 2,
+        ContainerClose = 3,
+        ContainerItemAdd = 4,
+        ContainerItemRemove = 5,
+        EntityDamage = 6,
+        EntityKill = 7
+    }
+
+    /// <summary>
     /// SQLite database handler for action logs.
     /// </summary>
     public class LogDatabase : IDisposable

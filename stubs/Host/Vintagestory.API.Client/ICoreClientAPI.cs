@@ -11,6 +11,7 @@ namespace Vintagestory.API.Client
         new IClientNetworkAPI Network { get; }
         new IClientWorldAccessor World { get; }
         IInputAPI Input { get; }
+        IGuiAPI Gui { get; }
         bool IsSinglePlayer { get; }
         bool IsGamePaused { get; }
         long ElapsedMilliseconds { get; }

@@ -17,6 +17,7 @@ namespace Vintagestory.API.Common.Entities
         public EntityProperties Properties;
         public EntitySidedProperties SidedProperties = new EntitySidedProperties();
         public EntityPos Pos = new EntityPos();
+        public Vec3d LocalEyePos = new Vec3d();
         public EntityPos ServerPos = new EntityPos();
         public EntityPos PreviousServerPos = new EntityPos();
         public bool Alive = true;
@@ -25,6 +26,7 @@ namespace Vintagestory.API.Common.Entities
         public TreeAttribute Attributes = new TreeAttribute();
         public EntityDespawnData DespawnReason;
         public bool Swimming, FeetInLiquid, OnGround, Collided;
+        public bool IsOnFire;
         public long InChunkIndex3d;
 
         public EntityPos SidedPos => World?.Side == EnumAppSide.Client ? Pos : ServerPos;
@@ -48,6 +50,11 @@ namespace Vintagestory.API.Common.Entities
         public virtual void OnEntitySpawn() { foreach (var b in Behaviors.ToArray()) b.OnEntitySpawn(); }
         public virtual void OnEntityLoaded() { foreach (var b in Behaviors.ToArray()) b.OnEntityLoaded(); }
         public virtual void OnEntityDespawn(EntityDespawnData despawn) { foreach (var b in Behaviors.ToArray()) b.OnEntityDespawn(despawn); }
+
+        /// <summary>Named activities and the world time (ms) each runs until.</summary>
+        public Dictionary<string, long> ActivityTimers = new Dictionary<string, long>();
+        public bool IsActivityRunning(string key) => ActivityTimers.TryGetValue(key, out var until) && until > (World?.ElapsedMilliseconds ?? 0);
+        public void SetActivityRunning(string key, int milliseconds) => ActivityTimers[key] = (World?.ElapsedMilliseconds ?? 0) + milliseconds;
 
         public virtual bool ReceiveDamage(DamageSource damageSource, float damage)
         {
@@ -86,6 +93,34 @@ namespace Vintagestory.API.Common.Entities
         }
 
         public virtual void TeleportTo(Vec3d position) { ServerPos.SetPos(position); Pos.SetPos(position); }
+        public virtual void TeleportTo(EntityPos position) { ServerPos.SetFrom(position); Pos.SetFrom(position); }
+
+        /// <summary>The entity's saved state (the id stays the world's to give): code, position, alive flag and both attribute trees.</summary>
+        public virtual void ToBytes(System.IO.BinaryWriter writer, bool forClient)
+        {
+            foreach (var b in Behaviors) b.ToBytes(forClient);
+            writer.Write(Code?.ToString() ?? "");
+            var p = ServerPos;
+            writer.Write(p.X); writer.Write(p.Y); writer.Write(p.Z);
+            writer.Write(p.Yaw); writer.Write(p.Pitch); writer.Write(p.Roll); writer.Write(p.Dimension);
+            writer.Write(Alive);
+            WatchedAttributes.ToBytes(writer);
+            Attributes.ToBytes(writer);
+        }
+
+        public virtual void FromBytes(System.IO.BinaryReader reader, bool isSync)
+        {
+            var code = reader.ReadString();
+            Code = code.Length > 0 ? new AssetLocation(code) : null;
+            ServerPos.SetPos(reader.ReadDouble(), reader.ReadDouble(), reader.ReadDouble());
+            ServerPos.Yaw = reader.ReadSingle(); ServerPos.Pitch = reader.ReadSingle(); ServerPos.Roll = reader.ReadSingle(); ServerPos.Dimension = reader.ReadInt32();
+            Pos.SetFrom(ServerPos);
+            Alive = reader.ReadBoolean();
+            WatchedAttributes.FromBytes(reader);
+            Attributes.FromBytes(reader);
+            foreach (var b in Behaviors) b.FromBytes(isSync);
+        }
+
         public virtual void TeleportTo(BlockPos position) => TeleportTo(position.ToVec3d());
         public virtual void TeleportToDouble(double x, double y, double z, Action onTeleported = null) { TeleportTo(new Vec3d(x, y, z)); onTeleported?.Invoke(); }
         public virtual void MarkShapeModified() { }

@@ -13,5 +13,12 @@ namespace Vintagestory.API.Common.Entities
         public float Weight = 25;
         public List<JsonObject> BehaviorsAsJsonObj = new List<JsonObject>();
         public Dictionary<string, string> Variant = new Dictionary<string, string>();
+        public EntityServerProperties Server = new EntityServerProperties();
+    }
+
+    /// <summary>The server side's part of an entity type.</summary>
+    public class EntityServerProperties
+    {
+        public JsonObject[] BehaviorsAsJsonObj = new JsonObject[0];
     }
 }

@@ -13,6 +13,8 @@ namespace Vintagestory.API.Common
         public bool IsLiquid() => LiquidCode != null;
         public string LiquidCode;
         public int Replaceable;
+        public EnumBlockMaterial BlockMaterial;
+        public AdvancedParticleProperties[] ParticleProperties;
 
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {
@@ -66,5 +68,8 @@ namespace Vintagestory.API.Common
         }
 
         public T GetBlockEntity<T>(BlockPos pos) where T : BlockEntity => api?.World.BlockAccessor.GetBlockEntity(pos) as T;
+
+        /// <summary>The stack a player picks from the placed block: one of this block.</summary>
+        public virtual ItemStack OnPickBlock(IWorldAccessor world, BlockPos pos) => new ItemStack(this);
     }
 }

@@ -11,6 +11,8 @@ namespace Vintagestory.API.Common
         public ICoreAPI api;
         public int MaxStackSize = 64;
         public int Durability;
+        public EnumTool? Tool;
+        public TransitionableProperties[] TransitionableProps;
         public JsonObject Attributes;
         public Dictionary<string, string> VariantStrict = new Dictionary<string, string>();
         public Dictionary<string, string> Variant => VariantStrict;
@@ -34,6 +36,42 @@ namespace Vintagestory.API.Common
             stack.Attributes.SetInt("durability", System.Math.Max(0, left));
             if (left <= 0) itemslot.Itemstack = null;
             itemslot.MarkDirty();
+        }
+
+        /// <summary>A stack has a temperature once its "temperature" tree is set; the stand-in keeps the value as set (no cooling over time).</summary>
+        public virtual bool HasTemperature(ItemStack itemstack) => itemstack?.Attributes?.HasAttribute("temperature") == true;
+        public virtual float GetTemperature(IWorldAccessor world, ItemStack itemstack) => itemstack?.Attributes?.GetTreeAttribute("temperature")?.GetFloat("temperature") ?? 0;
+        public virtual void SetTemperature(IWorldAccessor world, ItemStack itemstack, float temperature, bool delayCooldown = true)
+            => itemstack?.Attributes?.GetOrAddTreeAttribute("temperature").SetFloat("temperature", temperature);
+
+        public virtual float GetTransitionRateMul(IWorldAccessor world, ItemSlot inSlot, EnumTransitionType transType)
+            => inSlot?.Inventory?.GetTransitionSpeedMul(transType, inSlot.Itemstack) ?? 1;
+
+        /// <summary>Adds the hours passed since the last update (times the rate) to each transition of the stack and returns where each stands.</summary>
+        public virtual TransitionState[] UpdateAndGetTransitionStates(IWorldAccessor world, ItemSlot inslot)
+        {
+            var stack = inslot?.Itemstack;
+            if (stack == null || TransitionableProps == null || TransitionableProps.Length == 0) return null;
+            double now = world.Calendar.TotalHours;
+            var tree = stack.Attributes.GetTreeAttribute("transitionstate");
+            if (tree == null) stack.Attributes.SetAttribute("transitionstate", tree = new TreeAttribute());
+            double passed = now - tree.GetDouble("lastUpdatedTotalHours", now);
+            tree.SetDouble("lastUpdatedTotalHours", now);
+            var states = new TransitionState[TransitionableProps.Length];
+            for (int i = 0; i < states.Length; i++)
+            {
+                var props = TransitionableProps[i];
+                float done = tree.GetFloat("transitionedHours" + i) + (float)passed * GetTransitionRateMul(world, inslot, props.Type);
+                tree.SetFloat("transitionedHours" + i, done);
+                float fresh = props.FreshHours?.avg ?? 0, hours = props.TransitionHours?.avg ?? 0;
+                states[i] = new TransitionState
+                {
+                    Props = props, FreshHours = fresh, TransitionHours = hours, TransitionedHours = System.Math.Max(0, done - fresh),
+                    FreshHoursLeft = System.Math.Max(0, fresh - done),
+                    TransitionLevel = hours <= 0 ? (done >= fresh ? 1 : 0) : System.Math.Clamp((done - fresh) / hours, 0, 1)
+                };
+            }
+            return states;
         }
 
         public virtual string GetHeldItemName(ItemStack itemStack) => Code?.ToString();
@@ -90,5 +128,13 @@ namespace Vintagestory.API.Common
         }
 
         public bool HasBehavior<T>(bool withInheritance = false) where T : CollectibleBehavior => GetCollectibleBehavior<T>(withInheritance) != null;
+
+        /// <summary>The collectible itself or the first of its behaviours that implements T.</summary>
+        public T GetCollectibleInterface<T>() where T : class
+        {
+            if (this is T self) return self;
+            foreach (var b in CollectibleBehaviors) if (b is T t) return t;
+            return null;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Vintagestory.API.Common
         public EntityControls Controls = new EntityControls();
         public EntityControls ServerControls = new EntityControls();
         public ItemSlot LeftHandItemSlot;
-        public ItemSlot RightHandItemSlot;
+        public virtual ItemSlot RightHandItemSlot { get; set; }
         public virtual ItemSlot ActiveHandItemSlot => RightHandItemSlot;
         public IMountableSeat MountedOn;
 

@@ -24,6 +24,7 @@ namespace Vintagestory.API.Common
         Type GetCollectibleBehaviorClass(string name);
         BlockEntity CreateBlockEntity(string blockEntityClass);
         Entity CreateEntity(string entityClass);
+        Entity CreateEntity(EntityProperties entityType);
         EntityBehavior CreateEntityBehavior(Entity forEntity, string entityBehaviorName);
     }
 }

@@ -12,5 +12,6 @@ namespace Vintagestory.API.Common
         IWorldPlayerData WorldData { get; }
         IPlayerInventoryManager InventoryManager { get; }
         string RoleCode { get; }
+        BlockSelection CurrentBlockSelection { get; }
     }
 }

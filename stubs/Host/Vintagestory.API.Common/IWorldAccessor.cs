@@ -14,6 +14,7 @@ namespace Vintagestory.API.Common
         long ElapsedMilliseconds { get; }
         IBlockAccessor BlockAccessor { get; }
         IGameCalendar Calendar { get; }
+        Vintagestory.API.Datastructures.ITreeAttribute Config { get; }
         ILogger Logger { get; }
         IClassRegistryAPI ClassRegistry { get; }
         IPlayer[] AllOnlinePlayers { get; }

@@ -6,6 +6,5 @@ namespace Vintagestory.API.Common
         public int ItemId;
         public override int Id => ItemId;
         public override EnumItemClass ItemClass => EnumItemClass.Item;
-        public string Tool;
     }
 }

@@ -20,6 +20,7 @@ namespace Vintagestory.API.Common
 
         public bool WildCardMatch(AssetLocation wildCard) => wildCard?.WildCardMatch(Code) ?? false;
         public bool WildCardMatch(string wildCard) => WildCardMatch(new AssetLocation(wildCard));
+        public bool WildCardMatch(string[] wildCards) => System.Array.Exists(wildCards, WildCardMatch);
 
         public AssetLocation CodeWithPath(string path) => Code.CopyWithPath(path);
         public AssetLocation CodeWithParts(params string[] components)

@@ -34,6 +34,9 @@ namespace Vintagestory.API.Datastructures
         public double AsDouble(double defaultValue = 0) => Value(defaultValue);
         public bool AsBool(bool defaultValue = false) => Value(defaultValue);
 
+        /// <summary>Walks the items of an array; anything else has none.</summary>
+        public System.Collections.Generic.IEnumerator<JsonObject> GetEnumerator() => ((System.Collections.Generic.IEnumerable<JsonObject>)(AsArray() ?? new JsonObject[0])).GetEnumerator();
+
         public JsonObject[] AsArray() => token is JArray a ? a.Select(t => new JsonObject(t)).ToArray() : null;
         public string[] AsStringArray(string[] defaultValue = null) => token is JArray a ? a.Select(t => t.ToString()).ToArray() : defaultValue;
 

@@ -27,6 +27,7 @@ namespace Vintagestory.API.MathTools
         public static int Max(params int[] values) { int m = values[0]; foreach (var v in values) m = Math.Max(m, v); return m; }
         public static float Min(params float[] values) { float m = values[0]; foreach (var v in values) m = Math.Min(m, v); return m; }
         public static float Max(params float[] values) { float m = values[0]; foreach (var v in values) m = Math.Max(m, v); return m; }
+        public static double Max(params double[] values) { double m = values[0]; foreach (var v in values) m = Math.Max(m, v); return m; }
         public static float AngleRadDistance(float start, float end) => Mod(end - start + PI, TWOPI) - PI;
         public static int MurmurHash3Mod(int x, int y, int z, int mod) => Mod(unchecked((x * 73856093) ^ (y * 19349663) ^ (z * 83492791)), mod);
     }

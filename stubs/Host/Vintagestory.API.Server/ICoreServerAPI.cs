@@ -12,6 +12,9 @@ namespace Vintagestory.API.Server
         new IServerNetworkAPI Network { get; }
         new IServerWorldAccessor World { get; }
         IWorldManagerAPI WorldManager { get; }
+        IPlayerDataManager PlayerData { get; }
+        /// <summary>Runs a line as if typed in the server console.</summary>
+        void InjectConsole(string message);
         void SendMessage(IPlayer player, int groupId, string message, EnumChatType chatType, string data = null);
         void SendMessageToGroup(int groupId, string message, EnumChatType chatType, string data = null);
         void BroadcastMessageToAllGroups(string message, EnumChatType chatType, string data = null);

@@ -11,5 +11,6 @@ namespace Vintagestory.API.Server
         int PrivilegeLevel { get; }
         List<string> Privileges { get; }
         EnumGameMode DefaultGameMode { get; }
+        bool EqualLevel(IPlayerRole other);
     }
 }

@@ -23,6 +23,7 @@ namespace Vintagestory.API.Server
         string ServerName { get; set; }
         string WelcomeMessage { get; set; }
         string DefaultRoleCode { get; set; }
+        System.Collections.Generic.List<IPlayerRole> Roles { get; }
         bool AllowPvP { get; set; }
         int Port { get; }
     }

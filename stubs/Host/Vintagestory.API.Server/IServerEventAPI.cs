@@ -29,6 +29,7 @@ namespace Vintagestory.API.Server
         event BlockUsedDelegate DidUseBlock;
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);
+        void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType);
     }
 
     public enum EnumServerRunPhase { Start = 0, Initialization, Configuration, LoadGamePre, GameReady, LoadGame, WorldReady, ModsAndConfigReady, AssetsFinalize, RunGame, Shutdown, Exit }

@@ -10,7 +10,10 @@ namespace Vintagestory.API.Server
         int MapSizeY { get; }
         int MapSizeZ { get; }
         int ChunkSize { get; }
+        void LoadChunkColumn(int chunkX, int chunkZ);
+        IServerMapChunk GetMapChunk(int chunkX, int chunkZ);
         int SeaLevel { get; }
+        int Seed { get; }
         int GetBlockId(AssetLocation name);
     }
 

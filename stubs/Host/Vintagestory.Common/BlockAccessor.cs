@@ -22,7 +22,14 @@ namespace Vintagestory.Common
         public int MapSizeZ => 1024000;
 
         public Block GetBlock(BlockPos pos) => world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0);
-        public Block GetBlock(BlockPos pos, int layer) => layer == BlockLayersAccess.Fluid ? (FluidIds.TryGetValue(pos, out var f) ? world.GetBlock(f) : world.GetBlock(0)) : GetBlock(pos);
+        public Block GetBlock(BlockPos pos, int layer)
+        {
+            bool hasFluid = FluidIds.TryGetValue(pos, out var f);
+            if (layer == BlockLayersAccess.Fluid) return hasFluid ? world.GetBlock(f) : world.GetBlock(0);
+            // FluidOrSolid: the fluid where there is one, else the solid block.
+            if (layer == BlockLayersAccess.FluidOrSolid && hasFluid) return world.GetBlock(f);
+            return GetBlock(pos);
+        }
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
         public Block GetBlock(int blockId) => world.GetBlock(blockId);
         public Block GetBlock(AssetLocation code) => world.GetBlock(code);

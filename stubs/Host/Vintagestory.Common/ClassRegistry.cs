@@ -56,6 +56,15 @@ namespace Vintagestory.Common
             return t == null ? null : (Entity)Activator.CreateInstance(t);
         }
 
+        /// <summary>Creates the entity of the type's class, carrying the type's code and properties.</summary>
+        public Entity CreateEntity(EntityProperties entityType)
+        {
+            var e = CreateEntity(entityType.Class) ?? throw new ArgumentException("No entity class registered as '" + entityType.Class + "'");
+            e.Code = entityType.Code;
+            e.Properties = entityType;
+            return e;
+        }
+
         public EntityBehavior CreateEntityBehavior(Entity forEntity, string entityBehaviorName)
         {
             var t = GetEntityBehaviorClass(entityBehaviorName);

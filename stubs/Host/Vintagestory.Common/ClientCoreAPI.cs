@@ -17,6 +17,8 @@ namespace Vintagestory.Common
             worldImpl = new WorldImpl(this);
             EventImpl.World = worldImpl;
             NetworkImpl = new ClientNetworkAPI(hub);
+            GuiImpl = new GuiAPI(this);
+            InputImpl.Fallback = GuiImpl.ToggleByHotkey;
         }
 
         readonly WorldImpl worldImpl;
@@ -28,6 +30,8 @@ namespace Vintagestory.Common
         public override INetworkAPI Network => NetworkImpl;
         public InputAPI InputImpl { get; } = new InputAPI();
         public IInputAPI Input => InputImpl;
+        public GuiAPI GuiImpl { get; }
+        public IGuiAPI Gui => GuiImpl;
         public readonly List<string> ChatLines = new List<string>();
         /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>
         public Func<string, string> SendToServer;

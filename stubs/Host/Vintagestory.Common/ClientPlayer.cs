@@ -19,6 +19,7 @@ namespace Vintagestory.Common
         public PlayerInventoryManager Inventory { get; set; }
         public IPlayerInventoryManager InventoryManager => Inventory;
         public string RoleCode { get; set; }
+        public BlockSelection CurrentBlockSelection { get; set; }
         public float CameraPitch { get; set; }
         public float CameraYaw { get; set; }
         public EnumCameraMode CameraMode { get; set; }

@@ -44,6 +44,7 @@ namespace Vintagestory.Common
             ownsDataPath = dataPath == null;
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "vshost-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataPath);
+            Vintagestory.API.Config.GamePaths.DataPath = DataPath;
             var assets = new AssetManager();
             assets.AddFolder(Path.Combine(AppContext.BaseDirectory, "hostassets"));
             Server = new ServerCoreAPI(DataPath, assets, Hub);
@@ -99,8 +100,11 @@ namespace Vintagestory.Common
             StartSide(Server, m => m.ServerMod);
             Server.ServerImpl.CurrentRunPhase = EnumServerRunPhase.RunGame;
             foreach (var phase in new[] { EnumServerRunPhase.Initialization, EnumServerRunPhase.Configuration, EnumServerRunPhase.LoadGamePre, EnumServerRunPhase.ModsAndConfigReady, EnumServerRunPhase.GameReady, EnumServerRunPhase.LoadGame, EnumServerRunPhase.WorldReady, EnumServerRunPhase.RunGame })
+            {
+                // The save game is loaded before the game runs.
+                if (phase == EnumServerRunPhase.RunGame) Guard(null, "SaveGameLoaded", () => Server.EventImpl.TriggerSaveGameLoaded());
                 Guard(null, "RunPhase " + phase, () => Server.EventImpl.TriggerRunPhase(phase));
-            Guard(null, "SaveGameLoaded", () => Server.EventImpl.TriggerSaveGameLoaded());
+            }
             StartSide(Client, m => m.ClientMod);
             Guard(null, "BlockTexturesLoaded", () => Client.EventImpl.TriggerBlockTexturesLoaded());
         }

@@ -28,11 +28,15 @@ namespace Vintagestory.Common
 
         public HotKey GetHotKeyByCode(string toggleKeyCombinationCode) => toggleKeyCombinationCode != null && HotKeys.TryGetValue(toggleKeyCombinationCode, out var hk) ? hk : null;
 
-        /// <summary>Presses a hotkey: returns what its handler returned, false when none is set.</summary>
+        /// <summary>Called for a pressed hotkey that has no handler (the GUI toggles dialogs bound to it).</summary>
+        public System.Func<string, bool> Fallback;
+
+        /// <summary>Presses a hotkey: returns what its handler returned; without a handler the fallback runs.</summary>
         public bool Press(string hotkeyCode)
         {
             var hk = GetHotKeyByCode(hotkeyCode);
-            return hk?.Handler != null && hk.Handler(hk.CurrentMapping);
+            if (hk?.Handler != null) return hk.Handler(hk.CurrentMapping);
+            return Fallback?.Invoke(hotkeyCode) ?? false;
         }
     }
 }

@@ -12,5 +12,6 @@ namespace Vintagestory.Common
         public int PrivilegeLevel { get; set; }
         public List<string> Privileges { get; set; } = new List<string>();
         public EnumGameMode DefaultGameMode { get; set; } = EnumGameMode.Survival;
+        public bool EqualLevel(IPlayerRole other) => other != null && PrivilegeLevel == other.PrivilegeLevel;
     }
 }

@@ -29,6 +29,11 @@ namespace Vintagestory.Common
         public string ServerName { get; set; } = "Test Server";
         public string WelcomeMessage { get; set; } = "Welcome";
         public string DefaultRoleCode { get; set; } = "suplayer";
+        public System.Collections.Generic.List<IPlayerRole> Roles { get; set; } = new System.Collections.Generic.List<IPlayerRole>
+        {
+            new PlayerRole { Code = "suplayer", Name = "Survival Player", PrivilegeLevel = 0 },
+            new PlayerRole { Code = "admin", Name = "Admin", PrivilegeLevel = 99999 }
+        };
         public bool AllowPvP { get; set; } = true;
         public int Port => 42420;
     }

@@ -1,4 +1,5 @@
 // Stand-in for the host game's API.
+using System.Collections.Generic;
 using System.Linq;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;
@@ -12,6 +13,7 @@ namespace Vintagestory.Common
         {
             LoggerImpl = new LoggerBase("[Server] ");
             EventImpl = new ServerEventAPI();
+            PlayerDataImpl = new Vintagestory.Server.PlayerDataManager(EventImpl);
             worldImpl = new WorldImpl(this);
             EventImpl.World = worldImpl;
             NetworkImpl = new ServerNetworkAPI(hub, () => ServerImpl.Players);
@@ -34,6 +36,16 @@ namespace Vintagestory.Common
         IServerWorldAccessor ICoreServerAPI.World => worldImpl;
         public IServerAPI Server => ServerImpl;
         public IWorldManagerAPI WorldManager => WorldManagerImpl;
+        public Vintagestory.Server.PlayerDataManager PlayerDataImpl { get; }
+        public IPlayerDataManager PlayerData => PlayerDataImpl;
+        /// <summary>Lines run through InjectConsole, with each one's result.</summary>
+        public readonly List<(string line, TextCommandResult result)> ConsoleLines = new List<(string, TextCommandResult)>();
+
+        public void InjectConsole(string message)
+        {
+            var result = ChatCommandsImpl.Run(message, new Caller { Type = EnumCallerType.Console, CallerRole = "admin", CallerPrivileges = Privilege.AllCodes() });
+            ConsoleLines.Add((message, result));
+        }
 
         public void SendMessage(IPlayer player, int groupId, string message, EnumChatType chatType, string data = null)
             => (player as IServerPlayer)?.SendMessage(groupId, message, chatType, data);

@@ -34,6 +34,18 @@ namespace Vintagestory.Common
 
         public void Timer(Action handler, double interval) => RegisterGameTickListener(dt => handler(), (int)(interval * 1000));
 
+        public readonly List<(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string worldType)> ChunkColumnGenerationHandlers = new List<(ChunkColumnGenerationDelegate, EnumWorldGenPass, string)>();
+
+        public void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType)
+            => ChunkColumnGenerationHandlers.Add((handler, pass, forWorldType));
+
+        /// <summary>Runs the handlers of one pass for a world type on a column, in the order they were registered.</summary>
+        public void TriggerChunkColumnGeneration(IChunkColumnGenerateRequest request, EnumWorldGenPass pass, string worldType = "standard")
+        {
+            foreach (var (handler, p, type) in ChunkColumnGenerationHandlers.ToArray())
+                if (p == pass && (type == null || type == worldType)) handler(request);
+        }
+
         public void TriggerRunPhase(EnumServerRunPhase phase)
         {
             if (RunPhaseHandlers.TryGetValue(phase, out var list)) foreach (var h in list.ToArray()) h();

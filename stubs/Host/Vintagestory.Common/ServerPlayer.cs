@@ -16,6 +16,9 @@ namespace Vintagestory.Common
         public EntityPlayer Entity { get; set; }
         public int ClientId { get; set; }
         public ServerPlayerData Data { get; } = new ServerPlayerData();
+
+        public ServerPlayer() { Data.RoleChanged = role => Role = role; }
+
         public IServerPlayerData ServerData => Data;
         public WorldPlayerData World { get; } = new WorldPlayerData();
         public IWorldPlayerData WorldData => World;
@@ -28,6 +31,7 @@ namespace Vintagestory.Common
         public int CurrentChunkSentRadius { get; set; }
         public IPlayerRole Role { get; set; }
         public string RoleCode => Role?.Code ?? Data.RoleCode;
+        public BlockSelection CurrentBlockSelection { get; set; }
         public readonly List<string> Messages = new List<string>();
         public readonly Dictionary<string, byte[]> ModData = new Dictionary<string, byte[]>();
         public Func<string, IPlayerRole> RoleLookup;

@@ -13,5 +13,13 @@ namespace Vintagestory.Common
         public HashSet<string> PermaPrivileges { get; } = new HashSet<string>();
         public HashSet<string> DeniedPrivileges { get; } = new HashSet<string>();
         public bool AllowInvite { get; set; } = true;
+        /// <summary>Called when SetRole changes the role; a joined player takes it on.</summary>
+        public System.Action<PlayerRole> RoleChanged;
+
+        public void SetRole(PlayerRole role)
+        {
+            RoleCode = role.Code;
+            RoleChanged?.Invoke(role);
+        }
     }
 }

@@ -15,7 +15,12 @@ namespace Vintagestory.Common
         public int MapSizeY => 256;
         public int MapSizeZ => 1024000;
         public int ChunkSize => 32;
+        /// <summary>The loaded chunk columns by chunk x and z.</summary>
+        public readonly System.Collections.Generic.Dictionary<(int, int), MapChunk> MapChunks = new System.Collections.Generic.Dictionary<(int, int), MapChunk>();
+        public void LoadChunkColumn(int chunkX, int chunkZ) { if (!MapChunks.ContainsKey((chunkX, chunkZ))) MapChunks[(chunkX, chunkZ)] = new MapChunk(); }
+        public IServerMapChunk GetMapChunk(int chunkX, int chunkZ) => MapChunks.TryGetValue((chunkX, chunkZ), out var mc) ? mc : null;
         public int SeaLevel => 110;
+        public int Seed => SaveGameImpl.Seed;
         public int GetBlockId(AssetLocation name) => world.GetBlock(name)?.BlockId ?? 0;
     }
 }

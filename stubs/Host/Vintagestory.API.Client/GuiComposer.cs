@@ -1,0 +1,123 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cairo;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>Builds a dialog from elements; Compose lays out the bounds and draws each element once on a Cairo surface.</summary>
+    public class GuiComposer : IDisposable
+    {
+        public readonly ICoreClientAPI Api;
+        public string DialogName;
+        public ElementBounds Bounds;
+        public bool Composed;
+        public bool Enabled = true;
+        public Action<bool> OnFocusChanged;
+        public readonly List<GuiElement> Elements = new List<GuiElement>();
+        public readonly Dictionary<string, GuiElement> ElementsByKey = new Dictionary<string, GuiElement>();
+        readonly Stack<ElementBounds> parents = new Stack<ElementBounds>();
+        int keyless;
+
+        public GuiComposer(ICoreClientAPI api, ElementBounds bounds, string dialogName) { Api = api; Bounds = bounds; DialogName = dialogName; }
+
+        ElementBounds Parent => parents.Count > 0 ? parents.Peek() : Bounds;
+
+        public GuiComposer AddInteractiveElement(GuiElement element, string key = null)
+        {
+            if (element.Bounds != null && element.Bounds.ParentBounds == null && element.Bounds != Parent) Parent?.WithChild(element.Bounds);
+            Elements.Add(element);
+            ElementsByKey[key ?? ("element-" + keyless++)] = element;
+            return this;
+        }
+
+        public GuiComposer AddStaticElement(GuiElement element, string key = null) => AddInteractiveElement(element, key);
+        public GuiComposer AddStaticCustomDraw(ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw) => AddInteractiveElement(new GuiElementCustomDraw(Api, bounds, onDraw));
+
+        public GuiComposer BeginChildElements(ElementBounds bounds = null)
+        {
+            bounds ??= Parent;
+            if (bounds != Parent && bounds.ParentBounds == null) Parent?.WithChild(bounds);
+            parents.Push(bounds);
+            return this;
+        }
+
+        public GuiComposer EndChildElements() { if (parents.Count > 0) parents.Pop(); return this; }
+
+        public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, strokeWidth, alpha) { Shade = true });
+        public GuiComposer AddDialogBG(ElementBounds bounds, bool withTitleBar = true, float alpha = 1) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, 0, alpha));
+        public GuiComposer AddDialogTitleBar(string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null, string key = null) => AddInteractiveElement(new GuiElementDialogTitleBar(Api, text, this, onClose, font, bounds), key);
+        public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementStaticText(Api, text, font?.Orientation ?? EnumTextOrientation.Left, bounds, font), key);
+        public GuiComposer AddStaticText(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementStaticText(Api, text, orientation, bounds, font), key);
+        public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementDynamicText(Api, text, font, bounds), key);
+        public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, vtmlCode, baseFont, bounds), key);
+        public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, Action<LinkTextComponent> didClickLink, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, vtmlCode, baseFont, bounds), key);
+        public GuiComposer AddButton(string text, ActionConsumable onClick, ElementBounds bounds, CairoFont buttonFont, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddInteractiveElement(new GuiElementTextButton(Api, text, buttonFont ?? CairoFont.ButtonText(), onClick, bounds, style), key);
+        public GuiComposer AddButton(string text, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddButton(text, onClick, bounds, CairoFont.ButtonText(), style, key);
+        public GuiComposer AddSmallButton(string text, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddButton(text, onClick, bounds, CairoFont.SmallButtonText(style), style, key);
+        public GuiComposer AddToggleButton(string text, CairoFont font, Action<bool> onToggle, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementToggleButton(Api, "", text, font, onToggle, bounds, true), key);
+        public GuiComposer AddIconToggleButtons(string[] icons, CairoFont font, Action<int> onToggle, ElementBounds[] bounds, string key = null)
+        {
+            for (int i = 0; i < icons.Length; i++) { int index = i; AddInteractiveElement(new GuiElementToggleButton(Api, icons[i], "", font, on => onToggle(index), bounds[i], true), key + "-" + i); }
+            return this;
+        }
+        public GuiComposer AddTextInput(ElementBounds bounds, Action<string> onTextChanged, CairoFont font = null, string key = null) => AddInteractiveElement(new GuiElementTextInput(Api, bounds, onTextChanged, font ?? CairoFont.TextInput()), key);
+        public GuiComposer AddNumberInput(ElementBounds bounds, Action<string> onTextChanged, CairoFont font = null, string key = null) => AddInteractiveElement(new GuiElementNumberInput(Api, bounds, onTextChanged, font ?? CairoFont.TextInput()), key);
+        public GuiComposer AddSlider(ActionConsumable<int> onNewSliderValue, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementSlider(Api, onNewSliderValue, bounds), key);
+        public GuiComposer AddVerticalScrollbar(Action<float> onNewScrollbarValue, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementScrollbar(Api, onNewScrollbarValue, bounds), key);
+        public GuiComposer AddInset(ElementBounds bounds, int depth = 4, float brightness = 0.85f) => AddInteractiveElement(new GuiElementInset(Api, bounds, depth, brightness));
+        public GuiComposer AddImage(ElementBounds bounds, AssetLocation imageAsset) => AddInteractiveElement(new GuiElementImage(Api, bounds, imageAsset));
+        public GuiComposer AddItemSlotGrid(IInventory inventory, Action<object> sendPacket, int columns, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementItemSlotGrid(Api, inventory, sendPacket, columns, null, bounds), key);
+        public GuiComposer AddItemSlotGrid(IInventory inventory, Action<object> sendPacket, int columns, int[] selectiveSlots, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementItemSlotGrid(Api, inventory, sendPacket, columns, selectiveSlots, bounds), key);
+
+        public GuiElement GetElement(string key) => key != null && ElementsByKey.TryGetValue(key, out var e) ? e : null;
+        public GuiElementTextInput GetTextInput(string key) => GetElement(key) as GuiElementTextInput;
+        public GuiElementNumberInput GetNumberInput(string key) => GetElement(key) as GuiElementNumberInput;
+        public GuiElementSlider GetSlider(string key) => GetElement(key) as GuiElementSlider;
+        public GuiElementRichtext GetRichtext(string key) => GetElement(key) as GuiElementRichtext;
+        public GuiElementDynamicText GetDynamicText(string key) => GetElement(key) as GuiElementDynamicText;
+        public GuiElementStaticText GetStaticText(string key) => GetElement(key) as GuiElementStaticText;
+        public GuiElementScrollbar GetScrollbar(string key) => GetElement(key) as GuiElementScrollbar;
+        public GuiElementToggleButton GetToggleButton(string key) => GetElement(key) as GuiElementToggleButton;
+        public GuiElementTextButton GetButton(string key) => GetElement(key) as GuiElementTextButton;
+        public GuiElementItemSlotGrid GetSlotGrid(string key) => GetElement(key) as GuiElementItemSlotGrid;
+
+        /// <summary>The button whose text is given (tests and the start click buttons by their text).</summary>
+        public GuiElementTextButton FindButton(string text) => Elements.OfType<GuiElementTextButton>().FirstOrDefault(b => b.text == text);
+
+        public GuiComposer Compose(bool focusFirstElement = true)
+        {
+            foreach (var e in Elements) e.BeforeCalcBounds();
+            Bounds.CalcWorldBounds();
+            foreach (var e in Elements) if (e.Bounds != null && e.Bounds.ParentBounds == null && e.Bounds != Bounds) e.Bounds.CalcWorldBounds();
+            int w = Math.Max(1, (int)Math.Min(4096, Bounds.OuterWidth)), h = Math.Max(1, (int)Math.Min(4096, Bounds.OuterHeight));
+            using (var surface = new ImageSurface(Format.Argb32, w, h))
+            using (var ctx = new Context(surface))
+            {
+                foreach (var e in Elements) e.ComposeElements(ctx, surface);
+            }
+            if (focusFirstElement) { var f = Elements.FirstOrDefault(e => e.Focusable); f?.OnFocusGained(); }
+            Composed = true;
+            return this;
+        }
+
+        public void ReCompose() => Compose(false);
+        public void Render(float deltaTime) { foreach (var e in Elements) e.RenderInteractiveElements(deltaTime); }
+        public void PostRender(float deltaTime) { foreach (var e in Elements) e.PostRenderInteractiveElements(deltaTime); }
+        public void OnMouseDown(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseDown(Api, mouse); }
+        public void OnMouseUp(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseUp(Api, mouse); }
+        public void OnMouseMove(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseMove(Api, mouse); }
+        public void OnKeyDown(KeyEvent args, bool haveFocus) { foreach (var e in Elements.ToArray()) if (e.HasFocus) e.OnKeyDown(Api, args); }
+        public void UnfocusOwnElements() { foreach (var e in Elements) e.OnFocusLost(); }
+        public void Dispose() { foreach (var e in Elements) e.Dispose(); }
+    }
+
+    public class GuiElementCustomDraw : GuiElement
+    {
+        readonly Action<Context, ImageSurface, ElementBounds> onDraw;
+        public GuiElementCustomDraw(ICoreClientAPI capi, ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw) : base(capi, bounds) { this.onDraw = onDraw; }
+        public override void ComposeElements(Context ctx, ImageSurface surface) => onDraw?.Invoke(ctx, surface, Bounds);
+    }
+}

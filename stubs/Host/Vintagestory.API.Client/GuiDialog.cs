@@ -1,0 +1,103 @@
+// Stand-in for the host game's API.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>A dialog: opened and closed through TryOpen/TryClose, toggled by its hotkey once registered with the GUI API.</summary>
+    public abstract class GuiDialog : IDisposable
+    {
+        public class DlgComposers : IEnumerable<KeyValuePair<string, GuiComposer>>
+        {
+            readonly Dictionary<string, GuiComposer> dict = new Dictionary<string, GuiComposer>();
+            public GuiComposer this[string key] { get => dict.TryGetValue(key, out var c) ? c : null; set { if (value == null) dict.Remove(key); else dict[key] = value; } }
+            public IEnumerable<GuiComposer> Values => dict.Values;
+            public IEnumerable<string> Keys => dict.Keys;
+            public void Remove(string key) => dict.Remove(key);
+            public bool ContainsKey(string key) => dict.ContainsKey(key);
+            public void ClearComposers() { foreach (var c in dict.Values) c.Dispose(); dict.Clear(); }
+            public IEnumerator<KeyValuePair<string, GuiComposer>> GetEnumerator() => dict.GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => dict.GetEnumerator();
+        }
+
+        protected ICoreClientAPI capi;
+        protected bool opened;
+        protected bool focused;
+        public DlgComposers Composers = new DlgComposers();
+        public event Action OnOpened;
+        public event Action OnClosed;
+
+        protected GuiDialog(ICoreClientAPI capi) { this.capi = capi; }
+
+        public virtual GuiComposer SingleComposer { get => Composers["single"]; set => Composers["single"] = value; }
+        public abstract string ToggleKeyCombinationCode { get; }
+        public virtual string DebugName => GetType().Name;
+        public virtual EnumDialogType DialogType => EnumDialogType.Dialog;
+        public virtual double DrawOrder => 0.1;
+        public virtual bool Focused => focused;
+        public virtual bool Focusable => true;
+        public virtual bool PrefersUngrabbedMouse => true;
+        public virtual bool DisableMouseGrab => false;
+        public virtual bool UnregisterOnClose => false;
+        public virtual bool ShouldReceiveKeyboardEvents() => focused;
+        public virtual bool ShouldReceiveMouseEvents() => IsOpened();
+        public virtual float ZSize => 150;
+
+        public virtual void OnBlockTexturesLoaded() { }
+        public virtual void OnLevelFinalize() { }
+        public virtual void OnOwnPlayerDataReceived() { }
+        public virtual void OnGuiOpened() { }
+        public virtual void OnGuiClosed() { }
+        public virtual bool IsOpened() => opened;
+        public virtual bool IsOpened(string dialogComposerName) => opened;
+        public virtual void Focus() => focused = true;
+        public virtual void UnFocus() => focused = false;
+
+        public virtual bool TryOpen() => TryOpen(true);
+        public virtual bool TryOpen(bool withFocus)
+        {
+            if (opened) return false;
+            opened = true;
+            if (withFocus) focused = true;
+            (capi?.Gui as IGuiAPIHost)?.DialogOpened(this);
+            OnGuiOpened();
+            OnOpened?.Invoke();
+            return true;
+        }
+
+        public virtual bool TryClose()
+        {
+            if (!opened) return false;
+            opened = false;
+            focused = false;
+            (capi?.Gui as IGuiAPIHost)?.DialogClosed(this);
+            OnGuiClosed();
+            OnClosed?.Invoke();
+            return true;
+        }
+
+        public virtual bool Toggle() => opened ? TryClose() : TryOpen();
+        public virtual void ClearComposers() => Composers.ClearComposers();
+
+        public virtual void OnRenderGUI(float deltaTime) { foreach (var c in Composers.Values) c.Render(deltaTime); }
+        public virtual void OnFinalizeFrame(float dt) { }
+        public virtual void OnBeforeRenderFrame3D(float deltaTime) { }
+        public virtual void OnKeyDown(KeyEvent args) { foreach (var c in Composers.Values) c.OnKeyDown(args, focused); }
+        public virtual void OnKeyUp(KeyEvent args) { }
+        public virtual void OnKeyPress(KeyEvent args) { }
+        public virtual bool OnEscapePressed() => TryClose();
+        public virtual void OnMouseDown(MouseEvent args) { foreach (var c in Composers.Values) c.OnMouseDown(args); }
+        public virtual void OnMouseUp(MouseEvent args) { foreach (var c in Composers.Values) c.OnMouseUp(args); }
+        public virtual void OnMouseMove(MouseEvent args) { foreach (var c in Composers.Values) c.OnMouseMove(args); }
+        public virtual void OnMouseWheel(MouseWheelEventArgs args) { }
+        public virtual void Dispose() { foreach (var c in Composers.Values) c.Dispose(); }
+    }
+
+    /// <summary>The host side of the GUI API that dialogs report opening and closing to.</summary>
+    public interface IGuiAPIHost
+    {
+        void DialogOpened(GuiDialog dialog);
+        void DialogClosed(GuiDialog dialog);
+    }
+}

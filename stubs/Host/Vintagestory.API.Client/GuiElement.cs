@@ -1,0 +1,58 @@
+// Stand-in for the host game's API.
+using System;
+using Cairo;
+
+namespace Vintagestory.API.Client
+{
+    public class GuiElement : IDisposable
+    {
+        protected ICoreClientAPI api;
+        public ElementBounds Bounds;
+        public int TabIndex;
+        public bool InsideClipBounds = true;
+        public bool HasFocus;
+        public virtual bool Focusable => false;
+
+        public GuiElement(ICoreClientAPI capi, ElementBounds bounds) { api = capi; Bounds = bounds; }
+
+        public virtual void ComposeElements(Context ctxStatic, ImageSurface surface) { }
+        public virtual void RenderInteractiveElements(float deltaTime) { }
+        public virtual void PostRenderInteractiveElements(float deltaTime) { }
+        public virtual void BeforeCalcBounds() { }
+        public virtual void OnMouseDown(ICoreClientAPI api, MouseEvent mouse) { if (IsPositionInside(mouse.X, mouse.Y)) OnMouseDownOnElement(api, mouse); }
+        public virtual void OnMouseDownOnElement(ICoreClientAPI api, MouseEvent args) { }
+        public virtual void OnMouseUp(ICoreClientAPI api, MouseEvent args) { if (IsPositionInside(args.X, args.Y)) OnMouseUpOnElement(api, args); }
+        public virtual void OnMouseUpOnElement(ICoreClientAPI api, MouseEvent args) { }
+        public virtual void OnMouseMove(ICoreClientAPI api, MouseEvent args) { }
+        public virtual void OnMouseWheel(ICoreClientAPI api, MouseWheelEventArgs args) { }
+        public virtual void OnKeyDown(ICoreClientAPI api, KeyEvent args) { }
+        public virtual void OnKeyPress(ICoreClientAPI api, KeyEvent args) { }
+        public virtual void OnFocusGained() { HasFocus = true; }
+        public virtual void OnFocusLost() { HasFocus = false; }
+        public virtual bool IsPositionInside(int posX, int posY) => Bounds.PointInside(posX, posY);
+        public virtual void Dispose() { }
+
+        protected void RoundRectangle(Context ctx, double x, double y, double width, double height, double radius) => ctx.Rectangle(x, y, width, height);
+        protected void ShadePath(Context ctx, double thickness = 2) { ctx.LineWidth = thickness; ctx.Stroke(); }
+    }
+
+    public class MouseWheelEventArgs
+    {
+        public int delta;
+        public float deltaPrecise;
+        public bool IsHandled;
+        public void SetHandled(bool value = true) => IsHandled = value;
+    }
+
+    public class GuiElementPassiveItemSlot : GuiElement
+    {
+        public static double unscaledSlotSize = 48;
+        public GuiElementPassiveItemSlot(ICoreClientAPI capi, ElementBounds bounds) : base(capi, bounds) { }
+    }
+
+    public class GuiElementItemSlotGridBase : GuiElement
+    {
+        public static double unscaledSlotPadding = 3;
+        public GuiElementItemSlotGridBase(ICoreClientAPI capi, ElementBounds bounds) : base(capi, bounds) { }
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for the host game's API.
+using System;
+using Cairo;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    public class GuiElementSlider : GuiElement
+    {
+        public ActionConsumable<int> onNewSliderValue;
+        int currentValue, minValue, maxValue = 100, step = 1;
+        public GuiElementSlider(ICoreClientAPI capi, ActionConsumable<int> onNewSliderValue, ElementBounds bounds) : base(capi, bounds) { this.onNewSliderValue = onNewSliderValue; }
+        public void SetValues(int currentValue, int minValue, int maxValue, int step, string unit = "") { this.minValue = minValue; this.maxValue = maxValue; this.step = step; this.currentValue = Math.Clamp(currentValue, minValue, maxValue); }
+        public void SetValue(int value) => currentValue = Math.Clamp(value, minValue, maxValue);
+        public int GetValue() => currentValue;
+        /// <summary>Moves the handle as a drag would: clamps, then calls the handler.</summary>
+        public void TriggerOnlySetValue(int value) { currentValue = Math.Clamp(value, minValue, maxValue); onNewSliderValue?.Invoke(currentValue); }
+    }
+
+    public class GuiElementScrollbar : GuiElement
+    {
+        public Action<float> onNewScrollbarValue;
+        public float visibleHeight, totalHeight, currentHandlePosition;
+        public GuiElementScrollbar(ICoreClientAPI capi, Action<float> onNewScrollbarValue, ElementBounds bounds) : base(capi, bounds) { this.onNewScrollbarValue = onNewScrollbarValue; }
+        public float CurrentYPosition { get => currentHandlePosition; set => currentHandlePosition = value; }
+        public void SetHeights(float visibleHeight, float totalHeight) { this.visibleHeight = visibleHeight; this.totalHeight = totalHeight; }
+        public void SetNewTotalHeight(float totalHeight) => this.totalHeight = totalHeight;
+        public void SetScrollbarPosition(int pos) { currentHandlePosition = pos; onNewScrollbarValue?.Invoke(pos); }
+        public void TriggerChanged() => onNewScrollbarValue?.Invoke(currentHandlePosition);
+        public void ScrollToBottom() => SetScrollbarPosition((int)Math.Max(0, totalHeight - visibleHeight));
+    }
+
+    public class GuiElementInset : GuiElement
+    {
+        public GuiElementInset(ICoreClientAPI capi, ElementBounds bounds, int depth, float brightness) : base(capi, bounds) { }
+    }
+
+    public class GuiElementDialogBackground : GuiElement
+    {
+        public bool Shade;
+        public GuiElementDialogBackground(ICoreClientAPI capi, ElementBounds bounds, bool withTitleBar, double strokeWidth = 0, float alpha = 1) : base(capi, bounds) { }
+        public override void ComposeElements(Context ctx, ImageSurface surface)
+        {
+            ctx.SetSourceRGBA(GuiStyle.DialogDefaultBgColor[0], GuiStyle.DialogDefaultBgColor[1], GuiStyle.DialogDefaultBgColor[2], GuiStyle.DialogDefaultBgColor[3]);
+            ctx.Rectangle(Bounds.bgDrawX, Bounds.bgDrawY, Bounds.OuterWidth, Bounds.OuterHeight);
+            ctx.Fill();
+        }
+    }
+
+    public class GuiElementDialogTitleBar : GuiElementTextBase
+    {
+        public Action OnClose;
+        public GuiElementDialogTitleBar(ICoreClientAPI capi, string text, GuiComposer composer, Action onClose = null, CairoFont font = null, ElementBounds bounds = null) : base(capi, text, font, bounds ?? ElementBounds.Fixed(0, 0, 300, GuiStyle.TitleBarHeight)) { OnClose = onClose; }
+    }
+
+    public class GuiElementImage : GuiElement
+    {
+        public AssetLocation imageAsset;
+        public GuiElementImage(ICoreClientAPI capi, ElementBounds bounds, AssetLocation imageAsset) : base(capi, bounds) { this.imageAsset = imageAsset; }
+    }
+
+    public class GuiElementItemSlotGrid : GuiElementItemSlotGridBase
+    {
+        public IInventory inventory;
+        public Action<object> SendPacketHandler;
+        public int cols;
+        public GuiElementItemSlotGrid(ICoreClientAPI capi, IInventory inventory, Action<object> sendPacketHandler, int cols, int[] visibleSlots, ElementBounds bounds) : base(capi, bounds) { this.inventory = inventory; SendPacketHandler = sendPacketHandler; this.cols = cols; }
+    }
+}

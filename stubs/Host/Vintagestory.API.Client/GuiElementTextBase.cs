@@ -1,0 +1,90 @@
+// Stand-in for the host game's API.
+using System;
+using Cairo;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>Text elements: static, dynamic and rich text hold their text; buttons call their handler on Click.</summary>
+    public class GuiElementTextBase : GuiElement
+    {
+        public CairoFont Font;
+        public string text;
+        public GuiElementTextBase(ICoreClientAPI capi, string text, CairoFont font, ElementBounds bounds) : base(capi, bounds) { this.text = text; Font = font ?? CairoFont.WhiteSmallText(); }
+        public virtual string GetText() => text;
+        public override void ComposeElements(Context ctx, ImageSurface surface)
+        {
+            Font.SetupContext(ctx);
+            ctx.MoveTo(Bounds.drawX, Bounds.drawY + Font.UnscaledFontsize);
+            ctx.ShowText(text ?? "");
+        }
+    }
+
+    public class GuiElementStaticText : GuiElementTextBase
+    {
+        public EnumTextOrientation orientation;
+        public GuiElementStaticText(ICoreClientAPI capi, string text, EnumTextOrientation orientation, ElementBounds bounds, CairoFont font) : base(capi, text, font, bounds) { this.orientation = orientation; }
+        public void SetValue(string text) => this.text = text;
+    }
+
+    public class GuiElementDynamicText : GuiElementTextBase
+    {
+        public GuiElementDynamicText(ICoreClientAPI capi, string text, CairoFont font, ElementBounds bounds) : base(capi, text, font, bounds) { }
+        public void SetNewText(string text, bool autoHeight = false, bool forceRedraw = false, bool async = false) => this.text = text;
+        public void RecomposeText(bool async = false) { }
+    }
+
+    public class GuiElementRichtext : GuiElementTextBase
+    {
+        public GuiElementRichtext(ICoreClientAPI capi, string vtmlCode, CairoFont font, ElementBounds bounds) : base(capi, vtmlCode, font, bounds) { }
+        public double MaxLineWidth => Bounds.InnerWidth;
+        public double TotalHeight => (text ?? "").Split('\n').Length * Font.UnscaledFontsize * 1.3;
+        public void SetNewText(string vtmlCode, CairoFont baseFont, Action<LinkTextComponent> didClickLink = null) { text = vtmlCode; Font = baseFont ?? Font; }
+        public void RecomposeText() { }
+        public void BeforeCalcBounds() { }
+    }
+
+    public class LinkTextComponent
+    {
+        public string Href;
+    }
+
+    public class GuiElementTextButton : GuiElementTextBase
+    {
+        public ActionConsumable OnClick;
+        public EnumButtonStyle Style;
+        public bool Enabled = true;
+        public GuiElementTextButton(ICoreClientAPI capi, string text, CairoFont font, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style) : base(capi, text, font, bounds) { OnClick = onClick; Style = style; }
+        public void SetActive(bool active) { }
+        public bool Click() => Enabled && OnClick != null && OnClick();
+    }
+
+    public class GuiElementToggleButton : GuiElementTextBase
+    {
+        public Action<bool> handler;
+        public bool On;
+        public bool Toggleable;
+        public GuiElementToggleButton(ICoreClientAPI capi, string icon, string text, CairoFont font, Action<bool> onToggle, ElementBounds bounds, bool toggleable = false) : base(capi, text, font, bounds) { handler = onToggle; Toggleable = toggleable; }
+        public void SetValue(bool on) => On = on;
+        public void Toggle() { On = Toggleable ? !On : On; handler?.Invoke(On); }
+        public override void OnMouseDownOnElement(ICoreClientAPI api, MouseEvent args) => Toggle();
+    }
+
+    public class GuiElementTextInput : GuiElementTextBase
+    {
+        public Action<string> OnTextChanged;
+        public string placeholder;
+        public override bool Focusable => true;
+        public GuiElementTextInput(ICoreClientAPI capi, ElementBounds bounds, Action<string> onTextChanged, CairoFont font) : base(capi, "", font, bounds) { OnTextChanged = onTextChanged; }
+        public void SetValue(string text, bool setCaretPosToEnd = true) { this.text = text ?? ""; OnTextChanged?.Invoke(this.text); }
+        public void SetPlaceHolderText(string text) => placeholder = text;
+        public void SetMaxLength(int maxLength) { }
+    }
+
+    public class GuiElementNumberInput : GuiElementTextInput
+    {
+        public GuiElementNumberInput(ICoreClientAPI capi, ElementBounds bounds, Action<string> onTextChanged, CairoFont font) : base(capi, bounds, onTextChanged, font) { }
+        public float GetValue() => float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+        public void SetValue(float value) => SetValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+    }
+}

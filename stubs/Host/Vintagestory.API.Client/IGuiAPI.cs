@@ -1,0 +1,15 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+
+namespace Vintagestory.API.Client
+{
+    public interface IGuiAPI
+    {
+        List<GuiDialog> LoadedGuis { get; }
+        List<GuiDialog> OpenedGuis { get; }
+        void RegisterDialog(params GuiDialog[] dialogs);
+        GuiComposer CreateCompo(string dialogName, ElementBounds bounds);
+        double WindowBounds { get; }
+        void OpenLink(string href);
+    }
+}

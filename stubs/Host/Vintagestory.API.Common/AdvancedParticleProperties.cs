@@ -1,0 +1,26 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Common
+{
+    /// <summary>A particle set a block emits; the stand-in keeps the values and renders nothing.</summary>
+    public class AdvancedParticleProperties : IParticlePropertiesProvider
+    {
+        public NatFloat[] HsvaColor;
+        public NatFloat GravityEffect;
+        public NatFloat[] PosOffset;
+        public NatFloat[] Velocity;
+        public NatFloat Quantity;
+        public NatFloat Size;
+        public EvolvingNatFloat SizeEvolve;
+        public NatFloat LifeLength;
+        public bool TerrainCollision = true;
+        public EnumParticleModel ParticleModel;
+        public float WindAffectednes;
+        public Vec3d basePos = new Vec3d();
+        public EvolvingNatFloat OpacityEvolve;
+        public bool DieInAir;
+        public bool DieInLiquid;
+        public bool SwimOnLiquid;
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Client;
+
+namespace Vintagestory.Common
+{
+    /// <summary>Keeps registered and opened dialogs; links asked to open are recorded, never opened in a browser.</summary>
+    public class GuiAPI : IGuiAPI, IGuiAPIHost
+    {
+        readonly ICoreClientAPI capi;
+        public GuiAPI(ICoreClientAPI capi) { this.capi = capi; }
+        public List<GuiDialog> LoadedGuis { get; } = new List<GuiDialog>();
+        public List<GuiDialog> OpenedGuis { get; } = new List<GuiDialog>();
+        public readonly List<string> OpenedLinks = new List<string>();
+        public double WindowBounds => 1280;
+
+        public void RegisterDialog(params GuiDialog[] dialogs) { foreach (var d in dialogs) if (!LoadedGuis.Contains(d)) LoadedGuis.Add(d); }
+        public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(capi, bounds, dialogName);
+        public void OpenLink(string href) => OpenedLinks.Add(href);
+        public void DialogOpened(GuiDialog dialog) { if (!LoadedGuis.Contains(dialog)) LoadedGuis.Add(dialog); if (!OpenedGuis.Contains(dialog)) OpenedGuis.Add(dialog); }
+        public void DialogClosed(GuiDialog dialog) => OpenedGuis.Remove(dialog);
+
+        /// <summary>Toggles the registered dialogs whose toggle hotkey is the given code; true when one was toggled.</summary>
+        public bool ToggleByHotkey(string code)
+        {
+            bool any = false;
+            foreach (var d in LoadedGuis.Where(d => d.ToggleKeyCombinationCode == code).ToList()) any |= d.Toggle();
+            return any;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    /// <summary>An in-memory chunk: block and fluid ids in arrays, a modified flag.</summary>
+    public class ServerChunk : IServerChunk
+    {
+        public ServerChunk(int chunkSize, IMapChunk mapChunk)
+        {
+            DataImpl = new ChunkData(chunkSize * chunkSize * chunkSize);
+            MapChunk = mapChunk;
+        }
+
+        public ChunkData DataImpl { get; }
+        public IChunkBlocks Data => DataImpl;
+        public IMapChunk MapChunk { get; }
+        public bool Modified { get; set; }
+        public void MarkModified() => Modified = true;
+    }
+
+    public class ChunkData : IChunkBlocks
+    {
+        public readonly int[] Blocks;
+        public readonly int[] Fluids;
+
+        public ChunkData(int length)
+        {
+            Blocks = new int[length];
+            Fluids = new int[length];
+        }
+
+        public int this[int index3d] { get => Blocks[index3d]; set => Blocks[index3d] = value; }
+        public int GetFluid(int index3d) => Fluids[index3d];
+        public void SetBlockAir(int index3d) => Blocks[index3d] = 0;
+    }
+
+    public class MapChunk : IServerMapChunk
+    {
+        public ushort[] WorldGenTerrainHeightMap { get; set; }
+        /// <summary>How often MarkFresh was called.</summary>
+        public int FreshMarks;
+        public void MarkFresh() => FreshMarks++;
+    }
+
+    public class ChunkColumnGenerateRequest : IChunkColumnGenerateRequest
+    {
+        public IServerChunk[] Chunks { get; set; }
+        public int ChunkX { get; set; }
+        public int ChunkZ { get; set; }
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using InventoryTransfer;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.Common;
+using Xunit;
+
+namespace Tests.P036
+{
+    public class P036Tests
+    {
+        const string Manifest = "calvoza_inventory_transfer.json";
+
+        static GameHost Start() => TestHost.Start(typeof(TransferSystem), "036_InventoryTransfer");
+
+        static Block AddBlock(GameHost host, string code, EnumBlockMaterial mat, string entityClass = null)
+            => host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation(code), BlockMaterial = mat, EntityClass = entityClass });
+
+        static Item AddItem(GameHost host, string code) => host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation(code) });
+
+        static string Base64(ITreeAttribute tree)
+        {
+            using var ms = new MemoryStream();
+            using (var w = new BinaryWriter(ms)) tree.ToBytes(w);
+            return Convert.ToBase64String(ms.ToArray());
+        }
+
+        [Fact]
+        public void ExportWritesPlayerContainerAndDecorItemsAndFiltersRawBlocks()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var flint = AddItem(host, "game:flint");
+            var stick = AddItem(host, "game:stick");
+            var granite = AddBlock(host, "game:rock-granite", EnumBlockMaterial.Stone);
+            var chest = AddBlock(host, "game:chest-east", EnumBlockMaterial.Wood, "ImportChest");
+            var banner = AddBlock(host, "game:banner-red", EnumBlockMaterial.Cloth);
+            AddBlock(host, "game:planks-oak", EnumBlockMaterial.Wood);
+
+            var hotbar = player.InventoryManager.GetOwnInventory("hotbar");
+            hotbar[0].Itemstack = new ItemStack(flint, 5);
+            hotbar[0].Itemstack.Attributes.SetString("note", "kept");
+            hotbar[1].Itemstack = new ItemStack(granite, 10);
+            var acc = host.Server.World.BlockAccessor;
+            var at = player.Entity.Pos.AsBlockPos;
+            acc.SetBlock(chest.Id, at.AddCopy(2, 0, 0));
+            ((IBlockEntityContainer)acc.GetBlockEntity(at.AddCopy(2, 0, 0))).Inventory[0].Itemstack = new ItemStack(stick, 4);
+            acc.SetBlock(banner.Id, at.AddCopy(0, 0, 2));
+            acc.SetBlock(host.Server.World.GetBlock(new AssetLocation("game:planks-oak")).Id, at.AddCopy(0, 1, 0));
+
+            var result = host.RunServerLine("/exportinv", player);
+
+            Assert.Contains("Scanned 1 containers.", result);
+            Assert.Contains("Picked 1 decor blocks.", result);
+            Assert.Contains("Saved 4 items.", result);
+            Assert.Contains("Filtered 10 blocks.", result);
+            var items = host.Server.LoadModConfig<SavedInventoryData>(Manifest).Items;
+            Assert.Equal(new[] { "game:chest-east/container_block", "game:flint/player", "game:stick/container", "game:banner-red/decor" },
+                items.Select(i => i.ItemCode + "/" + i.Source));
+            Assert.Equal(5, items[1].Quantity);
+            Assert.Equal("Item", items[1].ItemType);
+            Assert.Equal("Block", items[0].ItemType);
+        }
+
+        [Fact]
+        public void ExportAllAddsCraftedBuildBlocksButNotLogsOrRock()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var at = player.Entity.Pos.AsBlockPos;
+            var acc = host.Server.World.BlockAccessor;
+            acc.SetBlock(AddBlock(host, "game:planks-oak", EnumBlockMaterial.Wood).Id, at.AddCopy(1, 0, 0));
+            acc.SetBlock(AddBlock(host, "game:log-oak", EnumBlockMaterial.Wood).Id, at.AddCopy(2, 0, 0));
+            acc.SetBlock(AddBlock(host, "game:rock-granite", EnumBlockMaterial.Stone).Id, at.AddCopy(3, 0, 0));
+            acc.SetBlock(AddBlock(host, "game:stonebricks-granite", EnumBlockMaterial.Stone).Id, at.AddCopy(4, 0, 0));
+
+            Assert.DoesNotContain("build blocks", host.RunServerLine("/exportinv", player));
+            var result = host.RunServerLine("/exportinv --all", player);
+
+            Assert.Contains("Picked 2 build blocks (--all).", result);
+            Assert.Equal(new[] { "game:planks-oak", "game:stonebricks-granite" },
+                host.Server.LoadModConfig<SavedInventoryData>(Manifest).Items.Select(i => i.ItemCode));
+        }
+
+        [Fact]
+        public void ImportGivesExportedStacksBackWithAttributes()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var hotbar = player.InventoryManager.GetOwnInventory("hotbar");
+            hotbar[0].Itemstack = new ItemStack(AddItem(host, "game:flint"), 5);
+            hotbar[0].Itemstack.Attributes.SetString("note", "kept");
+            host.RunServerLine("/exportinv", player);
+            hotbar[0].Itemstack = null;
+
+            var result = host.RunServerLine("/importinv", player);
+
+            Assert.Contains("player: 1 / 1  [OK]", result);
+            Assert.Contains("Result: 100% PERFECT TRANSFER.", result);
+            Assert.Equal(5, hotbar[0].StackSize);
+            Assert.Equal("kept", hotbar[0].Itemstack.Attributes.GetString("note"));
+        }
+
+        [Fact]
+        public void ImportOverflowFillsImportChestsSteppingEast()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var flint = AddItem(host, "game:flint");
+            AddItem(host, "game:stick");
+            AddBlock(host, "inventorytransfer:importchest-east", EnumBlockMaterial.Wood, "ImportChest");
+            foreach (var name in new[] { "hotbar", "backpack" })
+                foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
+            var data = new SavedInventoryData();
+            data.Items.Add(new TransferableItem { ItemCode = "game:stick", ItemType = "Item", Quantity = 17 * 64, Source = "container" });
+            host.Server.StoreModConfig(data, Manifest);
+
+            var result = host.RunServerLine("/importinv", player);
+
+            Assert.Contains(" - In Chests: 1", result);
+            var acc = host.Server.World.BlockAccessor;
+            var at = player.Entity.Pos.AsBlockPos;
+            var first = Assert.IsType<BlockEntityImportChest>(acc.GetBlockEntity(at));
+            Assert.All(first.Inventory, s => Assert.Equal(64, s.StackSize));
+            var second = Assert.IsType<BlockEntityImportChest>(acc.GetBlockEntity(at.EastCopy()));
+            Assert.Equal(64, second.Inventory.Sum(s => s.StackSize));
+        }
+
+        [Fact]
+        public void ImportEmptiesVesselsSwapsMealBowlsAndReportsUnknownCodes()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            AddItem(host, "game:bucket-wood");
+            AddItem(host, "game:bowl-meal");
+            AddItem(host, "game:bowl-empty");
+            var bucketTree = new TreeAttribute();
+            bucketTree.GetOrAddTreeAttribute("contents").SetString("0", "water");
+            var mealTree = new TreeAttribute();
+            mealTree.SetString("recipeCode", "soup");
+            var data = new SavedInventoryData();
+            data.Items.Add(new TransferableItem { ItemCode = "game:bucket-wood", ItemType = "Item", Quantity = 1, Source = "player", AttributesBase64 = Base64(bucketTree) });
+            data.Items.Add(new TransferableItem { ItemCode = "game:bowl-meal", ItemType = "Item", Quantity = 1, Source = "player", AttributesBase64 = Base64(mealTree) });
+            data.Items.Add(new TransferableItem { ItemCode = "game:nosuchthing", ItemType = "Item", Quantity = 1, Source = "bag" });
+            host.Server.StoreModConfig(data, Manifest);
+
+            var result = host.RunServerLine("/importinv", player);
+
+            Assert.Contains("Liquid vessels emptied: 1", result);
+            Assert.Contains("bag: 0 / 1  [MISSING 1]", result);
+            Assert.Contains("[!] game:nosuchthing", result);
+            var landed = player.InventoryManager.GetOwnInventory("hotbar").Where(s => !s.Empty).Select(s => s.Itemstack).ToList();
+            Assert.Equal(new[] { "game:bucket-wood", "game:bowl-empty" }, landed.Select(s => s.Collectible.Code.ToString()));
+            Assert.False(landed[0].Attributes.HasAttribute("contents"));
+        }
+
+        [Fact]
+        public void CreativeModeRefusesBothCommands()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            player.WorldData.CurrentGameMode = EnumGameMode.Creative;
+
+            Assert.Contains("Export aborted", host.RunServerLine("/exportinv", player));
+            Assert.Contains("Import aborted", host.RunServerLine("/importinv", player));
+            Assert.Null(host.Server.LoadModConfig<SavedInventoryData>(Manifest));
+        }
+    }
+}

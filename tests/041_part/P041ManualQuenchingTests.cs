@@ -1,0 +1,152 @@
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Xunit;
+
+namespace Tests.P041
+{
+    public class P041ManualQuenchingTests
+    {
+        class P041Barrel : BlockEntity, IBlockEntityContainer
+        {
+            public InventoryGeneric Inv;
+            public IInventory Inventory => Inv;
+        }
+
+        static readonly BlockPos Target = new BlockPos(10, 50, 10);
+
+        static GameHost Start(out ServerPlayer player)
+        {
+            var host = TestHost.Start(typeof(global::ManualQuenching), "041_part");
+            player = host.Join("Smith");
+            return host;
+        }
+
+        static ItemStack Hold(GameHost host, ServerPlayer player, string code, float temperature)
+        {
+            var item = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:" + code) });
+            var stack = new ItemStack(item);
+            item.SetTemperature(host.Server.World, stack, temperature);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = stack;
+            player.Entity.Controls.RightMouseDown = true;
+            return stack;
+        }
+
+        static void LookAtWater(GameHost host, ServerPlayer player)
+        {
+            var water = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:water-still-7") });
+            host.Server.World.BlockAccessor.SetBlock(water.BlockId, Target);
+            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, water);
+        }
+
+        static float Temp(GameHost host, ItemStack stack) => stack.Collectible.GetTemperature(host.Server.World, stack);
+
+        static int Sizzles(GameHost host) => host.Server.WorldImpl.Sounds.Count(s => s.Contains("sizzle"));
+
+        [Fact]
+        public void LookingAtWater_CoolsHeldItemStepwiseToZero_WithOneSizzle()
+        {
+            using var host = Start(out var player);
+            LookAtWater(host, player);
+            var stack = Hold(host, player, "ingot-iron", 420);
+
+            host.Tick(400);
+            Assert.Equal(370, Temp(host, stack));
+            host.Tick(200);
+            Assert.Equal(320, Temp(host, stack));
+            // 270, 220, 170, 120, 70, 20, then below 50 the last step sets 0.
+            host.Tick(1400);
+            Assert.Equal(0, Temp(host, stack));
+            host.Tick(1000);
+            Assert.Equal(0, Temp(host, stack));
+            Assert.Equal(1, Sizzles(host));
+        }
+
+        [Fact]
+        public void ReleasingRightMouse_StopsTheChain()
+        {
+            using var host = Start(out var player);
+            LookAtWater(host, player);
+            var stack = Hold(host, player, "ingot-iron", 420);
+            host.Tick(400);
+            player.Entity.Controls.RightMouseDown = false;
+            host.Tick(400);
+            float after = Temp(host, stack);
+            host.Tick(2000);
+            Assert.Equal(after, Temp(host, stack));
+            Assert.True(after >= 320);
+        }
+
+        [Fact]
+        public void ItemBelowFiftyDegrees_IsNotQuenched()
+        {
+            using var host = Start(out var player);
+            LookAtWater(host, player);
+            var stack = Hold(host, player, "ingot-iron", 40);
+            host.Tick(1000);
+            Assert.Equal(40, Temp(host, stack));
+            Assert.Equal(0, Sizzles(host));
+        }
+
+        [Fact]
+        public void SwitchingHotbarSlot_EndsTheQuench()
+        {
+            using var host = Start(out var player);
+            LookAtWater(host, player);
+            var stack = Hold(host, player, "ingot-iron", 420);
+            host.Tick(400);
+            player.Inventory.ActiveHotbarSlotNumber = 1;
+            host.Tick(2000);
+            Assert.Equal(370, Temp(host, stack));
+        }
+
+        [Fact]
+        public void FaceTouchingFluidLayerWater_CountsAsWater()
+        {
+            using var host = Start(out var player);
+            var world = host.Server.WorldImpl;
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+            var water = world.AddBlock(new Block { Code = new AssetLocation("game:water-still-7") });
+            world.BlockAccessor.SetBlock(stone.BlockId, Target);
+            world.BlockAccessor.SetBlock(water.BlockId, Target.UpCopy(), BlockLayersAccess.Fluid);
+            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.DOWN, stone);
+            var stack = Hold(host, player, "ingot-iron", 420);
+            host.Tick(400);
+            Assert.Equal(420, Temp(host, stack));
+
+            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, stone);
+            host.Tick(400);
+            Assert.Equal(370, Temp(host, stack));
+        }
+
+        [Fact]
+        public void HoldingWaterBucket_QuenchesOnlyWhileSneaking()
+        {
+            using var host = Start(out var player);
+            var stack = Hold(host, player, "bucket-water", 420);
+            host.Tick(400);
+            Assert.Equal(420, Temp(host, stack));
+
+            player.Entity.Controls.Sneak = true;
+            host.Tick(400);
+            Assert.Equal(370, Temp(host, stack));
+        }
+
+        [Fact]
+        public void SneakingAtContainerWithWaterPortion_Quenches()
+        {
+            using var host = Start(out var player);
+            var world = host.Server.WorldImpl;
+            var portion = world.AddItem(new Item { Code = new AssetLocation("game:waterportion") });
+            var barrel = new P041Barrel { Pos = Target.Copy(), Inv = new InventoryGeneric(2, "barrel-1", host.Server) };
+            barrel.Inv[1].Itemstack = new ItemStack(portion, 10);
+            world.BlockAccessorImpl.BlockEntities[Target.Copy()] = barrel;
+            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, world.GetBlock(0));
+            player.Entity.Controls.Sneak = true;
+            var stack = Hold(host, player, "ingot-iron", 420);
+            host.Tick(400);
+            Assert.Equal(370, Temp(host, stack));
+        }
+    }
+}
