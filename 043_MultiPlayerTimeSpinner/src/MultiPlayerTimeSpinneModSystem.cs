@@ -172,8 +172,6 @@ namespace MultiPlayerTimeSpinner
 
                     case "players":
                         cfg!.FullSpeedPlayerLimit = ParseInt(valueStr, 1, 1000);
-                        if (cfg!.FullSpeedPlayerLimit == 1)
-                            return TextCommandResult.Success("With Players set to 1 the game will run at full speed(" + cfg!.MaxCalendarSpeedMul.ToString() + ")");
                         break;
 
                     case "maxspeed":
@@ -200,7 +198,7 @@ namespace MultiPlayerTimeSpinner
                         return TextCommandResult.Success(BuildHelpText());
 
                     default:
-                        return TextCommandResult.Error("Unknown key. Use /pst set help");
+                        return TextCommandResult.Error("Unknown key. Use /mpts set help");
                 }
 
                 // Sanitize runs before saving so the file and the running state hold the same
@@ -209,6 +207,8 @@ namespace MultiPlayerTimeSpinner
                 sapi!.StoreModConfig(cfg, ConfigFileName);
                 RecalculateAndApply();
 
+                if (key == "players" && cfg.FullSpeedPlayerLimit == 1)
+                    return TextCommandResult.Success("With Players set to 1 the game will run at full speed(" + cfg!.MaxCalendarSpeedMul.ToString() + ")");
                 return TextCommandResult.Success($"Updated '{key}'. Changes applied.");
             }
             catch (Exception ex)
