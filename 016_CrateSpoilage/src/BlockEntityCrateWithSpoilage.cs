@@ -12,6 +12,9 @@ public class BlockEntityCrateWithSpoilage : BlockEntityBehavior
     {
     }
 
+    // The inventory of the crate this behavior is attached to.
+    private InventoryBase Inventory => ((BlockEntityContainer)Blockentity).Inventory;
+
     public override void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc)
     {
         base.GetBlockInfo(forPlayer, dsc);
