@@ -26,6 +26,8 @@ namespace Vintagestory.API.Common
 
         public string FirstCodePart() => Path?.Split('-')[0];
         public string FirstPathPart(int posFromLeft = 0) => Path?.Split('/')[posFromLeft];
+        /// <summary>The last segment of the path (after the last '/').</summary>
+        public string GetName() => Path?.Substring(Path.LastIndexOf('/') + 1);
         public string EndVariant() => Path?.Substring(Path.LastIndexOf('-') + 1);
         public bool IsWildCard => Path != null && (Path.Contains('*') || Path.StartsWith("@"));
         public bool Valid => !string.IsNullOrEmpty(Path);
