@@ -43,18 +43,22 @@ namespace FenveZo.src.Utils
 
         public static void LogError(string message)
         {
+            Instance.mCoreApi?.Logger.Error("{0}", message);
         }
 
         public static void LogWarning(string message)
         {
+            Instance.mCoreApi?.Logger.Warning("{0}", message);
         }
 
         public static void LogEvent(string message)
         {
+            Instance.mCoreApi?.Logger.Event("{0}", message);
         }
 
         public static void LogSpam(string message)
         {
+            if (sShowSpam) Instance.mCoreApi?.Logger.VerboseDebug("{0}", message);
         }
     }
 }

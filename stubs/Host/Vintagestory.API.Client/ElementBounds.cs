@@ -11,6 +11,7 @@ namespace Vintagestory.API.Client
         public List<ElementBounds> ChildBounds = new List<ElementBounds>();
         public EnumDialogArea Alignment;
         public ElementSizing horizontalSizing, verticalSizing;
+        public ElementSizing BothSizing { set { horizontalSizing = verticalSizing = value; } }
         public double fixedX, fixedY, fixedWidth, fixedHeight, fixedPaddingX, fixedPaddingY, fixedMarginX, fixedMarginY, fixedOffsetX, fixedOffsetY;
         public double percentX, percentY, percentWidth, percentHeight;
         public double absFixedX, absFixedY, absInnerWidth, absInnerHeight, absPaddingX, absPaddingY;

@@ -10,6 +10,7 @@ namespace Vintagestory.API.Client
         A = 83, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Number0 = 109, Number1, Number2, Number3, Number4, Number5, Number6, Number7, Number8, Number9,
         Tilde = 119, Minus, Plus, BracketLeft, BracketRight, Semicolon, Quote, Comma, Period, Slash, BackSlash,
+        LBracket = BracketLeft,
         LastKey = 131
     }
 }

@@ -44,6 +44,10 @@ namespace Vintagestory.API.Client
             return this;
         }
 
+        /// <summary>Elements added until EndClip are drawn inside the clip bounds (laid out as its children).</summary>
+        public GuiComposer BeginClip(ElementBounds clipBounds) => BeginChildElements(clipBounds);
+        public GuiComposer EndClip() => EndChildElements();
+
         public GuiComposer EndChildElements() { if (parents.Count > 0) parents.Pop(); return this; }
 
         public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, strokeWidth, alpha) { Shade = true });
@@ -53,7 +57,12 @@ namespace Vintagestory.API.Client
         public GuiComposer AddStaticText(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementStaticText(Api, text, orientation, bounds, font), key);
         public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementDynamicText(Api, text, font, bounds), key);
         public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, vtmlCode, baseFont, bounds), key);
-        public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, Action<LinkTextComponent> didClickLink, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, vtmlCode, baseFont, bounds), key);
+        public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, Action<LinkTextComponent> didClickLink, string key = null)
+        {
+            var rt = new GuiElementRichtext(Api, vtmlCode, baseFont, bounds);
+            rt.SetNewText(vtmlCode, baseFont, didClickLink);
+            return AddInteractiveElement(rt, key);
+        }
         public GuiComposer AddButton(string text, ActionConsumable onClick, ElementBounds bounds, CairoFont buttonFont, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddInteractiveElement(new GuiElementTextButton(Api, text, buttonFont ?? CairoFont.ButtonText(), onClick, bounds, style), key);
         public GuiComposer AddButton(string text, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddButton(text, onClick, bounds, CairoFont.ButtonText(), style, key);
         public GuiComposer AddSmallButton(string text, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style = EnumButtonStyle.Normal, string key = null) => AddButton(text, onClick, bounds, CairoFont.SmallButtonText(style), style, key);

@@ -53,6 +53,7 @@ namespace Vintagestory.API.Client
     public class GuiElementItemSlotGridBase : GuiElement
     {
         public static double unscaledSlotPadding = 3;
+        public bool KeyboardControlEnabled = true;
         public GuiElementItemSlotGridBase(ICoreClientAPI capi, ElementBounds bounds) : base(capi, bounds) { }
     }
 }

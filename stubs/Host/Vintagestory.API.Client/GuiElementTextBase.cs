@@ -1,5 +1,6 @@
 // Stand-in for the host game's API.
 using System;
+using System.Linq;
 using Cairo;
 using Vintagestory.API.Common;
 
@@ -36,10 +37,17 @@ namespace Vintagestory.API.Client
 
     public class GuiElementRichtext : GuiElementTextBase
     {
-        public GuiElementRichtext(ICoreClientAPI capi, string vtmlCode, CairoFont font, ElementBounds bounds) : base(capi, vtmlCode, font, bounds) { }
+        /// <summary>The links of the text (its &lt;a href="..."&gt; tags), each calling the link handler when triggered.</summary>
+        public LinkTextComponent[] Links = new LinkTextComponent[0];
+        public GuiElementRichtext(ICoreClientAPI capi, string vtmlCode, CairoFont font, ElementBounds bounds) : base(capi, vtmlCode, font, bounds) { SetNewText(vtmlCode, font); }
         public double MaxLineWidth => Bounds.InnerWidth;
         public double TotalHeight => (text ?? "").Split('\n').Length * Font.UnscaledFontsize * 1.3;
-        public void SetNewText(string vtmlCode, CairoFont baseFont, Action<LinkTextComponent> didClickLink = null) { text = vtmlCode; Font = baseFont ?? Font; }
+        public void SetNewText(string vtmlCode, CairoFont baseFont, Action<LinkTextComponent> didClickLink = null)
+        {
+            text = vtmlCode; Font = baseFont ?? Font;
+            Links = System.Text.RegularExpressions.Regex.Matches(vtmlCode ?? "", "<a href=\"([^\"]*)\"").Select(m => new LinkTextComponent { Href = m.Groups[1].Value, onLinkClicked = didClickLink }).ToArray();
+        }
+        public void CalcHeightAndPositions() { }
         public void RecomposeText() { }
         public void BeforeCalcBounds() { }
     }
@@ -47,6 +55,9 @@ namespace Vintagestory.API.Client
     public class LinkTextComponent
     {
         public string Href;
+        public Action<LinkTextComponent> onLinkClicked;
+        /// <summary>Acts as a click on the link.</summary>
+        public void Trigger() => onLinkClicked?.Invoke(this);
     }
 
     public class GuiElementTextButton : GuiElementTextBase
@@ -54,7 +65,9 @@ namespace Vintagestory.API.Client
         public ActionConsumable OnClick;
         public EnumButtonStyle Style;
         public bool Enabled = true;
+        public CairoFont HoverFont;
         public GuiElementTextButton(ICoreClientAPI capi, string text, CairoFont font, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style) : base(capi, text, font, bounds) { OnClick = onClick; Style = style; }
+        public GuiElementTextButton(ICoreClientAPI capi, string text, CairoFont font, CairoFont hoverFont, ActionConsumable onClick, ElementBounds bounds, EnumButtonStyle style) : this(capi, text, font, onClick, bounds, style) { HoverFont = hoverFont; }
         public void SetActive(bool active) { }
         public bool Click() => Enabled && OnClick != null && OnClick();
     }

@@ -5,7 +5,9 @@ using Vintagestory.API.Common;
 namespace Vintagestory.API.Client
 {
     public delegate void ClientPlayerDelegate(IClientPlayer byPlayer);
+    public delegate bool IsPlayerReadyDelegate(ref EnumHandling handling);
     public delegate void KeyEventDelegate(KeyEvent e);
+    public delegate void ChatLineDelegate(int groupId, ref string message, ref EnumHandling handled);
     public delegate void MouseEventDelegate(MouseEvent e);
 
     public interface IClientEventAPI : IEventAPI
@@ -23,6 +25,9 @@ namespace Vintagestory.API.Client
         event MouseEventDelegate MouseDown;
         event MouseEventDelegate MouseUp;
         event MouseEventDelegate MouseMove;
+        event IsPlayerReadyDelegate IsPlayerReady;
+        event ChatLineDelegate OnSendChatMessage;
+        event Func<ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
         void RegisterRenderer(IRenderer renderer, EnumRenderStage renderStage, string profilingName = null);
         void UnregisterRenderer(IRenderer renderer, EnumRenderStage renderStage);
     }

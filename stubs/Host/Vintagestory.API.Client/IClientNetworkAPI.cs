@@ -7,8 +7,9 @@ namespace Vintagestory.API.Client
 
     public interface IClientNetworkAPI : INetworkAPI
     {
-        IClientNetworkChannel RegisterChannel(string channelName);
+        new IClientNetworkChannel RegisterChannel(string channelName);
         new IClientNetworkChannel GetChannel(string channelName);
+        void SendPacketClient(object packetClient);
     }
 
     public interface IClientNetworkChannel : INetworkChannel

@@ -7,6 +7,7 @@ namespace Vintagestory.API.Client
     {
         float CameraPitch { get; set; }
         float CameraYaw { get; set; }
+        EntitySelection CurrentEntitySelection { get; }
         EnumCameraMode CameraMode { get; }
         void ShowChatNotification(string message);
         void TriggerFpAnimation(EnumHandInteract anim);

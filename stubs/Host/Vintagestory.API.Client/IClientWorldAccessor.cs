@@ -8,6 +8,12 @@ namespace Vintagestory.API.Client
     public interface IClientWorldAccessor : IWorldAccessor
     {
         IClientPlayer Player { get; }
+        void AddCameraShake(float strengh);
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }
+        CollisionTester CollisionTester { get; }
+        /// <summary>Shows the blocks in the highlight slot; an empty list clears the slot.</summary>
+        void HighlightBlocks(IPlayer player, int highlightSlotId, System.Collections.Generic.List<Vintagestory.API.MathTools.BlockPos> blocks, System.Collections.Generic.List<int> colors, EnumHighlightBlocksMode mode = EnumHighlightBlocksMode.Absolute, EnumHighlightShape shape = EnumHighlightShape.Arbitrary, float scale = 1f);
+        void HighlightBlocks(IPlayer player, int highlightSlotId, System.Collections.Generic.List<Vintagestory.API.MathTools.BlockPos> blocks, EnumHighlightBlocksMode mode = EnumHighlightBlocksMode.Absolute, EnumHighlightShape shape = EnumHighlightShape.Arbitrary);
+        ILoadedSound LoadSound(SoundParams param);
     }
 }

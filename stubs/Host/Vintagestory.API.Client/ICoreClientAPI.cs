@@ -12,6 +12,10 @@ namespace Vintagestory.API.Client
         new IClientWorldAccessor World { get; }
         IInputAPI Input { get; }
         IGuiAPI Gui { get; }
+        IRenderAPI Render { get; }
+        IAmbientManager Ambient { get; }
+        ITesselatorManager TesselatorManager { get; }
+        ITesselatorAPI Tesselator { get; }
         bool IsSinglePlayer { get; }
         bool IsGamePaused { get; }
         long ElapsedMilliseconds { get; }

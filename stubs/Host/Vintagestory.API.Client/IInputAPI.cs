@@ -13,6 +13,9 @@ namespace Vintagestory.API.Client
         void RegisterHotKeyFirst(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false);
         void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler);
         HotKey GetHotKeyByCode(string toggleKeyCombinationCode);
+        bool IsHotKeyPressed(string hotKeyCode);
+        /// <summary>Raised when the own player switches a control, before the player's controls see it.</summary>
+        event OnEntityAction InWorldAction;
     }
 
     public enum HotkeyType { HelpAndOverlays, GUIOrOtherControls, InventoryHotkeys, CreativeTool, CreativeOrSpectatorTool, CharacterControls, DevTool, MouseModifiers, MouseControls }

@@ -23,17 +23,27 @@ namespace Vintagestory.API.Common.Entities
         public bool Alive = true;
         public EnumEntityState State = EnumEntityState.Active;
         public SyncedTreeAttribute WatchedAttributes = new SyncedTreeAttribute();
-        public TreeAttribute Attributes = new TreeAttribute();
+        public SyncedTreeAttribute Attributes = new SyncedTreeAttribute();
         public EntityDespawnData DespawnReason;
         public bool Swimming, FeetInLiquid, OnGround, Collided;
         public bool IsOnFire;
         public long InChunkIndex3d;
+        public EntityStats Stats = new EntityStats();
+        /// <summary>Where the entity last stood before it began to fall.</summary>
+        public Vec3d PositionBeforeFalling = new Vec3d();
+        /// <summary>Raised by the physics when the entity hits something, with its motion at the impact.</summary>
+        public event Action<double> OnImpact;
+        public Cuboidf CollisionBox = new Cuboidf();
+        public Cuboidf SelectionBox = new Cuboidf();
+        /// <summary>The entity's animations; null where nothing animates it (the stand-in loads no shapes).</summary>
+        public IAnimationManager AnimManager { get; set; }
 
         public EntityPos SidedPos => World?.Side == EnumAppSide.Client ? Pos : ServerPos;
         public List<EntityBehavior> Behaviors => SidedProperties.Behaviors;
         public virtual bool IsInteractable => true;
         public virtual bool ShouldDespawn => !Alive;
         public virtual string GetName() => Code?.ToString();
+        public bool WildCardMatch(AssetLocation wildCard) => wildCard?.WildCardMatch(Code) ?? false;
 
         public virtual void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)
         {
@@ -62,6 +72,13 @@ namespace Vintagestory.API.Common.Entities
             foreach (var b in Behaviors.ToArray()) b.OnEntityReceiveDamage(damageSource, ref damage);
             if (damage > 0) WatchedAttributes.SetFloat("onHurt", damage);
             return damage > 0;
+        }
+
+        /// <summary>The entity eats: each behaviour hears of the saturation gained.</summary>
+        public virtual void ReceiveSaturation(float saturation, EnumFoodCategory foodCat = EnumFoodCategory.Unknown, float saturationLossDelay = 10, float nutritionGainMultiplier = 1)
+        {
+            if (!Alive) return;
+            foreach (var b in Behaviors.ToArray()) b.OnEntityReceiveSaturation(saturation, foodCat, saturationLossDelay, nutritionGainMultiplier);
         }
 
         public virtual void Die(EnumDespawnReason reason = EnumDespawnReason.Death, DamageSource damageSourceForDeath = null)
@@ -121,9 +138,20 @@ namespace Vintagestory.API.Common.Entities
             foreach (var b in Behaviors) b.FromBytes(isSync);
         }
 
+        /// <summary>As FromBytes, then maps a code renamed since the save (old code to new) to its current code.</summary>
+        public virtual void FromBytes(System.IO.BinaryReader reader, bool isSync, Dictionary<string, string> serversideRemaps)
+        {
+            FromBytes(reader, isSync);
+            if (Code != null && serversideRemaps != null && serversideRemaps.TryGetValue(Code.ToShortString(), out var code)) Code = new AssetLocation(code);
+        }
+
         public virtual void TeleportTo(BlockPos position) => TeleportTo(position.ToVec3d());
         public virtual void TeleportToDouble(double x, double y, double z, Action onTeleported = null) { TeleportTo(new Vec3d(x, y, z)); onTeleported?.Invoke(); }
         public virtual void MarkShapeModified() { }
+        /// <summary>Stand-in: the codes of the animations now playing (also kept by the animation manager where the entity has one).</summary>
+        public readonly System.Collections.Generic.HashSet<string> AnimationCodes = new System.Collections.Generic.HashSet<string>();
+        public virtual void StartAnimation(string code) { AnimationCodes.Add(code); AnimManager?.StartAnimation(code); }
+        public virtual void StopAnimation(string code) { AnimationCodes.Remove(code); AnimManager?.StopAnimation(code); }
 
         public T GetBehavior<T>() where T : EntityBehavior => Behaviors.OfType<T>().FirstOrDefault();
         public EntityBehavior GetBehavior(string name) => Behaviors.FirstOrDefault(b => b.PropertyName() == name);

@@ -18,6 +18,7 @@ namespace Vintagestory.API.Common.Entities
         public virtual void OnEntitySpawn() { }
         public virtual void OnEntityLoaded() { }
         public virtual void OnEntityDespawn(EntityDespawnData despawn) { }
+        public virtual void OnEntityReceiveSaturation(float saturation, EnumFoodCategory foodCat = EnumFoodCategory.Unknown, float saturationLossDelay = 10, float nutritionGainMultiplier = 1) { }
         public virtual void OnEntityDeath(DamageSource damageSourceForDeath) { }
         public virtual void OnEntityReceiveDamage(DamageSource damageSource, ref float damage) { }
         public virtual void OnInteract(EntityAgent byEntity, ItemSlot itemslot, Vec3d hitPosition, EnumInteractMode mode, ref EnumHandling handled) { }

@@ -16,6 +16,7 @@ namespace Vintagestory.API.Common.Entities
         public EntityPos(double x, double y, double z, float heading = 0, float pitch = 0, float roll = 0) { X = x; Y = y; Z = z; Yaw = heading; Pitch = pitch; Roll = roll; }
 
         public Vec3d XYZ => new Vec3d(X, Y, Z);
+        public double InternalY => Y + Dimension * 32768;
         public Vec3f XYZFloat => new Vec3f((float)X, (float)Y, (float)Z);
         public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z), Dimension);
         public int XInt => (int)Math.Floor(X);
@@ -25,6 +26,8 @@ namespace Vintagestory.API.Common.Entities
         public EntityPos Copy() { var p = (EntityPos)MemberwiseClone(); p.Motion = Motion.Clone(); return p; }
         public EntityPos SetPos(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public EntityPos SetPos(Vec3d pos) => SetPos(pos.X, pos.Y, pos.Z);
+        /// <summary>Sets the position from one whose Y carries the dimension (32768 blocks per dimension).</summary>
+        public void SetPosWithDimension(Vec3d pos) { Dimension = (int)(pos.Y / 32768); SetPos(pos.X, pos.Y % 32768, pos.Z); }
         public EntityPos SetPos(BlockPos pos) => SetPos(pos.X, pos.Y, pos.Z);
         public EntityPos SetPos(EntityPos pos) => SetPos(pos.X, pos.Y, pos.Z);
         public void SetFrom(EntityPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; Yaw = pos.Yaw; Pitch = pos.Pitch; Roll = pos.Roll; HeadYaw = pos.HeadYaw; HeadPitch = pos.HeadPitch; Dimension = pos.Dimension; Motion.Set(pos.Motion); }

@@ -14,11 +14,17 @@ namespace Vintagestory.API.Common.Entities
         public List<JsonObject> BehaviorsAsJsonObj = new List<JsonObject>();
         public Dictionary<string, string> Variant = new Dictionary<string, string>();
         public EntityServerProperties Server = new EntityServerProperties();
+        public EntityClientProperties Client = new EntityClientProperties();
+        public Vintagestory.API.MathTools.Vec2f CollisionBoxSize = new Vintagestory.API.MathTools.Vec2f(0.5f, 0.5f);
+        public double EyeHeight = 0.1;
+        /// <summary>The box a new entity of this type needs: CollisionBoxSize wide and high, centred on X and Z.</summary>
+        public Vintagestory.API.MathTools.Cuboidf SpawnCollisionBox => new Vintagestory.API.MathTools.Cuboidf(-CollisionBoxSize.X / 2, 0, -CollisionBoxSize.X / 2, CollisionBoxSize.X / 2, CollisionBoxSize.Y, CollisionBoxSize.X / 2);
     }
 
     /// <summary>The server side's part of an entity type.</summary>
     public class EntityServerProperties
     {
         public JsonObject[] BehaviorsAsJsonObj = new JsonObject[0];
+        public List<EntityBehavior> Behaviors = new List<EntityBehavior>();
     }
 }

@@ -22,5 +22,13 @@ namespace Vintagestory.API.Common
         public bool DieInAir;
         public bool DieInLiquid;
         public bool SwimOnLiquid;
+
+        /// <summary>A copy whose base position can be moved without touching this one.</summary>
+        public AdvancedParticleProperties Clone()
+        {
+            var c = (AdvancedParticleProperties)MemberwiseClone();
+            c.basePos = basePos?.Clone();
+            return c;
+        }
     }
 }

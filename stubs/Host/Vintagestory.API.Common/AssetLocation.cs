@@ -4,8 +4,27 @@ using System;
 namespace Vintagestory.API.Common
 {
     /// <summary>"domain:path" with the domain defaulting to "game"; compared case-insensitively on the path as the host does with lower case codes.</summary>
+    [Newtonsoft.Json.JsonConverter(typeof(JsonReader))]
     public class AssetLocation : IEquatable<AssetLocation>, IComparable<AssetLocation>
     {
+        /// <summary>Reads a code written as a "domain:path" string (or as an object with Domain and Path); writing is left as it is.</summary>
+        class JsonReader : Newtonsoft.Json.JsonConverter
+        {
+            public override bool CanWrite => false;
+            public override bool CanConvert(Type objectType) => objectType == typeof(AssetLocation);
+            public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer) => throw new NotSupportedException();
+            public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
+            {
+                var token = Newtonsoft.Json.Linq.JToken.Load(reader);
+                if (token.Type == Newtonsoft.Json.Linq.JTokenType.Null) return null;
+                if (token.Type == Newtonsoft.Json.Linq.JTokenType.String) return new AssetLocation((string)token);
+                var o = (Newtonsoft.Json.Linq.JObject)token;
+                var domain = o.GetValue("Domain", StringComparison.OrdinalIgnoreCase);
+                var path = o.GetValue("Path", StringComparison.OrdinalIgnoreCase);
+                return new AssetLocation { Domain = (string)domain, Path = (string)path };
+            }
+        }
+
         public const char LocationSeparator = ':';
         public string Domain;
         public string Path;
@@ -21,6 +40,8 @@ namespace Vintagestory.API.Common
 
         public AssetLocation(string domain, string path) { Domain = (domain ?? "game").ToLowerInvariant(); Path = path; }
 
+        /// <summary>The location, or null for a null or empty text.</summary>
+        public static AssetLocation CreateOrNull(string domainAndPath) => string.IsNullOrEmpty(domainAndPath) ? null : new AssetLocation(domainAndPath);
         public static AssetLocation Create(string domainAndPath, string defaultDomain = "game")
             => domainAndPath != null && domainAndPath.Contains(':') ? new AssetLocation(domainAndPath) : new AssetLocation(defaultDomain, domainAndPath);
 
@@ -31,6 +52,8 @@ namespace Vintagestory.API.Common
         public string EndVariant() => Path?.Substring(Path.LastIndexOf('-') + 1);
         public bool IsWildCard => Path != null && (Path.Contains('*') || Path.StartsWith("@"));
         public bool Valid => !string.IsNullOrEmpty(Path);
+        /// <summary>The path alone in the "game" domain, else "domain:path".</summary>
+        public string ToShortString() => Domain == "game" ? Path : ToString();
         public string ShortDomain() => Domain == "game" ? "" : Domain;
         public bool BeginsWith(string domain, string partialPath) => Domain == domain && Path.StartsWith(partialPath);
         public bool PathStartsWith(string partialPath) => Path.StartsWith(partialPath);

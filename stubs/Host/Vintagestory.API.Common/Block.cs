@@ -10,11 +10,51 @@ namespace Vintagestory.API.Common
         public override EnumItemClass ItemClass => EnumItemClass.Block;
         public string EntityClass;
         public BlockBehavior[] BlockBehaviors = new BlockBehavior[0];
+        public BlockEntityBehaviorType[] BlockEntityBehaviors = new BlockEntityBehaviorType[0];
         public bool IsLiquid() => LiquidCode != null;
         public string LiquidCode;
         public int Replaceable;
+        public int LiquidLevel;
         public EnumBlockMaterial BlockMaterial;
+        public BlockSounds Sounds = new BlockSounds();
+        /// <summary>Null: a full cube where the block is solid.</summary>
+        public Cuboidf[] CollisionBoxes;
+        public virtual EnumBlockMaterial GetBlockMaterial(IBlockAccessor blockAccessor, BlockPos pos, ItemStack stack = null) => BlockMaterial;
         public AdvancedParticleProperties[] ParticleProperties;
+        /// <summary>Which faces are solid (all six unless the block says otherwise).</summary>
+        public Vintagestory.API.Datastructures.SmallBoolArray SideSolid = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
+        public CompositeShape Shape;
+
+        /// <summary>Air, water, plants and the like (replaceable 6000 or more) give way to a placed block.</summary>
+        public virtual bool IsReplacableBy(Block block) => Replaceable >= 6000;
+
+        /// <summary>The target must give way to this block and the player may build there.</summary>
+        public virtual bool CanPlaceBlock(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref string failureCode)
+        {
+            if (!world.BlockAccessor.GetBlock(blockSel.Position).IsReplacableBy(this)) { failureCode = "notreplaceable"; return false; }
+            if (byPlayer != null && !world.Claims.TryAccess(byPlayer, blockSel.Position, EnumBlockAccessFlags.BuildOrBreak)) { failureCode = "claimed"; return false; }
+            return true;
+        }
+
+        /// <summary>[0]: the horizontal direction from the player towards the block; [1]: UP when the player's eyes are above the block's centre, else DOWN.</summary>
+        public static BlockFacing[] SuggestedHVOrientation(IPlayer byPlayer, BlockSelection blockSel)
+        {
+            var p = byPlayer.Entity.Pos;
+            var t = blockSel.Position;
+            double dx = p.X - (t.X + 0.5), dz = p.Z - (t.Z + 0.5), dy = p.Y + byPlayer.Entity.LocalEyePos.Y - (t.Y + 0.5);
+            var hor = System.Math.Abs(dx) > System.Math.Abs(dz) ? (dx > 0 ? BlockFacing.WEST : BlockFacing.EAST) : (dz > 0 ? BlockFacing.NORTH : BlockFacing.SOUTH);
+            return new[] { hor, dy > 0 ? BlockFacing.UP : BlockFacing.DOWN };
+        }
+
+        public virtual Vintagestory.API.Client.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer) => new Vintagestory.API.Client.WorldInteraction[0];
+
+        /// <summary>The code of this block turned by angle degrees (schematic rotation); a block without orientation keeps its code.</summary>
+        public virtual AssetLocation GetRotatedBlockCode(int angle) => Code;
+        public virtual AssetLocation GetHorizontallyFlippedBlockCode(EnumAxis axis) => Code;
+
+        public virtual Cuboidf[] GetCollisionBoxes(IBlockAccessor blockAccessor, BlockPos pos) => CollisionBoxes;
+        /// <summary>A colour of the block's face for particles; the stand-in has no textures, so -1 (white).</summary>
+        public virtual int GetRandomColor(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos, BlockFacing facing, int rndIndex = -1) => -1;
 
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {

@@ -16,7 +16,7 @@ namespace Vintagestory.API.Common
         public virtual void Initialize(ICoreAPI api)
         {
             Api = api;
-            foreach (var b in Behaviors) b.Initialize(api, null);
+            foreach (var b in Behaviors) b.Initialize(api, b.properties);
         }
 
         public virtual long RegisterGameTickListener(System.Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0)
@@ -37,6 +37,8 @@ namespace Vintagestory.API.Common
         }
         public virtual void OnBlockBroken(IPlayer byPlayer = null) { foreach (var b in Behaviors) b.OnBlockBroken(byPlayer); }
         public virtual void OnBlockUnloaded() { foreach (var b in Behaviors) b.OnBlockUnloaded(); }
+        public virtual void OnReceivedClientPacket(IPlayer fromPlayer, int packetid, byte[] data) { }
+        public virtual void OnReceivedServerPacket(int packetid, byte[] data) { }
         public virtual void MarkDirty(bool redrawOnClient = false, IPlayer skipPlayer = null) { }
 
         public virtual void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
@@ -51,6 +53,8 @@ namespace Vintagestory.API.Common
             foreach (var b in Behaviors) b.ToTreeAttributes(tree);
         }
 
+        /// <summary>Adds this block's mesh to the chunk mesh; false lets the block's default mesh be drawn as well.</summary>
+        public virtual bool OnTesselation(Vintagestory.API.Client.ITerrainMeshPool mesher, Vintagestory.API.Client.ITesselatorAPI tessThreadTesselator) => false;
         public virtual void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc) { foreach (var b in Behaviors) b.GetBlockInfo(forPlayer, dsc); }
 
         public T GetBehavior<T>() where T : class

@@ -1,9 +1,38 @@
 // Stand-in for the host game's API.
+using Vintagestory.API.Datastructures;
+
 namespace Vintagestory.API.Common
 {
     /// <summary>A block entity that holds an inventory.</summary>
     public abstract class BlockEntityContainer : BlockEntity
     {
         public abstract InventoryBase Inventory { get; }
+        public virtual string InventoryClassName => "container";
+
+        /// <summary>The inventory gets its id from the class name and the position, and knows the api and the position.</summary>
+        public override void Initialize(ICoreAPI api)
+        {
+            base.Initialize(api);
+            if (Inventory == null || Pos == null) return;
+            Inventory.LateInitialize(InventoryClassName + "-" + Pos.X + "/" + Pos.Y + "/" + Pos.Z, api);
+            Inventory.Pos = Pos;
+        }
+
+        /// <summary>The inventory is read back from the "inventory" tree, where ToTreeAttributes keeps it.</summary>
+        public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldForResolving)
+        {
+            base.FromTreeAttributes(tree, worldForResolving);
+            var invTree = tree.GetTreeAttribute("inventory");
+            if (invTree != null) Inventory?.FromTreeAttributes(invTree);
+        }
+
+        public override void ToTreeAttributes(ITreeAttribute tree)
+        {
+            base.ToTreeAttributes(tree);
+            if (Inventory == null) return;
+            var invTree = new TreeAttribute();
+            Inventory.ToTreeAttributes(invTree);
+            tree["inventory"] = invTree;
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace Vintagestory.API.Common
         public virtual void Initialize(JsonObject properties) { propertiesAtString = properties?.ToString(); }
         public virtual void OnLoaded(ICoreAPI api) { }
         public virtual void OnUnloaded(ICoreAPI api) { }
+        public virtual Vintagestory.API.Client.WorldInteraction[] GetHeldInteractionHelp(ItemSlot inSlot, ref EnumHandling handling) => new Vintagestory.API.Client.WorldInteraction[0];
         public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handHandling, ref EnumHandling handling) { }
         public virtual bool OnHeldInteractStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandling handling) => true;
         public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandling handling) { }

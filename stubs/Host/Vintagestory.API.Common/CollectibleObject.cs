@@ -14,8 +14,22 @@ namespace Vintagestory.API.Common
         public EnumTool? Tool;
         public TransitionableProperties[] TransitionableProps;
         public JsonObject Attributes;
+        /// <summary>Light it gives off: hue, saturation, brightness.</summary>
+        public byte[] LightHsv = new byte[3];
+        public FoodNutritionProperties NutritionProps;
         public Dictionary<string, string> VariantStrict = new Dictionary<string, string>();
         public Dictionary<string, string> Variant => VariantStrict;
+
+        /// <summary>The code with one variant's value replaced; the path ends in the variant values, dash-separated, in the order of Variant.</summary>
+        public AssetLocation CodeWithVariant(string type, string value)
+        {
+            var parts = Code.Path.Split('-');
+            int index = new List<string>(VariantStrict.Keys).IndexOf(type);
+            int at = parts.Length - VariantStrict.Count + index;
+            if (index < 0 || at < 0) return Code.Clone();
+            parts[at] = value;
+            return Code.CopyWithPath(string.Join("-", parts));
+        }
         public CollectibleBehavior[] CollectibleBehaviors = new CollectibleBehavior[0];
 
         public abstract int Id { get; }
@@ -27,6 +41,8 @@ namespace Vintagestory.API.Common
 
         public virtual int GetMaxDurability(ItemStack itemstack) => Durability;
         public virtual int GetRemainingDurability(ItemStack itemstack) => itemstack.Attributes.GetInt("durability", GetMaxDurability(itemstack));
+
+        public virtual void SetDurability(ItemStack itemstack, int amount) => itemstack.Attributes.SetInt("durability", amount);
 
         public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, int amount = 1)
         {
@@ -77,6 +93,20 @@ namespace Vintagestory.API.Common
         public virtual string GetHeldItemName(ItemStack itemStack) => Code?.ToString();
         public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { }
 
+        /// <summary>The help lines of the held item: those its behaviours give, in order, until one prevents the rest.</summary>
+        public virtual Vintagestory.API.Client.WorldInteraction[] GetHeldInteractionHelp(ItemSlot inSlot)
+        {
+            var list = new List<Vintagestory.API.Client.WorldInteraction>();
+            foreach (var b in CollectibleBehaviors)
+            {
+                var handling = EnumHandling.PassThrough;
+                var lines = b.GetHeldInteractionHelp(inSlot, ref handling);
+                if (lines != null) list.AddRange(lines);
+                if (handling == EnumHandling.PreventSubsequent) break;
+            }
+            return list.ToArray();
+        }
+
         public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling)
         {
             var handled = EnumHandHandling.NotHandled;
@@ -118,6 +148,14 @@ namespace Vintagestory.API.Common
         public virtual bool OnHeldAttackStep(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) => false;
         public virtual void OnHeldAttackStop(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) { }
         public virtual void OnHeldIdle(ItemSlot slot, EntityAgent byEntity) { }
+        public virtual void OnHeldActionAnimStart(ItemSlot slot, EntityAgent byEntity, EnumHandInteract type) { }
+        public virtual void OnAttackingWith(IWorldAccessor world, Entity byEntity, Entity attackedEntity, ItemSlot itemslot) { }
+        /// <summary>Called each tick while a stack of this lies on the ground.</summary>
+        public virtual void OnGroundIdle(EntityItem entityItem) { }
+        /// <summary>The animation a holder plays in third person while idle with this in hand; from the "heldTpIdleAnimation" attribute.</summary>
+        public virtual string GetHeldTpIdleAnimation(ItemSlot activeHotbarSlot, Entity forEntity, EnumHand hand) => Attributes?["heldTpIdleAnimation"].AsString();
+        /// <summary>The animation a holder plays in third person while using this; from the "heldTpUseAnimation" attribute.</summary>
+        public virtual string GetHeldTpUseAnimation(ItemSlot activeHotbarSlot, Entity forEntity) => Attributes?["heldTpUseAnimation"].AsString();
         public virtual void OnHeldDropped(IWorldAccessor world, IPlayer byPlayer, ItemSlot slot, int quantity, ref EnumHandling handling) { }
 
         public T GetCollectibleBehavior<T>(bool withInheritance = false) where T : CollectibleBehavior

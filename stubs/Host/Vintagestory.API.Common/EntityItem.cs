@@ -12,7 +12,22 @@ namespace Vintagestory.API.Common
 
         public ItemStack Itemstack { get => Slot.Itemstack; set => Slot.Itemstack = value; }
 
-        public virtual bool CanCollect(Entity byEntity) => Alive;
+        public override void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)
+        {
+            base.Initialize(properties, api, InChunkIndex3d);
+            itemSpawnedMilliseconds = World?.ElapsedMilliseconds ?? 0;
+        }
+
+        /// <summary>While it lies there alive, its collectible's OnGroundIdle runs each tick.</summary>
+        public override void OnGameTick(float dt)
+        {
+            if (Alive) Itemstack?.Collectible?.OnGroundIdle(this);
+            base.OnGameTick(dt);
+        }
+
+        /// <summary>A live item may be collected once it has lain for a second (the pickup delay).</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public virtual bool CanCollect(Entity byEntity) => Alive && (World == null || World.ElapsedMilliseconds - itemSpawnedMilliseconds >= 1000);
     }
 
     public class EntityItemSlot : ItemSlot

@@ -4,6 +4,16 @@ namespace Vintagestory.API.Common
     public class EntityPlayer : EntityAgent
     {
         public string PlayerUID;
+        /// <summary>Called after each physics step of the player.</summary>
+        public PhysicsTickDelegate PhysicsUpdateWatcher;
+        /// <summary>A player's box is 0.6 wide and 1.85 high; its animations are kept by a PlayerAnimationManager.</summary>
+        public EntityPlayer()
+        {
+            CollisionBox = new Vintagestory.API.MathTools.Cuboidf(-0.3f, 0, -0.3f, 0.3f, 1.85f, 0.3f);
+            var anims = new PlayerAnimationManager();
+            anims.Init(null, this);
+            AnimManager = anims;
+        }
         public IPlayer Player => World?.PlayerByUid(PlayerUID);
         public override ItemSlot ActiveHandItemSlot => Player?.InventoryManager?.ActiveHotbarSlot;
         /// <summary>A player's right hand is its active hotbar slot, unless a slot was set.</summary>

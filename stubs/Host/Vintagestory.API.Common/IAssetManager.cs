@@ -7,6 +7,8 @@ namespace Vintagestory.API.Common
     {
         Dictionary<AssetLocation, IAsset> AllAssets { get; }
         bool Exists(AssetLocation location);
+        /// <summary>Puts the asset in under the location, replacing one that is there.</summary>
+        void Add(AssetLocation path, IAsset asset);
         IAsset Get(AssetLocation location);
         IAsset Get(string location);
         T Get<T>(AssetLocation location);

@@ -9,12 +9,14 @@ namespace Vintagestory.API.Common
         int MapSizeX { get; }
         int MapSizeY { get; }
         int MapSizeZ { get; }
+        bool IsValidPos(BlockPos pos);
         Block GetBlock(BlockPos pos);
         Block GetBlock(BlockPos pos, int layer);
         Block GetBlock(int x, int y, int z);
         Block GetBlock(int blockId);
         Block GetBlock(AssetLocation code);
         int GetBlockId(BlockPos pos);
+        IWorldChunk GetChunkAtBlockPos(BlockPos pos);
         void SetBlock(int blockId, BlockPos pos);
         void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);
         void SetBlock(int blockId, BlockPos pos, int layer);
@@ -29,6 +31,10 @@ namespace Vintagestory.API.Common
         void MarkBlockModified(BlockPos pos, bool doRelight = true);
         void TriggerNeighbourBlockUpdate(BlockPos pos);
         int GetRainMapHeightAt(int posX, int posZ);
+        int GetRainMapHeightAt(BlockPos pos);
+        int GetDistanceToRainFall(BlockPos pos, int horziontalSearchWidth = 4, int verticalSearchWidth = 1);
+        ClimateCondition GetClimateAt(BlockPos pos, EnumGetClimateMode mode = EnumGetClimateMode.NowValues, double totalDays = 0);
+        Vec3d GetWindSpeedAt(BlockPos pos);
         int GetTerrainMapheightAt(BlockPos pos);
         void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false);
     }

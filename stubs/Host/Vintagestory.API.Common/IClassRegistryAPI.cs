@@ -24,6 +24,7 @@ namespace Vintagestory.API.Common
         Type GetCollectibleBehaviorClass(string name);
         BlockEntity CreateBlockEntity(string blockEntityClass);
         Entity CreateEntity(string entityClass);
+        string GetEntityClassName(Type entityType);
         Entity CreateEntity(EntityProperties entityType);
         EntityBehavior CreateEntityBehavior(Entity forEntity, string entityBehaviorName);
     }

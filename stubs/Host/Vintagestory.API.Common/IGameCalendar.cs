@@ -18,6 +18,7 @@ namespace Vintagestory.API.Common
         EnumMoonPhase MoonPhase { get; }
         double MoonPhaseExact { get; }
         EnumSeason GetSeason(Vintagestory.API.MathTools.BlockPos pos);
+        float GetDayLightStrength(double x, double z);
         void SetTimeSpeedModifier(string name, float speed);
         void RemoveTimeSpeedModifier(string name);
         void Add(float hours);

@@ -16,6 +16,8 @@ namespace Vintagestory.API.Common
         void MarkSlotDirty(int slotId);
         int GetSlotId(ItemSlot slot);
         void DiscardAll();
+        object Open(IPlayer player);
+        bool HasOpened(IPlayer player);
         void DropAll(Vintagestory.API.MathTools.Vec3d pos, int maxStackSize = 0);
     }
 }

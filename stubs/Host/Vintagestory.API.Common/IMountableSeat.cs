@@ -3,5 +3,9 @@ namespace Vintagestory.API.Common
 {
     public interface IMountableSeat
     {
+        /// <summary>The entity the seat belongs to.</summary>
+        Vintagestory.API.Common.Entities.Entity Entity { get; }
+        /// <summary>The controls a mounted passenger drives; by default those of the seat's own entity.</summary>
+        EntityControls Controls => (Entity as EntityAgent)?.Controls;
     }
 }

@@ -3,6 +3,7 @@ namespace Vintagestory.API.Common
 {
     public interface INetworkAPI
     {
+        INetworkChannel RegisterChannel(string channelName);
         INetworkChannel GetChannel(string channelName);
     }
 

@@ -18,6 +18,7 @@ namespace Vintagestory.API.Common
         public bool PutLocked { get; set; }
         public bool IsDirty => dirtySlots.Count > 0;
         public HashSet<int> dirtySlots = new HashSet<int>();
+        public float baseWeight;
 
         public event Action<int> SlotModified;
         public event Action<ItemStack> OnSlotModifiedWithStack;
@@ -37,7 +38,22 @@ namespace Vintagestory.API.Common
         public abstract ItemSlot this[int slotId] { get; set; }
         public virtual bool Empty => this.All(s => s.Empty);
         public virtual int CountForNetworkPacket => Count;
-        public virtual float GetTransitionSpeedMul(EnumTransitionType transType, ItemStack stack) => 1;
+        /// <summary>Each subscriber gets the speed so far and returns the new one.</summary>
+        public event CustomGetTransitionSpeedMulDelegate OnAcquireTransitionSpeed;
+
+        public virtual float GetTransitionSpeedMul(EnumTransitionType transType, ItemStack stack)
+        {
+            float mul = 1;
+            if (OnAcquireTransitionSpeed != null)
+                foreach (CustomGetTransitionSpeedMulDelegate d in OnAcquireTransitionSpeed.GetInvocationList()) mul = d(transType, stack, mul);
+            return mul;
+        }
+
+        /// <summary>Empties every slot; nothing is dropped.</summary>
+        public virtual void Clear()
+        {
+            foreach (var slot in this) slot.Itemstack = null;
+        }
 
         public virtual void LateInitialize(string inventoryID, ICoreAPI api)
         {
@@ -47,6 +63,27 @@ namespace Vintagestory.API.Common
             instanceID = i < 0 ? null : inventoryID.Substring(i + 1);
         }
 
+        public event Action<IPlayer> OnInventoryOpened;
+        public event Action<IPlayer> OnInventoryClosed;
+        public readonly HashSet<string> openedByPlayerUids = new HashSet<string>();
+
+        /// <summary>A player opens this inventory: it is noted and OnInventoryOpened fires.</summary>
+        public virtual object Open(IPlayer player)
+        {
+            openedByPlayerUids.Add(player.PlayerUID);
+            OnInventoryOpened?.Invoke(player);
+            return null;
+        }
+
+        public virtual object Close(IPlayer player)
+        {
+            openedByPlayerUids.Remove(player.PlayerUID);
+            OnInventoryClosed?.Invoke(player);
+            return null;
+        }
+
+        public bool HasOpened(IPlayer player) => openedByPlayerUids.Contains(player.PlayerUID);
+
         public virtual void MarkSlotDirty(int slotId) => dirtySlots.Add(slotId);
         public virtual int GetSlotId(ItemSlot slot) { for (int i = 0; i < Count; i++) if (this[i] == slot) return i; return -1; }
 
@@ -54,6 +91,7 @@ namespace Vintagestory.API.Common
         {
             int id = GetSlotId(slot);
             MarkSlotDirty(id);
+            OnItemSlotModified(slot);
             SlotModified?.Invoke(id);
             OnSlotModifiedWithStack?.Invoke(extractedStack);
         }
@@ -79,6 +117,23 @@ namespace Vintagestory.API.Common
             foreach (var s in this) if ((skipSlots == null || !skipSlots.Contains(s)) && !s.Empty && s.Itemstack.Equals(Api?.World, sourceSlot.Itemstack) && s.GetRemainingSlotSpace(sourceSlot.Itemstack) > 0) return s;
             foreach (var s in this) if ((skipSlots == null || !skipSlots.Contains(s)) && s.Empty && s.CanHold(sourceSlot)) return s;
             return null;
+        }
+
+        /// <summary>The slot and weight a stack would go to (weight 0 and no slot = none suits).</summary>
+        public virtual WeightedSlot GetBestSuitedSlot(ItemSlot sourceSlot, ItemStackMoveOperation op, List<ItemSlot> skipSlots = null)
+        {
+            var slot = GetBestSuitedSlot(sourceSlot, skipSlots);
+            return new WeightedSlot { slot = slot, weight = slot == null ? 0 : 1 };
+        }
+
+        public virtual ItemSlot GetAutoPushIntoSlot(BlockFacing atBlockFace, ItemSlot fromSlot) => GetBestSuitedSlot(fromSlot);
+
+        protected ItemSlot[] GenEmptySlots(int quantity) => Enumerable.Range(0, quantity).Select(NewSlot).ToArray();
+
+        public virtual void ResolveBlocksOrItems()
+        {
+            if (Api?.World == null) return;
+            foreach (var slot in this) slot?.Itemstack?.ResolveBlockOrItem(Api.World);
         }
 
         public ItemSlot FirstNonEmptySlot => this.FirstOrDefault(s => !s.Empty);
@@ -112,9 +167,11 @@ namespace Vintagestory.API.Common
 
         protected virtual ItemSlot NewSlot(int slotId) => new ItemSlot(this);
 
-        public abstract IEnumerator<ItemSlot> GetEnumerator();
+        public virtual IEnumerator<ItemSlot> GetEnumerator() { for (int i = 0; i < Count; i++) yield return this[i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
+
+    public delegate float CustomGetTransitionSpeedMulDelegate(EnumTransitionType transType, ItemStack stack, float mulByConfig);
 
     public enum EnumTransitionType { Perish, Dry, Burn, Cure, Convert, Ripen, Melt, Harden, None }
 }

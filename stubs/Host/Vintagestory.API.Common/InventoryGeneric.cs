@@ -9,14 +9,34 @@ namespace Vintagestory.API.Common
     {
         protected ItemSlot[] slots;
 
-        public InventoryGeneric(int quantitySlots, string className, string instanceId, ICoreAPI api) : base(className, instanceId, api)
+        public InventoryGeneric(int quantitySlots, string className, string instanceId, ICoreAPI api, NewSlotDelegate onNewSlot = null) : base(className, instanceId, api)
         {
-            slots = Enumerable.Range(0, quantitySlots).Select(NewSlot).ToArray();
+            slots = Enumerable.Range(0, quantitySlots).Select(i => onNewSlot?.Invoke(i, this) ?? NewSlot(i)).ToArray();
         }
 
         public InventoryGeneric(int quantitySlots, string invId, ICoreAPI api) : base(invId, api)
         {
             slots = Enumerable.Range(0, quantitySlots).Select(NewSlot).ToArray();
+        }
+
+        /// <summary>Slots made by onNewSlot (e.g. a special slot type).</summary>
+        public InventoryGeneric(int quantitySlots, string invId, ICoreAPI api, NewSlotDelegate onNewSlot) : base(invId, api)
+        {
+            slots = Enumerable.Range(0, quantitySlots).Select(i => onNewSlot?.Invoke(i, this) ?? NewSlot(i)).ToArray();
+        }
+
+        /// <summary>Spoil speed factors by the stack's food category.</summary>
+        public Dictionary<EnumFoodCategory, float> PerishableFactorByFoodCategory;
+        /// <summary>Speed factors by transition type.</summary>
+        public Dictionary<EnumTransitionType, float> TransitionableSpeedMulByType;
+
+        public override float GetTransitionSpeedMul(EnumTransitionType transType, ItemStack stack)
+        {
+            float mul = base.GetTransitionSpeedMul(transType, stack);
+            if (TransitionableSpeedMulByType != null && TransitionableSpeedMulByType.TryGetValue(transType, out var byType)) mul *= byType;
+            var cat = stack?.Collectible?.NutritionProps?.FoodCategory;
+            if (transType == EnumTransitionType.Perish && cat != null && PerishableFactorByFoodCategory != null && PerishableFactorByFoodCategory.TryGetValue(cat.Value, out var byCat)) mul *= byCat;
+            return mul;
         }
 
         public override int Count => slots.Length;
@@ -25,4 +45,6 @@ namespace Vintagestory.API.Common
         public override void ToTreeAttributes(ITreeAttribute tree) => SlotsToTreeAttributes(slots, tree);
         public override IEnumerator<ItemSlot> GetEnumerator() => ((IEnumerable<ItemSlot>)slots).GetEnumerator();
     }
+
+    public delegate ItemSlot NewSlotDelegate(int slotId, InventoryGeneric self);
 }

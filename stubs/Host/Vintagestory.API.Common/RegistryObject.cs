@@ -18,6 +18,13 @@ namespace Vintagestory.API.Common
             return parts != null && posFromRight < parts.Length ? parts[parts.Length - 1 - posFromRight] : null;
         }
 
+        /// <summary>The code's path without its first <paramref name="partsCount"/> dash-separated parts.</summary>
+        public string CodeEndWithoutParts(int partsCount)
+        {
+            var parts = Code?.Path?.Split('-');
+            return parts == null ? null : string.Join("-", parts, System.Math.Min(partsCount, parts.Length), parts.Length - System.Math.Min(partsCount, parts.Length));
+        }
+
         public bool WildCardMatch(AssetLocation wildCard) => wildCard?.WildCardMatch(Code) ?? false;
         public bool WildCardMatch(string wildCard) => WildCardMatch(new AssetLocation(wildCard));
         public bool WildCardMatch(string[] wildCards) => System.Array.Exists(wildCards, WildCardMatch);

@@ -10,6 +10,8 @@ namespace Vintagestory.API.Config
         public const int InfoLogChatGroup = -4;
         public const int ConsoleGroup = -3;
         public const int ChunkSize = 32;
+        /// <summary>The code of the player entity type.</summary>
+        public static Vintagestory.API.Common.AssetLocation EntityPlayerTypeCode = new Vintagestory.API.Common.AssetLocation("game", "player");
         public const int MaxWorldSizeXZ = 67108864;
         public const float GravityPerSecond = 0.37f;
         public const string DefaultDomain = "game";

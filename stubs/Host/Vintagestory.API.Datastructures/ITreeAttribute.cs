@@ -11,6 +11,7 @@ namespace Vintagestory.API.Datastructures
         IAttribute[] Values { get; }
         string[] Keys { get; }
         bool HasAttribute(string key);
+        bool TryGetAttribute(string key, out IAttribute value);
         void RemoveAttribute(string key);
         void SetAttribute(string key, IAttribute value);
         void MergeTree(ITreeAttribute sourceTree);

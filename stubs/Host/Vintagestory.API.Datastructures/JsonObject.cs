@@ -7,8 +7,18 @@ using Newtonsoft.Json.Linq;
 namespace Vintagestory.API.Datastructures
 {
     /// <summary>A read view on a Newtonsoft JSON token.</summary>
+    [JsonConverter(typeof(Reader))]
     public class JsonObject
     {
+        /// <summary>Reads any JSON value as a JsonObject over it; writing is left as it is.</summary>
+        class Reader : JsonConverter
+        {
+            public override bool CanWrite => false;
+            public override bool CanConvert(Type objectType) => objectType == typeof(JsonObject);
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => new JsonObject(JToken.Load(reader));
+        }
+
         readonly JToken token;
 
         public JsonObject(JToken token) { this.token = token; }
@@ -47,6 +57,8 @@ namespace Vintagestory.API.Datastructures
         }
 
         public T[] AsArray<T>(T[] defaultValue = null) => token is JArray a ? a.ToObject<T[]>() : defaultValue;
+        /// <summary>As AsArray; the domain is the one asset codes in the array default to, which plain values don't use.</summary>
+        public T[] AsArray<T>(T[] defaultValue, string defaultDomain) => AsArray(defaultValue);
 
         public override string ToString() => token?.ToString(Formatting.None);
     }

@@ -17,7 +17,7 @@ namespace Vintagestory.API.Datastructures
         {
             [1] = () => new IntAttribute(), [2] = () => new LongAttribute(), [3] = () => new DoubleAttribute(),
             [4] = () => new FloatAttribute(), [5] = () => new StringAttribute(), [6] = () => new TreeAttribute(),
-            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(),
+            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [14] = () => new LongArrayAttribute(),
         };
 
         public static void RegisterAttribute(int id, Func<IAttribute> factory) => Factories[id] = factory;
@@ -30,6 +30,7 @@ namespace Vintagestory.API.Datastructures
         public int GetAttributeId() => 6;
         public object GetValue() => this;
         public bool HasAttribute(string key) => attributes.ContainsKey(key);
+        public bool TryGetAttribute(string key, out IAttribute value) { value = GetAttribute(key); return value != null; }
         public void RemoveAttribute(string key) => attributes.Remove(key);
         public void SetAttribute(string key, IAttribute value) => attributes[key] = value;
         public IAttribute GetAttribute(string key) => key != null && attributes.TryGetValue(key, out var a) ? a : null;

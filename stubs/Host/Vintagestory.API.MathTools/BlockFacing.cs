@@ -13,6 +13,8 @@ namespace Vintagestory.API.MathTools
         public static readonly BlockFacing DOWN = new BlockFacing("down", 5, new Vec3i(0, -1, 0), 4);
         public static readonly BlockFacing[] ALLFACES = { NORTH, EAST, SOUTH, WEST, UP, DOWN };
         public static readonly BlockFacing[] HORIZONTALS = { NORTH, EAST, SOUTH, WEST };
+        /// <summary>The horizontals by angle, counter-clockwise from east (0 degrees); HorizontalAngleIndex is the place in it.</summary>
+        public static readonly BlockFacing[] HORIZONTALS_ANGLEORDER = { EAST, NORTH, WEST, SOUTH };
         public static readonly BlockFacing[] VERTICALS = { UP, DOWN };
 
         readonly int oppositeIndex;
@@ -21,7 +23,8 @@ namespace Vintagestory.API.MathTools
         public Vec3i Normali { get; }
         public Vec3f Normalf => new Vec3f(Normali.X, Normali.Y, Normali.Z);
         public Vec3d Normald => new Vec3d(Normali.X, Normali.Y, Normali.Z);
-        public int HorizontalAngleIndex => Index < 4 ? Index : -1;
+        public int HorizontalAngleIndex => System.Array.IndexOf(HORIZONTALS_ANGLEORDER, this);
+        public EnumAxis Axis => Index == 0 || Index == 2 ? EnumAxis.Z : Index < 4 ? EnumAxis.X : EnumAxis.Y;
         public bool IsHorizontal => Index < 4;
         public bool IsVertical => Index >= 4;
         public BlockFacing Opposite => ALLFACES[oppositeIndex];

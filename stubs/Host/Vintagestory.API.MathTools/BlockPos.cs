@@ -25,6 +25,8 @@ namespace Vintagestory.API.MathTools
         public BlockPos Set(BlockPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; dimension = pos.dimension; return this; }
         public BlockPos Set(Vec3d pos) { X = (int)Math.Floor(pos.X); Y = (int)Math.Floor(pos.Y); Z = (int)Math.Floor(pos.Z); return this; }
         public BlockPos SetAll(BlockPos pos) => Set(pos);
+        /// <summary>Sets the position from coordinates whose y still holds the dimension (y = dim * 32768 + y).</summary>
+        public BlockPos SetAndCorrectDimension(int x, int y, int z) { X = x; Y = y % 32768; Z = z; dimension = y / 32768; return this; }
         public BlockPos Add(int dx, int dy, int dz) { X += dx; Y += dy; Z += dz; return this; }
         public BlockPos Add(BlockPos o) => Add(o.X, o.Y, o.Z);
         public BlockPos Add(Vec3i o) => Add(o.X, o.Y, o.Z);
@@ -57,6 +59,7 @@ namespace Vintagestory.API.MathTools
         public int HorDistanceSqTo(double x, double z) { double dx = X - x, dz = Z - z; return (int)(dx * dx + dz * dz); }
 
         public Vec3d ToVec3d() => new Vec3d(X, Y, Z);
+        public Vec3f ToVec3f() => new Vec3f(X, Y, Z);
         public Vec3i ToVec3i() => new Vec3i(X, Y, Z);
         public Vec3d ToCenter() => new Vec3d(X + 0.5, Y + 0.5, Z + 0.5);
 

@@ -21,12 +21,14 @@ namespace Vintagestory.API.MathTools
         public Vec3d Clone() => new Vec3d(X, Y, Z);
         public Vec3d Set(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public Vec3d Set(Vec3d o) => Set(o.X, o.Y, o.Z);
+        public Vec3d Set(BlockPos pos) => Set(pos.X, pos.Y, pos.Z);
         public Vec3d Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
         public Vec3d Add(double d) => Add(d, d, d);
         public Vec3d Add(Vec3d o) => Add(o.X, o.Y, o.Z);
         public Vec3d Add(Vec3f o) => Add(o.X, o.Y, o.Z);
         public Vec3d AddCopy(double x, double y, double z) => new Vec3d(X + x, Y + y, Z + z);
         public Vec3d AddCopy(Vec3d o) => AddCopy(o.X, o.Y, o.Z);
+        public Vec3d OffsetCopy(float x, float y, float z) => AddCopy(x, y, z);
         public Vec3d AddCopy(BlockFacing f) => AddCopy(f.Normali.X, f.Normali.Y, f.Normali.Z);
         public Vec3d Sub(double x, double y, double z) { X -= x; Y -= y; Z -= z; return this; }
         public Vec3d Sub(Vec3d o) => Sub(o.X, o.Y, o.Z);
@@ -47,10 +49,14 @@ namespace Vintagestory.API.MathTools
         public double HorizontalSquareDistanceTo(Vec3d o) { double dx = X - o.X, dz = Z - o.Z; return dx * dx + dz * dz; }
         public double HorizontalSquareDistanceTo(double x, double z) { double dx = X - x, dz = Z - z; return dx * dx + dz * dz; }
         public Vec3f ToVec3f() => new Vec3f((float)X, (float)Y, (float)Z);
+        /// <summary>A copy turned by yaw radians around the Y axis.</summary>
+        public Vec3d RotatedCopy(float yaw) { double c = Math.Cos(yaw), s = Math.Sin(yaw); return new Vec3d(c * X + s * Z, Y, -s * X + c * Z); }
 
         public bool Equals(Vec3d o) => o is not null && X == o.X && Y == o.Y && Z == o.Z;
         public override bool Equals(object obj) => obj is Vec3d o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+        public static bool operator ==(Vec3d a, Vec3d b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(Vec3d a, Vec3d b) => !(a == b);
         public static Vec3d operator +(Vec3d a, Vec3d b) => new Vec3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vec3d operator -(Vec3d a, Vec3d b) => new Vec3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vec3d operator *(Vec3d a, double f) => new Vec3d(a.X * f, a.Y * f, a.Z * f);

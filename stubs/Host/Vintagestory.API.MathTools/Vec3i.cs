@@ -18,6 +18,7 @@ namespace Vintagestory.API.MathTools
         public Vec3i Add(int x, int y, int z) { X += x; Y += y; Z += z; return this; }
         public Vec3i AddCopy(int x, int y, int z) => new Vec3i(X + x, Y + y, Z + z);
         public BlockPos AsBlockPos => new BlockPos(X, Y, Z);
+        public BlockPos ToBlockPos() => new BlockPos(X, Y, Z);
         public bool Equals(Vec3i o) => o is not null && X == o.X && Y == o.Y && Z == o.Z;
         public override bool Equals(object obj) => obj is Vec3i o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);

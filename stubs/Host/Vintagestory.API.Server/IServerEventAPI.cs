@@ -27,9 +27,11 @@ namespace Vintagestory.API.Server
         event BlockBrokenDelegate DidBreakBlock;
         event BlockPlacedDelegate DidPlaceBlock;
         event BlockUsedDelegate DidUseBlock;
+        event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);
         void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType);
+        void GetWorldgenBlockAccessor(WorldGenThreadDelegate handler);
     }
 
     public enum EnumServerRunPhase { Start = 0, Initialization, Configuration, LoadGamePre, GameReady, LoadGame, WorldReady, ModsAndConfigReady, AssetsFinalize, RunGame, Shutdown, Exit }

@@ -7,7 +7,7 @@ namespace Vintagestory.API.Server
 
     public interface IServerNetworkAPI : INetworkAPI
     {
-        IServerNetworkChannel RegisterChannel(string channelName);
+        new IServerNetworkChannel RegisterChannel(string channelName);
         new IServerNetworkChannel GetChannel(string channelName);
     }
 

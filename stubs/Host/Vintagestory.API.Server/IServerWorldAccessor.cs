@@ -8,6 +8,10 @@ namespace Vintagestory.API.Server
     public interface IServerWorldAccessor : IWorldAccessor
     {
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }
+        /// <summary>Entity codes renamed since a save, old code to new.</summary>
+        System.Collections.Generic.Dictionary<string, string> RemappedEntities { get; }
         void DespawnEntity(Entity entity, EntityDespawnData reason);
+        int Seed { get; }
+        int SeaLevel { get; }
     }
 }

@@ -28,6 +28,7 @@ namespace Vintagestory.Common
         }
 
         public void Add(AssetLocation location, byte[] data) => AllAssets[location] = new Asset(data, location);
+        public void Add(AssetLocation path, IAsset asset) => AllAssets[Lower(path)] = asset;
 
         public bool Exists(AssetLocation location) => AllAssets.ContainsKey(Lower(location));
         public IAsset Get(AssetLocation location) => TryGet(location) ?? throw new Exception("Asset " + location + " could not be found");

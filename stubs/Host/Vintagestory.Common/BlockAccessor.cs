@@ -20,6 +20,7 @@ namespace Vintagestory.Common
         public int MapSizeX => 1024000;
         public int MapSizeY => 256;
         public int MapSizeZ => 1024000;
+        public bool IsValidPos(BlockPos pos) => pos.X >= 0 && pos.Z >= 0 && pos.Y >= 0 && pos.X < MapSizeX && pos.Z < MapSizeZ && pos.Y < MapSizeY;
 
         public Block GetBlock(BlockPos pos) => world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0);
         public Block GetBlock(BlockPos pos, int layer)
@@ -33,9 +34,23 @@ namespace Vintagestory.Common
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
         public Block GetBlock(int blockId) => world.GetBlock(blockId);
         public Block GetBlock(AssetLocation code) => world.GetBlock(code);
-        public int GetBlockId(BlockPos pos) => BlockIds.TryGetValue(pos, out var id) ? id : 0;
+        public virtual int GetBlockId(BlockPos pos) => BlockIds.TryGetValue(pos, out var id) ? id : 0;
 
-        public void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, (ItemStack)null);
+        /// <summary>The chunks handed out by GetChunkAtBlockPos, by chunk x, y, z.</summary>
+        public readonly Dictionary<(int, int, int), ServerChunk> Chunks = new Dictionary<(int, int, int), ServerChunk>();
+
+        /// <summary>The chunk holding pos while its column is loaded in the server's world manager; else null (always on the client).</summary>
+        public IWorldChunk GetChunkAtBlockPos(BlockPos pos)
+        {
+            int size = Vintagestory.API.Config.GlobalConstants.ChunkSize;
+            var map = (world.Api as ServerCoreAPI)?.WorldManagerImpl.GetMapChunk(pos.X >> 5, pos.Z >> 5);
+            if (map == null || pos.Y < 0 || pos.Y >= MapSizeY) return null;
+            var key = (pos.X >> 5, pos.Y >> 5, pos.Z >> 5);
+            if (!Chunks.TryGetValue(key, out var chunk)) Chunks[key] = chunk = new ServerChunk(size, map);
+            return chunk;
+        }
+
+        public virtual void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, (ItemStack)null);
 
         public void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack)
         {
@@ -53,7 +68,12 @@ namespace Vintagestory.Common
             else SetBlock(blockId, pos);
         }
 
-        public void ExchangeBlock(int blockId, BlockPos pos) { if (blockId == 0) BlockIds.Remove(pos.Copy()); else BlockIds[pos.Copy()] = blockId; }
+        /// <summary>Swaps the block in place: its block entity stays and now belongs to the new block.</summary>
+        public void ExchangeBlock(int blockId, BlockPos pos)
+        {
+            if (blockId == 0) BlockIds.Remove(pos.Copy()); else BlockIds[pos.Copy()] = blockId;
+            if (BlockEntities.TryGetValue(pos, out var be)) be.Block = world.GetBlock(blockId);
+        }
 
         public void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1) => GetBlock(pos).OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
 
@@ -67,6 +87,14 @@ namespace Vintagestory.Common
             var key = position.Copy();
             be.Pos = key.Copy();
             be.Block = GetBlock(key);
+            foreach (var bt in be.Block?.BlockEntityBehaviors ?? new BlockEntityBehaviorType[0])
+            {
+                var type = world.ClassRegistry.BlockEntityBehaviorClassToTypeMapping.TryGetValue(bt.Name, out var t) ? t : null;
+                if (type == null) continue;
+                var behavior = (BlockEntityBehavior)Activator.CreateInstance(type, be);
+                behavior.properties = bt.properties;
+                be.Behaviors.Add(behavior);
+            }
             BlockEntities[key] = be;
             be.Initialize(world.Api);
             be.OnBlockPlaced(byItemStack);
@@ -99,6 +127,25 @@ namespace Vintagestory.Common
         }
 
         public int GetTerrainMapheightAt(BlockPos pos) => GetRainMapHeightAt(pos.X, pos.Z);
+
+        public int GetRainMapHeightAt(BlockPos pos) => GetRainMapHeightAt(pos.X, pos.Z);
+
+        /// <summary>The horizontal distance to the nearest column, within the search widths, where rain reaches pos's height (or a layer above or below); 99 when there is none.</summary>
+        public int GetDistanceToRainFall(BlockPos pos, int horziontalSearchWidth = 4, int verticalSearchWidth = 1)
+        {
+            for (int d = 0; d <= horziontalSearchWidth; d++)
+                for (int dx = -d; dx <= d; dx++)
+                    for (int dz = -d; dz <= d; dz++)
+                        if (Math.Max(Math.Abs(dx), Math.Abs(dz)) == d && GetRainMapHeightAt(pos.X + dx, pos.Z + dz) <= pos.Y + verticalSearchWidth) return d;
+            return 99;
+        }
+
+        /// <summary>The weather everywhere in this world; tests and the host set it.</summary>
+        public ClimateCondition Climate = new ClimateCondition { Temperature = 15, Rainfall = 0 };
+        public Vec3d WindSpeed = new Vec3d();
+
+        public ClimateCondition GetClimateAt(BlockPos pos, EnumGetClimateMode mode = EnumGetClimateMode.NowValues, double totalDays = 0) => Climate.Clone();
+        public Vec3d GetWindSpeedAt(BlockPos pos) => WindSpeed.Clone();
 
         public void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false)
         {

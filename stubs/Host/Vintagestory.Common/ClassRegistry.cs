@@ -20,6 +20,7 @@ namespace Vintagestory.Common
         public Dictionary<string, Type> CropBehaviorClassToTypeMapping { get; } = new();
         public Dictionary<string, EntityProperties> EntityClassConfigs { get; } = new();
         public Dictionary<string, GetMountableDelegate> Mountables { get; } = new();
+        public Dictionary<string, Type> InventoryClassToTypeMapping { get; } = new();
 
         /// <summary>Every registration in order, as "kind name -> type" (the start prints it).</summary>
         public List<string> Log { get; } = new();
@@ -44,6 +45,15 @@ namespace Vintagestory.Common
         public Type GetBlockBehaviorClass(string blockBehaviorName) => Get(BlockBehaviorClassToTypeMapping, blockBehaviorName);
         public Type GetCollectibleBehaviorClass(string name) => Get(CollectibleBehaviorClassToTypeMapping, name);
 
+        public void RegisterInventoryClass(string inventoryClass, Type inventory) => Add(InventoryClassToTypeMapping, "inventory", inventoryClass, inventory);
+
+        /// <summary>A new inventory of the registered class, made with its (inventoryId, api) constructor; null for an unknown class.</summary>
+        public InventoryBase CreateInventory(string inventoryClass, string inventoryId, ICoreAPI api)
+        {
+            var t = Get(InventoryClassToTypeMapping, inventoryClass);
+            return t == null ? null : (InventoryBase)Activator.CreateInstance(t, inventoryId, api);
+        }
+
         public BlockEntity CreateBlockEntity(string blockEntityClass)
         {
             var t = GetBlockEntity(blockEntityClass);
@@ -54,6 +64,12 @@ namespace Vintagestory.Common
         {
             var t = Get(EntityClassToTypeMapping, entityClass);
             return t == null ? null : (Entity)Activator.CreateInstance(t);
+        }
+
+        public string GetEntityClassName(Type entityType)
+        {
+            foreach (var kv in EntityClassToTypeMapping) if (kv.Value == entityType) return kv.Key;
+            return null;
         }
 
         /// <summary>Creates the entity of the type's class, carrying the type's code and properties.</summary>

@@ -19,10 +19,18 @@ namespace Vintagestory.Common
             NetworkImpl = new ClientNetworkAPI(hub);
             GuiImpl = new GuiAPI(this);
             InputImpl.Fallback = GuiImpl.ToggleByHotkey;
+            InputImpl.OnRegistered = Registered.Log.Add;
+            RenderImpl = new RenderAPI(this);
+            Vintagestory.Client.NoObf.ClientMain.ClassRegistry = Registered;
+            Game = new Vintagestory.Client.NoObf.ClientMain(this);
+            PlayerControl = new Vintagestory.Client.NoObf.SystemPlayerControl(Game);
         }
 
         readonly WorldImpl worldImpl;
         public override EnumAppSide Side => EnumAppSide.Client;
+        public Vintagestory.Client.NoObf.ClientMain Game { get; }
+        /// <summary>Sets the own player's controls from the held keys; the host runs it each client tick.</summary>
+        public Vintagestory.Client.NoObf.SystemPlayerControl PlayerControl { get; }
         public ClientEventAPI EventImpl { get; }
         public override EventApiBase EventBase => EventImpl;
         public override WorldImpl WorldImpl => worldImpl;
@@ -32,6 +40,13 @@ namespace Vintagestory.Common
         public IInputAPI Input => InputImpl;
         public GuiAPI GuiImpl { get; }
         public IGuiAPI Gui => GuiImpl;
+        public RenderAPI RenderImpl { get; private set; }
+        public IRenderAPI Render => RenderImpl;
+        public AmbientManager AmbientImpl { get; } = new AmbientManager();
+        public IAmbientManager Ambient => AmbientImpl;
+        ITesselatorManager tesselatorManager;
+        public ITesselatorManager TesselatorManager => tesselatorManager ??= new TesselatorManager(Assets);
+        public ITesselatorAPI Tesselator { get; } = new Tesselator();
         public readonly List<string> ChatLines = new List<string>();
         /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>
         public Func<string, string> SendToServer;
@@ -45,12 +60,23 @@ namespace Vintagestory.Common
         public long InWorldEllapsedMilliseconds => EventImpl.ElapsedMilliseconds;
 
         public void ShowChatMessage(string message) => ChatLines.Add(message);
+
+        /// <summary>The own player switches a control (a key of it goes down or up): the InWorldAction handlers, then the player's controls.</summary>
+        public void PerformAction(EnumEntityAction action, bool on)
+        {
+            if (InputImpl.TriggerInWorldAction(action, on)) worldImpl.Player?.Entity?.Controls.PerformAction(action, on);
+        }
         public void TriggerIngameError(object sender, string errorCode, string text) => ChatLines.Add(text ?? errorCode);
         public void TriggerIngameDiscovery(object sender, string errorCode, string text) => ChatLines.Add(text ?? errorCode);
         public void TriggerChatMessage(string message) => ChatLines.Add(message);
 
+        /// <summary>Every chat line the client sent (after the send-chat handlers).</summary>
+        public readonly List<string> SentChatMessages = new List<string>();
+
         public void SendChatMessage(string message, int groupId, string data = null)
         {
+            if (!EventImpl.TriggerSendChatMessage(groupId, ref message)) return;
+            SentChatMessages.Add(message);
             if (message.StartsWith("/") && SendToServer != null)
             {
                 var answer = SendToServer(message);

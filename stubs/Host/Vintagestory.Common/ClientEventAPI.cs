@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Vintagestory.API.Client;
+using Vintagestory.API.Common;
 
 namespace Vintagestory.Common
 {
@@ -21,6 +22,9 @@ namespace Vintagestory.Common
         public event MouseEventDelegate MouseDown;
         public event MouseEventDelegate MouseUp;
         public event MouseEventDelegate MouseMove;
+        public event IsPlayerReadyDelegate IsPlayerReady;
+        public event ChatLineDelegate OnSendChatMessage;
+        public event Func<ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
 
         public readonly List<(IRenderer renderer, EnumRenderStage stage, string name)> Renderers = new List<(IRenderer, EnumRenderStage, string)>();
 
@@ -30,6 +34,19 @@ namespace Vintagestory.Common
         public void RenderFrame(float dt)
         {
             foreach (var r in Renderers.ToArray()) r.renderer.OnRenderFrame(dt, r.stage);
+        }
+
+        /// <summary>Lets each handler see (and change) a chat line the client sends; false when one prevented sending it.</summary>
+        public bool TriggerSendChatMessage(int groupId, ref string message)
+        {
+            var handled = EnumHandling.PassThrough;
+            if (OnSendChatMessage == null) return true;
+            foreach (ChatLineDelegate d in OnSendChatMessage.GetInvocationList())
+            {
+                d(groupId, ref message, ref handled);
+                if (handled == EnumHandling.PreventSubsequent) break;
+            }
+            return handled != EnumHandling.PreventDefault && handled != EnumHandling.PreventSubsequent;
         }
 
         public void TriggerLevelFinalize() => LevelFinalize?.Invoke();
@@ -44,5 +61,26 @@ namespace Vintagestory.Common
         public void TriggerMouseDown(MouseEvent e) => MouseDown?.Invoke(e);
         public void TriggerMouseUp(MouseEvent e) => MouseUp?.Invoke(e);
         public void TriggerMouseMove(MouseEvent e) => MouseMove?.Invoke(e);
+
+        /// <summary>Asks each handler whether the own player is ready, until one says PreventSubsequent.</summary>
+        public void TriggerIsPlayerReady()
+        {
+            if (IsPlayerReady == null) return;
+            var handling = EnumHandling.PassThrough;
+            foreach (IsPlayerReadyDelegate d in IsPlayerReady.GetInvocationList())
+            {
+                d(ref handling);
+                if (handling == EnumHandling.PreventSubsequent) break;
+            }
+        }
+
+        /// <summary>Asks the handlers before the active hotbar slot changes; false when one refused it.</summary>
+        public bool TriggerBeforeActiveSlotChanged(ActiveSlotChangeEventArgs args)
+        {
+            if (BeforeActiveSlotChanged == null) return true;
+            foreach (Func<ActiveSlotChangeEventArgs, EnumHandling> d in BeforeActiveSlotChanged.GetInvocationList())
+                if (d(args) != EnumHandling.PassThrough) return false;
+            return true;
+        }
     }
 }

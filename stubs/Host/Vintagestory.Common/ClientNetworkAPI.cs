@@ -17,6 +17,9 @@ namespace Vintagestory.Common
         }
 
         public IClientNetworkChannel GetChannel(string channelName) => hub.ClientChannels.TryGetValue(channelName, out var ch) ? ch : null;
+        INetworkChannel INetworkAPI.RegisterChannel(string channelName) => RegisterChannel(channelName);
+        /// <summary>A raw client packet (e.g. an inventory move); the stand-in only logs it.</summary>
+        public void SendPacketClient(object packetClient) => hub.Log.Add("client->server packet " + packetClient?.GetType().Name);
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
     }
 }

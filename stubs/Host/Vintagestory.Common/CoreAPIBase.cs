@@ -18,6 +18,8 @@ namespace Vintagestory.Common
             DataBasePath = dataPath;
             AssetsImpl = assets;
             ChatCommandsImpl = new ChatCommandApi(this);
+            // The host's own entity class, which entity types name in their "class".
+            Registered.EntityClassToTypeMapping["EntityAgent"] = typeof(EntityAgent);
         }
 
         public abstract EnumAppSide Side { get; }

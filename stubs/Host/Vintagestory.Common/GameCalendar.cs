@@ -27,6 +27,8 @@ namespace Vintagestory.Common
         public double MoonPhaseExact => TotalDays / DaysPerMonth * 8 % 8;
         public EnumMoonPhase MoonPhase => (EnumMoonPhase)((int)Math.Round(MoonPhaseExact) % 8);
 
+        /// <summary>Sunlight from 0 at midnight to 1 at noon, the same everywhere.</summary>
+        public float GetDayLightStrength(double x, double z) => (float)(0.5 + 0.5 * Math.Cos((HourOfDay - 12) / HoursPerDay * 2 * Math.PI));
         public EnumSeason GetSeason(BlockPos pos) => (EnumSeason)((Month + 8) % 12 / 3);
         public void SetTimeSpeedModifier(string name, float speed) => TimeSpeedModifiers[name] = speed;
         public void RemoveTimeSpeedModifier(string name) => TimeSpeedModifiers.Remove(name);

@@ -31,6 +31,8 @@ namespace Vintagestory.Common
         readonly bool ownsDataPath;
         readonly List<(ModSystem system, LoadedMod mod)> started = new List<(ModSystem, LoadedMod)>();
         public readonly List<LoadedMod> Mods = new List<LoadedMod>();
+        /// <summary>The host game's own content: its ModSystems (e.g. WeatherSystemServer) start before the parts' ones.</summary>
+        public readonly LoadedMod Game;
         public readonly NetworkHub Hub = new NetworkHub();
         public ServerCoreAPI Server { get; }
         public ClientCoreAPI Client { get; }
@@ -51,6 +53,9 @@ namespace Vintagestory.Common
             Client = new ClientCoreAPI(DataPath, assets, Hub);
             Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
             Client.SendToServer = line => RunServerLine(line, (ServerPlayer)Hub.ClientPlayer());
+            Game = new LoadedMod { Assembly = typeof(GameHost).Assembly, Info = new ModInfo { ModID = "game", Name = "Game" } };
+            Game.ServerMod = NewMod(Game, Server);
+            Game.ClientMod = NewMod(Game, Client);
         }
 
         /// <summary>Adds a mod: its assembly and its folder (modinfo.json, assets/).</summary>
@@ -114,7 +119,7 @@ namespace Vintagestory.Common
             var systems = new List<(ModSystem sys, LoadedMod mod)>();
             int order = 0;
             var ordered = new List<(ModSystem, LoadedMod, int)>();
-            foreach (var lm in Mods)
+            foreach (var lm in Mods.Prepend(Game))
             {
                 if (!lm.Info.Side.HasFlag(api.Side)) continue;
                 foreach (var t in SystemTypes(lm.Assembly).OrderBy(t => t.FullName, StringComparer.Ordinal))
@@ -139,6 +144,7 @@ namespace Vintagestory.Common
             foreach (var (sys, lm) in systems) Call(api, sys, lm, "StartPre", () => sys.StartPre(api));
             foreach (var (sys, lm) in systems) Call(api, sys, lm, "Start", () => sys.Start(api));
             foreach (var (sys, lm) in systems) Call(api, sys, lm, "AssetsLoaded", () => sys.AssetsLoaded(api));
+            LoadEntityTypes(api);
             foreach (var (sys, lm) in systems) Call(api, sys, lm, "AssetsFinalize", () => sys.AssetsFinalize(api));
             foreach (var (sys, lm) in systems)
             {
@@ -149,16 +155,38 @@ namespace Vintagestory.Common
             }
         }
 
+        /// <summary>Adds the entity types of the assets' entities/ folders (code in the asset's domain, class) to the side's world.</summary>
+        static void LoadEntityTypes(CoreAPIBase api)
+        {
+            foreach (var asset in api.AssetsImpl.GetMany("entities/"))
+            {
+                try
+                {
+                    var j = JObject.Parse(asset.ToText());
+                    var code = AssetLocation.Create((string)j["code"], asset.Location.Domain);
+                    if (api.WorldImpl.GetEntityType(code) == null) api.WorldImpl.EntityTypes.Add(new Vintagestory.API.Common.Entities.EntityProperties { Code = code, Class = (string)j["class"] });
+                }
+                catch (Exception e) { api.Logger.Warning("Entity type {0} not loaded: {1}", asset.Location, e.Message); }
+            }
+        }
+
         void Call(CoreAPIBase api, ModSystem sys, LoadedMod lm, string what, Action action)
         {
             int regs = api.Registered.Log.Count;
             var cmds = api.ChatCommandsImpl.Names.ToHashSet();
             var chans = ChannelNames(api).ToHashSet();
+            int ticks = api.EventBase.ListenerCount;
+            int gens = (api as ServerCoreAPI)?.EventImpl.ChunkColumnGenerationHandlers.Count ?? 0;
+            var weather = api.ModLoaderImpl.GetModSystem<Vintagestory.GameContent.WeatherSystemServer>();
+            int strikes = weather?.LightningImpactEndHandlerCount ?? 0;
             try { action(); }
             catch (Exception e) { Record(lm, $"{api.Side} {sys.GetType().Name}.{what}", e); }
             foreach (var r in api.Registered.Log.Skip(regs)) lm.Report.Add($"{api.Side}: registered {r}");
             foreach (var c in api.ChatCommandsImpl.Names.Where(n => !cmds.Contains(n))) lm.Report.Add($"{api.Side}: command {(api.Side == EnumAppSide.Server ? "/" : ".")}{c}");
             foreach (var c in ChannelNames(api).Where(n => !chans.Contains(n))) lm.Report.Add($"{api.Side}: channel {c}");
+            if (api.EventBase.ListenerCount > ticks) lm.Report.Add($"{api.Side}: {api.EventBase.ListenerCount - ticks} tick listener(s)");
+            if (api is ServerCoreAPI sapi) foreach (var g in sapi.EventImpl.ChunkColumnGenerationHandlers.Skip(gens)) lm.Report.Add($"Server: world-gen handler {g.pass} {g.worldType}");
+            if ((weather?.LightningImpactEndHandlerCount ?? 0) > strikes) lm.Report.Add($"{api.Side}: lightning impact handler");
         }
 
         IEnumerable<string> ChannelNames(CoreAPIBase api) => api is ServerCoreAPI ? Hub.ServerChannels.Keys : Hub.ClientChannels.Keys;
@@ -172,7 +200,7 @@ namespace Vintagestory.Common
         }
 
         public readonly List<Exception> Errors = new List<Exception>();
-        public IEnumerable<Exception> AllErrors => Errors.Concat(Mods.SelectMany(m => m.Errors));
+        public IEnumerable<Exception> AllErrors => Errors.Concat(Mods.Prepend(Game).SelectMany(m => m.Errors));
 
         void Guard(LoadedMod lm, string where, Action action)
         {
@@ -203,7 +231,18 @@ namespace Vintagestory.Common
             Guard(null, "PlayerNowPlaying", () => Server.EventImpl.TriggerPlayerNowPlaying(sp));
 
             var cp = new ClientPlayer { PlayerUID = uid, PlayerName = name, ClientId = sp.ClientId, Privileges = sp.Privileges, RoleCode = sp.RoleCode };
+            cp.World.PlayerUID = uid;
             cp.Inventory = new PlayerInventoryManager(cp, Client);
+            // The server hands the player's own further inventories to the client, made there from the client's registered class.
+            foreach (var inv in sp.Inventory.Inventories.Values.OfType<InventoryBase>().Where(i => !cp.Inventory.Inventories.ContainsKey(i.InventoryID)).ToList())
+            {
+                var copy = Client.Registered.CreateInventory(inv.ClassName, inv.InventoryID, Client);
+                if (copy == null) continue;
+                var tree = new Vintagestory.API.Datastructures.TreeAttribute();
+                inv.ToTreeAttributes(tree);
+                copy.FromTreeAttributes(tree);
+                cp.Inventory.Inventories[copy.InventoryID] = copy;
+            }
             var centity = new EntityPlayer { PlayerUID = uid, Code = entity.Code, EntityId = entity.EntityId };
             centity.ServerPos.SetPos(entity.ServerPos);
             cp.Entity = centity;
@@ -216,7 +255,9 @@ namespace Vintagestory.Common
             if (own && !levelFinalized)
             {
                 levelFinalized = true;
+                Guard(null, "hotbar", () => Client.GuiImpl.RegisterDialog(new Vintagestory.Client.NoObf.HudHotbar(Client)));
                 Guard(null, "LevelFinalize", () => Client.EventImpl.TriggerLevelFinalize());
+                Guard(null, "IsPlayerReady", () => Client.EventImpl.TriggerIsPlayerReady());
             }
             return sp;
         }
@@ -275,6 +316,7 @@ namespace Vintagestory.Common
                     Guard(null, "entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
                 }
                 Client.EventImpl.Tick(step);
+                Guard(null, "player controls", () => Client.PlayerControl.OnGameTick(step / 1000f));
                 Client.WorldImpl.CalendarImpl.TotalHoursValue = Server.WorldImpl.CalendarImpl.TotalHoursValue;
                 Client.EventImpl.RenderFrame(step / 1000f);
             }

@@ -16,7 +16,11 @@ namespace Vintagestory.Common
         {
             var comb = new KeyCombination { KeyCode = (int)key, Alt = altPressed, Ctrl = ctrlPressed, Shift = shiftPressed };
             HotKeys[hotkeyCode] = new HotKey { Code = hotkeyCode, Name = name, KeyCombinationType = type, CurrentMapping = comb, DefaultMapping = comb };
+            OnRegistered?.Invoke($"hotkey {hotkeyCode} ({key})");
         }
+
+        /// <summary>Told of each registered hotkey (the client adds it to what the start reports).</summary>
+        public System.Action<string> OnRegistered;
 
         public void RegisterHotKeyFirst(string hotkeyCode, string name, GlKeys key, HotkeyType type = HotkeyType.CharacterControls, bool altPressed = false, bool ctrlPressed = false, bool shiftPressed = false)
             => RegisterHotKey(hotkeyCode, name, key, type, altPressed, ctrlPressed, shiftPressed);
@@ -24,6 +28,19 @@ namespace Vintagestory.Common
         public void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler)
         {
             if (HotKeys.TryGetValue(hotkeyCode, out var hk)) hk.Handler = handler;
+        }
+
+        /// <summary>Whether the key of the hotkey is held (KeyboardKeyStateRaw).</summary>
+        public bool IsHotKeyPressed(string hotKeyCode) => GetHotKeyByCode(hotKeyCode) is HotKey hk && KeyboardKeyStateRaw[hk.CurrentMapping.KeyCode];
+
+        public event OnEntityAction InWorldAction;
+
+        /// <summary>Runs the InWorldAction handlers; false when one of them refused the switch.</summary>
+        public bool TriggerInWorldAction(EnumEntityAction action, bool on)
+        {
+            var handled = EnumHandling.PassThrough;
+            InWorldAction?.Invoke(action, on, ref handled);
+            return handled == EnumHandling.PassThrough;
         }
 
         public HotKey GetHotKeyByCode(string toggleKeyCombinationCode) => toggleKeyCombinationCode != null && HotKeys.TryGetValue(toggleKeyCombinationCode, out var hk) ? hk : null;

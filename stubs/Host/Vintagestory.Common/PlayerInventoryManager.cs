@@ -12,6 +12,8 @@ namespace Vintagestory.Common
         readonly IPlayer player;
         public Dictionary<string, IInventory> Inventories { get; } = new Dictionary<string, IInventory>();
         public int ActiveHotbarSlotNumber { get; set; }
+        /// <summary>The inventory slot under the mouse, set by the screen that shows it.</summary>
+        public ItemSlot CurrentHoveredSlot { get; set; }
 
         public PlayerInventoryManager(IPlayer player, ICoreAPI api)
         {
@@ -44,6 +46,19 @@ namespace Vintagestory.Common
             return source[0].Empty;
         }
 
+        public void BroadcastHotbarSlot() { }
+
+        public object OpenInventory(IInventory inventory)
+        {
+            Inventories[inventory.InventoryID] = inventory;
+            return (inventory as InventoryBase)?.Open(player);
+        }
+
+        public object CloseInventory(IInventory inventory)
+        {
+            if (Inventories.TryGetValue(inventory.InventoryID, out var inv) && inv == inventory) Inventories.Remove(inventory.InventoryID);
+            return (inventory as InventoryBase)?.Close(player);
+        }
         public void DropAllInventoryItems(IInventory inventory) => inventory.DropAll(player.Entity?.Pos?.XYZ ?? new Vintagestory.API.MathTools.Vec3d());
     }
 }

@@ -12,6 +12,7 @@ namespace Vintagestory.Common
         public ServerCoreAPI(string dataPath, AssetManager assets, NetworkHub hub) : base(dataPath, assets)
         {
             LoggerImpl = new LoggerBase("[Server] ");
+            Vintagestory.Server.ServerMain.ClassRegistry = Registered;
             EventImpl = new ServerEventAPI();
             PlayerDataImpl = new Vintagestory.Server.PlayerDataManager(EventImpl);
             worldImpl = new WorldImpl(this);

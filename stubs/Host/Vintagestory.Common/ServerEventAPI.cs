@@ -23,6 +23,16 @@ namespace Vintagestory.Common
         public event BlockBrokenDelegate DidBreakBlock;
         public event BlockPlacedDelegate DidPlaceBlock;
         public event BlockUsedDelegate DidUseBlock;
+        public event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
+
+        /// <summary>Asks the handlers before a player's active hotbar slot changes; false when one refused it.</summary>
+        public bool TriggerBeforeActiveSlotChanged(IServerPlayer player, ActiveSlotChangeEventArgs args)
+        {
+            if (BeforeActiveSlotChanged == null) return true;
+            foreach (Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> d in BeforeActiveSlotChanged.GetInvocationList())
+                if (d(player, args) != EnumHandling.PassThrough) return false;
+            return true;
+        }
 
         public readonly Dictionary<EnumServerRunPhase, List<Action>> RunPhaseHandlers = new Dictionary<EnumServerRunPhase, List<Action>>();
 
@@ -39,9 +49,17 @@ namespace Vintagestory.Common
         public void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType)
             => ChunkColumnGenerationHandlers.Add((handler, pass, forWorldType));
 
+        WorldGenBlockAccessor worldgenBlockAccessor;
+        /// <summary>The world-generation thread; it holds every column handed to TriggerChunkColumnGeneration.</summary>
+        public WorldGenBlockAccessor WorldgenBlockAccessor => worldgenBlockAccessor ??= new WorldGenBlockAccessor((WorldImpl)World);
+
+        /// <summary>The stand-in's world-generation thread runs from the start, so the handler gets it at once.</summary>
+        public void GetWorldgenBlockAccessor(WorldGenThreadDelegate handler) => handler(WorldgenBlockAccessor);
+
         /// <summary>Runs the handlers of one pass for a world type on a column, in the order they were registered.</summary>
         public void TriggerChunkColumnGeneration(IChunkColumnGenerateRequest request, EnumWorldGenPass pass, string worldType = "standard")
         {
+            WorldgenBlockAccessor.Columns[(request.ChunkX, request.ChunkZ)] = request;
             foreach (var (handler, p, type) in ChunkColumnGenerationHandlers.ToArray())
                 if (p == pass && (type == null || type == worldType)) handler(request);
         }

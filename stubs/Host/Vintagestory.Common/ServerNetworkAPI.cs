@@ -19,6 +19,7 @@ namespace Vintagestory.Common
         }
 
         public IServerNetworkChannel GetChannel(string channelName) => hub.ServerChannels.TryGetValue(channelName, out var ch) ? ch : null;
+        INetworkChannel INetworkAPI.RegisterChannel(string channelName) => RegisterChannel(channelName);
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
     }
 }

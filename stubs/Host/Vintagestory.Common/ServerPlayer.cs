@@ -58,6 +58,9 @@ namespace Vintagestory.Common
         public void RemoveModdata(string key) => ModData.Remove(key);
         public void BroadcastPlayerData(bool sendInventory = false) { }
 
+        /// <summary>Adds (or replaces) one of the player's inventories, by its id.</summary>
+        public void SetInventory(InventoryBase inv) => Inventory.Inventories[inv.InventoryID] = inv;
+
         public void SetRole(string roleCode)
         {
             Data.RoleCode = roleCode;

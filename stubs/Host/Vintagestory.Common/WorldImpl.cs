@@ -20,17 +20,27 @@ namespace Vintagestory.Common
         public readonly List<Block> BlockList = new List<Block>();
         public readonly List<Item> ItemList = new List<Item>();
         public readonly List<string> Sounds = new List<string>();
+        /// <summary>The sounds loaded on this (client) side, in order.</summary>
+        public readonly List<LoadedSound> LoadedSounds = new List<LoadedSound>();
+        public ILoadedSound LoadSound(Vintagestory.API.Client.SoundParams param)
+        {
+            var sound = new LoadedSound(param);
+            LoadedSounds.Add(sound);
+            return sound;
+        }
 
         public WorldImpl(CoreAPIBase api)
         {
             this.api = api;
             BlockAccessorImpl = new BlockAccessor(this);
-            BlockList.Add(new Block { Code = new AssetLocation("game:air"), BlockId = 0, Replaceable = 9999 });
+            BlockList.Add(new Block { Code = new AssetLocation("game:air"), BlockId = 0, Replaceable = 9999, SideSolid = new Vintagestory.API.Datastructures.SmallBoolArray(0) });
         }
 
         public ICoreAPI Api => api;
         public EnumAppSide Side => api.Side;
         public Random Rand { get; set; } = new Random(1);
+        public int Seed => ((ServerCoreAPI)api).WorldManagerImpl.Seed;
+        public int SeaLevel => ((ServerCoreAPI)api).WorldManagerImpl.SeaLevel;
         public long ElapsedMilliseconds => api.EventBase.ElapsedMilliseconds;
         public BlockAccessor BlockAccessorImpl { get; }
         public IBlockAccessor BlockAccessor => BlockAccessorImpl;
@@ -43,11 +53,28 @@ namespace Vintagestory.Common
         public IPlayer[] AllPlayers => Players.ToArray();
         public IPlayer PlayerByUid(string playerUid) => Players.FirstOrDefault(p => p.PlayerUID == playerUid);
         public IClientPlayer Player { get; set; }
+        /// <summary>The camera shake added and not yet worn off; the stand-in has no camera, so it only adds up.</summary>
+        public float CameraShake;
+        public void AddCameraShake(float strengh) => CameraShake += strengh;
+        public CollisionTester CollisionTester { get; } = new CollisionTester();
+
+        /// <summary>The shown block highlights by slot id (nothing is drawn).</summary>
+        public readonly Dictionary<int, (List<BlockPos> Blocks, List<int> Colors, EnumHighlightShape Shape)> Highlights = new Dictionary<int, (List<BlockPos>, List<int>, EnumHighlightShape)>();
+
+        public void HighlightBlocks(IPlayer player, int highlightSlotId, List<BlockPos> blocks, List<int> colors, EnumHighlightBlocksMode mode = EnumHighlightBlocksMode.Absolute, EnumHighlightShape shape = EnumHighlightShape.Arbitrary, float scale = 1f)
+        {
+            if (blocks == null || blocks.Count == 0) Highlights.Remove(highlightSlotId);
+            else Highlights[highlightSlotId] = (new List<BlockPos>(blocks), colors == null ? new List<int>() : new List<int>(colors), shape);
+        }
+
+        public void HighlightBlocks(IPlayer player, int highlightSlotId, List<BlockPos> blocks, EnumHighlightBlocksMode mode = EnumHighlightBlocksMode.Absolute, EnumHighlightShape shape = EnumHighlightShape.Arbitrary)
+            => HighlightBlocks(player, highlightSlotId, blocks, null, mode, shape);
         public IList<Block> Blocks => BlockList;
         public IList<Item> Items => ItemList;
         public List<CollectibleObject> Collectibles => BlockList.Cast<CollectibleObject>().Concat(ItemList).ToList();
         public List<EntityProperties> EntityTypes { get; } = new List<EntityProperties>();
         public ConcurrentDictionary<long, Entity> LoadedEntities { get; } = new ConcurrentDictionary<long, Entity>();
+        public Dictionary<string, string> RemappedEntities { get; } = new Dictionary<string, string>();
 
         /// <summary>Gives the block an id and a place in the registry, then runs its OnLoaded.</summary>
         public T AddBlock<T>(T block) where T : Block
@@ -78,6 +105,11 @@ namespace Vintagestory.Common
 
         public Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null)
             => GetEntitiesAround(position, horRange, vertRange, matches).OrderBy(e => e.SidedPos.SquareDistanceTo(position)).FirstOrDefault();
+
+        /// <summary>The online players whose entity stands in the box of the given half width and half height around the position.</summary>
+        public IPlayer[] GetPlayersAround(Vec3d position, float horRange, float vertRange, ActionConsumable<IPlayer> matches = null)
+            => AllOnlinePlayers.Where(p => p.Entity != null && Math.Abs(p.Entity.SidedPos.X - position.X) <= horRange && Math.Abs(p.Entity.SidedPos.Z - position.Z) <= horRange
+                && Math.Abs(p.Entity.SidedPos.Y - position.Y) <= vertRange && (matches == null || matches(p))).ToArray();
 
         public IPlayer NearestPlayer(double x, double y, double z)
             => AllOnlinePlayers.Where(p => p.Entity != null).OrderBy(p => p.Entity.SidedPos.SquareDistanceTo(x, y, z)).FirstOrDefault();
@@ -119,6 +151,10 @@ namespace Vintagestory.Common
         public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null) { }
+        public void PlaySoundFor(AssetLocation location, IPlayer forPlayer, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void SpawnCubeParticles(Vec3d pos, ItemStack item, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null) { }
+        public LandClaims ClaimsImpl { get; } = new LandClaims();
+        public ILandClaimAPI Claims => ClaimsImpl;
         public void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null) { }
 
         public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0) => api.EventBase.RegisterGameTickListener(onGameTick, millisecondInterval, initialDelayOffsetMs);

@@ -1,0 +1,25 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>The dialog of a block entity's inventory: opening it opens the inventory for the client's player, closing closes it.</summary>
+    public class GuiDialogBlockEntity : GuiDialogGeneric
+    {
+        public InventoryBase Inventory { get; }
+        public BlockPos BlockEntityPosition { get; }
+
+        public GuiDialogBlockEntity(string dialogTitle, InventoryBase inventory, BlockPos blockEntityPos, ICoreClientAPI capi) : base(dialogTitle, capi)
+        {
+            Inventory = inventory;
+            BlockEntityPosition = blockEntityPos;
+        }
+
+        public override void OnGuiOpened() => capi.World.Player?.InventoryManager.OpenInventory(Inventory);
+        public override void OnGuiClosed() => capi.World.Player?.InventoryManager.CloseInventory(Inventory);
+
+        /// <summary>Slot clicks go to the server as packets; the stand-in's client and server share no inventory sync, so this sends nothing.</summary>
+        protected void DoSendPacket(object packet) { }
+    }
+}

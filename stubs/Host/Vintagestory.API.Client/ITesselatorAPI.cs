@@ -1,0 +1,13 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Client
+{
+    public interface ITesselatorAPI
+    {
+        /// <summary>Turns the shape (only the named elements, when selectiveElements is given) into a mesh.</summary>
+        void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null);
+        ITexPositionSource GetTextureSource(Block block, int altTextureNumber = 0, bool returnNullWhenMissing = false);
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Client
+{
+    public class SoundParams
+    {
+        public AssetLocation Location;
+        public Vec3f Position;
+        public bool ShouldLoop;
+        public bool RelativePosition;
+        public bool DisposeOnFinish = true;
+        public float Volume = 1;
+        public float Range = 32;
+        public float Pitch = 1;
+    }
+}

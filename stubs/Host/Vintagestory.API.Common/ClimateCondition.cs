@@ -1,0 +1,14 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>The weather at a place: temperature in °C and rainfall from 0 to 1.</summary>
+    public class ClimateCondition
+    {
+        public float Temperature;
+        public float Rainfall;
+
+        public ClimateCondition Clone() => (ClimateCondition)MemberwiseClone();
+    }
+
+    public enum EnumGetClimateMode { WorldGenValues, NowValues, ForSuppliedDateValues, ForSuppliedDate_TemperatureOnly, ForSuppliedDate_TemperatureRainfallOnly }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>What eating a collectible gives.</summary>
+    public class FoodNutritionProperties
+    {
+        public EnumFoodCategory FoodCategory;
+        public float Satiety;
+    }
+}

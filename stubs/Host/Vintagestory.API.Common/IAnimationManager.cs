@@ -1,0 +1,16 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+
+namespace Vintagestory.API.Common
+{
+    /// <summary>An entity's animations. The defaults keep nothing; AnimationManager keeps the running animations by code.</summary>
+    public interface IAnimationManager
+    {
+        IAnimator Animator { get; }
+        Dictionary<string, AnimationMetaData> ActiveAnimationsByAnimCode => new Dictionary<string, AnimationMetaData>();
+        bool StartAnimation(AnimationMetaData animdata) => false;
+        bool StartAnimation(string configCode) => false;
+        void StopAnimation(string code) { }
+        bool IsAnimationActive(params string[] anims) => false;
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.MathTools
+{
+    public class Vec2d
+    {
+        public double X;
+        public double Y;
+
+        public Vec2d() { }
+        public Vec2d(double x, double y) { X = x; Y = y; }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Util
+{
+    public static class ArrayExtensions
+    {
+        /// <summary>A new array: the elements of array followed by those of elements.</summary>
+        public static T[] Append<T>(this T[] array, T[] elements)
+        {
+            var result = new T[array.Length + elements.Length];
+            array.CopyTo(result, 0);
+            elements.CopyTo(result, array.Length);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Util
+{
+    public delegate T CreateCachableObjectDelegate<T>();
+
+    /// <summary>Objects kept in api.ObjectCache by key, created on first request.</summary>
+    public static class ObjectCacheUtil
+    {
+        public static T GetOrCreate<T>(ICoreAPI api, string key, CreateCachableObjectDelegate<T> onRequireCreate)
+        {
+            if (api.ObjectCache.TryGetValue(key, out var obj) && obj is T t) return t;
+            t = onRequireCreate();
+            api.ObjectCache[key] = t;
+            return t;
+        }
+    }
+}

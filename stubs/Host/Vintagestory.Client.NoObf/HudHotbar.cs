@@ -1,0 +1,25 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Client.NoObf
+{
+    /// <summary>The hotbar HUD of the own player: one row of its hotbar slots, composed under "hotbar" at the bottom of the screen.</summary>
+    public class HudHotbar : HudElement
+    {
+        public override string ToggleKeyCombinationCode => null;
+
+        public HudHotbar(ICoreClientAPI capi) : base(capi)
+        {
+            var hotbar = capi.World.Player.InventoryManager.GetHotbarInventory();
+            var grid = ElementStdBounds.SlotGrid(EnumDialogArea.None, 0, 0, 10, 1);
+            var bounds = ElementBounds.Fixed(EnumDialogArea.CenterBottom, 0, 0, grid.fixedWidth, grid.fixedHeight);
+            Composers["hotbar"] = capi.Gui.CreateCompo("inventory-hotbar", bounds)
+                .AddItemSlotGrid(hotbar, p => capi.Network.SendPacketClient(p), 10, new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }, grid, "slots")
+                .Compose();
+            TryOpen();
+        }
+
+        public override bool TryClose() => false;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.Common
+{
+    /// <summary>Keeps the ambient modifiers by code; nothing is drawn.</summary>
+    public class AmbientManager : IAmbientManager
+    {
+        public IDictionary<string, AmbientModifier> CurrentModifiers { get; } = new Dictionary<string, AmbientModifier>();
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.Common
+{
+    /// <summary>Makes empty meshes: the stand-in renders nothing.</summary>
+    public class Tesselator : ITesselatorAPI
+    {
+        class BlockTextureSource : ITexPositionSource
+        {
+            public Block Block;
+            public int TextureSubId;
+        }
+
+        public void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
+            => modeldata = new MeshData();
+
+        public ITexPositionSource GetTextureSource(Block block, int altTextureNumber = 0, bool returnNullWhenMissing = false)
+            => new BlockTextureSource { Block = block, TextureSubId = altTextureNumber };
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Server;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The world-generation thread and its block accessor: positions in a column being generated read and write that column's chunks, others the world.</summary>
+    public class WorldGenBlockAccessor : BlockAccessor, IWorldGenBlockAccessor, IChunkProviderThread
+    {
+        /// <summary>The columns handed to the generators, by chunk x and z.</summary>
+        public readonly Dictionary<(int, int), IChunkColumnGenerateRequest> Columns = new Dictionary<(int, int), IChunkColumnGenerateRequest>();
+
+        public WorldGenBlockAccessor(WorldImpl world) : base(world) { }
+
+        public IWorldGenBlockAccessor GetBlockAccessor(bool updateHeightmap) => this;
+
+        public IMapChunk GetMapChunk(int chunkX, int chunkZ)
+            => Columns.TryGetValue((chunkX, chunkZ), out var r) ? r.Chunks?.FirstOrDefault(c => c != null)?.MapChunk : null;
+
+        public bool IsValidPos(BlockPos pos) => pos.X >= 0 && pos.Y >= 0 && pos.Z >= 0 && pos.X < MapSizeX && pos.Y < MapSizeY && pos.Z < MapSizeZ;
+
+        IChunkBlocks ChunkData(BlockPos pos, out int index3d)
+        {
+            const int size = Vintagestory.API.Config.GlobalConstants.ChunkSize;
+            index3d = ((pos.Y % size) * size + (pos.Z & (size - 1))) * size + (pos.X & (size - 1));
+            if (pos.Y < 0 || !Columns.TryGetValue((pos.X >> 5, pos.Z >> 5), out var r)) return null;
+            int cy = pos.Y / size;
+            return r.Chunks != null && cy < r.Chunks.Length ? r.Chunks[cy]?.Data : null;
+        }
+
+        public override int GetBlockId(BlockPos pos) => ChunkData(pos, out int i) is IChunkBlocks d ? d[i] : base.GetBlockId(pos);
+
+        public override void SetBlock(int blockId, BlockPos pos)
+        {
+            if (ChunkData(pos, out int i) is IChunkBlocks d) d[i] = blockId;
+            else base.SetBlock(blockId, pos);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+// Stand-in for the host game's API.
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+
+namespace Vintagestory.GameContent
+{
+    /// <summary>A block whose item stack carries contents, kept in the stack's "contents" tree under "0", "1", ...</summary>
+    public class BlockContainer : Block
+    {
+        public virtual ItemStack[] GetContents(IWorldAccessor world, ItemStack itemstack)
+        {
+            var tree = itemstack?.Attributes?.GetTreeAttribute("contents");
+            if (tree == null) return new ItemStack[0];
+            var stacks = new ItemStack[tree.Count];
+            for (int i = 0; i < stacks.Length; i++)
+            {
+                stacks[i] = tree.GetItemstack(i.ToString());
+                stacks[i]?.ResolveBlockOrItem(world);
+            }
+            return stacks;
+        }
+
+        public ItemStack[] GetNonEmptyContents(IWorldAccessor world, ItemStack itemstack) => GetContents(world, itemstack)?.Where(s => s != null).ToArray();
+
+        public virtual void SetContents(ItemStack containerStack, ItemStack[] stacks)
+        {
+            var tree = new TreeAttribute();
+            for (int i = 0; i < (stacks?.Length ?? 0); i++) tree.SetItemstack(i.ToString(), stacks[i]);
+            containerStack.Attributes.SetAttribute("contents", tree);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+
+namespace Vintagestory.GameContent
+{
+    /// <summary>A container that shows its items on the block: on the client each slot gets a transform from genTransformationMatrices (nothing is drawn).</summary>
+    public abstract class BlockEntityDisplay : BlockEntityContainer
+    {
+        protected ICoreClientAPI capi;
+        /// <summary>The slots' transforms, made on the client when the entity is initialized.</summary>
+        protected float[][] tfMatrices;
+
+        public override void Initialize(ICoreAPI api)
+        {
+            capi = api as ICoreClientAPI;
+            base.Initialize(api);
+            if (capi != null) updateMeshes();
+        }
+
+        public virtual void updateMeshes() => tfMatrices = genTransformationMatrices();
+
+        protected abstract float[][] genTransformationMatrices();
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using HarmonyLib;
+using LansaTia.Footsteps;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.Common;
+using Xunit;
+
+namespace Tests.P031
+{
+    /// <summary>The part never unpatches, so each test removes its patch by the harmony id.</summary>
+    public class P031FootstepsTests : IDisposable
+    {
+        readonly GameHost host = TestHost.Start(typeof(FootstepsModSystem), "031_LansaTiaFootsteps");
+
+        public void Dispose()
+        {
+            host.Dispose();
+            new Harmony("lansatia.footsteps").UnpatchAll("lansatia.footsteps");
+        }
+
+        PlayerAnimationManager AnimatedPlayer(string name, out EntityPlayer entity)
+        {
+            host.Join(name);
+            entity = Array.Find(host.Client.WorldImpl.AllPlayers, p => p.PlayerName == name).Entity;
+            entity.OnGround = true;
+            var manager = new PlayerAnimationManager();
+            manager.Init(host.Client, entity);
+            return manager;
+        }
+
+        [Fact]
+        public void OwnPlayerWalksBackwardAndSidewaysFromHeldKeys()
+        {
+            var anims = AnimatedPlayer("Bob", out var bob);
+
+            bob.Controls.Backward = true;
+            anims.OnClientFrame(0.016f);
+            Assert.True(anims.IsAnimationActive("walkback"));
+
+            bob.Controls.Backward = false;
+            bob.Controls.Left = true;
+            anims.OnClientFrame(0.016f);
+            Assert.False(anims.IsAnimationActive("walkback"));
+            Assert.True(anims.IsAnimationActive("walkleft"));
+
+            bob.Controls.Forward = true;
+            anims.OnClientFrame(0.016f);
+            Assert.False(anims.IsAnimationActive("walkback", "walkleft", "walkright"));
+        }
+
+        [Fact]
+        public void RemotePlayerDirectionComesFromMotionAgainstYaw()
+        {
+            AnimatedPlayer("Bob", out _);
+            var anims = AnimatedPlayer("Ann", out var ann);
+
+            ann.Pos.Motion.Set(0, 0, -0.05);
+            anims.OnClientFrame(0.016f);
+            Assert.True(anims.IsAnimationActive("walkback"));
+
+            ann.Pos.Motion.Set(0.05, 0, 0);
+            anims.OnClientFrame(0.016f);
+            Assert.True(anims.IsAnimationActive("walkright"));
+
+            ann.Pos.Motion.Set(0.001, 0, 0);
+            anims.OnClientFrame(0.016f);
+            Assert.False(anims.IsAnimationActive("walkback", "walkleft", "walkright"));
+        }
+
+        [Fact]
+        public void OverheadCameraOrAirStopsDirectionalWalks()
+        {
+            var anims = AnimatedPlayer("Bob", out var bob);
+            var camera = (ClientPlayer)host.Client.WorldImpl.Player;
+            bob.Controls.Backward = true;
+            anims.OnClientFrame(0.016f);
+
+            camera.CameraMode = EnumCameraMode.Overhead;
+            anims.OnClientFrame(0.016f);
+            Assert.False(anims.IsAnimationActive("walkback"));
+
+            camera.CameraMode = EnumCameraMode.FirstPerson;
+            anims.OnClientFrame(0.016f);
+            bob.OnGround = false;
+            anims.OnClientFrame(0.016f);
+            Assert.False(anims.IsAnimationActive("walkback"));
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using WallKicksWillWork;
+using Xunit;
+
+namespace Tests.P093
+{
+    public class P093WallKickTests
+    {
+        /// <summary>Starts, joins the own player airborne 0.05 from a stone wall on +X, facing and moving into it.</summary>
+        static GameHost StartBesideWall(out EntityPlayer player)
+        {
+            var host = TestHost.Start(typeof(WallKicksWillWorkModSystem), "093_WallKicksWillWork");
+            host.Client.InputImpl.RegisterHotKey("jump", "Jump", GlKeys.Space);
+            host.Join("Bob");
+            player = host.Client.WorldImpl.Player.Entity;
+            var rock = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock"), Sounds = new BlockSounds { Walk = new AssetLocation("game:walk/stone") } });
+            host.Client.World.BlockAccessor.SetBlock(rock.BlockId, new BlockPos(1001, 121, 1000));
+            player.Pos.SetPos(1000.65, 121, 1000.5);
+            player.Pos.Yaw = GameMath.PIHALF;
+            player.OnGround = true;
+            Step(player);
+            player.OnGround = false;
+            player.Pos.Motion.Set(0.1, 0, 0);
+            Step(player);
+            return host;
+        }
+
+        static void Step(EntityPlayer player) => player.PhysicsUpdateWatcher(0.05f, player.Pos.XYZ);
+
+        static void Jump(GameHost host, EntityPlayer player)
+        {
+            host.Client.InputImpl.KeyboardKeyStateRaw[(int)GlKeys.Space] = true;
+            Step(player);
+        }
+
+        [Fact]
+        public void JumpFacingTheWallKicksStraightUp()
+        {
+            using var host = StartBesideWall(out var player);
+
+            Jump(host, player);
+
+            Assert.Equal(0, player.Pos.Motion.X, 9);
+            Assert.Equal(0.1 * 1.5, player.Pos.Motion.Y, 9);
+            Assert.Contains("game:walk/stone", host.Client.WorldImpl.Sounds);
+        }
+
+        [Fact]
+        public void FallingTooFastLosesTheKicks()
+        {
+            using var host = StartBesideWall(out var player);
+            player.Pos.Motion.Set(0.1, -0.2, 0);
+            Step(player);
+
+            Jump(host, player);
+
+            Assert.Equal(-0.2, player.Pos.Motion.Y);
+            Assert.Empty(host.Client.WorldImpl.Sounds);
+        }
+
+        [Fact]
+        public void ServerConfigReachesTheJoiningClient()
+        {
+            using var host = TestHost.Start(typeof(WallKicksWillWorkModSystem), "093_WallKicksWillWork");
+            var local = WallKicksWillWorkModSystem.config;
+            local.maxKicks = 3;
+
+            host.Join("Bob");
+
+            Assert.NotSame(local, WallKicksWillWorkModSystem.config);
+            Assert.Equal(3, WallKicksWillWorkModSystem.config.maxKicks);
+        }
+    }
+}
