@@ -97,7 +97,7 @@ public class LightningSpawnSystem : ModSystem
 
                 // Set the entity's position just above the lightning impact.
                 // Adding 0.5 to center it within the block.
-                entity.Pos.SetPos(new Vec3d(x + 0.5, y + 1, z + 0.5));
+                entity.ServerPos.SetPos(new Vec3d(x + 0.5, y + 1, z + 0.5));
 
                 // Spawn the entity in the world.
                 sapi.World.SpawnEntity(entity);
