@@ -73,5 +73,24 @@ namespace BoulderThrower
 
             return true;
         }
+
+        public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
+        {
+            // An aborted aim throws nothing; only a release of the mouse button throws.
+            if (byEntity.Attributes.GetInt("aimingCancel") == 1) return;
+            if (byEntity.World.Side != EnumAppSide.Server) return;
+
+            ItemStack stack = slot.TakeOut(1);
+            slot.MarkDirty();
+            byEntity.World.PlaySoundAt(new AssetLocation(throwSound), byEntity);
+
+            // The boulder flies along the view direction at throwForce and deals damage on hit.
+            var boulder = new EntityThrownStone { FiredBy = byEntity, Damage = damage, ProjectileStack = stack };
+            Vec3f dir = byEntity.SidedPos.GetViewVector();
+            boulder.ServerPos.SetPos(byEntity.SidedPos.XYZ.Add(0, byEntity.LocalEyePos.Y, 0));
+            boulder.ServerPos.Motion.Set(dir.X * throwForce, dir.Y * throwForce, dir.Z * throwForce);
+            boulder.Pos.SetFrom(boulder.ServerPos);
+            byEntity.World.SpawnEntity(boulder);
+        }
     }
 }
