@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using HarmonyLib;
 using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
 using Vintagestory.GameContent;
 
 namespace CatchLivestock
@@ -10,9 +11,11 @@ namespace CatchLivestock
     internal static class ItemCreatureHoldUnderarmThresholdPatch
     {
         /// <summary>
-        /// Assigned but not read in this class.
+        /// Creatures whose collision box is lower than this many blocks are carried under one arm.
         /// </summary>
         private const float HoldUnderarmHeightThreshold = 0.6f;
+
+        private const string HoldUnderarmAnimation = "holdunderarm";
 
         private static MethodInfo? codeEndWithoutPartsMethod;
 
@@ -28,6 +31,24 @@ namespace CatchLivestock
             Type? invType = AccessTools.TypeByName("Vintagestory.GameContent.ItemCreatureInventory");
             MethodBase? invOverride = invType != null ? AccessTools.DeclaredMethod(invType, "GetHeldTpIdleAnimation") : null;
             if (invOverride != null) yield return invOverride;
+        }
+
+        /// <summary>
+        /// The item's code is "creature-" followed by the entity code, so dropping its first part
+        /// names the creature type; a type lower than the threshold is held under the arm. Unknown
+        /// types keep the game's animation.
+        /// </summary>
+        [HarmonyPostfix]
+        private static void Postfix(CollectibleObject __instance, Entity forEntity, ref string __result)
+        {
+            string? entityCode = TryGetCodeEndWithoutParts(__instance, 1);
+            if (string.IsNullOrEmpty(entityCode)) return;
+
+            IWorldAccessor? world = forEntity?.World ?? __instance.api?.World;
+            var type = world?.GetEntityType(new AssetLocation(__instance.Code.Domain, entityCode));
+            if (type == null) return;
+
+            if (type.CollisionBoxSize.Y < HoldUnderarmHeightThreshold) __result = HoldUnderarmAnimation;
         }
 
         /// <summary>

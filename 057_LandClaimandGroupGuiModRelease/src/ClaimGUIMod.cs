@@ -64,10 +64,10 @@ namespace LandClaimandGroupGui.ModRelease
                 return false;
             // The window is created once and reused, so its state is kept between opening and
             // closing it.
+            // The new window opens itself (GoToState reopens it), so only a later press toggles it.
             if (mainMenuWindow == null)
                 mainMenuWindow = new ClaimMainProgram(api);
-
-            if (!mainMenuWindow.IsOpened())
+            else if (!mainMenuWindow.IsOpened())
             {
                 mainMenuWindow.TryOpen();
             }

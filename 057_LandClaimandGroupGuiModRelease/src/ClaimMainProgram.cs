@@ -225,9 +225,8 @@ public class ClaimMainProgram : GuiDialog
                 // starts at 1 and is kept between screens.
                 string command = $"/land claim grow up {Increment}";
                 RunCommand(command);
-                // The client copy is resized directly as well as sending the command, so the area
+                // Sending the command resizes the client copy through the chat handler, so the area
                 // label and overlay follow each button press.
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColX, row1Y, buttonWidth, buttonHeigth))
@@ -235,7 +234,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink up {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColY, row1Y, buttonWidth, buttonHeigth))
@@ -244,7 +242,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim grow down {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColZ, row1Y, buttonWidth, buttonHeigth))
@@ -252,7 +249,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink down {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColW, row1Y, buttonWidth, buttonHeigth))
@@ -261,7 +257,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim grow north {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColX, row2ColX, buttonWidth, buttonHeigth))
@@ -269,7 +264,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink north {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColY, row2ColX, buttonWidth, buttonHeigth))
@@ -278,7 +272,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim grow south {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColZ, row2ColX, buttonWidth, buttonHeigth))
@@ -286,7 +279,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink south {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColW, row2ColX, buttonWidth, buttonHeigth))
@@ -295,7 +287,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim grow west {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColX, row2ColY, buttonWidth, buttonHeigth))
@@ -303,7 +294,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink west {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColY, row2ColY, buttonWidth, buttonHeigth))
@@ -312,7 +302,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim grow east {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColZ, row2ColY, buttonWidth, buttonHeigth))
@@ -320,7 +309,6 @@ public class ClaimMainProgram : GuiDialog
             {
                 string command = $"/land claim shrink east {Increment}";
                 RunCommand(command);
-                myClaimProgress?.AdjustSize(command);
                 UpdateCurrentAreaText();
                 return true;
             }, ElementBounds.Fixed(row1ColW, row2ColY, buttonWidth, buttonHeigth))

@@ -32,7 +32,7 @@ namespace Tests.P038
     {
         static readonly BlockPos PumpPos = new BlockPos(0, 5, 0);
 
-        static GameHost Start() => TestHost.Start(typeof(ModTemplateModSystem), "038_ModTemplate");
+        static GameHost Start() => TestHost.Start(typeof(BlockEntityPumpingDevice), "038_ModTemplate");
 
         static T Create<T>(CoreAPIBase api, Func<string, Type> classOf, string className, string code) where T : CollectibleObject
         {

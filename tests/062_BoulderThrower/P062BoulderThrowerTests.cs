@@ -14,7 +14,7 @@ namespace Tests.P062
 {
     public class P062BoulderThrowerTests
     {
-        static GameHost Start() => TestHost.Start(typeof(ModTemplateModSystem), "062_BoulderThrower");
+        static GameHost Start() => TestHost.Start(typeof(ItemBoulderThrower), "062_BoulderThrower");
 
         /// <summary>The boulder item made from its registered class, held in the joined player's hand.</summary>
         static (ItemSlot slot, EntityPlayer player) Hold(GameHost host)

@@ -6,11 +6,18 @@ using Vintagestory.GameContent;
 namespace Butchering.src.common.block
 {
     /// <summary>
-    /// Block class for the powered storage box. Its only custom behaviour is the hover help telling
-    /// players what can be fed to it.
+    /// Block class for the powered storage box: it hands right clicks to its block entity and gives
+    /// the hover help telling players what can be fed to it.
     /// </summary>
     public class BlockTemporalButcherBox : Vintagestory.API.Common.Block
     {
+        public override bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
+        {
+            return world.BlockAccessor.GetBlockEntity(blockSel.Position) is BlockEntityTemporalButcherBox be
+                ? be.OnPlayerRightClick(byPlayer, blockSel)
+                : base.OnBlockInteractStart(world, byPlayer, blockSel);
+        }
+
         public override WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world,
             BlockSelection selection, IPlayer forPlayer)
         {

@@ -1,3 +1,4 @@
+using khazaddum;
 using ModTemplate.assets;
 using System.Net.Mail;
 using Vintagestory.API.Client;

@@ -43,6 +43,15 @@ namespace Vintagestory.API.Client
             ctx.SetSourceRGBA(Color[0], Color[1], Color[2], Color.Length > 3 ? Color[3] : 1);
         }
 
-        public double GetTextExtents(string text) => text == null ? 0 : text.Length * UnscaledFontsize * 0.5;
+        /// <summary>The size of the text in this font, measured by Cairo.</summary>
+        public TextExtents GetTextExtents(string text)
+        {
+            using (var surface = new ImageSurface(Format.Argb32, 1, 1))
+            using (var ctx = new Context(surface))
+            {
+                SetupContext(ctx);
+                return ctx.TextExtents(text ?? "");
+            }
+        }
     }
 }

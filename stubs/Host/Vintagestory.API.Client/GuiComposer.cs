@@ -113,7 +113,7 @@ namespace Vintagestory.API.Client
         }
 
         public void ReCompose() => Compose(false);
-        public void Render(float deltaTime) { foreach (var e in Elements) e.RenderInteractiveElements(deltaTime); }
+        public void Render(float deltaTime) { foreach (var e in Elements.OrderBy(e => e.DrawOrder).ToList()) e.RenderInteractiveElements(deltaTime); }
         public void PostRender(float deltaTime) { foreach (var e in Elements) e.PostRenderInteractiveElements(deltaTime); }
         public void OnMouseDown(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseDown(Api, mouse); }
         public void OnMouseUp(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseUp(Api, mouse); }

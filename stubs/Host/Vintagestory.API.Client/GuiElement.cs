@@ -9,9 +9,14 @@ namespace Vintagestory.API.Client
         protected ICoreClientAPI api;
         public ElementBounds Bounds;
         public int TabIndex;
-        public bool InsideClipBounds = true;
+        /// <summary>The clip area the element is drawn inside, if any.</summary>
+        public ElementBounds InsideClipBounds;
+        public static string waterTextureName = "gui/backgrounds/water.png";
+        static int nextTextureId = 1;
         public bool HasFocus;
         public virtual bool Focusable => false;
+        /// <summary>Elements are drawn in ascending order.</summary>
+        public virtual double DrawOrder => 0;
 
         public GuiElement(ICoreClientAPI capi, ElementBounds bounds) { api = capi; Bounds = bounds; }
 
@@ -31,6 +36,32 @@ namespace Vintagestory.API.Client
         public virtual void OnFocusLost() { HasFocus = false; }
         public virtual bool IsPositionInside(int posX, int posY) => Bounds.PointInside(posX, posY);
         public virtual void Dispose() { }
+
+        protected double scaled(double value) => value * Vintagestory.API.Config.RuntimeEnv.GUIScale;
+
+        /// <summary>Makes a texture of the surface (its size kept, a new id given).</summary>
+        protected void generateTexture(ImageSurface surface, ref LoadedTexture intoTexture, bool linearMag = true)
+        {
+            intoTexture ??= new LoadedTexture(api);
+            intoTexture.TextureId = nextTextureId++;
+            intoTexture.Width = surface.Width;
+            intoTexture.Height = surface.Height;
+        }
+
+        /// <summary>Fills the current path (the stand-in fills with the pattern's place colour, grey).</summary>
+        public static void fillWithPattern(ICoreClientAPI capi, Context ctx, string patternName, bool nearestScalingFiltering = false, bool preserve = false, int mulAlpha = 255, float scale = 1f)
+        {
+            ctx.SetSourceRGBA(0.5, 0.5, 0.5, mulAlpha / 255.0);
+            if (preserve) ctx.FillPreserve(); else ctx.Fill();
+        }
+
+        protected void EmbossRoundRectangleElement(Context ctx, double x, double y, double width, double height, bool inverse = false, int depth = 3, int radius = 1)
+        {
+            ctx.Rectangle(x, y, width, height);
+            ctx.SetSourceRGBA(inverse ? 0 : 1, inverse ? 0 : 1, inverse ? 0 : 1, 0.2);
+            ctx.LineWidth = depth;
+            ctx.Stroke();
+        }
 
         protected void RoundRectangle(Context ctx, double x, double y, double width, double height, double radius) => ctx.Rectangle(x, y, width, height);
         protected void ShadePath(Context ctx, double thickness = 2) { ctx.LineWidth = thickness; ctx.Stroke(); }

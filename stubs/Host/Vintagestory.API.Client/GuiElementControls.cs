@@ -19,6 +19,7 @@ namespace Vintagestory.API.Client
 
     public class GuiElementScrollbar : GuiElement
     {
+        public static int DefaultScrollbarWidth = 20;
         public Action<float> onNewScrollbarValue;
         public float visibleHeight, totalHeight, currentHandlePosition;
         public GuiElementScrollbar(ICoreClientAPI capi, Action<float> onNewScrollbarValue, ElementBounds bounds) : base(capi, bounds) { this.onNewScrollbarValue = onNewScrollbarValue; }
@@ -28,6 +29,16 @@ namespace Vintagestory.API.Client
         public void SetScrollbarPosition(int pos) { currentHandlePosition = pos; onNewScrollbarValue?.Invoke(pos); }
         public void TriggerChanged() => onNewScrollbarValue?.Invoke(currentHandlePosition);
         public void ScrollToBottom() => SetScrollbarPosition((int)Math.Max(0, totalHeight - visibleHeight));
+    }
+
+    public delegate void RenderDelegateWithBounds(float deltaTime, ElementBounds bounds);
+
+    /// <summary>Calls its render delegate with its bounds each frame.</summary>
+    public class GuiElementCustomRender : GuiElement
+    {
+        readonly RenderDelegateWithBounds onRender;
+        public GuiElementCustomRender(ICoreClientAPI capi, ElementBounds bounds, RenderDelegateWithBounds onRender) : base(capi, bounds) { this.onRender = onRender; }
+        public override void RenderInteractiveElements(float deltaTime) => onRender?.Invoke(deltaTime, Bounds);
     }
 
     public class GuiElementInset : GuiElement

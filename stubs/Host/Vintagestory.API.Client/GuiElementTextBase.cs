@@ -87,8 +87,13 @@ namespace Vintagestory.API.Client
     {
         public Action<string> OnTextChanged;
         public string placeholder;
+        protected LoadedTexture highlightTexture;
+        protected ElementBounds highlightBounds;
         public override bool Focusable => true;
-        public GuiElementTextInput(ICoreClientAPI capi, ElementBounds bounds, Action<string> onTextChanged, CairoFont font) : base(capi, "", font, bounds) { OnTextChanged = onTextChanged; }
+        public GuiElementTextInput(ICoreClientAPI capi, ElementBounds bounds, Action<string> onTextChanged, CairoFont font) : base(capi, "", font, bounds) { OnTextChanged = onTextChanged; highlightTexture = new LoadedTexture(capi); }
+        public override void ComposeElements(Context ctx, ImageSurface surface) => ComposeTextElements(ctx, surface);
+        /// <summary>Draws the input's frame and text.</summary>
+        public virtual void ComposeTextElements(Context ctx, ImageSurface surface) => base.ComposeElements(ctx, surface);
         public void SetValue(string text, bool setCaretPosToEnd = true) { this.text = text ?? ""; OnTextChanged?.Invoke(this.text); }
         public void SetPlaceHolderText(string text) => placeholder = text;
         public void SetMaxLength(int maxLength) { }

@@ -13,6 +13,8 @@ namespace Vintagestory.API.Client
         IInputAPI Input { get; }
         IGuiAPI Gui { get; }
         IRenderAPI Render { get; }
+        IShaderAPI Shader { get; }
+        ISettings Settings { get; }
         IAmbientManager Ambient { get; }
         ITesselatorManager TesselatorManager { get; }
         ITesselatorAPI Tesselator { get; }

@@ -11,5 +11,7 @@ namespace Vintagestory.API.Client
         GuiComposer CreateCompo(string dialogName, ElementBounds bounds);
         double WindowBounds { get; }
         void OpenLink(string href);
+        TextTextureUtil TextTexture { get; }
+        void PlaySound(string soundname, bool randomizePitch = false, float volume = 1);
     }
 }

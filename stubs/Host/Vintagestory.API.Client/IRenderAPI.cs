@@ -1,5 +1,6 @@
 // Stand-in for the host game's API.
 using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Client
 {
@@ -8,5 +9,24 @@ namespace Vintagestory.API.Client
         /// <summary>Loads the texture asset once and hands out its id (0 when the asset is missing).</summary>
         void GetOrLoadTexture(AssetLocation name, ref LoadedTexture intoTexture);
         void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50);
+        int FrameWidth { get; }
+        int FrameHeight { get; }
+        /// <summary>The column-major camera matrices of the 3D pass.</summary>
+        double[] PerspectiveViewMat { get; }
+        double[] PerspectiveProjectionMat { get; }
+        float[] CurrentProjectionMatrix { get; }
+        float[] CameraMatrixOriginf { get; }
+        IShaderProgram CurrentActiveShader { get; }
+        void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null);
+        void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50);
+        void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color);
+        MeshRef UploadMesh(MeshData data);
+        void RenderMesh(MeshRef meshRef);
+        void GLDisableDepthTest();
+        void GLEnableDepthTest();
+        void PushScissor(ElementBounds bounds, bool stacking = false);
+        void PopScissor();
+        void GlScissor(int x, int y, int width, int height);
+        void GlScissorFlag(bool enable);
     }
 }

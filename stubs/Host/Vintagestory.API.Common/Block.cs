@@ -5,6 +5,9 @@ namespace Vintagestory.API.Common
 {
     public class Block : CollectibleObject
     {
+        /// <summary>The name of the block placed at the position.</summary>
+        public virtual string GetPlacedBlockName(IWorldAccessor world, BlockPos pos) => Code?.ToString();
+
         public int BlockId;
         public override int Id => BlockId;
         public override EnumItemClass ItemClass => EnumItemClass.Block;

@@ -15,6 +15,8 @@ namespace Vintagestory.API.Common
             AnimManager = anims;
         }
         public IPlayer Player => World?.PlayerByUid(PlayerUID);
+        /// <summary>Where the camera is: at the player's eyes.</summary>
+        public Vintagestory.API.MathTools.Vec3d CameraPos => Pos.XYZ.Add(LocalEyePos);
         public override ItemSlot ActiveHandItemSlot => Player?.InventoryManager?.ActiveHotbarSlot;
         /// <summary>A player's right hand is its active hotbar slot, unless a slot was set.</summary>
         public override ItemSlot RightHandItemSlot { get => base.RightHandItemSlot ?? ActiveHandItemSlot; set => base.RightHandItemSlot = value; }

@@ -30,6 +30,8 @@ namespace Vintagestory.API.Common
         Item GetItem(AssetLocation itemCode);
         EntityProperties GetEntityType(AssetLocation entityCode);
         Entity GetEntityById(long entityId);
+        /// <summary>The first block or entity on the line from fromPos to toPos; both stay null when nothing is hit.</summary>
+        void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection);
         Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
         Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
         IPlayer NearestPlayer(double x, double y, double z);

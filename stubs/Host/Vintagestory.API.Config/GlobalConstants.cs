@@ -25,5 +25,7 @@ namespace Vintagestory.API.Config
         public const string groundInvClassName = "ground";
         public static float PhysicsFrameTime = 1 / 60f;
         public static float OverallSpeedMultiplier = 1f;
+        /// <summary>How many shape elements an animated model may have.</summary>
+        public static int MaxAnimatedElements = 46;
     }
 }

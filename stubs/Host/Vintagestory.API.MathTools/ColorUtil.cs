@@ -9,5 +9,21 @@ namespace Vintagestory.API.MathTools
 
         /// <summary>Red in the low byte, then green, blue and alpha in the top byte.</summary>
         public static int ColorFromRgba(int r, int g, int b, int a) => (a & 0xff) << 24 | (b & 0xff) << 16 | (g & 0xff) << 8 | (r & 0xff);
+
+        public static readonly int WhiteArgb = ToRgba(255, 255, 255, 255);
+
+        /// <summary>"#rrggbb" or "#aarrggbb" (the # optional) as an int, alpha in the top byte (0 when not given).</summary>
+        public static int Hex2Int(string hex) => int.Parse(hex.TrimStart('#'), System.Globalization.NumberStyles.HexNumber);
+
+        /// <summary>An argb int as red, green, blue and alpha from 0 to 1.</summary>
+        public static double[] ToRGBADoubles(int color) => new double[] { ((color >> 16) & 0xff) / 255.0, ((color >> 8) & 0xff) / 255.0, (color & 0xff) / 255.0, ((color >> 24) & 0xff) / 255.0 };
+
+        /// <summary>Fills the vector with the int's red, green, blue and alpha (argb) from 0 to 1.</summary>
+        public static Vec4f ToRGBAVec4f(int color, ref Vec4f outVal)
+        {
+            var d = ToRGBADoubles(color);
+            outVal ??= new Vec4f();
+            return outVal.Set((float)d[0], (float)d[1], (float)d[2], (float)d[3]);
+        }
     }
 }

@@ -20,6 +20,9 @@ namespace Vintagestory.API.MathTools
             return this;
         }
 
+        public Matrixf Identity() { Values = new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }; return this; }
+        public Matrixf Translate(double x, double y, double z) => Translate((float)x, (float)y, (float)z);
+        public Matrixf Scale(float x, float y, float z) => Mul(new float[] { x, 0, 0, 0, 0, y, 0, 0, 0, 0, z, 0, 0, 0, 0, 1 });
         public Matrixf Translate(float x, float y, float z) => Mul(new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, x, y, z, 1 });
 
         public Matrixf RotateYDeg(float deg)

@@ -3,6 +3,13 @@ namespace Vintagestory.API.Util
 {
     public static class ArrayExtensions
     {
+        /// <summary>Sets every element to the value.</summary>
+        public static T[] Fill<T>(this T[] array, T value)
+        {
+            for (int i = 0; i < array.Length; i++) array[i] = value;
+            return array;
+        }
+
         /// <summary>A new array: the elements of array followed by those of elements.</summary>
         public static T[] Append<T>(this T[] array, T[] elements)
         {

@@ -3,15 +3,24 @@ using Vintagestory.Common;
 
 namespace Vintagestory.Client.NoObf
 {
-    /// <summary>The client's main class; its ClassRegistry is the registry of the latest stand-in client.</summary>
-    public class ClientMain
+    /// <summary>The client's main class and its world (the client API's World); its ClassRegistry is the registry of the latest stand-in client.</summary>
+    public class ClientMain : WorldImpl
     {
-        public static ClassRegistry ClassRegistry { get; set; }
+        public new static ClassRegistry ClassRegistry { get; set; }
 
         readonly ClientCoreAPI api;
 
-        public ClientMain() { }
-        public ClientMain(ClientCoreAPI api) { this.api = api; }
+        /// <summary>The texture atlases, made with the atlas size limit of the client settings.</summary>
+        public TextureAtlasManager BlockAtlasManager, ItemAtlasManager, EntityAtlasManager;
+
+        public ClientMain() : base(null) { }
+        public ClientMain(ClientCoreAPI api) : base(api)
+        {
+            this.api = api;
+            BlockAtlasManager = new BlockTextureAtlasManager(this);
+            ItemAtlasManager = new ItemTextureAtlasManager(this);
+            EntityAtlasManager = new EntityTextureAtlasManager(this);
+        }
 
         /// <summary>The own player's entity.</summary>
         public Vintagestory.API.Common.EntityPlayer EntityPlayer => api?.WorldImpl.Player?.Entity;

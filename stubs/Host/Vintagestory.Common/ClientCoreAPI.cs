@@ -14,15 +14,14 @@ namespace Vintagestory.Common
         {
             LoggerImpl = new LoggerBase("[Client] ");
             EventImpl = new ClientEventAPI();
-            worldImpl = new WorldImpl(this);
+            Vintagestory.Client.NoObf.ClientMain.ClassRegistry = Registered;
+            worldImpl = Game = new Vintagestory.Client.NoObf.ClientMain(this);
             EventImpl.World = worldImpl;
             NetworkImpl = new ClientNetworkAPI(hub);
             GuiImpl = new GuiAPI(this);
             InputImpl.Fallback = GuiImpl.ToggleByHotkey;
             InputImpl.OnRegistered = Registered.Log.Add;
             RenderImpl = new RenderAPI(this);
-            Vintagestory.Client.NoObf.ClientMain.ClassRegistry = Registered;
-            Game = new Vintagestory.Client.NoObf.ClientMain(this);
             PlayerControl = new Vintagestory.Client.NoObf.SystemPlayerControl(Game);
         }
 
@@ -42,6 +41,10 @@ namespace Vintagestory.Common
         public IGuiAPI Gui => GuiImpl;
         public RenderAPI RenderImpl { get; private set; }
         public IRenderAPI Render => RenderImpl;
+        public ShaderAPI ShaderImpl { get; } = new ShaderAPI();
+        public IShaderAPI Shader => ShaderImpl;
+        public ClientSettings SettingsImpl { get; } = new ClientSettings();
+        public ISettings Settings => SettingsImpl;
         public AmbientManager AmbientImpl { get; } = new AmbientManager();
         public IAmbientManager Ambient => AmbientImpl;
         ITesselatorManager tesselatorManager;

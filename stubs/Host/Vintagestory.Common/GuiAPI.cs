@@ -18,6 +18,11 @@ namespace Vintagestory.Common
         public void RegisterDialog(params GuiDialog[] dialogs) { foreach (var d in dialogs) if (!LoadedGuis.Contains(d)) LoadedGuis.Add(d); }
         public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(capi, bounds, dialogName);
         public void OpenLink(string href) => OpenedLinks.Add(href);
+        TextTextureUtil textTexture;
+        public TextTextureUtil TextTexture => textTexture ??= new TextTextureUtil(capi);
+        /// <summary>The GUI sounds played, by name.</summary>
+        public readonly List<string> PlayedSounds = new List<string>();
+        public void PlaySound(string soundname, bool randomizePitch = false, float volume = 1) => PlayedSounds.Add(soundname);
         public void DialogOpened(GuiDialog dialog) { if (!LoadedGuis.Contains(dialog)) LoadedGuis.Add(dialog); if (!OpenedGuis.Contains(dialog)) OpenedGuis.Add(dialog); }
         public void DialogClosed(GuiDialog dialog) => OpenedGuis.Remove(dialog);
 

@@ -2,15 +2,29 @@
 using System.Collections.Generic;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
 
 namespace Vintagestory.Common
 {
-    /// <summary>Hands out texture ids for existing texture assets; drawing calls do nothing.</summary>
+    /// <summary>Hands out texture ids for existing texture assets; drawing calls draw nothing, the 2D and mesh draws are only listed in Drawn.</summary>
     public class RenderAPI : IRenderAPI
     {
         readonly ICoreClientAPI capi;
         readonly Dictionary<AssetLocation, int> textureIds = new Dictionary<AssetLocation, int>();
+        readonly Stack<ElementBounds> scissors = new Stack<ElementBounds>();
         public RenderAPI(ICoreClientAPI capi) { this.capi = capi; }
+
+        /// <summary>What was drawn, e.g. "2d 3 at 10,20 size 16x16" or "mesh"; the host clears it never, tests may.</summary>
+        public readonly List<string> Drawn = new List<string>();
+        public int FrameWidth { get; set; } = 1280;
+        public int FrameHeight { get; set; } = 800;
+        public double[] PerspectiveViewMat { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public double[] PerspectiveProjectionMat { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public float[] CurrentProjectionMatrix { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public float[] CameraMatrixOriginf { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public IShaderProgram CurrentActiveShader => (capi as ClientCoreAPI)?.ShaderImpl.Current;
+        public bool DepthTest = true;
+        public int ScissorDepth => scissors.Count;
 
         public void GetOrLoadTexture(AssetLocation name, ref LoadedTexture intoTexture)
         {
@@ -20,5 +34,16 @@ namespace Vintagestory.Common
         }
 
         public void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50) { }
+        public void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null) => Drawn.Add($"2d {textureid} at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
+        public void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50) => Render2DTexture(textTexture.TextureId, posX, posY, textTexture.Width, textTexture.Height, z);
+        public void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color) => Drawn.Add($"rect at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
+        public MeshRef UploadMesh(MeshData data) => new MeshRef();
+        public void RenderMesh(MeshRef meshRef) => Drawn.Add("mesh");
+        public void GLDisableDepthTest() => DepthTest = false;
+        public void GLEnableDepthTest() => DepthTest = true;
+        public void PushScissor(ElementBounds bounds, bool stacking = false) => scissors.Push(bounds);
+        public void PopScissor() { if (scissors.Count > 0) scissors.Pop(); }
+        public void GlScissor(int x, int y, int width, int height) { }
+        public void GlScissorFlag(bool enable) { }
     }
 }

@@ -100,6 +100,35 @@ namespace Vintagestory.Common
         public EntityProperties GetEntityType(AssetLocation entityCode) => EntityTypes.FirstOrDefault(t => t.Code == entityCode);
         public Entity GetEntityById(long entityId) => LoadedEntities.TryGetValue(entityId, out var e) ? e : null;
 
+        /// <summary>Walks the line in steps of 1/20 block: the first entity box or non-air block reached is the hit; an entity whose box holds the start (the caster) is passed over.</summary>
+        public void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection)
+        {
+            blockSelection = null;
+            entitySelection = null;
+            bool Inside(Entity e, Vec3d p) => e.CollisionBox != null && p.X >= e.Pos.X + e.CollisionBox.X1 && p.X <= e.Pos.X + e.CollisionBox.X2 && p.Y >= e.Pos.Y + e.CollisionBox.Y1 && p.Y <= e.Pos.Y + e.CollisionBox.Y2 && p.Z >= e.Pos.Z + e.CollisionBox.Z1 && p.Z <= e.Pos.Z + e.CollisionBox.Z2;
+            var entities = LoadedEntities.Values.Where(e => e.Alive && !Inside(e, fromPos)).OrderBy(e => e.EntityId).ToList();
+            double length = fromPos.DistanceTo(toPos);
+            int steps = (int)Math.Ceiling(length * 20);
+            for (int i = 0; i <= steps; i++)
+            {
+                double t = steps == 0 ? 0 : (double)i / steps;
+                var p = new Vec3d(fromPos.X + (toPos.X - fromPos.X) * t, fromPos.Y + (toPos.Y - fromPos.Y) * t, fromPos.Z + (toPos.Z - fromPos.Z) * t);
+                var hit = entities.FirstOrDefault(e => Inside(e, p));
+                if (hit != null)
+                {
+                    entitySelection = new EntitySelection { Entity = hit, Position = hit.Pos.XYZ, HitPosition = p.Clone().Sub(hit.Pos.XYZ) };
+                    return;
+                }
+                var pos = p.AsBlockPos;
+                var block = BlockAccessor.GetBlock(pos);
+                if (block != null && block.BlockId != 0)
+                {
+                    blockSelection = new BlockSelection { Position = pos, HitPosition = new Vec3d(p.X - pos.X, p.Y - pos.Y, p.Z - pos.Z), Block = block };
+                    return;
+                }
+            }
+        }
+
         public Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null)
             => LoadedEntities.Values.Where(e => e.SidedPos.HorDistanceTo(position) <= horRange && Math.Abs(e.SidedPos.Y - position.Y) <= vertRange && (matches == null || matches(e))).OrderBy(e => e.EntityId).ToArray();
 

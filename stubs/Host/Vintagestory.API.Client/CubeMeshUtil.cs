@@ -1,0 +1,9 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Client
+{
+    public static class CubeMeshUtil
+    {
+        /// <summary>A unit cube around the origin (the stand-in's mesh holds no geometry).</summary>
+        public static MeshData GetCube() => new MeshData();
+    }
+}

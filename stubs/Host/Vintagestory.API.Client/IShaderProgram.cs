@@ -1,0 +1,18 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Client
+{
+    public interface IShaderProgram : IDisposable
+    {
+        IShader VertexShader { get; set; }
+        IShader FragmentShader { get; set; }
+        bool Disposed { get; }
+        bool Compile();
+        void Use();
+        void Stop();
+        void Uniform(string uniformName, Vec4f value);
+        void UniformMatrix(string uniformName, float[] matrix);
+    }
+}

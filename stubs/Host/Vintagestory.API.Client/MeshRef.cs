@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+using System;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>A mesh uploaded to the graphics card; the stand-in keeps no geometry.</summary>
+    public class MeshRef : IDisposable
+    {
+        public bool Disposed;
+        public virtual void Dispose() => Disposed = true;
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.MathTools
+{
+    public class Vec4f
+    {
+        public float X;
+        public float Y;
+        public float Z;
+        public float W;
+
+        public Vec4f() { }
+        public Vec4f(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
+
+        public Vec4f Set(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; return this; }
+        public override string ToString() => "x=" + X + ", y=" + Y + ", z=" + Z + ", w=" + W;
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Client;
+
+namespace Vintagestory.Common
+{
+    /// <summary>The client's settings, kept for the session.</summary>
+    public class ClientSettings : ISettings
+    {
+        public ISettingsClass<int> Int { get; } = new Values<int>();
+
+        public class Values<T> : ISettingsClass<T>
+        {
+            public readonly Dictionary<string, T> Stored = new Dictionary<string, T>();
+            public T Get(string key, T defaultValue = default) => Stored.TryGetValue(key, out var v) ? v : defaultValue;
+            public void Set(string key, T value, bool shouldTriggerWatchers) => Stored[key] = value;
+        }
+    }
+}
