@@ -57,11 +57,13 @@ namespace Vintagestory.API.Client
         public ElementBounds WithFixedHeight(double height) { fixedHeight = height; return this; }
         public ElementBounds WithSizing(ElementSizing horizontal, ElementSizing vertical) { horizontalSizing = horizontal; verticalSizing = vertical; return this; }
         public ElementBounds WithSizing(ElementSizing sizing) => WithSizing(sizing, sizing);
+        public ElementBounds FixedGrow(double width, double height) { fixedWidth += width; fixedHeight += height; return this; }
         public ElementBounds WithParent(ElementBounds parent) { ParentBounds = parent; return this; }
         public ElementBounds WithChild(ElementBounds child) { ChildBounds.Add(child); child.ParentBounds = this; return this; }
         public ElementBounds WithChildren(params ElementBounds[] children) { foreach (var c in children) WithChild(c); return this; }
 
-        public ElementBounds FlatCopy() => (ElementBounds)MemberwiseClone();
+        /// <summary>A copy of the bounds without its children.</summary>
+        public ElementBounds FlatCopy() { var b = (ElementBounds)MemberwiseClone(); b.ChildBounds = new List<ElementBounds>(); return b; }
         public ElementBounds CopyOnlySize() => Fixed(0, 0, fixedWidth, fixedHeight);
         public ElementBounds BelowCopy(double fixedDeltaX = 0, double fixedDeltaY = 0, double fixedDeltaWidth = 0, double fixedDeltaHeight = 0)
         {
@@ -125,6 +127,9 @@ namespace Vintagestory.API.Client
             absFixedX = px + x; absFixedY = py + y;
             foreach (var c in ChildBounds) { c.ParentBounds = this; c.CalcWorldBounds(); }
         }
+
+        /// <summary>Bounds are worked out anew on every Compose, so nothing is kept to mark here.</summary>
+        public void MarkDirtyRecursive() { }
 
         public bool PointInside(double x, double y) => x >= absFixedX && y >= absFixedY && x < absFixedX + OuterWidth && y < absFixedY + OuterHeight;
     }

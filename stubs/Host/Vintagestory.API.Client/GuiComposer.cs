@@ -92,6 +92,7 @@ namespace Vintagestory.API.Client
         public GuiElementToggleButton GetToggleButton(string key) => GetElement(key) as GuiElementToggleButton;
         public GuiElementTextButton GetButton(string key) => GetElement(key) as GuiElementTextButton;
         public GuiElementItemSlotGrid GetSlotGrid(string key) => GetElement(key) as GuiElementItemSlotGrid;
+        public GuiElementVerticalTabs GetVerticalTab(string key) => GetElement(key) as GuiElementVerticalTabs;
 
         /// <summary>The button whose text is given (tests and the start click buttons by their text).</summary>
         public GuiElementTextButton FindButton(string text) => Elements.OfType<GuiElementTextButton>().FirstOrDefault(b => b.text == text);
@@ -100,7 +101,8 @@ namespace Vintagestory.API.Client
         {
             foreach (var e in Elements) e.BeforeCalcBounds();
             Bounds.CalcWorldBounds();
-            foreach (var e in Elements) if (e.Bounds != null && e.Bounds.ParentBounds == null && e.Bounds != Bounds) e.Bounds.CalcWorldBounds();
+            // Bounds without a parent, or given a parent that doesn't lay them out as its child, are worked out on their own.
+            foreach (var e in Elements) if (e.Bounds != null && e.Bounds != Bounds && (e.Bounds.ParentBounds == null || !e.Bounds.ParentBounds.ChildBounds.Contains(e.Bounds))) e.Bounds.CalcWorldBounds();
             int w = Math.Max(1, (int)Math.Min(4096, Bounds.OuterWidth)), h = Math.Max(1, (int)Math.Min(4096, Bounds.OuterHeight));
             using (var surface = new ImageSurface(Format.Argb32, w, h))
             using (var ctx = new Context(surface))

@@ -101,6 +101,8 @@ namespace Vintagestory.API.Client
 
     public class GuiElementNumberInput : GuiElementTextInput
     {
+        /// <summary>Whole numbers only.</summary>
+        public bool IntMode;
         public GuiElementNumberInput(ICoreClientAPI capi, ElementBounds bounds, Action<string> onTextChanged, CairoFont font) : base(capi, bounds, onTextChanged, font) { }
         public float GetValue() => float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
         public void SetValue(float value) => SetValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -5,6 +5,7 @@ using Vintagestory.API.Common;
 namespace Vintagestory.API.Client
 {
     public delegate void ClientPlayerDelegate(IClientPlayer byPlayer);
+    public delegate bool ActionBoolReturn();
     public delegate bool IsPlayerReadyDelegate(ref EnumHandling handling);
     public delegate void KeyEventDelegate(KeyEvent e);
     public delegate void ChatLineDelegate(int groupId, ref string message, ref EnumHandling handled);
@@ -13,6 +14,8 @@ namespace Vintagestory.API.Client
     public interface IClientEventAPI : IEventAPI
     {
         event Action LevelFinalize;
+        /// <summary>Shaders are to be loaded anew; each subscriber answers whether its shaders compiled.</summary>
+        event ActionBoolReturn ReloadShader;
         event Action BlockTexturesLoaded;
         event Action LeaveWorld;
         event Action LeftWorld;

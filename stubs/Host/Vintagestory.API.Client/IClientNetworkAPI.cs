@@ -10,6 +10,9 @@ namespace Vintagestory.API.Client
         new IClientNetworkChannel RegisterChannel(string channelName);
         new IClientNetworkChannel GetChannel(string channelName);
         void SendPacketClient(object packetClient);
+        /// <summary>A packet to the server's copy of the entity (its OnReceivedClientPacket).</summary>
+        void SendEntityPacket(long entityid, int packetId, byte[] data = null);
+        EnumChannelState GetChannelState(string channelName);
     }
 
     public interface IClientNetworkChannel : INetworkChannel

@@ -9,6 +9,7 @@ namespace Vintagestory.API.Client
     {
         IClientPlayer Player { get; }
         void AddCameraShake(float strengh);
+        void SetCameraShake(float strengh);
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }
         CollisionTester CollisionTester { get; }
         /// <summary>Shows the blocks in the highlight slot; an empty list clears the slot.</summary>

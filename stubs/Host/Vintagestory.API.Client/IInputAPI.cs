@@ -14,11 +14,18 @@ namespace Vintagestory.API.Client
         void SetHotKeyHandler(string hotkeyCode, ActionConsumable<KeyCombination> handler);
         HotKey GetHotKeyByCode(string toggleKeyCombinationCode);
         bool IsHotKeyPressed(string hotKeyCode);
+        /// <summary>Whether the hotkey's keys are held.</summary>
+        bool IsHotKeyPressed(HotKey hotKey);
+        /// <summary>The camera's yaw as the mouse turned it (radians).</summary>
+        float MouseYaw { get; set; }
+        /// <summary>The mouse cursor's screen position.</summary>
+        int MouseX { get; }
+        int MouseY { get; }
         /// <summary>Raised when the own player switches a control, before the player's controls see it.</summary>
         event OnEntityAction InWorldAction;
     }
 
-    public enum HotkeyType { HelpAndOverlays, GUIOrOtherControls, InventoryHotkeys, CreativeTool, CreativeOrSpectatorTool, CharacterControls, DevTool, MouseModifiers, MouseControls }
+    public enum HotkeyType { HelpAndOverlays, GUIOrOtherControls, InventoryHotkeys, CreativeTool, CreativeOrSpectatorTool, CharacterControls, DevTool, MouseModifiers, MouseControls, MovementControls }
 
     public class KeyCombination
     {
@@ -40,5 +47,7 @@ namespace Vintagestory.API.Client
         public KeyCombination DefaultMapping;
         public ActionConsumable<KeyCombination> Handler;
         public bool TriggerOnUpAlso;
+        /// <summary>Whether the hotkey works while playing (no dialog open).</summary>
+        public bool IsIngameHotkey;
     }
 }

@@ -10,6 +10,11 @@ namespace Vintagestory.API.Client
         void Start();
         void Stop();
         void SetVolume(float val);
+        void SetPitch(float val);
+        /// <summary>Moves the volume to the value over the seconds (at once in the stand-in), then calls onFaded.</summary>
+        void FadeTo(double newVolume, float duration, System.Action<ILoadedSound> onFaded);
+        void FadeIn(float duration, System.Action<ILoadedSound> onFaded);
+        void FadeOut(float duration, System.Action<ILoadedSound> onFaded);
         void Dispose();
     }
 }

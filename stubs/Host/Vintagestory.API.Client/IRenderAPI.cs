@@ -22,6 +22,8 @@ namespace Vintagestory.API.Client
         void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color);
         MeshRef UploadMesh(MeshData data);
         void RenderMesh(MeshRef meshRef);
+        void DeleteMesh(MeshRef meshRef);
+        void GlToggleBlend(bool blend, EnumBlendMode blendMode = EnumBlendMode.Standard);
         void GLDisableDepthTest();
         void GLEnableDepthTest();
         void PushScissor(ElementBounds bounds, bool stacking = false);

@@ -5,11 +5,13 @@ namespace Vintagestory.API.Client
     public interface ISettings
     {
         ISettingsClass<int> Int { get; }
+        ISettingsClass<string> String { get; }
     }
 
     public interface ISettingsClass<T>
     {
         T Get(string key, T defaultValue = default);
         void Set(string key, T value, bool shouldTriggerWatchers);
+        T this[string key] { get; set; }
     }
 }

@@ -13,6 +13,7 @@ namespace Vintagestory.API.Client
         void Use();
         void Stop();
         void Uniform(string uniformName, Vec4f value);
+        void Uniform(string uniformName, float value);
         void UniformMatrix(string uniformName, float[] matrix);
     }
 }

@@ -14,5 +14,6 @@ namespace Vintagestory.API.Client
         public float Volume = 1;
         public float Range = 32;
         public float Pitch = 1;
+        public EnumSoundType SoundType = EnumSoundType.Sound;
     }
 }

@@ -8,10 +8,9 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common.Entities
 {
-    public abstract class Entity
+    public abstract class Entity : RegistryObject
     {
         public long EntityId;
-        public AssetLocation Code;
         public IWorldAccessor World;
         public ICoreAPI Api;
         public EntityProperties Properties;
@@ -35,6 +34,15 @@ namespace Vintagestory.API.Common.Entities
         public event Action<double> OnImpact;
         public Cuboidf CollisionBox = new Cuboidf();
         public Cuboidf SelectionBox = new Cuboidf();
+        /// <summary>How far the entity reaches to touch (attack) another.</summary>
+        public double touchDistance, touchDistanceSq;
+        /// <summary>The light the entity gives off (hue, saturation, value), or null.</summary>
+        public byte[] LightHsv;
+        /// <summary>Half the selection box's width plus a small reach.</summary>
+        public virtual double GetTouchDistance() => SelectionBox.XSize / 2 + 0.3;
+        /// <summary>A box of the given width (centred) and height standing on the entity's position.</summary>
+        public void SetSelectionBox(float length, float height) => SelectionBox = new Cuboidf(-length / 2, 0, -length / 2, length / 2, height, length / 2);
+        public void SetCollisionBox(float length, float height) => CollisionBox = new Cuboidf(-length / 2, 0, -length / 2, length / 2, height, length / 2);
         /// <summary>The entity's animations; null where nothing animates it (the stand-in loads no shapes).</summary>
         public IAnimationManager AnimManager { get; set; }
 
@@ -42,8 +50,69 @@ namespace Vintagestory.API.Common.Entities
         public List<EntityBehavior> Behaviors => SidedProperties.Behaviors;
         public virtual bool IsInteractable => true;
         public virtual bool ShouldDespawn => !Alive;
+        public virtual double FrustumSphereRadius => Math.Max(3, Math.Max(SelectionBox.XSize, SelectionBox.YSize));
+        public virtual bool IsCreature => false;
+        public virtual bool ApplyGravity => true;
+        /// <summary>kg/m³; under water's 1000 the entity floats.</summary>
+        public virtual float MaterialDensity => 3000;
+        /// <summary>The world time (ms) the entity caught fire.</summary>
+        public long OnFireBeginTotalMs;
+        /// <summary>The entity type's variant values (e.g. "wood").</summary>
+        public Dictionary<string, string> Variant => Properties?.Variant ?? new Dictionary<string, string>();
+        /// <summary>Plays one of the entity type's sounds (e.g. "death"); the stand-in plays nothing.</summary>
+        public virtual void PlayEntitySound(string type, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 24) { }
+        /// <summary>Client: ripples where the entity moves through water; the stand-in draws nothing.</summary>
+        public virtual void SpawnWaterMovementParticles(float quantityMul, double offx = 0, double offy = 0, double offz = 0) { }
+        /// <summary>Client: spawns the entity's ambient particles (the stand-in's manager draws nothing).</summary>
+        public virtual void OnAsyncParticleTick(float dt, Vintagestory.API.Client.IAsyncParticleManager manager) { }
+        /// <summary>Client: the mouse/key hints shown when the player looks at the entity.</summary>
+        /// <summary>What the behaviours offer to show when looking at the entity; null when none offers anything.</summary>
+        public virtual Vintagestory.API.Client.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player)
+        {
+            var handled = EnumHandling.PassThrough;
+            List<Vintagestory.API.Client.WorldInteraction> all = null;
+            foreach (var b in Behaviors.ToArray())
+            {
+                var wis = b.GetInteractionHelp(world, es, player, ref handled);
+                if (wis != null) (all ??= new List<Vintagestory.API.Client.WorldInteraction>()).AddRange(wis);
+                if (handled == EnumHandling.PreventSubsequent) break;
+            }
+            return all?.ToArray();
+        }
+
+        /// <summary>Keeps the entity ticking even where no player is near.</summary>
+        public bool AlwaysActive;
+
+        /// <summary>An entity packet from a client (see IClientNetworkAPI.SendEntityPacket): each behaviour may handle it.</summary>
+        public virtual void OnReceivedClientPacket(Vintagestory.API.Server.IServerPlayer player, int packetid, byte[] data)
+        {
+            var handled = EnumHandling.PassThrough;
+            foreach (var b in Behaviors.ToArray())
+            {
+                b.OnReceivedClientPacket(player, packetid, data, ref handled);
+                if (handled == EnumHandling.PreventSubsequent) break;
+            }
+        }
+
+        /// <summary>An entity packet from the server (see IServerNetworkAPI.SendEntityPacket): each behaviour may handle it.</summary>
+        public virtual void OnReceivedServerPacket(int packetid, byte[] data)
+        {
+            var handled = EnumHandling.PassThrough;
+            foreach (var b in Behaviors.ToArray())
+            {
+                b.OnReceivedServerPacket(packetid, data, ref handled);
+                if (handled == EnumHandling.PreventSubsequent) break;
+            }
+        }
+
+        /// <summary>Brings a dead entity back to life; its behaviours hear of it (the health one refills).</summary>
+        public virtual void Revive()
+        {
+            Alive = true;
+            DespawnReason = null;
+            foreach (var b in Behaviors.ToArray()) b.OnEntityRevive();
+        }
         public virtual string GetName() => Code?.ToString();
-        public bool WildCardMatch(AssetLocation wildCard) => wildCard?.WildCardMatch(Code) ?? false;
 
         public virtual void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)
         {
@@ -164,6 +233,8 @@ namespace Vintagestory.API.Common.Entities
     public class EntitySidedProperties
     {
         public List<EntityBehavior> Behaviors = new List<EntityBehavior>();
+        /// <summary>The behaviours' JSON as the entity type lists them for this side.</summary>
+        public JsonObject[] BehaviorsAsJsonObj = new JsonObject[0];
     }
 
     public enum EnumEntityState { Active = 0, Inactive = 1, Despawned = 2 }

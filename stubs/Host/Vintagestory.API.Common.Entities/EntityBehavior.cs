@@ -23,6 +23,12 @@ namespace Vintagestory.API.Common.Entities
         public virtual void OnEntityReceiveDamage(DamageSource damageSource, ref float damage) { }
         public virtual void OnInteract(EntityAgent byEntity, ItemSlot itemslot, Vec3d hitPosition, EnumInteractMode mode, ref EnumHandling handled) { }
         public virtual void GetInfoText(StringBuilder infotext) { }
+        /// <summary>Client: may change the entity's shape before it is tesselated.</summary>
+        public virtual void OnTesselation(ref Shape entityShape, string shapePathForLogging, ref bool shapeIsCloned, ref string[] willDeleteElements) { }
+        public virtual void OnEntityRevive() { }
+        public virtual void OnReceivedClientPacket(Vintagestory.API.Server.IServerPlayer player, int packetid, byte[] data, ref EnumHandling handled) { }
+        public virtual void OnReceivedServerPacket(int packetid, byte[] data, ref EnumHandling handled) { }
+        public virtual Vintagestory.API.Client.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player, ref EnumHandling handled) => null;
         public virtual void ToBytes(bool forClient) { }
         public virtual void FromBytes(bool isSync) { }
     }

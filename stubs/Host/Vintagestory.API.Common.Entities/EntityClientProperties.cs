@@ -4,9 +4,12 @@ using System.Collections.Generic;
 namespace Vintagestory.API.Common.Entities
 {
     /// <summary>The client side's part of an entity type.</summary>
-    public class EntityClientProperties
+    /// <remarks>Derives from the server's part so that either side's part can stand in one variable.</remarks>
+    public class EntityClientProperties : EntityServerProperties
     {
         /// <summary>The type's animations by their code.</summary>
+        /// <summary>The render scale of the shape.</summary>
+        public float Size = 1;
         public Dictionary<string, AnimationMetaData> AnimationsByMetaCode = new Dictionary<string, AnimationMetaData>();
     }
 }

@@ -17,14 +17,13 @@ namespace Vintagestory.API.Common.Entities
         public EntityClientProperties Client = new EntityClientProperties();
         public Vintagestory.API.MathTools.Vec2f CollisionBoxSize = new Vintagestory.API.MathTools.Vec2f(0.5f, 0.5f);
         public double EyeHeight = 0.1;
+        public Vintagestory.API.MathTools.Vec2f SelectionBoxSize;
         /// <summary>The box a new entity of this type needs: CollisionBoxSize wide and high, centred on X and Z.</summary>
         public Vintagestory.API.MathTools.Cuboidf SpawnCollisionBox => new Vintagestory.API.MathTools.Cuboidf(-CollisionBoxSize.X / 2, 0, -CollisionBoxSize.X / 2, CollisionBoxSize.X / 2, CollisionBoxSize.Y, CollisionBoxSize.X / 2);
     }
 
     /// <summary>The server side's part of an entity type.</summary>
-    public class EntityServerProperties
+    public class EntityServerProperties : EntitySidedProperties
     {
-        public JsonObject[] BehaviorsAsJsonObj = new JsonObject[0];
-        public List<EntityBehavior> Behaviors = new List<EntityBehavior>();
     }
 }

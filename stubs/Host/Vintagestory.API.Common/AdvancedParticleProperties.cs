@@ -17,6 +17,7 @@ namespace Vintagestory.API.Common
         public bool TerrainCollision = true;
         public EnumParticleModel ParticleModel;
         public float WindAffectednes;
+        public float WindAffectednesAtPos;
         public Vec3d basePos = new Vec3d();
         public EvolvingNatFloat OpacityEvolve;
         public bool DieInAir;

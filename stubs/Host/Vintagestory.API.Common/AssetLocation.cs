@@ -60,6 +60,7 @@ namespace Vintagestory.API.Common
 
         public AssetLocation Clone() => new AssetLocation(Domain, Path);
         public AssetLocation CopyWithPath(string path) => new AssetLocation(Domain, path);
+        public AssetLocation CopyWithPathPrefixAndAppendixOnce(string prefix, string appendix) => Clone().WithPathPrefixOnce(prefix).WithPathAppendixOnce(appendix);
         public AssetLocation WithPathPrefix(string prefix) { Path = prefix + Path; return this; }
         public AssetLocation WithPathPrefixOnce(string prefix) { if (!Path.StartsWith(prefix)) Path = prefix + Path; return this; }
         public AssetLocation WithPathAppendix(string appendix) { Path += appendix; return this; }

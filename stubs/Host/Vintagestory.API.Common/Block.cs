@@ -19,6 +19,11 @@ namespace Vintagestory.API.Common
         public int Replaceable;
         public int LiquidLevel;
         public EnumBlockMaterial BlockMaterial;
+        EnumMatterState? matterState;
+        /// <summary>Gas for air (id 0), liquid for liquids, else solid, unless set.</summary>
+        public EnumMatterState MatterState { get => matterState ?? (IsLiquid() ? EnumMatterState.Liquid : BlockId == 0 ? EnumMatterState.Gas : EnumMatterState.Solid); set => matterState = value; }
+        /// <summary>Client: the block's tint at a position (the stand-in has no textures: white).</summary>
+        public virtual int GetColor(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos) => ColorUtil.WhiteArgb;
         public BlockSounds Sounds = new BlockSounds();
         /// <summary>Null: a full cube where the block is solid.</summary>
         public Cuboidf[] CollisionBoxes;
@@ -27,6 +32,12 @@ namespace Vintagestory.API.Common
         /// <summary>Which faces are solid (all six unless the block says otherwise).</summary>
         public Vintagestory.API.Datastructures.SmallBoolArray SideSolid = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
         public CompositeShape Shape;
+        /// <summary>Which faces hide the face of a neighbour that touches them (all six unless the block says otherwise).</summary>
+        public Vintagestory.API.Datastructures.SmallBoolArray SideOpaque = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
+
+        /// <summary>Called by the chunk mesher for a block drawn from its JSON shape, with the mesh made so far; the block may change it.</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public virtual void OnJsonTesselation(ref Vintagestory.API.Client.MeshData sourceMesh, ref int[] lightRgbsByCorner, BlockPos pos, Block[] chunkExtBlocks, int extIndex3d) { }
 
         /// <summary>Air, water, plants and the like (replaceable 6000 or more) give way to a placed block.</summary>
         public virtual bool IsReplacableBy(Block block) => Replaceable >= 6000;
@@ -59,6 +70,12 @@ namespace Vintagestory.API.Common
         /// <summary>A colour of the block's face for particles; the stand-in has no textures, so -1 (white).</summary>
         public virtual int GetRandomColor(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos, BlockFacing facing, int rndIndex = -1) => -1;
 
+        /// <summary>How much heat or sound the face keeps in a room: 1 for a solid side, else 0.</summary>
+        public virtual int GetRetention(BlockPos pos, BlockFacing facing, EnumRetentionType type) => SideSolid[facing.Index] ? 1 : 0;
+        /// <summary>How high the face holds back liquids: 1 for a solid side, else 0.</summary>
+        public virtual float GetLiquidBarrierHeightOnSide(BlockFacing face, BlockPos pos) => SideSolid[face.Index] ? 1f : 0f;
+        public virtual bool SideIsSolid(BlockPos pos, int faceIndex) => SideSolid[faceIndex];
+
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {
             bool result = false;
@@ -74,11 +91,29 @@ namespace Vintagestory.API.Common
 
         public virtual bool OnBlockInteractStep(float secondsUsed, IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel) => false;
         public virtual void OnBlockInteractStop(float secondsUsed, IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel) { }
+        /// <summary>The player let go early or looked away; true lets the interaction end.</summary>
+        public virtual bool OnBlockInteractCancel(float secondsUsed, IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, EnumItemUseCancelReason cancelReason) => true;
 
         public virtual void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
+            SpawnDropsAndRemoveBlock(world, pos, byPlayer, dropQuantityMultiplier);
+        }
+
+        /// <summary>The harvest of a broken block: its block entity hears of it, the server spawns the drops (not for a creative player), then the block becomes air.</summary>
+        public virtual void SpawnDropsAndRemoveBlock(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
+        {
+            if (EntityClass != null) world.BlockAccessor.GetBlockEntity(pos)?.OnBlockBroken(byPlayer);
+            if (world.Side == EnumAppSide.Server && (byPlayer == null || byPlayer.WorldData?.CurrentGameMode != EnumGameMode.Creative))
+            {
+                foreach (var drop in GetDrops(world, pos, byPlayer, dropQuantityMultiplier) ?? new ItemStack[0])
+                    if (drop != null) world.SpawnItemEntity(drop, pos.ToVec3d().Add(0.5, 0.5, 0.5));
+            }
+            SpawnBlockBrokenParticles(pos, byPlayer);
             world.BlockAccessor.SetBlock(0, pos);
         }
+
+        /// <summary>Particles of the broken block (the stand-in shows none).</summary>
+        public virtual void SpawnBlockBrokenParticles(BlockPos pos, IPlayer byPlayer = null) { }
 
         public virtual void OnBlockPlaced(IWorldAccessor world, BlockPos blockPos, ItemStack byItemStack = null)
         {

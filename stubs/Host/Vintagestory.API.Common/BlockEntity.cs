@@ -41,6 +41,12 @@ namespace Vintagestory.API.Common
         public virtual void OnReceivedServerPacket(int packetid, byte[] data) { }
         public virtual void MarkDirty(bool redrawOnClient = false, IPlayer skipPlayer = null) { }
 
+        /// <summary>After a state received on the client: the block is drawn anew.</summary>
+        protected void RedrawAfterReceivingTreeAttributes(IWorldAccessor worldForResolving)
+        {
+            if (worldForResolving?.Side == EnumAppSide.Client && Pos != null) worldForResolving.BlockAccessor?.MarkBlockDirty(Pos);
+        }
+
         public virtual void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
         {
             Pos = new BlockPos(tree.GetInt("posx"), tree.GetInt("posy"), tree.GetInt("posz"));

@@ -4,5 +4,9 @@ namespace Vintagestory.API.Common
     public class BlockSounds
     {
         public AssetLocation Walk;
+        public AssetLocation Place;
+        public AssetLocation Break;
+        public AssetLocation Hit;
+        public virtual AssetLocation GetBreakSound(IPlayer player) => Break;
     }
 }

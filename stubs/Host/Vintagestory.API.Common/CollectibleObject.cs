@@ -12,12 +12,20 @@ namespace Vintagestory.API.Common
         public int MaxStackSize = 64;
         public int Durability;
         public EnumTool? Tool;
+        public int ToolTier;
         public TransitionableProperties[] TransitionableProps;
         public JsonObject Attributes;
         /// <summary>Light it gives off: hue, saturation, brightness.</summary>
         public byte[] LightHsv = new byte[3];
         public FoodNutritionProperties NutritionProps;
+        public CombustibleProperties CombustibleProps;
+
+        /// <summary>How many of sourceStack may go onto sinkStack: equal stacks merge up to MaxStackSize.</summary>
+        public virtual int GetMergableQuantity(ItemStack sinkStack, ItemStack sourceStack, EnumMergePriority priority)
+            => sinkStack != null && sinkStack.Equals(api?.World, sourceStack) ? System.Math.Max(0, System.Math.Min(MaxStackSize - sinkStack.StackSize, sourceStack.StackSize)) : 0;
         public Dictionary<string, string> VariantStrict = new Dictionary<string, string>();
+        /// <summary>The codes of the creative inventory tabs it is listed in.</summary>
+        public string[] CreativeInventoryTabs;
         public Dictionary<string, string> Variant => VariantStrict;
 
         /// <summary>The code with one variant's value replaced; the path ends in the variant values, dash-separated, in the order of Variant.</summary>
@@ -28,6 +36,18 @@ namespace Vintagestory.API.Common
             int at = parts.Length - VariantStrict.Count + index;
             if (index < 0 || at < 0) return Code.Clone();
             parts[at] = value;
+            return Code.CopyWithPath(string.Join("-", parts));
+        }
+        /// <summary>The code with each given variant's value replaced (see CodeWithVariant).</summary>
+        public AssetLocation CodeWithVariants(Dictionary<string, string> valuesByVariantType)
+        {
+            var parts = Code.Path.Split('-');
+            var keys = new List<string>(VariantStrict.Keys);
+            foreach (var pair in valuesByVariantType)
+            {
+                int at = parts.Length - VariantStrict.Count + keys.IndexOf(pair.Key);
+                if (keys.Contains(pair.Key) && at >= 0) parts[at] = pair.Value;
+            }
             return Code.CopyWithPath(string.Join("-", parts));
         }
         public CollectibleBehavior[] CollectibleBehaviors = new CollectibleBehavior[0];
@@ -51,6 +71,16 @@ namespace Vintagestory.API.Common
             int left = GetRemainingDurability(stack) - amount;
             stack.Attributes.SetInt("durability", System.Math.Max(0, left));
             if (left <= 0) itemslot.Itemstack = null;
+            itemslot.MarkDirty();
+        }
+
+        /// <summary>As DamageItem; with destroyOnZero false a worn-out stack stays at 0 durability.</summary>
+        public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, int amount, bool destroyOnZero)
+        {
+            if (destroyOnZero) { DamageItem(world, byEntity, itemslot, amount); return; }
+            var stack = itemslot.Itemstack;
+            if (stack == null || GetMaxDurability(stack) <= 0) return;
+            stack.Attributes.SetInt("durability", System.Math.Max(0, GetRemainingDurability(stack) - amount));
             itemslot.MarkDirty();
         }
 

@@ -21,6 +21,6 @@ namespace Vintagestory.API.Common
         public Vec3d GetSourcePosition() => SourceEntity?.SidedPos.XYZ ?? SourcePos;
     }
 
-    public enum EnumDamageSource { Block, Player, Fall, Drown, Revive, Void, Explosion, Suicide, Internal, Entity, Machine, Unknown, Weather }
+    public enum EnumDamageSource { Block, Player, Fall, Drown, Revive, Void, Explosion, Suicide, Internal, Entity, Machine, Unknown, Weather, Bleed }
     public enum EnumDamageType { Gravity, Fire, BluntAttack, SlashingAttack, PiercingAttack, Suffocation, Heal, Poison, Hunger, Crushing, Frost, Electricity, Heat, Injury, Acid }
 }

@@ -27,6 +27,30 @@ namespace Vintagestory.API.Common
 
         public virtual bool TryGiveItemStack(ItemStack itemstack) => false;
 
+        /// <summary>Sits down on a free seat: the seat takes the agent as passenger and its entity hears of it.</summary>
+        public virtual bool TryMount(IMountableSeat onmount)
+        {
+            if (onmount is EntitySeat seat)
+            {
+                if (seat.Passenger != null) return false;
+                seat.Passenger = this;
+            }
+            MountedOn = onmount;
+            (onmount?.Entity as IMountableListener)?.DidMount(this);
+            return true;
+        }
+
+        /// <summary>Leaves the seat the agent sits on.</summary>
+        public virtual bool TryUnmount()
+        {
+            var seat = MountedOn;
+            if (seat == null) return false;
+            if (seat is EntitySeat es) es.Passenger = null;
+            MountedOn = null;
+            (seat.Entity as IMountableListener)?.DidUnmount(this);
+            return true;
+        }
+
         public override bool ReceiveDamage(DamageSource damageSource, float damage) => base.ReceiveDamage(damageSource, damage);
     }
 }

@@ -6,13 +6,14 @@ namespace Vintagestory.API.Common
         public string PlayerUID;
         /// <summary>Called after each physics step of the player.</summary>
         public PhysicsTickDelegate PhysicsUpdateWatcher;
-        /// <summary>A player's box is 0.6 wide and 1.85 high; its animations are kept by a PlayerAnimationManager.</summary>
+        /// <summary>A player's box is 0.6 wide and 1.85 high; its animations are kept by a PlayerAnimationManager; it wears its gear through EntityBehaviorPlayerInventory.</summary>
         public EntityPlayer()
         {
             CollisionBox = new Vintagestory.API.MathTools.Cuboidf(-0.3f, 0, -0.3f, 0.3f, 1.85f, 0.3f);
             var anims = new PlayerAnimationManager();
             anims.Init(null, this);
             AnimManager = anims;
+            AddBehavior(new Vintagestory.GameContent.EntityBehaviorPlayerInventory(this));
         }
         public IPlayer Player => World?.PlayerByUid(PlayerUID);
         /// <summary>Where the camera is: at the player's eyes.</summary>

@@ -16,6 +16,8 @@ namespace Vintagestory.API.Common
         Block GetBlock(int blockId);
         Block GetBlock(AssetLocation code);
         int GetBlockId(BlockPos pos);
+        int GetLightLevel(BlockPos pos, EnumLightLevelType type);
+        int GetLightLevel(int x, int y, int z, EnumLightLevelType type);
         IWorldChunk GetChunkAtBlockPos(BlockPos pos);
         void SetBlock(int blockId, BlockPos pos);
         void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);

@@ -9,5 +9,7 @@ namespace Vintagestory.API.Common
         bool TryAccess(IPlayer player, BlockPos pos, EnumBlockAccessFlags accessFlag);
         /// <summary>Every land claim of the world.</summary>
         System.Collections.Generic.List<LandClaim> All { get; }
+        /// <summary>The claims whose areas hold pos (an empty array where none does).</summary>
+        LandClaim[] Get(BlockPos pos);
     }
 }

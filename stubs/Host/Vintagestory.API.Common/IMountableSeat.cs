@@ -7,5 +7,9 @@ namespace Vintagestory.API.Common
         Vintagestory.API.Common.Entities.Entity Entity { get; }
         /// <summary>The controls a mounted passenger drives; by default those of the seat's own entity.</summary>
         EntityControls Controls => (Entity as EntityAgent)?.Controls;
+        /// <summary>Who sits here, or null.</summary>
+        Vintagestory.API.Common.Entities.Entity Passenger => null;
+        /// <summary>What the seat belongs to (e.g. an entity's seatable behaviour).</summary>
+        IMountable MountSupplier => null;
     }
 }

@@ -13,5 +13,6 @@ namespace Vintagestory.API.Common
         IPlayerInventoryManager InventoryManager { get; }
         string RoleCode { get; }
         BlockSelection CurrentBlockSelection { get; }
+        PlayerGroupMembership[] Groups { get; }
     }
 }

@@ -12,7 +12,14 @@ namespace Vintagestory.API.Common
         EnumAppSide Side { get; }
         Random Rand { get; }
         long ElapsedMilliseconds { get; }
+        FrameProfilerUtil FrameProfiler { get; }
+        /// <summary>The id of the loaded save game (the same on server and client).</summary>
+        string SavegameIdentifier { get; }
         IBlockAccessor BlockAccessor { get; }
+        int SeaLevel { get; }
+        int MapSizeY { get; }
+        /// <summary>The sunlight level of a block open to the sky.</summary>
+        int SunBrightness { get; }
         IGameCalendar Calendar { get; }
         Vintagestory.API.Datastructures.ITreeAttribute Config { get; }
         ILogger Logger { get; }

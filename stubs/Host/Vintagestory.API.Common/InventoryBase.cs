@@ -65,6 +65,8 @@ namespace Vintagestory.API.Common
 
         public event Action<IPlayer> OnInventoryOpened;
         public event Action<IPlayer> OnInventoryClosed;
+        InventoryNetworkUtil invNetworkUtil;
+        public InventoryNetworkUtil InvNetworkUtil => invNetworkUtil ??= new InventoryNetworkUtil(this);
         public readonly HashSet<string> openedByPlayerUids = new HashSet<string>();
 
         /// <summary>A player opens this inventory: it is noted and OnInventoryOpened fires.</summary>
@@ -85,6 +87,8 @@ namespace Vintagestory.API.Common
         public bool HasOpened(IPlayer player) => openedByPlayerUids.Contains(player.PlayerUID);
 
         public virtual void MarkSlotDirty(int slotId) => dirtySlots.Add(slotId);
+        /// <summary>Whether the source slot's stack may go into the sink slot of this inventory.</summary>
+        public virtual bool CanContain(ItemSlot sinkSlot, ItemSlot sourceSlot) => true;
         public virtual int GetSlotId(ItemSlot slot) { for (int i = 0; i < Count; i++) if (this[i] == slot) return i; return -1; }
 
         public virtual void DidModifyItemSlot(ItemSlot slot, ItemStack extractedStack = null)

@@ -54,7 +54,7 @@ namespace Vintagestory.API.Common
             }
             else
             {
-                if (!sinkSlot.itemstack.Equals(world, itemstack)) return 0;
+                if (!sinkSlot.itemstack.Equals(world, itemstack) || sinkSlot.itemstack.Collectible?.GetMergableQuantity(sinkSlot.itemstack, itemstack, EnumMergePriority.AutoMerge) == 0) return 0;
                 moved = Math.Min(quantity, Math.Min(itemstack.StackSize, sinkSlot.GetRemainingSlotSpace(itemstack)));
                 if (moved <= 0) return 0;
                 sinkSlot.itemstack.StackSize += moved;

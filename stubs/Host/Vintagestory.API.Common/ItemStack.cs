@@ -47,6 +47,17 @@ namespace Vintagestory.API.Common
             return c;
         }
 
+        /// <summary>Becomes a copy of the other stack: its collectible, size and attributes.</summary>
+        public void SetFrom(ItemStack stack)
+        {
+            Class = stack.Class;
+            Id = stack.Id;
+            Collectible = stack.Collectible;
+            StackSize = stack.StackSize;
+            Attributes = stack.Attributes.Clone();
+            TempAttributes = stack.TempAttributes.Clone();
+        }
+
         public ItemStack GetEmptyClone() { var c = Clone(); c.StackSize = 0; return c; }
 
         public bool Equals(IWorldAccessor worldForResolve, ItemStack sourceStack, params string[] ignoreAttributeSubTrees)

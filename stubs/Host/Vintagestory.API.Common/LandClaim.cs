@@ -10,5 +10,6 @@ namespace Vintagestory.API.Common
         public List<Cuboidi> Areas = new List<Cuboidi>();
         public string Description;
         public string OwnedByPlayerUid;
+        public bool AllowTraverseEveryone;
     }
 }

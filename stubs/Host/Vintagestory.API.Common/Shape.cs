@@ -1,8 +1,32 @@
 // Stand-in for the host game's API.
+using System.Linq;
+using Vintagestory.API.Client;
+
 namespace Vintagestory.API.Common
 {
-    /// <summary>A model read from a shapes/*.json asset; the stand-in keeps no elements since it renders nothing.</summary>
+    /// <summary>A model read from a shapes/*.json asset: its element tree.</summary>
     public class Shape
     {
+        public ShapeElement[] Elements;
+
+        public Shape Clone() => new Shape { Elements = Elements?.Select(e => e.Clone()).ToArray() };
+
+        /// <summary>The first element of that name anywhere in the tree, or null.</summary>
+        public ShapeElement GetElementByName(string name, System.StringComparison stringComparison = System.StringComparison.InvariantCultureIgnoreCase) => Find(Elements, name, stringComparison);
+
+        static ShapeElement Find(ShapeElement[] elements, string name, System.StringComparison cmp)
+        {
+            if (elements == null) return null;
+            foreach (var e in elements)
+            {
+                if (string.Equals(e.Name, name, cmp)) return e;
+                var found = Find(e.Children, name, cmp);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>The shape at the full asset location, or null when there is none.</summary>
+        public static Shape TryGet(ICoreAPI api, AssetLocation shapePath) => api.Assets.TryGet(shapePath)?.ToObject<Shape>();
     }
 }

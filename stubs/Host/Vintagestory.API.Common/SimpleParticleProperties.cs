@@ -35,5 +35,8 @@ namespace Vintagestory.API.Common
         public bool SelfPropelled;
         public EvolvingNatFloat OpacityEvolve;
         public EvolvingNatFloat SizeEvolve;
+        /// <summary>Takes the particles' colour from this block.</summary>
+        public Block ColorByBlock;
+        public void Init(ICoreAPI api) { }
     }
 }

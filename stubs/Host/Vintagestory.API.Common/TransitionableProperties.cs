@@ -9,5 +9,17 @@ namespace Vintagestory.API.Common
         public EnumTransitionType Type;
         public NatFloat FreshHours;
         public NatFloat TransitionHours;
+        /// <summary>What the collectible turns into.</summary>
+        public JsonItemStack TransitionedStack;
+        public float TransitionRatio = 1;
+
+        public TransitionableProperties Clone() => new TransitionableProperties
+        {
+            Type = Type,
+            FreshHours = FreshHours?.Clone(),
+            TransitionHours = TransitionHours?.Clone(),
+            TransitionedStack = TransitionedStack?.Clone(),
+            TransitionRatio = TransitionRatio
+        };
     }
 }

@@ -8,6 +8,7 @@ namespace Vintagestory.API.Datastructures
     {
         IAttribute this[string key] { get; set; }
         int Count { get; }
+        int GetHashCode(string[] ignoredAttributes);
         IAttribute[] Values { get; }
         string[] Keys { get; }
         bool HasAttribute(string key);

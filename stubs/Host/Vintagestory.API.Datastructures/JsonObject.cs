@@ -43,6 +43,8 @@ namespace Vintagestory.API.Datastructures
         public float AsFloat(float defaultValue = 0) => Value(defaultValue);
         public double AsDouble(double defaultValue = 0) => Value(defaultValue);
         public bool AsBool(bool defaultValue = false) => Value(defaultValue);
+        /// <summary>Whether the attribute of that key is true.</summary>
+        public bool IsTrue(string attrName) => this[attrName].AsBool(false);
 
         /// <summary>Walks the items of an array; anything else has none.</summary>
         public System.Collections.Generic.IEnumerator<JsonObject> GetEnumerator() => ((System.Collections.Generic.IEnumerable<JsonObject>)(AsArray() ?? new JsonObject[0])).GetEnumerator();

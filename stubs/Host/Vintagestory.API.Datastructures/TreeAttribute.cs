@@ -17,7 +17,7 @@ namespace Vintagestory.API.Datastructures
         {
             [1] = () => new IntAttribute(), [2] = () => new LongAttribute(), [3] = () => new DoubleAttribute(),
             [4] = () => new FloatAttribute(), [5] = () => new StringAttribute(), [6] = () => new TreeAttribute(),
-            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [14] = () => new LongArrayAttribute(),
+            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [12] = () => new FloatArrayAttribute(), [14] = () => new LongArrayAttribute(),
         };
 
         public static void RegisterAttribute(int id, Func<IAttribute> factory) => Factories[id] = factory;
@@ -148,6 +148,18 @@ namespace Vintagestory.API.Datastructures
 
         public string ToJsonToken() => "{" + string.Join(", ", attributes.Select(kv => "\"" + kv.Key + "\": " + kv.Value.ToJsonToken())) + "}";
         public override string ToString() => ToJsonToken();
+
+        /// <summary>A hash of the keys and values (FNV-1a over their text), the named attributes left out.</summary>
+        public int GetHashCode(string[] ignoredAttributes)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (var kv in attributes.Where(kv => ignoredAttributes == null || !ignoredAttributes.Contains(kv.Key)).OrderBy(kv => kv.Key, StringComparer.Ordinal))
+                    foreach (var c in kv.Key + "=" + kv.Value.ToJsonToken() + ";") hash = (hash ^ c) * 16777619;
+                return (int)hash;
+            }
+        }
 
         public IEnumerator<KeyValuePair<string, IAttribute>> GetEnumerator() => attributes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => attributes.GetEnumerator();

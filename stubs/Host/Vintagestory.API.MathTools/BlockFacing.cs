@@ -31,6 +31,10 @@ namespace Vintagestory.API.MathTools
 
         BlockFacing(string code, int index, Vec3i normal, int opposite) { Code = code; Index = index; Normali = normal; oppositeIndex = opposite; }
 
+        /// <summary>The horizontal face whose normal lies closest to the vector's direction in the XZ plane.</summary>
+        public static BlockFacing FromNormal(Vec3f normal) => HORIZONTALS.OrderByDescending(f => f.Normali.X * normal.X + f.Normali.Z * normal.Z).First();
+        /// <summary>The horizontal face a yaw looks toward (yaw 0 looks to +Z, yaw π/2 to +X).</summary>
+        public static BlockFacing HorizontalFromYaw(float yaw) => FromNormal(new Vec3f((float)System.Math.Sin(yaw), 0, (float)System.Math.Cos(yaw)));
         public static BlockFacing FromCode(string code) => ALLFACES.FirstOrDefault(f => f.Code == code?.ToLowerInvariant());
         public static BlockFacing FromFirstLetter(char c) => ALLFACES.FirstOrDefault(f => f.Code[0] == char.ToLowerInvariant(c));
         public BlockFacing GetCW() => IsHorizontal ? HORIZONTALS[(Index + 1) % 4] : this;

@@ -15,6 +15,17 @@ namespace Vintagestory.API.MathTools
             dist = distribution;
         }
 
+        public NatFloat Clone() => new NatFloat(avg, var, dist);
+
+        /// <summary>A value drawn from the distribution: avg plus var times a number in -1..1 (uniform, or the mean of three for gaussian), times multiplier.</summary>
+        public float nextFloat(float multiplier, System.Random rand)
+        {
+            double r = dist == EnumDistribution.GAUSSIAN
+                ? (rand.NextDouble() + rand.NextDouble() + rand.NextDouble()) / 3 * 2 - 1
+                : rand.NextDouble() * 2 - 1;
+            return (float)(avg + var * r) * multiplier;
+        }
+
         public static NatFloat createUniform(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
     }
 }

@@ -8,6 +8,11 @@ namespace Vintagestory.API.MathTools
         public float Z;
         public float W;
 
+        public float R { get => X; set => X = value; }
+        public float G { get => Y; set => Y = value; }
+        public float B { get => Z; set => Z = value; }
+        public float A { get => W; set => W = value; }
+
         public Vec4f() { }
         public Vec4f(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 

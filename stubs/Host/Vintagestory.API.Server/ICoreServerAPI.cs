@@ -13,6 +13,7 @@ namespace Vintagestory.API.Server
         new IServerWorldAccessor World { get; }
         IWorldManagerAPI WorldManager { get; }
         IPlayerDataManager PlayerData { get; }
+        IGroupManager Groups { get; }
         /// <summary>Runs a line as if typed in the server console.</summary>
         void InjectConsole(string message);
         void SendMessage(IPlayer player, int groupId, string message, EnumChatType chatType, string data = null);

@@ -9,6 +9,8 @@ namespace Vintagestory.API.Server
     {
         new IServerNetworkChannel RegisterChannel(string channelName);
         new IServerNetworkChannel GetChannel(string channelName);
+        /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>
+        void SendEntityPacket(IServerPlayer player, long entityid, int packetId, byte[] data = null);
     }
 
     public interface IServerNetworkChannel : INetworkChannel

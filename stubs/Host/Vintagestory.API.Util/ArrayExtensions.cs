@@ -18,5 +18,14 @@ namespace Vintagestory.API.Util
             elements.CopyTo(result, array.Length);
             return result;
         }
+
+        /// <summary>A new array: the elements of array followed by the value.</summary>
+        public static T[] Append<T>(this T[] array, T value)
+        {
+            var result = new T[array.Length + 1];
+            array.CopyTo(result, 0);
+            result[array.Length] = value;
+            return result;
+        }
     }
 }

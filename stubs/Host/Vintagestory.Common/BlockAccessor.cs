@@ -36,6 +36,28 @@ namespace Vintagestory.Common
         public Block GetBlock(AssetLocation code) => world.GetBlock(code);
         public virtual int GetBlockId(BlockPos pos) => BlockIds.TryGetValue(pos, out var id) ? id : 0;
 
+        /// <summary>The sunlight of a block open to the sky.</summary>
+        public const int SunBrightness = 24;
+        /// <summary>Sunlight levels set by the host or a test; other positions get SunBrightness under open sky, else 0.</summary>
+        public readonly Dictionary<BlockPos, int> SunLight = new Dictionary<BlockPos, int>();
+        /// <summary>Block light levels set by the host or a test (lamps); 0 elsewhere.</summary>
+        public readonly Dictionary<BlockPos, int> BlockLight = new Dictionary<BlockPos, int>();
+
+        public int GetLightLevel(int x, int y, int z, EnumLightLevelType type) => GetLightLevel(new BlockPos(x, y, z), type);
+        public int GetLightLevel(BlockPos pos, EnumLightLevelType type)
+        {
+            int block = BlockLight.TryGetValue(pos, out var b) ? b : 0;
+            if (type == EnumLightLevelType.OnlyBlockLight) return block;
+            if (type == EnumLightLevelType.Sunbrightness) return SunBrightness;
+            int sun;
+            if (!SunLight.TryGetValue(pos, out sun))
+            {
+                sun = SunBrightness;
+                for (int y = pos.Y + 1; y < MapSizeY; y++) if (BlockIds.ContainsKey(new BlockPos(pos.X, y, pos.Z))) { sun = 0; break; }
+            }
+            return type == EnumLightLevelType.OnlySunLight ? sun : Math.Max(sun, block);
+        }
+
         /// <summary>The chunks handed out by GetChunkAtBlockPos, by chunk x, y, z.</summary>
         public readonly Dictionary<(int, int, int), ServerChunk> Chunks = new Dictionary<(int, int, int), ServerChunk>();
 
@@ -149,9 +171,10 @@ namespace Vintagestory.Common
 
         public void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false)
         {
-            for (int x = minPos.X; x <= maxPos.X; x++)
-                for (int y = minPos.Y; y <= maxPos.Y; y++)
-                    for (int z = minPos.Z; z <= maxPos.Z; z++)
+            // The corners may come in any order: the walk covers the box between them.
+            for (int x = Math.Min(minPos.X, maxPos.X); x <= Math.Max(minPos.X, maxPos.X); x++)
+                for (int y = Math.Min(minPos.Y, maxPos.Y); y <= Math.Max(minPos.Y, maxPos.Y); y++)
+                    for (int z = Math.Min(minPos.Z, maxPos.Z); z <= Math.Max(minPos.Z, maxPos.Z); z++)
                         onBlock(GetBlock(x, y, z), x, y, z);
         }
     }

@@ -22,6 +22,8 @@ namespace Vintagestory.Common
             InputImpl.Fallback = GuiImpl.ToggleByHotkey;
             InputImpl.OnRegistered = Registered.Log.Add;
             RenderImpl = new RenderAPI(this);
+            var guiProgram = ShaderImpl.NewShaderProgram();
+            EventImpl.StageProgram = stage => stage == EnumRenderStage.Ortho ? guiProgram : null;
             PlayerControl = new Vintagestory.Client.NoObf.SystemPlayerControl(Game);
         }
 

@@ -10,6 +10,7 @@ namespace Vintagestory.Common
     public class ClientEventAPI : EventApiBase, IClientEventAPI
     {
         public event Action LevelFinalize;
+        public event ActionBoolReturn ReloadShader;
         public event Action BlockTexturesLoaded;
         public event Action LeaveWorld;
         public event Action LeftWorld;
@@ -31,9 +32,26 @@ namespace Vintagestory.Common
         public void RegisterRenderer(IRenderer renderer, EnumRenderStage renderStage, string profilingName = null) => Renderers.Add((renderer, renderStage, profilingName));
         public void UnregisterRenderer(IRenderer renderer, EnumRenderStage renderStage) => Renderers.RemoveAll(r => r.renderer == renderer && r.stage == renderStage);
 
+        /// <summary>The program the host has in use while a stage's renderers run (the GUI program in Ortho); none when it gives null.</summary>
+        public Func<EnumRenderStage, IShaderProgram> StageProgram;
+
         public void RenderFrame(float dt)
         {
-            foreach (var r in Renderers.ToArray()) r.renderer.OnRenderFrame(dt, r.stage);
+            foreach (var r in Renderers.ToArray())
+            {
+                var program = StageProgram?.Invoke(r.stage);
+                program?.Use();
+                r.renderer.OnRenderFrame(dt, r.stage);
+                program?.Stop();
+            }
+        }
+
+        /// <summary>Asks every subscriber to load its shaders anew; false when one failed.</summary>
+        public bool TriggerReloadShader()
+        {
+            bool ok = true;
+            if (ReloadShader != null) foreach (ActionBoolReturn d in ReloadShader.GetInvocationList()) ok &= d();
+            return ok;
         }
 
         /// <summary>Lets each handler see (and change) a chat line the client sends; false when one prevented sending it.</summary>

@@ -20,6 +20,7 @@ namespace Vintagestory.Common
         public IPlayerInventoryManager InventoryManager => Inventory;
         public string RoleCode { get; set; }
         public BlockSelection CurrentBlockSelection { get; set; }
+        public PlayerGroupMembership[] Groups { get; set; } = new PlayerGroupMembership[0];
         public EntitySelection CurrentEntitySelection { get; set; }
         public float CameraPitch { get; set; }
         public float CameraYaw { get; set; }

@@ -8,12 +8,14 @@ namespace Vintagestory.Common
     public class ClientSettings : ISettings
     {
         public ISettingsClass<int> Int { get; } = new Values<int>();
+        public ISettingsClass<string> String { get; } = new Values<string>();
 
         public class Values<T> : ISettingsClass<T>
         {
             public readonly Dictionary<string, T> Stored = new Dictionary<string, T>();
             public T Get(string key, T defaultValue = default) => Stored.TryGetValue(key, out var v) ? v : defaultValue;
             public void Set(string key, T value, bool shouldTriggerWatchers) => Stored[key] = value;
+            public T this[string key] { get => Get(key); set => Stored[key] = value; }
         }
     }
 }

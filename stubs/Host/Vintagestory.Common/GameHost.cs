@@ -51,7 +51,10 @@ namespace Vintagestory.Common
             assets.AddFolder(Path.Combine(AppContext.BaseDirectory, "hostassets"));
             Server = new ServerCoreAPI(DataPath, assets, Hub);
             Client = new ClientCoreAPI(DataPath, assets, Hub);
+            Server.WorldImpl.SavegameIdentifierSource = Client.WorldImpl.SavegameIdentifierSource = () => Server.WorldManagerImpl.SaveGameImpl.SavegameIdentifier;
             Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
+            Hub.ServerEntity = id => Server.WorldImpl.GetEntityById(id);
+            Hub.ClientEntity = id => Client.WorldImpl.GetEntityById(id);
             Client.SendToServer = line => RunServerLine(line, (ServerPlayer)Hub.ClientPlayer());
             Game = new LoadedMod { Assembly = typeof(GameHost).Assembly, Info = new ModInfo { ModID = "game", Name = "Game" } };
             Game.ServerMod = NewMod(Game, Server);
@@ -176,14 +179,18 @@ namespace Vintagestory.Common
             var cmds = api.ChatCommandsImpl.Names.ToHashSet();
             var chans = ChannelNames(api).ToHashSet();
             int ticks = api.EventBase.ListenerCount;
+            int renderers = (api as ClientCoreAPI)?.EventImpl.Renderers.Count ?? 0;
             int gens = (api as ServerCoreAPI)?.EventImpl.ChunkColumnGenerationHandlers.Count ?? 0;
             var weather = api.ModLoaderImpl.GetModSystem<Vintagestory.GameContent.WeatherSystemServer>();
             int strikes = weather?.LightningImpactEndHandlerCount ?? 0;
+            var aiTasks = Vintagestory.GameContent.AiTaskRegistry.TaskTypes.Keys.ToHashSet();
             try { action(); }
             catch (Exception e) { Record(lm, $"{api.Side} {sys.GetType().Name}.{what}", e); }
             foreach (var r in api.Registered.Log.Skip(regs)) lm.Report.Add($"{api.Side}: registered {r}");
+            foreach (var t in Vintagestory.GameContent.AiTaskRegistry.TaskTypes.Where(t => !aiTasks.Contains(t.Key))) lm.Report.Add($"{api.Side}: registered aitask {t.Key} -> {t.Value.FullName}");
             foreach (var c in api.ChatCommandsImpl.Names.Where(n => !cmds.Contains(n))) lm.Report.Add($"{api.Side}: command {(api.Side == EnumAppSide.Server ? "/" : ".")}{c}");
             foreach (var c in ChannelNames(api).Where(n => !chans.Contains(n))) lm.Report.Add($"{api.Side}: channel {c}");
+            if (api is ClientCoreAPI capi) foreach (var r in capi.EventImpl.Renderers.Skip(renderers)) lm.Report.Add($"Client: renderer {r.renderer.GetType().Name} ({r.stage})");
             if (api.EventBase.ListenerCount > ticks) lm.Report.Add($"{api.Side}: {api.EventBase.ListenerCount - ticks} tick listener(s)");
             if (api is ServerCoreAPI sapi) foreach (var g in sapi.EventImpl.ChunkColumnGenerationHandlers.Skip(gens)) lm.Report.Add($"Server: world-gen handler {g.pass} {g.worldType}");
             if ((weather?.LightningImpactEndHandlerCount ?? 0) > strikes) lm.Report.Add($"{api.Side}: lightning impact handler");
@@ -224,6 +231,8 @@ namespace Vintagestory.Common
             var entity = new EntityPlayer { PlayerUID = uid, Code = new AssetLocation("game:player") };
             entity.ServerPos.SetPos(512000, 120, 512000);
             sp.Entity = entity;
+            // The last hotbar slot is the player's off hand.
+            entity.LeftHandItemSlot = sp.Inventory.GetHotbarInventory()[10];
             Server.WorldImpl.Players.Add(sp);
             Server.WorldImpl.SpawnEntity(entity);
             Guard(null, "PlayerCreate", () => Server.EventImpl.TriggerPlayerCreate(sp));
@@ -246,10 +255,13 @@ namespace Vintagestory.Common
             var centity = new EntityPlayer { PlayerUID = uid, Code = entity.Code, EntityId = entity.EntityId };
             centity.ServerPos.SetPos(entity.ServerPos);
             cp.Entity = centity;
+            centity.LeftHandItemSlot = cp.Inventory.GetHotbarInventory()[10];
             Client.WorldImpl.Players.Add(cp);
             Client.WorldImpl.SpawnEntity(centity);
             bool own = Hub.ClientPlayer()?.PlayerUID == uid;
             if (own) Client.WorldImpl.Player = cp;
+            // The client knows its own player's uid from its login.
+            if (own) Client.SettingsImpl.String["playeruid"] = uid;
             Guard(null, "client PlayerJoin", () => Client.EventImpl.TriggerPlayerJoin(cp));
             Guard(null, "client PlayerEntitySpawn", () => Client.EventImpl.TriggerPlayerEntitySpawn(cp));
             if (own && !levelFinalized)

@@ -9,6 +9,16 @@ namespace Vintagestory.Common
     public class InputAPI : IInputAPI
     {
         public Dictionary<string, HotKey> HotKeys { get; } = new Dictionary<string, HotKey>();
+
+        /// <summary>The game's own movement controls are there from the start.</summary>
+        public InputAPI()
+        {
+            foreach (var (code, name, key) in new[] { ("forward", "Walk forward", GlKeys.W), ("backward", "Walk backward", GlKeys.S), ("left", "Walk left", GlKeys.A), ("right", "Walk right", GlKeys.D), ("jump", "Jump", GlKeys.Space), ("sneak", "Sneak", GlKeys.ShiftLeft), ("sprint", "Sprint", GlKeys.ControlLeft) })
+            {
+                var comb = new KeyCombination { KeyCode = (int)key };
+                HotKeys[code] = new HotKey { Code = code, Name = name, KeyCombinationType = HotkeyType.MovementControls, CurrentMapping = comb, DefaultMapping = comb, IsIngameHotkey = true };
+            }
+        }
         public bool[] KeyboardKeyStateRaw { get; } = new bool[512];
         public bool[] KeyboardKeyState => KeyboardKeyStateRaw;
 
@@ -32,6 +42,11 @@ namespace Vintagestory.Common
 
         /// <summary>Whether the key of the hotkey is held (KeyboardKeyStateRaw).</summary>
         public bool IsHotKeyPressed(string hotKeyCode) => GetHotKeyByCode(hotKeyCode) is HotKey hk && KeyboardKeyStateRaw[hk.CurrentMapping.KeyCode];
+
+        public bool IsHotKeyPressed(HotKey hotKey) => hotKey?.CurrentMapping != null && KeyboardKeyStateRaw[hotKey.CurrentMapping.KeyCode];
+        public float MouseYaw { get; set; }
+        public int MouseX { get; set; }
+        public int MouseY { get; set; }
 
         public event OnEntityAction InWorldAction;
 

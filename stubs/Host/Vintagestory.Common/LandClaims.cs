@@ -11,6 +11,9 @@ namespace Vintagestory.Common
         public List<LandClaim> All { get; } = new List<LandClaim>();
         public readonly List<(BlockPos Min, BlockPos Max, string OwnerUid)> Areas = new List<(BlockPos, BlockPos, string)>();
 
+        public LandClaim[] Get(BlockPos pos) => All.FindAll(c => c.Areas.Exists(a =>
+            pos.X >= a.MinX && pos.X <= a.MaxX && pos.Y >= a.MinY && pos.Y <= a.MaxY && pos.Z >= a.MinZ && pos.Z <= a.MaxZ)).ToArray();
+
         public bool TryAccess(IPlayer player, BlockPos pos, EnumBlockAccessFlags accessFlag)
         {
             foreach (var (min, max, owner) in Areas)

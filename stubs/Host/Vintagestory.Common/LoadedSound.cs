@@ -14,6 +14,11 @@ namespace Vintagestory.Common
         public void Start() => IsPlaying = !IsDisposed;
         public void Stop() => IsPlaying = false;
         public void SetVolume(float val) => Params.Volume = val;
+        public void SetPitch(float val) => Params.Pitch = val;
+        /// <summary>The stand-in has no time for a fade: the volume is reached at once and onFaded runs.</summary>
+        public void FadeTo(double newVolume, float duration, System.Action<ILoadedSound> onFaded) { Params.Volume = (float)newVolume; onFaded?.Invoke(this); }
+        public void FadeIn(float duration, System.Action<ILoadedSound> onFaded) => FadeTo(1, duration, onFaded);
+        public void FadeOut(float duration, System.Action<ILoadedSound> onFaded) => FadeTo(0, duration, onFaded);
         public void Dispose() { IsPlaying = false; IsDisposed = true; }
     }
 }

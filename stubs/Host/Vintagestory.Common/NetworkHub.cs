@@ -18,6 +18,24 @@ namespace Vintagestory.Common
         public Func<IServerPlayer> ClientPlayer;
         public readonly List<string> Log = new List<string>();
 
+        /// <summary>Each side's loaded entity by id, for entity packets.</summary>
+        public Func<long, Vintagestory.API.Common.Entities.Entity> ServerEntity, ClientEntity;
+
+        internal void EntityPacketToServer(long entityId, int packetId, byte[] data)
+        {
+            Log.Add($"client->server entity {entityId} packet {packetId}");
+            var from = ClientPlayer?.Invoke();
+            if (from != null) ServerEntity?.Invoke(entityId)?.OnReceivedClientPacket(from, packetId, data == null ? null : (byte[])data.Clone());
+        }
+
+        internal void EntityPacketToClient(IServerPlayer player, long entityId, int packetId, byte[] data)
+        {
+            Log.Add($"server->client entity {entityId} packet {packetId}");
+            var me = ClientPlayer?.Invoke();
+            if (player != null && me != null && player.PlayerUID != me.PlayerUID) return;
+            ClientEntity?.Invoke(entityId)?.OnReceivedServerPacket(packetId, data == null ? null : (byte[])data.Clone());
+        }
+
         public static T RoundTrip<T>(T message)
         {
             using var ms = new MemoryStream();

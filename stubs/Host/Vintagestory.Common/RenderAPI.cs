@@ -7,7 +7,7 @@ using Vintagestory.API.MathTools;
 namespace Vintagestory.Common
 {
     /// <summary>Hands out texture ids for existing texture assets; drawing calls draw nothing, the 2D and mesh draws are only listed in Drawn.</summary>
-    public class RenderAPI : IRenderAPI
+    public class RenderAPI : Vintagestory.Client.RenderAPIBase, IRenderAPI
     {
         readonly ICoreClientAPI capi;
         readonly Dictionary<AssetLocation, int> textureIds = new Dictionary<AssetLocation, int>();
@@ -39,6 +39,8 @@ namespace Vintagestory.Common
         public void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color) => Drawn.Add($"rect at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
         public MeshRef UploadMesh(MeshData data) => new MeshRef();
         public void RenderMesh(MeshRef meshRef) => Drawn.Add("mesh");
+        public void DeleteMesh(MeshRef meshRef) { }
+        public void GlToggleBlend(bool blend, EnumBlendMode blendMode = EnumBlendMode.Standard) { }
         public void GLDisableDepthTest() => DepthTest = false;
         public void GLEnableDepthTest() => DepthTest = true;
         public void PushScissor(ElementBounds bounds, bool stacking = false) => scissors.Push(bounds);

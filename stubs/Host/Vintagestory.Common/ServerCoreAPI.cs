@@ -39,6 +39,8 @@ namespace Vintagestory.Common
         public IWorldManagerAPI WorldManager => WorldManagerImpl;
         public Vintagestory.Server.PlayerDataManager PlayerDataImpl { get; }
         public IPlayerDataManager PlayerData => PlayerDataImpl;
+        public GroupManager GroupsImpl { get; } = new GroupManager();
+        public IGroupManager Groups => GroupsImpl;
         /// <summary>Lines run through InjectConsole, with each one's result.</summary>
         public readonly List<(string line, TextCommandResult result)> ConsoleLines = new List<(string, TextCommandResult)>();
 

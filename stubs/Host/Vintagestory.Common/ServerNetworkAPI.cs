@@ -20,6 +20,8 @@ namespace Vintagestory.Common
 
         public IServerNetworkChannel GetChannel(string channelName) => hub.ServerChannels.TryGetValue(channelName, out var ch) ? ch : null;
         INetworkChannel INetworkAPI.RegisterChannel(string channelName) => RegisterChannel(channelName);
+        /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>
+        public void SendEntityPacket(IServerPlayer player, long entityid, int packetId, byte[] data = null) => hub.EntityPacketToClient(player, entityid, packetId, data);
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
     }
 }

@@ -32,6 +32,8 @@ namespace Vintagestory.Common
         public IPlayerRole Role { get; set; }
         public string RoleCode => Role?.Code ?? Data.RoleCode;
         public BlockSelection CurrentBlockSelection { get; set; }
+        public readonly List<PlayerGroupMembership> GroupMemberships = new List<PlayerGroupMembership>();
+        public PlayerGroupMembership[] Groups => GroupMemberships.ToArray();
         public readonly List<string> Messages = new List<string>();
         public readonly Dictionary<string, byte[]> ModData = new Dictionary<string, byte[]>();
         public Func<string, IPlayerRole> RoleLookup;

@@ -35,6 +35,7 @@ namespace Vintagestory.Common
             public void Use() => api.Current = this;
             public void Stop() { if (api.Current == this) api.Current = null; }
             public void Uniform(string uniformName, Vec4f value) => Uniforms[uniformName] = value;
+            public void Uniform(string uniformName, float value) => Uniforms[uniformName] = value;
             public void UniformMatrix(string uniformName, float[] matrix) => Uniforms[uniformName] = matrix;
             public void Dispose() => Disposed = true;
         }

@@ -17,6 +17,13 @@ namespace Vintagestory.Common
         public void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
             => modeldata = new MeshData();
 
+        /// <summary>Counts a box (24 vertices) for each element of the shape, children included.</summary>
+        public void TesselateShape(string typeForLogging, Shape shapeBase, out MeshData modeldata, ITexPositionSource texSource, Vec3f meshRotationDeg = null, int generalGlowLevel = 0, byte climateColorMapId = 0, byte seasonColorMapId = 0, int? quantityElements = null, string[] selectiveElements = null)
+        {
+            modeldata = new MeshData();
+            foreach (var el in shapeBase.Elements ?? new ShapeElement[0]) modeldata.VerticesCount += 24 * el.Count();
+        }
+
         public ITexPositionSource GetTextureSource(Block block, int altTextureNumber = 0, bool returnNullWhenMissing = false)
             => new BlockTextureSource { Block = block, TextureSubId = altTextureNumber };
     }

@@ -40,8 +40,15 @@ namespace Vintagestory.Common
         public EnumAppSide Side => api.Side;
         public Random Rand { get; set; } = new Random(1);
         public int Seed => ((ServerCoreAPI)api).WorldManagerImpl.Seed;
-        public int SeaLevel => ((ServerCoreAPI)api).WorldManagerImpl.SeaLevel;
+        /// <summary>The server's sea level; the client world has the same (the stand-in's world manager fixes it).</summary>
+        public int SeaLevel => (api as ServerCoreAPI)?.WorldManagerImpl.SeaLevel ?? 110;
+        public int MapSizeY => BlockAccessorImpl.MapSizeY;
+        public int SunBrightness => Vintagestory.Common.BlockAccessor.SunBrightness;
         public long ElapsedMilliseconds => api.EventBase.ElapsedMilliseconds;
+        public FrameProfilerUtil FrameProfiler { get; } = new FrameProfilerUtil();
+        /// <summary>Gives the save game's id; the host points both sides at the server's save game.</summary>
+        public Func<string> SavegameIdentifierSource;
+        public string SavegameIdentifier => SavegameIdentifierSource?.Invoke();
         public BlockAccessor BlockAccessorImpl { get; }
         public IBlockAccessor BlockAccessor => BlockAccessorImpl;
         public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
@@ -56,6 +63,7 @@ namespace Vintagestory.Common
         /// <summary>The camera shake added and not yet worn off; the stand-in has no camera, so it only adds up.</summary>
         public float CameraShake;
         public void AddCameraShake(float strengh) => CameraShake += strengh;
+        public void SetCameraShake(float strengh) => CameraShake = strengh;
         public CollisionTester CollisionTester { get; } = new CollisionTester();
 
         /// <summary>The shown block highlights by slot id (nothing is drawn).</summary>
@@ -179,7 +187,10 @@ namespace Vintagestory.Common
         public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null) { }
+        /// <summary>Particles draw nothing here; the count of spawns and the last spawn description are kept.</summary>
+        public int ParticleSpawnCount;
+        public IParticlePropertiesProvider LastParticles;
+        public void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null) { ParticleSpawnCount++; LastParticles = particlePropertiesProvider; }
         public void PlaySoundFor(AssetLocation location, IPlayer forPlayer, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void SpawnCubeParticles(Vec3d pos, ItemStack item, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null) { }
         public LandClaims ClaimsImpl { get; } = new LandClaims();

@@ -20,6 +20,12 @@ namespace Vintagestory.GameContent
 
         public virtual void updateMeshes() => tfMatrices = genTransformationMatrices();
 
+        /// <summary>Redoes the shown item of one slot (the stand-in keeps only the transforms).</summary>
+        protected virtual void updateMesh(int index) { if (capi != null) tfMatrices = genTransformationMatrices(); }
+
         protected abstract float[][] genTransformationMatrices();
+
+        /// <summary>The item attribute that holds the transform of an item shown on this block.</summary>
+        public virtual string AttributeTransformCode => "onDisplayTransform";
     }
 }

@@ -4,13 +4,32 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.GameContent
 {
-    public class BlockLiquidContainerBase : BlockContainer
+    public class BlockLiquidContainerBase : BlockContainer, ILiquidSource, ILiquidSink
     {
         /// <summary>The liquid's container properties, or null when the stack is no liquid.</summary>
         public static WaterTightContainableProps GetContainableProps(ItemStack stack)
         {
             var attr = stack?.Collectible?.Attributes?["waterTightContainerProps"];
             return attr != null && attr.Exists ? attr.AsObject<WaterTightContainableProps>() : null;
+        }
+
+        /// <summary>The liquid in the container stack (its first content).</summary>
+        public virtual ItemStack GetContent(ItemStack containerStack)
+        {
+            var contents = GetContents(api?.World, containerStack);
+            return contents.Length > 0 ? contents[0] : null;
+        }
+
+        /// <summary>Takes up to quantityItems of the liquid out of the container stack; null when it is empty.</summary>
+        public virtual ItemStack TryTakeContent(ItemStack containerStack, int quantityItems)
+        {
+            var content = GetContent(containerStack);
+            if (content == null) return null;
+            var taken = content.Clone();
+            taken.StackSize = System.Math.Min(quantityItems, content.StackSize);
+            content.StackSize -= taken.StackSize;
+            SetContents(containerStack, content.StackSize > 0 ? new[] { content } : new ItemStack[0]);
+            return taken;
         }
 
         public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(10) ?? 10;

@@ -6,20 +6,22 @@ using Vintagestory.API.Common.Entities;
 namespace Vintagestory.GameContent
 {
     /// <summary>The dialog showing a creature's inventory; the stand-in draws nothing.</summary>
-    public class GuiDialogCreatureContents
+    public class GuiDialogCreatureContents : GuiDialog
     {
         private Entity owningEntity;
-        private ICoreClientAPI capi;
+        private new ICoreClientAPI capi;
         public InventoryGeneric Inv;
         public string Title;
 
-        public GuiDialogCreatureContents(InventoryGeneric inv, Entity owningEntity, ICoreClientAPI capi, string title)
+        public GuiDialogCreatureContents(InventoryGeneric inv, Entity owningEntity, ICoreClientAPI capi, string title) : base(capi)
         {
             Inv = inv;
             this.owningEntity = owningEntity;
             this.capi = capi;
             Title = title;
         }
+
+        public override string ToggleKeyCombinationCode => null;
 
         /// <summary>Whether the player's eye is within picking range of the creature.</summary>
         public bool IsInRangeOfBlock()

@@ -1,0 +1,11 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>Spawns particles off the main thread; the stand-in counts what it is given and renders nothing.</summary>
+    public interface IAsyncParticleManager
+    {
+        int Spawn(IParticlePropertiesProvider particleProperties);
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for the host game's API.
+using System;
+using Vintagestory.API.Datastructures;
+using Vintagestory.GameContent;
+
+namespace Vintagestory.API.Common
+{
+    /// <summary>The common part of AI tasks: slot, priorities, duration and the entity's path traverser, read from the task's JSON.</summary>
+    public abstract class AiTaskBase : IAiTask
+    {
+        public EntityAgent entity;
+        protected IWorldAccessor world;
+        protected PathTraverserBase pathTraverser;
+        protected JsonObject taskConfig;
+        protected string id;
+        protected int slot;
+        protected float priority;
+        protected float priorityForCancel;
+        protected int minDuration, maxDuration;
+        protected long durationUntilMs;
+        protected float[] duringDayTimeFrames;
+
+        public AiTaskBase(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig)
+        {
+            this.entity = entity;
+            world = entity?.World;
+            this.taskConfig = taskConfig;
+            pathTraverser = entity?.GetBehavior<EntityBehaviorTaskAI>()?.PathTraverser ?? new PathTraverserBase(entity);
+            id = taskConfig?["id"].AsString(null) ?? taskConfig?["code"].AsString(null) ?? GetType().Name;
+            slot = taskConfig?["slot"].AsInt(0) ?? 0;
+            priority = taskConfig?["priority"].AsFloat(0) ?? 0;
+            priorityForCancel = taskConfig?["priorityForCancel"].AsFloat(priority) ?? priority;
+            minDuration = taskConfig?["minduration"].AsInt(0) ?? 0;
+            maxDuration = taskConfig?["maxduration"].AsInt(0) ?? 0;
+            duringDayTimeFrames = taskConfig?["duringDayTimeFrames"].AsArray<float>(null);
+        }
+
+        public virtual string Id => id;
+        public virtual int Slot => slot;
+        public virtual float Priority => priority;
+        public virtual float PriorityForCancel => priorityForCancel;
+
+        public abstract bool ShouldExecute();
+        public virtual void StartExecute() { durationUntilMs = maxDuration > 0 ? (world?.ElapsedMilliseconds ?? 0) + maxDuration : long.MaxValue; }
+        public virtual bool CanContinueExecute() => true;
+        public virtual bool ContinueExecute(float dt) => (world?.ElapsedMilliseconds ?? 0) < durationUntilMs;
+        public virtual void FinishExecute(bool cancelled) { }
+
+        /// <summary>Whether the hour of day lies in one of the task's time frames (pairs of from/to hours); true when it has none.</summary>
+        protected bool IsInValidDayTimeHours(bool initialRandomness)
+        {
+            if (duringDayTimeFrames == null || duringDayTimeFrames.Length < 2 || world?.Calendar == null) return true;
+            double hour = world.Calendar.HourOfDay;
+            for (int i = 0; i + 1 < duringDayTimeFrames.Length; i += 2)
+                if (hour >= duringDayTimeFrames[i] && hour <= duringDayTimeFrames[i + 1]) return true;
+            return false;
+        }
+    }
+}

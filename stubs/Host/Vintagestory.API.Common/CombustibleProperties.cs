@@ -1,0 +1,14 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>How a collectible burns or turns into another when heated: at MeltingPoint for MeltingDuration seconds into SmeltedStack.</summary>
+    public class CombustibleProperties
+    {
+        public int BurnTemperature;
+        public float BurnDuration;
+        public int MeltingPoint;
+        public float MeltingDuration;
+        public JsonItemStack SmeltedStack;
+        public EnumSmeltType SmeltingType;
+    }
+}

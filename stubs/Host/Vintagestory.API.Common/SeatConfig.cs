@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>A seat's settings as an entity's JSON gives them.</summary>
+    public class SeatConfig
+    {
+        public string SeatId;
+        public bool Controllable;
+        public float BodyYawLimit;
+        public string Animation;
+    }
+}

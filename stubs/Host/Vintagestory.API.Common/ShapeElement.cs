@@ -1,0 +1,19 @@
+// Stand-in for the host game's API.
+using System.Linq;
+
+namespace Vintagestory.API.Common
+{
+    /// <summary>A box of a shape, with the boxes attached to it.</summary>
+    public class ShapeElement
+    {
+        public string Name;
+        public ShapeElement[] Children;
+        /// <summary>The six faces (north, east, south, west, up, down), null where a face is absent.</summary>
+        public ShapeElementFace[] FacesResolved = new ShapeElementFace[6];
+
+        public ShapeElement Clone() => new ShapeElement { Name = Name, Children = Children?.Select(c => c.Clone()).ToArray(), FacesResolved = FacesResolved?.Select(f => f?.Clone()).ToArray() };
+
+        /// <summary>This element and all below it.</summary>
+        public int Count() => 1 + (Children?.Sum(c => c.Count()) ?? 0);
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>One face of a shape element: the texture code it draws.</summary>
+    public class ShapeElementFace
+    {
+        public string Texture;
+        public bool Enabled = true;
+
+        public ShapeElementFace Clone() => (ShapeElementFace)MemberwiseClone();
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Server
+{
+    public interface IGroupManager
+    {
+        PlayerGroup GetPlayerGroupByName(string name);
+    }
+}

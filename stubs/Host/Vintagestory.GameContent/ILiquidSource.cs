@@ -1,0 +1,14 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.GameContent
+{
+    /// <summary>A container stack liquid can be taken from.</summary>
+    public interface ILiquidSource
+    {
+        /// <summary>The liquid in the container stack, not taken out.</summary>
+        ItemStack GetContent(ItemStack containerStack);
+        /// <summary>Takes up to quantityItems of the liquid out of the container stack.</summary>
+        ItemStack TryTakeContent(ItemStack containerStack, int quantityItems);
+    }
+}
