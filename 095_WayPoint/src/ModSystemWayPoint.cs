@@ -33,6 +33,7 @@ public sealed class ModSystemWayPoint : ModSystem
 
         filterInput = new WaypointFilterInputHandler(capi);
 
+        capi.ModLoader.GetModSystem<WorldMapManager>()?.RegisterMapLayer<WaypointFilterButtonLayer>("waypointfilter", 100);
     }
 
     /// <summary>

@@ -51,6 +51,7 @@ public sealed class WaypointFilterButtonLayer : MapLayer
         c.AddSmallButton(Lang.Get("Filters…"), OnOpenFilters, btnBounds, EnumButtonStyle.Normal, "wpfilters-open");
 
         c.Compose(true);
+        mapDlg.Composers[key] = c;
 
     }
 

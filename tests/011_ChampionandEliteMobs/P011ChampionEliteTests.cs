@@ -70,7 +70,6 @@ namespace Tests.P011
         public void P011CertainChampionRollGivesOneAffixAndSkipsNonRustMobs()
         {
             using var host = Start("{ \"ChampionChance\": 1.0, \"UniqueChance\": 0.0, \"TreasureChance\": 0.0 }");
-            Assert.Equal("x", ChampionEliteConfig.Active.ChampionChance + File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", "championandelitemobs.json")).Substring(0, 600));
             var drifter = Spawn(host, "drifter-normal", MonsterRank.None);
             var wolf = Spawn(host, "wolf-male", MonsterRank.None);
             var behavior = drifter.GetBehavior<ChampionEliteBehavior>();

@@ -143,6 +143,21 @@ namespace Tests.P049
         }
 
         [Fact]
+        public void InteractionHelpOffersReviveWhenOfflineAndStorageAccess()
+        {
+            using var host = Start();
+            host.Join("Tom");
+            host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:metal-parts") });
+            var c = Spawn(host.Client);
+            string[] Help() => c.GetInteractionHelp(host.Client.WorldImpl, null, host.Client.WorldImpl.Player).Select(w => w.ActionLangCode).ToArray();
+
+            Assert.DoesNotContain("entityinteraction-revive", Help());
+            Assert.Contains("craftablecompanion:accessstorage", Help());
+            c.Die();
+            Assert.Contains("entityinteraction-revive", Help());
+        }
+
+        [Fact]
         public void SprintClickTogglesLightWithSharedCooldown()
         {
             using var host = Start();
@@ -215,12 +230,28 @@ namespace Tests.P049
             Assert.Equal(4, dlg.Inv.Count);
             Assert.True(server.isStorageOpenServer);
             Assert.True(client.isStorageOpenClient);
-            var open = new AiTaskCraftableCompanionOpen(server, null, null);
-            Assert.True(open.ShouldExecute());
 
             dlg.TryClose();
             Assert.False(server.isStorageOpenServer);
             Assert.False(client.isStorageOpenClient);
+        }
+
+        [Fact]
+        public void OpenTaskFromTheEntityTypeSoundsWhileStorageIsOpen()
+        {
+            using var host = Start();
+            var c = Spawn(host.Server, attributes: "{\"aitasks\": [{\"code\": \"craftablecompanionopen\", \"priority\": 1}]}");
+            new ModSystemEntityOwnership().ClaimOwnership(c, host.Join("Tom").Entity);
+            var sounds = host.Server.WorldImpl.Sounds;
+
+            c.isStorageOpenServer = true;
+            host.Tick(50);
+            Assert.Contains("craftablecompanion:sounds/openstorage", sounds);
+            Assert.DoesNotContain("game:sounds/block/chestclose", sounds);
+
+            c.isStorageOpenServer = false;
+            host.Tick(50);
+            Assert.Contains("game:sounds/block/chestclose", sounds);
         }
 
         [Fact]

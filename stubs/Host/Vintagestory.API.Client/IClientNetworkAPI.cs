@@ -12,6 +12,8 @@ namespace Vintagestory.API.Client
         void SendPacketClient(object packetClient);
         /// <summary>A packet to the server's copy of the entity (its OnReceivedClientPacket).</summary>
         void SendEntityPacket(long entityid, int packetId, byte[] data = null);
+        /// <summary>A packet to the server's block entity at the position (its OnReceivedClientPacket).</summary>
+        void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null);
         EnumChannelState GetChannelState(string channelName);
     }
 

@@ -11,6 +11,8 @@ namespace Vintagestory.API.Client
         void Stop();
         void SetVolume(float val);
         void SetPitch(float val);
+        void SetPosition(float x, float y, float z);
+        void SetLooping(bool on);
         /// <summary>Moves the volume to the value over the seconds (at once in the stand-in), then calls onFaded.</summary>
         void FadeTo(double newVolume, float duration, System.Action<ILoadedSound> onFaded);
         void FadeIn(float duration, System.Action<ILoadedSound> onFaded);

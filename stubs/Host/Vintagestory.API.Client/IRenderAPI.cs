@@ -30,5 +30,9 @@ namespace Vintagestory.API.Client
         void PopScissor();
         void GlScissor(int x, int y, int width, int height);
         void GlScissorFlag(bool enable);
+        /// <summary>Width of the lines RenderLine draws.</summary>
+        float LineWidth { get; set; }
+        /// <summary>Draws a line between two points given relative to origin, in the rgba color.</summary>
+        void RenderLine(BlockPos origin, float posX1, float posY1, float posZ1, float posX2, float posY2, float posZ2, int color);
     }
 }

@@ -8,8 +8,31 @@ namespace Vintagestory.API.Client
         public byte[] Rgba;
         /// <summary>How many vertices the mesh has (the stand-in keeps no positions).</summary>
         public int VerticesCount;
+        /// <summary>Vertex positions (x, y, z per vertex) and triangle indices, where the mesh is built vertex by vertex.</summary>
+        public float[] xyz = new float[0];
+        public int[] Indices = new int[0];
+        public int IndicesCount;
+
+        /// <summary>Adds a vertex with a colour (RGBA bytes, little-endian int) and no texture coordinates.</summary>
+        public void AddVertexSkipTex(float x, float y, float z, int color = -1)
+        {
+            if (xyz.Length < (VerticesCount + 1) * 3) System.Array.Resize(ref xyz, System.Math.Max((VerticesCount + 1) * 3, xyz.Length * 2));
+            if (Rgba == null) Rgba = new byte[0];
+            if (Rgba.Length < (VerticesCount + 1) * 4) System.Array.Resize(ref Rgba, System.Math.Max((VerticesCount + 1) * 4, Rgba.Length * 2));
+            xyz[VerticesCount * 3] = x; xyz[VerticesCount * 3 + 1] = y; xyz[VerticesCount * 3 + 2] = z;
+            for (int i = 0; i < 4; i++) Rgba[VerticesCount * 4 + i] = (byte)(color >> (8 * i));
+            VerticesCount++;
+        }
+
+        public void AddIndex(int index)
+        {
+            if (Indices.Length <= IndicesCount) System.Array.Resize(ref Indices, System.Math.Max(IndicesCount + 1, Indices.Length * 2));
+            Indices[IndicesCount++] = index;
+        }
+
         public MeshData(bool initialiseArrays = true) { }
-        public MeshData Clone() => new MeshData { Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount };
+        public MeshData(int capacityVertices, int capacityIndices, bool withNormals = false, bool withUv = true, bool withRgba = true, bool withFlags = true) { }
+        public MeshData Clone() => new MeshData { Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount, xyz = (float[])xyz.Clone(), Indices = (int[])Indices.Clone(), IndicesCount = IndicesCount };
         public void AddMeshData(MeshData data) => VerticesCount += data.VerticesCount;
         public MeshData Scale(Vintagestory.API.MathTools.Vec3f origin, float scaleX, float scaleY, float scaleZ) => this;
         public MeshData Translate(float x, float y, float z) => this;

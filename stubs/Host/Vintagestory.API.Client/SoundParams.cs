@@ -6,7 +6,12 @@ namespace Vintagestory.API.Client
 {
     public class SoundParams
     {
+        public SoundParams() { }
+        public SoundParams(AssetLocation location) { Location = location; }
+
         public AssetLocation Location;
+        /// <summary>Distance within which the sound plays at full volume.</summary>
+        public float ReferenceDistance = 3;
         public Vec3f Position;
         public bool ShouldLoop;
         public bool RelativePosition;

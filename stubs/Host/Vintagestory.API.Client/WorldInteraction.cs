@@ -11,5 +11,13 @@ namespace Vintagestory.API.Client
         public string[] HotKeyCodes;
         public EnumMouseButton MouseButton;
         public ItemStack[] Itemstacks;
+        public bool RequireFreeHand;
+        /// <summary>Whether the hint shows for this selection; null shows it always.</summary>
+        public InteractionMatcherDelegate ShouldApply;
+        /// <summary>The stacks to show for this selection; null shows Itemstacks.</summary>
+        public InteractionStacksDelegate GetMatchingStacks;
     }
+
+    public delegate bool InteractionMatcherDelegate(WorldInteraction wi, BlockSelection blockSelection, EntitySelection entitySelection);
+    public delegate ItemStack[] InteractionStacksDelegate(WorldInteraction wi, BlockSelection blockSelection, EntitySelection entitySelection);
 }

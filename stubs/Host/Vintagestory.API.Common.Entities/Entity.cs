@@ -37,7 +37,7 @@ namespace Vintagestory.API.Common.Entities
         /// <summary>How far the entity reaches to touch (attack) another.</summary>
         public double touchDistance, touchDistanceSq;
         /// <summary>The light the entity gives off (hue, saturation, value), or null.</summary>
-        public byte[] LightHsv;
+        public virtual byte[] LightHsv { get; set; }
         /// <summary>Half the selection box's width plus a small reach.</summary>
         public virtual double GetTouchDistance() => SelectionBox.XSize / 2 + 0.3;
         /// <summary>A box of the given width (centred) and height standing on the entity's position.</summary>

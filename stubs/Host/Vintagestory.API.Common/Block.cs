@@ -8,15 +8,25 @@ namespace Vintagestory.API.Common
         /// <summary>The name of the block placed at the position.</summary>
         public virtual string GetPlacedBlockName(IWorldAccessor world, BlockPos pos) => Code?.ToString();
 
+        /// <summary>The text shown when looking at the placed block: its block entity's info.</summary>
+        public virtual string GetPlacedBlockInfo(IWorldAccessor world, BlockPos pos, IPlayer forPlayer)
+        {
+            var sb = new System.Text.StringBuilder();
+            world.BlockAccessor.GetBlockEntity(pos)?.GetBlockInfo(forPlayer, sb);
+            return sb.ToString();
+        }
+
         public int BlockId;
         public override int Id => BlockId;
         public override EnumItemClass ItemClass => EnumItemClass.Block;
         public string EntityClass;
         public BlockBehavior[] BlockBehaviors = new BlockBehavior[0];
         public BlockEntityBehaviorType[] BlockEntityBehaviors = new BlockEntityBehaviorType[0];
-        public bool IsLiquid() => LiquidCode != null;
+        public override bool IsLiquid() => LiquidCode != null;
         public string LiquidCode;
         public int Replaceable;
+        /// <summary>The placed block handles a right click before the held item does.</summary>
+        public bool PlacedPriorityInteract;
         public int LiquidLevel;
         public EnumBlockMaterial BlockMaterial;
         EnumMatterState? matterState;
@@ -67,6 +77,10 @@ namespace Vintagestory.API.Common
         public virtual AssetLocation GetHorizontallyFlippedBlockCode(EnumAxis axis) => Code;
 
         public virtual Cuboidf[] GetCollisionBoxes(IBlockAccessor blockAccessor, BlockPos pos) => CollisionBoxes;
+        public Cuboidf[] SelectionBoxes;
+        public virtual Cuboidf[] GetSelectionBoxes(IBlockAccessor blockAccessor, BlockPos pos) => SelectionBoxes ?? CollisionBoxes;
+        /// <summary>True when each selection box of the block can be aimed at on its own.</summary>
+        public virtual bool DoPartialSelection(IWorldAccessor world, BlockPos pos) => false;
         /// <summary>A colour of the block's face for particles; the stand-in has no textures, so -1 (white).</summary>
         public virtual int GetRandomColor(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos, BlockFacing facing, int rndIndex = -1) => -1;
 
@@ -75,6 +89,8 @@ namespace Vintagestory.API.Common
         /// <summary>How high the face holds back liquids: 1 for a solid side, else 0.</summary>
         public virtual float GetLiquidBarrierHeightOnSide(BlockFacing face, BlockPos pos) => SideSolid[face.Index] ? 1f : 0f;
         public virtual bool SideIsSolid(BlockPos pos, int faceIndex) => SideSolid[faceIndex];
+        /// <summary>Whether the given block can be attached to this block's face: the face must be solid.</summary>
+        public virtual bool CanAttachBlockAt(IBlockAccessor blockAccessor, Block block, BlockPos pos, BlockFacing blockFace, Cuboidi attachmentArea = null) => SideSolid[blockFace.Index];
 
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {

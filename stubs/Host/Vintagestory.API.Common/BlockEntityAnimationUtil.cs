@@ -11,6 +11,8 @@ namespace Vintagestory.API.Common
         protected ICoreAPI api;
         protected BlockEntity be;
         public Shape Shape;
+        /// <summary>Runs the animations on the client once initialized; the stand-in animates nothing, so it stays null.</summary>
+        public IAnimator animator;
         public Dictionary<string, AnimationMetaData> activeAnimationsByAnimCode = new Dictionary<string, AnimationMetaData>();
 
         public BlockEntityAnimationUtil(ICoreAPI api, BlockEntity be) { this.api = api; this.be = be; }

@@ -4,10 +4,20 @@ using Vintagestory.API.Datastructures;
 namespace Vintagestory.API.Common
 {
     /// <summary>A block entity that holds an inventory.</summary>
-    public abstract class BlockEntityContainer : BlockEntity
+    public abstract class BlockEntityContainer : BlockEntity, IBlockEntityContainer
     {
         public abstract InventoryBase Inventory { get; }
+        IInventory IBlockEntityContainer.Inventory => Inventory;
         public virtual string InventoryClassName => "container";
+        /// <summary>The stacks in the inventory, cloned unless told not to.</summary>
+        public ItemStack[] GetContentStacks(bool cloned = true)
+        {
+            var stacks = new System.Collections.Generic.List<ItemStack>();
+            foreach (var slot in Inventory) stacks.Add(cloned ? slot.Itemstack?.Clone() : slot.Itemstack);
+            return stacks.ToArray();
+        }
+        /// <summary>The slot an item pushed in through that face (e.g. by a hopper) goes to, or null.</summary>
+        protected virtual ItemSlot GetAutoPushIntoSlot(Vintagestory.API.MathTools.BlockFacing atBlockFace, ItemSlot fromSlot) => Inventory?.GetAutoPushIntoSlot(atBlockFace, fromSlot);
 
         /// <summary>The inventory gets its id from the class name and the position, and knows the api and the position.</summary>
         public override void Initialize(ICoreAPI api)

@@ -6,6 +6,8 @@ namespace Vintagestory.API.Common
     {
         public float Temperature;
         public float Rainfall;
+        /// <summary>0 to 1: how densely forested the place is.</summary>
+        public float ForestDensity;
 
         public ClimateCondition Clone() => (ClimateCondition)MemberwiseClone();
     }

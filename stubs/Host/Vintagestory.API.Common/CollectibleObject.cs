@@ -1,5 +1,6 @@
 // Stand-in for the host game's API.
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
@@ -13,12 +14,20 @@ namespace Vintagestory.API.Common
         public int Durability;
         public EnumTool? Tool;
         public int ToolTier;
+        /// <summary>Whether the held item's interaction goes before the looked-at block's.</summary>
+        public bool HeldPriorityInteract;
+        /// <summary>Whether it is a liquid (it names how it sits in water-tight containers).</summary>
+        public virtual bool IsLiquid() => Attributes?["waterTightContainerProps"].Exists == true;
+        /// <summary>The stacks the handbook shows for it: the plain stack.</summary>
+        public virtual List<ItemStack> GetHandBookStacks(Vintagestory.API.Client.ICoreClientAPI capi) => new List<ItemStack> { new ItemStack(this) };
         public TransitionableProperties[] TransitionableProps;
         public JsonObject Attributes;
         /// <summary>Light it gives off: hue, saturation, brightness.</summary>
         public byte[] LightHsv = new byte[3];
         public FoodNutritionProperties NutritionProps;
         public CombustibleProperties CombustibleProps;
+        /// <summary>Which kinds of slots may hold it.</summary>
+        public EnumItemStorageFlags StorageFlags = EnumItemStorageFlags.General | EnumItemStorageFlags.Agriculture | EnumItemStorageFlags.Alchemy | EnumItemStorageFlags.Jewellery | EnumItemStorageFlags.Metallurgy | EnumItemStorageFlags.Outfit;
 
         /// <summary>How many of sourceStack may go onto sinkStack: equal stacks merge up to MaxStackSize.</summary>
         public virtual int GetMergableQuantity(ItemStack sinkStack, ItemStack sourceStack, EnumMergePriority priority)
@@ -51,6 +60,8 @@ namespace Vintagestory.API.Common
             return Code.CopyWithPath(string.Join("-", parts));
         }
         public CollectibleBehavior[] CollectibleBehaviors = new CollectibleBehavior[0];
+        /// <summary>A colour of the item's texture for particles; the stand-in has no textures, so -1 (white).</summary>
+        public virtual int GetRandomColor(Vintagestory.API.Client.ICoreClientAPI capi, ItemStack stack) => -1;
 
         public abstract int Id { get; }
         public abstract EnumItemClass ItemClass { get; }
@@ -60,6 +71,8 @@ namespace Vintagestory.API.Common
         public virtual void OnUnloaded(ICoreAPI api) { }
 
         public virtual int GetMaxDurability(ItemStack itemstack) => Durability;
+        /// <summary>Which kinds of slots (backpack, offhand ...) accept the stack.</summary>
+        public virtual EnumItemStorageFlags GetStorageFlags(ItemStack itemstack) => StorageFlags;
         public virtual int GetRemainingDurability(ItemStack itemstack) => itemstack.Attributes.GetInt("durability", GetMaxDurability(itemstack));
 
         public virtual void SetDurability(ItemStack itemstack, int amount) => itemstack.Attributes.SetInt("durability", amount);
@@ -90,6 +103,44 @@ namespace Vintagestory.API.Common
         public virtual void SetTemperature(IWorldAccessor world, ItemStack itemstack, float temperature, bool delayCooldown = true)
             => itemstack?.Attributes?.GetOrAddTreeAttribute("temperature").SetFloat("temperature", temperature);
 
+        /// <summary>Whether two stacks of this collectible count as the same (the stand-in compares class, id and code).</summary>
+        public virtual bool Equals(ItemStack thisStack, ItemStack otherStack, params string[] ignoreAttributeSubTrees)
+            => thisStack != null && thisStack.Equals(api?.World, otherStack, ignoreAttributeSubTrees);
+
+        /// <summary>Moves what may merge of the source slot's stack onto the sink slot's stack.</summary>
+        public virtual void TryMergeStacks(ItemStackMergeOperation op)
+        {
+            var source = op.SourceSlot?.Itemstack;
+            var sink = op.SinkSlot?.Itemstack;
+            if (source == null || sink == null) return;
+            op.MovableQuantity = GetMergableQuantity(sink, source, op.CurrentPriority);
+            if (op.MovableQuantity <= 0 || !op.SinkSlot.CanTakeFrom(op.SourceSlot, op.CurrentPriority)) return;
+            op.MovedQuantity = System.Math.Min(op.MovableQuantity, op.RequestedQuantity);
+            sink.StackSize += op.MovedQuantity;
+            op.SourceSlot.TakeOut(op.MovedQuantity);
+            op.SinkSlot.MarkDirty();
+            op.SourceSlot.MarkDirty();
+        }
+
+        /// <summary>Whether the stack has transitions (perishing, curing ...) that need ticking.</summary>
+        public virtual bool RequiresTransitionableTicking(IWorldAccessor world, ItemStack itemstack) => TransitionableProps != null && TransitionableProps.Length > 0;
+
+        /// <summary>Cooking in a firepit or oven: whether the input smelts, at what temperature, for how long, and into what.</summary>
+        public virtual bool CanSmelt(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemStack inputStack, ItemStack outputStack)
+            => CombustibleProps?.SmeltedStack?.ResolvedItemstack != null && inputStack.StackSize >= System.Math.Max(1, CombustibleProps.SmeltedStack.StackSize)
+               && (outputStack == null || outputStack.Equals(world, CombustibleProps.SmeltedStack.ResolvedItemstack));
+        public virtual float GetMeltingPoint(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot) => CombustibleProps?.MeltingPoint ?? 0;
+        public virtual float GetMeltingDuration(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot) => CombustibleProps?.MeltingDuration ?? 0;
+        public virtual void DoSmelt(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot, ItemSlot outputSlot)
+        {
+            if (!CanSmelt(world, cookingSlotsProvider, inputSlot.Itemstack, outputSlot.Itemstack)) return;
+            var product = CombustibleProps.SmeltedStack.ResolvedItemstack.Clone();
+            if (outputSlot.Itemstack == null) outputSlot.Itemstack = product; else outputSlot.Itemstack.StackSize += product.StackSize;
+            inputSlot.TakeOut(System.Math.Max(1, CombustibleProps.SmeltedStack.StackSize));
+            inputSlot.MarkDirty();
+            outputSlot.MarkDirty();
+        }
+
         public virtual float GetTransitionRateMul(IWorldAccessor world, ItemSlot inSlot, EnumTransitionType transType)
             => inSlot?.Inventory?.GetTransitionSpeedMul(transType, inSlot.Itemstack) ?? 1;
 
@@ -102,14 +153,23 @@ namespace Vintagestory.API.Common
             var tree = stack.Attributes.GetTreeAttribute("transitionstate");
             if (tree == null) stack.Attributes.SetAttribute("transitionstate", tree = new TreeAttribute());
             double passed = now - tree.GetDouble("lastUpdatedTotalHours", now);
+            if (!tree.HasAttribute("createdTotalHours")) tree.SetDouble("createdTotalHours", now);
             tree.SetDouble("lastUpdatedTotalHours", now);
-            var states = new TransitionState[TransitionableProps.Length];
+            // Per transition: its fresh hours, transition hours and hours transitioned so far.
+            int n = TransitionableProps.Length;
+            var freshArr = tree["freshHours"] as FloatArrayAttribute;
+            var hoursArr = tree["transitionHours"] as FloatArrayAttribute;
+            var doneArr = tree["transitionedHours"] as FloatArrayAttribute;
+            if (freshArr?.value.Length != n) tree["freshHours"] = freshArr = new FloatArrayAttribute(TransitionableProps.Select(p => p.FreshHours?.avg ?? 0).ToArray());
+            if (hoursArr?.value.Length != n) tree["transitionHours"] = hoursArr = new FloatArrayAttribute(TransitionableProps.Select(p => p.TransitionHours?.avg ?? 0).ToArray());
+            if (doneArr?.value.Length != n) tree["transitionedHours"] = doneArr = new FloatArrayAttribute(new float[n]);
+            var states = new TransitionState[n];
             for (int i = 0; i < states.Length; i++)
             {
                 var props = TransitionableProps[i];
-                float done = tree.GetFloat("transitionedHours" + i) + (float)passed * GetTransitionRateMul(world, inslot, props.Type);
-                tree.SetFloat("transitionedHours" + i, done);
-                float fresh = props.FreshHours?.avg ?? 0, hours = props.TransitionHours?.avg ?? 0;
+                float done = doneArr.value[i] + (float)passed * GetTransitionRateMul(world, inslot, props.Type);
+                doneArr.value[i] = done;
+                float fresh = freshArr.value[i], hours = hoursArr.value[i];
                 states[i] = new TransitionState
                 {
                     Props = props, FreshHours = fresh, TransitionHours = hours, TransitionedHours = System.Math.Max(0, done - fresh),
@@ -122,6 +182,10 @@ namespace Vintagestory.API.Common
 
         public virtual string GetHeldItemName(ItemStack itemStack) => Code?.ToString();
         public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { }
+        /// <summary>The light a stack gives off (hue, saturation, brightness): the collectible's LightHsv.</summary>
+        public virtual byte[] GetLightHsv(IBlockAccessor blockAccessor, Vintagestory.API.MathTools.BlockPos pos, ItemStack stack = null) => LightHsv;
+        /// <summary>Client: called before the stack is drawn; the stand-in draws nothing.</summary>
+        public virtual void OnBeforeRender(Vintagestory.API.Client.ICoreClientAPI capi, ItemStack itemstack, EnumItemRenderTarget target, ref Vintagestory.API.Client.ItemRenderInfo renderInfo) { }
 
         /// <summary>The help lines of the held item: those its behaviours give, in order, until one prevents the rest.</summary>
         public virtual Vintagestory.API.Client.WorldInteraction[] GetHeldInteractionHelp(ItemSlot inSlot)

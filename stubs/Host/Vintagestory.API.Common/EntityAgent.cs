@@ -5,6 +5,7 @@ namespace Vintagestory.API.Common
 {
     public class EntityAgent : Entity
     {
+        public override bool IsCreature => true;
         public EntityControls Controls = new EntityControls();
         public EntityControls ServerControls = new EntityControls();
         public ItemSlot LeftHandItemSlot;

@@ -12,6 +12,8 @@ namespace Vintagestory.API.Common
         public EnumHandInteract HandUse;
         public bool TriesToMove => Forward || Backward || Left || Right;
         public bool IsFlying, Gliding;
+        /// <summary>The entity holds on to a ladder or other climbable block.</summary>
+        public bool IsClimbing;
         /// <summary>Called when a control is switched; a handler that sets PreventSubsequent keeps the switch from happening.</summary>
         public OnEntityAction OnAction;
 

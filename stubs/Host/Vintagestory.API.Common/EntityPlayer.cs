@@ -23,5 +23,12 @@ namespace Vintagestory.API.Common
         public override ItemSlot RightHandItemSlot { get => base.RightHandItemSlot ?? ActiveHandItemSlot; set => base.RightHandItemSlot = value; }
         public override bool TryGiveItemStack(ItemStack itemstack) => Player?.InventoryManager?.TryGiveItemstack(itemstack) ?? false;
         public override string GetName() => Player?.PlayerName;
+        /// <summary>The light the player gives off (hue, saturation, value), or null.</summary>
+        public override byte[] LightHsv { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get => base.LightHsv; set => base.LightHsv = value; }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override void OnGameTick(float dt) => base.OnGameTick(dt);
+        /// <summary>How fast the player may walk: its blended "walkspeed" stat.</summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public virtual double GetWalkSpeedMultiplier(double groundDragFactor = 0.3) => Stats.GetBlended("walkspeed");
     }
 }

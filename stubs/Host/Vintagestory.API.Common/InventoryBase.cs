@@ -19,6 +19,20 @@ namespace Vintagestory.API.Common
         public bool IsDirty => dirtySlots.Count > 0;
         public HashSet<int> dirtySlots = new HashSet<int>();
         public float baseWeight;
+        public float BaseWeight { get => baseWeight; set => baseWeight = value; }
+
+        /// <summary>Swaps the slot's stack with the stack in this inventory's slot targetSlotId.</summary>
+        public virtual bool TryFlipItems(int targetSlotId, ItemSlot itemSlot)
+        {
+            var target = this[targetSlotId];
+            if (target == null || itemSlot == null) return false;
+            var stack = target.Itemstack;
+            target.Itemstack = itemSlot.Itemstack;
+            itemSlot.Itemstack = stack;
+            target.MarkDirty();
+            itemSlot.MarkDirty();
+            return true;
+        }
 
         public event Action<int> SlotModified;
         public event Action<ItemStack> OnSlotModifiedWithStack;

@@ -39,6 +39,24 @@ namespace Vintagestory.API.Common
             return mul;
         }
 
+        /// <summary>How well a slot suits a stack (higher is better, 0 not at all); without it every free or matching slot weighs 1.</summary>
+        public GetSuitabilityDelegate OnGetSuitability;
+
+        public override WeightedSlot GetBestSuitedSlot(ItemSlot sourceSlot, ItemStackMoveOperation op, List<ItemSlot> skipSlots = null)
+        {
+            if (OnGetSuitability == null) return base.GetBestSuitedSlot(sourceSlot, op, skipSlots);
+            var best = new WeightedSlot();
+            foreach (var s in slots)
+            {
+                if (skipSlots?.Contains(s) == true || !s.CanTakeFrom(sourceSlot)) continue;
+                bool merge = !s.Empty && s.Itemstack.Equals(Api?.World, sourceSlot.Itemstack);
+                if ((!s.Empty && !merge) || s.GetRemainingSlotSpace(sourceSlot.Itemstack) <= 0) continue;
+                float w = OnGetSuitability(sourceSlot, s, merge);
+                if (w > best.weight) { best.slot = s; best.weight = w; }
+            }
+            return best;
+        }
+
         public override int Count => slots.Length;
         public override ItemSlot this[int slotId] { get => slotId >= 0 && slotId < slots.Length ? slots[slotId] : null; set => slots[slotId] = value; }
         public override void FromTreeAttributes(ITreeAttribute tree) => slots = SlotsFromTreeAttributes(tree, slots);
@@ -47,4 +65,5 @@ namespace Vintagestory.API.Common
     }
 
     public delegate ItemSlot NewSlotDelegate(int slotId, InventoryGeneric self);
+    public delegate float GetSuitabilityDelegate(ItemSlot sourceSlot, ItemSlot targetSlot, bool isMerge);
 }

@@ -42,6 +42,16 @@ namespace Vintagestory.API.Common
             return split;
         }
 
+        /// <summary>Swaps the stacks of the two slots when each may hold the other's; true when swapped.</summary>
+        public virtual bool TryFlipWith(ItemSlot itemSlot)
+        {
+            if (itemSlot == null || !CanHold(itemSlot) || !itemSlot.CanHold(this) || !CanTake() || !itemSlot.CanTake()) return false;
+            var stack = itemSlot.Itemstack;
+            itemSlot.Itemstack = Itemstack;
+            Itemstack = stack;
+            return true;
+        }
+
         public virtual int TryPutInto(IWorldAccessor world, ItemSlot sinkSlot, int quantity = 1)
         {
             if (itemstack == null || !sinkSlot.CanTakeFrom(this)) return 0;

@@ -32,7 +32,10 @@ namespace Vintagestory.API.Common
         public int Color;
         public EnumParticleModel ParticleModel = EnumParticleModel.Cube;
         public bool ShouldDieInLiquid;
+        /// <summary>Glow of the particles (HSV-packed light level).</summary>
+        public int LightEmission;
         public bool SelfPropelled;
+        public bool RandomVelocityChange;
         public EvolvingNatFloat OpacityEvolve;
         public EvolvingNatFloat SizeEvolve;
         /// <summary>Takes the particles' colour from this block.</summary>

@@ -8,5 +8,6 @@ namespace Vintagestory.API.Config
     {
         public static string DataPath { get; set; } = Path.Combine(Path.GetTempPath(), "vshost-data");
         public static string ModConfig => Path.Combine(DataPath, "ModConfig");
+        public static void EnsurePathExists(string path) => Directory.CreateDirectory(path);
     }
 }

@@ -52,6 +52,9 @@ namespace Vintagestory.API.Datastructures
         public JsonObject[] AsArray() => token is JArray a ? a.Select(t => new JsonObject(t)).ToArray() : null;
         public string[] AsStringArray(string[] defaultValue = null) => token is JArray a ? a.Select(t => t.ToString()).ToArray() : defaultValue;
 
+        /// <summary>As AsObject; the domain is the one asset codes in the object default to, which plain values don't use.</summary>
+        public T AsObject<T>(T defaultValue, string defaultDomain) => AsObject(defaultValue);
+
         public T AsObject<T>(T defaultValue = default)
         {
             if (!Exists) return defaultValue;

@@ -35,6 +35,12 @@ namespace Vintagestory.API.MathTools
         public static BlockFacing FromNormal(Vec3f normal) => HORIZONTALS.OrderByDescending(f => f.Normali.X * normal.X + f.Normali.Z * normal.Z).First();
         /// <summary>The horizontal face a yaw looks toward (yaw 0 looks to +Z, yaw π/2 to +X).</summary>
         public static BlockFacing HorizontalFromYaw(float yaw) => FromNormal(new Vec3f((float)System.Math.Sin(yaw), 0, (float)System.Math.Cos(yaw)));
+        /// <summary>The horizontal face of an angle in radians, counter-clockwise from east in steps of 90 degrees.</summary>
+        public static BlockFacing HorizontalFromAngle(float angle)
+        {
+            int index = (int)System.Math.Round(angle * GameMath.RAD2DEG / 90) % 4;
+            return HORIZONTALS_ANGLEORDER[index < 0 ? index + 4 : index];
+        }
         public static BlockFacing FromCode(string code) => ALLFACES.FirstOrDefault(f => f.Code == code?.ToLowerInvariant());
         public static BlockFacing FromFirstLetter(char c) => ALLFACES.FirstOrDefault(f => f.Code[0] == char.ToLowerInvariant(c));
         public BlockFacing GetCW() => IsHorizontal ? HORIZONTALS[(Index + 1) % 4] : this;

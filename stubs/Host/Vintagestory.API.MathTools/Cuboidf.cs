@@ -1,4 +1,5 @@
 // Stand-in for the host game's API.
+using System;
 namespace Vintagestory.API.MathTools
 {
     public class Cuboidf
@@ -13,6 +14,26 @@ namespace Vintagestory.API.MathTools
         public float ZSize => Z2 - Z1;
 
         public Cuboidf Clone() => (Cuboidf)MemberwiseClone();
+
+        /// <summary>The box holding this box's corners turned by the angles (degrees, X then Y then Z) about the origin.</summary>
+        public Cuboidf RotatedCopy(float degX, float degY, float degZ, Vec3d origin)
+        {
+            double ax = degX * Math.PI / 180, ay = degY * Math.PI / 180, az = degZ * Math.PI / 180;
+            var result = new Cuboidf(float.MaxValue, float.MaxValue, float.MaxValue, float.MinValue, float.MinValue, float.MinValue);
+            foreach (var x in new[] { X1, X2 })
+                foreach (var y in new[] { Y1, Y2 })
+                    foreach (var z in new[] { Z1, Z2 })
+                    {
+                        double px = x - origin.X, py = y - origin.Y, pz = z - origin.Z, t;
+                        t = py * Math.Cos(ax) - pz * Math.Sin(ax); pz = py * Math.Sin(ax) + pz * Math.Cos(ax); py = t;
+                        t = px * Math.Cos(ay) + pz * Math.Sin(ay); pz = -px * Math.Sin(ay) + pz * Math.Cos(ay); px = t;
+                        t = px * Math.Cos(az) - py * Math.Sin(az); py = px * Math.Sin(az) + py * Math.Cos(az); px = t;
+                        float fx = (float)Math.Round(px + origin.X, 5), fy = (float)Math.Round(py + origin.Y, 5), fz = (float)Math.Round(pz + origin.Z, 5);
+                        result.X1 = Math.Min(result.X1, fx); result.Y1 = Math.Min(result.Y1, fy); result.Z1 = Math.Min(result.Z1, fz);
+                        result.X2 = Math.Max(result.X2, fx); result.Y2 = Math.Max(result.Y2, fy); result.Z2 = Math.Max(result.Z2, fz);
+                    }
+            return result;
+        }
 
         /// <summary>A copy grown by d on every side but the bottom.</summary>
         public Cuboidf OmniNotDownGrowBy(float d) => new Cuboidf(X1 - d, Y1, Z1 - d, X2 + d, Y2 + d, Z2 + d);

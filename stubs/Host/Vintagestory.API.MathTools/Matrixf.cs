@@ -25,9 +25,23 @@ namespace Vintagestory.API.MathTools
         public Matrixf Scale(float x, float y, float z) => Mul(new float[] { x, 0, 0, 0, 0, y, 0, 0, 0, 0, z, 0, 0, 0, 0, 1 });
         public Matrixf Translate(float x, float y, float z) => Mul(new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, x, y, z, 1 });
 
-        public Matrixf RotateYDeg(float deg)
+        public Matrixf RotateYDeg(float deg) => RotateY(deg * (float)Math.PI / 180);
+
+        public Matrixf RotateXDeg(float deg)
         {
             float rad = deg * (float)Math.PI / 180, c = (float)Math.Cos(rad), s = (float)Math.Sin(rad);
+            return Mul(new float[] { 1, 0, 0, 0, 0, c, s, 0, 0, -s, c, 0, 0, 0, 0, 1 });
+        }
+
+        public Matrixf RotateZDeg(float deg)
+        {
+            float rad = deg * (float)Math.PI / 180, c = (float)Math.Cos(rad), s = (float)Math.Sin(rad);
+            return Mul(new float[] { c, s, 0, 0, -s, c, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
+        }
+
+        public Matrixf RotateY(float rad)
+        {
+            float c = (float)Math.Cos(rad), s = (float)Math.Sin(rad);
             return Mul(new float[] { c, 0, -s, 0, 0, 1, 0, 0, s, 0, c, 0, 0, 0, 0, 1 });
         }
     }

@@ -15,6 +15,7 @@ namespace Vintagestory.API.MathTools
         public Vec3f(float x, float y, float z) { X = x; Y = y; Z = z; }
 
         public static Vec3f Zero => new Vec3f();
+        public static Vec3f Half => new Vec3f(0.5f, 0.5f, 0.5f);
         public Vec3f Clone() => new Vec3f(X, Y, Z);
         public Vec3f Set(float x, float y, float z) { X = x; Y = y; Z = z; return this; }
         public Vec3f Add(float x, float y, float z) { X += x; Y += y; Z += z; return this; }

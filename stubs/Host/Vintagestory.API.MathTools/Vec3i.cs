@@ -12,9 +12,15 @@ namespace Vintagestory.API.MathTools
         [ProtoMember(3)] public int Z;
 
         public Vec3i() { }
+
+        /// <summary>The 26 offsets to the blocks that touch a block by a side, an edge or a corner.</summary>
+        public static readonly Vec3i[] DirectAndIndirectNeighbours = System.Linq.Enumerable.ToArray(
+            System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 27), i => new Vec3i(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1)), v => v.X != 0 || v.Y != 0 || v.Z != 0));
         public Vec3i(int x, int y, int z) { X = x; Y = y; Z = z; }
 
         public Vec3i Clone() => new Vec3i(X, Y, Z);
+        /// <summary>The straight-line distance to another position.</summary>
+        public float DistanceTo(Vec3i o) => (float)Math.Sqrt((double)(X - o.X) * (X - o.X) + (double)(Y - o.Y) * (Y - o.Y) + (double)(Z - o.Z) * (Z - o.Z));
         public Vec3i Add(int x, int y, int z) { X += x; Y += y; Z += z; return this; }
         public Vec3i AddCopy(int x, int y, int z) => new Vec3i(X + x, Y + y, Z + z);
         public BlockPos AsBlockPos => new BlockPos(X, Y, Z);

@@ -10,10 +10,13 @@ namespace Vintagestory.API.Server
     public delegate void BlockBrokenDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel);
     public delegate void BlockPlacedDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel, ItemStack withItemStack);
     public delegate void BlockUsedDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
+    public delegate bool CanUseDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
 
     public interface IServerEventAPI : IEventAPI
     {
         event PlayerDelegate PlayerCreate;
+        event ChunkColumnLoadedDelegate ChunkColumnLoaded;
+        event ChunkDirtyDelegate ChunkDirty;
         event PlayerDelegate PlayerRespawn;
         event PlayerDelegate PlayerJoin;
         event PlayerDelegate PlayerNowPlaying;
@@ -27,6 +30,8 @@ namespace Vintagestory.API.Server
         event BlockBrokenDelegate DidBreakBlock;
         event BlockPlacedDelegate DidPlaceBlock;
         event BlockUsedDelegate DidUseBlock;
+        /// <summary>Asked before a player uses a block; a false answer stops the use.</summary>
+        event CanUseDelegate CanUseBlock;
         event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);

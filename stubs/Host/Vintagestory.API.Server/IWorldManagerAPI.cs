@@ -12,6 +12,8 @@ namespace Vintagestory.API.Server
         int ChunkSize { get; }
         void LoadChunkColumn(int chunkX, int chunkZ);
         IServerMapChunk GetMapChunk(int chunkX, int chunkZ);
+        /// <summary>The index of a chunk column: chunkZ * (MapSizeX / ChunkSize) + chunkX.</summary>
+        long MapChunkIndex2D(int chunkX, int chunkZ);
         int SeaLevel { get; }
         int Seed { get; }
         int GetBlockId(AssetLocation name);

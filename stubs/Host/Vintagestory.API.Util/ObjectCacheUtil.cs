@@ -15,5 +15,9 @@ namespace Vintagestory.API.Util
             api.ObjectCache[key] = t;
             return t;
         }
+
+        /// <summary>One stack of each collectible that is the tool.</summary>
+        public static ItemStack[] GetToolStacks(ICoreAPI api, EnumTool tool)
+            => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(api.World.Collectibles, c => c.Tool == tool), c => new ItemStack(c)));
     }
 }

@@ -8,6 +8,10 @@ namespace Vintagestory.Common
     public class Asset : IAsset
     {
         public Asset(byte[] data, AssetLocation location) { Data = data; Location = location; }
+        public Asset(byte[] data, AssetLocation location, IAssetOrigin origin) : this(data, location) { Origin = origin; }
+        /// <summary>Where it was read from, and its file there.</summary>
+        public IAssetOrigin Origin { get; set; }
+        public string FilePath { get; set; }
         public string Name => Location.Path.Substring(Location.Path.LastIndexOf('/') + 1);
         public AssetLocation Location { get; }
         public byte[] Data { get; set; }

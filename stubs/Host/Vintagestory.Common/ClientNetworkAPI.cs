@@ -21,6 +21,7 @@ namespace Vintagestory.Common
         /// <summary>A raw client packet (e.g. an inventory move); the stand-in only logs it.</summary>
         public void SendPacketClient(object packetClient) => hub.Log.Add("client->server packet " + packetClient?.GetType().Name);
         public void SendEntityPacket(long entityid, int packetId, byte[] data = null) => hub.EntityPacketToServer(entityid, packetId, data);
+        public void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null) => hub.BlockEntityPacketToServer(pos, packetId, data);
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
         /// <summary>Connected once the server has the channel too, registered while only the client has it.</summary>
         public EnumChannelState GetChannelState(string channelName)

@@ -54,6 +54,7 @@ namespace Vintagestory.Common
             Server.WorldImpl.SavegameIdentifierSource = Client.WorldImpl.SavegameIdentifierSource = () => Server.WorldManagerImpl.SaveGameImpl.SavegameIdentifier;
             Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
             Hub.ServerEntity = id => Server.WorldImpl.GetEntityById(id);
+            Hub.ServerBlockEntity = pos => Server.WorldImpl.BlockAccessor.GetBlockEntity(pos);
             Hub.ClientEntity = id => Client.WorldImpl.GetEntityById(id);
             Client.SendToServer = line => RunServerLine(line, (ServerPlayer)Hub.ClientPlayer());
             Game = new LoadedMod { Assembly = typeof(GameHost).Assembly, Info = new ModInfo { ModID = "game", Name = "Game" } };
@@ -113,6 +114,8 @@ namespace Vintagestory.Common
                 if (phase == EnumServerRunPhase.RunGame) Guard(null, "SaveGameLoaded", () => Server.EventImpl.TriggerSaveGameLoaded());
                 Guard(null, "RunPhase " + phase, () => Server.EventImpl.TriggerRunPhase(phase));
             }
+            // The client gets the server's world config, as a joining client does.
+            Client.WorldImpl.Config.MergeTree(Server.WorldImpl.Config);
             StartSide(Client, m => m.ClientMod);
             Guard(null, "BlockTexturesLoaded", () => Client.EventImpl.TriggerBlockTexturesLoaded());
         }

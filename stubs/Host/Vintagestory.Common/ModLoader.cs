@@ -13,7 +13,9 @@ namespace Vintagestory.Common
 
         public IEnumerable<Mod> Mods => ModList;
         public IEnumerable<ModSystem> Systems => SystemList;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Mod GetMod(string modID) => ModList.FirstOrDefault(m => m.Info?.ModID == modID);
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsModEnabled(string modID) => GetMod(modID) != null;
         public bool IsModSystemEnabled(string fullName) => GetModSystem(fullName) != null;
         public ModSystem GetModSystem(string fullName) => SystemList.FirstOrDefault(s => s.GetType().FullName == fullName);

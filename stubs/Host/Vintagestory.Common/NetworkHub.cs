@@ -21,6 +21,16 @@ namespace Vintagestory.Common
         /// <summary>Each side's loaded entity by id, for entity packets.</summary>
         public Func<long, Vintagestory.API.Common.Entities.Entity> ServerEntity, ClientEntity;
 
+        /// <summary>The server's block entity at a position, for block entity packets.</summary>
+        public Func<Vintagestory.API.MathTools.BlockPos, Vintagestory.API.Common.BlockEntity> ServerBlockEntity;
+
+        internal void BlockEntityPacketToServer(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data)
+        {
+            Log.Add($"client->server block entity {pos} packet {packetId}");
+            var from = ClientPlayer?.Invoke();
+            if (from != null) ServerBlockEntity?.Invoke(pos)?.OnReceivedClientPacket(from, packetId, data == null ? null : (byte[])data.Clone());
+        }
+
         internal void EntityPacketToServer(long entityId, int packetId, byte[] data)
         {
             Log.Add($"client->server entity {entityId} packet {packetId}");

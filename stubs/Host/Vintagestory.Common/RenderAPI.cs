@@ -47,5 +47,8 @@ namespace Vintagestory.Common
         public void PopScissor() { if (scissors.Count > 0) scissors.Pop(); }
         public void GlScissor(int x, int y, int width, int height) { }
         public void GlScissorFlag(bool enable) { }
+        public float LineWidth { get; set; } = 1;
+        public void RenderLine(BlockPos origin, float posX1, float posY1, float posZ1, float posX2, float posY2, float posZ2, int color)
+            => Drawn.Add($"line at {origin} from {posX1:0.##},{posY1:0.##},{posZ1:0.##} to {posX2:0.##},{posY2:0.##},{posZ2:0.##} width {LineWidth:0.#} color {color:x8}");
     }
 }

@@ -39,6 +39,8 @@ namespace Vintagestory.Common
     public class MapChunk : IServerMapChunk
     {
         public ushort[] WorldGenTerrainHeightMap { get; set; }
+        public ushort[] RainHeightMap { get; set; }
+        public int[] TopRockIdMap { get; set; }
         /// <summary>How often MarkFresh was called.</summary>
         public int FreshMarks;
         public void MarkFresh() => FreshMarks++;

@@ -10,6 +10,10 @@ namespace Vintagestory.Common
     public class ServerEventAPI : EventApiBase, IServerEventAPI
     {
         public event PlayerDelegate PlayerCreate;
+        public event ChunkColumnLoadedDelegate ChunkColumnLoaded;
+        public event ChunkDirtyDelegate ChunkDirty;
+        public void TriggerChunkColumnLoaded(Vintagestory.API.MathTools.Vec2i chunkCoord, IWorldChunk[] chunks) => ChunkColumnLoaded?.Invoke(chunkCoord, chunks);
+        public void TriggerChunkDirty(Vintagestory.API.MathTools.Vec3i chunkCoord, IWorldChunk chunk, EnumChunkDirtyReason reason) => ChunkDirty?.Invoke(chunkCoord, chunk, reason);
         public event PlayerDelegate PlayerRespawn;
         public event PlayerDelegate PlayerJoin;
         public event PlayerDelegate PlayerNowPlaying;
@@ -23,6 +27,7 @@ namespace Vintagestory.Common
         public event BlockBrokenDelegate DidBreakBlock;
         public event BlockPlacedDelegate DidPlaceBlock;
         public event BlockUsedDelegate DidUseBlock;
+        public event CanUseDelegate CanUseBlock;
         public event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
 
         /// <summary>Asks the handlers before a player's active hotbar slot changes; false when one refused it.</summary>
@@ -96,5 +101,13 @@ namespace Vintagestory.Common
         public void TriggerDidBreakBlock(IServerPlayer p, int oldId, BlockSelection sel) => DidBreakBlock?.Invoke(p, oldId, sel);
         public void TriggerDidPlaceBlock(IServerPlayer p, int oldId, BlockSelection sel, ItemStack stack) => DidPlaceBlock?.Invoke(p, oldId, sel, stack);
         public void TriggerDidUseBlock(IServerPlayer p, BlockSelection sel) => DidUseBlock?.Invoke(p, sel);
+
+        /// <summary>Asks every CanUseBlock handler; true when none refuses.</summary>
+        public bool TriggerCanUseBlock(IServerPlayer p, BlockSelection sel)
+        {
+            bool ok = true;
+            if (CanUseBlock != null) foreach (CanUseDelegate d in CanUseBlock.GetInvocationList()) ok &= d(p, sel);
+            return ok;
+        }
     }
 }

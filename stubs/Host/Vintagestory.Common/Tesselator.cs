@@ -14,6 +14,8 @@ namespace Vintagestory.Common
             public int TextureSubId;
         }
 
+        public void TesselateBlock(Block block, out MeshData modeldata) => modeldata = new MeshData();
+
         public void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
             => modeldata = new MeshData();
 

@@ -20,9 +20,13 @@ namespace Vintagestory.GameContent
 
         public override bool ShouldExecute()
         {
-            targetEntity = AiTaskTargets.Nearest(entity, 2, entityCodes);
+            targetEntity = entity.World.GetNearestEntity(entity.ServerPos.XYZ, 2, 2, e => IsTargetableEntity(e, 2));
             return targetEntity != null;
         }
+
+        /// <summary>A living entity (not the attacker) of the task's entity codes; the caller bounds the range.</summary>
+        public virtual bool IsTargetableEntity(Entity e, float range)
+            => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes));
 
         public override void StartExecute()
         {

@@ -25,6 +25,14 @@ namespace Vintagestory.GameContent
 
         protected abstract float[][] genTransformationMatrices();
 
+        /// <summary>How many of the inventory's slots are shown.</summary>
+        public virtual int DisplayedItems => Inventory.Count;
+
+        /// <summary>The shown items' meshes by getMeshCacheKey (nothing is meshed in the stand-in, so it stays empty unless a part fills it).</summary>
+        protected System.Collections.Generic.Dictionary<string, MeshData> MeshCache { get; } = new System.Collections.Generic.Dictionary<string, MeshData>();
+
+        protected virtual string getMeshCacheKey(ItemSlot slot) => slot?.Itemstack == null ? "empty" : slot.Itemstack.Collectible.Code + "-" + slot.Itemstack.StackSize;
+
         /// <summary>The item attribute that holds the transform of an item shown on this block.</summary>
         public virtual string AttributeTransformCode => "onDisplayTransform";
     }

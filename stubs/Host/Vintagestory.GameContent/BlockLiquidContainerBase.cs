@@ -32,7 +32,57 @@ namespace Vintagestory.GameContent
             return taken;
         }
 
-        public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(10) ?? 10;
+        /// <summary>Whether one may drink straight from it.</summary>
+        public virtual bool CanDrinkFrom => Attributes?["canDrinkFrom"].AsBool() ?? false;
+
+        /// <summary>Held and used in the air, a container one may drink from starts a drink.</summary>
+        public override void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling)
+        {
+            base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handling);
+            if (blockSel == null && CanDrinkFrom && GetContent(slot?.Itemstack) != null) handling = EnumHandHandling.PreventDefault;
+        }
+
+        /// <summary>A drink held for about a second takes up to one litre of the liquid out of the held container.</summary>
+        public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
+        {
+            base.OnHeldInteractStop(secondsUsed, slot, byEntity, blockSel, entitySel);
+            if (blockSel != null || !CanDrinkFrom || secondsUsed < 0.95f || slot?.Itemstack == null) return;
+            var content = GetContent(slot.Itemstack);
+            var props = GetContainableProps(content);
+            if (content == null || props == null) return;
+            if (TryTakeContent(slot.Itemstack, System.Math.Max(1, (int)props.ItemsPerLitre)) != null) slot.MarkDirty();
+        }
+
+        /// <summary>Describes the liquid in the stack: litres and name.</summary>
+        public virtual void GetContentInfo(ItemSlot inSlot, System.Text.StringBuilder dsc, IWorldAccessor world)
+        {
+            var content = GetContent(inSlot.Itemstack);
+            var props = GetContainableProps(content);
+            if (content == null || props == null) { dsc.AppendLine("Empty"); return; }
+            dsc.AppendLine($"{content.StackSize / props.ItemsPerLitre:0.##} litres of {content.Collectible.GetHeldItemName(content)}");
+        }
+
+        protected float capacityLitresFromAttributes = 10;
+        /// <summary>The right-click hints of the container.</summary>
+        protected Vintagestory.API.Client.WorldInteraction[] interactions = new Vintagestory.API.Client.WorldInteraction[0];
+
+        public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(capacityLitresFromAttributes) ?? capacityLitresFromAttributes;
+
+        /// <summary>A short perish line for the stack in the slot ("\n" + name and freshness), or "" for no stack.</summary>
+        public static string PerishableInfoCompact(ICoreAPI api, ItemSlot contentSlot, float ripenRate, bool withStackName = true)
+        {
+            var stack = contentSlot?.Itemstack;
+            if (stack == null) return "";
+            var sb = new System.Text.StringBuilder();
+            if (withStackName) sb.Append(stack.GetName());
+            foreach (var st in stack.Collectible.UpdateAndGetTransitionStates(api.World, contentSlot) ?? new TransitionState[0])
+            {
+                if (st.Props?.Type != EnumTransitionType.Perish) continue;
+                if (sb.Length > 0) sb.Append(", ");
+                sb.Append(st.TransitionLevel > 0 ? $"{(int)(st.TransitionLevel * 100)}% spoiled" : $"fresh for {st.FreshHoursLeft / api.World.Calendar.HoursPerDay:0.#} days");
+            }
+            return sb.Length > 0 ? "\n" + sb : "";
+        }
 
         /// <summary>Adds up to desiredLitres of the liquid (within capacity, onto the same liquid or none) to current; returns the items moved.</summary>
         protected int AddLiquid(ref ItemStack current, ItemStack liquidStack, float desiredLitres)

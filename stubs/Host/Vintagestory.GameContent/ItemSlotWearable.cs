@@ -4,7 +4,7 @@ using Vintagestory.API.Common;
 
 namespace Vintagestory.GameContent
 {
-    /// <summary>A character slot for clothes of the dress types in canHoldWearableCodes (the stack's "clothescategory" attribute).</summary>
+    /// <summary>A character slot for outfit-storable clothes of the dress types in canHoldWearableCodes (the stack's "clothescategory" attribute).</summary>
     public class ItemSlotWearable : ItemSlot
     {
         public string[] canHoldWearableCodes;
@@ -14,8 +14,15 @@ namespace Vintagestory.GameContent
             this.canHoldWearableCodes = canHoldWearableCodes;
         }
 
+        /// <summary>The storage kinds the slot takes: outfits.</summary>
+        public EnumItemStorageFlags StorageType = EnumItemStorageFlags.Outfit;
+
         public override bool CanHold(ItemSlot itemstackFromSourceSlot)
-            => base.CanHold(itemstackFromSourceSlot) && IsDressType(itemstackFromSourceSlot?.Itemstack, canHoldWearableCodes);
+        {
+            var stack = itemstackFromSourceSlot?.Itemstack;
+            return stack?.Collectible != null && (stack.Collectible.StorageFlags & StorageType) != 0
+                && base.CanHold(itemstackFromSourceSlot) && IsDressType(stack, canHoldWearableCodes);
+        }
 
         public override bool CanTakeFrom(ItemSlot sourceSlot, EnumMergePriority priority = EnumMergePriority.AutoMerge)
             => IsDressType(sourceSlot?.Itemstack, canHoldWearableCodes) && base.CanTakeFrom(sourceSlot, priority);

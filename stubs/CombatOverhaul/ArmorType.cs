@@ -1,0 +1,28 @@
+// Replaces the outside combat plug-in Combat Overhaul: the layers and zones one armour piece covers.
+using System;
+using System.Linq;
+using Vintagestory.API.Config;
+
+namespace CombatOverhaul.DamageSystems
+{
+    public readonly struct ArmorType
+    {
+        public readonly ArmorLayers Layers;
+        public readonly DamageZone Slots;
+
+        public ArmorType(ArmorLayers layers, DamageZone slots)
+        {
+            Layers = layers;
+            Slots = slots;
+        }
+
+        /// <summary>The covered layers, each by its translation "combatoverhaul:armor-layer-{name}", comma separated.</summary>
+        public string LayersToTranslatedString() => Translate(Layers, "combatoverhaul:armor-layer-");
+
+        /// <summary>The covered zones, each by its translation "combatoverhaul:damage-zone-{name}", comma separated.</summary>
+        public string ZonesToTranslatedString() => Translate(Slots, "combatoverhaul:damage-zone-");
+
+        static string Translate<T>(T flags, string prefix) where T : struct, Enum
+            => string.Join(", ", Enum.GetValues<T>().Where(f => Convert.ToInt32(f) != 0 && flags.HasFlag(f)).Select(f => Lang.Get(prefix + f.ToString().ToLowerInvariant())));
+    }
+}

@@ -1,0 +1,20 @@
+// Replaces the outside combat plug-in Combat Overhaul: what armour takes off a hit, as a fraction and as a flat amount per damage type.
+using System.Collections.Generic;
+using Vintagestory.API.Common;
+
+namespace CombatOverhaul.DamageSystems
+{
+    public class DamageResistData
+    {
+        public Dictionary<EnumDamageType, float> Resists { get; }
+        public Dictionary<EnumDamageType, float> FlatDamageReduction { get; }
+
+        public DamageResistData() : this(new Dictionary<EnumDamageType, float>(), new Dictionary<EnumDamageType, float>()) { }
+
+        public DamageResistData(Dictionary<EnumDamageType, float> resists, Dictionary<EnumDamageType, float> flatDamageReduction)
+        {
+            Resists = resists;
+            FlatDamageReduction = flatDamageReduction;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>A texture reference of a shape or block type: its base image location.</summary>
+    public class CompositeTexture
+    {
+        public AssetLocation Base;
+        public CompositeTexture() { }
+        public CompositeTexture(AssetLocation Base) { this.Base = Base; }
+    }
+}

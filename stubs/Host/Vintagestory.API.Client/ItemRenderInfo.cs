@@ -1,0 +1,6 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Client
+{
+    /// <summary>How an item is about to be drawn; the stand-in draws nothing, so it carries nothing.</summary>
+    public class ItemRenderInfo { }
+}

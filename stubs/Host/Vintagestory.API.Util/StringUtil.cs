@@ -1,0 +1,11 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Util
+{
+    public static class StringUtil
+    {
+        /// <summary>Ordinal equality.</summary>
+        public static bool EqualsFast(this string s, string value) => string.Equals(s, value, System.StringComparison.Ordinal);
+        public static bool EndsWithOrdinal(this string s, string value) => s.EndsWith(value, System.StringComparison.Ordinal);
+        public static bool StartsWithOrdinal(this string s, string value) => s.StartsWith(value, System.StringComparison.Ordinal);
+    }
+}

@@ -1,0 +1,27 @@
+// Replaces the outside leveling library XLib: the player entity behavior that holds the player's level in each registered skill.
+using System.Collections.Generic;
+using Vintagestory.API.Common.Entities;
+
+namespace XLib.XLeveling
+{
+    public class PlayerSkillSet : EntityBehavior
+    {
+        readonly Dictionary<int, PlayerSkill> skills = new Dictionary<int, PlayerSkill>();
+
+        public PlayerSkillSet(Entity entity) : base(entity) { }
+
+        public override string PropertyName() => "SkillSet";
+
+        /// <summary>The player's state in the skill of this id (made on first use); null for an unknown skill.</summary>
+        public PlayerSkill this[int skillId]
+        {
+            get
+            {
+                if (skills.TryGetValue(skillId, out var skill)) return skill;
+                var known = XLeveling.Instance(entity.Api)?.GetSkill(skillId);
+                if (known == null) return null;
+                return skills[skillId] = new PlayerSkill(known);
+            }
+        }
+    }
+}

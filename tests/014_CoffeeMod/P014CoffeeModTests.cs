@@ -1,0 +1,225 @@
+using System;
+using System.Text;
+using CoffeeMod;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P014
+{
+    public class P014CoffeeModTests
+    {
+        /// <summary>A block entity with nothing of its own, to carry block entity behaviours.</summary>
+        public class P014PlainBlockEntity : BlockEntity { }
+
+        const string Liquid = "{waterTightContainerProps:{itemsPerLitre:100}}";
+        static readonly BlockPos At = new BlockPos(512000, 110, 512000);
+
+        sealed class World
+        {
+            public readonly GameHost Host;
+            public readonly Item Water, Grounds, Coffee, Tea, Stick;
+
+            public World(GameHost host)
+            {
+                Host = host;
+                Water = Add(new Item { Code = new AssetLocation("game:waterportion"), Attributes = JsonObject.FromJson(Liquid) });
+                Grounds = Add(new Item { Code = new AssetLocation("coffeeandtea:coffee-grounds") });
+                Coffee = Add(new ItemFreshLiquidPortion { Code = new AssetLocation("coffeeandtea:coffeeportion"), Attributes = JsonObject.FromJson(Liquid) });
+                Tea = Add(new ItemFreshLiquidPortion { Code = new AssetLocation("coffeeandtea:teaportion"), Attributes = JsonObject.FromJson(Liquid) });
+                Stick = Add(new Item { Code = new AssetLocation("game:stick") });
+            }
+
+            T Add<T>(T item) where T : Item => Host.Server.WorldImpl.AddItem(item);
+
+            /// <summary>A block of one of the part's registered block classes.</summary>
+            public BlockContainer Block(string cls, string code, string entityClass = null)
+            {
+                var b = (BlockContainer)Activator.CreateInstance(Host.Server.ClassRegistry.GetBlockClass(cls));
+                b.Code = new AssetLocation("coffeeandtea", code);
+                b.EntityClass = entityClass;
+                return Host.Server.WorldImpl.AddBlock(b);
+            }
+
+            public ItemStack Hot(Item item, int size, float temperature)
+            {
+                var s = new ItemStack(item, size);
+                item.SetTemperature(Host.Server.World, s, temperature);
+                return s;
+            }
+        }
+
+        static GameHost Start() => TestHost.Start(typeof(CoffeeModSystem), "014_CoffeeMod");
+
+        [Fact]
+        public void PotOnAFirepitBrewsWaterAndGroundsIntoHotCoffee()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var firepit = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:firepit-lit") });
+            var pot = w.Block("Coffeepot", "coffeepot", "CoffeepotEntity");
+            var ba = host.Server.World.BlockAccessor;
+            ba.SetBlock(firepit.BlockId, At.DownCopy());
+            ba.SetBlock(pot.BlockId, At);
+            var inv = ((BlockEntityContainer)ba.GetBlockEntity(At)).Inventory;
+            inv[0].Itemstack = new ItemStack(w.Water, 100);
+            inv[1].Itemstack = new ItemStack(w.Grounds, 1);
+            inv[1].MarkDirty();
+
+            host.Tick(200);
+            Assert.Equal(w.Water, inv[0].Itemstack.Collectible);
+            // Two brewing units (real minutes) at 100 °C.
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 1;
+            host.Tick(200);
+            Assert.Equal(w.Coffee, inv[0].Itemstack.Collectible);
+            Assert.Equal(100, inv[0].StackSize);
+            Assert.Equal(100f, w.Coffee.GetTemperature(host.Server.World, inv[0].Itemstack));
+            Assert.True(inv[1].Empty);
+        }
+
+        [Fact]
+        public void PotInputTakesOnlyGroundsOrDriedTeaAndHoldsThemWhileHot()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var pot = w.Block("Coffeepot", "coffeepot", "CoffeepotEntity");
+            host.Server.World.BlockAccessor.SetBlock(pot.BlockId, At);
+            var input = ((BlockEntityContainer)host.Server.World.BlockAccessor.GetBlockEntity(At)).Inventory[1];
+
+            Assert.False(input.CanHold(new DummySlot(new ItemStack(w.Stick))));
+            Assert.True(input.CanHold(new DummySlot(new ItemStack(w.Grounds))));
+            input.Itemstack = w.Hot(w.Grounds, 2, 60);
+            Assert.False(input.CanTake());
+            w.Grounds.SetTemperature(host.Server.World, input.Itemstack, 20);
+            Assert.True(input.CanTake());
+        }
+
+        [Fact]
+        public void HotCoffeeFromThePotBuffsOnceUntilTheBuffRunsOut()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Drinker");
+            var pot = w.Block("Coffeepot", "coffeepot");
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            void Drink(float temperature)
+            {
+                var stack = new ItemStack(pot);
+                pot.SetContents(stack, new[] { w.Hot(w.Coffee, 200, temperature) });
+                slot.Itemstack = stack;
+                pot.OnHeldInteractStop(1f, slot, player.Entity, null, null);
+            }
+
+            Drink(40);
+            Assert.False(CoffeeWarmthSystem.IsCoffeeBuffActive(player.Entity));
+            host.Tick(1300);
+            Drink(90);
+            Assert.Equal(100, ((BlockLiquidContainerBase)pot).GetContent(slot.Itemstack).StackSize);
+            Assert.True(CoffeeWarmthSystem.IsCoffeeBuffActive(player.Entity));
+            Assert.Equal(0.6f, player.Entity.Stats.GetBlended("hungerrate"), 3);
+
+            host.Tick(1300);
+            Drink(90);
+            Assert.Contains("coffeeandtea:buff-chat-blocked", player.Messages);
+
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 4;
+            host.Tick(1000);
+            Assert.False(CoffeeWarmthSystem.IsCoffeeBuffActive(player.Entity));
+            Assert.Equal(1f, player.Entity.Stats.GetBlended("hungerrate"), 3);
+        }
+
+        [Fact]
+        public void HotTeaFromTheTankardBuffsAtMostTwiceAGameDay()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var calendar = host.Server.WorldImpl.CalendarImpl;
+            calendar.TotalHoursValue = 24 * 40 + 1;
+            var player = host.Join("Drinker");
+            var tankard = w.Block("CoffeeTankard", "tankard");
+            tankard.Attributes = JsonObject.FromJson("{canDrinkFrom:true}");
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            bool Drink()
+            {
+                var stack = new ItemStack(tankard);
+                tankard.SetContents(stack, new[] { w.Hot(w.Tea, 100, 80) });
+                slot.Itemstack = stack;
+                tankard.OnHeldInteractStop(1f, slot, player.Entity, null, null);
+                bool active = CoffeeWarmthSystem.IsTeaBuffActive(player.Entity);
+                calendar.TotalHoursValue += 4;
+                host.Tick(1300);
+                return active;
+            }
+
+            Assert.True(Drink());
+            Assert.True(Drink());
+            Assert.False(Drink());
+            Assert.True(Drink()); // the next game day
+        }
+
+        [Fact]
+        public void HeldPotRightClickedOnAFirepitGoesIntoItsInput()
+        {
+            using var host = Start();
+            var w = new World(host);
+            host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
+            var firepit = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:firepit-lit"), EntityClass = "Firepit" });
+            host.Server.World.BlockAccessor.SetBlock(firepit.BlockId, At);
+            var player = host.Join("Cook");
+            var pot = w.Block("Coffeepot", "coffeepot");
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(pot);
+            var handling = EnumHandHandling.NotHandled;
+            pot.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = At }, null, true, ref handling);
+            Assert.True(slot.Empty);
+            Assert.Equal(pot, ((BlockEntityFirepit)host.Server.World.BlockAccessor.GetBlockEntity(At)).inputSlot.Itemstack.Collectible);
+        }
+
+        [Fact]
+        public void RipeTeaBushSaysFreshTeaLeaves()
+        {
+            using var host = Start();
+            host.Server.RegisterBlockEntityClass("P014Plain", typeof(P014PlainBlockEntity));
+            var bush = host.Server.WorldImpl.AddBlock(new Block
+            {
+                Code = new AssetLocation("coffeeandtea:teabush"),
+                EntityClass = "P014Plain",
+                BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "TeaFruitingBush" } }
+            });
+            host.Server.World.BlockAccessor.SetBlock(bush.BlockId, At);
+            var be = host.Server.World.BlockAccessor.GetBlockEntity(At);
+            var bh = be.GetBehavior<BEBehaviorTeaFruitingBush>();
+            Assert.Equal(24.0, bh.GetHoursForNextStage());
+            bh.BState.Growthstate = EnumFruitingBushGrowthState.Ripe;
+            bh.BState.TransitionHoursLeft = 48;
+            var sb = new StringBuilder("Tea bush\n");
+            be.GetBlockInfo(null, sb);
+            Assert.Equal("Tea bush\ngrowthstate-label\ncoffeeandtea:Fresh tea leaves for about 2 days.\n", sb.ToString().Replace("\r", ""));
+        }
+
+        [Fact]
+        public void FrostKillsTheCropBelowItsMinimumTemperature()
+        {
+            using var host = Start();
+            host.Server.RegisterBlockEntityClass("P014Plain", typeof(P014PlainBlockEntity));
+            var ba = host.Server.WorldImpl.BlockAccessorImpl;
+            var dead = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("coffeeandtea:deadcrop-free-1") });
+            var crop = host.Server.WorldImpl.AddBlock(new Block
+            {
+                Code = new AssetLocation("coffeeandtea:coffeeplant-free"),
+                EntityClass = "P014Plain",
+                BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "FrostDeath", properties = JsonObject.FromJson("{minimumTemperature:-2,deadBlockCode:'coffeeandtea:deadcrop-{cover}-{variant}',checkIntervalMs:5000}") } }
+            });
+            ba.SetBlock(crop.BlockId, At);
+            ba.Climate.Temperature = 5;
+            host.Tick(5000);
+            Assert.Equal(crop, ba.GetBlock(At));
+            ba.Climate.Temperature = -5;
+            host.Tick(5000);
+            Assert.Equal(dead, ba.GetBlock(At));
+        }
+    }
+}

@@ -1,0 +1,385 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using HarmonyLib;
+using LoggingMod;
+using Newtonsoft.Json.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Server;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P039
+{
+    public class P039LoggingModTests
+    {
+        static readonly BlockPos Stump = new BlockPos(512003, 120, 512003);
+
+        /// <summary>The game's blocks and items and the part's block types (of its classes), there before the assets are finalized as loaded blocktypes are.</summary>
+        public static void AddGameContent(ServerCoreAPI api)
+        {
+            var world = api.WorldImpl;
+            world.AddBlock(new Block { Code = new AssetLocation("game:log-grown-pine-ud"), Attributes = new JsonObject(JObject.Parse("{treeFellingGroupCode:'pine', treeFellingGroupSpreadIndex:2}")) });
+            world.AddBlock(new Block { Code = new AssetLocation("game:log-placed-pine-ud") });
+            foreach (var size in new[] { "xs", "sm" })
+                foreach (var branches in new[] { "yes", "no" })
+                    foreach (var side in new[] { "north", "west" })
+                    {
+                        var trunk = new BlockTreeTrunk { Attributes = new JsonObject(JObject.Parse("{clothescategory:'backpack'}")) };
+                        trunk.Code = new AssetLocation($"loggingmod:treetrunk-pine-{size}-{branches}-{side}");
+                        trunk.EntityClass = "TreeTrunk";
+                        trunk.VariantStrict["wood"] = "pine"; trunk.VariantStrict["size"] = size; trunk.VariantStrict["branches"] = branches; trunk.VariantStrict["side"] = side;
+                        world.AddBlock(trunk);
+                    }
+            world.AddBlock(new Block { Code = new AssetLocation("game:groundstorage"), EntityClass = "GroundStorage" });
+            foreach (var (code, cls, be) in new[] { ("stickstorageframe", typeof(BlockStickStorageFrame), (string)null), ("stickstorage", typeof(BlockStickStorage), "StickStorage") })
+            {
+                var b = (Block)Activator.CreateInstance(cls);
+                b.Code = new AssetLocation("loggingmod", code);
+                b.EntityClass = be;
+                world.AddBlock(b);
+            }
+            foreach (var (code, cls, be) in new[] { ("sawhorse-north", typeof(BlockSawhorse), "Workstation"), ("resinrack-north", typeof(BlockResinRack), "ResinRack") })
+            {
+                var b = (Block)Activator.CreateInstance(cls);
+                b.Code = new AssetLocation("loggingmod", code);
+                b.EntityClass = be;
+                world.AddBlock(b);
+            }
+            var rackFrame = new BlockStorageRackFrame { Code = new AssetLocation("loggingmod:storagerackframe-pine-north") };
+            rackFrame.VariantStrict["wood"] = "pine"; rackFrame.VariantStrict["side"] = "north";
+            world.AddBlock(rackFrame);
+            world.AddBlock(new BlockTrunkStorage { Code = new AssetLocation("loggingmod:trunkstorage-pine-empty-north"), EntityClass = "TrunkStorage" });
+            world.AddItem(new Item { Code = new AssetLocation("game:metalnailsandstrips-iron") });
+            world.AddItem(new Item { Code = new AssetLocation("game:hammer-iron"), Tool = EnumTool.Hammer });
+            var splitting = new BlockSplittingLogUpgrade { Code = new AssetLocation("loggingmod:splittinglog-pine"), EntityClass = "Workstation" };
+            var debarked = new BlockDebarkdSplittingLog { Code = new AssetLocation("loggingmod:debarkedsplittinglog-pine") };
+            var bound = new BlockBoundSplittingLog { Code = new AssetLocation("loggingmod:boundsplittinglog-pine") };
+            foreach (var b in new Block[] { splitting, debarked, bound }) { b.VariantStrict["wood"] = "pine"; world.AddBlock(b); }
+            world.AddItem(new Item { Code = new AssetLocation("game:chisel-copper"), Tool = EnumTool.Chisel, Durability = 100 });
+            world.AddItem(new Item { Code = new AssetLocation("game:hoop-iron") });
+            world.AddBlock(new Block { Code = new AssetLocation("game:firepit-lit"), EntityClass = "Firepit" });
+            api.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
+            world.AddItem(new Item { Code = new AssetLocation("game:plank-pine") });
+            world.AddItem(new Item { Code = new AssetLocation("game:saw-flint"), Tool = EnumTool.Saw, Durability = 100 });
+            world.AddItem(new ItemAxe { Code = new AssetLocation("game:axe-felling-flint"), Tool = EnumTool.Axe, Durability = 100 });
+            world.AddItem(new Item { Code = new AssetLocation("game:knife-flint"), Tool = EnumTool.Knife, Durability = 100 });
+            world.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            world.AddItem(new Item { Code = new AssetLocation("game:cattailtops") });
+            api.RegisterBlockEntityClass("GroundStorage", typeof(BlockEntityGroundStorage));
+        }
+
+        public static GameHost Start() => TestHost.Start(typeof(Core), "039_LoggingMod", h => AddGameContent(h.Server));
+
+        static T Get<T>(GameHost host, string code) where T : CollectibleObject
+            => (T)host.Server.World.Collectibles.First(c => c.Code.ToString() == code);
+
+        static ItemStack[] Dropped(GameHost host) => host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().Select(e => e.Itemstack).ToArray();
+
+        /// <summary>The trunk and frame blocks refuse a restart for 300 ms after a finished hold; a test starts clear of that.</summary>
+        static void ClearRestartLockouts(GameHost host)
+        {
+            typeof(BlockTreeTrunk).GetField("_suppressStartUntilMs", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, 0L);
+        }
+
+        public static void PlantPine(GameHost host, int logs)
+        {
+            var log = Get<Block>(host, "game:log-grown-pine-ud");
+            for (int y = 0; y < logs; y++) host.Server.World.BlockAccessor.SetBlock(log.BlockId, Stump.UpCopy(y));
+        }
+
+        public static void Fell(GameHost host, IServerPlayer player)
+        {
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:axe-felling-flint"));
+            float mul = 1;
+            host.Server.EventImpl.TriggerBreakBlock(player, new BlockSelection { Position = Stump }, ref mul);
+        }
+
+        [Fact]
+        public void FellingATreeWithAnAxeDropsOneTrunkAndNoLogs()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            PlantPine(host, 5);
+
+            Fell(host, player);
+            var trunk = Assert.Single(Dropped(host));
+            Assert.Equal("loggingmod:treetrunk-pine-sm-no-north", trunk.Collectible.Code.ToString());
+            Assert.Equal(LoggingConfig.Current.MlPerLog * 5, trunk.Attributes.GetFloat("resinMaxMl"));
+            var inv = new TreeTrunkInventory(host.Server, null);
+            inv.FromTreeAttributes(trunk.Attributes);
+            Assert.Equal(5, inv.LogCount);
+
+            // The felled logs break without drops (once); a log that was not felled drops itself.
+            for (int y = 0; y < 5; y++) host.Server.World.BlockAccessor.BreakBlock(Stump.UpCopy(y), player);
+            Assert.Single(Dropped(host));
+            host.Server.World.BlockAccessor.SetBlock(Get<Block>(host, "game:log-grown-pine-ud").BlockId, Stump.UpCopy(1));
+            host.Server.World.BlockAccessor.BreakBlock(Stump.UpCopy(1), player);
+            Assert.Equal(2, Dropped(host).Length);
+        }
+
+        [Fact]
+        public void FellingWithoutAnAxeOrOfATooSmallTreeIsLeftToTheGame()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            PlantPine(host, 2);
+            float mul = 1;
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:knife-flint"));
+            host.Server.EventImpl.TriggerBreakBlock(player, new BlockSelection { Position = Stump }, ref mul);
+            Assert.Empty(Dropped(host));
+
+            LoggingConfig.Current.MinLogsForTrunk = 3;
+            try { Fell(host, player); }
+            finally { LoggingConfig.Current.MinLogsForTrunk = 1; }
+            Assert.Empty(Dropped(host));
+        }
+
+        [Fact]
+        public void PlacedTrunkIsDebranchedWithAKnifeThenSplitWithAnAxe()
+        {
+            using var host = Start();
+            ClearRestartLockouts(host);
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var stack = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-xs-yes-north"));
+            var inv = new TreeTrunkInventory(host.Server, null);
+            inv.TrySetLogs("pine", 2);
+            inv.ToTreeAttributes(stack.Attributes);
+            stack.Attributes.SetInt("branchCount", 3);
+            string failure = null;
+
+            var at = Stump.UpCopy(3);
+            Assert.True(stack.Block.TryPlaceBlock(world, player, stack, new BlockSelection { Position = at, Face = BlockFacing.UP }, ref failure));
+            var placed = world.BlockAccessor.GetBlock(at);
+            Assert.Equal("treetrunk-pine-xs-yes-west", placed.Code.Path);
+
+            var sel = new BlockSelection { Position = at };
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:axe-felling-flint"));
+            Assert.True(placed.OnBlockInteractStart(world, player, sel));
+            Assert.Empty(Dropped(host));
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:knife-flint"));
+            Assert.True(placed.OnBlockInteractStart(world, player, sel));
+            Assert.False(placed.OnBlockInteractStep(2f, world, player, sel));
+            placed.OnBlockInteractStop(2f, world, player, sel);
+            Assert.Equal("treetrunk-pine-xs-no-west", world.BlockAccessor.GetBlock(at).Code.Path);
+            Assert.Equal(3, Dropped(host).Single(s => s.Collectible.Code.Path == "stick").StackSize);
+
+            ClearRestartLockouts(host);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:axe-felling-flint"));
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal(0, world.BlockAccessor.GetBlock(at).BlockId);
+            Assert.Equal("log-placed-pine-ud", Dropped(host).Single(s => s.Collectible.Code.Path != "stick").Collectible.Code.Path);
+        }
+
+        [Fact]
+        public void BackpackOnlyTrunkFitsTheBackSlotThroughThePatch()
+        {
+            using var host = Start();
+            var trunk = Get<Block>(host, "loggingmod:treetrunk-pine-sm-no-north");
+            Assert.Equal(EnumItemStorageFlags.Backpack, trunk.StorageFlags);
+            Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(typeof(ItemSlotWearable), nameof(ItemSlotWearable.CanHold))));
+
+            var inv = new InventoryGeneric(1, "p039-back", null);
+            var backSlot = new ItemSlotWearable(inv, new[] { "backpack" });
+            var source = new DummyInventory(null);
+            source[0].Itemstack = new ItemStack(trunk);
+            Assert.True(backSlot.CanHold(source[0]));
+            source[0].Itemstack = new ItemStack(Get<Item>(host, "game:stick"));
+            Assert.False(backSlot.CanHold(source[0]));
+        }
+
+        [Fact]
+        public void KnifeOnSixGroundSticksBuildsAFrameThatCattailsTurnIntoStickStorage()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "game:groundstorage").BlockId, at);
+            var pile = (BlockEntityGroundStorage)world.BlockAccessor.GetBlockEntity(at);
+            pile.Inventory[0].Itemstack = new ItemStack(Get<Item>(host, "game:stick"), 6);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:knife-flint"));
+
+            Assert.True(host.Server.EventImpl.TriggerCanUseBlock(player, new BlockSelection { Position = at }));
+            var frame = world.BlockAccessor.GetBlock(at);
+            Assert.Equal("loggingmod:stickstorageframe", frame.Code.ToString());
+
+            var sel = new BlockSelection { Position = at };
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:cattailtops"), 3);
+            Assert.False(frame.OnBlockInteractStart(world, player, sel));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack.StackSize = 5;
+            Assert.True(frame.OnBlockInteractStart(world, player, sel));
+            Assert.False(frame.OnBlockInteractStep(3f, world, player, sel));
+            frame.OnBlockInteractStop(3f, world, player, sel);
+            Assert.Equal("loggingmod:stickstorage", world.BlockAccessor.GetBlock(at).Code.ToString());
+            Assert.Equal(1, player.InventoryManager.ActiveHotbarSlot.StackSize);
+
+            var storage = world.BlockAccessor.GetBlock(at);
+            var be = (BEStickStorage)world.BlockAccessor.GetBlockEntity(at);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:stick"), 10);
+            Assert.True(storage.OnBlockInteractStart(world, player, sel));
+            player.Entity.Controls.ShiftKey = true;
+            Assert.True(storage.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(10, be.StickCount);
+            player.Entity.Controls.ShiftKey = false;
+            Assert.True(storage.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(9, be.StickCount);
+        }
+
+        [Fact]
+        public void SawhorseTakesPlacedLogsAndSawsThemIntoPlanks()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            var sawhorse = Get<Block>(host, "loggingmod:sawhorse-north");
+            world.BlockAccessor.SetBlock(sawhorse.BlockId, at);
+            var sel = new BlockSelection { Position = at };
+            var be = (BEWorkstation)world.BlockAccessor.GetBlockEntity(at);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "game:log-placed-pine-ud"), 3);
+            Assert.True(sawhorse.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(3, be.Inventory.LogCount);
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:saw-flint"));
+            Assert.True(sawhorse.OnBlockInteractStart(world, player, sel));
+            sawhorse.OnBlockInteractStop(0.5f, world, player, sel);
+            Assert.Equal(3, be.Inventory.LogCount);
+            sawhorse.OnBlockInteractStop(1f, world, player, sel);
+            Assert.Equal(2, be.Inventory.LogCount);
+            Assert.Equal(LoggingConfig.Current.PrimitiveSawhorsePlankYield, Dropped(host).Single().StackSize);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = null;
+            Assert.True(sawhorse.OnBlockInteractStart(world, player, sel));
+            Assert.True(be.Inventory.Empty);
+            Assert.Equal("log-placed-pine-ud", player.InventoryManager.ActiveHotbarSlot.Itemstack.Collectible.Code.Path);
+            Assert.Equal(2, player.InventoryManager.ActiveHotbarSlot.StackSize);
+        }
+
+        static BEResinRack RackOverFire(GameHost host, IServerPlayer player, float fireTemperature)
+        {
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "game:firepit-lit").BlockId, at.DownCopy());
+            ((BlockEntityFirepit)world.BlockAccessor.GetBlockEntity(at.DownCopy())).furnaceTemperature = fireTemperature;
+            var rack = Get<Block>(host, "loggingmod:resinrack-north");
+            world.BlockAccessor.SetBlock(rack.BlockId, at);
+            var trunk = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-sm-no-north"));
+            var inv = new TreeTrunkInventory(host.Server, null);
+            inv.TrySetLogs("pine", 5);
+            inv.ToTreeAttributes(trunk.Attributes);
+            trunk.Attributes.SetInt("resinLogCount", 1);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = trunk;
+            Assert.True(rack.OnBlockInteractStart(world, player, new BlockSelection { Position = at }));
+            return (BEResinRack)world.BlockAccessor.GetBlockEntity(at);
+        }
+
+        [Fact]
+        public void ResinRackDrainsAHeatedPineTrunkIntoWholeResinUnits()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var rack = RackOverFire(host, player, 300);
+            Assert.True(rack.IsActivelyDraining);
+
+            host.Tick(200_000);
+            Assert.False(rack.IsActivelyDraining);
+            Assert.Equal(2, rack.TryExtractResin());
+            Assert.Equal(5 * LoggingConfig.Current.MlPerLog + LoggingConfig.Current.MlPerLeakyLog - 2000, rack.BankedMl, 1);
+        }
+
+        [Fact]
+        public void OverheatedResinRackCharsTheTrunkAndStopsDraining()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var rack = RackOverFire(host, player, 600);
+            host.Tick(60_000);
+            Assert.False(rack.IsCharred);
+            host.Tick(20_000);
+            Assert.True(rack.IsCharred);
+            Assert.Equal(0f, rack.BankedMl);
+        }
+
+        [Fact]
+        public void NailedStorageRackFrameBecomesATrunkRackThatStoresTrunks()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            var frame = Get<Block>(host, "loggingmod:storagerackframe-pine-north");
+            world.BlockAccessor.SetBlock(frame.BlockId, at);
+            var sel = new BlockSelection { Position = at };
+            // The frame's shared nail interaction refuses a restart for 300 ms after a finished hold; start clear of it.
+            var bind = typeof(BlockStorageRackFrame).GetField("NailBind", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            bind.GetType().GetField("_suppressStartUntilMs", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bind, 0L);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:metalnailsandstrips-iron"), 12);
+            Assert.False(frame.OnBlockInteractStart(world, player, sel));
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(Get<Item>(host, "game:hammer-iron"));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack.StackSize = 9;
+            Assert.False(frame.OnBlockInteractStart(world, player, sel));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack.StackSize = 12;
+            Assert.True(frame.OnBlockInteractStart(world, player, sel));
+            Assert.False(frame.OnBlockInteractStep(3f, world, player, sel));
+            frame.OnBlockInteractStop(3f, world, player, sel);
+            Assert.Equal(2, player.InventoryManager.ActiveHotbarSlot.StackSize);
+
+            var rack = world.BlockAccessor.GetBlock(at);
+            Assert.Equal("loggingmod:trunkstorage-pine-empty-north", rack.Code.ToString());
+            var be = (BETrunkStorage)world.BlockAccessor.GetBlockEntity(at);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-sm-no-north"));
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal(1, be.TrunkCount);
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal(0, be.TrunkCount);
+            Assert.Equal("treetrunk-pine-sm-no-north", player.InventoryManager.ActiveHotbarSlot.Itemstack.Collectible.Code.Path);
+        }
+
+        [Fact]
+        public void UprightLogIsUpgradedStepByStepIntoABoundSplittingLog()
+        {
+            using var host = Start();
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            var sel = new BlockSelection { Position = at };
+            var log = Get<Block>(host, "game:log-placed-pine-ud");
+            Assert.IsType<BlockBehaviorLogConvert>(log.BlockBehaviors.Last());
+            world.BlockAccessor.SetBlock(log.BlockId, at);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:axe-felling-flint"));
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal("loggingmod:splittinglog-pine", world.BlockAccessor.GetBlock(at).Code.ToString());
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:chisel-copper"));
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(Get<Item>(host, "game:hammer-iron"));
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal("loggingmod:debarkedsplittinglog-pine", world.BlockAccessor.GetBlock(at).Code.ToString());
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:hoop-iron"), 1);
+            Assert.False(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack.StackSize = 2;
+            Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
+            Assert.Equal("loggingmod:boundsplittinglog-pine", world.BlockAccessor.GetBlock(at).Code.ToString());
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+        }
+
+        [Fact]
+        public void ConfigIsWrittenWithItsDefaults()
+        {
+            using var host = Start();
+            var stored = host.Server.LoadModConfig<LoggingConfig>("LoggingMod.json");
+            Assert.Equal(48, stored.MaxLogsPerTrunk);
+            Assert.True(stored.TreeTrunkBackpackOnly);
+        }
+    }
+}
