@@ -43,7 +43,7 @@ class BeeHive
         matcher.RemoveInstruction();  //remove ldloc instruction
         // The ldc.r8 now pushes 20 instead of adding 5, so the stored temperature is a fixed 20
         // rather than the outdoor value plus a bonus.
-        matcher.Instruction.operand = 20f;  //change to 20
+        matcher.Instruction.operand = 20d;  //change to 20
 
         matcher.Advance(1);  //add
         matcher.RemoveInstruction();  //remove add instruction

@@ -42,7 +42,7 @@ class BerryBush
         matcher.RemoveInstruction();  //remove ldloc instruction
         // Pushes 20 in place of the 5 bonus, so with the load and add gone the bushes grow at a
         // fixed 20.
-        matcher.Instruction.operand = 20f;  //change to 20
+        matcher.Instruction.operand = 20d;  //change to 20
 
         matcher.Advance(1);  //add
         matcher.RemoveInstruction();

@@ -17,7 +17,6 @@ class SoilNut
     /// Only the postfix body runs; this type changes the soil info text the same way the beehive
     /// and berry bush info patches do.
     /// </summary>
-    [HarmonyTranspiler]
     [HarmonyPostfix]
     [HarmonyPatch(typeof(BlockEntitySoilNutrition), "GetBlockInfo")]
     private static void Postfix(StringBuilder dsc)

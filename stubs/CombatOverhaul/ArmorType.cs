@@ -9,12 +9,16 @@ namespace CombatOverhaul.DamageSystems
     {
         public readonly ArmorLayers Layers;
         public readonly DamageZone Slots;
+        public static readonly ArmorType Empty = new(ArmorLayers.None, DamageZone.None);
 
         public ArmorType(ArmorLayers layers, DamageZone slots)
         {
             Layers = layers;
             Slots = slots;
         }
+
+        /// <summary>True when the two share at least one layer and at least one zone.</summary>
+        public bool Intersect(ArmorType other) => (Layers & other.Layers) != 0 && (Slots & other.Slots) != 0;
 
         /// <summary>The covered layers, each by its translation "combatoverhaul:armor-layer-{name}", comma separated.</summary>
         public string LayersToTranslatedString() => Translate(Layers, "combatoverhaul:armor-layer-");

@@ -8,6 +8,8 @@ namespace CombatOverhaul.DamageSystems
     {
         public Dictionary<EnumDamageType, float> Resists { get; }
         public Dictionary<EnumDamageType, float> FlatDamageReduction { get; }
+        /// <summary>No protection at all.</summary>
+        public static readonly DamageResistData Empty = new();
 
         public DamageResistData() : this(new Dictionary<EnumDamageType, float>(), new Dictionary<EnumDamageType, float>()) { }
 

@@ -18,7 +18,7 @@ namespace XSkills
             ResinFarmerId = AddAbility(new Ability("resinfarmer", 1, 25, 50));
             ResinExtractor = AddAbility(new Ability("resinextractor", 1, 10, 20));
             MoreLaddersId = AddAbility(new Ability("moreladders", 3, 10, 2, 30, 20, 3, 50));
-            AfforestationId = AddAbility(new Ability("afforestation", 1, 10, 25, 50));
+            AfforestationId = AddAbility(new Ability("afforestation", 1, 10, 50, 100));
         }
     }
 }

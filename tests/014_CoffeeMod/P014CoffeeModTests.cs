@@ -157,6 +157,7 @@ namespace Tests.P014
             Assert.True(Drink());
             Assert.True(Drink());
             Assert.False(Drink());
+            calendar.TotalHoursValue += 12;
             Assert.True(Drink()); // the next game day
         }
 

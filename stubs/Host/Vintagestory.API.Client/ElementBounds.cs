@@ -139,6 +139,7 @@ namespace Vintagestory.API.Client
         public static ElementBounds AutosizedMainDialog => ElementBounds.Fixed(0, 0, 0, 0).WithAlignment(EnumDialogArea.CenterMiddle).WithFixedAlignmentOffset(0, 0).WithSizing(ElementSizing.FitToChildren);
         public static ElementBounds DialogBackground() => ElementBounds.Fill.WithFixedPadding(GuiStyle.ElementToDialogPadding).WithSizing(ElementSizing.FitToChildren);
         public static ElementBounds VerticalScrollbar(ElementBounds leftElement) => ElementBounds.Fixed(leftElement.fixedX + leftElement.fixedWidth + 3, leftElement.fixedY, 20, leftElement.fixedHeight);
+        public static ElementBounds Slot(double x = 0, double y = 0) => ElementBounds.Fixed(x, y, GuiElementPassiveItemSlot.unscaledSlotSize, GuiElementPassiveItemSlot.unscaledSlotSize);
         public static ElementBounds SlotGrid(EnumDialogArea alignment, double x, double y, int cols, int rows) => ElementBounds.Fixed(alignment, x, y, cols * (GuiElementPassiveItemSlot.unscaledSlotSize + GuiElementItemSlotGridBase.unscaledSlotPadding), rows * (GuiElementPassiveItemSlot.unscaledSlotSize + GuiElementItemSlotGridBase.unscaledSlotPadding));
         public static ElementBounds Rowed(double heightPadding, double y, EnumDialogArea alignment = EnumDialogArea.None) => ElementBounds.Fixed(0, heightPadding + y * 35, 0, 30).WithAlignment(alignment);
         public static ElementBounds MenuButton(float rowIndex, EnumDialogArea alignment = EnumDialogArea.CenterFixed) => ElementBounds.Fixed(0, 82 + rowIndex * 43, 310, 30).WithAlignment(alignment);

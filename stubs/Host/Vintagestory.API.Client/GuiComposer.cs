@@ -35,6 +35,8 @@ namespace Vintagestory.API.Client
 
         public GuiComposer AddStaticElement(GuiElement element, string key = null) => AddInteractiveElement(element, key);
         public GuiComposer AddStaticCustomDraw(ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw) => AddInteractiveElement(new GuiElementCustomDraw(Api, bounds, onDraw));
+        public GuiComposer AddDynamicCustomDraw(ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw, string key = null) => AddInteractiveElement(new GuiElementCustomDraw(Api, bounds, onDraw), key);
+        public GuiComposer AddStatbar(ElementBounds bounds, double[] color, string key = null) => AddInteractiveElement(new GuiElementStatbar(Api, bounds, color), key);
 
         public GuiComposer BeginChildElements(ElementBounds bounds = null)
         {
@@ -87,6 +89,8 @@ namespace Vintagestory.API.Client
         public GuiElementSlider GetSlider(string key) => GetElement(key) as GuiElementSlider;
         public GuiElementRichtext GetRichtext(string key) => GetElement(key) as GuiElementRichtext;
         public GuiElementDynamicText GetDynamicText(string key) => GetElement(key) as GuiElementDynamicText;
+        public GuiElementCustomDraw GetCustomDraw(string key) => GetElement(key) as GuiElementCustomDraw;
+        public GuiElementStatbar GetStatbar(string key) => GetElement(key) as GuiElementStatbar;
         public GuiElementStaticText GetStaticText(string key) => GetElement(key) as GuiElementStaticText;
         public GuiElementScrollbar GetScrollbar(string key) => GetElement(key) as GuiElementScrollbar;
         public GuiElementToggleButton GetToggleButton(string key) => GetElement(key) as GuiElementToggleButton;
@@ -130,5 +134,13 @@ namespace Vintagestory.API.Client
         readonly Action<Context, ImageSurface, ElementBounds> onDraw;
         public GuiElementCustomDraw(ICoreClientAPI capi, ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw) : base(capi, bounds) { this.onDraw = onDraw; }
         public override void ComposeElements(Context ctx, ImageSurface surface) => onDraw?.Invoke(ctx, surface, Bounds);
+
+        /// <summary>Draws the element again on a surface of its own size.</summary>
+        public void Redraw()
+        {
+            using var surface = new ImageSurface(Format.Argb32, Math.Max(1, (int)Bounds.OuterWidth), Math.Max(1, (int)Bounds.OuterHeight));
+            using var ctx = new Context(surface);
+            onDraw?.Invoke(ctx, surface, Bounds);
+        }
     }
 }

@@ -38,6 +38,8 @@ namespace Vintagestory.API.Client
         public virtual bool Focused => focused;
         public virtual bool Focusable => true;
         public virtual bool PrefersUngrabbedMouse => true;
+        /// <summary>Whether the dialog takes every key and mouse input while open.</summary>
+        public virtual bool CaptureAllInputs() => false;
         /// <summary>Whether the dialog takes the raw mouse (the world then gets no mouse input).</summary>
         public virtual bool CaptureRawMouse() => false;
         public virtual bool DisableMouseGrab => false;

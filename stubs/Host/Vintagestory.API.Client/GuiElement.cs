@@ -37,7 +37,7 @@ namespace Vintagestory.API.Client
         public virtual bool IsPositionInside(int posX, int posY) => Bounds.PointInside(posX, posY);
         public virtual void Dispose() { }
 
-        protected double scaled(double value) => value * Vintagestory.API.Config.RuntimeEnv.GUIScale;
+        public static double scaled(double value) => value * Vintagestory.API.Config.RuntimeEnv.GUIScale;
 
         /// <summary>Makes a texture of the surface (its size kept, a new id given).</summary>
         protected void generateTexture(ImageSurface surface, ref LoadedTexture intoTexture, bool linearMag = true)

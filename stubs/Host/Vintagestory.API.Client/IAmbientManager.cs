@@ -8,5 +8,8 @@ namespace Vintagestory.API.Client
     public interface IAmbientManager
     {
         IDictionary<string, AmbientModifier> CurrentModifiers { get; }
+        /// <summary>The cloud cover of the sky now (0 clear .. 1 overcast) and the cloud brightness.</summary>
+        float BlendedCloudDensity { get; }
+        float BlendedCloudBrightness { get; }
     }
 }

@@ -8,6 +8,7 @@ namespace Vintagestory.API.Client
     public interface IClientWorldAccessor : IWorldAccessor
     {
         IClientPlayer Player { get; }
+        new IClientGameCalendar Calendar { get; }
         void AddCameraShake(float strengh);
         void SetCameraShake(float strengh);
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }

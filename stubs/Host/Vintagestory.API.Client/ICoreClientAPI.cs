@@ -18,6 +18,7 @@ namespace Vintagestory.API.Client
         IAmbientManager Ambient { get; }
         ITesselatorManager TesselatorManager { get; }
         ITesselatorAPI Tesselator { get; }
+        ITextureAtlasAPI BlockTextureAtlas { get; }
         bool IsSinglePlayer { get; }
         bool IsGamePaused { get; }
         long ElapsedMilliseconds { get; }

@@ -12,6 +12,7 @@ namespace Vintagestory.API.Client
         double WindowBounds { get; }
         void OpenLink(string href);
         TextTextureUtil TextTexture { get; }
+        IconUtil Icons { get; }
         void PlaySound(string soundname, bool randomizePitch = false, float volume = 1);
     }
 }

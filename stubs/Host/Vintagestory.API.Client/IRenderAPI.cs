@@ -21,6 +21,16 @@ namespace Vintagestory.API.Client
         void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50);
         void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color);
         MeshRef UploadMesh(MeshData data);
+        MultiTextureMeshRef UploadMultiTextureMesh(MeshData data);
+        void RenderMultiTextureMesh(MultiTextureMeshRef mmr, string textureSampleName, int textureNumber = 0);
+        /// <summary>The standard shader, in use and set for drawing at that block position.</summary>
+        IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null);
+        void GlDisableCullFace();
+        void GlEnableCullFace();
+        Vec3f AmbientColor { get; }
+        Vec4f FogColor { get; }
+        float FogMin { get; }
+        float FogDensity { get; }
         void RenderMesh(MeshRef meshRef);
         void DeleteMesh(MeshRef meshRef);
         void GlToggleBlend(bool blend, EnumBlendMode blendMode = EnumBlendMode.Standard);

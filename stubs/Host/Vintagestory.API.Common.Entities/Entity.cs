@@ -80,6 +80,9 @@ namespace Vintagestory.API.Common.Entities
             return all?.ToArray();
         }
 
+        /// <summary>The entity's tags changed and are to be sent to the clients; the stand-in sends nothing.</summary>
+        public virtual void MarkTagsDirty() { }
+
         /// <summary>Keeps the entity ticking even where no player is near.</summary>
         public bool AlwaysActive;
 

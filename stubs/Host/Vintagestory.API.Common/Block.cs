@@ -153,7 +153,20 @@ namespace Vintagestory.API.Common
         public virtual ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
             => new[] { new ItemStack(this) };
 
+        /// <summary>An entity touched the block on its facing side (called by the world's physics; the stand-in calls it nowhere).</summary>
+        public virtual void OnEntityCollide(IWorldAccessor world, Entities.Entity entity, BlockPos pos, BlockFacing facing, Vec3d collideSpeed, bool isImpact) { }
+
         public virtual void OnNeighbourBlockChange(IWorldAccessor world, BlockPos pos, BlockPos neibpos) { }
+
+        /// <summary>The block itself, one of its behaviors, its block entity or one of that one's behaviors, whichever first is a T; else null.</summary>
+        public virtual T GetInterface<T>(IWorldAccessor world, BlockPos pos) where T : class
+        {
+            if (this is T self) return self;
+            foreach (var b in BlockBehaviors) if (b is T tb) return tb;
+            var be = world?.BlockAccessor.GetBlockEntity(pos);
+            if (be is T tbe) return tbe;
+            return be?.GetBehavior<T>();
+        }
 
         public T GetBehavior<T>() where T : BlockBehavior
         {

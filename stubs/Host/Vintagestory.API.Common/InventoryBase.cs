@@ -144,6 +144,9 @@ namespace Vintagestory.API.Common
             return new WeightedSlot { slot = slot, weight = slot == null ? 0 : 1 };
         }
 
+        /// <summary>How well the target slot suits the source's stack (higher is better); a merge weighs more than an empty slot.</summary>
+        public virtual float GetSuitability(ItemSlot sourceSlot, ItemSlot targetSlot, bool isMerge) => baseWeight + (isMerge ? 3 : 1);
+
         public virtual ItemSlot GetAutoPushIntoSlot(BlockFacing atBlockFace, ItemSlot fromSlot) => GetBestSuitedSlot(fromSlot);
 
         protected ItemSlot[] GenEmptySlots(int quantity) => Enumerable.Range(0, quantity).Select(NewSlot).ToArray();

@@ -31,6 +31,8 @@ namespace Vintagestory.API.Common
         public Block Block => Collectible as Block;
         public Item Item => Collectible as Item;
         public int ItemAttributesHash => 0;
+        /// <summary>The collectible's attributes (from its asset).</summary>
+        public JsonObject ItemAttributes => Collectible?.Attributes;
         public string GetName() => Collectible?.GetHeldItemName(this);
 
         public bool ResolveBlockOrItem(IWorldAccessor resolver)

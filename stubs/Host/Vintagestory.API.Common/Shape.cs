@@ -8,8 +8,10 @@ namespace Vintagestory.API.Common
     public class Shape
     {
         public ShapeElement[] Elements;
+        /// <summary>The shape's textures by code.</summary>
+        public System.Collections.Generic.Dictionary<string, AssetLocation> Textures;
 
-        public Shape Clone() => new Shape { Elements = Elements?.Select(e => e.Clone()).ToArray() };
+        public Shape Clone() => new Shape { Elements = Elements?.Select(e => e.Clone()).ToArray(), Textures = Textures == null ? null : new System.Collections.Generic.Dictionary<string, AssetLocation>(Textures) };
 
         /// <summary>The first element of that name anywhere in the tree, or null.</summary>
         public ShapeElement GetElementByName(string name, System.StringComparison stringComparison = System.StringComparison.InvariantCultureIgnoreCase) => Find(Elements, name, stringComparison);
@@ -28,5 +30,6 @@ namespace Vintagestory.API.Common
 
         /// <summary>The shape at the full asset location, or null when there is none.</summary>
         public static Shape TryGet(ICoreAPI api, AssetLocation shapePath) => api.Assets.TryGet(shapePath)?.ToObject<Shape>();
+        public static Shape TryGet(ICoreAPI api, string shapePath) => TryGet(api, new AssetLocation(shapePath));
     }
 }

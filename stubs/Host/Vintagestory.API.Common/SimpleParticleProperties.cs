@@ -36,6 +36,8 @@ namespace Vintagestory.API.Common
         public int LightEmission;
         public bool SelfPropelled;
         public bool RandomVelocityChange;
+        /// <summary>Glow and other vertex flags of the particles.</summary>
+        public int VertexFlags;
         public EvolvingNatFloat OpacityEvolve;
         public EvolvingNatFloat SizeEvolve;
         /// <summary>Takes the particles' colour from this block.</summary>

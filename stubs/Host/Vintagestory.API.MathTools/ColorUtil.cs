@@ -11,6 +11,7 @@ namespace Vintagestory.API.MathTools
         public static int ColorFromRgba(int r, int g, int b, int a) => (a & 0xff) << 24 | (b & 0xff) << 16 | (g & 0xff) << 8 | (r & 0xff);
 
         public static readonly int WhiteArgb = ToRgba(255, 255, 255, 255);
+        public static readonly Vec4f WhiteArgbVec = new Vec4f(1, 1, 1, 1);
 
         /// <summary>"#rrggbb" or "#aarrggbb" (the # optional) as an int, alpha in the top byte (0 when not given).</summary>
         public static int Hex2Int(string hex) => int.Parse(hex.TrimStart('#'), System.Globalization.NumberStyles.HexNumber);

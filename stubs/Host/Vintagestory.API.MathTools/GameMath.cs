@@ -15,6 +15,7 @@ namespace Vintagestory.API.MathTools
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static double Clamp(double v, double min, double max) => v < min ? min : v > max ? max : v;
         public static float Lerp(float a, float b, float t) => a + (b - a) * t;
+        public static float Mix(float a, float b, float t) => a + (b - a) * t;
         public static double Lerp(double a, double b, double t) => a + (b - a) * t;
         public static float Sqrt(float v) => (float)Math.Sqrt(v);
         public static double Sqrt(double v) => Math.Sqrt(v);

@@ -39,6 +39,9 @@ namespace Vintagestory.API.MathTools
             return Mul(new float[] { c, s, 0, 0, -s, c, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
         }
 
+        public Matrixf RotateX(float rad) => RotateXDeg(rad * 180 / (float)Math.PI);
+        public Matrixf RotateZ(float rad) => RotateZDeg(rad * 180 / (float)Math.PI);
+
         public Matrixf RotateY(float rad)
         {
             float c = (float)Math.Cos(rad), s = (float)Math.Sin(rad);

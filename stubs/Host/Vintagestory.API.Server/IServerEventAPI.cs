@@ -15,6 +15,8 @@ namespace Vintagestory.API.Server
     public interface IServerEventAPI : IEventAPI
     {
         event PlayerDelegate PlayerCreate;
+        /// <summary>A player attacks (mode 0) or uses (mode 1) an entity.</summary>
+        event PlayerInteractEntityDelegate OnPlayerInteractEntity;
         event ChunkColumnLoadedDelegate ChunkColumnLoaded;
         event ChunkDirtyDelegate ChunkDirty;
         event PlayerDelegate PlayerRespawn;

@@ -9,5 +9,8 @@ namespace Vintagestory.Common
     public class AmbientManager : IAmbientManager
     {
         public IDictionary<string, AmbientModifier> CurrentModifiers { get; } = new Dictionary<string, AmbientModifier>();
+        /// <summary>Set by the host or a test; clear and bright by default.</summary>
+        public float BlendedCloudDensity { get; set; }
+        public float BlendedCloudBrightness { get; set; } = 1;
     }
 }

@@ -52,6 +52,8 @@ namespace Vintagestory.Common
         ITesselatorManager tesselatorManager;
         public ITesselatorManager TesselatorManager => tesselatorManager ??= new TesselatorManager(Assets);
         public ITesselatorAPI Tesselator { get; } = new Tesselator();
+        ITextureAtlasAPI blockTextureAtlas;
+        public ITextureAtlasAPI BlockTextureAtlas => blockTextureAtlas ??= new TextureAtlasAPI(Assets);
         public readonly List<string> ChatLines = new List<string>();
         /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>
         public Func<string, string> SendToServer;

@@ -8,7 +8,7 @@ using Vintagestory.API.MathTools;
 namespace Vintagestory.Common
 {
     /// <summary>Game time: 24 hour days, 9 days a month, 12 months; advanced by the host's Tick at SpeedOfTime * CalendarSpeedMul game seconds per real second.</summary>
-    public class GameCalendar : IGameCalendar
+    public class GameCalendar : IGameCalendar, Vintagestory.API.Client.IClientGameCalendar
     {
         public double TotalHoursValue = 12 + 24 * 9 * 4;
         public Dictionary<string, float> TimeSpeedModifiers { get; } = new Dictionary<string, float> { ["baseline"] = 60 };

@@ -20,6 +20,7 @@ namespace Vintagestory.Common
         public void OpenLink(string href) => OpenedLinks.Add(href);
         TextTextureUtil textTexture;
         public TextTextureUtil TextTexture => textTexture ??= new TextTextureUtil(capi);
+        public IconUtil Icons { get; } = new IconUtil();
         /// <summary>The GUI sounds played, by name.</summary>
         public readonly List<string> PlayedSounds = new List<string>();
         public void PlaySound(string soundname, bool randomizePitch = false, float volume = 1) => PlayedSounds.Add(soundname);

@@ -38,6 +38,52 @@ namespace Vintagestory.Common
         public void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50) => Render2DTexture(textTexture.TextureId, posX, posY, textTexture.Width, textTexture.Height, z);
         public void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color) => Drawn.Add($"rect at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
         public MeshRef UploadMesh(MeshData data) => new MeshRef();
+        public MultiTextureMeshRef UploadMultiTextureMesh(MeshData data) => new MultiTextureMeshRef();
+        public void RenderMultiTextureMesh(MultiTextureMeshRef mmr, string textureSampleName, int textureNumber = 0)
+        {
+            if (mmr.Disposed) throw new System.ArgumentException("The mesh is disposed");
+            Drawn.Add("mesh");
+        }
+        public IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null) => new StandardShaderProgram();
+        public bool CullFace = true;
+        public void GlDisableCullFace() => CullFace = false;
+        public void GlEnableCullFace() => CullFace = true;
+        public Vec3f AmbientColor { get; set; } = new Vec3f(1, 1, 1);
+        public Vec4f FogColor { get; set; } = new Vec4f(1, 1, 1, 1);
+        public float FogMin { get; set; }
+        public float FogDensity { get; set; }
+
+        /// <summary>The standard shader: it keeps the uniforms set on it.</summary>
+        public class StandardShaderProgram : IStandardShaderProgram
+        {
+            public readonly Dictionary<string, object> Uniforms = new Dictionary<string, object>();
+            public IShader VertexShader { get; set; }
+            public IShader FragmentShader { get; set; }
+            public bool Disposed { get; private set; }
+            public bool InUse { get; private set; } = true;
+            public bool Compile() => true;
+            public void Use() => InUse = true;
+            public void Stop() => InUse = false;
+            public void Uniform(string uniformName, Vec4f value) => Uniforms[uniformName] = value;
+            public void Uniform(string uniformName, float value) => Uniforms[uniformName] = value;
+            public void UniformMatrix(string uniformName, float[] matrix) => Uniforms[uniformName] = matrix;
+            public void Dispose() => Disposed = true;
+            public int DontWarpVertices { set => Uniforms["dontWarpVertices"] = value; }
+            public int AddRenderFlags { set => Uniforms["addRenderFlags"] = value; }
+            public Vec3f RgbaAmbientIn { set => Uniforms["rgbaAmbientIn"] = value; }
+            public Vec4f RgbaFogIn { set => Uniforms["rgbaFogIn"] = value; }
+            public float FogMinIn { set => Uniforms["fogMinIn"] = value; }
+            public float FogDensityIn { set => Uniforms["fogDensityIn"] = value; }
+            public Vec4f RgbaTint { set => Uniforms["rgbaTint"] = value; }
+            public int NormalShaded { set => Uniforms["normalShaded"] = value; }
+            public float ExtraGodray { set => Uniforms["extraGodray"] = value; }
+            public float SsaoAttn { set => Uniforms["ssaoAttn"] = value; }
+            public float AlphaTest { set => Uniforms["alphaTest"] = value; }
+            public float OverlayOpacity { set => Uniforms["overlayOpacity"] = value; }
+            public float[] ModelMatrix { set => Uniforms["modelMatrix"] = value; }
+            public float[] ViewMatrix { set => Uniforms["viewMatrix"] = value; }
+            public float[] ProjectionMatrix { set => Uniforms["projectionMatrix"] = value; }
+        }
         public void RenderMesh(MeshRef meshRef) => Drawn.Add("mesh");
         public void DeleteMesh(MeshRef meshRef) { }
         public void GlToggleBlend(bool blend, EnumBlendMode blendMode = EnumBlendMode.Standard) { }

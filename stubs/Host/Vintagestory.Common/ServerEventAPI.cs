@@ -75,6 +75,9 @@ namespace Vintagestory.Common
         }
 
         public void TriggerPlayerCreate(IServerPlayer p) => PlayerCreate?.Invoke(p);
+        public event PlayerInteractEntityDelegate OnPlayerInteractEntity;
+        public void TriggerPlayerInteractEntity(Vintagestory.API.Common.Entities.Entity entity, IPlayer byPlayer, ItemSlot slot, Vintagestory.API.MathTools.Vec3d hitPosition, int mode, ref EnumHandling handling)
+            => OnPlayerInteractEntity?.Invoke(entity, byPlayer, slot, hitPosition, mode, ref handling);
         public void TriggerPlayerRespawn(IServerPlayer p) => PlayerRespawn?.Invoke(p);
         public void TriggerPlayerJoin(IServerPlayer p) => PlayerJoin?.Invoke(p);
         public void TriggerPlayerNowPlaying(IServerPlayer p) => PlayerNowPlaying?.Invoke(p);

@@ -53,6 +53,7 @@ namespace Vintagestory.Common
         public IBlockAccessor BlockAccessor => BlockAccessorImpl;
         public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
         public IGameCalendar Calendar => CalendarImpl;
+        IClientGameCalendar IClientWorldAccessor.Calendar => CalendarImpl;
         public Vintagestory.API.Datastructures.ITreeAttribute Config { get; } = new Vintagestory.API.Datastructures.TreeAttribute();
         public ILogger Logger => api.Logger;
         public IClassRegistryAPI ClassRegistry => api.ClassRegistry;

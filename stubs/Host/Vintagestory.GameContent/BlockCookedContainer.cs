@@ -15,5 +15,11 @@ namespace Vintagestory.GameContent
 
         public string GetRecipeCode(IWorldAccessor world, ItemStack containerStack) => containerStack?.Attributes?.GetString("recipeCode");
         public float GetQuantityServings(IWorldAccessor world, ItemStack containerStack) => containerStack?.Attributes?.GetFloat("quantityServings") ?? 0;
+        /// <summary>The registered cooking recipe of the stack's recipe code, or null.</summary>
+        public CookingRecipe GetCookingRecipe(IWorldAccessor world, ItemStack containerStack)
+        {
+            string code = GetRecipeCode(world, containerStack);
+            return code == null ? null : world.Api.GetCookingRecipes().Find(r => r.Code == code);
+        }
     }
 }

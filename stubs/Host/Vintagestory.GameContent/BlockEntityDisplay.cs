@@ -31,7 +31,9 @@ namespace Vintagestory.GameContent
         /// <summary>The shown items' meshes by getMeshCacheKey (nothing is meshed in the stand-in, so it stays empty unless a part fills it).</summary>
         protected System.Collections.Generic.Dictionary<string, MeshData> MeshCache { get; } = new System.Collections.Generic.Dictionary<string, MeshData>();
 
-        protected virtual string getMeshCacheKey(ItemSlot slot) => slot?.Itemstack == null ? "empty" : slot.Itemstack.Collectible.Code + "-" + slot.Itemstack.StackSize;
+        protected virtual string getMeshCacheKey(ItemSlot slot) => slot?.Itemstack == null ? "empty" : getMeshCacheKey(slot.Itemstack);
+
+        protected virtual string getMeshCacheKey(ItemStack stack) => stack.Collectible.Code + "-" + stack.StackSize;
 
         /// <summary>The item attribute that holds the transform of an item shown on this block.</summary>
         public virtual string AttributeTransformCode => "onDisplayTransform";

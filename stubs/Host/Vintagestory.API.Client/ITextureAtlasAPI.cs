@@ -1,0 +1,15 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>A texture atlas: textures are placed in it once and keep their position.</summary>
+    public interface ITextureAtlasAPI
+    {
+        Size2i Size { get; }
+        TextureAtlasPosition UnknownTexturePosition { get; }
+        /// <summary>The texture's position, placing it first when it is new; false when the texture asset is missing.</summary>
+        bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
+    }
+}

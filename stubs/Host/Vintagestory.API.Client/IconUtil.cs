@@ -1,0 +1,31 @@
+// Stand-in for the host game's API.
+using Cairo;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>Draws the GUI's standard icons as Cairo paths (plain shapes in a 125 x 100 unit box).</summary>
+    public class IconUtil
+    {
+        /// <summary>An arrow pointing right; stroked with that width, or filled.</summary>
+        public void DrawArrowRight(Context ctx, double strokeWidth, bool strokeOrFill = true, bool defaultPattern = true)
+        {
+            ctx.NewPath();
+            ctx.MoveTo(0, 30);
+            ctx.LineTo(80, 30);
+            ctx.LineTo(80, 0);
+            ctx.LineTo(125, 50);
+            ctx.LineTo(80, 100);
+            ctx.LineTo(80, 70);
+            ctx.LineTo(0, 70);
+            ctx.ClosePath();
+            var c = GuiStyle.DialogDefaultTextColor;
+            if (defaultPattern) ctx.SetSourceRGBA(c[0], c[1], c[2], c[3]);
+            if (strokeOrFill)
+            {
+                ctx.LineWidth = strokeWidth;
+                ctx.Stroke();
+            }
+            else ctx.Fill();
+        }
+    }
+}

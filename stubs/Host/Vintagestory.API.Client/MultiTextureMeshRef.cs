@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+using System;
+
+namespace Vintagestory.API.Client
+{
+    /// <summary>A mesh uploaded to the graphics card, split by texture; the stand-in keeps no geometry.</summary>
+    public class MultiTextureMeshRef : IDisposable
+    {
+        public bool Disposed;
+        public void Dispose() => Disposed = true;
+    }
+}

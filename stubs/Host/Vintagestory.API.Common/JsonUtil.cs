@@ -1,0 +1,11 @@
+// Stand-in for the host game's API.
+using Newtonsoft.Json;
+
+namespace Vintagestory.API.Common
+{
+    public static class JsonUtil
+    {
+        /// <summary>The object the JSON text describes (Newtonsoft.Json).</summary>
+        public static T FromString<T>(string text) => JsonConvert.DeserializeObject<T>(text);
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the host game's API.
+using System.Collections.Generic;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+
+namespace Vintagestory.Common
+{
+    /// <summary>A texture atlas that gives each existing texture asset its own id and a position (no pixels are kept).</summary>
+    public class TextureAtlasAPI : ITextureAtlasAPI
+    {
+        readonly IAssetManager assets;
+        readonly Dictionary<AssetLocation, (int id, TextureAtlasPosition pos)> placed = new Dictionary<AssetLocation, (int, TextureAtlasPosition)>();
+
+        public TextureAtlasAPI(IAssetManager assets) { this.assets = assets; }
+
+        public Size2i Size { get; } = new Size2i(4096, 4096);
+        public TextureAtlasPosition UnknownTexturePosition { get; } = new TextureAtlasPosition { atlasTextureId = 1 };
+
+        public bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
+        {
+            var key = new AssetLocation(loc.Domain, loc.Path);
+            if (!placed.TryGetValue(key, out var entry))
+            {
+                var file = key.Clone().WithPathPrefixOnce("textures/").WithPathAppendixOnce(".png");
+                if (assets.TryGet(file) == null) { textureSubId = 0; texPos = null; return false; }
+                placed[key] = entry = (placed.Count + 1, new TextureAtlasPosition { atlasTextureId = 1 });
+            }
+            textureSubId = entry.id;
+            texPos = entry.pos;
+            return true;
+        }
+    }
+}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Alchemy.Behavior;
+using Alchemy.Utility;
+using CombatOverhaul;
+using CombatOverhaul.Armor;
+using CombatOverhaul.DamageSystems;
+using CombatOverhaul.MeleeSystems;
+using CombatOverhaul.RangedSystems;
+using HarmonyLib;
+using Newtonsoft.Json.Linq;
+using OpenTK.Mathematics;
+using PlayerInventoryLib;
+using Vintagestory.API.Common;
+using Vintagestory.API.Config;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Xunit;
+
+namespace Tests.P060
+{
+    public class P060CombatOverhaulTests
+    {
+        const string Part = "060_CombatOverhaul";
+
+        /// <summary>The part started beside the given outside plug-in stand-ins, with player Knight joined.</summary>
+        static GameHost Start(params Type[] plugins)
+        {
+            var host = TestHost.Start(typeof(CombatOverhaulSystem), Part, h =>
+            {
+                foreach (var plugin in plugins) h.AddMod(plugin.Assembly, Path.Combine(TestHost.RepoRoot, "stubs", plugin.Assembly.GetName().Name));
+            });
+            host.Join("Knight");
+            return host;
+        }
+
+        static IServerPlayerLike Knight(GameHost host) => new IServerPlayerLike(host.Server.World.PlayerByUid("uid-Knight"));
+
+        /// <summary>The player and its own inventories on the server.</summary>
+        record IServerPlayerLike(IPlayer Player)
+        {
+            public EntityPlayer Entity => Player.Entity;
+            public ItemSlot Hotbar(int i) => Player.InventoryManager.GetHotbarInventory()[i];
+        }
+
+        /// <summary>Gives the player PlayerInventoryLib's character inventory of the registered slots.</summary>
+        static CharacterInventory UsePlayerInventoryLib(GameHost host, IPlayer player)
+        {
+            var inv = new CharacterInventory(host.Server.ModLoader.GetModSystem<CharacterSlotsSystem>(), player.PlayerUID, host.Server);
+            ((PlayerInventoryManager)player.InventoryManager).Inventories[GlobalConstants.characterInvClassName + "-" + player.PlayerUID] = inv;
+            return inv;
+        }
+
+        static Item Armor(GameHost host, string code, string json)
+        {
+            var item = new Item { Code = new AssetLocation(code) };
+            var behavior = new ArmorBehavior(item);
+            behavior.Initialize(new JsonObject(JToken.Parse(json)));
+            item.CollectibleBehaviors = new CollectibleBehavior[] { behavior };
+            return host.Server.WorldImpl.AddItem(item);
+        }
+
+        /// <summary>Armour whose own class gives its type and resists.</summary>
+        class P060ArmorItem : Item, IArmor
+        {
+            public ArmorType ArmorType { get; set; }
+            public DamageResistData Resists { get; set; } = DamageResistData.Empty;
+        }
+
+        [Fact]
+        public void ArmorAndGearSlotsAndIconsAreRegisteredWithPlayerInventoryLib()
+        {
+            using var host = Start(typeof(CharacterSlotsSystem));
+            var slots = host.Server.ModLoader.GetModSystem<CharacterSlotsSystem>();
+
+            Assert.True(slots.Ready);
+            Assert.Equal(new[] { "combatoverhaul:armor", "combatoverhaul:gear" }, slots.Groups.Keys);
+            Assert.Equal(24, slots.Slots.Keys.Count(k => k.StartsWith("combatoverhaul:armor-")));
+            Assert.Equal(17, slots.Slots.Keys.Count(k => k.StartsWith("combatoverhaul:gear-")));
+            Assert.Equal("armorbody", slots.Slots["combatoverhaul:armor-outer-hands"].Icon);
+            Assert.Equal(7, host.Client.ModLoader.GetModSystem<PlayerInventoryLibSystem>().SlotIcons.Count);
+        }
+
+        [Fact]
+        public void CoSlotsOnlyFitMatchingArmorAndGearWithoutOverlap()
+        {
+            using var host = Start(typeof(CharacterSlotsSystem));
+            var inv = UsePlayerInventoryLib(host, Knight(host).Player);
+            var coat = new ItemStack(Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'] }"));
+            var vest = new ItemStack(Armor(host, "game:vest", "{ layers: ['Outer'], zones: ['Torso'] }"));
+            var stick = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") }));
+            var bag = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bag"), Attributes = new JsonObject(JToken.Parse("{ gearType: 'miscgear' }")) }));
+
+            Assert.True(inv.GetSlot("combatoverhaul:armor-outer-torso").FitsSlot(coat));
+            Assert.False(inv.GetSlot("combatoverhaul:armor-skin-torso").FitsSlot(coat));
+            Assert.False(inv.GetSlot("combatoverhaul:armor-outer-torso").FitsSlot(stick));
+            Assert.True(inv.GetSlot("combatoverhaul:gear-miscgear2").FitsSlot(bag));
+            Assert.False(inv.GetSlot("combatoverhaul:gear-backgear").FitsSlot(bag));
+
+            inv.GetSlot("combatoverhaul:armor-outer-arms").Itemstack = coat;
+            Assert.False(inv.GetSlot("combatoverhaul:armor-outer-torso").FitsSlot(vest));
+            Assert.True(inv.GetSlot("combatoverhaul:armor-outer-arms").FitsSlot(coat));
+        }
+
+        [Fact]
+        public void EquippingArmorSwapsOutOverlappingPiecesAndListsOuterFirst()
+        {
+            using var host = Start(typeof(CharacterSlotsSystem));
+            var knight = Knight(host);
+            var inv = UsePlayerInventoryLib(host, knight.Player);
+            var vest = host.Server.WorldImpl.AddItem(new P060ArmorItem { Code = new AssetLocation("game:vest"), ArmorType = new ArmorType(ArmorLayers.Outer, DamageZone.Torso), Resists = new DamageResistData(new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 0.2f }, new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 2 }) });
+            var coat = Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'] }");
+            var shirt = Armor(host, "game:shirt", "{ layers: ['Skin'], zones: ['Torso'] }");
+
+            knight.Hotbar(0).Itemstack = new ItemStack(vest);
+            Assert.True(PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso)));
+            knight.Hotbar(0).Itemstack = new ItemStack(shirt);
+            PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Skin, DamageZone.Torso));
+            Assert.Equal(new[] { "game:vest", "game:shirt" }, PlayerInventoryLibCompatibility.GetNotEmptyArmorSlots(knight.Player, DamageZone.Torso).Select(s => s.Itemstack.Collectible.Code.ToString()));
+
+            var worn = inv.GetSlot("combatoverhaul:armor-outer-torso");
+            worn.Itemstack.Attributes.SetFloat(QuenchableStatUtil.ProtectionMultiplierAttribute, 1.5f);
+            var resists = PlayerInventoryLibCompatibility.GetResists(worn, DamageZone.Torso);
+            Assert.Equal(0.3f, resists.Resists[EnumDamageType.PiercingAttack], 4);
+            Assert.Equal(3f, resists.FlatDamageReduction[EnumDamageType.PiercingAttack], 4);
+
+            knight.Hotbar(0).Itemstack = new ItemStack(coat);
+            PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso | DamageZone.Arms));
+            Assert.Equal("game:coat", worn.Itemstack.Collectible.Code.ToString());
+            Assert.Equal("game:vest", knight.Hotbar(0).Itemstack?.Collectible.Code.ToString() ?? knight.Hotbar(1).Itemstack.Collectible.Code.ToString());
+        }
+
+        [Fact]
+        public void CoArmorInventoryListsWornPiecesOfAZoneOuterFirst()
+        {
+            using var host = Start();
+            var inv = new ArmorInventory(GlobalConstants.characterInvClassName, "uid-Knight", host.Server);
+            var helmet = Armor(host, "game:helmet", "{ layers: ['Outer'], zones: ['Head', 'Face'] }");
+            var cap = Armor(host, "game:cap", "{ layers: ['Skin'], zones: ['Head'] }");
+
+            inv[inv.GetFittingSlotIndex(new ArmorType(ArmorLayers.Skin, DamageZone.Head))].Itemstack = new ItemStack(cap);
+            int helmetAt = inv.GetFittingSlotIndex(new ArmorType(ArmorLayers.Outer, DamageZone.Head | DamageZone.Face));
+            inv[helmetAt].Itemstack = new ItemStack(helmet);
+
+            Assert.Equal(16, helmetAt);
+            Assert.Equal(new[] { "game:helmet", "game:cap" }, inv.GetNotEmptyZoneSlots(DamageZone.Head).Select(s => s.Itemstack.Collectible.Code.ToString()));
+            Assert.Equal(new[] { helmetAt }, inv.GetSlotBlockingSlotsIndices(new ArmorType(ArmorLayers.Outer, DamageZone.Face)));
+        }
+
+        [Fact]
+        public void LegacyModIdsResolveToTheFork()
+        {
+            using var host = Start();
+            var loader = host.Server.ModLoaderImpl;
+
+            Assert.Same(loader.GetMod("combatoverhaulfork"), loader.GetMod("combatoverhaul"));
+            Assert.True(loader.IsModEnabled("combatoverhaul"));
+            Assert.False(loader.IsModEnabled("overhaullib"));
+            Assert.Null(loader.GetMod("somethingelse"));
+        }
+
+        [Fact]
+        public void LegacyCompatibilityFoldersLoadAsNormalAssetsUnlessAlreadyPresent()
+        {
+            using var host = Start();
+            var root = Path.Combine(host.DataPath, "p060assets");
+            void Write(string path) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, path))); File.WriteAllText(Path.Combine(root, path), "{}"); }
+            Write("combatoverhaul/shapes/item/sword.json");
+            Write("combatoverhaul/shapes/item/bow.json");
+            Write("combatoverhaul/compatibility/overhaullib/shapes/item/Bow.json");
+            Write("combatoverhaul/compatibility/overhaullib/shapes/item/spear.json");
+            Write("combatoverhaul/compatibility/combatoverhaul/shapes/item/.hidden.json");
+
+            var origin = new FolderOrigin(root);
+            var folderAssets = origin.GetAssets(new AssetCategory("shapes"));
+            Assert.Equal(new[] { "combatoverhaul:shapes/item/bow.json", "combatoverhaul:shapes/item/spear.json", "combatoverhaul:shapes/item/sword.json" }, folderAssets.Select(a => a.Location.ToString()).OrderBy(s => s));
+            var lookup = AccessTools.FieldRefAccess<FolderOrigin, Dictionary<AssetLocation, string>>("_fileLookup")(origin);
+            Assert.EndsWith("spear.json", lookup[new AssetLocation("combatoverhaul:shapes/item/spear.json")]);
+
+            var pathAssets = new PathOrigin("combatoverhaul", Path.Combine(root, "combatoverhaul")).GetAssets(new AssetCategory("shapes"), false);
+            var spear = (Asset)pathAssets.Single(a => a.Location.Path.EndsWith("spear.json"));
+            Assert.Equal("compatibility/overhaullib/shapes/item/spear.json", spear.FilePath);
+            Assert.Null(spear.Data);
+        }
+
+        [Fact]
+        public void DrinkingAPotionGivesPlayersTheMissingPotionBehavior()
+        {
+            using var host = Start(typeof(EntityBehaviorPotionEffect));
+            var potion = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("alchemy:potion-speed"), Attributes = new JsonObject(JToken.Parse("{ potioninfo: { speed: 0.2 } }")) }));
+            var knight = Knight(host).Entity;
+
+            Assert.True(PotionConsumableLogic.TryProcessPotionEffects(potion, knight));
+            Assert.Equal(0.2f, knight.GetBehavior<EntityBehaviorPotionEffect>().Effects["speed"]);
+        }
+
+        [Fact]
+        public void ImpaledTargetsAreHeldInFrontOfTheWeaponHand()
+        {
+            using var host = Start();
+            var attacker = Knight(host).Entity;
+            attacker.LocalEyePos.Y = 1.5;
+            attacker.ServerPos.SetPos(10, 5, 10);
+            attacker.ServerPos.Yaw = 0;
+            var target = host.Server.World.PlayerByUid("uid-Knight").Entity;
+            target.SetSelectionBox(0.6f, 2f);
+            var state = new ImpaleClientState { HoldOffset = new[] { 0.1f, 0f, 1.25f } };
+
+            Vec3d main = ImpalePositioning.GetAttachedPosition(attacker, target, true, state.HoldOffset, state.TargetOffset, true);
+            Vec3d off = ImpalePositioning.GetAttachedPosition(attacker, target, false, state.HoldOffset, state.TargetOffset, true);
+
+            // Facing -Z (right is +X): 1.25 forward, shoulder 1.35 less 0.6 less 45 % of the 2 high box,
+            // 0.28 to the side plus the hold's 0.1, which mirrors for the off hand.
+            Assert.Equal(10.38, main.X, 4);
+            Assert.Equal(5 + 1.35 - 0.6 - 0.9, main.Y, 4);
+            Assert.Equal(10 - 1.25, main.Z, 4);
+            Assert.Equal(10.18, off.X, 4);
+            Assert.Same(state.HoldOffset, ImpalePositioning.NormalizeOffset(new float[] { 1 }, state.HoldOffset));
+        }
+
+        [Fact]
+        public void ProjectileTrailsJoinUpAndFadeOut()
+        {
+            using var host = Start();
+            host.Client.World.Player.Entity.Pos.SetPos(512000, 120, 512000);
+            var id = Guid.NewGuid();
+            ProjectileTrailRenderer.RegisterProjectileStart(id, new Vector3d(512000, 120, 512000));
+            ProjectileTrailRenderer.AddProjectileSegment(host.Client, id, new Vector3d(0, 0, 0), new Vector3d(512002, 121, 512000), 1f, 1f, 40);
+            Assert.Equal(new[] { "combatOverhaulProjectileTrails", "combatOverhaulProjectileTrailsFinal" }, host.Client.EventImpl.Renderers.Select(r => r.name).Where(n => n.StartsWith("combatOverhaul")));
+
+            host.Client.RenderImpl.Drawn.Clear();
+            host.Tick(50);
+            Assert.Equal(2, host.Client.RenderImpl.Drawn.Count(d => d.StartsWith("line at") && d.Contains("from 0,0,0 to 2,1,0 width 2")));
+            host.Tick(1000);
+            host.Client.RenderImpl.Drawn.Clear();
+            host.Tick(50);
+            Assert.DoesNotContain(host.Client.RenderImpl.Drawn, d => d.StartsWith("line at"));
+        }
+    }
+}
