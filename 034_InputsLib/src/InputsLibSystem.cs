@@ -24,6 +24,17 @@ namespace InputsLib
             return;
         }
 
+        /// <summary>
+        /// The player behavior is client side only; the player entity type lists it.
+        /// </summary>
+        public override void Start(ICoreAPI api)
+        {
+            if (api.Side == EnumAppSide.Client)
+            {
+                api.RegisterEntityBehaviorClass("ActionsManagerPlayerBehavior", typeof(ActionsManagerPlayerBehavior));
+            }
+        }
+
         public override void Dispose()
         {
             OnDispose?.Invoke();

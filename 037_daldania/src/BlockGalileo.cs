@@ -71,6 +71,20 @@ public class BlockGalileo : Block
         return mesh;
     }
 
+    /// <summary>
+    /// Each interaction moves the galileo to its next state.
+    /// </summary>
+    public override bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
+    {
+        if (world.BlockAccessor.GetBlockEntity(blockSel.Position) is BlockEntityGalileo be)
+        {
+            be.NextState();
+            return true;
+        }
+
+        return base.OnBlockInteractStart(world, byPlayer, blockSel);
+    }
+
     public override void OnUnloaded(ICoreAPI api)
     {
         base.OnUnloaded(api);

@@ -23,7 +23,7 @@ namespace LoggingMod
             path => !string.IsNullOrEmpty(path) && path.Contains("metalnailsandstrips-iron"),
             RequiredNails,
             HoldDuration,
-            nailTool: EnumTool.Hammer);
+            requiredOffhandTool: EnumTool.Hammer);
 
         public override bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
             => NailBind.OnStart(byPlayer);
@@ -62,7 +62,7 @@ namespace LoggingMod
             // The filler position is derived from the facing, so the new block takes up the same
             // two positions as the frame.
             BlockPos fillerPos = SawhorseFrameHelpers.GetFillerPosBackward(pos, facing);
-            SawhorseFrameHelpers.ReplaceMultiblock(world, byPlayer, pos, fillerPos, toBlock, placeSound: "sounds/block/metal");
+            SawhorseFrameHelpers.ReplaceMultiblock(world, byPlayer, pos, fillerPos, toBlock, soundPath: "sounds/block/metal");
         }
 
         /// <summary>

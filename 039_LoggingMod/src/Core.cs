@@ -75,6 +75,9 @@ namespace LoggingMod
             api.RegisterBlockClass("BlockResinRack", typeof(BlockResinRack));
             api.RegisterBlockEntityClass("ResinRack", typeof(BEResinRack));
             api.RegisterBlockClass("BlockHeatingRackFrame", typeof(BlockHeatingRackFrame));
+            // The upgrade block and behavior are named here so block types can ask for them.
+            api.RegisterBlockClass("BlockSplittingLogUpgrade", typeof(BlockSplittingLogUpgrade));
+            api.RegisterBlockBehaviorClass("SplittingLogUpgrade", typeof(BlockBehaviorSplittingLogUpgrade));
 
             PlayerModelLibBlockStackFix.TryApply(api);
 
@@ -379,7 +382,12 @@ switch (face.Code)
         public override void Dispose()
         {
             _fellingListener?.Dispose();
-            _harmony?.UnpatchAll("loggingmod");
+            if (_harmony != null)
+            {
+                _harmony.UnpatchAll("loggingmod");
+                // The unpatch also removed the bypass category, so a later start patches it again.
+                _attachableBypassPatched = false;
+            }
         }
     }
 }

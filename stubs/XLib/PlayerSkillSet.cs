@@ -10,6 +10,18 @@ namespace XLib.XLeveling
 
         public PlayerSkillSet(Entity entity) : base(entity) { }
 
+        /// <summary>The player's state in every registered skill, by skill id.</summary>
+        public List<PlayerSkill> PlayerSkills
+        {
+            get
+            {
+                var list = new List<PlayerSkill>();
+                int count = XLeveling.Instance(entity.Api)?.Skills.Count ?? 0;
+                for (int i = 0; i < count; i++) list.Add(this[i]);
+                return list;
+            }
+        }
+
         public override string PropertyName() => "SkillSet";
 
         /// <summary>The player's state in the skill of this id (made on first use); null for an unknown skill.</summary>

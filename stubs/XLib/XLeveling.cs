@@ -1,7 +1,9 @@
 // Replaces the outside leveling library XLib: its mod system, which keeps the registered skills by id and name.
 using System.Collections.Generic;
 using System.Linq;
+using Vintagestory.API.Client;
 using Vintagestory.API.Common;
+using Vintagestory.API.Server;
 
 namespace XLib.XLeveling
 {
@@ -14,7 +16,27 @@ namespace XLib.XLeveling
         public override void Start(ICoreAPI api)
         {
             api.RegisterEntityBehaviorClass("SkillSet", typeof(PlayerSkillSet));
+            api.Network.RegisterChannel("xleveling").RegisterMessageType<ExperiencePackage>();
         }
+
+        IServerNetworkChannel serverChannel;
+        /// <summary>The client side, which takes the experience messages.</summary>
+        public XLevelingClient XLevelingClient { get; private set; }
+
+        public override void StartServerSide(ICoreServerAPI api)
+        {
+            serverChannel = api.Network.GetChannel("xleveling");
+        }
+
+        public override void StartClientSide(ICoreClientAPI api)
+        {
+            XLevelingClient = new XLevelingClient(api);
+            api.Network.GetChannel("xleveling").SetMessageHandler<ExperiencePackage>(XLevelingClient.MessageHandler);
+        }
+
+        /// <summary>Tells the player's client that the player gained experience in the skill.</summary>
+        public void SendExperience(IServerPlayer player, int skillId, float experience)
+            => serverChannel?.SendPacket(new ExperiencePackage(skillId, experience), player);
 
         /// <summary>Adds the skill under the next free id.</summary>
         public void RegisterSkill(Skill skill)

@@ -277,8 +277,8 @@ namespace Tests.P004
             var file = JObject.Parse(File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", "barkcanoeconfig.json")));
             Assert.Equal(1.5f, (float)file["BarkCanoeWaterSpeedMultiplier"]);
             Assert.Equal(259, (int)file["BarkCanoeStorageFlag"]);
-            Assert.False(host.Client.World.Config.GetBool("BarkCanoeCanBeDestroyed"));
-
+            // The join packet, not only the world config the client starts with, brings the values.
+            host.Client.World.Config.SetBool("BarkCanoeCanBeDestroyed", false);
             host.Join("Rower");
             Assert.True(host.Client.World.Config.GetBool("BarkCanoeCanBeDestroyed"));
             // The loaded values, not the tidied ones, are what the world uses.

@@ -165,5 +165,15 @@ namespace Tests.P029
             FinishHold(Handler(host, "quartzHandler"));
             Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code.Path);
         }
+
+        [Fact]
+        public void P029VanillaFirestarterClickIsCancelledInTheRain()
+        {
+            using var host = Start();
+            Hold(host, "firestarter", null);
+            Assert.False(RightClick(host).Handled);
+            host.Client.WorldImpl.BlockAccessorImpl.Climate.Rainfall = 1f;
+            Assert.True(RightClick(host).Handled);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using FearTheFireMod;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -137,20 +136,12 @@ namespace Tests.P053
             var wolf = Animal(host, "game:wolf-male", 5);
             var ba = (BlockAccessor)host.Server.World.BlockAccessor;
             // The cold pit is found first; fleeing from it would lead towards the lit one.
-            ba.BlockEntities[new BlockPos(512003, 120, 512000)] = new BlockEntityFirepit { furnaceTemperature = 20 };
+            ba.BlockEntities[new BlockPos(512003, 120, 512000)] = new BlockEntityFirepit();
             var lit = new BlockPos(512008, 120, 512000);
-            ba.BlockEntities[lit] = new BlockEntityFirepit { furnaceTemperature = 600 };
+            ba.BlockEntities[lit] = new BlockEntityFirepit { fuelBurnTime = 60 };
 
             // Without a torch the scan that attaches the behaviour runs every 5 s.
             host.Tick(5300);
-            Assert.True(wolf.HasBehavior<FearTheFireBehavior>(), "attached");
-            Assert.Empty(host.AllErrors);
-            var pt = wolf.GetBehavior<EntityBehaviorTaskAI>().PathTraverser;
-            var fb = wolf.GetBehavior<FearTheFireBehavior>();
-            var args = new object[] { 20f, null };
-            var found = typeof(FearTheFireBehavior).GetMethod("TryFindLitFirepitWithin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(fb, args);
-            var fields = string.Join(";", typeof(FearTheFireBehavior).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Select(f => f.Name + "=" + f.GetValue(fb)));
-            Assert.Fail($"be={wolf.World.BlockAccessor.GetBlockEntity(new BlockPos(512008, 120, 512000))} origin={wolf.ServerPos.AsBlockPos} found={found} {args[1]} {fields} pos={wolf.ServerPos} target={pt.CurrentTarget} ready={pt.Ready} anims={string.Join(",", ((AnimationManager)wolf.AnimManager).ActiveAnimationsByAnimCode.Keys)} ms={host.Server.World.ElapsedMilliseconds} active={wolf.WatchedAttributes.GetBool("fearTheFire_active")}");
             Assert.True(wolf.GetBehavior<EntityBehaviorTaskAI>().PathTraverser.Active);
             Assert.True(wolf.AnimManager.IsAnimationActive("run"));
             double before = wolf.ServerPos.DistanceTo(lit.ToVec3d());

@@ -7,7 +7,6 @@ using Alchemy.Utility;
 using CombatOverhaul;
 using CombatOverhaul.Armor;
 using CombatOverhaul.DamageSystems;
-using CombatOverhaul.MeleeSystems;
 using CombatOverhaul.RangedSystems;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
@@ -63,6 +62,13 @@ namespace Tests.P060
             return host.Server.WorldImpl.AddItem(item);
         }
 
+        /// <summary>Calls a static method of the part's internal helper classes.</summary>
+        static T Call<T>(string type, string method, params object[] args)
+            => (T)AccessTools.TypeByName(type).GetMethods().Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(null, args);
+
+        const string Compat = "CombatOverhaul.Armor.PlayerInventoryLibCompatibility";
+        const string Impale = "CombatOverhaul.MeleeSystems.ImpalePositioning";
+
         /// <summary>Armour whose own class gives its type and resists.</summary>
         class P060ArmorItem : Item, IArmor
         {
@@ -116,19 +122,19 @@ namespace Tests.P060
             var shirt = Armor(host, "game:shirt", "{ layers: ['Skin'], zones: ['Torso'] }");
 
             knight.Hotbar(0).Itemstack = new ItemStack(vest);
-            Assert.True(PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso)));
+            Assert.True(Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso)));
             knight.Hotbar(0).Itemstack = new ItemStack(shirt);
-            PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Skin, DamageZone.Torso));
-            Assert.Equal(new[] { "game:vest", "game:shirt" }, PlayerInventoryLibCompatibility.GetNotEmptyArmorSlots(knight.Player, DamageZone.Torso).Select(s => s.Itemstack.Collectible.Code.ToString()));
+            Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Skin, DamageZone.Torso));
+            Assert.Equal(new[] { "game:vest", "game:shirt" }, Call<IEnumerable<ItemSlot>>(Compat, "GetNotEmptyArmorSlots", knight.Player, DamageZone.Torso).Select(s => s.Itemstack.Collectible.Code.ToString()));
 
             var worn = inv.GetSlot("combatoverhaul:armor-outer-torso");
             worn.Itemstack.Attributes.SetFloat(QuenchableStatUtil.ProtectionMultiplierAttribute, 1.5f);
-            var resists = PlayerInventoryLibCompatibility.GetResists(worn, DamageZone.Torso);
+            var resists = Call<DamageResistData>(Compat, "GetResists", worn, DamageZone.Torso);
             Assert.Equal(0.3f, resists.Resists[EnumDamageType.PiercingAttack], 4);
             Assert.Equal(3f, resists.FlatDamageReduction[EnumDamageType.PiercingAttack], 4);
 
             knight.Hotbar(0).Itemstack = new ItemStack(coat);
-            PlayerInventoryLibCompatibility.TryEquipArmor(knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso | DamageZone.Arms));
+            Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso | DamageZone.Arms));
             Assert.Equal("game:coat", worn.Itemstack.Collectible.Code.ToString());
             Assert.Equal("game:vest", knight.Hotbar(0).Itemstack?.Collectible.Code.ToString() ?? knight.Hotbar(1).Itemstack.Collectible.Code.ToString());
         }
@@ -207,10 +213,11 @@ namespace Tests.P060
             attacker.ServerPos.Yaw = 0;
             var target = host.Server.World.PlayerByUid("uid-Knight").Entity;
             target.SetSelectionBox(0.6f, 2f);
-            var state = new ImpaleClientState { HoldOffset = new[] { 0.1f, 0f, 1.25f } };
+            var hold = new[] { 0.1f, 0f, 1.25f };
+            var targetOffset = new[] { 0f, -0.6f, 0f };
 
-            Vec3d main = ImpalePositioning.GetAttachedPosition(attacker, target, true, state.HoldOffset, state.TargetOffset, true);
-            Vec3d off = ImpalePositioning.GetAttachedPosition(attacker, target, false, state.HoldOffset, state.TargetOffset, true);
+            Vec3d main = Call<Vec3d>(Impale, "GetAttachedPosition", attacker, target, true, hold, targetOffset, true);
+            Vec3d off = Call<Vec3d>(Impale, "GetAttachedPosition", attacker, target, false, hold, targetOffset, true);
 
             // Facing -Z (right is +X): 1.25 forward, shoulder 1.35 less 0.6 less 45 % of the 2 high box,
             // 0.28 to the side plus the hold's 0.1, which mirrors for the off hand.
@@ -218,14 +225,14 @@ namespace Tests.P060
             Assert.Equal(5 + 1.35 - 0.6 - 0.9, main.Y, 4);
             Assert.Equal(10 - 1.25, main.Z, 4);
             Assert.Equal(10.18, off.X, 4);
-            Assert.Same(state.HoldOffset, ImpalePositioning.NormalizeOffset(new float[] { 1 }, state.HoldOffset));
+            Assert.Same(hold, Call<float[]>(Impale, "NormalizeOffset", new float[] { 1 }, hold));
         }
 
         [Fact]
         public void ProjectileTrailsJoinUpAndFadeOut()
         {
             using var host = Start();
-            host.Client.World.Player.Entity.Pos.SetPos(512000, 120, 512000);
+            host.Client.WorldImpl.Player.Entity.Pos.SetPos(512000, 120, 512000);
             var id = Guid.NewGuid();
             ProjectileTrailRenderer.RegisterProjectileStart(id, new Vector3d(512000, 120, 512000));
             ProjectileTrailRenderer.AddProjectileSegment(host.Client, id, new Vector3d(0, 0, 0), new Vector3d(512002, 121, 512000), 1f, 1f, 40);

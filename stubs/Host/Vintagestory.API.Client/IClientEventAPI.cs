@@ -14,6 +14,8 @@ namespace Vintagestory.API.Client
     public interface IClientEventAPI : IEventAPI
     {
         event Action LevelFinalize;
+        /// <summary>A block of the client's world changed.</summary>
+        event BlockChangedDelegate BlockChanged;
         /// <summary>Shaders are to be loaded anew; each subscriber answers whether its shaders compiled.</summary>
         event ActionBoolReturn ReloadShader;
         event Action BlockTexturesLoaded;

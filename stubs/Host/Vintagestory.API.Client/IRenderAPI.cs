@@ -8,6 +8,10 @@ namespace Vintagestory.API.Client
     {
         /// <summary>Loads the texture asset once and hands out its id (0 when the asset is missing).</summary>
         void GetOrLoadTexture(AssetLocation name, ref LoadedTexture intoTexture);
+        /// <summary>Loads the texture asset once and hands out its id (0 when the asset is missing).</summary>
+        int GetOrLoadTexture(AssetLocation name);
+        void RemoveTexture(AssetLocation name);
+        void BindTexture2d(int textureid);
         void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50);
         int FrameWidth { get; }
         int FrameHeight { get; }

@@ -21,17 +21,29 @@ namespace Vintagestory.API.Common
             this.entity = entity;
         }
 
+        public event StartAnimationDelegate OnStartAnimation;
+        public event System.Action<string> OnAnimationStopped;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual bool StartAnimation(AnimationMetaData animdata)
         {
             if (animdata?.Code == null) return false;
+            if (OnStartAnimation != null)
+            {
+                var handling = EnumHandling.PassThrough;
+                foreach (StartAnimationDelegate handler in OnStartAnimation.GetInvocationList())
+                    if (!handler(ref animdata, ref handling) || handling == EnumHandling.PreventDefault) return false;
+            }
             ActiveAnimationsByAnimCode[animdata.Code] = animdata;
             return true;
         }
 
         public virtual bool StartAnimation(string configCode) => StartAnimation(new AnimationMetaData { Code = configCode, Animation = configCode });
 
-        public virtual void StopAnimation(string code) => ActiveAnimationsByAnimCode.Remove(code);
+        public virtual void StopAnimation(string code)
+        {
+            if (ActiveAnimationsByAnimCode.Remove(code)) OnAnimationStopped?.Invoke(code);
+        }
 
         /// <summary>Would rewind the animation to its first frame; there are no frames here.</summary>
         public virtual void ResetAnimation(string animCode) { }

@@ -110,6 +110,9 @@ namespace Vintagestory.API.Common
         /// <summary>The player let go early or looked away; true lets the interaction end.</summary>
         public virtual bool OnBlockInteractCancel(float secondsUsed, IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, EnumItemUseCancelReason cancelReason) => true;
 
+        /// <summary>One step of mining the block: the resistance left after dt seconds of work (the stand-in mines at speed 1).</summary>
+        public virtual float OnGettingBroken(IPlayer player, BlockSelection blockSel, ItemSlot itemslot, float remainingResistance, float dt, int counter) => remainingResistance - dt;
+
         public virtual void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
             SpawnDropsAndRemoveBlock(world, pos, byPlayer, dropQuantityMultiplier);

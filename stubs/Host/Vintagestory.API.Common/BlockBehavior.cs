@@ -7,6 +7,8 @@ namespace Vintagestory.API.Common
 
         protected BlockBehavior(Block block) : base(block) { this.block = block; }
 
+        /// <summary>May add to or change the name shown for the placed block.</summary>
+        public virtual void GetPlacedBlockName(System.Text.StringBuilder sb, IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos) { }
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref EnumHandling handling) => false;
         public virtual Vintagestory.API.Client.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer, ref EnumHandling handling) => new Vintagestory.API.Client.WorldInteraction[0];
     }

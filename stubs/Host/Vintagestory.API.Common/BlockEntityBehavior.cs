@@ -24,5 +24,7 @@ namespace Vintagestory.API.Common
         public virtual void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve) { }
         public virtual void ToTreeAttributes(ITreeAttribute tree) { }
         public virtual void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc) { }
+        /// <summary>Client: adds the behaviour's meshes to the block's; true when it replaces the block's own mesh.</summary>
+        public virtual bool OnTesselation(Vintagestory.API.Client.ITerrainMeshPool mesher, Vintagestory.API.Client.ITesselatorAPI tessThreadTesselator) => false;
     }
 }

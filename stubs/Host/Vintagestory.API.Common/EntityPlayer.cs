@@ -4,6 +4,9 @@ namespace Vintagestory.API.Common
     public class EntityPlayer : EntityAgent
     {
         public string PlayerUID;
+        /// <summary>Raised each time a foot of the walking player touches the ground.</summary>
+        public event System.Action OnFootStep;
+        public void TriggerFootStep() => OnFootStep?.Invoke();
         /// <summary>Called after each physics step of the player.</summary>
         public PhysicsTickDelegate PhysicsUpdateWatcher;
         /// <summary>A player's box is 0.6 wide and 1.85 high; its animations are kept by a PlayerAnimationManager; it wears its gear through EntityBehaviorPlayerInventory.</summary>

@@ -12,5 +12,7 @@ namespace Vintagestory.API.Common
         bool StartAnimation(string configCode) => false;
         void StopAnimation(string code) { }
         bool IsAnimationActive(params string[] anims) => false;
+        event StartAnimationDelegate OnStartAnimation { add { } remove { } }
+        event System.Action<string> OnAnimationStopped { add { } remove { } }
     }
 }

@@ -151,6 +151,9 @@ namespace Vintagestory.API.Common
 
         protected ItemSlot[] GenEmptySlots(int quantity) => Enumerable.Range(0, quantity).Select(NewSlot).ToArray();
 
+        /// <summary>Once the world's blocks and items are known: resolves the stacks against them.</summary>
+        public virtual void AfterBlocksLoaded(IWorldAccessor world) => ResolveBlocksOrItems();
+
         public virtual void ResolveBlocksOrItems()
         {
             if (Api?.World == null) return;

@@ -42,6 +42,9 @@ namespace Vintagestory.API.Common
             return split;
         }
 
+        /// <summary>The name of the stack in the slot.</summary>
+        public virtual string GetStackName() => itemstack?.GetName();
+
         /// <summary>Swaps the stacks of the two slots when each may hold the other's; true when swapped.</summary>
         public virtual bool TryFlipWith(ItemSlot itemSlot)
         {

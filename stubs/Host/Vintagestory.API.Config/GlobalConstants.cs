@@ -4,6 +4,8 @@ namespace Vintagestory.API.Config
     public static class GlobalConstants
     {
         public const int GeneralChatGroup = 0;
+        /// <summary>Sends a message to the chat group the player has open.</summary>
+        public const int CurrentChatGroup = -1;
         /// <summary>Attribute trees that don't make two stacks different (the default ignore list of stack comparisons).</summary>
         public static string[] IgnoredStackAttributes = new string[] { "temperature", "toolMode", "renderVariant", "transitionstate" };
         public const int AllChatGroups = -1;

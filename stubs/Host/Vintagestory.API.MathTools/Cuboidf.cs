@@ -11,6 +11,7 @@ namespace Vintagestory.API.MathTools
 
         public float XSize => X2 - X1;
         public float YSize => Y2 - Y1;
+        public float MaxY => System.Math.Max(Y1, Y2);
         public float ZSize => Z2 - Z1;
 
         public Cuboidf Clone() => (Cuboidf)MemberwiseClone();

@@ -26,6 +26,10 @@ namespace Vintagestory.API.MathTools
             return (float)(avg + var * r) * multiplier;
         }
 
+        static readonly System.Random rand = new System.Random();
+        /// <summary>A value drawn with the shared random source.</summary>
+        public float nextFloat() => nextFloat(1, rand);
+
         public static NatFloat createUniform(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
     }
 }

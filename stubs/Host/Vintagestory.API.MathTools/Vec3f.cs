@@ -13,6 +13,7 @@ namespace Vintagestory.API.MathTools
 
         public Vec3f() { }
         public Vec3f(float x, float y, float z) { X = x; Y = y; Z = z; }
+        public float DistanceSq(double x, double y, double z) { double dx = X - x, dy = Y - y, dz = Z - z; return (float)(dx * dx + dy * dy + dz * dz); }
 
         public static Vec3f Zero => new Vec3f();
         public static Vec3f Half => new Vec3f(0.5f, 0.5f, 0.5f);

@@ -17,6 +17,7 @@ namespace Vintagestory.API.MathTools
         public static readonly Vec3i[] DirectAndIndirectNeighbours = System.Linq.Enumerable.ToArray(
             System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 27), i => new Vec3i(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1)), v => v.X != 0 || v.Y != 0 || v.Z != 0));
         public Vec3i(int x, int y, int z) { X = x; Y = y; Z = z; }
+        public static Vec3i operator -(Vec3i a) => new Vec3i(-a.X, -a.Y, -a.Z);
 
         public Vec3i Clone() => new Vec3i(X, Y, Z);
         /// <summary>The straight-line distance to another position.</summary>

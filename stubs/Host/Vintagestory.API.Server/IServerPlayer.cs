@@ -14,6 +14,8 @@ namespace Vintagestory.API.Server
         IPlayerRole Role { get; set; }
         int CurrentChunkSentRadius { get; set; }
         void SendMessage(int groupId, string message, EnumChatType chatType, string data = null);
+        /// <summary>Sends the translation of the lang key, with the arguments formatted in.</summary>
+        void SendLocalisedMessage(int groupId, string message, params object[] args);
         void SendIngameError(string code, string message = null, params object[] langparams);
         void Disconnect();
         void Disconnect(string message);

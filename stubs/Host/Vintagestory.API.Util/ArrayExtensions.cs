@@ -3,6 +3,17 @@ namespace Vintagestory.API.Util
 {
     public static class ArrayExtensions
     {
+        /// <summary>Puts the elements in a random order (Fisher-Yates) drawn from rand.</summary>
+        public static T[] Shuffle<T>(this T[] array, System.Random rand)
+        {
+            for (int i = array.Length - 1; i > 0; i--)
+            {
+                int j = rand.Next(i + 1);
+                (array[i], array[j]) = (array[j], array[i]);
+            }
+            return array;
+        }
+
         /// <summary>Sets every element to the value.</summary>
         public static T[] Fill<T>(this T[] array, T value)
         {

@@ -4,6 +4,8 @@ namespace Vintagestory.API.Util
     public static class StringUtil
     {
         /// <summary>Ordinal equality.</summary>
+        /// <summary>Whether s starts with value, comparing ordinally.</summary>
+        public static bool StartsWithFast(this string s, string value) => s.StartsWith(value, System.StringComparison.Ordinal);
         public static bool EqualsFast(this string s, string value) => string.Equals(s, value, System.StringComparison.Ordinal);
         public static bool EndsWithOrdinal(this string s, string value) => s.EndsWith(value, System.StringComparison.Ordinal);
         public static bool StartsWithOrdinal(this string s, string value) => s.StartsWith(value, System.StringComparison.Ordinal);

@@ -82,6 +82,7 @@ namespace Vintagestory.Common
             if (blockId == 0) BlockIds.Remove(key); else BlockIds[key] = blockId;
             var block = world.GetBlock(blockId);
             if (block?.EntityClass != null) SpawnBlockEntity(block.EntityClass, key, byItemstack);
+            (world.Api as ClientCoreAPI)?.EventImpl.TriggerBlockChanged(key.Copy(), old);
         }
 
         public void SetBlock(int blockId, BlockPos pos, int layer)

@@ -10,6 +10,8 @@ namespace Vintagestory.Common
     public class ClientEventAPI : EventApiBase, IClientEventAPI
     {
         public event Action LevelFinalize;
+        public event BlockChangedDelegate BlockChanged;
+        public void TriggerBlockChanged(Vintagestory.API.MathTools.BlockPos pos, Block oldBlock) => BlockChanged?.Invoke(pos, oldBlock);
         public event ActionBoolReturn ReloadShader;
         public event Action BlockTexturesLoaded;
         public event Action LeaveWorld;

@@ -33,6 +33,16 @@ namespace Vintagestory.Common
             intoTexture.TextureId = id;
         }
 
+        public int GetOrLoadTexture(AssetLocation name)
+        {
+            LoadedTexture tex = null;
+            GetOrLoadTexture(name, ref tex);
+            return tex.TextureId;
+        }
+
+        public void RemoveTexture(AssetLocation name) => textureIds.Remove(name);
+        public int BoundTexture;
+        public void BindTexture2d(int textureid) => BoundTexture = textureid;
         public void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50) { }
         public void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null) => Drawn.Add($"2d {textureid} at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
         public void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50) => Render2DTexture(textTexture.TextureId, posX, posY, textTexture.Width, textTexture.Height, z);

@@ -49,6 +49,7 @@ namespace Vintagestory.Common
         }
 
         public void SendMessage(int groupId, string message, EnumChatType chatType, string data = null) { lock (Messages) Messages.Add(message); }
+        public void SendLocalisedMessage(int groupId, string message, params object[] args) => SendMessage(groupId, Vintagestory.API.Config.Lang.Get(message, args), EnumChatType.Notification);
         public void SendIngameError(string code, string message = null, params object[] langparams) { lock (Messages) Messages.Add(message ?? code); }
         public void Disconnect() => Disconnect(null);
         public void Disconnect(string message) { ConnectionState = EnumClientState.Offline; OnDisconnect?.Invoke(this); }

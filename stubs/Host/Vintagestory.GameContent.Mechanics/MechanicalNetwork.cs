@@ -5,5 +5,7 @@ namespace Vintagestory.GameContent.Mechanics
     public class MechanicalNetwork
     {
         public float Speed { get; set; }
+        /// <summary>The speed the client shows.</summary>
+        public float clientSpeed;
     }
 }
