@@ -24,8 +24,10 @@ namespace BarkCanoe
             // Apply runtime patches
             harmony = new Harmony("com.barkcanoe.patches");
             // PatchAll applies every Harmony-attributed class in this assembly, including the
-            // EntityBoat physics postfix.
-            harmony.PatchAll();
+            // EntityBoat physics postfix. That postfix acts on the server only, and where both
+            // sides run in one process a second PatchAll would apply it twice, so only the
+            // server side patches.
+            if (api.Side == EnumAppSide.Server) harmony.PatchAll();
             api.Logger.Notification("[BarkCanoe] Harmony patches applied!");
             api.Logger.Notification("[BarkCanoe] Block entities registered!");
             api.Logger.Notification("[BarkCanoe] Mod initialization complete!");

@@ -10,6 +10,7 @@ namespace BarkCanoe
     /// <summary>
     /// Harmony patches that modify EntityBoat speed calculations at runtime
     /// </summary>
+    [HarmonyPatch]
     public class BoatSpeedPatches
     {
         // Dictionary to store configured boat speed multipliers by entity ID
@@ -56,7 +57,7 @@ namespace BarkCanoe
                 // Counts the boat as mounted only if a player within five blocks is mounted on
                 // this exact entity.
                 var playersNearby = __instance.World.GetEntitiesAround(__instance.Pos.XYZ, 5.0f, 5.0f, 
-                    e => e is EntityPlayer p && p.MountedOn?.MountSupplier is Entity ent && ent.EntityId == __instance.EntityId);
+                    e => e is EntityPlayer p && p.MountedOn?.Entity is Entity ent && ent.EntityId == __instance.EntityId);
                 
                 if (playersNearby != null && playersNearby.Length > 0)
                 {

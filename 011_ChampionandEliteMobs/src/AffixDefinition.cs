@@ -6,8 +6,13 @@ namespace Champion_and_Elite_Mobs;
 public sealed record AffixDefinition(
     MonsterAffix Affix,
     string DisplayName,
-    float SpeedMultiplier,
-    float OutgoingDamageMultiplier,
-    float IncomingDamageMultiplier,
-    float StabilityDamageMultiplier,
-    string[]? ParseAliases = null);
+    float SpeedMultiplier = 1f,
+    float DamageMultiplier = 1f,
+    float DamageTakenMultiplier = 1f,
+    float TemporalBurnFraction = 1f,
+    string[]? ParseAliases = null)
+{
+    public float OutgoingDamageMultiplier => DamageMultiplier;
+    public float IncomingDamageMultiplier => DamageTakenMultiplier;
+    public float StabilityDamageMultiplier => TemporalBurnFraction;
+}

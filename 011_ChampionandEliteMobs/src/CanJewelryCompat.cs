@@ -42,8 +42,8 @@ namespace Champion_and_Elite_Mobs
 
         internal static void TryDropGemForMob(Entity entity, MonsterRank rank)
         {
-            // Only champions and elite bosses can drop gems.
-            if (!_enabled || (rank != MonsterRank.Champion && rank != MonsterRank.EliteBoss))
+            // Only champions and uniques (the elite bosses) can drop gems.
+            if (!_enabled || (rank != MonsterRank.Champion && rank != MonsterRank.Unique))
                 return;
 
             var world = entity.World;

@@ -358,7 +358,7 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
 
         // On success the bar reports full progress. Otherwise it reports the quality built up so
         // far out of the recipe duration.
-        return MakeTransitionState(success ? recipe.Duration : quality, recipe.Duration, success ? BrewConvertState.Done : BrewConvertState.Brewing);
+        return MakeTransitionState(success ? recipe.Duration : quality, recipe.Duration, success ? BrewConvertState.Brewed : BrewConvertState.Brewing);
     }
 
     public override string GetPlacedBlockInfo(IWorldAccessor world, BlockPos pos, IPlayer forPlayer)

@@ -289,7 +289,7 @@ namespace CoffeeMod
             // Contents are written to the block item on every update so the pot's stack always
             // mirrors the inventory.
             ownBlock.SetContents(ItemStack, GetStacks());
-            ownBlock.Update(Api.World, ItemStack, Inventory);
+            ownBlock.Update(Api.World, ItemStack, Inventory, false);
         }
 
         void SyncInventoryLiquidTemperature(float targetTemperature)

@@ -1,7 +1,6 @@
 using System;
 using System.Timers;
-using Firestarter.AttributesHandlers;
-using Firestarter.Packets;
+using Packets;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

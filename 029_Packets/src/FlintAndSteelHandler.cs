@@ -3,7 +3,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Client;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Common.Entities;
-using FireStarters.src;
 
 /// <summary>
 /// Client-side driver for the flint-and-steel hold: one press schedules sounds, sparks, a break
@@ -364,7 +363,7 @@ public class FlintAndSteelHandler
                 if (FirestarterClient.AnimationConfigs.TryGetValue(animationName, out var config))
                 {
                     firestarterClient.StartLocalAnimation(
-                        entity, animationName, config.Speed, config.Weight, config.HoldTime, config.EasingCurve);
+                        entity, animationName, config.easeInSpeed, config.easeOutSpeed, config.weight, config.elementWeight);
 
                     // Each animation is also announced to the server so other players see it.
                     firestarterClient.SendAnimationPacket(entity.PlayerUID, animationName, true);

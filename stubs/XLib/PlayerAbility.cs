@@ -21,17 +21,19 @@ namespace XLib.XLeveling
             return tier <= 0 || index >= Ability.Values.Length ? 0 : Ability.Values[index];
         }
 
-        /// <summary>Value as a fraction (a percentage divided by 100).</summary>
-        public float FValue(int id, int tier = 0) => Value(id, tier) * 0.01f;
+        /// <summary>The reached tier's id-th value as a fraction (a percentage divided by 100); defaultValue below tier 1.</summary>
+        public float FValue(int id, float defaultValue = 0f) => Tier <= 0 ? defaultValue : Value(id) / 100f;
 
         /// <summary>A value that grows with the skill level: the tier's id-th value (base) plus the next (per level) times the level, at most the one after (the cap).</summary>
         public int SkillDependentValue(int id = 0)
         {
+            // Only a tier that lists a per-level gain and a cap (three values from id) grows with the level.
+            if (id + 2 >= Ability.ValuesPerTier) return Value(id);
             int value = Value(id) + Value(id + 1) * PlayerSkill.Level;
             int max = Value(id + 2);
             return max > 0 && value > max ? max : value;
         }
 
-        public float SkillDependentFValue(int id = 0) => SkillDependentValue(id) * 0.01f;
+        public float SkillDependentFValue(int id = 0) => SkillDependentValue(id) / 100f;
     }
 }

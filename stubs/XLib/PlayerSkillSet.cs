@@ -32,7 +32,7 @@ namespace XLib.XLeveling
                 if (skills.TryGetValue(skillId, out var skill)) return skill;
                 var known = XLeveling.Instance(entity.Api)?.GetSkill(skillId);
                 if (known == null) return null;
-                return skills[skillId] = new PlayerSkill(known);
+                return skills[skillId] = new PlayerSkill(known, this);
             }
         }
     }

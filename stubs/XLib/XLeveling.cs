@@ -47,6 +47,14 @@ namespace XLib.XLeveling
 
         public Skill GetSkill(string name) => Skills.FirstOrDefault(s => s.Name == name);
 
+        /// <summary>The skill of this name; null when none is registered (logged unless silent).</summary>
+        public Skill GetSkill(string name, bool logError)
+        {
+            var skill = GetSkill(name);
+            if (skill == null && logError) Mod?.Logger.Warning("Skill {0} is not registered", name);
+            return skill;
+        }
+
         public Skill GetSkill(int id) => id >= 0 && id < Skills.Count ? Skills[id] : null;
     }
 }

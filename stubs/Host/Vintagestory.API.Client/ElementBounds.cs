@@ -58,6 +58,7 @@ namespace Vintagestory.API.Client
         public ElementBounds WithSizing(ElementSizing horizontal, ElementSizing vertical) { horizontalSizing = horizontal; verticalSizing = vertical; return this; }
         public ElementBounds WithSizing(ElementSizing sizing) => WithSizing(sizing, sizing);
         public ElementBounds FixedGrow(double width, double height) { fixedWidth += width; fixedHeight += height; return this; }
+        public ElementBounds FixedGrow(double amount) => FixedGrow(amount, amount);
         public ElementBounds WithParent(ElementBounds parent) { ParentBounds = parent; return this; }
         public ElementBounds WithChild(ElementBounds child) { ChildBounds.Add(child); child.ParentBounds = this; return this; }
         public ElementBounds WithChildren(params ElementBounds[] children) { foreach (var c in children) WithChild(c); return this; }

@@ -90,6 +90,7 @@ namespace Vintagestory.API.Client
         public GuiElementRichtext GetRichtext(string key) => GetElement(key) as GuiElementRichtext;
         public GuiElementDynamicText GetDynamicText(string key) => GetElement(key) as GuiElementDynamicText;
         public GuiElementCustomDraw GetCustomDraw(string key) => GetElement(key) as GuiElementCustomDraw;
+        public GuiElementDialogTitleBar GetTitleBar(string key) => GetElement(key) as GuiElementDialogTitleBar;
         public GuiElementStatbar GetStatbar(string key) => GetElement(key) as GuiElementStatbar;
         public GuiElementStaticText GetStaticText(string key) => GetElement(key) as GuiElementStaticText;
         public GuiElementScrollbar GetScrollbar(string key) => GetElement(key) as GuiElementScrollbar;

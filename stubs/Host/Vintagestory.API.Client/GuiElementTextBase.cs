@@ -13,6 +13,7 @@ namespace Vintagestory.API.Client
         public string text;
         public GuiElementTextBase(ICoreClientAPI capi, string text, CairoFont font, ElementBounds bounds) : base(capi, bounds) { this.text = text; Font = font ?? CairoFont.WhiteSmallText(); }
         public virtual string GetText() => text;
+        public string Text { get => text; set => text = value; }
         public override void ComposeElements(Context ctx, ImageSurface surface)
         {
             Font.SetupContext(ctx);
@@ -52,8 +53,10 @@ namespace Vintagestory.API.Client
         public void BeforeCalcBounds() { }
     }
 
-    public class LinkTextComponent
+    public class LinkTextComponent : RichTextComponent
     {
+        public LinkTextComponent() : base(null, null, null) { }
+        public LinkTextComponent(ICoreClientAPI api, string displayText, CairoFont font, Action<LinkTextComponent> onLinkClicked) : base(api, displayText, font) { this.onLinkClicked = onLinkClicked; }
         public string Href;
         public Action<LinkTextComponent> onLinkClicked;
         /// <summary>Acts as a click on the link.</summary>

@@ -19,6 +19,9 @@ namespace Vintagestory.API.Client
         ITesselatorManager TesselatorManager { get; }
         ITesselatorAPI Tesselator { get; }
         ITextureAtlasAPI BlockTextureAtlas { get; }
+        ITextureAtlasAPI ItemTextureAtlas { get; }
+        /// <summary>Whether the player has hidden the GUI.</summary>
+        bool HideGuis { get; }
         bool IsSinglePlayer { get; }
         bool IsGamePaused { get; }
         long ElapsedMilliseconds { get; }

@@ -14,5 +14,7 @@ namespace Vintagestory.API.Client
         TextTextureUtil TextTexture { get; }
         IconUtil Icons { get; }
         void PlaySound(string soundname, bool randomizePitch = false, float volume = 1);
+        /// <summary>Loads an svg asset as a texture of the size (less the padding on each side), tinted by color.</summary>
+        LoadedTexture LoadSvgWithPadding(Vintagestory.API.Common.AssetLocation loc, int textureWidth, int textureHeight, int padding = 0, int? color = 0);
     }
 }

@@ -12,6 +12,7 @@ namespace Vintagestory.API.Client
         void SetVolume(float val);
         void SetPitch(float val);
         void SetPosition(float x, float y, float z);
+        void SetPosition(Vintagestory.API.MathTools.Vec3f position);
         void SetLooping(bool on);
         /// <summary>Moves the volume to the value over the seconds (at once in the stand-in), then calls onFaded.</summary>
         void FadeTo(double newVolume, float duration, System.Action<ILoadedSound> onFaded);

@@ -20,6 +20,7 @@ namespace Vintagestory.API.Client
         double[] PerspectiveProjectionMat { get; }
         float[] CurrentProjectionMatrix { get; }
         float[] CameraMatrixOriginf { get; }
+        double[] CameraMatrixOrigin { get; }
         IShaderProgram CurrentActiveShader { get; }
         void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null);
         void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50);

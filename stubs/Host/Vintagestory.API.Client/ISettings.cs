@@ -6,6 +6,7 @@ namespace Vintagestory.API.Client
     {
         ISettingsClass<int> Int { get; }
         ISettingsClass<string> String { get; }
+        ISettingsClass<bool> Bool { get; }
     }
 
     public interface ISettingsClass<T>

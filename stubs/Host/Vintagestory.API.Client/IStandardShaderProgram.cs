@@ -21,5 +21,6 @@ namespace Vintagestory.API.Client
         float[] ModelMatrix { set; }
         float[] ViewMatrix { set; }
         float[] ProjectionMatrix { set; }
+        int Tex2D { set; }
     }
 }

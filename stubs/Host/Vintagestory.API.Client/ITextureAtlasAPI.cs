@@ -9,6 +9,8 @@ namespace Vintagestory.API.Client
     {
         Size2i Size { get; }
         TextureAtlasPosition UnknownTexturePosition { get; }
+        /// <summary>The atlas's textures (one per atlas page).</summary>
+        System.Collections.Generic.List<LoadedTexture> AtlasTextures { get; }
         /// <summary>The texture's position, placing it first when it is new; false when the texture asset is missing.</summary>
         bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
     }

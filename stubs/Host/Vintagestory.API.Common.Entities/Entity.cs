@@ -21,6 +21,9 @@ namespace Vintagestory.API.Common.Entities
         public EntityPos PreviousServerPos = new EntityPos();
         public bool Alive = true;
         public EnumEntityState State = EnumEntityState.Active;
+        /// <summary>Whether ray picks are handed down to the behaviors, and whether the server keeps the animation poses.</summary>
+        public bool trickleDownRayIntersects;
+        public bool requirePosesOnServer;
         public SyncedTreeAttribute WatchedAttributes = new SyncedTreeAttribute();
         public SyncedTreeAttribute Attributes = new SyncedTreeAttribute();
         public EntityDespawnData DespawnReason;
@@ -129,6 +132,10 @@ namespace Vintagestory.API.Common.Entities
 
         public virtual void AfterInitialized(bool onFirstSpawn) { foreach (var b in Behaviors.ToArray()) b.AfterInitialized(onFirstSpawn); }
         public virtual void OnGameTick(float dt) { foreach (var b in Behaviors.ToArray()) b.OnGameTick(dt); }
+        /// <summary>The entity's shape is about to be made into a mesh (on the client); the stand-in meshes nothing, the behaviors are told.</summary>
+        public virtual void OnTesselation(ref Shape entityShape, string shapePathForLogging) { foreach (var b in Behaviors.ToArray()) b.OnTesselated(); }
+        /// <summary>The entity went active or inactive (e.g. its chunk unloaded).</summary>
+        public virtual void OnStateChanged(EnumEntityState beforeState) { }
         public virtual void OnEntitySpawn() { foreach (var b in Behaviors.ToArray()) b.OnEntitySpawn(); }
         public virtual void OnEntityLoaded() { foreach (var b in Behaviors.ToArray()) b.OnEntityLoaded(); }
         public virtual void OnEntityDespawn(EntityDespawnData despawn) { foreach (var b in Behaviors.ToArray()) b.OnEntityDespawn(despawn); }
@@ -183,6 +190,7 @@ namespace Vintagestory.API.Common.Entities
 
         public virtual void TeleportTo(Vec3d position) { ServerPos.SetPos(position); Pos.SetPos(position); }
         public virtual void TeleportTo(EntityPos position) { ServerPos.SetFrom(position); Pos.SetFrom(position); }
+        public virtual void TeleportTo(EntityPos position, System.Action onTeleported) { TeleportTo(position); onTeleported?.Invoke(); }
 
         /// <summary>The entity's saved state (the id stays the world's to give): code, position, alive flag and both attribute trees.</summary>
         public virtual void ToBytes(System.IO.BinaryWriter writer, bool forClient)

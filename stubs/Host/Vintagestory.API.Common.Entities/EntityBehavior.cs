@@ -15,6 +15,8 @@ namespace Vintagestory.API.Common.Entities
         public virtual void Initialize(EntityProperties properties, JsonObject attributes) { }
         public virtual void AfterInitialized(bool onFirstSpawn) { }
         public virtual void OnGameTick(float deltaTime) { }
+        /// <summary>Called after the entity's shape was made into a mesh (on the client).</summary>
+        public virtual void OnTesselated() { }
         public virtual void OnEntitySpawn() { }
         public virtual void OnEntityLoaded() { }
         public virtual void OnEntityDespawn(EntityDespawnData despawn) { }

@@ -23,6 +23,14 @@ namespace Vintagestory.API.Common.Entities
         public int YInt => (int)Math.Floor(Y);
         public int ZInt => (int)Math.Floor(Z);
 
+        /// <summary>A copy moved that far ahead in the facing (yaw) direction, horizontally.</summary>
+        public EntityPos HorizontalAheadCopy(double offset)
+        {
+            var p = Copy();
+            p.X += System.Math.Sin(Yaw) * offset;
+            p.Z += System.Math.Cos(Yaw) * offset;
+            return p;
+        }
         public EntityPos Copy() { var p = (EntityPos)MemberwiseClone(); p.Motion = Motion.Clone(); return p; }
         public EntityPos SetPos(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public EntityPos SetPos(Vec3d pos) => SetPos(pos.X, pos.Y, pos.Z);
@@ -30,7 +38,7 @@ namespace Vintagestory.API.Common.Entities
         public void SetPosWithDimension(Vec3d pos) { Dimension = (int)(pos.Y / 32768); SetPos(pos.X, pos.Y % 32768, pos.Z); }
         public EntityPos SetPos(BlockPos pos) => SetPos(pos.X, pos.Y, pos.Z);
         public EntityPos SetPos(EntityPos pos) => SetPos(pos.X, pos.Y, pos.Z);
-        public void SetFrom(EntityPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; Yaw = pos.Yaw; Pitch = pos.Pitch; Roll = pos.Roll; HeadYaw = pos.HeadYaw; HeadPitch = pos.HeadPitch; Dimension = pos.Dimension; Motion.Set(pos.Motion); }
+        public EntityPos SetFrom(EntityPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; Yaw = pos.Yaw; Pitch = pos.Pitch; Roll = pos.Roll; HeadYaw = pos.HeadYaw; HeadPitch = pos.HeadPitch; Dimension = pos.Dimension; Motion.Set(pos.Motion); return this; }
         public EntityPos Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
         public EntityPos SetYaw(float yaw) { Yaw = yaw; return this; }
         public double DistanceTo(Vec3d pos) => Math.Sqrt(SquareDistanceTo(pos));

@@ -11,6 +11,7 @@ namespace Vintagestory.API.Common.Entities
         public string[] Tags = new string[0];
         public JsonObject Attributes;
         public float Weight = 25;
+        public Vintagestory.API.Common.EnumHabitat Habitat = Vintagestory.API.Common.EnumHabitat.Land;
         public List<JsonObject> BehaviorsAsJsonObj = new List<JsonObject>();
         public Dictionary<string, string> Variant = new Dictionary<string, string>();
         public EntityServerProperties Server = new EntityServerProperties();

@@ -19,12 +19,15 @@ namespace Vintagestory.API.Common
         protected int minDuration, maxDuration;
         protected long durationUntilMs;
         protected float[] duringDayTimeFrames;
+        /// <summary>The task's own random source, seeded from its entity's id.</summary>
+        protected System.Random rand;
 
         public AiTaskBase(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig)
         {
             this.entity = entity;
             world = entity?.World;
             this.taskConfig = taskConfig;
+            rand = new System.Random((int)(entity?.EntityId ?? 0));
             pathTraverser = entity?.GetBehavior<EntityBehaviorTaskAI>()?.PathTraverser ?? new PathTraverserBase(entity);
             id = taskConfig?["id"].AsString(null) ?? taskConfig?["code"].AsString(null) ?? GetType().Name;
             slot = taskConfig?["slot"].AsInt(0) ?? 0;

@@ -46,6 +46,7 @@ namespace Vintagestory.API.Common
             => domainAndPath != null && domainAndPath.Contains(':') ? new AssetLocation(domainAndPath) : new AssetLocation(defaultDomain, domainAndPath);
 
         public string FirstCodePart() => Path?.Split('-')[0];
+        public string SecondCodePart() { var parts = Path?.Split('-'); return parts == null || parts.Length < 2 ? null : parts[1]; }
         public string FirstPathPart(int posFromLeft = 0) => Path?.Split('/')[posFromLeft];
         /// <summary>The last segment of the path (after the last '/').</summary>
         public string GetName() => Path?.Substring(Path.LastIndexOf('/') + 1);

@@ -8,5 +8,8 @@ namespace Vintagestory.API.Common
         public double PosX;
         public double PosY;
         public double PosZ;
+        public double RotationX;
+        public double RotationY;
+        public double RotationZ;
     }
 }

@@ -5,6 +5,8 @@ namespace Vintagestory.API.Common
 {
     public class Block : CollectibleObject
     {
+        /// <summary>The block's textures by face or texture code.</summary>
+        public System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture> Textures = new System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture>();
         /// <summary>The name of the block placed at the position.</summary>
         public virtual string GetPlacedBlockName(IWorldAccessor world, BlockPos pos) => Code?.ToString();
 
@@ -24,6 +26,12 @@ namespace Vintagestory.API.Common
         public BlockEntityBehaviorType[] BlockEntityBehaviors = new BlockEntityBehaviorType[0];
         public override bool IsLiquid() => LiquidCode != null;
         public string LiquidCode;
+        /// <summary>How long (s) it takes to break at mining speed 1.</summary>
+        public float Resistance = 2;
+        /// <summary>The tool tier needed to get its drops.</summary>
+        public int RequiredMiningTier;
+        /// <summary>How fast entities walk on or in it.</summary>
+        public float WalkSpeedMultiplier = 1;
         public int Replaceable;
         /// <summary>The placed block handles a right click before the held item does.</summary>
         public bool PlacedPriorityInteract;

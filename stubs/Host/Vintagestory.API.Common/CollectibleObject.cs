@@ -77,25 +77,31 @@ namespace Vintagestory.API.Common
 
         public virtual void SetDurability(ItemStack itemstack, int amount) => itemstack.Attributes.SetInt("durability", amount);
 
-        public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, int amount = 1)
+        /// <summary>Takes durability off the stack; at 0 the stack is destroyed, or with destroyOnZero false stays at 0 durability.</summary>
+        public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemSlot, int amount = 1, bool destroyOnZero = true)
         {
-            var stack = itemslot.Itemstack;
+            var stack = itemSlot.Itemstack;
             if (stack == null || GetMaxDurability(stack) <= 0) return;
             int left = GetRemainingDurability(stack) - amount;
             stack.Attributes.SetInt("durability", System.Math.Max(0, left));
-            if (left <= 0) itemslot.Itemstack = null;
-            itemslot.MarkDirty();
+            if (left <= 0 && destroyOnZero) itemSlot.Itemstack = null;
+            itemSlot.MarkDirty();
         }
 
-        /// <summary>As DamageItem; with destroyOnZero false a worn-out stack stays at 0 durability.</summary>
-        public virtual void DamageItem(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, int amount, bool destroyOnZero)
+        /// <summary>Called for each filled grid slot when a grid recipe is crafted: a tool loses one durability, anything else gives up the ingredient's quantity.</summary>
+        public virtual void OnConsumedByCrafting(ItemSlot[] allInputSlots, ItemSlot stackInSlot, IRecipeBase recipe, IRecipeIngredient fromIngredient, IPlayer byPlayer, int quantity)
         {
-            if (destroyOnZero) { DamageItem(world, byEntity, itemslot, amount); return; }
-            var stack = itemslot.Itemstack;
-            if (stack == null || GetMaxDurability(stack) <= 0) return;
-            stack.Attributes.SetInt("durability", System.Math.Max(0, GetRemainingDurability(stack) - amount));
-            itemslot.MarkDirty();
+            if ((fromIngredient as CraftingRecipeIngredient)?.IsTool == true)
+            {
+                DamageItem(byPlayer?.Entity?.World, byPlayer?.Entity, stackInSlot);
+                return;
+            }
+            stackInSlot.TakeOut(quantity);
+            stackInSlot.MarkDirty();
         }
+
+        /// <summary>Called on the output's collectible once a grid recipe has been crafted.</summary>
+        public virtual void OnCreatedByCrafting(ItemSlot[] allInputSlots, ItemSlot outputSlot, IRecipeBase byRecipe) { }
 
         /// <summary>A stack has a temperature once its "temperature" tree is set; the stand-in keeps the value as set (no cooling over time).</summary>
         public virtual bool HasTemperature(ItemStack itemstack) => itemstack?.Attributes?.HasAttribute("temperature") == true;
@@ -184,6 +190,15 @@ namespace Vintagestory.API.Common
         public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { }
         /// <summary>The light a stack gives off (hue, saturation, brightness): the collectible's LightHsv.</summary>
         public virtual byte[] GetLightHsv(IBlockAccessor blockAccessor, Vintagestory.API.MathTools.BlockPos pos, ItemStack stack = null) => LightHsv;
+        /// <summary>A block was broken with the stack in hand; the stand-in's tools take no wear here.</summary>
+        public virtual bool OnBlockBrokenWith(IWorldAccessor world, Entity byEntity, ItemSlot itemslot, BlockSelection blockSel, float dropQuantityMultiplier = 1) => true;
+        /// <summary>The tool modes offered for the stack (null: none).</summary>
+        public virtual SkillItem[] GetToolModes(ItemSlot slot, Vintagestory.API.Client.IClientPlayer forPlayer, BlockSelection blockSel) => null;
+        /// <summary>The chosen tool mode, kept in the stack's "toolMode" attribute.</summary>
+        public virtual int GetToolMode(ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel) => slot?.Itemstack?.Attributes.GetInt("toolMode") ?? 0;
+        public virtual void SetToolMode(ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel, int toolMode) => slot?.Itemstack?.Attributes.SetInt("toolMode", toolMode);
+        /// <summary>The third-person animation played when hitting with the stack.</summary>
+        public virtual string GetHeldTpHitAnimation(ItemSlot slot, Entity byEntity) => Attributes?["heldTpHitAnimation"].AsString("breakhand") ?? "breakhand";
         /// <summary>Client: called before the stack is drawn; the stand-in draws nothing.</summary>
         public virtual void OnBeforeRender(Vintagestory.API.Client.ICoreClientAPI capi, ItemStack itemstack, EnumItemRenderTarget target, ref Vintagestory.API.Client.ItemRenderInfo renderInfo) { }
 
@@ -200,6 +215,9 @@ namespace Vintagestory.API.Common
             }
             return list.ToArray();
         }
+
+        /// <summary>A held use begins (attack or interact); the stand-in's client calls the matching OnHeldAttackStart/OnHeldInteractStart itself, so nothing more happens here.</summary>
+        public virtual void OnHeldUseStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumHandInteract useType, bool firstEvent, ref EnumHandHandling handling) { }
 
         public virtual void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling)
         {

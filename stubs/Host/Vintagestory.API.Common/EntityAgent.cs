@@ -8,6 +8,7 @@ namespace Vintagestory.API.Common
         public override bool IsCreature => true;
         public EntityControls Controls = new EntityControls();
         public EntityControls ServerControls = new EntityControls();
+        protected EntityControls servercontrols => ServerControls;
         public ItemSlot LeftHandItemSlot;
         public virtual ItemSlot RightHandItemSlot { get; set; }
         public virtual ItemSlot ActiveHandItemSlot => RightHandItemSlot;
@@ -27,6 +28,9 @@ namespace Vintagestory.API.Common
         public long HerdId;
 
         public virtual bool TryGiveItemStack(ItemStack itemstack) => false;
+
+        /// <summary>How fast the agent may walk: its blended "walkspeed" stat.</summary>
+        public virtual double GetWalkSpeedMultiplier(double groundDragFactor = 0.3) => Stats.GetBlended("walkspeed");
 
         /// <summary>Sits down on a free seat: the seat takes the agent as passenger and its entity hears of it.</summary>
         public virtual bool TryMount(IMountableSeat onmount)

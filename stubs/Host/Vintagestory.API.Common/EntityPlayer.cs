@@ -1,9 +1,14 @@
 // Stand-in for the host game's API.
 namespace Vintagestory.API.Common
 {
+    /// <summary>Called with each walked slot; false stops the walk.</summary>
+    public delegate bool OnInventorySlot(ItemSlot slot);
+
     public class EntityPlayer : EntityAgent
     {
         public string PlayerUID;
+        /// <summary>The block the player looks at, or null.</summary>
+        public BlockSelection BlockSelection { get; set; }
         /// <summary>Raised each time a foot of the walking player touches the ground.</summary>
         public event System.Action OnFootStep;
         public void TriggerFootStep() => OnFootStep?.Invoke();
@@ -19,8 +24,23 @@ namespace Vintagestory.API.Common
             AddBehavior(new Vintagestory.GameContent.EntityBehaviorPlayerInventory(this));
         }
         public IPlayer Player => World?.PlayerByUid(PlayerUID);
+
+        /// <summary>Calls the handler with each slot of the player's own inventories (hotbar first) until it returns false.</summary>
+        public void WalkInventory(OnInventorySlot handler)
+        {
+            var invMan = Player?.InventoryManager;
+            if (invMan == null) return;
+            var hotbar = invMan.GetHotbarInventory();
+            var inventories = new System.Collections.Generic.List<IInventory>();
+            if (hotbar != null) inventories.Add(hotbar);
+            foreach (var inv in invMan.Inventories.Values) if (inv != null && !inventories.Contains(inv)) inventories.Add(inv);
+            foreach (var inv in inventories)
+                foreach (var slot in inv)
+                    if (!handler(slot)) return;
+        }
         /// <summary>Where the camera is: at the player's eyes.</summary>
-        public Vintagestory.API.MathTools.Vec3d CameraPos => Pos.XYZ.Add(LocalEyePos);
+        public Vintagestory.API.MathTools.Vec3d CameraPos { get => cameraPos ?? Pos.XYZ.Add(LocalEyePos); set => cameraPos = value; }
+        Vintagestory.API.MathTools.Vec3d cameraPos;
         public override ItemSlot ActiveHandItemSlot => Player?.InventoryManager?.ActiveHotbarSlot;
         /// <summary>A player's right hand is its active hotbar slot, unless a slot was set.</summary>
         public override ItemSlot RightHandItemSlot { get => base.RightHandItemSlot ?? ActiveHandItemSlot; set => base.RightHandItemSlot = value; }
@@ -30,8 +50,7 @@ namespace Vintagestory.API.Common
         public override byte[] LightHsv { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get => base.LightHsv; set => base.LightHsv = value; }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void OnGameTick(float dt) => base.OnGameTick(dt);
-        /// <summary>How fast the player may walk: its blended "walkspeed" stat.</summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public virtual double GetWalkSpeedMultiplier(double groundDragFactor = 0.3) => Stats.GetBlended("walkspeed");
+        public override double GetWalkSpeedMultiplier(double groundDragFactor = 0.3) => base.GetWalkSpeedMultiplier(groundDragFactor);
     }
 }

@@ -9,5 +9,7 @@ namespace Vintagestory.API.Common
         IMountableSeat[] Seats { get; }
         Entity Controller { get; }
         bool AnyMounted();
+        /// <summary>Where the mountable is: its entity's position.</summary>
+        EntityPos Position => (this as EntityBehavior)?.entity.SidedPos ?? (this as Entity)?.SidedPos;
     }
 }

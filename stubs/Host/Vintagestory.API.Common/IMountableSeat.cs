@@ -11,5 +11,7 @@ namespace Vintagestory.API.Common
         Vintagestory.API.Common.Entities.Entity Passenger => null;
         /// <summary>What the seat belongs to (e.g. an entity's seatable behaviour).</summary>
         IMountable MountSupplier => null;
+        /// <summary>Where a passenger sits.</summary>
+        Vintagestory.API.Common.Entities.EntityPos SeatPosition => Entity?.SidedPos;
     }
 }

@@ -31,6 +31,8 @@ namespace Vintagestory.API.Common
         IList<Item> Items { get; }
         List<CollectibleObject> Collectibles { get; }
         List<EntityProperties> EntityTypes { get; }
+        /// <summary>The loaded crafting grid recipes.</summary>
+        List<GridRecipe> GridRecipes { get; }
         Block GetBlock(int blockId);
         Block GetBlock(AssetLocation blockCode);
         Item GetItem(int itemId);
@@ -39,6 +41,8 @@ namespace Vintagestory.API.Common
         Entity GetEntityById(long entityId);
         /// <summary>The first block or entity on the line from fromPos to toPos; both stay null when nothing is hit.</summary>
         void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection);
+        /// <summary>The first block and entity along the ray (from its origin to origin + dir).</summary>
+        void RayTraceForSelection(Ray ray, ref BlockSelection blockSelection, ref EntitySelection entitySelection) => RayTraceForSelection(ray.origin, ray.origin + ray.dir, ref blockSelection, ref entitySelection);
         Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
         Entity GetNearestEntity(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null);
         IPlayer NearestPlayer(double x, double y, double z);
@@ -47,6 +51,7 @@ namespace Vintagestory.API.Common
         Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null);
         Entity SpawnItemEntity(ItemStack itemstack, BlockPos pos, Vec3d velocity = null);
         void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);

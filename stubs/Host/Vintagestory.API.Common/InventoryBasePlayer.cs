@@ -6,5 +6,7 @@ namespace Vintagestory.API.Common
     {
         protected InventoryBasePlayer(string className, string playerUID, ICoreAPI api) : base(className, playerUID, api) { }
         protected InventoryBasePlayer(string inventoryID, ICoreAPI api) : base(inventoryID, api) { }
+        /// <summary>The owning player (by the instance id, the player's uid); null while the inventory has no world.</summary>
+        public IPlayer Player => Api?.World?.PlayerByUid(instanceID);
     }
 }

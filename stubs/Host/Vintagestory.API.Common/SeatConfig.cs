@@ -8,5 +8,8 @@ namespace Vintagestory.API.Common
         public bool Controllable;
         public float BodyYawLimit;
         public string Animation;
+        /// <summary>The shape's attachment point the seat sits at, and an extra offset.</summary>
+        public string APName;
+        public Vintagestory.API.MathTools.Vec3f MountOffset;
     }
 }

@@ -10,6 +10,8 @@ namespace Vintagestory.API.Common
         public ShapeElement[] Elements;
         /// <summary>The shape's textures by code.</summary>
         public System.Collections.Generic.Dictionary<string, AssetLocation> Textures;
+        public int TextureWidth = 16;
+        public int TextureHeight = 16;
 
         public Shape Clone() => new Shape { Elements = Elements?.Select(e => e.Clone()).ToArray(), Textures = Textures == null ? null : new System.Collections.Generic.Dictionary<string, AssetLocation>(Textures) };
 

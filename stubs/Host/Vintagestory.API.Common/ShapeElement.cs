@@ -8,6 +8,10 @@ namespace Vintagestory.API.Common
     {
         public string Name;
         public ShapeElement[] Children;
+        /// <summary>The box's corners (in 1/16 block) and its faces by facing code.</summary>
+        public double[] From;
+        public double[] To;
+        public System.Collections.Generic.Dictionary<string, ShapeElementFace> Faces;
         /// <summary>The six faces (north, east, south, west, up, down), null where a face is absent.</summary>
         public ShapeElementFace[] FacesResolved = new ShapeElementFace[6];
 

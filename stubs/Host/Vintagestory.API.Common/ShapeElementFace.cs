@@ -5,6 +5,7 @@ namespace Vintagestory.API.Common
     public class ShapeElementFace
     {
         public string Texture;
+        public float[] Uv;
         public bool Enabled = true;
 
         public ShapeElementFace Clone() => (ShapeElementFace)MemberwiseClone();

@@ -4,6 +4,9 @@ namespace Vintagestory.API.Config
     public static class GlobalConstants
     {
         public const int GeneralChatGroup = 0;
+        /// <summary>How much sneaking and sprinting change walking speed.</summary>
+        public static float SneakSpeedMultiplier = 0.5f;
+        public static float SprintSpeedMultiplier = 1.5f;
         /// <summary>Sends a message to the chat group the player has open.</summary>
         public const int CurrentChatGroup = -1;
         /// <summary>Attribute trees that don't make two stacks different (the default ignore list of stack comparisons).</summary>

@@ -9,6 +9,15 @@ namespace Vintagestory.API.Config
     {
         public static Dictionary<string, string> Translations { get; } = new Dictionary<string, string>();
 
+        /// <summary>Whether the key has a translation.</summary>
+        public static bool HasTranslation(string key, bool findWildcarded = true, bool logErrors = true) => key != null && Translations.ContainsKey(key);
+
+        /// <summary>The translation without formatting; an unknown key stands for itself.</summary>
+        public static string GetUnformatted(string key) => key != null && Translations.TryGetValue(key, out var t) ? t : key;
+
+        /// <summary>As Get, in the given language (the stand-in has one language).</summary>
+        public static string GetL(string langcode, string key, params object[] args) => Get(key, args);
+
         public static string Get(string key, params object[] args)
         {
             string text = key != null && Translations.TryGetValue(key, out var t) ? t : key;

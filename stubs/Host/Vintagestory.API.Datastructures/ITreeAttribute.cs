@@ -7,6 +7,14 @@ namespace Vintagestory.API.Datastructures
     public interface ITreeAttribute : IAttribute, IEnumerable<KeyValuePair<string, IAttribute>>
     {
         IAttribute this[string key] { get; set; }
+        /// <summary>A copy with the attributes in key order (sub-trees sorted too when recursive).</summary>
+        ITreeAttribute SortedCopy(bool recursive = false)
+        {
+            var copy = new TreeAttribute();
+            foreach (var kv in System.Linq.Enumerable.OrderBy(this, kv => kv.Key, System.StringComparer.Ordinal))
+                copy[kv.Key] = recursive && kv.Value is ITreeAttribute sub ? sub.SortedCopy(true) : kv.Value.Clone();
+            return copy;
+        }
         int Count { get; }
         int GetHashCode(string[] ignoredAttributes);
         IAttribute[] Values { get; }

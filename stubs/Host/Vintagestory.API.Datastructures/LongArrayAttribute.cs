@@ -5,6 +5,8 @@ namespace Vintagestory.API.Datastructures
 {
     public class LongArrayAttribute : ScalarAttribute<long[]>
     {
+        /// <summary>The values read as unsigned 32-bit numbers.</summary>
+        public uint[] AsUint => System.Array.ConvertAll(value, v => (uint)v);
         public LongArrayAttribute() { value = new long[0]; }
         public LongArrayAttribute(long[] value) { this.value = value; }
         public override int GetAttributeId() => 14;

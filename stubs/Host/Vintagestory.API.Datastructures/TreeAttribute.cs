@@ -17,7 +17,7 @@ namespace Vintagestory.API.Datastructures
         {
             [1] = () => new IntAttribute(), [2] = () => new LongAttribute(), [3] = () => new DoubleAttribute(),
             [4] = () => new FloatAttribute(), [5] = () => new StringAttribute(), [6] = () => new TreeAttribute(),
-            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [12] = () => new FloatArrayAttribute(), [11] = () => new StringArrayAttribute(), [14] = () => new LongArrayAttribute(),
+            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [12] = () => new FloatArrayAttribute(), [11] = () => new StringArrayAttribute(), [13] = () => new IntArrayAttribute(), [14] = () => new LongArrayAttribute(),
         };
 
         public static void RegisterAttribute(int id, Func<IAttribute> factory) => Factories[id] = factory;
@@ -75,6 +75,8 @@ namespace Vintagestory.API.Datastructures
         public byte[] GetBytes(string key, byte[] defaultValue = null) => GetAttribute(key) is ByteArrayAttribute a ? a.value : defaultValue;
         public ItemStack GetItemstack(string key, ItemStack defaultValue = null) => GetAttribute(key) is ItemstackAttribute a ? a.value : defaultValue;
         public ITreeAttribute GetTreeAttribute(string key) => GetAttribute(key) as ITreeAttribute;
+        public string[] GetStringArray(string key, string[] defaultValue = null) => GetAttribute(key) is StringArrayAttribute a ? a.value : defaultValue;
+        public void SetStringArray(string key, string[] value) => attributes[key] = new StringArrayAttribute(value);
 
         public ITreeAttribute GetOrAddTreeAttribute(string key)
         {

@@ -22,6 +22,8 @@ namespace Vintagestory.API.MathTools
         public int Index { get; }
         public Vec3i Normali { get; }
         public Vec3f Normalf => new Vec3f(Normali.X, Normali.Y, Normali.Z);
+        /// <summary>The middle of the block's face on this side, in block units (0..1).</summary>
+        public Vec3f PlaneCenter => new Vec3f(0.5f + Normali.X * 0.5f, 0.5f + Normali.Y * 0.5f, 0.5f + Normali.Z * 0.5f);
         public Vec3d Normald => new Vec3d(Normali.X, Normali.Y, Normali.Z);
         public int HorizontalAngleIndex => System.Array.IndexOf(HORIZONTALS_ANGLEORDER, this);
         public EnumAxis Axis => Index == 0 || Index == 2 ? EnumAxis.Z : Index < 4 ? EnumAxis.X : EnumAxis.Y;

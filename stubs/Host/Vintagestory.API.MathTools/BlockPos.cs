@@ -68,6 +68,9 @@ namespace Vintagestory.API.MathTools
         public override bool Equals(object obj) => obj is BlockPos o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(X, Y, Z, dimension);
         public static bool operator ==(BlockPos a, BlockPos b) => a is null ? b is null : a.Equals(b);
+        public static BlockPos operator -(BlockPos a, BlockPos b) => new BlockPos(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        /// <summary>The position as the player sees it: relative to the world's middle on X and Z.</summary>
+        public Vec3i ToLocalPosition(Vintagestory.API.Common.ICoreAPI api) => new Vec3i(X - api.World.BlockAccessor.MapSizeX / 2, Y, Z - api.World.BlockAccessor.MapSizeZ / 2);
         public static bool operator !=(BlockPos a, BlockPos b) => !(a == b);
         public override string ToString() => X + ", " + Y + ", " + Z;
     }

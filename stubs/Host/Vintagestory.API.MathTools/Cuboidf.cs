@@ -9,6 +9,7 @@ namespace Vintagestory.API.MathTools
         public Cuboidf() { }
         public Cuboidf(float x1, float y1, float z1, float x2, float y2, float z2) { X1 = x1; Y1 = y1; Z1 = z1; X2 = x2; Y2 = y2; Z2 = z2; }
 
+        public Cuboidd ToDouble() => new Cuboidd(X1, Y1, Z1, X2, Y2, Z2);
         public float XSize => X2 - X1;
         public float YSize => Y2 - Y1;
         public float MaxY => System.Math.Max(Y1, Y2);

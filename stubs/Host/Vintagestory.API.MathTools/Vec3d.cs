@@ -13,6 +13,8 @@ namespace Vintagestory.API.MathTools
 
         public Vec3d() { }
         public Vec3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Vec3d(Vintagestory.API.Common.Entities.EntityPos pos) { X = pos.X; Y = pos.Y; Z = pos.Z; }
+        public static Vec3d Lerp(Vec3d start, Vec3d end, double t) => new Vec3d(start.X + (end.X - start.X) * t, start.Y + (end.Y - start.Y) * t, start.Z + (end.Z - start.Z) * t);
 
         public static Vec3d Zero => new Vec3d();
         public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z));
@@ -39,6 +41,7 @@ namespace Vintagestory.API.MathTools
         public Vec3d SubCopy(double x, double y, double z) => new Vec3d(X - x, Y - y, Z - z);
         public Vec3d SubCopy(Vec3d o) => SubCopy(o.X, o.Y, o.Z);
         public Vec3d Mul(double f) { X *= f; Y *= f; Z *= f; return this; }
+        public Vec3d Mul(double x, double y, double z) { X *= x; Y *= y; Z *= z; return this; }
         public Vec3d Scale(double f) => Mul(f);
         public Vec3d Negate() => Mul(-1);
         public double Length() => Math.Sqrt(X * X + Y * Y + Z * Z);

@@ -22,6 +22,7 @@ namespace Vintagestory.API.MathTools
         public Vec3f Add(float x, float y, float z) { X += x; Y += y; Z += z; return this; }
         public Vec3f Add(Vec3f o) => Add(o.X, o.Y, o.Z);
         public static Vec3f operator /(Vec3f a, float f) => new Vec3f(a.X / f, a.Y / f, a.Z / f);
+        public static Vec3f operator *(Vec3f a, float f) => new Vec3f(a.X * f, a.Y * f, a.Z * f);
         public Vec3f Mul(float f) { X *= f; Y *= f; Z *= f; return this; }
         public float Length() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
         public Vec3f Normalize() { float l = Length(); if (l > 0) Mul(1 / l); return this; }

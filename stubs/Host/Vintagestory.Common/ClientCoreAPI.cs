@@ -54,6 +54,9 @@ namespace Vintagestory.Common
         public ITesselatorAPI Tesselator { get; } = new Tesselator();
         ITextureAtlasAPI blockTextureAtlas;
         public ITextureAtlasAPI BlockTextureAtlas => blockTextureAtlas ??= new TextureAtlasAPI(Assets);
+        ITextureAtlasAPI itemTextureAtlas;
+        public ITextureAtlasAPI ItemTextureAtlas => itemTextureAtlas ??= new TextureAtlasAPI(Assets);
+        public bool HideGuis { get; set; }
         public readonly List<string> ChatLines = new List<string>();
         /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>
         public Func<string, string> SendToServer;

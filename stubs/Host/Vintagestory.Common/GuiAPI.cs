@@ -24,6 +24,10 @@ namespace Vintagestory.Common
         /// <summary>The GUI sounds played, by name.</summary>
         public readonly List<string> PlayedSounds = new List<string>();
         public void PlaySound(string soundname, bool randomizePitch = false, float volume = 1) => PlayedSounds.Add(soundname);
+        int nextSvgTextureId = 1000;
+        /// <summary>The stand-in draws no svg: an existing asset gives a texture id of the size, a missing one id 0.</summary>
+        public LoadedTexture LoadSvgWithPadding(Vintagestory.API.Common.AssetLocation loc, int textureWidth, int textureHeight, int padding = 0, int? color = 0)
+            => new LoadedTexture(capi, capi.Assets.Exists(loc) ? nextSvgTextureId++ : 0, textureWidth, textureHeight);
         public void DialogOpened(GuiDialog dialog) { if (!LoadedGuis.Contains(dialog)) LoadedGuis.Add(dialog); if (!OpenedGuis.Contains(dialog)) OpenedGuis.Add(dialog); }
         public void DialogClosed(GuiDialog dialog) => OpenedGuis.Remove(dialog);
 

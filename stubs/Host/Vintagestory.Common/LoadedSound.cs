@@ -16,6 +16,7 @@ namespace Vintagestory.Common
         public void SetVolume(float val) => Params.Volume = val;
         public void SetPitch(float val) => Params.Pitch = val;
         public void SetPosition(float x, float y, float z) => Params.Position = new Vintagestory.API.MathTools.Vec3f(x, y, z);
+        public void SetPosition(Vintagestory.API.MathTools.Vec3f position) => SetPosition(position.X, position.Y, position.Z);
         public void SetLooping(bool on) => Params.ShouldLoop = on;
         /// <summary>The stand-in has no time for a fade: the volume is reached at once and onFaded runs.</summary>
         public void FadeTo(double newVolume, float duration, System.Action<ILoadedSound> onFaded) { Params.Volume = (float)newVolume; onFaded?.Invoke(this); }

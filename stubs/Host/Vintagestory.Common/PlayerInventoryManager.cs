@@ -18,8 +18,10 @@ namespace Vintagestory.Common
         public PlayerInventoryManager(IPlayer player, ICoreAPI api)
         {
             this.player = player;
-            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.backpackInvClassName, 4), (GlobalConstants.characterInvClassName, 15), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.craftingInvClassName, 10), (GlobalConstants.groundInvClassName, 1) })
+            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.backpackInvClassName, 4), (GlobalConstants.characterInvClassName, 15), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
                 Inventories[name + "-" + player.PlayerUID] = new InventoryGeneric(n, name, player.PlayerUID, api);
+            var grid = GlobalConstants.craftingInvClassName + "-" + player.PlayerUID;
+            Inventories[grid] = new InventoryCraftingGrid(grid, api);
         }
 
         public IInventory GetOwnInventory(string className) => Inventories.TryGetValue(className + "-" + player.PlayerUID, out var inv) ? inv : null;

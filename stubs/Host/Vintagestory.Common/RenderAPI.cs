@@ -22,6 +22,7 @@ namespace Vintagestory.Common
         public double[] PerspectiveProjectionMat { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public float[] CurrentProjectionMatrix { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public float[] CameraMatrixOriginf { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        public double[] CameraMatrixOrigin { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public IShaderProgram CurrentActiveShader => (capi as ClientCoreAPI)?.ShaderImpl.Current;
         public bool DepthTest = true;
         public int ScissorDepth => scissors.Count;
@@ -93,6 +94,7 @@ namespace Vintagestory.Common
             public float[] ModelMatrix { set => Uniforms["modelMatrix"] = value; }
             public float[] ViewMatrix { set => Uniforms["viewMatrix"] = value; }
             public float[] ProjectionMatrix { set => Uniforms["projectionMatrix"] = value; }
+            public int Tex2D { set => Uniforms["tex2d"] = value; }
         }
         public void RenderMesh(MeshRef meshRef) => Drawn.Add("mesh");
         public void DeleteMesh(MeshRef meshRef) { }

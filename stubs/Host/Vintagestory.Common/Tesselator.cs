@@ -15,6 +15,7 @@ namespace Vintagestory.Common
         }
 
         public void TesselateBlock(Block block, out MeshData modeldata) => modeldata = new MeshData();
+        public void TesselateItem(Item item, out MeshData modeldata) => modeldata = new MeshData();
 
         public void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
             => modeldata = new MeshData();

@@ -16,6 +16,7 @@ namespace Vintagestory.Common
 
         public Size2i Size { get; } = new Size2i(4096, 4096);
         public TextureAtlasPosition UnknownTexturePosition { get; } = new TextureAtlasPosition { atlasTextureId = 1 };
+        public List<LoadedTexture> AtlasTextures { get; } = new List<LoadedTexture> { new LoadedTexture(null, 1, 4096, 4096) };
 
         public bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
         {

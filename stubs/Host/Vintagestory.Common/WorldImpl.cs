@@ -82,6 +82,7 @@ namespace Vintagestory.Common
         public IList<Item> Items => ItemList;
         public List<CollectibleObject> Collectibles => BlockList.Cast<CollectibleObject>().Concat(ItemList).ToList();
         public List<EntityProperties> EntityTypes { get; } = new List<EntityProperties>();
+        public List<GridRecipe> GridRecipes { get; } = new List<GridRecipe>();
         public ConcurrentDictionary<long, Entity> LoadedEntities { get; } = new ConcurrentDictionary<long, Entity>();
         public Dictionary<string, string> RemappedEntities { get; } = new Dictionary<string, string>();
 
@@ -185,6 +186,7 @@ namespace Vintagestory.Common
         }
 
         public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());

@@ -6,11 +6,10 @@ using Vintagestory.API.Datastructures;
 namespace Vintagestory.GameContent
 {
     /// <summary>Hits the nearest entity of its entityCodes within reach (2 blocks) for damage, once per start.</summary>
-    public class AiTaskMeleeAttack : AiTaskBase
+    public class AiTaskMeleeAttack : AiTaskBaseTargetable
     {
         protected string[] entityCodes;
         protected float damage;
-        public Entity targetEntity;
 
         public AiTaskMeleeAttack(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig) : base(entity, taskConfig, aiConfig)
         {
@@ -24,9 +23,9 @@ namespace Vintagestory.GameContent
             return targetEntity != null;
         }
 
-        /// <summary>A living entity (not the attacker) of the task's entity codes; the caller bounds the range.</summary>
+        /// <summary>A living entity (not the attacker) of the task's entity codes that it can sense; a tamed attacker leaves players alone.</summary>
         public virtual bool IsTargetableEntity(Entity e, float range)
-            => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes));
+            => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes)) && !(e is EntityPlayer && GetIsTamed()) && CanSense(e, range);
 
         public override void StartExecute()
         {

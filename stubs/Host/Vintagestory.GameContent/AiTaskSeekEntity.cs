@@ -6,11 +6,10 @@ using Vintagestory.API.Datastructures;
 namespace Vintagestory.GameContent
 {
     /// <summary>Walks to the nearest entity of its entityCodes within seekingRange until it is within reach (1 block).</summary>
-    public class AiTaskSeekEntity : AiTaskBase
+    public class AiTaskSeekEntity : AiTaskBaseTargetable
     {
         protected string[] entityCodes;
         protected float moveSpeed, seekingRange;
-        public Entity targetEntity;
 
         public AiTaskSeekEntity(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig) : base(entity, taskConfig, aiConfig)
         {
@@ -25,9 +24,9 @@ namespace Vintagestory.GameContent
             return targetEntity != null;
         }
 
-        /// <summary>A living entity (not the seeker) of the task's entity codes; the caller bounds the range.</summary>
+        /// <summary>A living entity (not the seeker) of the task's entity codes that it can sense; a tamed seeker leaves players alone.</summary>
         public virtual bool IsTargetableEntity(Entity e, float range)
-            => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes));
+            => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes)) && !(e is EntityPlayer && GetIsTamed()) && CanSense(e, range);
 
         public override void StartExecute()
         {

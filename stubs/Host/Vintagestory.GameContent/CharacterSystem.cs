@@ -8,5 +8,12 @@ namespace Vintagestory.GameContent
     public class CharacterSystem : ModSystem
     {
         public List<CharacterClass> characterClasses = new List<CharacterClass>();
+
+        /// <summary>Whether the player's character class (its entity's "characterClass") has the trait.</summary>
+        public bool HasTrait(Vintagestory.API.Common.IPlayer player, string trait)
+        {
+            string classCode = player?.Entity?.WatchedAttributes.GetString("characterClass");
+            return characterClasses.Find(c => c.Code == classCode)?.Traits.Contains(trait) == true;
+        }
     }
 }

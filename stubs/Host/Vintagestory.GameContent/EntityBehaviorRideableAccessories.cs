@@ -19,5 +19,14 @@ namespace Vintagestory.GameContent
             base.Initialize(properties, attributes);
             Inventory = new InventoryGeneric(attributes?["slots"].AsInt(4) ?? 4, "rideableaccessories-" + entity.EntityId, entity.Api);
         }
+
+        /// <summary>Keeps the inventory in the entity's watched attributes (so it is saved and synced).</summary>
+        public void storeInv()
+        {
+            var tree = new TreeAttribute();
+            Inventory.ToTreeAttributes(tree);
+            entity.WatchedAttributes["rideableInventory"] = tree;
+            entity.WatchedAttributes.MarkPathDirty("rideableInventory");
+        }
     }
 }

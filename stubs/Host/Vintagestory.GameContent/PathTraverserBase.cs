@@ -31,6 +31,13 @@ namespace Vintagestory.GameContent
             Ready = true;
         }
 
+        /// <summary>Walks straight toward the target (no path search).</summary>
+        public virtual bool WalkTowards(Vec3d target, float movingSpeed, float targetDistance, Action OnGoalReached, Action OnStuck)
+        {
+            NavigateTo_Async(target, movingSpeed, targetDistance, OnGoalReached, OnStuck);
+            return true;
+        }
+
         public virtual void Stop()
         {
             Active = false;

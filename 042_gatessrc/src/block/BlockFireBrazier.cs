@@ -1,0 +1,9 @@
+using Vintagestory.API.Common;
+
+namespace medievalexpansion.src.block
+{
+    /// <summary>Fire brazier block.</summary>
+    public class BlockFireBrazier : Block
+    {
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.MathTools
+{
+    public class Vec4d
+    {
+        public double X, Y, Z, W;
+
+        public Vec4d() { }
+        public Vec4d(double x, double y, double z, double w) { X = x; Y = y; Z = z; W = w; }
+
+        public Vec3d XYZ => new Vec3d(X, Y, Z);
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.GameContent
+{
+    /// <summary>A piece of clothing or armour a player can wear.</summary>
+    public class ItemWearable : Item
+    {
+    }
+}

@@ -1,0 +1,19 @@
+// Replaces the outside leveling library XLib: an ability a player must have reached at a tier before learning another.
+namespace XLib.XLeveling
+{
+    public class AbilityRequirement
+    {
+        public Ability Ability { get; }
+        public int MinimumTier { get; }
+
+        public AbilityRequirement(Ability ability, int minimumTier)
+        {
+            Ability = ability;
+            MinimumTier = minimumTier;
+        }
+
+        /// <summary>True when the player's skill set has the ability at the tier or above.</summary>
+        public bool IsFulfilled(PlayerSkillSet skillSet)
+            => (skillSet?[Ability.Skill.Id]?[Ability.Id]?.Tier ?? 0) >= MinimumTier;
+    }
+}
