@@ -3260,7 +3260,7 @@ namespace DynamicClassesModSystem
                 var posBounds = ElementBounds.Fixed(x, y, contentWidth, posGridHeight);
                 compo.AddInteractiveElement(new GuiElementTraitGrid(capiStatic, posBounds, posList,
                                                 tileW: tileW, tileH: tileH,
-                                                iconSize: iconSize, textGap: textGap), "posgrid");
+                                                iconSize: iconSize, titlePad: textGap), "posgrid");
 
                 Log(capiStatic, $"ComposeTraitsTab_Prefix: added posgrid at x={x}, y={y}, w={contentWidth}, h={posGridHeight}");
 
@@ -3283,7 +3283,7 @@ namespace DynamicClassesModSystem
                 var negBounds = ElementBounds.Fixed(x, y, contentWidth, negGridHeight);
                 compo.AddInteractiveElement(new GuiElementTraitGrid(capiStatic, negBounds, negList,
                                                     tileW: tileW, tileH: tileH,
-                                                    iconSize: iconSize, textGap: textGap), "neggrid");
+                                                    iconSize: iconSize, titlePad: textGap), "neggrid");
 
                 Log(capiStatic, $"ComposeTraitsTab_Prefix: added neggrid at x={x}, y={y}, w={contentWidth}, h={negGridHeight}");
 

@@ -9,6 +9,9 @@ namespace CraftableCompanion
     /// </summary>
     public static class CooldownHelper
     {
+        // The padlock toggle uses the same 1500 ms window as the light and command toggles.
+        public static bool IsOnCooldown(IPlayer player) => IsOnCooldown(player, 1500);
+
         // Returns whether the player is still on cooldown (so the interaction should be ignored); otherwise starts their next cooldown window and returns false.
         public static bool IsOnCooldown(IPlayer player, long cooldownMs)
         {

@@ -113,7 +113,7 @@ namespace CraftableCompanion
             entity.Pos.SetPos(x, y, z);
             entity.Pos.Yaw = yaw;
             entity.Pos.Dimension = dimension;
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);
 
             entity.WatchedAttributes.SetLong("guardedEntityId", byEntity.EntityId);

@@ -24,6 +24,9 @@ public class Core : ModSystem
     public static FootprintRenderer renderer;
     private PlayerFootprintTracker tracker;
     public static ICoreClientAPI cApi;
+    public static ICoreServerAPI sApi;
+    /// <summary>The server config as last received, kept apart from the live one that the settings page edits.</summary>
+    public static ConfigServer OriginalConfigServer { get; set; }
     public static ICoreAPI Api;
 
     /// <summary>
@@ -39,6 +42,10 @@ public class Core : ModSystem
         capi.Network
             .RegisterChannel(ServerConfigsSync.ServerConfigsSyncChannel)
             .RegisterMessageType(typeof(ServerConfigsSync.NetworkApiConfigServerSync));
+        ClientServerConfigSync.clientChannel = capi.Network
+            .RegisterChannel(ClientServerConfigSync.Channel)
+            .RegisterMessageType(typeof(ClientServerConfigSync.NetworkApiConfigClientServerSync))
+            .SetMessageHandler<ClientServerConfigSync.NetworkApiConfigClientServerSync>(ClientServerConfigSync.OnClientReceivedConfig);
 
 
         renderer = new FootprintRenderer(capi);
@@ -117,6 +124,11 @@ public class Core : ModSystem
 
     public override void StartServerSide(ICoreServerAPI api)
     {
+        sApi = api;
+        ClientServerConfigSync.serverChannel = api.Network
+            .RegisterChannel(ClientServerConfigSync.Channel)
+            .RegisterMessageType(typeof(ClientServerConfigSync.NetworkApiConfigClientServerSync))
+            .SetMessageHandler<ClientServerConfigSync.NetworkApiConfigClientServerSync>(ClientServerConfigSync.OnServerReceivedConfig);
         api.Network
             .RegisterChannel(PlayerFootprintsSync.FootprintsPlayerToggleChannel)
             .RegisterMessageType(typeof(PlayerFootprintsSync.NetworkApiConfigAffectPlayerMsg));
@@ -156,6 +168,7 @@ public class Core : ModSystem
     {
         renderer?.Dispose();
         renderer = null;
+        tracker?.Dispose();
 
         // Static managers are torn down here because they outlive any single instance of this
         // system.

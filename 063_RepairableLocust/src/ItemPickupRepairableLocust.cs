@@ -183,7 +183,7 @@ namespace RepairableLocust
             entity.Pos.SetPos(newX, newY, newZ);
             entity.Pos.Yaw = yaw;
             entity.Pos.Dimension = dimension;
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             // Resets the fall origin to the spawn point so stale saved data gives no fall damage.
             entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);
 

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using Vintagestory.API.Common;
-using Vintagestory.API.Common.EntityPartialImplementations;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.GameContent;
 using Vintagestory.API.Client;
@@ -27,13 +26,13 @@ namespace RepairableLocust
 
             // Already holding the passive mode means the modes were added before, so they are not
             // added twice.
-            if (__result.Any(m => m.Code == ("passive"))) return;
+            if (__result.Any(m => m.Code == new AssetLocation("passive"))) return;
 
             List<SkillItem> modes = __result.ToList();
 
-            SkillItem toggle = new SkillItem() { Code = ("passive"), Name = ("Toggle Passive") };
-            SkillItem directedAttack = new SkillItem() { Code = ("directedattack"), Name = ("Directed Attack") };
-            SkillItem markExcavation = new SkillItem() { Code = ("markexcavation"), Name = ("Mark Excavation") };
+            SkillItem toggle = new SkillItem() { Code = new AssetLocation("passive"), Name = ("Toggle Passive") };
+            SkillItem directedAttack = new SkillItem() { Code = new AssetLocation("directedattack"), Name = ("Directed Attack") };
+            SkillItem markExcavation = new SkillItem() { Code = new AssetLocation("markexcavation"), Name = ("Mark Excavation") };
             ICoreClientAPI api = forPlayer?.Entity?.World?.Api as ICoreClientAPI;
             if (api != null)
             {

@@ -77,6 +77,9 @@ namespace TemporalCall
         public double RenderOrder => 1;
         public int RenderRange => 99;
 
+        // Started by TemporalCallModSystem, which hands it the warnings; the host does not start it a second time.
+        public override bool ShouldLoad(EnumAppSide forSide) => false;
+
         public override void StartClientSide(ICoreClientAPI api)
         {
             base.StartClientSide(api);
@@ -100,7 +103,7 @@ namespace TemporalCall
             // again in the same process, for example on rejoining a world.
             if (!harmonyPatched)
             {
-                new Harmony("exampledev.temporalcall.musicblock").PatchAll();
+                TemporalCallHarmonyBootstrap.EnsurePatched();
                 harmonyPatched = true;
             }
         }

@@ -162,7 +162,7 @@ public class StovetopPotRenderer : IRenderer, IDisposable
     }
 
     // 3D renderer for a cooked container with its food contents
-    public StovetopPotRenderer(ICoreClientAPI capi, BlockPos pos, ItemStack cookedStack, bool outputMode)
+    public StovetopPotRenderer(ICoreClientAPI capi, BlockPos pos, ItemStack cookedStack, bool skipOpaque)
     {
         this.capi = capi;
         this.pos = pos;

@@ -23,7 +23,8 @@ public class ProgressionFrameworkModSystem : ModSystem
         harmony = new Harmony(HarmonyId);
         // PatchAll applies every Harmony patch in this assembly, including the crafting and
         // dialogue postfixes; Dispose removes them again by the same id.
-        harmony.PatchAll(typeof(ProgressionFrameworkModSystem).Assembly);
+        // Start runs on both sides of one process; patching twice would run each postfix twice.
+        if (!Harmony.HasAnyPatches(HarmonyId)) harmony.PatchAll(typeof(ProgressionFrameworkModSystem).Assembly);
     }
 
     public override void Dispose()

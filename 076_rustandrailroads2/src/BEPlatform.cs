@@ -524,7 +524,7 @@ namespace rustandrailroads2
             MarkDirty(false);
         }
 
-        public (List<int> scores, List<BlockPos>? path) GetTrackPathTo(BlockPos destination)
+        public (List<int> joints, List<BlockPos>? nodes) GetTrackPathTo(BlockPos destination)
         {
             List<BlockPos> trackpoints = new List<BlockPos>();
             List<int> scores = new List<int>();
@@ -764,7 +764,7 @@ namespace rustandrailroads2
         }
         private int ClearNetwork()
         {
-            SetSignal(ITrackNode.EmptySignalKey, true);
+            SetSignal(EmptySignalKey, true);
             SetSignal(BusySignalKey, false);
             MarkDirty(false);
             if (ConnectedNodes != null && ConnectedNodes.Count > 0)
@@ -798,7 +798,7 @@ namespace rustandrailroads2
             }
             ITrackNode? trackpart = api.World.BlockAccessor.GetBlockEntity(check) as ITrackNode;
             if (trackpart == null) return;
-            trackpart.SetSignal(ITrackNode.EmptySignalKey, true);
+            trackpart.SetSignal(EmptySignalKey, true);
             trackpart.SetSignal(BusySignalKey, false);
             if (trackpart.ConnectedNodes == null || trackpart.ConnectedNodes.Count == 0) return;
             foreach (BlockPos linkPos in trackpart.ConnectedNodes)

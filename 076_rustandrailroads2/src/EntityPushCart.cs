@@ -1478,7 +1478,7 @@ namespace rustandrailroads2
         public double TrackSpeed  { get => railspeed; set { railspeed = value; WatchedAttributes.SetDouble("speed", railspeed); } }
 
 
-        public  (BlockPos? startnode, BlockPos? endnode, double Trackpos) GetTailTrackPos(ITrackUser foruser)
+        public  (BlockPos?, BlockPos?, double) GetTailTrackPos(ITrackUser foruser)
         {
             if (train == null) train = GetTrain(this);
 

@@ -78,7 +78,7 @@ namespace rustandrailroads2
 
                     // A "*" in the path is a variant wildcard; swapping it for "1" gives one
                     // concrete texture path.
-                    retshape.Textures[textureCode] = tex.Base.Path.Replace("*", "1");
+                    retshape.Textures[textureCode] = new AssetLocation(tex.Base.Path.Replace("*", "1"));
 
                     el.Faces[face.Code] = new ShapeElementFace()
                     {

@@ -142,13 +142,13 @@ static class HarmonyPatches
         new Harmony(harmonyId).Unpatch(
             original: typeof(EntityBehaviorContainer).GetMethod("addGearToShape", AccessTools.all,
             new Type[] { typeof(Shape), typeof(ItemSlot), typeof(string), typeof(string), typeof(bool).MakeByRefType(), typeof(string[]).MakeByRefType(), typeof(Dictionary<string, StepParentElementTo>) }),
-            patchType: HarmonyPatchType.Prefix,
+            type: HarmonyPatchType.Prefix,
             harmonyID: harmonyId);
 
         new Harmony(harmonyId).Unpatch(
             original: typeof(EntityBehaviorContainer).GetMethod("addGearToShape", AccessTools.all,
             new Type[] { typeof(Shape).MakeByRefType(), typeof(string), typeof(bool).MakeByRefType(), typeof(string[]).MakeByRefType() }),
-            patchType: HarmonyPatchType.Prefix,
+            type: HarmonyPatchType.Prefix,
             harmonyID: harmonyId);
 
         new Harmony(harmonyId).UnpatchCategory("vanityslots");

@@ -72,7 +72,7 @@ namespace Tests.P039
             api.RegisterBlockEntityClass("GroundStorage", typeof(BlockEntityGroundStorage));
         }
 
-        public static GameHost Start() => TestHost.Start(typeof(Core), "039_LoggingMod", h => AddGameContent(h.Server));
+        public static GameHost Start() => TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h => AddGameContent(h.Server));
 
         static T Get<T>(GameHost host, string code) where T : CollectibleObject
             => (T)host.Server.World.Collectibles.First(c => c.Code.ToString() == code);

@@ -16,11 +16,11 @@ namespace Tests.P045
 {
     public class P045BloodTrailTests
     {
-        static GameHost Start(string serverConfig = null) => TestHost.Start(typeof(Core), "045_BloodTrail", h =>
+        static GameHost Start(string serverConfig = null) => TestHost.Start(typeof(BloodTrail.Core), "045_BloodTrail", h =>
         {
             if (serverConfig == null) return;
             var dir = Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig")).FullName;
-            File.WriteAllText(Path.Combine(dir, Core.ConfigServerName), serverConfig);
+            File.WriteAllText(Path.Combine(dir, BloodTrail.Core.ConfigServerName), serverConfig);
         });
 
         /// <summary>A wolf on the server with the bleeding behavior (as its entity JSON would add it) and 10 health.</summary>
@@ -86,11 +86,11 @@ namespace Tests.P045
             Assert.Equal(5, world.ParticleSpawnCount);
             var drops = (SimpleParticleProperties)world.LastParticles;
             Assert.Equal(unchecked((int)0xffff0000), drops.Color);
-            Assert.Equal(Core.ConfigClient.BloodDuration, drops.LifeLength);
+            Assert.Equal(BloodTrail.Core.ConfigClient.BloodDuration, drops.LifeLength);
 
             world.BlockAccessorImpl.Climate.Rainfall = 1;
             host.Tick(80);
-            Assert.Equal(Core.ConfigClient.BloodDurationUnderRain, ((SimpleParticleProperties)world.LastParticles).LifeLength);
+            Assert.Equal(BloodTrail.Core.ConfigClient.BloodDurationUnderRain, ((SimpleParticleProperties)world.LastParticles).LifeLength);
 
             // Dead: the trail goes on for BleedDurationAfterDeath (3 s), then stops.
             wolf.Alive = false;
@@ -105,14 +105,14 @@ namespace Tests.P045
         {
             using (var host = Start("{ \"BleedingDuration\": 20, \"BleedingChance\": 250 }"))
             {
-                Assert.Equal(20, Core.ConfigServer.BleedingDuration);
-                Assert.Equal(100, Core.ConfigServer.BleedingChance);
+                Assert.Equal(20, BloodTrail.Core.ConfigServer.BleedingDuration);
+                Assert.Equal(100, BloodTrail.Core.ConfigServer.BleedingChance);
                 // The rewrite adds the settings the file lacked.
-                Assert.Contains("BleedDamageTick", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", Core.ConfigServerName)));
+                Assert.Contains("BleedDamageTick", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", BloodTrail.Core.ConfigServerName)));
             }
             using (Start("{ \"BleedingDuration\": \"not a number\" "))
             {
-                Assert.Equal(13, Core.ConfigServer.BleedingDuration);
+                Assert.Equal(13, BloodTrail.Core.ConfigServer.BleedingDuration);
             }
         }
 

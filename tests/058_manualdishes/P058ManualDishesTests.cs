@@ -174,11 +174,11 @@ namespace Tests.P058
             var entity = w.Player.Entity;
 
             w.Player.InventoryManager.ActiveHotbarSlot.Itemstack = null;
-            Animation.OnAnimationRequest(w.Player, new Network.DishwashAnimationPacket { Start = true });
+            manualdishes.Animation.OnAnimationRequest(w.Player, new Network.DishwashAnimationPacket { Start = true });
             Assert.Empty(entity.AnimationCodes);
 
             entity.StartAnimation("dishwash");
-            Animation.OnAnimationRequest(w.Player, new Network.DishwashAnimationPacket { Start = false });
+            manualdishes.Animation.OnAnimationRequest(w.Player, new Network.DishwashAnimationPacket { Start = false });
             Assert.Empty(entity.AnimationCodes);
         }
     }

@@ -23,7 +23,7 @@ namespace Tests.P076
             world.AddBlock(new BlockPlatform { Code = new AssetLocation("rustandrailroads2:platform"), EntityClass = "BEPlatform", Attributes = new JsonObject(JObject.Parse("{gauge:'standard'}")) });
             world.AddItem(new ItemBlueprint { Code = new AssetLocation("rustandrailroads2:blueprint") });
             world.AddItem(new ItemTestCart { Code = new AssetLocation("rustandrailroads2:testcartitem") });
-            world.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("rustandrailroads2:testcart"), Class = "EntityPushCart" });
+            world.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("rustandrailroads2:testcart"), Class = "EntityPushCart", Attributes = new JsonObject(JObject.Parse("{speed:0.1}")) });
         });
 
         static T Get<T>(GameHost host, string code) where T : CollectibleObject
@@ -88,13 +88,13 @@ namespace Tests.P076
 
             a.EnteringNode(null);
             Assert.False(a.IsSignalClear());
-            Assert.False(listener.Last);
+            Assert.Equal((BEPlatform.BusySignalKey, true), (listener.Signal, listener.Last));
             a.ExitingNode(null);
             Assert.True(a.IsSignalClear());
 
             a.WrenchHit();
             Assert.False(a.IsSignalClear());
-            Assert.Equal((BEPlatform.EmptySignalKey, false), (listener.Signal, listener.Last));
+            Assert.False(listener.States[BEPlatform.EmptySignalKey]);
         }
 
         [Fact]
@@ -153,7 +153,8 @@ namespace Tests.P076
     {
         public string Signal;
         public bool Last;
-        public void ReceiveSignal(string signal, bool state) { Signal = signal; Last = state; }
+        public readonly System.Collections.Generic.Dictionary<string, bool> States = new System.Collections.Generic.Dictionary<string, bool>();
+        public void ReceiveSignal(string signal, bool state) { Signal = signal; Last = state; States[signal] = state; }
         public void ReceiveBlockPos(BlockPos forpos) { }
     }
 }

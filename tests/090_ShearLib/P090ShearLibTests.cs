@@ -54,7 +54,7 @@ namespace Tests.P090
         [Fact]
         public void ShearsGiveGrownWoolPlusBonusResetGrowthAndWearTheTool()
         {
-            using var host = TestHost.Start(typeof(Core), "090_ShearLib");
+            using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
             var api = host.Server;
             AddItem(api, "game:wool");
             var (player, slot) = Shepherd(host, 0.99, "game:shears", EnumTool.Shears);
@@ -75,7 +75,7 @@ namespace Tests.P090
         [Fact]
         public void ScratchKeepsAThirdOfEachDropAndHurtsTheAnimal()
         {
-            using var host = TestHost.Start(typeof(Core), "090_ShearLib");
+            using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
             var api = host.Server;
             AddItem(api, "game:wool");
             AddItem(api, "game:fibre");
@@ -93,7 +93,7 @@ namespace Tests.P090
         [Fact]
         public void ServerRefusesUnreadyAnimalsAndTheClientSaysWhy()
         {
-            using var host = TestHost.Start(typeof(Core), "090_ShearLib");
+            using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
             var knife = AddItem(host.Server, "game:knife", EnumTool.Knife);
             var player = (EntityPlayer)host.Join("Shepherd").Entity;
             var slot = new DummySlot(new ItemStack(knife));
@@ -119,7 +119,7 @@ namespace Tests.P090
         [Fact]
         public void InfoTextCountsGenerationBonusesAndShowsLongWaitsInDays()
         {
-            using var host = TestHost.Start(typeof(Core), "090_ShearLib");
+            using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
             string[] keys = { "shearlib:shearable", "shearlib:shearsbonus", "shearlib:dayswaitmaxwool", "shearlib:hoursuntilshearable", "shearlib:daysmaxwool" };
             foreach (var k in keys) Lang.Translations[k] = k.Substring(9) + (k.EndsWith("wool") || k.EndsWith("until" + "shearable") ? " {0} {1}" : " {0}");
             try

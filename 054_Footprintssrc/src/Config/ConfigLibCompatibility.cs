@@ -118,12 +118,12 @@ namespace Footprints.src.Config
                 {
                     // AffectPlayer is sent as its own message on the player toggle channel, apart
                     // from the bulk server sync.
-                    serverChannel.BroadcastPacket(new NetworkApiConfigAffectPlayerMsg()
+                    PlayerFootprintsSync.serverChannel.BroadcastPacket(new NetworkApiConfigAffectPlayerMsg()
                     {
                         value = config.AffectPlayer
                     });
 
-                    serverChannel.BroadcastPacket(new NetworkApiConfigServerSync()
+                    ServerConfigsSync.serverChannel.BroadcastPacket(new NetworkApiConfigServerSync()
                     {
                         BroadcastServerConfigs = config.BroadcastServerConfigs,
                         PlayerFootprintLifespan = config.PlayerFootprintLifespan,

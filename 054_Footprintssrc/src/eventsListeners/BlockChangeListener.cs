@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Footprints.src.components.Footprints;
 using Footprints.src.configs;
-using Footprints.src.managers.data;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;

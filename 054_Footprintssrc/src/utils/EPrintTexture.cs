@@ -65,6 +65,8 @@ namespace Footprints.src.utils {
         /// The highest value is 45, so the texture list needs 46 entries in this exact order.
         /// </summary>
         strigopidae, // 45
+        /// <summary>No print type set; it draws with the default texture.</summary>
+        none, // 46
     }
 
 }

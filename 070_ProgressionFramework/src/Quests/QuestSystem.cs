@@ -167,7 +167,7 @@ namespace ProgressionFramework.Quests
                 }
                 if (killObj == null) continue;
 
-                if (quest.Scope != QuestScope.PerPlayer) continue;
+                if (quest.Scope != QuestScope.Player) continue;
 
                 foreach (var p in sapi.World.AllOnlinePlayers)
                 {
@@ -225,7 +225,7 @@ namespace ProgressionFramework.Quests
 
             foreach (var quest in QuestsByCode.Values)
             {
-                if (quest.Scope != QuestScope.PerPlayer) continue;
+                if (quest.Scope != QuestScope.Player) continue;
                 if (GetStatus(player, quest.Code) != QuestStatus.Active) continue;
 
                 foreach (var obj in quest.Objectives)
@@ -1111,7 +1111,7 @@ namespace ProgressionFramework.Quests
         /// </summary>
         private void MarkDirty(IServerPlayer player, Quest quest)
         {
-            if (quest.Scope == QuestScope.PerPlayer)
+            if (quest.Scope == QuestScope.Player)
             {
                 player.Entity.WatchedAttributes.MarkPathDirty(PlayerQuestTreeKey);
             }

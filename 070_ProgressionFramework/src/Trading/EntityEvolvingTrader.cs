@@ -95,10 +95,10 @@ namespace ProgressionFramework.Trading
         /// <summary>Public wrapper for the `protected override int
         /// Dialog_DialogTriggers`; lets shared quest-trigger helpers
         /// (which live in the standalone `QuestDialogTriggers` file)
-        /// invoke the inherited base behaviour without exposing the
+        /// invoke the trader's trigger handling without exposing the
         /// protected method itself.</summary>
         public int InvokeDialogTrigger(EntityAgent triggeringEntity, string value, JsonObject data)
-            => base.Dialog_DialogTriggers(triggeringEntity, value, data);
+            => Dialog_DialogTriggers(triggeringEntity, value, data);
 
         private int HandleAddItem(JsonObject data, string op)
         {

@@ -1,6 +1,6 @@
 namespace Vanity.Compat;
 
-using System;
+using global::System;
 using HarmonyLib;
 using Vanity.Compat.Backpacks;
 using Vanity.Compat.OverhaulLibLegacy;

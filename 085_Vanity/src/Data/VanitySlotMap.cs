@@ -1,9 +1,9 @@
 namespace Vanity.Data;
 
 using ProtoBuf;
-using System;
-using System.Collections.Generic;
-using System.Linq;
+using global::System;
+using global::System.Collections.Generic;
+using global::System.Linq;
 using Vintagestory.API.Common;
 
 /// <summary>

@@ -1,7 +1,7 @@
 namespace Vanity.Data;
 
 using ProtoBuf;
-using System.Collections.Generic;
+using global::System.Collections.Generic;
 using Vintagestory.API.Common;
 
 /// <summary>

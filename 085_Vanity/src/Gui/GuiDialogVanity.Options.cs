@@ -1,7 +1,7 @@
 namespace Vanity.Gui;
 
-using System;
-using System.Collections.Generic;
+using global::System;
+using global::System.Collections.Generic;
 using Vanity.Data;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

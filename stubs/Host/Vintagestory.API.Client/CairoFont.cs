@@ -28,6 +28,7 @@ namespace Vintagestory.API.Client
         public static CairoFont TextInput() => new CairoFont(GuiStyle.SmallFontSize, GuiStyle.StandardFontName);
 
         public CairoFont WithColor(double[] color) { Color = (double[])color.Clone(); return this; }
+        public CairoFont WithFont(string fontname) { Fontname = fontname; return this; }
         public CairoFont WithFontSize(float fontSize) { UnscaledFontsize = fontSize; return this; }
         public CairoFont WithWeight(FontWeight weight) { FontWeight = weight; return this; }
         public CairoFont WithOrientation(EnumTextOrientation orientation) { Orientation = orientation; return this; }

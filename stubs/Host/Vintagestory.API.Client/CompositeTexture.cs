@@ -7,6 +7,8 @@ namespace Vintagestory.API.Client
     public class CompositeTexture
     {
         public AssetLocation Base;
+        /// <summary>Its place in the atlas once baked.</summary>
+        public BakedCompositeTexture Baked;
         public CompositeTexture() { }
         public CompositeTexture(AssetLocation Base) { this.Base = Base; }
     }

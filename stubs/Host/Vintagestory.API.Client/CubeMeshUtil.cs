@@ -5,5 +5,7 @@ namespace Vintagestory.API.Client
     {
         /// <summary>A unit cube around the origin (the stand-in's mesh holds no geometry).</summary>
         public static MeshData GetCube() => new MeshData();
+        /// <summary>A cube of the given half sizes around center.</summary>
+        public static MeshData GetCube(float scaleX, float scaleY, float scaleZ, Vintagestory.API.MathTools.Vec3f translate) => new MeshData();
     }
 }

@@ -15,6 +15,9 @@ namespace Vintagestory.API.Client
         public double fixedX, fixedY, fixedWidth, fixedHeight, fixedPaddingX, fixedPaddingY, fixedMarginX, fixedMarginY, fixedOffsetX, fixedOffsetY;
         public double percentX, percentY, percentWidth, percentHeight;
         public double absFixedX, absFixedY, absInnerWidth, absInnerHeight, absPaddingX, absPaddingY;
+        public double absMarginX, absMarginY, absOffsetX, absOffsetY;
+        /// <summary>True once CalcWorldBounds has run.</summary>
+        public bool Initialized;
         public string Code;
         public bool IsDrawingSurface;
 
@@ -54,6 +57,7 @@ namespace Vintagestory.API.Client
         public ElementBounds WithFixedPosition(double x, double y) { fixedX = x; fixedY = y; return this; }
         public ElementBounds WithFixedSize(double width, double height) { fixedWidth = width; fixedHeight = height; return this; }
         public ElementBounds WithFixedWidth(double width) { fixedWidth = width; return this; }
+        public ElementBounds WithFixedX(double x) { fixedX = x; return this; }
         public ElementBounds WithFixedHeight(double height) { fixedHeight = height; return this; }
         public ElementBounds WithSizing(ElementSizing horizontal, ElementSizing vertical) { horizontalSizing = horizontal; verticalSizing = vertical; return this; }
         public ElementBounds WithSizing(ElementSizing sizing) => WithSizing(sizing, sizing);
@@ -126,11 +130,15 @@ namespace Vintagestory.API.Client
             if (a.EndsWith("Middle")) y += (ph - OuterHeight) / 2;
             else if (a.EndsWith("Bottom")) y += ph - OuterHeight;
             absFixedX = px + x; absFixedY = py + y;
+            Initialized = true;
             foreach (var c in ChildBounds) { c.ParentBounds = this; c.CalcWorldBounds(); }
         }
 
         /// <summary>Bounds are worked out anew on every Compose, so nothing is kept to mark here.</summary>
         public void MarkDirtyRecursive() { }
+
+        /// <summary>The point relative to the bounds' top left, or null when it lies outside.</summary>
+        public Vintagestory.API.MathTools.Vec2d PositionInside(int x, int y) => PointInside(x, y) ? new Vintagestory.API.MathTools.Vec2d(x - absFixedX, y - absFixedY) : null;
 
         public bool PointInside(double x, double y) => x >= absFixedX && y >= absFixedY && x < absFixedX + OuterWidth && y < absFixedY + OuterHeight;
     }

@@ -22,18 +22,38 @@ namespace Vintagestory.API.Client
         int keyless;
 
         public GuiComposer(ICoreClientAPI api, ElementBounds bounds, string dialogName) { Api = api; Bounds = bounds; DialogName = dialogName; }
+        /// <summary>Background tint of the dialog.</summary>
+        public Vintagestory.API.MathTools.Vec4f Color;
+        public static GuiComposer CreateEmpty(ICoreClientAPI api) => new GuiComposer(api, ElementBounds.Empty, null);
+        /// <summary>Drops every element and starts over with the given bounds.</summary>
+        public GuiComposer Clear(ElementBounds bounds) { Elements.Clear(); ElementsByKey.Clear(); staticElements.Clear(); Bounds = bounds; Composed = false; return this; }
 
         ElementBounds Parent => parents.Count > 0 ? parents.Peek() : Bounds;
 
+        readonly Stack<bool> conditions = new Stack<bool>();
+        /// <summary>Elements added until EndIf are left out when the condition is false.</summary>
+        public GuiComposer AddIf(bool condition) { conditions.Push(condition); return this; }
+        public GuiComposer EndIf() { if (conditions.Count > 0) conditions.Pop(); return this; }
+
         public GuiComposer AddInteractiveElement(GuiElement element, string key = null)
         {
+            if (conditions.Contains(false)) return this;
             if (element.Bounds != null && element.Bounds.ParentBounds == null && element.Bounds != Parent) Parent?.WithChild(element.Bounds);
             Elements.Add(element);
             ElementsByKey[key ?? ("element-" + keyless++)] = element;
             return this;
         }
 
-        public GuiComposer AddStaticElement(GuiElement element, string key = null) => AddInteractiveElement(element, key);
+        /// <summary>The elements drawn once (static texts and other static elements), by key.</summary>
+        readonly Dictionary<string, GuiElement> staticElements = new Dictionary<string, GuiElement>();
+
+        public GuiComposer AddStaticElement(GuiElement element, string key = null)
+        {
+            int before = Elements.Count;
+            AddInteractiveElement(element, key);
+            if (Elements.Count > before) staticElements[ElementsByKey.First(kv => kv.Value == element).Key] = element;
+            return this;
+        }
         public GuiComposer AddStaticCustomDraw(ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw) => AddInteractiveElement(new GuiElementCustomDraw(Api, bounds, onDraw));
         public GuiComposer AddDynamicCustomDraw(ElementBounds bounds, Action<Context, ImageSurface, ElementBounds> onDraw, string key = null) => AddInteractiveElement(new GuiElementCustomDraw(Api, bounds, onDraw), key);
         public GuiComposer AddStatbar(ElementBounds bounds, double[] color, string key = null) => AddInteractiveElement(new GuiElementStatbar(Api, bounds, color), key);
@@ -55,9 +75,10 @@ namespace Vintagestory.API.Client
         public GuiComposer AddShadedDialogBG(ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, strokeWidth, alpha) { Shade = true });
         public GuiComposer AddDialogBG(ElementBounds bounds, bool withTitleBar = true, float alpha = 1) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, 0, alpha));
         public GuiComposer AddDialogTitleBar(string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null, string key = null) => AddInteractiveElement(new GuiElementDialogTitleBar(Api, text, this, onClose, font, bounds), key);
-        public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementStaticText(Api, text, font?.Orientation ?? EnumTextOrientation.Left, bounds, font), key);
-        public GuiComposer AddStaticText(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementStaticText(Api, text, orientation, bounds, font), key);
+        public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddStaticElement(new GuiElementStaticText(Api, text, font?.Orientation ?? EnumTextOrientation.Left, bounds, font), key);
+        public GuiComposer AddStaticText(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddStaticElement(new GuiElementStaticText(Api, text, orientation, bounds, font), key);
         public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementDynamicText(Api, text, font, bounds), key);
+        public GuiComposer AddRichtext(RichTextComponentBase[] components, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, components, bounds), key);
         public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, vtmlCode, baseFont, bounds), key);
         public GuiComposer AddRichtext(string vtmlCode, CairoFont baseFont, ElementBounds bounds, Action<LinkTextComponent> didClickLink, string key = null)
         {
@@ -88,6 +109,7 @@ namespace Vintagestory.API.Client
         public GuiElementNumberInput GetNumberInput(string key) => GetElement(key) as GuiElementNumberInput;
         public GuiElementSlider GetSlider(string key) => GetElement(key) as GuiElementSlider;
         public GuiElementRichtext GetRichtext(string key) => GetElement(key) as GuiElementRichtext;
+        public GuiElementHoverText GetHoverText(string key) => GetElement(key) as GuiElementHoverText;
         public GuiElementDynamicText GetDynamicText(string key) => GetElement(key) as GuiElementDynamicText;
         public GuiElementCustomDraw GetCustomDraw(string key) => GetElement(key) as GuiElementCustomDraw;
         public GuiElementDialogTitleBar GetTitleBar(string key) => GetElement(key) as GuiElementDialogTitleBar;

@@ -16,6 +16,7 @@ namespace Vintagestory.API.Client
             public IEnumerable<string> Keys => dict.Keys;
             public void Remove(string key) => dict.Remove(key);
             public bool ContainsKey(string key) => dict.ContainsKey(key);
+            public GuiComposer[] ToArray() => new List<GuiComposer>(dict.Values).ToArray();
             public void ClearComposers() { foreach (var c in dict.Values) c.Dispose(); dict.Clear(); }
             public IEnumerator<KeyValuePair<string, GuiComposer>> GetEnumerator() => dict.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => dict.GetEnumerator();

@@ -39,6 +39,19 @@ namespace Vintagestory.API.Client
 
         public static double scaled(double value) => value * Vintagestory.API.Config.RuntimeEnv.GUIScale;
 
+        /// <summary>A Cairo surface holding the bitmap's pixels.</summary>
+        public static ImageSurface getImageSurfaceFromAsset(Vintagestory.API.Common.BitmapRef bitmap)
+        {
+            var surface = new ImageSurface(Format.Argb32, bitmap.Width, bitmap.Height);
+            var data = new byte[surface.Stride * bitmap.Height];
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    System.BitConverter.GetBytes(bitmap.GetPixel(x, y)).CopyTo(data, y * surface.Stride + x * 4);
+            System.Runtime.InteropServices.Marshal.Copy(data, 0, surface.DataPtr, data.Length);
+            surface.MarkDirty();
+            return surface;
+        }
+
         /// <summary>Makes a texture of the surface (its size kept, a new id given).</summary>
         protected void generateTexture(ImageSurface surface, ref LoadedTexture intoTexture, bool linearMag = true)
         {

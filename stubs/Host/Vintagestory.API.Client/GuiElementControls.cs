@@ -8,6 +8,8 @@ namespace Vintagestory.API.Client
     public class GuiElementSlider : GuiElement
     {
         public ActionConsumable<int> onNewSliderValue;
+        public bool ShowTextWhenResting;
+        public SliderTooltipDelegate OnSliderTooltip;
         int currentValue, minValue, maxValue = 100, step = 1;
         public GuiElementSlider(ICoreClientAPI capi, ActionConsumable<int> onNewSliderValue, ElementBounds bounds) : base(capi, bounds) { this.onNewSliderValue = onNewSliderValue; }
         public void SetValues(int currentValue, int minValue, int maxValue, int step, string unit = "") { this.minValue = minValue; this.maxValue = maxValue; this.step = step; this.currentValue = Math.Clamp(currentValue, minValue, maxValue); }
@@ -75,6 +77,10 @@ namespace Vintagestory.API.Client
         public IInventory inventory;
         public Action<object> SendPacketHandler;
         public int cols;
+        /// <summary>Whether the slot of that index may be clicked.</summary>
+        public Func<int, bool> CanClickSlot;
         public GuiElementItemSlotGrid(ICoreClientAPI capi, IInventory inventory, Action<object> sendPacketHandler, int cols, int[] visibleSlots, ElementBounds bounds) : base(capi, bounds) { this.inventory = inventory; SendPacketHandler = sendPacketHandler; this.cols = cols; }
+        /// <summary>The dialog closed: the stand-in holds no slot state to let go of.</summary>
+        public void OnGuiClosed(ICoreClientAPI api) { }
     }
 }

@@ -41,6 +41,15 @@ namespace Vintagestory.API.Client
         /// <summary>The links of the text (its &lt;a href="..."&gt; tags), each calling the link handler when triggered.</summary>
         public LinkTextComponent[] Links = new LinkTextComponent[0];
         public GuiElementRichtext(ICoreClientAPI capi, string vtmlCode, CairoFont font, ElementBounds bounds) : base(capi, vtmlCode, font, bounds) { SetNewText(vtmlCode, font); }
+        /// <summary>The components the text was made of (empty when made from VTML).</summary>
+        public RichTextComponentBase[] Components = new RichTextComponentBase[0];
+        /// <summary>Rich text from components: the text is that of its text components, in order.</summary>
+        public GuiElementRichtext(ICoreClientAPI capi, RichTextComponentBase[] components, ElementBounds bounds) : base(capi, "", null, bounds) { SetNewComponents(components); }
+        public void SetNewComponents(RichTextComponentBase[] components)
+        {
+            Components = components ?? new RichTextComponentBase[0];
+            text = string.Concat(Components.OfType<RichTextComponent>().Select(c => c.DisplayText));
+        }
         public double MaxLineWidth => Bounds.InnerWidth;
         public double TotalHeight => (text ?? "").Split('\n').Length * Font.UnscaledFontsize * 1.3;
         public void SetNewText(string vtmlCode, CairoFont baseFont, Action<LinkTextComponent> didClickLink = null)

@@ -15,6 +15,8 @@ namespace Vintagestory.API.Client
         /// <summary>A packet to the server's block entity at the position (its OnReceivedClientPacket).</summary>
         void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null);
         EnumChannelState GetChannelState(string channelName);
+        /// <summary>Tells the server the player has finished joining (e.g. character creation done).</summary>
+        void SendPlayerNowReady();
     }
 
     public interface IClientNetworkChannel : INetworkChannel

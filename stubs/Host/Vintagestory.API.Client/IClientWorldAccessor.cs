@@ -11,6 +11,9 @@ namespace Vintagestory.API.Client
         new IClientGameCalendar Calendar { get; }
         void AddCameraShake(float strengh);
         void SetCameraShake(float strengh);
+        void ReduceCameraShake(float amount);
+        /// <summary>The rgba colour tinted by the climate and season colour maps at that position.</summary>
+        int ApplyColorMapOnRgba(ColorMap climateColorMap, ColorMap seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true);
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }
         CollisionTester CollisionTester { get; }
         /// <summary>Shows the blocks in the highlight slot; an empty list clears the slot.</summary>

@@ -16,7 +16,11 @@ namespace Vintagestory.API.Client
         IShaderAPI Shader { get; }
         ISettings Settings { get; }
         IAmbientManager Ambient { get; }
+        /// <summary>The music track now playing, or null.</summary>
+        IMusicTrack CurrentMusicTrack { get; }
         ITesselatorManager TesselatorManager { get; }
+        /// <summary>True once the own player is ready in the world.</summary>
+        bool PlayerReadyFired { get; }
         ITesselatorAPI Tesselator { get; }
         ITextureAtlasAPI BlockTextureAtlas { get; }
         ITextureAtlasAPI ItemTextureAtlas { get; }
@@ -24,6 +28,8 @@ namespace Vintagestory.API.Client
         bool HideGuis { get; }
         bool IsSinglePlayer { get; }
         bool IsGamePaused { get; }
+        /// <summary>Pauses or resumes the game (single player).</summary>
+        bool PauseGame(bool paused);
         long ElapsedMilliseconds { get; }
         long InWorldEllapsedMilliseconds { get; }
         void ShowChatMessage(string message);

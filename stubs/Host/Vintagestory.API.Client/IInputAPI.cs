@@ -18,6 +18,8 @@ namespace Vintagestory.API.Client
         bool IsHotKeyPressed(HotKey hotKey);
         /// <summary>The camera's yaw as the mouse turned it (radians).</summary>
         float MouseYaw { get; set; }
+        /// <summary>The camera's pitch as the mouse turned it (radians).</summary>
+        float MousePitch { get; set; }
         /// <summary>The mouse cursor's screen position.</summary>
         int MouseX { get; }
         int MouseY { get; }

@@ -29,6 +29,7 @@ namespace Vintagestory.API.Client
         MultiTextureMeshRef UploadMultiTextureMesh(MeshData data);
         void RenderMultiTextureMesh(MultiTextureMeshRef mmr, string textureSampleName, int textureNumber = 0);
         /// <summary>The standard shader, in use and set for drawing at that block position.</summary>
+        IStandardShaderProgram StandardShader { get; }
         IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null);
         void GlDisableCullFace();
         void GlEnableCullFace();
@@ -49,5 +50,19 @@ namespace Vintagestory.API.Client
         float LineWidth { get; set; }
         /// <summary>Draws a line between two points given relative to origin, in the rgba color.</summary>
         void RenderLine(BlockPos origin, float posX1, float posY1, float posZ1, float posX2, float posY2, float posZ2, int color);
+        /// <summary>Values the shaders read each frame.</summary>
+        DefaultShaderUniforms ShaderUniforms { get; }
+        void AddPointLight(IPointLight pointlight);
+        void RemovePointLight(IPointLight pointlight);
+        /// <summary>Replaces parts of an uploaded mesh with the given data.</summary>
+        void UpdateMesh(MeshRef meshRef, MeshData updatedata);
+        void Render2DTexturePremultipliedAlpha(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null);
+        /// <summary>Decodes png bytes into a bitmap.</summary>
+        BitmapRef BitmapCreateFromPng(byte[] pngdata);
+        void GlPushMatrix();
+        void GlPopMatrix();
+        void GlTranslate(float x, float y, float z);
+        void GlRotate(float angle, float x, float y, float z);
+        void RenderEntityToGui(float dt, Vintagestory.API.Common.Entities.Entity entity, double posX, double posY, double posZ, float yawDelta, float size, int color);
     }
 }

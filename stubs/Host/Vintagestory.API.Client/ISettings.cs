@@ -14,5 +14,6 @@ namespace Vintagestory.API.Client
         T Get(string key, T defaultValue = default);
         void Set(string key, T value, bool shouldTriggerWatchers);
         T this[string key] { get; set; }
+        bool Exists(string key);
     }
 }

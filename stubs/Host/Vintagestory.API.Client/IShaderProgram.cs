@@ -14,6 +14,7 @@ namespace Vintagestory.API.Client
         void Stop();
         void Uniform(string uniformName, Vec4f value);
         void Uniform(string uniformName, float value);
+        void Uniform(string uniformName, Vec3f value);
         void UniformMatrix(string uniformName, float[] matrix);
     }
 }

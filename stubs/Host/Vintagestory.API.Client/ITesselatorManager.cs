@@ -6,5 +6,6 @@ namespace Vintagestory.API.Client
     public interface ITesselatorManager
     {
         Shape GetCachedShape(AssetLocation location);
+        MeshData GetDefaultBlockMesh(Block block);
     }
 }

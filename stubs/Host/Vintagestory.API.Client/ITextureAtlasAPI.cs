@@ -12,6 +12,9 @@ namespace Vintagestory.API.Client
         /// <summary>The atlas's textures (one per atlas page).</summary>
         System.Collections.Generic.List<LoadedTexture> AtlasTextures { get; }
         /// <summary>The texture's position, placing it first when it is new; false when the texture asset is missing.</summary>
+        /// <summary>An rgba colour of the texture with that sub id.</summary>
+        int GetRandomColor(int textureSubId);
+        int GetAverageColor(int textureSubId);
         bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
     }
 }

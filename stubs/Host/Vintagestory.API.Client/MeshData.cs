@@ -6,6 +6,11 @@ namespace Vintagestory.API.Client
     {
         public float[] Uv;
         public byte[] Rgba;
+        public int[] Flags;
+        public CustomMeshDataPartFloat CustomFloats;
+        public CustomMeshDataPartShort CustomShorts;
+        public CustomMeshDataPartInt CustomInts;
+        public CustomMeshDataPartByte CustomBytes;
         /// <summary>How many vertices the mesh has (the stand-in keeps no positions).</summary>
         public int VerticesCount;
         /// <summary>Vertex positions (x, y, z per vertex) and triangle indices, where the mesh is built vertex by vertex.</summary>
@@ -32,7 +37,7 @@ namespace Vintagestory.API.Client
 
         public MeshData(bool initialiseArrays = true) { }
         public MeshData(int capacityVertices, int capacityIndices, bool withNormals = false, bool withUv = true, bool withRgba = true, bool withFlags = true) { }
-        public MeshData Clone() => new MeshData { Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount, xyz = (float[])xyz.Clone(), Indices = (int[])Indices.Clone(), IndicesCount = IndicesCount };
+        public MeshData Clone() => new MeshData { Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount, xyz = (float[])xyz?.Clone(), Indices = (int[])Indices?.Clone(), IndicesCount = IndicesCount };
         public void AddMeshData(MeshData data) => VerticesCount += data.VerticesCount;
         public MeshData Scale(Vintagestory.API.MathTools.Vec3f origin, float scaleX, float scaleY, float scaleZ) => this;
         public MeshData Translate(float x, float y, float z) => this;

@@ -17,6 +17,14 @@ namespace Vintagestory.API.Client
             return tex;
         }
 
+        /// <summary>A texture just big enough for the text.</summary>
+        public LoadedTexture GenTextTexture(string text, CairoFont font, TextBackground background = null)
+        {
+            LoadedTexture tex = null;
+            GenOrUpdateTextTexture(text, font, ref tex, background);
+            return tex;
+        }
+
         public void GenOrUpdateTextTexture(string text, CairoFont font, ref LoadedTexture loadedTexture, TextBackground background = null)
         {
             loadedTexture ??= new LoadedTexture(capi);

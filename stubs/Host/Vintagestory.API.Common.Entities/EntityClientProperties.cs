@@ -10,6 +10,7 @@ namespace Vintagestory.API.Common.Entities
         /// <summary>The type's animations by their code.</summary>
         /// <summary>The render scale of the shape.</summary>
         public float Size = 1;
+        public CompositeShape Shape;
         /// <summary>The renderer drawing the entity on the client, if any.</summary>
         public Vintagestory.API.Client.EntityRenderer Renderer;
         public Dictionary<string, AnimationMetaData> AnimationsByMetaCode = new Dictionary<string, AnimationMetaData>();

@@ -26,5 +26,6 @@ namespace Vintagestory.API.Common.Entities
     /// <summary>The server side's part of an entity type.</summary>
     public class EntityServerProperties : EntitySidedProperties
     {
+        public SpawnConditions SpawnConditions;
     }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 namespace Vintagestory.API.Common.Entities
 {
     /// <summary>Named stats of an entity: each a set of modifiers by source code; the blended value is 1 plus their sum.</summary>
-    public class EntityStats
+    public class EntityStats : IEnumerable<KeyValuePair<string, EntityFloatStats>>
     {
         public readonly Dictionary<string, Dictionary<string, float>> Values = new Dictionary<string, Dictionary<string, float>>();
 
@@ -21,6 +21,11 @@ namespace Vintagestory.API.Common.Entities
             if (Values.TryGetValue(category, out var stat)) stat.Remove(code);
             return this;
         }
+
+        /// <summary>Each category with its modifiers (a snapshot of the categories, so modifiers may be removed while walking).</summary>
+        public IEnumerator<KeyValuePair<string, EntityFloatStats>> GetEnumerator()
+            => Values.Select(kv => new KeyValuePair<string, EntityFloatStats>(kv.Key, new EntityFloatStats(kv.Value))).ToList().GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         public float GetBlended(string category) => 1 + (Values.TryGetValue(category, out var stat) ? stat.Values.Sum() : 0);
 

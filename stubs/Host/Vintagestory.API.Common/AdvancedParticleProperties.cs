@@ -23,12 +23,20 @@ namespace Vintagestory.API.Common
         public bool DieInAir;
         public bool DieInLiquid;
         public bool SwimOnLiquid;
+        public int Color;
+        public bool ColorByBlock;
+        public bool SelfPropelled;
+        public bool RandomVelocityChange;
+        public Vec3f baseVelocity = new Vec3f();
+
+        public void Init(ICoreAPI api) { }
 
         /// <summary>A copy whose base position can be moved without touching this one.</summary>
         public AdvancedParticleProperties Clone()
         {
             var c = (AdvancedParticleProperties)MemberwiseClone();
             c.basePos = basePos?.Clone();
+            c.baseVelocity = baseVelocity?.Clone();
             return c;
         }
     }

@@ -1,4 +1,5 @@
 // Stand-in for the host game's API.
+using Vintagestory.API.MathTools;
 namespace Vintagestory.API.Common
 {
     /// <summary>One weighted contribution to the client's ambient: fog colour and density, ambient colour.</summary>

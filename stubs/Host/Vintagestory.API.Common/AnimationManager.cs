@@ -10,6 +10,7 @@ namespace Vintagestory.API.Common
     public class AnimationManager : IAnimationManager
     {
         public IAnimator Animator { get; set; }
+        public IHeadController HeadController { get; set; }
         Dictionary<string, AnimationMetaData> IAnimationManager.ActiveAnimationsByAnimCode => ActiveAnimationsByAnimCode;
         protected ICoreAPI api;
         protected Entity entity;

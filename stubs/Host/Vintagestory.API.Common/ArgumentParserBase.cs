@@ -3,27 +3,35 @@ using System;
 
 namespace Vintagestory.API.Common
 {
-    /// <summary>A typed command argument: parses from the front of the raw args; an optional one falls back to its default when no word is left.</summary>
+    /// <summary>A typed command argument: parses from the front of the raw args; an optional one falls back to its default when no word is left. Subclasses override the parsing.</summary>
     public class ArgumentParserBase : ICommandArgumentParser
     {
         readonly Func<CmdArgs, TextCommandCallingArgs, (bool ok, object value)> parse;
         readonly object defaultValue;
         object value;
+        protected string argName;
+        protected bool isMandatoryArg;
+        protected string lastErrorMessage;
 
         public ArgumentParserBase(string name, bool mandatory, object defaultValue, Func<CmdArgs, TextCommandCallingArgs, (bool ok, object value)> parse, string typeName = null)
         {
-            ArgumentName = name; IsMandatoryArg = mandatory; this.defaultValue = defaultValue; this.parse = parse; TypeName = typeName;
+            argName = name; isMandatoryArg = mandatory; this.defaultValue = defaultValue; this.parse = parse; TypeName = typeName;
         }
 
-        public string ArgumentName { get; }
-        public bool IsMandatoryArg { get; }
+        protected ArgumentParserBase(string argName, bool isMandatoryArg)
+        {
+            this.argName = argName; this.isMandatoryArg = isMandatoryArg;
+        }
+
+        public string ArgumentName => argName;
+        public bool IsMandatoryArg => isMandatoryArg;
         public string TypeName { get; }
         public int ArgCount => 1;
-        public string LastErrorMessage { get; protected set; }
+        public string LastErrorMessage { get => lastErrorMessage; protected set => lastErrorMessage = value; }
 
-        public void PreProcess(TextCommandCallingArgs args) { value = defaultValue; LastErrorMessage = null; }
+        public virtual void PreProcess(TextCommandCallingArgs args) { value = defaultValue; LastErrorMessage = null; }
 
-        public EnumParseResult TryProcess(TextCommandCallingArgs args, Action<AsyncParseResults> onReady = null)
+        public virtual EnumParseResult TryProcess(TextCommandCallingArgs args, Action<AsyncParseResults> onReady = null)
         {
             if (args.RawArgs.Length == 0)
             {
@@ -41,8 +49,12 @@ namespace Vintagestory.API.Common
             return EnumParseResult.Good;
         }
 
-        public object GetValue() => value;
-        public void SetValue(object data) => value = data;
+        public virtual object GetValue() => value;
+        public virtual void SetValue(object data) => value = data;
         public string GetSyntax() => IsMandatoryArg ? "<" + ArgumentName + ">" : "[" + ArgumentName + "]";
+        /// <summary>The help line about this argument.</summary>
+        public virtual string GetSyntaxExplanation(string indent) => indent + GetSyntax();
+        /// <summary>The words this argument accepts (null: any).</summary>
+        public virtual string[] GetValidRange(CmdArgs args) => null;
     }
 }

@@ -19,6 +19,8 @@ namespace Vintagestory.API.Common
         }
 
         public int BlockId;
+        public ColorMap ClimateColorMapResolved;
+        public ColorMap SeasonColorMapResolved;
         public override int Id => BlockId;
         public override EnumItemClass ItemClass => EnumItemClass.Block;
         public string EntityClass;
@@ -50,6 +52,7 @@ namespace Vintagestory.API.Common
         /// <summary>Which faces are solid (all six unless the block says otherwise).</summary>
         public Vintagestory.API.Datastructures.SmallBoolArray SideSolid = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
         public CompositeShape Shape;
+        public Vintagestory.API.Client.CompositeTexture FirstTextureInventory { get { foreach (var t in Textures.Values) return t; return null; } }
         /// <summary>Which faces hide the face of a neighbour that touches them (all six unless the block says otherwise).</summary>
         public Vintagestory.API.Datastructures.SmallBoolArray SideOpaque = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
 

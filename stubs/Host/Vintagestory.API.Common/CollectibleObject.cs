@@ -246,12 +246,28 @@ namespace Vintagestory.API.Common
 
         public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
         {
+            bool preventDefault = false;
             foreach (var b in CollectibleBehaviors)
             {
                 var bh = EnumHandling.PassThrough;
                 b.OnHeldInteractStop(secondsUsed, slot, byEntity, blockSel, entitySel, ref bh);
+                if (bh == EnumHandling.PreventDefault || bh == EnumHandling.PreventSubsequent) preventDefault = true;
                 if (bh == EnumHandling.PreventSubsequent) break;
             }
+            if (!preventDefault) tryEatStop(secondsUsed, slot, byEntity);
+        }
+
+        /// <summary>What eating a stack of it gives: its NutritionProps.</summary>
+        public virtual FoodNutritionProperties GetNutritionProperties(IWorldAccessor world, ItemStack itemstack, Entity forEntity) => NutritionProps;
+
+        /// <summary>Finishes eating a held food (server, after 0.95 s): the eater receives its satiety and one item is used up.</summary>
+        protected virtual void tryEatStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity)
+        {
+            var props = slot?.Itemstack == null ? null : GetNutritionProperties(byEntity?.World, slot.Itemstack, byEntity);
+            if (props == null || secondsUsed < 0.95f || byEntity.World?.Side != EnumAppSide.Server) return;
+            byEntity.ReceiveSaturation(props.Satiety, props.FoodCategory);
+            slot.TakeOut(1);
+            slot.MarkDirty();
         }
 
         public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason) => true;

@@ -8,6 +8,7 @@ namespace Vintagestory.API.Common
     {
         public AssetLocation Base;
         public float rotateX, rotateY, rotateZ;
+        public bool VoxelizeTexture;
         public Vec3f RotateXYZCopy => new Vec3f(rotateX, rotateY, rotateZ);
     }
 }

@@ -7,6 +7,8 @@ namespace Vintagestory.API.Common
     {
         public override bool IsCreature => true;
         public EntityControls Controls = new EntityControls();
+        /// <summary>Yaw of the body, which may lag behind the head.</summary>
+        public virtual float BodyYaw { get; set; }
         public EntityControls ServerControls = new EntityControls();
         protected EntityControls servercontrols => ServerControls;
         public ItemSlot LeftHandItemSlot;
@@ -57,5 +59,7 @@ namespace Vintagestory.API.Common
         }
 
         public override bool ReceiveDamage(DamageSource damageSource, float damage) => base.ReceiveDamage(damageSource, damage);
+        public override void ReceiveSaturation(float saturation, EnumFoodCategory foodCat = EnumFoodCategory.Unknown, float saturationLossDelay = 10, float nutritionGainMultiplier = 1)
+            => base.ReceiveSaturation(saturation, foodCat, saturationLossDelay, nutritionGainMultiplier);
     }
 }

@@ -6,7 +6,9 @@ namespace Vintagestory.API.Common
 
     public class EntityPlayer : EntityAgent
     {
+        public float WalkPitch;
         public string PlayerUID;
+        public EntityTalkUtil talkUtil = new EntityTalkUtil();
         /// <summary>The block the player looks at, or null.</summary>
         public BlockSelection BlockSelection { get; set; }
         /// <summary>Raised each time a foot of the walking player touches the ground.</summary>

@@ -6,5 +6,8 @@ namespace Vintagestory.API.Common
     {
         public EnumFoodCategory FoodCategory;
         public float Satiety;
+        public float Health;
+        /// <summary>What is left after eating (e.g. a bowl), given back to the eater.</summary>
+        public JsonItemStack EatenStack;
     }
 }

@@ -7,6 +7,8 @@ namespace Vintagestory.API.Common
     public interface IAnimationManager
     {
         IAnimator Animator { get; }
+        /// <summary>Turns the head on top of the animations (null: the entity has none).</summary>
+        IHeadController HeadController => null;
         Dictionary<string, AnimationMetaData> ActiveAnimationsByAnimCode => new Dictionary<string, AnimationMetaData>();
         bool StartAnimation(AnimationMetaData animdata) => false;
         bool StartAnimation(string configCode) => false;

@@ -9,5 +9,7 @@ namespace Vintagestory.API.Common
         string ToText();
         T ToObject<T>(Newtonsoft.Json.JsonSerializerSettings settings = null);
         bool IsLoaded();
+        /// <summary>Decodes the png asset.</summary>
+        BitmapRef ToBitmap(Vintagestory.API.Client.ICoreClientAPI capi);
     }
 }

@@ -18,6 +18,8 @@ namespace Vintagestory.API.Common
         int GetBlockId(BlockPos pos);
         int GetLightLevel(BlockPos pos, EnumLightLevelType type);
         int GetLightLevel(int x, int y, int z, EnumLightLevelType type);
+        /// <summary>Block and sun light at the position as rgb plus sun brightness, each 0..1.</summary>
+        Vintagestory.API.MathTools.Vec4f GetLightRGBs(int x, int y, int z);
         IWorldChunk GetChunkAtBlockPos(BlockPos pos);
         void SetBlock(int blockId, BlockPos pos);
         void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);

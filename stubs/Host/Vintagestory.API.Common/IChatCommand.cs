@@ -10,6 +10,7 @@ namespace Vintagestory.API.Common
         string Name { get; }
         string Description { get; }
         List<string> Aliases { get; }
+        List<string> RootAliases { get; }
         Dictionary<string, IChatCommand> AllSubcommands { get; }
         IChatCommand WithName(string name);
         IChatCommand WithDescription(string description);

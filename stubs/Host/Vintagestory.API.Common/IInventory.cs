@@ -18,6 +18,9 @@ namespace Vintagestory.API.Common
         void DiscardAll();
         object Open(IPlayer player);
         bool HasOpened(IPlayer player);
+        object Close(IPlayer player);
         void DropAll(Vintagestory.API.MathTools.Vec3d pos, int maxStackSize = 0);
+        /// <summary>Fires with the slot id whenever a slot of the inventory is modified.</summary>
+        event System.Action<int> SlotModified;
     }
 }

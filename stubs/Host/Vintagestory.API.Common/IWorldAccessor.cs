@@ -11,11 +11,15 @@ namespace Vintagestory.API.Common
         ICoreAPI Api { get; }
         EnumAppSide Side { get; }
         Random Rand { get; }
+        /// <summary>The world's seed.</summary>
+        int Seed { get; }
         long ElapsedMilliseconds { get; }
         FrameProfilerUtil FrameProfiler { get; }
         /// <summary>The id of the loaded save game (the same on server and client).</summary>
         string SavegameIdentifier { get; }
         IBlockAccessor BlockAccessor { get; }
+        /// <summary>A block accessor for many reads in a row.</summary>
+        ICachingBlockAccessor GetCachingBlockAccessor(bool synchronize, bool relight);
         int SeaLevel { get; }
         int MapSizeY { get; }
         /// <summary>The sunlight level of a block open to the sky.</summary>
@@ -52,6 +56,7 @@ namespace Vintagestory.API.Common
         Entity SpawnItemEntity(ItemStack itemstack, BlockPos pos, Vec3d velocity = null);
         void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, EnumSoundType soundType, float pitch, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);

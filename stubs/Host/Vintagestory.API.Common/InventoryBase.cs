@@ -98,7 +98,9 @@ namespace Vintagestory.API.Common
             return null;
         }
 
-        public bool HasOpened(IPlayer player) => openedByPlayerUids.Contains(player.PlayerUID);
+        public virtual bool HasOpened(IPlayer player) => openedByPlayerUids.Contains(player.PlayerUID);
+        /// <summary>Whether the inventory is dropped from the player's open inventories when closed.</summary>
+        public virtual bool RemoveOnClose => true;
 
         public virtual void MarkSlotDirty(int slotId) => dirtySlots.Add(slotId);
         /// <summary>Whether the source slot's stack may go into the sink slot of this inventory.</summary>
@@ -167,7 +169,7 @@ namespace Vintagestory.API.Common
 
         public virtual void OnItemSlotModified(ItemSlot slot) { }
 
-        protected ItemSlot[] SlotsFromTreeAttributes(ITreeAttribute tree, ItemSlot[] slots = null)
+        protected ItemSlot[] SlotsFromTreeAttributes(ITreeAttribute tree, ItemSlot[] slots = null, List<ItemSlot> modifiedSlots = null)
         {
             int n = tree.GetInt("qslots");
             if (slots == null || slots.Length != n) slots = Enumerable.Range(0, n).Select(_ => NewSlot(0)).ToArray();
@@ -176,6 +178,7 @@ namespace Vintagestory.API.Common
             {
                 var stack = items?.GetItemstack(i.ToString());
                 if (stack != null && Api != null) stack.ResolveBlockOrItem(Api.World);
+                if (modifiedSlots != null && !Equals(slots[i].Itemstack?.Collectible, stack?.Collectible)) modifiedSlots.Add(slots[i]);
                 slots[i].Itemstack = stack;
             }
             return slots;

@@ -4,6 +4,9 @@ namespace Vintagestory.API.Common
     public class Item : CollectibleObject
     {
         public int ItemId;
+        public CompositeShape Shape;
+        public System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture> Textures = new System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture>();
+        public Vintagestory.API.Client.CompositeTexture FirstTexture { get { foreach (var t in Textures.Values) return t; return null; } }
         public override int Id => ItemId;
         public override EnumItemClass ItemClass => EnumItemClass.Item;
     }

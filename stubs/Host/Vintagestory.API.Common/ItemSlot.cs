@@ -16,6 +16,9 @@ namespace Vintagestory.API.Common
         public int StackSize => itemstack?.StackSize ?? 0;
         public virtual int MaxSlotStackSize { get; set; } = 999999;
         public virtual string BackgroundIcon { get; set; }
+        public string HexBackgroundColor;
+        public virtual EnumItemStorageFlags StorageType { get; set; } = EnumItemStorageFlags.General;
+        public bool DrawUnavailable;
 
         public virtual bool CanTake() => true;
         public virtual bool CanHold(ItemSlot sourceSlot) => true;

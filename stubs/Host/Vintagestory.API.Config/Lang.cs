@@ -18,6 +18,9 @@ namespace Vintagestory.API.Config
         /// <summary>As Get, in the given language (the stand-in has one language).</summary>
         public static string GetL(string langcode, string key, params object[] args) => Get(key, args);
 
+        /// <summary>The translation, or null when the key has none.</summary>
+        public static string GetIfExists(string key, params object[] args) => HasTranslation(key) ? Get(key, args) : null;
+
         public static string Get(string key, params object[] args)
         {
             string text = key != null && Translations.TryGetValue(key, out var t) ? t : key;

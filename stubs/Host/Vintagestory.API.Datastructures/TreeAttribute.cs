@@ -17,7 +17,7 @@ namespace Vintagestory.API.Datastructures
         {
             [1] = () => new IntAttribute(), [2] = () => new LongAttribute(), [3] = () => new DoubleAttribute(),
             [4] = () => new FloatAttribute(), [5] = () => new StringAttribute(), [6] = () => new TreeAttribute(),
-            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [12] = () => new FloatArrayAttribute(), [11] = () => new StringArrayAttribute(), [13] = () => new IntArrayAttribute(), [14] = () => new LongArrayAttribute(),
+            [7] = () => new ItemstackAttribute(), [8] = () => new ByteArrayAttribute(), [9] = () => new BoolAttribute(), [12] = () => new FloatArrayAttribute(), [11] = () => new StringArrayAttribute(), [13] = () => new IntArrayAttribute(), [14] = () => new LongArrayAttribute(), [15] = () => new TreeArrayAttribute(),
         };
 
         public static void RegisterAttribute(int id, Func<IAttribute> factory) => Factories[id] = factory;

@@ -13,12 +13,29 @@ namespace Vintagestory.API.MathTools
         public static readonly int WhiteArgb = ToRgba(255, 255, 255, 255);
         public static readonly Vec4f WhiteArgbVec = new Vec4f(1, 1, 1, 1);
 
+        /// <summary>Glow colour (r, g, b, a in 0..1) of something at that temperature: none below 500 degrees, then dark red through orange to pale yellow at 1500.</summary>
+        public static float[] GetIncandescenceColorAsColor4f(int temperature)
+        {
+            if (temperature < 500) return new float[] { 0, 0, 0, 0 };
+            float t = System.Math.Min(1f, (temperature - 500) / 1000f);
+            return new float[] { 0.5f + 0.5f * t, 0.1f + 0.8f * t * t, 0.6f * t * t * t, t };
+        }
+
         /// <summary>"#rrggbb" or "#aarrggbb" (the # optional) as an int, alpha in the top byte (0 when not given).</summary>
+        /// <summary>"#rrggbb" as r, g, b (0..1) and the given opacity.</summary>
+        public static double[] Hex2Doubles(string hex, double opacity)
+        {
+            int c = Hex2Int(hex);
+            return new double[] { ((c >> 16) & 0xff) / 255.0, ((c >> 8) & 0xff) / 255.0, (c & 0xff) / 255.0, opacity };
+        }
+
         public static int Hex2Int(string hex) => int.Parse(hex.TrimStart('#'), System.Globalization.NumberStyles.HexNumber);
 
         /// <summary>An argb int as red, green, blue and alpha from 0 to 1.</summary>
         public static double[] ToRGBADoubles(int color) => new double[] { ((color >> 16) & 0xff) / 255.0, ((color >> 8) & 0xff) / 255.0, (color & 0xff) / 255.0, ((color >> 24) & 0xff) / 255.0 };
 
+        /// <summary>A new vector of the int's red, green, blue and alpha from 0 to 1.</summary>
+        public static Vec4f ToRGBAVec4f(int color) { var v = new Vec4f(); return ToRGBAVec4f(color, ref v); }
         /// <summary>Fills the vector with the int's red, green, blue and alpha (argb) from 0 to 1.</summary>
         public static Vec4f ToRGBAVec4f(int color, ref Vec4f outVal)
         {

@@ -17,6 +17,13 @@ namespace Vintagestory.API.MathTools
         public Vec4f(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 
         public Vec4f Set(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; return this; }
+        /// <summary>Scales X, Y and Z to length 1 (W unchanged).</summary>
+        public Vec4f NormalizeXYZ()
+        {
+            float len = (float)System.Math.Sqrt(X * X + Y * Y + Z * Z);
+            if (len > 0) { X /= len; Y /= len; Z /= len; }
+            return this;
+        }
         public override string ToString() => "x=" + X + ", y=" + Y + ", z=" + Z + ", w=" + W;
     }
 }

@@ -21,5 +21,17 @@ namespace Vintagestory.Client.NoObf
         }
 
         public override bool TryClose() => false;
+
+        public override void OnRenderGUI(float deltaTime)
+        {
+            base.OnRenderGUI(deltaTime);
+            renderGear(deltaTime);
+        }
+
+        /// <summary>Draws the temporal gear beside the hotbar.</summary>
+        private void renderGear(float dt)
+        {
+            capi.Render.Render2DTexture(capi.Render.GetOrLoadTexture(new AssetLocation("textures/gui/temporalgear.png")), capi.Render.FrameWidth / 2f, capi.Render.FrameHeight - 100, 64, 64);
+        }
     }
 }

@@ -18,5 +18,6 @@ namespace Vintagestory.Common
         public string ToText() => Encoding.UTF8.GetString(Data).TrimStart('\uFEFF');
         public T ToObject<T>(JsonSerializerSettings settings = null) => JsonConvert.DeserializeObject<T>(ToText(), settings);
         public bool IsLoaded() => Data != null;
+        public BitmapRef ToBitmap(Vintagestory.API.Client.ICoreClientAPI capi) => BitmapExternal.FromPng(Data);
     }
 }

@@ -8,8 +8,11 @@ using Vintagestory.API.MathTools;
 namespace Vintagestory.Common
 {
     /// <summary>An in-memory world: block ids and block entities by position (unset positions hold air, id 0).</summary>
-    public class BlockAccessor : IBlockAccessor
+    public class BlockAccessor : IBlockAccessor, ICachingBlockAccessor
     {
+        /// <summary>The stand-in keeps no chunk cache.</summary>
+        public void Begin() { }
+
         readonly WorldImpl world;
         public readonly Dictionary<BlockPos, int> BlockIds = new Dictionary<BlockPos, int>();
         public readonly Dictionary<BlockPos, int> FluidIds = new Dictionary<BlockPos, int>();
@@ -44,6 +47,7 @@ namespace Vintagestory.Common
         public readonly Dictionary<BlockPos, int> BlockLight = new Dictionary<BlockPos, int>();
 
         public int GetLightLevel(int x, int y, int z, EnumLightLevelType type) => GetLightLevel(new BlockPos(x, y, z), type);
+        public Vec4f GetLightRGBs(int x, int y, int z) { float l = GetLightLevel(x, y, z, EnumLightLevelType.MaxLight) / 32f; return new Vec4f(l, l, l, l); }
         public int GetLightLevel(BlockPos pos, EnumLightLevelType type)
         {
             int block = BlockLight.TryGetValue(pos, out var b) ? b : 0;

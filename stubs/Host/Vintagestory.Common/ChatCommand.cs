@@ -39,7 +39,8 @@ namespace Vintagestory.Common
             }
             return this;
         }
-        public IChatCommand WithRootAlias(string name) { commands.AddAlias(name, this); return this; }
+        public List<string> RootAliases { get; } = new List<string>();
+        public IChatCommand WithRootAlias(string name) { commands.AddAlias(name, this); RootAliases.Add(name); return this; }
         public IChatCommand WithArgs(params ICommandArgumentParser[] args) { parsers.AddRange(args); return this; }
         public IChatCommand RequiresPrivilege(string privilege) { this.privilege = privilege; return this; }
         public IChatCommand RequiresPlayer() { requiresPlayer = true; return this; }

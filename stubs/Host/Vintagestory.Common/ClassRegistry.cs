@@ -22,6 +22,10 @@ namespace Vintagestory.Common
         public Dictionary<string, GetMountableDelegate> Mountables { get; } = new();
         public Dictionary<string, Type> InventoryClassToTypeMapping { get; } = new();
 
+        /// <summary>The internal registry the API's calls go to; the stand-in is its own.</summary>
+        private readonly ClassRegistry registry;
+        public ClassRegistry() { registry = this; }
+
         /// <summary>Every registration in order, as "kind name -> type" (the start prints it).</summary>
         public List<string> Log { get; } = new();
 

@@ -49,6 +49,7 @@ namespace Vintagestory.Common
         public ISettings Settings => SettingsImpl;
         public AmbientManager AmbientImpl { get; } = new AmbientManager();
         public IAmbientManager Ambient => AmbientImpl;
+        public IMusicTrack CurrentMusicTrack { get; set; }
         ITesselatorManager tesselatorManager;
         public ITesselatorManager TesselatorManager => tesselatorManager ??= new TesselatorManager(Assets);
         public ITesselatorAPI Tesselator { get; } = new Tesselator();
@@ -65,7 +66,9 @@ namespace Vintagestory.Common
         IClientNetworkAPI ICoreClientAPI.Network => NetworkImpl;
         IClientWorldAccessor ICoreClientAPI.World => worldImpl;
         public bool IsSinglePlayer { get; set; }
+        public bool PlayerReadyFired { get; set; }
         public bool IsGamePaused { get; set; }
+        public bool PauseGame(bool paused) { IsGamePaused = paused; return true; }
         public long ElapsedMilliseconds => EventImpl.ElapsedMilliseconds;
         public long InWorldEllapsedMilliseconds => EventImpl.ElapsedMilliseconds;
 

@@ -19,6 +19,7 @@ namespace Vintagestory.Common
         public IClientNetworkChannel GetChannel(string channelName) => hub.ClientChannels.TryGetValue(channelName, out var ch) ? ch : null;
         INetworkChannel INetworkAPI.RegisterChannel(string channelName) => RegisterChannel(channelName);
         /// <summary>A raw client packet (e.g. an inventory move); the stand-in only logs it.</summary>
+        public void SendPlayerNowReady() => hub.Log.Add("client->server playernowready");
         public void SendPacketClient(object packetClient) => hub.Log.Add("client->server packet " + packetClient?.GetType().Name);
         public void SendEntityPacket(long entityid, int packetId, byte[] data = null) => hub.EntityPacketToServer(entityid, packetId, data);
         public void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null) => hub.BlockEntityPacketToServer(pos, packetId, data);

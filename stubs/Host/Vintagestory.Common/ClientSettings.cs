@@ -16,6 +16,7 @@ namespace Vintagestory.Common
             public readonly Dictionary<string, T> Stored = new Dictionary<string, T>();
             public T Get(string key, T defaultValue = default) => Stored.TryGetValue(key, out var v) ? v : defaultValue;
             public void Set(string key, T value, bool shouldTriggerWatchers) => Stored[key] = value;
+            public bool Exists(string key) => Stored.ContainsKey(key);
             public T this[string key] { get => Get(key); set => Stored[key] = value; }
         }
     }

@@ -271,8 +271,10 @@ namespace Vintagestory.Common
             {
                 levelFinalized = true;
                 Guard(null, "hotbar", () => Client.GuiImpl.RegisterDialog(new Vintagestory.Client.NoObf.HudHotbar(Client)));
+                Guard(null, "character dialog", () => Client.GuiImpl.RegisterDialog(new Vintagestory.Client.NoObf.GuiDialogCharacter(Client)));
                 Guard(null, "LevelFinalize", () => Client.EventImpl.TriggerLevelFinalize());
                 Guard(null, "IsPlayerReady", () => Client.EventImpl.TriggerIsPlayerReady());
+                Client.PlayerReadyFired = true;
             }
             return sp;
         }

@@ -13,7 +13,7 @@ namespace Vintagestory.Common
         public List<GuiDialog> LoadedGuis { get; } = new List<GuiDialog>();
         public List<GuiDialog> OpenedGuis { get; } = new List<GuiDialog>();
         public readonly List<string> OpenedLinks = new List<string>();
-        public double WindowBounds => 1280;
+        public ElementBounds WindowBounds { get; } = ElementBounds.Fixed(0, 0, 1280, 800);
 
         public void RegisterDialog(params GuiDialog[] dialogs) { foreach (var d in dialogs) if (!LoadedGuis.Contains(d)) LoadedGuis.Add(d); }
         public GuiComposer CreateCompo(string dialogName, ElementBounds bounds) => new GuiComposer(capi, bounds, dialogName);
@@ -28,6 +28,13 @@ namespace Vintagestory.Common
         /// <summary>The stand-in draws no svg: an existing asset gives a texture id of the size, a missing one id 0.</summary>
         public LoadedTexture LoadSvgWithPadding(Vintagestory.API.Common.AssetLocation loc, int textureWidth, int textureHeight, int padding = 0, int? color = 0)
             => new LoadedTexture(capi, capi.Assets.Exists(loc) ? nextSvgTextureId++ : 0, textureWidth, textureHeight);
+        public void LoadOrUpdateCairoTexture(Cairo.ImageSurface surface, bool linearMag, ref LoadedTexture intoTexture)
+        {
+            intoTexture ??= new LoadedTexture(capi);
+            if (intoTexture.TextureId == 0) intoTexture.TextureId = nextSvgTextureId++;
+            intoTexture.Width = surface.Width;
+            intoTexture.Height = surface.Height;
+        }
         public void DialogOpened(GuiDialog dialog) { if (!LoadedGuis.Contains(dialog)) LoadedGuis.Add(dialog); if (!OpenedGuis.Contains(dialog)) OpenedGuis.Add(dialog); }
         public void DialogClosed(GuiDialog dialog) => OpenedGuis.Remove(dialog);
 

@@ -45,6 +45,7 @@ namespace Vintagestory.Common
 
         public bool IsHotKeyPressed(HotKey hotKey) => hotKey?.CurrentMapping != null && KeyboardKeyStateRaw[hotKey.CurrentMapping.KeyCode];
         public float MouseYaw { get; set; }
+        public float MousePitch { get; set; }
         public int MouseX { get; set; }
         public int MouseY { get; set; }
 

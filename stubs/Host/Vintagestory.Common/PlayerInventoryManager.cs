@@ -18,8 +18,11 @@ namespace Vintagestory.Common
         public PlayerInventoryManager(IPlayer player, ICoreAPI api)
         {
             this.player = player;
-            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.backpackInvClassName, 4), (GlobalConstants.characterInvClassName, 15), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
+            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
                 Inventories[name + "-" + player.PlayerUID] = new InventoryGeneric(n, name, player.PlayerUID, api);
+            // Character slots by dress type (the slot index), bag slots that hold backpacks.
+            Inventories[GlobalConstants.characterInvClassName + "-" + player.PlayerUID] = new InventoryGeneric(15, GlobalConstants.characterInvClassName, player.PlayerUID, api, (i, inv) => new ItemSlotCharacter((EnumCharacterDressType)i, inv));
+            Inventories[GlobalConstants.backpackInvClassName + "-" + player.PlayerUID] = new InventoryPlayerBackPacks(GlobalConstants.backpackInvClassName, player.PlayerUID, api);
             var grid = GlobalConstants.craftingInvClassName + "-" + player.PlayerUID;
             Inventories[grid] = new InventoryCraftingGrid(grid, api);
         }

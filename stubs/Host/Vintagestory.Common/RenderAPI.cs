@@ -55,6 +55,7 @@ namespace Vintagestory.Common
             if (mmr.Disposed) throw new System.ArgumentException("The mesh is disposed");
             Drawn.Add("mesh");
         }
+        public IStandardShaderProgram StandardShader { get; } = new StandardShaderProgram();
         public IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null) => new StandardShaderProgram();
         public bool CullFace = true;
         public void GlDisableCullFace() => CullFace = false;
@@ -77,6 +78,7 @@ namespace Vintagestory.Common
             public void Stop() => InUse = false;
             public void Uniform(string uniformName, Vec4f value) => Uniforms[uniformName] = value;
             public void Uniform(string uniformName, float value) => Uniforms[uniformName] = value;
+            public void Uniform(string uniformName, Vec3f value) => Uniforms[uniformName] = value;
             public void UniformMatrix(string uniformName, float[] matrix) => Uniforms[uniformName] = matrix;
             public void Dispose() => Disposed = true;
             public int DontWarpVertices { set => Uniforms["dontWarpVertices"] = value; }
@@ -106,7 +108,22 @@ namespace Vintagestory.Common
         public void GlScissor(int x, int y, int width, int height) { }
         public void GlScissorFlag(bool enable) { }
         public float LineWidth { get; set; } = 1;
+        public void Render2DTexturePremultipliedAlpha(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null) => Render2DTexture(textureid, posX, posY, width, height, z, color);
+        public BitmapRef BitmapCreateFromPng(byte[] pngdata) => BitmapExternal.FromPng(pngdata);
+        /// <summary>Depth of the GL matrix stack (push minus pop).</summary>
+        public int MatrixDepth;
+        public void GlPushMatrix() => MatrixDepth++;
+        public void GlPopMatrix() => MatrixDepth--;
+        public void GlTranslate(float x, float y, float z) { }
+        public void GlRotate(float angle, float x, float y, float z) { }
+        public void RenderEntityToGui(float dt, Vintagestory.API.Common.Entities.Entity entity, double posX, double posY, double posZ, float yawDelta, float size, int color) => Drawn.Add($"entity {entity?.EntityId} at {posX:0.#},{posY:0.#} size {size:0.#}");
         public void RenderLine(BlockPos origin, float posX1, float posY1, float posZ1, float posX2, float posY2, float posZ2, int color)
             => Drawn.Add($"line at {origin} from {posX1:0.##},{posY1:0.##},{posZ1:0.##} to {posX2:0.##},{posY2:0.##},{posZ2:0.##} width {LineWidth:0.#} color {color:x8}");
+        public DefaultShaderUniforms ShaderUniforms { get; } = new DefaultShaderUniforms();
+        /// <summary>The point lights in the scene.</summary>
+        public readonly List<IPointLight> PointLights = new List<IPointLight>();
+        public void AddPointLight(IPointLight pointlight) => PointLights.Add(pointlight);
+        public void RemovePointLight(IPointLight pointlight) => PointLights.Remove(pointlight);
+        public void UpdateMesh(MeshRef meshRef, MeshData updatedata) { }
     }
 }

@@ -13,6 +13,8 @@ namespace Vintagestory.Common
 
         public TesselatorManager(IAssetManager assets) { this.assets = assets; }
 
+        /// <summary>The stand-in tesselates nothing: an empty mesh.</summary>
+        public MeshData GetDefaultBlockMesh(Block block) => new MeshData();
         public Shape GetCachedShape(AssetLocation location)
         {
             if (location == null) return null;

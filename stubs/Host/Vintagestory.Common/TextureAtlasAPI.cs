@@ -18,6 +18,9 @@ namespace Vintagestory.Common
         public TextureAtlasPosition UnknownTexturePosition { get; } = new TextureAtlasPosition { atlasTextureId = 1 };
         public List<LoadedTexture> AtlasTextures { get; } = new List<LoadedTexture> { new LoadedTexture(null, 1, 4096, 4096) };
 
+        public int GetRandomColor(int textureSubId) => -1;
+        public int GetAverageColor(int textureSubId) => -1;
+
         public bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
         {
             var key = new AssetLocation(loc.Domain, loc.Path);

@@ -39,7 +39,8 @@ namespace Vintagestory.Common
         public ICoreAPI Api => api;
         public EnumAppSide Side => api.Side;
         public Random Rand { get; set; } = new Random(1);
-        public int Seed => ((ServerCoreAPI)api).WorldManagerImpl.Seed;
+        /// <summary>The server world's seed (0 on the client world).</summary>
+        public int Seed => (api as ServerCoreAPI)?.WorldManagerImpl.Seed ?? 0;
         /// <summary>The server's sea level; the client world has the same (the stand-in's world manager fixes it).</summary>
         public int SeaLevel => (api as ServerCoreAPI)?.WorldManagerImpl.SeaLevel ?? 110;
         public int MapSizeY => BlockAccessorImpl.MapSizeY;
@@ -51,6 +52,7 @@ namespace Vintagestory.Common
         public string SavegameIdentifier => SavegameIdentifierSource?.Invoke();
         public BlockAccessor BlockAccessorImpl { get; }
         public IBlockAccessor BlockAccessor => BlockAccessorImpl;
+        public ICachingBlockAccessor GetCachingBlockAccessor(bool synchronize, bool relight) => BlockAccessorImpl;
         public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
         public IGameCalendar Calendar => CalendarImpl;
         IClientGameCalendar IClientWorldAccessor.Calendar => CalendarImpl;
@@ -65,6 +67,8 @@ namespace Vintagestory.Common
         public float CameraShake;
         public void AddCameraShake(float strengh) => CameraShake += strengh;
         public void SetCameraShake(float strengh) => CameraShake = strengh;
+        public void ReduceCameraShake(float amount) => CameraShake = System.Math.Max(0, CameraShake - amount);
+        public int ApplyColorMapOnRgba(ColorMap climateColorMap, ColorMap seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true) => color;
         public CollisionTester CollisionTester { get; } = new CollisionTester();
 
         /// <summary>The shown block highlights by slot id (nothing is drawn).</summary>
@@ -187,6 +191,7 @@ namespace Vintagestory.Common
 
         public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, EnumSoundType soundType, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());

@@ -9,5 +9,14 @@ namespace Vintagestory.GameContent
         readonly InventoryGeneric inventory = new InventoryGeneric(4, "groundstorage-0", null);
         public override InventoryBase Inventory => inventory;
         public override string InventoryClassName => "groundstorage";
+
+        /// <summary>The slot under the selection: its selection box index, else the quarter of the block that was hit.</summary>
+        public ItemSlot GetSlotAt(BlockSelection bs)
+        {
+            if (bs == null) return null;
+            int index = bs.SelectionBoxIndex;
+            if (index <= 0 && bs.HitPosition != null) index = (bs.HitPosition.X >= 0.5 ? 1 : 0) + (bs.HitPosition.Z >= 0.5 ? 2 : 0);
+            return index >= 0 && index < inventory.Count ? inventory[index] : null;
+        }
     }
 }

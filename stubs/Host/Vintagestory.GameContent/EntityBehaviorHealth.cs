@@ -24,6 +24,9 @@ namespace Vintagestory.GameContent
         public float Health { get => Tree.GetFloat("currenthealth"); set { Tree.SetFloat("currenthealth", value); entity.WatchedAttributes.MarkPathDirty("health"); } }
         public float MaxHealth { get => Tree.GetFloat("maxhealth"); set { Tree.SetFloat("maxhealth", value); entity.WatchedAttributes.MarkPathDirty("health"); } }
 
+        /// <summary>Marks the health tree for sending to the clients.</summary>
+        public void MarkDirty() => entity.WatchedAttributes.MarkPathDirty("health");
+
         public override void Initialize(EntityProperties properties, JsonObject attributes)
         {
             base.Initialize(properties, attributes);

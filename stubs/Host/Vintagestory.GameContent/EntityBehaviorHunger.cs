@@ -1,6 +1,7 @@
 // Stand-in for the host game's API.
 using System;
 using System.Runtime.CompilerServices;
+using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 
 namespace Vintagestory.GameContent
@@ -18,6 +19,12 @@ namespace Vintagestory.GameContent
 
         /// <summary>Recomputes the health bonus from nutrition; nutrition is not modelled in the stand-in, so there is nothing to update.</summary>
         public void UpdateNutrientHealthBoost() { }
+
+        /// <summary>Eating fills the saturation up to MaxSaturation.</summary>
+        public override void OnEntityReceiveSaturation(float saturation, EnumFoodCategory foodCat = EnumFoodCategory.Unknown, float saturationLossDelay = 10, float nutritionGainMultiplier = 1)
+        {
+            Saturation = Math.Clamp(Saturation + saturation, 0, MaxSaturation);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnGameTick(float deltaTime)

@@ -14,5 +14,15 @@ namespace Vintagestory.GameContent
 
         public Entity GetNearestEntity(Vec3d position, double radius, ActionConsumable<Entity> matches)
             => api.World.GetNearestEntity(position, (float)radius, (float)radius, matches);
+
+        /// <summary>Calls callback for each entity within radius of position (creatures: alive ones) until it returns false.</summary>
+        public void WalkEntities(Vec3d position, double radius, ActionConsumable<Entity> callback, EnumEntitySearchType searchType)
+        {
+            foreach (var e in api.World.GetEntitiesAround(position, (float)radius, (float)radius, e => e.Pos.DistanceTo(position) <= radius))
+            {
+                if (searchType == EnumEntitySearchType.Creatures && !e.Alive) continue;
+                if (!callback(e)) return;
+            }
+        }
     }
 }

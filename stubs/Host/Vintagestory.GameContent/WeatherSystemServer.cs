@@ -7,7 +7,7 @@ namespace Vintagestory.GameContent
     public delegate void LightningImpactDelegate(ref Vec3d impactPos, ref EnumHandling handling);
 
     /// <summary>The server's weather: no simulation here; the host or a test strikes lightning with TriggerLightningImpactEnd.</summary>
-    public class WeatherSystemServer : ModSystem
+    public class WeatherSystemServer : WeatherSystemBase
     {
         public event LightningImpactDelegate OnLightningImpactEnd;
 

@@ -6,5 +6,6 @@ namespace Vintagestory.ServerMods
     {
         /// <summary>How many of the host's own caves start per chunk column on average.</summary>
         public static double CavesPerChunkColumn = 0.4;
+        public static int seaLevel = 110;
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Footprints.src.components.util;
 using Footprints.src.managers;
 using Footprints.src.managers.rendering;
 using Footprints.src.utils;

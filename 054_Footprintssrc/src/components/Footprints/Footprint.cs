@@ -9,7 +9,7 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;
 
-namespace components.Footprints
+namespace Footprints.src.components.Footprints
 {
     /// <summary>
     /// One decal on a block surface. Its age is measured in in-game hours, so lifespans follow the

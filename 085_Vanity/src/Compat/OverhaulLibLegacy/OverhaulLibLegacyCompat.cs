@@ -1,6 +1,6 @@
 namespace Vanity.Compat.OverhaulLibLegacy;
 
-using System;
+using global::System;
 using CombatOverhaul.DamageSystems;
 using HarmonyLib;
 using Vanity.Data;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection.Emit;
 using Vanity.Data;
 using Vanity.Util;
+using CodeInstructionExtensions = Vanity.Util.CodeInstructionExtensions;
 using HarmonyLib;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -39,7 +40,7 @@ namespace Vanity.Patch.VintageStory {
                 .Insert(CodeInstructionExtensions.LoadThis(),
                         CodeInstructionExtensions.LoadField<EntityBehavior>(nameof(EntityBehavior.entity)),
                         previous,
-                        CodeInstruction.Call(() => EntityBehaviorContainerPatch.ShouldRenderSlot),
+                        CodeInstruction.Call(() => EntityBehaviorContainerPatch.ShouldRenderSlot(default!, default!)),
                         new CodeInstruction(OpCodes.Brfalse, emptyBranch))
                 .InstructionEnumeration();
         }

@@ -1,8 +1,8 @@
 namespace Vanity.Patch.VintageStory;
 
-using System.Collections.Generic;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
+using global::System.Collections.Generic;
+using global::System.Reflection.Emit;
+using global::System.Runtime.CompilerServices;
 using HarmonyLib;
 using Vanity.Util;
 using Vintagestory.API.Client;

@@ -1,5 +1,5 @@
 // Stand-in for the host game's API.
-namespace Vintagestory.API.Common
+namespace Vintagestory.API.MathTools
 {
     /// <summary>A value with the weight it has when blended with others.</summary>
     public class WeightedFloat

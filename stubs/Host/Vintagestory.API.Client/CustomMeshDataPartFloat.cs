@@ -1,0 +1,14 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Client
+{
+    public class CustomMeshDataPartFloat
+    {
+        public float[] Values;
+        public int Count;
+        public bool Instanced;
+        public bool StaticDraw = true;
+        public int[] InterleaveOffsets;
+        public int[] InterleaveSizes;
+        public int InterleaveStride;
+    }
+}

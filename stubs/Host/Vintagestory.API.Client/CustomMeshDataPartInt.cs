@@ -1,0 +1,12 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Client
+{
+    public class CustomMeshDataPartInt
+    {
+        public int[] Values;
+        public int Count;
+        public int[] InterleaveOffsets;
+        public int[] InterleaveSizes;
+        public int InterleaveStride;
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    public class Animation
+    {
+        public string Code;
+        public int QuantityFrames;
+        public EnumEntityAnimationEndHandling OnAnimationEnd = EnumEntityAnimationEndHandling.Repeat;
+    }
+}

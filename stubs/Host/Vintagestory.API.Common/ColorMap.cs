@@ -1,0 +1,9 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Common
+{
+    /// <summary>A climate or season colour map by code.</summary>
+    public class ColorMap
+    {
+        public string Code;
+    }
+}
