@@ -272,7 +272,7 @@ namespace FoodPreferences
 
                 try
                 {
-                    Service.EnsurePreferences(player, sendSync: false, oldCareerPoints: 0);
+                    Service.EnsurePreferences(player);
                     Service.UpdateCravingsForPlayer(player);
                 }
                 catch (Exception ex)
@@ -294,7 +294,7 @@ namespace FoodPreferences
         {
             // Same order as the save-load path: preferences are ensured before cravings are
             // updated, without sending a sync.
-            Service?.EnsurePreferences(player, sendSync: false, oldCareerPoints: 0);
+            Service?.EnsurePreferences(player);
             Service?.UpdateCravingsForPlayer(player);
         }
 

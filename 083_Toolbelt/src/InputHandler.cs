@@ -148,7 +148,7 @@ namespace Toolbelt
         {
             if (slotTransformDialog == null)
             {
-                slotTransformDialog = new ToolbeltSlotTransformDialog(capi, bodyRenderer.SlotTransformManager);
+                slotTransformDialog = new ToolbeltSlotTransformDialog(capi, bodyRenderer.SlotTransformManager, 0);
                 capi.Gui.RegisterDialog(slotTransformDialog);
             }
         }

@@ -1,3 +1,4 @@
+using ProtoBuf;
 using Vintagestory.API.Common;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common.Entities;
@@ -10,6 +11,7 @@ namespace WindowStorageLib
     /// <summary>
     /// Positions is a flat list of x, y, z triples, one per linked window.
     /// </summary>
+    [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
     public class LinkedOpenPacket
     {
         public int[] Positions;

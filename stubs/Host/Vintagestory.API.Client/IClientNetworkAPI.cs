@@ -17,6 +17,8 @@ namespace Vintagestory.API.Client
         EnumChannelState GetChannelState(string channelName);
         /// <summary>Tells the server the player has finished joining (e.g. character creation done).</summary>
         void SendPlayerNowReady();
+        /// <summary>The own player's hand interaction, done on the server (a block interaction runs the block's OnBlockInteractStart there).</summary>
+        void SendHandInteraction(int mouseButton, BlockSelection blockSel, EntitySelection entitySel, EnumHandInteract useType, int state, bool firstEvent, EnumItemUseCancelReason cancelReason = EnumItemUseCancelReason.ReleasedMouse);
     }
 
     public interface IClientNetworkChannel : INetworkChannel

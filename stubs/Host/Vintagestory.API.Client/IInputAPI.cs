@@ -20,6 +20,8 @@ namespace Vintagestory.API.Client
         float MouseYaw { get; set; }
         /// <summary>The camera's pitch as the mouse turned it (radians).</summary>
         float MousePitch { get; set; }
+        /// <summary>The mouse buttons held now.</summary>
+        MouseButtonState MouseButton { get; }
         /// <summary>The mouse cursor's screen position.</summary>
         int MouseX { get; }
         int MouseY { get; }

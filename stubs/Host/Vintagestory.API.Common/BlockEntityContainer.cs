@@ -7,6 +7,10 @@ namespace Vintagestory.API.Common
     public abstract class BlockEntityContainer : BlockEntity, IBlockEntityContainer
     {
         public abstract InventoryBase Inventory { get; }
+        /// <summary>The inventory in its room: perish rate and transition ticks.</summary>
+        protected InWorldContainer container;
+
+        protected BlockEntityContainer() { container = new InWorldContainer(() => Inventory, "inventory"); }
         IInventory IBlockEntityContainer.Inventory => Inventory;
         public virtual string InventoryClassName => "container";
         /// <summary>The stacks in the inventory, cloned unless told not to.</summary>

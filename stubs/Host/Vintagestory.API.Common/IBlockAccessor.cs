@@ -25,6 +25,8 @@ namespace Vintagestory.API.Common
         void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);
         void SetBlock(int blockId, BlockPos pos, int layer);
         void ExchangeBlock(int blockId, BlockPos pos);
+        /// <summary>Takes away the light a block gave off (the stand-in keeps no light map).</summary>
+        void RemoveBlockLight(byte[] oldLightHsv, BlockPos pos) { }
         void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
         BlockEntity GetBlockEntity(BlockPos position);
         T GetBlockEntity<T>(BlockPos position) where T : BlockEntity;

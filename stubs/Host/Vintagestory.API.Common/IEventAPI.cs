@@ -19,6 +19,7 @@ namespace Vintagestory.API.Common
         void UnregisterCallback(long listenerId);
         void EnqueueMainThreadTask(Action action, string code);
         void RegisterEventBusListener(EventBusListenerDelegate onEvent, double priority = 0.5, string filterByEventName = null);
+        void UnregisterEventBusListener(EventBusListenerDelegate onEvent);
         void PushEvent(string eventName, IAttribute data = null);
         event EntityDelegate OnEntitySpawn;
         event EntityDelegate OnEntityLoaded;

@@ -20,6 +20,8 @@ namespace Vintagestory.API.Common
         IBlockAccessor BlockAccessor { get; }
         /// <summary>A block accessor for many reads in a row.</summary>
         ICachingBlockAccessor GetCachingBlockAccessor(bool synchronize, bool relight);
+        /// <summary>A block accessor with these options (the stand-in has one accessor for all).</summary>
+        IBlockAccessor GetBlockAccessor(bool synchronize, bool relight, bool strict, bool debug = false);
         int SeaLevel { get; }
         int MapSizeY { get; }
         /// <summary>The sunlight level of a block open to the sky.</summary>

@@ -60,6 +60,8 @@ namespace Vintagestory.Common
         public void RegisterEventBusListener(EventBusListenerDelegate onEvent, double priority = 0.5, string filterByEventName = null)
             => busListeners.Add((onEvent, priority, filterByEventName));
 
+        public void UnregisterEventBusListener(EventBusListenerDelegate onEvent) => busListeners.RemoveAll(l => l.handler == onEvent);
+
         public void PushEvent(string eventName, IAttribute data = null)
         {
             var handling = EnumHandling.PassThrough;

@@ -46,6 +46,7 @@ namespace Vintagestory.Common
         public bool IsHotKeyPressed(HotKey hotKey) => hotKey?.CurrentMapping != null && KeyboardKeyStateRaw[hotKey.CurrentMapping.KeyCode];
         public float MouseYaw { get; set; }
         public float MousePitch { get; set; }
+        public MouseButtonState MouseButton { get; } = new MouseButtonState();
         public int MouseX { get; set; }
         public int MouseY { get; set; }
 

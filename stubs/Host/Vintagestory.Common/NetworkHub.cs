@@ -24,6 +24,15 @@ namespace Vintagestory.Common
         /// <summary>The server's block entity at a position, for block entity packets.</summary>
         public Func<Vintagestory.API.MathTools.BlockPos, Vintagestory.API.Common.BlockEntity> ServerBlockEntity;
 
+        /// <summary>A right click (button 1) on a block: the server runs the block's interaction for the client's player.</summary>
+        public void HandInteractionToServer(int mouseButton, Vintagestory.API.Common.BlockSelection blockSel)
+        {
+            var from = ClientPlayer?.Invoke();
+            var world = from?.Entity?.World;
+            if (world == null || blockSel?.Position == null || mouseButton != 1) return;
+            world.BlockAccessor.GetBlock(blockSel.Position)?.OnBlockInteractStart(world, from, blockSel);
+        }
+
         internal void BlockEntityPacketToServer(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data)
         {
             Log.Add($"client->server block entity {pos} packet {packetId}");

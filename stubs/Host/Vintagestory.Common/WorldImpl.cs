@@ -53,6 +53,7 @@ namespace Vintagestory.Common
         public BlockAccessor BlockAccessorImpl { get; }
         public IBlockAccessor BlockAccessor => BlockAccessorImpl;
         public ICachingBlockAccessor GetCachingBlockAccessor(bool synchronize, bool relight) => BlockAccessorImpl;
+        public IBlockAccessor GetBlockAccessor(bool synchronize, bool relight, bool strict, bool debug = false) => BlockAccessorImpl;
         public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
         public IGameCalendar Calendar => CalendarImpl;
         IClientGameCalendar IClientWorldAccessor.Calendar => CalendarImpl;

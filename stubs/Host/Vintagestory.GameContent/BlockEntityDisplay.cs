@@ -20,6 +20,14 @@ namespace Vintagestory.GameContent
 
         public virtual void updateMeshes() => tfMatrices = genTransformationMatrices();
 
+        /// <summary>The shown items are meshed again (on the client).</summary>
+        protected void MarkMeshesDirty()
+        {
+            if (capi == null) return;
+            MeshCache.Clear();
+            updateMeshes();
+        }
+
         /// <summary>Redoes the shown item of one slot (the stand-in keeps only the transforms).</summary>
         protected virtual void updateMesh(int index) { if (capi != null) tfMatrices = genTransformationMatrices(); }
 
