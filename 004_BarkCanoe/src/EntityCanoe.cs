@@ -748,10 +748,10 @@ namespace BarkCanoe
 					float damage = 0f;
 					
 					// Get player UID to check if owner
-					string ownerUid = WatchedAttributes.GetString("ownerUid", "");
+					string ownerUid = WatchedAttributes.GetString("canoeOwnerUid", "");
 					string playerUid = (byEntity as EntityPlayer)?.PlayerUID ?? "";
 					// An empty stored owner never matches, so every attacker counts as a non-owner
-					// until ownerUid is set.
+					// until canoeOwnerUid is set.
 					bool isOwner = !string.IsNullOrEmpty(ownerUid) && ownerUid == playerUid;
 					
 					// All weapons deal (10+tier) for owners, (5+tier) for non-owners

@@ -1,12 +1,13 @@
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
 using Vintagestory.API.Server;
+using Vintagestory.GameContent;
 
 namespace CoffeeMod;
 
 /// <summary>
 /// Runs the hot-drink buffs: registers the coffee and tea collectible behaviors, applies a buff (instant heal, lower
-/// hunger rate for some game hours, a short warmth) and, on the server, removes each part when it runs out. Buff
+/// hunger rate for some game hours, a short warmth of the body temperature) and, on the server, removes each part when it runs out. Buff
 /// state lives in the player's watched attributes so it survives relogs and other plug-ins can read it.
 /// </summary>
 public class CoffeeWarmthSystem : ModSystem
@@ -54,6 +55,15 @@ public class CoffeeWarmthSystem : ModSystem
             if (watched.GetBool(WarmingAttr) && watched.GetDouble(WarmUntilAttr) <= realSec)
             {
                 watched.SetBool(WarmingAttr, false);
+            }
+            else if (watched.GetBool(WarmingAttr))
+            {
+                // While the warmth lasts, a cooled body warms back up by a degree each real second, to its normal.
+                var body = entity.GetBehavior<EntityBehaviorBodyTemperature>();
+                if (body != null && body.CurBodyTemperature < body.NormalBodyTemperature)
+                {
+                    body.CurBodyTemperature = System.Math.Min(body.NormalBodyTemperature, body.CurBodyTemperature + dt);
+                }
             }
         }
     }

@@ -78,7 +78,9 @@ public class FirestarterServer : ModSystem
         {
             if (packet.FlintBroke) 
             {
+                // A break packet carries the player's position and starts no fire.
                 TryConsumeFlint(byPlayer);
+                return;
             }
         }
         else if (isBowdrill)

@@ -63,6 +63,8 @@ namespace HaveASmoke
             }
             if (IsDrawCoolingDown(slot.Itemstack, byEntity))
             {
+                // No draw starts in the cooldown, whichever lit item is held.
+                slot.Itemstack.TempAttributes.SetBool(DrawAppliedKey, true);
                 return;
             }
             slot.Itemstack.TempAttributes.SetBool(DrawAppliedKey, false);
@@ -102,8 +104,9 @@ namespace HaveASmoke
             float drawProgress = GameMath.Clamp(secondsUsed / Math.Max(drawEffectSeconds, 0.01f), 0, 1);
             SpawnHeldSmoke(slot, byEntity, 0.75f, drawProgress);
             // The effect fires once per draw when the hold passes the effect time; DrawAppliedKey
-            // keeps later ticks of the same hold from applying it again.
-            if (secondsUsed >= drawEffectSeconds && !slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey))
+            // keeps later ticks of the same hold from applying it again, and a stack whose draw
+            // no click started (one just lit) has no key and takes none.
+            if (secondsUsed >= drawEffectSeconds && !slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey, true))
             {
                 slot.Itemstack.TempAttributes.SetBool(DrawAppliedKey, true);
                 if (api.Side == EnumAppSide.Server)
@@ -114,7 +117,7 @@ namespace HaveASmoke
             // ApplyCompletedDraw may have taken the last item out of the slot, so the stack is
             // checked again before its attributes are read.
             if (slot.Itemstack == null || !IsLit(slot.Itemstack)) return false;
-            if (slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey)) return false;
+            if (slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey, true)) return false;
             return secondsUsed < drawSeconds;
         }
 
@@ -129,7 +132,7 @@ namespace HaveASmoke
             if (slot?.Itemstack == null || !IsLit(slot.Itemstack)) return;
             // Covers a release between the effect time and the end of the hold when no tick
             // applied the draw yet; an early release applies nothing and costs no durability.
-            if (secondsUsed < DrawEffectSeconds(slot.Itemstack) || slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey) || api.Side != EnumAppSide.Server)
+            if (secondsUsed < DrawEffectSeconds(slot.Itemstack) || slot.Itemstack.TempAttributes.GetBool(DrawAppliedKey, true) || api.Side != EnumAppSide.Server)
             {
                 return;
             }

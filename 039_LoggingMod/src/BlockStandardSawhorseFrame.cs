@@ -102,6 +102,8 @@ namespace LoggingMod
 
         public override void OnBlockInteractStop(float secondsUsed, IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {
+            // The nails are read before TryComplete takes them from the hand.
+            string nailPath = byPlayer.InventoryManager.ActiveHotbarSlot.Itemstack?.Collectible.Code.Path;
             if (!NailBind.TryComplete(world, byPlayer, secondsUsed))
                 return;
 
@@ -111,8 +113,6 @@ namespace LoggingMod
                 return;
 
             string woodType = controllerBlock.Variant.ContainsKey("wood") ? controllerBlock.Variant["wood"] : "oak";
-            ItemSlot handSlot = byPlayer.InventoryManager.ActiveHotbarSlot;
-            string nailPath = handSlot.Itemstack.Collectible.Code.Path;
             // The nail metal is the last dash-separated part of the path. For example,
             // "metalnailsandstrips-tinbronze" gives "tinbronze", and a path with no dash falls
             // back to "copper".

@@ -105,8 +105,10 @@ public class FellingListener
         var branchCount = 0;
         var resinLogCount = 0;
         var stumpPos = blockSel.Position;
-        // A block counts as a log only when it resolves to the same wood type as the hit block, so
-        // mixed-species neighbours found by the search don't inflate the yield.
+        // A block counts as a log only when it resolves to the same species as the hit block (grown
+        // "grown-pine" and resin "pine" logs alike), so mixed-species neighbours found by the search
+        // don't inflate the yield.
+        static string Species(string wood) => wood != null && wood.StartsWith("grown-", StringComparison.Ordinal) ? wood.Substring("grown-".Length) : wood;
         foreach (var spreadBlockPos in blocks)
         {
             // Stump position is the lowest point of the tree
@@ -115,7 +117,7 @@ public class FellingListener
             var spreadBlock = _sapi.World.BlockAccessor.GetBlock(spreadBlockPos);
             if (spreadBlock?.Code == null) continue;
 
-            if (_treeManager.GetWoodType(spreadBlock.Code) == woodType)
+            if (Species(_treeManager.GetWoodType(spreadBlock.Code)) == Species(woodType))
             {
                 logCount++;
                 if (_treeManager.IsResinBearingLog(spreadBlock.Code)) resinLogCount++;

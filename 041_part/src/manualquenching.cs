@@ -98,9 +98,10 @@ public class ManualQuenching : ModSystem
                 activeQuenchers.Add(playerUID);
                 // The first cooling step is delayed 200 ms instead of applied at once. Later steps
                 // are spaced the same way.
+                var stack = slot.Itemstack;
                 sapi.World.RegisterCallback((_) =>
                 {
-                    GradualQuenching(serverPlayer, slot, playerUID, atBarrel, hasBucket);
+                    GradualQuenching(serverPlayer, slot, stack, playerUID, atBarrel, hasBucket);
                 }, 200);
             }
         }
@@ -112,7 +113,7 @@ public class ManualQuenching : ModSystem
         activeQuenchers.Remove(uid);
     }
 
-    private void GradualQuenching(IServerPlayer player, ItemSlot slot, string uid, bool atBarrel, bool hasBucket)
+    private void GradualQuenching(IServerPlayer player, ItemSlot slot, ItemStack stack, string uid, bool atBarrel, bool hasBucket)
     {
         if (sapi == null) return;
 
@@ -122,9 +123,10 @@ public class ManualQuenching : ModSystem
 
         // If current slot no longer matches, reset.
         var currentSlot = player.InventoryManager?.ActiveHotbarSlot;
-        // Slot and stack are compared by reference. Switching hotbar slots, or anything that
-        // replaces the held stack, ends the quench even if the new item is also hot.
-        if (currentSlot == null || currentSlot.Itemstack == null || currentSlot != slot || currentSlot.Itemstack != slot.Itemstack)
+        // Slot and stack are compared by reference with those the quench started on. Switching
+        // hotbar slots, or anything that replaces the held stack, ends the quench even if the new
+        // item is also hot.
+        if (currentSlot == null || currentSlot.Itemstack == null || currentSlot != slot || currentSlot.Itemstack != stack)
         {
             ResetPlayer(uid);
             return;
@@ -170,13 +172,13 @@ public class ManualQuenching : ModSystem
                         return;
 
                     var slot2 = player.InventoryManager?.ActiveHotbarSlot;
-                    if (slot2 == null || slot2.Itemstack == null || slot2 != slot || slot2.Itemstack != slot.Itemstack)
+                    if (slot2 == null || slot2.Itemstack == null || slot2 != slot || slot2.Itemstack != stack)
                     {
                         ResetPlayer(uid);
                         return;
                     }
 
-                    GradualQuenching(player, slot, uid, atBarrel, hasBucket);
+                    GradualQuenching(player, slot, stack, uid, atBarrel, hasBucket);
                 }, 200);
             }
         }

@@ -133,14 +133,14 @@ namespace MultiPlayerTimeSpinner
                 .HandleWith(OnPstReload)
                 .EndSubCommand()
 
-                // /mpts set <key> <value>
+                // /mpts set <key> [value] (no value for "help")
 
 
                 .BeginSubCommand("set")
                 .WithDescription("Change a setting (use /mpts set help)")
                 .WithArgs(
                     sapi.ChatCommands.Parsers.Word("key"),
-                    sapi.ChatCommands.Parsers.Word("value")
+                    sapi.ChatCommands.Parsers.OptionalWord("value")
                 )
                 .HandleWith(OnPstSet)
                 .EndSubCommand()

@@ -30,6 +30,8 @@ namespace FearTheFireMod
         private FearMode currentMode = FearMode.None;
         private FearMode lastMode   = FearMode.None;
         private FearSource fearSource = FearSource.None;
+        // A thrown torch counts as the fire while the fear timer it started runs.
+        private bool thrownTorchFire;
 
         // Cached target & torch state
         private EntityPlayer trackedPlayer;
@@ -212,6 +214,7 @@ namespace FearTheFireMod
 
                         var nearestThrowPlayer = FindNearestPlayerWithin(24f);
                         SwitchMode(FearMode.Flee, nearestThrowPlayer, $"[ThrownTorch] Torch near {Label()} → flee & remove firebrave [{Remaining()}]");
+                        thrownTorchFire = true;
                         Persist();
                     }
 
@@ -700,7 +703,7 @@ namespace FearTheFireMod
                 lastTorchUp = torchUp;
             }
 
-            bool eligible = (isBear || isWolf) && torchUp;
+            bool eligible = (isBear || isWolf) && (torchUp || (thrownTorchFire && fearSecRem > 0f));
 
             // Not eligible
             if (!eligible)
@@ -1044,6 +1047,7 @@ namespace FearTheFireMod
             trackedPlayer = null;
             lastUsedTask = "none";
             fearSource = FearSource.None;
+            thrownTorchFire = false;
             Log(note + ": " + Label());
         }
 

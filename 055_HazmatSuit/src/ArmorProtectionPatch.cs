@@ -220,9 +220,9 @@ namespace HazmatSuit
             // Walk speed penalty ONLY applies if legs are worn and NOT powered
             if (wl && !pl)
             {
-                // Multiplies whatever speed other effects produced, e.g. 1.0 becomes 0.7 and 0.5
-                // becomes 0.35.
-                __result *= 0.7; // -30% walk speed for unpowered leg piece
+                // Multiplies whatever speed other effects produced by 1 plus the published walk speed
+                // penalty, e.g. -0.3 turns 1.0 into 0.7 and 0.5 into 0.35.
+                __result *= 1 + __instance.World.Config.GetFloat("HazmatSuitWalkSpeed", -0.3f);
             }
         }
     }
@@ -256,8 +256,8 @@ namespace HazmatSuit
             {
                 // Named modifiers overwrite themselves on each pass instead of stacking; Remove
                 // below clears them once the condition ends.
-                __instance.Stats.Set("rangedWeaponsAcc", "hazmatchest", -0.3f, false);
-                __instance.Stats.Set("rangedWeaponsSpeed", "hazmatchest", -0.2f, false);
+                __instance.Stats.Set("rangedWeaponsAcc", "hazmatchest", __instance.World.Config.GetFloat("HazmatRangedWeaponAccuracy", -0.3f), false);
+                __instance.Stats.Set("rangedWeaponsSpeed", "hazmatchest", __instance.World.Config.GetFloat("HazmatSuitRangedWeaponSpeed", -0.2f), false);
             }
             else
             {
@@ -268,8 +268,8 @@ namespace HazmatSuit
             // Healing and Hunger ONLY apply if the helmet is worn and has no power left
             if (wh && !ph)
             {
-                __instance.Stats.Set("healingeffectivness", "hazmatdead", -0.5f, false);
-                __instance.Stats.Set("hungerrate", "hazmatdead", 0.5f, false);
+                __instance.Stats.Set("healingeffectivness", "hazmatdead", __instance.World.Config.GetFloat("HazmatSuitHealingEffectivness", -0.5f), false);
+                __instance.Stats.Set("hungerrate", "hazmatdead", __instance.World.Config.GetFloat("HazmatSuitHungerRate", 0.5f), false);
             }
             else
             {

@@ -136,8 +136,6 @@ namespace HazmatSuit
                 return;
             }
             
-            // The computed path is only held locally; the stack in the slot keeps its current
-            // code.
             string variantPath = currentPath;
             
             if (hasPower && !isPoweredVariant)
@@ -149,6 +147,12 @@ namespace HazmatSuit
             {
                 variantPath = currentPath.Replace("-powered", "-unpowered");
             }
+
+            // Swap the stack to the variant's item, keeping its charge and other attributes.
+            Item variant = api?.World.GetItem(new AssetLocation(code.Domain, variantPath));
+            if (variant == null) return;
+            slot.Itemstack = new ItemStack(variant, slot.Itemstack.StackSize) { Attributes = slot.Itemstack.Attributes };
+            if (UPDATE) slot.MarkDirty();
         }
         // Display power information in item description
         public override void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo)

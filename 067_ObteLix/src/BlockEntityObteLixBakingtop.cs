@@ -512,8 +512,7 @@ namespace ObteLix
             CollectibleObject ch = activeSlot.Itemstack.Collectible;
             
             // Anything with bakingProperties, or a bake-type combustible melting below 260, counts
-            // as placeable. DoPlace still rejects items without bakingProperties, and the
-            // interaction then returns false.
+            // as placeable.
             bool isSmeltable = ch.Attributes?["bakingProperties"] != null ||
                 (ch.CombustibleProps != null && ch.CombustibleProps.SmeltingType == EnumSmeltType.Bake && ch.CombustibleProps.MeltingPoint < 260f);
 
@@ -619,9 +618,9 @@ namespace ObteLix
                 }
                 BakingProperties bp = BakingProperties.ReadFrom(currentSlot.Itemstack);
 
-                // Stops at the first item without baking properties. A large item is placed only
-                // onto a completely empty sheet.
-                if (bp == null || (bp.LargeItem && !sheetInventory.Empty))
+                // Items without baking properties (bake-type smeltables) are placed too and smelt
+                // once baked. A large item is placed only onto a completely empty sheet.
+                if (bp != null && bp.LargeItem && !sheetInventory.Empty)
                     break;  // large items require an exclusive slot
 
                 bool placedThisRound = false;

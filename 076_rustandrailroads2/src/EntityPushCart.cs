@@ -2169,7 +2169,7 @@ namespace rustandrailroads2
                 int hitseat = cbehavior.GetHitIndex(byEntity);
 
                 EntityBehaviorSeatable sbe = GetBehavior<EntityBehaviorSeatable>();
-                if (hitseat > 0 && sbe.Seats?.Length > hitseat)
+                if (hitseat >= 0 && sbe.Seats?.Length > hitseat)
                 {
                     bool mounted = byEntity.TryMount(sbe.Seats[hitseat]);
                     if (mounted)

@@ -88,7 +88,7 @@ internal static class CullingPatches {
 	///   N  : "side-N" — keep only side content that classifies as side N
 	///
 	/// "Cube" elements are kept and have their children pruned; other top-level elements are
-	/// classified by their leading letter, and unclassified ones are always kept.
+	/// classified by their leading letter, and unclassified ones are kept in the base only.
 	/// </summary>
 	private static void PruneShapeForSlice(Shape shape, int slice) {
 		if (shape.Elements == null) return;
@@ -99,13 +99,15 @@ internal static class CullingPatches {
 			string name = el.Name ?? "";
 			if (string.Equals(name, "Cube", StringComparison.OrdinalIgnoreCase)) {
 				PruneCubeChildren(el, slice);
+				// A side slice keeps the Cube only as the parent of that side's children: its own
+				// faces are drawn by the base.
+				if (slice >= 0) { el.Faces = new System.Collections.Generic.Dictionary<string, ShapeElementFace>(); el.FacesResolved = new ShapeElementFace[6]; }
 				kept.Add(el);
 				continue;
 			}
 			int side = ClassifyTopLevelByLetter(name);
-			// Unclassified elements survive in every slice, so they land in the base mesh and are
-			// never culled.
-			if (side < 0) { kept.Add(el); continue; } // unclassified top-level element → keep as-is
+			// Unclassified elements land in the base mesh only and are never culled.
+			if (side < 0) { if (slice < 0) kept.Add(el); continue; } // unclassified top-level element → base
 			if (slice < 0) continue;                  // "base" drops side content
 			if (side == slice) kept.Add(el);           // "side-N" keeps only that side
 		}
@@ -118,7 +120,7 @@ internal static class CullingPatches {
 	/// Prunes a Cube's children:
 	///   1. "Face_&lt;Side&gt;" children: keep only the matching side (slice behaviour).
 	///   2. Letter-prefixed children: keep only if the leading letter classifies as the requested slice.
-	///   3. Anything else: always kept.
+	///   3. Anything else: kept in the base only.
 	/// </summary>
 	private static void PruneCubeChildren(ShapeElement cube, int slice) {
 		if (cube.Children == null || cube.Children.Length == 0) return;
@@ -127,7 +129,7 @@ internal static class CullingPatches {
 			int side = ClassifyFaceParent(child.Name);
 			if (side < 0) {
 				int topSide = ClassifyTopLevelByLetter(child.Name);
-				if (topSide < 0) { kept.Add(child); continue; }
+				if (topSide < 0) { if (slice < 0) kept.Add(child); continue; } // base only
 				if (slice < 0) continue;                       // base: drop side content
 				if (topSide == slice) kept.Add(child);         // side-N: keep only that side
 				continue;

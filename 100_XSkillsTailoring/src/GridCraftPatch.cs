@@ -14,16 +14,21 @@ namespace XSkillsTailoring;
 public static class GridCraftPatch
 {
     /// <summary>
-    /// Carries the ingredient's code from prefix to postfix, because consumption may empty or
-    /// replace the slot's itemstack before the postfix runs.
+    /// Carries the ingredient's code, whether its slot is the first filled one, and a copy of the
+    /// grid from prefix to postfix, because consumption may empty or replace the slots' itemstacks
+    /// before the postfix runs.
     /// </summary>
     public class IngredientState
     {
         public string Domain;
         public string Path;
+        public bool IsFirst;
+        public ItemSlot[] Inputs;
     }
+    private static readonly GridCraftTracker Tracker = new();
+
     [HarmonyPrefix]
-    public static void Prefix(ItemSlot stackInSlot, out IngredientState __state)
+    public static void Prefix(ItemSlot[] allInputSlots, ItemSlot stackInSlot, out IngredientState __state)
     {
         // Empty strings stand in for a missing code so the postfix can bail out with one check.
         __state = new IngredientState
@@ -31,6 +36,8 @@ public static class GridCraftPatch
             Domain = stackInSlot?.Itemstack?.Collectible?.Code?.Domain ?? "",
             Path = stackInSlot?.Itemstack?.Collectible?.Code?.Path ?? ""
         };
+        __state.IsFirst = allInputSlots != null && Tracker.OnSlot(allInputSlots, stackInSlot);
+        __state.Inputs = Tracker.Inputs;
     }
 
     [HarmonyPostfix]
@@ -68,7 +75,8 @@ public static class GridCraftPatch
         if (gridRecipe?.Output?.ResolvedItemStack is null) return;
         // Without this gate every ability would roll once per ingredient slot, multiplying refund
         // chances by the number of filled slots.
-        if (!IsFirstConsumedSlot(allInputSlots, stackInSlot, __state)) return;
+        if (!__state.IsFirst) return;
+        allInputSlots = __state.Inputs;
 
         var tailoring = XSkillsTailoringModSystem.Tailoring;
         if (tailoring == null) return;

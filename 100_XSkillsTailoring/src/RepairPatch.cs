@@ -8,8 +8,11 @@ namespace XSkillsTailoring;
 [HarmonyPatch(typeof(CollectibleObject), nameof(CollectibleObject.OnConsumedByCrafting))]
 public static class RepairPatch
 {
-    [HarmonyPostfix]
-    public static void Postfix(ItemSlot[] allInputSlots, ItemSlot stackInSlot, IRecipeBase recipe, IRecipeIngredient fromIngredient, IPlayer byPlayer, int quantity)
+    private static readonly GridCraftTracker Tracker = new();
+
+    // A prefix, so the grid is read before the craft consumes it.
+    [HarmonyPrefix]
+    public static void Prefix(ItemSlot[] allInputSlots, ItemSlot stackInSlot, IRecipeBase recipe, IRecipeIngredient fromIngredient, IPlayer byPlayer, int quantity)
     {
         if (byPlayer?.Entity?.Api?.Side != EnumAppSide.Server) return;
         // Only grid crafts count as repairs; other recipe kinds are ignored.
@@ -19,7 +22,7 @@ public static class RepairPatch
         var outputCollectible = gridRecipe.Output.ResolvedItemStack.Collectible;
         if (!TailoringXp.IsClothingOrBackpack(outputCollectible)) return;
         // Ensures the bonus is scheduled once per craft rather than once per consumed slot.
-        if (!IsFirstSlot(allInputSlots, stackInSlot)) return;
+        if (!Tracker.OnSlot(allInputSlots, stackInSlot)) return;
 
         int maxDurability = outputCollectible.GetMaxDurability(gridRecipe.Output.ResolvedItemStack);
         bool hasDamagedInput = false;

@@ -1,5 +1,6 @@
 // Replaces the outside plug-in Player Model Lib: the behavior that puts the worn gear onto custom player models.
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 
@@ -28,9 +29,17 @@ namespace PlayerModelLib
                 ItemSlot slot = inventorySlot;
                 bool skipSlot = false;
                 BeforeWearableTesselated?.Invoke(this, inventory, ref slot, ref entityShape, ref willDeleteElements, ref skipSlot);
-                if (skipSlot || slot.Empty) continue;
-                TesselatedGear.Add(slot.Itemstack);
+                if (skipSlot) continue;
+                ProcessSlot(slot, inventory, ref entityShape, ref willDeleteElements);
             }
+        }
+
+        /// <summary>Puts one slot's gear onto the shape; an empty slot adds nothing.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ProcessSlot(ItemSlot slot, IInventory inventory, ref Shape entityShape, ref string[] willDeleteElements)
+        {
+            if (slot.Empty) return;
+            TesselatedGear.Add(slot.Itemstack);
         }
     }
 }

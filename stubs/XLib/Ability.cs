@@ -15,8 +15,6 @@ namespace XLib.XLeveling
         public Skill Skill { get; internal set; }
         public int ValuesPerTier { get; }
         public int[] Values { get; }
-        readonly int maxTier;
-        public int MaxTier => maxTier > 0 ? maxTier : ValuesPerTier == 0 ? 0 : Values.Length / ValuesPerTier;
         /// <summary>Abilities (at a tier) a player needs before learning this one.</summary>
         public readonly List<AbilityRequirement> Requirements = new List<AbilityRequirement>();
 
@@ -34,7 +32,6 @@ namespace XLib.XLeveling
             DisplayName = displayName;
             Description = description;
             MinLevel = minLevel;
-            this.maxTier = maxTier;
         }
 
         /// <summary>An ability of maxTier tiers with valuesPerTier values each, all 0.</summary>

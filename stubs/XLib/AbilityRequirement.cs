@@ -11,9 +11,5 @@ namespace XLib.XLeveling
             Ability = ability;
             MinimumTier = minimumTier;
         }
-
-        /// <summary>True when the player's skill set has the ability at the tier or above.</summary>
-        public bool IsFulfilled(PlayerSkillSet skillSet)
-            => (skillSet?[Ability.Skill.Id]?[Ability.Id]?.Tier ?? 0) >= MinimumTier;
     }
 }

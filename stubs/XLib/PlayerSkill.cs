@@ -46,6 +46,9 @@ namespace XLib.XLeveling
             PlayerSkillSet = playerSkillSet;
         }
 
+        /// <summary>The player's state in the skill's ability of this name; null for an unknown ability.</summary>
+        public PlayerAbility FindAbility(string name) => this[Skill.Abilities.FindIndex(a => a.Name == name)];
+
         public PlayerAbility this[int abilityId]
         {
             get

@@ -22,6 +22,13 @@ namespace XLib.XLeveling
             }
         }
 
+        /// <summary>The player's state in the skill of this name; null for an unknown skill.</summary>
+        public PlayerSkill FindSkill(string name)
+        {
+            var skill = XLeveling.Instance(entity.Api)?.GetSkill(name);
+            return skill == null ? null : this[skill.Id];
+        }
+
         public override string PropertyName() => "SkillSet";
 
         /// <summary>The player's state in the skill of this id (made on first use); null for an unknown skill.</summary>

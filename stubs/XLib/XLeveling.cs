@@ -7,7 +7,7 @@ using Vintagestory.API.Server;
 
 namespace XLib.XLeveling
 {
-    public class XLeveling : ModSystem
+    public class XLeveling : ModSystem, IXLevelingAPI
     {
         public readonly List<Skill> Skills = new List<Skill>();
 
@@ -53,6 +53,18 @@ namespace XLib.XLeveling
             var skill = GetSkill(name);
             if (skill == null && logError) Mod?.Logger.Warning("Skill {0} is not registered", name);
             return skill;
+        }
+
+        public IXLevelingAPI IXLevelingAPI => this;
+
+        /// <summary>The player's skill set: its entity's SkillSet behavior, added when the entity has none yet.</summary>
+        public PlayerSkillSet GetPlayerSkillSet(IPlayer player)
+        {
+            var entity = player?.Entity;
+            if (entity == null) return null;
+            var set = entity.GetBehavior<PlayerSkillSet>();
+            if (set == null) entity.AddBehavior(set = new PlayerSkillSet(entity));
+            return set;
         }
 
         public Skill GetSkill(int id) => id >= 0 && id < Skills.Count ? Skills[id] : null;

@@ -1,4 +1,4 @@
-// Replaces the outside skills plug-in XSkills: its start, which registers the forestry skill with XLib.
+// Replaces the outside skills plug-in XSkills: its start, which registers the forestry and cooking skills with XLib.
 using Vintagestory.API.Common;
 using XLib.XLeveling;
 
@@ -9,6 +9,7 @@ namespace XSkills
         public override void Start(ICoreAPI api)
         {
             XLeveling.Instance(api).RegisterSkill(new Forestry());
+            XLeveling.Instance(api).RegisterSkill(new Cooking());
         }
     }
 }

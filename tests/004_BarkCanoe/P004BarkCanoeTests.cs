@@ -20,11 +20,12 @@ namespace Tests.P004
         static GameHost Start() => TestHost.Start(typeof(BarkCanoeModSystem), "004_BarkCanoe");
 
         /// <summary>A canoe as the entity type makes it: registered class and behaviour, seats and accessory slots.</summary>
-        static EntityCanoe Spawn(ICoreAPI api, string attributes, double x = 512000, double y = 120, double z = 512000)
+        static EntityCanoe Spawn(ICoreAPI api, string attributes, double x = 512000, double y = 120, double z = 512000, long id = 0)
         {
             var type = new EntityProperties { Code = new AssetLocation("barkcanoe", "barkcanoe-oak"), Class = "EntityCanoe", Attributes = JsonObject.FromJson("{" + attributes + "}") };
             type.Variant["wood"] = "oak";
             var canoe = (EntityCanoe)api.ClassRegistry.CreateEntity(type);
+            canoe.EntityId = id;
             canoe.AddBehavior(new EntityBehaviorCreatureCarrier(canoe));
             canoe.AddBehavior(api.ClassRegistry.CreateEntityBehavior(canoe, "canoeownership"));
             canoe.AddBehavior(new EntityBehaviorRideableAccessories(canoe));
@@ -120,6 +121,29 @@ namespace Tests.P004
         }
 
         [Fact]
+        public void AttacksDealMoreForTheOwnerAndByTheToolsTier()
+        {
+            using var host = Start();
+            var pick = Add(host, new Item { Code = new AssetLocation("game:pickaxe-copper"), Tool = EnumTool.Pickaxe, ToolTier = 2 });
+            var stick = Add(host, new Item { Code = new AssetLocation("game:stick") });
+            var owner = host.Join("Owner");
+            var other = host.Join("Other");
+            var canoe = Spawn(host.Server, Seats + ",deconstructible:true,health:100");
+            Hand(owner).Itemstack = new ItemStack(pick);
+            Hand(other).Itemstack = new ItemStack(pick);
+            // The first player to interact becomes the owner.
+            canoe.OnInteract(owner.Entity, Hand(owner), canoe.Pos.XYZ, EnumInteractMode.Interact);
+
+            canoe.OnInteract(owner.Entity, Hand(owner), canoe.Pos.XYZ, EnumInteractMode.Attack);
+            Assert.Equal(88f, canoe.WatchedAttributes.GetFloat("health"));
+            canoe.OnInteract(other.Entity, Hand(other), canoe.Pos.XYZ, EnumInteractMode.Attack);
+            Assert.Equal(81f, canoe.WatchedAttributes.GetFloat("health"));
+            Hand(other).Itemstack = new ItemStack(stick);
+            canoe.OnInteract(other.Entity, Hand(other), canoe.Pos.XYZ, EnumInteractMode.Attack);
+            Assert.Equal(76f, canoe.WatchedAttributes.GetFloat("health"));
+        }
+
+        [Fact]
         public void PitchRepairsTwentyHealthOnceAndTellsThePlayer()
         {
             using var host = Start();
@@ -150,6 +174,30 @@ namespace Tests.P004
             Assert.Equal(wreck, host.Server.World.BlockAccessor.GetBlock(at));
             Assert.IsType<BlockEntityCanoeWreck>(host.Server.World.BlockAccessor.GetBlockEntity(at));
             Assert.Contains(host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>(), e => e.Itemstack.Collectible == bread);
+        }
+
+        [Fact]
+        public void DeathPlacesACarriedChestOnTheWreckWithItsContents()
+        {
+            using var host = Start();
+            Add(host, new Block { Code = new AssetLocation("barkcanoe", "barkcanoe-wrecked-oak-north"), EntityClass = "BlockEntityCanoeWreck" });
+            // A container block of the part's own container class stands for the chest.
+            var chestBlock = Add(host, new Block { Code = new AssetLocation("barkcanoe", "chest-north"), EntityClass = "BlockEntityCanoeWreck" });
+            var chest = Add(host, new Item { Code = new AssetLocation("game:chest-north") });
+            var bread = Add(host, new Item { Code = new AssetLocation("game:bread") });
+            var canoe = Spawn(host.Server, Seats + ",deconstructible:true,health:30");
+            var stored = new ItemStack(chest);
+            var slots = new TreeAttribute();
+            slots.SetItemstack("0", new ItemStack(bread, 4));
+            stored.Attributes.GetOrAddTreeAttribute("inventory").SetAttribute("slots", slots);
+            canoe.GetBehavior<EntityBehaviorRideableAccessories>().Inventory[0].Itemstack = stored;
+
+            canoe.ReceiveDamage(new DamageSource { Type = EnumDamageType.BluntAttack }, 30);
+            var above = canoe.Pos.AsBlockPos.UpCopy();
+            Assert.Equal(chestBlock, host.Server.World.BlockAccessor.GetBlock(above));
+            var placed = (BlockEntityContainer)host.Server.World.BlockAccessor.GetBlockEntity(above);
+            Assert.Contains(placed.Inventory, s => s.Itemstack?.Collectible == bread && s.StackSize == 4);
+            Assert.DoesNotContain(host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>(), e => e.Itemstack.Collectible == chest);
         }
 
         [Fact]
@@ -245,6 +293,39 @@ namespace Tests.P004
             host.Tick(750);
             Assert.Equal(1, canoe.WatchedAttributes.GetInt("hinderingPassengers"));
             Assert.Equal(0.4f, BoatSpeedPatches.GetBoatSpeedMultiplier(canoe.EntityId), 3);
+        }
+
+        [Fact]
+        public void ClientPaddlingReachesTheServerAndAnimatesThePaddlerOnTheClient()
+        {
+            using var host = Start();
+            var oar = Add(host, new Item { Code = new AssetLocation("game:oar") });
+            host.Client.WorldImpl.AddItem(new Item { Code = oar.Code });
+            var paddler = host.Join("Paddler");
+            var owner = host.Join("Owner");
+            var canoe = Spawn(host.Server, Seats + ",speedMultiplier:1.0,passengerEffect:0.6");
+            owner.Entity.TryMount(canoe.GetBehavior<EntityBehaviorCreatureCarrier>().Seats[0]);
+            paddler.Entity.TryMount(canoe.GetBehavior<EntityBehaviorCreatureCarrier>().Seats[1]);
+            Hand(paddler).Itemstack = new ItemStack(oar);
+            canoe.GetBehavior<EntityBehaviorCanoeOwnership>().SetPassengerPaddling(owner.Entity.EntityId, "forward");
+
+            // The client's copy of the canoe, with its own player seated behind, oar in hand, paddling forward.
+            var me = host.Client.WorldImpl.Player;
+            var clientCanoe = Spawn(host.Client, Seats, id: canoe.EntityId);
+            me.Entity.TryMount(clientCanoe.GetBehavior<EntityBehaviorCreatureCarrier>().Seats[1]);
+            me.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(host.Client.World.GetItem(oar.Code));
+            me.Entity.AnimManager = new AnimationManager();
+            me.Entity.Controls.Forward = true;
+
+            host.Tick(1500);
+            Assert.Equal(1, canoe.WatchedAttributes.GetInt("helpingPassengers"));
+            Assert.True(me.Entity.AnimManager.IsAnimationActive("barkcanoeForward"));
+            Assert.True(clientCanoe.WatchedAttributes.GetBool("CanoeMounted"));
+
+            // Letting go of the oar clears the paddling on the server and stops the animation.
+            me.InventoryManager.ActiveHotbarSlot.Itemstack = null;
+            host.Tick(1500);
+            Assert.False(me.Entity.AnimManager.IsAnimationActive("barkcanoeForward"));
         }
 
         [Fact]

@@ -75,6 +75,19 @@ namespace Tests.P007
         }
 
         [Fact]
+        public void HoverHelpOffersATemporalGear()
+        {
+            using var host = TestHost.Start(typeof(ButcheringModSystem), "007_Butcheringsrccommon");
+            var world = host.Client.WorldImpl;
+            var gear = world.AddItem(new Item { Code = new AssetLocation("game:gear-temporal") });
+            var (off, _) = Boxes(host.Client, world);
+            var help = Assert.Single(off.GetPlacedBlockInteractionHelp(world, new BlockSelection { Position = Pos.Copy() }, null));
+            Assert.Equal("butchering:temporalbutcherbox-add-temporal-gear", help.ActionLangCode);
+            Assert.Equal(EnumMouseButton.Right, help.MouseButton);
+            Assert.Equal(gear, Assert.Single(help.Itemstacks).Collectible);
+        }
+
+        [Fact]
         public void RightClickWithoutAGearTogglesTheBoxDialog()
         {
             using var host = TestHost.Start(typeof(ButcheringModSystem), "007_Butcheringsrccommon");

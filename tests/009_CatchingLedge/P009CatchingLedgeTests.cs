@@ -117,6 +117,56 @@ namespace Tests.P009
         }
 
         [Fact]
+        public void SideKeysSlideAlongTheLedgeUntilABlockStandsInTheWay()
+        {
+            using var s = new Session();
+            s.Catch();
+            s.Host.Tick(50);
+            s.Key(GlKeys.A, true);
+            s.Host.Tick(50);
+            double step = s.Me.Pos.X - 512000.5;
+            Assert.Equal(0.03, Math.Abs(step), 6);
+            Assert.Equal(120.5, s.Me.Pos.Y, 6);
+            s.Host.Tick(50);
+            Assert.Equal(512000.5 + 2 * step, s.Me.Pos.X, 6);
+
+            // Both side keys cancel out.
+            s.Key(GlKeys.D, true);
+            s.Host.Tick(50);
+            Assert.Equal(512000.5 + 2 * step, s.Me.Pos.X, 6);
+            s.Key(GlKeys.D, false);
+
+            // A block half a block to that side stops the slide.
+            var stone = s.Host.Client.World.GetBlock(new AssetLocation("game:rock-granite"));
+            s.Host.Client.World.BlockAccessor.SetBlock(stone.BlockId, new BlockPos(512000 + Math.Sign(step), 120, 512000));
+            s.Host.Tick(50);
+            Assert.Equal(512000.5 + 2 * step, s.Me.Pos.X, 6);
+            Assert.True(s.Hanging);
+        }
+
+        [Fact]
+        public void HoldModeHangsOnlyWhileTheCatchKeyIsHeld()
+        {
+            using var s = new Session(beforeStart: h =>
+            {
+                var dir = Path.Combine(h.DataPath, "ModConfig");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "CatchingLedgeClient.json"), "{\"HoldToCatch\":true}");
+            });
+            s.Key(GlKeys.R, true);
+            s.Catch();
+            s.Host.Tick(100);
+            Assert.True(s.Hanging);
+            // A second press does not let go as it does in toggle mode.
+            s.Catch();
+            Assert.True(s.Hanging);
+
+            s.Key(GlKeys.R, false);
+            s.Host.Tick(50);
+            Assert.False(s.Hanging);
+        }
+
+        [Fact]
         public void WorldClicksAreBlockedWhileHanging()
         {
             using var s = new Session();

@@ -83,6 +83,49 @@ namespace Tests.P010
         }
 
         [Fact]
+        public void P010HowlRecheckKeepsItInARoofedTunnelAndFadesItOnceTheTunnelCloses()
+        {
+            using var host = Start();
+            var ba = host.Client.WorldImpl.BlockAccessorImpl;
+            ba.WindSpeed = new Vec3d(1, 0, 0);
+            // A dim tunnel of nine blocks east from the player under a one-block rock roof; open sky beside it.
+            for (int dx = 0; dx <= 8; dx++)
+            {
+                Rock(host, X + dx, Y + 1, Z);
+                ba.SunLight[new BlockPos(X + dx, Y, Z)] = 12;
+            }
+            host.Tick(1100);
+            var howl = Sounds(host, "cavesymphony:sounds/hallway/hallway_wind").First();
+            Assert.Equal((X, Y, Z), At(howl));
+            Assert.True(howl.IsPlaying);
+
+            for (int dx = 2; dx <= 8; dx++) Rock(host, X + dx, Y, Z);
+            host.Tick(500);
+            Assert.False(howl.IsPlaying);
+        }
+
+        [Fact]
+        public void P010ServerRelaysAQuakeToNearbyPlayersOnlyAndTheyDoNotEchoIt()
+        {
+            using var host = Start();
+            Rock(host, X, Y + 5, Z);
+            host.Tick(600);
+            var near = host.Join("Near");
+            near.Entity.Pos.SetPos(X + 20, Y, Z);
+            host.Join("Far").Entity.Pos.SetPos(X + 80, Y, Z);
+            host.Hub.Log.Clear();
+
+            // Near's client asks for a quake; P, within 50 blocks, is told, Far is not.
+            var channel = host.Hub.ServerChannels["cavesymphony-quake"];
+            ((Vintagestory.API.Server.NetworkClientMessageHandler<QuakeEventPacket>)channel.Handlers[typeof(QuakeEventPacket)])(near, new QuakeEventPacket());
+            Assert.Single(host.Hub.Log, l => l == "server->client cavesymphony-quake QuakeEventPacket");
+            Assert.DoesNotContain(host.Hub.Log, l => l.StartsWith("client->server cavesymphony-quake"));
+            Assert.Equal(0f, host.Client.WorldImpl.CameraShake);
+            host.Tick(6000);
+            Assert.True(host.Client.WorldImpl.CameraShake > 0);
+        }
+
+        [Fact]
         public void P010ShelteredPoolGetsDrips()
         {
             using var host = Start(h =>

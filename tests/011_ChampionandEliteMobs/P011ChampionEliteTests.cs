@@ -5,7 +5,9 @@ using System.Text;
 using Champion_and_Elite_Mobs;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Datastructures;
 using Vintagestory.Common;
+using Vintagestory.GameContent;
 using Xunit;
 
 namespace Tests.P011
@@ -13,8 +15,6 @@ namespace Tests.P011
     /// <summary>Every elite here gets its rank and affixes set explicitly (command or TryConfigureEntityState), or the config makes the roll certain, so no assertion depends on a random pick.</summary>
     public class P011ChampionEliteTests
     {
-        static readonly string[] Codes = { "drifter-normal", "drifter-deep", "wolf-male" };
-
         static GameHost Start(string config = null)
         {
             var host = TestHost.Start(typeof(ChampionEliteModSystem), "011_ChampionandEliteMobs", h =>
@@ -25,11 +25,6 @@ namespace Tests.P011
                     Directory.CreateDirectory(dir);
                     File.WriteAllText(Path.Combine(dir, "championandelitemobs.json"), config);
                 }
-                foreach (var api in new CoreAPIBase[] { h.Server, h.Client })
-                {
-                    api.RegisterEntity("EntityAgent", typeof(EntityAgent));
-                    foreach (var code in Codes) api.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game", code), Class = "EntityAgent" });
-                }
                 foreach (var code in new[] { "gear-rusty", "gear-temporal" }) h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game", code) });
             });
             host.Join("Admin").Entity.ServerPos.SetPos(512000, 70, 512000);
@@ -39,9 +34,13 @@ namespace Tests.P011
 
         static EntityAgent[] Mobs(GameHost host, string code) => host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityAgent>().Where(e => e.Code.Path == code).ToArray();
 
-        static EntityAgent Spawn(GameHost host, string code, MonsterRank rank, params MonsterAffix[] affixes)
+        static EntityAgent Spawn(GameHost host, string code, MonsterRank rank, params MonsterAffix[] affixes) => Spawn(host, code, null, rank, affixes);
+
+        /// <summary>The setup gives the mob its behaviours before it spawns.</summary>
+        static EntityAgent Spawn(GameHost host, string code, Action<EntityAgent> setup, MonsterRank rank, params MonsterAffix[] affixes)
         {
             var e = (EntityAgent)host.Server.ClassRegistry.CreateEntity(host.Server.World.GetEntityType(new AssetLocation("game", code)));
+            setup?.Invoke(e);
             e.ServerPos.SetPos(512000, 70, 512010);
             if (rank != MonsterRank.None) Assert.True(ChampionEliteBehavior.TryConfigureEntityState(e, rank, 0, affixes));
             host.Server.World.SpawnEntity(e);
@@ -53,8 +52,12 @@ namespace Tests.P011
         {
             using var host = Start();
             Assert.StartsWith("Spawned unique", host.RunLine("/cemspawn drifter-normal unique extra-fast, Stone Skin"));
-            var elite = Mobs(host, "drifter-normal").Select(e => e.GetBehavior<ChampionEliteBehavior>()).Single(b => b.Rank == MonsterRank.Unique);
+            var unique = Mobs(host, "drifter-normal").Single(e => e.GetBehavior<ChampionEliteBehavior>().Rank == MonsterRank.Unique);
+            var elite = unique.GetBehavior<ChampionEliteBehavior>();
             Assert.Equal(new[] { MonsterAffix.ExtraFast, MonsterAffix.StoneSkin }, elite.Affixes);
+            // The drifter type's health gets the unique's flat bonus; its task AI is there to be steered.
+            Assert.Equal(10f + ChampionEliteConfig.Active.UniqueFlatHealthBonus, unique.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>().MaxHealth);
+            Assert.NotEmpty(unique.GetBehavior<Vintagestory.GameContent.EntityBehaviorTaskAI>().TaskManager.AllTasks);
             var info = new StringBuilder();
             elite.GetInfoText(info);
             Assert.Contains("Affixes:", info.ToString());
@@ -94,8 +97,107 @@ namespace Tests.P011
 
             var knock = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.Knockback);
             var hit = new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = knock, Type = EnumDamageType.BluntAttack };
+            host.Tick(500); // past the wolf's post-hit immunity
             wolf.ReceiveDamage(hit, 2f);
             Assert.Equal(5f, hit.KnockbackStrength);
+        }
+
+        /// <summary>Health of 20.</summary>
+        static void Body(EntityAgent e) => e.AddBehavior(new EntityBehaviorHealth(e));
+
+        static float Health(Entity e) => e.GetBehavior<EntityBehaviorHealth>().Health;
+
+        static DamageSource Hit(Entity by, EnumDamageType type = EnumDamageType.BluntAttack) => new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = by, Type = type };
+
+        [Fact]
+        public void P011DefiantResistsWeaponsOnlyAndGiantismGrowsOnceWithMoreHealth()
+        {
+            using var host = Start();
+            var wolf = Spawn(host, "wolf-male", MonsterRank.None);
+            var defiant = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.Defiant);
+            defiant.ReceiveDamage(Hit(wolf), 3f);
+            Assert.Equal(2f, defiant.WatchedAttributes.GetFloat("onHurt"), 3);
+            host.Tick(500);
+            defiant.ReceiveDamage(Hit(wolf, EnumDamageType.Fire), 3f);
+            Assert.Equal(3f, defiant.WatchedAttributes.GetFloat("onHurt"), 3);
+
+            // Champion (4) and Giantism (4) add to the 20 health, once; the size doubles, however many ticks pass.
+            var giant = Spawn(host, "drifter-normal", Body, MonsterRank.Champion, MonsterAffix.Giantism);
+            host.Tick(500);
+            Assert.Equal(28f, giant.GetBehavior<EntityBehaviorHealth>().MaxHealth);
+            Assert.Equal(28f, Health(giant));
+            float size = giant.Properties.CollisionBoxSize.X;
+            Assert.Equal(2 * size, giant.CollisionBox.XSize, 3);
+            Assert.Equal(size + 0.3 + 0.7, giant.touchDistance, 3);
+        }
+
+        [Fact]
+        public void P011TemporalBurnDrainsPlayersOnlyAndRustRotWearsHealthDownOverTime()
+        {
+            using var host = Start("{ \"RustRotTotalDamage\": 2, \"RustRotDurationSeconds\": 1, \"RustRotTicksPerDuration\": 4 }");
+            var burner = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.TemporalBurn);
+            var player = host.Server.WorldImpl.Players[0].Entity;
+            var stability = new EntityBehaviorTemporalStabilityAffected(player);
+            player.AddBehavior(stability);
+            player.ReceiveDamage(Hit(burner), 0.2f);
+            Assert.Equal(1 - 1.5 * player.WatchedAttributes.GetFloat("onHurt"), stability.OwnStability, 3);
+            var wolf = Spawn(host, "wolf-male", MonsterRank.None);
+            var wolfStability = new EntityBehaviorTemporalStabilityAffected(wolf);
+            wolf.AddBehavior(wolfStability);
+            Assert.True(wolf.ReceiveDamage(Hit(burner), 0.2f));
+            Assert.Equal(1.0, wolfStability.OwnStability);
+
+            var rotter = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.RustRot);
+            var prey = Spawn(host, "wolf-male", Body, MonsterRank.None);
+            prey.ReceiveDamage(Hit(rotter), 2f);
+            // The hit, then the first of four ticks of 0.5 every 250 ms.
+            Assert.Equal(20f - 2f - 0.5f, Health(prey), 3);
+            host.Tick(2000);
+            Assert.Equal(16f, Health(prey), 3);
+        }
+
+        [Fact]
+        public void P011TreasureDrifterFleesPlayersAndDropsItsTreasureTables()
+        {
+            using var host = Start();
+            foreach (var code in new[] { "seeds-cabbage", "flaxtwine" }) host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game", code) });
+            EntityBehaviorTaskAI ai = null;
+            var treasure = Spawn(host, "drifter-deep", e =>
+            {
+                Body(e);
+                e.AddBehavior(ai = new EntityBehaviorTaskAI(e));
+                ai.TaskManager.AddTask(new AiTaskFleeEntity(e, JsonObject.FromJson("{priority:1.5}"), null));
+                ai.TaskManager.AddTask(new AiTaskMeleeAttack(e, JsonObject.FromJson("{priority:2}"), null));
+                ai.TaskManager.AddTask(new AiTaskSeekEntity(e, JsonObject.FromJson("{priority:1.8}"), null));
+            }, MonsterRank.Treasure);
+
+            // Without AI tasks to lean on, it steers away by itself.
+            var plain = Spawn(host, "drifter-deep", e => e.AddBehavior(new EntityBehaviorTaskAI(e)), MonsterRank.Treasure);
+
+            host.Tick(100);
+            Assert.Equal(32f, treasure.GetBehavior<EntityBehaviorHealth>().MaxHealth);
+            Assert.Equal(99f, Assert.Single(ai.TaskManager.AllTasks).Priority);
+            // The player stands 10 blocks north: it heads south.
+            Assert.True(plain.Controls.Forward);
+            Assert.True(plain.Controls.WalkVector.Z > 0);
+            Assert.Equal(0, plain.Controls.WalkVector.X, 6);
+
+            treasure.Die(EnumDespawnReason.Death, new DamageSource { Source = EnumDamageSource.Player });
+            var drops = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().GroupBy(i => i.Itemstack.Collectible.Code.Path).ToDictionary(g => g.Key, g => g.Sum(i => i.Itemstack.StackSize));
+            Assert.InRange(drops["seeds-cabbage"], 5, 15);
+            Assert.InRange(drops["flaxtwine"], 8, 20);
+            Assert.InRange(drops["gear-rusty"], 8, 20);
+            Assert.InRange(drops["gear-temporal"], 1, 2);
+        }
+
+        [Fact]
+        public void P011SpawnCommandIsRefusedToPlayersWithoutControlServer()
+        {
+            using var host = Start();
+            var guest = host.Join("Guest");
+            Assert.Contains("You do not have permission", host.RunServerLine("/cemspawn drifter-normal champion", guest));
+            Assert.Contains("You do not have permission", host.RunServerLine("/cemstresstest", guest));
+            Assert.Empty(Mobs(host, "drifter-normal"));
         }
 
         [Fact]

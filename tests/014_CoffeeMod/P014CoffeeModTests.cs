@@ -162,6 +162,84 @@ namespace Tests.P014
         }
 
         [Fact]
+        public void HotTeaFromABowlWithTheTeaBuffBehaviourBuffsAndWarmsACooledBody()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Drinker");
+            var bowl = new BlockLiquidContainerBase { Code = new AssetLocation("game:bowl-fired"), Attributes = JsonObject.FromJson("{canDrinkFrom:true}") };
+            bowl.CollectibleBehaviors = new[] { (CollectibleBehavior)Activator.CreateInstance(host.Server.ClassRegistry.GetCollectibleBehaviorClass("TeaBuff"), bowl) };
+            host.Server.WorldImpl.AddBlock(bowl);
+            var body = new EntityBehaviorBodyTemperature(player.Entity) { CurBodyTemperature = 30 };
+            player.Entity.AddBehavior(body);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(bowl);
+            bowl.SetContents(slot.Itemstack, new[] { w.Hot(w.Tea, 300, 80) });
+
+            bowl.OnHeldInteractStop(1f, slot, player.Entity, null, null);
+            Assert.Equal(200, bowl.GetContent(slot.Itemstack).StackSize);
+            Assert.True(CoffeeWarmthSystem.IsTeaBuffActive(player.Entity));
+            // The warmth lasts five real seconds, a degree each second; then the body is left alone.
+            host.Tick(10000);
+            Assert.InRange(body.CurBodyTemperature, 34f, 35f);
+            float warmed = body.CurBodyTemperature;
+            host.Tick(5000);
+            Assert.Equal(warmed, body.CurBodyTemperature);
+        }
+
+        [Fact]
+        public void PreAgedPortionIsMadeFreshAndThePotSaysHowLong()
+        {
+            using var host = Start();
+            var w = new World(host);
+            w.Coffee.TransitionableProps = new[] { new TransitionableProperties { Type = EnumTransitionType.Perish, FreshHours = new NatFloat(48, 0, EnumDistribution.UNIFORM), TransitionHours = new NatFloat(24, 0, EnumDistribution.UNIFORM) } };
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue = 100;
+            var coffee = new ItemStack(w.Coffee, 100);
+            // A stack made with a zero clock, as if created at hour 0.
+            var tree = coffee.Attributes.GetOrAddTreeAttribute("transitionstate");
+            tree.SetDouble("createdTotalHours", 0);
+            tree.SetDouble("lastUpdatedTotalHours", 0);
+            tree["freshHours"] = new FloatArrayAttribute(new[] { 48f });
+            tree["transitionHours"] = new FloatArrayAttribute(new[] { 24f });
+            tree["transitionedHours"] = new FloatArrayAttribute(new[] { 0f });
+
+            var pot = w.Block("Coffeepot", "coffeepot", "CoffeepotEntity");
+            host.Server.World.BlockAccessor.SetBlock(pot.BlockId, At);
+            var inv = ((BlockEntityContainer)host.Server.World.BlockAccessor.GetBlockEntity(At)).Inventory;
+            inv[0].Itemstack = coffee;
+            string info = pot.GetPlacedBlockInfo(host.Server.World, At, null).Replace("\r", "");
+            Assert.Contains("\nfresh for 2 days\n", info);
+            Assert.Equal(48f, w.Coffee.UpdateAndGetTransitionStates(host.Server.World, inv[0])[0].FreshHoursLeft);
+        }
+
+        [Fact]
+        public void RightClickedPotOpensItsInventoryForThePlayerOnTheServerUntilClosed()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var serverPlayer = host.Join("Cook");
+            Block clientPot = null;
+            foreach (var api in new CoreAPIBase[] { host.Server, host.Client })
+            {
+                var b = (Block)Activator.CreateInstance(api.ClassRegistry.GetBlockClass("Coffeepot"));
+                b.Code = new AssetLocation("coffeeandtea", "coffeepot");
+                b.EntityClass = "CoffeepotEntity";
+                api.WorldImpl.AddBlock(b);
+                api.World.BlockAccessor.SetBlock(b.BlockId, At);
+                clientPot = b;
+            }
+            var serverInv = ((BlockEntityContainer)host.Server.World.BlockAccessor.GetBlockEntity(At)).Inventory;
+            Assert.Equal("coffeepot-" + At.X + "/" + At.Y + "/" + At.Z, serverInv.InventoryID);
+
+            Assert.True(clientPot.OnBlockInteractStart(host.Client.World, ((Vintagestory.API.Client.ICoreClientAPI)host.Client).World.Player, new BlockSelection { Position = At }));
+            Assert.Contains("client->server block entity " + At + " packet 1000", host.Hub.Log);
+            Assert.True(serverInv.HasOpened(serverPlayer));
+
+            ((Vintagestory.API.Client.ICoreClientAPI)host.Client).Network.SendBlockEntityPacket(At, 1001);
+            Assert.False(serverInv.HasOpened(serverPlayer));
+        }
+
+        [Fact]
         public void HeldPotRightClickedOnAFirepitGoesIntoItsInput()
         {
             using var host = Start();
@@ -219,6 +297,41 @@ namespace Tests.P014
             host.Tick(5000);
             Assert.Equal(crop, ba.GetBlock(At));
             ba.Climate.Temperature = -5;
+            host.Tick(5000);
+            Assert.Equal(dead, ba.GetBlock(At));
+        }
+
+        [Fact]
+        public void AClosedGlassRoofedRoomKeepsTheCropFiveDegreesWarmer()
+        {
+            using var host = Start();
+            host.Server.RegisterBlockEntityClass("P014Plain", typeof(P014PlainBlockEntity));
+            var ba = host.Server.WorldImpl.BlockAccessorImpl;
+            var dead = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("coffeeandtea:deadcrop-free-1") });
+            var stone = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+            var glass = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:glass-plain"), SideOpaque = new SmallBoolArray(0) });
+            var crop = host.Server.WorldImpl.AddBlock(new Block
+            {
+                Code = new AssetLocation("coffeeandtea:coffeeplant-free"),
+                EntityClass = "P014Plain",
+                BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "FrostDeath", properties = JsonObject.FromJson("{minimumTemperature:-2,deadBlockCode:'coffeeandtea:deadcrop-{cover}-{variant}',checkIntervalMs:5000}") } }
+            });
+            void Shell(Block roof)
+            {
+                for (int dx = -2; dx <= 2; dx++)
+                    for (int dy = -1; dy <= 2; dy++)
+                        for (int dz = -2; dz <= 2; dz++)
+                            if (dy == 2) ba.SetBlock(roof.BlockId, At.AddCopy(dx, dy, dz));
+                            else if (dy == -1 || Math.Abs(dx) == 2 || Math.Abs(dz) == 2) ba.SetBlock(stone.BlockId, At.AddCopy(dx, dy, dz));
+            }
+            Shell(glass);
+            ba.SetBlock(crop.BlockId, At);
+            ba.Climate.Temperature = -5;
+            host.Tick(5000);
+            Assert.Equal(crop, ba.GetBlock(At));
+
+            // A stone roof lets no sun in: no greenhouse.
+            Shell(stone);
             host.Tick(5000);
             Assert.Equal(dead, ba.GetBlock(At));
         }

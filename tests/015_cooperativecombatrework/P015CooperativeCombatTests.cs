@@ -16,12 +16,9 @@ namespace Tests.P015
             return e;
         }
 
-        static void Hit(EntityAgent target, Vintagestory.API.Common.Entities.Entity by)
-        {
-            // The host's shared post-hit immunity from an earlier hit.
-            target.SetActivityRunning("invulnerable", 500);
-            target.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = by }, 1);
-        }
+        /// <summary>Whether the hit lands; one that lands starts the host's shared post-hit immunity.</summary>
+        static bool Hit(EntityAgent target, Vintagestory.API.Common.Entities.Entity by)
+            => target.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = by }, 1);
 
         [Fact]
         public void EachPlayerGetsOwnCooldownPerCreature()
@@ -31,20 +28,17 @@ namespace Tests.P015
             var b = host.Join("Bob").Entity;
             var wolf = Spawn(host, "wolf");
 
-            Hit(wolf, a);
-            Assert.False(wolf.IsActivityRunning("invulnerable"));
+            Assert.True(Hit(wolf, a));
             Assert.True(wolf.IsActivityRunning("cc-" + a.EntityId));
-
-            Hit(wolf, b);
-            Assert.False(wolf.IsActivityRunning("invulnerable"));
+            // Bob's hit lands inside the immunity Alice's hit started.
+            Assert.True(Hit(wolf, b));
 
             // Alice is still inside her own 500 ms, so the shared immunity holds against her.
-            Hit(wolf, a);
-            Assert.True(wolf.IsActivityRunning("invulnerable"));
+            Assert.False(Hit(wolf, a));
 
             host.Tick(500);
-            Hit(wolf, a);
-            Assert.False(wolf.IsActivityRunning("invulnerable"));
+            Assert.True(Hit(wolf, a));
+            Assert.True(Hit(wolf, b));
         }
 
         [Fact]
@@ -56,11 +50,11 @@ namespace Tests.P015
             var wolf = Spawn(host, "wolf");
             var bear = Spawn(host, "bear");
 
-            Hit(wolf, bear);
-            Assert.True(wolf.IsActivityRunning("invulnerable"));
+            Assert.True(Hit(wolf, bear));
+            Assert.False(Hit(wolf, bear));
 
-            Hit(b, a);
-            Assert.True(b.IsActivityRunning("invulnerable"));
+            Assert.True(Hit(b, a));
+            Assert.False(Hit(b, a));
             Assert.False(b.IsActivityRunning("cc-" + a.EntityId));
         }
 

@@ -19,18 +19,11 @@ namespace Tests.P017
             File.WriteAllText(Path.Combine(dir, "CrawlAndDiveServer.json"), config);
         });
 
-        /// <summary>Joins a player of the usual size (eye 1.7, box 0.6 by 1.85) on both sides; the client knows the player type.</summary>
+        /// <summary>Joins a player (of the player type's size: eye 1.7, box 0.6 by 1.85) on both sides.</summary>
         static (EntityPlayer me, EntityPlayer onServer) Join(GameHost host)
         {
             var sp = host.Join("Crawler");
-            host.Client.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game:player"), CollisionBoxSize = new Vec2f(0.6f, 1.85f), EyeHeight = 1.7 });
-            var me = host.Client.WorldImpl.Player.Entity;
-            foreach (var e in new[] { me, sp.Entity })
-            {
-                e.Properties.CollisionBoxSize = new Vec2f(0.6f, 1.85f);
-                e.Properties.EyeHeight = 1.7;
-            }
-            return (me, sp.Entity);
+            return (host.Client.WorldImpl.Player.Entity, sp.Entity);
         }
 
         /// <summary>Presses Z and lets it go again.</summary>

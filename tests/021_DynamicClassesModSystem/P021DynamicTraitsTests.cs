@@ -58,6 +58,11 @@ namespace Tests.P021
             // The host's character dialog shows the chosen traits through the patched trait text.
             var text = (string)AccessTools.Method(typeof(CharacterSystem), "getClassTraitText").Invoke(host.Client.ModLoader.GetModSystem<CharacterSystem>(), null);
             Assert.StartsWith("Healthy", text);
+            // Its traits tab shows them as a badge grid in place of the class text.
+            var tab = GuiComposer.CreateEmpty(host.Client);
+            AccessTools.Method(typeof(CharacterSystem), "composeTraitsTab").Invoke(host.Client.ModLoader.GetModSystem<CharacterSystem>(), new object[] { tab });
+            Assert.Equal("GuiElementTraitGrid", tab.GetElement("posgrid")?.GetType().Name);
+            Assert.Null(tab.GetElement("traitText"));
         }
 
         [Fact]
@@ -120,6 +125,68 @@ namespace Tests.P021
             Assert.Empty(dlg.Composers["createcharacter"].GetFlatList("chlist").elements);
             dlg.Composers["createcharacter"].FindButton("Load").Click();
             Assert.Single(dlg.Composers["createcharacter"].GetFlatList("chlist").elements);
+        }
+
+        const string Classes = @"[
+            { code: 'hunter', gear: [ { type: 'item', code: 'game:clothes-upperbody-hunter' }, { type: 'item', code: 'game:clothes-foot-boots' } ] },
+            { code: 'miner', gear: [ { type: 'item', code: 'game:clothes-upperbody-miner' }, { type: 'item', code: 'game:clothes-neck-scarf' } ] } ]";
+
+        /// <summary>Starts with the host's class file and its wearables.</summary>
+        static GameHost StartWithClasses() => TestHost.Start(typeof(DynamicClassesModSystem.DynamicClassesModSystem), "021_DynamicClassesModSystem", h =>
+        {
+            h.Server.AssetsImpl.Add(new AssetLocation("game:config/characterclasses/characterclasses.json"), System.Text.Encoding.UTF8.GetBytes(Classes));
+            foreach (var (code, category) in new[] { ("upperbody-hunter", "upperbody"), ("foot-boots", "foot"), ("upperbody-miner", "upperbody"), ("neck-scarf", "neck") })
+                h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:clothes-" + code), Attributes = Vintagestory.API.Datastructures.JsonObject.FromJson("{ clothescategory: '" + category + "' }") });
+        });
+
+        static string Worn(Vintagestory.Common.ServerPlayer player, EnumCharacterDressType slot)
+            => player.InventoryManager.GetOwnInventory("character")[(int)slot].Itemstack?.Collectible.Code.Path;
+
+        static void Select(GameHost host, TraitsSelectPacket packet)
+        {
+            ((ICoreClientAPI)host.Client).Network.GetChannel("dynamictraits").SendPacket(packet);
+            host.Tick(100);
+        }
+
+        [Fact]
+        public void P021_ConfirmAppliesTheClassItsGearOnceAndTheKnownSkinParts()
+        {
+            using var host = StartWithClasses();
+            var ann = host.Join("Ann");
+            var skin = new EntityBehaviorExtraSkinnable(ann.Entity);
+            skin.SetAvailableSkinParts(new[] { new SkinnablePart { Code = "hairbase", Variants = new[] { new SkinnablePartVariant { Code = "short" } } } });
+            ann.Entity.AddBehavior(skin);
+            host.Tick(100);
+
+            Select(host, new TraitsSelectPacket { ClassCode = "hunter", Skin = new() { ["hairbase"] = "short", ["eyes"] = "blue" } });
+
+            Assert.Equal("hunter", ann.Entity.WatchedAttributes.GetString("characterClass"));
+            Assert.Equal("clothes-upperbody-hunter", Worn(ann, EnumCharacterDressType.UpperBody));
+            Assert.Equal("clothes-foot-boots", Worn(ann, EnumCharacterDressType.Foot));
+            Assert.Null(Worn(ann, EnumCharacterDressType.Neck));
+            var applied = ann.Entity.WatchedAttributes.GetTreeAttribute("skinConfig").GetTreeAttribute("appliedParts");
+            Assert.Equal("short", applied.GetString("hairbase"));
+            Assert.False(applied.HasAttribute("eyes"));
+
+            // A later pick changes the class but hands out no second set of gear.
+            Select(host, new TraitsSelectPacket { ClassCode = "miner" });
+            Assert.Equal("miner", ann.Entity.WatchedAttributes.GetString("characterClass"));
+            Assert.Equal("clothes-upperbody-hunter", Worn(ann, EnumCharacterDressType.UpperBody));
+            Assert.Null(Worn(ann, EnumCharacterDressType.Neck));
+        }
+
+        [Fact]
+        public void P021_RandomGearFillsEachSlotFromTheClassesGear()
+        {
+            using var host = StartWithClasses();
+            var ann = host.Join("Ann");
+            host.Tick(100);
+
+            Select(host, new TraitsSelectPacket { ClassCode = "hunter", GearCode = "__random__" });
+
+            Assert.StartsWith("clothes-upperbody-", Worn(ann, EnumCharacterDressType.UpperBody));
+            Assert.Equal("clothes-foot-boots", Worn(ann, EnumCharacterDressType.Foot));
+            Assert.Equal("clothes-neck-scarf", Worn(ann, EnumCharacterDressType.Neck));
         }
     }
 }

@@ -1,6 +1,8 @@
+using System.IO;
 using EntityResyncFix;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Server;
 using Vintagestory.Common;
 using Xunit;
 
@@ -8,9 +10,11 @@ namespace Tests.P024
 {
     public class P024Tests
     {
-        static GameHost Start()
+        const string ConfigFile = "entityresyncfix.json";
+
+        static GameHost Start(System.Action<GameHost> before = null)
         {
-            var host = TestHost.Start(typeof(EntityResyncFixSystem), "024_EntityResyncFix");
+            var host = TestHost.Start(typeof(EntityResyncFixSystem), "024_EntityResyncFix", before);
             host.Join("Alice");
             return host;
         }
@@ -28,15 +32,38 @@ namespace Tests.P024
         }
 
         [Fact]
-        public void SnapshotTeleportsDriftedClientEntityToServerPosition()
+        public void SnapshotTeleportsDriftedClientEntityByTheServersThreshold()
         {
-            using var host = Start();
+            // The client's own file (written once the server has started) would leave a 3-block drift alone.
+            using var host = Start(h => h.Server.EventImpl.ServerRunPhase(EnumServerRunPhase.RunGame,
+                () => h.Server.StoreModConfig(new EntityResyncFixConfig { OtherEntityResyncThreshold = 100 }, ConfigFile)));
             var wolf = Pair(host, new EntityAgent(), new EntityAgent(), 512010, 512000, 3);
 
             host.Tick(3500);
 
             Assert.Equal(512010, wolf.Pos.X);
-            Assert.Contains("server->client entityresyncfix EntityResyncFixConfigPacket", host.Hub.Log);
+        }
+
+        [Fact]
+        public void ConfigFileIsWrittenWhenMissingAndItsSettingsAreUsed()
+        {
+            using (var host = Start())
+                Assert.Equal(500, host.Server.LoadModConfig<EntityResyncFixConfig>(ConfigFile).SnapshotIntervalMs);
+
+            using var wide = Start(h => h.Server.StoreModConfig(new EntityResyncFixConfig { OtherEntityResyncThreshold = 4 }, ConfigFile));
+            var wolf = Pair(wide, new EntityAgent(), new EntityAgent(), 512010, 512000, 3);
+            wide.Tick(3500);
+            Assert.Equal(512013, wolf.Pos.X);
+        }
+
+        [Fact]
+        public void BrokenConfigFileIsReplacedWithTheDefaults()
+        {
+            using var host = Start(h => File.WriteAllText(Path.Combine(h.Server.GetOrCreateDataPath("ModConfig"), ConfigFile), "{ ScanRadius: "));
+            Assert.Equal(2.5, host.Server.LoadModConfig<EntityResyncFixConfig>(ConfigFile).OtherEntityResyncThreshold);
+            var wolf = Pair(host, new EntityAgent(), new EntityAgent(), 512010, 512000, 3);
+            host.Tick(3500);
+            Assert.Equal(512010, wolf.Pos.X);
         }
 
         [Fact]

@@ -262,5 +262,46 @@ namespace Tests.P026
             host.Tick(3100);
             Assert.Contains(ba.GetBlockEntity<BlockEntityApiary>(At.UpCopy()).Inventory, s => s.Itemstack?.Block == honey);
         }
+
+        [Fact]
+        public void P026BroodSwarmsIntoTheNearestEmptySkepOnceFlowersAbound()
+        {
+            using var host = Start();
+            var world = host.Server.World;
+            var ba = host.Server.WorldImpl.BlockAccessorImpl;
+            var calendar = host.Server.WorldImpl.CalendarImpl;
+            var box = Add(host, new BlockBroodBox(), "expandedbeekeeping:broodbox", "BlockEntityBroodBox");
+            var flower = Add(host, new Block { BlockMaterial = EnumBlockMaterial.Plant, Attributes = JsonObject.FromJson("{ beeFeed: true }") }, "game:flower-lupine");
+            BlockSkep Skep(string type)
+            {
+                var skep = Add(host, new BlockSkep(), "game:skep-" + type + "-east");
+                skep.VariantStrict["type"] = type;
+                skep.VariantStrict["side"] = "east";
+                return skep;
+            }
+            var empty = Skep("empty");
+            var populated = Skep("populated");
+            ba.SetBlock(box.BlockId, At);
+            ba.SetBlock(empty.BlockId, At.AddCopy(2, 0, 2));
+            ba.SetBlock(empty.BlockId, At.AddCopy(5, 0, 5));
+            for (int i = 0; i < 3; i++) ba.SetBlock(flower.BlockId, At.AddCopy(i - 4, 0, -2));
+            var slot = Player(host).InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(Frame(host, "brood"));
+            Assert.True(box.OnBlockInteractStart(world, Player(host), new BlockSelection { Position = At }));
+
+            // Four flower-scan rounds make a sweep; three flowers leave no surplus to swarm on.
+            host.Tick(290000);
+            calendar.Add(150);
+            host.Tick(145000);
+            Assert.Equal(empty.BlockId, ba.GetBlockId(At.AddCopy(2, 0, 2)));
+
+            for (int i = 3; i < 8; i++) ba.SetBlock(flower.BlockId, At.AddCopy(i - 4, 0, -2));
+            host.Tick(290000);
+            Assert.Equal(empty.BlockId, ba.GetBlockId(At.AddCopy(2, 0, 2)));
+            calendar.Add(150);
+            host.Tick(145000);
+            Assert.Equal(populated.BlockId, ba.GetBlockId(At.AddCopy(2, 0, 2)));
+            Assert.Equal(empty.BlockId, ba.GetBlockId(At.AddCopy(5, 0, 5)));
+        }
     }
 }

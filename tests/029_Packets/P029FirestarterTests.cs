@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,10 +18,11 @@ namespace Tests.P029
 
         static readonly BlockPos Log = new BlockPos(512000, 120, 512002);
 
-        static GameHost Start()
+        static GameHost Start(Action<GameHost> before = null)
         {
             var host = TestHost.Start(typeof(FirestarterServer), "029_Packets", h =>
             {
+                before?.Invoke(h);
                 h.Server.RegisterBlockEntityClass("P029Fire", typeof(P029FireEntity));
                 h.Server.RegisterBlockEntityBehaviorClass("Burning", typeof(BEBehaviorBurning));
                 foreach (var api in new CoreAPIBase[] { h.Server, h.Client })
@@ -30,7 +32,7 @@ namespace Tests.P029
                     w.AddBlock(new Block { Code = new AssetLocation("game:fire"), EntityClass = "P029Fire", BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "Burning" } } });
                     w.AddBlock(new Block { Code = new AssetLocation("game:torch-basic-lit-up") });
                     w.AddBlock(new Block { Code = new AssetLocation("game:torch-basic-extinct-up") });
-                    foreach (var code in new[] { "flint", "ingot-steel", "bow-crude", "firestarter", "clearquartz" }) w.AddItem(new Item { Code = new AssetLocation("game", code) });
+                    foreach (var code in new[] { "flint", "ingot-steel", "bow-crude", "firestarter", "clearquartz", "spyglass-crude" }) w.AddItem(new Item { Code = new AssetLocation("game", code) });
                 }
             });
             host.Join("P");
@@ -52,6 +54,12 @@ namespace Tests.P029
             }
         }
 
+        static void AtHour(GameHost host, float hour)
+        {
+            var calendar = host.Client.WorldImpl.CalendarImpl;
+            calendar.TotalHoursValue = calendar.TotalHoursValue - calendar.HourOfDay + hour;
+        }
+
         static MouseEvent RightClick(GameHost host)
         {
             ((ClientPlayer)host.Client.WorldImpl.Player).CurrentBlockSelection = new BlockSelection { Position = Log.Copy(), Face = BlockFacing.UP };
@@ -61,14 +69,15 @@ namespace Tests.P029
         }
 
         /// <summary>Stands in for the 2 s System.Timers hold timer: it is stopped and its Elapsed handler run now.</summary>
-        static void FinishHold(object handler)
+        static void FinishHold(GameHost host, object handler)
         {
             var timerField = handler.GetType().GetField("holdTimer", BindingFlags.NonPublic | BindingFlags.Instance);
             var timer = (System.Timers.Timer)timerField.GetValue(handler);
             Assert.NotNull(timer);
             timer.Stop();
-            handler.GetType().GetMethod("OnHoldComplete", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(handler, new object[] { null, null });
+            var complete = handler.GetType().GetMethod("OnHoldComplete", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The bow drill's hold also names the player entity.
+            complete.Invoke(handler, complete.GetParameters().Length == 2 ? new object[] { null, null } : new object[] { null, null, host.Client.WorldImpl.Player.Entity });
         }
 
         static object Handler(GameHost host, string field)
@@ -83,7 +92,7 @@ namespace Tests.P029
             using var host = Start();
             Hold(host, "flint", "ingot-steel");
             Assert.True(RightClick(host).Handled);
-            FinishHold(Handler(host, "flintAndSteelHandler"));
+            FinishHold(host, Handler(host, "flintAndSteelHandler"));
 
             var firePos = Log.AddCopy(BlockFacing.NORTH);
             Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(firePos).Code.Path);
@@ -103,11 +112,18 @@ namespace Tests.P029
         }
 
         [Fact]
-        public void P029BowDrillWearsTheFirestarter()
+        public void P029SneakingBowDrillHoldLightsTheLogAndWearsTheFirestarter()
         {
             using var host = Start();
             Hold(host, "bow-crude", "firestarter");
-            ((ICoreClientAPI)host.Client).Network.GetChannel("firestarter").SendPacket(new SetFirePacket { PosX = Log.X, PosY = Log.Y, PosZ = Log.Z });
+            var bowdrill = Handler(host, "bowdrillHandler");
+            var holdTimer = bowdrill.GetType().GetField("holdTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(RightClick(host).Handled);
+            Assert.Null(holdTimer.GetValue(bowdrill));
+
+            host.Client.WorldImpl.Player.Entity.Controls.Sneak = true;
+            RightClick(host);
+            FinishHold(host, bowdrill);
             Assert.Equal(19, Player(host).Entity.LeftHandItemSlot.Itemstack.Attributes.GetInt("durability"));
             Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code.Path);
         }
@@ -156,13 +172,12 @@ namespace Tests.P029
         {
             using var host = Start();
             Hold(host, "clearquartz", null);
-            var calendar = host.Client.WorldImpl.CalendarImpl;
-            calendar.TotalHoursValue = calendar.TotalHoursValue - calendar.HourOfDay + 22;
+            AtHour(host, 22);
             Assert.False(RightClick(host).Handled);
 
-            calendar.TotalHoursValue = calendar.TotalHoursValue - calendar.HourOfDay + 12;
+            AtHour(host, 12);
             Assert.True(RightClick(host).Handled);
-            FinishHold(Handler(host, "quartzHandler"));
+            FinishHold(host, Handler(host, "quartzHandler"));
             Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code.Path);
         }
 
@@ -174,6 +189,65 @@ namespace Tests.P029
             Assert.False(RightClick(host).Handled);
             host.Client.WorldImpl.BlockAccessorImpl.Climate.Rainfall = 1f;
             Assert.True(RightClick(host).Handled);
+        }
+
+        [Fact]
+        public void P029BrokenFlintIsTakenOnTheServerAndLightsNothing()
+        {
+            using var host = Start(h =>
+            {
+                var dir = Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig", "Firestarter"));
+                File.WriteAllText(Path.Combine(dir.FullName, "FlintAndSteelConfig.json"), "{ \"BreakChanceEnabled\": true, \"BreakChancePercentage\": 100 }");
+            });
+            // The player stands in a combustible block: the break packet carries the feet position.
+            var feet = Player(host).Entity.Pos.AsBlockPos;
+            host.Server.WorldImpl.BlockAccessorImpl.SetBlock(1, feet);
+            Hold(host, "flint", "ingot-steel");
+            RightClick(host);
+            host.Tick(400);
+
+            Assert.True(host.Client.WorldImpl.Player.InventoryManager.ActiveHotbarSlot.Empty);
+            Assert.True(Player(host).InventoryManager.ActiveHotbarSlot.Empty);
+            Assert.Null(Handler(host, "flintAndSteelHandler").GetType().GetField("holdTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Handler(host, "flintAndSteelHandler")));
+            foreach (var face in BlockFacing.ALLFACES)
+            {
+                Assert.NotEqual("fire", host.Server.World.BlockAccessor.GetBlock(feet.AddCopy(face)).Code?.Path);
+                Assert.NotEqual("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(face)).Code?.Path);
+            }
+        }
+
+        [Fact]
+        public void P029SpyglassFocusesTheSunOnACombustibleBlockOnAClearDay()
+        {
+            using var host = Start();
+            Hold(host, "spyglass-crude", null);
+            AtHour(host, 12);
+            host.Client.AmbientImpl.BlendedCloudDensity = 0.8f;
+            Assert.False(RightClick(host).Handled);
+
+            host.Client.AmbientImpl.BlendedCloudDensity = 0;
+            Assert.True(RightClick(host).Handled);
+            FinishHold(host, Handler(host, "spyglassHandler"));
+            Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code.Path);
+
+            // A block that neither ignites nor burns is no target.
+            host.Client.WorldImpl.BlockAccessorImpl.SetBlock(0, Log);
+            Assert.False(RightClick(host).Handled);
+        }
+
+        [Fact]
+        public void P029TorchLightingIsCancelledOnlyWhenSneakingInBadWeather()
+        {
+            using var host = Start();
+            Hold(host, "torch-basic-lit-up", null);
+            host.Client.WorldImpl.BlockAccessorImpl.Climate.Rainfall = 1f;
+            // Not sneaking at a combustible block is plain torch placement.
+            Assert.False(RightClick(host).Handled);
+
+            host.Client.WorldImpl.Player.Entity.Controls.Sneak = true;
+            Assert.True(RightClick(host).Handled);
+            host.Client.WorldImpl.BlockAccessorImpl.Climate.Rainfall = 0f;
+            Assert.False(RightClick(host).Handled);
         }
     }
 }

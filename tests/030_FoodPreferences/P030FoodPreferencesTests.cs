@@ -32,8 +32,8 @@ namespace Tests.P030
             }
             Host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stone") });
             Player = Host.Join("eater");
-            Hunger = new EntityBehaviorHunger(Player.Entity) { Saturation = 0 };
-            Player.Entity.AddBehavior(Hunger);
+            Hunger = Player.Entity.GetBehavior<EntityBehaviorHunger>();
+            Hunger.Saturation = 0;
         }
 
         public FoodPreferenceService Service => Host.Server.ModLoader.GetModSystem<FoodPreferencesModSystem>().Service;
@@ -50,12 +50,11 @@ namespace Tests.P030
             Food(food).OnHeldInteractStop(seconds, slot, Player.Entity, null, null);
         }
 
-        /// <summary>Hands the server's food tree to the client player, as the watched attributes' sync does.</summary>
+        /// <summary>One frame passes, in which the server's watched attributes reach the client player.</summary>
         public IPlayer SyncedClientPlayer()
         {
-            var cp = Host.Client.WorldImpl.Player;
-            cp.Entity.WatchedAttributes.SetAttribute("foodpreferences", Player.Entity.WatchedAttributes.GetTreeAttribute("foodpreferences").Clone());
-            return cp;
+            Host.Tick(50);
+            return Host.Client.WorldImpl.Player;
         }
 
         public void Dispose()

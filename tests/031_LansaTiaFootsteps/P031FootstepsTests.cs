@@ -24,9 +24,7 @@ namespace Tests.P031
             host.Join(name);
             entity = Array.Find(host.Client.WorldImpl.AllPlayers, p => p.PlayerName == name).Entity;
             entity.OnGround = true;
-            var manager = new PlayerAnimationManager();
-            manager.Init(host.Client, entity);
-            return manager;
+            return (PlayerAnimationManager)entity.AnimManager;
         }
 
         [Fact]
@@ -35,17 +33,17 @@ namespace Tests.P031
             var anims = AnimatedPlayer("Bob", out var bob);
 
             bob.Controls.Backward = true;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.True(anims.IsAnimationActive("walkback"));
 
             bob.Controls.Backward = false;
             bob.Controls.Left = true;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback"));
             Assert.True(anims.IsAnimationActive("walkleft"));
 
             bob.Controls.Forward = true;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback", "walkleft", "walkright"));
         }
 
@@ -56,15 +54,15 @@ namespace Tests.P031
             var anims = AnimatedPlayer("Ann", out var ann);
 
             ann.Pos.Motion.Set(0, 0, -0.05);
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.True(anims.IsAnimationActive("walkback"));
 
             ann.Pos.Motion.Set(0.05, 0, 0);
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.True(anims.IsAnimationActive("walkright"));
 
             ann.Pos.Motion.Set(0.001, 0, 0);
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback", "walkleft", "walkright"));
         }
 
@@ -74,16 +72,16 @@ namespace Tests.P031
             var anims = AnimatedPlayer("Bob", out var bob);
             var camera = (ClientPlayer)host.Client.WorldImpl.Player;
             bob.Controls.Backward = true;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
 
             camera.CameraMode = EnumCameraMode.Overhead;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback"));
 
             camera.CameraMode = EnumCameraMode.FirstPerson;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             bob.OnGround = false;
-            anims.OnClientFrame(0.016f);
+            host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback"));
         }
     }

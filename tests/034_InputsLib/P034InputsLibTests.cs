@@ -47,9 +47,8 @@ namespace Tests.P034
                 Host.Join("P034");
                 Player = ((ICoreClientAPI)Host.Client).World.Player;
                 Entity = Player.Entity;
-                // The player entity type lists the behavior; the client makes it from the registered class.
-                Behavior = (ActionsManagerPlayerBehavior)Host.Client.ClassRegistry.CreateEntityBehavior(Entity, "ActionsManagerPlayerBehavior");
-                Entity.AddBehavior(Behavior);
+                // The player entity type lists the behavior (the part's patch asset adds it); the client made it from the registered class.
+                Behavior = Entity.GetBehavior<ActionsManagerPlayerBehavior>();
             }
 
             public ItemSlot MainHand => Player.InventoryManager.ActiveHotbarSlot;

@@ -20,7 +20,6 @@ namespace Tests.P035
                 if (config != null) File.WriteAllText(Path.Combine(h.Server.GetOrCreateDataPath("ModConfig"), "InstantPickup.json"), config);
             });
             player = host.Join(name).Entity;
-            player.AddBehavior(new EntityBehaviorCollectEntities(player));
             var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") });
             item = (EntityItem)host.Server.World.SpawnItemEntity(new ItemStack(stick), player.ServerPos.XYZ.Add(3, 0, 0));
             return host;
@@ -39,17 +38,16 @@ namespace Tests.P035
         }
 
         [Fact]
-        public void ServerMirrorOnlyAnnouncesAChangedState()
+        public void ServerStateReachesTheClientWhichAnnouncesOnlyAChange()
         {
-            using var host = TestHost.Start(typeof(InstantPickUpModSystem), "035_InstantPickUp");
-            host.Join("Ann");
-            var own = host.Client.WorldImpl.Player.Entity;
-
-            own.WatchedAttributes.SetBool("instantpickup:on", true);
-            own.WatchedAttributes.MarkPathDirty("instantpickup:on");
-            own.WatchedAttributes.MarkPathDirty("instantpickup:on");
-
+            using var host = StartWithItem("Ann", "{\"AutoDisableSeconds\": 1}", out _, out _);
+            host.Client.InputImpl.Press("instantpickup-toggle");
+            host.Tick(100);
+            Assert.True(host.Client.WorldImpl.Player.Entity.WatchedAttributes.GetBool("instantpickup:on"));
             Assert.Equal(new[] { "Instant pickup enabled." }, host.Client.ChatLines);
+
+            host.Tick(1000);
+            Assert.Equal(new[] { "Instant pickup enabled.", "Instant pickup disabled." }, host.Client.ChatLines);
         }
 
         [Fact]

@@ -9,6 +9,14 @@ using Xunit;
 
 namespace Tests.P036
 {
+    /// <summary>A carried pouch: its contents are the stacks kept under "slots" in the pouch stack's attributes.</summary>
+    class P036Pouch : Item, IHeldBag
+    {
+        public ItemStack[] GetContents(ItemStack bagstack, IWorldAccessor world)
+            => (bagstack.Attributes.GetTreeAttribute("slots") as TreeAttribute)?.Values.Select(a => ((ItemstackAttribute)a).value.Clone()).ToArray() ?? new ItemStack[0];
+        public bool IsEmpty(ItemStack bagstack) => GetContents(bagstack, null).Length == 0;
+    }
+
     public class P036Tests
     {
         const string Manifest = "calvoza_inventory_transfer.json";
@@ -110,7 +118,6 @@ namespace Tests.P036
             var player = host.Join("P036");
             var flint = AddItem(host, "game:flint");
             AddItem(host, "game:stick");
-            AddBlock(host, "inventorytransfer:importchest-east", EnumBlockMaterial.Wood, "ImportChest");
             foreach (var name in new[] { "hotbar", "backpack" })
                 foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
             var data = new SavedInventoryData();
@@ -166,6 +173,31 @@ namespace Tests.P036
             Assert.Contains("Export aborted", host.RunServerLine("/exportinv", player));
             Assert.Contains("Import aborted", host.RunServerLine("/importinv", player));
             Assert.Null(host.Server.LoadModConfig<SavedInventoryData>(Manifest));
+        }
+
+        [Fact]
+        public void ExportPullsTheContentsOutOfHeldBagsAndBagsWithinThem()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var pouch = host.Server.WorldImpl.AddItem(new P036Pouch { Code = new AssetLocation("game:pouch") });
+            var flint = AddItem(host, "game:flint");
+            var stick = AddItem(host, "game:stick");
+            var inner = new ItemStack(pouch);
+            inner.Attributes.GetOrAddTreeAttribute("slots").SetItemstack("0", new ItemStack(stick, 2));
+            var outer = new ItemStack(pouch);
+            outer.Attributes.GetOrAddTreeAttribute("slots").SetItemstack("0", new ItemStack(flint, 3));
+            outer.Attributes.GetOrAddTreeAttribute("slots").SetItemstack("1", inner);
+            var hotbar = player.InventoryManager.GetOwnInventory("hotbar");
+            hotbar[0].Itemstack = outer;
+            hotbar[1].Itemstack = new ItemStack(pouch);
+
+            var result = host.RunServerLine("/exportinv", player);
+
+            Assert.Contains("Extracted 3 items from held bags.", result);
+            var items = host.Server.LoadModConfig<SavedInventoryData>(Manifest).Items;
+            Assert.Equal(new[] { "game:flint/bag/3", "game:pouch/bag/1", "game:pouch/player/1", "game:pouch/player/1", "game:stick/bag/2" },
+                items.Select(i => i.ItemCode + "/" + i.Source + "/" + i.Quantity).OrderBy(x => x, StringComparer.Ordinal));
         }
     }
 }

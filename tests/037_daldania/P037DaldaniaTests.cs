@@ -124,6 +124,36 @@ namespace Tests.P037
         }
 
         [Fact]
+        public void LiquidIsPouredIntoThePotInTensAndTakenBackWithAnEmptyBowl()
+        {
+            using var host = Start();
+            var player = host.Join("P037");
+            var world = host.Server.WorldImpl;
+            var water = world.AddItem(new Item { Code = new AssetLocation("game:waterportion"), Attributes = new JsonObject(Newtonsoft.Json.Linq.JObject.Parse("{waterTightContainerProps:{itemsPerLitre:100}}")) });
+            var bucket = (BlockLiquidContainerBase)world.AddBlock(new BlockLiquidContainerBase { Code = new AssetLocation("game:woodbucket") });
+            var bowl = world.AddBlock(new BlockLiquidContainerBase { Code = new AssetLocation("game:bowl-blue-fired") });
+            var pot = world.AddBlock(new Block { Code = new AssetLocation("game:claypot-blue-fired") });
+            var stove = LitStove(host, player);
+            Assert.True(Use(host, player, 1, new ItemStack(pot)));
+            var full = new ItemStack(bucket);
+            bucket.SetContents(full, new[] { new ItemStack(water, 50) });
+
+            Assert.True(Use(host, player, 1, full));
+            Assert.True(Use(host, player, 1));
+            Assert.Equal(30, bucket.GetContent(full).StackSize);
+            var tree = new TreeAttribute();
+            stove.ToTreeAttributes(tree);
+            Assert.Equal(20, tree.GetItemstack("recipe_item_0_0").StackSize);
+
+            var emptyBowl = new ItemStack(bowl);
+            Assert.True(Use(host, player, 1, emptyBowl));
+            Assert.Equal(20, bucket.GetContent(emptyBowl).StackSize);
+            tree = new TreeAttribute();
+            stove.ToTreeAttributes(tree);
+            Assert.Null(tree.GetItemstack("recipe_item_0_0"));
+        }
+
+        [Fact]
         public void CookTypeItemTurnsIntoItsSmeltedStackAfterItsDuration()
         {
             using var host = Start();

@@ -42,15 +42,16 @@ namespace Tests.P038
         }
 
         /// <summary>A pump on kingstone with a turning axle to its north; returns its block entity.</summary>
-        static BlockEntityPumpingDevice PlacePump(GameHost host)
+        static BlockEntityPumpingDevice PlacePump(GameHost host, CoreAPIBase side = null)
         {
-            var api = host.Server;
+            var api = side ?? host.Server;
             var world = api.WorldImpl;
             api.RegisterBlockEntityBehaviorClass("Animatable", typeof(BEBehaviorAnimatable));
             api.RegisterBlockEntityClass("P038Axle", typeof(P038Axle));
             world.AddItem(new Item { Code = new AssetLocation("game:kingsessence") });
             var pump = Create<Block>(api, api.ClassRegistry.GetBlockClass, "khazaddum.BlockPumpingDevice", "khazaddum:pumpingdevice");
             pump.EntityClass = "khazaddum.BlockEntityPumpingDevice";
+            pump.Shape = new CompositeShape();
             pump.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "Animatable" } };
             world.AddBlock(pump);
             var stone = world.AddBlock(new Block { Code = new AssetLocation("khazaddum:kingstone") });
@@ -77,6 +78,41 @@ namespace Tests.P038
             host.Server.WorldImpl.BlockAccessor.SetBlock(0, PumpPos.DownCopy());
             host.Tick(50 * 5000);
             Assert.Equal(1, be.Inventory[0].StackSize);
+        }
+
+        [Fact]
+        public void PoweredPumpWorksItsAnimationAndSoundOnTheClientOnly()
+        {
+            using var host = Start();
+            var be = PlacePump(host, host.Client);
+            var server = PlacePump(host);
+            var anims = be.GetBehavior<BEBehaviorAnimatable>().animUtil.activeAnimationsByAnimCode;
+            host.Tick(5000);
+            Assert.True(anims.ContainsKey("work"));
+            Assert.True(((LoadedSound)be.soundMech).IsPlaying);
+            Assert.Empty(server.GetBehavior<BEBehaviorAnimatable>().animUtil.activeAnimationsByAnimCode);
+
+            host.Client.WorldImpl.BlockAccessor.SetBlock(0, PumpPos.DownCopy());
+            host.Tick(5000);
+            Assert.False(anims.ContainsKey("work"));
+            Assert.False(((LoadedSound)be.soundMech).IsPlaying);
+        }
+
+        [Fact]
+        public void PumpBlockHoldsLiquidAndIsPickedAsAPlainBlock()
+        {
+            using var host = Start();
+            var be = PlacePump(host);
+            var pump = (BlockPumpingDevice)be.Block;
+            var essence = host.Server.World.GetItem(new AssetLocation("game:kingsessence"));
+            essence.Attributes = JsonObject.FromJson("{ waterTightContainerProps: { itemsPerLitre: 100 } }");
+            Assert.Equal(150, pump.TryPutLiquid(PumpPos, new ItemStack(essence, 500), 1.5f));
+            Assert.Equal(150, be.Inventory[0].StackSize);
+
+            var picked = pump.OnPickBlock(host.Server.World, PumpPos);
+            Assert.Same(pump, picked.Block);
+            Assert.Equal(1, picked.StackSize);
+            Assert.Null(picked.Attributes["contents"]);
         }
 
         [Fact]

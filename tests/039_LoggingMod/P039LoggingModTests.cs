@@ -122,6 +122,127 @@ namespace Tests.P039
         }
 
         [Fact]
+        public void FellingAMixedTreeKeepsItsResinLogsAndCountsItsBranchyLeaves()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:log-resin-pine-ud"), Attributes = new JsonObject(JObject.Parse("{treeFellingGroupCode:'pine', treeFellingGroupSpreadIndex:2}")) });
+                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:leavesbranchy-grown-pine"), BlockMaterial = EnumBlockMaterial.Leaves, Attributes = new JsonObject(JObject.Parse("{treeFellingGroupCode:'3pine'}")) });
+            });
+            var player = host.Join("P039");
+            PlantPine(host, 3);
+            var ba = host.Server.World.BlockAccessor;
+            ba.SetBlock(Get<Block>(host, "game:log-resin-pine-ud").BlockId, Stump.UpCopy(3));
+            ba.SetBlock(Get<Block>(host, "game:log-resin-pine-ud").BlockId, Stump.UpCopy(4));
+            ba.SetBlock(Get<Block>(host, "game:leavesbranchy-grown-pine").BlockId, Stump.UpCopy(5));
+            ba.SetBlock(Get<Block>(host, "game:leavesbranchy-grown-pine").BlockId, Stump.UpCopy(4).EastCopy());
+
+            Fell(host, player);
+            var trunk = Assert.Single(Dropped(host));
+            Assert.Equal("loggingmod:treetrunk-pine-sm-yes-north", trunk.Collectible.Code.ToString());
+            Assert.Equal(2, trunk.Attributes.GetInt("resinLogCount"));
+            Assert.Equal(2, trunk.Attributes.GetInt("branchCount"));
+        }
+
+        [Fact]
+        public void WithPlayerModelLibTheWornGearPassSkipsBlockStacks()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                h.AddMod(typeof(PlayerModelLib.WearablesTesselatorBehavior).Assembly, System.IO.Path.Combine(TestHost.RepoRoot, "stubs", "PlayerModelLib"));
+                AddGameContent(h.Server);
+            });
+            try
+            {
+                var player = host.Join("P039");
+                var gear = new PlayerModelLib.WearablesTesselatorBehavior(player.Entity);
+                var worn = new InventoryGeneric(2, "p039-worn", null);
+                worn[0].Itemstack = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-sm-no-north"));
+                worn[1].Itemstack = new ItemStack(Get<Item>(host, "game:stick"));
+                Shape shape = null;
+                string[] willDelete = null;
+                gear.TesselateWearables(worn, ref shape, ref willDelete);
+                Assert.Equal("stick", Assert.Single(gear.TesselatedGear).Collectible.Code.Path);
+            }
+            finally { new Harmony("p039-unpatch").UnpatchAll("loggingmod.playermodellib.processslot-blockstack-fix"); }
+        }
+
+        [Fact]
+        public void StandardFrameNailedWithExactlyTheNailsNeededBecomesAStandardSawhorse()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var world = h.Server.WorldImpl;
+                var frame = new BlockStandardSawhorseFrame { Code = new AssetLocation("loggingmod:standardsawhorseframe-pine-north") };
+                var sawhorse = new BlockSawhorseStandard { Code = new AssetLocation("loggingmod:sawhorsestandard-pine-copper-north"), EntityClass = "Workstation" };
+                foreach (var b in new Block[] { frame, sawhorse }) { b.VariantStrict["wood"] = "pine"; b.VariantStrict["side"] = "north"; world.AddBlock(b); }
+                world.AddItem(new Item { Code = new AssetLocation("game:metalnailsandstrips-copper") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            var frame = Get<Block>(host, "loggingmod:standardsawhorseframe-pine-north");
+            world.BlockAccessor.SetBlock(frame.BlockId, at);
+            var sel = new BlockSelection { Position = at };
+            var bind = typeof(BlockStandardSawhorseFrame).GetField("NailBind", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            bind.GetType().GetField("_suppressStartUntilMs", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bind, 0L);
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(Get<Item>(host, "game:hammer-iron"));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:metalnailsandstrips-copper"), 20);
+
+            Assert.True(frame.OnBlockInteractStart(world, player, sel));
+            frame.OnBlockInteractStop(3f, world, player, sel);
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+            Assert.Equal("loggingmod:sawhorsestandard-pine-copper-north", world.BlockAccessor.GetBlock(at).Code.ToString());
+        }
+
+        [Fact]
+        public void KnifeOnEighteenGroundSticksBuildsASawhorseFrameThatRopeOrAFiredBowlFinishes()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var w = h.Server.WorldImpl;
+                foreach (var (code, cls) in new[] { ("sawhorseframe-north", typeof(BlockSawhorseFrame)), ("heatingrackframe-fire-north", typeof(BlockHeatingRackFrame)) })
+                {
+                    var b = (Block)Activator.CreateInstance(cls);
+                    b.Code = new AssetLocation("loggingmod", code);
+                    b.VariantStrict["side"] = "north";
+                    w.AddBlock(b);
+                }
+                w.AddItem(new Item { Code = new AssetLocation("game:rope") });
+                w.AddBlock(new Block { Code = new AssetLocation("game:bowl-fire-fired") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            BlockPos Frame(int n)
+            {
+                var at = Stump.UpCopy(3).AddCopy(0, 0, 3 * n);
+                world.BlockAccessor.SetBlock(Get<Block>(host, "game:groundstorage").BlockId, at);
+                ((BlockEntityGroundStorage)world.BlockAccessor.GetBlockEntity(at)).Inventory[0].Itemstack = new ItemStack(Get<Item>(host, "game:stick"), 18);
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:knife-flint"));
+                Assert.True(host.Server.EventImpl.TriggerCanUseBlock(player, new BlockSelection { Position = at }));
+                Assert.Equal("loggingmod:sawhorseframe-north", world.BlockAccessor.GetBlock(at).Code.ToString());
+                return at;
+            }
+
+            var a = Frame(0);
+            var sel = new BlockSelection { Position = a };
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:rope"), 5);
+            Assert.True(world.BlockAccessor.GetBlock(a).OnBlockInteractStart(world, player, sel));
+            world.BlockAccessor.GetBlock(a).OnBlockInteractStop(3f, world, player, sel);
+            Assert.Equal("loggingmod:sawhorse-north", world.BlockAccessor.GetBlock(a).Code.ToString());
+            Assert.Equal(1, player.InventoryManager.ActiveHotbarSlot.StackSize);
+
+            var b = Frame(1);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "game:bowl-fire-fired"));
+            Assert.True(world.BlockAccessor.GetBlock(b).OnBlockInteractStart(world, player, new BlockSelection { Position = b }));
+            Assert.Equal("loggingmod:heatingrackframe-fire-north", world.BlockAccessor.GetBlock(b).Code.ToString());
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+        }
+
+        [Fact]
         public void FellingWithoutAnAxeOrOfATooSmallTreeIsLeftToTheGame()
         {
             using var host = Start();
@@ -174,6 +295,39 @@ namespace Tests.P039
             Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, sel));
             Assert.Equal(0, world.BlockAccessor.GetBlock(at).BlockId);
             Assert.Equal("log-placed-pine-ud", Dropped(host).Single(s => s.Collectible.Code.Path != "stick").Collectible.Code.Path);
+        }
+
+        [Fact]
+        public void ShearsTurnTwelveBranchesOfAPlacedTrunkIntoASapling()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:shears-iron"), Tool = EnumTool.Shears, Durability = 100 });
+                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:sapling-pine-free") });
+            });
+            ClearRestartLockouts(host);
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var stack = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-xs-yes-north"));
+            var inv = new TreeTrunkInventory(host.Server, null);
+            inv.TrySetLogs("pine", 2);
+            inv.ToTreeAttributes(stack.Attributes);
+            stack.Attributes.SetInt("branchCount", 13);
+            string failure = null;
+            var at = Stump.UpCopy(3);
+            Assert.True(stack.Block.TryPlaceBlock(world, player, stack, new BlockSelection { Position = at, Face = BlockFacing.UP }, ref failure));
+            var sel = new BlockSelection { Position = at };
+            var placed = world.BlockAccessor.GetBlock(at);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:shears-iron"));
+            Assert.True(placed.OnBlockInteractStart(world, player, sel));
+            placed.OnBlockInteractStop(2f, world, player, sel);
+            Assert.Equal("sapling-pine-free", Assert.Single(Dropped(host)).Collectible.Code.Path);
+            Assert.Equal(1, ((BETreeTrunk)world.BlockAccessor.GetBlockEntity(at)).BranchCount);
+
+            ClearRestartLockouts(host);
+            Assert.False(placed.OnBlockInteractStart(world, player, sel));
         }
 
         [Fact]
@@ -261,6 +415,56 @@ namespace Tests.P039
             Assert.True(be.Inventory.Empty);
             Assert.Equal("log-placed-pine-ud", player.InventoryManager.ActiveHotbarSlot.Itemstack.Collectible.Code.Path);
             Assert.Equal(2, player.InventoryManager.ActiveHotbarSlot.StackSize);
+        }
+
+        [Fact]
+        public void AdvancedSawhorseAndSplittingLogGiveTheirConfiguredYields()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var w = h.Server.WorldImpl;
+                w.AddBlock(new BlockSawhorseAdvanced { Code = new AssetLocation("loggingmod:sawhorseadvanced-north"), EntityClass = "Workstation" });
+                w.AddBlock(new Block { Code = new AssetLocation("game:debarkedlog-pine-ud") });
+                w.AddItem(new Item { Code = new AssetLocation("game:firewood") });
+                w.AddBlock(new Block { Code = new AssetLocation("game:supportbeam-pine") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var cfg = LoggingConfig.Current;
+            ItemStack Work(BlockPos at, string tool, bool hammer)
+            {
+                var sel = new BlockSelection { Position = at };
+                var station = world.BlockAccessor.GetBlock(at);
+                player.Entity.LeftHandItemSlot.Itemstack = hammer ? new ItemStack(Get<Item>(host, "game:hammer-iron")) : null;
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, tool));
+                int before = Dropped(host).Length;
+                Assert.True(station.OnBlockInteractStart(world, player, sel));
+                station.OnBlockInteractStop(1f, world, player, sel);
+                return Dropped(host).Skip(before).Single();
+            }
+
+            var advanced = Stump.UpCopy(3);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "loggingmod:sawhorseadvanced-north").BlockId, advanced);
+            var trunk = new ItemStack(Get<Block>(host, "loggingmod:treetrunk-pine-xs-no-north"));
+            var logs = new TreeTrunkInventory(host.Server, null);
+            logs.TrySetLogs("pine", 4);
+            logs.ToTreeAttributes(trunk.Attributes);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = trunk;
+            Assert.True(world.BlockAccessor.GetBlock(advanced).OnBlockInteractStart(world, player, new BlockSelection { Position = advanced }));
+            var chopped = Work(advanced, "game:axe-felling-flint", false);
+            Assert.Equal(("log-placed-pine-ud", cfg.AdvancedSawhorseLogYield), (chopped.Collectible.Code.Path, chopped.StackSize));
+            var debarked = Work(advanced, "game:axe-felling-flint", true);
+            Assert.Equal(("debarkedlog-pine-ud", cfg.AdvancedSawhorseDebarkYield), (debarked.Collectible.Code.Path, debarked.StackSize));
+            Assert.True(((BEWorkstation)world.BlockAccessor.GetBlockEntity(advanced)).Inventory.Empty);
+
+            var splitting = Stump.UpCopy(6);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "loggingmod:splittinglog-pine").BlockId, splitting);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "game:log-placed-pine-ud"), 2);
+            Assert.True(world.BlockAccessor.GetBlock(splitting).OnBlockInteractStart(world, player, new BlockSelection { Position = splitting }));
+            Assert.Equal(cfg.PrimitiveSplittingLogFirewoodYield, Work(splitting, "game:axe-felling-flint", false).StackSize);
+            var beams = Work(splitting, "game:saw-flint", false);
+            Assert.Equal(("supportbeam-pine", cfg.PrimitiveSplittingLogBeamYield), (beams.Collectible.Code.Path, beams.StackSize));
         }
 
         static BEResinRack RackOverFire(GameHost host, IServerPlayer player, float fireTemperature)

@@ -102,6 +102,19 @@ namespace Tests.P041
         }
 
         [Fact]
+        public void FreshIngotPutIntoTheSameSlot_IsNotQuenchedByTheRunningChain()
+        {
+            using var host = Start(out var player);
+            LookAtWater(host, player);
+            Hold(host, player, "ingot-iron", 420);
+            host.Tick(400);
+            player.CurrentBlockSelection = null;
+            var fresh = Hold(host, player, "ingot-copper", 420);
+            host.Tick(2000);
+            Assert.Equal(420, Temp(host, fresh));
+        }
+
+        [Fact]
         public void FaceTouchingFluidLayerWater_CountsAsWater()
         {
             using var host = Start(out var player);

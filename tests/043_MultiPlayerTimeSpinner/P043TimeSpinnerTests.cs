@@ -64,6 +64,7 @@ namespace Tests.P043
             Assert.Equal("Error: Curve must be: slow, linear, or fast.", host.RunLine("/mpts set curve wobbly"));
             Assert.Equal("Error: 'maybe' is not a valid bool(true/false).", host.RunLine("/mpts set enabled maybe"));
             Assert.Equal("Error: Unknown key. Use /mpts set help", host.RunLine("/mpts set foo 1"));
+            Assert.Contains("/mpts set curve", host.RunLine("/mpts set help"));
 
             Assert.Equal("Updated 'maxspeed'. Changes applied.", host.RunLine("/mpts set MaxSpeed 0,8"));
             Assert.Equal(0.8, (double)JObject.Parse(File.ReadAllText(ConfigPath(host)))["MaxCalendarSpeedMul"], 5);

@@ -46,11 +46,13 @@ namespace Tests.P045
             bleeding.OnStartBleeding += (_, e) => started = e;
 
             wolf.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = new EntityAgent() }, 5);
+            host.Tick(600); // past the post-hit immunity
             wolf.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Player, SourceEntity = player.Entity }, 1);
             Assert.False(wolf.WatchedAttributes.GetBool(EntityBleedingBehavior.WA_isBleeding));
             Assert.Null(started);
 
             // An arrow: the player is the cause, not the source.
+            host.Tick(600);
             wolf.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = new EntityAgent(), CauseEntity = player.Entity }, 1.5f);
             Assert.True(wolf.WatchedAttributes.GetBool(EntityBleedingBehavior.WA_isBleeding));
             Assert.Same(wolf, started.Entity);
@@ -65,7 +67,29 @@ namespace Tests.P045
 
             host.Tick(2050);
             float hp = wolf.WatchedAttributes.GetTreeAttribute("health").GetFloat("currenthealth");
-            Assert.Equal(9f, hp, 3);
+            Assert.Equal(10f - 2f - 2 * 0.5f, hp, 3);
+        }
+
+        [Fact]
+        public void BleedingStopsAtTheTimerOnlyOnceItsDurationHasPassed()
+        {
+            using var host = Start("{ \"CausedByPlayer\": false, \"BleedingChance\": 100, \"BleedingDuration\": 1 }");
+            var (wolf, bleeding) = SpawnWolf(host);
+            BleedingEventArgs stopped = null;
+            bleeding.OnStopBleeding += (_, e) => stopped = e;
+            wolf.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Fall }, 2);
+            // The duration is measured on the wall clock from the start; the test dates the start.
+            var start = typeof(EntityBleedingBehavior).GetField("bleedingStartTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            start.SetValue(bleeding, (long?)DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeMilliseconds());
+            host.Tick(1050);
+            Assert.True(wolf.WatchedAttributes.GetBool(EntityBleedingBehavior.WA_isBleeding));
+            Assert.Null(stopped);
+
+            long t0 = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 5000;
+            start.SetValue(bleeding, (long?)t0);
+            host.Tick(1000);
+            Assert.False(wolf.WatchedAttributes.GetBool(EntityBleedingBehavior.WA_isBleeding));
+            Assert.Equal(t0 + 1000, stopped.StopTime);
         }
 
         [Fact]

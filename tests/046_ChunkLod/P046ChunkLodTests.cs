@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ChunkLod;
 using ChunkLod.Client;
 using ChunkLod.MidLod;
@@ -119,6 +122,49 @@ namespace Tests.P046
                 host.Tick(11000);
                 Assert.Equal(0, Renderer(host).ChunkCount);
             }
+        }
+
+        [Fact]
+        public void TurningLodOffAndOnAgainSendsTheColumnsLoadedMeanwhile()
+        {
+            using var host = Start();
+            LoadColumn(host, Cx, Cz);
+            host.Join("walker");
+            host.Tick(1100);
+            var lod = host.Client.ModLoader.GetModSystem<ChunkLodModSystem>().Client;
+            lod.Config.Enabled = false;
+            lod.SendConfig();
+            LoadColumn(host, Cx + 2, Cz);
+            host.Tick(7000);
+
+            lod.Config.Enabled = true;
+            lod.SendConfig();
+            host.Tick(7000);
+            Assert.True(Renderer(host).HasChunk(Cx + 2, Cz));
+        }
+
+        [Fact]
+        public void DirtyColumnIsRescannedAfterItSettlesAndResent()
+        {
+            using var host = Start();
+            var mc = LoadColumn(host, Cx, Cz);
+            host.Join("walker");
+            host.Tick(1100);
+            var stone = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite"), BlockMaterial = EnumBlockMaterial.Stone });
+            host.Server.World.BlockAccessor.SetBlock(stone.BlockId, new BlockPos(Cx * 32, 140, Cz * 32));
+            mc.RainHeightMap[0] = 140;
+            ChunkLodBatch got = null;
+            ((Vintagestory.API.Client.ICoreClientAPI)host.Client).Network.GetChannel(ChunkLodModSystem.MOD_CHANNEL_NAME).SetMessageHandler<ChunkLodBatch>(b => got = b);
+            var server = typeof(ChunkLodModSystem).GetField("chunkLodServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Server.ModLoader.GetModSystem<ChunkLodModSystem>());
+            var dirty = (Dictionary<long, DateTime>)typeof(ChunkLodServer).GetField("dirtyChunks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            host.Server.EventImpl.TriggerChunkDirty(new Vec3i(Cx, 3, Cz), null, EnumChunkDirtyReason.NewlyLoaded);
+            Assert.Empty(dirty);
+            host.Server.EventImpl.TriggerChunkDirty(new Vec3i(Cx, 3, Cz), null, EnumChunkDirtyReason.MarkedDirty);
+            // The column waits until edits have stopped for 10 s of wall clock; the test dates the edit back past that.
+            dirty[Assert.Single(dirty.Keys)] = DateTime.UtcNow.AddMinutes(-1);
+            host.Tick(17000);
+            Assert.Empty(dirty);
+            Assert.Equal(140, Assert.Single(got.Chunks).QuadHeights[0]);
         }
 
         [Fact]

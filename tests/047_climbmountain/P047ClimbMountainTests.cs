@@ -51,11 +51,11 @@ namespace Tests.P047
             Assert.True(me.WatchedAttributes.GetBool(ClimbingKey));
             Assert.True(sp.Entity.WatchedAttributes.GetBool(ClimbingKey));
 
-            // Listeners at interval 0 run every millisecond in the stand-in host: one frame climbs 50 steps.
+            // Listeners at interval 0 run once a frame: ten 50 ms frames climb ten steps.
             Key(host, GlKeys.W, true);
-            host.Tick(50);
+            host.Tick(500);
             Key(host, GlKeys.W, false);
-            Assert.Equal(120 + 50 * 0.015, me.Pos.Y, 3);
+            Assert.Equal(120 + 10 * 0.015, me.Pos.Y, 3);
             Assert.Equal(0, me.Pos.Motion.Y);
             // The up animation plays locally and is relayed through the server to the client's copy.
             Assert.True(me.AnimManager.IsAnimationActive("mountainclimbingup"));
@@ -97,8 +97,59 @@ namespace Tests.P047
             Assert.True(me.WatchedAttributes.GetBool(ClimbingKey));
             // A negative speed went back to the default 0.015 per step.
             Key(host, GlKeys.W, true);
+            host.Tick(500);
+            Assert.Equal(120 + 10 * 0.015, me.Pos.Y, 3);
+        }
+
+        /// <summary>With the stamina plug-in (the Vigor stand-in) loaded as well.</summary>
+        static GameHost StartWithVigor(string serverConfig = "{}") => TestHost.Start(typeof(ClimbMountainModSystem), "047_climbmountain", h =>
+        {
+            h.AddMod(System.Reflection.Assembly.Load("Vigor"), Path.Combine(TestHost.RepoRoot, "stubs", "Vigor"));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig")).FullName, "ClimbMountain.json"), serverConfig);
+        });
+
+        const string StaminaKey = "vigor:stamina";
+
+        [Fact]
+        public void ClimbingDrainsStaminaUntilThePlayerCannotPayAndIsLetGo()
+        {
+            using var host = StartWithVigor();
+            var (sp, me) = Setup(host);
+            Key(host, GlKeys.Space, true);
+            host.Tick(500);
+            Key(host, GlKeys.Space, false);
+            Assert.True(sp.Entity.WatchedAttributes.GetBool(ClimbingKey));
+
+            // 5 a second: 12, 7, 2, then 2 cannot pay for another second.
+            sp.Entity.WatchedAttributes.SetFloat(StaminaKey, 12);
+            host.Tick(3500);
+            Assert.Equal(2f, sp.Entity.WatchedAttributes.GetFloat(StaminaKey));
+            Assert.False(sp.Entity.WatchedAttributes.GetBool(ClimbingKey));
+            Assert.False(me.WatchedAttributes.GetBool(ClimbingKey));
+        }
+
+        [Fact]
+        public void PushingOffNeedsAndCostsTheJumpStamina()
+        {
+            using var host = StartWithVigor("{ \"ClimbStaminaPerSecond\": 0 }");
+            var (sp, me) = Setup(host);
+            Key(host, GlKeys.Space, true);
+            host.Tick(500);
+            Key(host, GlKeys.Space, false);
+            sp.Entity.WatchedAttributes.SetFloat(StaminaKey, 19);
+            host.Tick(2200);
+
+            Key(host, GlKeys.Space, true);
             host.Tick(50);
-            Assert.Equal(120 + 50 * 0.015, me.Pos.Y, 3);
+            Key(host, GlKeys.Space, false);
+            Assert.True(me.WatchedAttributes.GetBool(ClimbingKey));
+
+            sp.Entity.WatchedAttributes.SetFloat(StaminaKey, 30);
+            host.Tick(50);
+            Key(host, GlKeys.Space, true);
+            host.Tick(50);
+            Assert.False(me.WatchedAttributes.GetBool(ClimbingKey));
+            Assert.Equal(10f, sp.Entity.WatchedAttributes.GetFloat(StaminaKey));
         }
 
         [Fact]

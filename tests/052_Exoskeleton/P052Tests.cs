@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using CombatOverhaul;
 using CombatOverhaul.Armor;
@@ -94,6 +95,45 @@ namespace Tests.P052
             Assert.Equal(0.1f, ((IArmor)exo).Resists.Resists[EnumDamageType.BluntAttack]);
             Assert.Equal(0.05f, ((IAffectsPlayerStats)exo).PlayerStats(Worn(exo, false, 1), player)["walkspeed"]);
             Assert.Equal(-0.1f, ((IAffectsPlayerStats)exo).PlayerStats(Worn(exo, false, 0), player)["walkspeed"]);
+        }
+
+        [Fact]
+        public void LKeySwitchesTheWornLightWhichBurnsItsGearsAndRefuelsTheOtherExoskeleton()
+        {
+            using var host = TestHost.Start(typeof(ExoskeletonSystem), "052_Exoskeleton",
+                h => h.AddMod(typeof(CombatOverhaulSystem).Assembly, Path.Combine(TestHost.RepoRoot, "060_CombatOverhaul")));
+            var tom = host.Join("Tom");
+            var light = Load(host, "Exoskeleton:LightSourceExoskeleton", "exoskeleton-light");
+            light.LightHsv = new byte[] { 7, 3, 14 };
+            var worn = tom.InventoryManager.GetOwnInventory("character");
+            var lightSlot = worn[ArmorInventory.IndexFromArmorType(ArmorLayers.Outer, DamageZone.Torso)];
+            var plainSlot = worn[ArmorInventory.IndexFromArmorType(ArmorLayers.Middle, DamageZone.Torso)];
+            lightSlot.Itemstack = new ItemStack(light);
+            plainSlot.Itemstack = new ItemStack(Load(host, "Exoskeleton:Exoskeleton", "exoskeleton-heavy"));
+            var gears = new DummySlot(new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:gear-temporal") }), 3));
+            light.TryMergeStacks(new ItemStackMergeOperation(host.Server.World, default, default, EnumMergePriority.DirectMerge, 3) { SourceSlot = gears, SinkSlot = lightSlot });
+            Assert.True(gears.Empty);
+            Assert.Null(tom.Entity.LightHsv);
+
+            host.Client.InputImpl.Press("combatoverhaul:togglelight");
+            host.Tick(1000);
+            Assert.Equal(new byte[] { 7, 3, 14 }, tom.Entity.LightHsv);
+            Assert.Equal(24, WearableFueledLightSource.FuelHours(plainSlot.Itemstack), 1);
+            Assert.Equal(1, WearableFueledLightSource.FuelGears(lightSlot.Itemstack));
+
+            // 30 hours later the light took its last gear and the plain exoskeleton found none left.
+            host.Server.WorldImpl.CalendarImpl.Add(30);
+            host.Tick(1000);
+            Assert.Equal(24, WearableFueledLightSource.FuelHours(lightSlot.Itemstack), 1);
+            Assert.Equal(0, WearableFueledLightSource.FuelHours(plainSlot.Itemstack));
+            Assert.Equal(0, WearableFueledLightSource.FuelGears(lightSlot.Itemstack));
+
+            host.Client.InputImpl.Press("combatoverhaul:togglelight");
+            host.Server.WorldImpl.CalendarImpl.Add(30);
+            host.Tick(1000);
+            Assert.Equal(new byte[3], light.GetLightHsv(host.Server.World.BlockAccessor, null, lightSlot.Itemstack));
+            Assert.Null(tom.Entity.LightHsv);
+            Assert.Equal(24, WearableFueledLightSource.FuelHours(lightSlot.Itemstack), 1);
         }
     }
 }

@@ -167,6 +167,10 @@ namespace Tests.P053
 
             Assert.False(wolf.WatchedAttributes.GetBool("fearTheFire_firebrave"));
             Assert.Equal(20, wolf.WatchedAttributes.GetDouble("fearTheFire_secs"), 1);
+            // The torch on the ground is the fire while the timer runs: the wolf keeps fleeing.
+            host.Tick(1000);
+            Assert.Equal(2, Mode(wolf)); // Flee
+            Assert.IsType<AiTaskFleeEntity>(Tasks(wolf).ActiveTasksBySlot[7]);
         }
 
         [Fact]

@@ -73,6 +73,29 @@ namespace Tests.P054
         }
 
         [Fact]
+        public void HardLandingLeavesTwoPrintsWithTheShippedDecalAndSoftOnesFewerOrNone()
+        {
+            using var host = Start();
+            host.Tick(2100);
+            var render = (RenderAPI)host.Client.Render;
+
+            Me(host).TriggerImpact(0.3);
+            Me(host).TriggerImpact(-0.1);
+            Assert.Empty(Core.renderer.footprints);
+
+            Me(host).TriggerImpact(-0.2);
+            Assert.Equal(2, Core.renderer.footprints.Count);
+            host.Tick(50);
+            Assert.NotEqual(0, render.BoundTexture);
+
+            // A landing just past the threshold while moving forward on both axes leaves one print.
+            Me(host).Pos.SetPos(512000.9, 121, 512000.9);
+            Me(host).Pos.Motion.Set(0.01, -0.12, 0.01);
+            Me(host).TriggerImpact(-0.12);
+            Assert.Equal(3, Core.renderer.footprints.Count);
+        }
+
+        [Fact]
         public void ServerTurnsPlayerPrintsOffOnJoin()
         {
             using var host = Start(serverConfig: "{\"AffectPlayer\": false}");

@@ -146,6 +146,48 @@ namespace Tests.P055
         }
 
         [Fact]
+        public void PublishedPenaltiesReplaceTheDefaults()
+        {
+            using var host = Start(h =>
+            {
+                Directory.CreateDirectory(GamePaths.ModConfig);
+                File.WriteAllText(Path.Combine(GamePaths.ModConfig, "hazmatsuitconfig.json"), "{ HazmatSuitWalkSpeed: -0.5, HazmatRangedWeaponAccuracy: -0.1, HazmatSuitRangedWeaponSpeed: -0.4, HazmatSuitHealingEffectivness: -0.2, HazmatSuitHungerRate: 0.25 }");
+            });
+            var entity = Player(host).Entity;
+            Wear(host, "armor-legs-hazmat", 2, 0);
+            Wear(host, "armor-body-hazmat", 1, 0);
+            Wear(host, "armor-head-hazmat", 0, 0);
+
+            Assert.Equal(0.5, entity.GetWalkSpeedMultiplier(), 6);
+            host.Tick(1000);
+            Assert.Equal(0.9, entity.Stats.GetBlended("rangedWeaponsAcc"), 6);
+            Assert.Equal(0.6, entity.Stats.GetBlended("rangedWeaponsSpeed"), 6);
+            Assert.Equal(0.8, entity.Stats.GetBlended("healingeffectivness"), 6);
+            Assert.Equal(1.25, entity.Stats.GetBlended("hungerrate"), 6);
+        }
+
+        [Fact]
+        public void VariantFollowsTheChargeAndKeepsTheAttributes()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var unpowered = Piece(world, host.Server, "armor-body-hazmat-unpowered");
+            Piece(world, host.Server, "armor-body-hazmat-powered");
+            var slot = new DummySlot(new ItemStack(unpowered));
+            slot.Itemstack.Attributes.SetDouble("powerHours", 5);
+
+            unpowered.UpdateItemVariant(slot, true);
+            Assert.Equal("armor-body-hazmat-powered", slot.Itemstack.Collectible.Code.Path);
+            Assert.Equal(5, unpowered.GetPowerHours(slot.Itemstack));
+
+            unpowered.UpdateItemVariant(slot, true);
+            Assert.Equal("armor-body-hazmat-powered", slot.Itemstack.Collectible.Code.Path);
+            unpowered.SetPowerHours(slot.Itemstack, 0);
+            unpowered.UpdateItemVariant(slot, true);
+            Assert.Equal("armor-body-hazmat-unpowered", slot.Itemstack.Collectible.Code.Path);
+        }
+
+        [Fact]
         public void GlowTextureOfSuitShapesIsHandedOutAsACopy()
         {
             using var host = Start();

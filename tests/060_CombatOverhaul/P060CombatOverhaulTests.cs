@@ -140,10 +140,10 @@ namespace Tests.P060
         }
 
         [Fact]
-        public void CoArmorInventoryListsWornPiecesOfAZoneOuterFirst()
+        public void PlayersWearTheArmorInventoryWhichListsWornPiecesOfAZoneOuterFirst()
         {
             using var host = Start();
-            var inv = new ArmorInventory(GlobalConstants.characterInvClassName, "uid-Knight", host.Server);
+            var inv = Assert.IsType<ArmorInventory>(Knight(host).Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName));
             var helmet = Armor(host, "game:helmet", "{ layers: ['Outer'], zones: ['Head', 'Face'] }");
             var cap = Armor(host, "game:cap", "{ layers: ['Skin'], zones: ['Head'] }");
 
@@ -151,7 +151,7 @@ namespace Tests.P060
             int helmetAt = inv.GetFittingSlotIndex(new ArmorType(ArmorLayers.Outer, DamageZone.Head | DamageZone.Face));
             inv[helmetAt].Itemstack = new ItemStack(helmet);
 
-            Assert.Equal(16, helmetAt);
+            Assert.Equal(ArmorInventory.IndexFromArmorType(ArmorLayers.Outer, DamageZone.Head), helmetAt);
             Assert.Equal(new[] { "game:helmet", "game:cap" }, inv.GetNotEmptyZoneSlots(DamageZone.Head).Select(s => s.Itemstack.Collectible.Code.ToString()));
             Assert.Equal(new[] { helmetAt }, inv.GetSlotBlockingSlotsIndices(new ArmorType(ArmorLayers.Outer, DamageZone.Face)));
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using ObteLix;
@@ -10,6 +11,7 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.Common;
 using Vintagestory.GameContent;
+using XLib.XLeveling;
 using Xunit;
 
 namespace Tests.P067
@@ -39,6 +41,12 @@ namespace Tests.P067
             {
                 Code = new AssetLocation("game:dough-spelt"),
                 Attributes = new JsonObject(JObject.Parse("{bakingProperties:{temp:160, levelFrom:0, levelTo:1, startScaleY:0.9, endScaleY:1, resultCode:'game:bread-spelt'}}"))
+            });
+            world.AddItem(new Item { Code = new AssetLocation("game:redmeat-cooked") });
+            world.AddItem(new Item
+            {
+                Code = new AssetLocation("game:redmeat-raw"),
+                CombustibleProps = new CombustibleProperties { SmeltingType = EnumSmeltType.Bake, MeltingPoint = 150, MeltingDuration = 10, SmeltedStack = new JsonItemStack { Type = EnumItemClass.Item, Code = new AssetLocation("game:redmeat-cooked") } }
             });
             world.AddBlock(new BlockCookedContainer { Code = new AssetLocation("game:claypot-cooked") });
             world.AddBlock(new BlockCookingContainer
@@ -173,6 +181,89 @@ namespace Tests.P067
             Assert.True(block.OnBlockInteractStart(host.Server.World, player, sel));
             Assert.True(top.Inventory.Empty);
             Assert.Equal("bread-spelt", player.InventoryManager.ActiveHotbarSlot.Itemstack?.Collectible.Code.Path);
+        }
+
+        /// <summary>A baking top heated through a distributor from a chamber with that much firewood.</summary>
+        static (BlockEntityObteLixBakingtop, Block, BlockSelection) HeatedTop(GameHost host, IServerPlayer player, int firewood)
+        {
+            LitChamber(host, player, firewood);
+            Place<BlockEntityObteLixHeatdistrub>(host, "obtelix:heatdistributor-cold", Chamber.EastCopy());
+            var at = Chamber.EastCopy().EastCopy();
+            return (Place<BlockEntityObteLixBakingtop>(host, "obtelix:bakingtop-north", at), Get<Block>(host, "obtelix:bakingtop-north"), new BlockSelection { Position = at });
+        }
+
+        /// <summary>The bridge keeps what it found in statics for the whole process: each start probes afresh.</summary>
+        static void ResetBridge()
+        {
+            foreach (var f in typeof(XSkillsBridge).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                f.SetValue(null, f.FieldType.IsValueType ? System.Activator.CreateInstance(f.FieldType) : null);
+        }
+
+        [Fact]
+        public void BakeTypeItemWithoutBakingPropertiesIsPlacedAndSmeltedOnTheTop()
+        {
+            using var host = Start();
+            var player = host.Join("P067");
+            var (top, block, sel) = HeatedTop(host, player, 10);
+            Get<Item>(host, "game:redmeat-raw").CombustibleProps.SmeltedStack.Resolve(host.Server.World, "test");
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:redmeat-raw"), 3);
+            player.Entity.Controls.CtrlKey = true;
+
+            Assert.True(block.OnBlockInteractStart(host.Server.World, player, sel));
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+
+            host.Tick(300_000);
+            Assert.All(Enumerable.Range(0, 3), i => Assert.Equal("redmeat-cooked", top.Inventory[i].Itemstack?.Collectible.Code.Path));
+        }
+
+        [Fact]
+        public void HotTopBurnsAnEntityStandingOnItAndAColdOneDoesNot()
+        {
+            using var host = Start();
+            var player = host.Join("P067");
+            var (top, block, sel) = HeatedTop(host, player, 10);
+            block.OnEntityCollide(host.Server.World, player.Entity, sel.Position, BlockFacing.DOWN, new Vec3d(), false);
+            Assert.Equal(0, player.Entity.WatchedAttributes.GetFloat("onHurt"));
+
+            host.Tick(60_000);
+            Assert.True(top.SheetTemperature > 55);
+            block.OnEntityCollide(host.Server.World, player.Entity, sel.Position, BlockFacing.NORTH, new Vec3d(), false);
+            Assert.Equal(0, player.Entity.WatchedAttributes.GetFloat("onHurt"));
+            block.OnEntityCollide(host.Server.World, player.Entity, sel.Position, BlockFacing.DOWN, new Vec3d(), false);
+            Assert.Equal(0.45f, player.Entity.WatchedAttributes.GetFloat("onHurt"));
+        }
+
+        [Fact]
+        public void WithXSkillsTheCookingAbilitiesSetTheSpeedAndTheBakedBreadGivesQualityAndExperience()
+        {
+            ResetBridge();
+            try
+            {
+                using var host = TestHost.Start(typeof(ObteLixSystem), "067_ObteLix", h =>
+                {
+                    h.AddMod(typeof(XLeveling).Assembly, Path.Combine(TestHost.RepoRoot, "stubs", "XLib"));
+                    h.AddMod(typeof(XSkills.XSkillsSystem).Assembly, Path.Combine(TestHost.RepoRoot, "stubs", "XSkills"));
+                    AddContent(h.Server.WorldImpl);
+                });
+                Assert.True(XSkillsBridge.IsAvailable);
+                var player = host.Join("P067");
+                var cooking = XLeveling.Instance(host.Server).GetPlayerSkillSet(player).FindSkill("cooking");
+                cooking.FindAbility("fastfood").Tier = 2;
+                cooking.FindAbility("welldone").Tier = 1;
+                cooking.FindAbility("gourmet").Tier = 1;
+                // Fast food 10 % + 1 % per level at level 1, well done 10 % slower.
+                Assert.Equal(0.89f * 1.1f, XSkillsBridge.GetCookingSpeedMultiplier(player.PlayerUID), 3);
+
+                var (top, block, sel) = HeatedTop(host, player, 10);
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:dough-spelt"));
+                Assert.True(block.OnBlockInteractStart(host.Server.World, player, sel));
+                host.Tick(300_000);
+                var bread = top.Inventory[0].Itemstack;
+                Assert.Equal("bread-spelt", bread?.Collectible.Code.Path);
+                Assert.Equal(1.06f, bread.Attributes.GetFloat("quality"), 3);
+                Assert.Equal(1f, cooking.Experience);
+            }
+            finally { ResetBridge(); }
         }
 
         [Fact]

@@ -20,11 +20,14 @@ namespace Tests.P070
     public class P070ProgressionFrameworkTests
     {
         const string Professions = "[{code:'crafting', trainings:[{code:'carpentry', levels:[{level:1, xp:10, title:'Apprentice', trait:'apprentice'},{level:2, xp:25, title:'Journeyman', trait:'journeyman'}]}]}]";
-        const string Sources = "[{type:'craft', training:'carpentry', recipe:'game:plank-*', xp:6},{type:'book', training:'carpentry', item:'pftest:book-carpentry', xp:12}]";
+        const string Sources = "[{type:'craft', training:'carpentry', recipe:'game:plank-*', xp:6},{type:'book', training:'carpentry', item:'pftest:book-carpentry', xp:12},{type:'dialogue', training:'carpentry', trigger:'tellStory', xp:4}]";
         const string PlankQuest = "{code:'planks', scope:'player', objectives:[{code:'deliver', type:'delivery', items:[{item:'game:plank-*', quantity:4}], rewards:[{type:'giveItem', itemCode:'game:gear-rusty', stacksize:2}]}], rewards:[{type:'awardTrainingXP', training:'carpentry', xp:30}]}";
+        const string WolfQuest = "{code:'wolves', objectives:[{code:'hunt', type:'kill', pattern:'game:wolf-*', required:2}], rewards:[{type:'awardTrainingXP', training:'carpentry', xp:5}]}";
+        const string WallQuest = "{code:'walls', scope:'server', objectives:[{code:'logs', type:'delivery', items:[{item:'game:log-oak', quantity:2}]}]}";
+        const string TalkQuest = "{code:'talk', objectives:[{code:'chat', type:'pftest-chat', rewards:[{type:'pftest-cheer'}]}]}";
 
         /// <summary>The part with a carpentry training, two xp sources and a plank delivery quest as assets of domain "pftest", and a joined player.</summary>
-        static GameHost Start(out IServerPlayerLike player)
+        static GameHost Start(out IServerPlayerLike player, byte[] savedServerQuests = null)
         {
             var assets = Path.Combine(Path.GetTempPath(), "p070-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(assets, "pftest", "config", "training"));
@@ -32,11 +35,15 @@ namespace Tests.P070
             File.WriteAllText(Path.Combine(assets, "pftest", "config", "training", "professions.json"), Professions);
             File.WriteAllText(Path.Combine(assets, "pftest", "config", "training", "sources.json"), Sources);
             File.WriteAllText(Path.Combine(assets, "pftest", "config", "quests", "planks.json"), PlankQuest);
+            File.WriteAllText(Path.Combine(assets, "pftest", "config", "quests", "wolves.json"), WolfQuest);
+            File.WriteAllText(Path.Combine(assets, "pftest", "config", "quests", "walls.json"), WallQuest);
+            File.WriteAllText(Path.Combine(assets, "pftest", "config", "quests", "talk.json"), TalkQuest);
             var host = TestHost.Start(typeof(ProgressionFrameworkModSystem), "070_ProgressionFramework", h =>
             {
                 h.Server.AssetsImpl.AddFolder(assets);
                 foreach (var code in new[] { "game:plank-oak", "game:log-oak", "game:gear-rusty" }) h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation(code) });
                 h.Server.WorldImpl.AddItem(new ItemTrainingBook { Code = new AssetLocation("pftest:book-carpentry") });
+                if (savedServerQuests != null) h.Server.WorldManager.SaveGame.StoreData("progressionframework:serverquests", savedServerQuests);
             });
             player = new IServerPlayerLike(host.Join("P070"));
             return host;
@@ -186,6 +193,119 @@ namespace Tests.P070
             player.P.Entity.WalkInventory(s => { if (s.Itemstack?.Collectible.Code.Path == "gear-rusty") gears += s.StackSize; return true; });
             Assert.Equal(2, gears);
             Assert.Equal(30, player.Training.GetFloat("carpentry-xp"));
+        }
+
+        static void Kill(GameHost host, string code)
+        {
+            var e = new EntityAgent { Code = new AssetLocation(code) };
+            host.Server.WorldImpl.SpawnEntity(e);
+            e.Die();
+        }
+
+        [Fact]
+        public void DialogueTriggerWithATrainingSourceAwardsItsXp()
+        {
+            using var host = Start(out var player);
+            var trader = SpawnTrader(host);
+
+            Trigger(host, trader, player, "tellStory", "{}");
+            Trigger(host, trader, player, "tellJoke", "{}");
+            Assert.Equal(4, player.Training.GetFloat("carpentry-xp"));
+        }
+
+        [Fact]
+        public void KillQuestCountsMatchingDeathsSinceItsStartAndIsHandedIn()
+        {
+            using var host = Start(out var player);
+            var quests = host.Server.ModLoader.GetModSystem<QuestSystem>();
+            var trader = SpawnTrader(host);
+            Kill(host, "game:wolf-male");
+
+            Trigger(host, trader, player, "questStart", "{code:'wolves'}");
+            Kill(host, "game:wolf-female");
+            Kill(host, "game:deer-male");
+            Assert.Equal(1, quests.GetObjectiveProgress(player.P, "wolves", "hunt"));
+
+            Kill(host, "game:wolf-male");
+            Kill(host, "game:wolf-male");
+            Assert.Equal(4, quests.GetKillCount("game:wolf-*"));
+            Assert.Equal(2, quests.GetObjectiveProgress(player.P, "wolves", "hunt"));
+            Assert.Equal(QuestStatus.Active, quests.GetStatus(player.P, "wolves"));
+
+            Trigger(host, trader, player, "questDeliver", "{code:'wolves', objective:'hunt'}");
+            Assert.Equal(QuestStatus.Completed, quests.GetStatus(player.P, "wolves"));
+            Assert.Equal(5, player.Training.GetFloat("carpentry-xp"));
+        }
+
+        [Fact]
+        public void ServerQuestIsSharedSyncedToTheClientAndKeptInTheSave()
+        {
+            byte[] saved;
+            using (var host = Start(out var player))
+            {
+                var quests = host.Server.ModLoader.GetModSystem<QuestSystem>();
+                var client = host.Client.ModLoader.GetModSystem<QuestSystem>();
+                var other = host.Join("P070b");
+                Assert.Equal(QuestStatus.Unavailable, client.GetStatus(host.Client.WorldImpl.Player, "walls"));
+
+                Assert.True(quests.StartQuest(other, "walls"));
+                Assert.Equal(QuestStatus.Active, quests.GetStatus(player.P, "walls"));
+                Assert.False(quests.IsAvailable(player.P, "walls"));
+                Assert.Equal(QuestStatus.Active, client.GetStatus(host.Client.WorldImpl.Player, "walls"));
+
+                player.Hand.Itemstack = new ItemStack(Get<Item>(host, "game:log-oak"), 2);
+                Assert.True(quests.TryDeliver(player.P, "walls", "logs", null));
+                Assert.Equal(QuestStatus.Completed, quests.GetStatus(other, "walls"));
+                Assert.Equal(QuestStatus.Completed, client.GetStatus(host.Client.WorldImpl.Player, "walls"));
+
+                host.Server.EventImpl.TriggerGameWorldSave();
+                saved = host.Server.WorldManager.SaveGame.GetData("progressionframework:serverquests");
+            }
+
+            using var again = Start(out var newcomer, saved);
+            Assert.Equal(QuestStatus.Completed, again.Server.ModLoader.GetModSystem<QuestSystem>().GetStatus(newcomer.P, "walls"));
+            // The joining player's client got the snapshot.
+            Assert.Equal(QuestStatus.Completed, again.Client.ModLoader.GetModSystem<QuestSystem>().GetStatus(again.Client.WorldImpl.Player, "walls"));
+        }
+
+        sealed class ChatObjective : IQuestObjectiveHandler
+        {
+            public void OnObjectiveStarted(Vintagestory.API.Server.IServerPlayer player, Quest quest, QuestObjective objective) { }
+            public bool TryProgress(Vintagestory.API.Server.IServerPlayer player, Quest quest, QuestObjective objective, object eventData)
+            {
+                ((QuestProgressContext)eventData).ObjTree.SetInt("progress", 1);
+                return true;
+            }
+        }
+
+        sealed class Cheer : IQuestRewardHandler
+        {
+            public readonly System.Collections.Generic.List<string> Cheered = new();
+            public void Grant(QuestReward reward, Vintagestory.API.Server.IServerPlayer player, Entity npc, ICoreAPI api) => Cheered.Add(player.PlayerName);
+        }
+
+        [Fact]
+        public void OtherPluginsAddObjectiveAndRewardTypesAndHearTheQuestEvents()
+        {
+            using var host = Start(out var player);
+            var quests = host.Server.ModLoader.GetModSystem<QuestSystem>();
+            var cheer = new Cheer();
+            var heard = new System.Collections.Generic.List<string>();
+            quests.RegisterObjectiveType("pftest-chat", new ChatObjective());
+            quests.RegisterRewardType("pftest-cheer", cheer);
+            quests.QuestStarted += (p, q) => heard.Add("started " + q.Code);
+            quests.ObjectiveCompleted += (p, q, o) => heard.Add("objective " + o.Code);
+            quests.QuestCompleted += (p, q) => heard.Add("completed " + q.Code);
+
+            quests.DisableQuest("talk");
+            Assert.False(quests.StartQuest(player.P, "talk"));
+            Assert.Equal(QuestStatus.Disabled, quests.GetStatus(player.P, "talk"));
+            quests.EnableQuest("talk");
+            Assert.True(quests.StartQuest(player.P, "talk"));
+            Assert.True(quests.TryDeliver(player.P, "talk", "chat", null));
+
+            Assert.Equal(new[] { "started pftest:talk", "objective chat", "completed pftest:talk" }, heard);
+            Assert.Equal(new[] { "P070" }, cheer.Cheered);
         }
 
         [Fact]

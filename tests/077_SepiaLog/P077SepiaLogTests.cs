@@ -111,6 +111,7 @@ namespace Tests.P077
             var wolf = Spawn(host, "game:wolf-male");
 
             wolf.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Fall }, 1f);
+            host.Tick(600); // past the post-hit immunity
             wolf.ReceiveDamage(new DamageSource { SourceEntity = bob.Entity }, 3f);
 
             var log = host.RunLine("/sl lookup entity wolf");

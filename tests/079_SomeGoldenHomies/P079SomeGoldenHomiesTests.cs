@@ -59,14 +59,21 @@ namespace Tests.P079
         public void P079NoBeesAtNightOrFromAnIdleHive()
         {
             using var host = Start();
+            var config = FGCServerConfig.Current;
             try
             {
                 new P079Pot(host.Server, new BlockPos(3, 10, 3), false, 0.7f).Spawn();
                 host.Server.WorldImpl.CalendarImpl.TotalHoursValue = 24;
                 new P079Pot(host.Server, new BlockPos(3, 10, 3), true, 0.7f).Spawn();
+                // The bottom Langstroth box spawns none at night, yet its harvest time follows the setting.
+                var box = new P079Box(host.Server, new BlockPos(5, 5, 5), 0.4f);
+                host.Server.WorldImpl.BlockAccessorImpl.BlockEntities[box.Pos] = box;
+                FGCServerConfig.Current = new FGCServerConfig { LangstrothDaysToHarvestIn30DayMonths = 20 };
+                box.Spawn();
                 Assert.Equal(-1, BECeramicBroodPot.Bees.MinQuantity);
+                Assert.Equal(144f, box.HarvestBase, 3);
             }
-            finally { new Harmony(Id).UnpatchAll(Id); }
+            finally { FGCServerConfig.Current = config; new Harmony(Id).UnpatchAll(Id); }
         }
 
         [Fact]

@@ -58,13 +58,17 @@ namespace Tests.P080
                     "{\"Materials\": {\"stone\": {\"WalkUp\": 500, \"WalkDown\": 0}, \"Bogus\": {\"WalkUp\": 1}}}"));
             Assert.Equal(120, MaterialMomentumConfig.Get(EnumBlockMaterial.Stone).WalkUp);
             Assert.Equal(0.01, MaterialMomentumConfig.Get(EnumBlockMaterial.Stone).WalkDown);
-            var table = MaterialMomentumConfig.ExportMap();
 
-            host.Join("Bob");
-
+            var bob = host.Join("Bob");
             Assert.Contains("server->client sprintmomentum:cfgsync ConfigSyncPacket", host.Hub.Log);
             Assert.Contains("client->server sprintmomentum:cfgsync ConfigHello", host.Hub.Log);
-            Assert.Equal(table.OrderBy(kv => kv.Key), MaterialMomentumConfig.ExportMap().OrderBy(kv => kv.Key));
+
+            // A table that differs from the server's replaces the client's: its stone values, and the default for what it leaves out.
+            var pkt = new SprintMomentum.Networking.ConfigSyncPacket { Default = new SprintMomentum.Networking.SurfaceTausDto { WalkUp = 7 } };
+            pkt.Materials[(int)EnumBlockMaterial.Stone] = new SprintMomentum.Networking.SurfaceTausDto { WalkUp = 42, TurnStrength = 0.5 };
+            host.Hub.ServerChannels["sprintmomentum:cfgsync"].SendPacket(pkt, bob);
+            Assert.Equal((42, 0.5), (MaterialMomentumConfig.Get(EnumBlockMaterial.Stone).WalkUp, MaterialMomentumConfig.Get(EnumBlockMaterial.Stone).TurnStrength));
+            Assert.Equal(7, MaterialMomentumConfig.Get(EnumBlockMaterial.Wood).WalkUp);
         }
 
         [Fact]

@@ -103,12 +103,12 @@ namespace Tests.P082
             Assert.Equal(item, Assert.Single(drops).Block);
             Assert.Equal(item, block.OnPickBlock(world, broken).Block);
 
-            block.OnBlockRemoved(world, broken);
+            world.BlockAccessor.BreakBlock(broken, player);
             for (int li = 0; li < 3; li++)
                 for (int wi = 0; wi < 2; wi++)
                 {
                     var pos = EastOfPlayer.AddCopy(li, 0, wi);
-                    if (!pos.Equals(broken)) Assert.Equal(0, world.BlockAccessor.GetBlock(pos).BlockId);
+                    Assert.Equal(0, world.BlockAccessor.GetBlock(pos).BlockId);
                 }
             Assert.Null(world.BlockAccessor.GetBlockEntity(broken));
         }

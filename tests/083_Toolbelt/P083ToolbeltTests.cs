@@ -109,8 +109,12 @@ namespace Tests.P083
             own.Entity.WatchedAttributes.SetInt("toolbelt-qslots", 2);
             host.Client.InputImpl.Press("toolbelt-open");
             Assert.Contains(host.Client.GuiImpl.OpenedGuis, d => d.GetType().Name == "SlotsDialog");
+            var synced = own.InventoryManager.GetOwnInventory("toolbelt");
+            Assert.NotNull(synced);
             host.Client.InputImpl.Press("toolbelt-open");
             Assert.DoesNotContain(host.Client.GuiImpl.OpenedGuis, d => d.GetType().Name == "SlotsDialog");
+            // Closing the HUD keeps the synced belt inventory, so the next V shows it again.
+            Assert.Same(synced, own.InventoryManager.GetOwnInventory("toolbelt"));
         }
 
         [Fact]
@@ -161,28 +165,56 @@ namespace Tests.P083
             Assert.Equal(new byte[] { 4, 2, 14 }, own.Entity.LightHsv);
         }
 
+        /// <summary>The host's animator of the other player: its lower-back bone sits at the model's origin.</summary>
+        class P083Animator : IAnimator
+        {
+            public AttachmentPointAndPose GetAttachmentPointPose(string code) => null;
+            public ElementPose GetPosebyName(string name, System.StringComparison cmp) => name == "LowerBackAttachment" ? new ElementPose { AnimModelMatrix = Vintagestory.API.MathTools.Mat4f.Create() } : null;
+        }
+
+        /// <summary>A lantern whose mesh the host makes: one vertex is enough to be drawn.</summary>
+        class P083Lantern : BlockLantern
+        {
+            public override MeshData GenMesh(ICoreClientAPI capi, string material, string lining, string glass, Shape shape = null, ITesselatorAPI tesselator = null)
+            {
+                var mesh = new MeshData();
+                mesh.AddVertexSkipTex(0, 0, 0);
+                return mesh;
+            }
+        }
+
         [Fact]
-        public void P083_RenderersDrawLocalAndRemoteBeltsWithoutError()
+        public void P083_OtherPlayersBeltLanternIsDrawnAtItsSlotTransform()
         {
             using var host = Start();
-            var axe = AddItem(host, "game:axe-copper", EnumTool.Axe);
             var belt = AddItem(host, Belt);
+            var lantern = host.Server.WorldImpl.AddBlock(new P083Lantern { Code = new AssetLocation("game:lantern-up") });
+            Assert.Equal(lantern.BlockId, host.Client.WorldImpl.AddBlock(new P083Lantern { Code = new AssetLocation("game:lantern-up") }).BlockId);
             host.Join("Ann");
-            var own = host.Client.WorldImpl.Player;
-            own.InventoryManager.GetOwnInventory("toolbelt")[0].Itemstack = new ItemStack(axe);
-            Wear(own, belt);
             var bob = host.Join("Bob");
             Wear(bob, belt);
             var tb = bob.InventoryManager.GetOwnInventory("toolbelt");
-            tb[0].Itemstack = new ItemStack(axe);
+            tb[0].Itemstack = new ItemStack(lantern);
             tb[0].MarkDirty();
             // The server's published attributes reach Bob's entity on Ann's client.
             var remote = host.Client.World.AllOnlinePlayers.First(p => p.PlayerName == "Bob").Entity;
             foreach (var key in new[] { "toolbelt-worn", "toolbelt-qslots", "toolbelt-s0" })
                 remote.WatchedAttributes[key] = bob.Entity.WatchedAttributes[key];
+            // Bob stands at Ann's camera, turned so that his body adds no rotation.
+            ((AnimationManager)remote.AnimManager).Animator = new P083Animator();
+            host.Client.WorldImpl.Player.Entity.CameraPos = new Vintagestory.API.MathTools.Vec3d(remote.Pos.X, remote.Pos.InternalY, remote.Pos.Z);
+            remote.BodyYaw = -Vintagestory.API.MathTools.GameMath.PIHALF;
             host.Tick(100);
+
+            var manager = host.Client.EventImpl.Renderers.Select(r => r.renderer).OfType<ToolbeltBodyRenderer>().Single().SlotTransformManager;
+            Assert.True(manager.TryGetSlotTransformForItemKey(0, "lantern", out var t) || manager.TryGetSlotTransform(0, out t));
+            var mat = (float[])((RenderAPI.StandardShaderProgram)host.Client.Render.StandardShader).Uniforms["modelMatrix"];
+            float size = remote.Properties?.Client?.Size ?? 1f;
+            // The lantern of slot 0 sits at its slot offset from the belt bone (the model's origin moved by -0.5 in x and z).
+            Assert.Equal(size * (t.PosX - 0.5f), mat[12], 4);
+            Assert.Equal(size * t.PosY, mat[13], 4);
+            Assert.Equal(size * (t.PosZ - 0.5f), mat[14], 4);
             Assert.Empty(host.AllErrors);
-            Assert.Contains(host.Client.EventImpl.Renderers, r => r.renderer is ToolbeltRemoteBodyRenderer);
         }
     }
 }

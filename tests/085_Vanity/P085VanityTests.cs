@@ -126,6 +126,61 @@ namespace Tests.P085
             Assert.True(state.IsSlotVisible(EquipmentSlot.Hand));
         }
 
+        /// <summary>Another player's client sends a packet (the packet types are the part's own, internal) to the server.</summary>
+        static void FromPlayer(GameHost host, Vintagestory.API.Server.IServerPlayer from, string packet, params (string, object)[] values)
+        {
+            var type = typeof(VanitySystem).Assembly.GetType("Vanity.Net." + packet);
+            var message = System.Activator.CreateInstance(type, true);
+            foreach (var (name, value) in values) type.GetProperty(name).SetValue(message, value);
+            host.Hub.ServerChannels[VanitySystem.ModId].Handlers[type].DynamicInvoke(from, message);
+        }
+
+        static VanityState Hiding(GameHost host, params EquipmentSlot[] hidden)
+        {
+            var state = VanityState.FromFile(host.Server, "P085-other.json");
+            foreach (var slot in hidden) state.SetSlotVisible(slot, false);
+            return state;
+        }
+
+        static Vintagestory.API.Common.Entities.Entity OnClient(GameHost host, string name) => host.Client.World.AllOnlinePlayers.First(p => p.PlayerName == name).Entity;
+
+        [Fact]
+        public void ServerMasksAndRelaysAnotherPlayersChoices()
+        {
+            using var host = Start(AllBut(EquipmentSlot.Head));
+            host.Join("Ann");
+            var bob = host.Join("Bob");
+            var state = Hiding(host, EquipmentSlot.Head, EquipmentSlot.Waist);
+            FromPlayer(host, bob, "VanityStatePacket", ("State", state));
+            // The server shows the denied slot again before it keeps and relays the state.
+            Assert.True(state.IsSlotVisible(EquipmentSlot.Head));
+            Assert.False(VanitySystem.Client.ShouldRenderSlot(OnClient(host, "Bob"), EquipmentSlot.Waist));
+
+            FromPlayer(host, bob, "VanitySlotPacket", ("Slot", EquipmentSlot.Waist), ("Visible", true));
+            Assert.True(VanitySystem.Client.ShouldRenderSlot(OnClient(host, "Bob"), EquipmentSlot.Waist));
+            // A change of a denied slot, or one that changes nothing, is not relayed.
+            int relayed = host.Hub.Log.Count(l => l.EndsWith("VanitySlotPacket"));
+            FromPlayer(host, bob, "VanitySlotPacket", ("Slot", EquipmentSlot.Head), ("Visible", false));
+            FromPlayer(host, bob, "VanitySlotPacket", ("Slot", EquipmentSlot.Waist), ("Visible", true));
+            Assert.Equal(relayed, host.Hub.Log.Count(l => l.EndsWith("VanitySlotPacket")));
+        }
+
+        [Fact]
+        public void JoiningPlayerGetsTheStatesOfThoseOnline()
+        {
+            using var host = Start();
+            // The stand-in client is Ann's, while she is online.
+            host.Hub.ClientPlayer = () => host.Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName == "Ann");
+            host.Join("Ann");
+            var bob = host.Join("Bob");
+            host.Leave("Ann");
+            FromPlayer(host, bob, "VanityStatePacket", ("State", Hiding(host, EquipmentSlot.Waist)));
+            Assert.True(VanitySystem.Client.ShouldRenderSlot(OnClient(host, "Bob"), EquipmentSlot.Waist));
+
+            host.Join("Ann");
+            Assert.False(VanitySystem.Client.ShouldRenderSlot(OnClient(host, "Bob"), EquipmentSlot.Waist));
+        }
+
         [Fact]
         public void BrokenConfigIsReplacedByDefaults()
         {

@@ -24,7 +24,7 @@ namespace Tests.P086
             var host = TestHost.Start(typeof(VanitySlotsModSystem), "086_VanitySlots");
             host.Join("P086");
             var player = host.Client.WorldImpl.Player;
-            var armor = new ArmorInventory(player.PlayerUID, host.Client);
+            var armor = new ArmorInventory(GlobalConstants.characterInvClassName, player.PlayerUID, host.Client);
             player.InventoryManager.Inventories[armor.InventoryID] = armor;
             return (host, player, armor, player.GetVanityInventory());
         }

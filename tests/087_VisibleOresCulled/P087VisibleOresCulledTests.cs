@@ -11,8 +11,8 @@ namespace Tests.P087
 {
     public class P087VisibleOresCulledTests
     {
-        // Base: Cube + "North" (2 elements, 48 vertices); north side adds Cube, Face_North, n1 and "North" (96);
-        // up side adds Cube, U_top and "North" (72). The stand-in tesselator counts 24 vertices per element.
+        // Each element is drawn once: base Cube + "North" (48 vertices); the north side adds Face_North and n1 (48)
+        // under the face-less Cube; the up side adds U_top (24). The stand-in tesselator counts 24 vertices per element.
         const string OreShape = "{\"elements\":[{\"name\":\"Cube\",\"children\":[{\"name\":\"Face_North\",\"children\":[{\"name\":\"n1\"}]}]},{\"name\":\"U_top\"},{\"name\":\"North\"}]}";
         const int Center = (17 * 34 + 17) * 34 + 17;
 
@@ -44,8 +44,8 @@ namespace Tests.P087
         {
             using var host = Start(out var ore, out _);
             var stone = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
-            Assert.Equal(120, Tesselate(ore, stone).VerticesCount);
-            Assert.Equal(216, Tesselate(ore, null).VerticesCount);
+            Assert.Equal(72, Tesselate(ore, stone).VerticesCount);
+            Assert.Equal(120, Tesselate(ore, null).VerticesCount);
         }
 
         [Fact]
@@ -54,8 +54,8 @@ namespace Tests.P087
             using var host = Start(out var ore, out _);
             var glassFacing = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:p087a"), SideOpaque = new SmallBoolArray(SmallBoolArray.OnAllSides & ~(1 << 2)) });
             var opaqueFacing = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:p087b"), SideOpaque = new SmallBoolArray(1 << 2) });
-            Assert.Equal(216, Tesselate(ore, glassFacing).VerticesCount);
-            Assert.Equal(120, Tesselate(ore, opaqueFacing).VerticesCount);
+            Assert.Equal(120, Tesselate(ore, glassFacing).VerticesCount);
+            Assert.Equal(72, Tesselate(ore, opaqueFacing).VerticesCount);
         }
 
         [Fact]

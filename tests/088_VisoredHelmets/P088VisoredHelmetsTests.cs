@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
+using CombatOverhaul.Armor;
+using CombatOverhaul.DamageSystems;
 using ConfigLib;
 using HarmonyLib;
 using Vintagestory.API.Common;
@@ -106,6 +109,46 @@ namespace Tests.P088
 
             Assert.Equal("game:helmet-plate-iron-opened", ServerHead(host).Itemstack.Collectible.Code.ToString());
             Assert.Equal(1f, VignetteFor(host, Helmet(host.Client.WorldImpl, "plate", "iron", "closed")));
+        }
+
+        /// <summary>The part started beside 060_CombatOverhaul, whose armour inventory is the players' character inventory.</summary>
+        static GameHost StartWithCombatOverhaul() => Start(h => h.AddMod(typeof(CombatOverhaul.CombatOverhaulSystem).Assembly, Path.Combine(TestHost.RepoRoot, "060_CombatOverhaul")));
+
+        static ItemSlot ArmorSlot(IPlayer player, ArmorLayers layer, DamageZone zone)
+            => player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[ArmorInventory.IndexFromArmorType(layer, zone)];
+
+        [Fact]
+        public void WithCombatOverhaulVKeyTogglesTheFirstVisoredHelmetOfItsHelmetSlots()
+        {
+            using var host = StartWithCombatOverhaul();
+            var vic = host.Server.World.PlayerByUid("uid-Vic");
+            Helmet(host.Server.WorldImpl, "plate", "iron", "opened");
+            ArmorSlot(vic, ArmorLayers.Outer, DamageZone.Head).Itemstack = new ItemStack(Helmet(host.Server.WorldImpl, "leather", "brown", null));
+            var face = ArmorSlot(vic, ArmorLayers.Middle, DamageZone.Face);
+            face.Itemstack = new ItemStack(Helmet(host.Server.WorldImpl, "plate", "iron", "closed"));
+
+            host.Client.InputImpl.Press("visorhelmets:visor");
+
+            Assert.Equal("game:helmet-plate-iron-opened", face.Itemstack.Collectible.Code.ToString());
+            Assert.Equal("game:helmet-leather-brown", ArmorSlot(vic, ArmorLayers.Outer, DamageZone.Head).Itemstack.Collectible.Code.ToString());
+        }
+
+        [Fact]
+        public void WithCombatOverhaulTheFirstWornHelmetOfItsHelmetSlotsSetsTheVignette()
+        {
+            using var host = StartWithCombatOverhaul();
+            var player = host.Client.WorldImpl.Player;
+            var neck = ArmorSlot(player, ArmorLayers.Middle, DamageZone.Neck);
+            neck.Itemstack = new ItemStack(Helmet(host.Client.WorldImpl, "plate", "iron", "closed"));
+            neck.MarkDirty();
+            host.Tick(50);
+            Assert.Equal(1f, ((ShaderAPI.ShaderProgram)host.Client.ShaderImpl.Programs["visoroverlay"]).Uniforms["percentZoomed"]);
+
+            var outerFace = ArmorSlot(player, ArmorLayers.Outer, DamageZone.Face);
+            outerFace.Itemstack = new ItemStack(Helmet(host.Client.WorldImpl, "plate", "iron", "opened"));
+            outerFace.MarkDirty();
+            host.Tick(50);
+            Assert.Equal(0f, ((ShaderAPI.ShaderProgram)host.Client.ShaderImpl.Programs["visoroverlay"]).Uniforms["percentZoomed"]);
         }
     }
 }

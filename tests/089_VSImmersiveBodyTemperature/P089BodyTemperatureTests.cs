@@ -8,6 +8,7 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.Common;
 using Vintagestory.GameContent;
 using VS_ImmersiveBodyTemperature;
+using VS_ImmersiveBodyTemperature.Patches;
 using Xunit;
 
 namespace Tests.P089
@@ -75,6 +76,28 @@ namespace Tests.P089
             Assert.Equal(10f, Tree(player.Entity).GetFloat("apparentTempC"));
             Assert.Equal("Comfy", Tree(player.Entity).GetString("apparentTemp"));
             Assert.Null(Tree(player.Entity).GetTreeAttribute("modifiers"));
+        }
+
+        [Fact]
+        public void NewPlayerReadsTheWorldsColdResistance()
+        {
+            using var host = Start(vanillaCold: true);
+            host.Server.WorldImpl.Config.SetString("bodyTemperatureResistance", "4");
+            var (player, behavior) = Player(host, 2);
+            behavior.OnGameTick(1);
+            Assert.Equal("Cold", Tree(player.Entity).GetString("apparentTemp"));
+        }
+
+        [Fact]
+        public void DespawnDropsTheEntitysManager()
+        {
+            using var host = Start();
+            var managers = (System.Collections.IDictionary)typeof(EntityBehaviorBodyTemperaturePatch).GetField("_bodyTemperatureManagers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var (_, behavior) = Player(host, 20);
+            behavior.OnGameTick(1);
+            int count = managers.Count;
+            behavior.OnEntityDespawn(null);
+            Assert.Equal(count - 1, managers.Count);
         }
 
         [Fact]

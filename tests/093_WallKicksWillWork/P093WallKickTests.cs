@@ -49,6 +49,22 @@ namespace Tests.P093
         }
 
         [Fact]
+        public void JumpFacingAwayKicksOffMirroredAndPitched()
+        {
+            using var host = StartBesideWall(out var player);
+            player.Pos.Yaw = -GameMath.PIHALF;
+            player.Pos.Pitch = GameMath.PI;
+            host.Client.InputImpl.KeyboardKeyStateRaw[(int)GlKeys.Space] = true;
+
+            host.Tick(50);
+
+            double length = 0.1 * 1.15;
+            Assert.Equal(-length * System.Math.Sin(75 * GameMath.DEG2RAD), player.Pos.Motion.X, 6);
+            Assert.Equal(System.Math.Cos(75 * GameMath.DEG2RAD) * length * 1.9, player.Pos.Motion.Y, 6);
+            Assert.Equal(0, player.Pos.Motion.Z, 6);
+        }
+
+        [Fact]
         public void FallingTooFastLosesTheKicks()
         {
             using var host = StartBesideWall(out var player);

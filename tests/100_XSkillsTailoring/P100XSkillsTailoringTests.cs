@@ -164,6 +164,29 @@ namespace Tests.P100
         }
 
         [Fact]
+        public void ExactInputsStillTriggerTheAbilities()
+        {
+            using var host = Start();
+            var (player, skill) = Tailor(host);
+            var twine = Add(host, new Item(), "game:flaxtwine");
+            var linen = Add(host, new Item(), "game:linen-normal-down");
+            var cloth = Add(host, new Item(), "game:cloth-plain");
+            var shirt = Add(host, new ItemWearable { Durability = 100 }, "game:clothes-shirt");
+            skill[T.SwiftFingersId].Tier = 1;
+            skill[T.DarnItId].Tier = 1;
+            Recipe(linen, Ing(twine, 2)).ConsumeInput(player, Grid(player, new ItemStack(twine, 2), null), 3);
+            Assert.Equal(1, Count(player, twine));
+            var damaged = new ItemStack(shirt);
+            damaged.Attributes.SetInt("durability", 50);
+            var crafted = new ItemStack(shirt);
+            crafted.Attributes.SetInt("durability", 50);
+            player.InventoryManager.GetHotbarInventory()[0].Itemstack = crafted;
+            Recipe(shirt, Ing(cloth, 1), Ing(shirt, 1)).ConsumeInput(player, Grid(player, new ItemStack(cloth, 1), damaged), 3);
+            host.Tick(50);
+            Assert.Equal(65, crafted.Attributes.GetInt("durability"));
+        }
+
+        [Fact]
         public void FroggerRefundsTheGarmentsRecipeWithoutTools()
         {
             using var host = Start();

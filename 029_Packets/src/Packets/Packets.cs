@@ -37,9 +37,10 @@ namespace Packets
         public byte[]? AttributesData { get; set; }
 
         /// <summary>
-        /// Has no ProtoMember, so this value is never sent over the network.
+        /// Set by the client when its flint broke; the position is then the player's, not a target.
         /// </summary>
-        public bool FlintBroke { get; internal set; }
+        [ProtoMember(6)]
+        public bool FlintBroke { get; set; }
     }
 
     /// <summary>

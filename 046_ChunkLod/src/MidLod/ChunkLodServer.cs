@@ -73,9 +73,9 @@ public class ChunkLodServer : IDisposable {
         bool viewChanged = t.MaxViewDistance != p.MaxViewDistance || t.Enabled != p.Enabled;
         t.MaxViewDistance = Math.Min(p.MaxViewDistance, ABSOLUTE_MAX_BLOCKS);
         t.Enabled = p.Enabled;
-        // Clearing Sent and LastPos makes the next UpdateView rebuild the view and queue
+        // Clearing Sent, InView and LastPos makes the next UpdateView rebuild the view and queue
         // everything again under the new settings.
-        if (viewChanged) { t.Sent.Clear(); t.LastPos = null; }
+        if (viewChanged) { t.Sent.Clear(); t.InView = new(); t.LastPos = null; }
     }
 
     private void OnPlayerJoin(IServerPlayer player) {

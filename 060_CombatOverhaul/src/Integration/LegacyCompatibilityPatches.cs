@@ -276,7 +276,7 @@ internal static class AlchemyCompatibilityPatches
 
         new Harmony(harmonyId).Unpatch(
             targetMethod,
-            patchType: HarmonyPatchType.Prefix,
+            type: HarmonyPatchType.Prefix,
             harmonyID: harmonyId);
     }
 

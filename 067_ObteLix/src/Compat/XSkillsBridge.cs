@@ -318,8 +318,8 @@ public static class XSkillsBridge
         LazyInitAbility(ability.GetType());
         // Abilities at tier 0 or below contribute nothing, whatever their values.
         if ((_tierProp != null ? (int)_tierProp.GetValue(ability)! : 0) <= 0) return 0f;
-        // Passes 0 as the single argument of SkillDependentFValue.
-        return _skillDepFValue == null ? 0f : (float)_skillDepFValue.Invoke(ability, new object[] { 0f })!;
+        // Passes index 0 as the single argument of SkillDependentFValue.
+        return _skillDepFValue == null ? 0f : (float)_skillDepFValue.Invoke(ability, new object[] { 0 })!;
     }
 
     private static float ReadFValue(object playerSkill, string abilityName, int index)

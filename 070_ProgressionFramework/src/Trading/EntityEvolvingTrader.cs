@@ -76,6 +76,15 @@ namespace ProgressionFramework.Trading
             // moves on as if no trigger consumed the value.
             if (handled != -1 && value == "opentrade") return handled;
 
+            // A training source of type "dialogue" whose trigger is this value awards its XP.
+            if (World.Side == EnumAppSide.Server && triggeringEntity is EntityPlayer player
+                && Api.World.PlayerByUid(player.PlayerUID) is IServerPlayer serverPlayer)
+            {
+                var trainingSystem = Api.ModLoader.GetModSystem<TrainingSystem>(true);
+                var xpSource = trainingSystem?.GetDialogueXpSource(value);
+                if (xpSource != null) trainingSystem!.AwardXP(serverPlayer, xpSource.Training, xpSource.Xp);
+            }
+
             switch (value)
             {
                 case "addSellingItem":   return HandleAddItem(data, "addSelling");

@@ -111,14 +111,10 @@ public static class FixBeeParticles
         var bottomStackPos = (BlockPos)_BELangstrothPosField.GetValue(bottomStack);
         // Compares by value through BlockPos equality, so a separate object with the same
         // coordinates still matches.
-        if (____isActiveHive && ___Pos == bottomStackPos) //Also added a ___Pos == Bottom Stack check; otherwise you can see bees lazily flying around EVERY stack, making this useless for anyone who stacks more than 3
+        // A failed daylight roll skips only the particles; the harvest time below still updates.
+        if (____isActiveHive && ___Pos == bottomStackPos //Also added a ___Pos == Bottom Stack check; otherwise you can see bees lazily flying around EVERY stack, making this useless for anyone who stacks more than 3
+            && ___Api.World.Rand.NextDouble() <= 2f * ___Api.World.Calendar.GetDayLightStrength(___Pos.X, ___Pos.Z) - 0.5)
         {
-            var daylightStrength = ___Api.World.Calendar.GetDayLightStrength(___Pos.X, ___Pos.Z);
-            if (___Api.World.Rand.NextDouble() > 2f * daylightStrength - 0.5)
-            {
-                return false;
-            }
-
             var particlePosRand = ___Api.World.Rand; //Lowercased b/c default's used to set field value
 
             beesField().MinQuantity = ____activityLevel;

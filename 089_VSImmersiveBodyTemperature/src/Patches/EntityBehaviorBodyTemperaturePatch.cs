@@ -174,9 +174,9 @@ namespace VS_ImmersiveBodyTemperature.Patches
             {
                 __instance.BodyTempUpdateTotalHours = __instance.entity.World.Calendar.TotalHours;
                 __instance.LastWetnessUpdateTotalHours = __instance.entity.World.Calendar.TotalHours;
-                // A missing world config value gives 0.
-                ___bodyTemperatureResistance = (__instance.entity.World.Config.GetString("bodyTemperatureResistance", null)).ToFloat(0f);
             }
+            // A missing world config value gives 0.
+            ___bodyTemperatureResistance = (__instance.entity.World.Config.GetString("bodyTemperatureResistance", null)).ToFloat(0f);
             // Returning false replaces vanilla Initialize entirely.
             return false;
         }

@@ -35,6 +35,8 @@ namespace Vintagestory.API.Common.Entities
         public Vec3d PositionBeforeFalling = new Vec3d();
         /// <summary>Raised by the physics when the entity hits something, with its motion at the impact.</summary>
         public event Action<double> OnImpact;
+        /// <summary>The physics' part: the entity hits something with this motion.</summary>
+        public void TriggerImpact(double motion) => OnImpact?.Invoke(motion);
         public Cuboidf CollisionBox = new Cuboidf();
         public Cuboidf SelectionBox = new Cuboidf();
         /// <summary>How far the entity reaches to touch (attack) another.</summary>
@@ -46,8 +48,8 @@ namespace Vintagestory.API.Common.Entities
         /// <summary>A box of the given width (centred) and height standing on the entity's position.</summary>
         public void SetSelectionBox(float length, float height) => SelectionBox = new Cuboidf(-length / 2, 0, -length / 2, length / 2, height, length / 2);
         public void SetCollisionBox(float length, float height) => CollisionBox = new Cuboidf(-length / 2, 0, -length / 2, length / 2, height, length / 2);
-        /// <summary>The entity's animations; null where nothing animates it (the stand-in loads no shapes).</summary>
-        public IAnimationManager AnimManager { get; set; }
+        /// <summary>The entity's animations (the stand-in loads no shapes: the manager keeps the running codes).</summary>
+        public IAnimationManager AnimManager { get; set; } = new AnimationManager();
 
         public EntityPos SidedPos => World?.Side == EnumAppSide.Client ? Pos : ServerPos;
         public List<EntityBehavior> Behaviors => SidedProperties.Behaviors;
@@ -127,7 +129,24 @@ namespace Vintagestory.API.Common.Entities
             Properties = properties;
             if (properties != null && Code == null) Code = properties.Code;
             this.InChunkIndex3d = InChunkIndex3d;
-            foreach (var b in Behaviors) b.Initialize(properties, properties?.Attributes);
+            (AnimManager as AnimationManager)?.Init(api, this);
+            // The behaviours the type lists for this side are made from their registered classes, each initialized with its own JSON.
+            var sided = api.Side == EnumAppSide.Server ? (EntitySidedProperties)properties?.Server : properties?.Client;
+            var typed = new List<(EntityBehavior, JsonObject)>();
+            foreach (var json in sided?.BehaviorsAsJsonObj ?? new JsonObject[0])
+            {
+                var code = json["code"].AsString();
+                if (code == null || HasBehavior(code)) continue;
+                var b = api.ClassRegistry.CreateEntityBehavior(this, code);
+                if (b == null) { api.World.Logger.Warning("Entity {0}: no entity behavior class '{1}'", Code, code); continue; }
+                AddBehavior(b);
+                typed.Add((b, json));
+            }
+            foreach (var b in Behaviors.ToArray())
+            {
+                var t = typed.Find(x => x.Item1 == b);
+                b.Initialize(properties, t.Item2 ?? properties?.Attributes);
+            }
         }
 
         public virtual void AfterInitialized(bool onFirstSpawn) { foreach (var b in Behaviors.ToArray()) b.AfterInitialized(onFirstSpawn); }
@@ -167,6 +186,7 @@ namespace Vintagestory.API.Common.Entities
             if (reason == EnumDespawnReason.Death)
             {
                 foreach (var b in Behaviors.ToArray()) b.OnEntityDeath(damageSourceForDeath);
+                (Api as Vintagestory.Common.CoreAPIBase)?.EventBase.TriggerEntityDeath(this, damageSourceForDeath);
             }
             DespawnReason = new EntityDespawnData { Reason = reason, DamageSourceForDeath = damageSourceForDeath };
         }

@@ -20,6 +20,14 @@ namespace Vintagestory.API.Common.Entities
         public double EyeHeight = 0.1;
         public Vintagestory.API.MathTools.Vec2f SelectionBoxSize;
         /// <summary>The box a new entity of this type needs: CollisionBoxSize wide and high, centred on X and Z.</summary>
+        /// <summary>The entity's own copy of its type (its sizes may change without changing the type's).</summary>
+        public EntityProperties Clone()
+        {
+            var c = (EntityProperties)MemberwiseClone();
+            c.CollisionBoxSize = new Vintagestory.API.MathTools.Vec2f(CollisionBoxSize.X, CollisionBoxSize.Y);
+            if (SelectionBoxSize != null) c.SelectionBoxSize = new Vintagestory.API.MathTools.Vec2f(SelectionBoxSize.X, SelectionBoxSize.Y);
+            return c;
+        }
         public Vintagestory.API.MathTools.Cuboidf SpawnCollisionBox => new Vintagestory.API.MathTools.Cuboidf(-CollisionBoxSize.X / 2, 0, -CollisionBoxSize.X / 2, CollisionBoxSize.X / 2, CollisionBoxSize.Y, CollisionBoxSize.X / 2);
     }
 

@@ -43,6 +43,7 @@ namespace Vintagestory.API.Common
                 seat.Passenger = this;
             }
             MountedOn = onmount;
+            (onmount as Vintagestory.GameContent.EntityRideableSeat)?.DidMount(this);
             (onmount?.Entity as IMountableListener)?.DidMount(this);
             return true;
         }
@@ -52,13 +53,22 @@ namespace Vintagestory.API.Common
         {
             var seat = MountedOn;
             if (seat == null) return false;
+            (seat as Vintagestory.GameContent.EntityRideableSeat)?.DidUnmount(this);
             if (seat is EntitySeat es) es.Passenger = null;
             MountedOn = null;
             (seat.Entity as IMountableListener)?.DidUnmount(this);
             return true;
         }
 
-        public override bool ReceiveDamage(DamageSource damageSource, float damage) => base.ReceiveDamage(damageSource, damage);
+        /// <summary>The plain post-hit immunity: while the "invulnerable" activity runs, hits do nothing; a hit that lands starts it for 500 ms. Heals pass.</summary>
+        public override bool ReceiveDamage(DamageSource damageSource, float damage)
+        {
+            bool heal = damageSource?.Type == EnumDamageType.Heal;
+            if (!heal && IsActivityRunning("invulnerable")) return false;
+            bool hurt = base.ReceiveDamage(damageSource, damage);
+            if (hurt && !heal) SetActivityRunning("invulnerable", 500);
+            return hurt;
+        }
         public override void ReceiveSaturation(float saturation, EnumFoodCategory foodCat = EnumFoodCategory.Unknown, float saturationLossDelay = 10, float nutritionGainMultiplier = 1)
             => base.ReceiveSaturation(saturation, foodCat, saturationLossDelay, nutritionGainMultiplier);
     }

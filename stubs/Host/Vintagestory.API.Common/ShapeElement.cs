@@ -15,7 +15,7 @@ namespace Vintagestory.API.Common
         /// <summary>The six faces (north, east, south, west, up, down), null where a face is absent.</summary>
         public ShapeElementFace[] FacesResolved = new ShapeElementFace[6];
 
-        public ShapeElement Clone() => new ShapeElement { Name = Name, Children = Children?.Select(c => c.Clone()).ToArray(), FacesResolved = FacesResolved?.Select(f => f?.Clone()).ToArray() };
+        public ShapeElement Clone() => new ShapeElement { Name = Name, From = From, To = To, Faces = Faces?.ToDictionary(f => f.Key, f => f.Value?.Clone()), Children = Children?.Select(c => c.Clone()).ToArray(), FacesResolved = FacesResolved?.Select(f => f?.Clone()).ToArray() };
 
         /// <summary>This element and all below it.</summary>
         public int Count() => 1 + (Children?.Sum(c => c.Count()) ?? 0);

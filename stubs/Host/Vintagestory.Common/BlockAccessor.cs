@@ -41,7 +41,7 @@ namespace Vintagestory.Common
 
         /// <summary>The sunlight of a block open to the sky.</summary>
         public const int SunBrightness = 24;
-        /// <summary>Sunlight levels set by the host or a test; other positions get SunBrightness under open sky, else 0.</summary>
+        /// <summary>Sunlight levels set by the host or a test; other positions get SunBrightness under open sky, else 0: an opaque block above, or a solid opaque one in place, lets no sunlight through.</summary>
         public readonly Dictionary<BlockPos, int> SunLight = new Dictionary<BlockPos, int>();
         /// <summary>Block light levels set by the host or a test (lamps); 0 elsewhere.</summary>
         public readonly Dictionary<BlockPos, int> BlockLight = new Dictionary<BlockPos, int>();
@@ -56,11 +56,12 @@ namespace Vintagestory.Common
             int sun;
             if (!SunLight.TryGetValue(pos, out sun))
             {
-                sun = SunBrightness;
-                for (int y = pos.Y + 1; y < MapSizeY; y++) if (BlockIds.ContainsKey(new BlockPos(pos.X, y, pos.Z))) { sun = 0; break; }
+                sun = Opaque(pos) && (GetBlock(pos)?.MatterState ?? EnumMatterState.Solid) == EnumMatterState.Solid ? 0 : SunBrightness;
+                for (int y = pos.Y + 1; sun > 0 && y < MapSizeY; y++) if (Opaque(new BlockPos(pos.X, y, pos.Z))) sun = 0;
             }
             return type == EnumLightLevelType.OnlySunLight ? sun : Math.Max(sun, block);
         }
+        bool Opaque(BlockPos pos) => BlockIds.TryGetValue(pos, out var id) && (world.GetBlock(id)?.SideOpaque[BlockFacing.UP.Index] ?? true);
 
         /// <summary>The chunks handed out by GetChunkAtBlockPos, by chunk x, y, z.</summary>
         public readonly Dictionary<(int, int, int), ServerChunk> Chunks = new Dictionary<(int, int, int), ServerChunk>();
@@ -82,10 +83,14 @@ namespace Vintagestory.Common
         {
             var key = pos.Copy();
             var old = GetBlock(key);
-            if (old?.EntityClass != null && BlockEntities.ContainsKey(key)) RemoveBlockEntity(key);
+            bool changed = old?.BlockId != blockId;
             if (blockId == 0) BlockIds.Remove(key); else BlockIds[key] = blockId;
+            // A replaced or broken block hears of it once it is gone (its block entity still there), then the new one is placed.
+            if (changed && old != null && old.BlockId != 0) old.OnBlockRemoved(world, key.Copy());
+            if (old?.EntityClass != null && BlockEntities.ContainsKey(key)) RemoveBlockEntity(key);
             var block = world.GetBlock(blockId);
-            if (block?.EntityClass != null) SpawnBlockEntity(block.EntityClass, key, byItemstack);
+            if (changed && blockId != 0) block?.OnBlockPlaced(world, key.Copy(), byItemstack);
+            else if (block?.EntityClass != null) SpawnBlockEntity(block.EntityClass, key, byItemstack);
             (world.Api as ClientCoreAPI)?.EventImpl.TriggerBlockChanged(key.Copy(), old);
         }
 

@@ -81,7 +81,7 @@ namespace Vintagestory.Common
         {
             var e = CreateEntity(entityType.Class) ?? throw new ArgumentException("No entity class registered as '" + entityType.Class + "'");
             e.Code = entityType.Code;
-            e.Properties = entityType;
+            e.Properties = entityType.Clone();
             return e;
         }
 

@@ -12,12 +12,14 @@ namespace Vintagestory.Common
     /// <summary>Tick listeners, callbacks and the event bus of one side; Tick(ms) advances the side's clock and runs what is due.</summary>
     public class EventApiBase : IEventAPI
     {
-        class Timer { public long Id; public Action<float> Handler; public int Interval; public long NextAt; public long LastAt; public bool Repeat; }
+        class Timer { public long Id; public Action<float> Handler; public int Interval; public long NextAt; public long LastAt; public bool Repeat; public long Frame; }
 
         readonly Dictionary<long, Timer> timers = new Dictionary<long, Timer>();
         readonly List<(EventBusListenerDelegate handler, double priority, string filter)> busListeners = new();
         readonly Queue<Action> mainThreadTasks = new Queue<Action>();
         long nextId = 1;
+        /// <summary>Frames run so far: what is registered during a frame, or has run in it at interval 0, is due from the next one.</summary>
+        long frame;
         public long ElapsedMilliseconds { get; private set; }
         public IWorldAccessor World { get; set; }
 
@@ -30,7 +32,7 @@ namespace Vintagestory.Common
 
         public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0)
         {
-            var t = new Timer { Id = nextId++, Handler = onGameTick, Interval = Math.Max(1, millisecondInterval), Repeat = true, LastAt = ElapsedMilliseconds };
+            var t = new Timer { Id = nextId++, Handler = onGameTick, Interval = Math.Max(0, millisecondInterval), Repeat = true, LastAt = ElapsedMilliseconds, Frame = frame };
             t.NextAt = ElapsedMilliseconds + t.Interval + initialDelayOffsetMs;
             timers[t.Id] = t;
             return t.Id;
@@ -43,7 +45,7 @@ namespace Vintagestory.Common
 
         public long RegisterCallback(Action<float> onDelayedCallback, int millisecondDelay)
         {
-            var t = new Timer { Id = nextId++, Handler = onDelayedCallback, Interval = millisecondDelay, Repeat = false, LastAt = ElapsedMilliseconds, NextAt = ElapsedMilliseconds + millisecondDelay };
+            var t = new Timer { Id = nextId++, Handler = onDelayedCallback, Interval = millisecondDelay, Repeat = false, LastAt = ElapsedMilliseconds, NextAt = ElapsedMilliseconds + millisecondDelay, Frame = frame };
             timers[t.Id] = t;
             return t.Id;
         }
@@ -73,24 +75,29 @@ namespace Vintagestory.Common
             }
         }
 
-        /// <summary>Advances this side's clock by ms, running due listeners and callbacks in time order.</summary>
+        /// <summary>Advances this side's clock by one frame of ms, running due listeners and callbacks in time order;
+        /// a listener at interval 0 runs once, at the frame's end.</summary>
         public void Tick(int ms)
         {
             long end = ElapsedMilliseconds + ms;
+            frame++;
             while (true)
             {
                 RunMainThreadTasks();
-                var due = timers.Values.Where(t => t.NextAt <= end).OrderBy(t => t.NextAt).ThenBy(t => t.Id).FirstOrDefault();
+                var due = timers.Values.Where(t => t.NextAt <= end && t.Frame < frame).OrderBy(t => At(t, end)).ThenBy(t => t.Id).FirstOrDefault();
                 if (due == null) break;
-                ElapsedMilliseconds = Math.Max(ElapsedMilliseconds, due.NextAt);
+                ElapsedMilliseconds = Math.Max(ElapsedMilliseconds, At(due, end));
                 float dt = (ElapsedMilliseconds - due.LastAt) / 1000f;
                 due.LastAt = ElapsedMilliseconds;
+                due.Frame = due.Interval == 0 ? frame : due.Frame;
                 if (due.Repeat) due.NextAt = ElapsedMilliseconds + due.Interval; else timers.Remove(due.Id);
                 due.Handler(dt);
             }
             ElapsedMilliseconds = end;
             RunMainThreadTasks();
         }
+
+        static long At(Timer t, long end) => t.Repeat && t.Interval == 0 ? end : t.NextAt;
 
         public void RunMainThreadTasks()
         {

@@ -60,6 +60,21 @@ namespace Vintagestory.Common
             Game = new LoadedMod { Assembly = typeof(GameHost).Assembly, Info = new ModInfo { ModID = "game", Name = "Game" } };
             Game.ServerMod = NewMod(Game, Server);
             Game.ClientMod = NewMod(Game, Client);
+            // The game's own classes that its entity types (hostassets/game/entities) name.
+            foreach (CoreAPIBase api in new CoreAPIBase[] { Server, Client })
+            {
+                api.RegisterEntity("EntityPlayer", typeof(EntityPlayer));
+                api.RegisterEntity("EntityAgent", typeof(EntityAgent));
+                api.RegisterEntityBehaviorClass("health", typeof(Vintagestory.GameContent.EntityBehaviorHealth));
+                api.RegisterEntityBehaviorClass("hunger", typeof(Vintagestory.GameContent.EntityBehaviorHunger));
+                api.RegisterEntityBehaviorClass("taskai", typeof(Vintagestory.GameContent.EntityBehaviorTaskAI));
+                api.RegisterEntityBehaviorClass("collectitems", typeof(Vintagestory.GameContent.EntityBehaviorCollectEntities));
+                api.RegisterEntityBehaviorClass("playerinventory", typeof(Vintagestory.GameContent.EntityBehaviorPlayerInventory));
+            }
+            Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskIdle>("idle");
+            Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskSeekEntity>("seekentity");
+            Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskMeleeAttack>("meleeattack");
+            Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskFleeEntity>("fleeentity");
         }
 
         /// <summary>Adds a mod: its assembly and its folder (modinfo.json, assets/).</summary>
@@ -161,19 +176,110 @@ namespace Vintagestory.Common
             }
         }
 
-        /// <summary>Adds the entity types of the assets' entities/ folders (code in the asset's domain, class) to the side's world.</summary>
+        /// <summary>Loads the types of the assets' entities/, blocktypes/ and itemtypes/ folders into the side's world, after the
+        /// patches/ assets are applied: each variant's code (in the asset's domain) with its class, attributes and behaviours.</summary>
         static void LoadEntityTypes(CoreAPIBase api)
         {
-            foreach (var asset in api.AssetsImpl.GetMany("entities/"))
+            var patches = new List<(JObject op, string domain)>();
+            foreach (var asset in api.AssetsImpl.GetMany("patches/"))
+            {
+                try { foreach (JObject op in JArray.Parse(asset.ToText())) patches.Add((op, asset.Location.Domain)); }
+                catch (Exception e) { api.Logger.Warning("Patch {0} not loaded: {1}", asset.Location, e.Message); }
+            }
+            foreach (var folder in new[] { "entities/", "blocktypes/", "itemtypes/" })
+            foreach (var asset in api.AssetsImpl.GetMany(folder))
             {
                 try
                 {
                     var j = JObject.Parse(asset.ToText());
-                    var code = AssetLocation.Create((string)j["code"], asset.Location.Domain);
-                    if (api.WorldImpl.GetEntityType(code) == null) api.WorldImpl.EntityTypes.Add(new Vintagestory.API.Common.Entities.EntityProperties { Code = code, Class = (string)j["class"] });
+                    foreach (var (op, domain) in patches)
+                    {
+                        var file = AssetLocation.Create((string)op["file"], domain);
+                        if (file.Domain != asset.Location.Domain || !file.Path.ToLowerInvariant().Equals(asset.Location.Path) && file.Path.ToLowerInvariant() + ".json" != asset.Location.Path) continue;
+                        try { ApplyPatch(j, op); }
+                        catch (Exception e) { api.Logger.Warning("Patch {0} on {1} not applied: {2}", op["path"], asset.Location, e.Message); }
+                    }
+                    foreach (var (suffix, variant) in Variants(j))
+                    {
+                        var code = AssetLocation.Create(Value(j, "code") + suffix, asset.Location.Domain);
+                        var attributes = j.GetValue("attributes", StringComparison.OrdinalIgnoreCase) is JToken a ? new Vintagestory.API.Datastructures.JsonObject(a) : null;
+                        if (folder == "entities/")
+                        {
+                            if (api.WorldImpl.GetEntityType(code) != null) continue;
+                            Vintagestory.API.Datastructures.JsonObject[] Sided(string side) => (j[side]?["behaviors"] as JArray)?.Select(b => new Vintagestory.API.Datastructures.JsonObject(b)).ToArray() ?? new Vintagestory.API.Datastructures.JsonObject[0];
+                            var box = j.GetValue("collisionBoxSize", StringComparison.OrdinalIgnoreCase);
+                            api.WorldImpl.EntityTypes.Add(new Vintagestory.API.Common.Entities.EntityProperties { Code = code, Class = Value(j, "class"), Variant = variant, Attributes = attributes,
+                                CollisionBoxSize = box == null ? new Vintagestory.API.MathTools.Vec2f(0.5f, 0.5f) : new Vintagestory.API.MathTools.Vec2f((float)box["x"], (float)box["y"]),
+                                EyeHeight = (double?)j.GetValue("eyeHeight", StringComparison.OrdinalIgnoreCase) ?? 0.1,
+                                Server = new Vintagestory.API.Common.Entities.EntityServerProperties { BehaviorsAsJsonObj = Sided("server") },
+                                Client = new Vintagestory.API.Common.Entities.EntityClientProperties { BehaviorsAsJsonObj = Sided("client") } });
+                            continue;
+                        }
+                        if (api.WorldImpl.GetBlock(code) != null || api.WorldImpl.GetItem(code) != null) continue;
+                        var cls = Value(j, "class");
+                        var type = cls == null ? (folder == "blocktypes/" ? typeof(Block) : typeof(Item)) : (folder == "blocktypes/" ? api.Registered.GetBlockClass(cls) : api.Registered.GetItemClass(cls)) ?? throw new Exception("no class registered as " + cls);
+                        var obj = (CollectibleObject)Activator.CreateInstance(type);
+                        obj.Code = code;
+                        obj.Class = cls;
+                        obj.VariantStrict = variant;
+                        obj.Attributes = attributes;
+                        var behaviors = new List<CollectibleBehavior>();
+                        foreach (var b in j.GetValue("behaviors", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                        {
+                            var name = (string)b["name"];
+                            var bt = (obj is Block ? api.Registered.GetBlockBehaviorClass(name) : null) ?? api.Registered.GetCollectibleBehaviorClass(name) ?? throw new Exception("no behavior class registered as " + name);
+                            var behavior = (CollectibleBehavior)Activator.CreateInstance(bt, obj);
+                            behavior.Initialize(b["properties"] == null ? null : new Vintagestory.API.Datastructures.JsonObject(b["properties"]));
+                            behaviors.Add(behavior);
+                        }
+                        obj.CollectibleBehaviors = behaviors.ToArray();
+                        if (obj is Block block)
+                        {
+                            block.BlockBehaviors = behaviors.OfType<BlockBehavior>().ToArray();
+                            block.EntityClass = Value(j, "entityClass");
+                            if (Value(j, "blockmaterial") is string mat) block.BlockMaterial = Enum.Parse<EnumBlockMaterial>(mat, true);
+                            api.WorldImpl.AddBlock(block);
+                        }
+                        else api.WorldImpl.AddItem((Item)obj);
+                    }
                 }
-                catch (Exception e) { api.Logger.Warning("Entity type {0} not loaded: {1}", asset.Location, e.Message); }
+                catch (Exception e) { api.Logger.Warning("Type {0} not loaded: {1}", asset.Location, e.Message); }
             }
+        }
+
+        static string Value(JObject j, string key) => (string)j.GetValue(key, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>Each variant of the type's variantgroups (all combinations of their states, in order): its code suffix and values.</summary>
+        static IEnumerable<(string suffix, Dictionary<string, string> variant)> Variants(JObject j)
+        {
+            IEnumerable<(string, Dictionary<string, string>)> all = new[] { ("", new Dictionary<string, string>()) };
+            foreach (var g in j.GetValue("variantgroups", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+            {
+                var group = (string)g["code"];
+                var states = g["states"].Select(st => (string)st).ToList();
+                all = all.SelectMany(v => states.Select(st => (v.Item1 + "-" + st, new Dictionary<string, string>(v.Item2) { [group] = st }))).ToList();
+            }
+            return all;
+        }
+
+        /// <summary>One operation of a patch asset: "add" (a path ending in "/-" appends to the array), "replace" or "remove" at the slash-separated path.</summary>
+        static void ApplyPatch(JObject root, JObject op)
+        {
+            var path = ((string)op["path"]).Trim('/').Split('/');
+            JToken parent = root;
+            foreach (var key in path.Take(path.Length - 1)) parent = parent is JArray pa ? pa[int.Parse(key)] : parent[key] ?? throw new Exception("no " + key);
+            var last = path[^1];
+            var kind = (string)op["op"];
+            var value = op["value"]?.DeepClone();
+            if (parent is JArray arr)
+            {
+                if (kind == "remove") arr.RemoveAt(int.Parse(last));
+                else if (last == "-") arr.Add(value);
+                else if (kind == "add") arr.Insert(int.Parse(last), value);
+                else arr[int.Parse(last)] = value;
+            }
+            else if (kind == "remove") ((JObject)parent).Remove(last);
+            else parent[last] = value;
         }
 
         void Call(CoreAPIBase api, ModSystem sys, LoadedMod lm, string what, Action action)
@@ -260,11 +366,12 @@ namespace Vintagestory.Common
             cp.Entity = centity;
             centity.LeftHandItemSlot = cp.Inventory.GetHotbarInventory()[10];
             Client.WorldImpl.Players.Add(cp);
-            Client.WorldImpl.SpawnEntity(centity);
             bool own = Hub.ClientPlayer()?.PlayerUID == uid;
             if (own) Client.WorldImpl.Player = cp;
-            // The client knows its own player's uid from its login.
+            // The client knows its own player's uid from its login, before its entity arrives.
             if (own) Client.SettingsImpl.String["playeruid"] = uid;
+            Client.WorldImpl.SpawnEntity(centity);
+            SyncWatchedAttributes();
             Guard(null, "client PlayerJoin", () => Client.EventImpl.TriggerPlayerJoin(cp));
             Guard(null, "client PlayerEntitySpawn", () => Client.EventImpl.TriggerPlayerEntitySpawn(cp));
             if (own && !levelFinalized)
@@ -332,10 +439,47 @@ namespace Vintagestory.Common
                     if (!e.Alive) continue;
                     Guard(null, "entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
                 }
+                SyncWatchedAttributes();
                 Client.EventImpl.Tick(step);
                 Guard(null, "player controls", () => Client.PlayerControl.OnGameTick(step / 1000f));
+                foreach (var e in Client.WorldImpl.LoadedEntities.Values.OrderBy(e => e.EntityId).ToList())
+                {
+                    if (!e.Alive) continue;
+                    Guard(null, "client entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
+                    if (e is EntityPlayer ep) Guard(null, "player physics " + e.Code, () => ep.PhysicsUpdateWatcher?.Invoke(step / 1000f, ep.Pos.XYZ));
+                    Guard(null, "client animation frame " + e.Code, () => (e.AnimManager as AnimationManager)?.OnClientFrame(step / 1000f));
+                }
                 Client.WorldImpl.CalendarImpl.TotalHoursValue = Server.WorldImpl.CalendarImpl.TotalHoursValue;
                 Client.EventImpl.RenderFrame(step / 1000f);
+            }
+        }
+
+        readonly Dictionary<long, Dictionary<string, byte[]>> syncedWatched = new Dictionary<long, Dictionary<string, byte[]>>();
+
+        /// <summary>The server's watched attributes that changed since the last sync reach the client's copy of the entity, whose listeners hear of each changed path.</summary>
+        public void SyncWatchedAttributes()
+        {
+            foreach (var e in Server.WorldImpl.LoadedEntities.Values.OrderBy(e => e.EntityId).ToList())
+            {
+                var copy = Client.WorldImpl.GetEntityById(e.EntityId);
+                if (copy == null || copy == e) continue;
+                if (!syncedWatched.TryGetValue(e.EntityId, out var last)) syncedWatched[e.EntityId] = last = new Dictionary<string, byte[]>();
+                var now = new Dictionary<string, byte[]>();
+                foreach (var (key, value) in e.WatchedAttributes)
+                {
+                    using var ms = new MemoryStream();
+                    using (var w = new BinaryWriter(ms)) { w.Write(value.GetAttributeId()); value.ToBytes(w); }
+                    now[key] = ms.ToArray();
+                    if (last.TryGetValue(key, out var was) && was.AsSpan().SequenceEqual(now[key])) continue;
+                    copy.WatchedAttributes.SetAttribute(key, value.Clone());
+                    copy.WatchedAttributes.MarkPathDirty(key);
+                }
+                foreach (var key in last.Keys.Where(k => !now.ContainsKey(k)))
+                {
+                    copy.WatchedAttributes.RemoveAttribute(key);
+                    copy.WatchedAttributes.MarkPathDirty(key);
+                }
+                syncedWatched[e.EntityId] = now;
             }
         }
 

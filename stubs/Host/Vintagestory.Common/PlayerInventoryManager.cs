@@ -21,7 +21,10 @@ namespace Vintagestory.Common
             foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
                 Inventories[name + "-" + player.PlayerUID] = new InventoryGeneric(n, name, player.PlayerUID, api);
             // Character slots by dress type (the slot index), bag slots that hold backpacks.
-            Inventories[GlobalConstants.characterInvClassName + "-" + player.PlayerUID] = new InventoryGeneric(15, GlobalConstants.characterInvClassName, player.PlayerUID, api, (i, inv) => new ItemSlotCharacter((EnumCharacterDressType)i, inv));
+            // A mod may register its own class for the character inventory.
+            var character = GlobalConstants.characterInvClassName + "-" + player.PlayerUID;
+            Inventories[character] = (api?.ClassRegistry as ClassRegistry)?.CreateInventory(GlobalConstants.characterInvClassName, character, api)
+                ?? new InventoryGeneric(15, GlobalConstants.characterInvClassName, player.PlayerUID, api, (i, inv) => new ItemSlotCharacter((EnumCharacterDressType)i, inv));
             Inventories[GlobalConstants.backpackInvClassName + "-" + player.PlayerUID] = new InventoryPlayerBackPacks(GlobalConstants.backpackInvClassName, player.PlayerUID, api);
             var grid = GlobalConstants.craftingInvClassName + "-" + player.PlayerUID;
             Inventories[grid] = new InventoryCraftingGrid(grid, api);
@@ -61,7 +64,8 @@ namespace Vintagestory.Common
 
         public object CloseInventory(IInventory inventory)
         {
-            if (Inventories.TryGetValue(inventory.InventoryID, out var inv) && inv == inventory) Inventories.Remove(inventory.InventoryID);
+            // An inventory that is not to be removed on close (e.g. one the player keeps) stays listed.
+            if (Inventories.TryGetValue(inventory.InventoryID, out var inv) && inv == inventory && (inventory as InventoryBase)?.RemoveOnClose != false) Inventories.Remove(inventory.InventoryID);
             return (inventory as InventoryBase)?.Close(player);
         }
         public void DropAllInventoryItems(IInventory inventory) => inventory.DropAll(player.Entity?.Pos?.XYZ ?? new Vintagestory.API.MathTools.Vec3d());

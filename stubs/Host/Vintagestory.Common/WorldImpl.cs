@@ -163,8 +163,10 @@ namespace Vintagestory.Common
         {
             if (entity.EntityId == 0) entity.EntityId = nextEntityId++;
             else nextEntityId = Math.Max(nextEntityId, entity.EntityId + 1);
-            if (entity.Api == null) entity.Initialize(entity.Properties ?? GetEntityType(entity.Code) ?? new EntityProperties { Code = entity.Code }, api, 0);
-            entity.Pos.SetFrom(entity.ServerPos);
+            if (entity.Api == null) entity.Initialize(entity.Properties ?? GetEntityType(entity.Code)?.Clone() ?? new EntityProperties { Code = entity.Code }, api, 0);
+            // A spawn placed by its Pos alone (ServerPos left at the origin) keeps that place.
+            if (entity.ServerPos.X == 0 && entity.ServerPos.Y == 0 && entity.ServerPos.Z == 0) entity.ServerPos.SetFrom(entity.Pos);
+            else entity.Pos.SetFrom(entity.ServerPos);
             LoadedEntities[entity.EntityId] = entity;
             entity.OnEntitySpawn();
             entity.AfterInitialized(true);

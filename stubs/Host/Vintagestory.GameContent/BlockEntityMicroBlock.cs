@@ -15,6 +15,8 @@ namespace Vintagestory.GameContent
     {
         public int[] BlockIds = new int[0];
         public List<uint> VoxelCuboids = new List<uint>();
+        /// <summary>The name the chiseller gave the block.</summary>
+        public string BlockName = "";
 
         public static uint ToUint(int minx, int miny, int minz, int maxx, int maxy, int maxz, int material)
             => (uint)(minx & 15) | (uint)(miny & 15) << 4 | (uint)(minz & 15) << 8
@@ -39,15 +41,30 @@ namespace Vintagestory.GameContent
             return ids.Where(id => worldAccessForResolve.GetBlock(id) != null).ToArray();
         }
 
-        /// <summary>The mesh of the voxel boxes (the stand-in keeps no geometry: an empty mesh).</summary>
+        /// <summary>The corners (bit 0: x, 1: y, 2: z at the far side) of a box's six faces, two triangles each.</summary>
+        static readonly int[] boxIndices = { 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5 };
+
+        /// <summary>The mesh of the voxel boxes (and the extra ones): a white box of 8 corners and 12 triangles each, in block units.</summary>
         public static MeshData CreateMesh(ICoreClientAPI capi, List<uint> voxelCuboids, int[] blockIds, int[] decorIds = null, Vintagestory.API.MathTools.BlockPos posForRnd = null, uint[] extraCuboids = null)
-            => new MeshData();
+        {
+            var mesh = new MeshData { Rgba = new byte[0] };
+            var box = new CuboidWithMaterial();
+            foreach (var val in voxelCuboids.Concat(extraCuboids ?? new uint[0]))
+            {
+                FromUint(val, box);
+                int first = mesh.VerticesCount;
+                for (int i = 0; i < 8; i++) mesh.AddVertexSkipTex(((i & 1) == 0 ? box.X1 : box.X2) / 16f, ((i & 2) == 0 ? box.Y1 : box.Y2) / 16f, ((i & 4) == 0 ? box.Z1 : box.Z2) / 16f);
+                foreach (var c in boxIndices) mesh.AddIndex(first + c);
+            }
+            return mesh;
+        }
 
         public override void ToTreeAttributes(ITreeAttribute tree)
         {
             base.ToTreeAttributes(tree);
             tree["materials"] = new IntArrayAttribute(BlockIds);
             tree["cuboids"] = new IntArrayAttribute(VoxelCuboids.Select(v => (int)v).ToArray());
+            tree.SetString("blockName", BlockName);
         }
 
         public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
@@ -55,6 +72,7 @@ namespace Vintagestory.GameContent
             base.FromTreeAttributes(tree, worldAccessForResolve);
             BlockIds = (tree["materials"] as IntArrayAttribute)?.value ?? new int[0];
             VoxelCuboids = new List<uint>((tree["cuboids"] as IntArrayAttribute)?.AsUint ?? new uint[0]);
+            BlockName = tree.GetString("blockName", "");
         }
     }
 

@@ -42,10 +42,23 @@ namespace Vintagestory.GameContent
             if (blockSel == null && CanDrinkFrom && GetContent(slot?.Itemstack) != null) handling = EnumHandHandling.PreventDefault;
         }
 
-        /// <summary>A drink held for about a second takes up to one litre of the liquid out of the held container.</summary>
+        /// <summary>The drink of the held interaction now stopping, until it is done.</summary>
+        System.Action pendingDrink;
+
+        /// <summary>Does the pending drink, once; a collectible behaviour's base OnHeldInteractStop calls it.</summary>
+        internal void DrinkNow() { var drink = pendingDrink; pendingDrink = null; drink?.Invoke(); }
+
+        /// <summary>A drink held for about a second takes up to one litre of the liquid out of the held container. The
+        /// collectible behaviours are called around it: the first one's base call drinks, so each sees the stack before and after.</summary>
         public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
         {
+            pendingDrink = () => Drink(secondsUsed, slot, blockSel);
             base.OnHeldInteractStop(secondsUsed, slot, byEntity, blockSel, entitySel);
+            DrinkNow();
+        }
+
+        void Drink(float secondsUsed, ItemSlot slot, BlockSelection blockSel)
+        {
             if (blockSel != null || !CanDrinkFrom || secondsUsed < 0.95f || slot?.Itemstack == null) return;
             var content = GetContent(slot.Itemstack);
             var props = GetContainableProps(content);
@@ -68,7 +81,7 @@ namespace Vintagestory.GameContent
 
         public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(capacityLitresFromAttributes) ?? capacityLitresFromAttributes;
 
-        /// <summary>A short perish line for the stack in the slot ("\n" + name and freshness), or "" for no stack.</summary>
+        /// <summary>A short perish line for the stack in the slot (the name, then ", " and the freshness of each perish state), or "" for no stack.</summary>
         public static string PerishableInfoCompact(ICoreAPI api, ItemSlot contentSlot, float ripenRate, bool withStackName = true)
         {
             var stack = contentSlot?.Itemstack;
@@ -78,10 +91,10 @@ namespace Vintagestory.GameContent
             foreach (var st in stack.Collectible.UpdateAndGetTransitionStates(api.World, contentSlot) ?? new TransitionState[0])
             {
                 if (st.Props?.Type != EnumTransitionType.Perish) continue;
-                if (sb.Length > 0) sb.Append(", ");
+                sb.Append(", ");
                 sb.Append(st.TransitionLevel > 0 ? $"{(int)(st.TransitionLevel * 100)}% spoiled" : $"fresh for {st.FreshHoursLeft / api.World.Calendar.HoursPerDay:0.#} days");
             }
-            return sb.Length > 0 ? "\n" + sb : "";
+            return sb.ToString();
         }
 
         /// <summary>Adds up to desiredLitres of the liquid (within capacity, onto the same liquid or none) to current; returns the items moved.</summary>

@@ -41,6 +41,13 @@ namespace Vintagestory.GameContent
             return characterClasses.Find(c => c.Code == classCode)?.Traits.Contains(trait) == true;
         }
 
+        /// <summary>Gives the player the class: its entity's watched "characterClass" (the stand-in has no class gear to hand out).</summary>
+        public void setCharacterClass(EntityPlayer eplayer, string classCode, bool initializeGear = true)
+        {
+            eplayer.WatchedAttributes.SetString("characterClass", classCode);
+            eplayer.WatchedAttributes.MarkPathDirty("characterClass");
+        }
+
         /// <summary>The text of the character dialog's traits tab: the local player's class traits, one a line.</summary>
         string getClassTraitText()
         {

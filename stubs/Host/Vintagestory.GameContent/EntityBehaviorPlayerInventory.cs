@@ -12,7 +12,6 @@ namespace Vintagestory.GameContent
 
         /// <summary>Whether a change of worn gear retesselates the shape (off while gear is put on in bulk).</summary>
         public bool doReloadShapeAndSkin = true;
-        public bool hideClothing;
 
         public override string PropertyName() => "playerinventory";
 

@@ -38,6 +38,8 @@ namespace Vintagestory.GameContent
         {
             if (tripodAnim == null) return;
             updateSuperMechState(deltaTime, stage);
+            // The mech shows while it is raised, whatever raised it.
+            tripodAnim.renderer.ShouldRender = raiseyRelTripod > 0.01f;
         }
 
         private void updateSuperMechState(float deltaTime, EnumRenderStage stage)
@@ -51,7 +53,6 @@ namespace Vintagestory.GameContent
             {
                 tripodPos.Set(plrPos.X + System.Math.Sin(tripodAccum) * 300, plrPos.Y + raiseyRelTripod * 100 - 100, plrPos.Z + System.Math.Cos(tripodAccum) * 300);
             }
-            tripodAnim.renderer.ShouldRender = raiseyRelTripod > 0.01f;
             tripodAnim.renderer.renderColor.Set(0.5f, 0.5f, 0.5f, raiseyRelTripod);
             tripodAnim.OnRenderFrame(deltaTime, stage);
         }

@@ -5,7 +5,7 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.GameContent
 {
-    /// <summary>An axe. FindTree gathers the tree at a position: the blocks joined to it (sides, edges and corners) that share its "treeFellingGroupCode" attribute.</summary>
+    /// <summary>An axe. FindTree gathers the tree at a position: the blocks joined to it (sides, edges and corners) that share its "treeFellingGroupCode" attribute, and its leaves, whose code is the group's behind one leading character.</summary>
     public class ItemAxe : Item
     {
         public Stack<BlockPos> FindTree(IWorldAccessor world, BlockPos startPos, out int resistance, out int woodTier)
@@ -30,7 +30,11 @@ namespace Vintagestory.GameContent
                         {
                             var npos = pos.AddCopy(dx, dy, dz);
                             if (seen.Contains(npos)) continue;
-                            if (world.BlockAccessor.GetBlock(npos)?.Attributes?["treeFellingGroupCode"].AsString() != group) continue;
+                            var nblock = world.BlockAccessor.GetBlock(npos);
+                            var ngroup = nblock?.Attributes?["treeFellingGroupCode"].AsString();
+                            // The tree's leaves carry its group code behind one leading character.
+                            bool leaf = nblock?.BlockMaterial == EnumBlockMaterial.Leaves && ngroup != null && ngroup.Length == group.Length + 1 && ngroup.EndsWith(group);
+                            if (ngroup != group && !leaf) continue;
                             seen.Add(npos);
                             queue.Enqueue(npos);
                         }

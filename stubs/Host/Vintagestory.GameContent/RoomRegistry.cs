@@ -6,10 +6,13 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.GameContent
 {
-    /// <summary>An enclosed space around a position; ExitCount is 0 when it is closed.</summary>
+    /// <summary>An enclosed space around a position; ExitCount is 0 when it is closed. Of the ceiling blocks right above its
+    /// air, SkylightCount let the sunlight through and NonSkylightCount don't.</summary>
     public class Room
     {
         public int ExitCount;
+        public int SkylightCount;
+        public int NonSkylightCount;
     }
 
     /// <summary>Finds rooms: the air connected to a position within a small box; each air block it reaches on the box's edge is an exit.</summary>
@@ -34,7 +37,8 @@ namespace Vintagestory.GameContent
                 foreach (var face in BlockFacing.ALLFACES)
                 {
                     var next = cur.AddCopy(face);
-                    if (ba.GetBlockId(next) == 0 && visited.Add(next)) queue.Enqueue(next);
+                    if (ba.GetBlockId(next) == 0) { if (visited.Add(next)) queue.Enqueue(next); }
+                    else if (face == BlockFacing.UP) { if (ba.GetLightLevel(next, EnumLightLevelType.OnlySunLight) > 0) room.SkylightCount++; else room.NonSkylightCount++; }
                 }
             }
             return room;
