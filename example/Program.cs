@@ -53,7 +53,7 @@ namespace Example
             {
                 if (input.Trim().Length == 0) continue;
                 Console.WriteLine("> " + input);
-                try { Console.WriteLine(host.RunLine(input)); }
+                try { Console.WriteLine(host.RunLine(input)); host.Tick(host.FrameMs); }
                 catch (Exception e) { Console.WriteLine("FAILED: " + e); }
             }
             return 0;

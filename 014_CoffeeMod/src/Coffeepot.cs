@@ -732,7 +732,7 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
         if (api == null || stack?.Collectible == null) return;
         string perishInfo = BlockLiquidContainerBase.PerishableInfoCompact(api, new DummySlot(stack), 0f, false);
 
-        // PerishableInfoCompact returns either empty string or text with one leading \n
+        // PerishableInfoCompact returns either empty string or text with one leading ", "
         if (perishInfo.Length > 2)
         {
             output.AppendLine(perishInfo.Substring(2));

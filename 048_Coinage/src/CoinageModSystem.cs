@@ -47,6 +47,8 @@ namespace Coinage
 
         public static CoinageModSystem StaticSelf;
 
+        internal BlockEntityRenderers.GroundStorageCoinStackRenderer GroundStorageCoinStackRenderer { get; private set; }
+
         public override bool ShouldLoad(EnumAppSide forSide) => true;
 
 
@@ -112,6 +114,8 @@ namespace Coinage
 
             _clientChannel.SetMessageHandler<NetworkResponseCoinTypes>(ClientHandleRecieveCoinType);
             _clientChannel.SetMessageHandler<NetworkResponseConfig>(ClientHandleRecieveConfig);
+
+            GroundStorageCoinStackRenderer = new(api);
 
             GuiDialogTransformEditor.extraTransforms.Add(new()
             {
@@ -229,7 +233,8 @@ namespace Coinage
                 _api.Logger.Notification(LogUtils.GetLogMessage($"Sending coins {string.Join(", ", request.CoinTypeIds)} to {fromPlayer.PlayerName}"));
             }
 
-            _serverChannel.SendPacket(new NetworkResponseCoinTypes { CoinTypes = types, CoinTypeIds = request.CoinTypeIds, Found = found }, fromPlayer);
+            // An unknown id is answered with the placeholder: the network can't carry a null element.
+            _serverChannel.SendPacket(new NetworkResponseCoinTypes { CoinTypes = [.. types.Select(ct => ct ?? NotFoundCoinType)], CoinTypeIds = request.CoinTypeIds, Found = found }, fromPlayer);
         }
 
         private void ServerHandleCreateCoinType(IServerPlayer fromPlayer, NetworkCreateCoinType request)

@@ -18,10 +18,11 @@ namespace Coinage
         [ProtoMember(4)]
         public bool RequireCreateCoinPermissionToCraftCoinageItems { get; set; } = false;
 
-        [ProtoMember(5)]
+        // Required: a 0 would not be sent, and the client would keep the default.
+        [ProtoMember(5, IsRequired = true)]
         public int RequiredHammerToolTier { get; set; } = 3;
 
-        [ProtoMember(6)]
+        [ProtoMember(6, IsRequired = true)]
         public int HammerCooldownMilliseconds { get; set; } = 1000;
     }
 }

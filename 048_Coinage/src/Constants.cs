@@ -5,6 +5,7 @@ namespace Coinage
     static class Constants
     {
         public const string ModDomain = "coinage";
+        public const string ModId = ModDomain;
         public const string ModName = "Coinage";
         public const string ModNetwork = "coinage_network";
         public const string ConfigFileName = "coinage.json";

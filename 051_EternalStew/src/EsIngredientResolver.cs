@@ -172,7 +172,7 @@ public sealed class EsIngredientResolver
         {
             // If the tag cannot be created, directRejectTagSet keeps its previous value, which
             // starts as empty and disables the reject-tag check.
-            api.CollectibleTagRegistry.TryCreateTagSet(out directRejectTagSet, DirectRejectTag);
+            api.CollectibleTagRegistry.TryCreateTagSet(ref directRejectTagSet, DirectRejectTag);
         }
 
         LoadAssetRuleSets();
@@ -218,11 +218,11 @@ public sealed class EsIngredientResolver
         if (EsVisualTokenRegistry.Current.TryResolveFromTags(tags, out var broadCategory, out var resolvedToken, out var tagMatchedTag))
         {
             return EsResolvedIngredient.AcceptedMatch(
-                matchType: "direct-tag",
+                reasonCode: "direct-tag",
                 broadCategory: broadCategory!,
                 visualToken: resolvedToken!,
                 matchedRuleId: tagMatchedTag,
-                sourceLabel: "visual-token-registry");
+                matchedSource: "visual-token-registry");
         }
 
         if (matchedRule != null)
@@ -419,15 +419,15 @@ public sealed class EsIngredientResolver
     {
         return rule.Accept
             ? EsResolvedIngredient.AcceptedMatch(
-                matchType: "matched-rule",
+                reasonCode: "matched-rule",
                 broadCategory: rule.BroadCategory!,
                 visualToken: rule.VisualToken!,
                 matchedRuleId: rule.Id,
-                sourceLabel: rule.SourceLabel)
+                matchedSource: rule.SourceLabel)
             : EsResolvedIngredient.Rejected(
-                reason: "rule-reject",
+                reasonCode: "rule-reject",
                 matchedRuleId: rule.Id,
-                sourceLabel: rule.SourceLabel);
+                matchedSource: rule.SourceLabel);
     }
 
     private static bool IsRotCode(AssetLocation? code) =>
@@ -530,11 +530,11 @@ public sealed class EsIngredientResolver
 
     private static EsResolvedIngredient AcceptedHeuristic(string broadCategory, string visualToken) =>
         EsResolvedIngredient.AcceptedMatch(
-            matchType: "fallback-heuristic",
+            reasonCode: "fallback-heuristic",
             broadCategory: broadCategory,
             visualToken: visualToken,
             matchedRuleId: "(heuristic)",
-            sourceLabel: "built-in");
+            matchedSource: "built-in");
 }
 
 public class EsIngredientRuleSet

@@ -73,6 +73,9 @@ namespace EternalStew
 
         private const string MeshCacheKey = "eternalstewMealMeshRefs";
 
+        /// <summary>Mesh parts tesselated by GenFoodMixMesh; a debug counter the pot resets.</summary>
+        public static int DebugPartsBuilt;
+
         private ICoreClientAPI capi;
         private Block textureSourceBlock;
 
@@ -231,6 +234,7 @@ namespace EternalStew
                     out MeshData partMeshData,
                     textureSource,
                     selectiveElements: new[] { assignment.ShapeElement });
+                DebugPartsBuilt++;
 
                 if (meshData == null)
                 {

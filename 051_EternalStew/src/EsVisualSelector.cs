@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
+using Vintagestory.GameContent;
 
 namespace EternalStew
 {
@@ -18,7 +19,7 @@ namespace EternalStew
         {
             // Rot wins over everything, so a rotten pot shows no ingredients even when stacks are
             // present.
-            if (isRotten) return new EsVisualDescriptor(EsMealVisualLayout.Rot, hasBroth, isRotten: true, System.Array.Empty<EsVisualIngredient>());
+            if (isRotten) return new EsVisualDescriptor(EsMealVisualLayout.Rot, hasBroth, rotten: true, System.Array.Empty<EsVisualIngredient>());
             if (stacks == null) return hasBroth ? new EsVisualDescriptor(EsMealVisualLayout.Soup, true, false, System.Array.Empty<EsVisualIngredient>()) : EsVisualDescriptor.Empty;
 
             // Stacks that are null, empty or lack a collectible are dropped before weighing, so
@@ -80,9 +81,21 @@ namespace EternalStew
             return new EsVisualDescriptor(layout, hasBroth, false, ingredients);
         }
 
+        /// <summary>
+        /// A served bowl's descriptor from its meal contents; the bowl always holds broth. With
+        /// convertRotten, rotten contents give the Rot layout. Otherwise rot stacks are dropped,
+        /// unless fallbackContents keeps every content stack.
+        /// </summary>
+        public static EsVisualDescriptor BuildDescriptor(ItemStack[] contents, bool convertRotten, bool fallbackContents)
+        {
+            if (convertRotten && MealMeshCache.ContentsRotten(contents)) return BuildDescriptor(contents, true, isRotten: true);
+            var stacks = fallbackContents ? contents : contents?.Where(stack => !MealMeshCache.ContentsRotten(new[] { stack })).ToArray();
+            return BuildDescriptor((IEnumerable<ItemStack>)stacks, true);
+        }
+
         private static EsMealVisualLayout ChooseLayout(EsVisualIngredient[] ingredients, bool hasBroth)
         {
-            if (ingredients == null || ingredients.Length == 0) return hasBroth ? EsMealVisualLayout.Soup : EsMealVisualLayout.Empty;
+            if (ingredients == null || ingredients.Length == 0) return hasBroth ? EsMealVisualLayout.Soup : EsMealVisualLayout.None;
 
             float meat = SumByCategory(ingredients, "meat");
             float grain = SumByCategory(ingredients, "grain");

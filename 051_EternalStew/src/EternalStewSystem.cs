@@ -41,6 +41,7 @@ public class EternalStewSystem : ModSystem
         api.RegisterBlockClass("BlockMealEternalStewBowl", typeof(BlockMealEternalStewBowl));
         api.RegisterBlockEntityClass("BlockEntityEternalStewPot", typeof(BlockEntityEternalStewPot));
         api.RegisterBlockEntityClass("BlockEntityEternalStewStove", typeof(BlockEntityEternalStewStove));
+        api.RegisterCollectibleBehaviorClass("EternalStewBowlInfo", typeof(BehaviorEternalStewBowlInfo));
     }
 
     public override void AssetsLoaded(ICoreAPI api)

@@ -214,7 +214,7 @@ public class ItemWalkingStickGas : Item
             var loc = new AssetLocation(ShapePaths[i]);
             // A missing shape leaves a null slot; rendering then keeps the default model for that
             // tier.
-            var shape = Shape.TryGet(capi, loc.WithPathAppendixOnce(".json"));
+            var shape = Vintagestory.API.Common.Shape.TryGet(capi, loc.WithPathAppendixOnce(".json"));
             if (shape == null)
             {
                 capi.Logger.Warning("[WalkingStick] Could not load shape: " + ShapePaths[i]);

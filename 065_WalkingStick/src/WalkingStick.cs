@@ -14,6 +14,20 @@ namespace WalkingStick
         private static IClientNetworkChannel cch;
         private static IServerNetworkChannel sch;
 
+        // Channels of the flame, gas and gun/blade packets; the special sticks send on them and
+        // register their own client handlers on them.
+        public static IClientNetworkChannel FlameClientChannel { get; private set; }
+        public static IServerNetworkChannel FlameServerChannel { get; private set; }
+        public static IClientNetworkChannel GasClientChannel { get; private set; }
+        public static IServerNetworkChannel GasServerChannel { get; private set; }
+        public static IClientNetworkChannel GunClientChannel { get; private set; }
+        public static IServerNetworkChannel GunServerChannel { get; private set; }
+
+        /// <summary>The server's gun settings; on the client, as the server last sent them.</summary>
+        public static WalkingStickGunConfig GunConfig { get; private set; } = new WalkingStickGunConfig();
+
+        private ICoreClientAPI capi;
+
         [ProtoContract]
         public struct AnimCmd
         {
@@ -52,6 +66,10 @@ namespace WalkingStick
             api.RegisterItemClass("ItemWalkingStickSling", typeof(ItemWalkingStickSling));
             api.RegisterItemClass("ItemWalkingStickWitch", typeof(ItemWalkingStickWitch));
             api.RegisterItemClass("ItemWalkingStickArchitect", typeof(ItemWalkingStickArchitect));
+            api.RegisterItemClass("ItemFennotraWalkingStick", typeof(ItemFennotraWalkingStick));
+            api.RegisterItemClass("ItemWalkingStickGas", typeof(ItemWalkingStickGas));
+            api.RegisterItemClass("ItemWalkingStickGun", typeof(ItemWalkingStickGun));
+            api.RegisterItemClass("ItemWalkingStickHidden", typeof(ItemWalkingStickHidden));
 
             // Start runs on both sides, so the guard inside keeps Harmony patches from being
             // applied twice in one process.
@@ -67,6 +85,17 @@ namespace WalkingStick
                            .RegisterMessageType<ConfigSync>()
                            .SetMessageHandler<ConfigSync>(OnConfigSyncClient);
 
+            FlameClientChannel = Register(capi.Network.RegisterChannel("walkingstick-flame"), FlameTypes);
+            GasClientChannel = Register(capi.Network.RegisterChannel("walkingstick-gas"), GasTypes);
+            GunClientChannel = Register(capi.Network.RegisterChannel("walkingstick-gun"), GunTypes)
+                           .SetMessageHandler<GunConfigSyncPacket>(OnGunConfigSyncClient);
+
+            this.capi = capi;
+            capi.Input.RegisterHotKey("walkingstick-drawsheathe", "Walking stick: draw or sheathe", GlKeys.G, HotkeyType.CharacterControls);
+            capi.Input.SetHotKeyHandler("walkingstick-drawsheathe", OnDrawSheatheKey);
+            capi.Input.RegisterHotKey("walkingstick-reload", "Walking stick: reload the gun", GlKeys.R, HotkeyType.CharacterControls);
+            capi.Input.SetHotKeyHandler("walkingstick-reload", OnReloadKey);
+
             clientSys = new WalkingStickClient(capi);
             lanternLightSys = new WalkingStickLanternLights(capi);
         }
@@ -78,7 +107,69 @@ namespace WalkingStick
                            .RegisterMessageType<ConfigSync>()
                            .SetMessageHandler<AnimCmd>(OnAnimCmdServer);
 
+            FlameServerChannel = Register(sapi.Network.RegisterChannel("walkingstick-flame"), FlameTypes);
+            GasServerChannel = Register(sapi.Network.RegisterChannel("walkingstick-gas"), GasTypes);
+            GunServerChannel = Register(sapi.Network.RegisterChannel("walkingstick-gun"), GunTypes)
+                           .SetMessageHandler<GunFirePacket>(ItemWalkingStickGun.OnFirePacketReceived)
+                           .SetMessageHandler<GunReloadPacket>(ItemWalkingStickGun.OnReloadPacketReceived)
+                           .SetMessageHandler<GunDrawSheathePacket>(ItemWalkingStickGun.OnDrawSheathePacketReceived)
+                           .SetMessageHandler<BladeDrawSheathePacket>(ItemWalkingStickHidden.OnDrawSheathePacketReceived);
+
+            GunConfig = WalkingStickGunConfig.LoadOrCreate(sapi);
+            ItemWalkingStickGun.SetGunConfig(GunConfig);
+            sapi.Event.PlayerNowPlaying += OnPlayerNowPlaying;
+
             serverSys = new WalkingStickServer(sapi);
+        }
+
+        private static readonly System.Type[] FlameTypes = { typeof(FlameStartPacket), typeof(FlameLoopPacket), typeof(FlameStopPacket), typeof(FlameEmptyPacket) };
+        private static readonly System.Type[] GasTypes = { typeof(GasLightStartPacket), typeof(GasLightStopPacket) };
+        private static readonly System.Type[] GunTypes = { typeof(GunFirePacket), typeof(GunReloadPacket), typeof(GunDrawSheathePacket), typeof(BladeDrawSheathePacket), typeof(GunConfigSyncPacket) };
+
+        // Both sides register the same types in the same order, so the packets decode.
+        private static T Register<T>(T channel, System.Type[] types) where T : INetworkChannel
+        {
+            foreach (var type in types) channel.RegisterMessageType(type);
+            return channel;
+        }
+
+        // Each joining player gets the server's gun settings, so its reload dialog shows the same slots.
+        private static void OnPlayerNowPlaying(IServerPlayer sp)
+        {
+            GunServerChannel?.SendPacket(new GunConfigSyncPacket
+            {
+                DisableWaddingSlot = GunConfig.DisableWaddingSlot,
+                DisablePrimingSlot = GunConfig.DisablePrimingSlot
+            }, sp);
+        }
+
+        private static void OnGunConfigSyncClient(GunConfigSyncPacket msg)
+        {
+            GunConfig = new WalkingStickGunConfig { DisableWaddingSlot = msg.DisableWaddingSlot, DisablePrimingSlot = msg.DisablePrimingSlot };
+            ItemWalkingStickGun.SetGunConfig(GunConfig);
+        }
+
+        // The held sword or gun cane asks the server to draw or sheathe it; the server decides
+        // from the player's hands.
+        private bool OnDrawSheatheKey(KeyCombination keys)
+        {
+            string path = capi.World.Player?.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible?.Code?.Path;
+            if (path == null) return false;
+            if (path == "hidden-gun" || path.StartsWith("walkingstick-gun", System.StringComparison.Ordinal))
+                GunClientChannel?.SendPacket(new GunDrawSheathePacket());
+            else if (path == "hidden-blade" || path == "walkingstick-sheathed" || path == "walkingstick-sheath")
+                GunClientChannel?.SendPacket(new BladeDrawSheathePacket());
+            else return false;
+            return true;
+        }
+
+        private bool OnReloadKey(KeyCombination keys)
+        {
+            var player = capi.World.Player;
+            var stack = player?.InventoryManager?.ActiveHotbarSlot?.Itemstack;
+            if (stack?.Collectible is not ItemWalkingStickGun gun || stack.Collectible.Code.Path != "hidden-gun") return false;
+            gun.TriggerReload(player.Entity);
+            return true;
         }
 
         public override void Dispose()

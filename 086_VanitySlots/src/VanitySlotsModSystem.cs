@@ -203,9 +203,9 @@ static class HarmonyPatches
     }
 
     /// <summary>
-    /// After the original overload runs, each non-empty vanity slot is drawn through the per-slot
-    /// overload unless clothing is hidden. The by-ref arguments are copied back from the array
-    /// because reflection writes ref results there.
+    /// Before the original overload runs, each non-empty vanity slot over armour that the original
+    /// leaves undrawn is drawn through the per-slot overload unless clothing is hidden. The by-ref
+    /// arguments are copied back from the array because reflection writes ref results there.
     /// </summary>
     private static void EntityBehaviorContainer_addGearToShape_overload(EntityBehaviorContainer __instance, ref Shape entityShape, ref bool shapeIsCloned, ref string[] willDeleteElements)
     {
@@ -217,6 +217,8 @@ static class HarmonyPatches
 
         foreach (ItemSlot item in vanityInventory)
         {
+            // A vanity item over armour that the original draws is drawn there by the per-slot swap.
+            if (__instance.Inventory is ArmorInventory armor && __instance.ShouldAddGearToShape(armor[vanityInventory.GetSlotId(item)])) continue;
             if (!item.Empty && !__instance.hideClothing)
             {
                 object[] parameters = [entityShape, item, "default", "", shapeIsCloned, willDeleteElements, null];

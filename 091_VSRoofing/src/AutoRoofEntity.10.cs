@@ -13,7 +13,6 @@ using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using Vintagestory.ServerMods;
-using Vintagestory.ServerMods.NoObf;
 using VSRoofing;
 
 namespace VSRoofing
@@ -22,7 +21,7 @@ namespace VSRoofing
     {
         public AutoSlopeInfo Info { get; protected set; } = new AutoSlopeInfo() { Slope = 3, Placement = AutoSlopePlacement.Middle };
         public AutoSlopeInfo?[] RidgeInfo { get; protected set; } = new AutoSlopeInfo?[4];
-        public (AutoSlopeCornerInfo?, AutoSlopeCornerInfo?)[] RidgeConnectInfo { get; protected set; } = new (AutoSlopeCornerInfo?, AutoSlopeCornerInfo?)[4] { (null, null), (null, null), (null, null), (null, null) };
+        public (AutoSlopeCornerInfo? i1, AutoSlopeCornerInfo? i2)[] RidgeConnectInfo { get; protected set; } = new (AutoSlopeCornerInfo?, AutoSlopeCornerInfo?)[4] { (null, null), (null, null), (null, null), (null, null) };
         public AutoRoofInfo RoofInfo { get; protected set; } = new AutoRoofInfo() { LeftBeam = true, RightBeam = true, TopBeam = false, BottomBeam = true };
 
         /// <summary>

@@ -13,7 +13,10 @@ namespace VSRoofing
     {
         Standard,
         Eave,
-        Ridge
+        Ridge,
+        Main = Standard,
+        Roof = Standard,
+        Same = Standard
     }
     public enum AutoSlopePlacement
     {
@@ -26,13 +29,19 @@ namespace VSRoofing
         None,
         Outer,
         Inner,
-        InnerRidge
+        InnerRidge,
+        Flat = None,
+        Convex = Outer,
+        Concave = Inner
     }
     public enum EaveVariant
     {
         None,
         Left,
         Right,
-        Count
+        Count,
+        Outer,
+        Both = Count,
+        Default = None
     }
 }

@@ -17,7 +17,7 @@ namespace VSRoofing
         /// visible or physical changed. It returns false without doing any work for non-roof
         /// blocks, blocks without a "side" variant, and hard-locked pieces.
         /// </summary>
-        public bool ReconfigureEntity(bool initialise = false, bool reconfigureChisel = true)
+        public bool ReconfigureEntity(bool init = false, bool reconfigureNeighbors = true, bool reconfigureChisel = true)
         {
             if (!(Block is RoofBlock)
                 || !Block.Variant.ContainsKey("side")
@@ -82,11 +82,11 @@ namespace VSRoofing
                 }
             }
 
-            // A change counts when any slope or corner field differs, or when initialise forces
+            // A change counts when any slope or corner field differs, or when init forces
             // it. For InnerRidge both ridge-corner halves are compared, each by presence and then
             // by value; for other corner types only CornerInfo is compared.
             updated = updated
-                || initialise || !oldInfo.Equals(Info)
+                || init || !oldInfo.Equals(Info)
                 || RoofCornerType != oldSlopeCorner
                 || (RoofCornerType != AutoSlopeCornerType.None && (
                     RoofCornerType == AutoSlopeCornerType.InnerRidge ?
@@ -116,9 +116,9 @@ namespace VSRoofing
             if (updated)
             {
                 // Neighbours are refreshed only when this piece's own shape changed. Each
-                // neighbour runs ReconfigureEntity with initialise false, so the cascade ends
+                // neighbour runs ReconfigureEntity with init false, so the cascade ends
                 // where no neighbour changes any further.
-                UpdateNeighbourEntities();
+                if (reconfigureNeighbors) UpdateNeighbourEntities();
                 updated = true;
                 if (reconfigureChisel)
                 {

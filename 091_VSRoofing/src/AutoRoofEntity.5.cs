@@ -640,7 +640,7 @@ namespace VSRoofing
                             // the Top placement and for neighbours in the Lower placement.
                             if (!containedBeamGenerated)
                             {
-                                if (Info.Slope < 3 && Info.Placement < AutoSlopePlacement.Top && (cornerInfo.ExtendsBottom?.Placement > AutoSlopePlacement.Lower))
+                                if (Info.Slope < 3 && Info.Placement < AutoSlopePlacement.Upper && (cornerInfo.ExtendsBottom?.Placement > AutoSlopePlacement.Lower))
                                 {
                                     float corner_stepHeight = 1f / Math.Max(4 - cornerInfo.ExtendsBottom.Value.Slope, 1);
                                     float corner_stepDepth = 1f / Math.Max(cornerInfo.ExtendsBottom.Value.Slope - 2, 1);
@@ -660,7 +660,7 @@ namespace VSRoofing
                                     beami.End = Utils.RotateAboutCenter(beami.End, RoofBlock.GetBaseRotation(Block.Variant["side"]));
                                     beams.Add(beami);
                                 }
-                                else if(Info.Slope < 3 && Info.Placement < AutoSlopePlacement.Top && (cornerInfo.ExtendsTop?.Placement > AutoSlopePlacement.Lower))
+                                else if(Info.Slope < 3 && Info.Placement < AutoSlopePlacement.Upper && (cornerInfo.ExtendsTop?.Placement > AutoSlopePlacement.Lower))
                                 {
                                     float corner_stepHeight = 1f / Math.Max(4 - cornerInfo.ExtendsTop.Value.Slope, 1);
                                     float corner_stepDepth = 1f / Math.Max(cornerInfo.ExtendsTop.Value.Slope - 2, 1);

@@ -159,7 +159,7 @@ namespace VSRoofing
 
                     // place sound
                     if (RoofBlock.AutoRoofVariants[variant].Sounds?.Place is not null)
-                        Api.World.PlaySoundAt((RoofBlock.AutoRoofVariants[variant].Sounds?.Place).Value, this.Pos, -0.5, null, 1f);
+                        Api.World.PlaySoundAt(RoofBlock.AutoRoofVariants[variant].Sounds?.Place, this.Pos, -0.5, null, 1f);
 
                     // The snow state is read before AddMaterial because the material count changes
                     // after it. Snow is reset only when the first layer goes onto a bare frame.

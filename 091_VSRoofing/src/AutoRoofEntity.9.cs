@@ -21,7 +21,7 @@ namespace VSRoofing
         public void ReconfigureChisel()
         {
             this.VoxelCuboids.Clear();
-            foreach (Cuboidf cuboidf in base.GenerateChiselBoxes())
+            foreach (Cuboidf cuboidf in GenerateChiselBoxes())
             {
                 uint voxelPositionFlags = BlockEntityMicroBlock.ToUint(
                     (int)(16f * cuboidf.X1), (int)(16f * cuboidf.Y1), (int)(16f * cuboidf.Z1),

@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using VSRoofing.GUI;
 using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -20,7 +19,6 @@ using Vintagestory.GameContent;
 using ProtoBuf;
 using System.Buffers.Binary;
 using System.Runtime.CompilerServices;
-using VSRoofing.Systems;
 using Newtonsoft.Json;
 
 namespace VSRoofing;
@@ -42,7 +40,7 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
     private ItemStack _framestack;
     
     //NOTE: Does not account for arbitrary corner connects. While this does limit combinations avaliable, I'm fairly certain it never will matter
-    public (AutoSlopeCornerInfo?, AutoSlopeCornerInfo?)? RidgeCornerInfo { get; protected set; }
+    public (AutoSlopeCornerInfo? ExtendsTop, AutoSlopeCornerInfo? ExtendsBottom)? RidgeCornerInfo { get; protected set; }
     public ItemStack Offhand;
     
     protected internal MeshData RoofMesh; // All of the faces that make up the main body (not ridges)
@@ -60,8 +58,6 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
     
     public ItemStack Plant;
 
-    private volatile List<AutoRoofMaterialCollection> _materials;
-    
     public Item Frame => FrameStack?.Item;
 
     public ItemStack FrameStack
@@ -241,7 +237,7 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
                         Info = new AutoSlopeInfo()
                         {
                             Slope = byItemStack.Attributes.GetInt("vsroofing.slope", 3),
-                            Placement = (byItemStack.Attributes.GetInt("vsroofing.slope", 3) == 3 ? AutoSlopePlacement.F3 : AutoSlopePlacement.Standard12)
+                            Placement = (byItemStack.Attributes.GetInt("vsroofing.slope", 3) == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Upper)
                         };
                         
                         SideEaveVariant = (EaveVariant)byItemStack.Attributes.GetAsInt("vsroofing.eaveVariant");
@@ -251,7 +247,7 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
                         Info = new AutoSlopeInfo()
                         {
                             Slope = byItemStack.Attributes.GetInt("vsroofing.slope", 3),
-                            Placement = (byItemStack.Attributes.GetInt("vsroofing.slope", 3) == 3 ? AutoSlopePlacement.Standard23 : AutoSlopePlacement.Standard01)
+                            Placement = (byItemStack.Attributes.GetInt("vsroofing.slope", 3) == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Lower)
                         };
                         
                         RidgeRoofInfo = new EaveVariant[4];

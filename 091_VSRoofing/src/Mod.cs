@@ -11,13 +11,6 @@ using Vintagestory.GameContent;
 using VSRoofing;
 namespace VSRoofing
 {
-    public enum ToolModePage
-    {
-        Standard,
-        AdvancedFull,
-        AdvancedSlopes
-    }
-
     public class VSRoofingModSystem : ModSystem
     {
         private const string CONFIG_FILENAME = "VSRoofingConfig.json";

@@ -1032,7 +1032,7 @@ namespace VSRoofing
 			if (be.SnowCovered > 0)
 			{
 				Block snowBlock = world.BlockAccessor.GetBlock(new AssetLocation("game:snowblock"));
-				world.PlaySoundAt((snowBlock.Sounds?.Break).Value, pos, 0, byPlayer);
+				world.PlaySoundAt(snowBlock.Sounds?.Break, pos, 0, byPlayer);
 				SpawnSnowParticles(world, pos, byPlayer);
 				// Clearing the level here does not touch any roof below. Each block in the stack
 				// is cleared with its own shovel use.
@@ -1051,7 +1051,7 @@ namespace VSRoofing
 
 			if (be.Plant != null)
 			{
-				world.PlaySoundAt((be.Plant.Block.Sounds?.Break).Value, pos, 0, byPlayer);
+				world.PlaySoundAt(be.Plant.Block.Sounds?.Break, pos, 0, byPlayer);
 				world.SpawnItemEntity(be.Plant, pos.ToVec3d());
 
 				be.Plant.Block.SpawnBlockBrokenParticles(pos, byPlayer);

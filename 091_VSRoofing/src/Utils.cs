@@ -1,3 +1,4 @@
+using System;
 using Vintagestory.API.MathTools;
 
 namespace VSRoofing;
@@ -18,7 +19,7 @@ internal static class Utils {
     /// <summary>
     /// Rotates in the horizontal plane around the block center (0.5, 0.5), leaving Y in place.
     /// </summary>
-    public static Vec3f RotateAboutCenter(Vec3f vec, float deg) {
+    public static Vec3f RotateAboutCenter(this Vec3f vec, float deg) {
         var v = vec.Clone();
         v.Sub(new Vec3f(0.5f, 0f, 0.5f));
         var v2 = v.RotatedCopy(deg);

@@ -102,9 +102,6 @@ namespace Tests.P011
             Assert.Equal(5f, hit.KnockbackStrength);
         }
 
-        /// <summary>Health of 20.</summary>
-        static void Body(EntityAgent e) => e.AddBehavior(new EntityBehaviorHealth(e));
-
         static float Health(Entity e) => e.GetBehavior<EntityBehaviorHealth>().Health;
 
         static DamageSource Hit(Entity by, EnumDamageType type = EnumDamageType.BluntAttack) => new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = by, Type = type };
@@ -121,11 +118,11 @@ namespace Tests.P011
             defiant.ReceiveDamage(Hit(wolf, EnumDamageType.Fire), 3f);
             Assert.Equal(3f, defiant.WatchedAttributes.GetFloat("onHurt"), 3);
 
-            // Champion (4) and Giantism (4) add to the 20 health, once; the size doubles, however many ticks pass.
-            var giant = Spawn(host, "drifter-normal", Body, MonsterRank.Champion, MonsterAffix.Giantism);
+            // Champion (4) and Giantism (4) add to the drifter type's 10 health, once; the size doubles, however many ticks pass.
+            var giant = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.Giantism);
             host.Tick(500);
-            Assert.Equal(28f, giant.GetBehavior<EntityBehaviorHealth>().MaxHealth);
-            Assert.Equal(28f, Health(giant));
+            Assert.Equal(18f, giant.GetBehavior<EntityBehaviorHealth>().MaxHealth);
+            Assert.Equal(18f, Health(giant));
             float size = giant.Properties.CollisionBoxSize.X;
             Assert.Equal(2 * size, giant.CollisionBox.XSize, 3);
             Assert.Equal(size + 0.3 + 0.7, giant.touchDistance, 3);
@@ -137,8 +134,7 @@ namespace Tests.P011
             using var host = Start("{ \"RustRotTotalDamage\": 2, \"RustRotDurationSeconds\": 1, \"RustRotTicksPerDuration\": 4 }");
             var burner = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.TemporalBurn);
             var player = host.Server.WorldImpl.Players[0].Entity;
-            var stability = new EntityBehaviorTemporalStabilityAffected(player);
-            player.AddBehavior(stability);
+            var stability = player.GetBehavior<EntityBehaviorTemporalStabilityAffected>();
             player.ReceiveDamage(Hit(burner), 0.2f);
             Assert.Equal(1 - 1.5 * player.WatchedAttributes.GetFloat("onHurt"), stability.OwnStability, 3);
             var wolf = Spawn(host, "wolf-male", MonsterRank.None);
@@ -148,12 +144,12 @@ namespace Tests.P011
             Assert.Equal(1.0, wolfStability.OwnStability);
 
             var rotter = Spawn(host, "drifter-normal", MonsterRank.Champion, MonsterAffix.RustRot);
-            var prey = Spawn(host, "wolf-male", Body, MonsterRank.None);
+            var prey = Spawn(host, "wolf-male", MonsterRank.None);
             prey.ReceiveDamage(Hit(rotter), 2f);
-            // The hit, then the first of four ticks of 0.5 every 250 ms.
-            Assert.Equal(20f - 2f - 0.5f, Health(prey), 3);
+            // The wolf type's 12 health: the hit, then the first of four ticks of 0.5 every 250 ms.
+            Assert.Equal(12f - 2f - 0.5f, Health(prey), 3);
             host.Tick(2000);
-            Assert.Equal(16f, Health(prey), 3);
+            Assert.Equal(8f, Health(prey), 3);
         }
 
         [Fact]
@@ -164,7 +160,6 @@ namespace Tests.P011
             EntityBehaviorTaskAI ai = null;
             var treasure = Spawn(host, "drifter-deep", e =>
             {
-                Body(e);
                 e.AddBehavior(ai = new EntityBehaviorTaskAI(e));
                 ai.TaskManager.AddTask(new AiTaskFleeEntity(e, JsonObject.FromJson("{priority:1.5}"), null));
                 ai.TaskManager.AddTask(new AiTaskMeleeAttack(e, JsonObject.FromJson("{priority:2}"), null));
@@ -175,7 +170,7 @@ namespace Tests.P011
             var plain = Spawn(host, "drifter-deep", e => e.AddBehavior(new EntityBehaviorTaskAI(e)), MonsterRank.Treasure);
 
             host.Tick(100);
-            Assert.Equal(32f, treasure.GetBehavior<EntityBehaviorHealth>().MaxHealth);
+            Assert.Equal(10f + 12f, treasure.GetBehavior<EntityBehaviorHealth>().MaxHealth);
             Assert.Equal(99f, Assert.Single(ai.TaskManager.AllTasks).Priority);
             // The player stands 10 blocks north: it heads south.
             Assert.True(plain.Controls.Forward);

@@ -170,8 +170,8 @@ namespace Tests.P014
             var bowl = new BlockLiquidContainerBase { Code = new AssetLocation("game:bowl-fired"), Attributes = JsonObject.FromJson("{canDrinkFrom:true}") };
             bowl.CollectibleBehaviors = new[] { (CollectibleBehavior)Activator.CreateInstance(host.Server.ClassRegistry.GetCollectibleBehaviorClass("TeaBuff"), bowl) };
             host.Server.WorldImpl.AddBlock(bowl);
-            var body = new EntityBehaviorBodyTemperature(player.Entity) { CurBodyTemperature = 30 };
-            player.Entity.AddBehavior(body);
+            var body = player.Entity.GetBehavior<EntityBehaviorBodyTemperature>();
+            body.CurBodyTemperature = 30;
             var slot = player.InventoryManager.ActiveHotbarSlot;
             slot.Itemstack = new ItemStack(bowl);
             bowl.SetContents(slot.Itemstack, new[] { w.Hot(w.Tea, 300, 80) });
@@ -179,12 +179,12 @@ namespace Tests.P014
             bowl.OnHeldInteractStop(1f, slot, player.Entity, null, null);
             Assert.Equal(200, bowl.GetContent(slot.Itemstack).StackSize);
             Assert.True(CoffeeWarmthSystem.IsTeaBuffActive(player.Entity));
-            // The warmth lasts five real seconds, a degree each second; then the body is left alone.
+            // The warmth lasts five real seconds, a degree each second; then only the body's own slow return to normal goes on.
             host.Tick(10000);
             Assert.InRange(body.CurBodyTemperature, 34f, 35f);
             float warmed = body.CurBodyTemperature;
             host.Tick(5000);
-            Assert.Equal(warmed, body.CurBodyTemperature);
+            Assert.InRange(body.CurBodyTemperature, warmed, warmed + 0.1f);
         }
 
         [Fact]

@@ -153,9 +153,8 @@ namespace Tests.P021
         {
             using var host = StartWithClasses();
             var ann = host.Join("Ann");
-            var skin = new EntityBehaviorExtraSkinnable(ann.Entity);
+            var skin = ann.Entity.GetBehavior<EntityBehaviorExtraSkinnable>();
             skin.SetAvailableSkinParts(new[] { new SkinnablePart { Code = "hairbase", Variants = new[] { new SkinnablePartVariant { Code = "short" } } } });
-            ann.Entity.AddBehavior(skin);
             host.Tick(100);
 
             Select(host, new TraitsSelectPacket { ClassCode = "hunter", Skin = new() { ["hairbase"] = "short", ["eyes"] = "blue" } });

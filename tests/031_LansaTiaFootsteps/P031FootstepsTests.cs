@@ -32,17 +32,17 @@ namespace Tests.P031
         {
             var anims = AnimatedPlayer("Bob", out var bob);
 
-            bob.Controls.Backward = true;
+            host.Client.PerformAction(EnumEntityAction.Backward, true);
             host.Tick(50);
             Assert.True(anims.IsAnimationActive("walkback"));
 
-            bob.Controls.Backward = false;
-            bob.Controls.Left = true;
+            host.Client.PerformAction(EnumEntityAction.Backward, false);
+            host.Client.PerformAction(EnumEntityAction.Left, true);
             host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback"));
             Assert.True(anims.IsAnimationActive("walkleft"));
 
-            bob.Controls.Forward = true;
+            host.Client.PerformAction(EnumEntityAction.Forward, true);
             host.Tick(50);
             Assert.False(anims.IsAnimationActive("walkback", "walkleft", "walkright"));
         }

@@ -88,27 +88,27 @@ namespace Tests.P034
         {
             using var rig = new Rig();
             rig.MainHand.Itemstack = new ItemStack(rig.Item);
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.Equal(new[] { "registered", "select True", "tick True" }, rig.Item.Log);
 
             rig.Item.Log.Clear();
             rig.MainHand.Itemstack.Attributes.SetInt("durability", 5);
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.Equal(new[] { "tick True" }, rig.Item.Log);
 
             rig.Item.Log.Clear();
             rig.MainHand.Itemstack.Attributes.SetString("mode", "fire");
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.Equal(new[] { "deselect True", "select True", "tick True" }, rig.Item.Log);
 
             rig.Item.Log.Clear();
             rig.Behavior.SetItemChanged(true);
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.Equal(new[] { "deselect True", "select True", "tick True" }, rig.Item.Log);
 
             rig.Item.Log.Clear();
             rig.MainHand.Itemstack = null;
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.Equal(new[] { "deselect True" }, rig.Item.Log);
         }
 
@@ -117,14 +117,14 @@ namespace Tests.P034
         {
             using var rig = new Rig();
             rig.MainHand.Itemstack = new ItemStack(rig.Item);
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             rig.Behavior.SuppressRMB = true;
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.False(rig.Host.Client.InputImpl.TriggerInWorldAction(EnumEntityAction.RightMouseDown, true));
             rig.Host.Client.InputImpl.TriggerInWorldAction(EnumEntityAction.RightMouseDown, false);
 
             rig.MainHand.Itemstack = null;
-            rig.Entity.OnGameTick(0.05f);
+            rig.Host.Tick(50);
             Assert.False(rig.Behavior.SuppressRMB);
             Assert.True(rig.Host.Client.InputImpl.TriggerInWorldAction(EnumEntityAction.RightMouseDown, true));
         }

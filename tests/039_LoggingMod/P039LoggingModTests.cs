@@ -467,6 +467,136 @@ namespace Tests.P039
             Assert.Equal(("supportbeam-pine", cfg.PrimitiveSplittingLogBeamYield), (beams.Collectible.Code.Path, beams.StackSize));
         }
 
+        [Fact]
+        public void PlankAndAdvancedFramesUpgradeIntoTheirSawhorseAndRackFrames()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var w = h.Server.WorldImpl;
+                foreach (var (code, cls) in new[] { ("plankframe-pine-north", typeof(BlockPlankFrame)), ("standardsawhorseframe-pine-north", typeof(BlockStandardSawhorseFrame)),
+                    ("advancedsawhorseframea-pine-north", typeof(BlockAdvancedSawhorseFrameA)), ("advancedsawhorseframeb-pine-north", typeof(BlockAdvancedSawhorseFrameB)), ("sawhorseadvanced-pine-north", typeof(BlockSawhorseAdvanced)) })
+                {
+                    var b = (Block)Activator.CreateInstance(cls);
+                    b.Code = new AssetLocation("loggingmod", code);
+                    b.VariantStrict["wood"] = "pine"; b.VariantStrict["side"] = "north";
+                    w.AddBlock(b);
+                }
+                w.AddBlock(new Block { Code = new AssetLocation("game:debarkedlog-pine-ud") });
+                w.AddItem(new Item { Code = new AssetLocation("game:rod-iron") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            BlockPos Place(string code, int n) { var at = Stump.UpCopy(3).AddCopy(3 * n, 0, 0); world.BlockAccessor.SetBlock(Get<Block>(host, code).BlockId, at); return at; }
+            bool Use(BlockPos at) => world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, new BlockSelection { Position = at });
+
+            var logsFrame = Place("loggingmod:plankframe-pine-north", 0);
+            hand.Itemstack = new ItemStack(Get<Block>(host, "game:debarkedlog-pine-ud"), 1);
+            Assert.False(Use(logsFrame));
+            hand.Itemstack.StackSize = 3;
+            Assert.True(Use(logsFrame));
+            Assert.Equal("loggingmod:standardsawhorseframe-pine-north", world.BlockAccessor.GetBlock(logsFrame).Code.ToString());
+            Assert.Equal(1, hand.StackSize);
+
+            var rodsFrame = Place("loggingmod:plankframe-pine-north", 1);
+            hand.Itemstack = new ItemStack(Get<Item>(host, "game:rod-iron"), 4);
+            Assert.True(Use(rodsFrame));
+            Assert.Equal("loggingmod:storagerackframe-pine-north", world.BlockAccessor.GetBlock(rodsFrame).Code.ToString());
+            Assert.True(hand.Empty);
+
+            var advanced = Place("loggingmod:advancedsawhorseframea-pine-north", 2);
+            hand.Itemstack = new ItemStack(Get<Item>(host, "game:rod-iron"), 4);
+            Assert.True(Use(advanced));
+            var frameB = world.BlockAccessor.GetBlock(advanced);
+            Assert.Equal("loggingmod:advancedsawhorseframeb-pine-north", frameB.Code.ToString());
+            var bind = typeof(BlockAdvancedSawhorseFrameB).GetField("NailBind", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            bind.GetType().GetField("_suppressStartUntilMs", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bind, 0L);
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(Get<Item>(host, "game:hammer-iron"));
+            hand.Itemstack = new ItemStack(Get<Item>(host, "game:metalnailsandstrips-iron"), 20);
+            var sel = new BlockSelection { Position = advanced };
+            Assert.True(frameB.OnBlockInteractStart(world, player, sel));
+            frameB.OnBlockInteractStop(3f, world, player, sel);
+            Assert.Equal("loggingmod:sawhorseadvanced-pine-north", world.BlockAccessor.GetBlock(advanced).Code.ToString());
+            Assert.True(hand.Empty);
+        }
+
+        [Fact]
+        public void HeatingRackFrameBoundWithRopeBecomesAResinRackAboveIt()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var frame = new BlockHeatingRackFrame { Code = new AssetLocation("loggingmod:heatingrackframe-fire-north") };
+                frame.VariantStrict["color"] = "fire"; frame.VariantStrict["side"] = "north";
+                h.Server.WorldImpl.AddBlock(frame);
+                h.Server.WorldImpl.AddBlock(new BlockResinRack { Code = new AssetLocation("loggingmod:resinrack-fire-north"), EntityClass = "ResinRack" });
+                h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:rope") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var at = Stump.UpCopy(3);
+            var frame = Get<Block>(host, "loggingmod:heatingrackframe-fire-north");
+            world.BlockAccessor.SetBlock(frame.BlockId, at);
+            var sel = new BlockSelection { Position = at };
+            var bind = typeof(BlockHeatingRackFrame).GetField("RopeBind", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            bind.GetType().GetField("_suppressStartUntilMs", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(bind, 0L);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:rope"), 6);
+
+            Assert.True(frame.OnBlockInteractStart(world, player, sel));
+            frame.OnBlockInteractStop(3f, world, player, sel);
+            Assert.Equal(0, world.BlockAccessor.GetBlock(at).BlockId);
+            Assert.Equal("loggingmod:resinrack-fire-north", world.BlockAccessor.GetBlock(at.UpCopy()).Code.ToString());
+            Assert.IsType<BEResinRack>(world.BlockAccessor.GetBlockEntity(at.UpCopy()));
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+        }
+
+        [Fact]
+        public void StandardSawhorseAndAdvancedSplittingLogGiveTheirConfiguredYields()
+        {
+            using var host = TestHost.Start(typeof(LoggingMod.Core), "039_LoggingMod", h =>
+            {
+                AddGameContent(h.Server);
+                var w = h.Server.WorldImpl;
+                w.AddBlock(new BlockSawhorseStandard { Code = new AssetLocation("loggingmod:sawhorsestandard-pine-copper-north"), EntityClass = "Workstation" });
+                w.AddBlock(new BlockAdvancedSplittingLog { Code = new AssetLocation("loggingmod:advancedsplittinglog-pine"), EntityClass = "Workstation" });
+                w.AddBlock(new Block { Code = new AssetLocation("game:debarkedlog-pine-ud") });
+                w.AddItem(new Item { Code = new AssetLocation("game:firewood") });
+                w.AddBlock(new Block { Code = new AssetLocation("game:supportbeam-pine") });
+            });
+            var player = host.Join("P039");
+            var world = host.Server.World;
+            var cfg = LoggingConfig.Current;
+            ItemStack Work(BlockPos at, string tool, bool hammer)
+            {
+                var sel = new BlockSelection { Position = at };
+                var station = world.BlockAccessor.GetBlock(at);
+                player.Entity.LeftHandItemSlot.Itemstack = hammer ? new ItemStack(Get<Item>(host, "game:hammer-iron")) : null;
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, tool));
+                int before = Dropped(host).Length;
+                Assert.True(station.OnBlockInteractStart(world, player, sel));
+                station.OnBlockInteractStop(1f, world, player, sel);
+                return Dropped(host).Skip(before).Single();
+            }
+            void Load(BlockPos at, string block)
+            {
+                world.BlockAccessor.SetBlock(Get<Block>(host, block).BlockId, at);
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "game:log-placed-pine-ud"), 3);
+                Assert.True(world.BlockAccessor.GetBlock(at).OnBlockInteractStart(world, player, new BlockSelection { Position = at }));
+            }
+
+            var standard = Stump.UpCopy(3);
+            Load(standard, "loggingmod:sawhorsestandard-pine-copper-north");
+            Assert.Equal(cfg.StandardSawhorsePlankYield, Work(standard, "game:saw-flint", false).StackSize);
+            var debarked = Work(standard, "game:axe-felling-flint", true);
+            Assert.Equal(("debarkedlog-pine-ud", cfg.StandardSawhorseDebarkYield), (debarked.Collectible.Code.Path, debarked.StackSize));
+
+            var splitting = Stump.UpCopy(6);
+            Load(splitting, "loggingmod:advancedsplittinglog-pine");
+            Assert.Equal(cfg.AdvancedSplittingLogFirewoodYield, Work(splitting, "game:axe-felling-flint", false).StackSize);
+            Assert.Equal(cfg.AdvancedSplittingLogBeamYield, Work(splitting, "game:saw-flint", false).StackSize);
+        }
+
         static BEResinRack RackOverFire(GameHost host, IServerPlayer player, float fireTemperature)
         {
             var world = host.Server.World;

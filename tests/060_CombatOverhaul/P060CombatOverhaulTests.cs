@@ -90,6 +90,25 @@ namespace Tests.P060
             Assert.Equal(7, host.Client.ModLoader.GetModSystem<PlayerInventoryLibSystem>().SlotIcons.Count);
         }
 
+        [Theory]
+        [InlineData("{ ArmorSystemEnabled: false }", false, 17)]
+        [InlineData("{ ExtendedCharacterInventory: false }", true, 0)]
+        public void ConfigFlagsTurnOffTheArmorOrTheWholeExtendedInventory(string config, bool wearsArmorInventory, int gearSlots)
+        {
+            using var host = TestHost.Start(typeof(CombatOverhaulSystem), Part, h =>
+            {
+                h.AddMod(typeof(CharacterSlotsSystem).Assembly, Path.Combine(TestHost.RepoRoot, "stubs", "PlayerInventoryLib"));
+                Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig"));
+                File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", CombatOverhaulSystem.ConfigFile), config);
+            });
+            host.Join("Knight");
+            var slots = host.Server.ModLoader.GetModSystem<CharacterSlotsSystem>();
+
+            Assert.DoesNotContain(slots.Slots.Keys, k => k.StartsWith("combatoverhaul:armor-"));
+            Assert.Equal(gearSlots, slots.Slots.Keys.Count(k => k.StartsWith("combatoverhaul:gear-")));
+            Assert.Equal(wearsArmorInventory, Knight(host).Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName) is ArmorInventory);
+        }
+
         [Fact]
         public void CoSlotsOnlyFitMatchingArmorAndGearWithoutOverlap()
         {
@@ -126,6 +145,7 @@ namespace Tests.P060
             knight.Hotbar(0).Itemstack = new ItemStack(shirt);
             Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Skin, DamageZone.Torso));
             Assert.Equal(new[] { "game:vest", "game:shirt" }, Call<IEnumerable<ItemSlot>>(Compat, "GetNotEmptyArmorSlots", knight.Player, DamageZone.Torso).Select(s => s.Itemstack.Collectible.Code.ToString()));
+            Assert.Equal(new[] { "game:shirt", "game:vest" }, Call<IEnumerable<ItemSlot>>(Compat, "GetWearableSlots", knight.Entity).Select(s => s.Itemstack.Collectible.Code.ToString()).OrderBy(c => c));
 
             var worn = inv.GetSlot("combatoverhaul:armor-outer-torso");
             worn.Itemstack.Attributes.SetFloat(QuenchableStatUtil.ProtectionMultiplierAttribute, 1.5f);

@@ -47,6 +47,9 @@ namespace Tests.P074
             Assert.True(composer.Composed);
             Assert.False(composer.GetSlotGrid("trashslotgrid").KeyboardControlEnabled);
             Assert.Same(Trash(host.Client.WorldImpl.Player), composer.GetSlotGrid("trashslotgrid").inventory);
+            // The empty slot's trash-can icon is the part's own asset.
+            var icon = (Vintagestory.API.Client.LoadedTexture)typeof(TrashSlotGui).GetField("mBgTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hud);
+            Assert.NotEqual(0, icon.TextureId);
 
             Assert.False(hud.TryClose());
             hud.OnRenderGUI(0.05f);

@@ -31,9 +31,7 @@ namespace Tests.P075
         {
             host = TestHost.Start(typeof(RestfulSitModSystem), "075_RestfulSit", beforeStart);
             player = host.Join("Bob").Entity;
-            var hunger = new EntityBehaviorHunger(player);
-            player.AddBehavior(hunger);
-            return hunger;
+            return player.GetBehavior<EntityBehaviorHunger>();
         }
 
         [Fact]

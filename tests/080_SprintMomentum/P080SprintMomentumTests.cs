@@ -31,7 +31,6 @@ namespace Tests.P080
             var player = host.Join("Bob").Entity;
             var rock = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock"), BlockMaterial = EnumBlockMaterial.Stone });
             host.Server.World.BlockAccessor.SetBlock(rock.BlockId, player.ServerPos.AsBlockPos.AddCopy(0, -1, 0));
-            player.AddBehavior(new EntityBehaviorControlledPhysics(player));
             player.OnGround = true;
             player.Controls.WalkVector.Set(0.1, 0, 0);
 

@@ -74,8 +74,7 @@ namespace Tests.P085
             using var host = Start();
             host.Join("P085");
             var entity = host.Client.WorldImpl.Player.Entity;
-            var skin = new EntityBehaviorExtraSkinnable(entity);
-            entity.AddBehavior(skin);
+            var skin = entity.GetBehavior<EntityBehaviorExtraSkinnable>();
             var helmet = Stack(host, "game:armor-head-plate");
             var shirt = Stack(host, "game:clothes-upperbody-shirt");
             var bag = Stack(host, "game:backpack");

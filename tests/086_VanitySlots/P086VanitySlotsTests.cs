@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using CombatOverhaul.Armor;
+using CombatOverhaul.DamageSystems;
 using CombatOverhaul.Vanity;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
@@ -62,7 +63,20 @@ namespace Tests.P086
                 var drawn = Tesselate(player).GearOnShape.Select(s => s.Collectible.Code.ToString()).ToList();
                 Assert.DoesNotContain("game:armor-head-plate", drawn);
                 Assert.DoesNotContain("game:armor-body-plate", drawn);
-                Assert.Contains("game:hat-tricorn", drawn);
+                Assert.Single(drawn, "game:hat-tricorn");
+            }
+        }
+
+        [Fact]
+        public void VanityItemOverAnEmptyArmourSlotIsDrawnUnlessClothingIsHidden()
+        {
+            var (host, player, _, vanity) = Start();
+            using (host)
+            {
+                vanity[ArmorInventory.IndexFromArmorType(ArmorLayers.Outer, DamageZone.Torso)].Itemstack = Stack(host, "game:cape");
+                Assert.Equal(new[] { "game:cape" }, Tesselate(player).GearOnShape.Select(s => s.Collectible.Code.ToString()));
+                player.Entity.GetBehavior<EntityBehaviorPlayerInventory>().hideClothing = true;
+                Assert.Empty(Tesselate(player).GearOnShape);
             }
         }
 
@@ -85,8 +99,7 @@ namespace Tests.P086
             var (host, player, armor, vanity) = Start();
             using (host)
             {
-                var skin = new EntityBehaviorExtraSkinnable(player.Entity);
-                player.Entity.AddBehavior(skin);
+                var skin = player.Entity.GetBehavior<EntityBehaviorExtraSkinnable>();
                 armor[21].Itemstack = Stack(host, "game:armor-feet-plate");
                 vanity[21].Itemstack = Stack(host, "game:boots-leather");
                 Shape shape = new Shape();

@@ -25,9 +25,7 @@ namespace Tests.P089
         {
             var player = host.Join("P089");
             host.Server.WorldImpl.BlockAccessorImpl.Climate.Temperature = climate;
-            var behavior = new EntityBehaviorBodyTemperature(player.Entity);
-            player.Entity.AddBehavior(behavior);
-            behavior.Initialize(null, new JsonObject(JObject.Parse("{defaultBodyTemperature: 37}")));
+            var behavior = player.Entity.GetBehavior<EntityBehaviorBodyTemperature>();
             // Entity ids start over in each host, and the patch keeps its managers by id across hosts: the despawn drops one left by an earlier test.
             behavior.OnEntityDespawn(null);
             return (player, behavior);

@@ -33,9 +33,7 @@ namespace Tests.P096
         {
             var e = host.Join(name).Entity;
             e.TeleportTo(new Vec3d(X, Y + dy, Z));
-            var b = new EntityBehaviorTemporalStabilityAffected(e);
-            e.AddBehavior(b);
-            return b;
+            return e.GetBehavior<EntityBehaviorTemporalStabilityAffected>();
         }
 
         [Fact]

@@ -739,7 +739,7 @@ namespace AdAstra.Rendering
         /// Decide whether a given celestial object should be rendered as an "unresolved" star billboard
         /// based on its zoom-adjusted angular size relative to the configured disk resolution threshold.
         ///
-        /// Only point-source-like objects (Star, Nebula, PlanetaryMoon) can be unresolved.
+        /// Only point-source-like objects (Star, DeepSpaceObject, PlanetaryMoon) can be unresolved.
         /// </summary>
         private static bool ShouldRenderAsUnresolvedStar(
             CelestialObjectDefinition definition,
@@ -748,7 +748,7 @@ namespace AdAstra.Rendering
             bool eligible = definition.Type switch
             {
                 CelestialObjectType.Star => true,
-                CelestialObjectType.Nebula => true,
+                CelestialObjectType.DeepSpaceObject => true,
                 CelestialObjectType.PlanetaryMoon => true,
                 _ => false,
             };

@@ -364,7 +364,7 @@ if (celestialObject.Definition.MotionModel == CelestialMotionModel.BeaconRelativ
 ResolveCelestialEquatorialCoordinates(celestialObject, observerLatitudeRad, localSiderealRad, playerX, playerY, playerZ, totalDays, out var rightAscensionRad, out var declinationRad);
 var hourAngleRad = NormalizeRadians(localSiderealRad - rightAscensionRad);
 // The beacon check here is always true, since beacons have already returned above.
-if (celestialObject.Definition.MotionModel != CelestialMotionModel.BeaconRelative && ConfigLoader.Config.CelestialNorthAlignment == CelestialNorthAlignment.GalacticPole)
+if (celestialObject.Definition.MotionModel != CelestialMotionModel.BeaconRelative && ConfigLoader.Config.CelestialNorthAlignment == CelestialNorthAlignmentMode.SolarPlane)
 {
     EquatorialToWorldDirection(hourAngleRad, declinationRad, skyFrame, out worldX, out worldY, out worldZ);
     return;
@@ -558,12 +558,12 @@ foreach (var celestialObject in celestialObjects)
     }
 
     var layer = ResolveDisplayLayer(celestialObject.Definition);
-    if (phase == CelestialRenderPhase.Background && layer == CelestialDisplayLayer.Near)
+    if (phase == CelestialRenderPhase.BeforeSunMoon && layer == CelestialDisplayLayer.Near)
     {
         continue;
     }
 
-    if (phase != CelestialRenderPhase.Background && layer != CelestialDisplayLayer.Near)
+    if (phase != CelestialRenderPhase.BeforeSunMoon && layer != CelestialDisplayLayer.Near)
     {
         continue;
     }

@@ -717,7 +717,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
         // In VanillaSolar mode the pole comes from the game's sun path. Latitude is then
         // re-derived as asin(poleY); for example, poleY 0.5 gives 30 degrees. That latitude is
         // also cached for the sextant HUD.
-        if (ConfigLoader.Config.CelestialNorthAlignment == AdAstra.Config.CelestialNorthAlignment.VanillaSolar &&
+        if (ConfigLoader.Config.CelestialNorthAlignment == AdAstra.Config.CelestialNorthAlignmentMode.SolarPlane &&
             TryResolveCachedSolarPole(
                 playerX,
                 playerY,

@@ -272,7 +272,7 @@ namespace AdAstra.Rendering
         private double ResolveObserverLatitudeRadians(double worldZ)
         {
             // In Vanilla alignment with a cached solar latitude, worldZ is ignored.
-            if (ConfigLoader.Config.CelestialNorthAlignment == CelestialNorthAlignment.Vanilla && cachedSolarLatitudeRad != null)
+            if (ConfigLoader.Config.CelestialNorthAlignment == CelestialNorthAlignmentMode.SolarPlane && cachedSolarLatitudeRad != null)
                 return cachedSolarLatitudeRad.Value;
 
             return Celestial.RelativeSkyCoordinates.ResolveRelativeLatitudeRadians(capi.World, worldZ);

@@ -350,9 +350,9 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
         var skyFrame = ResolveSkyFrame(observerLatitudeRad, playerPos.X, animationHours, playerPos.Z);
         AtlasData? activeAtlas = modSystem.GetActiveAtlasData(capi);
         RenderExplicitCelestialObjectsUsingSunContract(modSystem.GetVisibleCelestialObjectsNow(capi), visibilityFactor, skyFrame, observerLatitudeRad, localSiderealRad, playerPos.X, animationHours, playerPos.Z, sunMoonRenderer, phase, activeAtlas);
-        // Ambient background layers are drawn only in the AmbientStars phase; explicit objects
+        // Ambient background layers are drawn only in the BeforeSunMoon phase; explicit objects
         // above are drawn in every phase.
-        if (phase == CelestialRenderPhase.AmbientStars)
+        if (phase == CelestialRenderPhase.BeforeSunMoon)
         {
             RenderMilkyWayLayer(visibilityFactor, skyFrame, localSiderealRad, animationHours, sunMoonRenderer);
             RenderMeteorShowersUsingSunContract(modSystem.GetVisibleCelestialObjectsNow(capi), deltaTime, visibilityFactor, skyFrame, observerLatitudeRad, localSiderealRad, playerPos.X, animationHours, playerPos.Z, sunMoonRenderer);
@@ -461,7 +461,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
                     ConfigLoader.Config.SelectedCelestialPathDebugPastHours,
                     ConfigLoader.Config.SelectedCelestialPathDebugFutureHours,
                     ConfigLoader.Config.SelectedCelestialPathDebugSamples,
-                    isSelectedTarget: true);
+                    persistentSelection: true);
             }
         }
 
@@ -481,7 +481,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
                     ConfigLoader.Config.CelestialPathDebugPastHours,
                     ConfigLoader.Config.CelestialPathDebugFutureHours,
                     ConfigLoader.Config.CelestialPathDebugSamples,
-                    isSelectedTarget: false);
+                    persistentSelection: false);
             }
 
             RenderHoverLabel(ResolveCelestialDebugLabel(hoveredCelestialObject.Value), mouseX + 16f, mouseY + 14f);

@@ -295,7 +295,7 @@ internal class BECoinpressAutofeeder : BlockEntityContainer
             else
             {
                 var targetSlot = player.GetBestSuitedInventorySlot(_inventory, PlanchetSlot);
-                PlanchetSlot.TryPutIntoOrDrop(targetSlot, Api.World, Pos.ToVec3d(), count: PlanchetSlot.StackSize);
+                PlanchetSlot.TryPutIntoOrDrop(targetSlot, Api.World, Pos.ToVec3d(), quantity: PlanchetSlot.StackSize);
             }
             
             MarkDirty();

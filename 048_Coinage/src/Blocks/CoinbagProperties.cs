@@ -1,7 +1,5 @@
 using Coinage.BlockEntities;
 using Coinage.Extensions;
-using Coinage.Font;
-using Coinage.Gui.GuiComposers;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using Coinage.Database.Entities;
 using Microsoft.Data.Sqlite;
-using Coinage.Classes.Exceptions;
 
 namespace Coinage.Database
 {

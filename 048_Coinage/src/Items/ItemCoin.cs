@@ -180,6 +180,12 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
             entity.AnimManager.StopAnimation(CoinAnimationName);
     }
 
+    public override void OnLoaded(ICoreAPI api)
+    {
+        base.OnLoaded(api);
+        _capi = api as ICoreClientAPI;
+    }
+
     public override void OnUnloaded(ICoreAPI api)
     {
         base.OnUnloaded(api);

@@ -43,7 +43,7 @@ internal sealed class ItemPunch : Item
 
         // Icons are built once and cached, then disposed in OnUnloaded. The entry order must match
         // the CoinVariants names and the recipe toolMode values.
-        return ObjectCacheUtil.GetOrCreate(capi, ToolModeCacheKey, () =>
+        return ObjectCacheUtil.GetOrCreate<SkillItem[]>(capi, ToolModeCacheKey, () =>
         {
             string[] names = GetToolModeNames();
 

@@ -1,6 +1,5 @@
 using Coinage.Extensions;
 using Coinage.Items;
-using Coinage.Patches.CompatibilityPatches;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Coinage.Extensions;
-using Coinage.Patches.CompatibilityPatches;
 using HarmonyLib;
 using Vintagestory.API.Common;
 using Vintagestory.GameContent;

@@ -44,6 +44,15 @@ namespace Vintagestory.API.Client
             ctx.SetSourceRGBA(Color[0], Color[1], Color[2], Color.Length > 3 ? Color[3] : 1);
         }
 
+        /// <summary>Sizes the bounds to the text (one line when wrapping is off); with onlyGrow it never shrinks them.</summary>
+        public void AutoBoxSize(string text, ElementBounds bounds, bool onlyGrow = false)
+        {
+            var ext = GetTextExtents(text);
+            double w = ext.XAdvance, h = UnscaledFontsize * LineHeightMultiplier * System.Math.Max(1, (text ?? "").Split('\n').Length);
+            bounds.fixedWidth = onlyGrow ? System.Math.Max(bounds.fixedWidth, w) : w;
+            bounds.fixedHeight = onlyGrow ? System.Math.Max(bounds.fixedHeight, h) : h;
+        }
+
         /// <summary>The size of the text in this font, measured by Cairo.</summary>
         public TextExtents GetTextExtents(string text)
         {

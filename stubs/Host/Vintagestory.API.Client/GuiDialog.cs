@@ -36,6 +36,8 @@ namespace Vintagestory.API.Client
         public virtual string DebugName => GetType().Name;
         public virtual EnumDialogType DialogType => EnumDialogType.Dialog;
         public virtual double DrawOrder => 0.1;
+        /// <summary>The order in which open dialogs are offered input (lower first).</summary>
+        public virtual double InputOrder => 0.5;
         public virtual bool Focused => focused;
         public virtual bool Focusable => true;
         public virtual bool PrefersUngrabbedMouse => true;
@@ -45,6 +47,7 @@ namespace Vintagestory.API.Client
         public virtual bool CaptureRawMouse() => false;
         public virtual bool DisableMouseGrab => false;
         public virtual bool UnregisterOnClose => false;
+        public virtual bool ShouldReceiveRenderEvents() => opened;
         public virtual bool ShouldReceiveKeyboardEvents() => focused;
         public virtual bool ShouldReceiveMouseEvents() => IsOpened();
         public virtual float ZSize => 150;

@@ -14,7 +14,11 @@ namespace Vintagestory.API.Client
         {
             Inventory = inventory;
             BlockEntityPosition = blockEntityPos;
+            IsDuplicate = capi.Gui.OpenedGuis.Exists(g => g is GuiDialogBlockEntity d && d.BlockEntityPosition != null && d.BlockEntityPosition.Equals(blockEntityPos));
         }
+
+        /// <summary>A dialog for the same block is open already.</summary>
+        public bool IsDuplicate { get; }
 
         public override void OnGuiOpened() => capi.World.Player?.InventoryManager.OpenInventory(Inventory);
         public override void OnGuiClosed() => capi.World.Player?.InventoryManager.CloseInventory(Inventory);

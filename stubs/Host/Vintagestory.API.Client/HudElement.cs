@@ -7,5 +7,6 @@ namespace Vintagestory.API.Client
         protected HudElement(ICoreClientAPI capi) : base(capi) { }
         public override EnumDialogType DialogType => EnumDialogType.HUD;
         public override bool Focusable => false;
+        public override string ToggleKeyCombinationCode => null;
     }
 }

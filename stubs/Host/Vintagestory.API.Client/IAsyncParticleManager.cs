@@ -7,5 +7,7 @@ namespace Vintagestory.API.Client
     public interface IAsyncParticleManager
     {
         int Spawn(IParticlePropertiesProvider particleProperties);
+        /// <summary>The blocks around the ticking position, read off the main thread.</summary>
+        IBlockAccessor BlockAccess { get; }
     }
 }

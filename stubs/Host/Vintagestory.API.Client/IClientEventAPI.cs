@@ -10,6 +10,7 @@ namespace Vintagestory.API.Client
     public delegate void KeyEventDelegate(KeyEvent e);
     public delegate void ChatLineDelegate(int groupId, ref string message, ref EnumHandling handled);
     public delegate void MouseEventDelegate(MouseEvent e);
+    public delegate void MouseWheelEventDelegate(MouseWheelEventArgs e);
 
     public interface IClientEventAPI : IEventAPI
     {
@@ -30,9 +31,11 @@ namespace Vintagestory.API.Client
         event MouseEventDelegate MouseDown;
         event MouseEventDelegate MouseUp;
         event MouseEventDelegate MouseMove;
+        event MouseWheelEventDelegate MouseWheelMove;
         event IsPlayerReadyDelegate IsPlayerReady;
         event ChatLineDelegate OnSendChatMessage;
         event Func<ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
+        event ChunkDirtyDelegate ChunkDirty;
         void RegisterRenderer(IRenderer renderer, EnumRenderStage renderStage, string profilingName = null);
         void UnregisterRenderer(IRenderer renderer, EnumRenderStage renderStage);
     }

@@ -14,6 +14,8 @@ namespace Vintagestory.API.Client
         void SendEntityPacket(long entityid, int packetId, byte[] data = null);
         /// <summary>A packet to the server's block entity at the position (its OnReceivedClientPacket).</summary>
         void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null);
+        /// <summary>A raw packet (e.g. an inventory slot click) to the block entity there.</summary>
+        void SendBlockEntityPacket(int x, int y, int z, object packetClient);
         EnumChannelState GetChannelState(string channelName);
         /// <summary>Tells the server the player has finished joining (e.g. character creation done).</summary>
         void SendPlayerNowReady();

@@ -22,6 +22,8 @@ namespace Vintagestory.API.Client
         /// <summary>True once the own player is ready in the world.</summary>
         bool PlayerReadyFired { get; }
         ITesselatorAPI Tesselator { get; }
+        /// <summary>The managed thread id of the tesselation thread.</summary>
+        int TesselationThreadId { get; }
         ITextureAtlasAPI BlockTextureAtlas { get; }
         ITextureAtlasAPI ItemTextureAtlas { get; }
         /// <summary>Whether the player has hidden the GUI.</summary>

@@ -24,6 +24,8 @@ namespace Vintagestory.API.Client
         MouseButtonState MouseButton { get; }
         /// <summary>The mouse cursor's screen position.</summary>
         int MouseX { get; }
+        /// <summary>The mouse left a slot (its tooltip goes).</summary>
+        void TriggerOnMouseLeaveSlot(Vintagestory.API.Common.ItemSlot slot);
         int MouseY { get; }
         /// <summary>Raised when the own player switches a control, before the player's controls see it.</summary>
         event OnEntityAction InWorldAction;

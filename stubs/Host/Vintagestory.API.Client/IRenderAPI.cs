@@ -10,6 +10,7 @@ namespace Vintagestory.API.Client
         void GetOrLoadTexture(AssetLocation name, ref LoadedTexture intoTexture);
         /// <summary>Loads the texture asset once and hands out its id (0 when the asset is missing).</summary>
         int GetOrLoadTexture(AssetLocation name);
+        void LoadOrUpdateTextureFromRgba(int[] rgbaPixels, bool linearMag, int clampMode, ref LoadedTexture intoTexture);
         void RemoveTexture(AssetLocation name);
         void BindTexture2d(int textureid);
         void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50);
@@ -63,6 +64,16 @@ namespace Vintagestory.API.Client
         void GlPopMatrix();
         void GlTranslate(float x, float y, float z);
         void GlRotate(float angle, float x, float y, float z);
+        /// <summary>The host's frame buffers, indexed by EnumFrameBuffer.</summary>
+        System.Collections.Generic.List<FrameBufferRef> FrameBuffers { get; }
+        FrameBufferRef CurrentFrameBuffer { get; set; }
+        FrameBufferRef CreateFrameBuffer(FramebufferAttrs fbAttrs);
+        void ClearFrameBuffer(FrameBufferRef framebuffer, float[] clearColor, bool clearDepthBuffer = true, bool clearColorBuffers = true);
+        void DestroyFrameBuffer(FrameBufferRef framebuffer);
+        /// <summary>Gives the texture an id.</summary>
+        void GenTexture(RawTexture data);
+        void GLDeleteTexture(int textureId);
+        void GlViewport(int x, int y, int width, int height);
         void RenderEntityToGui(float dt, Vintagestory.API.Common.Entities.Entity entity, double posX, double posY, double posZ, float yawDelta, float size, int color);
     }
 }

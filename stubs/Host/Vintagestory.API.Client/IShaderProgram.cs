@@ -9,6 +9,8 @@ namespace Vintagestory.API.Client
         IShader VertexShader { get; set; }
         IShader FragmentShader { get; set; }
         bool Disposed { get; }
+        string PassName { get; }
+        void BindTexture2D(string samplerName, int textureId, int textureNumber);
         bool Compile();
         void Use();
         void Stop();

@@ -13,6 +13,9 @@ namespace Vintagestory.API.Client
         float FogMinIn { set; }
         float FogDensityIn { set; }
         Vec4f RgbaTint { set; }
+        Vec4f RgbaLightIn { set; }
+        int ExtraGlow { set; }
+        float ExtraZOffset { set; }
         int NormalShaded { set; }
         float ExtraGodray { set; }
         float SsaoAttn { set; }

@@ -9,6 +9,9 @@ namespace Vintagestory.API.Client
         /// <summary>Turns the shape (only the named elements, when selectiveElements is given) into a mesh.</summary>
         void TesselateBlock(Block block, out MeshData modeldata);
         void TesselateItem(Item item, out MeshData modeldata);
+        void TesselateItem(Item item, out MeshData modeldata, ITexPositionSource texSource);
+        void TesselateShape(TesselationMetaData meta, Shape shapeBase, out MeshData modeldata);
+        ITexPositionSource GetTextureSource(Item item, bool returnNullWhenMissing = false);
         void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null);
         /// <summary>Turns the shape into a mesh with the textures of texSource.</summary>
         void TesselateShape(string typeForLogging, Shape shapeBase, out MeshData modeldata, ITexPositionSource texSource, Vec3f meshRotationDeg = null, int generalGlowLevel = 0, byte climateColorMapId = 0, byte seasonColorMapId = 0, int? quantityElements = null, string[] selectiveElements = null);

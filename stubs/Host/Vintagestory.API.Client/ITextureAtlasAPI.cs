@@ -9,12 +9,19 @@ namespace Vintagestory.API.Client
     {
         Size2i Size { get; }
         TextureAtlasPosition UnknownTexturePosition { get; }
+        /// <summary>The position of a texture already placed; null when it is not.</summary>
+        TextureAtlasPosition this[AssetLocation textureLocation] { get; }
         /// <summary>The atlas's textures (one per atlas page).</summary>
         System.Collections.Generic.List<LoadedTexture> AtlasTextures { get; }
         /// <summary>The texture's position, placing it first when it is new; false when the texture asset is missing.</summary>
         /// <summary>An rgba colour of the texture with that sub id.</summary>
         int GetRandomColor(int textureSubId);
         int GetAverageColor(int textureSubId);
+        /// <summary>An rgba colour of the texture at that position (rndIndex -1: any).</summary>
+        int GetRandomColor(TextureAtlasPosition texPos, int rndIndex = -1);
+        /// <summary>Bakes the texture if need be and places its image.</summary>
+        bool GetOrInsertTexture(CompositeTexture ct, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
+        bool GetOrInsertTexture(AssetLocation path, out int textureSubId, out TextureAtlasPosition texPos);
         bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
     }
 }

@@ -1,6 +1,9 @@
 // Stand-in for the host game's API.
 namespace Vintagestory.API.Client
 {
-    /// <summary>How an item is about to be drawn; the stand-in draws nothing, so it carries nothing.</summary>
-    public class ItemRenderInfo { }
+    /// <summary>How an item is about to be drawn; the stand-in draws nothing, so it carries only the mesh a collectible may swap in.</summary>
+    public class ItemRenderInfo
+    {
+        public MultiTextureMeshRef ModelRef;
+    }
 }

@@ -17,6 +17,8 @@ namespace Vintagestory.API.Client
         public float[] xyz = new float[0];
         public int[] Indices = new int[0];
         public int IndicesCount;
+        /// <summary>The render pass of each face (the stand-in keeps no faces).</summary>
+        public short[] RenderPassesAndExtraBits = new short[0];
 
         /// <summary>Adds a vertex with a colour (RGBA bytes, little-endian int) and no texture coordinates.</summary>
         public void AddVertexSkipTex(float x, float y, float z, int color = -1)
@@ -27,6 +29,21 @@ namespace Vintagestory.API.Client
             xyz[VerticesCount * 3] = x; xyz[VerticesCount * 3 + 1] = y; xyz[VerticesCount * 3 + 2] = z;
             for (int i = 0; i < 4; i++) Rgba[VerticesCount * 4 + i] = (byte)(color >> (8 * i));
             VerticesCount++;
+        }
+
+        /// <summary>Adds a vertex with texture coordinates, a colour and render flags.</summary>
+        public void AddVertexWithFlags(float x, float y, float z, float u, float v, int color, int flags)
+        {
+            int n = VerticesCount;
+            AddVertexSkipTex(x, y, z, color);
+            if (Uv == null || Uv.Length < (n + 1) * 2) System.Array.Resize(ref Uv, System.Math.Max((n + 1) * 2, (Uv?.Length ?? 0) * 2));
+            if (Flags == null || Flags.Length < n + 1) System.Array.Resize(ref Flags, System.Math.Max(n + 1, (Flags?.Length ?? 0) * 2));
+            Uv[n * 2] = u; Uv[n * 2 + 1] = v; Flags[n] = flags;
+        }
+
+        public void AddIndices(params int[] indices)
+        {
+            foreach (int index in indices) AddIndex(index);
         }
 
         public void AddIndex(int index)
@@ -41,7 +58,13 @@ namespace Vintagestory.API.Client
         public void AddMeshData(MeshData data) => VerticesCount += data.VerticesCount;
         public MeshData Scale(Vintagestory.API.MathTools.Vec3f origin, float scaleX, float scaleY, float scaleZ) => this;
         public MeshData Translate(float x, float y, float z) => this;
+        public MeshData Translate(Vintagestory.API.MathTools.Vec3f offset) => this;
         public MeshData Rotate(Vintagestory.API.MathTools.Vec3f origin, float radX, float radY, float radZ) => this;
+        public MeshData Rotate(float radX, float radY, float radZ) => this;
+        public MeshData MatrixTransform(float[] matrix) => this;
+        public MeshData WithRenderpasses() => this;
+        public MeshData WithXyzFaces() => this;
+        public MeshData WithColorMaps() => this;
         public void Dispose() { }
     }
 }

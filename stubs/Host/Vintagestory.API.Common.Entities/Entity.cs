@@ -72,14 +72,14 @@ namespace Vintagestory.API.Common.Entities
         public virtual void OnAsyncParticleTick(float dt, Vintagestory.API.Client.IAsyncParticleManager manager) { }
         /// <summary>Client: the mouse/key hints shown when the player looks at the entity.</summary>
         /// <summary>What the behaviours offer to show when looking at the entity; null when none offers anything.</summary>
-        public virtual Vintagestory.API.Client.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player)
+        public virtual Vintagestory.API.Common.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player)
         {
             var handled = EnumHandling.PassThrough;
-            List<Vintagestory.API.Client.WorldInteraction> all = null;
+            List<Vintagestory.API.Common.WorldInteraction> all = null;
             foreach (var b in Behaviors.ToArray())
             {
                 var wis = b.GetInteractionHelp(world, es, player, ref handled);
-                if (wis != null) (all ??= new List<Vintagestory.API.Client.WorldInteraction>()).AddRange(wis);
+                if (wis != null) (all ??= new List<Vintagestory.API.Common.WorldInteraction>()).AddRange(wis);
                 if (handled == EnumHandling.PreventSubsequent) break;
             }
             return all?.ToArray();
@@ -103,6 +103,8 @@ namespace Vintagestory.API.Common.Entities
         }
 
         /// <summary>An entity packet from the server (see IServerNetworkAPI.SendEntityPacket): each behaviour may handle it.</summary>
+        /// <summary>Client: the animations the server says are running, by code hash, with their speeds.</summary>
+        public virtual void OnReceivedServerAnimations(int[] activeAnimations, int activeAnimationsCount, float[] activeAnimationSpeeds) { }
         public virtual void OnReceivedServerPacket(int packetid, byte[] data)
         {
             var handled = EnumHandling.PassThrough;
@@ -163,6 +165,9 @@ namespace Vintagestory.API.Common.Entities
         public Dictionary<string, long> ActivityTimers = new Dictionary<string, long>();
         public bool IsActivityRunning(string key) => ActivityTimers.TryGetValue(key, out var until) && until > (World?.ElapsedMilliseconds ?? 0);
         public void SetActivityRunning(string key, int milliseconds) => ActivityTimers[key] = (World?.ElapsedMilliseconds ?? 0) + milliseconds;
+
+        /// <summary>Sets the entity on fire.</summary>
+        public virtual void Ignite() => IsOnFire = true;
 
         public virtual bool ReceiveDamage(DamageSource damageSource, float damage)
         {

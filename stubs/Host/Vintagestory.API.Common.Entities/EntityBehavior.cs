@@ -30,7 +30,7 @@ namespace Vintagestory.API.Common.Entities
         public virtual void OnEntityRevive() { }
         public virtual void OnReceivedClientPacket(Vintagestory.API.Server.IServerPlayer player, int packetid, byte[] data, ref EnumHandling handled) { }
         public virtual void OnReceivedServerPacket(int packetid, byte[] data, ref EnumHandling handled) { }
-        public virtual Vintagestory.API.Client.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player, ref EnumHandling handled) => null;
+        public virtual Vintagestory.API.Common.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player, ref EnumHandling handled) => null;
         public virtual void ToBytes(bool forClient) { }
         public virtual void FromBytes(bool isSync) { }
     }

@@ -16,6 +16,13 @@ namespace Vintagestory.API.Common.Entities
             return this;
         }
 
+        /// <summary>Adds the stat with no modifiers (its blended value 1) unless it is there.</summary>
+        public EntityStats Register(string category, EnumStatBlendType blendType = EnumStatBlendType.FlatSum)
+        {
+            if (!Values.ContainsKey(category)) Values[category] = new Dictionary<string, float>();
+            return this;
+        }
+
         public EntityStats Remove(string category, string code)
         {
             if (Values.TryGetValue(category, out var stat)) stat.Remove(code);

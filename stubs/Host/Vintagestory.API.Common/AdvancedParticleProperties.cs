@@ -27,6 +27,7 @@ namespace Vintagestory.API.Common
         public bool ColorByBlock;
         public bool SelfPropelled;
         public bool RandomVelocityChange;
+        public int VertexFlags;
         public Vec3f baseVelocity = new Vec3f();
 
         public void Init(ICoreAPI api) { }

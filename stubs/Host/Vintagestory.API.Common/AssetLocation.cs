@@ -4,7 +4,7 @@ using System;
 namespace Vintagestory.API.Common
 {
     /// <summary>"domain:path" with the domain defaulting to "game"; compared case-insensitively on the path as the host does with lower case codes.</summary>
-    [Newtonsoft.Json.JsonConverter(typeof(JsonReader))]
+    [Newtonsoft.Json.JsonConverter(typeof(JsonReader)), ProtoBuf.ProtoContract]
     public class AssetLocation : IEquatable<AssetLocation>, IComparable<AssetLocation>
     {
         /// <summary>Reads a code written as a "domain:path" string (or as an object with Domain and Path); writing is left as it is.</summary>
@@ -26,8 +26,8 @@ namespace Vintagestory.API.Common
         }
 
         public const char LocationSeparator = ':';
-        public string Domain;
-        public string Path;
+        [ProtoBuf.ProtoMember(1)] public string Domain;
+        [ProtoBuf.ProtoMember(2)] public string Path;
 
         public AssetLocation() { }
 
@@ -68,6 +68,9 @@ namespace Vintagestory.API.Common
         public AssetLocation WithPathAppendixOnce(string appendix) { if (!Path.EndsWith(appendix)) Path += appendix; return this; }
         public AssetLocation WithPath(string path) { Path = path; return this; }
 
+        /// <summary>Whether the other location matches this one, which may hold wildcards.</summary>
+        public bool Match(AssetLocation other) => WildCardMatch(other);
+
         public bool WildCardMatch(AssetLocation other)
         {
             if (!IsWildCard) return Equals(other);
@@ -83,6 +86,7 @@ namespace Vintagestory.API.Common
         public static bool operator ==(AssetLocation a, AssetLocation b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(AssetLocation a, AssetLocation b) => !(a == b);
         public static implicit operator string(AssetLocation loc) => loc?.ToString();
+        public static explicit operator AssetLocation(string code) => code == null ? null : new AssetLocation(code);
         public override string ToString() => Domain + ":" + Path;
     }
 }

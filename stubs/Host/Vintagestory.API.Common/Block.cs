@@ -52,6 +52,8 @@ namespace Vintagestory.API.Common
         /// <summary>Which faces are solid (all six unless the block says otherwise).</summary>
         public Vintagestory.API.Datastructures.SmallBoolArray SideSolid = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
         public CompositeShape Shape;
+        /// <summary>How the block is drawn (a plain cube unless it says otherwise).</summary>
+        public Vintagestory.API.Client.EnumDrawType DrawType = Vintagestory.API.Client.EnumDrawType.Cube;
         public Vintagestory.API.Client.CompositeTexture FirstTextureInventory { get { foreach (var t in Textures.Values) return t; return null; } }
         /// <summary>Which faces hide the face of a neighbour that touches them (all six unless the block says otherwise).</summary>
         public Vintagestory.API.Datastructures.SmallBoolArray SideOpaque = new Vintagestory.API.Datastructures.SmallBoolArray(Vintagestory.API.Datastructures.SmallBoolArray.OnAllSides);
@@ -81,7 +83,7 @@ namespace Vintagestory.API.Common
             return new[] { hor, dy > 0 ? BlockFacing.UP : BlockFacing.DOWN };
         }
 
-        public virtual Vintagestory.API.Client.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer) => new Vintagestory.API.Client.WorldInteraction[0];
+        public virtual Vintagestory.API.Common.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer) => new Vintagestory.API.Common.WorldInteraction[0];
 
         /// <summary>The code of this block turned by angle degrees (schematic rotation); a block without orientation keeps its code.</summary>
         public virtual AssetLocation GetRotatedBlockCode(int angle) => Code;
@@ -169,6 +171,11 @@ namespace Vintagestory.API.Common
 
         /// <summary>An entity touched the block on its facing side (called by the world's physics; the stand-in calls it nowhere).</summary>
         public virtual void OnEntityCollide(IWorldAccessor world, Entities.Entity entity, BlockPos pos, BlockFacing facing, Vec3d collideSpeed, bool isImpact) { }
+        /// <summary>Client: called each frame while a player aims at the placed block.</summary>
+        public virtual void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick) { }
+        /// <summary>Client: whether the block near a player gets OnAsyncClientParticleTick calls (the stand-in renders no particles).</summary>
+        public virtual bool ShouldReceiveClientParticleTicks(IWorldAccessor world, IPlayer player, BlockPos pos, out bool isWindAffected) { isWindAffected = false; return false; }
+        public virtual void OnAsyncClientParticleTick(Vintagestory.API.Client.IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking) { }
 
         public virtual void OnNeighbourBlockChange(IWorldAccessor world, BlockPos pos, BlockPos neibpos) { }
 
@@ -192,5 +199,39 @@ namespace Vintagestory.API.Common
 
         /// <summary>The stack a player picks from the placed block: one of this block.</summary>
         public virtual ItemStack OnPickBlock(IWorldAccessor world, BlockPos pos) => new ItemStack(this);
+
+        /// <summary>How much light the block takes away (0 to 32).</summary>
+        public int LightAbsorption;
+        /// <summary>Density in kg/m³; below 1000 its particles float.</summary>
+        public int MaterialDensity = 9999;
+        public virtual int GetLightAbsorption(IBlockAccessor blockAccessor, BlockPos pos) => LightAbsorption;
+        public virtual int GetLightAbsorption(IWorldChunk chunk, BlockPos pos) => LightAbsorption;
+        /// <summary>Whether liquid can't flow into the block's space: true for a block solid on all sides.</summary>
+        public virtual bool DisplacesLiquids(IBlockAccessor blockAccess, BlockPos pos) => System.Linq.Enumerable.All(System.Linq.Enumerable.Range(0, 6), i => SideSolid[i]);
+        public virtual bool SideIsSolid(IBlockAccessor blockAccessor, BlockPos pos, int faceIndex) => SideIsSolid(pos, faceIndex);
+        /// <summary>Particles collide with the collision boxes.</summary>
+        public virtual Cuboidf[] GetParticleCollisionBoxes(IBlockAccessor blockAccessor, BlockPos pos) => GetCollisionBoxes(blockAccessor, pos);
+        /// <summary>Client: the colour of the outline drawn around the aimed-at block.</summary>
+        public virtual Vec4f GetSelectionColor(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos) => new Vec4f(0, 0, 0, 0.5f);
+        public virtual BlockSounds GetSounds(IBlockAccessor blockAccessor, BlockSelection blockSel, ItemStack stack = null) => Sounds;
+        /// <summary>Client: the breaking decal's mesh (the stand-in draws none).</summary>
+        public virtual void GetDecal(IWorldAccessor world, BlockPos pos, Vintagestory.API.Client.ITexPositionSource decalTexSource, ref Vintagestory.API.Client.MeshData decalModelData, ref Vintagestory.API.Client.MeshData blockModelData) { }
+        public virtual int GetColorWithoutTint(Vintagestory.API.Client.ICoreClientAPI capi, BlockPos pos) => ColorUtil.WhiteArgb;
+        /// <summary>Whether the face darkens its neighbours (ambient occlusion): an opaque face does.</summary>
+        public virtual bool DoEmitSideAo(Vintagestory.API.Client.IGeometryTester caller, BlockFacing facing) => SideOpaque[facing.Index];
+        public virtual bool DoEmitSideAoByFlag(Vintagestory.API.Client.IGeometryTester caller, Vec3iAndFacingFlags vec, int flags) => System.Linq.Enumerable.All(System.Linq.Enumerable.Range(0, 6), i => SideOpaque[i]);
+
+        /// <summary>Whether the world calls OnServerGameTick for the block at random (extra is handed on to it).</summary>
+        public virtual bool ShouldReceiveServerGameTicks(IWorldAccessor world, BlockPos pos, System.Random offThreadRandom, out object extra) { extra = null; return false; }
+        public virtual void OnServerGameTick(IWorldAccessor world, BlockPos pos, object extra = null) { }
+        /// <summary>Snow may lie on a block with a solid top.</summary>
+        public virtual bool AllowSnowCoverage(IWorldAccessor world, BlockPos blockPos) => SideSolid[BlockFacing.UP.Index];
+        /// <summary>The block to show under the given snow level: a block without snow variants stays itself.</summary>
+        public virtual Block GetSnowCoveredVariant(BlockPos pos, float snowLevel) => this;
+        /// <summary>Swaps in the block for the new snow level.</summary>
+        public virtual void PerformSnowLevelUpdate(IBlockAccessor ba, BlockPos pos, Block newBlock, float snowLevel)
+        {
+            if (newBlock.Id != Id) ba.ExchangeBlock(newBlock.Id, pos);
+        }
     }
 }

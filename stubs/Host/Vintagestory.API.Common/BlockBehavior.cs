@@ -10,6 +10,6 @@ namespace Vintagestory.API.Common
         /// <summary>May add to or change the name shown for the placed block.</summary>
         public virtual void GetPlacedBlockName(System.Text.StringBuilder sb, IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos) { }
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref EnumHandling handling) => false;
-        public virtual Vintagestory.API.Client.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer, ref EnumHandling handling) => new Vintagestory.API.Client.WorldInteraction[0];
+        public virtual Vintagestory.API.Common.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer, ref EnumHandling handling) => new Vintagestory.API.Common.WorldInteraction[0];
     }
 }

@@ -40,9 +40,17 @@ namespace Vintagestory.API.Common
         public virtual void OnReceivedClientPacket(IPlayer fromPlayer, int packetid, byte[] data) { }
         public virtual void OnReceivedServerPacket(int packetid, byte[] data) { }
         public virtual void MarkDirty(bool redrawOnClient = false, IPlayer skipPlayer = null) { }
+        /// <summary>Placed as part of a schematic (world generation or import).</summary>
+        public virtual void OnPlacementBySchematic(Vintagestory.API.Server.ICoreServerAPI api, IBlockAccessor blockAccessor, BlockPos pos, System.Collections.Generic.Dictionary<int, System.Collections.Generic.Dictionary<int, int>> replaceBlocks, int centerrockblockid, Block layerBlock, bool resolveImports) { }
+        /// <summary>The block entity was brought back by an undo of the world edit history.</summary>
+        public virtual void HistoryStateRestore() { }
+        /// <summary>Before export to a schematic: records the codes of the block and item ids the block entity keeps.</summary>
+        public virtual void OnStoreCollectibleMappings(System.Collections.Generic.Dictionary<int, AssetLocation> blockIdMapping, System.Collections.Generic.Dictionary<int, AssetLocation> itemIdMapping) { }
+        /// <summary>After import from a schematic: maps the kept ids through their codes to this world's ids.</summary>
+        public virtual void OnLoadCollectibleMappings(IWorldAccessor worldForNewMappings, System.Collections.Generic.Dictionary<int, AssetLocation> oldBlockIdMapping, System.Collections.Generic.Dictionary<int, AssetLocation> oldItemIdMapping, int schematicSeed, bool resolveImports) { }
 
         /// <summary>After a state received on the client: the block is drawn anew.</summary>
-        protected void RedrawAfterReceivingTreeAttributes(IWorldAccessor worldForResolving)
+        protected virtual void RedrawAfterReceivingTreeAttributes(IWorldAccessor worldForResolving)
         {
             if (worldForResolving?.Side == EnumAppSide.Client && Pos != null) worldForResolving.BlockAccessor?.MarkBlockDirty(Pos);
         }
@@ -62,6 +70,19 @@ namespace Vintagestory.API.Common
         /// <summary>Adds this block's mesh to the chunk mesh; false lets the block's default mesh be drawn as well.</summary>
         public virtual bool OnTesselation(Vintagestory.API.Client.ITerrainMeshPool mesher, Vintagestory.API.Client.ITesselatorAPI tessThreadTesselator) => false;
         public virtual void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc) { foreach (var b in Behaviors) b.GetBlockInfo(forPlayer, dsc); }
+
+        /// <summary>Makes the behaviours the block names for its block entity (before Initialize).</summary>
+        public virtual void CreateBehaviors(Block block, IWorldAccessor worldForResolve)
+        {
+            Block = block;
+            foreach (var bt in block?.BlockEntityBehaviors ?? new BlockEntityBehaviorType[0])
+            {
+                if (!worldForResolve.ClassRegistry.BlockEntityBehaviorClassToTypeMapping.TryGetValue(bt.Name, out var type)) continue;
+                var behavior = (BlockEntityBehavior)System.Activator.CreateInstance(type, this);
+                behavior.properties = bt.properties;
+                Behaviors.Add(behavior);
+            }
+        }
 
         public T GetBehavior<T>() where T : class
         {

@@ -22,6 +22,9 @@ namespace Vintagestory.API.Common
         public virtual List<ItemStack> GetHandBookStacks(Vintagestory.API.Client.ICoreClientAPI capi) => new List<ItemStack> { new ItemStack(this) };
         public TransitionableProperties[] TransitionableProps;
         public JsonObject Attributes;
+        /// <summary>Its tags; GetTags hands them out.</summary>
+        public TagSet Tags;
+        public virtual TagSet GetTags(ItemStack stack) => Tags;
         /// <summary>Light it gives off: hue, saturation, brightness.</summary>
         public byte[] LightHsv = new byte[3];
         public FoodNutritionProperties NutritionProps;
@@ -102,6 +105,8 @@ namespace Vintagestory.API.Common
 
         /// <summary>Called on the output's collectible once a grid recipe has been crafted.</summary>
         public virtual void OnCreatedByCrafting(ItemSlot[] allInputSlots, ItemSlot outputSlot, IRecipeBase byRecipe) { }
+        /// <summary>Whether the stack may stand for the ingredient in that grid recipe.</summary>
+        public virtual bool MatchesForCrafting(ItemStack inputStack, GridRecipe gridRecipe, CraftingRecipeIngredient ingredient) => true;
 
         /// <summary>A stack has a temperature once its "temperature" tree is set; the stand-in keeps the value as set (no cooling over time).</summary>
         public virtual bool HasTemperature(ItemStack itemstack) => itemstack?.Attributes?.HasAttribute("temperature") == true;
@@ -186,8 +191,28 @@ namespace Vintagestory.API.Common
             return states;
         }
 
+        /// <summary>The stack's state in one kind of transition, or null.</summary>
+        public virtual TransitionState UpdateAndGetTransitionState(IWorldAccessor world, ItemSlot inslot, EnumTransitionType type)
+            => UpdateAndGetTransitionStates(world, inslot)?.FirstOrDefault(s => s.Props?.Type == type);
+
+        /// <summary>Gives outputStack the perish properties perishProps, as far spoiled (in share of its whole life) as the input slot's stack is.</summary>
+        public static void CarryOverFreshness(ICoreAPI api, ItemSlot inputSlot, ItemStack outputStack, TransitionableProperties perishProps)
+        {
+            var state = inputSlot?.Itemstack?.Collectible?.UpdateAndGetTransitionState(api.World, inputSlot, EnumTransitionType.Perish);
+            float share = state == null || state.FreshHours + state.TransitionHours <= 0 ? 0 : (state.FreshHours - state.FreshHoursLeft + state.TransitionedHours) / (state.FreshHours + state.TransitionHours);
+            float fresh = perishProps.FreshHours?.avg ?? 0, hours = perishProps.TransitionHours?.avg ?? 0;
+            double now = api.World.Calendar.TotalHours;
+            var tree = new TreeAttribute();
+            tree.SetDouble("createdTotalHours", now);
+            tree.SetDouble("lastUpdatedTotalHours", now);
+            tree["freshHours"] = new FloatArrayAttribute(new[] { fresh });
+            tree["transitionHours"] = new FloatArrayAttribute(new[] { hours });
+            tree["transitionedHours"] = new FloatArrayAttribute(new[] { share * (fresh + hours) });
+            outputStack.Attributes["transitionstate"] = tree;
+        }
+
         public virtual string GetHeldItemName(ItemStack itemStack) => Code?.ToString();
-        public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { }
+        public virtual void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo) { foreach (var b in CollectibleBehaviors) b.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo); }
         /// <summary>The light a stack gives off (hue, saturation, brightness): the collectible's LightHsv.</summary>
         public virtual byte[] GetLightHsv(IBlockAccessor blockAccessor, Vintagestory.API.MathTools.BlockPos pos, ItemStack stack = null) => LightHsv;
         /// <summary>A block was broken with the stack in hand; the stand-in's tools take no wear here.</summary>
@@ -203,9 +228,9 @@ namespace Vintagestory.API.Common
         public virtual void OnBeforeRender(Vintagestory.API.Client.ICoreClientAPI capi, ItemStack itemstack, EnumItemRenderTarget target, ref Vintagestory.API.Client.ItemRenderInfo renderInfo) { }
 
         /// <summary>The help lines of the held item: those its behaviours give, in order, until one prevents the rest.</summary>
-        public virtual Vintagestory.API.Client.WorldInteraction[] GetHeldInteractionHelp(ItemSlot inSlot)
+        public virtual Vintagestory.API.Common.WorldInteraction[] GetHeldInteractionHelp(ItemSlot inSlot)
         {
-            var list = new List<Vintagestory.API.Client.WorldInteraction>();
+            var list = new List<Vintagestory.API.Common.WorldInteraction>();
             foreach (var b in CollectibleBehaviors)
             {
                 var handling = EnumHandling.PassThrough;
@@ -272,7 +297,17 @@ namespace Vintagestory.API.Common
 
         public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason) => true;
 
-        public virtual void OnHeldAttackStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandHandling handling) { }
+        public virtual void OnHeldAttackStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandHandling handling)
+        {
+            var handled = EnumHandHandling.NotHandled;
+            foreach (var b in CollectibleBehaviors)
+            {
+                var bh = EnumHandling.PassThrough;
+                b.OnHeldAttackStart(slot, byEntity, blockSel, entitySel, ref handled, ref bh);
+                if (bh == EnumHandling.PreventSubsequent) break;
+            }
+            if (handled != EnumHandHandling.NotHandled) handling = handled;
+        }
         public virtual bool OnHeldAttackStep(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) => false;
         public virtual void OnHeldAttackStop(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel) { }
         public virtual void OnHeldIdle(ItemSlot slot, EntityAgent byEntity) { }

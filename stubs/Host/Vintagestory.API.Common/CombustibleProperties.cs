@@ -5,6 +5,8 @@ namespace Vintagestory.API.Common
     public class CombustibleProperties
     {
         public int BurnTemperature;
+        /// <summary>The highest temperature it can be heated to.</summary>
+        public int MaxTemperature;
         public float BurnDuration;
         public int MeltingPoint;
         public float MeltingDuration;

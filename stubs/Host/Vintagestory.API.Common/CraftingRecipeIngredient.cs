@@ -10,6 +10,9 @@ namespace Vintagestory.API.Common
         public bool IsTool;
         /// <summary>The stack the code resolved to (Resolve).</summary>
         public ItemStack ResolvedItemStack;
+        public ItemStack ResolvedItemstack { get => ResolvedItemStack; set => ResolvedItemStack = value; }
+        /// <summary>Attributes the ingredient's stack must carry (e.g. a tool mode).</summary>
+        public Vintagestory.API.Datastructures.JsonObject RecipeAttributes;
 
         AssetLocation IRecipeIngredient.Code { get => Code; set => Code = value; }
         int IRecipeIngredient.Quantity { get => Quantity; set => Quantity = value; }

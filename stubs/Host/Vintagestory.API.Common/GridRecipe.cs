@@ -6,7 +6,10 @@ namespace Vintagestory.API.Common
     {
         public AssetLocation Name { get; set; }
         public GridRecipeIngredient[] ResolvedIngredients;
+        public GridRecipeIngredient[] resolvedIngredients => ResolvedIngredients;
         public CraftingRecipeIngredient Output;
+        /// <summary>The character trait a player needs to craft this (null: anyone).</summary>
+        public string RequiresTrait;
 
         /// <summary>The ingredient a stack stands for: same class and a code the ingredient's (wildcard) code matches.</summary>
         public GridRecipeIngredient IngredientFor(ItemStack stack)

@@ -11,6 +11,10 @@ namespace Vintagestory.API.Common
         int MapSizeZ { get; }
         bool IsValidPos(BlockPos pos);
         Block GetBlock(BlockPos pos);
+        /// <summary>The block the given distance below the position.</summary>
+        Block GetBlockBelow(BlockPos pos, int distance = 1);
+        /// <summary>Tells the lighting that the block's light absorption changed.</summary>
+        void MarkAbsorptionChanged(int oldAbsorption, int newAbsorption, BlockPos pos);
         Block GetBlock(BlockPos pos, int layer);
         Block GetBlock(int x, int y, int z);
         Block GetBlock(int blockId);
@@ -21,6 +25,7 @@ namespace Vintagestory.API.Common
         /// <summary>Block and sun light at the position as rgb plus sun brightness, each 0..1.</summary>
         Vintagestory.API.MathTools.Vec4f GetLightRGBs(int x, int y, int z);
         IWorldChunk GetChunkAtBlockPos(BlockPos pos);
+        IWorldChunk GetChunk(int chunkX, int chunkY, int chunkZ);
         void SetBlock(int blockId, BlockPos pos);
         void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack);
         void SetBlock(int blockId, BlockPos pos, int layer);

@@ -15,6 +15,8 @@ namespace Vintagestory.API.Common
         Dictionary<string, Type> BlockBehaviorClassToTypeMapping { get; }
         Dictionary<string, Type> BlockEntityBehaviorClassToTypeMapping { get; }
         Dictionary<string, Type> CollectibleBehaviorClassToTypeMapping { get; }
+        /// <summary>Registers a particle properties class so particles of that class can be sent between server and client.</summary>
+        void RegisterParticlePropertyProvider(string className, Type ParticleProvider);
         Type GetBlockClass(string blockClass);
         Type GetItemClass(string itemClass);
         Type GetBlockEntity(string blockEntityClass);

@@ -17,6 +17,7 @@ namespace Vintagestory.API.Common
         IModLoader ModLoader { get; }
         IAssetManager Assets { get; }
         IClassRegistryAPI ClassRegistry { get; }
+        ICollectibleTagRegistry CollectibleTagRegistry { get; }
         Dictionary<string, object> ObjectCache { get; }
         string DataBasePath { get; }
         string GetOrCreateDataPath(string foldername);

@@ -25,7 +25,11 @@ namespace Vintagestory.API.Common
         event EntityDelegate OnEntityLoaded;
         event EntityDeathDelegate OnEntityDeath;
         event EntityDespawnDelegate OnEntityDespawn;
+        /// <summary>Asked before a grid recipe is crafted: every handler must return true for the player to craft it.</summary>
+        event MatchGridRecipeDelegate MatchesGridRecipe;
     }
+
+    public delegate bool MatchGridRecipeDelegate(IPlayer player, GridRecipe recipe, ItemSlot[] ingredients, int gridWidth);
 
     public delegate void EntityDelegate(Entity entity);
     public delegate void EntityDeathDelegate(Entity entity, DamageSource damageSource);

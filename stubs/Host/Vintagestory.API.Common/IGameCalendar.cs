@@ -22,6 +22,13 @@ namespace Vintagestory.API.Common
         void SetTimeSpeedModifier(string name, float speed);
         void RemoveTimeSpeedModifier(string name);
         void Add(float hours);
+        /// <summary>The day of the year with its fraction.</summary>
+        float DayOfYearf { get; }
+        /// <summary>The game's latitude rule: -1 (south pole) to 1 (north pole) for a z position; null when none is set.</summary>
+        System.Func<double, double> OnGetLatitude { get; set; }
+        /// <summary>Direction (scaled to the sky distance) from the position to the sun at that time.</summary>
+        Vintagestory.API.MathTools.Vec3f GetSunPosition(Vintagestory.API.MathTools.Vec3d pos, double totalDays);
+        Vintagestory.API.MathTools.Vec3f GetMoonPosition(Vintagestory.API.MathTools.Vec3d pos, double totalDays);
     }
 
     public enum EnumMoonPhase { Empty = 0, Grow1 = 1, Grow2 = 2, Grow3 = 3, Full = 4, Shrink1 = 5, Shrink2 = 6, Shrink3 = 7 }

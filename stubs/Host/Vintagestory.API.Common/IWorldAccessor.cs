@@ -27,6 +27,8 @@ namespace Vintagestory.API.Common
         /// <summary>The sunlight level of a block open to the sky.</summary>
         int SunBrightness { get; }
         IGameCalendar Calendar { get; }
+        /// <summary>Where players first spawn.</summary>
+        Vintagestory.API.Common.Entities.EntityPos DefaultSpawnPosition { get; }
         Vintagestory.API.Datastructures.ITreeAttribute Config { get; }
         ILogger Logger { get; }
         IClassRegistryAPI ClassRegistry { get; }
@@ -43,6 +45,8 @@ namespace Vintagestory.API.Common
         Block GetBlock(AssetLocation blockCode);
         Item GetItem(int itemId);
         Item GetItem(AssetLocation itemCode);
+        /// <summary>The items whose code matches the (wildcard) code.</summary>
+        Item[] SearchItems(AssetLocation wildcard);
         EntityProperties GetEntityType(AssetLocation entityCode);
         Entity GetEntityById(long entityId);
         /// <summary>The first block or entity on the line from fromPos to toPos; both stay null when nothing is hit.</summary>
@@ -62,9 +66,12 @@ namespace Vintagestory.API.Common
         void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
         void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1);
+        void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1);
         void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null);
         void PlaySoundFor(AssetLocation location, IPlayer forPlayer, bool randomizePitch = true, float range = 32, float volume = 1);
         void SpawnCubeParticles(Vec3d pos, ItemStack item, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null);
+        /// <summary>Particles of the block at blockPos, around pos.</summary>
+        void SpawnCubeParticles(BlockPos blockPos, Vec3d pos, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null);
         ILandClaimAPI Claims { get; }
         CollisionTester CollisionTester { get; }
         void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null);

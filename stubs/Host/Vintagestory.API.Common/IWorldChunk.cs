@@ -7,5 +7,10 @@ namespace Vintagestory.API.Common
         IMapChunk MapChunk { get; }
         IChunkBlocks Data { get; }
         void MarkModified();
+        /// <summary>The block entity at the position, if the chunk holds one.</summary>
+        BlockEntity GetLocalBlockEntityAtBlockPos(Vintagestory.API.MathTools.BlockPos pos);
+        /// <summary>Whether the chunk was unloaded.</summary>
+        bool Disposed { get; }
+        System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity> BlockEntities { get; }
     }
 }

@@ -19,6 +19,9 @@ namespace Vintagestory.API.Common
             slots = Enumerable.Range(0, quantitySlots).Select(NewSlot).ToArray();
         }
 
+        /// <summary>Slots without an id yet (LateInitialize gives it).</summary>
+        public InventoryGeneric(int quantitySlots) : this(quantitySlots, null, null) { }
+
         /// <summary>Slots made by onNewSlot (e.g. a special slot type).</summary>
         public InventoryGeneric(int quantitySlots, string invId, ICoreAPI api, NewSlotDelegate onNewSlot) : base(invId, api)
         {

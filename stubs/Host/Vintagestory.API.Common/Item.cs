@@ -9,5 +9,8 @@ namespace Vintagestory.API.Common
         public Vintagestory.API.Client.CompositeTexture FirstTexture { get { foreach (var t in Textures.Values) return t; return null; } }
         public override int Id => ItemId;
         public override EnumItemClass ItemClass => EnumItemClass.Item;
+
+        /// <summary>Called on the output's item once a grid recipe has been crafted, as older items override it; hands on to the general form.</summary>
+        public virtual void OnCreatedByCrafting(ItemSlot[] allInputSlots, ItemSlot outputSlot, GridRecipe byRecipe) => OnCreatedByCrafting(allInputSlots, outputSlot, (IRecipeBase)byRecipe);
     }
 }

@@ -80,7 +80,9 @@ namespace Vintagestory.API.Common
             return moved;
         }
 
-        public virtual void MarkDirty() => inventory?.DidModifyItemSlot(this);
+        /// <summary>Raised when the slot is marked dirty, before its inventory hears of it.</summary>
+        public event ActionConsumable MarkedDirty;
+        public virtual void MarkDirty() { MarkedDirty?.Invoke(); inventory?.DidModifyItemSlot(this); }
         public virtual void OnItemSlotModified(ItemStack sinkStack) => inventory?.DidModifyItemSlot(this, sinkStack);
     }
 

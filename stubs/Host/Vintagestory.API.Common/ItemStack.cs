@@ -41,6 +41,20 @@ namespace Vintagestory.API.Common
             return Collectible != null;
         }
 
+        /// <summary>The code of the stack's block or item.</summary>
+        public AssetLocation Code => Collectible?.Code;
+
+        /// <summary>After an import: finds the stack's block or item by the code its old id had, and takes this world's id; false when that fails.</summary>
+        public bool FixMapping(System.Collections.Generic.Dictionary<int, AssetLocation> oldBlockIdMapping, System.Collections.Generic.Dictionary<int, AssetLocation> oldItemIdMapping, IWorldAccessor worldForNewMapping)
+        {
+            var map = Class == EnumItemClass.Block ? oldBlockIdMapping : oldItemIdMapping;
+            if (map == null || !map.TryGetValue(Id, out var code)) return false;
+            Collectible = Class == EnumItemClass.Block ? worldForNewMapping.GetBlock(code) : worldForNewMapping.GetItem(code);
+            if (Collectible == null) return false;
+            Id = Collectible.Id;
+            return true;
+        }
+
         public ItemStack Clone()
         {
             var c = (ItemStack)MemberwiseClone();

@@ -30,6 +30,13 @@ namespace Vintagestory.API.Common
         public bool WildCardMatch(string[] wildCards) => System.Array.Exists(wildCards, WildCardMatch);
 
         public AssetLocation CodeWithPath(string path) => Code.CopyWithPath(path);
+        /// <summary>The code with the part at that place ('-'-separated, counted from the start) replaced.</summary>
+        public AssetLocation CodeWithPart(string part, int atPosition = 0)
+        {
+            var parts = Code.Path.Split('-');
+            parts[atPosition] = part;
+            return Code.CopyWithPath(string.Join("-", parts));
+        }
         public AssetLocation CodeWithParts(params string[] components)
         {
             var parts = Code.Path.Split('-');

@@ -30,6 +30,18 @@ namespace Vintagestory.API.Common
             return null;
         }
 
+        /// <summary>Calls fn on each element (children included) whose name matches the wildcard ("*" for all).</summary>
+        public void WalkElements(string wildcardpath, System.Action<ShapeElement> fn) => Walk(Elements, wildcardpath, fn);
+
+        static void Walk(ShapeElement[] elements, string wildcard, System.Action<ShapeElement> fn)
+        {
+            foreach (var e in elements ?? new ShapeElement[0])
+            {
+                if (wildcard == "*" || Vintagestory.API.Util.WildcardUtil.Match(wildcard, e.Name ?? "")) fn(e);
+                Walk(e.Children, wildcard, fn);
+            }
+        }
+
         /// <summary>The shape at the full asset location, or null when there is none.</summary>
         public static Shape TryGet(ICoreAPI api, AssetLocation shapePath) => api.Assets.TryGet(shapePath)?.ToObject<Shape>();
         public static Shape TryGet(ICoreAPI api, string shapePath) => TryGet(api, new AssetLocation(shapePath));

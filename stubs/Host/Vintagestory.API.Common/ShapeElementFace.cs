@@ -7,6 +7,7 @@ namespace Vintagestory.API.Common
         public string Texture;
         public float[] Uv;
         public bool Enabled = true;
+        public Vintagestory.API.Client.EnumReflectiveMode ReflectiveMode;
 
         public ShapeElementFace Clone() => (ShapeElementFace)MemberwiseClone();
     }

@@ -32,6 +32,7 @@ namespace Vintagestory.API.Common
         public int Color;
         public EnumParticleModel ParticleModel = EnumParticleModel.Cube;
         public bool ShouldDieInLiquid;
+        public bool ShouldSwimOnLiquid;
         /// <summary>Glow of the particles (HSV-packed light level).</summary>
         public int LightEmission;
         public bool SelfPropelled;
@@ -43,5 +44,15 @@ namespace Vintagestory.API.Common
         /// <summary>Takes the particles' colour from this block.</summary>
         public Block ColorByBlock;
         public void Init(ICoreAPI api) { }
+        public bool WindAffected;
+        /// <summary>Spawned by the async particle manager.</summary>
+        public bool Async;
+        /// <summary>A copy whose vectors are its own.</summary>
+        public SimpleParticleProperties Clone(IWorldAccessor worldForResolve)
+        {
+            var c = (SimpleParticleProperties)MemberwiseClone();
+            c.MinPos = MinPos?.Clone(); c.AddPos = AddPos?.Clone(); c.MinVelocity = MinVelocity?.Clone(); c.AddVelocity = AddVelocity?.Clone();
+            return c;
+        }
     }
 }

@@ -10,8 +10,15 @@ namespace Vintagestory.API.MathTools
         /// <summary>Red in the low byte, then green, blue and alpha in the top byte.</summary>
         public static int ColorFromRgba(int r, int g, int b, int a) => (a & 0xff) << 24 | (b & 0xff) << 16 | (g & 0xff) << 8 | (r & 0xff);
 
+        /// <summary>The channels of a colour made by ToRgba.</summary>
+        public static int ColorA(int color) => (color >> 24) & 0xff;
+        public static int ColorR(int color) => (color >> 16) & 0xff;
+        public static int ColorG(int color) => (color >> 8) & 0xff;
+        public static int ColorB(int color) => color & 0xff;
+
         public static readonly int WhiteArgb = ToRgba(255, 255, 255, 255);
         public static readonly Vec4f WhiteArgbVec = new Vec4f(1, 1, 1, 1);
+        public static readonly Vec3f WhiteRgbVec = new Vec3f(1, 1, 1);
 
         /// <summary>Glow colour (r, g, b, a in 0..1) of something at that temperature: none below 500 degrees, then dark red through orange to pale yellow at 1500.</summary>
         public static float[] GetIncandescenceColorAsColor4f(int temperature)
@@ -27,6 +34,36 @@ namespace Vintagestory.API.MathTools
         {
             int c = Hex2Int(hex);
             return new double[] { ((c >> 16) & 0xff) / 255.0, ((c >> 8) & 0xff) / 255.0, (c & 0xff) / 255.0, opacity };
+        }
+
+        /// <summary>HsvToRgb with the alpha in bits 24-31.</summary>
+        public static int HsvToRgba(int h, int s, int v, int a) => (a & 0xff) << 24 | HsvToRgb(h, s, v);
+
+        /// <summary>Hue, saturation and value (each 0..255) as an rgb int (red in bits 16-23).</summary>
+        public static int HsvToRgb(int h, int s, int v)
+        {
+            if (s == 0) return v << 16 | v << 8 | v;
+            int region = h / 43, rem = (h - region * 43) * 6;
+            int p = v * (255 - s) >> 8, q = v * (255 - (s * rem >> 8)) >> 8, t = v * (255 - (s * (255 - rem) >> 8)) >> 8;
+            var (r, g, b) = region switch { 0 => (v, t, p), 1 => (q, v, p), 2 => (p, v, t), 3 => (p, q, v), 4 => (t, p, v), _ => (v, p, q) };
+            return r << 16 | g << 8 | b;
+        }
+
+        /// <summary>Turns a block light value (hue index in bits 10 and up, brightness index in bits 5-9) and a saturation index into a colour.</summary>
+        public class LightUtil
+        {
+            /// <summary>Brightness by index (0..31), hue by index (0..63) and saturation by index (0..7), each from 0 to 1.</summary>
+            public float[] BlockLightLevels, HueLevels, SatLevels;
+
+            public LightUtil(float[] blockLightLevels, float[] hueLevels, float[] satLevels) { BlockLightLevels = blockLightLevels; HueLevels = hueLevels; SatLevels = satLevels; }
+
+            /// <summary>The colour as argb, fully opaque.</summary>
+            public int ToRgba(uint lightrgbs, int lightSat)
+            {
+                int h = (int)(lightrgbs >> 10) & 63, v = (int)(lightrgbs >> 5) & 31;
+                int rgb = HsvToRgb((int)(HueLevels[h] * 255), (int)(SatLevels[lightSat & 7] * 255), (int)(BlockLightLevels[v] * 255));
+                return unchecked((int)0xff000000) | rgb;
+            }
         }
 
         public static int Hex2Int(string hex) => int.Parse(hex.TrimStart('#'), System.Globalization.NumberStyles.HexNumber);

@@ -7,6 +7,8 @@ namespace Vintagestory.API.MathTools
         public float X1, Y1, Z1, X2, Y2, Z2;
 
         public Cuboidf() { }
+        /// <summary>The whole block: 0..1 on each axis.</summary>
+        public static Cuboidf Default() => new Cuboidf(0, 0, 0, 1, 1, 1);
         public Cuboidf(float x1, float y1, float z1, float x2, float y2, float z2) { X1 = x1; Y1 = y1; Z1 = z1; X2 = x2; Y2 = y2; Z2 = z2; }
 
         public Cuboidd ToDouble() => new Cuboidd(X1, Y1, Z1, X2, Y2, Z2);
@@ -14,7 +16,13 @@ namespace Vintagestory.API.MathTools
         public float YSize => Y2 - Y1;
         public float MaxY => System.Math.Max(Y1, Y2);
         public float ZSize => Z2 - Z1;
+        public float Width => XSize;
+        public float Length => ZSize;
+        public float MidX => (X1 + X2) / 2;
+        public float MidZ => (Z1 + Z2) / 2;
 
+        /// <summary>X1, Y1, Z1, X2, Y2, Z2 by index 0 to 5.</summary>
+        public float this[int index] => index switch { 0 => X1, 1 => Y1, 2 => Z1, 3 => X2, 4 => Y2, _ => Z2 };
         public Cuboidf Clone() => (Cuboidf)MemberwiseClone();
 
         /// <summary>The box holding this box's corners turned by the angles (degrees, X then Y then Z) about the origin.</summary>

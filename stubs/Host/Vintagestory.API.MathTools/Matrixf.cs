@@ -88,6 +88,8 @@ namespace Vintagestory.API.MathTools
             return Mul(new float[] { c, s, 0, 0, -s, c, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
         }
 
+        /// <summary>Turns about X, then Y, then Z (radians).</summary>
+        public Matrixf Rotate(float radX, float radY, float radZ) => RotateX(radX).RotateY(radY).RotateZ(radZ);
         public Matrixf RotateX(float rad) => RotateXDeg(rad * 180 / (float)Math.PI);
         public Matrixf RotateZ(float rad) => RotateZDeg(rad * 180 / (float)Math.PI);
 

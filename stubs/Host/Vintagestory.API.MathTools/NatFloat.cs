@@ -30,6 +30,7 @@ namespace Vintagestory.API.MathTools
         /// <summary>A value drawn with the shared random source.</summary>
         public float nextFloat() => nextFloat(1, rand);
 
+        public static NatFloat createGauss(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.GAUSSIAN);
         public static NatFloat createUniform(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
     }
 }

@@ -48,6 +48,7 @@ namespace Vintagestory.API.MathTools
         public double LengthSq() => X * X + Y * Y + Z * Z;
         public Vec3d Normalize() { double l = Length(); if (l > 0) Mul(1 / l); return this; }
         public double Dot(Vec3d o) => X * o.X + Y * o.Y + Z * o.Z;
+        public Vec3d Cross(Vec3d b) => new Vec3d(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X);
         public double DistanceTo(Vec3d o) => Math.Sqrt(SquareDistanceTo(o));
         public double DistanceTo(double x, double y, double z) => Math.Sqrt(SquareDistanceTo(x, y, z));
         public double SquareDistanceTo(Vec3d o) => SquareDistanceTo(o.X, o.Y, o.Z);

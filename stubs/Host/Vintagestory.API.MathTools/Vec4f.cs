@@ -14,6 +14,7 @@ namespace Vintagestory.API.MathTools
         public float A { get => W; set => W = value; }
 
         public Vec4f() { }
+        public Vec3f XYZ => new Vec3f(X, Y, Z);
         public Vec4f(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 
         public Vec4f Set(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; return this; }

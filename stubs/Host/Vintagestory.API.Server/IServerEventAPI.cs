@@ -19,6 +19,7 @@ namespace Vintagestory.API.Server
         event PlayerInteractEntityDelegate OnPlayerInteractEntity;
         event ChunkColumnLoadedDelegate ChunkColumnLoaded;
         event ChunkDirtyDelegate ChunkDirty;
+        event ChunkColumnUnloadDelegate ChunkColumnUnloaded;
         event PlayerDelegate PlayerRespawn;
         event PlayerDelegate PlayerJoin;
         event PlayerDelegate PlayerNowPlaying;
@@ -35,6 +36,7 @@ namespace Vintagestory.API.Server
         /// <summary>Asked before a player uses a block; a false answer stops the use.</summary>
         event CanUseDelegate CanUseBlock;
         event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
+        event Action<IServerPlayer, ActiveSlotChangeEventArgs> AfterActiveSlotChanged;
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);
         void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType);

@@ -7,6 +7,8 @@ namespace Vintagestory.API.Server
 
     public interface IServerNetworkAPI : INetworkAPI
     {
+        /// <summary>A packet to the player's client copy of the block entity there (its OnReceivedServerPacket).</summary>
+        void SendBlockEntityPacket(IServerPlayer player, Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null);
         new IServerNetworkChannel RegisterChannel(string channelName);
         new IServerNetworkChannel GetChannel(string channelName);
         /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>

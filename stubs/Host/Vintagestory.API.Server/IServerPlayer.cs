@@ -26,5 +26,7 @@ namespace Vintagestory.API.Server
         void RemoveModdata(string key);
         void BroadcastPlayerData(bool sendInventory = false);
         void SetRole(string roleCode);
+        /// <summary>Raised when the player switches a control.</summary>
+        event OnEntityAction InWorldAction;
     }
 }

@@ -14,6 +14,7 @@ namespace Vintagestory.API.Server
         IServerMapChunk GetMapChunk(int chunkX, int chunkZ);
         /// <summary>The index of a chunk column: chunkZ * (MapSizeX / ChunkSize) + chunkX.</summary>
         long MapChunkIndex2D(int chunkX, int chunkZ);
+        long ChunkIndex3D(int chunkX, int chunkY, int chunkZ);
         int SeaLevel { get; }
         int Seed { get; }
         int GetBlockId(AssetLocation name);

@@ -16,6 +16,11 @@ namespace Vintagestory.API.Util
             return t;
         }
 
+        /// <summary>The cached object, or default when there is none.</summary>
+        public static T TryGet<T>(ICoreAPI api, string key) => api.ObjectCache.TryGetValue(key, out var obj) && obj is T t ? t : default;
+
+        public static void Delete(ICoreAPI api, string key) => api.ObjectCache.Remove(key);
+
         /// <summary>One stack of each collectible that is the tool.</summary>
         public static ItemStack[] GetToolStacks(ICoreAPI api, EnumTool tool)
             => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(api.World.Collectibles, c => c.Tool == tool), c => new ItemStack(c)));

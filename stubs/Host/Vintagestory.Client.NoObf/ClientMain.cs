@@ -25,6 +25,12 @@ namespace Vintagestory.Client.NoObf
         /// <summary>The own player's entity.</summary>
         public Vintagestory.API.Common.EntityPlayer EntityPlayer => api?.WorldImpl.Player?.Entity;
 
+        /// <summary>The far plane and field of view (degrees) of the last 3D projection set; the stand-in draws nothing with them.</summary>
+        public float ProjectionZFar, ProjectionFov;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void Set3DProjection(float zfar, float fov) { ProjectionZFar = zfar; ProjectionFov = fov; }
+
         public bool IsKeyDown(Vintagestory.API.Client.GlKeys key) => api != null && api.InputImpl.KeyboardKeyStateRaw[(int)key];
     }
 }

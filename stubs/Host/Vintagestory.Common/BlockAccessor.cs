@@ -26,6 +26,9 @@ namespace Vintagestory.Common
         public bool IsValidPos(BlockPos pos) => pos.X >= 0 && pos.Z >= 0 && pos.Y >= 0 && pos.X < MapSizeX && pos.Z < MapSizeZ && pos.Y < MapSizeY;
 
         public Block GetBlock(BlockPos pos) => world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0);
+        public Block GetBlockBelow(BlockPos pos, int distance = 1) => GetBlock(pos.DownCopy(distance));
+        /// <summary>The stand-in keeps no light levels.</summary>
+        public void MarkAbsorptionChanged(int oldAbsorption, int newAbsorption, BlockPos pos) { }
         public Block GetBlock(BlockPos pos, int layer)
         {
             bool hasFluid = FluidIds.TryGetValue(pos, out var f);
@@ -77,6 +80,16 @@ namespace Vintagestory.Common
             return chunk;
         }
 
+        /// <summary>The chunk at chunk coordinates, with the block entities that stand in it.</summary>
+        public IWorldChunk GetChunk(int chunkX, int chunkY, int chunkZ)
+        {
+            int size = Vintagestory.API.Config.GlobalConstants.ChunkSize;
+            var chunk = new ServerChunk(size, null);
+            foreach (var be in BlockEntities)
+                if (be.Key.X / size == chunkX && be.Key.Y / size == chunkY && be.Key.Z / size == chunkZ) chunk.BlockEntities[be.Key] = be.Value;
+            return chunk;
+        }
+
         public virtual void SetBlock(int blockId, BlockPos pos) => SetBlock(blockId, pos, (ItemStack)null);
 
         public void SetBlock(int blockId, BlockPos pos, ItemStack byItemstack)
@@ -118,15 +131,7 @@ namespace Vintagestory.Common
             if (be == null) return;
             var key = position.Copy();
             be.Pos = key.Copy();
-            be.Block = GetBlock(key);
-            foreach (var bt in be.Block?.BlockEntityBehaviors ?? new BlockEntityBehaviorType[0])
-            {
-                var type = world.ClassRegistry.BlockEntityBehaviorClassToTypeMapping.TryGetValue(bt.Name, out var t) ? t : null;
-                if (type == null) continue;
-                var behavior = (BlockEntityBehavior)Activator.CreateInstance(type, be);
-                behavior.properties = bt.properties;
-                be.Behaviors.Add(behavior);
-            }
+            be.CreateBehaviors(GetBlock(key), world);
             BlockEntities[key] = be;
             be.Initialize(world.Api);
             be.OnBlockPlaced(byItemStack);

@@ -21,6 +21,8 @@ namespace Vintagestory.Common
         public Dictionary<string, EntityProperties> EntityClassConfigs { get; } = new();
         public Dictionary<string, GetMountableDelegate> Mountables { get; } = new();
         public Dictionary<string, Type> InventoryClassToTypeMapping { get; } = new();
+        public Dictionary<string, Type> ParticleProviderTypeMapping { get; } = new();
+        public void RegisterParticlePropertyProvider(string className, Type ParticleProvider) => Add(ParticleProviderTypeMapping, "particle provider", className, ParticleProvider);
 
         /// <summary>The internal registry the API's calls go to; the stand-in is its own.</summary>
         private readonly ClassRegistry registry;

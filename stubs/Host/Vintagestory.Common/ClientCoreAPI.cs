@@ -25,13 +25,19 @@ namespace Vintagestory.Common
             var guiProgram = ShaderImpl.NewShaderProgram();
             EventImpl.StageProgram = stage => stage == EnumRenderStage.Ortho ? guiProgram : null;
             PlayerControl = new Vintagestory.Client.NoObf.SystemPlayerControl(Game);
+            SunMoonRenderer = new Vintagestory.Client.NoObf.SystemRenderSunMoon(Game, RenderImpl.UploadMesh(new MeshData()));
         }
 
+        /// <summary>Turns block light values into colours: brightness (32 steps), hue (64) and saturation (8), each evenly from 0 to 1.</summary>
+        public readonly Vintagestory.API.MathTools.ColorUtil.LightUtil LightUtil = new Vintagestory.API.MathTools.ColorUtil.LightUtil(
+            Enumerable.Range(0, 32).Select(i => i / 31f).ToArray(), Enumerable.Range(0, 64).Select(i => i / 64f).ToArray(), Enumerable.Range(0, 8).Select(i => i / 7f).ToArray());
         readonly WorldImpl worldImpl;
         public override EnumAppSide Side => EnumAppSide.Client;
         public Vintagestory.Client.NoObf.ClientMain Game { get; }
         /// <summary>Sets the own player's controls from the held keys; the host runs it each client tick.</summary>
         public Vintagestory.Client.NoObf.SystemPlayerControl PlayerControl { get; }
+        /// <summary>Draws the sun and moon; the host runs it each frame after the projection is set.</summary>
+        public Vintagestory.Client.NoObf.SystemRenderSunMoon SunMoonRenderer { get; }
         public ClientEventAPI EventImpl { get; }
         public override EventApiBase EventBase => EventImpl;
         public override WorldImpl WorldImpl => worldImpl;
@@ -53,6 +59,8 @@ namespace Vintagestory.Common
         ITesselatorManager tesselatorManager;
         public ITesselatorManager TesselatorManager => tesselatorManager ??= new TesselatorManager(Assets);
         public ITesselatorAPI Tesselator { get; } = new Tesselator();
+        /// <summary>The stand-in tesselates on the calling thread and has no tesselation thread: -1.</summary>
+        public int TesselationThreadId => -1;
         ITextureAtlasAPI blockTextureAtlas;
         public ITextureAtlasAPI BlockTextureAtlas => blockTextureAtlas ??= new TextureAtlasAPI(Assets);
         ITextureAtlasAPI itemTextureAtlas;

@@ -25,9 +25,12 @@ namespace Vintagestory.Common
         public event MouseEventDelegate MouseDown;
         public event MouseEventDelegate MouseUp;
         public event MouseEventDelegate MouseMove;
+        public event MouseWheelEventDelegate MouseWheelMove;
         public event IsPlayerReadyDelegate IsPlayerReady;
         public event ChatLineDelegate OnSendChatMessage;
         public event Func<ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
+        public event ChunkDirtyDelegate ChunkDirty;
+        public void TriggerChunkDirty(Vintagestory.API.MathTools.Vec3i chunkCoord, IWorldChunk chunk, EnumChunkDirtyReason reason) => ChunkDirty?.Invoke(chunkCoord, chunk, reason);
 
         public readonly List<(IRenderer renderer, EnumRenderStage stage, string name)> Renderers = new List<(IRenderer, EnumRenderStage, string)>();
 
@@ -81,6 +84,7 @@ namespace Vintagestory.Common
         public void TriggerMouseDown(MouseEvent e) => MouseDown?.Invoke(e);
         public void TriggerMouseUp(MouseEvent e) => MouseUp?.Invoke(e);
         public void TriggerMouseMove(MouseEvent e) => MouseMove?.Invoke(e);
+        public void TriggerMouseWheelMove(MouseWheelEventArgs e) => MouseWheelMove?.Invoke(e);
 
         /// <summary>Asks each handler whether the own player is ready, until one says PreventSubsequent.</summary>
         public void TriggerIsPlayerReady()

@@ -38,6 +38,8 @@ namespace Vintagestory.Common
         public IAssetManager Assets => AssetsImpl;
         public ClassRegistry Registered { get; } = new ClassRegistry();
         public IClassRegistryAPI ClassRegistry => Registered;
+        public ICollectibleTagRegistry CollectibleTagRegistry => tagRegistry ??= new CollectibleTagRegistry(Logger);
+        CollectibleTagRegistry tagRegistry;
         public Dictionary<string, object> ObjectCache { get; } = new Dictionary<string, object>();
         public string DataBasePath { get; }
 

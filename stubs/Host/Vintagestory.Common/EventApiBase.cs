@@ -27,6 +27,7 @@ namespace Vintagestory.Common
         public event EntityDelegate OnEntityLoaded;
         public event EntityDeathDelegate OnEntityDeath;
         public event EntityDespawnDelegate OnEntityDespawn;
+        public event MatchGridRecipeDelegate MatchesGridRecipe;
 
         public int ListenerCount => timers.Count;
 
@@ -109,6 +110,13 @@ namespace Vintagestory.Common
             }
         }
 
+        /// <summary>Whether the player may craft the recipe: true unless a handler says no.</summary>
+        public bool TriggerMatchesGridRecipe(IPlayer player, GridRecipe recipe, ItemSlot[] ingredients, int gridWidth)
+        {
+            foreach (MatchGridRecipeDelegate handler in MatchesGridRecipe?.GetInvocationList() ?? new Delegate[0])
+                if (!handler(player, recipe, ingredients, gridWidth)) return false;
+            return true;
+        }
         public void TriggerEntitySpawn(Entity entity) => OnEntitySpawn?.Invoke(entity);
         public void TriggerEntityLoaded(Entity entity) => OnEntityLoaded?.Invoke(entity);
         public void TriggerEntityDeath(Entity entity, DamageSource source) => OnEntityDeath?.Invoke(entity, source);

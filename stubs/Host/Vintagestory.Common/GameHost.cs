@@ -55,6 +55,7 @@ namespace Vintagestory.Common
             Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
             Hub.ServerEntity = id => Server.WorldImpl.GetEntityById(id);
             Hub.ServerBlockEntity = pos => Server.WorldImpl.BlockAccessor.GetBlockEntity(pos);
+            Hub.ClientBlockEntity = pos => Client.WorldImpl.BlockAccessor.GetBlockEntity(pos);
             Hub.ClientEntity = id => Client.WorldImpl.GetEntityById(id);
             Client.SendToServer = line => RunServerLine(line, (ServerPlayer)Hub.ClientPlayer());
             Game = new LoadedMod { Assembly = typeof(GameHost).Assembly, Info = new ModInfo { ModID = "game", Name = "Game" } };
@@ -70,6 +71,10 @@ namespace Vintagestory.Common
                 api.RegisterEntityBehaviorClass("taskai", typeof(Vintagestory.GameContent.EntityBehaviorTaskAI));
                 api.RegisterEntityBehaviorClass("collectitems", typeof(Vintagestory.GameContent.EntityBehaviorCollectEntities));
                 api.RegisterEntityBehaviorClass("playerinventory", typeof(Vintagestory.GameContent.EntityBehaviorPlayerInventory));
+                api.RegisterEntityBehaviorClass("temporalstabilityaffected", typeof(Vintagestory.GameContent.EntityBehaviorTemporalStabilityAffected));
+                api.RegisterEntityBehaviorClass("bodytemperature", typeof(Vintagestory.GameContent.EntityBehaviorBodyTemperature));
+                api.RegisterEntityBehaviorClass("skinnableplayer", typeof(Vintagestory.GameContent.EntityBehaviorExtraSkinnable));
+                api.RegisterEntityBehaviorClass("controlledphysics", typeof(Vintagestory.GameContent.EntityBehaviorControlledPhysics));
             }
             Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskIdle>("idle");
             Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskSeekEntity>("seekentity");
@@ -341,7 +346,7 @@ namespace Vintagestory.Common
             entity.ServerPos.SetPos(512000, 120, 512000);
             sp.Entity = entity;
             // The last hotbar slot is the player's off hand.
-            entity.LeftHandItemSlot = sp.Inventory.GetHotbarInventory()[10];
+            entity.LeftHandItemSlot = sp.Inventory.GetHotbarInventory()[InventoryPlayerHotbar.OffHandSlotId];
             Server.WorldImpl.Players.Add(sp);
             Server.WorldImpl.SpawnEntity(entity);
             Guard(null, "PlayerCreate", () => Server.EventImpl.TriggerPlayerCreate(sp));
@@ -364,7 +369,7 @@ namespace Vintagestory.Common
             var centity = new EntityPlayer { PlayerUID = uid, Code = entity.Code, EntityId = entity.EntityId };
             centity.ServerPos.SetPos(entity.ServerPos);
             cp.Entity = centity;
-            centity.LeftHandItemSlot = cp.Inventory.GetHotbarInventory()[10];
+            centity.LeftHandItemSlot = cp.Inventory.GetHotbarInventory()[InventoryPlayerHotbar.OffHandSlotId];
             Client.WorldImpl.Players.Add(cp);
             bool own = Hub.ClientPlayer()?.PlayerUID == uid;
             if (own) Client.WorldImpl.Player = cp;
@@ -450,8 +455,24 @@ namespace Vintagestory.Common
                     Guard(null, "client animation frame " + e.Code, () => (e.AnimManager as AnimationManager)?.OnClientFrame(step / 1000f));
                 }
                 Client.WorldImpl.CalendarImpl.TotalHoursValue = Server.WorldImpl.CalendarImpl.TotalHoursValue;
+                Guard(null, "3D projection", () => Client.Game.Set3DProjection(Vintagestory.Client.NoObf.ClientSettings.ViewDistance, Vintagestory.Client.NoObf.ClientSettings.FieldOfView));
+                Guard(null, "sun and moon", () => Client.SunMoonRenderer.OnRenderFrame3D(step / 1000f));
                 Client.EventImpl.RenderFrame(step / 1000f);
+                Guard(null, "looked-at block", LookAt);
             }
+        }
+
+        Vintagestory.API.MathTools.BlockPos lookedAt;
+
+        /// <summary>Each frame the block the client's player aims at hears of it; firstTick when the aim came to it.</summary>
+        void LookAt()
+        {
+            var player = Client.WorldImpl.Player;
+            var sel = player?.CurrentBlockSelection;
+            if (sel?.Position == null) { lookedAt = null; return; }
+            bool first = lookedAt == null || !lookedAt.Equals(sel.Position);
+            lookedAt = sel.Position.Copy();
+            Client.WorldImpl.BlockAccessor.GetBlock(sel.Position)?.OnBeingLookedAt(player, sel, first);
         }
 
         readonly Dictionary<long, Dictionary<string, byte[]>> syncedWatched = new Dictionary<long, Dictionary<string, byte[]>>();

@@ -48,6 +48,7 @@ namespace Vintagestory.Common
         public float MousePitch { get; set; }
         public MouseButtonState MouseButton { get; } = new MouseButtonState();
         public int MouseX { get; set; }
+        public void TriggerOnMouseLeaveSlot(ItemSlot slot) { }
         public int MouseY { get; set; }
 
         public event OnEntityAction InWorldAction;

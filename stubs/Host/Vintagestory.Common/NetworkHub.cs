@@ -40,6 +40,17 @@ namespace Vintagestory.Common
             if (from != null) ServerBlockEntity?.Invoke(pos)?.OnReceivedClientPacket(from, packetId, data == null ? null : (byte[])data.Clone());
         }
 
+        /// <summary>The client's block entity at a position, for block entity packets.</summary>
+        public Func<Vintagestory.API.MathTools.BlockPos, Vintagestory.API.Common.BlockEntity> ClientBlockEntity;
+
+        internal void BlockEntityPacketToClient(IServerPlayer player, Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data)
+        {
+            Log.Add($"server->client block entity {pos} packet {packetId}");
+            var me = ClientPlayer?.Invoke();
+            if (player != null && me != null && player.PlayerUID != me.PlayerUID) return;
+            ClientBlockEntity?.Invoke(pos)?.OnReceivedServerPacket(packetId, data == null ? null : (byte[])data.Clone());
+        }
+
         internal void EntityPacketToServer(long entityId, int packetId, byte[] data)
         {
             Log.Add($"client->server entity {entityId} packet {packetId}");

@@ -18,7 +18,8 @@ namespace Vintagestory.Common
         public PlayerInventoryManager(IPlayer player, ICoreAPI api)
         {
             this.player = player;
-            foreach (var (name, n) in new[] { (GlobalConstants.hotBarInvClassName, 11), (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
+            Inventories[GlobalConstants.hotBarInvClassName + "-" + player.PlayerUID] = new InventoryPlayerHotbar(player, api);
+            foreach (var (name, n) in new[] { (GlobalConstants.mousecursorInvClassName, 1), (GlobalConstants.groundInvClassName, 1) })
                 Inventories[name + "-" + player.PlayerUID] = new InventoryGeneric(n, name, player.PlayerUID, api);
             // Character slots by dress type (the slot index), bag slots that hold backpacks.
             // A mod may register its own class for the character inventory.
@@ -33,9 +34,11 @@ namespace Vintagestory.Common
         public IInventory GetOwnInventory(string className) => Inventories.TryGetValue(className + "-" + player.PlayerUID, out var inv) ? inv : null;
         public IInventory GetHotbarInventory() => GetOwnInventory(GlobalConstants.hotBarInvClassName);
         public ItemSlot ActiveHotbarSlot => GetHotbarInventory()[ActiveHotbarSlotNumber];
+        public ItemSlot OffhandHotbarSlot => GetHotbarInventory()[InventoryPlayerHotbar.OffHandSlotId];
         public ItemSlot MouseItemSlot => GetOwnInventory(GlobalConstants.mousecursorInvClassName)[0];
         public ItemStack ActiveTool => ActiveHotbarSlot?.Itemstack;
         public IInventory OpenedInventory(string inventoryId) => Inventories.TryGetValue(inventoryId, out var inv) ? inv : null;
+        public IInventory GetInventory(string inventoryId) => OpenedInventory(inventoryId);
 
         public bool TryGiveItemstack(ItemStack itemstack, bool slotNotifyEffect = false)
         {
@@ -67,6 +70,13 @@ namespace Vintagestory.Common
             // An inventory that is not to be removed on close (e.g. one the player keeps) stays listed.
             if (Inventories.TryGetValue(inventory.InventoryID, out var inv) && inv == inventory && (inventory as InventoryBase)?.RemoveOnClose != false) Inventories.Remove(inventory.InventoryID);
             return (inventory as InventoryBase)?.Close(player);
+        }
+        public List<IInventory> OpenedInventories => Inventories.Values.ToList();
+        public bool Find(System.Func<ItemSlot, bool> matcher) => Inventories.Values.Any(inv => inv.Any(matcher));
+        public ItemSlot GetBestSuitedSlot(ItemSlot sourceSlot)
+        {
+            var slots = GetHotbarInventory().Take(10).Concat(GetOwnInventory(GlobalConstants.backpackInvClassName) ?? Enumerable.Empty<ItemSlot>()).Where(s => s.CanTakeFrom(sourceSlot)).ToList();
+            return slots.FirstOrDefault(s => !s.Empty && s.Itemstack.Equals(player.Entity?.World, sourceSlot.Itemstack) && s.GetRemainingSlotSpace(sourceSlot.Itemstack) > 0) ?? slots.FirstOrDefault(s => s.Empty);
         }
         public void DropAllInventoryItems(IInventory inventory) => inventory.DropAll(player.Entity?.Pos?.XYZ ?? new Vintagestory.API.MathTools.Vec3d());
     }

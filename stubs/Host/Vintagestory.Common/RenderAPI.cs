@@ -1,5 +1,6 @@
 // Stand-in for the host game's API.
 using System.Collections.Generic;
+using System.Linq;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
@@ -42,6 +43,14 @@ namespace Vintagestory.Common
         }
 
         public void RemoveTexture(AssetLocation name) => textureIds.Remove(name);
+
+        /// <summary>Gives the texture an id of its own when it has none yet.</summary>
+        public void LoadOrUpdateTextureFromRgba(int[] rgbaPixels, bool linearMag, int clampMode, ref LoadedTexture intoTexture)
+        {
+            intoTexture ??= new LoadedTexture(capi);
+            if (intoTexture.TextureId == 0) intoTexture.TextureId = 100000 + ++loadedRgbaTextures;
+        }
+        int loadedRgbaTextures;
         public int BoundTexture;
         public void BindTexture2d(int textureid) => BoundTexture = textureid;
         public void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50) { }
@@ -73,6 +82,8 @@ namespace Vintagestory.Common
             public IShader FragmentShader { get; set; }
             public bool Disposed { get; private set; }
             public bool InUse { get; private set; } = true;
+            public string PassName => "standard";
+            public void BindTexture2D(string samplerName, int textureId, int textureNumber) => Uniforms[samplerName] = textureId;
             public bool Compile() => true;
             public void Use() => InUse = true;
             public void Stop() => InUse = false;
@@ -88,6 +99,9 @@ namespace Vintagestory.Common
             public float FogMinIn { set => Uniforms["fogMinIn"] = value; }
             public float FogDensityIn { set => Uniforms["fogDensityIn"] = value; }
             public Vec4f RgbaTint { set => Uniforms["rgbaTint"] = value; }
+            public Vec4f RgbaLightIn { set => Uniforms["rgbaLightIn"] = value; }
+            public int ExtraGlow { set => Uniforms["extraGlow"] = value; }
+            public float ExtraZOffset { set => Uniforms["extraZOffset"] = value; }
             public int NormalShaded { set => Uniforms["normalShaded"] = value; }
             public float ExtraGodray { set => Uniforms["extraGodray"] = value; }
             public float SsaoAttn { set => Uniforms["ssaoAttn"] = value; }
@@ -125,5 +139,24 @@ namespace Vintagestory.Common
         public void AddPointLight(IPointLight pointlight) => PointLights.Add(pointlight);
         public void RemovePointLight(IPointLight pointlight) => PointLights.Remove(pointlight);
         public void UpdateMesh(MeshRef meshRef, MeshData updatedata) { }
+
+        List<FrameBufferRef> frameBuffers;
+        /// <summary>Each of the host's frame buffers has the frame's size, two color textures and a depth texture.</summary>
+        public List<FrameBufferRef> FrameBuffers => frameBuffers ??= Enumerable.Range(0, System.Enum.GetValues<EnumFrameBuffer>().Length)
+            .Select(i => new FrameBufferRef { FboId = ++lastFbo, Width = FrameWidth, Height = FrameHeight, ColorTextureIds = new[] { ++lastTexture, ++lastTexture }, DepthTextureId = ++lastTexture }).ToList();
+        public FrameBufferRef CurrentFrameBuffer { get; set; }
+        int lastFbo, lastTexture = 200000;
+        public readonly HashSet<int> DeletedTextures = new HashSet<int>();
+        public FrameBufferRef CreateFrameBuffer(FramebufferAttrs fbAttrs) => new FrameBufferRef
+        {
+            FboId = ++lastFbo, Width = fbAttrs.Width, Height = fbAttrs.Height,
+            ColorTextureIds = fbAttrs.Attachments.Where(a => a.AttachmentType != EnumFramebufferAttachment.DepthAttachment).Select(a => a.Texture.TextureId).ToArray(),
+            DepthTextureId = fbAttrs.Attachments.FirstOrDefault(a => a.AttachmentType == EnumFramebufferAttachment.DepthAttachment)?.Texture.TextureId ?? 0
+        };
+        public void ClearFrameBuffer(FrameBufferRef framebuffer, float[] clearColor, bool clearDepthBuffer = true, bool clearColorBuffers = true) { }
+        public void DestroyFrameBuffer(FrameBufferRef framebuffer) { if (CurrentFrameBuffer == framebuffer) CurrentFrameBuffer = null; }
+        public void GenTexture(RawTexture data) => data.TextureId = ++lastTexture;
+        public void GLDeleteTexture(int textureId) => DeletedTextures.Add(textureId);
+        public void GlViewport(int x, int y, int width, int height) { }
     }
 }

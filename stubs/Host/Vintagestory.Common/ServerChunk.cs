@@ -18,6 +18,9 @@ namespace Vintagestory.Common
         public IMapChunk MapChunk { get; }
         public bool Modified { get; set; }
         public void MarkModified() => Modified = true;
+        public BlockEntity GetLocalBlockEntityAtBlockPos(Vintagestory.API.MathTools.BlockPos pos) => BlockEntities.TryGetValue(pos, out var be) ? be : null;
+        public bool Disposed { get; set; }
+        public System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity> BlockEntities { get; } = new System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity>();
     }
 
     public class ChunkData : IChunkBlocks

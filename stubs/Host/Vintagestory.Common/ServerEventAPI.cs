@@ -12,6 +12,8 @@ namespace Vintagestory.Common
         public event PlayerDelegate PlayerCreate;
         public event ChunkColumnLoadedDelegate ChunkColumnLoaded;
         public event ChunkDirtyDelegate ChunkDirty;
+        public event ChunkColumnUnloadDelegate ChunkColumnUnloaded;
+        public void TriggerChunkColumnUnloaded(Vintagestory.API.MathTools.Vec3i chunkCoord) => ChunkColumnUnloaded?.Invoke(chunkCoord);
         public void TriggerChunkColumnLoaded(Vintagestory.API.MathTools.Vec2i chunkCoord, IWorldChunk[] chunks) => ChunkColumnLoaded?.Invoke(chunkCoord, chunks);
         public void TriggerChunkDirty(Vintagestory.API.MathTools.Vec3i chunkCoord, IWorldChunk chunk, EnumChunkDirtyReason reason) => ChunkDirty?.Invoke(chunkCoord, chunk, reason);
         public event PlayerDelegate PlayerRespawn;
@@ -38,6 +40,9 @@ namespace Vintagestory.Common
                 if (d(player, args) != EnumHandling.PassThrough) return false;
             return true;
         }
+
+        public event Action<IServerPlayer, ActiveSlotChangeEventArgs> AfterActiveSlotChanged;
+        public void TriggerAfterActiveSlotChanged(IServerPlayer player, ActiveSlotChangeEventArgs args) => AfterActiveSlotChanged?.Invoke(player, args);
 
         public readonly Dictionary<EnumServerRunPhase, List<Action>> RunPhaseHandlers = new Dictionary<EnumServerRunPhase, List<Action>>();
 

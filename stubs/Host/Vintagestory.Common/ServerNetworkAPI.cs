@@ -23,5 +23,6 @@ namespace Vintagestory.Common
         /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>
         public void SendEntityPacket(IServerPlayer player, long entityid, int packetId, byte[] data = null) => hub.EntityPacketToClient(player, entityid, packetId, data);
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
+        public void SendBlockEntityPacket(IServerPlayer player, Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null) => hub.BlockEntityPacketToClient(player, pos, packetId, data);
     }
 }

@@ -52,6 +52,14 @@ namespace Vintagestory.Common
         public void SendLocalisedMessage(int groupId, string message, params object[] args) => SendMessage(groupId, Vintagestory.API.Config.Lang.Get(message, args), EnumChatType.Notification);
         public void SendIngameError(string code, string message = null, params object[] langparams) { lock (Messages) Messages.Add(message ?? code); }
         public void Disconnect() => Disconnect(null);
+        public event OnEntityAction InWorldAction;
+        /// <summary>The player switches a control: the InWorldAction handlers, then the entity's controls.</summary>
+        public void TriggerInWorldAction(EnumEntityAction action, bool on)
+        {
+            var handled = EnumHandling.PassThrough;
+            InWorldAction?.Invoke(action, on, ref handled);
+            if (handled == EnumHandling.PassThrough) Entity?.Controls.PerformAction(action, on);
+        }
         public void Disconnect(string message) { ConnectionState = EnumClientState.Offline; OnDisconnect?.Invoke(this); }
 
         public void SetModData<T>(string key, T data) => ModData[key] = SerializerUtil.Serialize(data);

@@ -22,23 +22,15 @@ namespace Vintagestory.Common
             public string Code { get; set; }
         }
 
-        public class ShaderProgram : IShaderProgram
+        public class ShaderProgram : Vintagestory.Client.NoObf.ShaderProgram
         {
             readonly ShaderAPI api;
             public ShaderProgram(ShaderAPI api) { this.api = api; }
-            public IShader VertexShader { get; set; }
-            public IShader FragmentShader { get; set; }
-            public bool Disposed { get; private set; }
-            public bool Compiled { get; private set; }
-            public readonly Dictionary<string, object> Uniforms = new Dictionary<string, object>();
-            public bool Compile() => Compiled = !string.IsNullOrWhiteSpace(VertexShader?.Code) && !string.IsNullOrWhiteSpace(FragmentShader?.Code);
-            public void Use() => api.Current = this;
-            public void Stop() { if (api.Current == this) api.Current = null; }
-            public void Uniform(string uniformName, Vec4f value) => Uniforms[uniformName] = value;
-            public void Uniform(string uniformName, float value) => Uniforms[uniformName] = value;
-            public void Uniform(string uniformName, Vec3f value) => Uniforms[uniformName] = value;
-            public void UniformMatrix(string uniformName, float[] matrix) => Uniforms[uniformName] = matrix;
-            public void Dispose() => Disposed = true;
+            protected override void OnUseChanged()
+            {
+                if (InUse) api.Current = this;
+                else if (api.Current == this) api.Current = null;
+            }
         }
     }
 }

@@ -13,10 +13,16 @@ namespace Vintagestory.Common
         {
             public Block Block;
             public int TextureSubId;
+            /// <summary>The stand-in bakes no textures: one shared position for every code.</summary>
+            public TextureAtlasPosition this[string textureCode] => Position;
+            static readonly TextureAtlasPosition Position = new TextureAtlasPosition();
         }
 
         public void TesselateBlock(Block block, out MeshData modeldata) => modeldata = new MeshData();
         public void TesselateItem(Item item, out MeshData modeldata) => modeldata = new MeshData();
+        public void TesselateItem(Item item, out MeshData modeldata, ITexPositionSource texSource) => modeldata = new MeshData();
+        public void TesselateShape(TesselationMetaData meta, Shape shapeBase, out MeshData modeldata) => TesselateShape(meta?.TypeForLogging, shapeBase, out modeldata, meta?.TexSource, meta?.Rotation);
+        public ITexPositionSource GetTextureSource(Item item, bool returnNullWhenMissing = false) => new BlockTextureSource();
 
         public void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null)
             => modeldata = new MeshData();

@@ -18,9 +18,17 @@ namespace Vintagestory.Common
         public TextureAtlasPosition UnknownTexturePosition { get; } = new TextureAtlasPosition { atlasTextureId = 1 };
         public List<LoadedTexture> AtlasTextures { get; } = new List<LoadedTexture> { new LoadedTexture(null, 1, 4096, 4096) };
 
+        public TextureAtlasPosition this[AssetLocation textureLocation] => textureLocation != null && placed.TryGetValue(new AssetLocation(textureLocation.Domain, textureLocation.Path), out var e) ? e.pos : null;
         public int GetRandomColor(int textureSubId) => -1;
         public int GetAverageColor(int textureSubId) => -1;
+        public int GetRandomColor(TextureAtlasPosition texPos, int rndIndex = -1) => -1;
+        public bool GetOrInsertTexture(CompositeTexture ct, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
+        {
+            if (ct.Baked == null) ct.Bake(assets);
+            return GetOrInsertTexture(new AssetLocationAndSource(ct.Baked.BakedName), out textureSubId, out texPos, alphaTest);
+        }
 
+        public bool GetOrInsertTexture(AssetLocation path, out int textureSubId, out TextureAtlasPosition texPos) => GetOrInsertTexture(new AssetLocationAndSource(path), out textureSubId, out texPos);
         public bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
         {
             var key = new AssetLocation(loc.Domain, loc.Path);

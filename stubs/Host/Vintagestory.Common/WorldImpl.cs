@@ -56,6 +56,13 @@ namespace Vintagestory.Common
         public IBlockAccessor GetBlockAccessor(bool synchronize, bool relight, bool strict, bool debug = false) => BlockAccessorImpl;
         public GameCalendar CalendarImpl { get; set; } = new GameCalendar();
         public IGameCalendar Calendar => CalendarImpl;
+        EntityPos defaultSpawnPosition;
+        /// <summary>The world's spawn: the map's middle above sea level unless set.</summary>
+        public EntityPos DefaultSpawnPosition
+        {
+            get => defaultSpawnPosition ??= new EntityPos(BlockAccessorImpl.MapSizeX / 2.0, SeaLevel + 1, BlockAccessorImpl.MapSizeZ / 2.0);
+            set => defaultSpawnPosition = value;
+        }
         IClientGameCalendar IClientWorldAccessor.Calendar => CalendarImpl;
         public Vintagestory.API.Datastructures.ITreeAttribute Config { get; } = new Vintagestory.API.Datastructures.TreeAttribute();
         public ILogger Logger => api.Logger;
@@ -70,6 +77,13 @@ namespace Vintagestory.Common
         public void SetCameraShake(float strengh) => CameraShake = strengh;
         public void ReduceCameraShake(float amount) => CameraShake = System.Math.Max(0, CameraShake - amount);
         public int ApplyColorMapOnRgba(ColorMap climateColorMap, ColorMap seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true) => color;
+        public int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int rain, int temp, bool flipRb = true) => color;
+        public ColorMapData? GetColorMapData(Block block, int posX, int posY, int posZ)
+        {
+            if (block?.ClimateColorMapResolved == null) return null;
+            var climate = BlockAccessor.GetClimateAt(new BlockPos(posX, posY, posZ));
+            return climate == null ? null : new ColorMapData { Rainfall = (int)(climate.Rainfall * 255), Temperature = (int)climate.Temperature };
+        }
         public CollisionTester CollisionTester { get; } = new CollisionTester();
 
         /// <summary>The shown block highlights by slot id (nothing is drawn).</summary>
@@ -112,6 +126,7 @@ namespace Vintagestory.Common
         public Block GetBlock(AssetLocation blockCode) => BlockList.FirstOrDefault(b => b.Code == blockCode);
         public Item GetItem(int itemId) => ItemList.FirstOrDefault(i => i.ItemId == itemId);
         public Item GetItem(AssetLocation itemCode) => ItemList.FirstOrDefault(i => i.Code == itemCode);
+        public Item[] SearchItems(AssetLocation wildcard) => ItemList.Where(i => i.Code != null && wildcard.WildCardMatch(i.Code)).ToArray();
         public EntityProperties GetEntityType(AssetLocation entityCode) => EntityTypes.FirstOrDefault(t => t.Code == entityCode);
         public Entity GetEntityById(long entityId) => LoadedEntities.TryGetValue(entityId, out var e) ? e : null;
 
@@ -198,12 +213,14 @@ namespace Vintagestory.Common
         public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         /// <summary>Particles draw nothing here; the count of spawns and the last spawn description are kept.</summary>
         public int ParticleSpawnCount;
         public IParticlePropertiesProvider LastParticles;
         public void SpawnParticles(IParticlePropertiesProvider particlePropertiesProvider, IPlayer dualCallByPlayer = null) { ParticleSpawnCount++; LastParticles = particlePropertiesProvider; }
         public void PlaySoundFor(AssetLocation location, IPlayer forPlayer, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
         public void SpawnCubeParticles(Vec3d pos, ItemStack item, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null) { }
+        public void SpawnCubeParticles(BlockPos blockPos, Vec3d pos, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null) { }
         public LandClaims ClaimsImpl { get; } = new LandClaims();
         public ILandClaimAPI Claims => ClaimsImpl;
         public void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null) { }

@@ -19,6 +19,7 @@ namespace Vintagestory.Common
         public readonly System.Collections.Generic.Dictionary<(int, int), MapChunk> MapChunks = new System.Collections.Generic.Dictionary<(int, int), MapChunk>();
         public void LoadChunkColumn(int chunkX, int chunkZ) { if (!MapChunks.ContainsKey((chunkX, chunkZ))) MapChunks[(chunkX, chunkZ)] = new MapChunk(); }
         public IServerMapChunk GetMapChunk(int chunkX, int chunkZ) => MapChunks.TryGetValue((chunkX, chunkZ), out var mc) ? mc : null;
+        public long ChunkIndex3D(int chunkX, int chunkY, int chunkZ) => ((long)chunkY * (MapSizeZ / ChunkSize) + chunkZ) * (MapSizeX / ChunkSize) + chunkX;
         public long MapChunkIndex2D(int chunkX, int chunkZ) => (long)chunkZ * (MapSizeX / ChunkSize) + chunkX;
         public int SeaLevel => 110;
         public int Seed => SaveGameImpl.Seed;

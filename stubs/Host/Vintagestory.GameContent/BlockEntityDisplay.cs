@@ -39,6 +39,30 @@ namespace Vintagestory.GameContent
         /// <summary>The shown items' meshes by getMeshCacheKey (nothing is meshed in the stand-in, so it stays empty unless a part fills it).</summary>
         protected System.Collections.Generic.Dictionary<string, MeshData> MeshCache { get; } = new System.Collections.Generic.Dictionary<string, MeshData>();
 
+        /// <summary>The collectible and shape being meshed right now (the texture source reads them).</summary>
+        protected CollectibleObject nowTesselatingObj;
+        protected Shape nowTesselatingShape;
+
+        /// <summary>The cached mesh of a shown stack, or null.</summary>
+        protected MeshData getMesh(ItemStack stack) => MeshCache.TryGetValue(getMeshCacheKey(stack), out var mesh) ? mesh : null;
+
+        /// <summary>The mesh of the stack shown in that slot: cached, else the item's (client) tesselated and cached.</summary>
+        protected virtual MeshData getOrCreateMesh(ItemStack stack, int index)
+        {
+            var mesh = getMesh(stack);
+            if (mesh != null || capi == null) return mesh;
+            nowTesselatingObj = stack.Collectible;
+            if (stack.Item != null) capi.Tesselator.TesselateItem(stack.Item, out mesh);
+            else capi.Tesselator.TesselateBlock(stack.Block, out mesh);
+            return MeshCache[getMeshCacheKey(stack)] = mesh;
+        }
+
+        protected override void RedrawAfterReceivingTreeAttributes(IWorldAccessor worldForResolving)
+        {
+            if (capi != null) updateMeshes();
+            base.RedrawAfterReceivingTreeAttributes(worldForResolving);
+        }
+
         protected virtual string getMeshCacheKey(ItemSlot slot) => slot?.Itemstack == null ? "empty" : getMeshCacheKey(slot.Itemstack);
 
         protected virtual string getMeshCacheKey(ItemStack stack) => stack.Collectible.Code + "-" + stack.StackSize;

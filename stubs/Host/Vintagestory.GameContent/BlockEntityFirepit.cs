@@ -43,6 +43,10 @@ namespace Vintagestory.GameContent
         public ItemSlot inputSlot => inventory[1];
         public ItemSlot outputSlot => inventory[2];
         public bool IsBurning => fuelBurnTime > 0;
+        /// <summary>The temperature of the stack in the input slot.</summary>
+        public float InputStackTemp => inputSlot.Itemstack == null ? 20 : inputSlot.Itemstack.Collectible.GetTemperature(Api.World, inputSlot.Itemstack);
+        /// <summary>The shape the input slot's collectible asks for.</summary>
+        public EnumFirepitModel CurrentModel => (inputSlot.Itemstack?.Collectible as IInFirepitRendererSupplier)?.GetDesiredFirepitModel(inputSlot.Itemstack, this, false) ?? EnumFirepitModel.Normal;
         /// <summary>Multiplies the burn time of each piece of fuel.</summary>
         public virtual float BurnDurationModifier => 1f;
 

@@ -77,8 +77,9 @@ namespace Vintagestory.GameContent
 
         protected float capacityLitresFromAttributes = 10;
         /// <summary>The right-click hints of the container.</summary>
-        protected Vintagestory.API.Client.WorldInteraction[] interactions = new Vintagestory.API.Client.WorldInteraction[0];
+        protected Vintagestory.API.Common.WorldInteraction[] interactions = new Vintagestory.API.Common.WorldInteraction[0];
 
+        public virtual float TransferSizeLitres => Attributes?["transferSizeLitres"].AsFloat(1) ?? 1;
         public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(capacityLitresFromAttributes) ?? capacityLitresFromAttributes;
 
         /// <summary>A short perish line for the stack in the slot (the name, then ", " and the freshness of each perish state), or "" for no stack.</summary>

@@ -7,10 +7,20 @@ using Vintagestory.API.MathTools;
 namespace Vintagestory.GameContent
 {
     /// <summary>A bowl (or other dish) holding a meal: the stack keeps the ingredients ("contents"), the recipe's code and the servings.</summary>
-    public class BlockMeal : BlockContainer
+    public class BlockMeal : BlockContainer, IBlockMealContainer
     {
         public string GetRecipeCode(IWorldAccessor world, ItemStack containerStack) => containerStack?.Attributes?.GetString("recipeCode");
         public float GetQuantityServings(IWorldAccessor world, ItemStack containerStack) => containerStack?.Attributes?.GetFloat("quantityServings") ?? 0;
+        public virtual void SetContents(string recipeCode, ItemStack containerStack, ItemStack[] stacks, float quantityServings = 1)
+        {
+            SetContents(containerStack, stacks);
+            if (recipeCode != null) containerStack.Attributes.SetString("recipeCode", recipeCode); else containerStack.Attributes.RemoveAttribute("recipeCode");
+            containerStack.Attributes.SetFloat("quantityServings", quantityServings);
+        }
+        /// <summary>The stand-in draws nothing: an empty mesh.</summary>
+        public virtual Vintagestory.API.Client.MeshData GenMesh(ItemSlot slot, Vintagestory.API.Client.ITextureAtlasAPI targetAtlas, BlockPos forBlockPos = null) => new Vintagestory.API.Client.MeshData();
+        /// <summary>"name, N servings" of a bowl in a container slot.</summary>
+        public virtual string GetContainedInfo(ItemSlot inSlot) => inSlot?.Itemstack == null ? null : GetHeldItemName(inSlot.Itemstack) + ", " + GetQuantityServings(api?.World, inSlot.Itemstack).ToString("0.#") + " servings";
         public void SetQuantityServings(IWorldAccessor world, ItemStack containerStack, float quantityServings) => containerStack.Attributes.SetFloat("quantityServings", quantityServings);
 
         /// <summary>Nutrition and health multipliers for the eater; the stand-in applies none.</summary>
@@ -19,6 +29,16 @@ namespace Vintagestory.GameContent
         /// <summary>What one ingredient stack gives inside a meal: its collectible's nutrition.</summary>
         public static FoodNutritionProperties GetIngredientStackNutritionProperties(IWorldAccessor world, ItemStack stack, EntityAgent forEntity)
             => stack?.Collectible?.GetNutritionProperties(world, stack, forEntity);
+
+        /// <summary>The nutrition of the slot's meal contents.</summary>
+        public FoodNutritionProperties[] GetContentNutritionProperties(IWorldAccessor world, ItemSlot inSlot, EntityAgent forEntity)
+            => GetContentNutritionProperties(world, inSlot, GetNonEmptyContents(world, inSlot?.Itemstack), forEntity, GetRecipeCode(world, inSlot?.Itemstack) == null);
+        /// <summary>The registered cooking recipe of the stack's recipe code, or null.</summary>
+        public CookingRecipe GetCookingRecipe(IWorldAccessor world, ItemStack containerStack)
+        {
+            string code = GetRecipeCode(world, containerStack);
+            return code == null ? null : world.Api.GetCookingRecipes().Find(r => r.Code == code);
+        }
 
         /// <summary>The nutrition of each content stack (scaled by its size when asked), times nutritionMul.</summary>
         public static FoodNutritionProperties[] GetContentNutritionProperties(IWorldAccessor world, ItemSlot inSlot, ItemStack[] contentStacks, EntityAgent forEntity, bool mulWithStacksize = false, float nutritionMul = 1, float healthMul = 1)

@@ -15,6 +15,15 @@ namespace Vintagestory.GameContent
         /// <summary>Whether the host's character creation was shown to the joining local player (the stand-in has no such dialog).</summary>
         public bool CreateCharacterShown;
 
+        public override void Start(ICoreAPI api)
+        {
+            api.Event.MatchesGridRecipe += Event_MatchesGridRecipe;
+        }
+
+        /// <summary>A recipe that requires a trait is only for players whose class has it.</summary>
+        bool Event_MatchesGridRecipe(IPlayer player, GridRecipe recipe, ItemSlot[] ingredients, int gridWidth)
+            => recipe.RequiresTrait == null || HasTrait(player, recipe.RequiresTrait);
+
         public override void StartClientSide(ICoreClientAPI api)
         {
             capi = api;

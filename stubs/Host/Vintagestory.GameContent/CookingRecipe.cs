@@ -16,6 +16,8 @@ namespace Vintagestory.GameContent
         public CookingRecipeIngredient GetIngrendientFor(ItemStack stack, params CookingRecipeIngredient[] ingredsToSkip)
             => stack == null ? null : Ingredients.FirstOrDefault(i => !ingredsToSkip.Contains(i) && i.GetMatchingStack(stack) != null);
 
+        /// <summary>The name of the meal it makes: its code's translation.</summary>
+        public string GetOutputName(IWorldAccessor world, ItemStack[] inputStacks) => Vintagestory.API.Config.Lang.Get("mealname-" + Code);
         public bool Matches(ItemStack[] inputStacks) => GetQuantityServings(inputStacks) > 0;
 
         /// <summary>How many servings the inputs make: the smallest serving count of an input (a liquid counts in portions); 0 when they don't fit the recipe.</summary>

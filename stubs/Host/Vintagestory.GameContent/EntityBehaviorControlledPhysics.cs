@@ -11,6 +11,8 @@ namespace Vintagestory.GameContent
         public EntityBehaviorControlledPhysics(Entity entity) : base(entity) { }
 
         public Entity Entity => entity;
+        /// <summary>How high a ledge the entity walks up without jumping.</summary>
+        public float StepHeight = 0.6f;
 
         public override string PropertyName() => "controlledphysics";
 

@@ -23,6 +23,8 @@ namespace Vintagestory.GameContent
         public override int Count => slots.Length;
         public override ItemSlot this[int slotId] { get => slotId >= 0 && slotId < slots.Length ? slots[slotId] : null; set => slots[slotId] = value; }
         public ItemSlot[] Slots => slots.Skip(3).ToArray();
+        /// <summary>The cooking slots (after fuel, input and output).</summary>
+        public ItemSlot[] CookingSlots => Slots;
 
         public override float GetSuitability(ItemSlot sourceSlot, ItemSlot targetSlot, bool isMerge)
         {

@@ -5,5 +5,8 @@ namespace Vintagestory.GameContent
     public class WaterTightContainableProps
     {
         public float ItemsPerLitre = 1f;
+        /// <summary>The liquid's texture inside a container.</summary>
+        public Vintagestory.API.Client.CompositeTexture Texture;
+        public int GlowLevel;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the host game's API.
-using Vintagestory.API.Common;
+using Vintagestory.API.Client;
 
-namespace Vintagestory.API.Client
+namespace Vintagestory.API.Common
 {
     /// <summary>One line of a block's interaction help.</summary>
     public class WorldInteraction

@@ -1,0 +1,6 @@
+// Stand-in for the host game's API.
+namespace Vintagestory.API.Client
+{
+    /// <summary>How a block is drawn.</summary>
+    public enum EnumDrawType { Cube }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the host game's API.
+using Vintagestory.API.Common;
+
+namespace Vintagestory.GameContent
+{
+    /// <summary>A container stack that holds a meal: its contents, recipe and servings.</summary>
+    public interface IBlockMealContainer
+    {
+        ItemStack[] GetNonEmptyContents(IWorldAccessor world, ItemStack itemstack);
+        string GetRecipeCode(IWorldAccessor world, ItemStack containerStack);
+        float GetQuantityServings(IWorldAccessor world, ItemStack containerStack);
+        void SetContents(string recipeCode, ItemStack containerStack, ItemStack[] stacks, float quantityServings = 1);
+    }
+}
