@@ -9,25 +9,14 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using dravolor.src.item;
-using dravolor.src.block;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
-using dravolor.src.system.animation;
-using dravolor.src.renderer;
 using dravolor.src.common.entitybehavior;
-using dravolor.src.client.behavior;
 using SkiaSharp;
 using System.IO.Enumeration;
 using System.Security.Cryptography;
-using dravolor.src.ui.multiblock;
-using dravolor.src.entitites.bossweapons;
-using dravolor.src.blockentity.knowledge.nexusaltar;
 using Vintagestory.ServerMods;
 using dravolor.src.system;
-using dravolor.src.ui.ethericcrucible;
-using dravolor.src.entitites.visualeffects;
-using dravolor.src.config;
 using dravolor.src.system.rituals;
 using dravolor.src.system.spell;
 using Newtonsoft.Json;
@@ -38,7 +27,6 @@ using HarmonyLib.Tools;
 using ConfigLib;
 using JetBrains.Annotations;
 using static dravolor.src.system.rituals.RitualRecipeGeneral;
-using dravolor.src.network;
 
 
 namespace dravolor.src

@@ -9,21 +9,14 @@ using Vintagestory.GameContent;
 using Vintagestory.Server;
 using Vintagestory.API.Util;
 using Vintagestory.API.Client.Tesselation;
-using dravolor.src.handler;
 using dravolor.src.client;
-using dravolor.src.api.starter;
 using dravolor.src.client.renderer;
 using dravolor.src.client.renderer.block;
-using dravolor.src.system.network.client;
-using dravolor.src.system.network.common;
-using dravolor.src.system.@event;
-using dravolor.src.system.player;
 using dravolor.src.common.collectiblebehavior;
 using dravolor.src.common.blockbehavior;
 using dravolor.src.common.block.crystal;
 using dravolor.src.client.renderer.spell.animateobject;
 using dravolor.src.client.renderer.overlay;
-using dravolor.src.system.system;
 using dravolor.src.system.perceptioneffects;
 
 namespace dravolor.src

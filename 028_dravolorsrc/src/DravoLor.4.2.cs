@@ -1,6 +1,4 @@
-using dravolor.src.system.alchemie;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.valnetixchar;
 using dravolor.src.system.spells;
 using dravolor.src.system.spells.@global;
 using dravolor.src.system.spells.innate;

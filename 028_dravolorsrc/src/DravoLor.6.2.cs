@@ -1,9 +1,6 @@
 using HarmonyLib;
 using dravolor.src.system;
-using dravolor.src.system.enums.@base;
-using dravolor.src.system.enums.resources;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.primitives;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;

@@ -1,11 +1,6 @@
-using dravolor.src.system.dictionaries;
-using dravolor.src.system.enums.recipes;
-using dravolor.src.system.enums.render;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.recipes.oculus.catalyst;
 using dravolor.src.system.recipes.oculus.grimoire;
 using Vintagestory.API.Common;
-using dravolor.src.system.dictionaries.spellbooks;
 using dravolor.src.system.enums.spells;
 using System;
 using Vintagestory.API.Client;
@@ -13,10 +8,7 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using dravolor.src.system.interfaces.spellbooks;
 using dravolor.src.system.recipes;
-using dravolor.src.system.recipes.workbench;
-using dravolor.src.systems.items.alternator;
 using Vintagestory.API.Config;
 
 

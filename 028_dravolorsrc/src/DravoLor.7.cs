@@ -7,21 +7,10 @@
  * where a pair sits in the source. Because the lookup is emptied first, the method can be run
  * again after the settings change, and every entry is then rebuilt from the current values.
  */
-using dravolor.src.config;
-using dravolor.src.entity.behavior;
-using dravolor.src.entity.behavior.summoncorpse;
-using dravolor.src.entity.behavior.summonerssoul;
-using dravolor.src.item.verb.unarmed;
 using dravolor.src.system;
-using dravolor.src.system.behavioral;
-using dravolor.src.system.behavioral.general;
-using dravolor.src.system.behavioral.specialized;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.enums.vintagestory;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.items;
-using dravolor.src.system.items.verb.handler;
 using dravolor.src.system.recipes;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -1,13 +1,6 @@
 using HarmonyLib;
-using dravolor.src.block;
-using dravolor.src.block.entities;
 using dravolor.src.client;
 using dravolor.src.client.renderer;
-using dravolor.src.datastructures;
-using dravolor.src.entity;
-using dravolor.src.network;
-using dravolor.src.screens;
-using dravolor.src.special;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using System.Collections.Generic;

@@ -9,21 +9,10 @@
  */
 using System.Collections.Generic;
 using HarmonyLib;
-using dravolor.src.bases;
-using dravolor.src.entity.entitybehaviours;
-using dravolor.src.entity.entitybehaviours.more;
-using dravolor.src.entity.entitybehaviours.onhurt;
-using dravolor.src.entity.entitybehaviours.ranged;
-using dravolor.src.entity.entitybehaviours.ranged.projectile;
-using dravolor.src.renderer.entityrenderer;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.modsystems;
-using dravolor.src.system.patches;
-using dravolor.src.system.upkeepeffects;
-using dravolor.src.tools.cairowriting;
-using dravolor.src.tools.utilitytools;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Config;

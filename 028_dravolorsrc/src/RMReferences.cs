@@ -9,6 +9,10 @@ namespace dravolor.src;
 
 public class RMReferences
 {
+    // The config folder's name and the version that the spell config file is stamped with.
+    public static string modid = "dravolor";
+    public static string mod_version = "4.0.0";
+
     //LOGGER HEADER
     public static void Logger(string stringIn)
     {

@@ -393,6 +393,8 @@ namespace dravolor.src
         /// Off by default, so fresh files start with Growth spells having no effect on riftblooms.
         /// </summary>
         public bool BLOCK_RIFTBLOOM_GROWTHSPELLINTERACTION = false;
+        // Read by the spellforge's max-energy upgrade slot; off unless the file turns it on.
+        public bool BLOCK_STATIONSPELLFORGE_ENABLEUPGRADEFRAGMENTS = false;
         public string Description_ITEM_MAGICALREPAIRKIT_TOOLFOCUS_DURABILITYAMOUNT = "The amount of durability added when using a 'magical repair kit' on tier 1 grimoires. This is a percent based off of the item's max durability. [Default: 16, Min: 1, Max: 9999+]";
         /// <summary>
         /// A percent of the item's max durability. At 10, an item with 500 max durability regains

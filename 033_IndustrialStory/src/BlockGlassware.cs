@@ -70,7 +70,7 @@ public class BlockGlassware : BlockLiquidContainerTopOpened, IContainedMeshSourc
     {
         if (ownContainerMesh == null)
         {
-            Shape emptyShape = Shape.TryGet(capi, emptyShapeLoc.WithPathAppendixOnce(".json").WithPathPrefixOnce("shapes/"));
+            Shape emptyShape = Vintagestory.API.Common.Shape.TryGet(capi, emptyShapeLoc.WithPathAppendixOnce(".json").WithPathPrefixOnce("shapes/"));
             if (emptyShape == null)
             {
                 capi.World.Logger.Error("Empty shape {0} not found. Glass container {1} will be invisible.", emptyShapeLoc, Code);
@@ -97,7 +97,7 @@ public class BlockGlassware : BlockLiquidContainerTopOpened, IContainedMeshSourc
         AssetLocation shapeloc = props.IsOpaque ? contentShapeLoc : liquidContentShapeLoc;
         if (shape == null)
         {
-            shape = Shape.TryGet(capi, shapeloc.WithPathAppendixOnce(".json").WithPathPrefixOnce("shapes/"));
+            shape = Vintagestory.API.Common.Shape.TryGet(capi, shapeloc.WithPathAppendixOnce(".json").WithPathPrefixOnce("shapes/"));
             if (props.IsOpaque)
             {
                 ownOpaqueShape = shape;

@@ -21,6 +21,13 @@ public interface IGasConsumer : IApparatusDevice
     bool TryAbsorbGas(string gasCode, int gasUnits);
 }
 
+/// <summary>
+/// A device that gives off gas (the reaction vessel, the stove hosting one).
+/// </summary>
+public interface IGasEmitter : IApparatusDevice
+{
+}
+
 public interface IVesselState
 {
     float VesselProgress { get; }

@@ -646,7 +646,7 @@ namespace VSRoofing
 
 		public override bool DoEmitSideAo(IGeometryTester caller, BlockFacing facing)
 		{
-			return (caller.GetCurrentBlockEntityOnSide(facing.Opposite) as AutoRoofEntity)?.DoEmitSideAo(facing.Index) ?? base.DoEmitSideAo(caller, facing);
+			return (caller.GetCurrentBlockEntityOnSide(facing.Opposite) as AutoRoofEntity)?.DoEmitSideAoAutoRoof(facing.Index) ?? base.DoEmitSideAo(caller, facing);
 		}
 
 		public override bool DoEmitSideAoByFlag(IGeometryTester caller, Vec3iAndFacingFlags vec, int flags)

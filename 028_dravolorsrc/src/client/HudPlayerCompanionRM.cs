@@ -17,7 +17,6 @@ using dravolor.src.common.entity;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.companions;
-using dravolor.src.system.enums.seasons;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API;
 using Vintagestory.API.Client;

@@ -1,13 +1,9 @@
 using Cairo;
 using dravolor.src.client;
 using dravolor.src.client.dialog;
-using dravolor.src.client.dialog.helpers;
-using dravolor.src.common.block.entity;
 using dravolor.src.common.item.tool;
-using dravolor.src.game;
 using dravolor.src.system;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.magic;
 using dravolor.src.system.spells;
 using System;
 using System.Collections.Generic;

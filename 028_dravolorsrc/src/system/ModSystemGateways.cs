@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using dravolor.src.items.gear;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

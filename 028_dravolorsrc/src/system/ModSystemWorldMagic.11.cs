@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using dravolor.src.inventory;
 using dravolor.src.system.enums;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

@@ -1,9 +1,6 @@
 using dravolor.src.common.block.crystal;
 using dravolor.src.common.blockentity;
-using dravolor.src.common.items.scroll;
-using dravolor.src.common.items.spellcipher;
 using dravolor.src.system.enums.spells;
-using dravolor.Src.Common.Items.Crystal;
 using System;
 using System.Linq;
 using Vintagestory.API.Client;
@@ -14,8 +11,6 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using dravolor.src.system.enums;
 using Vintagestory.API.Common.CommandAbbr;
-using dravolor.src.common.block.entity.WorldMagic;
-using dravolor.src.common.block.WorldMagic;
 
 namespace dravolor.src.system
 {

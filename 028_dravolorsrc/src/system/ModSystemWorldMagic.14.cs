@@ -1,6 +1,3 @@
-using dravolor.src.blockentity;
-using dravolor.src.magicsystem;
-using dravolor.src.magicsystem.variablesandproperties;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
 using System;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using dravolor.src.blockentity;
 using dravolor.src.common;
 using dravolor.src.common.entity;
 using dravolor.src.system.enums;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.CommandAbbr;
 using Vintagestory.API.Common.Entities;

@@ -1,8 +1,5 @@
 using HarmonyLib;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.entity.renderer;
-using dravolor.src.common.entity.shape;
-using dravolor.src.support.common.entity.behavior;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Linq;
@@ -20,7 +17,6 @@ using Vintagestory.GameContent;
 using dravolor.src.system;
 using dravolor.src.common;
 using dravolor.src.common.item.spell;
-using dravolor.src.support.interfaces.spell;
 
 
 #pragma warning disable

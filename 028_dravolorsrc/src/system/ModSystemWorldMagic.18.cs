@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using dravolor.src.common.block.crystal;
 using dravolor.src.system.enums;
-using dravolor.src.util;
 using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -1,7 +1,5 @@
 using dravolor.src.common.block;
 using dravolor.src.common.block.lightsource;
-using dravolor.src.common.blockent;
-using dravolor.src.multiblockConst;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

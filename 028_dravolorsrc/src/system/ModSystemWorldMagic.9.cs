@@ -1,15 +1,6 @@
 using dravolor.src.common.block.crystal;
-using dravolor.src.common.block.crystalizer;
-using dravolor.src.common.block.extractionchamber;
 using dravolor.src.common.block.lightsource;
-using dravolor.src.common.block.misc;
 using dravolor.src.common.block;
-using dravolor.src.common.sapi.block;
-using dravolor.src.common.sapi.entity.item;
-using dravolor.src.common.sapi.entity.itemblock;
-using dravolor.src.common.sapi.entities;
-using dravolor.src.common.sapi.items;
-using dravolor.src.HUD;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -21,7 +12,6 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API;
 using Vintagestory.GameContent;
 using Vintagestory.Server;
-using dravolor.src.common.blockentity.altar;
 using System.Data;
 using Newtonsoft.Json.Linq;
 using Vintagestory.API.Numeric;
@@ -38,7 +28,6 @@ using Vintagestory.API.Util;
 using Vintagestory.ServerMods;
 using Vintagestory.API.Server;
 using Vintagestory.API.Common.Interfaces;
-using dravolor.src.system.config;
 
 namespace dravolor.src.system
 {

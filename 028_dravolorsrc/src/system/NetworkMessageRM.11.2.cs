@@ -1,6 +1,5 @@
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
-using dravolor.src.register;
 using Vintagestory.API.Server;
 using AncestralRPG.src.Systems.Activities;
 using static dravolor.src.system.RegisterSystem_SupportMethods;

@@ -7,13 +7,6 @@
  * member later. Thirty-nine spell blocks are copied: each has six fields from the enabled flag
  * through stats, and eleven add a range field, giving 28 × 6 + 11 × 7 = 245 assignments.
  */
-using dravolor.src.configg;
-using dravolor.src.gui;
-using dravolor.src.hud;
-using dravolor.src.item;
-using dravolor.src.patch;
-using dravolor.src.priestSpell;
-using dravolor.src.vsmana;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;

@@ -11,15 +11,12 @@
  */
 using ProtoBuf;
 using dravolor.src.common.entitybehavior;
-using dravolor.src.system.companions;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.companions;
 using dravolor.src.system.enums.watchers;
-using dravolor.src.system.watchers;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
-using dravolor.src.system.fablescript;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;

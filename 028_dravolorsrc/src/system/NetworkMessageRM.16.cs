@@ -11,22 +11,6 @@ using Vintagestory.GameContent;
 using Vintagestory.Common;
 using Vintagestory.Client.NoObf;
 using HarmonyLib;
-using dravolor.src.magic;
-using dravolor.src.custominterface;
-using dravolor.src.spell;
-using dravolor.src.manager;
-using dravolor.src.expandSystem;
-using dravolor.src.Helper;
-using dravolor.src.basefactory;
-using dravolor.src.network;
-using dravolor.src.blockentity;
-using dravolor.src.armor;
-using dravolor.src.relic;
-using dravolor.src.rustanddestiny;
-using dravolor.src.custominterface.gui;
-using dravolor.src.graph;
-using dravolor.src.renderer;
-using dravolor.src.traitlogic;
 
 namespace dravolor.src.system
 {

@@ -1,4 +1,3 @@
-using dravolor.src.config;
 
 namespace dravolor.src.system
 {

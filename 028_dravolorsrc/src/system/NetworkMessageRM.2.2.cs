@@ -13,7 +13,6 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.item;
 using dravolor.src.common.block;
 using dravolor.src.common.entity;
-using dravolor.src.experimental;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 

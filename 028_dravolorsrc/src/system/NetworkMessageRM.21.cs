@@ -14,7 +14,6 @@ using Vintagestory.GameContent;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.blockentity;
 using dravolor.src.common.blockentity.plant;
-using dravolor.src.system.mixer;
 using dravolor.src.common.block.station;
 using System.Runtime;
 using dravolor.src.system.effects;

@@ -1,9 +1,5 @@
 using dravolor.src.common.block.station;
-using dravolor.src.common.blockentity.@base;
-using dravolor.src.common.blockentity.magic;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.collectible.item;
-using dravolor.src.common.entity.behavior;
 using System.Collections.Generic;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

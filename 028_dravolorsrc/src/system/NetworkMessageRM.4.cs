@@ -8,7 +8,6 @@ using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.system;
 using Vintagestory.API.Datastructures;
 
 namespace dravolor.src.system

@@ -1,14 +1,10 @@
 using Cairo;
 using ProtoBuf;
-using dravolor.src.api.network;
 using dravolor.src.common.block;
 using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.entity.behavior;
 using dravolor.src.common.item;
-using dravolor.src.common.util;
-using dravolor.src.system.config;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -7,9 +7,6 @@
  * server changes nothing. Values pass straight through with no conversion, clamping or range
  * checks, so the client ends up holding exactly the numbers the message carried.
  */
-using dravolor.src.block;
-using dravolor.src.blockentity;
-using dravolor.src.spell;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

@@ -6,11 +6,6 @@
  * nothing, so the copied fields take the values as they arrive. Fields of configSpell outside
  * these groups are left untouched.
  */
-using dravolor.src.behavior;
-using dravolor.src.config;
-using dravolor.src.item;
-using dravolor.src.skill;
-using dravolor.src.statuseffect;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -6,8 +6,6 @@
  * handlers are static and receive the packet already deserialized, so they keep no state of their
  * own apart from that shared configuration object.
  */
-using dravolor.src.system.network.create_serverconfigs;
-using dravolor.src.system.network.create_serverconfigs.all;
 using Vintagestory.API.Common;
 
 namespace dravolor.src.system

@@ -1,5 +1,4 @@
 using dravolor.src.common;
-using dravolor.src.common.block.behaviors;
 using dravolor.src.common.entity.companion;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
@@ -17,15 +16,11 @@ using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 
 using dravolor.src.client;
-using dravolor.src.client.hud;
 using dravolor.src.common.blockentity;
 using dravolor.src.common.entity;
-using dravolor.src.common.entity.trade;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.spells;
 using dravolor.src.system.traits;
-using dravolor.src.system.variants;
-using dravolor.src.client.gui.dialog.EditModeGuiRM;
 
 using Vintagestory.API.Datastructures;
 using Array = System.Array;

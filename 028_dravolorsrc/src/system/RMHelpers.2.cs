@@ -1,5 +1,3 @@
-using dravolor.src.system.inventory;
-using dravolor.src.system.inventory.groups;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

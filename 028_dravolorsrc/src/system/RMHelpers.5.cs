@@ -7,7 +7,6 @@
  * call, or the send throws a NullReferenceException. Nothing is stored or returned, and each call
  * sends one packet.
  */
-using dravolor.src.attributes;
 using System.Collections.Concurrent;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -1,4 +1,3 @@
-using dravolor.src.network;
 using Vintagestory.API;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;

@@ -1,4 +1,3 @@
-using dravolor.src.system.bufferbuilding;
 using System.Collections.Generic;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;

@@ -8,47 +8,6 @@
  * falling spells first and the standing spells second, and the parameter blocks follow that same
  * grouping and order.
  */
-using dravolor.src.spells.utility.falling.agility;
-using dravolor.src.spells.utility.falling.breed;
-using dravolor.src.spells.utility.falling.butcher;
-using dravolor.src.spells.utility.falling.equilibrium;
-using dravolor.src.spells.utility.falling.excavation;
-using dravolor.src.spells.utility.falling.flashheal;
-using dravolor.src.spells.utility.falling.intellect;
-using dravolor.src.spells.utility.falling.judgement;
-using dravolor.src.spells.utility.falling.nightvision;
-using dravolor.src.spells.utility.falling.nourishingaura;
-using dravolor.src.spells.utility.falling.plunder;
-using dravolor.src.spells.utility.falling.rapidshot;
-using dravolor.src.spells.utility.falling.regeneration;
-using dravolor.src.spells.utility.falling.silentsteps;
-using dravolor.src.spells.utility.falling.stoneskin;
-using dravolor.src.spells.utility.falling.strengthen;
-using dravolor.src.spells.utility.falling.swiftness;
-using dravolor.src.spells.utility.falling.tinkerer;
-using dravolor.src.spells.utility.standing.agility2;
-using dravolor.src.spells.utility.standing.arcanesight;
-using dravolor.src.spells.utility.standing.butcher2;
-using dravolor.src.spells.utility.standing.equilibrium2;
-using dravolor.src.spells.utility.standing.excavation2;
-using dravolor.src.spells.utility.standing.flashheal2;
-using dravolor.src.spells.utility.standing.healingsurge;
-using dravolor.src.spells.utility.standing.intellect2;
-using dravolor.src.spells.utility.standing.judgement2;
-using dravolor.src.spells.utility.standing.nourishingaura2;
-using dravolor.src.spells.utility.standing.plunder2;
-using dravolor.src.spells.utility.standing.polymorph;
-using dravolor.src.spells.utility.standing.prosperity;
-using dravolor.src.spells.utility.standing.rapidshot2;
-using dravolor.src.spells.utility.standing.regeneration2;
-using dravolor.src.spells.utility.standing.revive;
-using dravolor.src.spells.utility.standing.silentsteps2;
-using dravolor.src.spells.utility.standing.soaringleap;
-using dravolor.src.spells.utility.standing.stoneskin2;
-using dravolor.src.spells.utility.standing.strengthen2;
-using dravolor.src.spells.utility.standing.swiftness2;
-using dravolor.src.spells.utility.standing.temperance;
-using dravolor.src.spells.utility.standing.tinkerer2;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;
 

@@ -3,9 +3,7 @@
  * needed.
  */
 using System.Collections.Generic;
-using dravolor.src.PlayerMech;
 using dravolor.src.system.effects;
-using dravolor.src.system.playermimic;
 
 namespace dravolor.src.system
 {

@@ -37,6 +37,15 @@ namespace Vintagestory.API.Client
         public CairoFont WithLineHeightMultiplier(double lineHeightMul) { LineHeightMultiplier = lineHeightMul; return this; }
         public CairoFont Clone() { var f = (CairoFont)MemberwiseClone(); f.Color = (double[])Color.Clone(); return f; }
 
+        /// <summary>The font's ascent, descent and height at its size.</summary>
+        public FontExtents GetFontExtents()
+        {
+            using var surface = new ImageSurface(Format.Argb32, 1, 1);
+            using var ctx = new Context(surface);
+            SetupContext(ctx);
+            return ctx.FontExtents;
+        }
+
         public void SetupContext(Context ctx)
         {
             ctx.SelectFontFace(Fontname, FontSlant.Normal, FontWeight);

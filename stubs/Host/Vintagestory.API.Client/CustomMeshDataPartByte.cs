@@ -8,5 +8,10 @@ namespace Vintagestory.API.Client
         public int[] InterleaveOffsets;
         public int[] InterleaveSizes;
         public int InterleaveStride;
+        public bool Instanced;
+        public DataConversion Conversion;
     }
+
+    /// <summary>How the shader reads custom vertex data.</summary>
+    public enum DataConversion { Float, NormalizedFloat, Integer }
 }

@@ -100,6 +100,27 @@ namespace Vintagestory.API.Client
         public virtual void OnMouseMove(MouseEvent args) { foreach (var c in Composers.Values) c.OnMouseMove(args); }
         public virtual void OnMouseWheel(MouseWheelEventArgs args) { }
         public virtual void Dispose() { foreach (var c in Composers.Values) c.Dispose(); }
+
+        /// <summary>The screen places a small dialog may dock to.</summary>
+        [Flags]
+        public enum EnumPosFlag { RightMid = 1, RightTop = 2, RightBot = 4, LeftMid = 8, LeftTop = 16, LeftBot = 32 }
+
+        static readonly Dictionary<string, EnumPosFlag> occupiedPos = new Dictionary<string, EnumPosFlag>();
+
+        /// <summary>The first place of the given kind that no open dialog occupies (right side first); 0 when all are taken.</summary>
+        public EnumPosFlag GetFreePos(string code)
+        {
+            occupiedPos.TryGetValue(code, out var used);
+            foreach (EnumPosFlag f in Enum.GetValues(typeof(EnumPosFlag))) if ((used & f) == 0) return f;
+            return 0;
+        }
+        public void OccupyPos(string code, EnumPosFlag pos) { occupiedPos.TryGetValue(code, out var used); occupiedPos[code] = used | pos; }
+        public void FreePos(string code, EnumPosFlag pos) { if (occupiedPos.TryGetValue(code, out var used)) occupiedPos[code] = used & ~pos; }
+        public bool IsRight(EnumPosFlag pos) => (pos & (EnumPosFlag.RightMid | EnumPosFlag.RightTop | EnumPosFlag.RightBot)) != 0;
+        /// <summary>Vertical shift of a docked dialog: -1 top, 1 bottom, 0 middle.</summary>
+        public float YOffsetMul(EnumPosFlag pos) => (pos & (EnumPosFlag.RightTop | EnumPosFlag.LeftTop)) != 0 ? -1 : (pos & (EnumPosFlag.RightBot | EnumPosFlag.LeftBot)) != 0 ? 1 : 0;
+        /// <summary>Horizontal shift of a docked dialog: -1 on the right, 1 on the left.</summary>
+        public float XOffsetMul(EnumPosFlag pos) => IsRight(pos) ? -1 : 1;
     }
 
     /// <summary>The host side of the GUI API that dialogs report opening and closing to.</summary>

@@ -17,6 +17,10 @@ namespace Vintagestory.API.Client
             IsDuplicate = capi.Gui.OpenedGuis.Exists(g => g is GuiDialogBlockEntity d && d.BlockEntityPosition != null && d.BlockEntityPosition.Equals(blockEntityPos));
         }
 
+        /// <summary>Where the dialog floats over its block (height) and how it aligns there.</summary>
+        protected virtual double FloatyDialogPosition => 0.75;
+        protected virtual double FloatyDialogAlign => 0.75;
+
         /// <summary>A dialog for the same block is open already.</summary>
         public bool IsDuplicate { get; }
 

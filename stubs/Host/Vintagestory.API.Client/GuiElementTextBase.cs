@@ -34,6 +34,8 @@ namespace Vintagestory.API.Client
         public GuiElementDynamicText(ICoreClientAPI capi, string text, CairoFont font, ElementBounds bounds) : base(capi, text, font, bounds) { }
         public void SetNewText(string text, bool autoHeight = false, bool forceRedraw = false, bool async = false) => this.text = text;
         public void RecomposeText(bool async = false) { }
+        /// <summary>How many lines the text takes (its line breaks; the stand-in does not wrap).</summary>
+        public int QuantityTextLines => (text ?? "").Split('\n').Length;
     }
 
     public class GuiElementRichtext : GuiElementTextBase

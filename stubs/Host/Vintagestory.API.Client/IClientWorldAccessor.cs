@@ -16,6 +16,8 @@ namespace Vintagestory.API.Client
         int ApplyColorMapOnRgba(ColorMap climateColorMap, ColorMap seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true);
         /// <summary>The rgba colour tinted by the named colour maps for the given rainfall and temperature.</summary>
         int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int rain, int temp, bool flipRb = true);
+        /// <summary>The rgba colour tinted by the named colour maps at that position.</summary>
+        int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true);
         /// <summary>The climate the colour maps read at the position; null for a block not tinted by climate.</summary>
         ColorMapData? GetColorMapData(Block block, int posX, int posY, int posZ);
         ConcurrentDictionary<long, Entity> LoadedEntities { get; }

@@ -23,6 +23,8 @@ namespace Vintagestory.API.Client
         float[] CameraMatrixOriginf { get; }
         double[] CameraMatrixOrigin { get; }
         IShaderProgram CurrentActiveShader { get; }
+        /// <summary>Draws the slot's stack at a GUI position.</summary>
+        void RenderItemstackToGui(Vintagestory.API.Common.ItemSlot inSlot, double posX, double posY, double posZ, double size, int color, bool shading = true, bool rotate = false, bool showStackSize = true);
         void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null);
         void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50);
         void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color);

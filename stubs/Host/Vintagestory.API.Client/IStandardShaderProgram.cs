@@ -25,5 +25,8 @@ namespace Vintagestory.API.Client
         float[] ViewMatrix { set; }
         float[] ProjectionMatrix { set; }
         int Tex2D { set; }
+        Vec4f AverageColor { set; }
+        int TempGlowMode { set; }
+        Vec4f RgbaGlowIn { set; }
     }
 }

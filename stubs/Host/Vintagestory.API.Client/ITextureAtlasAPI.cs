@@ -23,5 +23,9 @@ namespace Vintagestory.API.Client
         bool GetOrInsertTexture(CompositeTexture ct, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
         bool GetOrInsertTexture(AssetLocation path, out int textureSubId, out TextureAtlasPosition texPos);
         bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
+        /// <summary>The positions by texture sub id.</summary>
+        TextureAtlasPosition[] Positions { get; }
+        /// <summary>The position of the block's texture of that name (the unknown texture, or null when asked, if it has none).</summary>
+        TextureAtlasPosition GetPosition(Block block, string textureName, bool returnNullWhenMissing = false);
     }
 }

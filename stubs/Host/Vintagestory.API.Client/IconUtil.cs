@@ -6,6 +6,28 @@ namespace Vintagestory.API.Client
     /// <summary>Draws the GUI's standard icons as Cairo paths (plain shapes in a 125 x 100 unit box).</summary>
     public class IconUtil
     {
+        /// <summary>A flame (in a 100 x 100 unit box); stroked with that width, or filled.</summary>
+        public void DrawFlame(Context ctx, double strokeWidth, bool strokeOrFill = true, bool defaultPattern = true)
+        {
+            ctx.NewPath();
+            ctx.MoveTo(50, 0);
+            ctx.CurveTo(70, 30, 95, 45, 85, 75);
+            ctx.CurveTo(78, 95, 62, 100, 50, 100);
+            ctx.CurveTo(38, 100, 22, 95, 15, 75);
+            ctx.CurveTo(8, 55, 25, 45, 35, 25);
+            ctx.CurveTo(40, 40, 45, 45, 50, 45);
+            ctx.CurveTo(55, 30, 52, 15, 50, 0);
+            ctx.ClosePath();
+            var c = GuiStyle.DialogDefaultTextColor;
+            if (defaultPattern) ctx.SetSourceRGBA(c[0], c[1], c[2], c[3]);
+            if (strokeOrFill)
+            {
+                ctx.LineWidth = strokeWidth;
+                ctx.Stroke();
+            }
+            else ctx.Fill();
+        }
+
         /// <summary>An arrow pointing right; stroked with that width, or filled.</summary>
         public void DrawArrowRight(Context ctx, double strokeWidth, bool strokeOrFill = true, bool defaultPattern = true)
         {

@@ -66,5 +66,20 @@ namespace Vintagestory.API.Client
         public MeshData WithXyzFaces() => this;
         public MeshData WithColorMaps() => this;
         public void Dispose() { }
+
+        /// <summary>How many vertices carry render flags.</summary>
+        public int FlagsCount => Flags == null ? 0 : System.Math.Min(Flags.Length, VerticesCount);
+        /// <summary>The face (BlockFacing index) of each quad.</summary>
+        public byte[] XyzFaces = new byte[0];
+        public int XyzFacesCount;
+        /// <summary>The atlas texture id of each face.</summary>
+        public int[] TextureIds = new int[0];
+        public void AddTextureId(int textureId)
+        {
+            System.Array.Resize(ref TextureIds, TextureIds.Length + 1);
+            TextureIds[TextureIds.Length - 1] = textureId;
+        }
+        /// <summary>Moves, turns and scales the mesh as the transform says (the stand-in keeps no geometry to move).</summary>
+        public MeshData ModelTransform(Vintagestory.API.Common.ModelTransform transform) => this;
     }
 }

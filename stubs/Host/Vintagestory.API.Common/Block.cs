@@ -154,8 +154,17 @@ namespace Vintagestory.API.Common
 
         public virtual void OnBlockRemoved(IWorldAccessor world, BlockPos pos)
         {
+            foreach (var b in BlockBehaviors)
+            {
+                var h = EnumHandling.PassThrough;
+                b.OnBlockRemoved(world, pos, ref h);
+                if (h == EnumHandling.PreventSubsequent) return;
+            }
             world.BlockAccessor.RemoveBlockEntity(pos);
         }
+
+        /// <summary>How long the block takes to break at the position (its Resistance).</summary>
+        public virtual float GetResistance(IBlockAccessor blockAccessor, BlockPos pos) => Resistance;
 
         public virtual bool DoPlaceBlock(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ItemStack byItemStack)
         {

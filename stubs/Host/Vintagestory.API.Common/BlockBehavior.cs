@@ -10,6 +10,10 @@ namespace Vintagestory.API.Common
         /// <summary>May add to or change the name shown for the placed block.</summary>
         public virtual void GetPlacedBlockName(System.Text.StringBuilder sb, IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos) { }
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref EnumHandling handling) => false;
+        /// <summary>The block is being broken by a player.</summary>
+        public virtual void OnBlockBroken(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier, ref EnumHandling handling) { }
+        /// <summary>The block was removed from the world at pos.</summary>
+        public virtual void OnBlockRemoved(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos, ref EnumHandling handling) { }
         public virtual Vintagestory.API.Common.WorldInteraction[] GetPlacedBlockInteractionHelp(IWorldAccessor world, BlockSelection selection, IPlayer forPlayer, ref EnumHandling handling) => new Vintagestory.API.Common.WorldInteraction[0];
     }
 }

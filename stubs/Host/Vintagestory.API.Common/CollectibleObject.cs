@@ -140,6 +140,22 @@ namespace Vintagestory.API.Common
         public virtual bool CanSmelt(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemStack inputStack, ItemStack outputStack)
             => CombustibleProps?.SmeltedStack?.ResolvedItemstack != null && inputStack.StackSize >= System.Math.Max(1, CombustibleProps.SmeltedStack.StackSize)
                && (outputStack == null || outputStack.Equals(world, CombustibleProps.SmeltedStack.ResolvedItemstack));
+        /// <summary>The collectible behavior of that type, or null.</summary>
+        public T GetBehavior<T>() where T : CollectibleBehavior => GetCollectibleBehavior<T>(false);
+        /// <summary>The tool type of the stack in the slot (the collectible's Tool).</summary>
+        public virtual EnumTool? GetTool(ItemSlot slot) => Tool;
+        /// <summary>Called before a furnace tries to smelt this input; true when it changed the inventory.</summary>
+        public virtual bool OnSmeltAttempt(InventoryBase inventory) => false;
+        public virtual CombustibleProperties GetCombustibleProperties(IWorldAccessor world, ItemStack stack, Vintagestory.API.MathTools.BlockPos pos) => CombustibleProps;
+        /// <summary>What the collectible gives when crushed: its "crushingProps" attribute.</summary>
+        public virtual Vintagestory.GameContent.CrushingProperties GetCrushingProperties(IWorldAccessor world, ItemStack stack)
+        {
+            var attr = stack?.Collectible?.Attributes?["crushingProps"];
+            if (attr == null || !attr.Exists) return null;
+            var props = attr.AsObject<Vintagestory.GameContent.CrushingProperties>();
+            props?.CrushedStack?.Resolve(world, "crushing props of " + Code);
+            return props;
+        }
         public virtual float GetMeltingPoint(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot) => CombustibleProps?.MeltingPoint ?? 0;
         public virtual float GetMeltingDuration(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot) => CombustibleProps?.MeltingDuration ?? 0;
         public virtual void DoSmelt(IWorldAccessor world, ISlotProvider cookingSlotsProvider, ItemSlot inputSlot, ItemSlot outputSlot)

@@ -11,6 +11,10 @@ namespace Vintagestory.API.Common
         public int MeltingPoint;
         public float MeltingDuration;
         public JsonItemStack SmeltedStack;
+        /// <summary>How many of the input give one SmeltedStack.</summary>
+        public int SmeltedRatio = 1;
+        /// <summary>Whether it smelts only inside a container (a crucible), not on its own.</summary>
+        public bool RequiresContainer = true;
         public EnumSmeltType SmeltingType;
     }
 }

@@ -24,5 +24,14 @@ namespace Vintagestory.API.Common
             ResolvedItemStack = collectible == null ? null : new ItemStack(collectible, Quantity);
             return ResolvedItemStack != null;
         }
+
+        /// <summary>Whether the stack is of the ingredient's code (wildcards allowed) and, when checkStackSize, holds at least Quantity.</summary>
+        public bool SatisfiesAsIngredient(ItemStack inputStack, bool checkStackSize = true)
+        {
+            if (inputStack?.Collectible?.Code == null || Code == null) return false;
+            if (inputStack.Class != Type) return false;
+            if (!inputStack.Collectible.WildCardMatch(Code)) return false;
+            return !checkStackSize || inputStack.StackSize >= Quantity;
+        }
     }
 }

@@ -14,7 +14,8 @@ namespace Vintagestory.API.Common
         ItemSlot CurrentHoveredSlot { get; set; }
         IInventory GetOwnInventory(string className);
         IInventory GetHotbarInventory();
-        ItemStack ActiveTool { get; }
+        /// <summary>The tool type of the held stack, or null.</summary>
+        EnumTool? ActiveTool { get; }
         bool TryGiveItemstack(ItemStack itemstack, bool slotNotifyEffect = false);
         void DropAllInventoryItems(IInventory inventory);
         /// <summary>Tells the other players what this player now holds.</summary>

@@ -14,6 +14,9 @@ namespace Vintagestory.API.Common
             plrEntity = entity as EntityPlayer;
         }
 
+        /// <summary>Whether the animation plays (the stand-in has no separate running state).</summary>
+        public bool IsAnimationActiveOrRunning(string anim) => anim != null && ActiveAnimationsByAnimCode.ContainsKey(anim);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnClientFrame(float dt) => base.OnClientFrame(dt);
     }

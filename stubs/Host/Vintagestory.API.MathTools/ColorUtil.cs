@@ -12,6 +12,8 @@ namespace Vintagestory.API.MathTools
 
         /// <summary>The channels of a colour made by ToRgba.</summary>
         public static int ColorA(int color) => (color >> 24) & 0xff;
+        /// <summary>The colour's bytes from the lowest: b, g, r, a.</summary>
+        public static byte[] ToBGRABytes(int color) => new[] { (byte)color, (byte)(color >> 8), (byte)(color >> 16), (byte)(color >> 24) };
         public static int ColorR(int color) => (color >> 16) & 0xff;
         public static int ColorG(int color) => (color >> 8) & 0xff;
         public static int ColorB(int color) => color & 0xff;

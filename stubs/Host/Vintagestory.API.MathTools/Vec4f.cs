@@ -14,6 +14,13 @@ namespace Vintagestory.API.MathTools
         public float A { get => W; set => W = value; }
 
         public Vec4f() { }
+
+        /// <summary>X, Y, Z, W by index 0..3.</summary>
+        public float this[int index]
+        {
+            get => index switch { 0 => X, 1 => Y, 2 => Z, _ => W };
+            set { switch (index) { case 0: X = value; break; case 1: Y = value; break; case 2: Z = value; break; default: W = value; break; } }
+        }
         public Vec3f XYZ => new Vec3f(X, Y, Z);
         public Vec4f(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 

@@ -12,5 +12,9 @@ namespace Vintagestory.API.Util
             if (!needle.Contains('*')) return string.Equals(needle, haystack, System.StringComparison.OrdinalIgnoreCase);
             return Regex.IsMatch(haystack, "^" + Regex.Escape(needle).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
         }
+
+        /// <summary>Same domain and the path matches the pattern's path.</summary>
+        public static bool Match(Vintagestory.API.Common.AssetLocation needle, Vintagestory.API.Common.AssetLocation haystack)
+            => needle != null && haystack != null && string.Equals(needle.Domain, haystack.Domain, System.StringComparison.OrdinalIgnoreCase) && Match(needle.Path, haystack.Path);
     }
 }

@@ -14,6 +14,9 @@ namespace Vintagestory.Common
         public LandClaim[] Get(BlockPos pos) => All.FindAll(c => c.Areas.Exists(a =>
             pos.X >= a.MinX && pos.X <= a.MaxX && pos.Y >= a.MinY && pos.Y <= a.MaxY && pos.Z >= a.MinZ && pos.Z <= a.MaxZ)).ToArray();
 
+        public EnumWorldAccessResponse TestAccess(IPlayer player, BlockPos pos, EnumBlockAccessFlags accessFlag)
+            => TryAccess(player, pos, accessFlag) ? EnumWorldAccessResponse.Granted : EnumWorldAccessResponse.LandClaimed;
+
         public bool TryAccess(IPlayer player, BlockPos pos, EnumBlockAccessFlags accessFlag)
         {
             foreach (var (min, max, owner) in Areas)

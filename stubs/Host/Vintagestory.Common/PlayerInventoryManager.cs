@@ -36,7 +36,7 @@ namespace Vintagestory.Common
         public ItemSlot ActiveHotbarSlot => GetHotbarInventory()[ActiveHotbarSlotNumber];
         public ItemSlot OffhandHotbarSlot => GetHotbarInventory()[InventoryPlayerHotbar.OffHandSlotId];
         public ItemSlot MouseItemSlot => GetOwnInventory(GlobalConstants.mousecursorInvClassName)[0];
-        public ItemStack ActiveTool => ActiveHotbarSlot?.Itemstack;
+        public EnumTool? ActiveTool => ActiveHotbarSlot?.Itemstack?.Collectible.GetTool(ActiveHotbarSlot);
         public IInventory OpenedInventory(string inventoryId) => Inventories.TryGetValue(inventoryId, out var inv) ? inv : null;
         public IInventory GetInventory(string inventoryId) => OpenedInventory(inventoryId);
 

@@ -54,6 +54,7 @@ namespace Vintagestory.Common
         public int BoundTexture;
         public void BindTexture2d(int textureid) => BoundTexture = textureid;
         public void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50) { }
+        public void RenderItemstackToGui(ItemSlot inSlot, double posX, double posY, double posZ, double size, int color, bool shading = true, bool rotate = false, bool showStackSize = true) => Drawn.Add($"stack {inSlot?.Itemstack?.Collectible?.Code} at {posX:0.#},{posY:0.#}");
         public void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null) => Drawn.Add($"2d {textureid} at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
         public void Render2DLoadedTexture(LoadedTexture textTexture, float posX, float posY, float z = 50) => Render2DTexture(textTexture.TextureId, posX, posY, textTexture.Width, textTexture.Height, z);
         public void RenderRectangle(float posX, float posY, float posZ, float width, float height, int color) => Drawn.Add($"rect at {posX:0.#},{posY:0.#} size {width:0.#}x{height:0.#}");
@@ -111,6 +112,9 @@ namespace Vintagestory.Common
             public float[] ViewMatrix { set => Uniforms["viewMatrix"] = value; }
             public float[] ProjectionMatrix { set => Uniforms["projectionMatrix"] = value; }
             public int Tex2D { set => Uniforms["tex2d"] = value; }
+            public Vec4f AverageColor { set => Uniforms["averageColor"] = value; }
+            public int TempGlowMode { set => Uniforms["tempGlowMode"] = value; }
+            public Vec4f RgbaGlowIn { set => Uniforms["rgbaGlowIn"] = value; }
         }
         public void RenderMesh(MeshRef meshRef) => Drawn.Add("mesh");
         public void DeleteMesh(MeshRef meshRef) { }

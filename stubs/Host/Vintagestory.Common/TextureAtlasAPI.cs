@@ -19,6 +19,20 @@ namespace Vintagestory.Common
         public List<LoadedTexture> AtlasTextures { get; } = new List<LoadedTexture> { new LoadedTexture(null, 1, 4096, 4096) };
 
         public TextureAtlasPosition this[AssetLocation textureLocation] => textureLocation != null && placed.TryGetValue(new AssetLocation(textureLocation.Domain, textureLocation.Path), out var e) ? e.pos : null;
+        public TextureAtlasPosition[] Positions
+        {
+            get
+            {
+                var arr = new TextureAtlasPosition[placed.Count + 1];
+                foreach (var e in placed.Values) arr[e.id] = e.pos;
+                return arr;
+            }
+        }
+        public TextureAtlasPosition GetPosition(Block block, string textureName, bool returnNullWhenMissing = false)
+        {
+            if (block?.Textures != null && block.Textures.TryGetValue(textureName, out var ct) && GetOrInsertTexture(ct, out _, out var pos)) return pos;
+            return returnNullWhenMissing ? null : UnknownTexturePosition;
+        }
         public int GetRandomColor(int textureSubId) => -1;
         public int GetAverageColor(int textureSubId) => -1;
         public int GetRandomColor(TextureAtlasPosition texPos, int rndIndex = -1) => -1;

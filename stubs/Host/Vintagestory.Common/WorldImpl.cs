@@ -78,6 +78,7 @@ namespace Vintagestory.Common
         public void ReduceCameraShake(float amount) => CameraShake = System.Math.Max(0, CameraShake - amount);
         public int ApplyColorMapOnRgba(ColorMap climateColorMap, ColorMap seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true) => color;
         public int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int rain, int temp, bool flipRb = true) => color;
+        public int ApplyColorMapOnRgba(string climateColorMap, string seasonColorMap, int color, int posX, int posY, int posZ, bool flipRb = true) => color;
         public ColorMapData? GetColorMapData(Block block, int posX, int posY, int posZ)
         {
             if (block?.ClimateColorMapResolved == null) return null;

@@ -11,5 +11,9 @@ namespace Vintagestory.GameContent
         static readonly ConditionalWeakTable<ICoreAPI, List<CookingRecipe>> cookingRecipes = new ConditionalWeakTable<ICoreAPI, List<CookingRecipe>>();
 
         public static List<CookingRecipe> GetCookingRecipes(this ICoreAPI api) => cookingRecipes.GetValue(api, _ => new List<CookingRecipe>());
+
+        static readonly ConditionalWeakTable<ICoreAPI, List<SmithingRecipe>> smithingRecipes = new ConditionalWeakTable<ICoreAPI, List<SmithingRecipe>>();
+
+        public static List<SmithingRecipe> GetSmithingRecipes(this ICoreAPI api) => smithingRecipes.GetValue(api, _ => new List<SmithingRecipe>());
     }
 }

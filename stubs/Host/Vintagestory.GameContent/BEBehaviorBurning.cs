@@ -11,7 +11,20 @@ namespace Vintagestory.GameContent
         public string StartedByPlayerUid;
         public bool IsBurning;
 
+        /// <summary>Set by the block entity: whether the fire goes on, whether a position can burn, each fire tick, and the fire's end (consumeFuel).</summary>
+        public System.Func<bool> ShouldBurn;
+        public System.Func<BlockPos, bool> OnCanBurn;
+        public System.Action<float> OnFireTick;
+        public System.Action<bool> OnFireDeath;
+
         public BEBehaviorBurning(BlockEntity blockentity) : base(blockentity) { }
+
+        /// <summary>Puts the fire out and tells the block entity.</summary>
+        public void KillFire(bool consumeFuel)
+        {
+            IsBurning = false;
+            OnFireDeath?.Invoke(consumeFuel);
+        }
 
         public void OnFirePlaced(BlockPos firePos, BlockPos fuelPos, string startedByPlayerUid, bool didSpread)
         {

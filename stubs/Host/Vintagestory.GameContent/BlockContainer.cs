@@ -21,6 +21,8 @@ namespace Vintagestory.GameContent
             return stacks;
         }
 
+        /// <summary>Whether the container stack holds nothing.</summary>
+        public bool IsEmpty(ItemStack itemstack) => (GetNonEmptyContents(api?.World, itemstack)?.Length ?? 0) == 0;
         public ItemStack[] GetNonEmptyContents(IWorldAccessor world, ItemStack itemstack) => GetContents(world, itemstack)?.Where(s => s != null).ToArray();
 
         public virtual void SetContents(ItemStack containerStack, ItemStack[] stacks)

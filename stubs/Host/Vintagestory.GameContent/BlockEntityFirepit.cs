@@ -71,7 +71,7 @@ namespace Vintagestory.GameContent
             if (input == null) { inputStackCookingTime = 0; return; }
             var world = Api.World;
             var coll = input.Collectible;
-            if (coll.GetTemperature(world, input) < furnaceTemperature) coll.SetTemperature(world, input, furnaceTemperature);
+            if (coll.GetTemperature(world, input) < furnaceTemperature && canHeatInput()) coll.SetTemperature(world, input, furnaceTemperature);
             if (!coll.CanSmelt(world, this, input, outputSlot.Itemstack) || furnaceTemperature < coll.GetMeltingPoint(world, this, inputSlot)) return;
             inputStackCookingTime += dt;
             if (inputStackCookingTime < coll.GetMeltingDuration(world, this, inputSlot)) return;
@@ -80,10 +80,17 @@ namespace Vintagestory.GameContent
             MarkDirty(true);
         }
 
+        /// <summary>Whether the input can be heated: it melts or smelts (has a melting point), or it is a container that cooks.</summary>
+        protected bool canHeatInput()
+            => (inputSlot.Itemstack?.Collectible?.CombustibleProps?.MeltingPoint ?? 0) > 0 || inputSlot.Itemstack?.Collectible is BlockContainer;
+
         /// <summary>Lights one piece of fuel from the fuel slot.</summary>
-        protected void igniteFuel()
+        protected void igniteFuel() => igniteWithFuel(fuelSlot.Itemstack);
+
+        /// <summary>Takes one piece of the given fuel: the fire burns at its temperature for its burn time.</summary>
+        public void igniteWithFuel(ItemStack stack)
         {
-            var props = fuelSlot.Itemstack.Collectible.CombustibleProps;
+            var props = stack.Collectible.CombustibleProps;
             maxFuelBurnTime = fuelBurnTime = props.BurnDuration * BurnDurationModifier;
             maxTemperature = props.BurnTemperature;
             fuelSlot.TakeOut(1);

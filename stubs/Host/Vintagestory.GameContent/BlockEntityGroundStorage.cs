@@ -11,6 +11,8 @@ namespace Vintagestory.GameContent
         readonly InventoryGeneric inventory = new InventoryGeneric(4, "groundstorage-0", null);
         public override InventoryBase Inventory => inventory;
         public override string InventoryClassName => "groundstorage";
+        /// <summary>The y rotation (radians) the stored stacks are drawn with.</summary>
+        public float MeshAngle;
 
         /// <summary>True when a renderer draws the stacks instead of the chunk mesh.</summary>
         public bool UseRenderer;
@@ -27,6 +29,23 @@ namespace Vintagestory.GameContent
             int index = bs.SelectionBoxIndex;
             if (index <= 0 && bs.HitPosition != null) index = (bs.HitPosition.X >= 0.5 ? 1 : 0) + (bs.HitPosition.Z >= 0.5 ? 2 : 0);
             return index >= 0 && index < inventory.Count ? inventory[index] : null;
+        }
+
+        /// <summary>A click on the stored stacks: with something held one item is laid into the clicked slot (onto the
+        /// same kind); with an empty hand the slot's stack is taken.</summary>
+        public virtual bool OnPlayerInteractStart(IPlayer player, BlockSelection bs)
+        {
+            var held = player.InventoryManager.ActiveHotbarSlot;
+            var slot = GetSlotAt(bs) ?? inventory[0];
+            if (held == null || held.Empty)
+            {
+                if (slot.Empty || !player.InventoryManager.TryGiveItemstack(slot.Itemstack.Clone())) return false;
+                slot.Itemstack = null;
+            }
+            else if (held.TryPutInto(Api.World, slot, 1) == 0) return false;
+            slot.MarkDirty();
+            MarkDirty(true);
+            return true;
         }
 
         protected override string getMeshCacheKey(ItemStack stack) => "groundstorage-" + base.getMeshCacheKey(stack);

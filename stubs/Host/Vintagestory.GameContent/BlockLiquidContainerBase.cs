@@ -32,6 +32,17 @@ namespace Vintagestory.GameContent
             return taken;
         }
 
+        /// <summary>Litres of liquid in the container stack.</summary>
+        public float GetCurrentLitres(ItemStack containerStack)
+        {
+            var content = GetContent(containerStack);
+            var props = GetContainableProps(content);
+            return content == null || props == null ? 0 : content.StackSize / props.ItemsPerLitre;
+        }
+
+        /// <summary>The container properties of the liquid in the container stack.</summary>
+        public WaterTightContainableProps GetContentProps(ItemStack containerStack) => GetContainableProps(GetContent(containerStack));
+
         /// <summary>Whether one may drink straight from it.</summary>
         public virtual bool CanDrinkFrom => Attributes?["canDrinkFrom"].AsBool() ?? false;
 

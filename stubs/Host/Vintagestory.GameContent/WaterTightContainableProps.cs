@@ -8,5 +8,9 @@ namespace Vintagestory.GameContent
         /// <summary>The liquid's texture inside a container.</summary>
         public Vintagestory.API.Client.CompositeTexture Texture;
         public int GlowLevel;
+        /// <summary>Whether the content is drawn as a solid (opaque) fill rather than a liquid.</summary>
+        public bool IsOpaque;
+        /// <summary>The climate colour map that tints it, or null.</summary>
+        public string ClimateColorMap;
     }
 }

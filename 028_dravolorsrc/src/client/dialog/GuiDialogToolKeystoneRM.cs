@@ -1,5 +1,4 @@
 using Cairo;
-using dravolor.src.blockentity;
 using System;
 using System.Text;
 using Vintagestory.API.Client;

@@ -15,9 +15,7 @@ using Vintagestory.GameContent;
 using Vintagestory.API.Datastructures;
 using dravolor.src.common.particle;
 using static System.Net.Mime.MediaTypeNames;
-using dravolor.src.common.projectile;
 using Vintagestory.API;
-using dravolor.src.common.entity.rm;
 
 namespace dravolor.src.client.renderer
 {

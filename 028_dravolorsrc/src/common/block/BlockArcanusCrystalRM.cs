@@ -11,7 +11,6 @@ using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using dravolor.src.common.particle;
-using dravolor.src.common.player;
 using dravolor.src.system.enums;
 using Vintagestory.GameContent;
 

@@ -12,7 +12,6 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;
 using dravolor.src.common.particle;
-using dravolor.src.common.player;
 using dravolor.src.system.enums;
 using dravolor.src.system.traits;
 

@@ -7,9 +7,7 @@
  * position or per player.
  */
 using dravolor.src.common.particle;
-using dravolor.src.system.data;
 using dravolor.src.system.enums;
-using dravolor.src.system.harmonypatch.ability.projectile;
 using dravolor.src.system.traits;
 using System.Text;
 using Vintagestory.API.Client;

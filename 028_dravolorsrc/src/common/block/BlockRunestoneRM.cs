@@ -7,7 +7,6 @@
  * colour-blind mode is on.
  */
 using dravolor.src.common.particle;
-using dravolor.src.system.data;
 using dravolor.src.system.enums;
 using dravolor.src.system.traits;
 using System;

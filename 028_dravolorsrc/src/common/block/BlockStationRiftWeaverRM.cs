@@ -15,7 +15,6 @@ namespace dravolor.src.common.block
     using dravolor.src.common.item.tool;
     using dravolor.src.common.particle;
     using dravolor.src.system.enums.spells;
-    using dravolor.src.system.extension;
     using System.Text;
     using Vintagestory.API.Client;
     using Vintagestory.API.Common;

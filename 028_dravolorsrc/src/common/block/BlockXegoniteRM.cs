@@ -5,7 +5,6 @@
  * timer resets. The held-item tooltip is left entirely to the base frame block.
  */
 using dravolor.src.common.particle;
-using dravolor.src.system.data;
 using dravolor.src.system.enums;
 using dravolor.src.system.traits;
 using System.Text;

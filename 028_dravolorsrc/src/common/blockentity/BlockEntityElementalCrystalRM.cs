@@ -11,7 +11,6 @@ using Vintagestory.GameContent;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.items;
 
 namespace dravolor.src.common.blockentity
 {

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.utility;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;

@@ -1,11 +1,8 @@
 using System.Runtime.ConstrainedExecution;
-using dravolor.src.common.entitypartitioning;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
-using dravolor.src.common.network;
 using dravolor.src.common.particle;
 using dravolor.src.system;
-using dravolor.src.system.config;
 using dravolor.src.system.enums.spells;
 using System;
 using System.Linq;

@@ -13,7 +13,6 @@ using System.Linq;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.utility;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;

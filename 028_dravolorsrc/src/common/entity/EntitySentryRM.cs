@@ -7,7 +7,6 @@
  */
 using System;
 using System.Collections.Generic;
-using dravolor.src.utility;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;

@@ -9,10 +9,8 @@
  */
 using dravolor.src.client;
 using dravolor.src.common.blockentity.utility.extras;
-using dravolor.src.common.block.classes;
 using dravolor.src.common.block.utility.extras;
 using dravolor.src.common.entity.companion;
-using dravolor.src.common.interfaces;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.abstracts;

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Text;
 using dravolor.src.system.modsystems;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.utility;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
-using dravolor.src.item;
 using dravolor.src.system;
 using dravolor.src.system.spells;
-using dravolor.src.systems;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Config;

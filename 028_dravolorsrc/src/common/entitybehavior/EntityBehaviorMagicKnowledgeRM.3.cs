@@ -11,16 +11,10 @@
 using System;
 using Newtonsoft.Json.Linq;
 using dravolor.src.common.block.utility.extras;
-using dravolor.src.common.blockentity.casting;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.particle;
-using dravolor.src.common.spells;
-using dravolor.src.config;
-using dravolor.src.config.spellsConfig.allspells;
 using dravolor.src.system;
-using dravolor.src.system.client;
 using dravolor.src.system.effects;
-using dravolor.src.system.enums.items;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.modsystems;
 using Vintagestory.API.Client;

@@ -26,7 +26,6 @@ using dravolor.src.system;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
-using dravolor.src.common.enums;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool.spellcasting;
 

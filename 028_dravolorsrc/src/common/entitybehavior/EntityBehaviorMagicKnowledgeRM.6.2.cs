@@ -1,9 +1,6 @@
 using dravolor.src.common.block.utility;
-using dravolor.src.common.entitybehavior.wipdisabled;
 using dravolor.src.common.item.tool;
 using dravolor.src.common.item.tool.wipdisabled;
-using dravolor.src.ext.vintagestory.api.datastructures;
-using dravolor.src.registry;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using Vintagestory.API.Client;

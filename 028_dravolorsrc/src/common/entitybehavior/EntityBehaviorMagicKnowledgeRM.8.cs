@@ -1,7 +1,4 @@
-using dravolor.src.client.gui.monointeractionguis.knowledgegui;
-using dravolor.src.system.enums.music;
 using dravolor.src.system.enums.spells;
-using dravolor.src.world.entity.itemstack.containerslot;
 using System;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -6,7 +6,6 @@ using System;
 using Vintagestory.API.Server;
 using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
-using dravolor.src.common.item.armor.spell.infusion.spellcascadingrepeating;
 using dravolor.src.system.effects;
 using dravolor.src.system.spell;
 

@@ -7,13 +7,6 @@
  * casting tool with its slot number and figures, and one group per sanctum slot with the same
  * figures; slot six keeps only a name.
  */
-using dravolor.src.gui.hud;
-using dravolor.src.network;
-using dravolor.src.registry.item.tool;
-using dravolor.src.registry.item.wand;
-using dravolor.src.registry.magicbase;
-using dravolor.src.registry.magicbase.magictier;
-using dravolor.src.registry.magicbase.magictypes;
 using dravolor.src.system.modsystems;
 using dravolor.src.system.spells;
 using System.Text;

@@ -8,14 +8,12 @@
  * string. Server-side instances return before any spawning.
  */
 using System;
-using dravolor.src.attributes;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.effects;
-using dravolor.src.system.network;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;

@@ -12,7 +12,6 @@ using System;
 using dravolor.src.common.particle;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums.magicsystem;
-using dravolor.src.system.utilities;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -5,7 +5,6 @@
  * contents drop at the entity's position when it dies, and any hit has a 5% chance to drop them
  * and kill the entity.
  */
-using dravolor.src.common.slot.spell.animateobject;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;

@@ -8,7 +8,6 @@
  */
 using System.Linq;
 using System.Text;
-using dravolor.src.client.dialog.petinteractions;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using Vintagestory.API.Client;

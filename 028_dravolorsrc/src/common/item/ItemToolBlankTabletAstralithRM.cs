@@ -4,7 +4,6 @@
  * base flint info. Interaction reads the holder's flag and either sends a message and stops, or
  * hands over to ItemFlint.
  */
-using dravolor.src.abilities;
 using dravolor.src.system;
 using System.Text;
 using Vintagestory.API.Client;

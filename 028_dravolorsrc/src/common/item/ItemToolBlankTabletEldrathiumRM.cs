@@ -4,7 +4,6 @@
  * to the base flint info. OnHeldInteractStart checks the interacting entity and either sends a
  * player message and stops, or defers to ItemFlint.
  */
-using dravolor.src.abilities;
 using dravolor.src.system;
 using System.Text;
 using Vintagestory.API.Client;

@@ -4,7 +4,6 @@
  * the base flint info. The interact handler checks the holder's flag, sends a message and returns
  * early when the flag is unset, and otherwise runs ItemFlint's behaviour.
  */
-using dravolor.src.abilities;
 using dravolor.src.system;
 using System.Text;
 using Vintagestory.API.Client;

@@ -4,7 +4,6 @@
  * depending on the local player's flag. Starting an interaction checks the acting entity's flag
  * instead and either messages the player or falls through to ItemFlint.
  */
-using dravolor.src.abilities;
 using dravolor.src.system;
 using System.Text;
 using Vintagestory.API.Client;

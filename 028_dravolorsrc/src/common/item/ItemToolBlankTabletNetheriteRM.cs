@@ -4,7 +4,6 @@
  * item-specific line before the base flint text. Interaction reads the acting entity's attribute,
  * then either sends a message and stops, or passes control to ItemFlint.
  */
-using dravolor.src.abilities;
 using dravolor.src.system;
 using System.Text;
 using Vintagestory.API.Client;

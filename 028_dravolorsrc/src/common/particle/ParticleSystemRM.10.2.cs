@@ -1,7 +1,5 @@
-using dravolor.src.common.network;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.systems.questsystem;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -9,7 +9,6 @@
  */
 using System;
 using dravolor.src.client;
-using dravolor.src.system.config;
 using dravolor.src.system.enums.spells;
 namespace dravolor.src.common.particle
 {

@@ -11,8 +11,6 @@
  */
 using System;
 using dravolor.src.system.enums;
-using dravolor.src.util.math;
-using dravolor.src.util.vs;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

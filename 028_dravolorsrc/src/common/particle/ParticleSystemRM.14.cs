@@ -7,7 +7,6 @@
  * ring one step and the last colour, size, position and modifiers stay on those objects until the
  * next call. The four single-ring helpers also share one spawn-throttle counter, oneSecAccum.
  */
-using dravolor.src.api.common.service;
 using dravolor.src.client.particle.block.magicstation;
 using dravolor.src.client.particle.block.utility;
 using dravolor.src.client.particle.spelleffect.buff;

@@ -26,7 +26,7 @@ namespace dravolor.src.common.particle
     // -----------------------------------------------------------------------------------
     #endregion
 
-    public class ParticleSystemRM
+    public partial class ParticleSystemRM
     {
         /// <summary>
         /// Shared burst object that SpawnParticleOculusPedestalBurst rewrites and spawns on every

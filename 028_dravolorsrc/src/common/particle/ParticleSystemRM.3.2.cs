@@ -14,7 +14,7 @@ namespace dravolor.src.common.particle;
 /// NullReferenceException. Those methods change the shared instance in place, so settings from one
 /// call remain until a later call replaces them.
 /// </summary>
-public class ParticleSystemRM
+public partial class ParticleSystemRM
 {
     public ParticleOculusPedestalBurst particleOculusPedestalBurst;
     public ParticleOculusPortalCreationBurst particleOculusPortalCreationBurst;

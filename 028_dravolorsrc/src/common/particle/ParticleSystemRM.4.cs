@@ -14,7 +14,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using dravolor.src.client.particle.block.utility;
 using dravolor.src.system.enums;
-using dravolor.src.util;
 using Vintagestory.API;
 
 namespace dravolor.src.common.particle

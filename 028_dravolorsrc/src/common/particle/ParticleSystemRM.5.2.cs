@@ -13,7 +13,7 @@ namespace dravolor.src.common.particle {
     /// multipliers from one call stay on the emitter until the next call overwrites them. These
     /// fields must be assigned before any spawn method runs.
     /// </summary>
-    public class ParticleSystemRM {
+    public partial class ParticleSystemRM {
         public ParticleOculusPortalArea particleOculusPortalArea;
         public ParticleStabilityStabilizerArea particleStabilityStabilizerArea;
         public ParticleBotanicalMatrix1Area particleBotanicalMatrix1Area;

@@ -1,5 +1,4 @@
 using dravolor.src.client.particle.block.utility;
-using dravolor.src.system.customstats;
 using dravolor.src.system.enums;
 using System;
 using Vintagestory.API.Client;

@@ -16,7 +16,7 @@ using Vintagestory.API.MathTools;
 
 namespace dravolor.src.common.particle
 {
-    public class ParticleSystemRM
+    public partial class ParticleSystemRM
     {
         /// <summary>
         /// Shared by SpawnParticleEternalForge, SpawnParticlePortcullis and

@@ -1,8 +1,6 @@
 using System;
 using dravolor.src.client.particle.block.utility;
-using dravolor.src.commands;
 using dravolor.src.system.enums;
-using dravolor.src.system.essence;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
@@ -14,7 +12,7 @@ namespace dravolor.src.common.particle
     /// object before spawning it, so any setting a call leaves alone keeps the value from the
     /// previous call.
     /// </summary>
-    public class ParticleSystemRM
+    public partial class ParticleSystemRM
     {
         public ParticleEssenceNexusBurst particleEssenceNexusBurst;
         public ParticleStabilityStabilizerArea particleStabilityStabilizerArea;

@@ -10,8 +10,6 @@
  */
 using System;
 using dravolor.src.common.entity;
-using dravolor.src.common.helpers;
-using dravolor.src.server.config;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;

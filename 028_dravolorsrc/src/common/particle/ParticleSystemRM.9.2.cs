@@ -1,17 +1,14 @@
-using dravolor.src.server.particle;
 using System;
 using Vintagestory.API;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.effects;
 using dravolor.src.system.enums.spells;
 using Vintagestory.GameContent;
 using dravolor.src.common.entity;
 using Vintagestory.API.Server;
 using System.Runtime.CompilerServices;
-using dravolor.src.server.particle.directed;
 using dravolor.src.client;
 using Vintagestory.API.Datastructures;
 

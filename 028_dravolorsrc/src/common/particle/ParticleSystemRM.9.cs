@@ -9,7 +9,6 @@
  */
 using System;
 using System.Security.Cryptography.X509Certificates;
-using dravolor.src.client.cust.gui.hud.meditation;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -18,8 +17,6 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.API.Datastructures;
-using dravolor.src.common.block.meditation;
-using dravolor.src.common.entity.meditation;
 using Vintagestory.API.Server.Network;
 using Vintagestory.GameContent;
 

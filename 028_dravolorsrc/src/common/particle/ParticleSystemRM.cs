@@ -18,8 +18,6 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 using dravolor.src.client.particle.spelleffect.buff;
-using dravolor.src.client.particle.spelleffect.sphere;
-using dravolor.src.client.particle.spelleffect.circular;
 using dravolor.src.client.particle;
 
 namespace dravolor.src.common.particle;

@@ -10,7 +10,6 @@
  */
 using Newtonsoft.Json.Linq;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.items;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.modsystems;

@@ -9,11 +9,9 @@
  */
 using Newtonsoft.Json;
 using dravolor.src.common.entity;
-using dravolor.src.registry.abilities;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.modsystems;
-using dravolor.src.system.registry;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

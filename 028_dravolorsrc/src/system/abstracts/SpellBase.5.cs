@@ -7,21 +7,12 @@
  * Every call reads the caster, world, spell id, WorldMagic and block accessor held as state on the
  * enclosing ck instance, and cl keeps a flag, a set of positions and a link back to a ck.
  */
-using dravolor.src.common.block.decorative.atunement;
-using dravolor.src.common.block.decorative.interaction;
 using dravolor.src.common.block.sigil;
-using dravolor.src.common.blockentity.decorative.atunement;
-using dravolor.src.common.blockentity.interaction;
 using dravolor.src.common.blockentity.sigil;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.blockentity.support;
 using dravolor.src.common.item.spell;
-using dravolor.src.compatibility.graftengineering;
-using dravolor.src.compatibility.neonelements;
-using dravolor.src.compatibility.wildcraftwilderness;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.modsystems;
-using dravolor.src.system.rbmutils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

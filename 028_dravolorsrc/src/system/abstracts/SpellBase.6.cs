@@ -23,13 +23,8 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.blockentity.plant;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.blockentity.utility;
-using dravolor.src.common.entities.mobs;
-using dravolor.src.common.entities.projectiles;
-using dravolor.src.common.items;
-using dravolor.src.common.items.generic;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.extensions;
 using dravolor.src.system.interfaces;
 
 namespace dravolor.src.system.abstracts;

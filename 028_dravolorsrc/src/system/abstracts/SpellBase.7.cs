@@ -15,7 +15,6 @@ using Vintagestory.GameContent;
 using dravolor.src.system.interfaces;
 using dravolor.src.common.entity;
 using dravolor.src.common.item.tool;
-using dravolor.src.system.util;
 
 namespace dravolor.src.system.abstracts
 {

@@ -19,7 +19,6 @@ using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 using dravolor.src.client;
 using dravolor.src.common.entity;
-using dravolor.src.common.entity.behavior;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;

@@ -1,4 +1,3 @@
-using dravolor.src.system.entities.magicmobs; 
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Config;

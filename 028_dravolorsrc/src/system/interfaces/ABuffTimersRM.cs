@@ -9,7 +9,6 @@ using Vintagestory.API.MathTools;
 using ProtoBuf;
 using System;
 using Vintagestory.API.Server;
-using dravolor.src.system.ecs;
 
 // https://wiki.vintagestory.at/Protobuf
 

@@ -5,7 +5,6 @@
  * the caster and the block or entity selection. Each also takes the same three prism booleans in
  * its parameter list.
  */
-using dravolor.src.system.entities.spells;
 using dravolor.src.system.enums;
 using System;
 using System.ComponentModel.Design;

@@ -1,4 +1,3 @@
-using dravolor.src.system.bigitems;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;

@@ -1,6 +1,5 @@
-using dravolor.src.Common;
+using dravolor.src.common;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.events;
 using dravolor.src.system.spells;
 using System;
 using System.Linq;

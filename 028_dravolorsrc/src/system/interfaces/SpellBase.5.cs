@@ -1,10 +1,6 @@
-using dravolor.src.api.interfaces.spell;
 using dravolor.src.common.block.sigil;
 using dravolor.src.common.blockentity.sigil;
 using dravolor.src.common.blockentity.station;
-using dravolor.src.common.util;
-using dravolor.src.system.interfaces.statblock.effect;
-using dravolor.src.system.ModSystemWorldMagic;
 using System;
 using Vintagestory.API;
 using Vintagestory.API.Common;

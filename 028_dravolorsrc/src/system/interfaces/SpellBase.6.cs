@@ -3,7 +3,6 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.blockentity.plant;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.blockentity.utility;
-using dravolor.src.system.data;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using System;

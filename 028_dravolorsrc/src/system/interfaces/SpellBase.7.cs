@@ -1,5 +1,4 @@
 using System;
-using dravolor.src.system.enumerations;
 using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.common.particle;
-using dravolor.src.system.@base;
 using dravolor.src.system.effects;
+using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.spells;
 using Vintagestory.API.Common;
@@ -14,7 +14,7 @@ using Vintagestory.GameContent;
 
 namespace dravolor.src.system.interfaces
 {
-    public abstract class SpellBase : ISpell
+    public abstract partial class SpellBase : ISpell
     {
         #region Members
 
@@ -42,6 +42,9 @@ namespace dravolor.src.system.interfaces
         public bool HasElementalVariants { get; set; } = false;
         public AssetLocation SoundAssetLocationSpellCastingSuccessful { get; set; }
         public bool ResearchableBySpellforge { get; set; } = true;
+        // ISpell's buff kind, which this older base does not set itself.
+        public EnumBuffType BuffType { get; set; }
+        public EnumBuffDurationType BuffDurationType { get; set; }
         protected float OnStepChannelingTicker { get; set; } = 0;
         public SpellcastingModifierSystemRM SpellcastingModifiersRM;
         public ParticleSystemRM ParticlesRM;
@@ -127,6 +130,10 @@ namespace dravolor.src.system.interfaces
         public abstract bool OnCastStep(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool inprismofemanationIn, bool inprismofmagnificationIn, bool inprismofduplicationIn);
 
         public abstract void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn);
+
+        // ISpell's stop, which also says whether to apply the effect as endless; the spells of this
+        // older base take the stop without it.
+        public void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn) => OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, isspellscrollIn, inprismofmagnificationIn, inprismofduplicationIn, durationleftafterlogoutIn);
 
         public abstract bool OnCastCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, bool inprismofemanationIn, bool inprismofmagnificationIn, bool inprismofduplicationIn);
 

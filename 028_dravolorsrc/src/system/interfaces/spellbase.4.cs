@@ -11,9 +11,7 @@ using Vintagestory.API.Config;
 using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using System.Diagnostics.CodeAnalysis;
-using dravolor.src.data.spell;
 using Newtonsoft.Json.Linq;
-using dravolor.src.system.core;
 
 namespace dravolor.src.system.interfaces;
 

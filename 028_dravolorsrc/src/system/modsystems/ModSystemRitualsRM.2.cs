@@ -10,26 +10,13 @@
  */
 using OpenTK.Mathematics;
 using dravolor.src.common.block;
-using dravolor.src.common.block.codexlore;
 using dravolor.src.common.block.crystal;
-using dravolor.src.common.block.facing;
 using dravolor.src.common.block.lightsource;
 using dravolor.src.common.item;
-using dravolor.src.common.item.wand;
-using dravolor.src.common.@object;
 using dravolor.src.common.worldgen;
-using dravolor.src.system.accessories.amulet;
-using dravolor.src.system.dink;
-using dravolor.src.system.entity.behavior;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.dink;
-using dravolor.src.system.pickcraftingtraining;
 using dravolor.src.system.rituals;
 using dravolor.src.system.spells;
-using dravolor.src.system.spells.casting;
-using dravolor.src.system.spells.gui;
-using dravolor.src.system.spells.managers;
-using dravolor.src.system.spells.mods;
 using System;
 using System.Linq;
 using Vintagestory.API.Common;

@@ -7,10 +7,7 @@
  * then replace the sigil with a new station one block higher and unlock an achievement. Creation
  * and destruction spawn the produced item stack and report success as a bool.
  */
-using dravolor.src.renderer;
-using dravolor.src.system.client.modsystems;
 using dravolor.src.system.enums;
-using dravolor.src.system.items;
 using dravolor.src.system.rituals;
 using System;
 using System.Collections.Generic;

@@ -17,19 +17,10 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.ServerMods;
-using dravolor.src.core;
-using dravolor.src.system.collectibles.blocks;
 using dravolor.src.system.enums;
 using dravolor.src.system.particles;
 using dravolor.src.system.rituals;
-using dravolor.src.system.spawnentity;
 using dravolor.src.system.modsystems;
-using dravolor.src.system.modbehaviors;
-using dravolor.src.system.modbehaviors.entity;
-using dravolor.src.system.progression;
-using dravolor.src.system.progression.achievements;
-using dravolor.src.system.progression.deities;
-using dravolor.src.system.screen;
 
 namespace dravolor.src.system.modsystems
 {

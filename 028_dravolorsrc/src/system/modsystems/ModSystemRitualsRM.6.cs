@@ -25,17 +25,10 @@ using Vintagestory.Server;
 using Vintagestory.Util;
 using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
-using dravolor.src.common.block.mutton;
-using dravolor.src.common.block.nulstone;
-using dravolor.src.common.block.rune;
-using dravolor.src.common.entityclass;
 using dravolor.src.common.item;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.modsystems;
-using dravolor.src.system.spells.elements;
-using dravolor.src.system.utility;
-using dravolor.src.system.world;
 
 namespace dravolor.src.system.modsystems
 {

@@ -7,18 +7,10 @@
  * weapon and checks mana, then either binds a companion or spawns a calling item.
  */
 using dravolor.src.common;
-using dravolor.src.common.blocktype.companion;
-using dravolor.src.common.blocktype.magic;
-using dravolor.src.common.blocktype.structure;
 using dravolor.src.common.entity.companion;
-using dravolor.src.common.entity.spell;
-using dravolor.src.common.item.gear;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.companions;
-using dravolor.src.system.helper;
-using dravolor.src.system.NetworkChannel;
 using dravolor.src.system.rituals;
-using dravolor.src.utilities.annotations.debug;
 using System;
 using System.Collections.Generic;
 using System.Linq;

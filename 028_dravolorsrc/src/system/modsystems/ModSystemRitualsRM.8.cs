@@ -19,10 +19,8 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Client;
 
-using dravolor.src.system.patterns;
 using dravolor.src.system.rituals;
 using dravolor.src.system.enums;
-using dravolor.src.blocks;
 
 namespace dravolor.src.system.modsystems
 {

@@ -24,9 +24,6 @@ using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
 using dravolor.src.common.block.lightsource;
 using dravolor.src.common.block.sigil;
-using dravolor.src.common.block.statis;
-using dravolor.src.common.block.transmutation;
-using dravolor.src.system.helpers;
 using dravolor.src.system.rituals;
 using dravolor.src.system.enums;
 

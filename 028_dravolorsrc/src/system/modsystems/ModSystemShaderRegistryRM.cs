@@ -8,7 +8,6 @@
  * three places (its declaration, LoadShaders and ClearShaderReferences), and a new one must be
  * added to all three.
  */
-using dravolor.src.toolslib.renderutilities.shaders;
 using System;
 using System.Collections.Generic;
 using Vintagestory.API.Client;

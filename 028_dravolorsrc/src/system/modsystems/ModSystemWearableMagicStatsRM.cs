@@ -9,9 +9,7 @@
  */
 using dravolor.src.common.collectiblebehavior;
 using dravolor.src.system.effects;
-using dravolor.src.system.enums.items;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

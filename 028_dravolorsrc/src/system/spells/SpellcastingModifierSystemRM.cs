@@ -11,7 +11,6 @@
  */
 using System;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.enums.globalconstants;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

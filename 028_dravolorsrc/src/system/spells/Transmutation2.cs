@@ -12,33 +12,16 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.spells;
 using System.Reflection.Emit;
-using DravoLor.src.system.spells;
+using dravolor.src.system.spells;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.abstracts;
-using DravoLor.src.common.util.animation;
-using DravoLor.src.common.entity;
-using DravoLor.src.common.entity.agent.util;
-using DravoLor.src.common.entity.shape.util;
-using DravoLor.src.common.entity.shape.util.animation;
-using DravoLor.src.common.entity.shape.util.animation.data.keyframe;
-using DravoLor.src.common.entity.shape.util.animation.data.keyframe.types.joint;
-using DravoLor.src.common.entity.shape.util.animation.data.keyframe.types.position;
-using DravoLor.src.common.entity.shape.util.animation.data.keyframe.types.rotation;
-using DravoLor.src.common.entity.shape.util.animation.data.keyframe.util;
-using DravoLor.src.common.util.animation;
-using DravoLor.src.system.data.progression;
-using dravolor.src.system.enums.mana;
-using DravoLor.src.system.enums.spells.construct;
-using dravolor.src.system.item.@base.util;
-using DravoLor.src.system.magic.util.effects;
-using DravoLor.src.system.enums;
+using dravolor.src.common.entity;
+using dravolor.src.system.enums;
 using dravolor.src.system.enums;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using dravolor.src.system.effects;
-using DravoLor.src.system.magic.util;
-using dravolor.src.common.util.pathway;
 
 namespace dravolor.src.system.spells
 {

@@ -1,13 +1,5 @@
-using dravolor.src.entityBehaviors;
-using dravolor.src.item;
-using dravolor.src.item.tool;
-using dravolor.src.items;
-using dravolor.src.items.gear;
-using dravolor.src.items.staff;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.guardian;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
 using System;
 using System.Collections.Generic;
 using System.Linq;

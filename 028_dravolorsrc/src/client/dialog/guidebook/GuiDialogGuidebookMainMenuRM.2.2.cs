@@ -12,7 +12,6 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;
 using dravolor.src.system.enums;
-using dravolor.src.system.itemmagicwand;
 
 namespace dravolor.src.client.dialog.guidebook
 {

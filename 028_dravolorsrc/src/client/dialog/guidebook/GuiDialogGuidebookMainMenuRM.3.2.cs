@@ -1,4 +1,3 @@
-using dravolor.dravolor.src.server.tick;
 using dravolor.src.system;
 using System;
 using Vintagestory.API.Client;

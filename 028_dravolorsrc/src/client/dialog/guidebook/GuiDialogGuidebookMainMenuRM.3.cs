@@ -8,26 +8,7 @@
  * rightPageNumber, which always move together two apart. Scrolling shifts each list element from
  * the original Y stored in understandingOriginalY.
  */
-using dravolor.src.character;
-using dravolor.src.collectible.EssenceCapsule;
-using dravolor.src.collectible.EssenceCapsule.EssenceContainerBlock;
-using dravolor.src.collectible.SoulVessel;
-using dravolor.src.collectible.SoulVessel.BEBehaviorSoulVessel;
-using dravolor.src.collectible.SpellCore;
-using dravolor.src.collectible.SpellCore.BehaviorSpellCore;
-using dravolor.src.collectible.Wand;
-using dravolor.src.collectible.Wand.WandDuplicatorBlock;
-using dravolor.src.entity.EntityFamiliar;
-using dravolor.src.system.enums.character;
-using dravolor.src.system.enums.collectible;
-using dravolor.src.system.enums.leyline;
-using dravolor.src.system.enums.magic;
 using dravolor.src.system.enums.magicsystem;
-using dravolor.src.system.enums.meditation;
-using dravolor.src.system.enums.misc;
-using dravolor.src.system.enums.spellcasting;
-using dravolor.src.system.enums.structure;
-using dravolor.src.system.RMHelpers;
 using System;
 using Vintagestory.API;
 using Vintagestory.API.Client;

@@ -7,13 +7,11 @@
  * dialogs.
  */
 using Cairo;
-using dravolor.src.systems.perkStuff;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;
-using dravolor.src.systems.perkStuff.questStuff;
 
 namespace dravolor.src.client.dialog.guidebook
 {

@@ -7,7 +7,6 @@
  * clock, and only the outer draw advances that clock. When the block is gone or idle, the renderer
  * unregisters itself through Dispose, and nothing in this class registers it again.
  */
-using dravolor.src.client.shader;
 using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.particle;

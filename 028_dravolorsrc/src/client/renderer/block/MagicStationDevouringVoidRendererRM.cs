@@ -7,7 +7,6 @@
  * counter1 clock. Once the block is removed or idle, Dispose unregisters the renderer, and this
  * class never registers it again.
  */
-using dravolor.src.client.shader;
 using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.particle;

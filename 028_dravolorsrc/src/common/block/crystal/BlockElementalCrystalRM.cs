@@ -9,7 +9,6 @@
 using dravolor.src.common.blockentity;
 using dravolor.src.common.item;
 using dravolor.src.common.particle;
-using dravolor.src.common.util;
 using System.Text;
 
 using Vintagestory.API.Client;

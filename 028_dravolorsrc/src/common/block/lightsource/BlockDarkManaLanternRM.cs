@@ -1,4 +1,3 @@
-using dravolor.src.api.common;
 using dravolor.src.common.particle;
 using System;
 using Vintagestory.API.Client;

@@ -1,4 +1,3 @@
-using dravolor.src.api.common;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;

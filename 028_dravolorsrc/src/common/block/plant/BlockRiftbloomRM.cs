@@ -1,9 +1,7 @@
-using dravolor.src.api.common;
 using dravolor.src.common.blockentity.plant;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.enums;
-using dravolor.src.system.network.packets;
 using dravolor.src.system.traits;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@
  * they are not kept per placed sigil or per player. The particle system and base setup come from
  * BlockRitualSigilRM.
  */
-using dravolor.src.common.blockentity.ritualteleportationconsole;
 using System.Text;
 using Vintagestory.API;
 using Vintagestory.API.Client;

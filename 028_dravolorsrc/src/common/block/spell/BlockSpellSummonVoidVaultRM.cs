@@ -4,7 +4,6 @@
  * standing inside it are left alone, and interaction and held item info go straight to the base
  * block.
  */
-using dravolor.src.common.entitytype.projectile.spell;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.enums.spells;

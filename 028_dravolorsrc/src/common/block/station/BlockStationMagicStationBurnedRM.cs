@@ -1,7 +1,5 @@
-using dravolor.src.common.blockentity.statics;
 using dravolor.src.system;
 using dravolor.src.system.enums;
-using dravolor.src.system.files;
 using dravolor.src.system.traits;
 using System;
 using System.Linq;

@@ -1,7 +1,6 @@
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
 using dravolor.src.system.enums;
-using dravolor.src.system.files;
 using dravolor.src.system.traits;
 using System.Text;
 using Vintagestory.API;

@@ -5,7 +5,6 @@
  * reads that status together with the entity's wrong-item counter, and spawns bursts in a flat
  * square only while the core is powered and the counter is positive.
  */
-using dravolor.src.common.blockentity.session;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
 using dravolor.src.system.enums;

@@ -5,7 +5,6 @@
  * entity records a connected core position. The particle tick follows that stored position to the
  * core's block entity and emits bursts beneath the pedestal that match the core's power status.
  */
-using dravolor.src.common.blockentity.session;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system.enums;
 using System;

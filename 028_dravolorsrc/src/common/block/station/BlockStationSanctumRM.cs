@@ -12,7 +12,6 @@ using System.Linq;
 using Vintagestory.API.Config;
 using Vintagestory.API.Util;
 using System.Text.Json.Serialization;
-using dravolor.src.common.blockentity.bloodmagic;
 using Vintagestory.API.Common.CommandAbbr;
 using dravolor.src.common.blockentity.station;
 

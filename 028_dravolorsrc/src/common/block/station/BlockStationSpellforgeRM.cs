@@ -13,7 +13,6 @@ using Vintagestory.GameContent;
 using Vintagestory.ServerMods;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
-using dravolor.src.system.datastructure;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 

@@ -13,7 +13,6 @@ using dravolor.src.client.renderer.block;
 using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
 using dravolor.src.system;
-using dravolor.src.system.enums.magic;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.traits;
 using System;

@@ -11,10 +11,6 @@
  * tooltip and missing-block highlights read it.
  */
 using Newtonsoft.Json.Linq;
-using dravolor.src.api.dravolor;
-using dravolor.src.api.systems.traits;
-using dravolor.src.api.utility.RMConstants;
-using dravolor.src.api.utility.RMEnums;
 using dravolor.src.client.dialog.stations;
 using dravolor.src.client.renderer.block;
 using dravolor.src.common.block;

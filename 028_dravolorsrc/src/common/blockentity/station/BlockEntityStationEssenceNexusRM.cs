@@ -15,7 +15,6 @@ using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.common.slot.thaumicfoundry;
 using dravolor.src.system;
 using dravolor.src.system.enums;
-using dravolor.src.system.handlers.multiblockstructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@
  * JSON-defined structure, and two timers clear that highlight. Two public methods remove crystals
  * at random after use and roll random penalties against a player.
  */
-using dravolor.src.@base;
 using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
 using dravolor.src.system;

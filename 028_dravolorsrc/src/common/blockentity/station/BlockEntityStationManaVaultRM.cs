@@ -8,21 +8,13 @@
  * pick the multiblock structure with the fewest missing blocks and highlight its gaps, and a
  * client tick clears the highlight once shift is released.
  */
-using dravolor.src.common.block.manager;
 using dravolor.src.common.block.station;
 using dravolor.src.common.item;
-using dravolor.src.common.item.itemtype;
 using dravolor.src.common.item.tool;
-using dravolor.src.common.item.tool.essencetool;
 using dravolor.src.common.item.tool.spellcasting;
-using dravolor.src.common.slot.player;
 using dravolor.src.common.slot.thaumicfoundry;
-using dravolor.src.gui.dialog.dialogstation;
-using dravolor.src.gui.dialog.dialogstationrifts;
 using dravolor.src.system;
-using dravolor.src.system.config;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.essence;
 using System.Text;
 using Vintagestory.API;
 using Vintagestory.API.Client;

@@ -20,7 +20,6 @@ using dravolor.src.common.block;
 using dravolor.src.common.block.station.extra;
 using dravolor.src.common.blockentity.station.extra;
 using dravolor.src.common.item;
-using dravolor.src.common.item.block;
 using dravolor.src.common.item.spell;
 using dravolor.src.system;
 using dravolor.src.system.enums;

@@ -1,5 +1,4 @@
 using System;
-using dravolor.src.common.blockentity.essenceconsumer;
 using dravolor.src.common.block.station;
 using dravolor.src.common.item;
 using dravolor.src.common.item.spell;

@@ -1,4 +1,3 @@
-using dravolor.src.common.blocks.one_time;
 using dravolor.src.common.particle;
 using System.Text;
 using Vintagestory.API;

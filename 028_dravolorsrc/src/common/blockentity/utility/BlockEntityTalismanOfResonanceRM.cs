@@ -1,4 +1,3 @@
-using dravolor.src.client.interfaces;
 using System;
 using System.Linq;
 using System.Text;

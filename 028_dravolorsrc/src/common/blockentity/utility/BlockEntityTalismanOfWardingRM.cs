@@ -9,9 +9,7 @@
 using Newtonsoft.Json.Linq;
 using dravolor.src.common.entity.aitask.unique;
 using dravolor.src.common.entitybehavior;
-using dravolor.src.common.entitybehavior.api;
 using dravolor.src.common.item.tool.spellcasting;
-using dravolor.src.server.systems.eventregistry;
 using dravolor.src.system;
 using dravolor.src.system.enums.spells;
 using System.Linq;

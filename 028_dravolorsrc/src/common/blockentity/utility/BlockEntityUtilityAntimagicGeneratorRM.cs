@@ -7,10 +7,8 @@
  * passed on without being handled here.
  */
 using dravolor.src.common.block;
-using dravolor.src.common.entitybehavior.api;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool.spellcasting;
-using dravolor.src.server.systems.eventregistry;
 using dravolor.src.system;
 using dravolor.src.system.enums.spells;
 using System.Linq;

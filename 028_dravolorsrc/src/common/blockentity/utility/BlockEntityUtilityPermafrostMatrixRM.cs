@@ -8,11 +8,8 @@
 using System;
 using System.Text;
 using dravolor.src.common.item;
-using dravolor.src.system.extensions;
 using dravolor.src.common.item.tool.spellcasting;
-using dravolor.src.config;
 using dravolor.src.system.enums;
-using dravolor.src.system.mod;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

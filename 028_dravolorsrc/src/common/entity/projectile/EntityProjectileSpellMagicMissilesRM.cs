@@ -4,8 +4,6 @@ using System.Xml.Linq;
 using dravolor.src.common.item;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.fx;
-using dravolor.src.system.utils;
 using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -1,7 +1,5 @@
 using dravolor.src.common.entitybehavior;
-using dravolor.src.common.entityclass;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.lib;
 using System;
 using System.IO;
 using System.Linq;

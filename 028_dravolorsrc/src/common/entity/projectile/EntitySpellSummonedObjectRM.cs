@@ -20,8 +20,6 @@ using Vintagestory.API.Client;
 using Vintagestory.GameContent;
 
 using dravolor.src.common.entity.companion;
-using dravolor.src.common.util;
-using dravolor.src.common.data;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.effects;
 

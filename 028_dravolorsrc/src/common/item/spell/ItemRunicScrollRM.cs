@@ -5,10 +5,7 @@
  * crafting it is sent as a world packet. Crafting still consumes ingredients as usual, because
  * this class only adds the achievement on top.
  */
-using dravolor.common;
-using dravolor.src.common.mechanic.core;
 using dravolor.src.system.enums;
-using dravolor.src.system.extensions;
 using System.Text;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

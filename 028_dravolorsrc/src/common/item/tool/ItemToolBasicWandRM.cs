@@ -1,11 +1,8 @@
-using dravolor.src.client.gui.dialogue;
-using dravolor.src.common.networking.packets;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.spells;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
 using dravolor.src.client.dialog;
-using dravolor.src.common.block.entity;
 using dravolor.src.common.entity;
-using dravolor.src.common.entity.behavior;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using System;

@@ -12,11 +12,8 @@ using Vintagestory.API.Util;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.spells.spells.serenity;
-using dravolor.src.system.spells.spells.transmutation;
 using dravolor.src.common.particle;
 using dravolor.src.system.spells;
-using dravolor.src.common.entity.trigger;
 
 namespace dravolor.src.common.item.tool
 {

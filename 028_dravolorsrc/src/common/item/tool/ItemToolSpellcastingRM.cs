@@ -11,16 +11,13 @@
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.particle;
-using dravolor.src.common.remappings;
 using dravolor.src.system;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.extendedclasses;
 using dravolor.src.system.modsystems;
 using dravolor.src.system.spells;
-using dravolor.src.system.stats.Types;
 using System;
 using System.Text;
 using Vintagestory.API.Client;

@@ -10,9 +10,7 @@
 using System;
 using System.Text;
 using dravolor.src.client.dialog;
-using dravolor.src.client.render;
 using dravolor.src.common.particle;
-using dravolor.src.config;
 using dravolor.src.system;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

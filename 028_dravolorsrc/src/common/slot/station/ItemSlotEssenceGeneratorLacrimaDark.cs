@@ -9,7 +9,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Config;
 using Vintagestory.API.MathTools;
-using dravolor.src.common.item.equipable;
 using dravolor.src.common.item.resource;
 using dravolor.src.system.interfaces;
 

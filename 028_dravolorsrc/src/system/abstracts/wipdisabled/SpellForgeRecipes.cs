@@ -6,7 +6,6 @@
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using dravolor.src.system.interfaces.wipdisabled;
-using dravolor.src.common.tile.wip;
 
 namespace dravolor.src.system.abstracts.wipdisabled
 {

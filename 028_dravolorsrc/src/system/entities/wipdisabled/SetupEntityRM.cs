@@ -1,5 +1,4 @@
 using Vintagestory.API.Common.Entities;
-using dravolor.src.system.entities.magicmobs;
 using Vintagestory.API.Common;
 using Vintagestory.API.Server;
 using Vintagestory.API.Datastructures;

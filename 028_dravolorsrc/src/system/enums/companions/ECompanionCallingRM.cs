@@ -1,6 +1,6 @@
 /*
- * Lists the companion callings, with no none member, so the default value 0 is Servitor; Warden is
- * 4.
+ * Lists the companion callings; the default value 0 is Servitor, Warden is 4, and None (5) stands
+ * for a companion without a calling.
  */
 namespace dravolor.src.system.enums.companions
 {
@@ -11,5 +11,6 @@ namespace dravolor.src.system.enums.companions
         Mage,
         Cleric,
         Warden,
+        None,
     } // Close enum ECompanionCallingRM
 } // Close namespace dravolor.src.system.enums.companions

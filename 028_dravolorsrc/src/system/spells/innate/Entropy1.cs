@@ -1,6 +1,5 @@
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
-using dravolor.src.utilities;
 using System;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

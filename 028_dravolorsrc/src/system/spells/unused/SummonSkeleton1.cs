@@ -10,7 +10,6 @@ using dravolor.src.common.entity;
 using dravolor.src.common.entity.companion;
 using dravolor.src.system.enums;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.enums.particles;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

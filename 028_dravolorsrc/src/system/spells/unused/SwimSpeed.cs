@@ -5,9 +5,7 @@
  * buff from StatusEffects through the shared dic and plays the sound. Mana is then charged on
  * whichever side the stop runs.
  */
-using dravolor.src.common.entity.player;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.enums.buffs;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

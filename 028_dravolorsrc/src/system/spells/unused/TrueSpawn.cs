@@ -5,9 +5,7 @@
  * success sound on the server. No mana is charged anywhere in this spell.
  */
 using System;
-using dravolor.src.common.entity.player;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.enums.buffs;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -1,4 +1,3 @@
-using dravolor.src.common.blockentity.transfer;
 using dravolor.src.system;
 using dravolor.src.system.traits;
 using System;

@@ -6,7 +6,6 @@
  * the player, start the cooldown and bring the companion along. Refusal messages share one
  * timestamp field, so a player gets at most one message every five seconds.
  */
-using dravolor.src.blocks;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.entity.companion;
 using dravolor.src.common.particle;

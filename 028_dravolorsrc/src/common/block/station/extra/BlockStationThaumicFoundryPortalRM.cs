@@ -15,7 +15,6 @@ using dravolor.src.system;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.extensions;
 using System;
 using System.Linq;
 using System.Text;

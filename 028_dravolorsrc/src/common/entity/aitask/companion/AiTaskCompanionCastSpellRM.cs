@@ -7,7 +7,6 @@
  * whether or not the run was cancelled. The scan and the cast share one eligibility predicate, so
  * both agree on who counts.
  */
-using dravolor.src.common.spell;
 using System;
 using System.Collections.Generic;
 using Vintagestory.API.Common;

@@ -1,6 +1,5 @@
 using dravolor.src.common.block;
 using dravolor.src.system;
-using dravolor.src.system.attributes;
 using dravolor.src.system.enums;
 using System.Data.Common;
 using System.Text;

@@ -1,5 +1,4 @@
 using dravolor.src.system;
-using dravolor.src.system.attributes;
 using dravolor.src.system.enums;
 using System.Data.Common;
 using System.Text;

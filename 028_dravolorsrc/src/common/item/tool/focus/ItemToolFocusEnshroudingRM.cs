@@ -2,7 +2,6 @@
  * Gives one focus item a tooltip line looked up by its item type and rank, followed by the base
  * focus tooltip; loading and construction add nothing to the base focus.
  */
-using dravolor.common;
 using System.Text;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -3,10 +3,7 @@
  * not unlocked magic. Otherwise, and always on the server, it appends a line keyed by item type
  * and rank, a blank line, and then the base focus tooltip.
  */
-using dravolor.common;
-using dravolor.src.common.mechanic.core;
 using dravolor.src.system.enums;
-using dravolor.src.system.extensions;
 using System.Text;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

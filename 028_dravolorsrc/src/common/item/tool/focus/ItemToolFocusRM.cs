@@ -3,10 +3,7 @@
  * repair recipe it raises durability by a configured percentage of the maximum. The percentage is
  * copied from config once in OnLoaded, so OnLoaded must run before any repair crafting.
  */
-using dravolor.common;
-using dravolor.src.common.mechanic.core;
 using dravolor.src.system.enums;
-using dravolor.src.system.extensions;
 using System;
 using System.Text;
 using Vintagestory.API.Client;

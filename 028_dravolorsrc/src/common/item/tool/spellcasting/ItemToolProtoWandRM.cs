@@ -25,11 +25,8 @@ using Vintagestory.GameContent;
 
 using dravolor.src.system;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.entity.systems.blockentity;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.spells;
-using dravolor.src.system.worldgen.blockentity;
-using dravolor.src.system.worldgen.blocks;
 
 namespace dravolor.src.common.item.tool.spellcasting;
 

@@ -19,7 +19,6 @@ using System.Text;
 
 using System;
 
-using dravolor.src.common.entity.EntityBehavior;
 
 using dravolor.src.system;
 
@@ -29,7 +28,6 @@ using dravolor.src.system.enums.spells;
 
 using dravolor.src.system.spells;
 
-using dravolor.src.system.utilities;
 
 using Vintagestory.API.Client;
 

@@ -12,7 +12,6 @@ using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.extensionmethods;
 using dravolor.src.system.spells;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using dravolor.src.enums;
-using dravolor.src.system.constants.items;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.enums.spells;

@@ -1,4 +1,3 @@
-using dravolor.src.system.constants.items;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
 using Vintagestory.API.Common;

@@ -4,12 +4,9 @@
  * as the caster, the spell clears its shared dictionary, picks a duration, and hands the status
  * effects to the inherited single-target routine as a timed effect.
  */
-using dravolor.src.misc.storage;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Util;

@@ -5,12 +5,9 @@
  * reset and the status effects are applied to that player for a timed span through the inherited
  * single-target routine.
  */
-using dravolor.src.misc.storage;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Util;

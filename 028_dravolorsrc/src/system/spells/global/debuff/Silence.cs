@@ -4,12 +4,9 @@
  * on a player, the inherited single-target routine applies the status effects to that player for a
  * timed span, after the instance's shared dictionary is emptied.
  */
-using dravolor.src.misc.storage;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Util;

@@ -5,12 +5,9 @@
  * through the inherited single-target routine with its last argument set to true, after the shared
  * dictionary is cleared.
  */
-using dravolor.src.misc.storage;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Util;

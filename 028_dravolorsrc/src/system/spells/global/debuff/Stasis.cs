@@ -4,12 +4,9 @@
  * shared dictionary is cleared and the status effects are applied to that player for a limited
  * time through the inherited single-target routine.
  */
-using dravolor.src.misc.storage;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registry;
-using dravolor.src.util;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Util;

@@ -6,7 +6,6 @@
  */
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.registries;
 
 using Vintagestory.API.Common;
 

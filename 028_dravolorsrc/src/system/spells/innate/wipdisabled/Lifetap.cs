@@ -7,10 +7,8 @@
  */
 #region
 
-using dravolor.src.entity.dravolorcore;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
-using dravolor.src.world.chunk.subterranean.subterraneansystems;
 using System;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

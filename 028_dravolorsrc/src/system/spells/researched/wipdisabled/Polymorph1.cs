@@ -1,7 +1,6 @@
 using dravolor.src.common.entity;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.helpers;
 using dravolor.src.system.interfaces;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

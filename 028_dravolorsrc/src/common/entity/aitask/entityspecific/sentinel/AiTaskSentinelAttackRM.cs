@@ -1,4 +1,3 @@
-using dravolor.src.common.block.ai;
 using System;
 using System.Linq;
 using Vintagestory.API.Common;

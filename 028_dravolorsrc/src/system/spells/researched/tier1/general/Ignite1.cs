@@ -8,9 +8,7 @@
  */
 using dravolor;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.basicblock;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.configs;
 using dravolor.src.system.enums.spells;
 using System;
 using Vintagestory.API.Common;

@@ -8,7 +8,6 @@
  */
 using dravolor.src.common.entity;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.character_classes;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using System.Reflection.Metadata;

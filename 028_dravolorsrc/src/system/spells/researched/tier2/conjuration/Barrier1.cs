@@ -10,7 +10,6 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Client;
-using dravolor.src.common.particles;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.enums;

@@ -3,8 +3,6 @@ using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.particles;
-using dravolor.src.system.utilities;
-using dravolor.src.system.utilities.extensions;
 using System;
 using System.Linq;
 using Vintagestory.API.Client;

@@ -2,7 +2,6 @@ using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.particle;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -7,14 +7,10 @@
  * and then spends mana. Failing branches only send a failure message.
  */
 using dravolor.src.client;
-using dravolor.src.common.bufftypes;
 using dravolor.src.common.entitybehavior;
-using dravolor.src.common.spelldecor;
-using dravolor.src.network;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.misc;
 
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

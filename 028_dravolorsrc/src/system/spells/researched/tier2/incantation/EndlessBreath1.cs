@@ -6,14 +6,10 @@
  * and step hooks do nothing.
  */
 using dravolor.src.client;
-using dravolor.src.common.bufftypes;
 using dravolor.src.common.entity;
-using dravolor.src.common.spelldecor;
-using dravolor.src.network;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.misc;
 
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -7,18 +7,14 @@
  */
 using dravolor.src.client;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.common.spelldecor;
-using dravolor.src.network;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.misc;
 
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Datastructures;
-using dravolor.src.common.bufftypes;
 
 namespace dravolor.src.system.spells.researched.tier2.incantation
 {

@@ -8,12 +8,9 @@
  */
 using System;
 using dravolor.src.common.entity;
-using dravolor.src.manager;
-using dravolor.src.manager.resurrection;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.status;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

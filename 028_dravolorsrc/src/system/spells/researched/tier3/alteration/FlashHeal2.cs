@@ -7,20 +7,8 @@
  * buff or duration is kept, so the stop does all the work in one call.
  */
 using Newtonsoft.Json;
-using dravolor.src.battleui.noticeoverlay;
-using dravolor.src.blocks.generic;
-using dravolor.src.capabilitiesToolSword.mainclasses.handbooks;
-using dravolor.src.common.block.classes;
-using dravolor.src.main;
-using dravolor.src.network;
-using dravolor.src.network.client;
-using dravolor.src.network.messages;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.appliedparticles;
-using dravolor.src.system.config;
-using dravolor.src.system.datastructure;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.appliedspelleffects;
 using dravolor.src.system.enums.spells;
 using System;
 using System.CodeDom;

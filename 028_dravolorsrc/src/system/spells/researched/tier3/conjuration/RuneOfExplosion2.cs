@@ -2,8 +2,6 @@ using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.spells.researched.tier1.augmentation;
-using dravolor.src.system.spells.researched.tier1.conjuration;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,5 +1,4 @@
 using dravolor.src.common.entity.projectile;
-using dravolor.src.common.items.spells;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

@@ -1,6 +1,5 @@
 using Cairo;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.common.entity.projectile.particles;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using dravolor.src.common.entity.aitask.unique;
 using dravolor.src.common.entitybehavior;
-using dravolor.src.system.config.spell;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

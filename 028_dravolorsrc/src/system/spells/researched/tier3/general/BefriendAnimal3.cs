@@ -10,7 +10,6 @@ using dravolor.src.common.entity;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.spells.threshold.token_t1;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;

@@ -1,5 +1,4 @@
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.items;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
 using Vintagestory.API.Common;

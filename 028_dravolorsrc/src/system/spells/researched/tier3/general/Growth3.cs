@@ -1,12 +1,7 @@
 using ProtoBuf;
-using dravolor.src.common.entity.behavior;
-using dravolor.src.common.entity.behavior.interfaces;
-using dravolor.src.common.util; 
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.network;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.network.packet;
 using System;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;

@@ -8,11 +8,8 @@
  */
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.abstracts;
-using dravolor.src.system.api;
-using dravolor.src.system.api.behavior;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.enums.wheelspell;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
 using Vintagestory.API.MathTools;

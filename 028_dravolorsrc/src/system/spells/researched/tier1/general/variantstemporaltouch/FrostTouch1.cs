@@ -8,8 +8,6 @@
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.spells.researched.tier1.enums;
-using dravolor.src.system.spells.researched.tier1.general.enums;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;

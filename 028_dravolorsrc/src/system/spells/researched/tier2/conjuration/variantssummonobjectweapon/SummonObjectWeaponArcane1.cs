@@ -10,7 +10,6 @@ using Vintagestory.API.Server;
 using Vintagestory.Client.NoObf;
 using Vintagestory.GameContent;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.system.config;
 using dravolor.src.system.enums;
 
 namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummonobjectweapon

@@ -1,6 +1,5 @@
 using System;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.system.common;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

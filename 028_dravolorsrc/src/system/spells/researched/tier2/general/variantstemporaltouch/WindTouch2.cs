@@ -6,13 +6,9 @@
  * caster is required for any of this.
  */
 using System;
-using dravolor.src.content.effects;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
-using dravolor.src.system.enums.entities;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.helper;
-using dravolor.src.system.modsystem;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

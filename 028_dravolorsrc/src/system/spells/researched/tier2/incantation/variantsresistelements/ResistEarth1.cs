@@ -6,11 +6,9 @@
  */
 using System;
 using dravolor.src.common.entity;
-using dravolor.src.manager;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.status;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;

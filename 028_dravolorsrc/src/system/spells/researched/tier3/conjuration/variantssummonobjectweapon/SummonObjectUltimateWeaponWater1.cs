@@ -1,5 +1,4 @@
 using System;
-using dravolor.src.particles.emitters;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

@@ -1,7 +1,6 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
-using dravolor.src.system.registry;
 using dravolor.src.system.enums.spells;
 using System;
 using Vintagestory.API.Common;

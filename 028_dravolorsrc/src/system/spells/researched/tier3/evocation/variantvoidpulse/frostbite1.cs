@@ -1,7 +1,5 @@
-using dravolor.src.api.analyzer;
 using dravolor.src.common.blockentity;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.common.spell;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;

@@ -1,0 +1,295 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using EternalStew;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.API.Server;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P051
+{
+    public class P051EternalStewTests
+    {
+        static readonly BlockPos At = new BlockPos(512000, 110, 512000);
+
+        sealed class World
+        {
+            public readonly GameHost Host;
+            public readonly Block Ground;
+            public readonly BlockEternalStewStove Stove;
+            public readonly BlockEternalStewPot Pot;
+            public readonly Item Firewood, Water, Meat;
+            public readonly Block EmptyBowl;
+            public readonly BlockMealEternalStewBowl MealBowl;
+
+            readonly WorldImpl world;
+
+            /// <summary>The blocks and items on the server's world, or on the client's.</summary>
+            public World(GameHost host, bool client = false)
+            {
+                Host = host;
+                world = client ? host.Client.WorldImpl : host.Server.WorldImpl;
+                Ground = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+                Stove = (BlockEternalStewStove)world.GetBlock(new AssetLocation("eternalstew:eternalstewstove"));
+                Pot = (BlockEternalStewPot)world.GetBlock(new AssetLocation("eternalstew:eternalstewpot-north"));
+                Firewood = world.AddItem(new Item { Code = new AssetLocation("game:firewood"), CombustibleProps = new CombustibleProperties { BurnDuration = 10, BurnTemperature = 700 } });
+                Water = world.AddItem(new Item { Code = new AssetLocation("game:waterportion"), Attributes = JsonObject.FromJson("{waterTightContainerProps:{itemsPerLitre:1}}") });
+                Meat = world.AddItem(new Item { Code = new AssetLocation("game:redmeat-raw"), NutritionProps = new FoodNutritionProperties { FoodCategory = EnumFoodCategory.Protein, Satiety = 400 } });
+                EmptyBowl = world.AddBlock(new Block { Code = new AssetLocation("game:bowl-blue-fired") });
+                EmptyBowl.VariantStrict["color"] = "blue";
+                MealBowl = (BlockMealEternalStewBowl)world.GetBlock(new AssetLocation("eternalstew:bowl-blue-meal"));
+            }
+
+            /// <summary>Ground, the stove on it and, when asked, the pot on the stove.</summary>
+            public BlockEntityEternalStewStove PlaceStove(bool withPot = false)
+            {
+                var ba = world.BlockAccessor;
+                ba.SetBlock(Ground.BlockId, At.DownCopy());
+                ba.SetBlock(Stove.BlockId, At);
+                if (withPot) ba.SetBlock(Pot.BlockId, At.UpCopy());
+                return (BlockEntityEternalStewStove)ba.GetBlockEntity(At);
+            }
+
+            public bool Use(Block block, IPlayer player, BlockPos pos) => block.OnBlockInteractStart(world, player, new BlockSelection { Position = pos, Face = BlockFacing.UP });
+        }
+
+        static GameHost Start() => TestHost.Start(typeof(EternalStewSystem), "051_EternalStew");
+
+        [Fact]
+        public void FuelAddedByHandIsLitAndHeatsTheStove()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var stove = w.PlaceStove();
+            var player = host.Join("Cook");
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Firewood, 2);
+
+            Assert.True(w.Use(w.Stove, player, At));
+            Assert.Equal(1, player.InventoryManager.ActiveHotbarSlot.StackSize);
+            Assert.Equal(10f, stove.FuelBufferSeconds);
+
+            var handling = EnumHandling.PassThrough;
+            ((IIgnitable)w.Stove).OnTryIgniteBlockOver(player.Entity, At, 3f, ref handling);
+            Assert.Equal(EnumHandling.PreventDefault, handling);
+            Assert.True(stove.IsBurning);
+            host.Tick(2000);
+            Assert.InRange(stove.CurrentTemperatureC, 30f, 33f);
+            Assert.True(stove.FuelBufferSeconds < 10f);
+        }
+
+        /// <summary>A lit stove hot enough to simmer, with the pot on it.</summary>
+        static BlockEntityEternalStewPot HotPot(World w, IServerPlayer player)
+        {
+            var stove = w.PlaceStove(withPot: true);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Firewood, 1);
+            w.Firewood.CombustibleProps.BurnDuration = 1000;
+            Assert.True(w.Use(w.Stove, player, At));
+            Assert.True(stove.TryIgnite(player));
+            w.Host.Tick(13000);
+            Assert.True(stove.CurrentTemperatureC >= 95f);
+            return (BlockEntityEternalStewPot)w.Host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+        }
+
+        [Fact]
+        public void WaterAndMeatSimmerIntoAStewThatIsLadledIntoABowl()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            var pot = HotPot(w, player);
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(w.Water, 10);
+            for (int i = 0; i < 10; i++) Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            Assert.Equal(10f, pot.Stew.BaseLiquidLitres, 3);
+            Assert.Equal(EsStewState.Raw, pot.Stew.State);
+
+            hand.Itemstack = new ItemStack(w.Meat, 4);
+            for (int i = 0; i < 4; i++) Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            Assert.Equal(4f, pot.PendingIngredientUnits);
+            pot.Stew.CurrentTempF = 95f;
+            host.Tick(1000);
+            Assert.Equal(EsStewState.Simmering, pot.Stew.State);
+            host.Tick(121000);
+            Assert.Equal(EsStewState.KeptWarm, pot.Stew.State);
+            Assert.Equal(2, pot.Stew.ServingsRemaining);
+
+            hand.Itemstack = new ItemStack(w.EmptyBowl, 1);
+            Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            Assert.Same(w.MealBowl, hand.Itemstack.Collectible);
+            Assert.NotEmpty(w.MealBowl.GetNonEmptyContents(host.Server.World, hand.Itemstack));
+            Assert.True(pot.Stew.ServingsRemaining < 2);
+            Assert.Equal(EsMealVisualLayout.MeatyStew, EsVisualDescriptor.FromAttributes(hand.Itemstack.Attributes).Layout);
+        }
+
+        [Fact]
+        public void AStewLeftToCoolSpoilsAServingPerPerishSpanAndIsNotServed()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            w.PlaceStove(withPot: true);
+            var pot = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+            pot.SetStew(new EsStewData { State = EsStewState.KeptWarm, ServingsRemaining = 3, TotalSatietyMass = 1200, BaseLiquidLitres = 5, CurrentTempF = 60, ServingContents = new[] { new ItemStack(w.Meat, 1) } });
+
+            host.Tick(500);
+            Assert.Equal(EsStewState.Cooling, pot.Stew.State);
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 50;
+            host.Tick(300);
+            Assert.Equal(2, pot.Stew.ServingsRemaining);
+            Assert.True(pot.Stew.IsRotten);
+
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.EmptyBowl, 1);
+            Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            Assert.Same(w.EmptyBowl, player.InventoryManager.ActiveHotbarSlot.Itemstack.Collectible);
+            Assert.Contains("The stew has spoiled.", player.Messages);
+        }
+
+        [Fact]
+        public void StoveFuelAndPotStewAreKeptThroughASave()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            var stove = w.PlaceStove(withPot: true);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Firewood, 2);
+            w.Use(w.Stove, player, At);
+            w.Use(w.Stove, player, At);
+            Assert.True(stove.TryIgnite(player));
+            var pot = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+            pot.SetStew(new EsStewData { State = EsStewState.Raw, BaseLiquidLitres = 7 });
+            Assert.True(pot.AddPendingIngredient(new ItemStack(w.Meat, 3)));
+            TreeAttribute stoveTree = new TreeAttribute(), potTree = new TreeAttribute();
+            stove.ToTreeAttributes(stoveTree);
+            pot.ToTreeAttributes(potTree);
+
+            var ba = host.Server.World.BlockAccessor;
+            ba.SetBlock(0, At.UpCopy());
+            ba.SetBlock(0, At);
+            w.PlaceStove(withPot: true);
+            var stove2 = (BlockEntityEternalStewStove)ba.GetBlockEntity(At);
+            var pot2 = (BlockEntityEternalStewPot)ba.GetBlockEntity(At.UpCopy());
+            Assert.NotSame(stove, stove2);
+            stove2.FromTreeAttributes(stoveTree, host.Server.World);
+            pot2.FromTreeAttributes(potTree, host.Server.World);
+            Assert.Equal(20f, stove2.FuelBufferSeconds);
+            Assert.True(stove2.IsBurning);
+            Assert.Equal(7f, pot2.Stew.BaseLiquidLitres);
+            Assert.Equal(EsStewState.Raw, pot2.Stew.State);
+            Assert.Equal(3f, pot2.PendingIngredientUnits);
+            Assert.Same(w.Meat, pot2.PendingIngredients[0].Collectible);
+        }
+
+        [Fact]
+        public void UserRulesWinOverHeuristicsAndTheRejectTagRefuses()
+        {
+            const string rules = "{\"rules\":[{\"id\":\"no-carrots\",\"codes\":[\"game:carrot\"],\"accept\":false},{\"id\":\"acorn\",\"codes\":[\"acorn-*\"],\"broadCategory\":\"fruit\",\"visualToken\":\"fruit.acorn\"}]}";
+            using var host = TestHost.Start(typeof(EternalStewSystem), "051_EternalStew", h =>
+            {
+                Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig"));
+                File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "eternalstew_ingredient_rules.json"), rules);
+            });
+            var world = host.Server.WorldImpl;
+            EsIngredientResolver.Load(host.Server);
+            var resolver = EsIngredientResolver.Current;
+
+            var carrot = resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:carrot") })));
+            Assert.False(carrot.Accepted);
+            Assert.Equal("no-carrots", carrot.MatchedRuleId);
+            var acorn = resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:acorn-oak") })));
+            Assert.Equal("fruit.acorn", acorn.VisualToken);
+            var onion = resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:onion"), Tags = new TagSet("eternalstew-reject") })));
+            Assert.Equal("tag-reject", onion.ReasonCode);
+            Assert.Equal("vegetable.onion", resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:onion-wild") }))).VisualToken);
+        }
+
+        [Fact]
+        public void BowlContentsGiveARotLookOnlyWhenRotten()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var meat = world.AddItem(new Item { Code = new AssetLocation("game:redmeat-cooked") });
+            var rot = world.AddItem(new Item { Code = new AssetLocation("game:rot") });
+
+            var fresh = EsVisualSelector.BuildDescriptor(new[] { new ItemStack(meat, 2) }, convertRotten: true, fallbackContents: false);
+            Assert.Equal(EsMealVisualLayout.MeatyStew, fresh.Layout);
+            Assert.True(fresh.HasBroth);
+            var rotten = EsVisualSelector.BuildDescriptor(new[] { new ItemStack(meat, 2), new ItemStack(rot, 1) }, convertRotten: true, fallbackContents: true);
+            Assert.Equal(EsMealVisualLayout.Rot, rotten.Layout);
+            Assert.True(rotten.Rotten);
+        }
+
+        [Fact]
+        public void EatingAnAgedStewBowlWarmsSlowsHungerAndShowsTheHud()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Eater");
+            var body = player.Entity.GetBehavior<EntityBehaviorBodyTemperature>();
+            body.CurBodyTemperature = 35f;
+            player.Entity.GetBehavior<EntityBehaviorHunger>().Saturation = 0;
+            var bowl = new ItemStack(w.MealBowl);
+            w.MealBowl.SetContents(null, bowl, new[] { new ItemStack(w.Meat, 1) }, 1f);
+            bowl.Attributes.SetFloat("esWarmBonusC", 1f);
+            bowl.Attributes.SetFloat("esHungerRateBonus", -0.05f);
+            bowl.Attributes.SetInt("esHungerRateDurationSec", 300);
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = bowl;
+
+            w.MealBowl.OnHeldInteractStop(2f, hand, player.Entity, null, null);
+            Assert.Equal(36f, body.CurBodyTemperature, 3);
+            Assert.Equal(0.95f, player.Entity.Stats.GetBlended("hungerrate"), 3);
+            Assert.Contains(player.Messages, m => m.StartsWith("Eternal Stew bonuses"));
+
+            Assert.Empty(host.Client.Gui.OpenedGuis.OfType<GuiHudEternalStewBuffs>());
+            host.Tick(600);
+            var hud = host.Client.Gui.OpenedGuis.OfType<GuiHudEternalStewBuffs>().Single();
+            Assert.StartsWith("Warmth +1 C", hud.SingleComposer.GetDynamicText("stewbuffs").GetText());
+        }
+
+        [Fact]
+        public void EmptyHandOnThePotOpensItsInfoDialogOnTheClient()
+        {
+            using var host = Start();
+            host.Join("Cook");
+            var w = new World(host, client: true);
+            w.PlaceStove(withPot: true);
+
+            Assert.True(w.Use(w.Pot, host.Client.WorldImpl.Player, At.UpCopy()));
+            var dialog = host.Client.Gui.OpenedGuis.OfType<GuiDialogEternalStewInfo>().Single();
+            Assert.StartsWith("State: Empty", dialog.SingleComposer.GetDynamicText("infoText").GetText());
+        }
+
+        [Fact]
+        public void StartWritesTheDefaultConfigAndUserRuleFile()
+        {
+            using var host = Start();
+            var config = Path.Combine(host.DataPath, "ModConfig", "eternalstew_config.json");
+            Assert.True(File.Exists(config));
+            Assert.Equal(32, EsConfig.Current.MaxFuelItems);
+            Assert.Equal(3f, EsConfig.Current.SimmerDurationMult);
+            Assert.True(File.Exists(EsIngredientResolver.GetUserRuleFilePath(host.Server)));
+        }
+
+        [Fact]
+        public void BowlInfoBehaviourListsTheAgeBonuses()
+        {
+            using var host = Start();
+            var bowl = new World(host).MealBowl;
+            var stack = new ItemStack(bowl);
+            stack.Attributes.SetFloat("esWarmBonusC", 1.5f);
+            stack.Attributes.SetFloat("esHungerRateBonus", -0.075f);
+            stack.Attributes.SetInt("esHungerRateDurationSec", 600);
+            var dsc = new StringBuilder();
+
+            bowl.GetHeldItemInfo(new DummySlot(stack), dsc, host.Server.World, false);
+            Assert.Contains("Age bonuses", dsc.ToString());
+            Assert.Contains("Warmth +1.5 C", dsc.ToString());
+            Assert.Contains("-7.5%", dsc.ToString());
+        }
+    }
+}

@@ -1,0 +1,317 @@
+using System;
+using System.IO;
+using System.Linq;
+using Vintagestory.API.Client;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using WalkingStick;
+using Xunit;
+
+namespace Tests.P065
+{
+    public class P065WalkingStickTests
+    {
+        static GameHost Start(Action<GameHost> beforeStart = null) => TestHost.Start(typeof(WalkingStick.WalkingStick), "065_WalkingStick", beforeStart);
+
+        /// <summary>An item of the registered class (plain Item without one) on one side's world.</summary>
+        static Item Add(CoreAPIBase api, string code, string cls = null)
+        {
+            var item = cls == null ? new Item() : (Item)Activator.CreateInstance(api.ClassRegistry.GetItemClass(cls));
+            item.Code = new AssetLocation(code);
+            return api.WorldImpl.AddItem(item);
+        }
+
+        /// <summary>The same item on both sides.</summary>
+        static (Item server, Item client) AddBoth(GameHost host, string code, string cls = null) => (Add(host.Server, code, cls), Add(host.Client, code, cls));
+
+        static ItemSlot Hotbar(IPlayer p, int i) => p.InventoryManager.GetHotbarInventory()[i];
+        static IPlayer ClientPlayer(GameHost host) => host.Client.WorldImpl.Player;
+
+        static float? Stat(Entity e, string category, string source) => e.Stats.Values.TryGetValue(category, out var s) && s.TryGetValue(source, out var v) ? v : null;
+
+        [Fact]
+        public void HeldStickSetsWalkAndHungerStatsAndSyncsTheClient()
+        {
+            using var host = Start();
+            var player = host.Join("Walker");
+            var phys = player.Entity.GetBehavior<EntityBehaviorControlledPhysics>();
+            var stick = Add(host.Server, "walkingstick:walkingstick");
+
+            Hotbar(player, 0).Itemstack = new ItemStack(stick);
+            Hotbar(player, 0).MarkDirty();
+            host.Tick(50);
+
+            Assert.Equal(0.05f, Stat(player.Entity, "walkspeed", "walkingstick"));
+            Assert.Equal(-0.1f, Stat(player.Entity, "hungerrate", "walkingstick"));
+            Assert.Equal(1.1f, phys.StepHeight);
+            Assert.Equal(0.05f, WalkingStick.WalkingStick.ConfigWalkAdd);
+            Assert.True(WalkingStick.WalkingStick.ConfigAutoStep);
+
+            Hotbar(player, 0).Itemstack = null;
+            Hotbar(player, 0).MarkDirty();
+            host.Tick(50);
+            Assert.Null(Stat(player.Entity, "walkspeed", "walkingstick"));
+            Assert.Equal(0.6f, phys.StepHeight);
+            Assert.False(WalkingStick.WalkingStick.ConfigAutoStep);
+        }
+
+        [Fact]
+        public void StickInOffHandCarriesNoOffHandHunger()
+        {
+            using var host = Start();
+            var player = host.Join("Walker");
+            var stick = Add(host.Server, "walkingstick:walkingstick-crude");
+            var rock = Add(host.Server, "game:rock");
+            player.Entity.Stats.Set("hungerrate", "offhanditem", 0.2f);
+
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(rock);
+            player.Entity.LeftHandItemSlot.MarkDirty();
+            Assert.Equal(0.2f, Stat(player.Entity, "hungerrate", "offhanditem"));
+
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(stick);
+            player.Entity.LeftHandItemSlot.MarkDirty();
+            Assert.Equal(0f, Stat(player.Entity, "hungerrate", "offhanditem"));
+        }
+
+        [Fact]
+        public void HeldStickPlaysTheHoldingAnimationOnBothSides()
+        {
+            using var host = Start();
+            var player = host.Join("Walker");
+            var (_, stick) = AddBoth(host, "walkingstick:walkingstick");
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(stick);
+
+            host.Tick(200);
+
+            Assert.True(ClientPlayer(host).Entity.AnimManager.IsAnimationActive("holding-walking-stick-right-arm"));
+            Assert.True(player.Entity.AnimManager.IsAnimationActive("holding-walking-stick-right-arm"));
+        }
+
+        [Fact]
+        public void LanternStickInGroundStorageLightsUpUntilRemoved()
+        {
+            using var host = Start();
+            host.Join("Walker");
+            var lantern = Add(host.Client, "walkingstick:walkingstick-lantern-iron");
+            lantern.LightHsv = new byte[] { 7, 7, 14 };
+            var storage = new BlockEntityGroundStorage { Pos = new BlockPos(10, 5, 10) };
+            storage.Inventory[0].Itemstack = new ItemStack(lantern);
+            var chunk = new ServerChunk(32, null);
+            chunk.BlockEntities[storage.Pos] = storage;
+            var lights = host.Client.RenderImpl.PointLights;
+
+            host.Client.EventImpl.TriggerChunkDirty(new Vec3i(0, 0, 0), chunk, EnumChunkDirtyReason.MarkedDirty);
+            var light = Assert.Single(lights);
+            Assert.Equal(10.5, light.Pos.X);
+
+            storage.Inventory[0].Itemstack = null;
+            host.Client.EventImpl.TriggerChunkDirty(new Vec3i(0, 0, 0), chunk, EnumChunkDirtyReason.MarkedDirty);
+            Assert.Empty(lights);
+        }
+
+        [Fact]
+        public void DrawKeyDrawsTheSwordCaneBlade()
+        {
+            using var host = Start();
+            var player = host.Join("Walker");
+            var (sheathed, clientSheathed) = AddBoth(host, "walkingstick:walkingstick-sheathed", "ItemWalkingStickHidden");
+            Add(host.Server, "walkingstick:hidden-blade", "ItemWalkingStickHidden");
+            Add(host.Server, "walkingstick:walkingstick-sheath", "ItemWalkingStickHidden");
+            var stack = new ItemStack(sheathed);
+            stack.Attributes.SetInt("hiddenBladeDurability", 42);
+            Hotbar(player, 0).Itemstack = stack;
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(clientSheathed);
+
+            Assert.True(host.Client.InputImpl.Press("walkingstick-drawsheathe"));
+
+            Assert.Equal("hidden-blade", Hotbar(player, 0).Itemstack.Collectible.Code.Path);
+            Assert.Equal(42, Hotbar(player, 0).Itemstack.Attributes.GetInt("durability"));
+            Assert.Equal("walkingstick-sheath", player.Entity.LeftHandItemSlot.Itemstack.Collectible.Code.Path);
+        }
+
+        [Fact]
+        public void DrawingWithAnOccupiedOffHandChangesNothing()
+        {
+            using var host = Start();
+            var player = host.Join("Walker");
+            var (sheathed, clientSheathed) = AddBoth(host, "walkingstick:walkingstick-sheathed", "ItemWalkingStickHidden");
+            Add(host.Server, "walkingstick:hidden-blade", "ItemWalkingStickHidden");
+            Add(host.Server, "walkingstick:walkingstick-sheath", "ItemWalkingStickHidden");
+            Hotbar(player, 0).Itemstack = new ItemStack(sheathed);
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(clientSheathed);
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(Add(host.Server, "game:torch"));
+
+            host.Client.InputImpl.Press("walkingstick-drawsheathe");
+
+            Assert.Equal("walkingstick-sheathed", Hotbar(player, 0).Itemstack.Collectible.Code.Path);
+            Assert.Equal("torch", player.Entity.LeftHandItemSlot.Itemstack.Collectible.Code.Path);
+            Assert.Contains("Your offhand is occupied.", player.Messages);
+        }
+
+        /// <summary>A joined player holding the drawn gun on both sides, with the reload supplies in its hotbar.</summary>
+        static ServerPlayer GunHolder(GameHost host, params string[] supplies)
+        {
+            var player = host.Join("Gunner");
+            var (gun, clientGun) = AddBoth(host, "walkingstick:hidden-gun", "ItemWalkingStickGun");
+            Hotbar(player, 0).Itemstack = new ItemStack(gun);
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(clientGun);
+            for (int i = 0; i < supplies.Length; i++) Hotbar(player, i + 1).Itemstack = new ItemStack(Add(host.Server, supplies[i]), 2);
+            return player;
+        }
+
+        static GunReloadManager PressReload(GameHost host)
+        {
+            Assert.True(host.Client.InputImpl.Press("walkingstick-reload"));
+            return host.Client.GuiImpl.OpenedGuis.OfType<GunReloadManager>().Single();
+        }
+
+        [Fact]
+        public void ReloadDialogLoadsTheGunFromHotbarSupplies()
+        {
+            using var host = Start();
+            var player = GunHolder(host, "game:blastingpowder", "walkingstick:paper-cartridge", "game:flaxfibers");
+
+            var dialog = PressReload(host);
+            Assert.Contains("blasting powder", dialog.SingleComposer.Elements.OfType<GuiElementStaticText>().Single().Text);
+            Assert.True(dialog.SingleComposer.FindButton("Reload").Click());
+
+            Assert.Equal(1, Hotbar(player, 0).Itemstack.Attributes.GetInt("isLoaded"));
+            Assert.All(new[] { 1, 2, 3 }, i => Assert.Equal(1, Hotbar(player, i).StackSize));
+            Assert.False(dialog.IsOpened());
+        }
+
+        [Fact]
+        public void ServerGunConfigDropsThePrimingSlotOnBothSides()
+        {
+            using var host = Start(h =>
+            {
+                var dir = Path.Combine(h.Server.GetOrCreateDataPath("ModConfig"), "WalkingSticks");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "walkingstick-flintlock.json"), "{ \"DisablePrimingSlot\": true }");
+            });
+            var player = GunHolder(host, "walkingstick:paper-cartridge", "game:flaxfibers");
+
+            var dialog = PressReload(host);
+            Assert.DoesNotContain("blasting powder", dialog.SingleComposer.Elements.OfType<GuiElementStaticText>().Single().Text);
+            dialog.SingleComposer.FindButton("Reload").Click();
+
+            Assert.Equal(1, Hotbar(player, 0).Itemstack.Attributes.GetInt("isLoaded"));
+        }
+
+        [Fact]
+        public void ReloadWithoutCartridgeTakesNothing()
+        {
+            using var host = Start();
+            var player = GunHolder(host, "game:blastingpowder", "game:flaxfibers");
+
+            PressReload(host).SingleComposer.FindButton("Reload").Click();
+
+            Assert.Equal(0, Hotbar(player, 0).Itemstack.Attributes.GetInt("isLoaded"));
+            Assert.Equal(2, Hotbar(player, 1).StackSize);
+        }
+    
+        [Fact]
+        public void AimedShotHitsTheEntityInFrontAndSpendsTheLoad()
+        {
+            using var host = Start();
+            var player = GunHolder(host);
+            Hotbar(player, 0).Itemstack.Attributes.SetInt("isLoaded", 1);
+            var clientSlot = Hotbar(ClientPlayer(host), 0);
+            clientSlot.Itemstack.Attributes.SetInt("isLoaded", 1);
+            var target = host.Server.CreateEntity("EntityAgent", new AssetLocation("game:wolf"));
+            target.SetSelectionBox(1, 2);
+            target.ServerPos.SetPos(512000, 119, 511995);
+            host.Server.World.SpawnEntity(target);
+            var shooter = (EntityAgent)ClientPlayer(host).Entity;
+
+            var handling = EnumHandHandling.NotHandled;
+            clientSlot.Itemstack.Collectible.OnHeldInteractStart(clientSlot, shooter, null, null, true, ref handling);
+            Assert.True(clientSlot.Itemstack.Collectible.OnHeldInteractStep(0.2f, clientSlot, shooter, null, null));
+            shooter.Controls.LeftMouseDown = true;
+            Assert.False(clientSlot.Itemstack.Collectible.OnHeldInteractStep(0.3f, clientSlot, shooter, null, null));
+
+            Assert.Equal(8f, target.WatchedAttributes.GetFloat("onHurt"));
+            Assert.Equal(0, Hotbar(player, 0).Itemstack.Attributes.GetInt("isLoaded"));
+            Assert.Contains("walkingstick:sounds/gun-fire", host.Server.WorldImpl.Sounds);
+        }
+
+        [Fact]
+        public void FlameStickBurnsFuelAndSetsFlammableBlocksInTheConeOnFire()
+        {
+            using var host = Start();
+            var player = host.Join("Burner");
+            var stick = Add(host.Server, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
+            var fire = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:fire") });
+            var log = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:log"), CombustibleProps = new CombustibleProperties { BurnDuration = 10 } });
+            var stone = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock") });
+            var ba = host.Server.World.BlockAccessor;
+            ba.SetBlock(log.BlockId, new BlockPos(512000, 119, 511996));
+            ba.SetBlock(stone.BlockId, new BlockPos(512002, 119, 511996));
+            ba.SetBlock(log.BlockId, new BlockPos(512000, 119, 512004));
+            var slot = Hotbar(player, 0);
+            slot.Itemstack = new ItemStack(stick);
+            ((ItemFennotraWalkingStick)stick).SetFuelSeconds(slot.Itemstack, 100);
+
+            Assert.True(stick.OnHeldInteractStep(1f, slot, player.Entity, null, null));
+
+            Assert.Equal(fire.BlockId, ba.GetBlock(new BlockPos(512000, 120, 511996)).BlockId);
+            Assert.Equal(0, ba.GetBlock(new BlockPos(512002, 120, 511996)).BlockId);
+            Assert.Equal(0, ba.GetBlock(new BlockPos(512000, 120, 512004)).BlockId);
+            Assert.Equal(99.95, ((ItemFennotraWalkingStick)stick).GetFuelSeconds(slot.Itemstack), 3);
+        }
+
+        [Fact]
+        public void GasStickLightReachesNearbyPlayersOnly()
+        {
+            typeof(ItemWalkingStickGas).GetField("clientHandlersRegistered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            using var host = Start();
+            host.Join("Watcher");
+            var user = host.Join("Lamplighter");
+            var (gas, _) = AddBoth(host, "walkingstick:walkingstick-gas", "ItemWalkingStickGas");
+            var slot = Hotbar(user, 0);
+            slot.Itemstack = new ItemStack(gas);
+            var lights = host.Client.RenderImpl.PointLights;
+
+            var handling = EnumHandHandling.NotHandled;
+            gas.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
+            Assert.Single(lights);
+            gas.OnHeldInteractStop(1f, slot, user.Entity, null, null);
+            Assert.Empty(lights);
+
+            user.Entity.TeleportTo(new Vec3d(512100, 120, 512000));
+            gas.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
+            Assert.Empty(lights);
+        }
+
+        [Fact]
+        public void PathfinderZoomFollowsTheWheelAndRestoresTheView()
+        {
+            using var host = Start();
+            host.Join("Scout");
+            ItemPathfinderWalkingStick.FovTarget = 30;
+            host.Client.SettingsImpl.Int["fieldOfView"] = 70;
+            var (_, stick) = AddBoth(host, "walkingstick:walkingstick-pathfinder", "ItemPathfinderWalkingStick");
+            var slot = Hotbar(ClientPlayer(host), 0);
+            slot.Itemstack = new ItemStack(stick);
+            var scout = (EntityAgent)ClientPlayer(host).Entity;
+
+            var handling = EnumHandHandling.NotHandled;
+            stick.OnHeldInteractStart(slot, scout, null, null, true, ref handling);
+            Assert.Equal(30, host.Client.SettingsImpl.Int["fieldOfView"]);
+            var capture = host.Client.GuiImpl.OpenedGuis.OfType<WalkingStickScrollCapture>().Single();
+            var wheel = new MouseWheelEventArgs { delta = 1 };
+            capture.OnMouseWheel(wheel);
+            Assert.True(wheel.IsHandled);
+            stick.OnHeldInteractStep(0.5f, slot, scout, null, null);
+            Assert.Equal(25, host.Client.SettingsImpl.Int["fieldOfView"]);
+
+            stick.OnHeldInteractStop(1f, slot, scout, null, null);
+            Assert.Equal(70, host.Client.SettingsImpl.Int["fieldOfView"]);
+            Assert.False(ItemPathfinderWalkingStick.Active);
+            Assert.Empty(host.Client.GuiImpl.OpenedGuis.OfType<WalkingStickScrollCapture>());
+        }
+    }
+}
