@@ -54,7 +54,12 @@ namespace Vintagestory.API.Client
 
         public MeshData(bool initialiseArrays = true) { }
         public MeshData(int capacityVertices, int capacityIndices, bool withNormals = false, bool withUv = true, bool withRgba = true, bool withFlags = true) { }
-        public MeshData Clone() => new MeshData { Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount, xyz = (float[])xyz?.Clone(), Indices = (int[])Indices?.Clone(), IndicesCount = IndicesCount };
+        public MeshData Clone() => new MeshData
+        {
+            Uv = (float[])Uv?.Clone(), Rgba = (byte[])Rgba?.Clone(), VerticesCount = VerticesCount, xyz = (float[])xyz?.Clone(), Indices = (int[])Indices?.Clone(), IndicesCount = IndicesCount,
+            Flags = (int[])Flags?.Clone(), XyzFaces = (byte[])XyzFaces?.Clone(), XyzFacesCount = XyzFacesCount, TextureIds = (int[])TextureIds?.Clone(),
+            CustomBytes = CustomBytes == null ? null : new CustomMeshDataPartByte { Values = (byte[])CustomBytes.Values?.Clone(), Count = CustomBytes.Count, InterleaveOffsets = CustomBytes.InterleaveOffsets, InterleaveSizes = CustomBytes.InterleaveSizes, InterleaveStride = CustomBytes.InterleaveStride, Instanced = CustomBytes.Instanced, Conversion = CustomBytes.Conversion },
+        };
         public void AddMeshData(MeshData data) => VerticesCount += data.VerticesCount;
         public MeshData Scale(Vintagestory.API.MathTools.Vec3f origin, float scaleX, float scaleY, float scaleZ) => this;
         public MeshData Translate(float x, float y, float z) => this;

@@ -17,9 +17,15 @@ namespace Vintagestory.GameContent
         /// <summary>The tier of the anvil's own metal (from its block's "tier" attribute, else 1).</summary>
         public int OwnMetalTier => Block?.Attributes?["tier"].AsInt(1) ?? 1;
 
-        /// <summary>A click with a hammer on a voxel; the stand-in only marks the anvil changed.</summary>
+        /// <summary>A hammer strike on a voxel of the work item: a slag voxel is knocked off (the stand-in carries out
+        /// no other strokes).</summary>
         public virtual void OnUseOver(IPlayer byPlayer, Vec3i voxelPos, BlockSelection blockSel)
         {
+            var slot = byPlayer.InventoryManager.ActiveHotbarSlot;
+            if (WorkItemStack == null || voxelPos == null || slot.Itemstack?.Collectible.GetTool(slot) != EnumTool.Hammer) return;
+            if (voxelPos.X < 0 || voxelPos.X >= 16 || voxelPos.Y < 0 || voxelPos.Y >= 6 || voxelPos.Z < 0 || voxelPos.Z >= 16) return;
+            if (Voxels[voxelPos.X, voxelPos.Y, voxelPos.Z] != (byte)EnumVoxelMaterial.Slag) return;
+            Voxels[voxelPos.X, voxelPos.Y, voxelPos.Z] = (byte)EnumVoxelMaterial.Empty;
             MarkDirty();
         }
 
