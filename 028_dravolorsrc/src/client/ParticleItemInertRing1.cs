@@ -3,7 +3,6 @@ using System.Linq;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
-using Vintagestory.API.Common.CommandAbbr;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Util;
 using Vintagestory.API.MathTools;

@@ -154,7 +154,7 @@ namespace dravolor.src.system
 
 		public static void ServerPacketAdminToolUnlockAllSpells(IPlayer fromPlayer, PCAdminToolPlayerUnlockAllSpells networkMessage)
 		{
-			if (!RMReferences.IsAdmin(fromPlayer))
+			if (!RMUtilities.IsAdmin(fromPlayer))
 			{
 				return;
 			}
@@ -178,7 +178,7 @@ namespace dravolor.src.system
 
 		public static void ServerPacketAdminToolForgetAllSpells(IPlayer fromPlayer, PCAdminToolPlayerForgetAllSpells networkMessage)
 		{
-			if (!RMReferences.IsAdmin(fromPlayer))
+			if (!RMUtilities.IsAdmin(fromPlayer))
 			{
 				return;
 			}
@@ -202,7 +202,7 @@ namespace dravolor.src.system
 
 		public static void ServerPacketAdminToolPlayerManaReplenishToMax(IPlayer fromPlayer, PCAdminToolPlayerManaReplenishToMax networkMessage)
 		{
-            if (!RMReferences.IsAdmin(fromPlayer))
+            if (!RMUtilities.IsAdmin(fromPlayer))
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace dravolor.src.system
 
 		public static void ServerPacketAdminToolPlayerMaxManaIncrease(IPlayer fromPlayer, PCAdminToolPlayerMaxManaIncrease networkMessage)
 		{
-            if (!RMReferences.IsAdmin(fromPlayer))
+            if (!RMUtilities.IsAdmin(fromPlayer))
             {
                 return;
             }

@@ -19,6 +19,8 @@ namespace Vintagestory.API.Client
         public int IndicesCount;
         /// <summary>The render pass of each face (the stand-in keeps no faces).</summary>
         public short[] RenderPassesAndExtraBits = new short[0];
+        /// <summary>How many render-pass entries are in use.</summary>
+        public int RenderPassCount => RenderPassesAndExtraBits?.Length ?? 0;
 
         /// <summary>Adds a vertex with a colour (RGBA bytes, little-endian int) and no texture coordinates.</summary>
         public void AddVertexSkipTex(float x, float y, float z, int color = -1)

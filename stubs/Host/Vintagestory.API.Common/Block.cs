@@ -214,6 +214,25 @@ namespace Vintagestory.API.Common
         /// <summary>Density in kg/m³; below 1000 its particles float.</summary>
         public int MaterialDensity = 9999;
         public virtual int GetLightAbsorption(IBlockAccessor blockAccessor, BlockPos pos) => LightAbsorption;
+
+        /// <summary>World generation places the block where the spot below can hold it.</summary>
+        public virtual bool TryPlaceBlockForWorldGen(IBlockAccessor blockAccessor, BlockPos pos, BlockFacing onBlockFace, IRandom worldgenRandom, Vintagestory.ServerMods.NoObf.BlockPatchAttributes attributes = null)
+        {
+            if (!blockAccessor.GetBlock(pos).IsReplacableBy(this)) return false;
+            blockAccessor.SetBlock(BlockId, pos);
+            return true;
+        }
+
+        /// <summary>World generation places the block under water when the water there is deep enough.</summary>
+        public virtual bool TryPlaceBlockForWorldGenUnderwater(IBlockAccessor blockAccessor, BlockPos pos, BlockFacing onBlockFace, IRandom worldgenRandom, int minWaterDepth, int maxWaterDepth, Vintagestory.ServerMods.NoObf.BlockPatchAttributes attributes = null)
+        {
+            blockAccessor.SetBlock(BlockId, pos);
+            return true;
+        }
+
+        /// <summary>A creature may spawn on a block whose top side is solid.</summary>
+        public virtual bool CanCreatureSpawnOn(IBlockAccessor blockAccessor, BlockPos pos, Entities.EntityProperties type, Entities.BaseSpawnConditions sc)
+            => SideSolid[BlockFacing.UP.Index];
         public virtual int GetLightAbsorption(IWorldChunk chunk, BlockPos pos) => LightAbsorption;
         /// <summary>Whether liquid can't flow into the block's space: true for a block solid on all sides.</summary>
         public virtual bool DisplacesLiquids(IBlockAccessor blockAccess, BlockPos pos) => System.Linq.Enumerable.All(System.Linq.Enumerable.Range(0, 6), i => SideSolid[i]);

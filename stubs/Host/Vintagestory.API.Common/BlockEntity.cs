@@ -36,6 +36,8 @@ namespace Vintagestory.API.Common
             foreach (var b in Behaviors) b.OnBlockRemoved();
         }
         public virtual void OnBlockBroken(IPlayer byPlayer = null) { foreach (var b in Behaviors) b.OnBlockBroken(byPlayer); }
+        /// <summary>The block at this position was swapped for another block that keeps this entity.</summary>
+        public virtual void OnExchanged(Block block) { Block = block; }
         public virtual void OnBlockUnloaded() { foreach (var b in Behaviors) b.OnBlockUnloaded(); }
         public virtual void OnReceivedClientPacket(IPlayer fromPlayer, int packetid, byte[] data) { }
         public virtual void OnReceivedServerPacket(int packetid, byte[] data) { }

@@ -23,6 +23,19 @@ namespace Vintagestory.API.Common
         /// <summary>The slot an item pushed in through that face (e.g. by a hopper) goes to, or null.</summary>
         protected virtual ItemSlot GetAutoPushIntoSlot(Vintagestory.API.MathTools.BlockFacing atBlockFace, ItemSlot fromSlot) => Inventory?.GetAutoPushIntoSlot(atBlockFace, fromSlot);
 
+        /// <summary>Every stack of the inventory is dropped into the world at that position and its slot emptied.</summary>
+        public virtual void DropContents(Vintagestory.API.MathTools.Vec3d atPos)
+        {
+            if (Inventory == null || Api == null) return;
+            foreach (var slot in Inventory)
+            {
+                if (slot.Itemstack == null) continue;
+                Api.World.SpawnItemEntity(slot.Itemstack, atPos);
+                slot.Itemstack = null;
+                slot.MarkDirty();
+            }
+        }
+
         /// <summary>The inventory gets its id from the class name and the position, and knows the api and the position.</summary>
         public override void Initialize(ICoreAPI api)
         {

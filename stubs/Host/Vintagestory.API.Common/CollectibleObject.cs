@@ -21,6 +21,10 @@ namespace Vintagestory.API.Common
         /// <summary>The stacks the handbook shows for it: the plain stack.</summary>
         public virtual List<ItemStack> GetHandBookStacks(Vintagestory.API.Client.ICoreClientAPI capi) => new List<ItemStack> { new ItemStack(this) };
         public TransitionableProperties[] TransitionableProps;
+        /// <summary>How the collectible lies on the ground.</summary>
+        public ModelTransform GroundTransform;
+        /// <summary>The stack's transitions (perishing, drying ...): the collectible's own.</summary>
+        public virtual TransitionableProperties[] GetTransitionableProperties(IWorldAccessor world, ItemStack itemstack, Entity forEntity) => TransitionableProps;
         public JsonObject Attributes;
         /// <summary>Its tags; GetTags hands them out.</summary>
         public TagSet Tags;
@@ -35,10 +39,12 @@ namespace Vintagestory.API.Common
         /// <summary>How many of sourceStack may go onto sinkStack: equal stacks merge up to MaxStackSize.</summary>
         public virtual int GetMergableQuantity(ItemStack sinkStack, ItemStack sourceStack, EnumMergePriority priority)
             => sinkStack != null && sinkStack.Equals(api?.World, sourceStack) ? System.Math.Max(0, System.Math.Min(MaxStackSize - sinkStack.StackSize, sourceStack.StackSize)) : 0;
-        public Dictionary<string, string> VariantStrict = new Dictionary<string, string>();
+        public Dictionary<string, string> VariantStrict = new Vintagestory.API.Datastructures.RelaxedReadOnlyDictionary<string, string>();
         /// <summary>The codes of the creative inventory tabs it is listed in.</summary>
         public string[] CreativeInventoryTabs;
-        public Dictionary<string, string> Variant => VariantStrict;
+        /// <summary>The variant values by type; a type it lacks gives null.</summary>
+        public Vintagestory.API.Datastructures.RelaxedReadOnlyDictionary<string, string> Variant
+            => VariantStrict as Vintagestory.API.Datastructures.RelaxedReadOnlyDictionary<string, string> ?? new Vintagestory.API.Datastructures.RelaxedReadOnlyDictionary<string, string>(VariantStrict);
 
         /// <summary>The code with one variant's value replaced; the path ends in the variant values, dash-separated, in the order of Variant.</summary>
         public AssetLocation CodeWithVariant(string type, string value)

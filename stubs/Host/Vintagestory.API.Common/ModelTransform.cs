@@ -12,6 +12,16 @@ namespace Vintagestory.API.Common
         public Vec3f ScaleXYZ;
         public bool Rotate = true;
 
+        /// <summary>A copy whose vectors are copies too.</summary>
+        public ModelTransform Clone() => new ModelTransform
+        {
+            Translation = Translation?.Clone(),
+            Rotation = Rotation?.Clone(),
+            Origin = Origin?.Clone(),
+            ScaleXYZ = ScaleXYZ?.Clone(),
+            Rotate = Rotate
+        };
+
         /// <summary>Fills what is unset: no translation or rotation, origin at the block centre, scale 1.</summary>
         public ModelTransform EnsureDefaultValues()
         {

@@ -13,6 +13,8 @@ namespace Vintagestory.API.Common
         public int TextureWidth = 16;
         public int TextureHeight = 16;
 
+        /// <summary>Links each element to its parent and its animations to the elements (the stand-in keeps no such links).</summary>
+        public void ResolveReferences(ILogger errorLogger, string shapeNameForLogging) { }
         public Shape Clone() => new Shape { Elements = Elements?.Select(e => e.Clone()).ToArray(), Textures = Textures == null ? null : new System.Collections.Generic.Dictionary<string, AssetLocation>(Textures) };
 
         /// <summary>The first element of that name anywhere in the tree, or null.</summary>

@@ -23,7 +23,16 @@ namespace Vintagestory.API.MathTools
 
         /// <summary>X1, Y1, Z1, X2, Y2, Z2 by index 0 to 5.</summary>
         public float this[int index] => index switch { 0 => X1, 1 => Y1, 2 => Z1, 3 => X2, 4 => Y2, _ => Z2 };
+        /// <summary>A box of that size at the origin, in the size's units.</summary>
+        public Cuboidf(Size3f size) : this(0, 0, 0, size.Width, size.Height, size.Length) { }
+        /// <summary>The point lies inside or on the box.</summary>
+        public bool Contains(double x, double y, double z) => x >= X1 && x <= X2 && y >= Y1 && y <= Y2 && z >= Z1 && z <= Z2;
+        /// <summary>The boxes overlap, this one moved by the offset; touching faces don't count.</summary>
+        public bool Intersects(Cuboidf other, double offsetX, double offsetY, double offsetZ)
+            => X2 + offsetX > other.X1 && X1 + offsetX < other.X2 && Y2 + offsetY > other.Y1 && Y1 + offsetY < other.Y2 && Z2 + offsetZ > other.Z1 && Z1 + offsetZ < other.Z2;
         public Cuboidf Clone() => (Cuboidf)MemberwiseClone();
+        /// <summary>Moves the box by the given amounts, in place.</summary>
+        public Cuboidf Offset(float dx, float dy, float dz) { X1 += dx; X2 += dx; Y1 += dy; Y2 += dy; Z1 += dz; Z2 += dz; return this; }
 
         /// <summary>The box holding this box's corners turned by the angles (degrees, X then Y then Z) about the origin.</summary>
         public Cuboidf RotatedCopy(float degX, float degY, float degZ, Vec3d origin)

@@ -40,6 +40,7 @@ namespace Vintagestory.API.Server
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);
         void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType);
+        void InitWorldGenerator(Action handler, string forWorldType);
         void GetWorldgenBlockAccessor(WorldGenThreadDelegate handler);
     }
 

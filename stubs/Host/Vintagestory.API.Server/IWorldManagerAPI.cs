@@ -16,6 +16,8 @@ namespace Vintagestory.API.Server
         long MapChunkIndex2D(int chunkX, int chunkZ);
         long ChunkIndex3D(int chunkX, int chunkY, int chunkZ);
         int SeaLevel { get; }
+        void SetSeaLevel(int seaLevel);
+        int RegionSize { get; }
         int Seed { get; }
         int GetBlockId(AssetLocation name);
     }

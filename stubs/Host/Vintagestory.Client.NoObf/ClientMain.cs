@@ -8,7 +8,7 @@ namespace Vintagestory.Client.NoObf
     {
         public new static ClassRegistry ClassRegistry { get; set; }
 
-        readonly ClientCoreAPI api;
+        public readonly ClientCoreAPI api;
 
         /// <summary>The texture atlases, made with the atlas size limit of the client settings.</summary>
         public TextureAtlasManager BlockAtlasManager, ItemAtlasManager, EntityAtlasManager;

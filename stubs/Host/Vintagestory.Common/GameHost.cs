@@ -132,6 +132,8 @@ namespace Vintagestory.Common
             {
                 // The save game is loaded before the game runs.
                 if (phase == EnumServerRunPhase.RunGame) Guard(null, "SaveGameLoaded", () => Server.EventImpl.TriggerSaveGameLoaded());
+                // The world generators are set up once the game is loaded, before the world is.
+                if (phase == EnumServerRunPhase.WorldReady) Guard(null, "InitWorldGenerator", () => Server.EventImpl.TriggerInitWorldGenerator("standard"));
                 Guard(null, "RunPhase " + phase, () => Server.EventImpl.TriggerRunPhase(phase));
             }
             // The client gets the server's world config, as a joining client does.

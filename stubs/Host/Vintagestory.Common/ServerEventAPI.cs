@@ -59,6 +59,17 @@ namespace Vintagestory.Common
         public void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType)
             => ChunkColumnGenerationHandlers.Add((handler, pass, forWorldType));
 
+        public readonly List<(Action handler, string worldType)> InitWorldGeneratorHandlers = new List<(Action, string)>();
+
+        public void InitWorldGenerator(Action handler, string forWorldType) => InitWorldGeneratorHandlers.Add((handler, forWorldType));
+
+        /// <summary>Runs the world generators' setup handlers for a world type, in the order they were registered.</summary>
+        public void TriggerInitWorldGenerator(string worldType)
+        {
+            foreach (var (handler, type) in InitWorldGeneratorHandlers.ToArray())
+                if (type == null || type == worldType) handler();
+        }
+
         WorldGenBlockAccessor worldgenBlockAccessor;
         /// <summary>The world-generation thread; it holds every column handed to TriggerChunkColumnGeneration.</summary>
         public WorldGenBlockAccessor WorldgenBlockAccessor => worldgenBlockAccessor ??= new WorldGenBlockAccessor((WorldImpl)World);

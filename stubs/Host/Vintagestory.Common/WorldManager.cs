@@ -21,7 +21,9 @@ namespace Vintagestory.Common
         public IServerMapChunk GetMapChunk(int chunkX, int chunkZ) => MapChunks.TryGetValue((chunkX, chunkZ), out var mc) ? mc : null;
         public long ChunkIndex3D(int chunkX, int chunkY, int chunkZ) => ((long)chunkY * (MapSizeZ / ChunkSize) + chunkZ) * (MapSizeX / ChunkSize) + chunkX;
         public long MapChunkIndex2D(int chunkX, int chunkZ) => (long)chunkZ * (MapSizeX / ChunkSize) + chunkX;
-        public int SeaLevel => 110;
+        public int SeaLevel { get; private set; } = 110;
+        public void SetSeaLevel(int seaLevel) => SeaLevel = seaLevel;
+        public int RegionSize => 512;
         public int Seed => SaveGameImpl.Seed;
         public int GetBlockId(AssetLocation name) => world.GetBlock(name)?.BlockId ?? 0;
     }

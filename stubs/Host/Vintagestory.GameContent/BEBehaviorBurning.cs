@@ -19,9 +19,20 @@ namespace Vintagestory.GameContent
 
         public BEBehaviorBurning(BlockEntity blockentity) : base(blockentity) { }
 
+        long listenerId;
+
+        void OnTick(float dt)
+        {
+            if (!IsBurning) return;
+            if (ShouldBurn != null && !ShouldBurn()) { KillFire(false); return; }
+            OnFireTick?.Invoke(dt);
+        }
+
         /// <summary>Puts the fire out and tells the block entity.</summary>
         public void KillFire(bool consumeFuel)
         {
+            if (listenerId != 0) Blockentity.UnregisterGameTickListener(listenerId);
+            listenerId = 0;
             IsBurning = false;
             OnFireDeath?.Invoke(consumeFuel);
         }
@@ -32,6 +43,9 @@ namespace Vintagestory.GameContent
             FuelPos = fuelPos?.Copy();
             StartedByPlayerUid = startedByPlayerUid;
             IsBurning = true;
+            // On the server the fire ticks each second: the block entity hears of each tick, and the fire
+            // goes out once its ShouldBurn says so.
+            if (Api?.Side == EnumAppSide.Server && listenerId == 0) listenerId = Blockentity.RegisterGameTickListener(OnTick, 1000);
         }
     }
 }

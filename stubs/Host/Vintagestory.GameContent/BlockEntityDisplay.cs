@@ -21,7 +21,7 @@ namespace Vintagestory.GameContent
         public virtual void updateMeshes() => tfMatrices = genTransformationMatrices();
 
         /// <summary>The shown items are meshed again (on the client).</summary>
-        protected void MarkMeshesDirty()
+        public virtual void MarkMeshesDirty()
         {
             if (capi == null) return;
             MeshCache.Clear();
@@ -56,6 +56,9 @@ namespace Vintagestory.GameContent
             else capi.Tesselator.TesselateBlock(stack.Block, out mesh);
             return MeshCache[getMeshCacheKey(stack)] = mesh;
         }
+
+        /// <summary>The mesh of the stack in that slot, or null for an empty slot.</summary>
+        protected virtual MeshData getOrCreateMesh(ItemSlot slot, int index) => slot?.Itemstack == null ? null : getOrCreateMesh(slot.Itemstack, index);
 
         protected override void RedrawAfterReceivingTreeAttributes(IWorldAccessor worldForResolving)
         {

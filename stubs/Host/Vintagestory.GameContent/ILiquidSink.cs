@@ -7,6 +7,8 @@ namespace Vintagestory.GameContent
     public interface ILiquidSink
     {
         /// <summary>Puts up to desiredLitres of the liquid into the container stack; returns the items moved.</summary>
+        float CapacityLitres { get; }
+        float TransferSizeLitres { get; }
         int TryPutLiquid(ItemStack containerStack, ItemStack liquidStack, float desiredLitres);
     }
 }

@@ -13,6 +13,10 @@ namespace Vintagestory.GameContent
         public int ExitCount;
         public int SkylightCount;
         public int NonSkylightCount;
+        /// <summary>Of its wall blocks, those that cool (e.g. stone) and those that don't; a small room is at most a few blocks across.</summary>
+        public int CoolingWallCount;
+        public int NonCoolingWallCount;
+        public bool IsSmallRoom;
     }
 
     /// <summary>Finds rooms: the air connected to a position within a small box; each air block it reaches on the box's edge is an exit.</summary>

@@ -7,5 +7,14 @@ namespace Vintagestory.ServerMods
         /// <summary>How many of the host's own caves start per chunk column on average.</summary>
         public static double CavesPerChunkColumn = 0.4;
         public static int seaLevel = 110;
+        public static int climateMapScale = 32;
+        public static int forestMapScale = 32;
+        public static int shrubMapScale = 16;
+        public static int oceanMapScale = 32;
+        public static int geoUpheavelMapScale = 64;
+        public static int landformMapScale = 16;
+        public static int geologicMapScale = 16;
+        public static double terrainNoiseVerticalScale = 2.0;
+        public static int terrainGenOctaves = 9;
     }
 }

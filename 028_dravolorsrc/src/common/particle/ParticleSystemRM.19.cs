@@ -7,6 +7,7 @@ using global::dravolor.src.client.particle.spelleffect.world;
 using global::dravolor.src.client.particle.spellcasting.innate;
 using global::dravolor.src.client;
 using Vintagestory.API.Common;
+using Vintagestory.GameContent;
 
 namespace dravolor.src.common.particle
 {

@@ -28,28 +28,6 @@ namespace dravolor.src.common.particle
 
     public partial class ParticleSystemRM
     {
-        /// <summary>
-        /// Shared burst object that SpawnParticleOculusPedestalBurst rewrites and spawns on every
-        /// accepted call; nothing in this class assigns it, so the owner sets it before that method
-        /// runs.
-        /// </summary>
-        public ParticleOculusPedestalBurst particleOculusPedestalBurst;
-        /// <summary>
-        /// Shared object for SpawnParticleOculusPortalCreationBurst; this class never assigns it,
-        /// so it has to be set before that method is used.
-        /// </summary>
-        public ParticleOculusPortalCreationBurst particleOculusPortalCreationBurst;
-        /// <summary>
-        /// Shared by SpawnParticleThaumicFoundryPortal and SpawnParticleOculusPortal, which both
-        /// overwrite its flags and position, so whichever ran last decides its state until the next
-        /// call.
-        /// </summary>
-        public ParticleOculusPortalArea particleOculusPortalArea;
-        /// <summary>
-        /// Shared object for SpawnParticleNexusLightProcessing, whose position, velocity spread,
-        /// quantity and life modifier are overwritten on each accepted call.
-        /// </summary>
-        public ParticleNexusLightProcessing particleNexusLightProcessing;
 
         /// <summary>
         /// Scatters loopIn tiny, motionless sparkles of one colour inside a sphere of radius

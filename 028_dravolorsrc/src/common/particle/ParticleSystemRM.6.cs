@@ -18,32 +18,6 @@ namespace dravolor.src.common.particle
 {
     public partial class ParticleSystemRM
     {
-        /// <summary>
-        /// Shared by SpawnParticleEternalForge, SpawnParticlePortcullis and
-        /// SpawnParticleArcaneRotor, which all write the same flags, positions, velocity and
-        /// quantity into it. It must be assigned before any of them runs, because the methods
-        /// dereference it without a null check.
-        /// </summary>
-        public ParticleStabilityStabilizerArea particleStabilityStabilizerArea;
-
-        /// <summary>
-        /// Written only by SpawnParticlePermafrostMatrix, which dereferences it directly, so it
-        /// must be assigned before that method is called.
-        /// </summary>
-        public ParticleBotanicalMatrix1Area particleBotanicalMatrix1Area;
-
-        /// <summary>
-        /// Written only by SpawnParticlePermafrostMatrixOuterArea, whose spawn area grows with the
-        /// rune-stone tier, unlike the single-block areas used elsewhere. It must be assigned
-        /// before use.
-        /// </summary>
-        public ParticleBotanicalMatrix2Area particleBotanicalMatrix2Area;
-
-        /// <summary>
-        /// Written only by SpawnParticleMagicBridge, the one effect here with a fixed vertical
-        /// offset and non-zero, randomly chosen velocity. It must be assigned before use.
-        /// </summary>
-        public ParticleMagicBridgeArea particleMagicBridgeArea;
 
         /// <summary>
         /// Spreads particles over a square area centred on the block whose width depends on

@@ -9,7 +9,6 @@
  * sphere-completion routine.
  */
 using System;
-using dravolor.src.common.entity;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;

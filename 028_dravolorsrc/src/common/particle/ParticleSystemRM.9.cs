@@ -17,20 +17,12 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.API.Datastructures;
-using Vintagestory.API.Server.Network;
 using Vintagestory.GameContent;
 
 namespace dravolor.src.common.particle;
 
 public partial class ParticleSystemRM
 {
-    /// <summary>
-    /// Shared provider for the meditation aura, used by both SpawnParticlePlayerMeditationBasic
-    /// overloads. It is dereferenced without a null check, so it must be assigned before either
-    /// overload runs. Its position, offset, velocity, quantity and flags are overwritten on each
-    /// spawn, so values left from an earlier call never carry over.
-    /// </summary>
-    public dravolor.src.client.particle.block.utility.ParticleBotanicalMatrix2Area particleBotanicalMatrix2Area;
 
     /// <summary>
     /// Spawns maxloopIn particles in one fixed RGBA colour, each placed on a sphere of radius

@@ -30,7 +30,6 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.Config;
 using dravolor.src.system.spells;
 using Vintagestory.GameContent;
-using Vintagestory.ServerMods.NoObf;
 
 namespace dravolor.src.system.abstracts
 {

@@ -465,10 +465,10 @@ namespace dravolor.src.common.blockentity.station
                 dsc.AppendLine(Lang.Get("Essence Cost: <font color=\"#99c9f9\">{0}</font>", EssenceInfusionRequiredEssenceAmount));
 
                 dsc.AppendLine("================================");
-                dsc.AppendLine(Lang.Get("Time Remaining: <font color=\"#99c9f9\">{0}</font>", RMReferences.CalculateTime(EssenceInfusionTotalTimeToCompleteRecipe, (float)Math.Floor(EssenceProcessingTimeCurrent))));
+                dsc.AppendLine(Lang.Get("Time Remaining: <font color=\"#99c9f9\">{0}</font>", RMUtilities.CalculateTime(EssenceInfusionTotalTimeToCompleteRecipe, (float)Math.Floor(EssenceProcessingTimeCurrent))));
                 // Total time scales with stack size. A 20 s recipe on a stack of 3 gives 60 s,
                 // minus current progress.
-                dsc.AppendLine(Lang.Get("Total Time: <font color=\"#99c9f9\">{0}</font>", RMReferences.CalculateTime(EssenceInfusionTotalTimeToCompleteRecipe * inventory[SlotInput].StackSize, (float)Math.Floor(EssenceProcessingTimeCurrent))));
+                dsc.AppendLine(Lang.Get("Total Time: <font color=\"#99c9f9\">{0}</font>", RMUtilities.CalculateTime(EssenceInfusionTotalTimeToCompleteRecipe * inventory[SlotInput].StackSize, (float)Math.Floor(EssenceProcessingTimeCurrent))));
 
                 dsc.AppendLine(Lang.Get(" ")); //just to add an empty line
                 AssetLocation loc = new(EssenceInfusionOutputItemId);
