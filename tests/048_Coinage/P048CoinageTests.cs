@@ -447,7 +447,7 @@ namespace Tests.P048
             gs.updateMeshes();
 
             Assert.NotNull(gs.MeshRefs[0]);
-            var mesh = (MeshData)AccessTools.Method(typeof(BlockEntityDisplay), "getMesh").Invoke(gs, new object[] { gs.Inventory[0].Itemstack });
+            var mesh = (MeshData)AccessTools.Method(typeof(BlockEntityDisplay), "getMesh", new[] { typeof(ItemStack) }).Invoke(gs, new object[] { gs.Inventory[0].Itemstack });
             Assert.Equal(5 * 24, mesh.VerticesCount);
             var shape = (Shape)AccessTools.Field(typeof(BlockEntityDisplay), "nowTesselatingShape").GetValue(gs);
             Assert.Equal(5, shape.Elements.Length);

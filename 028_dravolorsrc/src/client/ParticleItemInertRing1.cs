@@ -85,7 +85,7 @@ public class ParticleItemInertRing1 : ParticlesProviderBase
     public override EvolvingNatFloat OpacityEvolve
     {
         get => new EvolvingNatFloat(
-            EnumTransformFunction.QUADRATIC_REVERSE,
+            EnumTransformFunction.QUADRATICREVERSE,
             -16
         );
     }

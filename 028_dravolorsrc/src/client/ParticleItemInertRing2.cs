@@ -83,7 +83,7 @@ public class ParticleItemInertRing2 : ParticlesProviderBase
     public override EvolvingNatFloat OpacityEvolve
     {
         get => new EvolvingNatFloat(
-            EnumTransformFunction.QUADRATIC_REVERSE,
+            EnumTransformFunction.QUADRATICREVERSE,
             -16
         );
     }

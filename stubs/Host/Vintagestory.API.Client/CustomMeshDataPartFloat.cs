@@ -6,6 +6,8 @@ namespace Vintagestory.API.Client
         public float[] Values;
         public int Count;
         public bool Instanced;
+        public CustomMeshDataPartFloat() { }
+        public CustomMeshDataPartFloat(int arraySize) { Values = new float[arraySize]; }
         public bool StaticDraw = true;
         public int[] InterleaveOffsets;
         public int[] InterleaveSizes;

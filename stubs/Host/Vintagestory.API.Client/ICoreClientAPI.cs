@@ -26,6 +26,7 @@ namespace Vintagestory.API.Client
         int TesselationThreadId { get; }
         ITextureAtlasAPI BlockTextureAtlas { get; }
         ITextureAtlasAPI ItemTextureAtlas { get; }
+        ITextureAtlasAPI EntityTextureAtlas { get; }
         /// <summary>Whether the player has hidden the GUI.</summary>
         bool HideGuis { get; }
         bool IsSinglePlayer { get; }

@@ -6,6 +6,8 @@ namespace Vintagestory.API.Client
 {
     public interface IInputAPI
     {
+        /// <summary>The system clipboard's text.</summary>
+        string ClipboardText { get; set; }
         Dictionary<string, HotKey> HotKeys { get; }
         bool[] KeyboardKeyStateRaw { get; }
         bool[] KeyboardKeyState { get; }

@@ -19,5 +19,7 @@ namespace Vintagestory.API.Client
         void FadeIn(float duration, System.Action<ILoadedSound> onFaded);
         void FadeOut(float duration, System.Action<ILoadedSound> onFaded);
         void Dispose();
+        /// <summary>Sounds are not played by the stand-in, so filtering changes nothing.</summary>
+        void SetLowPassfiltering(float value) { }
     }
 }

@@ -22,6 +22,12 @@ namespace Vintagestory.API.Client
         float[] CurrentProjectionMatrix { get; }
         float[] CameraMatrixOriginf { get; }
         double[] CameraMatrixOrigin { get; }
+        /// <summary>The current model-view matrix (the stand-in's is the identity).</summary>
+        float[] CurrentModelviewMatrix => new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        void GLDepthMask(bool on) { }
+        void GlLoadMatrix(double[] matrix) { }
+        /// <summary>Renders the stack into a free space of the atlas and hands the space's id to onComplete (the stand-in draws nothing and hands out no space).</summary>
+        bool RenderItemStackToAtlas(ItemStack stack, ITextureAtlasAPI atlas, int size, System.Action<int> onComplete, int color = -1, float sepiaLevel = 0f, float scale = 1f) => false;
         IShaderProgram CurrentActiveShader { get; }
         /// <summary>Draws the slot's stack at a GUI position.</summary>
         void RenderItemstackToGui(Vintagestory.API.Common.ItemSlot inSlot, double posX, double posY, double posZ, double size, int color, bool shading = true, bool rotate = false, bool showStackSize = true);

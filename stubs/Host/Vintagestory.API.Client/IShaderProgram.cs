@@ -17,6 +17,7 @@ namespace Vintagestory.API.Client
         void Uniform(string uniformName, Vec4f value);
         void Uniform(string uniformName, float value);
         void Uniform(string uniformName, Vec3f value);
+        void Uniform(string uniformName, Vec2f value);
         void UniformMatrix(string uniformName, float[] matrix);
     }
 }

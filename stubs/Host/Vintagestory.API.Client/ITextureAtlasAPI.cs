@@ -17,11 +17,16 @@ namespace Vintagestory.API.Client
         /// <summary>An rgba colour of the texture with that sub id.</summary>
         int GetRandomColor(int textureSubId);
         int GetAverageColor(int textureSubId);
+        int GetRandomColor(int textureSubId, int rndIndex);
+        /// <summary>Gives the texture's space in the atlas back.</summary>
+        void FreeTextureSpace(int textureSubId) { }
         /// <summary>An rgba colour of the texture at that position (rndIndex -1: any).</summary>
         int GetRandomColor(TextureAtlasPosition texPos, int rndIndex = -1);
         /// <summary>Bakes the texture if need be and places its image.</summary>
         bool GetOrInsertTexture(CompositeTexture ct, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
         bool GetOrInsertTexture(AssetLocation path, out int textureSubId, out TextureAtlasPosition texPos);
+        /// <summary>As above; onCreate makes the bitmap when the texture is not in the atlas yet.</summary>
+        bool GetOrInsertTexture(AssetLocation path, out int textureSubId, out TextureAtlasPosition texPos, System.Func<BitmapRef> onCreate, float alphaTest = 0) => GetOrInsertTexture(path, out textureSubId, out texPos);
         bool GetOrInsertTexture(AssetLocationAndSource loc, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0);
         /// <summary>The positions by texture sub id.</summary>
         TextureAtlasPosition[] Positions { get; }

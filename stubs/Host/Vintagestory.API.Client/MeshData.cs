@@ -13,6 +13,7 @@ namespace Vintagestory.API.Client
         public CustomMeshDataPartByte CustomBytes;
         /// <summary>How many vertices the mesh has (the stand-in keeps no positions).</summary>
         public int VerticesCount;
+        public int GetVerticesCount() => VerticesCount;
         /// <summary>Vertex positions (x, y, z per vertex) and triangle indices, where the mesh is built vertex by vertex.</summary>
         public float[] xyz = new float[0];
         public int[] Indices = new int[0];
@@ -21,6 +22,10 @@ namespace Vintagestory.API.Client
         public short[] RenderPassesAndExtraBits = new short[0];
         /// <summary>How many render-pass entries are in use.</summary>
         public int RenderPassCount => RenderPassesAndExtraBits?.Length ?? 0;
+        public EnumDrawMode mode = EnumDrawMode.Triangles;
+        public MeshData SetMode(EnumDrawMode drawMode) { mode = drawMode; return this; }
+        /// <summary>Removes the wind-sway bits (25 and up) from every vertex flag.</summary>
+        public void ClearWindFlags() { if (Flags != null) for (int i = 0; i < Flags.Length; i++) Flags[i] &= 0x1FFFFFF; }
 
         /// <summary>Adds a vertex with a colour (RGBA bytes, little-endian int) and no texture coordinates.</summary>
         public void AddVertexSkipTex(float x, float y, float z, int color = -1)
@@ -64,6 +69,7 @@ namespace Vintagestory.API.Client
         };
         public void AddMeshData(MeshData data) => VerticesCount += data.VerticesCount;
         public MeshData Scale(Vintagestory.API.MathTools.Vec3f origin, float scaleX, float scaleY, float scaleZ) => this;
+        public MeshData Scale(float scaleX, float scaleY, float scaleZ) => Scale(new Vintagestory.API.MathTools.Vec3f(0.5f, 0f, 0.5f), scaleX, scaleY, scaleZ);
         public MeshData Translate(float x, float y, float z) => this;
         public MeshData Translate(Vintagestory.API.MathTools.Vec3f offset) => this;
         public MeshData Rotate(Vintagestory.API.MathTools.Vec3f origin, float radX, float radY, float radZ) => this;

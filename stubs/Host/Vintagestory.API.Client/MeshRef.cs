@@ -7,6 +7,8 @@ namespace Vintagestory.API.Client
     public class MeshRef : IDisposable
     {
         public bool Disposed;
+        /// <summary>The mesh was uploaded; a stand-in ref is so from its creation.</summary>
+        public bool Initialized = true;
         public virtual void Dispose() => Disposed = true;
     }
 }

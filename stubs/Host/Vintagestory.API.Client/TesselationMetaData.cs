@@ -8,6 +8,8 @@ namespace Vintagestory.API.Client
     {
         public ITexPositionSource TexSource;
         public string TypeForLogging;
+        /// <summary>Shape elements left out when meshing.</summary>
+        public string[] IgnoreElements;
         public Vec3f Rotation;
     }
 }

@@ -17,6 +17,7 @@ namespace Vintagestory.API.Common.Entities
 
         public Vec3d XYZ => new Vec3d(X, Y, Z);
         public double InternalY => Y + Dimension * 32768;
+        public Vec3i XYZInt => new Vec3i((int)X, (int)Y, (int)Z);
         public Vec3f XYZFloat => new Vec3f((float)X, (float)Y, (float)Z);
         public BlockPos AsBlockPos => new BlockPos((int)Math.Floor(X), (int)Math.Floor(Y), (int)Math.Floor(Z), Dimension);
         public int XInt => (int)Math.Floor(X);

@@ -18,7 +18,7 @@ namespace Vintagestory.API.Common.Entities
     {
     }
 
-    public class WorldGenSpawnConditions : BaseSpawnConditions
+    public class WorldGenSpawnConditions : RuntimeSpawnConditions
     {
     }
 

@@ -5,6 +5,7 @@ namespace Vintagestory.API.Common
     {
         public string Code;
         public int QuantityFrames;
+        public AnimationKeyFrame[] KeyFrames;
         public EnumEntityAnimationEndHandling OnAnimationEnd = EnumEntityAnimationEndHandling.Repeat;
     }
 }

@@ -29,7 +29,10 @@ namespace Vintagestory.API.Common
         public int ArgCount => 1;
         public string LastErrorMessage { get => lastErrorMessage; protected set => lastErrorMessage = value; }
 
-        public virtual void PreProcess(TextCommandCallingArgs args) { value = defaultValue; LastErrorMessage = null; }
+        /// <summary>True when the last parse found no argument and used the default.</summary>
+        public bool IsMissing { get; protected set; }
+
+        public virtual void PreProcess(TextCommandCallingArgs args) { value = defaultValue; LastErrorMessage = null; IsMissing = false; }
 
         public virtual EnumParseResult TryProcess(TextCommandCallingArgs args, Action<AsyncParseResults> onReady = null)
         {
@@ -37,6 +40,7 @@ namespace Vintagestory.API.Common
             {
                 if (IsMandatoryArg) { LastErrorMessage = "Missing argument: " + ArgumentName; return EnumParseResult.Bad; }
                 value = defaultValue;
+                IsMissing = true;
                 return EnumParseResult.Good;
             }
             var (ok, v) = parse(args.RawArgs, args);

@@ -28,6 +28,10 @@ namespace Vintagestory.API.Common
         public BlockEntityBehaviorType[] BlockEntityBehaviors = new BlockEntityBehaviorType[0];
         public override bool IsLiquid() => LiquidCode != null;
         public string LiquidCode;
+        /// <summary>The block lives in the fluid layer (water, ice ...).</summary>
+        public bool ForFluidsLayer;
+        /// <summary>Its selection box is less than the whole block.</summary>
+        public bool PartialSelection;
         /// <summary>How long (s) it takes to break at mining speed 1.</summary>
         public float Resistance = 2;
         /// <summary>The tool tier needed to get its drops.</summary>
@@ -39,6 +43,8 @@ namespace Vintagestory.API.Common
         public bool PlacedPriorityInteract;
         public int LiquidLevel;
         public EnumBlockMaterial BlockMaterial;
+        /// <summary>How well plants grow on the block (0: not at all).</summary>
+        public int Fertility;
         EnumMatterState? matterState;
         /// <summary>Gas for air (id 0), liquid for liquids, else solid, unless set.</summary>
         public EnumMatterState MatterState { get => matterState ?? (IsLiquid() ? EnumMatterState.Liquid : BlockId == 0 ? EnumMatterState.Gas : EnumMatterState.Solid); set => matterState = value; }
@@ -204,6 +210,14 @@ namespace Vintagestory.API.Common
             return null;
         }
 
+        /// <summary>The behavior of that type on the block entity at the position, or null.</summary>
+        public T GetBEBehavior<T>(BlockPos pos) where T : BlockEntityBehavior => api?.World.BlockAccessor.GetBlockEntity(pos)?.GetBehavior<T>();
+        /// <summary>The texture whose colour stands for the block (particles, map); -1 for none.</summary>
+        public int TextureSubIdForBlockColor = -1;
+        /// <summary>The whole-block box blocks have when they name none.</summary>
+        public static Cuboidf[] DefaultCollisionSelectionBoxes = new Cuboidf[] { Cuboidf.Default() };
+        /// <summary>How the block grows when it is a crop, else null.</summary>
+        public BlockCropProperties CropProps;
         public T GetBlockEntity<T>(BlockPos pos) where T : BlockEntity => api?.World.BlockAccessor.GetBlockEntity(pos) as T;
 
         /// <summary>The stack a player picks from the placed block: one of this block.</summary>

@@ -20,6 +20,21 @@ namespace Vintagestory.API.Common
         public virtual void InitializeAnimator(string cacheDictKey, Shape shape = null, ITexPositionSource texSource = null, Vec3f rotationDeg = null)
             => Shape = shape;
 
+        /// <summary>Called with each mesh made by CreateMesh.</summary>
+        public System.Action<MeshData> OnAfterTesselate;
+
+        /// <summary>Meshes the shape (else the block's own shape) for animation; the stand-in's mesh is empty.</summary>
+        public virtual MeshData CreateMesh(string cacheDictKey, Shape shape, out Shape resultingShape, ITexPositionSource texSource, TesselationMetaData meta = null)
+        {
+            resultingShape = shape ?? (be?.Block?.Shape?.Base == null ? null : Shape.TryGet(api, be.Block.Shape.Base.Clone().WithPathPrefixOnce("shapes/").WithPathAppendixOnce(".json")));
+            var mesh = new MeshData();
+            OnAfterTesselate?.Invoke(mesh);
+            return mesh;
+        }
+
+        public virtual void InitializeAnimator(string cacheDictKey, MeshData meshdata, Shape shape, Vec3f rotationDeg, EnumRenderStage renderStage = EnumRenderStage.Opaque)
+            => Shape = shape;
+
         public virtual bool StartAnimation(AnimationMetaData meta)
         {
             meta.Code ??= meta.Animation;

@@ -8,5 +8,6 @@ namespace Vintagestory.API.Common
         public AssetLocation Break;
         public AssetLocation Hit;
         public virtual AssetLocation GetBreakSound(IPlayer player) => Break;
+        public BlockSounds Clone() => (BlockSounds)MemberwiseClone();
     }
 }

@@ -6,6 +6,8 @@ namespace Vintagestory.API.Common
     {
         public float Temperature;
         public float Rainfall;
+        /// <summary>The rainfall world generation saw at the position (0-1).</summary>
+        public float WorldgenRainfall;
         /// <summary>0 to 1: how densely forested the place is.</summary>
         public float ForestDensity;
 

@@ -23,6 +23,8 @@ namespace Vintagestory.API.Common
         public TransitionableProperties[] TransitionableProps;
         /// <summary>How the collectible lies on the ground.</summary>
         public ModelTransform GroundTransform;
+        /// <summary>The stacks it shows in the creative inventory, by tab.</summary>
+        public CreativeTabAndStackList[] CreativeInventoryStacks;
         /// <summary>The stack's transitions (perishing, drying ...): the collectible's own.</summary>
         public virtual TransitionableProperties[] GetTransitionableProperties(IWorldAccessor world, ItemStack itemstack, Entity forEntity) => TransitionableProps;
         public JsonObject Attributes;
@@ -178,6 +180,33 @@ namespace Vintagestory.API.Common
             => inSlot?.Inventory?.GetTransitionSpeedMul(transType, inSlot.Itemstack) ?? 1;
 
         /// <summary>Adds the hours passed since the last update (times the rate) to each transition of the stack and returns where each stands.</summary>
+        /// <summary>Sets how many hours of that transition the stack has gone through.</summary>
+        public virtual void SetTransitionState(ItemStack stack, EnumTransitionType type, float transitionedHours)
+        {
+            int index = TransitionableProps == null ? -1 : System.Array.FindIndex(TransitionableProps, p => p.Type == type);
+            if (stack == null || index < 0) return;
+            var tree = stack.Attributes.GetTreeAttribute("transitionstate");
+            if (tree == null) stack.Attributes.SetAttribute("transitionstate", tree = new TreeAttribute());
+            int n = TransitionableProps.Length;
+            if ((tree["freshHours"] as FloatArrayAttribute)?.value.Length != n) tree["freshHours"] = new FloatArrayAttribute(TransitionableProps.Select(p => p.FreshHours?.avg ?? 0).ToArray());
+            if ((tree["transitionHours"] as FloatArrayAttribute)?.value.Length != n) tree["transitionHours"] = new FloatArrayAttribute(TransitionableProps.Select(p => p.TransitionHours?.avg ?? 0).ToArray());
+            var doneArr = tree["transitionedHours"] as FloatArrayAttribute;
+            if (doneArr?.value.Length != n) tree["transitionedHours"] = doneArr = new FloatArrayAttribute(new float[n]);
+            doneArr.value[index] = transitionedHours;
+        }
+
+        /// <summary>Appends how fresh the slot's stack is (or how far it has spoiled); returns the spoil rate.</summary>
+        public virtual float AppendPerishableInfoText(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world)
+        {
+            var states = UpdateAndGetTransitionStates(world, inSlot);
+            var perish = states?.FirstOrDefault(s => s.Props.Type == EnumTransitionType.Perish);
+            if (perish == null) return 0;
+            float rate = GetTransitionRateMul(world, inSlot, EnumTransitionType.Perish);
+            if (perish.TransitionLevel > 0) dsc.AppendLine(Vintagestory.API.Config.Lang.Get("{0}% spoiled", (int)System.Math.Round(perish.TransitionLevel * 100)));
+            else dsc.AppendLine(Vintagestory.API.Config.Lang.Get("Fresh for {0} days", System.Math.Round(perish.FreshHoursLeft / System.Math.Max(0.001f, rate) / world.Calendar.HoursPerDay, 1)));
+            return rate;
+        }
+
         public virtual TransitionState[] UpdateAndGetTransitionStates(IWorldAccessor world, ItemSlot inslot)
         {
             var stack = inslot?.Itemstack;

@@ -5,5 +5,7 @@ namespace Vintagestory.API.Common
     public class ColorMap
     {
         public string Code;
+        /// <summary>Where the map lies in the colour-map atlas.</summary>
+        public int RectIndex;
     }
 }

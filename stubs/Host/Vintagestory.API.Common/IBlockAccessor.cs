@@ -6,6 +6,8 @@ namespace Vintagestory.API.Common
 {
     public interface IBlockAccessor
     {
+        /// <summary>The solid block at the position (the stand-in has one layer, so the block there).</summary>
+        Block GetMostSolidBlock(BlockPos pos) => GetBlock(pos);
         int MapSizeX { get; }
         int MapSizeY { get; }
         int MapSizeZ { get; }

@@ -6,6 +6,8 @@ namespace Vintagestory.API.Common
         string ArgumentName { get; }
         bool IsMandatoryArg { get; }
         int ArgCount { get; }
+        /// <summary>Whether the (optional) argument was left out.</summary>
+        bool IsMissing => false;
         string LastErrorMessage { get; }
         void PreProcess(TextCommandCallingArgs args);
         EnumParseResult TryProcess(TextCommandCallingArgs args, System.Action<AsyncParseResults> onReady = null);

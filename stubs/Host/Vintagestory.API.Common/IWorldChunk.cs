@@ -11,6 +11,8 @@ namespace Vintagestory.API.Common
         BlockEntity GetLocalBlockEntityAtBlockPos(Vintagestory.API.MathTools.BlockPos pos);
         /// <summary>Whether the chunk was unloaded.</summary>
         bool Disposed { get; }
+        void SetModdata(string key, byte[] data) { }
+        byte[] GetModdata(string key) => null;
         System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity> BlockEntities { get; }
     }
 }

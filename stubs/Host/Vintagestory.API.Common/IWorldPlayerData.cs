@@ -4,6 +4,8 @@ namespace Vintagestory.API.Common
     public interface IWorldPlayerData
     {
         string PlayerUID { get; }
+        /// <summary>The keys the player holds (sneak, sprint ...).</summary>
+        EntityControls EntityControls { get; }
         EnumGameMode CurrentGameMode { get; set; }
         bool FreeMove { get; set; }
         bool NoClip { get; set; }

@@ -11,6 +11,25 @@ namespace Vintagestory.API.Common
         public Vec3f Origin;
         public Vec3f ScaleXYZ;
         public bool Rotate = true;
+        /// <summary>The same scale on every axis (reads the X scale).</summary>
+        public float Scale { get => ScaleXYZ?.X ?? 1; set => ScaleXYZ = new Vec3f(value, value, value); }
+
+        public void ToTreeAttribute(Vintagestory.API.Datastructures.ITreeAttribute tree)
+        {
+            EnsureDefaultValues();
+            tree.SetFloat("translateX", Translation.X); tree.SetFloat("translateY", Translation.Y); tree.SetFloat("translateZ", Translation.Z);
+            tree.SetFloat("rotationX", Rotation.X); tree.SetFloat("rotationY", Rotation.Y); tree.SetFloat("rotationZ", Rotation.Z);
+            tree.SetFloat("originX", Origin.X); tree.SetFloat("originY", Origin.Y); tree.SetFloat("originZ", Origin.Z);
+            tree.SetFloat("scaleX", ScaleXYZ.X); tree.SetFloat("scaleY", ScaleXYZ.Y); tree.SetFloat("scaleZ", ScaleXYZ.Z);
+        }
+
+        public static ModelTransform CreateFromTreeAttribute(Vintagestory.API.Datastructures.ITreeAttribute tree) => new ModelTransform
+        {
+            Translation = new Vec3f(tree.GetFloat("translateX"), tree.GetFloat("translateY"), tree.GetFloat("translateZ")),
+            Rotation = new Vec3f(tree.GetFloat("rotationX"), tree.GetFloat("rotationY"), tree.GetFloat("rotationZ")),
+            Origin = new Vec3f(tree.GetFloat("originX", 0.5f), tree.GetFloat("originY"), tree.GetFloat("originZ", 0.5f)),
+            ScaleXYZ = new Vec3f(tree.GetFloat("scaleX", 1), tree.GetFloat("scaleY", 1), tree.GetFloat("scaleZ", 1))
+        };
 
         /// <summary>A copy whose vectors are copies too.</summary>
         public ModelTransform Clone() => new ModelTransform

@@ -11,6 +11,12 @@ namespace Vintagestory.API.Common
         public float CurrentFrame;
         public int Iterations;
         public float EasingFactor;
+        public float BlendedWeight;
+        public bool ShouldPlayTillEnd;
+        /// <summary>Playing and not yet faded out.</summary>
+        public bool NowPlaying => Running && (Active || EasingFactor > 0);
+        /// <summary>Stops playing at once.</summary>
+        public void Stop() { Active = false; Running = false; Iterations = 0; EasingFactor = 0; BlendedWeight = 0; ShouldPlayTillEnd = false; }
         public float AnimProgress => Animation == null || Animation.QuantityFrames <= 0 ? 0 : CurrentFrame / Animation.QuantityFrames;
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the host game's API.
 using System.Linq;
+using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common
 {
@@ -20,6 +21,20 @@ namespace Vintagestory.API.Common
         [Newtonsoft.Json.JsonIgnore]
         public ShapeElement ParentElement;
         public int RenderPass = -1;
+
+        /// <summary>This element's own transform (voxels scaled to blocks): moved to its origin, turned, moved back.</summary>
+        public float[] GetLocalTransformMatrix(int animVersion, float[] output = null)
+        {
+            output ??= Mat4f.Create();
+            Mat4f.Identity(output);
+            float ox = (float)(RotationOrigin?[0] ?? 0) / 16f, oy = (float)(RotationOrigin?[1] ?? 0) / 16f, oz = (float)(RotationOrigin?[2] ?? 0) / 16f;
+            Mat4f.Translate(output, output, ox, oy, oz);
+            if (RotationX != 0) Mat4f.RotateX(output, output, (float)(RotationX * System.Math.PI / 180));
+            if (RotationY != 0) Mat4f.RotateY(output, output, (float)(RotationY * System.Math.PI / 180));
+            if (RotationZ != 0) Mat4f.RotateZ(output, output, (float)(RotationZ * System.Math.PI / 180));
+            Mat4f.Translate(output, output, (float)(From?[0] ?? 0) / 16f - ox, (float)(From?[1] ?? 0) / 16f - oy, (float)(From?[2] ?? 0) / 16f - oz);
+            return output;
+        }
 
         public ShapeElement Clone() => new ShapeElement { Name = Name, From = From?.ToArray(), To = To?.ToArray(), RotationOrigin = RotationOrigin?.ToArray(), RotationX = RotationX, RotationY = RotationY, RotationZ = RotationZ, ParentElement = ParentElement, RenderPass = RenderPass, Faces = Faces?.ToDictionary(f => f.Key, f => f.Value?.Clone()), Children = Children?.Select(c => c.Clone()).ToArray(), FacesResolved = FacesResolved?.Select(f => f?.Clone()).ToArray() };
 

@@ -4,6 +4,11 @@ namespace Vintagestory.API.Config
     public static class GlobalConstants
     {
         public const int GeneralChatGroup = 0;
+        public const int chunksize = 32;
+        /// <summary>The edge of one block in world units.</summary>
+        public const float BlockSize = 1f;
+        /// <summary>The sound a block makes when placed, if it names none.</summary>
+        public static Vintagestory.API.Common.AssetLocation DefaultBuildSound = new Vintagestory.API.Common.AssetLocation("sounds/block/build");
         /// <summary>How much sneaking and sprinting change walking speed.</summary>
         public static float SneakSpeedMultiplier = 0.5f;
         public static float SprintSpeedMultiplier = 1.5f;

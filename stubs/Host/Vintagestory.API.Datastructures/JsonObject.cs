@@ -19,11 +19,11 @@ namespace Vintagestory.API.Datastructures
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => new JsonObject(JToken.Load(reader));
         }
 
-        readonly JToken token;
+        JToken token;
 
         public JsonObject(JToken token) { this.token = token; }
 
-        public JToken Token => token;
+        public JToken Token { get => token; set => token = value; }
         public bool Exists => token != null && token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
         public JsonObject this[string key] => new JsonObject(token is JObject o ? o[key] : null);
         public bool KeyExists(string key) => token is JObject o && o[key] != null;

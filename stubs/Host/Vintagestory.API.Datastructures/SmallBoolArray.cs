@@ -7,6 +7,8 @@ namespace Vintagestory.API.Datastructures
         public const int OnAllSides = 0x3F;
         int bits;
         public SmallBoolArray(int bits) { this.bits = bits; }
+        /// <summary>All six sides are set.</summary>
+        public bool All => (bits & OnAllSides) == OnAllSides;
         public bool this[int index]
         {
             get => (bits & (1 << index)) != 0;

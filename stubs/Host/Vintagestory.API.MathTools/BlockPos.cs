@@ -52,6 +52,7 @@ namespace Vintagestory.API.MathTools
         public BlockPos EastCopy(int d = 1) => AddCopy(d, 0, 0);
         public BlockPos WestCopy(int d = 1) => AddCopy(-d, 0, 0);
 
+        public float DistanceTo(Vec3d pos) => DistanceTo(pos.X, pos.Y, pos.Z);
         public float DistanceTo(BlockPos o) => (float)Math.Sqrt(DistanceSqTo(o.X, o.Y, o.Z));
         public float DistanceTo(double x, double y, double z) => (float)Math.Sqrt(DistanceSqTo(x, y, z));
         public double DistanceSqTo(double x, double y, double z) { double dx = X - x, dy = Y - y, dz = Z - z; return dx * dx + dy * dy + dz * dz; }

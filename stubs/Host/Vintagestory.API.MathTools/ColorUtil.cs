@@ -13,7 +13,27 @@ namespace Vintagestory.API.MathTools
         /// <summary>The channels of a colour made by ToRgba.</summary>
         public static int ColorA(int color) => (color >> 24) & 0xff;
         /// <summary>The colour's bytes from the lowest: b, g, r, a.</summary>
-        public static byte[] ToBGRABytes(int color) => new[] { (byte)color, (byte)(color >> 8), (byte)(color >> 16), (byte)(color >> 24) };
+        /// <summary>Blends color1 toward color2 by weight (0 keeps color1), each channel alike.</summary>
+        public static int ColorOverlay(int color1, int color2, float weight)
+        {
+            int result = 0;
+            for (int shift = 0; shift < 32; shift += 8)
+            {
+                int a = (color1 >> shift) & 0xFF, b = (color2 >> shift) & 0xFF;
+                result |= ((int)(a + (b - a) * weight) & 0xFF) << shift;
+            }
+            return result;
+        }
+
+        /// <summary>Two light colours (hue, saturation, value) merged: the brighter's hue weighted by value, the larger value.</summary>
+        public static byte[] MergeLightHSV(byte[] hsv1, byte[] hsv2)
+        {
+            int v1 = hsv1[2], v2 = hsv2[2];
+            int total = System.Math.Max(1, v1 + v2);
+            return new byte[] { (byte)((hsv1[0] * v1 + hsv2[0] * v2) / total), (byte)((hsv1[1] * v1 + hsv2[1] * v2) / total), (byte)System.Math.Max(v1, v2) };
+        }
+
+        public static byte[] ToBGRABytes(this int color) => new[] { (byte)color, (byte)(color >> 8), (byte)(color >> 16), (byte)(color >> 24) };
         public static int ColorR(int color) => (color >> 16) & 0xff;
         public static int ColorG(int color) => (color >> 8) & 0xff;
         public static int ColorB(int color) => color & 0xff;

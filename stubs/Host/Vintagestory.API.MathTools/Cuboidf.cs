@@ -25,6 +25,19 @@ namespace Vintagestory.API.MathTools
         public float this[int index] => index switch { 0 => X1, 1 => Y1, 2 => Z1, 3 => X2, 4 => Y2, _ => Z2 };
         /// <summary>A box of that size at the origin, in the size's units.</summary>
         public Cuboidf(Size3f size) : this(0, 0, 0, size.Width, size.Height, size.Length) { }
+        /// <summary>The box holding this box's eight corners transformed by the 4x4 matrix.</summary>
+        public Cuboidf TransformedCopy(float[] matrix)
+        {
+            var result = new Cuboidf(float.MaxValue, float.MaxValue, float.MaxValue, float.MinValue, float.MinValue, float.MinValue);
+            var p = new Vec3f();
+            for (int i = 0; i < 8; i++)
+            {
+                Mat4f.MulWithVec3_Position(matrix, (i & 1) == 0 ? X1 : X2, (i & 2) == 0 ? Y1 : Y2, (i & 4) == 0 ? Z1 : Z2, p);
+                result.X1 = Math.Min(result.X1, p.X); result.Y1 = Math.Min(result.Y1, p.Y); result.Z1 = Math.Min(result.Z1, p.Z);
+                result.X2 = Math.Max(result.X2, p.X); result.Y2 = Math.Max(result.Y2, p.Y); result.Z2 = Math.Max(result.Z2, p.Z);
+            }
+            return result;
+        }
         /// <summary>The point lies inside or on the box.</summary>
         public bool Contains(double x, double y, double z) => x >= X1 && x <= X2 && y >= Y1 && y <= Y2 && z >= Z1 && z <= Z2;
         /// <summary>The boxes overlap, this one moved by the offset; touching faces don't count.</summary>

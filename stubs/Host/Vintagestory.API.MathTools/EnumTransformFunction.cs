@@ -1,5 +1,5 @@
 // Stand-in for the host game's API.
 namespace Vintagestory.API.MathTools
 {
-    public enum EnumTransformFunction { IDENTICAL, LINEAR, QUADRATIC, LINEARREDUCE, SINUS }
+    public enum EnumTransformFunction { IDENTICAL, LINEAR, QUADRATIC, LINEARREDUCE, SINUS, LINEARDOWNSLOW, QUADRATICREVERSE }
 }

@@ -17,6 +17,33 @@ namespace Vintagestory.API.MathTools
         public static float Lerp(float a, float b, float t) => a + (b - a) * t;
         public static float Mix(float a, float b, float t) => a + (b - a) * t;
         public static double Lerp(double a, double b, double t) => a + (b - a) * t;
+        /// <summary>A well mixed hash of three ints (MurmurHash3 finaliser steps).</summary>
+        public static int MurmurHash3(int x, int y, int z)
+        {
+            uint h = 0x9747b28c;
+            foreach (int k0 in new[] { x, y, z })
+            {
+                uint k = (uint)k0 * 0xcc9e2d51; k = (k << 15) | (k >> 17); k *= 0x1b873593;
+                h ^= k; h = (h << 13) | (h >> 19); h = h * 5 + 0xe6546b64;
+            }
+            h ^= 12; h ^= h >> 16; h *= 0x85ebca6b; h ^= h >> 13; h *= 0xc2b2ae35; h ^= h >> 16;
+            return (int)h;
+        }
+
+        /// <summary>Bilinear lerp of four corner values (top left, top right, bottom left, bottom right).</summary>
+        public static float BiLerp(float topLeft, float topRight, float botLeft, float botRight, float x, float z) => Lerp(Lerp(topLeft, topRight, x), Lerp(botLeft, botRight, x), z);
+        public static double BiLerp(double topLeft, double topRight, double botLeft, double botRight, double x, double z) => Lerp(Lerp(topLeft, topRight, x), Lerp(botLeft, botRight, x), z);
+        /// <summary>Bilinear lerp of four packed colours, each byte channel on its own.</summary>
+        public static int BiLerpRgbColor(float x, float z, int topLeft, int topRight, int botLeft, int botRight)
+        {
+            int result = 0;
+            for (int shift = 0; shift < 32; shift += 8)
+            {
+                float v = BiLerp((topLeft >> shift) & 0xff, (topRight >> shift) & 0xff, (botLeft >> shift) & 0xff, (botRight >> shift) & 0xff, x, z);
+                result |= ((int)Math.Round(v) & 0xff) << shift;
+            }
+            return result;
+        }
         public static float Sqrt(float v) => (float)Math.Sqrt(v);
         public static double Sqrt(double v) => Math.Sqrt(v);
         public static float Sin(float v) => (float)Math.Sin(v);

@@ -18,6 +18,16 @@ namespace Vintagestory.API.MathTools
             return output;
         }
 
+        public static float[] Mul(float[] output, float[] a, float[] b) => Multiply(output, a, b);
+
+        /// <summary>The point (x, y, z) transformed by the matrix, into output.</summary>
+        public static void MulWithVec3_Position(float[] matrix, float x, float y, float z, Vec3f output)
+        {
+            output.X = matrix[0] * x + matrix[4] * y + matrix[8] * z + matrix[12];
+            output.Y = matrix[1] * x + matrix[5] * y + matrix[9] * z + matrix[13];
+            output.Z = matrix[2] * x + matrix[6] * y + matrix[10] * z + matrix[14];
+        }
+
         public static float[] Multiply(float[] output, float[] a, float[] b)
         {
             var r = new float[16];

@@ -20,6 +20,9 @@ namespace Vintagestory.API.MathTools
             return this;
         }
 
+        /// <summary>Puts the given matrix in front: Values becomes a × Values.</summary>
+        public Matrixf ReverseMul(float[] a) { var own = Values; Values = (float[])a.Clone(); return Mul(own); }
+
         public Matrixf Set(float[] values) { Values = (float[])values.Clone(); return this; }
         public Matrixf Set(double[] values) { Values = System.Array.ConvertAll(values, v => (float)v); return this; }
         public Matrixf Clone() => new Matrixf { Values = (float[])Values.Clone() };

@@ -9,5 +9,6 @@ namespace Vintagestory.API.MathTools
         public Vec2d() { }
         public Vec2d(double x, double y) { X = x; Y = y; }
         public static Vec2d operator *(Vec2d a, double f) => new Vec2d(a.X * f, a.Y * f);
+        public static Vec2d operator /(Vec2d a, double f) => new Vec2d(a.X / f, a.Y / f);
     }
 }

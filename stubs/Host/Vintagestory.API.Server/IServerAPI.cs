@@ -7,8 +7,12 @@ namespace Vintagestory.API.Server
     {
         IServerPlayer[] Players { get; }
         IServerConfig Config { get; }
+        /// <summary>The stand-in runs no server threads of its own, so pausing one succeeds at once.</summary>
+        bool PauseThread(string threadName, int waitTimeoutMs = 5000) => true;
+        void ResumeThread(string threadName) { }
         ILogger Logger { get; }
         bool IsDedicated { get; }
+        bool ReducedServerThreads => false;
         bool IsShuttingDown { get; }
         EnumServerRunPhase CurrentRunPhase { get; }
         long TotalReceivedBytes { get; }
@@ -19,6 +23,7 @@ namespace Vintagestory.API.Server
     public interface IServerConfig
     {
         int MaxChunkRadius { get; set; }
+        bool HostedMode => false;
         int MaxClients { get; set; }
         string ServerName { get; set; }
         string WelcomeMessage { get; set; }

@@ -5,5 +5,7 @@ namespace Vintagestory.API.Server
 {
     public interface IServerChunk : IWorldChunk
     {
+        /// <summary>The stand-in keeps chunks unpacked.</summary>
+        void Unpack() { }
     }
 }

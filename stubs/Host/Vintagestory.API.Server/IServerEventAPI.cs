@@ -11,6 +11,7 @@ namespace Vintagestory.API.Server
     public delegate void BlockPlacedDelegate(IServerPlayer byPlayer, int oldblockId, BlockSelection blockSel, ItemStack withItemStack);
     public delegate void BlockUsedDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
     public delegate bool CanUseDelegate(IServerPlayer byPlayer, BlockSelection blockSel);
+    public delegate bool TrySpawnEntityDelegate(IBlockAccessor blockAccessor, ref Vintagestory.API.Common.Entities.EntityProperties properties, Vintagestory.API.MathTools.Vec3d spawnPosition, long herdId);
 
     public interface IServerEventAPI : IEventAPI
     {
@@ -35,12 +36,19 @@ namespace Vintagestory.API.Server
         event BlockUsedDelegate DidUseBlock;
         /// <summary>Asked before a player uses a block; a false answer stops the use.</summary>
         event CanUseDelegate CanUseBlock;
+        event TrySpawnEntityDelegate OnTrySpawnEntity;
+        /// <summary>The stand-in server is never suspended.</summary>
+        event Func<EnumSuspendState> ServerSuspend { add { } remove { } }
+        event Action ServerResume { add { } remove { } }
         event Func<IServerPlayer, ActiveSlotChangeEventArgs, EnumHandling> BeforeActiveSlotChanged;
         event Action<IServerPlayer, ActiveSlotChangeEventArgs> AfterActiveSlotChanged;
         void ServerRunPhase(EnumServerRunPhase runPhase, Action handler);
         void Timer(Action handler, double interval);
         void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType);
         void InitWorldGenerator(Action handler, string forWorldType);
+        /// <summary>Runs the world generators' setup again (standard world type).</summary>
+        void TriggerInitWorldGen() => TriggerInitWorldGenerator("standard");
+        void TriggerInitWorldGenerator(string worldType);
         void GetWorldgenBlockAccessor(WorldGenThreadDelegate handler);
     }
 

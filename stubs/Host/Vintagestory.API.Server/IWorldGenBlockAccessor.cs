@@ -9,5 +9,10 @@ namespace Vintagestory.API.Server
     {
         IMapChunk GetMapChunk(int chunkX, int chunkZ);
         bool IsValidPos(BlockPos pos);
+        /// <summary>Starts a new column of world generation; the stand-in keeps no per-column state.</summary>
+        void BeginColumn() { }
+        /// <summary>Blocks are not ticked by the stand-in, so scheduled updates do nothing.</summary>
+        void ScheduleBlockUpdate(BlockPos pos) { }
+        void AddEntity(Vintagestory.API.Common.Entities.Entity entity);
     }
 }

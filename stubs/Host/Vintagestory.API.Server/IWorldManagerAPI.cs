@@ -18,6 +18,11 @@ namespace Vintagestory.API.Server
         int SeaLevel { get; }
         void SetSeaLevel(int seaLevel);
         int RegionSize { get; }
+        /// <summary>A chunk of a generated column, or null when the column is not generated.</summary>
+        IServerChunk GetChunk(int chunkX, int chunkY, int chunkZ);
+        System.Collections.Generic.Dictionary<long, IMapRegion> AllLoadedMapRegions { get; }
+        Vintagestory.API.MathTools.Vec3i MapRegionPosFromIndex2D(long index);
+        void FullRelight(Vintagestory.API.MathTools.BlockPos minPos, Vintagestory.API.MathTools.BlockPos maxPos);
         int Seed { get; }
         int GetBlockId(AssetLocation name);
     }
@@ -28,6 +33,7 @@ namespace Vintagestory.API.Server
         string WorldName { get; }
         string SavegameIdentifier { get; }
         bool IsNew { get; }
+        string WorldType => "standard";
         void StoreData(string name, byte[] value);
         void StoreData<T>(string name, T data);
         byte[] GetData(string name);

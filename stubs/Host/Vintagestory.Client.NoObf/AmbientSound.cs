@@ -13,7 +13,8 @@ namespace Vintagestory.Client.NoObf
         public string AssetLoc;
         public List<Cuboidi> BoundingBoxes = new List<Cuboidi>();
 
-        public void FadeToNewVolumne(float newVolume) { VolumeMul = newVolume; }
+        /// <summary>Fades the playing sound to VolumeMul; sounds are not played by the stand-in.</summary>
+        public void FadeToNewVolumne() { }
     }
 
     /// <summary>The client's ambient sound system.</summary>
@@ -24,6 +25,11 @@ namespace Vintagestory.Client.NoObf
 
         public SystemPlayerSounds(ClientMain game) { this.game = game; }
 
-        public void OnAmbientSoundScan(float dt) { }
+        /// <summary>Takes the ambient sounds a scan of the blocks around the player found.</summary>
+        public void OnAmbientSoundScan(List<AmbientSound> newAmbientSounds)
+        {
+            ambientSounds.Clear();
+            foreach (var sound in newAmbientSounds) ambientSounds[sound] = sound;
+        }
     }
 }

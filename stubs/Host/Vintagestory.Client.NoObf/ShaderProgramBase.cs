@@ -28,6 +28,7 @@ namespace Vintagestory.Client.NoObf
         public void Uniform(string uniformName, Vec4f value) => Uniforms[uniformName] = value;
         public void Uniform(string uniformName, float value) => Uniforms[uniformName] = value;
         public void Uniform(string uniformName, Vec3f value) => Uniforms[uniformName] = value;
+        public void Uniform(string uniformName, Vec2f value) => Uniforms[uniformName] = value;
         public void UniformMatrix(string uniformName, float[] matrix) => Uniforms[uniformName] = matrix;
         public void Dispose() => Disposed = true;
     }

@@ -13,7 +13,7 @@ namespace Vintagestory.Common
         /// <summary>The stand-in keeps no chunk cache.</summary>
         public void Begin() { }
 
-        readonly WorldImpl world;
+        protected readonly WorldImpl world;
         public readonly Dictionary<BlockPos, int> BlockIds = new Dictionary<BlockPos, int>();
         public readonly Dictionary<BlockPos, int> FluidIds = new Dictionary<BlockPos, int>();
         public readonly Dictionary<BlockPos, BlockEntity> BlockEntities = new Dictionary<BlockPos, BlockEntity>();

@@ -65,6 +65,8 @@ namespace Vintagestory.Common
         public ITextureAtlasAPI BlockTextureAtlas => blockTextureAtlas ??= new TextureAtlasAPI(Assets);
         ITextureAtlasAPI itemTextureAtlas;
         public ITextureAtlasAPI ItemTextureAtlas => itemTextureAtlas ??= new TextureAtlasAPI(Assets);
+        ITextureAtlasAPI entityTextureAtlas;
+        public ITextureAtlasAPI EntityTextureAtlas => entityTextureAtlas ??= new TextureAtlasAPI(Assets);
         public bool HideGuis { get; set; }
         public readonly List<string> ChatLines = new List<string>();
         /// <summary>Set by the host: runs a "/command" line on the server for this client's player and returns its answer.</summary>

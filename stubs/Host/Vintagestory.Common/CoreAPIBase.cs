@@ -55,7 +55,27 @@ namespace Vintagestory.Common
         public T LoadModConfig<T>(string filename)
         {
             var path = ConfigPath(filename);
-            return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : default;
+            if (!File.Exists(path)) return default;
+            if (typeof(T) == typeof(TreeAttribute)) return (T)(object)ToTree(JObject.Parse(File.ReadAllText(path)));
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+        }
+
+        /// <summary>A JSON object as a tree: whole numbers as ints, other numbers as doubles, objects as sub-trees.</summary>
+        static TreeAttribute ToTree(JObject obj)
+        {
+            var tree = new TreeAttribute();
+            foreach (var prop in obj.Properties())
+            {
+                switch (prop.Value.Type)
+                {
+                    case JTokenType.Integer: tree.SetInt(prop.Name, (int)prop.Value); break;
+                    case JTokenType.Float: tree.SetDouble(prop.Name, (double)prop.Value); break;
+                    case JTokenType.Boolean: tree.SetBool(prop.Name, (bool)prop.Value); break;
+                    case JTokenType.String: tree.SetString(prop.Name, (string)prop.Value); break;
+                    case JTokenType.Object: tree[prop.Name] = ToTree((JObject)prop.Value); break;
+                }
+            }
+            return tree;
         }
 
         public JsonObject LoadModConfig(string filename)

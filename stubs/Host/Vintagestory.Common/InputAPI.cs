@@ -8,6 +8,8 @@ namespace Vintagestory.Common
     /// <summary>The client's hotkeys; Press(code) calls the handler set for it.</summary>
     public class InputAPI : IInputAPI
     {
+        /// <summary>The clipboard, kept in memory.</summary>
+        public string ClipboardText { get; set; }
         public Dictionary<string, HotKey> HotKeys { get; } = new Dictionary<string, HotKey>();
 
         /// <summary>The game's own movement controls are there from the start.</summary>

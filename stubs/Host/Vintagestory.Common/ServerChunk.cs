@@ -20,6 +20,9 @@ namespace Vintagestory.Common
         public void MarkModified() => Modified = true;
         public BlockEntity GetLocalBlockEntityAtBlockPos(Vintagestory.API.MathTools.BlockPos pos) => BlockEntities.TryGetValue(pos, out var be) ? be : null;
         public bool Disposed { get; set; }
+        public readonly System.Collections.Generic.Dictionary<string, byte[]> Moddata = new System.Collections.Generic.Dictionary<string, byte[]>();
+        public void SetModdata(string key, byte[] data) => Moddata[key] = data;
+        public byte[] GetModdata(string key) => Moddata.TryGetValue(key, out var d) ? d : null;
         public System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity> BlockEntities { get; } = new System.Collections.Generic.Dictionary<Vintagestory.API.MathTools.BlockPos, BlockEntity>();
     }
 
@@ -37,6 +40,7 @@ namespace Vintagestory.Common
         public int this[int index3d] { get => Blocks[index3d]; set => Blocks[index3d] = value; }
         public int GetFluid(int index3d) => Fluids[index3d];
         public void SetBlockAir(int index3d) => Blocks[index3d] = 0;
+        public void SetFluid(int index3d, int value) => Fluids[index3d] = value;
     }
 
     public class MapChunk : IServerMapChunk
@@ -44,6 +48,11 @@ namespace Vintagestory.Common
         public ushort[] WorldGenTerrainHeightMap { get; set; }
         public ushort[] RainHeightMap { get; set; }
         public int[] TopRockIdMap { get; set; }
+        public IMapRegion MapRegion { get; set; }
+        public int YMax { get; set; }
+        public readonly System.Collections.Generic.Dictionary<string, byte[]> Moddata = new System.Collections.Generic.Dictionary<string, byte[]>();
+        public byte[] GetModdata(string key) => Moddata.TryGetValue(key, out var d) ? d : null;
+        public void SetModdata(string key, byte[] data) => Moddata[key] = data;
         /// <summary>How often MarkFresh was called.</summary>
         public int FreshMarks;
         public void MarkFresh() => FreshMarks++;

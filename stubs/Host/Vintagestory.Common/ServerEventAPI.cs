@@ -59,6 +59,17 @@ namespace Vintagestory.Common
         public void ChunkColumnGeneration(ChunkColumnGenerationDelegate handler, EnumWorldGenPass pass, string forWorldType)
             => ChunkColumnGenerationHandlers.Add((handler, pass, forWorldType));
 
+        public event TrySpawnEntityDelegate OnTrySpawnEntity;
+
+        /// <summary>Asks every spawn handler; false when one of them refuses the spawn.</summary>
+        public bool TriggerTrySpawnEntity(IBlockAccessor blockAccessor, ref Vintagestory.API.Common.Entities.EntityProperties properties, Vintagestory.API.MathTools.Vec3d spawnPosition, long herdId)
+        {
+            if (OnTrySpawnEntity == null) return true;
+            foreach (TrySpawnEntityDelegate handler in OnTrySpawnEntity.GetInvocationList())
+                if (!handler(blockAccessor, ref properties, spawnPosition, herdId)) return false;
+            return true;
+        }
+
         public readonly List<(Action handler, string worldType)> InitWorldGeneratorHandlers = new List<(Action, string)>();
 
         public void InitWorldGenerator(Action handler, string forWorldType) => InitWorldGeneratorHandlers.Add((handler, forWorldType));

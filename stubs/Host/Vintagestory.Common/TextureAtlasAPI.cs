@@ -35,6 +35,7 @@ namespace Vintagestory.Common
         }
         public int GetRandomColor(int textureSubId) => -1;
         public int GetAverageColor(int textureSubId) => -1;
+        public int GetRandomColor(int textureSubId, int rndIndex) => -1;
         public int GetRandomColor(TextureAtlasPosition texPos, int rndIndex = -1) => -1;
         public bool GetOrInsertTexture(CompositeTexture ct, out int textureSubId, out TextureAtlasPosition texPos, float alphaTest = 0)
         {

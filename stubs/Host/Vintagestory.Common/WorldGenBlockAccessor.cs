@@ -17,6 +17,9 @@ namespace Vintagestory.Common
 
         public IWorldGenBlockAccessor GetBlockAccessor(bool updateHeightmap) => this;
 
+        /// <summary>Entities placed by world generation join the world at once.</summary>
+        public void AddEntity(Vintagestory.API.Common.Entities.Entity entity) => world.SpawnEntity(entity);
+
         public IMapChunk GetMapChunk(int chunkX, int chunkZ)
             => Columns.TryGetValue((chunkX, chunkZ), out var r) ? r.Chunks?.FirstOrDefault(c => c != null)?.MapChunk : null;
 

@@ -24,6 +24,20 @@ namespace Vintagestory.Common
         public int SeaLevel { get; private set; } = 110;
         public void SetSeaLevel(int seaLevel) => SeaLevel = seaLevel;
         public int RegionSize => 512;
+        public IServerChunk GetChunk(int chunkX, int chunkY, int chunkZ)
+        {
+            var columns = (world.Api as ServerCoreAPI)?.EventImpl.WorldgenBlockAccessor.Columns;
+            if (columns == null || !columns.TryGetValue((chunkX, chunkZ), out var r) || r.Chunks == null || chunkY < 0 || chunkY >= r.Chunks.Length) return null;
+            return r.Chunks[chunkY];
+        }
+        public System.Collections.Generic.Dictionary<long, IMapRegion> AllLoadedMapRegions { get; } = new System.Collections.Generic.Dictionary<long, IMapRegion>();
+        public Vintagestory.API.MathTools.Vec3i MapRegionPosFromIndex2D(long index)
+        {
+            long regionsX = MapSizeX / RegionSize;
+            return new Vintagestory.API.MathTools.Vec3i((int)(index % regionsX), 0, (int)(index / regionsX));
+        }
+        /// <summary>The stand-in keeps no light levels, so relighting has nothing to do.</summary>
+        public void FullRelight(Vintagestory.API.MathTools.BlockPos minPos, Vintagestory.API.MathTools.BlockPos maxPos) { }
         public int Seed => SaveGameImpl.Seed;
         public int GetBlockId(AssetLocation name) => world.GetBlock(name)?.BlockId ?? 0;
     }

@@ -6,6 +6,7 @@ namespace Vintagestory.Common
     public class WorldPlayerData : IWorldPlayerData
     {
         public string PlayerUID { get; set; }
+        public EntityControls EntityControls { get; set; } = new EntityControls();
         public EnumGameMode CurrentGameMode { get; set; } = EnumGameMode.Survival;
         public bool FreeMove { get; set; }
         public bool NoClip { get; set; }

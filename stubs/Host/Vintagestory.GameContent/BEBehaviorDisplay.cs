@@ -129,6 +129,9 @@ namespace Vintagestory.GameContent
             return mesh;
         }
 
+        /// <summary>The texture particles of the block take their colour from: the block's own.</summary>
+        public int GetParticleColorTextureSubId() => Block?.TextureSubIdForBlockColor ?? -1;
+
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
             if (Api?.Side == EnumAppSide.Server) inventory.DropAll(Pos.ToVec3d().Add(0.5, 0.5, 0.5));

@@ -44,6 +44,16 @@ namespace Vintagestory.GameContent
         protected Shape nowTesselatingShape;
 
         /// <summary>The cached mesh of a shown stack, or null.</summary>
+        protected MeshData getMesh(ItemSlot slot) => slot?.Itemstack == null ? null : getMesh(slot.Itemstack);
+        /// <summary>The stack's plain mesh: its item or block tesselated (client), not cached.</summary>
+        protected MeshData getDefaultMesh(ItemStack stack)
+        {
+            if (capi == null || stack == null) return null;
+            MeshData mesh;
+            if (stack.Item != null) capi.Tesselator.TesselateItem(stack.Item, out mesh);
+            else capi.Tesselator.TesselateBlock(stack.Block, out mesh);
+            return mesh;
+        }
         protected MeshData getMesh(ItemStack stack) => MeshCache.TryGetValue(getMeshCacheKey(stack), out var mesh) ? mesh : null;
 
         /// <summary>The mesh of the stack shown in that slot: cached, else the item's (client) tesselated and cached.</summary>

@@ -31,12 +31,15 @@ namespace Vintagestory.GameContent
             return index >= 0 && index < inventory.Count ? inventory[index] : null;
         }
 
-        /// <summary>A click on the stored stacks: with something held one item is laid into the clicked slot (onto the
-        /// same kind); with an empty hand the slot's stack is taken.</summary>
+        /// <summary>A click on the stored stacks: a stored collectible (or its behaviour) that handles clicks while contained
+        /// gets it first; else with something held one item is laid into the clicked slot (onto the same kind), and with an
+        /// empty hand the slot's stack is taken.</summary>
         public virtual bool OnPlayerInteractStart(IPlayer player, BlockSelection bs)
         {
             var held = player.InventoryManager.ActiveHotbarSlot;
             var slot = GetSlotAt(bs) ?? inventory[0];
+            var contained = slot.Itemstack?.Collectible.GetCollectibleInterface<IContainedInteractable>();
+            if (contained != null && contained.OnContainedInteractStart(this, slot, player, bs)) return true;
             if (held == null || held.Empty)
             {
                 if (slot.Empty || !player.InventoryManager.TryGiveItemstack(slot.Itemstack.Clone())) return false;

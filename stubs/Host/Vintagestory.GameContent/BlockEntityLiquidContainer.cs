@@ -8,5 +8,7 @@ namespace Vintagestory.GameContent
     {
         protected InventoryGeneric inventory;
         public override InventoryBase Inventory => inventory;
+        /// <summary>The placed container's turn about Y, in radians.</summary>
+        public float MeshAngle;
     }
 }

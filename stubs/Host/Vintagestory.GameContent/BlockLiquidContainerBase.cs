@@ -21,6 +21,20 @@ namespace Vintagestory.GameContent
         }
 
         /// <summary>Takes up to quantityItems of the liquid out of the container stack; null when it is empty.</summary>
+        /// <summary>The liquid of the placed container at that position, or null.</summary>
+        public ItemStack GetContent(BlockPos pos) => (api?.World.BlockAccessor.GetBlockEntity(pos) as BlockEntityContainer)?.Inventory?[GetContainerSlotId(pos)]?.Itemstack;
+        public virtual int GetContainerSlotId(BlockPos pos) => 0;
+
+        /// <summary>Takes up to quantityItems of the liquid out of the placed container at that position.</summary>
+        public ItemStack TryTakeContent(BlockPos pos, int quantityItems)
+        {
+            var slot = (api?.World.BlockAccessor.GetBlockEntity(pos) as BlockEntityContainer)?.Inventory?[GetContainerSlotId(pos)];
+            if (slot?.Itemstack == null) return null;
+            var taken = slot.TakeOut(quantityItems);
+            slot.MarkDirty();
+            return taken;
+        }
+
         public virtual ItemStack TryTakeContent(ItemStack containerStack, int quantityItems)
         {
             var content = GetContent(containerStack);
@@ -31,6 +45,14 @@ namespace Vintagestory.GameContent
             SetContents(containerStack, content.StackSize > 0 ? new[] { content } : new ItemStack[0]);
             return taken;
         }
+
+        /// <summary>Puts the liquid into the container stack as its only content (none when null).</summary>
+        public void SetContent(ItemStack containerStack, ItemStack content) => SetContents(containerStack, content == null ? new ItemStack[0] : new[] { content });
+
+        public virtual bool AllowHeldLiquidTransfer => Attributes?["allowHeldLiquidTransfer"].AsBool(true) ?? true;
+
+        /// <summary>Whether the container is open at the top (liquid can be poured in or scooped).</summary>
+        public virtual bool IsTopOpened => Attributes?["isTopOpened"].AsBool(true) ?? true;
 
         /// <summary>Litres of liquid in the container stack.</summary>
         public float GetCurrentLitres(ItemStack containerStack)
@@ -89,6 +111,34 @@ namespace Vintagestory.GameContent
         protected float capacityLitresFromAttributes = 10;
         /// <summary>The right-click hints of the container.</summary>
         protected Vintagestory.API.Common.WorldInteraction[] interactions = new Vintagestory.API.Common.WorldInteraction[0];
+
+        public enum EnumLiquidDirection { Fill, Pour }
+
+        /// <summary>Splits one container off a held stack of several, runs the action on it and puts it back (or gives it to the player); returns what the action moved.</summary>
+        public int SplitStackAndPerformAction(Vintagestory.API.Common.Entities.Entity byEntity, ItemSlot slot, System.Func<ItemStack, int> action)
+        {
+            if (slot?.Itemstack == null) return 0;
+            if (slot.Itemstack.StackSize == 1) { int n = action(slot.Itemstack); slot.MarkDirty(); return n; }
+            var single = slot.Itemstack.Clone();
+            single.StackSize = 1;
+            int moved = action(single);
+            if (moved > 0)
+            {
+                slot.TakeOut(1);
+                if (!((byEntity as EntityPlayer)?.Player?.InventoryManager.TryGiveItemstack(single, true) ?? false)) byEntity?.World.SpawnItemEntity(single, byEntity.Pos.XYZ);
+                slot.MarkDirty();
+            }
+            return moved;
+        }
+
+        /// <summary>The sound of liquid moved into (Fill) or out of (Pour) a container.</summary>
+        protected void DoLiquidMovedEffects(IPlayer player, ItemStack contentStack, int moved, EnumLiquidDirection dir)
+        {
+            if (player == null || contentStack == null) return;
+            var props = GetContainableProps(contentStack);
+            var sound = dir == EnumLiquidDirection.Fill ? props?.FillSound : props?.PourSound;
+            if (sound != null) api?.World.PlaySoundAt(sound, player.Entity, player, true, 16, 1);
+        }
 
         public virtual float TransferSizeLitres => Attributes?["transferSizeLitres"].AsFloat(1) ?? 1;
         public virtual float CapacityLitres => Attributes?["capacityLitres"].AsFloat(capacityLitresFromAttributes) ?? capacityLitresFromAttributes;

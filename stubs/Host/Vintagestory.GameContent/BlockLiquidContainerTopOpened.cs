@@ -10,6 +10,9 @@ namespace Vintagestory.GameContent
         protected string meshRefsCacheKey => Code + "meshRefs";
         /// <summary>Shapes of the empty container and of its opaque or liquid content (attributes "emptyShape", "opaqueContentShape", "liquidContentShape").</summary>
         protected AssetLocation emptyShapeLoc, contentShapeLoc, liquidContentShapeLoc;
+        /// <summary>How far the content's surface rises per litre, and at most.</summary>
+        protected float liquidYTranslatePerLitre = 0.05f;
+        protected float liquidMaxYTranslate = 0.4f;
 
         public override void OnLoaded(ICoreAPI api)
         {

@@ -8,5 +8,8 @@ namespace Vintagestory.GameContent
     public class BlockMultiblock : Block
     {
         public Vec3i Offset;
+        /// <summary>Leads from this cell back to the main block.</summary>
+        public Vec3i OffsetInv => new Vec3i(-Offset.X, -Offset.Y, -Offset.Z);
+        public BlockPos GetControlBlockPos(BlockPos pos) => pos.AddCopy(OffsetInv);
     }
 }

@@ -8,6 +8,8 @@ namespace Vintagestory.GameContent
     {
         /// <summary>Puts up to desiredLitres of the liquid into the container stack; returns the items moved.</summary>
         float CapacityLitres { get; }
+        /// <summary>Whether liquid may be poured into it while held.</summary>
+        bool AllowHeldLiquidTransfer => true;
         float TransferSizeLitres { get; }
         int TryPutLiquid(ItemStack containerStack, ItemStack liquidStack, float desiredLitres);
     }

@@ -14,6 +14,9 @@ namespace Vintagestory.GameContent
     {
         /// <summary>How many litres one pour moves.</summary>
         float TransferSizeLitres { get; }
+        float CapacityLitres { get; }
+        /// <summary>Whether liquid may be poured from it while held.</summary>
+        bool AllowHeldLiquidTransfer => true;
         /// <summary>Takes up to quantityItems of the liquid out of the container stack.</summary>
         ItemStack TryTakeContent(ItemStack containerStack, int quantityItems);
     }

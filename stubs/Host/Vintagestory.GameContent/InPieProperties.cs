@@ -7,5 +7,7 @@ namespace Vintagestory.GameContent
         public string Texture;
         public EnumPiePartType PartType;
         public bool AllowMixing = true;
+        /// <summary>The codes of fillings this one may be mixed with.</summary>
+        public string[] MixingCodes;
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
 
 namespace Vintagestory.GameContent
 {
@@ -14,6 +15,13 @@ namespace Vintagestory.GameContent
     public class InventorySmelting : InventoryBase, ISlotProvider
     {
         ItemSlot[] slots;
+
+        /// <summary>The firepit's position, for its room and climate.</summary>
+        public BlockPos pos;
+        /// <summary>How many litres each cooking slot of a cooking container holds.</summary>
+        public float CookingSlotCapacityLitres = 6;
+        /// <summary>The input slot holds a cooking container (a pot), whose contents go in the cooking slots.</summary>
+        public bool HaveCookingContainer => slots[1].Itemstack?.Collectible is BlockCookingContainer;
 
         public InventorySmelting(string inventoryID, ICoreAPI api) : base(inventoryID, api)
         {

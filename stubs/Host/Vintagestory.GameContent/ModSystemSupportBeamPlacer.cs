@@ -18,6 +18,11 @@ namespace Vintagestory.GameContent
         }
 
         /// <summary>The beams of the chunk holding pos, or null when none was ever placed there.</summary>
+        /// <summary>Beam meshes are not made by the stand-in (no rendering), so there are none.</summary>
+        public Vintagestory.API.Client.MeshData[] getOrCreateBeamMeshes(Vintagestory.API.Common.Block block, bool isRope, Vintagestory.API.Client.ITexPositionSource texSource, string texSourceKey) => null;
+
+        public static Vintagestory.API.Client.MeshData generateMesh(Vec3f start, Vec3f end, BlockFacing facing, Vintagestory.API.Client.MeshData[] origMeshes) => null;
+
         public SupportBeamsData GetSbData(BlockPos pos) => byChunk.TryGetValue(ChunkOf(pos.X, pos.InternalY, pos.Z), out var data) ? data : null;
 
         public void OnBeamAdded(Vec3d start, Vec3d end)

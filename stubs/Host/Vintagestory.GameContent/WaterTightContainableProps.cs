@@ -5,6 +5,10 @@ namespace Vintagestory.GameContent
     public class WaterTightContainableProps
     {
         public float ItemsPerLitre = 1f;
+        /// <summary>Whether a liquid container may hold it.</summary>
+        public bool Containable = true;
+        public Vintagestory.API.Common.AssetLocation FillSound = new Vintagestory.API.Common.AssetLocation("sounds/effect/water-fill");
+        public Vintagestory.API.Common.AssetLocation PourSound = new Vintagestory.API.Common.AssetLocation("sounds/effect/water-pour");
         /// <summary>The liquid's texture inside a container.</summary>
         public Vintagestory.API.Client.CompositeTexture Texture;
         public int GlowLevel;

@@ -5,11 +5,12 @@ using Vintagestory.API.Common;
 namespace Vintagestory.ServerMods.NoObf
 {
     /// <summary>One landform: its noise octaves and its height thresholds by terrain height.</summary>
-    public class LandformVariant
+    public class LandformVariant : WorldPropertyVariant
     {
-        public string Code;
         public int index;
         public bool UseClimateMap;
+        public float Weight = 1;
+        public float Chance;
         public float MinTemp = -50, MaxTemp = 50, MinRain, MaxRain = 255;
         public double[] TerrainOctaves = new double[0];
         public double[] TerrainOctaveThresholds = new double[0];
@@ -19,10 +20,10 @@ namespace Vintagestory.ServerMods.NoObf
         public LandformVariant[] Mutations = new LandformVariant[0];
 
         /// <summary>Lerps the key thresholds over the map height into one threshold per block height.</summary>
-        public void Init(Vintagestory.API.Server.ICoreServerAPI api, int index)
+        public void Init(Vintagestory.API.Server.IWorldManagerAPI worldManager, int index)
         {
             this.index = index;
-            int mapheight = api.WorldManager.MapSizeY;
+            int mapheight = worldManager.MapSizeY;
             TerrainYThresholds = new float[mapheight];
             for (int y = 0; y < mapheight; y++)
             {
@@ -37,7 +38,7 @@ namespace Vintagestory.ServerMods.NoObf
                         break;
                     }
                 }
-                TerrainYThresholds[y] = 1 - th;
+                TerrainYThresholds[y] = 1 - 2 * th;
             }
         }
     }

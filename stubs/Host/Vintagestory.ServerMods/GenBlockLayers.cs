@@ -20,6 +20,8 @@ namespace Vintagestory.ServerMods
             mapheight = api.WorldManager.MapSizeY;
             rnd = new LCGRandom(api.WorldManager.Seed);
             blockLayerConfig = BlockLayerConfig.GetInstance(api);
+            distort2dx = new SimplexNoise(new double[] { 14, 9, 6, 3 }, new double[] { 1 / 100.0, 1 / 50.0, 1 / 25.0, 1 / 12.5 }, api.WorldManager.Seed + 20980);
+            distort2dz = new SimplexNoise(new double[] { 14, 9, 6, 3 }, new double[] { 1 / 100.0, 1 / 50.0, 1 / 25.0, 1 / 12.5 }, api.WorldManager.Seed + 20981);
             api.Event.ChunkColumnGeneration(OnChunkColumnGeneration, EnumWorldGenPass.Terrain, "standard");
         }
 
