@@ -7,8 +7,8 @@ namespace IndustrialStory;
 public class IndustrialStoryPatches : ModSystem
 {
     /// <summary>
-    /// A single instance per mod system, so patches are applied only once even if Start runs more
-    /// than once.
+    /// Patches are applied only once per process: Start may run more than once, and the server's and
+    /// the client's mod systems share one process (a second PatchAll would run every patch twice).
     /// </summary>
     private Harmony _patcher;
     public static ICoreServerAPI _api;
@@ -19,7 +19,7 @@ public class IndustrialStoryPatches : ModSystem
     {
         base.Start(api);
 
-        if (_patcher == null)
+        if (_patcher == null && !Harmony.HasAnyPatches(Mod.Info.ModID))
         {
             _patcher = new Harmony(Mod.Info.ModID);
             _patcher.PatchAll(typeof(IndustrialStoryPatches).Assembly);
