@@ -90,6 +90,7 @@ public static class BnbRegistrations
         api.RegisterBlockClass(nameof(BlockWallDisplayCase), typeof(BlockWallDisplayCase));
         api.RegisterBlockClass(nameof(BlockWallPlanter), typeof(BlockWallPlanter));
         api.RegisterBlockClass(nameof(BlockAnvilMount), typeof(BlockAnvilMount));
+        api.RegisterBlockClass(nameof(BlockWallHook), typeof(BlockWallHook));
         // Uses a fixed name rather than nameof, so JSON that refers to this block class does not
         // depend on the C# class name.
         api.RegisterBlockClass("AlteVikDisplayRack", typeof(BlockAccessoryDisplayRack));
@@ -133,6 +134,7 @@ public static class BnbRegistrations
         api.RegisterBlockEntityClass(nameof(BlockEntityWallDisplayCase), typeof(BlockEntityWallDisplayCase));
         api.RegisterBlockEntityClass(nameof(BlockEntityWallPlanter), typeof(BlockEntityWallPlanter));
         api.RegisterBlockEntityClass(nameof(BlockEntityAnvilMount), typeof(BlockEntityAnvilMount));
+        api.RegisterBlockEntityClass(nameof(BlockEntityWallHook), typeof(BlockEntityWallHook));
         // Shares its name with the block class above; block and entity class names are looked up
         // in separate registries.
         api.RegisterBlockEntityClass("AlteVikDisplayRack", typeof(BlockEntityAccessoryDisplayRack));

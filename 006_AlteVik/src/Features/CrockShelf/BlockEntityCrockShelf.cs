@@ -3,7 +3,6 @@ namespace AlteVik.Features.CrockShelf;
 using System;
 using System.Text;
 using AlteVik.Core;
-using AlteVik.Shared.Constants;
 using AlteVik.Shared.Util;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -6,7 +6,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using AlteVik.Features.ClaymakersBench;
-using AlteVik.Features.SeasoningStorage;
 using AlteVik.Features.BakeryDisplayLadder;
 using AlteVik.Features.MushroomBaskets;
 using AlteVik.Features.ProduceBin;

@@ -356,7 +356,7 @@ namespace AlteVik.Features.IngotDisplay
             if (resolvedCustomShape != null)
             {
                 var cacheKey = "displayedShape-" + resolvedCustomShape;
-                meshData = ObjectCacheUtil.GetOrCreate(capi, cacheKey, () => capi.TesselatorManager.CreateMesh("displayed item shape", resolvedCustomShape, new TextureSourceBuilder((shape, name) => new ContainedTextureSource(capi, capi.BlockTextureAtlas, shape.Textures, $"For displayed item {stack.Collectible.Code}"), null), null));
+                meshData = ObjectCacheUtil.GetOrCreate(capi, cacheKey, () => capi.TesselatorManager.CreateMesh("displayed item shape", resolvedCustomShape, new TextureSourceBuilder((shape, name) => new ContainedTextureSource(capi, capi.BlockTextureAtlas, shape.Textures, $"For displayed item {stack.Collectible.Code}")), null));
             }
             else
             {

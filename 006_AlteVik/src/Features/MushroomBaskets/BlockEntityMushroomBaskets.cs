@@ -529,7 +529,7 @@ namespace AlteVik.Features.MushroomBaskets
 
         private float GetTargetPerishRate()
         {
-            var configured = Core.CoreModSystem.ServerConfig.MushroomBasketsPerishMultiplier;
+            var configured = AlteVik.Core.CoreModSystem.ServerConfig.MushroomBasketsPerishMultiplier;
             // Without an API there is no position to read the container's base rate from, so the
             // rate comes from config alone.
             if (Api == null)

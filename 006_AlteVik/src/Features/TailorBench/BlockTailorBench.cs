@@ -126,7 +126,7 @@ public sealed class BlockTailorBench : BlockGeneric, IMultiBlockColSelBoxes, IMu
         var leatherMaterialStacks = BuildPreviewStacks( api, IsLeatherMaterialPreview, MaterialSlotCount );
         // This list is cached per asset domain, so every tailor bench block shares one array.
         this.interactions =
-            ObjectCacheUtil.GetOrCreate( api, domain + "-tailorbench-interactions", () =>
+            ObjectCacheUtil.GetOrCreate<WorldInteraction[]>( api, domain + "-tailorbench-interactions", () =>
             [
                 new WorldInteraction
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using AlteVik.Features.Storage;
 using AlteVik.Shared.Util;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;

@@ -57,7 +57,7 @@ public static class BlockBoxUtil
             Z2 = Math.Max(z1, z2) / 16f,
         };
 
-    public static CuboidfWithId CloneBox(CuboidfWithId source)
+    public static CuboidfWithId CloneBox(this CuboidfWithId source)
         => new()
         {
             Id = source.Id,
@@ -94,7 +94,7 @@ public static class BlockBoxUtil
         return clone;
     }
 
-    public static CuboidfWithId ShiftBox(CuboidfWithId source, float zOffset)
+    public static CuboidfWithId ShiftBox(this CuboidfWithId source, float zOffset)
     {
         CuboidfWithId clone = CloneBox(source);
         clone.Z1 += zOffset;
@@ -106,7 +106,7 @@ public static class BlockBoxUtil
     /// Each turn maps (x, z) to (1 - z, x) inside the unit block. The modulo keeps the turn count
     /// in 0..3 for negative inputs too, e.g. -1 becomes 3.
     /// </summary>
-    public static Cuboidf RotateBox(Cuboidf source, int quarterTurnsClockwise)
+    public static Cuboidf RotateBox(this Cuboidf source, int quarterTurnsClockwise)
     {
         Cuboidf box = source.Clone();
         int turns = ((quarterTurnsClockwise % 4) + 4) % 4;
@@ -127,7 +127,7 @@ public static class BlockBoxUtil
         return box;
     }
 
-    public static CuboidfWithId RotateBox(CuboidfWithId source, int quarterTurnsClockwise)
+    public static CuboidfWithId RotateBox(this CuboidfWithId source, int quarterTurnsClockwise)
     {
         Cuboidf rotated = RotateBox((Cuboidf)source, quarterTurnsClockwise);
         return new CuboidfWithId
@@ -153,12 +153,12 @@ public static class BlockBoxUtil
         return rotated;
     }
 
-    public static Cuboidf[] OffsetBoxes(Cuboidf[] source, Vec3i offset)
+    public static Cuboidf[] OffsetBoxes(this Cuboidf[] source, Vec3i offset)
     {
         return OffsetBoxes(source, offset.X, offset.Y, offset.Z);
     }
 
-    public static Cuboidf[] OffsetBoxes(Cuboidf[] source, float x, float y, float z)
+    public static Cuboidf[] OffsetBoxes(this Cuboidf[] source, float x, float y, float z)
     {
         var boxes = new Cuboidf[source.Length];
         for (int i = 0; i < source.Length; i++)
@@ -174,7 +174,7 @@ public static class BlockBoxUtil
     /// Steps the other way from RotateBox, (x, z) to (z, 1 - x), so it undoes the same number of
     /// RotateBox turns.
     /// </summary>
-    public static Vec3d RotatePointToNorth(Vec3d point, int quarterTurnsClockwise)
+    public static Vec3d RotatePointToNorth(this Vec3d point, int quarterTurnsClockwise)
     {
         int turns = ((quarterTurnsClockwise % 4) + 4) % 4;
         double x = point.X;
@@ -190,7 +190,7 @@ public static class BlockBoxUtil
         return new Vec3d(x, point.Y, z);
     }
 
-    public static bool Contains(Cuboidf box, Vec3d point)
+    public static bool Contains(this Cuboidf box, Vec3d point)
     {
         // Bounds are inclusive on every face, so points on the box surface count as inside.
         return point.X >= box.X1 && point.X <= box.X2

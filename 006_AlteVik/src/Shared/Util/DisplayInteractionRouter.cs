@@ -16,11 +16,18 @@ public static class DisplayInteractionRouter
         BlockSelection blockSel,
         Func<BlockSelection, string> selectionIdResolver,
         out bool result,
-        bool skipClientSide = true)
+        bool skipClientSide = true,
+        bool allowPlainClickStorageFallback = false,
+        bool closeOnEmpty = false)
     {
         result = false;
 
         string selectionId = selectionIdResolver(blockSel);
+        // A plain click that no display id resolves for falls back to the clicked box's own id.
+        if (string.IsNullOrWhiteSpace(selectionId) && allowPlainClickStorageFallback)
+        {
+            selectionId = blockSel.SelectionBoxId;
+        }
         if (string.IsNullOrWhiteSpace(selectionId))
         {
             return false;
@@ -48,7 +55,9 @@ public static class DisplayInteractionRouter
         EnumHandling handling = EnumHandling.PassThrough;
         result = behavior.OnBlockInteractStart(world, player, overriddenSel, ref handling);
         // Returns true only when the display behaviour actually handled the click; result carries
-        // its own return value.
-        return handling != EnumHandling.PassThrough;
+        // its own return value. With closeOnEmpty an empty-handed click on an empty display slot
+        // ends there too.
+        return handling != EnumHandling.PassThrough
+            || (closeOnEmpty && (player?.InventoryManager?.ActiveHotbarSlot?.Empty ?? true));
     }
 }

@@ -63,6 +63,41 @@ internal static class DisplayMeshFactory
     }
 
     /// <summary>
+    /// With no custom builder; initializeMesh gets each new mesh.
+    /// </summary>
+    public static MeshData GetOrCreate(
+        ICoreClientAPI capi,
+        Block ownerBlock,
+        BlockPos pos,
+        IDictionary<string, MeshData> meshCache,
+        ItemSlot slot,
+        int slotIndex,
+        string cacheKey,
+        string contentLabel,
+        Action<ItemSlot, MeshData> initializeMesh)
+        => GetOrCreate(capi, ownerBlock, pos, meshCache, slot, slotIndex, cacheKey, contentLabel, null, initializeMesh);
+
+    /// <summary>
+    /// With no custom builder; each new mesh gets adjustRotationAndOrigin, then adjustMesh.
+    /// </summary>
+    public static MeshData GetOrCreate(
+        ICoreClientAPI capi,
+        Block ownerBlock,
+        BlockPos pos,
+        IDictionary<string, MeshData> meshCache,
+        ItemSlot slot,
+        int slotIndex,
+        string cacheKey,
+        string label,
+        Action<ItemSlot, MeshData>? adjustRotationAndOrigin,
+        Action<ItemSlot, MeshData>? adjustMesh)
+        => GetOrCreate(capi, ownerBlock, pos, meshCache, slot, slotIndex, cacheKey, label, null, (itemSlot, mesh) =>
+        {
+            adjustRotationAndOrigin?.Invoke(itemSlot, mesh);
+            adjustMesh?.Invoke(itemSlot, mesh);
+        });
+
+    /// <summary>
     /// Prefers the contained-mesh key so variants of one item code can get separate meshes, then
     /// the item code, then the caller's fallback.
     /// </summary>

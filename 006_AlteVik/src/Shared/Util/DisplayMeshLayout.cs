@@ -145,30 +145,30 @@ internal static class DisplayMeshLayout
 
     public static void AddAnchoredMeshOnSurface(
         ITerrainMeshPool mesher,
-        MeshData mesh,
-        DisplayMeshBounds alignmentBounds,
-        float facingRotationDeg,
+        MeshData sourceMesh,
+        DisplayMeshBounds bounds,
+        float blockYRotation,
         float anchorX,
-        float anchorY,
+        float floorY,
         float anchorZ,
-        float offsetX,
-        float offsetY,
-        float offsetZ,
+        float localXOffset,
+        float localYOffset,
+        float localZOffset,
         float surfacePitchDeg,
         float yawDeg,
         float pitchDeg,
         float rollDeg,
         float scale)
     {
-        mesher.AddMeshData(mesh, BuildAnchoredSurfaceMatrix(
-            alignmentBounds,
-            facingRotationDeg,
+        mesher.AddMeshData(sourceMesh, BuildAnchoredSurfaceMatrix(
+            bounds,
+            blockYRotation,
             anchorX,
-            anchorY,
+            floorY,
             anchorZ,
-            offsetX,
-            offsetY,
-            offsetZ,
+            localXOffset,
+            localYOffset,
+            localZOffset,
             surfacePitchDeg,
             yawDeg,
             pitchDeg,
@@ -201,6 +201,16 @@ internal static class DisplayMeshLayout
             .RotateZDeg(rollDeg)
             .Scale(scale, scale, scale)
             .Translate(-alignmentBounds.CenterX, -alignmentBounds.MinY, -alignmentBounds.CenterZ);
+    }
+
+    /// <summary>
+    /// Puts the mesh's base centre at the target point, unturned and unscaled.
+    /// </summary>
+    public static Matrixf BuildAnchoredMatrix(DisplayMeshBounds bounds, float targetY, float targetCenterX, float targetCenterZ)
+    {
+        return new Matrixf()
+            .Translate(targetCenterX, targetY, targetCenterZ)
+            .Translate(-bounds.CenterX, -bounds.MinY, -bounds.CenterZ);
     }
 
     public static Matrixf BuildAnchoredSurfaceMatrix(

@@ -116,6 +116,41 @@ internal static class DisplayPileLayout
         return poses;
     }
 
+    /// <summary>
+    /// The same pile for callers that name the tray and spread values. Offsets are from the box
+    /// centre when centerAnchoredOffsets, else from the box's own origin; forceUpsideDown turns each
+    /// item over.
+    /// </summary>
+    public static DisplayPilePose[] GenerateOrganicPile(
+        Cuboidf sourceBox,
+        DisplayMeshBounds bounds,
+        string? itemKey,
+        int itemCount,
+        int actualCount,
+        int itemsPerVisualPile,
+        float uniformBaseScale,
+        float trayInsetX,
+        float trayInsetZ,
+        float separationMultiplier,
+        float baseRise,
+        float stackRise,
+        bool centerAnchoredOffsets,
+        bool forceUpsideDown,
+        float neutralShapeClassScale)
+    {
+        DisplayPilePose[] poses = GenerateOrganicPile(sourceBox, bounds, itemKey, itemCount, actualCount, itemsPerVisualPile, uniformBaseScale,
+            trayInsetX, trayInsetZ, separationMultiplier, baseRise, stackRise, layoutBaseScale: neutralShapeClassScale);
+        float shiftX = centerAnchoredOffsets ? 0f : (sourceBox.X1 + sourceBox.X2) * 0.5f;
+        float shiftZ = centerAnchoredOffsets ? 0f : (sourceBox.Z1 + sourceBox.Z2) * 0.5f;
+        for (int i = 0; i < poses.Length; i++)
+        {
+            DisplayPilePose p = poses[i];
+            poses[i] = new DisplayPilePose(p.OffsetX + shiftX, p.OffsetY, p.OffsetZ + shiftZ, p.YawDeg, p.PitchDeg, forceUpsideDown ? NormalizeAngle(p.RollDeg + 180f) : p.RollDeg, p.Scale);
+        }
+
+        return poses;
+    }
+
     private static void GetFrontToBackLayerOffset(
         int layerOffset,
         int layerVisibleCount,

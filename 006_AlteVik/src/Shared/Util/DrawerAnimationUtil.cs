@@ -93,7 +93,7 @@ internal static class DrawerAnimationUtil
         if (previousFrame == nextFrame) return (float)previous.OffsetZ!.Value;
 
         float from = (float)previous.OffsetZ!.Value;
-        float to = (float)(next.OffsetZ?.Value ?? from);
+        float to = (float)(next.OffsetZ ?? from);
         float interpolation = GameMath.Clamp(
             (currentFrame - previousFrame) / (float)(nextFrame - previousFrame),
             0f,

@@ -159,11 +159,11 @@ internal sealed class MellariaBlockVariantMeshCache
         ICoreClientAPI capi,
         Block block,
         BlockPos pos,
-        bool dirty)
+        bool forceRebuild = false)
     {
         var expectedCacheKey = GetCacheKey(block);
-        // The key comparison catches a changed variant even when the caller does not pass dirty.
-        if (!dirty && mesh != null && cacheKey == expectedCacheKey)
+        // The key comparison catches a changed variant even when the caller does not pass forceRebuild.
+        if (!forceRebuild && mesh != null && cacheKey == expectedCacheKey)
         {
             return mesh;
         }

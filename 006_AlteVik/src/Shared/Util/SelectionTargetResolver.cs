@@ -26,9 +26,10 @@ namespace AlteVik.Shared.Util
 
         /// <summary>
         /// Returns null when the controller is more than maxOffset blocks away on any axis, so
-        /// distant or unrelated blocks are not redirected.
+        /// distant or unrelated blocks are not redirected. Unless flippable, a mirrored layout (the
+        /// controller on the negative side of the selection) is not redirected either.
         /// </summary>
-        public static BlockSelection NormalizeToController(BlockSelection blockSel, BlockPos controllerPos, int maxOffset = 1)
+        public static BlockSelection NormalizeToController(BlockSelection blockSel, BlockPos controllerPos, int maxOffset = 1, bool flippable = true)
         {
             if (blockSel.Position.Equals(controllerPos))
             {
@@ -40,7 +41,8 @@ namespace AlteVik.Shared.Util
             int dz = controllerPos.Z - blockSel.Position.Z;
             if (System.Math.Abs(dx) > maxOffset ||
                 System.Math.Abs(dy) > maxOffset ||
-                System.Math.Abs(dz) > maxOffset)
+                System.Math.Abs(dz) > maxOffset ||
+                (!flippable && (dx < 0 || dy < 0 || dz < 0)))
             {
                 return null;
             }

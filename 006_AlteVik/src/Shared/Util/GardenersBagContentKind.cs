@@ -1,0 +1,9 @@
+namespace AlteVik.Shared.Util;
+
+public enum GardenersBagContentKind
+{
+    None,
+    Grain,
+    Flour,
+    Fertilizer
+}

@@ -1,0 +1,640 @@
+using System.IO;
+using System.Linq;
+using AlteVik.Core;
+using AlteVik.Features.IngotDisplay;
+using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P006
+{
+    public class P006AlteVikTests
+    {
+        static readonly BlockPos Pos = new BlockPos(10, 5, 10);
+
+        static GameHost Start(System.Action<GameHost> beforeStart = null) => TestHost.Start(typeof(CoreModSystem), "006_AlteVik", beforeStart);
+
+        [Fact]
+        public void StartRegistersTheWallHookAndImportsTheLibraryIngotCapacity()
+        {
+            using var host = Start(h =>
+            {
+                Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig"));
+                File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "selvario.server.json"), "{ \"IngotDisplaySlotCapacity\": 7 }");
+            });
+
+            Assert.Equal("BlockWallHook", host.Server.ClassRegistry.GetBlockClass("BlockWallHook")?.Name);
+            Assert.NotNull(host.Client.ClassRegistry.GetBlockEntity("BlockEntityWallHook"));
+            Assert.Equal("BlockAccessoryDisplayRack", host.Server.ClassRegistry.GetBlockClass("AlteVikDisplayRack")?.Name);
+            Assert.Equal(7, CoreModSystem.ServerConfig.IngotDisplaySlotCapacity);
+            // The config is written back with the imported value.
+            Assert.Contains("\"IngotDisplaySlotCapacity\": 7", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", "altevik.server.json")));
+        }
+
+        [Fact]
+        public void JoiningPlayerGetsTheServerConfig()
+        {
+            using var host = Start();
+            var loaded = CoreModSystem.ServerConfig;
+
+            host.Join("Tom");
+
+            // The client's copy is replaced by the one the server sent.
+            Assert.NotSame(loaded, CoreModSystem.ServerConfig);
+            Assert.Equal(loaded.IngotDisplaySlotCapacity, CoreModSystem.ServerConfig.IngotDisplaySlotCapacity);
+        }
+
+        [Fact]
+        public void AssetsFinalizeGivesAlteVikBlocksPriorityAndMergesTabsWithSameStacks()
+        {
+            Block shelf = null, plank = null;
+            using var host = Start(h =>
+            {
+                JsonItemStack Stack() => new JsonItemStack { Type = EnumItemClass.Block, Code = new AssetLocation("altevik:gemshelf-north") };
+                shelf = h.Server.WorldImpl.AddBlock(new Block
+                {
+                    Code = new AssetLocation("altevik", "gemshelf-north"),
+                    CreativeInventoryStacks = new[]
+                    {
+                        new CreativeTabAndStackList { Tabs = new[] { "altevik" }, Stacks = new[] { Stack() } },
+                        new CreativeTabAndStackList { Tabs = new[] { "decorative", "altevik" }, Stacks = new[] { Stack() } },
+                    }
+                });
+                plank = h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", "planks-oak") });
+            });
+
+            Assert.True(shelf.PlacedPriorityInteract);
+            Assert.False(plank.PlacedPriorityInteract);
+            var merged = Assert.Single(shelf.CreativeInventoryStacks);
+            Assert.Equal(new[] { "altevik", "decorative" }, merged.Tabs);
+        }
+
+        [Fact]
+        public void TransformEditorGetsAndSetsTheHeldItemsCustomTransform()
+        {
+            using var host = Start();
+            host.Join("Tom");
+            var tool = host.Client.WorldImpl.AddItem(new Item
+            {
+                Code = new AssetLocation("game:axe-copper"),
+                Attributes = JsonObject.FromJson("{ onToolDisplayTransform: { translation: { x: 0.25, y: 0, z: 0 } } }")
+            });
+            host.Client.WorldImpl.Player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(tool);
+
+            Assert.Contains(GuiDialogTransformEditor.extraTransforms, t => t.AttributeName == "onToolDisplayTransform");
+            var get = new TreeAttribute();
+            get.SetString("target", "onToolDisplayTransform");
+            host.Client.Event.PushEvent("ongettransform", get);
+            Assert.Equal(0.25f, get.GetFloat("translateX"));
+            Assert.True(get.GetBool("preventDefault"));
+
+            var set = new TreeAttribute();
+            set.SetString("target", "inDrawerTransform");
+            set.SetFloat("scaleX", 2); set.SetFloat("scaleY", 2); set.SetFloat("scaleZ", 2);
+            host.Client.Event.PushEvent("onsettransform", set);
+            Assert.Equal(2f, tool.Attributes["inDrawerTransform"].AsObject<ModelTransform>().ScaleXYZ.X);
+        }
+
+        [Fact]
+        public void BnbDebugOpensTheLayoutEditor()
+        {
+            using var host = Start();
+            host.Join("Tom");
+
+            Assert.Equal("AlteVik debug editor opened.", host.RunLine(".bnb debug"));
+            Assert.Contains(host.Client.GuiImpl.OpenedGuis, g => g.GetType().Name == "GuiDialogBnbDebugEditor");
+        }
+
+        [Fact]
+        public void IngotDisplayAddsAndTakesBySlot()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockIngotDisplay"));
+            block.Code = new AssetLocation("altevik", "ingotdisplay-north");
+            block.EntityClass = "BlockEntityIngotDisplay";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var ingot = world.AddItem(new Item { Code = new AssetLocation("game:ingot-copper"), MaxStackSize = 64 });
+            var player = host.Join("Smith");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(ingot, 10);
+            var be = (BlockEntityIngotDisplay)world.BlockAccessor.GetBlockEntity(Pos);
+            // The top-right slot of a north-facing rack.
+            var sel = new BlockSelection { Position = Pos.Copy(), HitPosition = new Vec3d(13 / 16.0, 12 / 16.0, 1 / 16.0) };
+            var controls = player.Entity.Controls;
+
+            controls.ShiftKey = true;
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(9, hand.StackSize);
+            controls.CtrlKey = true;
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Assert.True(hand.Empty);
+            Assert.Equal(10, be.Inventory.Sum(s => s.StackSize));
+
+            controls.ShiftKey = false;
+            controls.CtrlKey = false;
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(1, hand.StackSize);
+            controls.CtrlKey = true;
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(10, player.InventoryManager.Inventories.Values.SelectMany(i => i).Where(s => s.Itemstack?.Collectible == ingot).Sum(s => s.StackSize));
+            Assert.Equal(0, be.Inventory.Sum(s => s.StackSize));
+        }
+
+        [Fact]
+        public void WallHookHoldsOneAcceptedItem()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var hook = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockWallHook"));
+            hook.Code = new AssetLocation("altevik", "wallhook-north");
+            hook.EntityClass = "BlockEntityWallHook";
+            hook.Attributes = JsonObject.FromJson("{ wallHook: { acceptedCodeParts: [\"lantern\"] } }");
+            world.AddBlock(hook);
+            world.BlockAccessor.SetBlock(hook.BlockId, Pos);
+            var lantern = world.AddItem(new Item { Code = new AssetLocation("game:lantern-up") });
+            var stick = world.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var sel = new BlockSelection { Position = Pos.Copy() };
+            var be = (BlockEntityDisplay)world.BlockAccessor.GetBlockEntity(Pos);
+
+            hand.Itemstack = new ItemStack(stick);
+            Assert.True(hook.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(1, hand.StackSize);
+            hand.Itemstack = new ItemStack(lantern, 2);
+            Assert.True(hook.OnBlockInteractStart(world, player, sel));
+            Assert.True(hook.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(1, hand.StackSize);
+            Assert.Same(lantern, be.Inventory[0].Itemstack.Collectible);
+
+            hand.Itemstack = null;
+            Assert.True(hook.OnBlockInteractStart(world, player, sel));
+            Assert.True(be.Inventory[0].Empty);
+            Assert.Equal(1, hand.StackSize);
+        }
+
+        [Fact]
+        public void MushroomBasketsTakeNormalMushroomsUpTo64AndPerishByTheConfig()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockMushroomBaskets"));
+            block.Code = new AssetLocation("altevik", "mushroombaskets-north");
+            block.EntityClass = "BlockEntityMushroomBaskets";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.MushroomBaskets.BlockEntityMushroomBaskets)world.BlockAccessor.GetBlockEntity(Pos);
+            var normal = world.AddItem(new Item { Code = new AssetLocation("game:mushroom-fieldmushroom-normal"), MaxStackSize = 128 });
+            var harvested = world.AddItem(new Item { Code = new AssetLocation("game:mushroom-fieldmushroom-harvested") });
+            var source = new DummySlot(new ItemStack(normal, 100));
+            var player = host.Join("Tom");
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(harvested, 5)), 3, 5));
+            Assert.True(be.TryPut(source, 3, 100));
+            Assert.Equal(64, be.Inventory[3].StackSize);
+            Assert.Equal(36, source.StackSize);
+
+            var stack = be.Inventory[3].Itemstack;
+            float roomRate = AlteVik.Shared.Util.VanillaContainerPerishRateUtil.GetPerishRate(host.Server, Pos);
+            Assert.Equal(roomRate * 0.5f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+            Assert.Equal(1f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Dry, stack));
+            CoreModSystem.ServerConfig.MushroomBasketsPerishMultiplier = 0.25f;
+            Assert.Equal(roomRate * 0.25f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+
+            Assert.True(be.TryTake(player, 3, 64));
+            Assert.True(be.Inventory[3].Empty);
+        }
+
+        [Fact]
+        public void PalletStoresUpTo700FullBlocksOfOneKind()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockPalet"));
+            block.Code = new AssetLocation("altevik", "palet-north");
+            block.EntityClass = "BlockEntityPalet";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.BlockPalet.BlockEntityPalet)world.BlockAccessor.GetBlockEntity(Pos);
+            var granite = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite"), MaxStackSize = 1000 });
+            var andesite = world.AddBlock(new Block { Code = new AssetLocation("game:rock-andesite") });
+            var chest = world.AddBlock(new Block { Code = new AssetLocation("game:chest-east"), EntityClass = "GenericTypedContainer" });
+            var player = host.Join("Tom");
+            var source = new DummySlot(new ItemStack(granite, 800));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(chest)), 1));
+            Assert.True(be.TryPut(source, 800));
+            Assert.Equal(700, be.Inventory[0].StackSize);
+            Assert.Equal(100, source.StackSize);
+            // Full, and of one kind only.
+            Assert.False(be.TryPut(source, 1));
+            Assert.True(be.TryTake(player, 1));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(andesite)), 1));
+            Assert.True(be.TryPut(source, 1));
+            Assert.Equal(700, be.Inventory[0].StackSize);
+        }
+
+        [Fact]
+        public void LargeBarrelSpoutFillsAndClearsItsTwoByTwoByTwoFootprint()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            string Enc(int v) => v == 0 ? "0" : v > 0 ? "p" + v : "n" + -v;
+            for (int x = -1; x <= 1; x++)
+                for (int y = 0; y <= 1; y++)
+                    for (int z = -1; z <= 1; z++)
+                        world.AddBlock(new BlockMultiblock { Code = new AssetLocation($"game:multiblock-monolithic-{Enc(x)}-{Enc(y)}-{Enc(z)}"), Offset = new Vec3i(x, y, z) });
+            var barrel = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockLargeBarrelSpout"));
+            barrel.Code = new AssetLocation("altevik", "largebarrelspout");
+            barrel.EntityClass = "BlockEntityLargeBarrelSpout";
+            world.AddBlock(barrel);
+            int Fillers() => Enumerable.Range(0, 27).Count(i => world.BlockAccessor.GetBlock(Pos.AddCopy(i % 3 - 1, i / 9 % 3 - 1, i / 3 % 3 - 1)) is BlockMultiblock)
+                + Enumerable.Range(0, 9).Count(i => world.BlockAccessor.GetBlock(Pos.AddCopy(i % 3 - 1, 2, i / 3 - 1)) is BlockMultiblock);
+
+            Assert.True(barrel.DoPlaceBlock(world, null, new BlockSelection { Position = Pos.Copy() }, new ItemStack(barrel)));
+
+            // Seven cells beside the controller, one block up at most, each pointing back to it.
+            Assert.Equal(7, Fillers());
+            var above = (BlockMultiblock)world.BlockAccessor.GetBlock(Pos.UpCopy());
+            Assert.Equal(Pos, above.GetControlBlockPos(Pos.UpCopy()));
+            barrel.OnBlockRemoved(world, Pos);
+            Assert.Equal(0, Fillers());
+        }
+
+        [Fact]
+        public void GardenersBagsHoldGrainAndFertilizerByTheirCapacities()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockGardenersBags"));
+            block.Code = new AssetLocation("altevik", "gardenersbags-north");
+            block.EntityClass = "BlockEntityGardenersBags";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.GardenersBags.BlockEntityGardenersBags)world.BlockAccessor.GetBlockEntity(Pos);
+            var rye = world.AddItem(new Item { Code = new AssetLocation("game:grain-rye"), MaxStackSize = 2000, NutritionProps = new FoodNutritionProperties { FoodCategory = EnumFoodCategory.Grain } });
+            var bonemeal = world.AddItem(new Item { Code = new AssetLocation("game:bonemeal"), MaxStackSize = 2000, Attributes = JsonObject.FromJson("{ fertilizerProps: { n: 0, p: 10, k: 0 } }") });
+            var stick = world.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var grain = new DummySlot(new ItemStack(rye, 1500));
+            var fertilizer = new DummySlot(new ItemStack(bonemeal, 1500));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick, 5)), 0, 5));
+            Assert.True(be.TryPut(grain, 0, 1500));
+            Assert.Equal(1200, be.Inventory[0].StackSize);
+            Assert.True(be.TryPut(fertilizer, 1, 1500));
+            Assert.Equal(600, be.Inventory[1].StackSize);
+            // A bag holds one kind only.
+            Assert.False(be.TryPut(fertilizer, 0, 1));
+        }
+
+        [Fact]
+        public void StorageDrawersTakeShelfItemsAndSyncDrawerState()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockStorageDrawers"));
+            block.Code = new AssetLocation("altevik", "storagedrawers-north");
+            block.EntityClass = "BlockEntityStorageDrawers";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.StorageDrawers.BlockEntityStorageDrawers)world.BlockAccessor.GetBlockEntity(Pos);
+            var jar = world.AddItem(new Item { Code = new AssetLocation("game:jar"), MaxStackSize = 16, Attributes = JsonObject.FromJson("{ displayable: { shelf: { size: { width: 4, height: 6, length: 4 } } } }") });
+            var stick = world.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var source = new DummySlot(new ItemStack(jar, 40));
+
+            Assert.True(be.ToggleDrawer(2));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick)), 12, 1));
+            Assert.True(be.TryPut(source, 12, 40));
+            // One stack per drawer slot by default.
+            Assert.Equal(16, be.Inventory[12].StackSize);
+
+            var tree = new TreeAttribute();
+            be.ToTreeAttributes(tree);
+            var loaded = (AlteVik.Features.StorageDrawers.BlockEntityStorageDrawers)System.Activator.CreateInstance(be.GetType());
+            loaded.Pos = Pos.Copy();
+            loaded.Block = block;
+            loaded.FromTreeAttributes(tree, world);
+            // A freshly loaded block starts with its drawers shut; later syncs carry their state.
+            Assert.False(loaded.IsDrawerOpen(2));
+            Assert.Equal(16, loaded.Inventory[12].StackSize);
+            loaded.Api = host.Server;
+            loaded.FromTreeAttributes(tree, world);
+            Assert.True(loaded.IsDrawerOpen(2));
+            Assert.False(loaded.IsDrawerOpen(0));
+        }
+
+        [Fact]
+        public void PowderJarsHoldOnePowderByJarSize()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockPowderJar"));
+            block.Code = new AssetLocation("altevik", "powderjar-north");
+            block.EntityClass = "BlockEntityPowderJar";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.PowderJar.BlockEntityPowderJar)world.BlockAccessor.GetBlockEntity(Pos);
+            var sulfur = world.AddItem(new Item { Code = new AssetLocation("game:powder-sulfur"), MaxStackSize = 64 });
+            var borax = world.AddItem(new Item { Code = new AssetLocation("game:powder-borax"), MaxStackSize = 64 });
+            var stick = world.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            int Stored(int from, int to) => Enumerable.Range(from, to - from).Sum(i => be.Inventory[i]?.StackSize ?? 0);
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick)), 0, 1));
+            // Jar 0 is small (4 stacks), jar 2 large (6 stacks).
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(sulfur, 1000)), 0, 1000));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(sulfur, 1000)), 2, 1000));
+            Assert.Equal(256 + 384, Stored(0, be.Inventory.Count));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(borax, 5)), 0, 5));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(borax, 5)), 1, 5));
+        }
+
+        [Fact]
+        public void ChefsCounterTankTakesAndGivesBackLiquid()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockChefsCounter"));
+            block.Code = new AssetLocation("altevik", "chefscounter-north");
+            block.EntityClass = "BlockEntityChefsCounter";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.ChefsCounter.BlockEntityChefsCounter)world.BlockAccessor.GetBlockEntity(Pos);
+            var water = world.AddItem(new Item { Code = new AssetLocation("game:waterportion"), MaxStackSize = 5000, Attributes = JsonObject.FromJson("{ waterTightContainerProps: { containable: true, itemsPerLitre: 100 } }") });
+            var bucket = (BlockLiquidContainerTopOpened)world.AddBlock(new BlockLiquidContainerTopOpened { Code = new AssetLocation("game:woodbucket"), Attributes = JsonObject.FromJson("{ capacityLitres: 10 }") });
+            bucket.OnLoaded(host.Server);
+            var player = host.Join("Cook");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(bucket);
+            bucket.SetContents(hand.Itemstack, new[] { new ItemStack(water, 1000) });
+
+            Assert.True(be.OnLiquidInteract(player));
+            Assert.Null(bucket.GetContent(hand.Itemstack));
+            Assert.True(be.OnLiquidInteract(player));
+            Assert.Equal(1000, bucket.GetContent(hand.Itemstack).StackSize);
+            // The tank is empty again, so an empty-handed try does nothing more.
+            bucket.SetContents(hand.Itemstack, new ItemStack[0]);
+            Assert.False(be.OnLiquidInteract(player));
+        }
+
+        [Fact]
+        public void ProduceBinTakesLargeProduceUpToThreeStacks()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockProduceBin"));
+            block.Code = new AssetLocation("altevik", "producebin-north");
+            block.EntityClass = "BlockEntityProduceBin";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.ProduceBin.BlockEntityProduceBin)world.BlockAccessor.GetBlockEntity(Pos);
+            var cabbage = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-cabbage"), MaxStackSize = 64 });
+            var carrot = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot"), MaxStackSize = 64 });
+            var source = new DummySlot(new ItemStack(cabbage, 64));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(carrot, 10)), 10));
+            for (int i = 0; i < 4; i++)
+            {
+                source.Itemstack = new ItemStack(cabbage, 64);
+                be.TryPut(source, 64);
+            }
+            Assert.Equal(3 * 64, be.Inventory.Sum(s => s.StackSize));
+            // A storage vessel's vegetable rate (0.75) times the configured 0.5, wherever the bin stands.
+            var stack = be.Inventory.First(s => !s.Empty).Itemstack;
+            Assert.Equal(0.375f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+        }
+
+        [Fact]
+        public void BasicBenchDrawerOverflowsIntoItsOwnFreeSection()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockBasicBench"));
+            block.Code = new AssetLocation("altevik", "basicbench-north");
+            block.EntityClass = "BlockEntityBasicBench";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.BasicBench.BlockEntityBasicBench)world.BlockAccessor.GetBlockEntity(Pos);
+            var nails = world.AddItem(new Item { Code = new AssetLocation("game:metalnailsandstrips-iron"), MaxStackSize = 32 });
+            var source = new DummySlot(new ItemStack(nails, 32));
+            var player = host.Join("Tom");
+
+            Assert.True(be.TryPut(source, 0, 32));
+            source.Itemstack = new ItemStack(nails, 32);
+            // Section 0 is full (one stack), so the rest goes to the first free section of drawer 0.
+            Assert.True(be.TryPut(source, 0, 32));
+            Assert.Equal(32, be.Inventory[0].StackSize);
+            Assert.Equal(32, Enumerable.Range(1, 5).Sum(i => be.Inventory[i].StackSize));
+            Assert.Equal(0, Enumerable.Range(6, 6).Sum(i => be.Inventory[i].StackSize));
+
+            Assert.True(be.TryTake(player, 0, int.MaxValue));
+            Assert.True(be.Inventory[0].Empty);
+        }
+
+        [Fact]
+        public void ChunkDisplayTakesOreStacksBySlot()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockChunkDisplay"));
+            block.Code = new AssetLocation("altevik", "chunkdisplay-north");
+            block.EntityClass = "BlockEntityChunkDisplay";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.ChunkDisplay.BlockEntityChunkDisplay)world.BlockAccessor.GetBlockEntity(Pos);
+            var ore = world.AddItem(new Item { Code = new AssetLocation("game:ore-poor-malachite-granite"), MaxStackSize = 32 });
+            var flint = world.AddItem(new Item { Code = new AssetLocation("game:flint") });
+            var source = new DummySlot(new ItemStack(ore, 40));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(flint, 3)), 4, 3));
+            Assert.True(be.TryPut(source, 4, 40));
+            Assert.Equal(32, be.Inventory[4].StackSize);
+            Assert.Equal(8, source.StackSize);
+            Assert.True(be.TryPut(source, 5, 40));
+            Assert.Equal(8, be.Inventory[5].StackSize);
+        }
+
+        [Fact]
+        public void CrockShelfHoldsOneCrockASlotAtHalfPerishSpeed()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockCrockShelf"));
+            block.Code = new AssetLocation("altevik", "crockshelf-north");
+            block.EntityClass = "BlockEntityCrockShelf";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.CrockShelf.BlockEntityCrockShelf)world.BlockAccessor.GetBlockEntity(Pos);
+            var crock = world.AddBlock(new Block { Code = new AssetLocation("game:crock-burned"), MaxStackSize = 16 });
+            var plank = world.AddBlock(new Block { Code = new AssetLocation("game:planks-oak") });
+            var source = new DummySlot(new ItemStack(crock, 3));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(plank)), 0));
+            Assert.True(be.TryPut(source, 0));
+            Assert.False(be.TryPut(source, 0));
+            Assert.Equal(1, be.Inventory[0].StackSize);
+            Assert.Equal(2, source.StackSize);
+            var stack = be.Inventory[0].Itemstack;
+            Assert.Equal(0.5f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack));
+            Assert.Equal(1f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Dry, stack));
+        }
+
+        [Fact]
+        public void AccessoryRackTakesPinsOnAPinRackByItsSixteenPegs()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("AlteVikDisplayRack"));
+            block.Code = new AssetLocation("altevik", "pindisplay-north");
+            block.EntityClass = "AlteVikDisplayRack";
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = (AlteVik.Features.AccessoryDisplay.BlockEntityAccessoryDisplayRack)world.BlockAccessor.GetBlockEntity(Pos);
+            var pin = world.AddItem(new Item { Code = new AssetLocation("game:clothes-pin-bronze") });
+            var necklace = world.AddItem(new Item { Code = new AssetLocation("game:clothes-necklace-gold") });
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var sel = new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = 3 };
+
+            hand.Itemstack = new ItemStack(necklace);
+            Assert.False(be.OnInteract(player, sel));
+            hand.Itemstack = new ItemStack(pin, 20);
+            for (int i = 0; i < 17; i++) be.OnInteract(player, sel);
+            Assert.Equal(16, be.Inventory.Count(s => !s.Empty));
+            Assert.Equal(4, hand.StackSize);
+
+            hand.Itemstack = null;
+            Assert.True(be.OnInteract(player, sel));
+            Assert.True(be.Inventory[3].Empty);
+            Assert.Equal(1, hand.StackSize);
+        }
+
+        static T Place<T>(GameHost host, string blockClass, string code, string entityClass) where T : BlockEntity
+        {
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(blockClass));
+            block.Code = new AssetLocation("altevik", code);
+            block.EntityClass = entityClass;
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            return (T)world.BlockAccessor.GetBlockEntity(Pos);
+        }
+
+        [Fact]
+        public void FirewoodHolderStores686Firewood()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.FirewoodHolder.BlockEntityFirewoodHolder>(host, "BlockFirewoodHolder", "firewoodholder-north", "BlockEntityFirewoodHolder");
+            var firewood = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:firewood"), MaxStackSize = 1000 });
+            var stone = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stone-granite") });
+            var source = new DummySlot(new ItemStack(firewood, 700));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stone)), 1));
+            Assert.True(be.TryPut(source, 700));
+            Assert.Equal(686, be.Inventory[0].StackSize);
+            Assert.Equal(14, source.StackSize);
+        }
+
+        [Fact]
+        public void StoneStorageStoresOneStoneKind()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.StoneStorage.BlockEntityStoneStorage>(host, "BlockStoneStorage", "stonestorage-north", "BlockEntityStoneStorage");
+            var granite = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stone-granite"), MaxStackSize = 64 });
+            var basalt = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stone-basalt"), MaxStackSize = 64 });
+            var flint = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:flint") });
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(flint)), 1));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(granite, 64)), 64));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(basalt, 64)), 64));
+            Assert.Equal(64, be.Inventory[0].StackSize);
+        }
+
+        [Fact]
+        public void GemShelfHoldsFiveCutGemsASlot()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.GemShelf.BlockEntityGemShelf>(host, "BlockGemShelf", "gemshelf-north", "BlockEntityGemShelf");
+            var emerald = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:gem-emerald-rough"), MaxStackSize = 64 });
+            var quartz = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:clearquartz") });
+            var source = new DummySlot(new ItemStack(emerald, 8));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(quartz)), 0, 1));
+            Assert.True(be.TryPut(source, 11, 8));
+            Assert.Equal(5, be.Inventory[11].StackSize);
+            Assert.Equal(3, source.StackSize);
+        }
+
+        [Fact]
+        public void LittleThingsCompartmentsHoldThreeStacksOfOneMarkedItem()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.LittleThings.BlockEntityLittleThings>(host, "BlockLittleThings", "littlethings-north", "BlockEntityLittleThings");
+            var button = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:button"), MaxStackSize = 16, Attributes = JsonObject.FromJson("{ inLittleThings: true }") });
+            var bead = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bead"), MaxStackSize = 16, Attributes = JsonObject.FromJson("{ inLittleThings: true }") });
+            var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var source = new DummySlot(new ItemStack(button, 60));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick)), 0, 1));
+            Assert.True(be.TryPut(source, 1, 60));
+            Assert.Equal(60 - 48, source.StackSize);
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(bead, 1)), 1, 1));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(bead, 1)), 2, 1));
+        }
+
+        [Fact]
+        public void DisplayBehaviorSkipsBlockPlacedWithoutAStack()
+        {
+            using var host = Start();
+            var be = new PlainEntity();
+            var behavior = new BEBehaviorDisplay(be);
+
+            // The host's own OnBlockPlaced reads the placing stack; the guard skips it when there is none.
+            behavior.OnBlockPlaced(null);
+            Assert.Empty(behavior.Inventory.SlotsByslotId);
+        }
+
+        class PlainEntity : BlockEntity { }
+
+        class Recorder : CollectibleBehavior
+        {
+            public int Calls;
+            public Recorder(CollectibleObject c) : base(c) { }
+            public override void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handHandling, ref EnumHandling handling) => Calls++;
+        }
+
+        [Fact]
+        public void HeldItemGivesWayToAlteVikBlocksOnlyWithAModifier()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var shelf = world.AddBlock(new Block { Code = new AssetLocation("altevik", "gemshelf-north") });
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game", "rock-granite") });
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            world.BlockAccessor.SetBlock(stone.BlockId, Pos.UpCopy());
+            var item = new Item { Code = new AssetLocation("game:stick") };
+            var recorder = new Recorder(item);
+            item.CollectibleBehaviors = new CollectibleBehavior[] { recorder };
+            var player = host.Join("Tom");
+            var slot = new DummySlot(new ItemStack(world.AddItem(item)));
+            EnumHandHandling handling = EnumHandHandling.PreventDefault;
+
+            player.Entity.Controls.ShiftKey = true;
+            item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.Copy() }, null, true, ref handling);
+            Assert.Equal(0, recorder.Calls);
+            Assert.Equal(EnumHandHandling.NotHandled, handling);
+
+            item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.UpCopy() }, null, true, ref handling);
+            Assert.Equal(1, recorder.Calls);
+
+            player.Entity.Controls.ShiftKey = false;
+            item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.Copy() }, null, true, ref handling);
+            Assert.Equal(2, recorder.Calls);
+        }
+    }
+}
