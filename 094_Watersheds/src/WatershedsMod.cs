@@ -14,14 +14,13 @@ using Watersheds.Blocks;
 using Watersheds.Commands;
 using Watersheds.Config;
 using Watersheds.Groundwater;
-using Watersheds.GUI;
 using Watersheds.Network;
 using Watersheds.Patches;
 using Watersheds.Profiling;
 using Watersheds.Sound;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.GenMapsReplacement;
-using Watersheds.WorldGen.Mapping;
+using static Watersheds.WorldGen.Mapping;
 using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.Terrain;
 
@@ -43,8 +42,6 @@ namespace Watersheds
         public WatershedsGenTerra? watershedsGenTerra;
         public GenTerraSampler? terrainSampler;
         private WatershedChunkDatabase? watershedChunkDatabase;
-        public WorkUnitVisualizationWindow? workUnitVisualizationWindow;
-        public LargeChunkVisualizationWindow? largeChunkVisualizationWindow;
         public MapLayerBase? LandformsGenerator => watershedsGenMaps?.landformsGen;
         public MapLayerBase? TerrainUpheavalGenerator => watershedsGenMaps?.upheavelGen;
         public MapLayerBase? OceanDepthGenerator => watershedsGenMaps?.oceanGen;

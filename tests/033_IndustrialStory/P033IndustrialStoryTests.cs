@@ -993,5 +993,126 @@ namespace Tests.P033
             Assert.True(be.OnPlayerRightClick(host.Client.WorldImpl.Player, new BlockSelection { Position = At.Copy() }));
             Assert.False(dialog.IsOpened());
         }
+
+        [Fact]
+        public void StoveBodyOpensTheFuelDialogOnTheClientAndASecondClickClosesIt()
+        {
+            using var host = Start();
+            host.Join("P033");
+            var w = host.Client.World;
+            var stove = host.Client.WorldImpl.AddBlock(new BlockStove { Code = new AssetLocation("industrialstory:stove-north"), EntityClass = "Stove" });
+            w.BlockAccessor.SetBlock(stove.BlockId, At);
+            var be = (BlockEntityStove)w.BlockAccessor.GetBlockEntity(At);
+            be.furnaceTemperature = 420;
+            var body = new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 0 };
+
+            Assert.True(stove.OnBlockInteractStart(w, host.Client.WorldImpl.Player, body));
+            var dialog = host.Client.Gui.OpenedGuis.OfType<GuiDialogStove>().Single();
+            Assert.Equal(420, dialog.Attributes.GetFloat("furnaceTemperature"), 1);
+            Assert.True(stove.OnBlockInteractStart(w, host.Client.WorldImpl.Player, body));
+            Assert.False(dialog.IsOpened());
+        }
+
+        [Fact]
+        public void StoveStationWithAPotOpensItsPotDialogAndAnotherStationReplacesIt()
+        {
+            using var host = Start();
+            host.Join("P033");
+            var w = host.Client.World;
+            var pot = host.Client.WorldImpl.AddBlock(new BlockCookingContainer { Code = new AssetLocation("game:claypot-blue") });
+            var stove = host.Client.WorldImpl.AddBlock(new BlockStove { Code = new AssetLocation("industrialstory:stove-north"), EntityClass = "Stove" });
+            w.BlockAccessor.SetBlock(stove.BlockId, At);
+            var be = (BlockEntityStove)w.BlockAccessor.GetBlockEntity(At);
+            be.inventory.InputSlot(0).Itemstack = new ItemStack(pot);
+            be.inventory.InputSlot(1).Itemstack = new ItemStack(pot);
+
+            Assert.True(stove.OnBlockInteractStart(w, host.Client.WorldImpl.Player, new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 1 }));
+            var first = host.Client.Gui.OpenedGuis.OfType<GuiDialogStovePot>().Single();
+            Assert.True(stove.OnBlockInteractStart(w, host.Client.WorldImpl.Player, new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 2 }));
+            var second = host.Client.Gui.OpenedGuis.OfType<GuiDialogStovePot>().Single();
+            Assert.NotSame(first, second);
+            Assert.False(first.IsOpened());
+        }
+
+        [Fact]
+        public void ReactionVesselAndReceivingFlaskOpenTheirDialogsOnTheClient()
+        {
+            using var host = Start(AddApparatusContent);
+            host.Join("P033");
+            var w = host.Client.World;
+            var vessel = host.Client.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north"), EntityClass = "ApparatusReactionVesselEntity" });
+            vessel.VariantStrict["facing"] = "north";
+            var flask = host.Client.WorldImpl.AddBlock(new ApparatusReceivingFlask { Code = new AssetLocation("industrialstory:receivingflask"), EntityClass = "ApparatusReceivingFlaskEntity" });
+            w.BlockAccessor.SetBlock(vessel.BlockId, At);
+            w.BlockAccessor.SetBlock(flask.BlockId, At.NorthCopy());
+            var player = host.Client.WorldImpl.Player;
+
+            Assert.True(vessel.OnBlockInteractStart(w, player, new BlockSelection { Position = At.Copy() }));
+            Assert.Single(host.Client.Gui.OpenedGuis.OfType<GuiDialogReactionVessel>());
+            Assert.True(flask.OnBlockInteractStart(w, player, new BlockSelection { Position = At.NorthCopy() }));
+            Assert.Single(host.Client.Gui.OpenedGuis.OfType<GuiDialogReceivingFlask>());
+            Assert.True(flask.OnBlockInteractStart(w, player, new BlockSelection { Position = At.NorthCopy() }));
+            Assert.Empty(host.Client.Gui.OpenedGuis.OfType<GuiDialogReceivingFlask>());
+        }
+
+        [Fact]
+        public void StoveInReactionModeOpensTheVesselDialogWithAnEmptyHand()
+        {
+            using var host = Start(AddApparatusContent);
+            var w = host.Server.World;
+            var sand = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:sand-granite"), BlockMaterial = EnumBlockMaterial.Sand });
+            var pan = Add(host, new ItemHeatingPan { Code = new AssetLocation("industrialstory:heatingpan") });
+            var vessel = host.Server.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north") });
+            var stove = host.Server.WorldImpl.AddBlock(new BlockStove { Code = new AssetLocation("industrialstory:stove-north"), EntityClass = "Stove" });
+            w.BlockAccessor.SetBlock(stove.BlockId, At);
+            var be = (BlockEntityStove)w.BlockAccessor.GetBlockEntity(At);
+            var player = host.Join("P033");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var cooktop = new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 1 };
+            foreach (var held in new ItemStack[] { new ItemStack(pan), new ItemStack(sand), new ItemStack(vessel) })
+            {
+                hand.Itemstack = held;
+                be.OnPlayerRightClick(player, cooktop);
+            }
+            Assert.True(be.HasVessel);
+
+            var cw = host.Client.World;
+            host.Client.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north") });
+            var cstove = host.Client.WorldImpl.AddBlock(new BlockStove { Code = new AssetLocation("industrialstory:stove-north"), EntityClass = "Stove" });
+            cw.BlockAccessor.SetBlock(cstove.BlockId, At);
+            var cbe = (BlockEntityStove)cw.BlockAccessor.GetBlockEntity(At);
+            var tree = new TreeAttribute();
+            be.ToTreeAttributes(tree);
+            cbe.FromTreeAttributes(tree, cw);
+
+            Assert.True(cstove.OnBlockInteractStart(cw, host.Client.WorldImpl.Player, cooktop));
+            Assert.Single(host.Client.Gui.OpenedGuis.OfType<GuiDialogReactionVessel>());
+        }
+
+        [Fact]
+        public void MultiblockCoreHighlightsItsMissingPartsOnTheClientUntilItIsComplete()
+        {
+            using var host = Start();
+            host.Join("P033");
+            var w = host.Client.World;
+            var bricks = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:claybricks-fire") });
+            host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:charcoal") });
+            host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("industrialstory:refractorydaub") });
+            var kilnBlock = new BlockStackKiln { Code = new AssetLocation("industrialstory:stackkiln-north"), EntityClass = "StackKiln" };
+            var behavior = new MultiblockBehavior(kilnBlock);
+            behavior.Initialize(Json(@"{ ""multiblockStructure"": { ""blockNumbers"": { ""game:claybricks-*"": 1 },
+                ""offsets"": [ { ""x"": 1, ""y"": 0, ""z"": 0, ""w"": 1 }, { ""x"": -1, ""y"": 0, ""z"": 0, ""w"": 1 } ] } }"));
+            kilnBlock.BlockBehaviors = new BlockBehavior[] { behavior };
+            var kiln = host.Client.WorldImpl.AddBlock(kilnBlock);
+            w.BlockAccessor.SetBlock(kiln.BlockId, At);
+            w.BlockAccessor.SetBlock(bricks.BlockId, At.EastCopy());
+            var sel = new BlockSelection { Position = At.Copy(), Face = BlockFacing.NORTH };
+
+            Assert.False(kiln.OnBlockInteractStart(w, host.Client.WorldImpl.Player, sel));
+            Assert.Equal(new[] { At.WestCopy() }, host.Client.WorldImpl.Highlights[23].Blocks);
+            w.BlockAccessor.SetBlock(bricks.BlockId, At.WestCopy());
+            Assert.True(kiln.OnBlockInteractStart(w, host.Client.WorldImpl.Player, sel));
+            Assert.False(host.Client.WorldImpl.Highlights.ContainsKey(23));
+        }
     }
 }

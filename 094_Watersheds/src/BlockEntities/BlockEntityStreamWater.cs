@@ -2,7 +2,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;
-using Watersheds.Blocks.CustomBlockClasses;
 
 namespace Watersheds.BlockEntities
 {

@@ -585,6 +585,36 @@ public class BlockEntityWellPulley : BlockEntity, ITexPositionSource
 
     #region Animation Methods
 
+    /// <summary>
+    /// Hangs a liquid container from the player's hand on the rope, or, with an empty hand, takes
+    /// the hung one back; never while the bucket moves. True when something changed hands.
+    /// </summary>
+    public bool TryHandleBucketInteraction(IPlayer byPlayer)
+    {
+        ItemSlot? handSlot = byPlayer.InventoryManager.ActiveHotbarSlot;
+        if (BucketSlot == null || handSlot == null || IsBucketAnimating) return false;
+
+        if (BucketSlot.Empty && handSlot.Itemstack?.Collectible is BlockLiquidContainerBase)
+        {
+            BucketSlot.Itemstack = handSlot.TakeOut(1);
+            handSlot.MarkDirty();
+            BucketSlot.MarkDirty();
+            MarkDirty(true);
+            return true;
+        }
+
+        if (!BucketSlot.Empty && handSlot.Empty)
+        {
+            handSlot.Itemstack = BucketSlot.TakeOutWhole();
+            handSlot.MarkDirty();
+            BucketSlot.MarkDirty();
+            MarkDirty(true);
+            return true;
+        }
+
+        return false;
+    }
+
     public bool HandleBucketOperation(bool isStarting)
     {
         if (isStarting)

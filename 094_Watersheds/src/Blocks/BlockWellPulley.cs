@@ -32,7 +32,7 @@ namespace Watersheds.Blocks
             // is consumed without effect.
             if (byPlayer.Entity.Controls.CtrlKey && blockEntity != null && blockEntity.CanOperateBucket)
             {
-                return blockEntity.HandleBucketOperation(isFillOperation: true);
+                return blockEntity.HandleBucketOperation(isStarting: true);
             }
 
             if (byPlayer.Entity.Controls.CtrlKey && blockEntity != null && blockEntity.HasRopeAttached)

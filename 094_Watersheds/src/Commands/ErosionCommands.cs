@@ -67,8 +67,7 @@ public class ErosionCommands(WatershedsMod watershedsMod)
             WatershedsConfigAccess.EROSION_SLOPE_RESOLUTION,
             watershedsMod.terrainSampler,
             watershedsMod.api.World.Seed,
-            slopeCache,
-            disableVillageErosionProtection: true);
+            slopeCache);
 
         // Extract interpolated height and slope (same as used in height generation)
         int height = slopeResult.Slope.Height;

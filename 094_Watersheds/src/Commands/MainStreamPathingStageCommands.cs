@@ -11,23 +11,14 @@ using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using Vintagestory.ServerMods;
-using Vintagestory.ServerMods.NoiseClimate;
 using Watersheds.Config;
 using Watersheds.DebugMaps;
 using Watersheds.Patches;
-using Watersheds.Multithreading;
-using Watersheds.Multithreading.PriorityTaskScheduler;
-using Watersheds.Persistence;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.PathingHelpers;
-using Watersheds.WorldGen.PathingStages;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.WorldGen.Storage;
-using static Watersheds.WorldGen.PathingHelpers.TerrainSampling;
-using Watersheds.WorldGen.TerrainSmoothing;
-using static Watersheds.WorldGen.TerrainSmoothing.ScopeWideErrorAssessingAndLinearConstraintSetup;
 
 namespace Watersheds.Commands
 {
@@ -328,7 +319,7 @@ namespace Watersheds.Commands
                         sb.AppendLine();
                         sb.AppendLine("Status: Invalid to generate.");
                     }
-                    else if (largestStream.Validation.Status == StreamSystem<SmallChunkMapCoordinate>.ValidToGenerate.OverrideType.Overridden)
+                    else if (largestStream.Validation.Status != StreamSystem<SmallChunkMapCoordinate>.ValidToGenerate.OverrideType.Valid)
                     {
                         sb.AppendLine();
                         // Overridden means the whole stream was dropped at the first conflicting
@@ -425,7 +416,7 @@ namespace Watersheds.Commands
                         sb.AppendLine();
                         sb.AppendLine("Status: Invalid to generate.");
                     }
-                    else if (largestStream.Validation.Status == StreamSystem<LargeChunkMapCoordinate>.ValidToGenerate.OverrideType.Overridden)
+                    else if (largestStream.Validation.Status != StreamSystem<LargeChunkMapCoordinate>.ValidToGenerate.OverrideType.Valid)
                     {
                         sb.AppendLine();
                         sb.AppendLine("Status: Overridden (fully discarded, not truncated)");

@@ -279,7 +279,7 @@ public class SlopeSampleStageCommands
         bool chunkInfluencedByStreams = false;
         // A chunk counts as stream-influenced if either its small chunk or its enclosing large
         // chunk has streams. Either check alone can set the flag; neither can clear it.
-        if (wgen.TryFindChunkWithCoordinates(smallChunkCoordinate, out var smallChunk) == WatershedChunk.WatershedChunkFetchResult.Success)
+        if (wgen.TryFindChunkWithCoordinates(smallChunkCoordinate, out var smallChunk) == TryFindChunkResult.Found)
         {
             // smallChunk stays null when the fetch does not succeed, so the null-conditional
             // access is required here.

@@ -17,7 +17,6 @@ using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.StreamSystems.StreamMapping;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedChunks.ChunkProcessor;
 
 namespace Watersheds.Commands
 {

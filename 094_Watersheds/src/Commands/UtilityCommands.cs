@@ -6,23 +6,17 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
-using Vintagestory.Datastructures;
 using Vintagestory.Server;
 using Vintagestory.ServerMods;
 using Watersheds.Config;
 using Watersheds.Groundwater;
-using Watersheds.ModSystems;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
 using static Watersheds.WorldGen.Mapping;
-using Watersheds.WorldGen.Noise;
-using Watersheds.WorldGen.Pathfinding;
 using Watersheds.WorldGen.Terrain;
 using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.WorldGen.WatershedGenerationPipeline;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WatershedChunkStages;
-using Watersheds.Debugging;
 using Watersheds.DebugMaps;
 using Watersheds.Profiling;
 
@@ -63,7 +57,7 @@ public class UtilityCommands
         
         // Get the watershed chunk at this position
         var tryFindChunkResult = kp.watershedGeneration.TryFindChunkWithCoordinates(smallChunkCoord, out var chunk);
-        if (tryFindChunkResult != TryFindChunkResult.Success)
+        if (tryFindChunkResult != TryFindChunkResult.Found)
         {
             return TextCommandResult.Error($"No small chunk found at X:{smallChunkCoord.X}, Z:{smallChunkCoord.Z}");
         }
@@ -336,7 +330,7 @@ public class UtilityCommands
 
         // Chunks that are missing or not yet generated count as zero flow. Near the edge of
         // generated terrain, this pulls the interpolated value down.
-        if (tryResult != TryFindChunkResult.Success || chunk == null)
+        if (tryResult != TryFindChunkResult.Found || chunk == null)
         {
             return 0;
         }
@@ -890,7 +884,7 @@ public class UtilityCommands
         if (chunk?.MapChunk != null)
         {
             // Returns null when the key was never set, shown as NOT SET.
-            var riverDist = chunk.MapChunk.GetModdata<ushort[]>("riverDistance", null);
+            var riverDist = chunk.MapChunk.GetModdata<ushort[]>("riverDistance");
             if (riverDist != null && mapIndex < riverDist.Length)
             {
                 info += $"  riverDistance[{mapIndex}]: {riverDist[mapIndex]}\n";

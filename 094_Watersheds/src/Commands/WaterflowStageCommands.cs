@@ -7,7 +7,7 @@ using Watersheds.DebugMaps;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 
 namespace Watersheds.Commands
 {
@@ -48,7 +48,7 @@ namespace Watersheds.Commands
                         mod.api.World.Seed,
                         mod.serverAPI,
                         mod.watershedGeneration,
-                        forTheFlowIterationOfIndex: i);
+                        flowIterationStage: i);
                     // Set before each draw so the noise layer runs in debug mode for the bitmap.
                     NoiseBase.Debug = true;
                     mapLayerDebugSmallChunkFlowIteration.DebugDrawBitmap(DebugDrawMode.FirstByteGrayscale, playerX, playerZ, WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS, "FlowMapOnIteration" + i);

@@ -16,6 +16,6 @@ namespace Watersheds.Config
         /// it, so entries aren't duplicated across loads.
         /// </summary>
         [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
-        public List<string> ErodableLandforms { get; set; }
+        public List<string> ErodableLandforms { get; set; } = new();
     }
 }

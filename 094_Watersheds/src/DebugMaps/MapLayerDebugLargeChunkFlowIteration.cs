@@ -72,7 +72,7 @@ namespace Watersheds.DebugMaps
                         // Both CHUNK_FOUND and COORDINATES_WITHIN_CHUNK give a usable mapChunk;
                         // any other result leaves the cell empty.
                         TryFindChunkResult result = watershedGeneration.TryFindLargeChunkWithCoordinates(chunkCoord, out LargeWatershedChunk mapChunk);
-                        if (result == TryFindChunkResult.CHUNK_FOUND || result == TryFindChunkResult.COORDINATES_WITHIN_CHUNK)
+                        if (result == TryFindChunkResult.Found)
                         {
                             if (mapChunk.Type == ChunkType.OUT_OF_BOUNDS)
                             {

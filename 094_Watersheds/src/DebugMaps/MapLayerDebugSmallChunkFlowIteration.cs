@@ -5,7 +5,7 @@ using Vintagestory.ServerMods;
 using Watersheds.Config;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.WatershedGenerationPipeline.SlopeSampleStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.WatershedChunks;
 
@@ -108,8 +108,7 @@ namespace Watersheds.DebugMaps
 
                         // Only chunks whose generation has at least produced data are drawn; any
                         // other result leaves the pixel empty.
-                        if (findChunkResult == TryFindChunkResult.GENERATED_CHUNKS ||
-                            findChunkResult == TryFindChunkResult.FINISHED_GENERATION)
+                        if (findChunkResult == TryFindChunkResult.Found)
                         {
                             switch (resultChunk.Type)
                             {

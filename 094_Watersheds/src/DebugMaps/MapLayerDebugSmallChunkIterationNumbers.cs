@@ -76,8 +76,7 @@ namespace Watersheds.DebugMaps
                     else
                     {
                         var findChunkResult = watershedGeneration.TryFindChunkWithCoordinates(chunkSampleCoord, out SmallWatershedChunk resultChunk);
-                        if (findChunkResult == TryFindChunkResult.GENERATED_CHUNKS ||
-                            findChunkResult == TryFindChunkResult.FINISHED_GENERATION)
+                        if (findChunkResult == TryFindChunkResult.Found)
                         {
                             // "D2" pads the value to two digits. DrawNumber reads only the first
                             // two characters, so a value of 100 or more would print only its first

@@ -76,8 +76,7 @@ namespace Watersheds.DebugMaps
                         TryFindChunkResult findChunkResult = watershedGeneration.TryFindChunkWithCoordinates(
                            chunkSampleCoord, out SmallWatershedChunk resultChunk);
 
-                        if (findChunkResult == TryFindChunkResult.GENERATED_CHUNKS ||
-                            findChunkResult == TryFindChunkResult.FINISHED_GENERATION)
+                        if (findChunkResult == TryFindChunkResult.Found)
                         {
                             switch (resultChunk.Type)
                             {

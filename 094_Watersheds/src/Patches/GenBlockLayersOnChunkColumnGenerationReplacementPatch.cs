@@ -12,7 +12,7 @@ using Vintagestory.ServerMods;
 using Watersheds.Config;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.Mapping;
+using static Watersheds.WorldGen.Mapping;
 using Watersheds.WorldGen.StreamSystems.StreamMapping;
 
 #pragma warning disable CS0618 // Suppress obsolete warnings for copied deprecated method

@@ -9,7 +9,6 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using Watersheds.DebugMaps;
-using Watersheds.Utilities;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Terrain;

@@ -10,7 +10,7 @@ using Vintagestory.API.MathTools;
 using Vintagestory.ServerMods;
 using Vintagestory.ServerMods.NoObf;
 using Vintagestory.GameContent;
-using Watersheds.WorldGen.Mapping;
+using static Watersheds.WorldGen.Mapping;
 using Watersheds.WorldGen.GenMapsReplacement;
 
 namespace Watersheds.Patches;

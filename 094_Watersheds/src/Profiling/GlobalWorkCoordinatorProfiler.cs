@@ -329,8 +329,8 @@ public static class GlobalWorkCoordinatorProfiler
         // Root Cause #1: Speculative Work Grabbing
         sb.AppendLine("ROOT CAUSE #1: Speculative Work Grabbing");
         sb.AppendLine("----------------------------------------");
-        var successCount = snapshot[(int)WorkCoordinatorOperation.WorkGrabbedSuccess].Count;
-        var failedCount = snapshot[(int)WorkCoordinatorOperation.WorkGrabbedFailed].Count;
+        var successCount = snapshot[(int)WorkCoordinatorOperation.WorkItemProcessedSuccess].Count;
+        var failedCount = snapshot[(int)WorkCoordinatorOperation.WorkItemGrabbedButFailed].Count;
         var totalGrabbed = successCount + failedCount;
         if (totalGrabbed > 0)
         {
@@ -353,11 +353,11 @@ public static class GlobalWorkCoordinatorProfiler
         // Root Cause #2 & #3: Region Finding & EarliestWorkUnit
         sb.AppendLine("ROOT CAUSE #2 & #3: Region Finding & EarliestWorkUnit");
         sb.AppendLine("------------------------------------------------------");
-        var regionsScanned = snapshot[(int)WorkCoordinatorOperation.RegionsScannedInFind].Count;
+        var regionsScanned = snapshot[(int)WorkCoordinatorOperation.RegionScanCount].Count;
         var cacheHits = snapshot[(int)WorkCoordinatorOperation.EarliestWorkUnitCacheHit].Count;
         var cacheMisses = snapshot[(int)WorkCoordinatorOperation.EarliestWorkUnitCacheMiss].Count;
-        var workListsScanned = snapshot[(int)WorkCoordinatorOperation.WorkListsScannedForEarliest].Count;
-        var lockAcquisitions = snapshot[(int)WorkCoordinatorOperation.TotalLockAcquisitions].Count;
+        var workListsScanned = snapshot[(int)WorkCoordinatorOperation.EarliestWorkUnitListsScanned].Count;
+        var lockAcquisitions = snapshot[(int)WorkCoordinatorOperation.EarliestWorkUnitLocksAcquired].Count;
         var findRegionCalls = snapshot[(int)WorkCoordinatorOperation.FindAndClaimRegion].Count;
 
         sb.AppendLine($"  FindActiveRegionWithWork calls: {findRegionCalls:N0}");
@@ -396,8 +396,8 @@ public static class GlobalWorkCoordinatorProfiler
         var secondPassMs = snapshot[(int)WorkCoordinatorOperation.RegisterDepsSecondPass].TotalMilliseconds;
         var firstPassCount = snapshot[(int)WorkCoordinatorOperation.RegisterDepsFirstPass].Count;
         var secondPassCount = snapshot[(int)WorkCoordinatorOperation.RegisterDepsSecondPass].Count;
-        var depsRegistered = snapshot[(int)WorkCoordinatorOperation.DependenciesRegistered].Count;
-        var alreadyCompleteInSecondPass = snapshot[(int)WorkCoordinatorOperation.AlreadyCompleteInSecondPass].Count;
+        var depsRegistered = snapshot[(int)WorkCoordinatorOperation.RegisterDepsFirstPassCount].Count;
+        var alreadyCompleteInSecondPass = snapshot[(int)WorkCoordinatorOperation.RegisterDepsSecondPassAlreadyComplete].Count;
 
         var totalRegisterDepsMs = firstPassMs + secondPassMs;
         sb.AppendLine($"  Total RegisterWithDependencies time: {totalRegisterDepsMs:F2}ms ({totalRegisterDepsMs / 1000:F2}s)");
@@ -419,9 +419,9 @@ public static class GlobalWorkCoordinatorProfiler
         // Root Cause #5: PrepareWorkItem Repeated Calls
         sb.AppendLine("ROOT CAUSE #5: PrepareWorkItem Repeated Calls");
         sb.AppendLine("----------------------------------------------");
-        var uniqueWorkItems = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemUniqueCount].Count;
-        var totalPrepareCalls = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemTotalCount].Count;
-        var perItemChunkLookups = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemPerItemChunkLookups].Count;
+        var uniqueWorkItems = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemUniqueItems].Count;
+        var totalPrepareCalls = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemTotalCalls].Count;
+        var perItemChunkLookups = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemChunkLookups].Count;
         var prepareWorkItemMs = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItem].TotalMilliseconds;
 
         sb.AppendLine($"  PrepareWorkItem total time:  {prepareWorkItemMs:F2}ms ({prepareWorkItemMs / 1000:F2}s)");
@@ -444,8 +444,8 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine("--------------------------------------------");
         var tryPushMs = snapshot[(int)WorkCoordinatorOperation.TryPushUncoveredDeps].TotalMilliseconds;
         var tryPushCount = snapshot[(int)WorkCoordinatorOperation.TryPushUncoveredDeps].Count;
-        var uncoveredChecked = snapshot[(int)WorkCoordinatorOperation.UncoveredDepsChecked].Count;
-        var uncoveredAlreadyCovered = snapshot[(int)WorkCoordinatorOperation.UncoveredDepsAlreadyCovered].Count;
+        var uncoveredChecked = snapshot[(int)WorkCoordinatorOperation.TryPushUncoveredDepsChecked].Count;
+        var uncoveredAlreadyCovered = snapshot[(int)WorkCoordinatorOperation.TryPushUncoveredDepsAlreadyCovered].Count;
 
         sb.AppendLine($"  TryPushUncoveredDeps time:   {tryPushMs:F2}ms ({tryPushMs / 1000:F2}s)");
         sb.AppendLine($"  Calls:                       {tryPushCount:N0}");
@@ -467,9 +467,9 @@ public static class GlobalWorkCoordinatorProfiler
         // Priority 1 - Pre-Check Optimization
         sb.AppendLine("Pre-Check Optimization (Priority 1)");
         sb.AppendLine("------------------------------------");
-        var precheckCatches = snapshot[(int)WorkCoordinatorOperation.ClaimConflictPrevented].Count;
-        var precheckMisses = snapshot[(int)WorkCoordinatorOperation.ClaimPreCheckMissed].Count;
-        var totalConflicts = snapshot[(int)WorkCoordinatorOperation.WorkGrabbedFailed].Count;
+        var precheckCatches = snapshot[(int)WorkCoordinatorOperation.PreCheckClaimConflict].Count;
+        var precheckMisses = snapshot[(int)WorkCoordinatorOperation.PreCheckPassedButFailed].Count;
+        var totalConflicts = snapshot[(int)WorkCoordinatorOperation.WorkItemGrabbedButFailed].Count;
 
         sb.AppendLine($"  Items caught by pre-check:    {precheckCatches:N0}");
         sb.AppendLine($"  Items missed by pre-check:    {precheckMisses:N0}");
@@ -514,8 +514,8 @@ public static class GlobalWorkCoordinatorProfiler
         // Priority 4 - Region Finding Optimization
         sb.AppendLine("Region Index Optimization (Priority 4)");
         sb.AppendLine("---------------------------------------");
-        var regionsScannedStat = snapshot[(int)WorkCoordinatorOperation.RegionsScannedInFind].Count;
-        var forgottenRegionCleanups = snapshot[(int)WorkCoordinatorOperation.ForgottenRegionCleanup].Count;
+        var regionsScannedStat = snapshot[(int)WorkCoordinatorOperation.RegionScanCount].Count;
+        var forgottenRegionCleanups = snapshot[(int)WorkCoordinatorOperation.RegionsCleanedUp].Count;
         var findCalls = snapshot[(int)WorkCoordinatorOperation.FindAndClaimRegion].Count;
 
         sb.AppendLine($"  FindRegion calls:              {findCalls:N0}");
@@ -535,7 +535,7 @@ public static class GlobalWorkCoordinatorProfiler
         // Priority 5 - Claim Conflict Detection
         sb.AppendLine("Claim Conflict Detection (Priority 5)");
         sb.AppendLine("--------------------------------------");
-        var precheckCatchesStat = snapshot[(int)WorkCoordinatorOperation.ClaimPreCheckCaught].Count;
+        var precheckCatchesStat = snapshot[(int)WorkCoordinatorOperation.PreCheckSkipped].Count;
         var claimConflictsStat = snapshot[(int)WorkCoordinatorOperation.ProcessingClaimFailed].Count;
         // Here the denominator is caught plus failed, so the rate stays within 0 to 100%. Example:
         // 80 caught and 20 failed gives 80.0%, which needs strictly more than 80 for the effective
@@ -727,7 +727,7 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine("=== REGION MAP CACHE DIAGNOSTICS ===");
         sb.AppendLine();
         sb.AppendLine("Cache Performance:");
-        var mapCacheHits = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheHit].Count;
+        var mapCacheHits = snapshot[(int)WorkCoordinatorOperation.RegionMapMasterHit].Count;
         var cacheMiss = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMiss].Count;
         var cacheTotal = mapCacheHits + cacheMiss;
         if (cacheTotal > 0)
@@ -738,11 +738,11 @@ public static class GlobalWorkCoordinatorProfiler
 
         sb.AppendLine();
         sb.AppendLine("Cache Miss by Map Type:");
-        var missLandform = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMissLandform].Count;
-        var missUpheaval = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMissUpheaval].Count;
-        var missOcean = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMissOcean].Count;
-        var missCoastal = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMissCoastal].Count;
-        var missClimate = snapshot[(int)WorkCoordinatorOperation.RegionMapCacheMissClimate].Count;
+        var missLandform = snapshot[(int)WorkCoordinatorOperation.RegionMapMiss_Landform].Count;
+        var missUpheaval = snapshot[(int)WorkCoordinatorOperation.RegionMapMiss_Upheaval].Count;
+        var missOcean = snapshot[(int)WorkCoordinatorOperation.RegionMapMiss_Ocean].Count;
+        var missCoastal = snapshot[(int)WorkCoordinatorOperation.RegionMapMiss_Coastal].Count;
+        var missClimate = snapshot[(int)WorkCoordinatorOperation.RegionMapMiss_Climate].Count;
         sb.AppendLine($"  Landform:  {missLandform:N0}");
         sb.AppendLine($"  Upheaval:  {missUpheaval:N0}");
         sb.AppendLine($"  Ocean:     {missOcean:N0}");
@@ -769,7 +769,7 @@ public static class GlobalWorkCoordinatorProfiler
         // Hits come from the TerrainContextCreationActual count, while misses and time come from
         // TerrainContextCreation. Example: 90 hits and 10 misses print 90.0% hits. The
         // per-creation average uses only the 10 misses.
-        var ctxCacheHits = snapshot[(int)WorkCoordinatorOperation.TerrainContextCreationActual].Count;
+        var ctxCacheHits = snapshot[(int)WorkCoordinatorOperation.TerrainContextCreation].Count;
         var cacheMissesForCtx = snapshot[(int)WorkCoordinatorOperation.TerrainContextCreation].Count;
         var ctxLookups = cacheMissesForCtx + ctxCacheHits;
         sb.AppendLine($"  Cache hits:        {ctxCacheHits:N0} ({(ctxLookups > 0 ? 100.0 * ctxCacheHits / ctxLookups : 0):F1}%)");
@@ -782,7 +782,7 @@ public static class GlobalWorkCoordinatorProfiler
 
         // The batch count only gates this line. The printed value divides context misses by slope
         // sample count, not by the batch count.
-        var batchesProcessed = snapshot[(int)WorkCoordinatorOperation.RegionTerrainContextsCreated].Count;
+        var batchesProcessed = snapshot[(int)WorkCoordinatorOperation.TerrainContextCreationsPerBatch].Count;
         if (batchesProcessed > 0)
         {
             var slopeSampleCount = snapshot[(int)WorkCoordinatorOperation.PrepareWorkItemSlopeSampleCreate].Count;
@@ -795,10 +795,10 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine();
 
         // EXPENSIVE GENERATION TIMING
-        var coastalGenMs = snapshot[(int)WorkCoordinatorOperation.RegionMapGenerationCoastal].TotalMilliseconds;
-        var coastalCount = snapshot[(int)WorkCoordinatorOperation.RegionMapGenerationCoastal].Count;
-        var landformGenMs = snapshot[(int)WorkCoordinatorOperation.RegionMapGenerationLandform].TotalMilliseconds;
-        var landformCount = snapshot[(int)WorkCoordinatorOperation.RegionMapGenerationLandform].Count;
+        var coastalGenMs = snapshot[(int)WorkCoordinatorOperation.RegionMapGen_Coastal].TotalMilliseconds;
+        var coastalCount = snapshot[(int)WorkCoordinatorOperation.RegionMapGen_Coastal].Count;
+        var landformGenMs = snapshot[(int)WorkCoordinatorOperation.RegionMapGen_Landform].TotalMilliseconds;
+        var landformCount = snapshot[(int)WorkCoordinatorOperation.RegionMapGen_Landform].Count;
 
         if (coastalCount > 0 || landformCount > 0)
         {
@@ -835,18 +835,18 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine("=== STREAM MAP GENERATION ===");
         sb.AppendLine();
 
-        var streamMapSmallMs = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationSmall].TotalMilliseconds;
+        var streamMapSmallMs = snapshot[(int)WorkCoordinatorOperation.SmallStreamMapGeneration].TotalMilliseconds;
         // Small and large stream map times and counts come from separate enum entries. The timed
         // entry's own count is not used, so averages rely on callers incrementing the matching
         // Count entry once per map.
-        var streamMapSmallCount = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationSmallCount].Count;
-        var streamMapLargeMs = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationLarge].TotalMilliseconds;
-        var streamMapLargeCount = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationLargeCount].Count;
+        var streamMapSmallCount = snapshot[(int)WorkCoordinatorOperation.SmallStreamMapGenerationCount].Count;
+        var streamMapLargeMs = snapshot[(int)WorkCoordinatorOperation.LargeStreamMapGeneration].TotalMilliseconds;
+        var streamMapLargeCount = snapshot[(int)WorkCoordinatorOperation.LargeStreamMapGenerationCount].Count;
 
-        var streamMapSmallOnDemandMs = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationSmallOnDemand].TotalMilliseconds;
-        var streamMapSmallOnDemandCount = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationSmallOnDemandCount].Count;
-        var streamMapLargeOnDemandMs = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationLargeOnDemand].TotalMilliseconds;
-        var streamMapLargeOnDemandCount = snapshot[(int)WorkCoordinatorOperation.StreamMapGenerationLargeOnDemandCount].Count;
+        var streamMapSmallOnDemandMs = snapshot[(int)WorkCoordinatorOperation.SmallStreamMapOnDemandGeneration].TotalMilliseconds;
+        var streamMapSmallOnDemandCount = snapshot[(int)WorkCoordinatorOperation.SmallStreamMapOnDemandCount].Count;
+        var streamMapLargeOnDemandMs = snapshot[(int)WorkCoordinatorOperation.LargeStreamMapOnDemandGeneration].TotalMilliseconds;
+        var streamMapLargeOnDemandCount = snapshot[(int)WorkCoordinatorOperation.LargeStreamMapOnDemandCount].Count;
 
         var totalStreamMapMs = streamMapSmallMs + streamMapLargeMs + streamMapSmallOnDemandMs + streamMapLargeOnDemandMs;
         var totalStreamMapCount = streamMapSmallCount + streamMapLargeCount + streamMapSmallOnDemandCount + streamMapLargeOnDemandCount;
@@ -906,10 +906,10 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine("=== IDLE REASON DIAGNOSTICS ===");
         sb.AppendLine();
 
-        var noActiveRegions = snapshot[(int)WorkCoordinatorOperation.IdleReasonNoActiveRegions].Count;
-        var slotsFull = snapshot[(int)WorkCoordinatorOperation.IdleReasonSlotsFull].Count;
-        var noWork = snapshot[(int)WorkCoordinatorOperation.IdleReasonNoWork].Count;
-        var allEmpty = snapshot[(int)WorkCoordinatorOperation.IdleReasonAllRegionsEmpty].Count;
+        var noActiveRegions = snapshot[(int)WorkCoordinatorOperation.FindRegionNoActiveRegions].Count;
+        var slotsFull = snapshot[(int)WorkCoordinatorOperation.FindRegionAllSlotsFull].Count;
+        var noWork = snapshot[(int)WorkCoordinatorOperation.FindRegionReturnedNull].Count;
+        var allEmpty = snapshot[(int)WorkCoordinatorOperation.FindRegionAllRegionsEmpty].Count;
 
         sb.AppendLine("FindRegionWithWork returned null breakdown:");
         // The null-return total is the IdleReasonNoWork counter, and the three reasons are
@@ -940,10 +940,10 @@ public static class GlobalWorkCoordinatorProfiler
         sb.AppendLine();
 
         // Worker-level idle diagnostics
-        var workerWaitingItemsExist = snapshot[(int)WorkCoordinatorOperation.WorkerIdleAllRegionWorkUnitsWaiting].Count;
-        var workerWorkInProcess = snapshot[(int)WorkCoordinatorOperation.WorkerIdleAllRegionWorkUnitsInProcess].Count;
-        var workerNoWorkExists = snapshot[(int)WorkCoordinatorOperation.WorkerIdleAllRegionDependenciesNotMet].Count;
-        var workerNoWorkBlocked = snapshot[(int)WorkCoordinatorOperation.WorkerIdleNoWorkButUnclaimedItemsExist].Count;
+        var workerWaitingItemsExist = snapshot[(int)WorkCoordinatorOperation.IdleReasonHasWaiting].Count;
+        var workerWorkInProcess = snapshot[(int)WorkCoordinatorOperation.IdleReasonHasInFlight].Count;
+        var workerNoWorkExists = snapshot[(int)WorkCoordinatorOperation.IdleReasonWorkExistsButBlocked].Count;
+        var workerNoWorkBlocked = snapshot[(int)WorkCoordinatorOperation.IdleReasonNoWorkAnywhere].Count;
         // Unlike the null-return breakdown, the total here is the sum of the four reasons. These
         // percentages always add to about 100%, and more than one warning below cannot fire, since
         // each needs over half.

@@ -29,9 +29,8 @@ namespace Watersheds.WorldGen
 
         public static ChunkScale GetScale(this GenerationStage stage)
         {
-            // Uninitialized and Failed are treated as small scale instead of throwing.
-            if (stage == GenerationStage.Uninitialized ||
-                stage == GenerationStage.Failed)
+            // NotStarted is treated as small scale instead of throwing.
+            if (stage == GenerationStage.NotStarted)
             {
                 return ChunkScale.Small;
             }

@@ -11,7 +11,6 @@ using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.WorldGen.Water;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.WorkCoordinator;
-using static Plugins.Utilities.ExceptionUtilities;
 
 namespace Watersheds.WorldGen;
 

@@ -7,11 +7,10 @@ using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.Server;
 using Vintagestory.ServerMods;
-using Watersheds.WorldGen.Mapping;
+using static Watersheds.WorldGen.Mapping;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.Config;
-using Watersheds.WorldGen.Structures.ClimateZoneStructures;
 
 namespace Watersheds.WorldGen.DecorationPlacement
 {

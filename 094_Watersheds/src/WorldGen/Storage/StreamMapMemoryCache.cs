@@ -53,7 +53,7 @@ public class StreamMapMemoryCache : MemoryCache
     {
         // The async method runs the load or build on the calling thread; only callers that arrive
         // while it is in progress get a task that is still pending.
-        if (TryGetValue(chunkCoordinate, out SmallStreamMap streamMap))
+        if (this.TryGetValue(chunkCoordinate, out SmallStreamMap streamMap))
         {
             return Task.FromResult(streamMap);
         }
@@ -109,7 +109,7 @@ public class StreamMapMemoryCache : MemoryCache
             int blockColumnsPerPixel = WatershedsConfigAccess.SMALL_STREAM_MAP_BLOCK_COLUMNS_PER_PIXEL;
 
             // Generate with influence maps - pass tributary streams if available
-            var mainStream = new MainStreamMap<SmallChunkMapCoordinate>(drainChunkStream.DrainCoordinate, drainChunkStream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(), profilingData: null, blockColumnsPerPixel, isRiverDrainStream: false);
+            var mainStream = new MainStreamMap<SmallChunkMapCoordinate>(drainChunkStream.DrainCoordinate, drainChunkStream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(), profilingData: null, blockColumnsPerPixel);
 
             var streamMap = new SmallStreamMap(drainChunkStream.DrainCoordinate, mainStream, drainChunkStream.TributaryStreams, drainChunkStream.MainStreamChunkCoordinatesContainer?.Count, drainChunkStream.TributaryStreams?.Count);
 

@@ -148,7 +148,7 @@ public class WatershedChunkStorage : IDisposable
         this.streamMapCachePressureMonitor = new StreamMapCachePressureMonitor(
             this.streamMapCache,
             this.largeStreamMapCache,
-            pollSeconds: 12,
+            12,
             logger: api?.Logger
         );
         this.streamMapCachePressureMonitor.Start();

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using Watersheds.Config;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.DataPersistence;
-using Watersheds.WorldGen.Generation;
 using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.Storage.ProtoBufContainers;
 

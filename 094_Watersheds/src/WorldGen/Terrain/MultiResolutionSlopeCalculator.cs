@@ -187,7 +187,7 @@ public static class MultiResolutionSlopeCalculator
 		var key = (chunkX, chunkZ, scale);
 
 		// Check cache first
-		if (slopeCache != null && slopeCache.TryGetValue(key, out MultiResolutionSlopeResult? cachedResult))
+		if (slopeCache != null && slopeCache.TryGetValue(key, out MultiResolutionSlopeResult cachedResult))
 			return cachedResult;
 
 		// Calculate at chunk center

@@ -6,7 +6,6 @@ using Vintagestory.Server;
 using Vintagestory.ServerMods;
 using Watersheds.Config;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.Climate;
 using Watersheds.WorldGen.WatershedGenerationPipeline;
 
 namespace Watersheds.WorldGen.Terrain;

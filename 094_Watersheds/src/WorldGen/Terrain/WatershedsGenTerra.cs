@@ -8,7 +8,7 @@ using Watersheds.WorldGen.StreamSystems.StreamMapping;
 using Watersheds.WorldGen.Terrain.Erosion;
 using Watersheds.WorldGen.Water;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using System.Collections;
 using System.Collections.Concurrent;
 using Vintagestory.API.Common;
@@ -574,8 +574,7 @@ namespace Watersheds.WorldGen.Terrain;
                             WatershedsConfigAccess.EROSION_SLOPE_RESOLUTION,
                             erosionTerrainSampler,
                             erosionWorldSeed,
-                            erosionSlopeCache!,
-                            bilinear: true);
+                            erosionSlopeCache!);
                         var uphillCardinal = Mapping.SlopeToCardinalVector(slopeResult.Slope);
                         TerrainErosionFilter.ErosionResult erosionResult = TerrainErosionFilter.Evaluate(
                             worldX, worldZ,
@@ -1892,8 +1891,7 @@ namespace Watersheds.WorldGen.Terrain;
                 WatershedsConfigAccess.EROSION_SLOPE_RESOLUTION,
                 terrainSampler,
                 worldSeed,
-                slopeCache,
-                bilinear: true);
+                slopeCache);
             var uphillCardinal = Mapping.SlopeToCardinalVector(slopeResult.Slope);
             var erosionResult = TerrainErosionFilter.Evaluate(
                 worldX, worldZ, slopeResult.Slope.Height, valleyAltitude, peakAltitude, (float)uphillCardinal.X, (float)uphillCardinal.Y);

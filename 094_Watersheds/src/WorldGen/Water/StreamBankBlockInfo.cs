@@ -3,10 +3,7 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using Watersheds.WorldGen.Utilities;
 using Watersheds.WorldGen;
-using RockLayer = Watersheds.WorldGen.Geology.RockLayer;
-using RegionGeology = Watersheds.WorldGen.Geology.RegionMap;
 
 namespace Watersheds.WorldGen.Water;
 

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Plugins.Utilities;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;

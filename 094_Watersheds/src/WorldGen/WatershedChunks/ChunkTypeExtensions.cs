@@ -12,8 +12,6 @@ public static class ChunkTypeExtensions
     /// </summary>
     public static bool IsBlockingType(this ChunkType type)
     {
-        return type == ChunkType.DRAIN || 
-               type == ChunkType.HILLS || 
-               type == ChunkType.MOUNTAIN;
+        return type == ChunkType.DRAIN;
     }
 }

@@ -24,7 +24,7 @@ public class LargeWatershedChunk : WatershedChunk
     /// The unique coordinate of this chunk in the world.
     /// </summary>
     [ProtoMember(22)]
-    public LargeChunkMapCoordinate Coordinate { get; init; } = null!;
+    public LargeChunkMapCoordinate Coordinate { get; init; }
 
     /// <summary>
     /// The type of terrain this chunk is composed of (e.g. land, hills, mountain, etc).
@@ -59,7 +59,7 @@ public class LargeWatershedChunk : WatershedChunk
     /// newly built chunks an empty container.
     /// </summary>
     [field: ProtoMember(25)]
-    public StreamsDrainCoordinatesContainer<LargeChunkMapCoordinate> LargeStreamsInfluencingThisChunk { get; } = [];
+    public StreamsDrainCoordinatesContainer<LargeChunkMapCoordinate> LargeStreamsInfluencingThisChunk { get; } = new();
 
     public override (int, int) GetCoordinate() => new (Coordinate.X, Coordinate.Z);
 

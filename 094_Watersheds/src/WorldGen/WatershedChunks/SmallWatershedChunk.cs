@@ -24,7 +24,7 @@ public class SmallWatershedChunk : WatershedChunk
     /// The unique coordinate of this chunk in the world.
     /// </summary>
     [ProtoMember(20)]
-    public SmallChunkMapCoordinate Coordinate { get; init; } = null!;
+    public SmallChunkMapCoordinate Coordinate { get; init; }
 
     /// <summary>
     /// The type of terrain this chunk is composed of (e.g. land, hills, mountain, etc).

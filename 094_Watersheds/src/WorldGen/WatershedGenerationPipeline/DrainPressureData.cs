@@ -4,7 +4,7 @@ using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.Terrain;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using Watersheds.WorldGen.WatershedGenerationPipeline.DrainPressureStages;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline;

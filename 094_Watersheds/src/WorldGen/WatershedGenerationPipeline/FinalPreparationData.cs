@@ -1,7 +1,6 @@
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.Storage.ProtoBufContainers;
-using Watersheds.WorldGen.StreamSystems.SmallStreams;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline;
 

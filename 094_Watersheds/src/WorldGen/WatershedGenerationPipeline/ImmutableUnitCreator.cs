@@ -1,6 +1,6 @@
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.WatershedGenerationPipeline.DrainPressureStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline;
 

@@ -1,6 +1,6 @@
 using ProtoBuf;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline;
 

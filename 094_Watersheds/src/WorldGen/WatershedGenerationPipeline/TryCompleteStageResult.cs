@@ -13,4 +13,8 @@ public enum TryCompleteStageResult
 
 	/// <summary>The chunk coordinate is outside the generatable world bounds; any attempt is futile.</summary>
 	OutOfBounds,
+
+	/// <summary>The stage had nothing left to do for the chunk; the executors move it on to the tributary stage.</summary>
+	AlreadyComplete,
+	Skipped = AlreadyComplete,
 }

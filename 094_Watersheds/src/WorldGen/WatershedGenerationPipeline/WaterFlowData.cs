@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using ProtoBuf;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.Large;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline;

@@ -79,7 +79,7 @@ namespace Watersheds.WorldGen.Storage.ProtoBufContainers
                     // insertion.
                     foreach (var item in _value)
                     {
-                        var pair = new StageStreamsDrainCoordinatesPair(item.Key, item.Value.ToList());
+                        var pair = new StageStreamsDrainCoordinatesPair(item.Key, [.. item.Value]);
                         _serializedPotentialStreamsByStage.Add(pair);
                     }
                 });
@@ -89,7 +89,7 @@ namespace Watersheds.WorldGen.Storage.ProtoBufContainers
                 _serializedPotentialStreamsByStage.Clear();
                 foreach (var item in _value)
                 {
-                    var pair = new StageStreamsDrainCoordinatesPair(item.Key, item.Value.ToList());
+                    var pair = new StageStreamsDrainCoordinatesPair(item.Key, [.. item.Value]);
                     _serializedPotentialStreamsByStage.Add(pair);
                 }
             }

@@ -1,15 +1,7 @@
 using System.Collections.Concurrent;
 using Vintagestory.API.Common;
-using Watersheds.Algorithms.WeightedShapes;
 using Watersheds.Config;
-using Watersheds.DataRequest;
-using Watersheds.Systems;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.StreamSystems.StreamLayers;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.BankLayer;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.BedLayer;
-using Watersheds.WorldGen.TerrainGenSystems;
-using Watersheds.WorldGen.TerrainGenSystems.MapGeneration;
 
 namespace Watersheds.WorldGen.StreamSystems.StreamMapping
 {
@@ -64,9 +56,7 @@ namespace Watersheds.WorldGen.StreamSystems.StreamMapping
 
             mainStreamMap ??= new MainStreamMap<LargeChunkMapCoordinate>(
                 stream.DrainCoordinate,
-                stream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(),
-                erosionPath: 1,
-                isMeandering: isBraidingMeandering
+                stream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet()
                 );
 
             // The chunk and tributary counts always come from the stream, not from any tributary

@@ -8,12 +8,7 @@ using Vintagestory.API.MathTools;
 using Watersheds.Config;
 using Watersheds.Patches;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.Noise;
 using Watersheds.WorldGen.Storage;
-using Watersheds.WorldGen.StreamSystems.StreamMapping.ParallelComputeHelpers;
-using Watersheds.WorldGen.StreamSystems.StreamNamePlacementGeneration;
-using Watersheds.WorldGen.StreamSystems.StreamSimulation;
-using Watersheds.WorldGen.StreamSystems.Utilities;
 using Watersheds.WorldGen.WatershedChunks;
 
 namespace Watersheds.WorldGen.StreamSystems.StreamMapping

@@ -1,6 +1,5 @@
 using System.Numerics;
 using Watersheds.Config;
-using Watersheds.WorldGen.ChunkDataFiles;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Storage;
 

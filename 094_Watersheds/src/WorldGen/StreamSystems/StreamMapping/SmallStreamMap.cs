@@ -2,19 +2,8 @@ using System.Collections.Concurrent;
 using System.Numerics;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
-using Watersheds.Algorithms.PathFinding;
-using Watersheds.Algorithms.WeightedShapes;
 using Watersheds.Config;
-using Watersheds.DataRequest;
-using Watersheds.DataRequest.TerrainData;
-using Watersheds.Systems;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.StreamSystems.StreamLayers;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.BankLayer;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.BedLayer;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.HeightMaps;
-using Watersheds.WorldGen.StreamSystems.StreamLayers.ValleyLayers;
-using Watersheds.WorldGen.TerrainGenSystems;
 
 namespace Watersheds.WorldGen.StreamSystems.StreamMapping
 {
@@ -75,9 +64,7 @@ namespace Watersheds.WorldGen.StreamSystems.StreamMapping
             // choice.
             mainStreamMap ??= new MainStreamMap<SmallChunkMapCoordinate>(
                 stream.DrainCoordinate,
-                stream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(),
-                erosionPath: 1,
-                isMeandering: isBraidingMeandering
+                stream.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet()
                 );
 
             // The counts come from the stream even when a different tributary list was passed in,

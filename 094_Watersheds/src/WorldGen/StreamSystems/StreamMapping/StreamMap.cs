@@ -47,6 +47,49 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
     public ProfilingData? Profiling { get; private set; }
 
     /// <summary>
+    /// Builds the map of a stream system: the main stream, then each tributary (registering its
+    /// connection on the main stream), then the blended layers that sampling reads.
+    /// </summary>
+    protected StreamMap(TCoordinate drainCoordinate, MainStreamMap<TCoordinate> mainStreamMap, List<TributaryStream<TCoordinate>>? tributaryStreams = null, int? mainStreamChunkCount = null, int? tributaryCount = null)
+    {
+        var startTime = DateTime.Now;
+        mainStream = mainStreamMap;
+        coordinateTransformer = mainStreamMap.CoordinateTransformer;
+        widthPixels = mainStreamMap.WidthPixels;
+        heightPixels = mainStreamMap.HeightPixels;
+        maxStreamSizeInChunks = WatershedsConfigAccess.MAX_STREAM_LENGTH * WatershedsConfigAccess.STREAM_MAP_SIZE_MULTIPLIER;
+        this.tributaryStreams = new List<TributaryStreamMap<TCoordinate>>();
+        Profiling = new ProfilingData { TributaryCount = tributaryCount ?? tributaryStreams?.Count ?? 0, MainStreamChunksCount = mainStreamChunkCount ?? 0 };
+
+        var tributaryStart = DateTime.Now;
+        if (tributaryStreams != null)
+        {
+            for (int i = 0; i < tributaryStreams.Count; i++) AddTributaryStream(tributaryStreams[i], mainStreamMap, i);
+        }
+        Profiling.TributaryProcessingTimeMs = (DateTime.Now - tributaryStart).TotalMilliseconds;
+
+        var blendStart = DateTime.Now;
+        BlendLayers();
+        Profiling.BlendLayersTimeMs = (DateTime.Now - blendStart).TotalMilliseconds;
+        Profiling.TotalGenerationTimeMs = (DateTime.Now - startTime).TotalMilliseconds;
+    }
+
+    /// <summary>Restores a map from its stored main stream and blended layers (no tributaries are rebuilt).</summary>
+    protected StreamMap(MainStreamMap<TCoordinate> mainStreamMap, StreamLayer blendedBed, StreamLayer blendedBank, StreamLayer blendedValley)
+    {
+        mainStream = mainStreamMap;
+        coordinateTransformer = mainStreamMap.CoordinateTransformer;
+        widthPixels = mainStreamMap.WidthPixels;
+        heightPixels = mainStreamMap.HeightPixels;
+        maxStreamSizeInChunks = WatershedsConfigAccess.MAX_STREAM_LENGTH * WatershedsConfigAccess.STREAM_MAP_SIZE_MULTIPLIER;
+        tributaryStreams = new List<TributaryStreamMap<TCoordinate>>();
+        this.blendedBed = blendedBed;
+        this.blendedBank = blendedBank;
+        this.blendedValley = blendedValley;
+        blendedStreamMouthFade = mainStreamMap.StreamMouthFade;
+    }
+
+    /// <summary>
     /// Each tributary is finalised before its connection is registered, and the connection is found
     /// from the tributary's second chunk point. ChunkPoints must therefore hold at least two
     /// entries.
@@ -70,7 +113,7 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
             // Distances to the end are computed before the layers, and terrain heights are sampled
             // after them. Width factor and sea-level fading read these arrays.
             stream.CurvePointDistancesToEnd = stream.CalculateCurvePointDistancesPublic();
-            (stream.Bed, stream.Bank, stream.Valley) = stream.ComputeLayersPublic();
+            (stream.Bed, stream.Bank, stream.Valley) = stream.ComputeLayersPublic(null);
         }
         stream.CurvePointRawTerrainHeights = stream.GetSampledCurvePointTerrainHeightsPublic();
     }
@@ -451,8 +494,8 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
         if (sampledStream == null)
         {
             // No stream found - return default/empty values
-            var baseSample = GetUnaffectedSample(streamMapPixelCoordinate);
-            var wrappedSample = WrapSampleWithStream(baseSample, null);
+            var unaffectedSample = GetUnaffectedSample(streamMapPixelCoordinate);
+            var wrappedSample = WrapSampleWithStream(unaffectedSample, null);
             sampleCache.Set(streamMapPixelCoordinate, wrappedSample);
             return wrappedSample;
         }
@@ -474,7 +517,7 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
             float pickedPathIndexNormalized = sampledStream.BedHistoricalPathIndex.SamplePoint((int)streamMapPixelCoordinate.X, (int)streamMapPixelCoordinate.Z);
             int pickedPathIndexInt = (int)(pickedPathIndexNormalized * 65535.0f);
             sampledCurvePoints = sampledStream.GetCurvePointsForHistoricalPathIndex(pickedPathIndexInt);
-            sampledCurvePointIndexOffset = StreamMapBase<TCoordinate>.FindNearestCurvePointOnPath(sampledCurvePoints, streamMapPixelCoordinate.X, streamMapPixelCoordinate.Z).nearestCurvePointIndex;
+            sampledCurvePointIndexOffset = StreamMapBase<TCoordinate>.FindNearestCurvePointOnPath(sampledCurvePoints, streamMapPixelCoordinate.X, streamMapPixelCoordinate.Z).index;
         }
 
         // Recemnt izet calculateion to use piexel paht found for bed
@@ -824,7 +867,7 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
 
         // The nearest index is looked up again on the sampled stream's main curve. It can differ
         // from the historical path index that produced the input point.
-        int currentCurvePointIndex = sampledStream!.FindNearestCurvePoint(centerPixel.Value.X, centerPixel.Value.Z).nearestCurvePointIndex;
+        int currentCurvePointIndex = sampledStream!.FindNearestCurvePoint(centerPixel.Value.X, centerPixel.Value.Z).index;
 
         // Determine stream direction for perpendicular calculation
         Vector2[] curvePoints = sampledStream.CurvePoints;
@@ -1072,7 +1115,7 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
         {
             // Tributary is near its source - sample the main stream instead
             Vector2 sourcePoint = stream.CurvePoints[0];
-            int mainStreamSourceIndex = mainStream.FindNearestCurvePoint((int)sourcePoint.X, (int)sourcePoint.Y).nearestCurvePointIndex;
+            int mainStreamSourceIndex = mainStream.FindNearestCurvePoint((int)sourcePoint.X, (int)sourcePoint.Y).index;
 
             // What's the curve index step distance we need to move backwards to reach the point from before converstion to main stream flowpath
             int steps = Math.Abs(downstreamIndex );

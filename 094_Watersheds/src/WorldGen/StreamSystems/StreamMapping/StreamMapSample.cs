@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.StreamSystems.FlowPaths;
 
 namespace Watersheds.WorldGen.StreamSystems.StreamMapping;
 

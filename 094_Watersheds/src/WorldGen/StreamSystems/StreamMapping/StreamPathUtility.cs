@@ -51,6 +51,36 @@ public static class StreamPathUtility
     /// <param name="worldToPixelCoordinate">Function to convert world coordinate to pixel coordinate</param>
     /// <param name="blockColumnsPerPixel">Vertical scale (block columns per pixel)</param>
     /// <returns>Stream chunk sections with chunk point coordinates in pixels</returns>
+    /// <summary>
+    /// Orders a stream's chunk sections into a path: from the section at the start coordinate (or
+    /// the one nearest it), each next section is the nearest one not yet taken, so neighbouring
+    /// chunks follow each other.
+    /// </summary>
+    public static StreamChunkSection<TCoordinate>[] OrderChunkSections<TCoordinate>(TCoordinate startCoordinate, IEnumerable<StreamChunkSection<TCoordinate>> sections)
+        where TCoordinate : IChunkCoordinate
+    {
+        var remaining = sections.Where(s => s != null).ToList();
+        var ordered = new List<StreamChunkSection<TCoordinate>>(remaining.Count);
+        int cx = startCoordinate.X, cz = startCoordinate.Z;
+        while (remaining.Count > 0)
+        {
+            int best = 0;
+            long bestDist = long.MaxValue;
+            for (int i = 0; i < remaining.Count; i++)
+            {
+                long dx = remaining[i].worldChunkCoordinate.X - cx, dz = remaining[i].worldChunkCoordinate.Z - cz;
+                long d = dx * dx + dz * dz;
+                if (d < bestDist) { bestDist = d; best = i; }
+            }
+            var next = remaining[best];
+            remaining.RemoveAt(best);
+            ordered.Add(next);
+            cx = next.worldChunkCoordinate.X;
+            cz = next.worldChunkCoordinate.Z;
+        }
+        return ordered.ToArray();
+    }
+
     public static StreamChunkSection<TCoordinate>[] TransformToChunkPoints<TCoordinate>(
         StreamChunkSection<TCoordinate>[] orderedSections,
         WorldMapCoordinate? lowestPointWorldCoordinate,

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Numerics;
 using Vintagestory.API.Common.Entities;
 using Watersheds.Config;
-using Watersheds.Util.DataStructures;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.StreamSystems.StreamMapping.Meandering;
 
@@ -185,7 +184,7 @@ public class TributaryStreamMap<TCoordinate> : StreamMapBase<TCoordinate>
         // The first chunk is skipped because the anchor above already represents it.
         foreach (var streamMapChunkSection in orderedStreamPath.Skip(1))
         {
-            var streamMapPixel = coordinateTransformer.WorldChunkToStreamMapCoordinate(streamMapChunkSection.worldChunkCoordinate);
+            PixelMapCoordinate? streamMapPixel = coordinateTransformer.WorldChunkToStreamMapCoordinate(streamMapChunkSection.worldChunkCoordinate);
 
             if (streamMapPixel != null)
             {

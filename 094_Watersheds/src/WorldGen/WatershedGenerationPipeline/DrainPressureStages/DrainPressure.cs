@@ -2,10 +2,10 @@ using System;
 using ProtoBuf;
 using Watersheds.Config;
 using Watersheds.WorldGen.Coordinates;
-using Watersheds.WorldGen.SmallChunkStreamPlacement;
 using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.WorldGen.WatershedGenerationPipeline.SlopeSampleStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.DrainPressureStages;
 

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.Watersheds;
 using static Watersheds.Config.WatershedsConfigAccess;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.MainStreamValidationStages;
@@ -60,7 +59,7 @@ public abstract class MainStreamConflictAnalyzer<TCoordinate, TChunk, TStreamSys
             var result = FindOrGenerateChunk(coordinate, out var chunk);
             // Out-of-bounds or otherwise unavailable chunks are skipped, so conflicts beyond the
             // generated area are never reported.
-            if (result is not (FindOrGenerateChunkResult.Found or FindOrGenerateChunkResult.NewlyGenerated))
+            if (result is not (FindOrGenerateChunkResult.Found or FindOrGenerateChunkResult.Generated))
             {
                 continue;
             }

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.Watersheds;
 using static Watersheds.Config.WatershedsConfigAccess;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.MainStreamValidationStages;

@@ -466,8 +466,8 @@ public abstract class MainStreamPathingStage<
 
             // OutOfBounds still counts as created so the cache can be returned early, marked
             // isOutOfBounds, instead of throwing.
-            return res.FindOrGenerateChunkResult == FindOrGenerateChunkResult.FoundAndLoadedProperly ||
-                   res.FindOrGenerateChunkResult == FindOrGenerateChunkResult.GeneratedNeedsWork ||
+            return res.FindOrGenerateChunkResult == FindOrGenerateChunkResult.Found ||
+                   res.FindOrGenerateChunkResult == FindOrGenerateChunkResult.Generated ||
                    res.FindOrGenerateChunkResult == FindOrGenerateChunkResult.OutOfBounds;
         }
 
@@ -794,8 +794,8 @@ public abstract class MainStreamPathingStage<
     {
         var (result, loadedChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), chunkCoordinate, null);
         chunk = loadedChunk;
-        return result is FindOrGenerateChunkResult.FoundAndLoadedProperly
-            or FindOrGenerateChunkResult.GeneratedNeedsWork;
+        return result is FindOrGenerateChunkResult.Found
+            or FindOrGenerateChunkResult.Generated;
     }
 
     private void HandleSuccessfulIteration(

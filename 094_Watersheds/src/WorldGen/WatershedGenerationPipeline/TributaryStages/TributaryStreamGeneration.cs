@@ -8,12 +8,7 @@ using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.GenerationSamplingData;
-using Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages.Utility;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.DataStructs;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WatershedStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WatershedStages.Utility;
 
 #nullable enable
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
@@ -317,7 +312,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             // Both the connection and start chunks must be available at the water-flow stage,
             // since their slope and flow data feed the sections. Failing that is treated as an
             // invariant violation, not a soft failure.
-            if (result is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated)
+            if (result is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                 throw new InvalidOperationException("Could not find the chunk on a main stream that a tributary was called to begin to path from.");
 
             TStreamSection connectionSection = CreateStreamSection(connectionPoint, chunk.SlopeSampleData.HeightRange, chunk.WaterFlowData.CurrentLastFlowStage!.Magnitude);
@@ -333,7 +328,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             int nextPathPosition = 1;
 
             (FindOrGenerateChunkResult result2, TChunk chunk2) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), startingChunk, null);
-            if (result2 is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated)
+            if (result2 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                 throw new InvalidOperationException("Could not find a watershed chunk that is part of a tributary stream's pathing.");
 
             TCoordinate mainStreamDrainCoord = GetDrainCoordinate(mainStream);
@@ -404,7 +399,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
                 (FindOrGenerateChunkResult result3, TChunk chunk3) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), nextChunk, null);
                 // The chosen neighbour was already loaded while it was being validated. A failure
                 // here means chunk availability changed between the two calls.
-                if (result3 is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated)
+                if (result3 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                     throw new InvalidOperationException("Could not find a watershed chunk that is part of a tributary stream's pathing.");
 
                 TStreamSection nextSection = CreateStreamSection(nextChunk, chunk3.SlopeSampleData.HeightRange, chunk3.WaterFlowData.CurrentLastFlowStage!.Magnitude);
@@ -448,7 +443,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             anyBlockedByOtherMainStream = false;
 
             (FindOrGenerateChunkResult result, TChunk chunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), currentChunk, null);
-            if (result is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated)
+            if (result is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                 return validNeighbors;
 
             // Get 4 cardinal direction neighbors
@@ -466,7 +461,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
 
                 (FindOrGenerateChunkResult result2, TChunk neighborChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), neighborCoord, null);
 
-                if (result2 is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated)
+                if (result2 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                     continue;
 
                 // Inflow is checked before position validity, so the blocked flag is only raised
@@ -837,7 +832,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
                         watershedGeneration, GetSlopeSampleStage(), neighborCoord, null
                     );
 
-                if (result is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated) continue;
+                if (result is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated) continue;
 
                 if (GetChunkType(neighborChunk).IsDrainType())
                 {
@@ -914,7 +909,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
                             );
 
                 // Chunks that cannot be loaded get no influence entry.
-                if (result is not FindOrGenerateChunkResult.Exists and not FindOrGenerateChunkResult.Generated) continue;
+                if (result is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated) continue;
 
                 AddStreamInfluence((influencedChunkCoordinate.X, influencedChunkCoordinate.Z), drainCoordinate);
             }

@@ -23,10 +23,10 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages
         {
             // neighbors.North is to the north of our chunk (so with slope pointing south, its water will flow to us)
             // neighbors.East is to the east of our chunk (so with slope pointing west, its water will flow to us), etc.
-            double inflowFromNorth = CalculateInflowFromNeighbor(neighbors.North, flowStageIndex, Mapping.CardinalDirection.SOUTH);
-            double inflowFromEast = CalculateInflowFromNeighbor(neighbors.East, flowStageIndex, Mapping.CardinalDirection.WEST);
-            double inflowFromSouth = CalculateInflowFromNeighbor(neighbors.South, flowStageIndex, Mapping.CardinalDirection.NORTH);
-            double inflowFromWest = CalculateInflowFromNeighbor(neighbors.West, flowStageIndex, Mapping.CardinalDirection.EAST);
+            double inflowFromNorth = CalculateInflowFromNeighbor(neighbors.North, flowStageIndex, Coordinates.CardinalDirection.SOUTH);
+            double inflowFromEast = CalculateInflowFromNeighbor(neighbors.East, flowStageIndex, Coordinates.CardinalDirection.WEST);
+            double inflowFromSouth = CalculateInflowFromNeighbor(neighbors.South, flowStageIndex, Coordinates.CardinalDirection.NORTH);
+            double inflowFromWest = CalculateInflowFromNeighbor(neighbors.West, flowStageIndex, Coordinates.CardinalDirection.EAST);
 
             // Named arguments keep the four directions matched, since the record lists them in a
             // different order from these locals.
@@ -48,7 +48,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages
         /// <param name="flowStageIndex">The index of the flow stage, from the neighbor, that we should draw from</param>
         /// <param name="directionTowardsUs">The direction in which the adjacent chunk's water must flow to reach us</param>
         /// <returns>The amount of water flow</returns>
-        public static double CalculateInflowFromNeighbor<TChunk>(TChunk adjacentChunk, int flowStageIndex, Mapping.CardinalDirection directionTowardsUs) where TChunk : WatershedChunk
+        public static double CalculateInflowFromNeighbor<TChunk>(TChunk adjacentChunk, int flowStageIndex, Coordinates.CardinalDirection directionTowardsUs) where TChunk : WatershedChunk
         {
             // A missing neighbour, for example at the edge of loaded data, gives no inflow instead
             // of throwing.

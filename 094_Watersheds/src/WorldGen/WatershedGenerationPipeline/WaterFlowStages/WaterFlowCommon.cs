@@ -17,19 +17,22 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages
     /// </summary>
     public static class WaterFlowCommon
     {
+        /// <summary>The two flow stages every chunk holds before the flow iterations (which start at 2).</summary>
+        public enum FlowingIndex { TerrainSampled = 0, DrainPressure = 1 }
+
 
         /// <summary>
         /// Maps a cardinal direction to degrees counter-clockwise from west in 90-degree steps; any
         /// other enum value throws rather than falling back to a default angle.
         /// </summary>
-        public static double GetAngleForDirection(Mapping.CardinalDirection direction)
+        public static double GetAngleForDirection(CardinalDirection direction)
         {
             return direction switch
             {
-                Mapping.CardinalDirection.WEST => 0,
-                Mapping.CardinalDirection.NORTH => 90,
-                Mapping.CardinalDirection.EAST => 180,
-                Mapping.CardinalDirection.SOUTH => 270,
+                CardinalDirection.WEST => 0,
+                CardinalDirection.NORTH => 90,
+                CardinalDirection.EAST => 180,
+                CardinalDirection.SOUTH => 270,
                 _ => throw new ArgumentException($"Invalid cardinal direction: {direction}")
             };
         }
@@ -119,14 +122,14 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages
             public TChunk South { get; init; }
             public TChunk West { get; init; }
 
-            public TChunk GetNeighbor(Mapping.CardinalDirection direction)
+            public TChunk GetNeighbor(CardinalDirection direction)
             {
                 return direction switch
                 {
-                    Mapping.CardinalDirection.NORTH => North,
-                    Mapping.CardinalDirection.EAST => East,
-                    Mapping.CardinalDirection.SOUTH => South,
-                    Mapping.CardinalDirection.WEST => West,
+                    CardinalDirection.NORTH => North,
+                    CardinalDirection.EAST => East,
+                    CardinalDirection.SOUTH => South,
+                    CardinalDirection.WEST => West,
                     _ => throw new ArgumentException($"Invalid direction: {direction}")
                 };
             }

@@ -42,23 +42,23 @@ public class ExecutorFactory
         int seed = api.WorldManager.Seed;
         
         // Register small-scale executors
-        executors[(int)WorkUnitStageType.Stage_SlopeSample] = new SmallSlopeSampleExecutor(api, regionSize, terrainSampler);
+        executors[(int)WorkUnitStageType.SmallSlopeSample] = new SmallSlopeSampleExecutor(api, regionSize, terrainSampler);
         // One instance serves every work unit of its stage type for the factory's lifetime.
-        executors[(int)WorkUnitStageType.Stage_DrainPressure] = new SmallDrainPressureExecutor();
-        executors[(int)WorkUnitStageType.Stage_WaterFlow] = new SmallWaterFlowExecutor();
-        executors[(int)WorkUnitStageType.Stage_Pathing] = new SmallMainStreamPathingExecutor();
-        executors[(int)WorkUnitStageType.Stage_MainStreamValidation] = new SmallMainStreamValidationExecutor();
-        executors[(int)WorkUnitStageType.Stage_Tributary] = new SmallTributaryStreamExecutor();
-        executors[(int)WorkUnitStageType.Stage_FinalPreparation] = new SmallFinalPreparationExecutor();
+        executors[(int)WorkUnitStageType.SmallDrainPressure] = new SmallDrainPressureExecutor();
+        executors[(int)WorkUnitStageType.SmallWaterFlow] = new SmallWaterFlowExecutor();
+        executors[(int)WorkUnitStageType.SmallMainStreamPathing] = new SmallMainStreamPathingExecutor();
+        executors[(int)WorkUnitStageType.SmallMainStreamValidation] = new SmallMainStreamValidationExecutor();
+        executors[(int)WorkUnitStageType.SmallTributaryStream] = new SmallTributaryStreamExecutor();
+        executors[(int)WorkUnitStageType.SmallFinalPreparation] = new SmallFinalPreparationExecutor();
 
         // Register large-scale executors
-        executors[(int)WorkUnitStageType.Stage_Large_SlopeSample] = new LargeSlopeSampleExecutor(terrainSampler, seed);
-        executors[(int)WorkUnitStageType.Stage_Large_DrainPressure] = new LargeDrainPressureExecutor();
-        executors[(int)WorkUnitStageType.Stage_Large_WaterFlow] = new LargeWaterFlowExecutor();
-        executors[(int)WorkUnitStageType.Stage_Large_Pathing] = new LargeMainStreamPathingExecutor();
-        executors[(int)WorkUnitStageType.Stage_Large_MainStreamValidation] = new LargeMainStreamValidationExecutor();
-        executors[(int)WorkUnitStageType.Stage_Large_Tributary] = new LargeTributaryStreamExecutor();
-        executors[(int)WorkUnitStageType.Stage_Large_FinalPreparation] = new LargeFinalPreparationExecutor();
+        executors[(int)WorkUnitStageType.LargeSlopeSample] = new LargeSlopeSampleExecutor(terrainSampler, seed);
+        executors[(int)WorkUnitStageType.LargeDrainPressure] = new LargeDrainPressureExecutor();
+        executors[(int)WorkUnitStageType.LargeWaterFlow] = new LargeWaterFlowExecutor();
+        executors[(int)WorkUnitStageType.LargeMainStreamPathing] = new LargeMainStreamPathingExecutor();
+        executors[(int)WorkUnitStageType.LargeMainStreamValidation] = new LargeMainStreamValidationExecutor();
+        executors[(int)WorkUnitStageType.LargeTributaryStream] = new LargeTributaryStreamExecutor();
+        executors[(int)WorkUnitStageType.LargeFinalPreparation] = new LargeFinalPreparationExecutor();
     }
 
     public IWorkUnitExecutor GetExecutor(int workUnit)

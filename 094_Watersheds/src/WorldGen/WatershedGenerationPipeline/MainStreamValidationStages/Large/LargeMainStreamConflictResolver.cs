@@ -281,10 +281,7 @@
                 /// </summary>
                 protected override bool IsStatusInvalid(object status)
                 {
-                    return status is OverrideType
-                    {
-                        IsInvalid: true
-                    };
+                    return status is OverrideType.TooShort or OverrideType.ByLargerStream or OverrideType.ByLargeScaleStream;
                 }
 
                 /// <summary>

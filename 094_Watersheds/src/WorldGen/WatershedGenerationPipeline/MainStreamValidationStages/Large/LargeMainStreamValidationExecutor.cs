@@ -157,7 +157,7 @@
                     ? null
                     : WatershedsMod.Instance?.watershedGeneration
                         ?.chunkStorage?.GetCachedReachableApron(
-                            (chunkX, chunkZ), Database.ChunkScale.Large);
+                            (chunkX, chunkZ), ChunkScale.Large);
 
                 var offsets = ValidationApronGeometry.Offsets;
                 for (var i = 0; i < offsets.Length; i++)

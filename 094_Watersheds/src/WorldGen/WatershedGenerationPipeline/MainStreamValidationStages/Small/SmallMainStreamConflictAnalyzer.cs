@@ -4,7 +4,6 @@ using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.Storage.ProtoBufContainers;
 using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.Watersheds;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.MainStreamValidationStages.Small;
 

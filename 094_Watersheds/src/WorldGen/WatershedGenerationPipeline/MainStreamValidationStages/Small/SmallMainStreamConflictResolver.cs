@@ -50,12 +50,12 @@ public class SmallMainStreamConflictResolver : MainStreamConflictResolver<SmallC
     }
 
     protected override bool AddStreamInfluence(
-        (int X, int Z) chunkCoordinate,
+        (int x, int z) chunkCoordinate,
         SmallChunkMapCoordinate streamDrainCoordinate) =>
         watershedGeneration.chunkStorage.AddSmallStreamInfluence(chunkCoordinate, streamDrainCoordinate);
 
     protected override bool RemoveStreamInfluence(
-        (int X, int Z) chunkCoordinate,
+        (int x, int z) chunkCoordinate,
         SmallChunkMapCoordinate streamDrainCoordinate) =>
         watershedGeneration.chunkStorage.RemoveSmallStreamInfluence(chunkCoordinate, streamDrainCoordinate);
 

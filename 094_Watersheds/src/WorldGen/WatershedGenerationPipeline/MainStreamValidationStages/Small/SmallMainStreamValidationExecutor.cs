@@ -50,7 +50,7 @@ public class SmallMainStreamValidationExecutor : IWorkUnitExecutor
         {
             // Chunks already past main-stream cleanup have nothing left to validate, so the
             // remaining restart units are skipped.
-            if (smallChunk.LastCompletedStageGroup >= ChunkGenerationStage.MinorFixes_MainStreamCleanup)
+            if (smallChunk.LastCompletedStageGroup >= GenerationStage.SmallMainStreamValidation)
             {
                 int targetWorkUnit = WorkUnitDefinitions.SMALL_TRIBUTARY_STREAM - 1;
                 if (workUnit < targetWorkUnit)

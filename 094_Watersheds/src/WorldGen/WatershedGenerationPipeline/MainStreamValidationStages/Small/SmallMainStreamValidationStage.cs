@@ -180,9 +180,9 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.MainStreamValidationSt
                     }
                 }
 
-                // Once an override sets the status to No, the remaining stronger streams are
+                // Once an override sets the status to anything but valid, the remaining stronger streams are
                 // ignored.
-                if (streamSystem.Validation.Status == StreamSystem<SmallChunkMapCoordinate>.ValidToGenerate.OverrideType.No)
+                if (streamSystem.Validation.Status is not (StreamSystem<SmallChunkMapCoordinate>.ValidToGenerate.OverrideType.Valid or StreamSystem<SmallChunkMapCoordinate>.ValidToGenerate.OverrideType.NotYetDetermined))
                 {
                     return ValidationResult.Completed;
                 }

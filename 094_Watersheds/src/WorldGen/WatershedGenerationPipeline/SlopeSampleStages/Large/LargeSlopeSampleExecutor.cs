@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Watersheds.WorldGen.Terrain;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.SlopeSampleStages.Large

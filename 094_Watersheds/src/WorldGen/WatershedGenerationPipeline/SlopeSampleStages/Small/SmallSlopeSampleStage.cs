@@ -11,7 +11,7 @@ using Watersheds.Config;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.Terrain;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
+using static Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.WaterFlowCommon;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue;
 
 namespace Watersheds.WorldGen.WatershedGenerationPipeline.SlopeSampleStages.Small

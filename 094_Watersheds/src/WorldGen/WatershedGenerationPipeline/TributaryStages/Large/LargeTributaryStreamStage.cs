@@ -93,9 +93,8 @@ public class LargeTributaryStreamStage : WatershedGenStage<LargeChunkMapCoordina
         MainStreamMap<LargeChunkMapCoordinate> mainStreamMap = new(
             streamSystem.DrainCoordinate,
             streamSystem.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(),
-            streamProfilingData: null,
-            blocksPerPixel,
-            drawDrainSinkPixels: false);
+            profilingData: null,
+            blocksPerPixel);
 
         LargeStreamMap streamMap = new(
             streamSystem.DrainCoordinate,

@@ -98,9 +98,8 @@ public class SmallTributaryStreamStage : WatershedGenStage<SmallChunkMapCoordina
         MainStreamMap<SmallChunkMapCoordinate> mainStreamMap = new(
             streamSystem.DrainCoordinate,
             streamSystem.MainStreamChunkCoordinatesContainer.ToConcurrentHashSet(),
-            streamProfilingData: null,
-            blocksPerPixel,
-            drawDrainSinkPixels: false);
+            profilingData: null,
+            blocksPerPixel);
 
         // The two counts are passed as nullable, so a null container gives a null count here
         // instead of throwing.

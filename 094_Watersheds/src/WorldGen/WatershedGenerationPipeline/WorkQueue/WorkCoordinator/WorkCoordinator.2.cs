@@ -7,8 +7,6 @@ using System.Threading;
 using Vintagestory.API.Server;
 using Watersheds.Profiling;
 using Watersheds.WorldGen.WatershedChunks;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.ChunkWork.Large;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.ChunkWork.Small;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.SpatialRegions;
 
 using static Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.WorkUnitDefinitions;
@@ -115,6 +113,8 @@ public partial class WorkCoordinator
     {
         _usedWorkerIds.TryRemove(workerId, out byte _);
     }
+
+    private void EnsureWorkersStarted() => StartAdditionalWorkersIfNeeded();
 
     private void TryEnsureWorkerCapacity()
     {

@@ -16,8 +16,6 @@ using Watersheds.WorldGen.Storage;
 using Watersheds.WorldGen.Terrain;
 using Watersheds.WorldGen.WatershedChunks;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.ChunkWork.Large;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.ChunkWork.Small;
 using Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.SpatialRegions;
 
 using static Watersheds.WorldGen.WatershedGenerationPipeline.WorkQueue.WorkUnitDefinitions;
