@@ -636,5 +636,442 @@ namespace Tests.P006
             item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.Copy() }, null, true, ref handling);
             Assert.Equal(2, recorder.Calls);
         }
+        [Fact]
+        public void TailorBenchSlotsTakeTwineFibreAndClothByTheirRules()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.TailorBench.BlockEntityTailorBench>(host, "BlockTailorBench", "tailorbench-north", "BlockEntityTailorBench");
+            var twine = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:flaxtwine"), MaxStackSize = 64 });
+            var cloth = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:cloth-plain"), MaxStackSize = 64 });
+            var source = new DummySlot(new ItemStack(twine, 64));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(cloth, 4)), 0, 4));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(twine, 4)), 2, 4));
+            // The twine slot holds the configured 320, more than one stack.
+            for (int i = 0; i < 6; i++) { source.Itemstack = new ItemStack(twine, 64); be.TryPut(source, 0, 64); }
+            Assert.Equal(320, be.Inventory[0].StackSize);
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(cloth, 4)), 2, 4));
+            Assert.Equal(4, be.Inventory[2].StackSize);
+        }
+
+        [Fact]
+        public void GardenerBenchSeedRackTakesSeedsUpToThreeStacksAndDrawersTakeTheRest()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.GardenerBench.BlockEntityGardenerBench>(host, "BlockGardenerBench", "gardenerbench-north", "BlockEntityGardenerBench");
+            var seeds = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:seeds-carrot"), MaxStackSize = 64 });
+            var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick"), MaxStackSize = 64 });
+            var source = new DummySlot(new ItemStack(seeds, 64));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick, 4)), 0, 4));
+            for (int i = 0; i < 4; i++) { source.Itemstack = new ItemStack(seeds, 64); be.TryPut(source, 0, 64); }
+            Assert.Equal(192, be.Inventory[0].StackSize);
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(stick, 4)), 24, 4));
+        }
+
+        [Fact]
+        public void WorkbenchSlotsTakeFirewoodToTheConfigAndOneToolEach()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.Workbench.BlockEntityWorkbench>(host, "BlockWorkbench", "workbench-north", "BlockEntityWorkbench");
+            var firewood = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:firewood"), MaxStackSize = 32 });
+            var saw = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:saw-copper"), MaxStackSize = 4, Attributes = JsonObject.FromJson("{ rackable: true }") });
+            var source = new DummySlot(new ItemStack(firewood, 32));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(saw)), 0, 1));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(firewood, 1)), 5, 1));
+            for (int i = 0; i < 3; i++) { source.Itemstack = new ItemStack(firewood, 32); be.TryPut(source, 0, 32); }
+            Assert.Equal(64, be.Inventory[0].StackSize);
+            var saws = new DummySlot(new ItemStack(saw, 2));
+            Assert.True(be.TryPut(saws, 5, 2));
+            Assert.Equal(1, be.Inventory[5].StackSize);
+            Assert.Equal(1, saws.StackSize);
+        }
+            [Fact]
+        public void ChefsCounterBurnerTakesOneHeldPotIntoAnEmptyInput()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
+            var pot = host.Server.WorldImpl.AddBlock(new BlockCookingContainer { Code = new AssetLocation("game:claypot-burned") });
+            var player = host.Join("Cook");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+
+            hand.Itemstack = new ItemStack(pot, 2);
+            be.OnBurnerInteract(player, new BlockSelection { Position = Pos.Copy() });
+            Assert.True(be.Inventory[1].Empty);
+            hand.Itemstack = new ItemStack(pot);
+            Assert.True(be.OnBurnerInteract(player, new BlockSelection { Position = Pos.Copy() }));
+            Assert.True(hand.Empty);
+            Assert.Same(pot, be.Inventory[1].Itemstack.Collectible);
+        }
+
+        [Fact]
+        public void ChefsCounterHoldsAHeldPieAndGivesItBack()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
+            var pie = host.Server.WorldImpl.AddBlock(new BlockPie { Code = new AssetLocation("game:pie-perfect"), Variant = { ["state"] = "perfect" } });
+            var player = host.Join("Cook");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+
+            hand.Itemstack = new ItemStack(pie);
+            Assert.True(be.OnPieInteract(player));
+            Assert.True(hand.Empty);
+            Assert.True(be.OnPieInteract(player));
+            Assert.Same(pie, hand.Itemstack?.Collectible);
+        }
+            [Fact]
+        public void DeliDisplayTakesMeatAndCheeseSlicesByShelfCapacity()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.DeliDisplay.BlockEntityDeliDisplay>(host, "BlockDeliDisplay", "delidisplay-north", "BlockEntityDeliDisplay");
+            var meat = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:redmeat-raw"), MaxStackSize = 64 });
+            var wedge = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:cheese-cheddar-4slice"), MaxStackSize = 64 });
+            var slice = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:cheese-cheddar-1slice"), MaxStackSize = 64 });
+            var source = new DummySlot(new ItemStack(meat, 30));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(wedge, 1)), 0, 1));
+            // The top shelf holds 12 meat a slot; the rest goes on to the next slot.
+            Assert.True(be.TryPut(source, 0, 30));
+            Assert.Equal(12, be.Inventory[0].StackSize);
+            Assert.Equal(12, be.Inventory[1].StackSize);
+            Assert.Equal(6, be.Inventory[2].StackSize);
+            // The bottom shelf holds 8 cheese slices a slot.
+            var cheese = new DummySlot(new ItemStack(slice, 10));
+            Assert.True(be.TryPut(cheese, 5, 8));
+            Assert.Equal(8, be.Inventory[5].StackSize);
+        }
+
+        [Fact]
+        public void PeltGlueHoldsOneHideAndGivesItBack()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.PeltWallGlue.BlockEntityPeltWallGlue>(host, "BlockPeltWallGlue", "peltwallglue-north", "BlockEntityPeltWallGlue");
+            var hide = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:hide-raw-large"), MaxStackSize = 16 });
+            var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var player = host.Join("Tom");
+            var source = new DummySlot(new ItemStack(hide, 2));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick))));
+            Assert.True(be.TryPut(source));
+            Assert.False(be.TryPut(source));
+            Assert.Equal(1, source.StackSize);
+            Assert.True(be.TryTake(player));
+            Assert.True(be.Inventory[0].Empty);
+            Assert.False(be.TryTake(player));
+        }
+            [Fact]
+        public void ProduceRackBasketsTakeSmallProduceUpToThreeStacksOfOneKind()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.VeggieBasketRack.BlockEntityVeggieBasketRack>(host, "BlockVeggieBasketRack", "veggiebasketrack-north", "BlockEntityVeggieBasketRack");
+            var carrot = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot"), MaxStackSize = 64 });
+            var onion = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-onion"), MaxStackSize = 64 });
+            var cabbage = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-cabbage"), MaxStackSize = 64 });
+            var source = new DummySlot(new ItemStack(carrot, 64));
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(cabbage, 4)), 0, 4));
+            for (int i = 0; i < 4; i++) { source.Itemstack = new ItemStack(carrot, 64); be.TryPut(source, 0, 64); }
+            Assert.Equal(3 * 64, be.Inventory.Sum(s => s.StackSize));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(onion, 4)), 0, 4));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(onion, 4)), 1, 4));
+        }
+
+        [Fact]
+        public void ProduceStallTakesOneProduceKindACompartmentOnItsTwoCompartments()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.ProduceStalls.BlockEntityProduceStall>(host, "BlockProduceStall", "producestall-north", "BlockEntityProduceStall");
+            var carrot = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot"), MaxStackSize = 64 });
+            var cabbage = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-cabbage"), MaxStackSize = 64 });
+            var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") });
+
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(stick)), 0, 1));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(carrot, 40)), 0, 40));
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(cabbage, 4)), 0, 4));
+            Assert.True(be.TryPut(new DummySlot(new ItemStack(cabbage, 4)), 1, 4));
+            // A two-compartment stall has no third compartment.
+            Assert.False(be.TryPut(new DummySlot(new ItemStack(carrot, 4)), 2, 4));
+            Assert.Equal(44, be.Inventory.Sum(s => s.StackSize));
+        }
+            static (BlockLiquidContainerTopOpened bucket, Item liquid) Bucket(GameHost host, string liquidCode)
+        {
+            var world = host.Server.WorldImpl;
+            var liquid = world.AddItem(new Item { Code = new AssetLocation(liquidCode), MaxStackSize = 5000, Attributes = JsonObject.FromJson("{ waterTightContainerProps: { containable: true, itemsPerLitre: 100 } }") });
+            var bucket = (BlockLiquidContainerTopOpened)world.AddBlock(new BlockLiquidContainerTopOpened { Code = new AssetLocation("game:woodbucket"), Attributes = JsonObject.FromJson("{ capacityLitres: 10 }") });
+            bucket.OnLoaded(host.Server);
+            return (bucket, liquid);
+        }
+
+        [Fact]
+        public void LargeBarrelSpoutTakesAndGivesBackLiquid()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var barrel = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockLargeBarrelSpout"));
+            barrel.Code = new AssetLocation("altevik", "largebarrelspout");
+            barrel.EntityClass = "BlockEntityLargeBarrelSpout";
+            world.AddBlock(barrel);
+            world.BlockAccessor.SetBlock(barrel.BlockId, Pos);
+            var (bucket, water) = Bucket(host, "game:waterportion");
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(bucket);
+            bucket.SetContents(hand.Itemstack, new[] { new ItemStack(water, 1000) });
+            var sel = new BlockSelection { Position = Pos.Copy() };
+
+            Assert.True(barrel.OnBlockInteractStart(world, player, sel));
+            Assert.Null(bucket.GetContent(hand.Itemstack));
+            Assert.True(barrel.OnBlockInteractStart(world, player, sel));
+            Assert.Equal(1000, bucket.GetContent(hand.Itemstack).StackSize);
+        }
+
+        [Fact]
+        public void BeekeepingHoneyJarTakesOnlyHoneyAndGivesItBack()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.BeekeepingShelves.BlockEntityBeekeepingShelves>(host, "BlockBeekeepingShelves", "beekeepingshelves-north", "BlockEntityBeekeepingShelves");
+            var (bucket, honey) = Bucket(host, "game:honeyportion");
+            var water = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:waterportion"), MaxStackSize = 5000, Attributes = JsonObject.FromJson("{ waterTightContainerProps: { containable: true, itemsPerLitre: 100 } }") });
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(bucket);
+            int jar = AlteVik.Features.BeekeepingShelves.BlockBeekeepingShelves.FirstHoneyJarSlotIndex;
+
+            bucket.SetContents(hand.Itemstack, new[] { new ItemStack(water, 500) });
+            be.OnHoneyJarInteract(player, jar);
+            Assert.Equal(500, bucket.GetContent(hand.Itemstack).StackSize);
+            Assert.False(be.OnHoneyJarInteract(player, 0));
+            bucket.SetContents(hand.Itemstack, new[] { new ItemStack(honey, 500) });
+            Assert.True(be.OnHoneyJarInteract(player, jar));
+            Assert.Null(bucket.GetContent(hand.Itemstack));
+            Assert.True(be.OnHoneyJarInteract(player, jar));
+            Assert.Equal(500, bucket.GetContent(hand.Itemstack).StackSize);
+        }
+            [Fact]
+        public void WallDisplayCaseHoldsOneDisplayableItemASlot()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.WallDisplayCase.BlockEntityWallDisplayCase>(host, "BlockWallDisplayCase", "walldisplaycase-north", "BlockEntityWallDisplayCase");
+            var gem = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:gem-emerald-rough"), MaxStackSize = 16, Attributes = JsonObject.FromJson("{ displaycaseable: true }") });
+            var stick = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") });
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var sel = new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = 1, HitPosition = new Vec3d(0.7, 0.7, 0.05) };
+
+            hand.Itemstack = new ItemStack(stick);
+            be.OnInteract(player, sel);
+            Assert.True(be.Inventory[1].Empty);
+            hand.Itemstack = new ItemStack(gem, 3);
+            Assert.True(be.OnInteract(player, sel));
+            be.OnInteract(player, sel);
+            Assert.Equal(1, be.Inventory[1].StackSize);
+            Assert.Equal(2, hand.StackSize);
+
+            hand.Itemstack = null;
+            Assert.True(be.OnInteract(player, sel));
+            Assert.True(be.Inventory[1].Empty);
+        }
+            [Fact]
+        public void HangingShelfDropsItsDisplayedItemsWhenBroken()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockHangingShelf"));
+            block.Code = new AssetLocation("altevik", "hangingshelf-north");
+            block.EntityClass = "BlockEntityHangingShelf";
+            block.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "HangingShelfDisplay" } };
+            block.Sounds = null; // the stand-in's sounds are AssetLocations, not the host's sound structs
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, Pos);
+            var be = world.BlockAccessor.GetBlockEntity(Pos);
+            var display = be.GetBehavior<AlteVik.Features.HangingShelf.BEBehaviorHangingShelfDisplay>();
+            var jug = world.AddItem(new Item { Code = new AssetLocation("game:jug-burned") });
+            display.Inventory.GetOrCreateSlot("surface-0-0").Itemstack = new ItemStack(jug);
+
+            be.OnBlockBroken(null);
+
+            Assert.Contains(world.LoadedEntities.Values, e => (e as EntityItem)?.Itemstack?.Collectible == jug);
+        }
+            [Fact]
+        public void CollectiblesCabinetOpensByItsDoorsAndSwitchesItsCandles()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.Collectibles.BlockEntityCollectiblesDisplay>(host, "BlockCollectiblesDisplay", "collectiblesdisplay-north", "BlockEntityCollectiblesDisplay");
+
+            Assert.False(be.IsDisplayAccessible());
+            Assert.False(be.ToggleDoor(2));
+            Assert.True(be.ToggleDoor(1));
+            Assert.True(be.IsDoorOpen(1));
+            Assert.True(be.IsDisplayAccessible());
+            // Just opened: the door may not close before its animation has played.
+            Assert.False(be.CanCloseDoorNow(1));
+
+            Assert.True(be.ToggleLightSwitch());
+            Assert.NotEqual(0, be.GetLightHsv()[2]);
+        }
+            [Fact]
+        public void WallPlanterKeepsItsFacingAngleOverASavedOne()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.WallHook.BlockEntityWallPlanter>(host, "BlockWallPlanter", "wallplanter-south", "BlockEntityWallPlanter");
+            Assert.Equal(GameMath.PI, be.MeshAngle, 4);
+
+            var tree = new TreeAttribute();
+            be.ToTreeAttributes(tree);
+            tree.SetFloat("meshAngle", 1f);
+            be.FromTreeAttributes(tree, host.Server.World);
+            Assert.Equal(GameMath.PI, be.MeshAngle, 4);
+        }
+
+        [Fact]
+        public void PlainPlantContainerOnAWallPlanterTurnsByTheFacingThroughThePatches()
+        {
+            using var host = Start();
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockWallPlanter"));
+            block.Code = new AssetLocation("altevik", "wallplanter-east");
+            host.Server.WorldImpl.AddBlock(block);
+            var be = new BlockEntityPlantContainer { Block = block, Pos = Pos.Copy() };
+
+            be.Initialize(host.Server);
+            Assert.Equal(GameMath.PI * 1.5f, be.MeshAngle, 4);
+            var tree = new TreeAttribute();
+            tree.SetFloat("meshAngle", 1f);
+            be.FromTreeAttributes(tree, host.Server.World);
+            Assert.Equal(GameMath.PI * 1.5f, be.MeshAngle, 4);
+        }
+            [Fact]
+        public void HeldProduceGrainAndMushroomsGiveWayToTheirStorageBlocks()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var player = host.Join("Tom");
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game", "rock-granite") });
+            world.BlockAccessor.SetBlock(stone.BlockId, Pos.UpCopy());
+            var cases = new (string blockClass, string code, Item held)[]
+            {
+                ("BlockMushroomBaskets", "mushroombaskets-north", new Item { Code = new AssetLocation("game:mushroom-fieldmushroom-normal") }),
+                ("BlockGardenersBags", "gardenersbags-north", new Item { Code = new AssetLocation("game:grain-rye"), NutritionProps = new FoodNutritionProperties { FoodCategory = EnumFoodCategory.Grain } }),
+                ("BlockVeggieBasketRack", "veggiebasketrack-north", new Item { Code = new AssetLocation("game:vegetable-carrot") }),
+                ("BlockProduceStall", "producestall-north", new Item { Code = new AssetLocation("game:vegetable-onion") }),
+            };
+            foreach (var (blockClass, code, item) in cases)
+            {
+                var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(blockClass));
+                block.Code = new AssetLocation("altevik", code);
+                world.AddBlock(block);
+                world.BlockAccessor.SetBlock(block.BlockId, Pos);
+                var recorder = new Recorder(item);
+                item.CollectibleBehaviors = new CollectibleBehavior[] { recorder };
+                var slot = new DummySlot(new ItemStack(world.AddItem(item)));
+                EnumHandHandling handling = EnumHandHandling.PreventDefault;
+
+                item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.Copy() }, null, true, ref handling);
+                Assert.Equal(0, recorder.Calls);
+                Assert.Equal(EnumHandHandling.NotHandled, handling);
+                item.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = Pos.UpCopy() }, null, true, ref handling);
+                Assert.Equal(1, recorder.Calls);
+            }
+        }
+            [Fact]
+        public void FireStarterAimedAtACounterPartLightsTheCounterItself()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
+            var filler = world.AddBlock(new BlockMultiblock { Code = new AssetLocation("game:multiblock-monolithic-0-p1-0"), Offset = new Vec3i(0, 1, 0) });
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game", "rock-granite") });
+            world.BlockAccessor.SetBlock(filler.BlockId, Pos.UpCopy());
+            var firestarter = (ItemFirestarter)world.AddItem(new ItemFirestarter { Code = new AssetLocation("game:firestarter") });
+            var player = host.Join("Cook");
+            var slot = new DummySlot(new ItemStack(firestarter));
+            var sel = new BlockSelection { Position = Pos.UpCopy(), HitPosition = new Vec3d(0.5, 0.2, 0.5) };
+            EnumHandHandling handling = EnumHandHandling.NotHandled;
+
+            firestarter.OnHeldInteractStart(slot, player.Entity, sel, null, true, ref handling);
+            Assert.Equal(Pos, sel.Position);
+            Assert.Equal(1.2, sel.HitPosition.Y, 4);
+
+            // A part whose controller cannot be lit keeps the selection as it was.
+            world.BlockAccessor.SetBlock(stone.BlockId, Pos);
+            sel = new BlockSelection { Position = Pos.UpCopy(), HitPosition = new Vec3d(0.5, 0.2, 0.5) };
+            firestarter.OnHeldInteractStep(1f, slot, player.Entity, sel, null);
+            Assert.Equal(Pos.UpCopy(), sel.Position);
+        }
+            [Fact]
+        public void ChefsCounterPotTakesUpToSixteenServingsOfOneRecipe()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var potMeal = world.AddBlock(new BlockMeal { Code = new AssetLocation("game:claypot-brown-meal") });
+            world.AddBlock(new Block { Code = new AssetLocation("game:claypot-brown-fired"), Attributes = JsonObject.FromJson("{ mealBlockCode: \"game:claypot-brown-meal\" }") });
+            var be = Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
+            var bowl = world.AddBlock(new BlockMeal { Code = new AssetLocation("game:bowl-meal") });
+            var carrot = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot"), MaxStackSize = 64 });
+            var player = host.Join("Cook");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(bowl);
+            bowl.SetContents("vegetablestew", hand.Itemstack, new[] { new ItemStack(carrot, 2) }, 20);
+            player.Entity.Controls.ShiftKey = true;
+            player.Entity.Controls.CtrlKey = true;
+
+            Assert.True(be.OnMountedPotInteract(player, 0));
+            Assert.Equal(4f, bowl.GetQuantityServings(world, hand.Itemstack), 3);
+            // The pot is full now, and a meal of another recipe never goes into it.
+            Assert.False(be.OnMountedPotInteract(player, 0));
+            bowl.SetContents("meatystew", hand.Itemstack, new[] { new ItemStack(carrot, 2) }, 4);
+            Assert.False(be.OnMountedPotInteract(player, 0));
+            Assert.False(be.OnMountedPotInteract(player, 5));
+        }
+            [Fact]
+        public void ChefsCounterBuildsARawPieCrustFirstThenFourFillingsThenTopCrust()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var pie = world.AddBlock(new BlockPie { Code = new AssetLocation("game:pie-raw"), Variant = { ["state"] = "raw" } });
+            var be = Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
+            var dough = world.AddItem(new Item { Code = new AssetLocation("game:dough-spelt"), MaxStackSize = 64, Attributes = JsonObject.FromJson("{ inPieProperties: { partType: \"Crust\" } }") });
+            var berries = world.AddItem(new Item { Code = new AssetLocation("game:fruit-blueberry"), MaxStackSize = 64, Attributes = JsonObject.FromJson("{ inPieProperties: { partType: \"Filling\" } }") });
+            var player = host.Join("Cook");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+
+            hand.Itemstack = new ItemStack(dough, 6);
+            Assert.True(be.OnPieInteract(player));
+            Assert.Equal(4, hand.StackSize);
+            // A second crust needs a filling first.
+            be.OnPieInteract(player);
+            Assert.Equal(4, hand.StackSize);
+            var doughLeft = hand.Itemstack;
+            hand.Itemstack = new ItemStack(berries, 10);
+            for (int i = 0; i < 5; i++) be.OnPieInteract(player);
+            Assert.Equal(2, hand.StackSize);
+            hand.Itemstack = doughLeft;
+            be.OnPieInteract(player);
+            Assert.Equal(2, hand.StackSize);
+
+            hand.Itemstack = null;
+            be.OnPieInteract(player);
+            Assert.Same(pie, hand.Itemstack?.Collectible);
+            Assert.True(hand.Itemstack.Attributes.GetBool("bakeable"));
+            Assert.Equal("full", hand.Itemstack.Attributes.GetString("topCrustType"));
+        }
+            [Fact]
+        public void BeekeepingShelvesKeepBeeswaxAndHoneycombInTheirOwnSlots()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.BeekeepingShelves.BlockEntityBeekeepingShelves>(host, "BlockBeekeepingShelves", "beekeepingshelves-north", "BlockEntityBeekeepingShelves");
+            var wax = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:beeswax"), MaxStackSize = 64 });
+            var comb = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:honeycomb"), MaxStackSize = 64 });
+            int combSlot = AlteVik.Features.BeekeepingShelves.BlockBeekeepingShelves.FirstHoneycombSlotIndex;
+            var source = new DummySlot(new ItemStack(wax, 64));
+
+            Assert.False(be.TryPutBeeswax(new DummySlot(new ItemStack(comb, 4)), 0, 4));
+            Assert.False(be.TryPutBeeswax(new DummySlot(new ItemStack(wax, 4)), combSlot, 4));
+            // A beeswax slot holds 128, two stacks.
+            for (int i = 0; i < 3; i++) { source.Itemstack = new ItemStack(wax, 64); be.TryPutBeeswax(source, 0, 64); }
+            Assert.Equal(128, be.Inventory[0].StackSize);
+            Assert.True(be.TryPutHoneycomb(new DummySlot(new ItemStack(comb, 4)), combSlot, 4));
+            Assert.False(be.TryPutHoneycomb(new DummySlot(new ItemStack(wax, 4)), combSlot, 4));
+        }
     }
 }

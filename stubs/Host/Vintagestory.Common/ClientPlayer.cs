@@ -10,7 +10,9 @@ namespace Vintagestory.Common
     {
         public string PlayerUID { get; set; }
         public string PlayerName { get; set; }
-        public EntityPlayer Entity { get; set; }
+        EntityPlayer entity;
+        /// <summary>The player's entity; its controls are the ones WorldData.EntityControls reads, as on the host.</summary>
+        public EntityPlayer Entity { get => entity; set { entity = value; if (value != null) World.EntityControls = value.Controls; } }
         public int ClientId { get; set; }
         public string[] Privileges { get; set; } = new string[0];
         public bool HasPrivilege(string privilegeCode) => System.Array.IndexOf(Privileges, privilegeCode) >= 0;

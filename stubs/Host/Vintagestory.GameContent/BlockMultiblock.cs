@@ -5,7 +5,7 @@ using Vintagestory.API.MathTools;
 namespace Vintagestory.GameContent
 {
     /// <summary>A filler cell of a multi-block structure: Offset leads from the main block to this cell.</summary>
-    public class BlockMultiblock : Block
+    public class BlockMultiblock : Block, IMultiblockOffset
     {
         public Vec3i Offset;
         /// <summary>Leads from this cell back to the main block.</summary>

@@ -8,6 +8,6 @@ namespace Vintagestory.GameContent
         public EnumPiePartType PartType;
         public bool AllowMixing = true;
         /// <summary>The codes of fillings this one may be mixed with.</summary>
-        public string[] MixingCodes;
+        public string[] MixingCodes = new string[0];
     }
 }

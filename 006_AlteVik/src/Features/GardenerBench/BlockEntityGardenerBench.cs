@@ -137,6 +137,14 @@ public sealed class BlockEntityGardenerBench : BlockEntityBenchBase
         return Math.Min(quantity, sourceSlot.StackSize);
     }
 
+    protected override int MoveIntoTargetSlot(ItemSlot sourceSlot, ItemSlot target, int slotIndex, int moveBudget, ItemStack sourceStack)
+    {
+        // The seed rack holds three stacks, more than TryPutInto merges.
+        return ShouldUseOversizedSlotMerge(target, sourceStack)
+            ? StorageTransferUtil.MoveIntoSlot(sourceSlot, target, moveBudget)
+            : sourceSlot.TryPutInto(Api.World, target, moveBudget);
+    }
+
     protected override void OnSlotPut(int slotIndex)
     {
         PlaySlotSound(slotIndex);
