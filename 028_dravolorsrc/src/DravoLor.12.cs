@@ -1,6 +1,6 @@
 /*
  * Prepares a joining player's entity for the magic systems and pushes the server's settings to
- * that client, all from the single method jt. It first attaches four entity behaviours, each only
+ * that client, all from the single method OnPlayerJoin. It first attaches four entity behaviours, each only
  * if it is missing. It then makes sixteen RMHelpers send calls: nine carry general, item, ritual
  * and crafting values read from the config field, and seven carry per-spell values read from the
  * configSpell field. Last, it calls SpellList, CreateSubSpellLists and
@@ -26,13 +26,13 @@ namespace dravolor.src
         /// as the entity is not replaced during the call. The world and the player are always the
         /// first two arguments of every send, followed by that group's values.
         /// </summary>
-        private void jt(IServerPlayer iServerPlayer)
+        private void OnPlayerJoin(IServerPlayer iServerPlayer)
         {
             // When Entity is null, the method does nothing at all: no behaviours, no packets, no
             // spell list rebuild and no vault restore. The brace that closes this block comes
             // after RunVoidVaultPlayerInventory, so every later step depends on this check.
             // Nothing in this method retries, so a call made before the entity exists leaves that
-            // player unprepared until jt is called again.
+            // player unprepared until OnPlayerJoin is called again.
             if (((IPlayer)iServerPlayer).Entity != null)
                 {
                     // Keeps the entity in a local for the four behaviour checks below, which
@@ -41,7 +41,7 @@ namespace dravolor.src
                     EntityPlayer addingBehavior = ((IPlayer)iServerPlayer).Entity;
 
                     // HasBehavior looks for an attached behaviour of this type. The guard keeps a
-                    // repeat join, or a second call to jt, from stacking another knowledge
+                    // repeat join, or a second call to OnPlayerJoin, from stacking another knowledge
                     // behaviour on the same entity. Example: on the first call none is found and
                     // one is added; on the second call it is found and skipped, so the entity
                     // still carries exactly one.
@@ -2242,7 +2242,7 @@ namespace dravolor.src
         configSpell.ANIMATEOBJECT1_BASE_DAMAGE,
         configSpell.ANIMATEOBJECT1_BASE_STATS,
         configSpell.ANIMATEOBJECT1_BASE_RANGE,
-        configSpell.SUMMONOBJECTARROW1_BASE_TIMETOLIVECOLLIDED,
+        configSpell.ANIMATEOBJECT1_BASE_TIMETOLIVECOLLIDED,
         configSpell.SUMMONOBJECTARROW1_ENABLED,
         configSpell.SUMMONOBJECTARROW1_BASE_MANACOST,
         configSpell.SUMMONOBJECTARROW1_BASE_CASTTIME,

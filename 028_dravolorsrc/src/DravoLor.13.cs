@@ -35,8 +35,8 @@ public partial class DravoLor : ModSystem
         // Runs for every entity, players included, before the type filter below.
         StatusEffects.ClearAllTemporaryParticleEffects(entityIn);
 
-        // Players are excluded here. Their behaviours are attached by the reconnect, restore and
-        // client-disconnect handlers.
+        // Players are excluded here. Their behaviours are attached by the client spawn, load and
+        // client join handlers.
         if (entityIn is not EntityPlayer && entityIn is EntityAgent)
         {
             // By De Morgan this is true when the duplicate flag is set, the duplicate timer is
@@ -109,7 +109,7 @@ public partial class DravoLor : ModSystem
     /// buffs, then remove an active pet. All of it happens while the player entity is still
     /// reachable.
     /// </summary>
-    private void OnPlayerDisconnectServer(IServerPlayer iServerPlayer)
+    private void OnPlayerDisconnect(IServerPlayer iServerPlayer)
     {
         // A player without an entity gets no cleanup at all.
         if (iServerPlayer.Entity is not null)
@@ -139,10 +139,10 @@ public partial class DravoLor : ModSystem
     }
 
     /// <summary>
-    /// Despite running on client disconnect, this adds the full set of player behaviours, each only
-    /// when absent, and then runs the void vault inventory step.
+    /// Client join: adds the full set of player behaviours, each only when absent, and then runs
+    /// the void vault inventory step.
     /// </summary>
-    private void OnPlayerDisconnectClient(IClientPlayer iClientPlayer)
+    private void OnClientPlayerJoin(IClientPlayer iClientPlayer)
     {
         if (iClientPlayer.Entity is not null)
         {
@@ -180,10 +180,10 @@ public partial class DravoLor : ModSystem
     }
 
     /// <summary>
-    /// Client reconnect. Players get the particle and headless behaviours. Other agents get the
+    /// Client entity spawn. Players get the particle and headless behaviours. Other agents get the
     /// same status-based set as the load handler. Particles are cleared first for every entity.
     /// </summary>
-    private void OnPlayerReconnectClient(Entity entityIn)
+    private void OnClientEntitySpawn(Entity entityIn)
     {
         StatusEffects.ClearAllTemporaryParticleEffects(entityIn);
 
@@ -226,10 +226,10 @@ public partial class DravoLor : ModSystem
     }
 
     /// <summary>
-    /// Mirrors the reconnect handler, but restores temporary particle effects instead of clearing
+    /// Client entity load. Mirrors the spawn handler, but restores temporary particle effects instead of clearing
     /// them.
     /// </summary>
-    private void OnEntityRestoreClient(Entity entityIn)
+    private void OnClientEntityLoaded(Entity entityIn)
     {
         StatusEffects.RestoreTemporaryParticleEffects(entityIn);
 

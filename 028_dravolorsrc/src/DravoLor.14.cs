@@ -32,7 +32,6 @@ namespace dravolor.src;
 public partial class DravoLor : ModSystem
 {
     [HarmonyPatch]
-    [HarmonyPatchCategory("Client")]
     public partial class HudHotbar_Patches_ForStaff
     {
         /// <summary>

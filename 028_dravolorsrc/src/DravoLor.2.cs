@@ -8,15 +8,12 @@
  * meditation-insight and pet-name data.
  */
 using HarmonyLib;
-using dravolor.src.data.configs;
 using System.Reflection;
 using Vintagestory.API.Common;
 using Vintagestory.Client.NoObf;
 using Vintagestory.Common;
 using Vintagestory.GameContent;
 using Vintagestory.Server;
-using static dravolor.src.data.DataConfigSpells;
-using static dravolor.src.system.craftingtables.thaumicworkbench.ThaumicFoundryRecipe;
 
 namespace dravolor.src
 {
@@ -97,7 +94,7 @@ namespace dravolor.src
             api.RegisterItemClass(common.item.ItemBloodstoneRM.NAME, typeof(common.item.ItemBloodstoneRM));
             api.RegisterItemClass(common.item.resource.ItemEssenceCoreRM.NAME, typeof(common.item.resource.ItemEssenceCoreRM));
             api.RegisterItemClass(common.item.ItemGuidebookRM.NAME, typeof(common.item.ItemGuidebookRM));
-            api.RegisterItemClass(common.item.resource.wipdisabled.ItemEldrathiumIngotRM.NAME, typeof(common.item.resource.wipdisabled.ItemEldrathiumIngotRM));
+            api.RegisterItemClass(common.item.resource.ItemEldrathiumIngotRM.NAME, typeof(common.item.resource.ItemEldrathiumIngotRM));
             api.RegisterItemClass(common.item.ItemToolResonatorRM.NAME, typeof(common.item.ItemToolResonatorRM));
             api.RegisterItemClass(common.item.ItemGrimoireRM.NAME, typeof(common.item.ItemGrimoireRM));
             // The four research journals are separate classes, each with its own NAME. An asset
@@ -305,7 +302,7 @@ namespace dravolor.src
             api.RegisterBlockEntityClass(common.blockentity.station.BlockEntityStationOculusPedestalRM.NAME, typeof(common.blockentity.station.BlockEntityStationOculusPedestalRM));
             api.RegisterBlockEntityClass(common.blockentity.station.extra.BlockEntityStationOculusPortalRM.NAME, typeof(common.blockentity.station.extra.BlockEntityStationOculusPortalRM));
             api.RegisterBlockEntityClass(common.blockentity.station.extra.BlockEntityStationGatewayPortalRM.NAME, typeof(common.blockentity.station.extra.BlockEntityStationGatewayPortalRM));
-            api.RegisterBlockEntityClass(common.blockentity.utility.extras.BlockEntityBarrierRM.NAME, typeof(common.blockentity.utility.extras.BlockEntityBarrierRM));
+            api.RegisterBlockEntityClass(common.blockentity.utility.BlockEntityBarrierRM.NAME, typeof(common.blockentity.utility.BlockEntityBarrierRM));
             api.RegisterBlockEntityClass(common.blockentity.utility.extras.BlockEntityWaterWalkingSurfaceRM.NAME, typeof(common.blockentity.utility.extras.BlockEntityWaterWalkingSurfaceRM));
             api.RegisterBlockEntityClass(common.blockentity.BlockEntityElementalCrystalRM.NAME, typeof(common.blockentity.BlockEntityElementalCrystalRM));
             api.RegisterBlockEntityClass(common.blockentity.BlockEntityMimicGlassRM.NAME, typeof(common.blockentity.BlockEntityMimicGlassRM));

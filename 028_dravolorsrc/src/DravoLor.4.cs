@@ -10,7 +10,6 @@
 using dravolor.src.common.block.crystal;
 using dravolor.src.common.blockbehavior;
 using dravolor.src.common.collectiblebehavior;
-using dravolor.src.common.worldgen;
 using System;
 using System.Linq;
 using Vintagestory.API.Common;
@@ -22,14 +21,6 @@ namespace dravolor.src
     // Main class of this mod.
     public partial class DravoLor : ModSystem
     {
-        /// <summary>
-        /// Static and public, so one value is shared across all instances of this class.
-        /// AssetsFinalize reads the api parameter of the same name, which shadows this field inside
-        /// that method.
-        /// </summary>
-        public static ICoreAPI api;
-
-
         // Various registrations in here.
         public override void AssetsFinalize(ICoreAPI api)
         {

@@ -28,28 +28,8 @@ namespace dravolor.src
   /// which instance filled them. The instance Init methods write into these same shared objects
   /// rather than into per-instance copies.
   /// </summary>
-  public class DravoLor : ModSystem
+  public partial class DravoLor : ModSystem
   {
-    /// <summary>
-    /// Keys are the ToString() names of EMagicalTraits members, for example "researchobelisk", and
-    /// values are the cost passed to the add helper, 2 in that case. Nothing here assigns the
-    /// field, so it stays null until it is set elsewhere.
-    /// </summary>
-    public static IDictionary<string, int> MeditationInsightResearch;//string is game code of trait, int is amount of mana needed
-    /// <summary>
-    /// Keys are short companion codes such as "wolf-3". Values are whatever Lang.Get returned for
-    /// the matching language key when InitNamesForUnlockedPets ran, so a later language change does
-    /// not alter names already stored.
-    /// </summary>
-    public static IDictionary<string, string> NamesForUnlockedPets;//string is pet code, string is translated pet name
-    /// <summary>
-    /// Maps a gateway's block position to its inventory. Lookups use the dictionary's key equality,
-    /// so a later call with an equal position replaces the stored inventory instead of adding a
-    /// second entry. SyncFullGatewayInfoToDictionary is the only writer here and accepts calls from
-    /// either side.
-    /// </summary>
-    public static Dictionary<BlockPos, InventoryGeneric> FullGatewayDictionary;
-
     //meditationinsightresearch
     public void InitMeditationInsight()
     {

@@ -14,6 +14,7 @@ using dravolor.src.system.enums.magicsystem;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
 using dravolor.src.system.spells;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using HarmonyLib;
 using System.Collections.Generic;
 using Vintagestory.API.Client;

@@ -668,6 +668,8 @@ namespace dravolor.src
         /// A depth range whose stated maximum is 200. The default of 100 is half of that limit.
         /// </summary>
         public int WORLDMAGIC_RITUALOFOREBRINGER1_AREA_DEPTH = 100;
+        public string Description_WORLDMAGIC_RITUALOFOREBRINGER1_AREA_SIZE = "Half width of the ore pyramid the 'Ritual of Orebringer' counts. [Default: 4, Min: 1, Max: 64]";
+        public int WORLDMAGIC_RITUALOFOREBRINGER1_AREA_SIZE = 4;
         public string Description_WORLDMAGIC_RITUALOFOREBRINGER1_ORE_AMOUNT = "Amount of ore brought up from the 'Ritual of Orebringer'. [Default: 4, Min: 1, Max: 200]";
         /// <summary>
         /// The ore count brought up, with a range of 1 to 200, wider than the 1 to 64 used by most

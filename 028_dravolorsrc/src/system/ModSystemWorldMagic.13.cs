@@ -9,13 +9,13 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
+using Vintagestory.GameContent;
 using dravolor.src.system.enums;
-using Vintagestory.API.Common.CommandAbbr;
 
 namespace dravolor.src.system
 {
     //MAIN SYSTEM
-    public class ModSystemWorldMagic : ModSystem
+    public partial class ModSystemWorldMagic : ModSystem
     {
         /// <summary>
         /// === Core Spell Trigger ===

@@ -90,7 +90,7 @@ namespace dravolor.src.system
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && counter1 < size1)
                                         {
                                             counter1 += entityforitem.Itemstack.StackSize;
-                                            entityforitem.Die(Vintagestory.API.Common.EnumDespawnReason.Removed);
+                                            entityforitem.Die(Vintagestory.API.Common.Entities.EnumDespawnReason.Removed);
                                         }
 
                                         // This runs right after consumption on the same item. When
@@ -244,7 +244,7 @@ namespace dravolor.src.system
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && counter1 < size1)
                                         {
                                             counter1 += entityforitem.Itemstack.StackSize;
-                                            entityforitem.Die(Vintagestory.API.Common.EnumDespawnReason.Removed);
+                                            entityforitem.Die(Vintagestory.API.Common.Entities.EnumDespawnReason.Removed);
                                         }
 
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && !(counter1 < size1))
@@ -308,9 +308,9 @@ namespace dravolor.src.system
                         blockaccessorIn.Begin();
                         blockaccessorIn.WalkBlocks(ritpos1, ritpos2, (block, x, y, z) =>
                         {
-                            // After the running total reaches MAXORES, later blocks add nothing,
+                            // After the running total reaches ORE_AMOUNT, later blocks add nothing,
                             // though the walk still visits them.
-                            if (maxamount < (DravoLor.config.WORLDMAGIC_RITUALOFOREBRINGER1_MAXORES))
+                            if (maxamount < (DravoLor.config.WORLDMAGIC_RITUALOFOREBRINGER1_ORE_AMOUNT))
                             {
                                 // The Variant indexer yields null for blocks without a rock
                                 // variant. Those blocks, and any whose rock value contains "air",
@@ -362,7 +362,7 @@ namespace dravolor.src.system
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && counter1 < size1)
                                         {
                                             counter1 += entityforitem.Itemstack.StackSize;
-                                            entityforitem.Die(Vintagestory.API.Common.EnumDespawnReason.Removed);
+                                            entityforitem.Die(Vintagestory.API.Common.Entities.EnumDespawnReason.Removed);
                                         }
 
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && !(counter1 < size1))
@@ -436,7 +436,7 @@ namespace dravolor.src.system
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && counter1 < size1)
                                         {
                                             counter1 += entityforitem.Itemstack.StackSize;
-                                            entityforitem.Die(Vintagestory.API.Common.EnumDespawnReason.Removed);
+                                            entityforitem.Die(Vintagestory.API.Common.Entities.EnumDespawnReason.Removed);
                                         }
 
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && !(counter1 < size1))
@@ -513,7 +513,7 @@ namespace dravolor.src.system
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && counter1 < size1)
                                         {
                                             counter1 += entityforitem.Itemstack.StackSize;
-                                            entityforitem.Die(Vintagestory.API.Common.EnumDespawnReason.Removed);
+                                            entityforitem.Die(Vintagestory.API.Common.Entities.EnumDespawnReason.Removed);
                                         }
 
                                         if (entityforitem.Itemstack.Collectible.Code.ToString().Contains(reagentIn) && !(counter1 < size1))

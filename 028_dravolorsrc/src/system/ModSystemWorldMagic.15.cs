@@ -5,7 +5,6 @@ using dravolor.src.common;
 using dravolor.src.common.entity;
 using dravolor.src.system.enums;
 using Vintagestory.API.Common;
-using Vintagestory.API.Common.CommandAbbr;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;

@@ -9,7 +9,6 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using ArrayUtil = Vintagestory.API.Datastructures.ArrayUtil;
 
 namespace dravolor.src.system;
 

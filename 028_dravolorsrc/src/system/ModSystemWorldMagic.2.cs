@@ -10,7 +10,7 @@ namespace dravolor.src.system;
 /// position is an X/Z offset from the centre on the same Y layer, so nothing above or below the
 /// centre is ever checked.
 /// </summary>
-public class ModSystemWorldMagic : ModSystem
+public partial class ModSystemWorldMagic : ModSystem
 {
     /// <summary>
     /// Returns true only when three groups match: 24 runes, 4 neutral mana torches next to the

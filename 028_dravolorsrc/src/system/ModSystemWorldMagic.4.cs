@@ -8,7 +8,7 @@ using Vintagestory.GameContent;
 
 namespace dravolor.src.system
 {
-    public class ModSystemWorldMagic : ModSystem
+    public partial class ModSystemWorldMagic : ModSystem
     {
         /// <summary>
         /// Returns true only when every part of the layout is present around posIn: sixteen runes,

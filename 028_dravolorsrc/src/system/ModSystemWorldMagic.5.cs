@@ -18,7 +18,7 @@ using dravolor.src.common.block.lightsource;
 
 namespace dravolor.src.system
 {
-    public class ModSystemWorldMagic : ModSystem
+    public partial class ModSystemWorldMagic : ModSystem
     {
 
         /// <summary>

@@ -4,7 +4,6 @@ using dravolor.src.common.block;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using VSSurvivalMod.Systems.LightSource;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
@@ -14,11 +13,9 @@ using Vintagestory.GameContent;
 using Vintagestory.Server;
 using System.Data;
 using Newtonsoft.Json.Linq;
-using Vintagestory.API.Numeric;
 using dravolor.src.system.enums;
 using Vintagestory.GameContent.Mechanics;
 using Vintagestory.ServerMods.NoObf;
-using VSSurvivalMod.Systems.TemporalStorm;
 using Vintagestory.API.Client;
 using Vintagestory.Common;
 using Vintagestory.Client.NoObf;
@@ -27,7 +24,6 @@ using Vintagestory.API.Client.Tesselation;
 using Vintagestory.API.Util;
 using Vintagestory.ServerMods;
 using Vintagestory.API.Server;
-using Vintagestory.API.Common.Interfaces;
 
 namespace dravolor.src.system
 {

@@ -14,7 +14,7 @@ namespace dravolor.src.system
     /// Mod system that runs on both sides. It holds the blast radius defaults, the spell modifier
     /// and particle helpers, and the ritual pattern checks, which only ever pass on the server.
     /// </summary>
-    public class ModSystemWorldMagic : ModSystem
+    public partial class ModSystemWorldMagic : ModSystem
     {
         private ICoreAPI api;
         private ICoreClientAPI capi;

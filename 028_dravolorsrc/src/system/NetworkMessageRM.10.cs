@@ -200,9 +200,8 @@ namespace dravolor.src.system
             DravoLor.configSpell.ARCANETOUCH1_BASE_STATS = networkMessage.ARCANETOUCH1_BASE_STATS;
             DravoLor.configSpell.ARCANETOUCH1_BASE_RANGE = networkMessage.ARCANETOUCH1_BASE_RANGE;
             DravoLor.configSpell.ARCANETOUCH1_BASE_MAXTARGETS = networkMessage.ARCANETOUCH1_BASE_MAXTARGETS;
-            // TRUENORTH1 is the only six-value entry. It has no RANGE line, so no
-            // TRUENORTH1_BASE_RANGE is read or written here, and it is the only TRUENORTH tier in
-            // this method.
+            // TRUENORTH1 is the only TRUENORTH tier in this method. Its RANGE line stands last in
+            // the method.
             DravoLor.configSpell.TRUENORTH1_ENABLED = networkMessage.TRUENORTH1_ENABLED;
             DravoLor.configSpell.TRUENORTH1_BASE_MANACOST = networkMessage.TRUENORTH1_BASE_MANACOST;
             DravoLor.configSpell.TRUENORTH1_BASE_CASTTIME = networkMessage.TRUENORTH1_BASE_CASTTIME;
@@ -568,6 +567,7 @@ namespace dravolor.src.system
             // later call with another packet overwrites them all again, with nothing carried over
             // from this one.
             DravoLor.configSpell.ARCANETOUCH3_BASE_MAXTARGETS = networkMessage.ARCANETOUCH3_BASE_MAXTARGETS;
+            DravoLor.configSpell.TRUENORTH1_BASE_RANGE = networkMessage.TRUENORTH1_BASE_RANGE;
         }
     }
 }

@@ -418,5 +418,25 @@ public partial class NetworkMessageRM
         DravoLor.configSpell.ARCANESURGE1_BASE_DAMAGE = networkMessage.ARCANESURGE1_BASE_DAMAGE;
         DravoLor.configSpell.ARCANESURGE1_BASE_STATS = networkMessage.ARCANESURGE1_BASE_STATS;
         DravoLor.configSpell.ARCANESURGE1_BASE_RANGE = networkMessage.ARCANESURGE1_BASE_RANGE;
+        DravoLor.configSpell.SHOCKWAVE1_BASE_RANGE = networkMessage.SHOCKWAVE1_BASE_RANGE;
+        DravoLor.configSpell.SLOW1_ENABLED = networkMessage.SLOW1_ENABLED;
+        DravoLor.configSpell.SLOW1_BASE_MANACOST = networkMessage.SLOW1_BASE_MANACOST;
+        DravoLor.configSpell.SLOW1_BASE_CASTTIME = networkMessage.SLOW1_BASE_CASTTIME;
+        DravoLor.configSpell.SLOW1_BASE_DURATION = networkMessage.SLOW1_BASE_DURATION;
+        DravoLor.configSpell.SLOW1_BASE_DAMAGE = networkMessage.SLOW1_BASE_DAMAGE;
+        DravoLor.configSpell.SLOW1_BASE_STATS = networkMessage.SLOW1_BASE_STATS;
+        DravoLor.configSpell.SLOW1_BASE_RANGE = networkMessage.SLOW1_BASE_RANGE;
+        DravoLor.configSpell.SPIKESHIELD1_BASE_RANGE = networkMessage.SPIKESHIELD1_BASE_RANGE;
+        DravoLor.configSpell.DELIRIUM1_BASE_MAXTARGETS = networkMessage.DELIRIUM1_BASE_MAXTARGETS;
+        DravoLor.configSpell.GRAVITYWELL1_ENABLED = networkMessage.GRAVITYWELL1_ENABLED;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_MANACOST = networkMessage.GRAVITYWELL1_BASE_MANACOST;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_CASTTIME = networkMessage.GRAVITYWELL1_BASE_CASTTIME;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_DURATION = networkMessage.GRAVITYWELL1_BASE_DURATION;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_DAMAGE = networkMessage.GRAVITYWELL1_BASE_DAMAGE;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_STATS = networkMessage.GRAVITYWELL1_BASE_STATS;
+        DravoLor.configSpell.GRAVITYWELL1_BASE_RANGE = networkMessage.GRAVITYWELL1_BASE_RANGE;
+        DravoLor.configSpell.IMMOBILIZE1_BASE_MAXTARGETS = networkMessage.IMMOBILIZE1_BASE_MAXTARGETS;
+        DravoLor.configSpell.SPIKESHIELD2_BASE_RANGE = networkMessage.SPIKESHIELD2_BASE_RANGE;
+        DravoLor.configSpell.TERROR1_BASE_MAXTARGETS = networkMessage.TERROR1_BASE_MAXTARGETS;
     }
 }

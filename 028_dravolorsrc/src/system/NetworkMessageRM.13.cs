@@ -26,8 +26,6 @@ using Vintagestory.API.Server;
 using Vintagestory.Client;
 using Vintagestory.Client.NoObf;
 using Vintagestory.Common;
-using Vintagestory.Common.Database;
-using Vintagestory.Essentials;
 using Vintagestory.GameContent;
 using Vintagestory.ServerMods;
 using Vintagestory.ServerMods.NoObf;

@@ -10,7 +10,7 @@ using dravolor.src.common.blockentity.station;
 
 namespace dravolor.src.system
 {
-    public class NetworkMessageRM
+    public partial class NetworkMessageRM
     {	
         //Tell enderbound altar and change if is in lacrima storage mode flag.
         public static void ServerPacketBlockEntityNexusIsInLacrimaStorageMode(IPlayer fromPlayer, PCBlockEntityNexusIsInLacrimaStorageMode networkMessage)

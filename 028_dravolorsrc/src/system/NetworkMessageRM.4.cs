@@ -12,7 +12,7 @@ using Vintagestory.API.Datastructures;
 
 namespace dravolor.src.system
 {
-    public class NetworkMessageRM
+    public partial class NetworkMessageRM
     {
 
         #region Packets

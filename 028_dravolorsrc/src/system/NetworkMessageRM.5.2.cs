@@ -9,7 +9,7 @@ using Vintagestory.API.Server;
 
 namespace dravolor.src.system;
 
-public class NetworkMessageRM
+public partial class NetworkMessageRM
 {
     public static void ServerPacketBlockSanctumSoulbindPlayerID(IPlayer fromPlayer, PCBlockSanctumSoulbindPlayerID networkMessage)
     {

@@ -15,7 +15,7 @@ using dravolor.src.common.item.tool;
 namespace dravolor.src.system // file path reference: src / system / NetworkMessageRM.cs
 {
 
-    public class NetworkMessageRM
+    public partial class NetworkMessageRM
     {
 
         public static void ServerPacketPlayerSanctumSoulboundItemGrimoireSpellMemorize(IPlayer fromPlayer, PCPlayerSanctumSoulboundItemGrimoireSpellMemorize networkMessage)

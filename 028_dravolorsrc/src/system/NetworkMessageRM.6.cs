@@ -7,7 +7,7 @@ using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 using dravolor.src.common.blockentity.spell;
 using dravolor.src.system.effects;
-using static dravolor.DravoLor;
+using static dravolor.src.DravoLor;
 
 namespace dravolor.src.system
 {

@@ -320,6 +320,13 @@ namespace dravolor.src.system
     [ProtoContract(ImplicitFields = ImplicitFields.AllPublic)]
     public class PCSyncSpellConfigsAtLoginSettingsInnate
     {
+        public float GLOBALBUFF_RIFTBLOOMTEA1_DURATION { get; set; }
+        public float GLOBALBUFF_RIFTBLOOMTEA2_DURATION { get; set; }
+        public float GLOBALBUFF_RIFTBLOOMTEA3_DURATION { get; set; }
+        public float GLOBALBUFF_ENCHANTEDRIFTBLOOMTEA1_DURATION { get; set; }
+        public float GLOBALBUFF_ENCHANTEDRIFTBLOOMTEA2_DURATION { get; set; }
+        public float GLOBALBUFF_ENCHANTEDRIFTBLOOMTEA3_DURATION { get; set; }
+        public float GLOBALDEBUFF_ESSENCEEXHAUSTION_DURATION { get; set; }
         /// <summary>
         /// The TRANSMUTATION, SERENITY and ENTROPY blocks have six values and no ENABLED property,
         /// so this record carries no on/off state for them. Only their numeric fields can differ
@@ -367,7 +374,7 @@ namespace dravolor.src.system
         public float ENTROPY1_BASE_RANGE { get; set; }
         /// <summary>
         /// MAGICIANSBRICK is the only block in this record with an ENABLED flag, so it alone can be
-        /// reported as switched off. Its flag sorts after its six BASE names and takes tag 13.
+        /// reported as switched off. Its flag sorts after its six BASE names and takes tag 20.
         /// </summary>
         public bool MAGICIANSBRICK_ENABLED { get; set; }
         public int MAGICIANSBRICK_BASE_MANACOST { get; set; }
@@ -376,8 +383,8 @@ namespace dravolor.src.system
         public float MAGICIANSBRICK_BASE_DAMAGE { get; set; }
         public float MAGICIANSBRICK_BASE_STATS { get; set; }
         /// <summary>
-        /// MAGICIANSBRICK_BASE_RANGE is declared last but takes tag 11 of 43. The SERENITY and
-        /// TRANSMUTATION properties declared above it take tags 14 to 43.
+        /// MAGICIANSBRICK_BASE_RANGE is declared last but takes tag 18 of 50. The SERENITY and
+        /// TRANSMUTATION properties declared above it take tags 21 to 50.
         /// </summary>
         public float MAGICIANSBRICK_BASE_RANGE { get; set; }
     }

@@ -16,7 +16,6 @@ using Vintagestory.API.Util;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
 using Vintagestory.API.Config;
-using Vintagestory.API.Server.Network;
 using Vintagestory.GameContent.Mechanics;
 
 namespace dravolor.src.system;

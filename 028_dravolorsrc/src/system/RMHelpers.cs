@@ -23,7 +23,7 @@ namespace dravolor.src.system
     /// its packet from its own arguments and sends it at once, and calls need no particular order
     /// among themselves.
     /// </summary>
-    public class RMHelpers
+    public partial class RMHelpers
     {
         #region Main Particle Spawning Networking
 
@@ -1067,7 +1067,7 @@ namespace dravolor.src.system
         //
         // Returns:
         //      Nothing
-        public static void SendPacketPlayerManaConsumed(IWorldAccessor world, int consumeamountIn, int expearnedIn)
+        public static void SendPacketPlayerManaConsumed(IWorldAccessor world, int consumeamountIn, int expearnedIn = 0)
         {
             // Client-only. Neither amount is checked for sign or range here, so negative values
             // are sent as given.
@@ -1874,7 +1874,7 @@ namespace dravolor.src.system
         //      soundandparticlesIn - Whether to play a sound and do particles when achievement unlocks
         // Returns:
         //      Nothing
-        public static void SendPacketPlayerMagicalAchievementUnlock(IWorldAccessor world, string achievementIn, bool soundandparticlesIn)
+        public static void SendPacketPlayerMagicalAchievementUnlock(IWorldAccessor world, string achievementIn, bool soundandparticlesIn = true)
         {
             // Client-only gate; world must be non-null because Side is read directly.
             if (world.Side.IsClient())

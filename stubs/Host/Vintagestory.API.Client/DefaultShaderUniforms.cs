@@ -10,6 +10,9 @@ namespace Vintagestory.API.Client
         public float ExtraBloom;
         public float SunlightExtraBrightness;
         public float PerceptionEffectIntensity;
+        public float SepiaLevel;
+        public float ExtraContrastLevel;
+        public float NightVisionStrength;
         public int PerceptionEffectId;
         /// <summary>Added ambient bloom (r, g, b, level).</summary>
         public float[] AmbientBloomLevelAdd = new float[4];

@@ -49,6 +49,9 @@ namespace Vintagestory.API.Client
         public double fixedOuterWidth => fixedWidth + 2 * fixedPaddingX;
 
         public ElementBounds WithAlignment(EnumDialogArea alignment) { Alignment = alignment; return this; }
+        /// <summary>The size factor the bounds are drawn with.</summary>
+        public double Scale = 1;
+        public ElementBounds WithScale(double scale) { Scale = scale; return this; }
         public ElementBounds WithFixedPadding(double padding) { fixedPaddingX = fixedPaddingY = padding; return this; }
         public ElementBounds WithFixedPadding(double leftRight, double upDown) { fixedPaddingX = leftRight; fixedPaddingY = upDown; return this; }
         public ElementBounds WithFixedMargin(double margin) { fixedMarginX = fixedMarginY = margin; return this; }
@@ -151,6 +154,7 @@ namespace Vintagestory.API.Client
         public static ElementBounds Slot(double x = 0, double y = 0) => ElementBounds.Fixed(x, y, GuiElementPassiveItemSlot.unscaledSlotSize, GuiElementPassiveItemSlot.unscaledSlotSize);
         public static ElementBounds SlotGrid(EnumDialogArea alignment, double x, double y, int cols, int rows) => ElementBounds.Fixed(alignment, x, y, cols * (GuiElementPassiveItemSlot.unscaledSlotSize + GuiElementItemSlotGridBase.unscaledSlotPadding), rows * (GuiElementPassiveItemSlot.unscaledSlotSize + GuiElementItemSlotGridBase.unscaledSlotPadding));
         public static ElementBounds Rowed(double heightPadding, double y, EnumDialogArea alignment = EnumDialogArea.None) => ElementBounds.Fixed(0, heightPadding + y * 35, 0, 30).WithAlignment(alignment);
+        public static ElementBounds Statbar(EnumDialogArea alignment, double width) => ElementBounds.Fixed(alignment, 0, 0, width, 10);
         public static ElementBounds MenuButton(float rowIndex, EnumDialogArea alignment = EnumDialogArea.CenterFixed) => ElementBounds.Fixed(0, 82 + rowIndex * 43, 310, 30).WithAlignment(alignment);
     }
 }

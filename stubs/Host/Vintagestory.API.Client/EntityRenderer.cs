@@ -12,6 +12,10 @@ namespace Vintagestory.API.Client
 
         protected EntityRenderer(Entity entity, ICoreClientAPI api) { this.entity = entity; capi = api; }
 
+        public virtual void BeforeRender(float dt) { }
+        public virtual void DoRender3DOpaque(float dt, bool isShadowPass) { }
+        public virtual void DoRender3DAfterOIT(float dt, bool isShadowPass) { }
+
         public virtual void Dispose() { }
     }
 }

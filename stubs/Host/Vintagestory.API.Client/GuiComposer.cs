@@ -76,6 +76,8 @@ namespace Vintagestory.API.Client
         public GuiComposer AddDialogBG(ElementBounds bounds, bool withTitleBar = true, float alpha = 1) => AddInteractiveElement(new GuiElementDialogBackground(Api, bounds, withTitleBar, 0, alpha));
         public GuiComposer AddDialogTitleBar(string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null, string key = null) => AddInteractiveElement(new GuiElementDialogTitleBar(Api, text, this, onClose, font, bounds), key);
         public GuiComposer AddStaticText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddStaticElement(new GuiElementStaticText(Api, text, font?.Orientation ?? EnumTextOrientation.Left, bounds, font), key);
+        /// <summary>A static text whose bounds grow to fit it.</summary>
+        public GuiComposer AddStaticTextAutoBoxSize(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddStaticText(text, font, orientation, bounds, key);
         public GuiComposer AddStaticText(string text, CairoFont font, EnumTextOrientation orientation, ElementBounds bounds, string key = null) => AddStaticElement(new GuiElementStaticText(Api, text, orientation, bounds, font), key);
         public GuiComposer AddDynamicText(string text, CairoFont font, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementDynamicText(Api, text, font, bounds), key);
         public GuiComposer AddRichtext(RichTextComponentBase[] components, ElementBounds bounds, string key = null) => AddInteractiveElement(new GuiElementRichtext(Api, components, bounds), key);
@@ -149,6 +151,8 @@ namespace Vintagestory.API.Client
         public void OnMouseMove(MouseEvent mouse) { foreach (var e in Elements.ToArray()) e.OnMouseMove(Api, mouse); }
         public void OnKeyDown(KeyEvent args, bool haveFocus) { foreach (var e in Elements.ToArray()) if (e.HasFocus) e.OnKeyDown(Api, args); }
         public void UnfocusOwnElements() { foreach (var e in Elements) e.OnFocusLost(); }
+        /// <summary>Gives the focus to the focusable element with that tab index (the others lose it).</summary>
+        public void FocusElement(int tabIndex) { foreach (var e in Elements) { if (e.Focusable && e.TabIndex == tabIndex) e.OnFocusGained(); else e.OnFocusLost(); } }
         public void Dispose() { foreach (var e in Elements) e.Dispose(); }
     }
 

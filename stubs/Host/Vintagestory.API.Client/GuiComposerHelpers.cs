@@ -28,6 +28,14 @@ namespace Vintagestory.API.Client
             => composer.AddInteractiveElement(new GuiElementFlatList(composer.Api, bounds, onleftClick, stacks), key);
         public static GuiElementFlatList GetFlatList(this GuiComposer composer, string key) => composer.GetElement(key) as GuiElementFlatList;
 
+        /// <summary>The same as GuiComposer.AddDialogTitleBar, for callers that name the helper class.</summary>
+        public static GuiComposer AddDialogTitleBar(this GuiComposer composer, string text, Action onClose, CairoFont font, ElementBounds bounds, string key) => composer.AddDialogTitleBar(text, onClose, font, bounds, key);
+        /// <summary>The same as GuiComposer.AddShadedDialogBG, for callers that name the helper class.</summary>
+        public static GuiComposer AddShadedDialogBG(this GuiComposer composer, ElementBounds bounds, bool withTitleBar, double strokeWidth, float alpha) => composer.AddShadedDialogBG(bounds, withTitleBar, strokeWidth, alpha);
+        /// <summary>An element drawn each frame by the handler.</summary>
+        public static GuiComposer AddCustomRender(this GuiComposer composer, ElementBounds bounds, RenderDelegateWithBounds onRender, string key = null) => composer.AddInteractiveElement(new GuiElementCustomRender(composer.Api, bounds, onRender), key);
+        /// <summary>A hover text that fits its height to the text.</summary>
+        public static GuiComposer AddAutoSizeHoverText(this GuiComposer composer, string text, CairoFont font, int width, ElementBounds bounds, string key = null) => composer.AddHoverText(text, font, width, bounds, key);
         public static GuiComposer AddHoverText(this GuiComposer composer, string text, CairoFont font, int width, ElementBounds bounds, string key = null)
             => composer.AddInteractiveElement(new GuiElementHoverText(composer.Api, text, font, width, bounds), key);
 

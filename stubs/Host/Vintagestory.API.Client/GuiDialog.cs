@@ -26,6 +26,8 @@ namespace Vintagestory.API.Client
         protected bool opened;
         protected bool focused;
         public DlgComposers Composers = new DlgComposers();
+        /// <summary>The bounds of the dialog's main composer.</summary>
+        public virtual ElementBounds Bounds => SingleComposer?.Bounds;
         public event Action OnOpened;
         public event Action OnClosed;
 
@@ -57,6 +59,7 @@ namespace Vintagestory.API.Client
         public virtual void OnOwnPlayerDataReceived() { }
         public virtual void OnGuiOpened() { }
         public virtual void OnGuiClosed() { }
+        protected virtual void OnFocusChanged(bool on) { }
         public virtual bool IsOpened() => opened;
         public virtual bool IsOpened(string dialogComposerName) => opened;
         public virtual void Focus() => focused = true;

@@ -18,6 +18,9 @@ namespace Vintagestory.API.Client
         public float Fraction => Max > Min ? Math.Clamp((Value - Min) / (Max - Min), 0, 1) : 0;
 
         public void SetValue(float value) => Value = value;
+        /// <summary>The value step between the bar's tick lines.</summary>
+        public float LineInterval = 10;
+        public void SetLineInterval(float value) => LineInterval = value;
         public void SetValues(float value, float min, float max) { Value = value; Min = min; Max = max; }
 
         public override void ComposeElements(Context ctx, ImageSurface surface)

@@ -4,6 +4,7 @@ namespace Vintagestory.API.Client
     public static class GuiStyle
     {
         public static double ElementToDialogPadding = 20;
+        public static double[] XPBarColor = { 0.785, 0.7, 0.34, 1 };
         public static double HalfPadding = 5;
         public static double DialogToScreenPadding = 10;
         public static double TitleBarHeight = 31;

@@ -15,10 +15,14 @@ namespace Vintagestory.API.Client
     public interface IClientEventAPI : IEventAPI
     {
         event Action LevelFinalize;
+        /// <summary>Adds a particle spawner that runs on the particle thread while it returns true.</summary>
+        void RegisterAsyncParticleSpawner(ContinousParticleSpawnTaskDelegate handler);
         /// <summary>A block of the client's world changed.</summary>
         event BlockChangedDelegate BlockChanged;
         /// <summary>Shaders are to be loaded anew; each subscriber answers whether its shaders compiled.</summary>
         event ActionBoolReturn ReloadShader;
+        /// <summary>Shapes were reloaded from the assets.</summary>
+        event Action ReloadShapes;
         event Action BlockTexturesLoaded;
         event Action LeaveWorld;
         event Action LeftWorld;

@@ -12,6 +12,8 @@ namespace Vintagestory.API.Client
         void SendPacketClient(object packetClient);
         /// <summary>A packet to the server's copy of the entity (its OnReceivedClientPacket).</summary>
         void SendEntityPacket(long entityid, int packetId, byte[] data = null);
+        /// <summary>Sends an inventory packet (as made by a slot grid) for the entity to the server.</summary>
+        void SendEntityPacket(long entityid, object packetClient);
         /// <summary>A packet to the server's block entity at the position (its OnReceivedClientPacket).</summary>
         void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null);
         /// <summary>A raw packet (e.g. an inventory slot click) to the block entity there.</summary>

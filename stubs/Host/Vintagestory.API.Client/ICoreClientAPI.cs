@@ -42,5 +42,7 @@ namespace Vintagestory.API.Client
         void SendChatMessage(string message, int groupId, string data = null);
         void SendChatMessage(string message, string data = null);
         bool RegisterCommand(string command, string descriptionMsg, string syntaxMsg, ClientChatCommandDelegate handler);
+        /// <summary>Binds an entity renderer class to the name entity types give as their renderer.</summary>
+        void RegisterEntityRendererClass(string className, System.Type rendererType);
     }
 }

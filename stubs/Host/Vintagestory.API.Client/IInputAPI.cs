@@ -22,6 +22,8 @@ namespace Vintagestory.API.Client
         float MouseYaw { get; set; }
         /// <summary>The camera's pitch as the mouse turned it (radians).</summary>
         float MousePitch { get; set; }
+        /// <summary>Whether the game holds the mouse (no cursor shown).</summary>
+        bool MouseGrabbed => false;
         /// <summary>The mouse buttons held now.</summary>
         MouseButtonState MouseButton { get; }
         /// <summary>The mouse cursor's screen position.</summary>

@@ -15,6 +15,8 @@ namespace Vintagestory.API.Client
         void BindTexture2d(int textureid);
         void RenderTexture(int textureid, double posX, double posY, double width, double height, float z = 50);
         int FrameWidth { get; }
+        /// <summary>The perception effects by code.</summary>
+        PerceptionEffects PerceptionEffects { get; }
         int FrameHeight { get; }
         /// <summary>The column-major camera matrices of the 3D pass.</summary>
         double[] PerspectiveViewMat { get; }
@@ -29,6 +31,10 @@ namespace Vintagestory.API.Client
         /// <summary>Renders the stack into a free space of the atlas and hands the space's id to onComplete (the stand-in draws nothing and hands out no space).</summary>
         bool RenderItemStackToAtlas(ItemStack stack, ITextureAtlasAPI atlas, int size, System.Action<int> onComplete, int color = -1, float sepiaLevel = 0f, float scale = 1f) => false;
         IShaderProgram CurrentActiveShader { get; }
+        /// <summary>How the slot's stack is drawn for the target (the stand-in has no meshes, so no model).</summary>
+        ItemRenderInfo GetItemStackRenderInfo(ItemSlot inSlot, EnumItemRenderTarget ground, float dt) => new ItemRenderInfo();
+        /// <summary>Where the stack's texture lies in its atlas (the stand-in's atlases hold none).</summary>
+        TextureAtlasPosition GetTextureAtlasPosition(ItemStack itemstack) => null;
         /// <summary>Draws the slot's stack at a GUI position.</summary>
         void RenderItemstackToGui(Vintagestory.API.Common.ItemSlot inSlot, double posX, double posY, double posZ, double size, int color, bool shading = true, bool rotate = false, bool showStackSize = true);
         void Render2DTexture(int textureid, float posX, float posY, float width, float height, float z = 50, Vec4f color = null);

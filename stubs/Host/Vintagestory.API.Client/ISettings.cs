@@ -7,6 +7,7 @@ namespace Vintagestory.API.Client
         ISettingsClass<int> Int { get; }
         ISettingsClass<string> String { get; }
         ISettingsClass<bool> Bool { get; }
+        ISettingsClass<float> Float { get; }
     }
 
     public interface ISettingsClass<T>

@@ -11,6 +11,7 @@ namespace Vintagestory.API.Client
         bool Disposed { get; }
         string PassName { get; }
         void BindTexture2D(string samplerName, int textureId, int textureNumber);
+        void BindTexture2D(string samplerName, int textureId) => BindTexture2D(samplerName, textureId, 0);
         bool Compile();
         void Use();
         void Stop();

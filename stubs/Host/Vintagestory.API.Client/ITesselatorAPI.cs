@@ -11,6 +11,8 @@ namespace Vintagestory.API.Client
         void TesselateItem(Item item, out MeshData modeldata);
         void TesselateItem(Item item, out MeshData modeldata, ITexPositionSource texSource);
         void TesselateShape(TesselationMetaData meta, Shape shapeBase, out MeshData modeldata);
+        /// <summary>A mesh that gives the texture depth (the stand-in's is empty).</summary>
+        MeshData VoxelizeTexture(CompositeTexture texture, Vintagestory.API.MathTools.Size2i atlasSize, TextureAtlasPosition atlasPos) => new MeshData();
         ITexPositionSource GetTextureSource(Item item, bool returnNullWhenMissing = false);
         void TesselateShape(CollectibleObject collObj, Shape shape, out MeshData modeldata, Vec3f meshRotationDeg = null, int? quantityElements = null, string[] selectiveElements = null);
         /// <summary>Turns the shape into a mesh with the textures of texSource.</summary>

@@ -29,6 +29,24 @@ namespace Vintagestory.API.Client
         }
 
         /// <summary>An arrow pointing right; stroked with that width, or filled.</summary>
+        /// <summary>The "import" icon: an arrow down into a tray, in a w x h box at x, y.</summary>
+        public void Drawimport_svg(Context ctx, int x, int y, float width, float height, double[] rgba)
+        {
+            ctx.NewPath();
+            ctx.MoveTo(x + width * 0.5, y + height * 0.05);
+            ctx.LineTo(x + width * 0.5, y + height * 0.65);
+            ctx.MoveTo(x + width * 0.25, y + height * 0.4);
+            ctx.LineTo(x + width * 0.5, y + height * 0.65);
+            ctx.LineTo(x + width * 0.75, y + height * 0.4);
+            ctx.MoveTo(x + width * 0.1, y + height * 0.7);
+            ctx.LineTo(x + width * 0.1, y + height * 0.95);
+            ctx.LineTo(x + width * 0.9, y + height * 0.95);
+            ctx.LineTo(x + width * 0.9, y + height * 0.7);
+            ctx.SetSourceRGBA(rgba[0], rgba[1], rgba[2], rgba[3]);
+            ctx.LineWidth = width / 10;
+            ctx.Stroke();
+        }
+
         public void DrawArrowRight(Context ctx, double strokeWidth, bool strokeOrFill = true, bool defaultPattern = true)
         {
             ctx.NewPath();

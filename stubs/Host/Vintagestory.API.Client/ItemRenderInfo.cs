@@ -5,5 +5,13 @@ namespace Vintagestory.API.Client
     public class ItemRenderInfo
     {
         public MultiTextureMeshRef ModelRef;
+        public Vintagestory.API.Common.ModelTransform Transform;
+        public float AlphaTest;
+        public float DamageEffect;
+        public float OverlayOpacity;
+        public LoadedTexture OverlayTexture;
+        public Vintagestory.API.MathTools.Size2i TextureSize;
+        public bool NormalShaded = true;
+        public bool CullFaces = true;
     }
 }

@@ -14,6 +14,8 @@ namespace Vintagestory.API.Client
         /// <summary>How many vertices the mesh has (the stand-in keeps no positions).</summary>
         public int VerticesCount;
         public int GetVerticesCount() => VerticesCount;
+        /// <summary>Empties the mesh (keeps its arrays for reuse).</summary>
+        public MeshData Clear() { VerticesCount = 0; IndicesCount = 0; XyzFacesCount = 0; return this; }
         /// <summary>Vertex positions (x, y, z per vertex) and triangle indices, where the mesh is built vertex by vertex.</summary>
         public float[] xyz = new float[0];
         public int[] Indices = new int[0];

@@ -15,6 +15,12 @@ namespace Vintagestory.API.Client
         /// <summary>Called each frame before the world is drawn.</summary>
         public virtual void OnBeforeGameRender(float dt) { }
 
+        /// <summary>Moves the first-person hand's model matrix (the stand-in draws no hand).</summary>
+        public virtual void ApplyToFpHand(Vintagestory.API.MathTools.Matrixf modelMat) { }
+
+        /// <summary>Moves the third-person player's model matrix.</summary>
+        public virtual void ApplyToTpPlayer(Vintagestory.API.Common.EntityPlayer entityPlr, float[] modelMatrix, float? playerIntensity = null) { }
+
         /// <summary>The effect runs at this intensity.</summary>
         public virtual void NowActive(float intensity) { Intensity = intensity; }
     }

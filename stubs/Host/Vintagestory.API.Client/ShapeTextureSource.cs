@@ -10,6 +10,14 @@ namespace Vintagestory.API.Client
         public Dictionary<string, CompositeTexture> textures = new Dictionary<string, CompositeTexture>();
         readonly Dictionary<string, TextureAtlasPosition> positions = new Dictionary<string, TextureAtlasPosition>();
 
+        public ShapeTextureSource() { }
+        /// <summary>The textures the shape names (shapeSourceForLogging names it in warnings).</summary>
+        public ShapeTextureSource(ICoreClientAPI capi, Shape shape, string shapeSourceForLogging)
+        {
+            if (shape?.Textures == null) return;
+            foreach (var pair in shape.Textures) textures[pair.Key] = new CompositeTexture(pair.Value);
+        }
+
         public TextureAtlasPosition this[string textureCode]
         {
             get

@@ -10,6 +10,10 @@ namespace Vintagestory.API.Client
         public string TypeForLogging;
         /// <summary>Shape elements left out when meshing.</summary>
         public string[] IgnoreElements;
+        public string[] SelectiveElements;
+        public int? QuantityElements;
+        public bool WithJointIds;
+        public bool WithDamageEffect;
         public Vec3f Rotation;
     }
 }

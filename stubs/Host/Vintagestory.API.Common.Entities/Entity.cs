@@ -10,7 +10,11 @@ namespace Vintagestory.API.Common.Entities
 {
     public abstract class Entity : RegistryObject
     {
+        /// <summary>The entity, or the first of its behaviours, as T (e.g. IMountable); null when neither is one.</summary>
+        public T GetInterface<T>() where T : class => this as T ?? Behaviors.OfType<T>().FirstOrDefault();
         public long EntityId;
+        /// <summary>How far (blocks) from a player the entity is simulated.</summary>
+        public int SimulationRange = 128;
         public IWorldAccessor World;
         public ICoreAPI Api;
         public EntityProperties Properties;
@@ -169,11 +173,27 @@ namespace Vintagestory.API.Common.Entities
         /// <summary>Sets the entity on fire.</summary>
         public virtual void Ignite() => IsOnFire = true;
 
+        /// <summary>What the entity drops when it dies or is picked up; none by default.</summary>
+        public virtual ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer) => new ItemStack[0];
+        /// <summary>Called when the entity's physics makes it touch a solid block.</summary>
+        public virtual void OnCollided() { }
+        /// <summary>Called when the entity's physics makes it enter a liquid.</summary>
+        public virtual void OnCollideWithLiquid() { }
+        /// <summary>Whether another entity may pick this one up.</summary>
+        public virtual bool CanCollect(Entity byEntity) => false;
+        /// <summary>Whether the entity is saved with its chunk.</summary>
+        public virtual bool StoreWithChunk => true;
+        /// <summary>Called when the entity lands; each behaviour hears of the landing.</summary>
+        public virtual void OnFallToGround(double motionY) { foreach (var b in Behaviors.ToArray()) b.OnFallToGround(Pos.XYZ, motionY); }
+        /// <summary>Called after the entity took damage.</summary>
+        public virtual void OnHurt(DamageSource dmgSource, float damage) { }
+
         public virtual bool ReceiveDamage(DamageSource damageSource, float damage)
         {
             if (!Alive) return false;
             foreach (var b in Behaviors.ToArray()) b.OnEntityReceiveDamage(damageSource, ref damage);
             if (damage > 0) WatchedAttributes.SetFloat("onHurt", damage);
+            if (damage > 0) OnHurt(damageSource, damage);
             return damage > 0;
         }
 
@@ -253,6 +273,8 @@ namespace Vintagestory.API.Common.Entities
         public virtual void TeleportTo(BlockPos position) => TeleportTo(position.ToVec3d());
         public virtual void TeleportToDouble(double x, double y, double z, Action onTeleported = null) { TeleportTo(new Vec3d(x, y, z)); onTeleported?.Invoke(); }
         public virtual void MarkShapeModified() { }
+        /// <summary>Called once the entity's mesh was built.</summary>
+        public virtual void OnTesselated() { }
         /// <summary>Stand-in: the codes of the animations now playing (also kept by the animation manager where the entity has one).</summary>
         public readonly System.Collections.Generic.HashSet<string> AnimationCodes = new System.Collections.Generic.HashSet<string>();
         public virtual void StartAnimation(string code) { AnimationCodes.Add(code); AnimManager?.StartAnimation(code); }

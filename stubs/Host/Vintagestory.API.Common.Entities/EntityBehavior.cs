@@ -28,6 +28,12 @@ namespace Vintagestory.API.Common.Entities
         /// <summary>Client: may change the entity's shape before it is tesselated.</summary>
         public virtual void OnTesselation(ref Shape entityShape, string shapePathForLogging, ref bool shapeIsCloned, ref string[] willDeleteElements) { }
         public virtual void OnEntityRevive() { }
+        /// <summary>Called on the attacker's behaviours when its entity dealt damage to another.</summary>
+        public virtual void DidAttack(DamageSource source, EntityAgent targetEntity, ref EnumHandling handled) { }
+        /// <summary>Called when the entity lands.</summary>
+        public virtual void OnFallToGround(Vec3d lastTerrainContact, double withYMotion) { }
+        /// <summary>Called on the client when a new server position arrived.</summary>
+        public virtual void OnReceivedServerPos(bool isTeleport, ref EnumHandling handled) { }
         public virtual void OnReceivedClientPacket(Vintagestory.API.Server.IServerPlayer player, int packetid, byte[] data, ref EnumHandling handled) { }
         public virtual void OnReceivedServerPacket(int packetid, byte[] data, ref EnumHandling handled) { }
         public virtual Vintagestory.API.Common.WorldInteraction[] GetInteractionHelp(Vintagestory.API.Client.IClientWorldAccessor world, EntitySelection es, Vintagestory.API.Client.IClientPlayer player, ref EnumHandling handled) => null;

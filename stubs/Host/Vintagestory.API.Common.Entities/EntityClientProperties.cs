@@ -7,10 +7,16 @@ namespace Vintagestory.API.Common.Entities
     /// <remarks>Derives from the server's part so that either side's part can stand in one variable.</remarks>
     public class EntityClientProperties : EntityServerProperties
     {
+        /// <summary>The animations the entity type lists.</summary>
+        public AnimationMetaData[] Animations = new AnimationMetaData[0];
         /// <summary>The type's animations by their code.</summary>
         /// <summary>The render scale of the shape.</summary>
         public float Size = 1;
         public CompositeShape Shape;
+        /// <summary>The shape loaded for this entity (null until loaded).</summary>
+        public Shape LoadedShapeForEntity;
+        /// <summary>The type's first texture (with its alternates).</summary>
+        public Vintagestory.API.Client.CompositeTexture FirstTexture;
         /// <summary>The renderer drawing the entity on the client, if any.</summary>
         public Vintagestory.API.Client.EntityRenderer Renderer;
         public Dictionary<string, AnimationMetaData> AnimationsByMetaCode = new Dictionary<string, AnimationMetaData>();

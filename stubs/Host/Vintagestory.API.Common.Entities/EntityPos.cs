@@ -32,6 +32,18 @@ namespace Vintagestory.API.Common.Entities
             p.Z += System.Math.Cos(Yaw) * offset;
             return p;
         }
+        /// <summary>A copy moved that far ahead along the view direction (pitch and yaw).</summary>
+        public EntityPos AheadCopy(double offset)
+        {
+            var p = Copy();
+            var view = GetViewVector();
+            p.X += view.X * offset;
+            p.Y += view.Y * offset;
+            p.Z += view.Z * offset;
+            return p;
+        }
+        /// <summary>A copy moved that far back against the view direction.</summary>
+        public EntityPos BehindCopy(double offset) => AheadCopy(-offset);
         public EntityPos Copy() { var p = (EntityPos)MemberwiseClone(); p.Motion = Motion.Clone(); return p; }
         public EntityPos SetPos(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public EntityPos SetPos(Vec3d pos) => SetPos(pos.X, pos.Y, pos.Z);

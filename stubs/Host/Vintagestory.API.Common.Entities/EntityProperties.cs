@@ -6,6 +6,10 @@ namespace Vintagestory.API.Common.Entities
 {
     public class EntityProperties
     {
+        /// <summary>Whether the entity may climb any wall, takes fall damage, and how much it resists knockback.</summary>
+        public bool CanClimbAnywhere;
+        public bool FallDamage = true;
+        public float KnockbackResistance;
         public AssetLocation Code;
         public string Class;
         public string[] Tags = new string[0];
@@ -34,6 +38,8 @@ namespace Vintagestory.API.Common.Entities
     /// <summary>The server side's part of an entity type.</summary>
     public class EntityServerProperties : EntitySidedProperties
     {
+        /// <summary>The server-side attributes of the entity type.</summary>
+        public Vintagestory.API.Datastructures.ITreeAttribute Attributes;
         public SpawnConditions SpawnConditions;
     }
 }

@@ -7,6 +7,9 @@ namespace Vintagestory.API.Common.Entities
     /// <summary>Named stats of an entity: each a set of modifiers by source code; the blended value is 1 plus their sum.</summary>
     public class EntityStats : IEnumerable<KeyValuePair<string, EntityFloatStats>>
     {
+        public EntityStats() { }
+        /// <summary>The stats of the given entity (kept by the caller).</summary>
+        public EntityStats(Entity entity) { }
         public readonly Dictionary<string, Dictionary<string, float>> Values = new Dictionary<string, Dictionary<string, float>>();
 
         public EntityStats Set(string category, string code, float value, bool persistent = false)

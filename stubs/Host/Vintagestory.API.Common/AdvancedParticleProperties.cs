@@ -20,6 +20,10 @@ namespace Vintagestory.API.Common
         public float WindAffectednesAtPos;
         public Vec3d basePos = new Vec3d();
         public EvolvingNatFloat OpacityEvolve;
+        public EvolvingNatFloat RedEvolve, GreenEvolve, BlueEvolve;
+        public EvolvingNatFloat[] VelocityEvolve;
+        /// <summary>Particles each particle spawns while it lives, and when it dies.</summary>
+        public AdvancedParticleProperties[] SecondaryParticles, DeathParticles;
         public bool DieInAir;
         public bool DieInLiquid;
         public bool SwimOnLiquid;

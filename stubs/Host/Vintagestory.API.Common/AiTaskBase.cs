@@ -21,6 +21,14 @@ namespace Vintagestory.API.Common
         protected float[] duringDayTimeFrames;
         /// <summary>The task's own random source, seeded from its entity's id.</summary>
         protected System.Random rand;
+        /// <summary>The animation the task plays while it runs, read from its "animation" setting.</summary>
+        protected AnimationMetaData animMeta;
+        /// <summary>World time (ms) before which the task does not start again.</summary>
+        protected long cooldownUntilMs;
+        protected EntityPartitioning partitionUtil;
+        /// <summary>The emotion state the entity must be in (or must not be in) for the task to run.</summary>
+        protected string WhenInEmotionState, WhenNotInEmotionState;
+        protected EntityBehaviorEmotionStates bhEmo;
 
         public AiTaskBase(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig)
         {
@@ -36,11 +44,17 @@ namespace Vintagestory.API.Common
             minDuration = taskConfig?["minduration"].AsInt(0) ?? 0;
             maxDuration = taskConfig?["maxduration"].AsInt(0) ?? 0;
             duringDayTimeFrames = taskConfig?["duringDayTimeFrames"].AsArray<float>(null);
+            WhenInEmotionState = taskConfig?["whenInEmotionState"].AsString(null);
+            WhenNotInEmotionState = taskConfig?["whenNotInEmotionState"].AsString(null);
+            bhEmo = entity?.GetBehavior<EntityBehaviorEmotionStates>();
+            partitionUtil = entity?.Api?.ModLoader.GetModSystem<EntityPartitioning>();
+            string anim = taskConfig?["animation"].AsString(null);
+            if (anim != null) animMeta = new AnimationMetaData { Code = anim.ToLowerInvariant(), Animation = anim.ToLowerInvariant(), AnimationSpeed = taskConfig["animationSpeed"].AsFloat(1) };
         }
 
-        public virtual string Id => id;
-        public virtual int Slot => slot;
-        public virtual float Priority => priority;
+        public virtual string Id { get => id; set => id = value; }
+        public virtual int Slot { get => slot; set => slot = value; }
+        public virtual float Priority { get => priority; set => priority = value; }
         public virtual float PriorityForCancel => priorityForCancel;
 
         public abstract bool ShouldExecute();
@@ -48,6 +62,12 @@ namespace Vintagestory.API.Common
         public virtual bool CanContinueExecute() => true;
         public virtual bool ContinueExecute(float dt) => (world?.ElapsedMilliseconds ?? 0) < durationUntilMs;
         public virtual void FinishExecute(bool cancelled) { }
+        /// <summary>Called when the task's entity took damage.</summary>
+        public virtual void OnEntityHurt(DamageSource source, float damage) { }
+        protected bool IsInEmotionState(string state) => bhEmo?.IsInEmotionState(state) == true;
+        /// <summary>Whether the task's emotion-state conditions hold.</summary>
+        protected bool PreconditionsSatisfied()
+            => (WhenInEmotionState == null || IsInEmotionState(WhenInEmotionState)) && (WhenNotInEmotionState == null || !IsInEmotionState(WhenNotInEmotionState));
 
         /// <summary>Whether the hour of day lies in one of the task's time frames (pairs of from/to hours); true when it has none.</summary>
         protected bool IsInValidDayTimeHours(bool initialRandomness)

@@ -11,6 +11,7 @@ namespace Vintagestory.API.Common
     {
         public IAnimator Animator { get; set; }
         public IHeadController HeadController { get; set; }
+        public bool AnimationsDirty { get; set; }
         Dictionary<string, AnimationMetaData> IAnimationManager.ActiveAnimationsByAnimCode => ActiveAnimationsByAnimCode;
         protected ICoreAPI api;
         protected Entity entity;

@@ -10,6 +10,21 @@ namespace Vintagestory.API.Common
         public IAnimator animator = new AnimatorImpl();
         public AnimatableRenderer renderer = new AnimatableRenderer();
         public Dictionary<string, AnimationMetaData> activeAnimationsByAnimCode = new Dictionary<string, AnimationMetaData>();
+        public Vintagestory.API.MathTools.Vec3d Position;
+        public int Dimension;
+
+        public AnimationUtil() { }
+
+        /// <summary>Animates a shape placed at a world position in a dimension.</summary>
+        public AnimationUtil(ICoreAPI api, Vintagestory.API.MathTools.Vec3d position, int dimension) { Position = position; Dimension = dimension; }
+
+        /// <summary>Builds the shape's mesh and animator (the stand-in builds an empty mesh and keeps its own animator).</summary>
+        public void InitializeShapeAndAnimator(string cacheDictKey, Shape shape, ITexPositionSource texSource, Vintagestory.API.MathTools.Vec3f rotationDeg, out MeshData meshdata)
+        {
+            meshdata = new MeshData();
+        }
+
+        public void Dispose() { activeAnimationsByAnimCode.Clear(); renderer = null; }
 
         public bool StartAnimation(AnimationMetaData meta)
         {

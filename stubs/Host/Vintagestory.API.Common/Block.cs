@@ -15,8 +15,11 @@ namespace Vintagestory.API.Common
         {
             var sb = new System.Text.StringBuilder();
             world.BlockAccessor.GetBlockEntity(pos)?.GetBlockInfo(forPlayer, sb);
+            foreach (var b in BlockBehaviors) sb.Append(b.GetPlacedBlockInfo(world, pos, forPlayer));
             return sb.ToString();
         }
+        /// <summary>An entity stands inside the block (server).</summary>
+        public virtual void OnEntityInside(IWorldAccessor world, Entities.Entity entity, BlockPos pos) { }
 
         public int BlockId;
         public ColorMap ClimateColorMapResolved;
@@ -182,7 +185,26 @@ namespace Vintagestory.API.Common
             => DoPlaceBlock(world, byPlayer, blockSel, itemstack);
 
         public virtual ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
-            => new[] { new ItemStack(this) };
+        {
+            if (Drops == null) return new[] { new ItemStack(this) };
+            var stacks = new System.Collections.Generic.List<ItemStack>();
+            foreach (var drop in Drops)
+            {
+                var stack = drop?.GetNextItemStack(dropQuantityMultiplier);
+                if (stack != null) stacks.Add(stack);
+                if (drop?.LastDrop == true) break;
+            }
+            return stacks.ToArray();
+        }
+        /// <summary>The block's drops (null: the block itself).</summary>
+        public BlockDropItemStack[] Drops;
+        /// <summary>The chunk render pass the block is drawn in.</summary>
+        public Vintagestory.API.Client.EnumChunkRenderPass RenderPass;
+        /// <summary>Adds the line with the tool tier needed to mine it.</summary>
+        public virtual void AddMiningTierInfo(System.Text.StringBuilder sb)
+        {
+            if (RequiredMiningTier > 0) sb.AppendLine(Vintagestory.API.Config.Lang.Get("Requires tool tier {0} to break", RequiredMiningTier));
+        }
 
         /// <summary>An entity touched the block on its facing side (called by the world's physics; the stand-in calls it nowhere).</summary>
         public virtual void OnEntityCollide(IWorldAccessor world, Entities.Entity entity, BlockPos pos, BlockFacing facing, Vec3d collideSpeed, bool isImpact) { }
@@ -193,6 +215,8 @@ namespace Vintagestory.API.Common
         public virtual void OnAsyncClientParticleTick(Vintagestory.API.Client.IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking) { }
 
         public virtual void OnNeighbourBlockChange(IWorldAccessor world, BlockPos pos, BlockPos neibpos) { }
+        /// <summary>Sets a state of a block that has one (e.g. "active" of a powered block); plain blocks have none.</summary>
+        public virtual void SetBlockState(IBlockAccessor blockAccessor, BlockPos pos, string state, bool value) { }
 
         /// <summary>The block itself, one of its behaviors, its block entity or one of that one's behaviors, whichever first is a T; else null.</summary>
         public virtual T GetInterface<T>(IWorldAccessor world, BlockPos pos) where T : class

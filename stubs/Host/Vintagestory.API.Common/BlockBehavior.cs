@@ -10,6 +10,8 @@ namespace Vintagestory.API.Common
         /// <summary>May add to or change the name shown for the placed block.</summary>
         public virtual void GetPlacedBlockName(System.Text.StringBuilder sb, IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos) { }
         public virtual bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ref EnumHandling handling) => false;
+        /// <summary>Text the behaviour adds to the placed block's info.</summary>
+        public virtual string GetPlacedBlockInfo(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos, IPlayer forPlayer) => "";
         /// <summary>The block is being broken by a player.</summary>
         public virtual void OnBlockBroken(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier, ref EnumHandling handling) { }
         /// <summary>The block was removed from the world at pos.</summary>

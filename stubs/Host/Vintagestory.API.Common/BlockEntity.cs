@@ -86,6 +86,13 @@ namespace Vintagestory.API.Common
             }
         }
 
+        /// <summary>The first behaviour of the given type, or null.</summary>
+        public BlockEntityBehavior GetBehavior(System.Type type)
+        {
+            foreach (var b in Behaviors) if (type.IsInstanceOfType(b)) return b;
+            return null;
+        }
+
         public T GetBehavior<T>() where T : class
         {
             foreach (var b in Behaviors) if (b is T t) return t;

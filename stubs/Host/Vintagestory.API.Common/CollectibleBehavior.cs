@@ -25,5 +25,9 @@ namespace Vintagestory.API.Common
         /// <summary>The base call does a liquid container's pending drink (see BlockLiquidContainerBase.OnHeldInteractStop).</summary>
         public virtual void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandling handling)
             => (collObj as Vintagestory.GameContent.BlockLiquidContainerBase)?.DrinkNow();
+        /// <summary>Whether the held interaction may be cancelled.</summary>
+        public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason, ref EnumHandling handled) => true;
+        /// <summary>A stack of its collectible was crafted in a grid.</summary>
+        public virtual void OnCreatedByCrafting(ItemSlot[] allInputslots, ItemSlot outputSlot, IRecipeBase byRecipe, ref EnumHandling bhHandling) { }
     }
 }

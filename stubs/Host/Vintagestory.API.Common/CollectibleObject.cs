@@ -9,8 +9,16 @@ namespace Vintagestory.API.Common
 {
     public abstract class CollectibleObject : RegistryObject
     {
+        /// <summary>The damage the item deals in a hit: its "attackpower" attribute, else 0.5.</summary>
+        public virtual float GetAttackPower(ItemStack withItemStack) => Attributes?["attackpower"].AsFloat(0.5f) ?? 0.5f;
+        /// <summary>The item's tool tier.</summary>
+        public virtual int GetToolTier(ItemSlot slot) => ToolTier;
         public ICoreAPI api;
         public int MaxStackSize = 64;
+        /// <summary>Where particles leave a held stack, relative to its model.</summary>
+        public Vintagestory.API.MathTools.Vec3f TopMiddlePos = new Vintagestory.API.MathTools.Vec3f(0.5f, 1, 0.5f);
+        /// <summary>Particles a held stack gives off, if any.</summary>
+        public AdvancedParticleProperties[] ParticleProperties;
         public int Durability;
         public EnumTool? Tool;
         public int ToolTier;
@@ -59,6 +67,13 @@ namespace Vintagestory.API.Common
             return Code.CopyWithPath(string.Join("-", parts));
         }
         /// <summary>The code with each given variant's value replaced (see CodeWithVariant).</summary>
+        /// <summary>The code with the variants of those types set to those values (see CodeWithVariant).</summary>
+        public AssetLocation CodeWithVariants(string[] types, string[] values)
+        {
+            var byType = new Dictionary<string, string>();
+            for (int i = 0; i < types.Length && i < values.Length; i++) byType[types[i]] = values[i];
+            return CodeWithVariants(byType);
+        }
         public AssetLocation CodeWithVariants(Dictionary<string, string> valuesByVariantType)
         {
             var parts = Code.Path.Split('-');
@@ -112,7 +127,16 @@ namespace Vintagestory.API.Common
         }
 
         /// <summary>Called on the output's collectible once a grid recipe has been crafted.</summary>
-        public virtual void OnCreatedByCrafting(ItemSlot[] allInputSlots, ItemSlot outputSlot, IRecipeBase byRecipe) { }
+        public virtual void OnCreatedByCrafting(ItemSlot[] allInputSlots, ItemSlot outputSlot, IRecipeBase byRecipe)
+        {
+            foreach (var b in CollectibleBehaviors) { var bh = EnumHandling.PassThrough; b.OnCreatedByCrafting(allInputSlots, outputSlot, byRecipe, ref bh); if (bh == EnumHandling.PreventSubsequent) break; }
+        }
+        /// <summary>Lets the output consume the grid's ingredients itself; true when it did. By default it does not (the grid consumes them).</summary>
+        public virtual bool ConsumeCraftingIngredients(ItemSlot[] slots, ItemSlot outputSlot, IRecipeBase matchingRecipe) => false;
+        /// <summary>A stack of it was picked up by the entity.</summary>
+        public virtual void OnCollected(ItemStack stack, Entity entity) { }
+        /// <summary>Called while a stack of it is shown in an open inventory screen.</summary>
+        public virtual void InGuiIdle(IWorldAccessor world, ItemStack stack) { }
         /// <summary>Whether the stack may stand for the ingredient in that grid recipe.</summary>
         public virtual bool MatchesForCrafting(ItemStack inputStack, GridRecipe gridRecipe, CraftingRecipeIngredient ingredient) => true;
 
@@ -204,6 +228,16 @@ namespace Vintagestory.API.Common
             float rate = GetTransitionRateMul(world, inSlot, EnumTransitionType.Perish);
             if (perish.TransitionLevel > 0) dsc.AppendLine(Vintagestory.API.Config.Lang.Get("{0}% spoiled", (int)System.Math.Round(perish.TransitionLevel * 100)));
             else dsc.AppendLine(Vintagestory.API.Config.Lang.Get("Fresh for {0} days", System.Math.Round(perish.FreshHoursLeft / System.Math.Max(0.001f, rate) / world.Calendar.HoursPerDay, 1)));
+            return rate;
+        }
+
+        /// <summary>Appends the line of one transition state (spoiled share or fresh time left); returns the transition rate.</summary>
+        public virtual float AppendPerishableInfoText(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, TransitionState state, bool nowSpoiling)
+        {
+            if (state == null) return 0;
+            float rate = GetTransitionRateMul(world, inSlot, state.Props.Type);
+            if (state.TransitionLevel > 0) dsc.AppendLine(Vintagestory.API.Config.Lang.Get("{0}% spoiled", (int)System.Math.Round(state.TransitionLevel * 100)));
+            else dsc.AppendLine(Vintagestory.API.Config.Lang.Get("Fresh for {0} days", System.Math.Round(state.FreshHoursLeft / System.Math.Max(0.001f, rate) / world.Calendar.HoursPerDay, 1)));
             return rate;
         }
 
@@ -333,6 +367,21 @@ namespace Vintagestory.API.Common
             if (!preventDefault) tryEatStop(secondsUsed, slot, byEntity);
         }
 
+        /// <summary>Starts eating a held food: handled when the stack gives nutrition (tryEatStop finishes it).</summary>
+        protected virtual void tryEatBegin(ItemSlot slot, EntityAgent byEntity, ref EnumHandHandling handling, string eatSound = "eat", int eatSoundRepeats = 1)
+        {
+            if (slot?.Itemstack != null && GetNutritionProperties(byEntity?.World, slot.Itemstack, byEntity) != null) handling = EnumHandHandling.PreventDefault;
+        }
+
+        /// <summary>Whether a bag stack holds nothing: no stack under its "backpack" / "slots" tree.</summary>
+        public static bool IsEmptyBackPack(ItemStack itemstack)
+        {
+            var slots = itemstack?.Attributes?.GetTreeAttribute("backpack")?.GetTreeAttribute("slots");
+            if (slots == null) return true;
+            foreach (var pair in slots) if ((pair.Value as Vintagestory.API.Datastructures.ItemstackAttribute)?.value != null) return false;
+            return true;
+        }
+
         /// <summary>What eating a stack of it gives: its NutritionProps.</summary>
         public virtual FoodNutritionProperties GetNutritionProperties(IWorldAccessor world, ItemStack itemstack, Entity forEntity) => NutritionProps;
 
@@ -346,7 +395,20 @@ namespace Vintagestory.API.Common
             slot.MarkDirty();
         }
 
-        public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason) => true;
+        public virtual bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason)
+        {
+            bool result = true;
+            foreach (var b in CollectibleBehaviors)
+            {
+                var bh = EnumHandling.PassThrough;
+                bool r = b.OnHeldInteractCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, ref bh);
+                if (bh != EnumHandling.PassThrough) result = r;
+                if (bh == EnumHandling.PreventSubsequent) break;
+            }
+            return result;
+        }
+        /// <summary>Whether a held attack may be cancelled (true: it stops).</summary>
+        public virtual bool OnHeldAttackCancel(float secondsPassed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSelection, EntitySelection entitySel, EnumItemUseCancelReason cancelReason) => true;
 
         public virtual void OnHeldAttackStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, ref EnumHandHandling handling)
         {
@@ -380,6 +442,8 @@ namespace Vintagestory.API.Common
         }
 
         public bool HasBehavior<T>(bool withInheritance = false) where T : CollectibleBehavior => GetCollectibleBehavior<T>(withInheritance) != null;
+        /// <summary>Whether one of the behaviours is of that type (withInheritance: or derives from it).</summary>
+        public bool HasBehavior(System.Type type, bool withInheritance = false) { foreach (var b in CollectibleBehaviors) if (withInheritance ? type.IsInstanceOfType(b) : b.GetType() == type) return true; return false; }
 
         /// <summary>The collectible itself or the first of its behaviours that implements T.</summary>
         public T GetCollectibleInterface<T>() where T : class

@@ -12,9 +12,12 @@ namespace Vintagestory.API.Common
         public float offsetX, offsetY, offsetZ;
         /// <summary>Shape elements left out when meshing.</summary>
         public string[] IgnoreElements;
+        public string[] SelectiveElements;
+        public int? QuantityElements;
         public CompositeShape Clone() => new CompositeShape { Base = Base?.Clone(), rotateX = rotateX, rotateY = rotateY, rotateZ = rotateZ, VoxelizeTexture = VoxelizeTexture, offsetX = offsetX, offsetY = offsetY, offsetZ = offsetZ, IgnoreElements = (string[])IgnoreElements?.Clone() };
         /// <summary>Loads a shape asset (as Shape.TryGet).</summary>
         public Shape TryGet(ICoreAPI api, AssetLocation shapePath) => Shape.TryGet(api, shapePath);
+        public Shape TryGet(ICoreAPI api, string shapePath) => Shape.TryGet(api, shapePath);
         public override string ToString() => Base?.ToString();
         public Vec3f RotateXYZCopy => new Vec3f(rotateX, rotateY, rotateZ);
     }

@@ -6,6 +6,19 @@ namespace Vintagestory.API.Common
 {
     public class DamageSource
     {
+        /// <summary>For damage over time: how often it ticks over its duration.</summary>
+        public int TicksPerDuration = 1;
+        /// <summary>The yaw and pitch from the attacked position towards where the damage came from; false when it has no position.</summary>
+        public bool GetAttackAngle(Vec3d attackedPos, out double attackYaw, out double attackPitch)
+        {
+            Vec3d from = HitPosition ?? SourcePos ?? (SourceEntity ?? CauseEntity)?.Pos.XYZ;
+            attackYaw = 0; attackPitch = 0;
+            if (from == null) return false;
+            double dx = from.X - attackedPos.X, dy = from.Y - attackedPos.Y, dz = from.Z - attackedPos.Z;
+            attackYaw = System.Math.Atan2(dx, dz);
+            attackPitch = System.Math.Atan2(dy, System.Math.Sqrt(dx * dx + dz * dz));
+            return true;
+        }
         public EnumDamageSource Source;
         public EnumDamageType Type;
         public Entity SourceEntity;

@@ -7,6 +7,12 @@ namespace Vintagestory.API.Common
     {
         public override bool IsCreature => true;
         public EntityControls Controls = new EntityControls();
+        /// <summary>Ends the interaction the entity's hands are in (use or attack); false when it goes on.</summary>
+        public virtual bool TryStopHandAction(bool isCancel, EnumItemUseCancelReason cancelReason = EnumItemUseCancelReason.ReleasedMouse)
+        {
+            Controls.HandUse = EnumHandInteract.None;
+            return true;
+        }
         /// <summary>Yaw of the body, which may lag behind the head.</summary>
         public virtual float BodyYaw { get; set; }
         public EntityControls ServerControls = new EntityControls();
@@ -28,6 +34,17 @@ namespace Vintagestory.API.Common
             | (MountedOn != null ? EnumEntityActivity.Mounted : 0)
             | (Alive ? 0 : EnumEntityActivity.Dead);
         public long HerdId;
+        /// <summary>Whether the agent may despawn when out of range.</summary>
+        public bool AllowDespawn = true;
+        /// <summary>The face of the block the agent climbs into, or null.</summary>
+        public Vintagestory.API.MathTools.BlockFacing ClimbingIntoFace;
+
+        /// <summary>The agent dealt damage to another: each of its behaviours hears of it.</summary>
+        public virtual void DidAttack(DamageSource source, EntityAgent targetEntity)
+        {
+            EnumHandling handled = EnumHandling.PassThrough;
+            foreach (var b in Behaviors.ToArray()) { b.DidAttack(source, targetEntity, ref handled); if (handled == EnumHandling.PreventSubsequent) break; }
+        }
 
         public virtual bool TryGiveItemStack(ItemStack itemstack) => false;
 

@@ -5,6 +5,9 @@ namespace Vintagestory.API.Common
 {
     public class EntityControls
     {
+        /// <summary>Whether the controls move the entity on their own (not along its view), and whether they changed since sent.</summary>
+        public bool DetachedMode;
+        public bool Dirty;
         public bool Forward, Backward, Left, Right, Jump, Sprint, Up, Down, FloorSitting, LeftMouseDown, RightMouseDown, CtrlKey, ShiftKey;
         public bool Sneak { get; set; }
         public Vec3d WalkVector = new Vec3d();

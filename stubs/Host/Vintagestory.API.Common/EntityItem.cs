@@ -5,6 +5,8 @@ namespace Vintagestory.API.Common
 {
     public class EntityItem : Entity
     {
+        /// <summary>The player who dropped the item, if any.</summary>
+        public string ByPlayerUid;
         public EntityItemSlot Slot;
         public long itemSpawnedMilliseconds;
 

@@ -7,6 +7,8 @@ namespace Vintagestory.API.Common
     public class EntityPlayer : EntityAgent
     {
         public float WalkPitch;
+        /// <summary>The walking speed the player moves with.</summary>
+        public float walkSpeed = 1;
         public string PlayerUID;
         public EntityTalkUtil talkUtil = new EntityTalkUtil();
         /// <summary>The block the player looks at, or null.</summary>

@@ -9,6 +9,10 @@ namespace Vintagestory.API.Common
         IAnimator Animator { get; }
         /// <summary>Turns the head on top of the animations (null: the entity has none).</summary>
         IHeadController HeadController => null;
+        /// <summary>Set when the animations changed and must be sent to the clients.</summary>
+        bool AnimationsDirty { get => false; set { } }
+        /// <summary>Frees the animator.</summary>
+        void Dispose() { }
         Dictionary<string, AnimationMetaData> ActiveAnimationsByAnimCode => new Dictionary<string, AnimationMetaData>();
         bool StartAnimation(AnimationMetaData animdata) => false;
         bool StartAnimation(string configCode) => false;

@@ -8,17 +8,28 @@ namespace Vintagestory.API.Common
     {
         /// <summary>The solid block at the position (the stand-in has one layer, so the block there).</summary>
         Block GetMostSolidBlock(BlockPos pos) => GetBlock(pos);
+        /// <summary>Breaks the decor on that side of the block; the stand-in keeps no decor, so there is none to break.</summary>
+        bool BreakDecor(BlockPos pos, BlockFacing side = null) => false;
         int MapSizeX { get; }
         int MapSizeY { get; }
         int MapSizeZ { get; }
         bool IsValidPos(BlockPos pos);
         Block GetBlock(BlockPos pos);
+        /// <summary>The block dy above pos.</summary>
+        Block GetBlockAbove(BlockPos pos, int dy = 1) => GetBlock(pos.UpCopy(dy));
         /// <summary>The block the given distance below the position.</summary>
         Block GetBlockBelow(BlockPos pos, int distance = 1);
         /// <summary>Tells the lighting that the block's light absorption changed.</summary>
         void MarkAbsorptionChanged(int oldAbsorption, int newAbsorption, BlockPos pos);
         Block GetBlock(BlockPos pos, int layer);
         Block GetBlock(int x, int y, int z);
+        Block GetBlock(int x, int y, int z, int layer) => GetBlock(new BlockPos(x, y, z), layer);
+        /// <summary>The block as stored, without resolving layers.</summary>
+        Block GetBlockRaw(int x, int y, int z, int layer = BlockLayersAccess.Default) => GetBlock(new BlockPos(x, y, z), layer);
+        /// <summary>Whether the block there is solid on the given side.</summary>
+        bool IsSideSolid(int x, int y, int z, BlockFacing facing) => GetBlock(x, y, z).SideSolid[facing.Index];
+        /// <summary>The width and length of a map region in blocks.</summary>
+        int RegionSize => 512;
         Block GetBlock(int blockId);
         Block GetBlock(AssetLocation code);
         int GetBlockId(BlockPos pos);
@@ -34,10 +45,15 @@ namespace Vintagestory.API.Common
         void ExchangeBlock(int blockId, BlockPos pos);
         /// <summary>Takes away the light a block gave off (the stand-in keeps no light map).</summary>
         void RemoveBlockLight(byte[] oldLightHsv, BlockPos pos) { }
-        void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
+        /// <summary>Breaks the block as a player would (its drops fall); false when the position held air.</summary>
+        bool BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
+        /// <summary>The drops of the block at pos for a tool of the given mining tier: none when the block needs a higher tier.</summary>
+        ItemStack[] GetBlockDropsWithToolTier(IPlayer byPlayer, int toolTier, BlockPos pos, float dropQuantityMultiplier);
         BlockEntity GetBlockEntity(BlockPos position);
         T GetBlockEntity<T>(BlockPos position) where T : BlockEntity;
         void SpawnBlockEntity(string classname, BlockPos position, ItemStack byItemStack = null);
+        /// <summary>Places a block entity made elsewhere at its own position.</summary>
+        void SpawnBlockEntity(BlockEntity be) { }
         void RemoveBlockEntity(BlockPos position);
         void MarkBlockDirty(BlockPos pos, IPlayer skipPlayer = null);
         void MarkBlockEntityDirty(BlockPos pos);

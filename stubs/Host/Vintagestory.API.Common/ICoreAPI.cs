@@ -38,5 +38,6 @@ namespace Vintagestory.API.Common
         void RegisterCollectibleBehaviorClass(string className, Type collectibleBehaviorType);
         void RegisterCropBehavior(string className, Type type);
         void RegisterMountable(string className, GetMountableDelegate mountableInstancer);
+        T RegisterRecipeRegistry<T>(string recipeRegistryCode) where T : RecipeRegistryBase;
     }
 }

@@ -9,6 +9,8 @@ namespace Vintagestory.API.Common
         float HourOfDay { get; }
         int Year { get; }
         int Month { get; }
+        /// <summary>The current month.</summary>
+        EnumMonth MonthName => (EnumMonth)((Month - 1) % 12);
         int DayOfYear { get; }
         int DaysPerMonth { get; }
         int DaysPerYear { get; }
@@ -33,4 +35,6 @@ namespace Vintagestory.API.Common
 
     public enum EnumMoonPhase { Empty = 0, Grow1 = 1, Grow2 = 2, Grow3 = 3, Full = 4, Shrink1 = 5, Shrink2 = 6, Shrink3 = 7 }
     public enum EnumSeason { Spring, Summer, Fall, Winter }
+
+    public enum EnumMonth { January, February, March, April, May, June, July, August, September, October, November, December }
 }

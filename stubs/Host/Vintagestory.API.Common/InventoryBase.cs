@@ -77,10 +77,12 @@ namespace Vintagestory.API.Common
             instanceID = i < 0 ? null : inventoryID.Substring(i + 1);
         }
 
-        public event Action<IPlayer> OnInventoryOpened;
-        public event Action<IPlayer> OnInventoryClosed;
+        public event OnInventoryOpenedDelegate OnInventoryOpened;
+        public event OnInventoryClosedDelegate OnInventoryClosed;
         InventoryNetworkUtil invNetworkUtil;
-        public InventoryNetworkUtil InvNetworkUtil => invNetworkUtil ??= new InventoryNetworkUtil(this);
+        public InventoryNetworkUtil InvNetworkUtil { get => invNetworkUtil ??= new InventoryNetworkUtil(this); set => invNetworkUtil = value; }
+        /// <summary>Whether the player at that position may use the inventory.</summary>
+        public virtual bool CanPlayerAccess(IPlayer player, Vintagestory.API.Common.Entities.EntityPos position) => true;
         public readonly HashSet<string> openedByPlayerUids = new HashSet<string>();
 
         /// <summary>A player opens this inventory: it is noted and OnInventoryOpened fires.</summary>
@@ -119,6 +121,19 @@ namespace Vintagestory.API.Common
         public virtual void DiscardAll()
         {
             foreach (var slot in this) { if (!slot.Empty) { slot.Itemstack = null; slot.MarkDirty(); } }
+        }
+
+        /// <summary>Drops the stacks of the given slots into the world at pos.</summary>
+        public virtual void DropSlots(Vec3d pos, params int[] slotsIds)
+        {
+            foreach (int id in slotsIds)
+            {
+                var slot = this[id];
+                if (slot == null || slot.Empty) continue;
+                Api?.World.SpawnItemEntity(slot.Itemstack, pos);
+                slot.Itemstack = null;
+                slot.MarkDirty();
+            }
         }
 
         public virtual void DropAll(Vec3d pos, int maxStackSize = 0)

@@ -8,6 +8,8 @@ namespace Vintagestory.API.Common
         public System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture> Textures = new System.Collections.Generic.Dictionary<string, Vintagestory.API.Client.CompositeTexture>();
         public Vintagestory.API.Client.CompositeTexture FirstTexture { get { foreach (var t in Textures.Values) return t; return null; } }
         public override int Id => ItemId;
+        /// <summary>A copy of the item type (its textures and attributes shared by reference).</summary>
+        public Item Clone() => (Item)MemberwiseClone();
         public override EnumItemClass ItemClass => EnumItemClass.Item;
 
         /// <summary>Called on the output's item once a grid recipe has been crafted, as older items override it; hands on to the general form.</summary>

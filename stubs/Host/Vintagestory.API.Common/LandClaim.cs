@@ -11,5 +11,8 @@ namespace Vintagestory.API.Common
         public string Description;
         public string OwnedByPlayerUid;
         public bool AllowTraverseEveryone;
+
+        /// <summary>Whether any of the claim's boxes overlaps the given box.</summary>
+        public bool Intersects(Cuboidi area) => Areas.Exists(a => a.Intersects(area));
     }
 }

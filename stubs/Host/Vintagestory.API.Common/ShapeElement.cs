@@ -7,6 +7,7 @@ namespace Vintagestory.API.Common
     /// <summary>A box of a shape, with the boxes attached to it.</summary>
     public class ShapeElement
     {
+        public double ScaleX = 1, ScaleY = 1, ScaleZ = 1;
         public string Name;
         public ShapeElement[] Children;
         /// <summary>The box's corners (in 1/16 block) and its faces by facing code.</summary>

@@ -32,6 +32,7 @@ namespace Vintagestory.API.Common
         public int Color;
         public EnumParticleModel ParticleModel = EnumParticleModel.Cube;
         public bool ShouldDieInLiquid;
+        public bool ShouldDieInAir;
         public bool ShouldSwimOnLiquid;
         /// <summary>Glow of the particles (HSV-packed light level).</summary>
         public int LightEmission;

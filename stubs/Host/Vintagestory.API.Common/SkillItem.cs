@@ -10,6 +10,10 @@ namespace Vintagestory.API.Common
     {
         public AssetLocation Code;
         public string Name;
+        /// <summary>The tooltip text under the name.</summary>
+        public string Description;
+        /// <summary>Draws the icon itself each frame instead of the texture (client).</summary>
+        public RenderSkillItemDelegate RenderHandler;
         public bool Linebreak;
         public LoadedTexture Texture;
         public bool TexturePremultipliedAlpha = true;
@@ -32,4 +36,7 @@ namespace Vintagestory.API.Common
             return this;
         }
     }
+
+    /// <summary>Draws a skill item's icon at a screen position.</summary>
+    public delegate void RenderSkillItemDelegate(AssetLocation code, float dt, double atPosX, double atPosY);
 }

@@ -3,7 +3,18 @@ namespace Vintagestory.API.Config
 {
     public static class GlobalConstants
     {
+        /// <summary>The upward force of a jump, and the factor on all damage creatures deal.</summary>
+        public static float BaseJumpForce = 8.2f;
+        public static float CreatureDamageModifier = 1f;
         public const int GeneralChatGroup = 0;
+        /// <summary>How far a player reaches to pick a block or entity.</summary>
+        public static float DefaultPickingRange = 4.5f;
+        /// <summary>The entity code of dropped items.</summary>
+        public static Vintagestory.API.Common.AssetLocation EntityItemTypeCode = new Vintagestory.API.Common.AssetLocation("item");
+        /// <summary>How far (blocks) from a player entities are simulated.</summary>
+        public static int DefaultSimulationRange = 128;
+        /// <summary>How far (blocks) a sound carries when the caller names no range.</summary>
+        public const float DefaultSoundRange = 32;
         public const int chunksize = 32;
         /// <summary>The edge of one block in world units.</summary>
         public const float BlockSize = 1f;

@@ -21,6 +21,19 @@ namespace Vintagestory.API.Config
         /// <summary>The translation, or null when the key has none.</summary>
         public static string GetIfExists(string key, params object[] args) => HasTranslation(key) ? Get(key, args) : null;
 
+        /// <summary>Like Get, but a translation key may hold * wildcards that match the asked key.</summary>
+        public static string GetMatching(string key, params object[] args)
+        {
+            if (key != null && !Translations.ContainsKey(key))
+            {
+                foreach (var k in Translations.Keys)
+                {
+                    if (k.Contains('*') && System.Text.RegularExpressions.Regex.IsMatch(key, "^" + System.Text.RegularExpressions.Regex.Escape(k).Replace("\\*", ".*") + "$")) return Get(k, args);
+                }
+            }
+            return Get(key, args);
+        }
+
         public static string Get(string key, params object[] args)
         {
             string text = key != null && Translations.TryGetValue(key, out var t) ? t : key;

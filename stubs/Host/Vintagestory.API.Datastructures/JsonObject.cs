@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Vintagestory.API.Datastructures
 {
-    /// <summary>A read view on a Newtonsoft JSON token.</summary>
+    /// <summary>A view on a Newtonsoft JSON token; setting a key writes into the object.</summary>
     [JsonConverter(typeof(Reader))]
     public class JsonObject
     {
@@ -25,7 +25,11 @@ namespace Vintagestory.API.Datastructures
 
         public JToken Token { get => token; set => token = value; }
         public bool Exists => token != null && token.Type != JTokenType.Null && token.Type != JTokenType.Undefined;
-        public JsonObject this[string key] => new JsonObject(token is JObject o ? o[key] : null);
+        public JsonObject this[string key]
+        {
+            get => new JsonObject(token is JObject o ? o[key] : null);
+            set { if (token is JObject o) o[key] = value?.Token; }
+        }
         public bool KeyExists(string key) => token is JObject o && o[key] != null;
         public bool IsArray() => token is JArray;
 

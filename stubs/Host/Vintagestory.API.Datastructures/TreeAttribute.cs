@@ -138,6 +138,13 @@ namespace Vintagestory.API.Datastructures
             return ms.ToArray();
         }
 
+        /// <summary>Reads the tree from the bytes ToBytes() wrote.</summary>
+        public void FromBytes(byte[] data)
+        {
+            using (var ms = new MemoryStream(data))
+            using (var r = new BinaryReader(ms)) FromBytes(r);
+        }
+
         public static TreeAttribute CreateFromBytes(byte[] data)
         {
             var t = new TreeAttribute();

@@ -21,5 +21,22 @@ namespace Vintagestory.API.Datastructures
             var z = tree.TryGetInt(code + "Z");
             return x == null || y == null || z == null ? defaultValue : new BlockPos(x.Value, y.Value, z.Value);
         }
+
+        /// <summary>Keeps a Vec3i the same way as a block position.</summary>
+        public static void SetVec3i(this ITreeAttribute tree, string code, Vec3i pos)
+        {
+            tree.SetInt(code + "X", pos.X);
+            tree.SetInt(code + "Y", pos.Y);
+            tree.SetInt(code + "Z", pos.Z);
+        }
+
+        /// <summary>The Vec3i, or the default when the tree has none under that key.</summary>
+        public static Vec3i GetVec3i(this ITreeAttribute tree, string code, Vec3i defaultValue = null)
+        {
+            var x = tree.TryGetInt(code + "X");
+            var y = tree.TryGetInt(code + "Y");
+            var z = tree.TryGetInt(code + "Z");
+            return x == null || y == null || z == null ? defaultValue : new Vec3i(x.Value, y.Value, z.Value);
+        }
     }
 }

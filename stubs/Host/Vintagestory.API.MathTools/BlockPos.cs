@@ -26,15 +26,20 @@ namespace Vintagestory.API.MathTools
         public BlockPos Set(Vec3d pos) { X = (int)Math.Floor(pos.X); Y = (int)Math.Floor(pos.Y); Z = (int)Math.Floor(pos.Z); return this; }
         public BlockPos SetAll(BlockPos pos) => Set(pos);
         /// <summary>Sets the position from coordinates whose y still holds the dimension (y = dim * 32768 + y).</summary>
+        /// <summary>The Y offset at which each dimension starts.</summary>
+        public const int DimensionBoundary = 32768;
         public BlockPos SetAndCorrectDimension(int x, int y, int z) { X = x; Y = y % 32768; Z = z; dimension = y / 32768; return this; }
         public BlockPos Add(int dx, int dy, int dz) { X += dx; Y += dy; Z += dz; return this; }
         public BlockPos Add(BlockPos o) => Add(o.X, o.Y, o.Z);
         public BlockPos Add(Vec3i o) => Add(o.X, o.Y, o.Z);
         public BlockPos Add(BlockFacing face, int length = 1) => Add(face.Normali.X * length, face.Normali.Y * length, face.Normali.Z * length);
-        public BlockPos AddCopy(int dx, int dy, int dz) => new BlockPos(X + dx, Y + dy, Z + dz, dimension);
+        /// <summary>The position as a Vec3i (the dimension is not kept).</summary>
+        public Vec3i AsVec3i => new Vec3i(X, Y, Z);
+        public BlockPos AddCopy(int x, int y, int z) => new BlockPos(X + x, Y + y, Z + z, dimension);
         public BlockPos AddCopy(int d) => AddCopy(d, d, d);
         public BlockPos AddCopy(BlockFacing face, int length = 1) => Copy().Add(face, length);
         public BlockPos AddCopy(Vec3i o) => AddCopy(o.X, o.Y, o.Z);
+        public Vec3f AddCopy(float dx, float dy, float dz) => new Vec3f(X + dx, Y + dy, Z + dz);
         public BlockPos Sub(int dx, int dy, int dz) { X -= dx; Y -= dy; Z -= dz; return this; }
         public BlockPos Sub(BlockPos o) => Sub(o.X, o.Y, o.Z);
         public BlockPos SubCopy(BlockPos o) => new BlockPos(X - o.X, Y - o.Y, Z - o.Z, dimension);

@@ -11,6 +11,8 @@ namespace Vintagestory.API.MathTools
         public static int ColorFromRgba(int r, int g, int b, int a) => (a & 0xff) << 24 | (b & 0xff) << 16 | (g & 0xff) << 8 | (r & 0xff);
 
         /// <summary>The channels of a colour made by ToRgba.</summary>
+        /// <summary>r, g, b, a fractions (0..1) as ColorFromRgba.</summary>
+        public static int ColorFromRgba(double[] rgba) => ColorFromRgba((int)(rgba[0] * 255), (int)(rgba[1] * 255), (int)(rgba[2] * 255), (int)(rgba[3] * 255));
         public static int ColorA(int color) => (color >> 24) & 0xff;
         /// <summary>The colour's bytes from the lowest: b, g, r, a.</summary>
         /// <summary>Blends color1 toward color2 by weight (0 keeps color1), each channel alike.</summary>
@@ -41,6 +43,11 @@ namespace Vintagestory.API.MathTools
         public static readonly int WhiteArgb = ToRgba(255, 255, 255, 255);
         public static readonly Vec4f WhiteArgbVec = new Vec4f(1, 1, 1, 1);
         public static readonly Vec3f WhiteRgbVec = new Vec3f(1, 1, 1);
+        public static readonly double[] WhiteArgbDouble = { 1, 1, 1, 1 };
+        public static readonly double[] BlackArgbDouble = { 0, 0, 0, 1 };
+
+        /// <summary>The r, g, b of an argb int as fractions (0..1) into outVal.</summary>
+        public static Vec3f ToRGBVec3f(int color, ref Vec3f outVal) => outVal.Set(((color >> 16) & 0xff) / 255f, ((color >> 8) & 0xff) / 255f, (color & 0xff) / 255f);
 
         /// <summary>Glow colour (r, g, b, a in 0..1) of something at that temperature: none below 500 degrees, then dark red through orange to pale yellow at 1500.</summary>
         public static float[] GetIncandescenceColorAsColor4f(int temperature)
@@ -52,6 +59,7 @@ namespace Vintagestory.API.MathTools
 
         /// <summary>"#rrggbb" or "#aarrggbb" (the # optional) as an int, alpha in the top byte (0 when not given).</summary>
         /// <summary>"#rrggbb" as r, g, b (0..1) and the given opacity.</summary>
+        public static double[] Hex2Doubles(string hex) => Hex2Doubles(hex, 1);
         public static double[] Hex2Doubles(string hex, double opacity)
         {
             int c = Hex2Int(hex);
@@ -60,6 +68,10 @@ namespace Vintagestory.API.MathTools
 
         /// <summary>HsvToRgb with the alpha in bits 24-31.</summary>
         public static int HsvToRgba(int h, int s, int v, int a) => (a & 0xff) << 24 | HsvToRgb(h, s, v);
+        /// <summary>HsvToRgba, fully opaque.</summary>
+        public static int HsvToRgba(int h, int s, int v) => HsvToRgba(h, s, v, 255);
+        /// <summary>The colour with its red and blue bytes swapped (rgba to bgra and back); alpha and green stay.</summary>
+        public static int ReverseColorBytes(int color) => (int)((uint)color & 0xff00ff00) | (color & 0xff) << 16 | (color >> 16) & 0xff;
 
         /// <summary>Hue, saturation and value (each 0..255) as an rgb int (red in bits 16-23).</summary>
         public static int HsvToRgb(int h, int s, int v)
@@ -69,6 +81,16 @@ namespace Vintagestory.API.MathTools
             int p = v * (255 - s) >> 8, q = v * (255 - (s * rem >> 8)) >> 8, t = v * (255 - (s * (255 - rem) >> 8)) >> 8;
             var (r, g, b) = region switch { 0 => (v, t, p), 1 => (q, v, p), 2 => (p, v, t), 3 => (p, q, v), 4 => (t, p, v), _ => (v, p, q) };
             return r << 16 | g << 8 | b;
+        }
+
+        /// <summary>Red, green and blue (each 0..255) as hue, saturation and value (each 0..255), the inverse of HsvToRgb.</summary>
+        public static int[] RgbToHsvInts(int r, int g, int b)
+        {
+            int max = System.Math.Max(r, System.Math.Max(g, b)), min = System.Math.Min(r, System.Math.Min(g, b)), d = max - min;
+            if (max == 0 || d == 0) return new[] { 0, 0, max };
+            int s = 255 * d / max;
+            int h = max == r ? 43 * (g - b) / d : max == g ? 85 + 43 * (b - r) / d : 171 + 43 * (r - g) / d;
+            return new[] { (h + 256) % 256, s, max };
         }
 
         /// <summary>Turns a block light value (hue index in bits 10 and up, brightness index in bits 5-9) and a saturation index into a colour.</summary>

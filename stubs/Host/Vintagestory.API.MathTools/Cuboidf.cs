@@ -4,9 +4,13 @@ namespace Vintagestory.API.MathTools
 {
     public class Cuboidf
     {
+        /// <summary>Grows the box by d on every side.</summary>
+        public Cuboidf OmniGrowBy(float d) { X1 -= d; Y1 -= d; Z1 -= d; X2 += d; Y2 += d; Z2 += d; return this; }
         public float X1, Y1, Z1, X2, Y2, Z2;
 
         public Cuboidf() { }
+        /// <summary>The box with its corners cut to whole numbers.</summary>
+        public Cuboidi ConvertToCuboidi() => new Cuboidi((int)X1, (int)Y1, (int)Z1, (int)X2, (int)Y2, (int)Z2);
         /// <summary>The whole block: 0..1 on each axis.</summary>
         public static Cuboidf Default() => new Cuboidf(0, 0, 0, 1, 1, 1);
         public Cuboidf(float x1, float y1, float z1, float x2, float y2, float z2) { X1 = x1; Y1 = y1; Z1 = z1; X2 = x2; Y2 = y2; Z2 = z2; }
@@ -19,6 +23,7 @@ namespace Vintagestory.API.MathTools
         public float Width => XSize;
         public float Length => ZSize;
         public float MidX => (X1 + X2) / 2;
+        public float MidY => (Y1 + Y2) / 2;
         public float MidZ => (Z1 + Z2) / 2;
 
         /// <summary>X1, Y1, Z1, X2, Y2, Z2 by index 0 to 5.</summary>

@@ -13,6 +13,9 @@ namespace Vintagestory.API.MathTools
             Factor = factor;
         }
 
+        /// <summary>No change over the particle's life.</summary>
+        public static EvolvingNatFloat NoValueSet => new EvolvingNatFloat(EnumTransformFunction.IDENTICAL, 0);
+
         public static EvolvingNatFloat create(EnumTransformFunction function, float factor) => new EvolvingNatFloat(function, factor);
     }
 }

@@ -5,6 +5,22 @@ namespace Vintagestory.API.MathTools
 {
     public static class GameMath
     {
+        public const float Pi = (float)System.Math.PI;
+        /// <summary>Calls onPlot for each cell of the line from (x0, y0) to (x1, y1).</summary>
+        public static void BresenHamPlotLine2d(int x0, int y0, int x1, int y1, PlotDelegate2D onPlot)
+        {
+            int dx = System.Math.Abs(x1 - x0), sx = x0 < x1 ? 1 : -1, dy = -System.Math.Abs(y1 - y0), sy = y0 < y1 ? 1 : -1, err = dx + dy;
+            while (true)
+            {
+                onPlot(x0, y0);
+                if (x0 == x1 && y0 == y1) break;
+                int e2 = 2 * err;
+                if (e2 >= dy) { err += dy; x0 += sx; }
+                if (e2 <= dx) { err += dx; y0 += sy; }
+            }
+        }
+        /// <summary>Rounds down or up at random, up with the chance of the fraction (2.3 gives 3 three times in ten).</summary>
+        public static int RoundRandom(System.Random rand, float value) => (int)value + (rand.NextDouble() < value - (int)value ? 1 : 0);
         public const float PI = (float)Math.PI;
         public const float TWOPI = (float)(Math.PI * 2);
         public const float PIHALF = (float)(Math.PI / 2);
@@ -47,6 +63,8 @@ namespace Vintagestory.API.MathTools
         public static float Sqrt(float v) => (float)Math.Sqrt(v);
         public static double Sqrt(double v) => Math.Sqrt(v);
         public static float Sin(float v) => (float)Math.Sin(v);
+        public static double Sin(double v) => Math.Sin(v);
+        public static double Cos(double v) => Math.Cos(v);
         public static float Cos(float v) => (float)Math.Cos(v);
         public static int Mod(int k, int n) => ((k % n) + n) % n;
         public static float Mod(float k, float n) => ((k % n) + n) % n;

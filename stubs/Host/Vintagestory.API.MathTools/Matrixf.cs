@@ -7,7 +7,13 @@ namespace Vintagestory.API.MathTools
     public class Matrixf
     {
         public float[] Values = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        /// <summary>A new identity matrix.</summary>
+        public static Matrixf Create() => new Matrixf();
 
+        public Matrixf() { }
+        public Matrixf(float[] values) { Values = (float[])values.Clone(); }
+
+        public Matrixf Mul(Matrixf b) => Mul(b.Values);
         public Matrixf Mul(float[] b)
         {
             var a = Values;

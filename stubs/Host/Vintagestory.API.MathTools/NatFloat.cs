@@ -4,6 +4,9 @@ namespace Vintagestory.API.MathTools
     /// <summary>A number drawn around an average with a variance and a distribution.</summary>
     public class NatFloat
     {
+        /// <summary>Inverse-exponential distributions (small values likelier); this stand-in draws them uniformly.</summary>
+        public static NatFloat createInvexp(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
+        public static NatFloat createStrongerInvexp(float averagevalue, float variance) => new NatFloat(averagevalue, variance, EnumDistribution.UNIFORM);
         public float avg;
         public float var;
         public EnumDistribution dist;

@@ -24,10 +24,15 @@ namespace Vintagestory.API.MathTools
         public Vec3d Set(double x, double y, double z) { X = x; Y = y; Z = z; return this; }
         public Vec3d Set(Vec3d o) => Set(o.X, o.Y, o.Z);
         public Vec3d Set(BlockPos pos) => Set(pos.X, pos.Y, pos.Z);
+        public Vec3d Set(Vintagestory.API.Common.Entities.EntityPos pos) => Set(pos.X, pos.Y, pos.Z);
         public Vec3d Add(double x, double y, double z) { X += x; Y += y; Z += z; return this; }
         /// <summary>A copy moved the offset along the direction given by pitch and yaw (radians).</summary>
         public Vec3d AheadCopy(double offset, float pitch, float yaw)
             => new Vec3d(X - Math.Sin(yaw) * Math.Cos(pitch) * offset, Y + Math.Sin(pitch) * offset, Z - Math.Cos(yaw) * Math.Cos(pitch) * offset);
+        public Vec3d AheadCopy(double offset, double pitch, double yaw)
+            => new Vec3d(X - Math.Sin(yaw) * Math.Cos(pitch) * offset, Y + Math.Sin(pitch) * offset, Z - Math.Cos(yaw) * Math.Cos(pitch) * offset);
+        /// <summary>Moves this vector the offset along the direction given by pitch and yaw (radians).</summary>
+        public Vec3d Ahead(double offset, float pitch, float yaw) => Set(AheadCopy(offset, pitch, yaw));
         public Vec3d Add(double d) => Add(d, d, d);
         public Vec3d Add(Vec3d o) => Add(o.X, o.Y, o.Z);
         public Vec3d Add(Vec3f o) => Add(o.X, o.Y, o.Z);

@@ -41,7 +41,9 @@ namespace Vintagestory.API.MathTools
         }
         public Vec3f Sub(Vec3f o) { X -= o.X; Y -= o.Y; Z -= o.Z; return this; }
         public Vec3f AddCopy(Vec3f o) => new Vec3f(X + o.X, Y + o.Y, Z + o.Z);
+        public Vec3f AddCopy(float x, float y, float z) => new Vec3f(X + x, Y + y, Z + z);
         public float Dot(Vec3f b) => X * b.X + Y * b.Y + Z * b.Z;
+        public double Dot(Vec3d b) => X * b.X + Y * b.Y + Z * b.Z;
         /// <summary>A copy turned by the given degrees about the Y axis (90 turns +X to -Z).</summary>
         public Vec3f RotatedCopy(float yAngleDeg)
         {

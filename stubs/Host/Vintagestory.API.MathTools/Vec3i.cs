@@ -18,6 +18,9 @@ namespace Vintagestory.API.MathTools
             System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 27), i => new Vec3i(i % 3 - 1, i / 3 % 3 - 1, i / 9 - 1)), v => v.X != 0 || v.Y != 0 || v.Z != 0));
         public Vec3i(int x, int y, int z) { X = x; Y = y; Z = z; }
         public static Vec3i operator -(Vec3i a) => new Vec3i(-a.X, -a.Y, -a.Z);
+        /// <summary>Positions compare by their coordinates.</summary>
+        public static bool operator ==(Vec3i a, Vec3i b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(Vec3i a, Vec3i b) => !(a == b);
 
         public Vec3i Clone() => new Vec3i(X, Y, Z);
         /// <summary>The straight-line distance to another position.</summary>

@@ -3,6 +3,8 @@ namespace Vintagestory.API.MathTools
 {
     public class Vec4d
     {
+        /// <summary>Squared distance of the X, Y, Z part to the point.</summary>
+        public double SquareDistanceTo(Vec3d pos) { double dx = X - pos.X, dy = Y - pos.Y, dz = Z - pos.Z; return dx * dx + dy * dy + dz * dz; }
         public double X, Y, Z, W;
 
         public Vec4d() { }

@@ -13,6 +13,10 @@ namespace Vintagestory.API.Server
         new IServerNetworkChannel GetChannel(string channelName);
         /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>
         void SendEntityPacket(IServerPlayer player, long entityid, int packetId, byte[] data = null);
+        /// <summary>An entity packet to every online player's client copy of the entity.</summary>
+        void BroadcastEntityPacket(long entityid, int packetId, byte[] data = null, params IServerPlayer[] exceptPlayers);
+        /// <summary>A packet to every player's client copy of the block entity there, but the skipped players.</summary>
+        void BroadcastBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null, params IServerPlayer[] skipPlayers);
     }
 
     public interface IServerNetworkChannel : INetworkChannel

@@ -8,10 +8,18 @@ namespace Vintagestory.API.Server
     {
         EnumClientState ConnectionState { get; }
         IServerPlayerData ServerData { get; }
+        /// <summary>Sets the player's own spawn point (null: back to the world's).</summary>
+        void SetSpawnPosition(PlayerSpawnPos pos);
         string IpAddress { get; }
         string LanguageCode { get; }
         float Ping { get; }
         IPlayerRole Role { get; set; }
+        /// <summary>Where the player respawns: the world's default spawn.</summary>
+        FuzzyEntityPos GetSpawnPosition(bool consumeSpawn)
+        {
+            var p = Entity?.World?.DefaultSpawnPosition;
+            return p == null ? new FuzzyEntityPos() : new FuzzyEntityPos(p.X, p.Y, p.Z);
+        }
         int CurrentChunkSentRadius { get; set; }
         void SendMessage(int groupId, string message, EnumChatType chatType, string data = null);
         /// <summary>Sends the translation of the lang key, with the arguments formatted in.</summary>

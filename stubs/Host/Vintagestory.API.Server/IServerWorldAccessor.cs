@@ -11,6 +11,8 @@ namespace Vintagestory.API.Server
         /// <summary>Entity codes renamed since a save, old code to new.</summary>
         System.Collections.Generic.Dictionary<string, string> RemappedEntities { get; }
         void DespawnEntity(Entity entity, EntityDespawnData reason);
+        /// <summary>An explosion at pos: entities within injureRadius take damage; blocks within destructionRadius break unless the blast only hurts entities.</summary>
+        void CreateExplosion(Vintagestory.API.MathTools.BlockPos pos, EnumBlastType blastType, double destructionRadius, double injureRadius, float blockDropChanceMultiplier = 1f, string ignitedByPlayerUid = null);
         int Seed { get; }
         int SeaLevel { get; }
     }

@@ -6,6 +6,8 @@ namespace Vintagestory.API.Server
     public interface IWorldManagerAPI
     {
         ISaveGame SaveGame { get; }
+        /// <summary>Every land claim of the world.</summary>
+        System.Collections.Generic.List<LandClaim> LandClaims { get; }
         int MapSizeX { get; }
         int MapSizeY { get; }
         int MapSizeZ { get; }

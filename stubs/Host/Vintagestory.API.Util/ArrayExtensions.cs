@@ -3,6 +3,8 @@ namespace Vintagestory.API.Util
 {
     public static class ArrayExtensions
     {
+        /// <summary>Whether the array holds the value.</summary>
+        public static bool Contains<T>(this T[] array, T value) => System.Array.IndexOf(array, value) >= 0;
         /// <summary>Puts the elements in a random order (Fisher-Yates) drawn from rand.</summary>
         public static T[] Shuffle<T>(this T[] array, System.Random rand)
         {

@@ -9,6 +9,7 @@ namespace Vintagestory.API.Util
         public static string UcFirst(this string text) => string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
         public static bool StartsWithFast(this string s, string value) => s.StartsWith(value, System.StringComparison.Ordinal);
         public static bool EqualsFast(this string s, string value) => string.Equals(s, value, System.StringComparison.Ordinal);
+        public static bool EqualsFastIgnoreCase(this string s, string value) => string.Equals(s, value, System.StringComparison.OrdinalIgnoreCase);
         public static bool EndsWithOrdinal(this string s, string value) => s.EndsWith(value, System.StringComparison.Ordinal);
         public static bool StartsWithOrdinal(this string s, string value) => s.StartsWith(value, System.StringComparison.Ordinal);
 

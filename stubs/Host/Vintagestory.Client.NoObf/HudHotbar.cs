@@ -22,6 +22,14 @@ namespace Vintagestory.Client.NoObf
 
         public override bool TryClose() => false;
 
+        /// <summary>The wheel moves the active hotbar slot one slot a notch, round the ten slots.</summary>
+        public override void OnMouseWheel(MouseWheelEventArgs args)
+        {
+            var inv = capi.World.Player.InventoryManager;
+            inv.ActiveHotbarSlotNumber = ((inv.ActiveHotbarSlotNumber - System.Math.Sign(args.delta)) % 10 + 10) % 10;
+            args.SetHandled(true);
+        }
+
         public override void OnRenderGUI(float deltaTime)
         {
             base.OnRenderGUI(deltaTime);

@@ -29,7 +29,7 @@ namespace Vintagestory.Common
         public Block GetBlockBelow(BlockPos pos, int distance = 1) => GetBlock(pos.DownCopy(distance));
         /// <summary>The stand-in keeps no light levels.</summary>
         public void MarkAbsorptionChanged(int oldAbsorption, int newAbsorption, BlockPos pos) { }
-        public Block GetBlock(BlockPos pos, int layer)
+        public virtual Block GetBlock(BlockPos pos, int layer)
         {
             bool hasFluid = FluidIds.TryGetValue(pos, out var f);
             if (layer == BlockLayersAccess.Fluid) return hasFluid ? world.GetBlock(f) : world.GetBlock(0);
@@ -107,7 +107,7 @@ namespace Vintagestory.Common
             (world.Api as ClientCoreAPI)?.EventImpl.TriggerBlockChanged(key.Copy(), old);
         }
 
-        public void SetBlock(int blockId, BlockPos pos, int layer)
+        public virtual void SetBlock(int blockId, BlockPos pos, int layer)
         {
             if (layer == BlockLayersAccess.Fluid) { if (blockId == 0) FluidIds.Remove(pos.Copy()); else FluidIds[pos.Copy()] = blockId; }
             else SetBlock(blockId, pos);
@@ -120,7 +120,20 @@ namespace Vintagestory.Common
             if (BlockEntities.TryGetValue(pos, out var be)) be.Block = world.GetBlock(blockId);
         }
 
-        public void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1) => GetBlock(pos).OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+        public bool BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
+        {
+            Block block = GetBlock(pos);
+            if (block == null || block.BlockId == 0) return false;
+            block.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+            return true;
+        }
+
+        public ItemStack[] GetBlockDropsWithToolTier(IPlayer byPlayer, int toolTier, BlockPos pos, float dropQuantityMultiplier)
+        {
+            Block block = GetBlock(pos);
+            if (block == null || block.BlockId == 0 || block.RequiredMiningTier > toolTier) return new ItemStack[0];
+            return block.GetDrops(world, pos, byPlayer, dropQuantityMultiplier) ?? new ItemStack[0];
+        }
 
         public BlockEntity GetBlockEntity(BlockPos position) => position != null && BlockEntities.TryGetValue(position, out var be) ? be : null;
         public T GetBlockEntity<T>(BlockPos position) where T : BlockEntity => GetBlockEntity(position) as T;
@@ -135,6 +148,13 @@ namespace Vintagestory.Common
             BlockEntities[key] = be;
             be.Initialize(world.Api);
             be.OnBlockPlaced(byItemStack);
+        }
+
+        /// <summary>Places a block entity made elsewhere at its own position.</summary>
+        public void SpawnBlockEntity(BlockEntity be)
+        {
+            if (be?.Pos == null) return;
+            BlockEntities[be.Pos.Copy()] = be;
         }
 
         public void RemoveBlockEntity(BlockPos position)

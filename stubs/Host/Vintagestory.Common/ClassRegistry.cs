@@ -22,6 +22,7 @@ namespace Vintagestory.Common
         public Dictionary<string, GetMountableDelegate> Mountables { get; } = new();
         public Dictionary<string, Type> InventoryClassToTypeMapping { get; } = new();
         public Dictionary<string, Type> ParticleProviderTypeMapping { get; } = new();
+        public Dictionary<string, Type> EntityRendererClassNameToTypeMapping { get; } = new();
         public void RegisterParticlePropertyProvider(string className, Type ParticleProvider) => Add(ParticleProviderTypeMapping, "particle provider", className, ParticleProvider);
 
         /// <summary>The internal registry the API's calls go to; the stand-in is its own.</summary>

@@ -21,6 +21,7 @@ namespace Vintagestory.Common
             GuiImpl = new GuiAPI(this);
             InputImpl.Fallback = GuiImpl.ToggleByHotkey;
             InputImpl.OnRegistered = Registered.Log.Add;
+            Vintagestory.Client.ScreenManager.hotkeyManager = new Vintagestory.Client.HotkeyManager(InputImpl.HotKeys);
             RenderImpl = new RenderAPI(this);
             var guiProgram = ShaderImpl.NewShaderProgram();
             EventImpl.StageProgram = stage => stage == EnumRenderStage.Ortho ? guiProgram : null;
@@ -45,6 +46,7 @@ namespace Vintagestory.Common
         public override INetworkAPI Network => NetworkImpl;
         public InputAPI InputImpl { get; } = new InputAPI();
         public IInputAPI Input => InputImpl;
+        public void RegisterEntityRendererClass(string className, Type rendererType) => Registered.Add(Registered.EntityRendererClassNameToTypeMapping, "entityrenderer", className, rendererType);
         public GuiAPI GuiImpl { get; }
         public IGuiAPI Gui => GuiImpl;
         public RenderAPI RenderImpl { get; private set; }

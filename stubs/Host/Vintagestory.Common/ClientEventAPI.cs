@@ -9,10 +9,14 @@ namespace Vintagestory.Common
     /// <summary>The client's events; renderers are kept per stage and RenderFrame calls them.</summary>
     public class ClientEventAPI : EventApiBase, IClientEventAPI
     {
+        /// <summary>The async particle spawners registered; particles are not drawn, so nothing runs them.</summary>
+        public readonly System.Collections.Generic.List<Vintagestory.API.Client.ContinousParticleSpawnTaskDelegate> AsyncParticleSpawners = new System.Collections.Generic.List<Vintagestory.API.Client.ContinousParticleSpawnTaskDelegate>();
+        public void RegisterAsyncParticleSpawner(Vintagestory.API.Client.ContinousParticleSpawnTaskDelegate handler) => AsyncParticleSpawners.Add(handler);
         public event Action LevelFinalize;
         public event BlockChangedDelegate BlockChanged;
         public void TriggerBlockChanged(Vintagestory.API.MathTools.BlockPos pos, Block oldBlock) => BlockChanged?.Invoke(pos, oldBlock);
         public event ActionBoolReturn ReloadShader;
+        public event Action ReloadShapes;
         public event Action BlockTexturesLoaded;
         public event Action LeaveWorld;
         public event Action LeftWorld;

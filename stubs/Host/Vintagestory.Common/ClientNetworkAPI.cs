@@ -22,6 +22,7 @@ namespace Vintagestory.Common
         public void SendPlayerNowReady() => hub.Log.Add("client->server playernowready");
         public void SendPacketClient(object packetClient) => hub.Log.Add("client->server packet " + packetClient?.GetType().Name);
         public void SendEntityPacket(long entityid, int packetId, byte[] data = null) => hub.EntityPacketToServer(entityid, packetId, data);
+        public void SendEntityPacket(long entityid, object packetClient) => hub.Log.Add($"client->server entity {entityid} packet {packetClient?.GetType().Name}");
         public void SendBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null) => hub.BlockEntityPacketToServer(pos, packetId, data);
         public void SendBlockEntityPacket(int x, int y, int z, object packetClient) => hub.Log.Add($"client->server block entity {x},{y},{z} packet {packetClient?.GetType().Name}");
         public void SendHandInteraction(int mouseButton, BlockSelection blockSel, EntitySelection entitySel, EnumHandInteract useType, int state, bool firstEvent, EnumItemUseCancelReason cancelReason = EnumItemUseCancelReason.ReleasedMouse)

@@ -10,6 +10,7 @@ namespace Vintagestory.Common
         public ISettingsClass<int> Int { get; } = new Values<int>();
         public ISettingsClass<string> String { get; } = new Values<string>();
         public ISettingsClass<bool> Bool { get; } = new Values<bool>();
+        public ISettingsClass<float> Float { get; } = new Values<float>();
 
         public class Values<T> : ISettingsClass<T>
         {

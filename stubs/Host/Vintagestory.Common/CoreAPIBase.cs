@@ -38,6 +38,21 @@ namespace Vintagestory.Common
         public IAssetManager Assets => AssetsImpl;
         public ClassRegistry Registered { get; } = new ClassRegistry();
         public IClassRegistryAPI ClassRegistry => Registered;
+        /// <summary>The registry itself (the host's internal one, e.g. for inventory classes).</summary>
+        public ClassRegistry ClassRegistryNative => Registered;
+        /// <summary>The recipe registries by code.</summary>
+        public Dictionary<string, RecipeRegistryBase> RecipeRegistries { get; } = new Dictionary<string, RecipeRegistryBase>();
+
+        /// <summary>Creates the recipe registry of that code once and hands it back.</summary>
+        public T RegisterRecipeRegistry<T>(string recipeRegistryCode) where T : RecipeRegistryBase
+        {
+            if (!RecipeRegistries.TryGetValue(recipeRegistryCode, out var registry))
+            {
+                RecipeRegistries[recipeRegistryCode] = registry = Activator.CreateInstance<T>();
+                Registered.Log.Add("reciperegistry " + recipeRegistryCode + " -> " + typeof(T).Name);
+            }
+            return (T)registry;
+        }
         public ICollectibleTagRegistry CollectibleTagRegistry => tagRegistry ??= new CollectibleTagRegistry(Logger);
         CollectibleTagRegistry tagRegistry;
         public Dictionary<string, object> ObjectCache { get; } = new Dictionary<string, object>();

@@ -387,6 +387,8 @@ namespace Vintagestory.Common
                 Guard(null, "hotbar", () => Client.GuiImpl.RegisterDialog(new Vintagestory.Client.NoObf.HudHotbar(Client)));
                 Guard(null, "character dialog", () => Client.GuiImpl.RegisterDialog(new Vintagestory.Client.NoObf.GuiDialogCharacter(Client)));
                 Guard(null, "LevelFinalize", () => Client.EventImpl.TriggerLevelFinalize());
+                // The dialogs registered so far learn that the own player's data arrived.
+                foreach (var dialog in Client.GuiImpl.LoadedGuis.ToList()) Guard(null, "OnOwnPlayerDataReceived " + dialog.GetType().Name, () => dialog.OnOwnPlayerDataReceived());
                 Guard(null, "IsPlayerReady", () => Client.EventImpl.TriggerIsPlayerReady());
                 Client.PlayerReadyFired = true;
             }

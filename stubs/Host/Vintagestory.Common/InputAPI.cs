@@ -15,7 +15,7 @@ namespace Vintagestory.Common
         /// <summary>The game's own movement controls are there from the start.</summary>
         public InputAPI()
         {
-            foreach (var (code, name, key) in new[] { ("forward", "Walk forward", GlKeys.W), ("backward", "Walk backward", GlKeys.S), ("left", "Walk left", GlKeys.A), ("right", "Walk right", GlKeys.D), ("jump", "Jump", GlKeys.Space), ("sneak", "Sneak", GlKeys.ShiftLeft), ("sprint", "Sprint", GlKeys.ControlLeft) })
+            foreach (var (code, name, key) in new[] { ("walkforward", "Walk forward", GlKeys.W), ("walkbackward", "Walk backward", GlKeys.S), ("walkleft", "Walk left", GlKeys.A), ("walkright", "Walk right", GlKeys.D), ("jump", "Jump", GlKeys.Space), ("sneak", "Sneak", GlKeys.ShiftLeft), ("sprint", "Sprint", GlKeys.ControlLeft) })
             {
                 var comb = new KeyCombination { KeyCode = (int)key };
                 HotKeys[code] = new HotKey { Code = code, Name = name, KeyCombinationType = HotkeyType.MovementControls, CurrentMapping = comb, DefaultMapping = comb, IsIngameHotkey = true };

@@ -18,6 +18,7 @@ namespace Vintagestory.Common
         /// <summary>What was drawn, e.g. "2d 3 at 10,20 size 16x16" or "mesh"; the host clears it never, tests may.</summary>
         public readonly List<string> Drawn = new List<string>();
         public int FrameWidth { get; set; } = 1280;
+        public PerceptionEffects PerceptionEffects { get; } = new PerceptionEffects();
         public int FrameHeight { get; set; } = 800;
         public double[] PerspectiveViewMat { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public double[] PerspectiveProjectionMat { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };

@@ -22,7 +22,12 @@ namespace Vintagestory.Common
         INetworkChannel INetworkAPI.RegisterChannel(string channelName) => RegisterChannel(channelName);
         /// <summary>A packet to the player's client copy of the entity (its OnReceivedServerPacket).</summary>
         public void SendEntityPacket(IServerPlayer player, long entityid, int packetId, byte[] data = null) => hub.EntityPacketToClient(player, entityid, packetId, data);
+        public void BroadcastEntityPacket(long entityid, int packetId, byte[] data = null, params IServerPlayer[] exceptPlayers) { foreach (var p in players()) if (exceptPlayers == null || System.Array.IndexOf(exceptPlayers, p) < 0) SendEntityPacket(p, entityid, packetId, data); }
         INetworkChannel INetworkAPI.GetChannel(string channelName) => GetChannel(channelName);
         public void SendBlockEntityPacket(IServerPlayer player, Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null) => hub.BlockEntityPacketToClient(player, pos, packetId, data);
+        public void BroadcastBlockEntityPacket(Vintagestory.API.MathTools.BlockPos pos, int packetId, byte[] data = null, params IServerPlayer[] skipPlayers)
+        {
+            foreach (var player in players()) if (System.Array.IndexOf(skipPlayers ?? new IServerPlayer[0], player) < 0) hub.BlockEntityPacketToClient(player, pos, packetId, data);
+        }
     }
 }

@@ -22,6 +22,9 @@ namespace Vintagestory.Common
         public ServerPlayer() { Data.RoleChanged = role => Role = role; }
 
         public IServerPlayerData ServerData => Data;
+        /// <summary>The player's own spawn point, null for the world's.</summary>
+        public PlayerSpawnPos SpawnPosition;
+        public void SetSpawnPosition(PlayerSpawnPos pos) => SpawnPosition = pos;
         public WorldPlayerData World { get; } = new WorldPlayerData();
         public IWorldPlayerData WorldData => World;
         public PlayerInventoryManager Inventory { get; set; }

@@ -41,5 +41,19 @@ namespace Vintagestory.Common
             if (ChunkData(pos, out int i) is IChunkBlocks d) d[i] = blockId;
             else base.SetBlock(blockId, pos);
         }
+
+        /// <summary>The fluid layer of a column being generated is that column's chunks' fluid layer.</summary>
+        public override Block GetBlock(BlockPos pos, int layer)
+        {
+            if ((layer != BlockLayersAccess.Fluid && layer != BlockLayersAccess.FluidOrSolid) || ChunkData(pos, out int i) is not IChunkBlocks d) return base.GetBlock(pos, layer);
+            int fluid = d.GetFluid(i);
+            return fluid != 0 || layer == BlockLayersAccess.Fluid ? world.GetBlock(fluid) ?? world.GetBlock(0) : GetBlock(pos);
+        }
+
+        public override void SetBlock(int blockId, BlockPos pos, int layer)
+        {
+            if (layer == BlockLayersAccess.Fluid && ChunkData(pos, out int i) is IChunkBlocks d) d.SetFluid(i, blockId);
+            else base.SetBlock(blockId, pos, layer);
+        }
     }
 }

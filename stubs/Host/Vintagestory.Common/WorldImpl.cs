@@ -12,8 +12,10 @@ using Vintagestory.API.Server;
 namespace Vintagestory.Common
 {
     /// <summary>The world of one side: players, blocks, items, entities, calendar and an in-memory block accessor.</summary>
-    public class WorldImpl : IServerWorldAccessor, IClientWorldAccessor
+    public class WorldImpl : Vintagestory.Server.ServerMain, IServerWorldAccessor, IClientWorldAccessor
     {
+        Vintagestory.Server.ServerEventManager eventManager;
+        public override Vintagestory.Server.ServerEventManager EventManager => eventManager ??= new Vintagestory.Server.ServerEventManager(api.EventBase);
         readonly CoreAPIBase api;
         long nextEntityId = 1;
         public readonly List<IPlayer> Players = new List<IPlayer>();
@@ -133,11 +135,15 @@ namespace Vintagestory.Common
 
         /// <summary>Walks the line in steps of 1/20 block: the first entity box or non-air block reached is the hit; an entity whose box holds the start (the caster) is passed over.</summary>
         public void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection)
+            => RayTraceForSelection(fromPos, toPos, ref blockSelection, ref entitySelection, null, null);
+
+        /// <summary>As above; blocks and entities that a given filter rejects don't stop the ray.</summary>
+        public void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection, BlockFilter bfilter = null, EntityFilter efilter = null)
         {
             blockSelection = null;
             entitySelection = null;
             bool Inside(Entity e, Vec3d p) => e.CollisionBox != null && p.X >= e.Pos.X + e.CollisionBox.X1 && p.X <= e.Pos.X + e.CollisionBox.X2 && p.Y >= e.Pos.Y + e.CollisionBox.Y1 && p.Y <= e.Pos.Y + e.CollisionBox.Y2 && p.Z >= e.Pos.Z + e.CollisionBox.Z1 && p.Z <= e.Pos.Z + e.CollisionBox.Z2;
-            var entities = LoadedEntities.Values.Where(e => e.Alive && !Inside(e, fromPos)).OrderBy(e => e.EntityId).ToList();
+            var entities = LoadedEntities.Values.Where(e => e.Alive && !Inside(e, fromPos) && (efilter == null || efilter(e))).OrderBy(e => e.EntityId).ToList();
             double length = fromPos.DistanceTo(toPos);
             int steps = (int)Math.Ceiling(length * 20);
             for (int i = 0; i <= steps; i++)
@@ -152,7 +158,7 @@ namespace Vintagestory.Common
                 }
                 var pos = p.AsBlockPos;
                 var block = BlockAccessor.GetBlock(pos);
-                if (block != null && block.BlockId != 0)
+                if (block != null && block.BlockId != 0 && (bfilter == null || bfilter(pos, block)))
                 {
                     blockSelection = new BlockSelection { Position = pos, HitPosition = new Vec3d(p.X - pos.X, p.Y - pos.Y, p.Z - pos.Z), Block = block };
                     return;
@@ -200,6 +206,26 @@ namespace Vintagestory.Common
 
         public Entity SpawnItemEntity(ItemStack itemstack, BlockPos pos, Vec3d velocity = null) => SpawnItemEntity(itemstack, pos.ToCenter(), velocity);
 
+        public void CreateExplosion(BlockPos pos, EnumBlastType blastType, double destructionRadius, double injureRadius, float blockDropChanceMultiplier = 1f, string ignitedByPlayerUid = null)
+        {
+            var center = pos.ToVec3d().Add(0.5, 0.5, 0.5);
+            foreach (var e in GetEntitiesAround(center, (float)injureRadius, (float)injureRadius, e => e.Alive))
+            {
+                double dist = e.ServerPos.XYZ.DistanceTo(center);
+                if (dist <= injureRadius) e.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Explosion, SourcePos = center, Type = EnumDamageType.BluntAttack }, (float)(injureRadius - dist + 1));
+            }
+            if (blastType == EnumBlastType.EntityBlast) return;
+            int r = (int)Math.Ceiling(destructionRadius);
+            for (int dx = -r; dx <= r; dx++) for (int dy = -r; dy <= r; dy++) for (int dz = -r; dz <= r; dz++)
+            {
+                if (dx * dx + dy * dy + dz * dz > destructionRadius * destructionRadius) continue;
+                var p = pos.AddCopy(dx, dy, dz);
+                var block = BlockAccessor.GetBlock(p);
+                if (block.BlockId == 0 || (blastType == EnumBlastType.OreBlast && block.Code?.Path.StartsWith("ore") != true)) continue;
+                BlockAccessor.SetBlock(0, p);
+            }
+        }
+
         public void DespawnEntity(Entity entity, EntityDespawnData reason)
         {
             entity.OnEntityDespawn(reason);
@@ -208,13 +234,13 @@ namespace Vintagestory.Common
             api.EventBase.TriggerEntityDespawn(entity, reason);
         }
 
-        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, EnumSoundType soundType, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
-        public void PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) => Sounds.Add(location?.ToString());
+        public bool PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, double posx, double posy, double posz, IPlayer dualCallByPlayer, EnumSoundType soundType, float pitch, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, Entity atEntity, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, IPlayer atPlayer, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer = null, bool randomizePitch = true, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
+        public bool PlaySoundAt(AssetLocation location, BlockPos pos, double yOffsetFromCenter, IPlayer dualCallByPlayer, float pitch, float range = 32, float volume = 1) { Sounds.Add(location?.ToString()); return true; }
         /// <summary>Particles draw nothing here; the count of spawns and the last spawn description are kept.</summary>
         public int ParticleSpawnCount;
         public IParticlePropertiesProvider LastParticles;
@@ -224,7 +250,7 @@ namespace Vintagestory.Common
         public void SpawnCubeParticles(BlockPos blockPos, Vec3d pos, float radius, int quantity, float scale = 1, IPlayer dualCallByPlayer = null, Vec3f velocity = null) { }
         public LandClaims ClaimsImpl { get; } = new LandClaims();
         public ILandClaimAPI Claims => ClaimsImpl;
-        public void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float scale = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null) { }
+        public void SpawnParticles(float quantity, int color, Vec3d minPos, Vec3d maxPos, Vec3f minVelocity, Vec3f maxVelocity, float lifeLength, float gravityEffect, float minSize = 1, EnumParticleModel model = EnumParticleModel.Quad, IPlayer dualCallByPlayer = null) { }
 
         public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0) => api.EventBase.RegisterGameTickListener(onGameTick, millisecondInterval, initialDelayOffsetMs);
         public void UnregisterGameTickListener(long listenerId) => api.EventBase.UnregisterGameTickListener(listenerId);

@@ -11,9 +11,10 @@ namespace Vintagestory.Common
         public WorldManager(WorldImpl world, SaveGame saveGame) { this.world = world; SaveGameImpl = saveGame; }
         public SaveGame SaveGameImpl { get; set; }
         public ISaveGame SaveGame => SaveGameImpl;
-        public int MapSizeX => 1024000;
+        /// <summary>The world's width and length in blocks; a test may make the world smaller.</summary>
+        public int MapSizeX { get; set; } = 1024000;
         public int MapSizeY => 256;
-        public int MapSizeZ => 1024000;
+        public int MapSizeZ { get; set; } = 1024000;
         public int ChunkSize => 32;
         /// <summary>The loaded chunk columns by chunk x and z.</summary>
         public readonly System.Collections.Generic.Dictionary<(int, int), MapChunk> MapChunks = new System.Collections.Generic.Dictionary<(int, int), MapChunk>();
@@ -24,6 +25,7 @@ namespace Vintagestory.Common
         public int SeaLevel { get; private set; } = 110;
         public void SetSeaLevel(int seaLevel) => SeaLevel = seaLevel;
         public int RegionSize => 512;
+        public System.Collections.Generic.List<LandClaim> LandClaims => world.ClaimsImpl.All;
         public IServerChunk GetChunk(int chunkX, int chunkY, int chunkZ)
         {
             var columns = (world.Api as ServerCoreAPI)?.EventImpl.WorldgenBlockAccessor.Columns;

@@ -10,11 +10,18 @@ namespace Vintagestory.GameContent
     {
         protected string[] entityCodes;
         protected float damage;
+        protected float attackRange = 3, minDist = 1.5f, minVerDist = 1f, knockbackStrength = 1;
+        protected int damageTier;
+        protected EnumDamageType damageType = EnumDamageType.BluntAttack;
+        protected bool turnToTarget = true;
+        protected Vintagestory.API.MathTools.Vec3d tmpPos = new Vintagestory.API.MathTools.Vec3d();
 
         public AiTaskMeleeAttack(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig) : base(entity, taskConfig, aiConfig)
         {
             entityCodes = taskConfig?["entityCodes"].AsStringArray(new[] { "player" });
             damage = taskConfig?["damage"].AsFloat(2) ?? 2;
+            damageTier = taskConfig?["damageTier"].AsInt(0) ?? 0;
+            knockbackStrength = taskConfig?["knockbackStrength"].AsFloat(1) ?? 1;
         }
 
         public override bool ShouldExecute()
@@ -24,14 +31,18 @@ namespace Vintagestory.GameContent
         }
 
         /// <summary>A living entity (not the attacker) of the task's entity codes that it can sense; a tamed attacker leaves players alone.</summary>
-        public virtual bool IsTargetableEntity(Entity e, float range)
+        public override bool IsTargetableEntity(Entity e, float range)
             => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes)) && !(e is EntityPlayer && GetIsTamed()) && CanSense(e, range);
 
         public override void StartExecute()
         {
             base.StartExecute();
-            targetEntity?.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = entity, Type = EnumDamageType.BluntAttack }, damage);
+            attackTarget();
         }
+
+        /// <summary>Deals the task's damage to its target.</summary>
+        protected virtual void attackTarget()
+            => targetEntity?.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, SourceEntity = entity, Type = damageType, DamageTier = damageTier, KnockbackStrength = knockbackStrength }, damage);
 
         public override bool ContinueExecute(float dt) => false;
     }

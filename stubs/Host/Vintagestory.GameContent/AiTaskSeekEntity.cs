@@ -25,7 +25,7 @@ namespace Vintagestory.GameContent
         }
 
         /// <summary>A living entity (not the seeker) of the task's entity codes that it can sense; a tamed seeker leaves players alone.</summary>
-        public virtual bool IsTargetableEntity(Entity e, float range)
+        public override bool IsTargetableEntity(Entity e, float range)
             => e != entity && e.Alive && (entityCodes == null ? e is EntityPlayer : AiTaskTargets.Matches(e, entityCodes)) && !(e is EntityPlayer && GetIsTamed()) && CanSense(e, range);
 
         public override void StartExecute()

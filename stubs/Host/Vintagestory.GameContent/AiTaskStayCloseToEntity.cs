@@ -11,6 +11,12 @@ namespace Vintagestory.GameContent
         protected string entityCode;
         protected float moveSpeed, searchRange, maxDistance;
         public Entity targetEntity;
+        /// <summary>Whether the entity may teleport to its target when it is further than teleportAfterRange.</summary>
+        protected bool allowTeleport;
+        protected float teleportAfterRange = 30;
+        /// <summary>A random offset from the target it walks to, and whether the last walk got stuck.</summary>
+        protected Vintagestory.API.MathTools.Vec3d targetOffset = new Vintagestory.API.MathTools.Vec3d();
+        protected bool stuck;
 
         public AiTaskStayCloseToEntity(EntityAgent entity, JsonObject taskConfig, JsonObject aiConfig) : base(entity, taskConfig, aiConfig)
         {
@@ -18,6 +24,8 @@ namespace Vintagestory.GameContent
             moveSpeed = taskConfig?["movespeed"].AsFloat(0.03f) ?? 0.03f;
             searchRange = taskConfig?["searchRange"].AsFloat(25) ?? 25;
             maxDistance = taskConfig?["maxDistance"].AsFloat(3) ?? 3;
+            allowTeleport = taskConfig?["allowTeleport"].AsBool(false) ?? false;
+            teleportAfterRange = taskConfig?["teleportAfterRange"].AsFloat(30) ?? 30;
         }
 
         public override bool ShouldExecute()
@@ -35,6 +43,16 @@ namespace Vintagestory.GameContent
 
         public override bool ContinueExecute(float dt)
             => targetEntity != null && targetEntity.Alive && pathTraverser.Active && base.ContinueExecute(dt);
+
+        protected virtual void OnGoalReached() { pathTraverser.Stop(); }
+        protected virtual void OnStuck() { stuck = true; }
+
+        /// <summary>Teleports next to the target when allowed and the target is further than teleportAfterRange.</summary>
+        protected virtual void tryTeleport()
+        {
+            if (!allowTeleport || targetEntity == null || entity.ServerPos.DistanceTo(targetEntity.ServerPos) <= teleportAfterRange) return;
+            entity.TeleportTo(targetEntity.ServerPos.XYZ.Add(targetOffset));
+        }
 
         public override void FinishExecute(bool cancelled)
         {

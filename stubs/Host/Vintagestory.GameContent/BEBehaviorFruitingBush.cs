@@ -13,6 +13,10 @@ namespace Vintagestory.GameContent
         public double LastStateChangeTotalHours;
         /// <summary>Hours the ripe fruit stays fresh.</summary>
         public double TransitionHoursLeft;
+        /// <summary>The total days at which the bush became mature.</summary>
+        public double MatureTotalDays;
+        /// <summary>Traits of the bush such as "weakrooted" or "strongrooted".</summary>
+        public string[] Traits = new string[0];
     }
 
     /// <summary>
@@ -33,6 +37,16 @@ namespace Vintagestory.GameContent
         }
 
         public virtual double GetHoursForNextStage() => bhBush?.GrowthHours ?? 24;
+
+        /// <summary>How well the bush grows; a bush in the stand-in is always healthy.</summary>
+        public EnumFruitingBushHealthState GetHealthState() => EnumFruitingBushHealthState.Healthy;
+
+        /// <summary>Takes a changed growth state over: marks the day it became mature and sends the block entity to the clients.</summary>
+        public void onUpdate()
+        {
+            if (BState.Growthstate == EnumFruitingBushGrowthState.Mature && Api != null) BState.MatureTotalDays = Api.World.Calendar.TotalDays;
+            Blockentity.MarkDirty(true);
+        }
 
         public override void OnBlockPlaced(ItemStack byItemStack = null)
         {

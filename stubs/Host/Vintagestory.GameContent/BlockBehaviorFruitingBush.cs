@@ -8,6 +8,8 @@ namespace Vintagestory.GameContent
     public class BlockBehaviorFruitingBush : BlockBehavior
     {
         public double GrowthHours = 24;
+        /// <summary>Nutrients a bush uses per growth cycle, by its lower-case health state.</summary>
+        public System.Collections.Generic.Dictionary<string, NpkNutrients> nutrientUseByHealthState = new System.Collections.Generic.Dictionary<string, NpkNutrients>();
 
         public BlockBehaviorFruitingBush(Block block) : base(block) { }
 
@@ -15,6 +17,7 @@ namespace Vintagestory.GameContent
         {
             base.Initialize(properties);
             GrowthHours = properties?["growthHours"].AsDouble(24) ?? 24;
+            nutrientUseByHealthState = properties?["nutrientUseByHealthState"].AsObject<System.Collections.Generic.Dictionary<string, NpkNutrients>>() ?? nutrientUseByHealthState;
         }
     }
 }

@@ -9,6 +9,8 @@ namespace Vintagestory.GameContent
     /// <summary>An entity behavior holding an inventory whose gear is drawn onto the entity's shape. The stand-in draws nothing: it records the gear it added (GearOnShape) and adds the gear's "disableElements" to the elements to delete.</summary>
     public abstract class EntityBehaviorContainer : EntityBehavior
     {
+        /// <summary>The class name of the behaviour's inventory.</summary>
+        public virtual string InventoryClassName => "entityinventory";
         public bool hideClothing;
         /// <summary>The gear added to the shape by the last tesselation, in order.</summary>
         public readonly List<ItemStack> GearOnShape = new List<ItemStack>();

@@ -8,6 +8,8 @@ namespace Vintagestory.GameContent
     /// <summary>Plain agent physics: on the ground the horizontal motion becomes the walk vector; the position moves by the motion (per 1/60 s).</summary>
     public class EntityBehaviorControlledPhysics : EntityBehavior
     {
+        /// <summary>Climbing speeds on ladders and climbable walls.</summary>
+        public float climbUpSpeed = 0.07f, climbDownSpeed = 0.035f;
         public EntityBehaviorControlledPhysics(Entity entity) : base(entity) { }
 
         public Entity Entity => entity;

@@ -11,6 +11,9 @@ namespace Vintagestory.GameContent
     {
         public EntityBehaviorHealth(Entity entity) : base(entity) { }
 
+        /// <summary>Handlers that may change incoming damage; each gets the result of the one before.</summary>
+        public event OnDamagedDelegate onDamaged;
+
         ITreeAttribute Tree
         {
             get
@@ -24,6 +27,16 @@ namespace Vintagestory.GameContent
         public float Health { get => Tree.GetFloat("currenthealth"); set { Tree.SetFloat("currenthealth", value); entity.WatchedAttributes.MarkPathDirty("health"); } }
         public float MaxHealth { get => Tree.GetFloat("maxhealth"); set { Tree.SetFloat("maxhealth", value); entity.WatchedAttributes.MarkPathDirty("health"); } }
 
+        /// <summary>The max health before the flat "maxhealthExtraPoints" stat; the first max health seen.</summary>
+        public float BaseMaxHealth { get => Tree.HasAttribute("basemaxhealth") ? Tree.GetFloat("basemaxhealth") : MaxHealth; set => Tree.SetFloat("basemaxhealth", value); }
+
+        /// <summary>Sets the max health to its base plus the entity's "maxhealthExtraPoints" stat modifiers.</summary>
+        public void UpdateMaxHealth()
+        {
+            BaseMaxHealth = BaseMaxHealth;
+            MaxHealth = BaseMaxHealth + (entity.Stats.Values.TryGetValue("maxhealthExtraPoints", out var extra) ? System.Linq.Enumerable.Sum(extra.Values) : 0);
+        }
+
         /// <summary>Marks the health tree for sending to the clients.</summary>
         public void MarkDirty() => entity.WatchedAttributes.MarkPathDirty("health");
 
@@ -36,6 +49,7 @@ namespace Vintagestory.GameContent
 
         public override void OnEntityReceiveDamage(DamageSource damageSource, ref float damage)
         {
+            if (onDamaged != null) foreach (OnDamagedDelegate handler in onDamaged.GetInvocationList()) damage = handler(damage, damageSource);
             if (damageSource.Type == EnumDamageType.Heal)
             {
                 Health = Math.Min(MaxHealth, Health + damage);
@@ -53,4 +67,6 @@ namespace Vintagestory.GameContent
 
         public override string PropertyName() => "health";
     }
+
+    public delegate float OnDamagedDelegate(float damage, DamageSource dmgSource);
 }

@@ -9,6 +9,8 @@ namespace Vintagestory.GameContent
     /// <summary>Saturation drains each tick by SaturationLossPerSecond times the entity's blended "hungerrate" stat.</summary>
     public class EntityBehaviorHunger : EntityBehavior
     {
+        /// <summary>Takes saturation away, down to zero.</summary>
+        public void ConsumeSaturation(float amount) { Saturation = System.Math.Max(0, Saturation - amount); }
         public float MaxSaturation = 1500;
         public float Saturation = 1500;
         public float SaturationLossPerSecond = 1;

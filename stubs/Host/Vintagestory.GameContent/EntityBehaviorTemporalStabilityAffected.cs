@@ -6,6 +6,9 @@ namespace Vintagestory.GameContent
     /// <summary>The entity's own temporal stability, 0..1, kept in its watched attributes (1 when never set).</summary>
     public class EntityBehaviorTemporalStabilityAffected : EntityBehavior
     {
+        /// <summary>Added to the stability the entity senses; and how fast its own stability follows.</summary>
+        public double stabilityOffset;
+        public double TempStabChangeVelocity;
         public EntityBehaviorTemporalStabilityAffected(Entity entity) : base(entity) { }
 
         public double OwnStability

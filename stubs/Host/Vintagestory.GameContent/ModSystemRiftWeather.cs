@@ -13,5 +13,11 @@ namespace Vintagestory.GameContent
     public class ModSystemRiftWeather : ModSystem
     {
         public SpawnPatternConfig CurrentPattern;
+        /// <summary>The active pattern with its end time, read and changed in place by reflection.</summary>
+        private Vintagestory.GameContent.CurrentPattern curPattern = new Vintagestory.GameContent.CurrentPattern { Code = "calm" };
+
+        /// <summary>The server tells clients a changed pattern on channel "riftWeather"; a client keeps the pattern it is told.</summary>
+        public override void StartServerSide(Vintagestory.API.Server.ICoreServerAPI api) => api.Network.RegisterChannel("riftWeather").RegisterMessageType<SpawnPatternPacket>();
+        public override void StartClientSide(Vintagestory.API.Client.ICoreClientAPI api) => api.Network.RegisterChannel("riftWeather").RegisterMessageType<SpawnPatternPacket>().SetMessageHandler<SpawnPatternPacket>(p => curPattern = p.Pattern);
     }
 }

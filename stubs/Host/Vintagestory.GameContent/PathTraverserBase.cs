@@ -8,6 +8,16 @@ namespace Vintagestory.GameContent
     /// <summary>Walks an entity to a target. The stand-in finds no path: it walks the straight line, movingSpeed blocks per 1/60 s.</summary>
     public class PathTraverserBase
     {
+        /// <summary>How fast (radians per second) the entity turns while walking.</summary>
+        public float curTurnRadPerSec = 5f;
+        /// <summary>Navigates as NavigateTo_Async; true when it started.</summary>
+        public virtual bool NavigateTo(Vec3d target, float movingSpeed, float targetDistance, Action OnGoalReached, Action OnStuck, EnumAICreatureType creatureType = EnumAICreatureType.Default)
+        {
+            NavigateTo_Async(target, movingSpeed, targetDistance, OnGoalReached, OnStuck);
+            return Active;
+        }
+        /// <summary>Heads for the current target again.</summary>
+        public virtual void Retarget() { if (target != null) { Active = true; Ready = true; } }
         protected EntityAgent entity;
         protected Vec3d target;
         protected float movingSpeed, targetDistance;
@@ -32,7 +42,7 @@ namespace Vintagestory.GameContent
         }
 
         /// <summary>Walks straight toward the target (no path search).</summary>
-        public virtual bool WalkTowards(Vec3d target, float movingSpeed, float targetDistance, Action OnGoalReached, Action OnStuck)
+        public virtual bool WalkTowards(Vec3d target, float movingSpeed, float targetDistance, Action OnGoalReached, Action OnStuck, EnumAICreatureType creatureType = EnumAICreatureType.Default)
         {
             NavigateTo_Async(target, movingSpeed, targetDistance, OnGoalReached, OnStuck);
             return true;

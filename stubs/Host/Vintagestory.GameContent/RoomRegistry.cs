@@ -17,6 +17,8 @@ namespace Vintagestory.GameContent
         public int CoolingWallCount;
         public int NonCoolingWallCount;
         public bool IsSmallRoom;
+        /// <summary>The box the room takes up.</summary>
+        public Cuboidi Location;
     }
 
     /// <summary>Finds rooms: the air connected to a position within a small box; each air block it reaches on the box's edge is an exit.</summary>

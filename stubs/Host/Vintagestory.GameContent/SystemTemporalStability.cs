@@ -12,6 +12,10 @@ namespace Vintagestory.GameContent
     /// </summary>
     public class SystemTemporalStability : ModSystem
     {
+        /// <summary>The strength of the running temporal storm (0 when none).</summary>
+        public float StormStrength => StormData.nowStormActive ? 0.5f * ((int)StormData.nextStormStrength + 1) : 0f;
+        /// <summary>The temporal stability at a position: 1 (stable) in this stand-in's world.</summary>
+        public float GetTemporalStability(Vintagestory.API.MathTools.BlockPos pos) => 1f;
         public TemporalStormRunTimeData StormData = new TemporalStormRunTimeData();
         ICoreAPI api;
         ICoreServerAPI sapi;

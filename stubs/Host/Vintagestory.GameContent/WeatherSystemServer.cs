@@ -15,6 +15,31 @@ namespace Vintagestory.GameContent
 
         public override bool ShouldLoad(EnumAppSide forSide) => forSide == EnumAppSide.Server;
 
+        /// <summary>When set, the precipitation everywhere (0..1) instead of the simulated one.</summary>
+        public float? OverridePrecipitation;
+        /// <summary>Shifts the rain clouds' pattern in time.</summary>
+        public double RainCloudDaysOffset;
+        /// <summary>The channel on which weather settings go to the clients.</summary>
+        public Vintagestory.API.Server.IServerNetworkChannel serverChannel;
+        /// <summary>The weather simulation of each map region that has one, by region index.</summary>
+        public System.Collections.Generic.Dictionary<long, WeatherSimulationRegion> weatherSimByMapRegion = new System.Collections.Generic.Dictionary<long, WeatherSimulationRegion>();
+        /// <summary>The lightning flashes spawned, in order (nothing is drawn).</summary>
+        public readonly System.Collections.Generic.List<Vec3d> LightningFlashes = new System.Collections.Generic.List<Vec3d>();
+
+        public override void StartServerSide(Vintagestory.API.Server.ICoreServerAPI api)
+        {
+            serverChannel = api.Network.RegisterChannel("weather").RegisterMessageType<WeatherConfigPacket>();
+        }
+
+        public long MapRegionIndex2D(int regionX, int regionZ) => ((long)regionZ << 32) | (uint)regionX;
+
+        /// <summary>A lightning strike at pos: it is recorded, and the impact handlers run.</summary>
+        public void SpawnLightningFlash(Vec3d pos)
+        {
+            LightningFlashes.Add(pos);
+            TriggerLightningImpactEnd(pos);
+        }
+
         /// <summary>A lightning strike has ended at pos: its subscribers run in order until one prevents the subsequent ones.</summary>
         public void TriggerLightningImpactEnd(Vec3d pos)
         {

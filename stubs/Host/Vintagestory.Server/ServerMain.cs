@@ -7,5 +7,7 @@ namespace Vintagestory.Server
     public class ServerMain
     {
         public static ClassRegistry ClassRegistry { get; set; }
+        /// <summary>The server's events (the stand-in world hands on its side's events).</summary>
+        public virtual ServerEventManager EventManager => null;
     }
 }

@@ -7,7 +7,7 @@ using Vintagestory.GameContent;
 
 namespace dravolor.src.client.renderer;
 
-public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRenderer
+public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRenderer, IRenderer
 {
     public static string NAME { get; } = "ShapeEntityRendererSpellDecomposeObjectRM";
 

@@ -18,7 +18,7 @@ using dravolor.src.system.modsystems;
 
 namespace dravolor.src.client.renderer;
 
-public class ShapeEntityRendererSpellManaRegenObjectRM : EntityShapeRenderer
+public class ShapeEntityRendererSpellManaRegenObjectRM : EntityShapeRenderer, IRenderer
 {
     /// <summary>
     /// Created and initialised for entity particles in the constructor.

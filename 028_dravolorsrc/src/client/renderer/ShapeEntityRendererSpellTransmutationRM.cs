@@ -145,7 +145,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
                 RenderProjectileEnergyBallNatureCore(Size * 1.5f, white, deltaTime, plrPos); //1.5
                 // Particles spawn once per rendered frame while alive, so their rate follows the
                 // frame rate, not game ticks.
-                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, firstCast:true, ESpellNames.transmutation1.ToString());
+                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, true, ESpellNames.transmutation1.ToString());
 
             }
             if (entity.Code.Path.Contains("-2"))
@@ -156,7 +156,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
                 RenderProjectileEnergyBallNatureCore(Size * 0.8f, fireColor4, deltaTime, plrPos); //0.8
                 RenderProjectileEnergyBallNatureSpike(Size * 1f, fireColorSpike, deltaTime, plrPos); //1
                 RenderProjectileEnergyBallNatureCore(Size * 1.5f, white, deltaTime, plrPos); //1.5
-                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, firstCast:true, ESpellNames.transmutation2.ToString());
+                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, true, ESpellNames.transmutation2.ToString());
             }
             if (entity.Code.Path.Contains("-3"))
             {
@@ -166,7 +166,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
                 RenderProjectileEnergyBallNatureCore(Size * 0.8f, natureColor, deltaTime, plrPos); //0.8
                 RenderProjectileEnergyBallNatureSpike(Size * 1f, fireColorSpike2, deltaTime, plrPos); //1
                 RenderProjectileEnergyBallNatureCore(Size * 1.5f, white, deltaTime, plrPos); //1.5
-                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, firstCast:true, ESpellNames.transmutation3.ToString());
+                ParticlesRM.SpawnParticleEntityProjectileSpell(entity.World, entity, true, ESpellNames.transmutation3.ToString());
             }
             
             #endregion

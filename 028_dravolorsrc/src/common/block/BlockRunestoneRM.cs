@@ -17,7 +17,6 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Config;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
-using Vintagestory.API.Server.Network;
 
 namespace dravolor.src.common.block
 {

@@ -1,9 +1,11 @@
 using dravolor.src.common.blockentity;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.system;
 using dravolor.src.system.enums;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using dravolor.src.system.traits;
 using System.Collections.Generic;
 using System.Linq;

@@ -21,8 +21,6 @@ namespace dravolor.src.common.block
     using Vintagestory.API.Config;
     using Vintagestory.API.Datastructures;
     using Vintagestory.API.MathTools;
-    using static dravolor.src.system.ModMagicStationRM;
-    using static dravolor.src.system.ModSystemLogRM;
 
     public class BlockStationRiftWeaverRM : BlockStationGenericRM
     {

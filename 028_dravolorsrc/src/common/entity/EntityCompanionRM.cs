@@ -890,6 +890,22 @@ namespace dravolor.src.common.entity
         /// Idle is only a passing state: the next update moves to Following or Staying, according
         /// to the movement order.
         /// </summary>
+        /// <summary>
+        /// Keeps the idle animation of the current combat stance ("combatstance-passive",
+        /// "-defensive" or "-aggressive") running and stops those of the other stances.
+        /// </summary>
+        private void UpdateCombatStanceIdleAnimation()
+        {
+            if (AnimManager == null) return;
+            foreach (ECompanionCombatStance stance in Enum.GetValues(typeof(ECompanionCombatStance)))
+            {
+                string code = "combatstance-" + stance.ToString().ToLowerInvariant();
+                bool wanted = stance == CombatStance;
+                if (wanted && !AnimManager.IsAnimationActive(code)) StartAnimation(code);
+                else if (!wanted && AnimManager.IsAnimationActive(code)) StopAnimation(code);
+            }
+        }
+
         private void UpdateIdleState()
         {
             if (MovementOrder == ECompanionMovementOrder.Follow)

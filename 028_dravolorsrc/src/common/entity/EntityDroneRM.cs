@@ -94,7 +94,7 @@ public class EntityDroneRM : EntityAgent
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
                 // The holiday item is spawned straight into the world at the death position, so it
                 // is not added to the array that this method returns.
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 
@@ -111,7 +111,7 @@ public class EntityDroneRM : EntityAgent
                     ("dravolor:holidayhead-christmas2", false),
                 };
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 

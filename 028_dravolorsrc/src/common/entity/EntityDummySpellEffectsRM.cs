@@ -1,6 +1,7 @@
 using System.Runtime.ConstrainedExecution;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.common.particle;
 using dravolor.src.system;
 using dravolor.src.system.enums.spells;

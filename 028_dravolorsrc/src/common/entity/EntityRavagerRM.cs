@@ -53,7 +53,7 @@ public class EntityRavagerRM : EntityAgent
 
     public EntityRavagerRM() : base()
     {
-        TriggerEvents = new TriggerEventsRM(entity: this);
+        TriggerEvents = new TriggerEventsRM(this);
         // BlastRadiusDamageBlock only sizes the claim check in nearToClaimedLand. The radius for
         // damaging players is passed to RunApplyDamageToPlayers separately.
         BlastRadiusDamageBlock = 5.0f;
@@ -341,7 +341,7 @@ public class EntityRavagerRM : EntityAgent
                     ("dravolor:pumpkin-green-lantern-up", true),
                 };
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 
@@ -358,7 +358,7 @@ public class EntityRavagerRM : EntityAgent
                     ("dravolor:holidayhead-christmas2", false),
                 };
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 

@@ -121,7 +121,7 @@ public class EntitySentryRM : EntityAgent
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
                 // The chosen item is spawned directly into the world. The array returned below
                 // still holds only the base drops.
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 
@@ -138,7 +138,7 @@ public class EntitySentryRM : EntityAgent
                     ("dravolor:holidayhead-christmas2", false),
                 };
                 (string holidayFace, bool holidayLight) randomFaceOption = dropFaceOptions[Api.World.Rand.Next(dropFaceOptions.Count)];
-                RMUtilities.SpawnHolidayDrop(world: world, packposition: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
+                RMUtilities.SpawnHolidayDrop(world: world, pos: pos, (randomFaceOption.holidayFace, randomFaceOption.holidayLight));
             }
         }
 

@@ -29,8 +29,6 @@ using Vintagestory.API.Util;
 using Vintagestory.API.Server;
 using Vintagestory.API.Client;
 using Vintagestory.API.Datastructures;
-using static dravolor.src.system.ConstantsRM;
-using static dravolor.src.common.item.tool.casting.ItemCastingToolWand;
 using dravolor.src.common.block.utility;
 using dravolor.src.common.item.tool.wipdisabled;
 

@@ -13,33 +13,6 @@ namespace dravolor.src.common.entitybehavior
 {
     public partial class EntityBehaviorMagicKnowledgeRM : EntityBehavior
     {
-        /// <summary>
-        /// Key under which this behavior is registered and looked up; renaming it breaks lookups by
-        /// name.
-        /// </summary>
-        public static string NAME { get; } = "EntityBehaviorMagicKnowledgeRM";
-
-        //Safe Shutdown Stuff
-        private void InitChecker(EntityPlayer playerIn)
-        {
-            string coder = "ExamplePlayerUid0001-???";
-            string devutils3 = "ExamplePlayerUid0002-???";
-            //make sure this block of code DOESNT interfere with anything as the init is used for ALL players and ALL missions anyway
-            if (playerIn.PlayerUID.Equals(coder) || playerIn.PlayerUID.Equals(devutils3))
-            {
-                //TextOnly Vars Quick reset
-                playerIn.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", false);
-                playerIn.WatchedAttributes.SetInt(CurrentManaTextOnly, 0);
-                playerIn.WatchedAttributes.SetInt("entitybehavior-resource-playermaxmana_rm", 0);
-                playerIn.WatchedAttributes.SetInt("entitybehavior-resource-researchedmaxmana_rm", 0);
-                playerIn.WatchedAttributes.SetFloat("entitybehavior-resource-currentexptonextmaxmanalevel_rm", 0);
-                playerIn.WatchedAttributes.SetStringArray("entitybehavior-player-magicalachievements_rm", []);
-                playerIn.WatchedAttributes.SetStringArray("extraResearchedMaxManaTraits", []);
-                // Marks the whole watched tree dirty so every reset value above reaches the client
-                // in one sync.
-                playerIn.WatchedAttributes.MarkAllDirty();
-            }
-        }
         private void SendServerToPlayerMessage(EntityPlayer byEntityIn, string messageIn)
         {
             // Chat can only be sent from the server; on the client this call does nothing.

@@ -130,7 +130,7 @@ namespace dravolor.src.common.entitybehavior
 					// Slow 1 is checked with IsEffectActive, while the flash heals and revive
 					// below use IsTemporaryParticleEffectActive, a separate check on the same
 					// helper.
-					ParticleSystem.TrySpawnParticlesSlow1(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesSlow1(entity.World, entity, final: true);
 				}
 				
 				// FLASH HEAL SPECIALS
@@ -143,14 +143,14 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Flash Heal 1 and 2 are checked independently, so an entity with both spawns
 					// both particle sets on the same tick.
-					ParticleSystem.TrySpawnParticlesFlashHeal1(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesFlashHeal1(entity.World, entity, final: true);
 				}
 				
 				// Flash Heal 2  (Agronar Meraque effect)
 				// as soon as effect is present, and lingers until it is gone
 				if (StatusEffects.IsTemporaryParticleEffectActive(entity, ESpellNames.flashheal2.ToString()))
 				{
-					ParticleSystem.TrySpawnParticlesFlashHeal2(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesFlashHeal2(entity.World, entity, final: true);
 				}
 				
 				
@@ -164,13 +164,13 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Regeneration tiers are separate ifs, not else-if, so having both tiers
 					// active spawns both particle sets.
-					ParticleSystem.TrySpawnParticlesRegeneration1(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesRegeneration1(entity.World, entity, final: true);
 				}
 				
 				// regeneration 2
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.regeneration2.ToString()))
 				{
-					ParticleSystem.TrySpawnParticlesRegeneration2(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesRegeneration2(entity.World, entity, final: true);
 				}
 				
 				// FLASH BUFFS
@@ -183,7 +183,7 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Revive uses the temporary-particle check like the flash heals, not the
 					// persistent-effect check used for regeneration.
-					ParticleSystem.TrySpawnParticlesRevive1(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticlesRevive1(entity.World, entity, final: true);
 				}
 			}
 			else
@@ -224,7 +224,7 @@ namespace dravolor.src.common.entitybehavior
 					// Runs when any one listed neutral effect is active. Because || stops at the
 					// first match, several active neutral buffs still produce a single glow call
 					// per pass.
-					ParticleSystem.TrySpawnParticleGenericBuffNeutral(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticleGenericBuffNeutral(entity.World, entity, final: true);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.lavawalking1.ToString())) // Hearthwall T1
@@ -248,34 +248,34 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Resistance buffs are also in the neutral list above, so Magic Resist T1
 					// alone triggers both the neutral glow and this orb on the same pass. Each
-					// resistance passes its own forcedOrbType, from 0 to 8, and its own colour,
-					// intensity and minimum quantity; forcedAddQuantity is 35 for all of them.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 0, forcedR: 105, forcedG: 60, forcedB: 25,
-					forcedIntensityR: 220, forcedIntensityG: 25, forcedIntensityB: 20,
-					forcedMinQuantity: 15, forcedAddQuantity : 35);
+					// resistance passes its own orb slot (particleTypeIn), from 0 to 8, and its own
+					// colour, colour spread and alpha; rngalphaIn is 35 for all of them.
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 0, redIn: 105, greenIn: 60, blueIn: 25,
+					rngredIn: 220, rnggreenIn: 25, rngblueIn: 20,
+					alphaIn: 15, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistwater1.ToString()) // Rivermage T1
 				 	|| StatusEffects.IsEffectActive(entity, ESpellNames.resistwater2.ToString())) // Rivermage T2
 				{
-					// Same call as the Magic Resist orb, changing only the forced arguments: orb
+					// Same call as the Magic Resist orb, changing only the colour arguments: orb
 					// type 2 with its own colour and quantity values.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 2, forcedR: 0, forcedG: 80, forcedB: 210,
-					forcedIntensityR: 220, forcedIntensityG: 15, forcedIntensityB: 40,
-					forcedMinQuantity: 45, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 2, redIn: 0, greenIn: 80, blueIn: 210,
+					rngredIn: 220, rnggreenIn: 15, rngblueIn: 40,
+					alphaIn: 45, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistearth1.ToString()) // Deepwarden T1
 				 	|| StatusEffects.IsEffectActive(entity, ESpellNames.resistearth2.ToString())) // Deepwarden T2
 				{
 					// Orb type 4. Deepwarden is the only resistance orb passing 100 rather than
-					// 220 for forcedIntensityR.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 4, forcedR: 240, forcedG: 105, forcedB: 15,
-					forcedIntensityR: 100, forcedIntensityG: 15, forcedIntensityB: 30,
-					forcedMinQuantity: 10, forcedAddQuantity : 35);
+					// 220 for rngredIn.
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 4, redIn: 240, greenIn: 105, blueIn: 15,
+					rngredIn: 100, rnggreenIn: 15, rngblueIn: 30,
+					alphaIn: 10, rngalphaIn: 35);
 				}
 				
 			  if (StatusEffects.IsEffectActive(entity, ESpellNames.prosperity1.ToString())) // Prosperity T1
@@ -312,7 +312,7 @@ namespace dravolor.src.common.entitybehavior
 					// Light-category glow, spawned once per pass no matter how many light effects
 					// match. Fire, lightning and nature resistances, and Wings of Passage, also
 					// spawn their own extra particles further down.
-					ParticleSystem.TrySpawnParticleGenericBuffLight(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticleGenericBuffLight(entity.World, entity, final: true);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistfire1.ToString()) // Midsoot T1
@@ -320,20 +320,20 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Midsoot is in the light list, so it gets the light glow plus this orb of
 					// type 1.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 1, forcedR: 235, forcedG: 80, forcedB: 0,
-					forcedIntensityR: 220, forcedIntensityG: 20, forcedIntensityB: 60,
-					forcedMinQuantity: 20, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 1, redIn: 235, greenIn: 80, blueIn: 0,
+					rngredIn: 220, rnggreenIn: 20, rngblueIn: 60,
+					alphaIn: 20, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistlightning1.ToString()) // Daybright T1
 				 	|| StatusEffects.IsEffectActive(entity, ESpellNames.resistlightning2.ToString())) // Daybright
 				{
 					// Orb type 6 for Daybright. Either tier selects the same orb and values.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 6, forcedR: 230, forcedG: 185, forcedB: 0,
-					forcedIntensityR: 220, forcedIntensityG: 26, forcedIntensityB: 45,
-					forcedMinQuantity: 20, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 6, redIn: 230, greenIn: 185, blueIn: 0,
+					rngredIn: 220, rnggreenIn: 26, rngblueIn: 45,
+					alphaIn: 20, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistnature1.ToString()) // Evergreen T1
@@ -341,10 +341,10 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Orb type 7 for Evergreen; it shares its intensity and quantity values with
 					// Midsoot and differs only in orb type and colour.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 7, forcedR: 20, forcedG: 170, forcedB: 20,
-					forcedIntensityR: 220, forcedIntensityG: 20, forcedIntensityB: 60,
-					forcedMinQuantity: 20, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 7, redIn: 20, greenIn: 170, blueIn: 20,
+					rngredIn: 220, rnggreenIn: 20, rngblueIn: 60,
+					alphaIn: 20, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.barrier1.ToString()) // Barrier T1
@@ -356,7 +356,7 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Wings of Passage spawns the light glow above and this wing effect on the
 					// same pass, since fly1 is in both conditions.
-					ParticleSystem.TrySpawnParticleYellowWings(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticleYellowWings(entity.World, entity, final: true);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.featherfall1.ToString())) // Featherfall T1
@@ -388,18 +388,18 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Dark-category glow. One entity can get the neutral, light and dark glows
 					// together if it has buffs from each category.
-					ParticleSystem.TrySpawnParticleGenericBuffDark(entity.World, entity, addSlight: true);
+					ParticleSystem.TrySpawnParticleGenericBuffDark(entity.World, entity, final: true);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistwind1.ToString()) // Stormcloak T1
 				 	|| StatusEffects.IsEffectActive(entity, ESpellNames.resistwind2.ToString())) // Stormcloak
 				{
-					// Orb type 3 for Stormcloak. It has the largest forcedMinQuantity of the
+					// Orb type 3 for Stormcloak. It has the largest alphaIn of the
 					// resistance orbs, 55.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 3, forcedR: 185, forcedG: 185, forcedB: 185,
-					forcedIntensityR: 220, forcedIntensityG: 55, forcedIntensityB: 55,
-					forcedMinQuantity: 55, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 3, redIn: 185, greenIn: 185, blueIn: 185,
+					rngredIn: 220, rnggreenIn: 55, rngblueIn: 55,
+					alphaIn: 55, rngalphaIn: 35);
 				}
 					
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistfrost1.ToString()) // Fimbulwinter T1
@@ -407,20 +407,20 @@ namespace dravolor.src.common.entitybehavior
 				{
 					// Orb type 5 for Fimbulwinter, which is also in the dark list and so spawns
 					// alongside the dark glow.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 5, forcedR: 20, forcedG: 190, forcedB: 225,
-					forcedIntensityR: 220, forcedIntensityG: 20, forcedIntensityB: 45,
-					forcedMinQuantity: 31, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 5, redIn: 20, greenIn: 190, blueIn: 225,
+					rngredIn: 220, rnggreenIn: 20, rngblueIn: 45,
+					alphaIn: 31, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.resistarcane1.ToString()) // Arcane Ward T1
 				 	|| StatusEffects.IsEffectActive(entity, ESpellNames.resistarcane2.ToString())) // Arcane Ward T2
 				{
 					// Orb type 8 for Arcane Ward, the highest orb type passed in this method.
-					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, addSlight: true,
-					forcedOrbType: 8, forcedR: 135, forcedG: 20, forcedB: 215,
-					forcedIntensityR: 220, forcedIntensityG: 45, forcedIntensityB: 30,
-					forcedMinQuantity: 40, forcedAddQuantity : 35);
+					ParticleSystem.TrySpawnParticleResistBuffRotatingOrb(entity.World, entity, final: true,
+					particleTypeIn: 8, redIn: 135, greenIn: 20, blueIn: 215,
+					rngredIn: 220, rnggreenIn: 45, rngblueIn: 30,
+					alphaIn: 40, rngalphaIn: 35);
 				}
 				
 				if (StatusEffects.IsEffectActive(entity, ESpellNames.markofthezephyr1.ToString())) // Mark of the Zephyr T1

@@ -129,7 +129,7 @@ namespace dravolor.src.common.item
                     // and NotHandled, so the hold never begins.
                     if (unlockedPet.Contains(petName))
                     {
-                        playerOut.World.SendPacketPlayerMessage("msg-world-youalreadyhavethisfamiliar");
+                        RMHelpers.SendPacketPlayerMessage(playerOut.World, "msg-world-youalreadyhavethisfamiliar");
 
                         handHandling = EnumHandHandling.NotHandled;
                         return;
@@ -144,7 +144,7 @@ namespace dravolor.src.common.item
                 }
                 else
                 {
-                    playerOut.World.SendPacketPlayerMessage("msg-world-sneaktouse");
+                    RMHelpers.SendPacketPlayerMessage(playerOut.World, "msg-world-sneaktouse");
 
                     handHandling = EnumHandHandling.NotHandled;
                 }
@@ -245,7 +245,7 @@ namespace dravolor.src.common.item
                     // which the tooltip check reads.
                     byPlayer.WatchedAttributes.MarkPathDirty("player-watchedattributes-pet-unlockedpets_rm");
 
-                    byPlayer.World.SendPacketPlayerMessage("msg-world-allpetshavebeenunlocked");
+                    RMHelpers.SendPacketPlayerMessage(byPlayer.World, "msg-world-allpetshavebeenunlocked");
 
                     slot.TakeOut(1);
                     slot.MarkDirty();
@@ -273,7 +273,7 @@ namespace dravolor.src.common.item
                         slot.MarkDirty();
                     }
 
-                    byPlayer.World.SendPacketPlayerMessage("msg-world-youacquiredanewfamiliar");
+                    RMHelpers.SendPacketPlayerMessage(byPlayer.World, "msg-world-youacquiredanewfamiliar");
 
                     // The updated array is written back and marked dirty, so the new familiar
                     // appears in later tooltip and start-of-use checks.

@@ -10,49 +10,6 @@ namespace dravolor.src.common.particle;
 public partial class ParticleSystemRM
 {
 	/// <summary>
-	/// Each effect object is one shared instance. Every Generate call overwrites its settings and
-	/// spawns from it, so any field a method does not set keeps the value from the last call on
-	/// that same instance.
-	/// </summary>
-	public ParticleSpellEffectCustomPoint ParticleSpellEffect_HandBurstPoint1Type1;
-
-	public ParticleSpellEffectCustomPoint ParticleSpellEffect_HandBurstPoint1Type2;
-
-	public ParticleSpellEffectCustomPoint ParticleSpellEffect_HandBurstPoint1Type3;
-
-	public ParticleSpellEffectCustomRing ParticleSpellEffect_AreaOfEffectSuspendedWisps1Type1;
-
-	public ParticleSpellEffectCustomRing ParticleSpellEffect_AreaOfEffectSuspendedWisps1Type2;
-
-	public ParticleSpellEffectCustomRing ParticleSpellEffect_BottomRingTwinkleType1;
-
-	public ParticleSpellEffectCustomRing ParticleSpellEffect_BottomRingTwinkleType2;
-
-	public ParticleSpellEffectCustomAreaDown ParticleSpellEffect_AreaOfEffectDown1Type2;
-
-	public ParticleSpellEffectCustomAreaDown ParticleSpellEffect_AreaOfEffectDown1Type3;
-
-	public ParticleSpellEffectCustomBurst ParticleSpellEffect_Burst1Type1;
-
-	public ParticleSpellEffectCustomBurst ParticleSpellEffect_Burst1Type2;
-
-	public ParticleSpellEffectCustomBurstDown ParticleSpellEffect_BurstDown1Type1;
-
-	public ParticleSpellEffectCustomBurstDown ParticleSpellEffect_BurstDown1Type2;
-
-	/// <summary>
-	/// These are float step counters. Each call adds 1, and they drive both the angle and, for
-	/// wisps, the height.
-	/// </summary>
-	private float counter_AreaOfEffectSuspendedWisps1Type1 { get; set; }
-
-	private float counter_AreaOfEffectSuspendedWisps1Type2 { get; set; }
-
-	private float counter_BottomRingTwinkleType1 { get; set; }
-
-	private float counter_BottomRingTwinkleType2 { get; set; }
-
-	/// <summary>
 	/// This is a downward area effect over the square around the entity, drawn from the Type 2
 	/// instance. Type 3 is identical except for which instance it uses.
 	/// </summary>
@@ -349,23 +306,5 @@ public partial class ParticleSystemRM
 		ParticleSpellEffect_BottomRingTwinkleType2.QuantityModifier = quantityIn;
 		ParticleSpellEffect_BottomRingTwinkleType2.LifeLengthModifier = lifelengthIn;
 		entityIn.World.SpawnParticles(ParticleSpellEffect_BottomRingTwinkleType2);
-	}
-
-	/// <summary>
-	/// This overwrites the vertex flags on every call, so a flag from an earlier spell never
-	/// carries over.
-	/// </summary>
-	private void SetVertexFlag_ParticleSpellEffect(ParticleSpellEffectBase particleIn, int vertexflagIn)
-	{
-		particleIn.VertexFlagsModifier = vertexflagIn;
-	}
-
-	/// <summary>
-	/// This scales the effect's base size. The wisp methods also apply their own size evolution on
-	/// top.
-	/// </summary>
-	private void SetSize_ParticleSpellEffectCustom(ParticleSpellEffectBase particleIn, float sizeIn)
-	{
-		particleIn.SizeModifier = sizeIn;
 	}
 }

@@ -148,9 +148,9 @@ namespace dravolor.src.common.particle
         /// <summary>
         /// Same sphere scatter and sparkle look as SpawnParticleElementalCrystalSparkle, with
         /// identical parameters and values; the two are separate entry points, so a change made to
-        /// one is not picked up by the other.
+        /// one is not picked up by the other. Without a loop count one sparkle is spawned.
         /// </summary>
-        public void SpawnParticleMagicRuneSparkle(IAsyncParticleManager manager, IWorldAccessor worldIn, BlockPos posIn, int rIn, int gIn, int bIn, int aIn, float radiusIn, float yoffsetIn, int loopIn)
+        public void SpawnParticleMagicRuneSparkle(IAsyncParticleManager manager, IWorldAccessor worldIn, BlockPos posIn, int rIn, int gIn, int bIn, int aIn, float radiusIn, float yoffsetIn, int loopIn = 1)
         {
             // Nothing is drawn on the server side.
             if (worldIn.Side.IsServer())

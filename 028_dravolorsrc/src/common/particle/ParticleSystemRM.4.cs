@@ -480,8 +480,9 @@ namespace dravolor.src.common.particle
         /// <summary>
         /// Takes an exact world-space centre as Vec3d instead of a block position, so no 0.5
         /// centring or height lift is added here; the caller's point is the middle of the cloud.
+        /// Without a radius the mana vault's smallest lacrima values (0.15, 0.22) are used.
         /// </summary>
-        public void SpawnParticleEssenceNexusLacrima(IWorldAccessor worldIn, Vec3d centerIn, bool final, string typeIn, float radiusIn, float posYOffsetIn)
+        public void SpawnParticleEssenceNexusLacrima(IWorldAccessor worldIn, Vec3d centerIn, bool final, string typeIn, float radiusIn = 0.15f, float posYOffsetIn = 0.22f)
         {
             if (worldIn.Side.IsServer()) return;
 

@@ -621,17 +621,17 @@ namespace dravolor.src.common.particle
             if (final)
             {
                 // The flash is passed the same base colour and base alpha as the trail, with a
-                // count of 1 and a size multiplier of 1.25.
+                // single loop and a sphere radius of 1.25.
                 TrySpawnSphereCompletionParticlesInner2(
                     worldIn: worldIn,
-                    count: 1,
-                    flash: true,
-                    b: posIn.AsBlockPos,
-                    Rbase: RminBase,
-                    Gbase: GminBase,
-                    Bbase: BminBase,
-                    aBase: alphaMinBase,
-                    sizeMul: 1.25f
+                    maxloopIn: 1,
+                    finishedIn: true,
+                    blockposIn: posIn.AsBlockPos,
+                    rIn: RminBase,
+                    gIn: GminBase,
+                    bIn: BminBase,
+                    aIn: alphaMinBase,
+                    radiusIn: 1.25f
                 );
             }
 	    }
@@ -781,14 +781,14 @@ namespace dravolor.src.common.particle
             {
                 TrySpawnSphereCompletionParticlesInner2(
                     worldIn: worldIn,
-                    count: 1,
-                    flash: true,
-                    b: posIn.AsBlockPos,
-                    Rbase: RminBase,
-                    Gbase: GminBase,
-                    Bbase: BminBase,
-                    aBase: alphaMinBase,
-                    sizeMul: 1.25f
+                    maxloopIn: 1,
+                    finishedIn: true,
+                    blockposIn: posIn.AsBlockPos,
+                    rIn: RminBase,
+                    gIn: GminBase,
+                    bIn: BminBase,
+                    aIn: alphaMinBase,
+                    radiusIn: 1.25f
                 );
             }
 	    }
@@ -936,14 +936,14 @@ namespace dravolor.src.common.particle
             {
                 TrySpawnSphereCompletionParticlesInner2(
                     worldIn: worldIn,
-                    count: 1,
-                    flash: true,
-                    b: posIn.AsBlockPos,
-                    Rbase: RminBase,
-                    Gbase: GminBase,
-                    Bbase: BminBase,
-                    aBase: alphaMinBase,
-                    sizeMul: 1.25f
+                    maxloopIn: 1,
+                    finishedIn: true,
+                    blockposIn: posIn.AsBlockPos,
+                    rIn: RminBase,
+                    gIn: GminBase,
+                    bIn: BminBase,
+                    aIn: alphaMinBase,
+                    radiusIn: 1.25f
                 );
             }
 	    }

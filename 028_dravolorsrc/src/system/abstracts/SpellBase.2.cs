@@ -45,6 +45,16 @@ namespace dravolor.src.system.abstracts
         }
 
         /// <summary>
+        /// Sends two effect packets. The first uses the essence particles with a fixed time of 6,
+        /// and the second uses the given secondary particles for the spell's Duration.
+        /// </summary>
+        protected void RunParticlesForSpellTypeBuff(EntityAgent entityIn, string secondaryspellparticlesIn, string entityplayertoattachtoIn, string specificspellnameIn)
+        {
+            RMHelpers.SendPacketSpellEffectEntityPos(entityIn.World, entityIn.Pos, entityIn.EntityId, (float)6, EssenceType, entityplayertoattachtoIn);
+            RMHelpers.SendPacketSpellEffectEntityPos(entityIn.World, entityIn.Pos, entityIn.EntityId, Duration, secondaryspellparticlesIn, entityplayertoattachtoIn, specificspellnameIn);
+        }
+
+        /// <summary>
         /// Passes only the position, lifetime and particle effect name, together with the caster's
         /// world, on to RMHelpers.SendPacketSpellEffectVec3f.
         /// </summary>

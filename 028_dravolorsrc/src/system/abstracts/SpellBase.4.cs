@@ -464,7 +464,7 @@ namespace dravolor.src.system.abstracts
             behavior?.harvestedStacks?.Foreach(stack => world.SpawnItemEntity(stack.GetNextItemStack(), droppos));
 
             // Play a sound at the block
-            world.PlaySoundAt(behavior?.harvestingSound, Pos, 0, null, pitchVary: true);
+            world.PlaySoundAt(behavior?.harvestingSound, Pos, 0, null, randomizePitch: true);
             // The block is swapped to its empty variant and then marked dirty, along with its
             // block entity, so the change is redrawn and sent out.
             world.BlockAccessor.ExchangeBlock(emptyBlock.BlockId, Pos);

@@ -31,6 +31,14 @@ namespace dravolor.src.system.abstracts
     {
         private sealed partial class ck
         {
+            /// <summary>The state ado reads: the caster, its world, the spell id, the rituals mod system, the caching block accessor and the spell itself.</summary>
+            public EntityPlayer playerIn;
+            public IWorldAccessor worldIn;
+            public string spellidIn;
+            public ModSystemRitualsRM WorldMagic;
+            public ICachingBlockAccessor BlockAccess;
+            public SpellBase adn;
+
             /// <summary>
             /// Runs once per touched block. Most branches end with a return, so each call ends in
             /// at most one ritual. The pedestal branch is the exception: it has no return, so the

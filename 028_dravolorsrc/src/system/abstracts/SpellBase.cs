@@ -187,6 +187,23 @@ namespace dravolor.src.system.abstracts
         }
 
         /// <summary>
+        /// The block a transmutation pulse puts at a marked position; a spell that transmutes
+        /// names it, the base spell names none.
+        /// </summary>
+        public virtual Block SubParticleBlockIDInfo(BlockPos posIn) => null;
+
+        /// <summary>
+        /// A friendly buff target is another player, or a companion bound to the casting player;
+        /// the caster itself is left out, as it takes the buff directly.
+        /// </summary>
+        protected bool EntityMatchesBuffFilterLogic(Entity entityIn, EntityAgent byEntityIn, string casterPlayerUIDIn)
+        {
+            if (entityIn == null || entityIn.EntityId == byEntityIn.EntityId) return false;
+            if (entityIn is EntityPlayer) return true;
+            return entityIn is dravolor.src.common.entity.EntityCompanionRM companion && casterPlayerUIDIn != "" && companion.OwnerPlayerUID == casterPlayerUIDIn;
+        }
+
+        /// <summary>
         /// Uses the same 4.5-block radius and half-block offset as AOEGetFriendlyBuffTargets.
         /// </summary>
         protected Entity[] AOEGetEntityPlayers(EntityAgent byEntityIn)

@@ -35,5 +35,13 @@ public class BuffTimersRM : ABuffTimersRM
 
         this.EffectedPlayerID = effectedplayeridIn;
     }
+
+    /// <summary>
+    /// As above, with the world time (ms) at which the buff runs out.
+    /// </summary>
+    public BuffTimersRM(string idIn, float maxdurationIn, float remainingtimeIn, string effectedplayeridIn, long expirationmsIn) : this(idIn, maxdurationIn, remainingtimeIn, effectedplayeridIn)
+    {
+        this.ExpirationTimeMilliseconds = expirationmsIn;
+    }
     
 }

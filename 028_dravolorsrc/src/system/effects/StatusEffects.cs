@@ -1380,30 +1380,30 @@ namespace dravolor.src.system.effects
             if (effectedEntityIn is EntityPlayer && (effectedEntityIn.World.Side.IsClient()))
             {
                 //Only if it exists in our buff list, do we do this check
-                if (HudPlayerBuffListRM.BuffList.ContainsKey(effectIdIn))
+                if (HudPlayerBuffListRM.Current.BuffList.ContainsKey(effectIdIn))
                 {
                     //If the player/owner trying to remove this is a different player than is still active, then don't remove.
                     //This could happen because our client game player tick is supposed to catch this. I suppose it could happen
                     //if a player is spamming the button multiple times or something.
-                    if (HudPlayerBuffListRM.BuffList[effectIdIn].EffectedPlayerID.Equals((effectedEntityIn as EntityPlayer).PlayerUID))
+                    if (HudPlayerBuffListRM.Current.BuffList[effectIdIn].EffectedPlayerID.Equals((effectedEntityIn as EntityPlayer).PlayerUID))
                     {
                         // Removing the entry first lets the add below restart the timer with the
                         // full duration.
-                        HudPlayerBuffListRM.BuffList.Remove(effectIdIn);
+                        HudPlayerBuffListRM.Current.BuffList.Remove(effectIdIn);
 
                     }
 
                 }
 
                 // Add only when no entry with this id remains, so duplicates are never added.
-                if (!(HudPlayerBuffListRM.BuffList.ContainsKey(effectIdIn)))
+                if (!(HudPlayerBuffListRM.Current.BuffList.ContainsKey(effectIdIn)))
                 {
                     //Only run once
                     //Add to our buff hud list
-                    HudPlayerBuffListRM.BuffList.Add(effectIdIn, new BuffTimersRM(effectIdIn, durationIn, durationIn, (effectedEntityIn as EntityPlayer).PlayerUID));
+                    HudPlayerBuffListRM.Current.BuffList.Add(effectIdIn, new BuffTimersRM(effectIdIn, durationIn, durationIn, (effectedEntityIn as EntityPlayer).PlayerUID));
 
-                    // This flag tells the HUD to persist the list to the player.
-                    HudPlayerBuffListRM.SaveBuffToPlayer = true;
+                    // This tells the HUD to redraw the list.
+                    HudPlayerBuffListRM.Current.MarkBuffHudDirty();
                 }
 
 

@@ -93,16 +93,16 @@ namespace dravolor.src.system.effects
         /// Entry point for applying an effect. It returns without change when a stronger tier or
         /// the enchanted tea variant is already active. Otherwise it removes what the new effect
         /// replaces, records the infinite flag and, for infinite effects, the saved stats, and then
-        /// applies through TryToApplyStats. When isInfiniteIn is true, durationIn is ignored and -1
+        /// applies through TryToApplyStats. When applyAsInfiniteIn is true, durationIn is ignored and -1
         /// is used instead, the sign that TryToApplyStats and the HUD read as infinite.
         /// </summary>
-        public void ApplyStatusEffect(Entity entityIn, Dictionary<string,float> effectStatsIn, string effectCodeIn, float durationIn, string idIn, bool isInfiniteIn = false)
+        public void ApplyStatusEffect(Entity entityIn, Dictionary<string,float> effectStatsIn, string effectCodeIn, float durationIn, string idIn, bool applyAsInfiniteIn = false)
         {
             effectedEntity = entityIn;
             effectedStats = effectStatsIn;
             effectCode = effectCodeIn;
             effectId = idIn;
-            isInfinite = isInfiniteIn;
+            isInfinite = applyAsInfiniteIn;
             float duration = isInfinite ? -1.0f : durationIn;
             string baseEffectId = effectId;
             int requestedTier = 0;

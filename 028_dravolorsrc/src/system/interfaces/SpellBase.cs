@@ -166,7 +166,7 @@ namespace dravolor.src.system.interfaces
 
             // The dictionary indexer throws on an unknown name instead of returning null. The null
             // check only catches a null stored under a key.
-            SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
+            abstracts.SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
             if (spell != null)
             {
                 // When the spell entry is null, the method returns 0 rather than the base
@@ -186,7 +186,7 @@ namespace dravolor.src.system.interfaces
         {
             float modifiedamount = 0f;
 
-            SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
+            abstracts.SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
             if (spell != null)
             {
                 modifiedamount = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(playerIn, spellnameIn);
@@ -204,7 +204,7 @@ namespace dravolor.src.system.interfaces
         {
             float modifiedamount = 0f;
 
-            SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
+            abstracts.SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
             if (spell != null)
             {
                 modifiedamount = SpellcastingModifiersRM.CalculateModifiedSpellAttributeDuration(playerIn, spellnameIn);
@@ -222,7 +222,7 @@ namespace dravolor.src.system.interfaces
         {
             float modifiedamount = 0f;
 
-            SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
+            abstracts.SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
             if (spell != null)
             {
                 modifiedamount = SpellcastingModifiersRM.CalculateModifiedSpellAttributeDamage(playerIn, spellnameIn);
@@ -240,7 +240,7 @@ namespace dravolor.src.system.interfaces
         {
             float modifiedamount = 0f;
 
-            SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
+            abstracts.SpellBase spell = DravoLor.FullSpellDictionary[spellnameIn];
             if (spell != null)
             {
                 modifiedamount = SpellcastingModifiersRM.CalculateModifiedSpellAttributeStats(playerIn, spellnameIn);

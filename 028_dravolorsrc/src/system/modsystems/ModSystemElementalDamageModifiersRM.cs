@@ -235,7 +235,7 @@ namespace dravolor.src.system.modsystems
             {
                 float spellDamageIn = (float)DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()].Damage;
 
-                SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()];
+                abstracts.SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()];
                 if (spellIn != null)
                 {
                     SpellcastingModifierSystemRM spellModifier = new SpellcastingModifierSystemRM();
@@ -277,7 +277,7 @@ namespace dravolor.src.system.modsystems
             {
                 float spellDamageIn = (float)DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()].Damage;
 
-                SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()];
+                abstracts.SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()];
                 if (spellIn != null)
                 {
                     SpellcastingModifierSystemRM spellModifier = new SpellcastingModifierSystemRM();
@@ -565,7 +565,7 @@ namespace dravolor.src.system.modsystems
             {
                 float spellDamageIn = (float)DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()].Damage;
 
-                SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()];
+                abstracts.SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield1.ToString()];
                 if (spellIn != null)
                 {
                     SpellcastingModifierSystemRM spellModifier = new SpellcastingModifierSystemRM();
@@ -602,7 +602,7 @@ namespace dravolor.src.system.modsystems
             {
                 float spellDamageIn = (float)DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()].Damage;
 
-                SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()];
+                abstracts.SpellBase spellIn = DravoLor.FullSpellDictionary[ESpellNames.spikeshield2.ToString()];
                 if (spellIn != null)
                 {
                     SpellcastingModifierSystemRM spellModifier = new SpellcastingModifierSystemRM();

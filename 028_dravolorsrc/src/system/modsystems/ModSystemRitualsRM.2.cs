@@ -8,12 +8,10 @@
  * items, and then grant experience, play effects, spawn the output and unlock an achievement.
  * Except for Stormsong, the checks return false on the client, and the triggers do nothing there.
  */
-using OpenTK.Mathematics;
 using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
 using dravolor.src.common.block.lightsource;
 using dravolor.src.common.item;
-using dravolor.src.common.worldgen;
 using dravolor.src.system.enums;
 using dravolor.src.system.rituals;
 using dravolor.src.system.spells;
@@ -23,7 +21,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
-using Vintagestory.API.Interfaces;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;

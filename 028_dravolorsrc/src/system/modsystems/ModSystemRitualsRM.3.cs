@@ -69,7 +69,7 @@ public partial class ModSystemRitualsRM : ModSystem
             // Collects item entities within 3.5 blocks horizontally and vertically of the block
             // centre whose reagent-name variant equals the requested reagent. An item without that
             // variant fails the match and is not counted.
-            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Variant[packagedreagent.VARIANT_REAGENTNAME] == reagentIn1.ToString());
+            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
             // b sums stack sizes over all matching entities, so reagent split across several
             // dropped stacks still counts toward one total.
             int b = 0;
@@ -191,7 +191,7 @@ public partial class ModSystemRitualsRM : ModSystem
             Block obeliskblock = worldIn.BlockAccessor.GetBlock(blockPos);
             if (obeliskblock.Code.Path.Contains("magicstationobelisk-normal-"))
                 flag1 = true;
-            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Variant[packagedreagent.VARIANT_REAGENTNAME] == reagentIn1.ToString());
+            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
             int b = 0;
             foreach (Entity entity in entityArray1)
             {
@@ -298,7 +298,7 @@ public partial class ModSystemRitualsRM : ModSystem
         { 
             // Item entities within 3.5 blocks of the station centre whose reagent-name variant
             // matches are the reagent pool counted and consumed below.
-            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Variant[packagedreagent.VARIANT_REAGENTNAME] == reagentIn1.ToString());
+            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
             int b = 0;
             foreach (Entity entity in entityArray1)
             {
@@ -389,7 +389,7 @@ public partial class ModSystemRitualsRM : ModSystem
             return false;
         if (posIn != null)
         {
-            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Variant[packagedreagent.VARIANT_REAGENTNAME] == reagentIn1.ToString());
+            var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
             int b = 0;
             foreach (Entity entity in entityArray1)
             {

@@ -124,7 +124,7 @@ namespace dravolor.src.system.modsystems
 
                 RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
                 RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
-                worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, type: EnumSoundType.Weather, volume: 1f, range: 32f, pitch: 0.5f);
+                worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, soundType: EnumSoundType.Weather, volume: 1f, range: 32f, pitch: 0.5f);
 
                 // A single output block is spawned half a block in from the sigil corner and three
                 // quarters up, with no velocity, whatever the batch count.

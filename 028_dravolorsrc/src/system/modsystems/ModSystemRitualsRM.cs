@@ -54,6 +54,17 @@ public partial class ModSystemRitualsRM : ModSystem
     /// <summary>
     /// The base amount of damage done to blocks inside the area of effect, works like TNT.
     /// </summary>
+    /// <summary>
+    /// Positions charged for the next alteration or transmutation pulse. A pulse clears the
+    /// mark of every position it passes (the Remove methods tell whether one was there).
+    /// </summary>
+    public HashSet<BlockPos> AlterChargedOrePositions = new HashSet<BlockPos>();
+    public HashSet<BlockPos> TransmutationChargedOrePositions = new HashSet<BlockPos>();
+
+    public bool RemoveAlterChargedOrePos(BlockPos pos) => AlterChargedOrePositions.Remove(pos);
+
+    public bool RemoveTransmutationChargedOrePos(BlockPos pos) => TransmutationChargedOrePositions.Remove(pos);
+
     public double BlastRadiusDamageBlock { get; set; }
 
     /// <summary>

@@ -10,6 +10,9 @@ namespace dravolor.src.system.modsystems
         /// share one path, hence "unique shaders"), registers it and keeps it in loadedShaders.
         /// A missing asset or a failed compile gives null.
         /// </summary>
+        /// <summary>LoadShaderProgram for renderers that keep their own programs; null before the client system started.</summary>
+        public static IShaderProgram LoadShaderProgram(ICoreClientAPI capi, string path) => capi.ModLoader.GetModSystem<ModSystemShaderRegistryRM>()?.LoadShaderProgram(path);
+
         private IShaderProgram LoadShaderProgram(string path)
         {
             if (loadedShaders.TryGetValue(path, out IShaderProgram known)) return known;

@@ -69,7 +69,7 @@ namespace dravolor.src.system.spells
                     int randomColorP4 = 220;
                     // Fixed values 80, 0, 0 and 220 are passed, so only the block branch varies
                     // from tick to tick.
-                    TrySpawnParticlesEntitySelectionSphere(player, 10, false, 250, position, randomColorP1, randomColorP2, randomColorP3, randomColorP4, randomRemainingQuantity: 120, randomMinQuantity: 1, r2: 20, g2: 35, gravityChance: 0.75f);
+                    TrySpawnParticlesEntitySelectionSphere(player, 10, false, 250, position, randomColorP1, randomColorP2, randomColorP3, randomColorP4, 120, 1, 20, 35, 0.75f);
                 }
                 else if (RayTraceDestinationSelectedBlockPosition(player, Range) != null)
                 {
@@ -140,7 +140,7 @@ namespace dravolor.src.system.spells
                         int randomColorP3 = 20;
                         int randomColorP4 = 220;
                         TrySpawnParticlesEntityCompletionSphere(player, 50, true, position, randomColorP1, randomColorP2, randomColorP3, randomColorP4,
-                            randomRemainingQuantity: 200, randomMinQuantity: 5, r2: 5, g2: 35, gravityChance: 0.3f);
+                            200, 5, 5, 35, 0.3f);
                     }
                 }
                 else

@@ -12,7 +12,6 @@ using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using Vintagestory.GameContent;
 using static Vintagestory.API.Client.CompositeTexture;
-using static Vintagestory.API.Terrain.TerraGenCompatability;
 
 namespace dravolor.src.system.traits
 {

@@ -149,11 +149,11 @@ public static class TerrainGenerationLib
         return (float)(upheaval * noise * 40);
     }
 
-    /// <summary>Ocean map value (0-255) at the column as blocks the land is lowered by (negative lift).</summary>
+    /// <summary>Ocean map value (0-255) at the column as blocks the land is lowered by (a positive displacement, as the salt-water test reads it).</summary>
     public static float CalcOceanDistortion(Mapping.RegionMapCorners oceanMapCorners, MapCoordinate blockInChunk, int chunkSize, int mapSizeY)
     {
         float ocean = LerpCorners(oceanMapCorners, blockInChunk, chunkSize) / 255f;
-        return -ocean * mapSizeY * 0.1f;
+        return ocean * mapSizeY * 0.1f;
     }
 
     public static float GetCoastalOpacity(Mapping.RegionMapCorners coastalMapCorners, MapCoordinate blockInChunk, int chunkSize)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Cairo;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;

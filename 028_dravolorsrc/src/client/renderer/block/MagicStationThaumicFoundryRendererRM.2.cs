@@ -9,48 +9,13 @@ namespace dravolor.src.client.renderer.block
 {
     public partial class MagicStationThaumicFoundryRendererRM : IRenderer, IDisposable
     {
-        ICoreClientAPI capi;
         MeshRef meshref;
-        Matrixf matrixf;
-        BlockPos pos;
-        float counter1 = 0.0f;
-        float counter2 = 0.0f;
-        public static string NAME { get; } = "MagicStationThaumicFoundryRendererRM";
         public IShaderProgram? ShaderMagicStationThaumicFoundryInner { get; private set; }
         public IShaderProgram? ShaderMagicStationThaumicFoundryOuter { get; private set; }
         public IShaderProgram? ShaderMagicStationThaumicFoundryEye { get; private set; }
         EnumRenderStage renderstage { get; set; }
 
-        public double RenderOrder => 0.05;
 
-        public int RenderRange => 100;
-        private float CurrentSize = 0.0f;
-
-        /// <summary>
-        /// Registers itself for the AfterBlit stage and uploads one quad mesh that every draw call
-        /// reuses. Each of the three shaders is loaded once now and again on every ReloadShader
-        /// event.
-        /// </summary>
-        public MagicStationThaumicFoundryRendererRM(ICoreClientAPI capi, BlockPos pos)
-        {
-            this.capi = capi;
-            this.pos = pos;
-            // The starting size, and the value the size grows back to when the tablet is removed.
-            // The per-frame decay in OnRenderFrame only runs while the size is below 21, so this
-            // value must stay under 21.
-            CurrentSize = 20f;
-            renderstage = EnumRenderStage.AfterBlit;
-            this.capi.Event.RegisterRenderer(this, renderstage, "magicstationthaumicfoundryrenderer");
-            MeshData modeldata = QuadMeshUtil.GetQuad();
-            meshref = capi.Render.UploadMesh(modeldata);
-            matrixf = new Matrixf();
-            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryInner;
-            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryOuter;
-            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryEye;
-            LoadShaderMagicStationThaumicFoundryInner();
-            LoadShaderMagicStationThaumicFoundryOuter();
-            LoadShaderMagicStationThaumicFoundryEye();
-        }
 
 
 
@@ -153,15 +118,6 @@ namespace dravolor.src.client.renderer.block
             RenderProjectileMagicStationThaumicFoundryOuter(1.5f + CurrentSize, rgbvecrouter, deltaTime, plrpos, true);
             RenderProjectileMagicStationThaumicFoundryInner(1.25f + CurrentSize, rgbveccrossone111one, deltaTime, plrpos, true);
             activeshader?.Use();
-        }
-
-        /// <summary>
-        /// Unregisters from the same stage used at registration and frees the uploaded quad.
-        /// </summary>
-        public void Dispose()
-        {
-            capi.Event.UnregisterRenderer(this, renderstage);
-            meshref?.Dispose();
         }
 
         private void RenderProjectileMagicStationThaumicFoundryEye(float projectileSize, Vec3f rgbcolorVec, float deltaTime, EntityPos plrPos, bool rotation)

@@ -28,6 +28,10 @@ namespace dravolor.src.common.block.sigil
         public ICoreClientAPI capi;
 
         public ParticleSystemRM ParticlesRM;
+        /// <summary>
+        /// The same particle system, under the name the sigil variants use.
+        /// </summary>
+        public ParticleSystemRM ParticleSystem => ParticlesRM;
 
         public MagicalTraitsRM MeditationInsightDiscovery;
 

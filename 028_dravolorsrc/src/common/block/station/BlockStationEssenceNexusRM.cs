@@ -410,7 +410,7 @@ namespace dravolor.src.common.block.station
                                     spawnparticlevallue = 1;
                                 }
                                 for (int i = 0; i < spawnparticlevallue; i++) {
-                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos, true, ELinkedEssenceProvider.neutral.ToString());
+                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos.ToVec3d().AddCopy(0.5, 0.5, 0.5), true, ELinkedEssenceProvider.neutral.ToString());
                                 }
                             }
                             if (collectibleObject.Code.Path.Contains(ELinkedEssenceProvider.light.ToString())) {
@@ -419,7 +419,7 @@ namespace dravolor.src.common.block.station
                                     spawnparticlevallue = 1;
                                 }
                                 for (int i = 0; i < spawnparticlevallue; i++) {
-                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos, true, ELinkedEssenceProvider.light.ToString());
+                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos.ToVec3d().AddCopy(0.5, 0.5, 0.5), true, ELinkedEssenceProvider.light.ToString());
                                 }
                             }
                             if (collectibleObject.Code.Path.Contains(ELinkedEssenceProvider.dark.ToString())) {
@@ -428,7 +428,7 @@ namespace dravolor.src.common.block.station
                                     spawnparticlevallue = 1;
                                 }
                                 for (int i = 0; i < spawnparticlevallue; i++) {
-                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos, true, ELinkedEssenceProvider.dark.ToString());
+                                    ParticlesRM.SpawnParticleEssenceNexusLacrima(capi.World.Player.Entity.World, pos.ToVec3d().AddCopy(0.5, 0.5, 0.5), true, ELinkedEssenceProvider.dark.ToString());
                                 }
                             }
                         }

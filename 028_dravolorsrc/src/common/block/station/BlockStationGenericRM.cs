@@ -33,6 +33,11 @@ namespace dravolor.src.common.block.station
         /// </summary>
         public ParticleSystemRM ParticlesRM;
 
+        /// <summary>
+        /// the same particle system, under the name the station blocks use
+        /// </summary>
+        public ParticleSystemRM ParticleSystem => ParticlesRM;
+
         //---------------------------- generic custom block fields ------------------------
 
         /// <summary>

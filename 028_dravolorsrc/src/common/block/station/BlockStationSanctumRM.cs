@@ -12,7 +12,6 @@ using System.Linq;
 using Vintagestory.API.Config;
 using Vintagestory.API.Util;
 using System.Text.Json.Serialization;
-using Vintagestory.API.Common.CommandAbbr;
 using dravolor.src.common.blockentity.station;
 
 namespace dravolor.src.common.block.station;

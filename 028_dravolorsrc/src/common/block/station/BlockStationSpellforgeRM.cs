@@ -72,19 +72,19 @@ namespace dravolor.src.common.block.station
             if (player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm") && player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm"))
             {
 
-                dsc.AppendLine(Lang.Get(DravoLorMod.MODID + ":" + "tooltip-block-" + type + "-1"));
+                dsc.AppendLine(Lang.Get(DravoLor.MODID + ":" + "tooltip-block-" + type + "-1"));
                 
             }
             else
             {
                 
-                dsc.AppendLine(Lang.Get(DravoLorMod.MODID + ":" + "msg-world-thisisbeyondyourcomprehension")); 
+                dsc.AppendLine(Lang.Get(DravoLor.MODID + ":" + "msg-world-thisisbeyondyourcomprehension")); 
             }
             
             // Adds a blank separator line before the station marker.
             dsc.AppendLine(Lang.Get("")); 
             
-            dsc.AppendLine(Lang.Get(DravoLorMod.MODID + ":" + "tooltip-block-ismagicstation"));
+            dsc.AppendLine(Lang.Get(DravoLor.MODID + ":" + "tooltip-block-ismagicstation"));
             base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
         }
 

@@ -4,7 +4,6 @@ using dravolor.src.system.enums;
 using dravolor.src.system;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
-using Vintagestory.API.Common.CommandAbbr;
 using Vintagestory.API.Client;
 using Vintagestory.API.Server;
 using Vintagestory.API.Config;
@@ -389,7 +388,7 @@ namespace dravolor.src.common.blockentity.plant
         private void StartCountdownToConvertBackToFlower(float dt)
         {
             if (!CanStartConvertingToFlower) { return; }
-            capi.World.SendPacketSpellEffectBlockPos(Pos, 0.05f, EParticleSpellEffects.rust.ToString());
+            RMHelpers.SendPacketSpellEffectBlockPos(capi.World, Pos, 0.05f, EParticleSpellEffects.rust.ToString());
             if (!(TickerForConvertingToFlower < 10))
             {
                 ConvertBackToFlower();
@@ -419,7 +418,7 @@ namespace dravolor.src.common.blockentity.plant
             // Checked after "-2-", so a path holding both markers is treated as stage 3. For
             // example, a fast stage 2 snow plant becomes riftbloom-permanent-2-slow-rust-snow.
             if (Block.Code.Path.Contains("-3-")) { growth = "3"; }
-            capi.World.SendPacketRiftbloomBlockChange("dravolor:", "riftbloom-permanent-" + growth + "-slow-rust-" + region, Pos.X, Pos.Y, Pos.Z);
+            RMHelpers.SendPacketRiftbloomBlockChange(capi.World, "dravolor:", "riftbloom-permanent-" + growth + "-slow-rust-" + region, Pos.X, Pos.Y, Pos.Z);
         }
         #endregion
         /// <summary>
@@ -474,8 +473,8 @@ namespace dravolor.src.common.blockentity.plant
         {
             if (OldBlockPath == null || OldBlockPath == "")
             { OldBlockPath = "replacewithair"; }
-            capi.World.SendPacketSpellEffectBlockPos(Pos, 2, EParticleSpellEffects.rust.ToString());
-            Api.World.SendPacketRiftBlockChangeToFlower(OldBlockDomain + ":", OldBlockPath, Pos.X, Pos.Y, Pos.Z);
+            RMHelpers.SendPacketSpellEffectBlockPos(capi.World, Pos, 2, EParticleSpellEffects.rust.ToString());
+            RMHelpers.SendPacketRiftBlockChangeToFlower(Api.World, OldBlockDomain + ":", OldBlockPath, Pos.X, Pos.Y, Pos.Z);
         }
     }
 }

@@ -50,6 +50,10 @@ namespace dravolor.src.common.blockentity.station
         /// moment.
         /// </summary>
         protected CollectibleObject nowTesselatingObj;
+        /// <summary>
+        /// The cached shape of the item being tessellated; the texture indexer falls back to its textures.
+        /// </summary>
+        protected Shape kw;
         MeshData mesh;
         private string type;
         private string material;

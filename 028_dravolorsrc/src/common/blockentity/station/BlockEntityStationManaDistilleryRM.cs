@@ -1,6 +1,7 @@
 using dravolor.src.common.block.station;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.common.slot.thaumicfoundry;
 using dravolor.src.system;
 using dravolor.src.system.enums;

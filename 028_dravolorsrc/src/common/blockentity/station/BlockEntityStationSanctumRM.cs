@@ -4,6 +4,7 @@ using dravolor.src.client.dialog.stations;
 using dravolor.src.common.block.station;
 using dravolor.src.common.slot.sanctum;
 using dravolor.src.common.item.tool;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.system;
 using dravolor.src.common.item;
 using Vintagestory.API.Client;

@@ -8,6 +8,7 @@ using dravolor.src.system;
 using dravolor.src.system.abstracts.wipdisabled;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -1434,7 +1435,7 @@ namespace dravolor.src.common.blockentity.station
 
             Rift rift = new Rift()
             {
-                RiftId = (long)RiftSys.NextRiftId,
+                RiftId = RiftSys.NextRiftId,
                 Position = position,
                 Size = size,
                 SpawnedTotalHours = Api.World.Calendar.TotalHours,

@@ -631,7 +631,7 @@ namespace dravolor.src.common.blockentity.utility {
 		/// </summary>
 		/// <param name="world">The world.</param>
 		/// <param name="pos">The position.</param>
-		public void CheckForAttachedRunestoneBlock(int yIn, IWorldAccessor world, BlockPos pos) {
+		public virtual void CheckForAttachedRunestoneBlock(int yIn, IWorldAccessor world, BlockPos pos) {
 
 			// currenttier is only used to copy into CurrentAttachedRunestoneTier. Without a valid
 			// runestone the stored tier drops to 0 and is never raised here. A null pos leaves the

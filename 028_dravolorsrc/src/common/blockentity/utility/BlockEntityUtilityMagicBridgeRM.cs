@@ -43,7 +43,7 @@ namespace dravolor.src.common.blockentity.utility
         /// </summary>
         public override void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc)
         {
-            base.GetBlockInfo(forPlayerAdj: forPlayer, dsc: dsc);
+            base.GetBlockInfo(forPlayer: forPlayer, dsc: dsc);
 
             // A tier of 0 means no runestone is attached, so the block has nothing to build.
             if (this.CurrentAttachedRunestoneTier == 0)

@@ -42,7 +42,7 @@ namespace dravolor.src.common.blockentity.utility
         /// </summary>
         public override void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc)
         {
-            base.GetBlockInfo(forPlayerAdj: forPlayer, dsc: dsc);
+            base.GetBlockInfo(forPlayer: forPlayer, dsc: dsc);
 
             if (this.CurrentAttachedRunestoneTier == 0)
             {

@@ -11,7 +11,7 @@ using Vintagestory.API.Client;
 using dravolor.src.common.block.utility;
 using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
-using Vintagestory.API.Server.Network;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.system;
 
 namespace dravolor.src.common.blockentity.utility

@@ -88,6 +88,12 @@ namespace dravolor.src.common.entity.aitask
         /// Gates the attack: waits out both the previous swing (attackDurationMs since the last
         /// check or attack) and the cooldown before doing any target search.
         /// </summary>
+        /// <summary>The damage one hit deals; companions add their weapon and training to it.</summary>
+        protected virtual float GetEffectiveDamage() => damage;
+
+        /// <summary>The damage tier of one hit.</summary>
+        protected virtual int GetEffectiveDamageTier() => damageTier;
+
         public override bool ShouldExecute()
         {
             long elapsedMilliseconds = entity.World.ElapsedMilliseconds;
@@ -238,13 +244,13 @@ namespace dravolor.src.common.entity.aitask
             bool targetAlive = targetEntity.Alive;
             if (IsMagicDamageType)
             {
-                float dmg = damage;
+                float dmg = GetEffectiveDamage();
                 targetEntity.ReceiveDamage(new ElementalDamageSource()
                 {
                     Source = EnumDamageSource.Entity,
                     SourceEntity = entity,
                     Type = EnumDamageType.Injury,
-                    DamageTier = damageTier,
+                    DamageTier = GetEffectiveDamageTier(),
                     KnockbackStrength = knockbackStrength,
                     ElementalType = MagicDamageType
                 }, dmg * GlobalConstants.CreatureDamageModifier);
@@ -256,9 +262,9 @@ namespace dravolor.src.common.entity.aitask
                     Source = EnumDamageSource.Entity,
                     SourceEntity = entity,
                     Type = damageType,
-                    DamageTier = damageTier,
+                    DamageTier = GetEffectiveDamageTier(),
                     KnockbackStrength = knockbackStrength
-                }, damage * GlobalConstants.CreatureDamageModifier);
+                }, GetEffectiveDamage() * GlobalConstants.CreatureDamageModifier);
             }
 
             // apply stability damage on player hit

@@ -289,7 +289,7 @@ namespace dravolor.src.common.entity.projectile
         public float GetRemainingTime(EntityPlayer playerIn, string spellnameIn)
         {
             float modifiedDuration = SpellcastingModifiersRM.CalculateModifiedSpellAttributeDuration(playerIn, spellnameIn);
-            SpellBase hupass = DravoLor.FullSpellDictionary[spellnameIn];
+            system.abstracts.SpellBase hupass = DravoLor.FullSpellDictionary[spellnameIn];
             float duration = 0;
             if (hupass != null)
             {

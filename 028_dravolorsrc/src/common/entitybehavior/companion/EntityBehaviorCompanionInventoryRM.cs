@@ -49,7 +49,7 @@ public class EntityBehaviorCompanionInventoryRM(Entity entity) : EntityBehaviorC
         // own id. Slot ids 0, 1 and 2 get the right hand, left hand and core slots, and ids 3 to
         // 17 are plain slots.
         CompanionInventory = new InventoryGeneric(18, InventoryClassName + "-" + entity.EntityId, entity.Api,
-            newSlot: (id, self) => {
+            onNewSlot: (id, self) => {
                 return id switch {
                     0 => new ItemSlotRightHandRM(self),
                     1 => new ItemSlotLeftHandRM(self),

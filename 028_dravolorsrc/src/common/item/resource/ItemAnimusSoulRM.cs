@@ -254,21 +254,21 @@ public class ItemAnimusSoulRM : Item
         // Anti Cheat: Still
         if (player.Controls.TriesToMove || player.Controls.Jump)
         {
-            player.ServerToPlayerSendMessage("msg-world-useinterrupted");
+            RMUtilities.ServerToPlayerSendMessage(player, "msg-world-useinterrupted");
             return false;
         }
 
         // Anti Cheat: Sneak
         if (!player.Controls.Sneak)
         {
-            player.ServerToPlayerSendMessage("msg-world-staysneakingtouse");
+            RMUtilities.ServerToPlayerSendMessage(player, "msg-world-staysneakingtouse");
             return false;
         }
 
         // Anti Cheat: Lost rift
         if (!IsPlayerNearRift(player))
         {
-            player.ServerToPlayerSendMessage("msg-world-useinterrupted");
+            RMUtilities.ServerToPlayerSendMessage(player, "msg-world-useinterrupted");
             return false;
         }
 

@@ -155,7 +155,7 @@ namespace dravolor.src.common.item.resource
             // back to the base item.
             if (HasBool == false || HasBool == true && byEntity.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly, false) == false)
             {
-                byEntity.World.SendPacketPlayerMessage("msg-world-thisisbeyondyourcomprehension");
+                RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-thisisbeyondyourcomprehension");
                 base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling);
                 return;
             }
@@ -167,7 +167,7 @@ namespace dravolor.src.common.item.resource
 
                 if (HasBool1 == false || HasBool1 == true && e.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false) == false)
                 {
-                    e.World.SendPacketPlayerMessage("msg-world-thisisbeyondyourcomprehension");
+                    RMHelpers.SendPacketPlayerMessage(e.World, "msg-world-thisisbeyondyourcomprehension");
                 }
 
                 if (HasBool1 == true && e.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false) == true)
@@ -194,7 +194,7 @@ namespace dravolor.src.common.item.resource
                     // open; without a stored choice the conversion cannot start.
                     if ((slot.Itemstack.Attributes.HasAttribute("itementity-watchedattribute-transmogstone-changetype_rm") == false))
                     {
-                        e.World.SendPacketPlayerMessage("msg-world-noessencecoreselectionmade");
+                        RMHelpers.SendPacketPlayerMessage(e.World, "msg-world-noessencecoreselectionmade");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }
@@ -212,7 +212,7 @@ namespace dravolor.src.common.item.resource
                         {
                             // Reached only when the player is not sneaking and the dialog is
                             // already open.
-                            e.World.SendPacketPlayerMessage("msg-world-sneaktouse");
+                            RMHelpers.SendPacketPlayerMessage(e.World, "msg-world-sneaktouse");
                             handHandling = EnumHandHandling.NotHandled;
                             return;
                         }
@@ -220,7 +220,7 @@ namespace dravolor.src.common.item.resource
 
                     // Other core variants only get a message whose key contains their code path,
                     // e.g. path "p" gives "msg-world-p-holditeminoffhand".
-                    e.World.SendPacketPlayerMessage("msg-world-" + Code.Path + "-holditeminoffhand");
+                    RMHelpers.SendPacketPlayerMessage(e.World, "msg-world-" + Code.Path + "-holditeminoffhand");
                     handHandling = EnumHandHandling.NotHandled;
                     return;
                 }
@@ -243,7 +243,7 @@ namespace dravolor.src.common.item.resource
                 // Moving or jumping at any point during the hold aborts it with a message.
                 if (e.Controls.TriesToMove || e.Controls.Jump)
                 {
-                    e.ServerToPlayerSendMessage("msg-world-useinterrupted");
+                    RMUtilities.ServerToPlayerSendMessage(e, "msg-world-useinterrupted");
                     return false;
                 }
 
@@ -254,7 +254,7 @@ namespace dravolor.src.common.item.resource
                     // Letting go of sneak in the middle of the hold also aborts it.
                     if (e.Controls.Sneak == false)
                     {
-                        e.ServerToPlayerSendMessage("msg-world-staysneakingtouse");
+                        RMUtilities.ServerToPlayerSendMessage(e, "msg-world-staysneakingtouse");
                         return false;
                     }
 
@@ -299,7 +299,7 @@ namespace dravolor.src.common.item.resource
                     // with nothing changed.
                     if ((slot.Itemstack.Attributes.HasAttribute("itementity-watchedattribute-transmogstone-changetype_rm") == false))
                     {
-                        e.ServerToPlayerSendMessage("msg-world-noessencecoreselectionmade");
+                        RMUtilities.ServerToPlayerSendMessage(e, "msg-world-noessencecoreselectionmade");
                         return;
                     }
                     if (secondsUsed < 5f) return;
@@ -344,7 +344,7 @@ namespace dravolor.src.common.item.resource
         public override void OnCollected(ItemStack stack, Entity entity)
         {
             // Runs on every collection and does not call the base method.
-            api.World.SendFromServerPlayerMagicalAchievementUnlock(entity, EAchievementTriggers.achievementelementalattunement.ToString(), true);
+            RMHelpers.SendFromServerPlayerMagicalAchievementUnlock(api.World, entity, EAchievementTriggers.achievementelementalattunement.ToString(), true);
         }
     }
 }

@@ -261,7 +261,7 @@ namespace dravolor.src.common.item.resource
                         {
                             // Particles are only spawned on the client, since the server has
                             // nothing to render them.
-                            this.ParticlesRM.SpawnParticleItemUseStep(byEntity.World, byEntity, true, dryOrWetSource: 4);
+                            this.ParticlesRM.SpawnParticleItemUseStep(byEntity.World, byEntity, true, scrolltierIn: 4);
                         }
                         // Check if held for at least 10 seconds.
                         if (secondsUsed < 10f)

@@ -48,14 +48,14 @@ namespace dravolor.src.common.item.spell
                 // scroll's text.
                 if (!capi.World.Player.Entity.WatchedAttributes.GetBool(DravoLor.ENTITYBEHAVIOR_PLAYER_ISMAGICUNLOCKED))
                 {
-                    dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:msg-world-thisisbeyondyourcomprehension"));
+                    dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:msg-world-thisisbeyondyourcomprehension"));
                     dsc.AppendLine(Lang.Get($" "));
 
                     base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
                     return;
                 }
 
-                dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
+                dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
                 dsc.AppendLine();
             }
 
@@ -86,15 +86,15 @@ namespace dravolor.src.common.item.spell
             string lsPath = outputSlot.Itemstack.Collectible.Code.Path;
             if (lsPath.Contains("-tier1"))
             {
-                this.api.World.SendPacketPlayerMagicalAchievementUnlock(EAchievementTriggers.achievementrunicscroll1.ToString(), true);
+                RMHelpers.SendPacketPlayerMagicalAchievementUnlock(this.api.World, EAchievementTriggers.achievementrunicscroll1.ToString(), true);
             }
             if (lsPath.Contains("-tier2"))
             {
-                this.api.World.SendPacketPlayerMagicalAchievementUnlock(EAchievementTriggers.achievementrunicscroll2.ToString(), true);
+                RMHelpers.SendPacketPlayerMagicalAchievementUnlock(this.api.World, EAchievementTriggers.achievementrunicscroll2.ToString(), true);
             }
             if (lsPath.Contains("-tier3"))
             {
-                this.api.World.SendPacketPlayerMagicalAchievementUnlock(EAchievementTriggers.achievementrunicscroll3.ToString(), true);
+                RMHelpers.SendPacketPlayerMagicalAchievementUnlock(this.api.World, EAchievementTriggers.achievementrunicscroll3.ToString(), true);
             }
 
             // Returning false leaves ingredient consumption to the default crafting handling; this

@@ -3,6 +3,7 @@ using dravolor.src.system;
 using dravolor.src.system.spells;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +19,7 @@ using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 
 #nullable disable
-namespace dravolor.src.common.item.tool
+namespace dravolor.src.common.item.tool.spellcasting
 {
     public class ItemToolBasicWandRM : ItemSoulboundRM
     {
@@ -39,7 +40,7 @@ namespace dravolor.src.common.item.tool
         private int SoulboundManaCostTier2 { get; set; }
         private int SoulboundManaCostTier3 { get; set; }
         public string LeftHandSlotElement { get; set; } = null;
-        private string SpellToCast = ESpellNames.transmutation.ToString();
+        private string SpellToCast = ESpellNames.transmutation1.ToString();
         public ItemToolBasicWandRM()
         {
         }
@@ -318,7 +319,7 @@ namespace dravolor.src.common.item.tool
                 // The timer holds the raw held seconds and is reset to 0 whenever a cast ends.
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, secondsUsed);
 
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStep(secondsUsed, slot, byEntity, blockSel, entitySel);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStep(secondsUsed, slot, byEntity, blockSel, entitySel, false, false, false);
                 float num1 = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
 
                 return true;
@@ -352,7 +353,7 @@ namespace dravolor.src.common.item.tool
                 {
                     RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
                 }
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, false, false, false);
             }
 
             return true;
@@ -396,7 +397,7 @@ namespace dravolor.src.common.item.tool
                 LeftHandSlotElement = EnumMagicElement.none.ToString();
                 // The spell's stop handler runs before reach is restored and before the wand takes
                 // wear.
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, false, false, false, 0);
                 byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                 byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);

@@ -131,7 +131,7 @@ namespace dravolor.src.common.item.tool
                 (byEntity.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) &&
                  !byEntity.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly)))
             {
-                byEntity.World.SendPacketPlayerMessage("msg-world-thisisbeyondyourcomprehension");
+                RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-thisisbeyondyourcomprehension");
                 base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling);
                 return;
             }
@@ -143,7 +143,7 @@ namespace dravolor.src.common.item.tool
 
                 if (!player.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) ||
                     !player.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly))
-                { player.World.SendPacketPlayerMessage("msg-world-thisisbeyondyourcomprehension"); }
+                { RMHelpers.SendPacketPlayerMessage(player.World, "msg-world-thisisbeyondyourcomprehension"); }
 
                 if (player.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) &&
                     player.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly))
@@ -173,14 +173,14 @@ namespace dravolor.src.common.item.tool
                     // refused before it starts.
                     if (!slot.Itemstack.Attributes.HasAttribute("itementity-watchedattribute-transmogstone-changetype_rm"))
                     {
-                        player.World.SendPacketPlayerMessage("msg-world-notransmogstoneselectionmade");
+                        RMHelpers.SendPacketPlayerMessage(player.World, "msg-world-notransmogstoneselectionmade");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }
 
                     if (player.LeftHandItemSlot.Empty)
                     {
-                        player.World.SendPacketPlayerMessage($"msg-world-{Code.Path}-holditeminoffhand");
+                        RMHelpers.SendPacketPlayerMessage(player.World, $"msg-world-{Code.Path}-holditeminoffhand");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }
@@ -189,7 +189,7 @@ namespace dravolor.src.common.item.tool
                     // tools and armour are rejected here.
                     if (!player.LeftHandItemSlot.Itemstack.Collectible.Code.Domain.Equals("dravolor"))
                     {
-                        player.World.SendPacketPlayerMessage($"msg-world-{Code.Path}-holditeminoffhand");
+                        RMHelpers.SendPacketPlayerMessage(player.World, $"msg-world-{Code.Path}-holditeminoffhand");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }
@@ -205,7 +205,7 @@ namespace dravolor.src.common.item.tool
                     player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") ||
                     player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs")))))
                     {
-                        player.World.SendPacketPlayerMessage($"msg-world-{Code.Path}-holditeminoffhand");
+                        RMHelpers.SendPacketPlayerMessage(player.World, $"msg-world-{Code.Path}-holditeminoffhand");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }
@@ -219,7 +219,7 @@ namespace dravolor.src.common.item.tool
                     }
                     else
                     {
-                        player.World.SendPacketPlayerMessage("msg-world-sneaktouse");
+                        RMHelpers.SendPacketPlayerMessage(player.World, "msg-world-sneaktouse");
                         handHandling = EnumHandHandling.NotHandled;
                         return;
                     }

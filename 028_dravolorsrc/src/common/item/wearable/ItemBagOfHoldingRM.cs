@@ -13,7 +13,6 @@ using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
-using dravolor.src.system.entities;
 using dravolor.src.system.spells;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
@@ -47,12 +46,12 @@ namespace dravolor.src.common.item.wearable
             // spawn position.
             this.particlesHeld = new SimpleParticleProperties(
                 minQuantity: 1,
-                addQuantity: 1f,
+                maxQuantity: 1f,
                 color: ColorUtil.ToRgba(50, 220, 220, 220),
                 minPos: new Vec3d(),
-                addPos: new Vec3d(),
+                maxPos: new Vec3d(),
                 minVelocity: new Vec3f(-0.1f, -0.1f, -0.1f),
-                addVelocity: new Vec3f(0.1f, 0.1f, 0.1f),
+                maxVelocity: new Vec3f(0.1f, 0.1f, 0.1f),
                 lifeLength: 1.5f,
                 gravityEffect: 0f,
                 minSize: 0.5f,

@@ -18,7 +18,6 @@ using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
 using dravolor.src.system;
-using dravolor.src.system.entities;
 using dravolor.src.system.spells;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;

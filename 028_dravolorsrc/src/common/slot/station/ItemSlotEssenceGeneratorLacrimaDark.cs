@@ -24,7 +24,7 @@ namespace dravolor.src.common.slot.station
         /// </summary>
         private InventoryBase slotinventory;
 
-        Vintagestory.API.Common.Func<ItemSlot, bool> slotFilter = null;
+        System.Func<ItemSlot, bool> slotFilter = null;
 
         public ItemSlotEssenceGeneratorLacrimaDark(InventoryBase inventoryIn) : base(inventoryIn)
         {
@@ -98,7 +98,7 @@ namespace dravolor.src.common.slot.station
         /// <summary> 
         /// Filter used by CanHold() 
         /// </summary> 
-        public void setFilter(Vintagestory.API.Common.Func<ItemSlot, bool> filter)
+        public void setFilter(System.Func<ItemSlot, bool> filter)
         {
             this.slotFilter = filter;
         }

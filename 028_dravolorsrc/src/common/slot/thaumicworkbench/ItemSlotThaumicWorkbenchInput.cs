@@ -29,7 +29,7 @@ namespace dravolor.src.common.slot.thaumicworkbench
         /// <summary>
         /// Null by default, which means no extra restriction.
         /// </summary>
-        Vintagestory.API.Common.Func<ItemSlot, bool> slotFilter = null;
+        System.Func<ItemSlot, bool> slotFilter = null;
 
         public ItemSlotThaumicWorkbenchInput(InventoryBase inventoryIn) : base(inventoryIn)
         {
@@ -101,7 +101,7 @@ namespace dravolor.src.common.slot.thaumicworkbench
         /// <summary> 
         /// Filter used by CanHold() 
         /// </summary> 
-        public void setFilter(Vintagestory.API.Common.Func<ItemSlot, bool> filter)
+        public void setFilter(System.Func<ItemSlot, bool> filter)
         {
             this.slotFilter = filter;
         }

@@ -1,7 +1,7 @@
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.common.entity.projectile;
@@ -54,7 +54,7 @@ namespace dravolor.src.system.spells.innate {
                     int color_b = 130 + byentityplayer.World.Rand.Next(5);
                     int color_a = 220 + byentityplayer.World.Rand.Next(35);
 
-                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, radius: 50, maxoffset: false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, minquantity: 1, maxquantity: 1, minvelocity: 1, maxvelocity: 35, scale: 1.75f);
+                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, 50, false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, 1, 1, 1, 35, 1.75f);
 
                 }
             }
@@ -64,7 +64,7 @@ namespace dravolor.src.system.spells.innate {
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn) {
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false) {
 
             if (byEntity is EntityPlayer) {
 

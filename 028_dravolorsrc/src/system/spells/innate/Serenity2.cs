@@ -1,7 +1,7 @@
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.common.entity.projectile;
@@ -53,7 +53,7 @@ namespace dravolor.src.system.spells.innate {
 
                     // Radius 75 and scale 2.75 make the tier-2 preview larger than tier 1, which
                     // uses 50 and 1.75.
-                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, radius: 75, maxoffset: false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, minquantity: 1, maxquantity: 1, minvelocity: 1, maxvelocity: 35, scale: 2.75f);
+                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, 75, false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, 1, 1, 1, 35, 2.75f);
 
                 }
             }
@@ -61,7 +61,7 @@ namespace dravolor.src.system.spells.innate {
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn) {
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false) {
 
             if (byEntity is EntityPlayer) {
 

@@ -3,7 +3,7 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using dravolor.src.common.entity.projectile;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 
@@ -48,7 +48,7 @@ namespace dravolor.src.system.spells.innate {
                     int color_b = 0;
                     int color_a = 220;
 
-                    TrySpawnParticlesEntitySelectionSphere(byentityplayer, radius: 10, maxoffset: false, particleLifetime: 250.0f, position: spawnposition, color_r, color_g, color_b, color_a, minquantity: 120, maxquantity: 1, minvelocity: 20, maxvelocity: 35, scale: 0.75f);
+                    TrySpawnParticlesEntitySelectionSphere(byentityplayer, 10, false, 250.0f, spawnposition, color_r, color_g, color_b, color_a, 120, 1, 20, 35, 0.75f);
 
                 } else if ( RayTraceDestinationSelectedBlockPosition(byentityplayer, Range) != null) {
                                         
@@ -61,7 +61,7 @@ namespace dravolor.src.system.spells.innate {
                     int color_b = 210 + byentityplayer.World.Rand.Next(40);
                     int color_a = 220 + byentityplayer.World.Rand.Next(35);
 
-                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, radius: 10, maxoffset: false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, minquantity: 1, maxquantity: 1, minvelocity: 1, maxvelocity: 35, scale: 0.75f);
+                    TrySpawnParticlesBlockPosSelectionSphere(byentityplayer, 10, false, spawnposition.AsBlockPos, color_r, color_g, color_b, color_a, 1, 1, 1, 35, 0.75f);
 
                 }
             }
@@ -69,7 +69,7 @@ namespace dravolor.src.system.spells.innate {
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn) {
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false) {
 
             if (byEntity is EntityPlayer) {
 
@@ -122,7 +122,7 @@ namespace dravolor.src.system.spells.innate {
                         int color_b = 20;
                         int color_a = 220;
 
-                        TrySpawnParticlesEntityCompletionSphere(byentityplayer, particleLifetime: 50, ignoredarkness: true, position: spawnposition, color_r, color_g, color_b, color_a, 200, minquantity: 5 , maxquantity: 5, minvelocity: 35, scale: 0.3f);
+                        TrySpawnParticlesEntityCompletionSphere(byentityplayer, 50, true, spawnposition, color_r, color_g, color_b, color_a, 200, 5 , 5, 35, 0.3f);
 
                     }
                     

@@ -106,7 +106,7 @@ namespace dravolor.src.common.block.station.extra
             // The last code part is passed so the particle style follows the block variant. This
             // runs on the async particle thread, so the spawn helper must not touch unsynchronised
             // game state.
-            ParticlesRM.SpawnParticleDuplicationArray(manager, api.World, pos, doAOEParticles: true, LastCodePart());
+            ParticlesRM.SpawnParticleDuplicationArray(manager, api.World, pos, final: true, LastCodePart());
 
             base.OnAsyncClientParticleTick(manager, pos, windAffectednessAtPos, secondsTicking);
         }

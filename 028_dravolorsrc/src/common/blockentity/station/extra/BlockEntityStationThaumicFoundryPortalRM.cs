@@ -23,7 +23,6 @@ using Vintagestory.GameContent;
 using Vintagestory.API.Client;
 using Vintagestory.API.Config;
 using Vintagestory.API.Util;
-using Vintagestory.API.Server.Network;
 using dravolor.src.common.item;
 using static dravolor.src.common.item.tool.spellcasting.ItemToolStaffRM;
 
@@ -35,7 +34,7 @@ namespace dravolor.src.common.blockentity.station.extra
         /// <summary>
         /// Null when the block has no animatable behavior, so every use must check for null.
         /// </summary>
-        public BEBehaviorAnimatable? animUtil => GetBehavior<BEBehaviorAnimatable>()?.animUtil;
+        public BlockEntityAnimationUtil? animUtil => GetBehavior<BEBehaviorAnimatable>()?.animUtil;
         /// <summary>
         /// Position of the connected core, or null when none is known. GetBlockInfo and
         /// OnBlockBroken do nothing core-related while it is null.

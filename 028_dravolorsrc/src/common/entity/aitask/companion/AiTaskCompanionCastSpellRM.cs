@@ -22,6 +22,9 @@ namespace dravolor.src.common.entity.aitask.companion
         public static string NAME { get; } = "AiTaskCompanionCastSpellRM";
 
         private readonly string SpellName;
+        /// <summary>The spell is cast straight on its target, so it gets no block or entity selection.</summary>
+        private BlockSelection blockSel;
+        private EntitySelection entitySel;
         private readonly float CastRadius;
         private readonly float VerticalRange;
         private readonly int DurationMs;

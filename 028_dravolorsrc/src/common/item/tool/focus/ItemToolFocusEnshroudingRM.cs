@@ -31,7 +31,7 @@ namespace dravolor.src.common.item.tool.focus
             // FirstCodePart(2) takes the third, so a code a-b-c yields the key parts a and c.
             string GalvelioItemType = inSlot.Itemstack.Collectible.FirstCodePart();
             string GalvelioItemTyperank = inSlot.Itemstack.Collectible.FirstCodePart(2);
-            dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
+            dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
             dsc.AppendLine("");
             base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
         }

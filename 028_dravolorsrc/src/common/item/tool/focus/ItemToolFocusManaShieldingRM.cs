@@ -41,7 +41,7 @@ namespace dravolor.src.common.item.tool.focus
 
                 if (!capi.World.Player.Entity.WatchedAttributes.GetBool(DravoLor.ENTITYBEHAVIOR_PLAYER_ISMAGICUNLOCKED))
                 {
-                    dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:msg-world-thisisbeyondyourcomprehension"));
+                    dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:msg-world-thisisbeyondyourcomprehension"));
                     dsc.AppendLine(Lang.Get($" "));
 
                     base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
@@ -51,7 +51,7 @@ namespace dravolor.src.common.item.tool.focus
                 }
             }
 
-            dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
+            dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
             dsc.AppendLine("");
 
             base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);

@@ -38,7 +38,7 @@ namespace dravolor.src.common.item.tool.focus
         {
             string GalvelioItemType = inSlot.Itemstack.Collectible.FirstCodePart();
             string GalvelioItemTyperank = inSlot.Itemstack.Collectible.FirstCodePart(2);
-            dsc.AppendLine(Lang.Get($"{ConfigLoader.CODE_MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
+            dsc.AppendLine(Lang.Get($"{DravoLor.MODID}:tooltip-item-{GalvelioItemType}-{GalvelioItemTyperank}-1"));
             dsc.AppendLine("");
 
             base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);

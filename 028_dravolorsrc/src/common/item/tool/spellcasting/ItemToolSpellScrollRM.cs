@@ -631,7 +631,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // gets the same message and no cast state is touched.
             if (!byEntity.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) || (byEntity.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) && !byEntity.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly, false)))
             {
-                byEntity.World.SendPacketPlayerMessage("msg-world-thisisbeyondyourcomprehension");
+                RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-thisisbeyondyourcomprehension");
                 base.OnHeldInteractStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling);
                 return;
             }
@@ -647,15 +647,15 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
         {
             EntityPlayer player = (EntityPlayer)byEntity;
 
-            if (player.IsEffectActive(ESpellNames.globalcooldown.ToString()))
+            if (StatusEffects.IsEffectActive(player, ESpellNames.globalcooldown.ToString()))
             {
                 return;
             }
 
             // Silence sends a message and ends the start without changing any cast state.
-            if (player.IsEffectActive(ESpellNames.silence.ToString()))
+            if (StatusEffects.IsEffectActive(player, ESpellNames.silence.ToString()))
             {
-                byEntity.World.SendPacketPlayerMessage("msg-world-youaresilenced");
+                RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-youaresilenced");
                 base.OnHeldInteractStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling);
             }
             else
@@ -680,7 +680,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
                     {
                         if (!checkdata.Value)
                         {
-                            byEntity.World.SendPacketPlayerMessage("msg-world-thisspellhasbeendisabled");
+                            RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-thisspellhasbeendisabled");
                             base.OnHeldInteractStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling);
                             return;
                         }
@@ -716,7 +716,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
 
                 // An active recoil effect arms the recoil flag, which OnHeldInteractStep fires
                 // once more than a second has passed.
-                if (player.IsEffectActive(ESpellNames.recoil.ToString()))
+                if (StatusEffects.IsEffectActive(player, ESpellNames.recoil.ToString()))
                 {
                     if (!TryToTriggerDebuffRecoil)
                     {
@@ -776,7 +776,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
                 return true;
             }
 
-            if (player.IsEffectActive(ESpellNames.globalcooldown.ToString()))
+            if (StatusEffects.IsEffectActive(player, ESpellNames.globalcooldown.ToString()))
             {
                 StopChannelingRing(player);
                 return false;
@@ -788,7 +788,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
                 return false;
             }
 
-            if (player.IsEffectActive(ESpellNames.silence.ToString()))
+            if (StatusEffects.IsEffectActive(player, ESpellNames.silence.ToString()))
             {
                 StopChannelingRing(player);
                 return false;
@@ -873,7 +873,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // stopped message.
             if (isCancelFromAction == true && secondsUsed < CALCULATED_CASTTIME)
             {
-                byEntity.World.SendPacketPlayerMessage("msg-world-spellcastingstopped");
+                RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
             }
 
             // A mouse release returns here, before the cleanup below, so the ring, picking range,
@@ -888,7 +888,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // that start on the client.
             if (player.World.Side.IsClient())
             {
-                player.World.SendPacketSpellCastCancelled(player);
+                RMHelpers.SendPacketSpellCastCancelled(player.World, player);
             }
 
             StopChannelingRing(player);

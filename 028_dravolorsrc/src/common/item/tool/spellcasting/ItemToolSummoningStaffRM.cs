@@ -1116,7 +1116,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 #endregion
 
                 //"Helpers" - Universal Callbacks
-                DravoLor.FullSpellDictionary[SpellNameKey].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, false ,false ,false);
+                DravoLor.FullSpellDictionary[SpellNameKey].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, false ,false ,false, 0);
                 // Cleared after OnCastStop so the spell's stop logic still resolves the locked
                 // name.
                 ClearCompanionStaffLockedSpell(cp);

@@ -1,7 +1,7 @@
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using Vintagestory.GameContent;
 
@@ -15,7 +15,7 @@ namespace dravolor.src.system.spells.innate.wipdisabled {
         /// <summary>
         /// The name is a literal string and not the enum value, so Id is that exact text.
         /// </summary>
-        public Familiar() : base("ESpellNames.familiar.ToString()") { 
+        public Familiar() : base("familiar") { 
 
             Tier = 0;
             Acquired = ESpellAcquired.innate.ToString();
@@ -34,7 +34,7 @@ namespace dravolor.src.system.spells.innate.wipdisabled {
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn) {
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false) {
                     
             // Empty body, so casting has no effect beyond the base-class handling.
             if (blockSel?.Block != null) {

@@ -13,7 +13,7 @@ namespace dravolor.src.system.spells.researched.wipdisabled
 {
     public class BeastSense1 : SpellBase
     {
-        public BeastSense1() : base("ESpellNames.beastsense1.ToString()")
+        public BeastSense1() : base("beastsense1")
         {
             Tier = 3;
             EssenceType = ESpellEssenceType.neutral.ToString();

@@ -14,7 +14,7 @@ namespace dravolor.src.system.spells.researched.wipdisabled
 {
     public class ProjectedReturn1 : SpellBase
     {
-        public ProjectedReturn1() : base("ESpellNames.projectedreturn1.ToString()")
+        public ProjectedReturn1() : base(ESpellNames.projectedreturn1.ToString())
         {
             Tier = 3;
             EssenceType = ESpellEssenceType.neutral.ToString();

@@ -164,7 +164,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                         // item dropped depends on the species substring in the code and defaults
                         // to cattail tops; for example, a papyrus reed yields papyrus tops and a
                         // tule reed yields thatch.
-                        var stackIn = new ItemStack(player.World.GetItem(new("game:cattailtops")));
+                        var stackIn = new ItemStack(player.World.GetItem(new AssetLocation("game:cattailtops")));
                         if(block.Code.Path.Contains("-coopersreed-")) stackIn = new ItemStack(player.World.GetItem(new AssetLocation("game:cattailtops")));
                         if(block.Code.Path.Contains("-papyrus-")) stackIn = new ItemStack(player.World.GetItem(new AssetLocation("game:papyrustops")));
                         if(block.Code.Path.Contains("-tule-")) stackIn = new ItemStack(player.World.GetItem(new AssetLocation("game:thatch")));

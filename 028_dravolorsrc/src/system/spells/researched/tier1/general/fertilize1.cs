@@ -1,6 +1,6 @@
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using System.Linq;
 using Vintagestory.API.Datastructures;
@@ -70,7 +70,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
             return false; //prevent infinite animation loops
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             BlockPos pos;
 

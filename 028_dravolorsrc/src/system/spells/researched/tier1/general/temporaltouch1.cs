@@ -116,7 +116,7 @@ public class TemporalTouch1 : SpellBase
             Vec3d target = RayTraceDestination(player, Range);
             // The area uses a radius of 2.5 and the configured cap. target is null when the trace
             // found nothing, but the call is still made; only the visuals below check for null.
-            DamageEntitiesWithArea(player, target, 2.5f, DravoLor.configSpell.TEMPORALTOUCH1_BASE_MAXTARGETS, damageTransform, Element);
+            DamageEntitiesWithArea(player, target, 2.5f, DravoLor.configSpell.TEMPORALTOUCH1_BASE_MAXTARGETS, damageTransform, Element, 0);
 
             //boom sound
             if (player.World.Side == EnumAppSide.Server)

@@ -114,9 +114,9 @@ namespace dravolor.src.system.spells.researched.tier2.alteration
                     StatusEffects, 
                     dic, 
                     targetentity, 
-                    isscrollItemIn: isspellscrollIn,
-                    isInfinite: applyAsInfiniteIn,
-                    iscombatEntry: !isrestoringexistingbuff);
+                    isspellscrollIn,
+                    applyAsInfiniteIn,
+                    !isrestoringexistingbuff);
 
                 // Restores stay silent and free: the sound and the mana cost apply only when the
                 // player actually cast the spell.

@@ -171,9 +171,9 @@ namespace dravolor.src.system.spells.researched.tier2.alteration
                     StatusEffects, 
                     dic,
                     targetentity, 
-                    isscrollItemIn: isspellscrollIn,
-                    isInfinite: applyAsInfiniteIn,
-                    iscombatEntry: !isrestoringexistingbuff);
+                    isspellscrollIn,
+                    applyAsInfiniteIn,
+                    !isrestoringexistingbuff);
 
                 // Sound and mana apply only to a fresh cast; a restore is silent and free.
                 if (isrestoringexistingbuff == false)

@@ -1,7 +1,7 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.particles;
 using System;
 using System.Linq;
@@ -142,7 +142,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
             bool isspellscrollIn,
             bool inprismofmagnificationIn,
             bool inprismofduplicationIn,
-            float durationleftafterlogoutIn
+            float durationleftafterlogoutIn, bool applyAsInfiniteIn = false
         )
         {
             // Only players can cast this; other entities fall through and nothing is spawned or

@@ -1,7 +1,7 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.particles;
 using System;
 using Vintagestory.API.Common;
@@ -67,7 +67,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
             bool isspellscrollIn,
             bool inprismofmagnificationIn,
             bool inprismofduplicationIn,
-            float durationleftafterlogoutIn
+            float durationleftafterlogoutIn, bool applyAsInfiniteIn = false
         )
         {
             // Order of checks: a target is needed, then it must be dead, then it must be within

@@ -1,8 +1,9 @@
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
+using Vintagestory.GameContent;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 
 namespace dravolor.src.system.spells.researched.tier2.conjuration
 {
@@ -58,7 +59,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
         /// button is let go.
         /// </summary>
         public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel,
-                                        bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0)
+                                        bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer)
             {

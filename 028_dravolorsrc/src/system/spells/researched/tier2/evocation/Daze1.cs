@@ -3,7 +3,7 @@ using dravolor.src.system.enums;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
 using Newtonsoft.Json.Linq;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 
 namespace dravolor.src.system.spells.researched.tier2.evocation;
 
@@ -58,7 +58,7 @@ public class Daze1 : SpellBase
     /// and direct contact within Range is also checked. Each failure sends its own message to the
     /// caster.
     /// </summary>
-    public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+    public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
     {
         if (entitySel != null)
         {

@@ -7,13 +7,13 @@
  * player and consumes mana or reports that no target was found. The helper returns at once on the
  * server, so its particles are made only on the client.
  */
-using CombatOverhaul.Integration;
 using ProtoBuf;
 using dravolor.src.common;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System;
 using Vintagestory.API;
 using Vintagestory.API.Client;

@@ -5,7 +5,6 @@
  * works out the remaining duration and hands the status effects to ApplyChangesTypeBuff. A fresh
  * cast also plays the success sound and consumes mana, while a restore does neither.
  */
-using CombatOverhaul.Integration;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
 using ProtoBuf;
@@ -14,6 +13,7 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System;
 using Vintagestory.API;
 using Vintagestory.API.Client;

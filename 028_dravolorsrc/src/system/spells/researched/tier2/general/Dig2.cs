@@ -5,7 +5,6 @@
  * shows a larger particle sphere and finally calls TriggerDigPulse with the traced block, the
  * offset range and the spell Id.
  */
-using CombatOverhaul.Integration;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -97,7 +97,7 @@ public class Fertilize2 : SpellBase
         bool isspellscrollIn,
         bool inprismofmagnificationIn,
         bool inprismofduplicationIn,
-        float durationleftafterlogoutIn)
+        float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
     {
         if (byEntity is EntityPlayer player)
         {
@@ -111,7 +111,7 @@ public class Fertilize2 : SpellBase
             // Nothing can be aimed at, so the cast ends early with no sound and no mana spent.
             if (dest == null)
             {
-                PlayerMessageSpellFailed(byEntity as EntityPlayer, errormessageInputTextAfter: "-noblockselected");
+                PlayerMessageSpellFailed(byEntity as EntityPlayer, "-noblockselected");
                 return;
             }
 
@@ -315,7 +315,7 @@ public class Fertilize2 : SpellBase
             // Shown only when none of the 27 positions was handled.
             if (errormessage)
             {
-                PlayerMessageSpellFailed(byEntity as EntityPlayer, errormessageInputTextAfter: "-wrongblockselected");
+                PlayerMessageSpellFailed(byEntity as EntityPlayer, "-wrongblockselected");
             }
 
             // Play Sounds after every case

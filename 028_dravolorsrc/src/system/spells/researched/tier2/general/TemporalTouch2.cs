@@ -84,7 +84,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
 
                 // The release trace is passed on even when null, with 2.5, the configured
                 // max-target count and the element string as fixed arguments.
-                DamageEntitiesWithArea(byEntity, destination, 2.5f, DravoLor.configSpell.TEMPORALTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
+                DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.TEMPORALTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
 
                 if (player.World.Side == EnumAppSide.Server)
                 {

@@ -1,7 +1,7 @@
 using dravolor.src.common.entity;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -68,7 +68,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
         /// Finishes the cast: harvests every matching block within 2 blocks of the target on each
         /// axis, plays the sound, shows the completion particles and then takes mana.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer)
             {
@@ -84,7 +84,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
 
                 // No block updates and no neighbour updates are scheduled for changes made through
                 // this accessor.
-                ICachingBlockAccessor blockaccessor = player.World.GetCachingBlockAccessor(scheduleBlockUpdates: false, updateNeighbors: false);
+                ICachingBlockAccessor blockaccessor = player.World.GetCachingBlockAccessor(false, false);
 
 
                 // The corners are offset by -2 and +2, so a target at (10,5,10) walks from (8,3,8)
@@ -198,14 +198,14 @@ namespace dravolor.src.system.spells.researched.tier2.general
                             {
                                 // All grass and crop drops spawn half a block above the target
                                 // block, not at the harvested block, and with zero velocity.
-                                player.World.SpawnItemEntity(stack, new(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new(0, 0, 0));
+                                player.World.SpawnItemEntity(stack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
                             }
                             // Next(1, 3) returns 1 or 2, so dry grass drops with a 1 in 2 chance.
                             int dryingrasschance = player.World.Rand.Next(1, 3);
                             if (dryingrasschance <= 1)
                             {
                                 ItemStack dropitemstack = new ItemStack(player.World.GetItem(new AssetLocation("game:drygrass")));
-                                player.World.SpawnItemEntity(dropitemstack, new(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new(0, 0, 0));
+                                player.World.SpawnItemEntity(dropitemstack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
                             }
 
                             // Next(1, 101) returns 1 to 100, so a value of 5 or less gives a 5%
@@ -276,7 +276,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
                                             break;
                                     }
                                     ItemStack dropitemstack = new ItemStack(player.World.GetItem(new AssetLocation("game:seeds-" + cropname)));
-                                    player.World.SpawnItemEntity(dropitemstack, new(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new(0, 0, 0));
+                                    player.World.SpawnItemEntity(dropitemstack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
                                 }
                                 candropseed = false;
                             }
@@ -313,7 +313,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
                             ItemStack[] drops = block.GetDrops(player.World, new BlockPos(x, y, z), player.Player, 1f);
                             foreach (ItemStack stack in drops)
                             {
-                                player.World.SpawnItemEntity(stack, new(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new(0, 0, 0));
+                                player.World.SpawnItemEntity(stack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
 
                             }
                             blockaccessor.BreakBlock(new BlockPos(x, y, z), player.Player, 1f);

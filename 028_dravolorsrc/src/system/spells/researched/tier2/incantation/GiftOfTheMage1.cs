@@ -159,9 +159,9 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
         mcoo.Duration = 180;
 
         // The entity is spawned only after its position, yaw, world, cost and duration are set.
-        _ = byPlayer.World.SpawnEntity((Entity)mcoo);
+        byPlayer.World.SpawnEntity((Entity)mcoo);
 
-        _ = byPlayer.StartAnimation("throw");
+        byPlayer.StartAnimation("throw");
 
         // Scroll casts use the overload that takes the scroll flag. Normal casts pass ManaCost
         // directly.

@@ -10,6 +10,7 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 

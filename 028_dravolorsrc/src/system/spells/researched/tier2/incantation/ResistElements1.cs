@@ -13,11 +13,11 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
-using static dravolor.src.system.functions.ElementalStatusFunctions;
 
 namespace dravolor.src.system.spells.researched.tier2.incantation;
 public class ResistElements1 : SpellBase

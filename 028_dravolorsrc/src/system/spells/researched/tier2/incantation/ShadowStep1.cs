@@ -10,6 +10,7 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -53,8 +54,8 @@ public class ShadowStep1 : SpellBase
             ICachingBlockAccessor blockAccessor = entityplayer.World.GetCachingBlockAccessor(false, false); // Used for faster block operations
             // Only the X and Z of these corners are used. Random.Next excludes its upper bound, so
             // with the player at X 100 and Range 10 the chosen x lies between 90 and 109.
-            BlockPos blockposMin = entityplayer.Pos.AsBlockPos.AddCopy(-Range, 0, -Range);
-            BlockPos blockposMax = entityplayer.Pos.AsBlockPos.AddCopy(Range, 0, Range);
+            BlockPos blockposMin = entityplayer.Pos.AsBlockPos.AddCopy(-(int)Range, 0, -(int)Range);
+            BlockPos blockposMax = entityplayer.Pos.AsBlockPos.AddCopy((int)Range, 0, (int)Range);
             int x = entityplayer.World.Rand.Next(blockposMin.X, blockposMax.X);
             int z = entityplayer.World.Rand.Next(blockposMin.Z, blockposMax.Z);
             // Y is 0 because only the column matters for the rain-map lookup.

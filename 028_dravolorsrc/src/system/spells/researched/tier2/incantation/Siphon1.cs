@@ -1,7 +1,7 @@
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -81,7 +81,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
         /// Resolves the whole spell on release: it checks the target, applies damage and stability
         /// on the server, and takes mana only when the target is alive.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             //server to client judgment attack particle call trigger
             if (byEntity is EntityPlayer)

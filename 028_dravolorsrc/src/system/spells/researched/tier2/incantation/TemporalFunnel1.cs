@@ -73,7 +73,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                     // player-only rule in OnCastStop.
                     if (this.RayTraceDestinationSelectedEntityAgent(owner, this.Range) is EntityPlayer)
                     {
-                        this.TrySpawnParticlesEntitySelectionSphere(owner, maxloopIn: 10, finishedIn: false, radiusIn: 250, blockposIn: destination, rIn: r, gIn: g, bIn: b, aIn: a, randomrIn: 50, randomgIn: 0, randombIn: 50, randomaIn: 35, radiusApplyIn: 0.75f);
+                        this.TrySpawnParticlesEntitySelectionSphere(owner, 10, false, 250, destination, r, g, b, a, 50, 0, 50, 35, 0.75f);
                     }
                 }
             }
@@ -141,14 +141,14 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                                         }
                                         // Mana is spent only after a successful drain. Every
                                         // failure branch leaves the caster's mana untouched.
-                                        ConsumeManaForSpell(player: owner, Id: this.Id, isspellscrollIn: isspellscrollIn);
+                                        ConsumeManaForSpell(owner, this.Id, isspellscrollIn);
                                     }
                                     else
                                     {
                                         // Reached when the caster's stability is below Stats. A
                                         // caster with exactly Stats passes the check and drops to
                                         // 0.
-                                        this.PlayerMessageSpellFailed(player: byEntity as EntityPlayer, reasonIn: "-notenoughstability");
+                                        this.PlayerMessageSpellFailed(byEntity as EntityPlayer, "-notenoughstability");
                                     }
                                 }
                             }
@@ -157,19 +157,19 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                         {
                             // A living target that is not a player, such as a creature, is refused
                             // before any server work is done.
-                            this.PlayerMessageSpellFailed(player: byEntity as EntityPlayer, reasonIn: "-targetisnotaplayer");
+                            this.PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targetisnotaplayer");
                         }
                     }
                     else
                     {
-                        this.PlayerMessageSpellFailed(player: byEntity as EntityPlayer, reasonIn: "-targetisdead");
+                        this.PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targetisdead");
                     }
                 }
                 else
                 {
                     // A missed ray trace at release fails even if a target was marked during the
                     // cast steps.
-                    this.PlayerMessageSpellFailed(player: byEntity as EntityPlayer, reasonIn: "-notargetselected");
+                    this.PlayerMessageSpellFailed(byEntity as EntityPlayer, "-notargetselected");
                 }
             }
         }

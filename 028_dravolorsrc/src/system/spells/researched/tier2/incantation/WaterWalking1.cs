@@ -64,8 +64,8 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                     // Two layers are drawn each tick. This call draws one finished particle on a
                     // wide sphere of radius 25, and the next draws three unfinished ones at radius
                     // 0, all with the same colours and motion settings.
-                    this.TrySpawnParticlesEntitySelectionSphere(owner, maxloopIn: 1, finishedIn: true, radiusIn: 25, blockposIn: destination, rIn: r, gIn: g, bIn: b, aIn: a, randomrIn: 20, randomgIn: 20, randombIn: 10, randomaIn: 35, movespeedxIn: 0.25f, movespeedyIn: 0.14f, movespeedzIn: 0.12f, upwardreversedspeedyIn: 0.25f, gravitystrengthIn: 0.05f, minvelocityyIn: -0.2f);
-                    this.TrySpawnParticlesEntitySelectionSphere(owner, maxloopIn: 3, finishedIn: false, radiusIn: 0, blockposIn: destination, rIn: r, gIn: g, bIn: b, aIn: a, randomrIn: 20, randomgIn: 20, randombIn: 10, randomaIn: 35, movespeedxIn: 0.25f, movespeedyIn: 0.14f, movespeedzIn: 0.12f, upwardreversedspeedyIn: 0.25f, gravitystrengthIn: 0.05f, minvelocityyIn: -0.2f);
+                    this.TrySpawnParticlesEntitySelectionSphere(owner, 1, true, 25, destination, r, g, b, a, 20, 20, 10, 35, 0.25f, 0.14f, 0.12f, 0.25f, 0.05f, -0.2f);
+                    this.TrySpawnParticlesEntitySelectionSphere(owner, 3, false, 0, destination, r, g, b, a, 20, 20, 10, 35, 0.25f, 0.14f, 0.12f, 0.25f, 0.05f, -0.2f);
                 }
             }
             return false;
@@ -107,7 +107,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                 // dic is a field shared between casts, which is why it is cleared just before this
                 // call. Server upkeep particles are requested only for a fresh cast, not for a
                 // restore.
-                this.ApplyChangesTypeBuff(durationleon, statleon: this.StatusEffects, dicin: dic, victim: victim, isspellscrollIn: isspellscrollIn, applyAsInfiniteIn: applyAsInfiniteIn, applyServerMagicUpkeepParticlesIn: !isrestoring);
+                this.ApplyChangesTypeBuff(durationleon, this.StatusEffects, dic, victim, isspellscrollIn, applyAsInfiniteIn, !isrestoring);
 
                 if (isrestoring == false)
                 {
@@ -123,7 +123,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                 {
                     // Runs after the buff is applied and only for a fresh cast. isspellscrollIn is
                     // forwarded so the mana routine can tell a scroll cast from a normal one.
-                    ConsumeManaForSpell(player: player, Id: this.Id, isspellscrollIn: isspellscrollIn);
+                    ConsumeManaForSpell(player, this.Id, isspellscrollIn);
                 }
             }
         }

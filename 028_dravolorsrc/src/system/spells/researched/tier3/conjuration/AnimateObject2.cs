@@ -2,7 +2,7 @@ using dravolor.src.common.entity.familiar;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.common.entitybehavior;
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -59,7 +59,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     float maxdistance = 3.0f;
                     // The sphere radius is maxdistance * 45, so 3.0 gives 135 for the aiming
                     // particle spread.
-                    TrySpawnParticlesEntitySelectionSphere(caster, 2, true, 50, destination, startcolorr, startcolorg, startcolorb, startcolora, 50, 50, 50, maxdistance * 45, range);
+                    TrySpawnParticlesEntitySelectionSphere(caster, 2, true, 50, destination, startcolorr, startcolorg, startcolorb, startcolora, 50, 50, 50, (int)(maxdistance * 45), range);
                 }
             }
             // Returning false here on every step leaves completion to the cast time handled
@@ -68,7 +68,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         }
 
         // Called when cast is completed.
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer caster)
             {

@@ -1,7 +1,7 @@
 using dravolor.src.common.entitybehavior;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
@@ -43,11 +43,11 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         }
 
         // Called when cast is completed.
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer caster)
             {
-                StatusEffects statuseffectsystem = new StatusEffects();
+                StatusEffectsRM statuseffectsystem = new StatusEffectsRM();
                 float durationexisting = GetModifiedDuration(caster, Id);
                 float statsexisting = GetModifiedStats(caster, Id);
                 // The barrier value is read before the buff is reapplied and written back

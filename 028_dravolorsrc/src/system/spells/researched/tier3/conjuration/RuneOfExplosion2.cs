@@ -1,7 +1,7 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -85,9 +85,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     int blue = 30;
                     int alpha = 120;
                     //client
-                    TrySpawnParticlesEntitySelectionSphere(playeriscastingthespell, 1, true, 50, selectedPos, red, green, blue, alpha, 20, 20, 20, 135);
+                    TrySpawnParticlesEntitySelectionSphere(playeriscastingthespell, 1, true, 50, selectedPos, red, green, blue, alpha, 20, 20, 20, 135, 0.25f);
                     // A second, yellow sphere at the same spot, drawn on top of the first.
-                    TrySpawnParticlesEntitySelectionSphere(playeriscastingthespell, 1, true, 50, selectedPos, 210, 210, 000, 20, 20, 20, 100, 135);
+                    TrySpawnParticlesEntitySelectionSphere(playeriscastingthespell, 1, true, 50, selectedPos, 210, 210, 000, 20, 20, 20, 100, 135, 0.25f);
                 }
             }
 
@@ -100,7 +100,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         /// this is where the actual spell is performed.
         /// </summary>
         public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel,
-            bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0)
+            bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0, bool applyAsInfiniteIn = false)
         {
             //server-side
             if (byEntity is EntityPlayer playershadcastedthespell)

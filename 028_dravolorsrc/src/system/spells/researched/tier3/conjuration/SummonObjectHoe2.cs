@@ -1,5 +1,5 @@
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using dravolor.src.common.entity.projectile;
 
@@ -55,10 +55,10 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     int redData = 150; int greenData = 150; int blueData = 150; int alphaData = 120;
 
                     TrySpawnParticlesEntitySelectionSphere(
-                        pectobyEntity, castingparticlestypes: 2, isrelativesphericalspawn: true, scaleIn: 50, spawnpositionIn: vec3dData,
-                        redparticlesIn: redData, greenparticlesIn: greenData, blueparticlesIn: blueData, alphaparticlesIn: alphaData,
-                        changeredIn: 0, changegreenIn: 0, changeblueIn: 0, changealphaIn: 135,
-                        quantitymultiplierIn: 0.25f);
+                        pectobyEntity, 2, true, 50, vec3dData,
+                        redData, greenData, blueData, alphaData,
+                        0, 0, 0, 135,
+                        0.25f);
                 }
             }
 
@@ -67,7 +67,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
         public override void OnCastStop(
             float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel,
-            bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0)
+            bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer)
             {

@@ -2,7 +2,7 @@ using Cairo;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
@@ -75,7 +75,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         }
 
         public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn,
-            bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+            bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             // Custom casting logic.
             if (byEntity is EntityPlayer)

@@ -1,6 +1,6 @@
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -69,7 +69,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         }
 
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
         
 

@@ -3,7 +3,7 @@ using dravolor.src.common.entity.aitask.unique;
 using dravolor.src.common.entitybehavior;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System.Collections.Generic;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -77,7 +77,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
         }
 
         // Run once after successful cast
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             // currentTargets counts every living agent that is reached, even ones with no line of
             // contact or no AI, so blocked creatures still use up some of the six slots.
@@ -90,7 +90,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
 
                 // Candidates are the non-player entities within Range of the caster. The order of
                 // this list decides which six are processed.
-                List<Entity> list = AOEGetAllNonPlayerEntities(player, player.Pos.XYZ, Range);
+                List<Entity> list = new List<Entity>(AOEGetAllNonPlayerEntities(player, player.Pos.XYZ, Range));
 
                 foreach (Entity entity in list)
                 {

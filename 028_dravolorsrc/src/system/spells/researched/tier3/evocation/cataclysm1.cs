@@ -1,11 +1,12 @@
 using System;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
+using Vintagestory.GameContent;
 
 namespace dravolor.src.system.spells.researched.tier3.evocation
 {
@@ -17,7 +18,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
     {
         public Cataclysm1() : base
         (
-            Id: ESpellNames.cataclysm1.ToString()
+            ESpellNames.cataclysm1.ToString()
         )
         {
             Tier=3;
@@ -86,7 +87,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
         /// <summary>
         /// Resolves the blast on release. Only player casters are handled.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel,bool isspellscrollIn,bool inprismofmagnificationIn,bool inprismofduplicationIn,float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel,bool isspellscrollIn,bool inprismofmagnificationIn,bool inprismofduplicationIn,float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if(byEntity is EntityPlayer)
             {

@@ -1,7 +1,7 @@
 using ProtoBuf;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -82,7 +82,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
           BlockSelection blockSel,
           EntitySelection entitySel,
           bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn,
-          float durationleftafterlogoutIn)
+          float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
 
             if (byEntity is EntityPlayer)

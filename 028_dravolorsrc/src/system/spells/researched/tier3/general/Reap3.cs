@@ -12,7 +12,6 @@ using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
-using Vintagestory.API.Math;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
@@ -20,7 +19,6 @@ using dravolor.src.system.enums;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.modsystems;
-using Path = System.IO.Path;
 
 namespace dravolor.src.system.spells.researched.tier3.general
 {
@@ -102,11 +100,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         particlestartsize,
                         particleendsize,
                         maxlife,
-                        r: 5,
-                        r2: 150,
-                        g: 5,
-                        g2: 35,
-                        particlesize: 3.75f
+                        5,
+                        150,
+                        5,
+                        35,
+                        3.75f
                         );
                 }
 
@@ -473,11 +471,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         particlestartsize,
                         particleendsize,
                         maxlife,
-                        r: 5,
-                        r2: 150,
-                        g: 5,
-                        g2: 35,
-                        particlesize: 3.75f
+                        5,
+                        150,
+                        5,
+                        35,
+                        3.75f
                     );
                 }
                 // Deduct mana points here, account for infinite

@@ -15,7 +15,6 @@ using Vintagestory.GameContent;
 using dravolor.src.system.enums;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
-using Path = System.IO.Path;
 
 namespace dravolor.src.system.spells.researched.tier3.general
 {
@@ -90,11 +89,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         particlestartsize,
                         particleendsize,
                         maxlife,
-                        r: 55,
-                        r2: 55,
-                        g: 55,
-                        g2: 135,
-                        particlesize: .75f);
+                        55,
+                        55,
+                        55,
+                        135,
+                        .75f);
                 }
 
                 // The point preview is drawn separately, so an entity target can show both effects
@@ -121,7 +120,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         r2,
                         g,
                         g2,
-                        particlesize: .15f);
+                        .15f);
                 }
             }
 
@@ -181,11 +180,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         particlestartsize,
                         particleendsize,
                         maxlife,
-                        r: 55,
-                        r2: 55,
-                        g: 55,
-                        g2: 35,
-                        particlesize: 6.75f
+                        55,
+                        55,
+                        55,
+                        35,
+                        6.75f
                         );
                 }
                 if (RayTraceDestinationSelectedBlockPosition(playerin, Range) != null)
@@ -199,11 +198,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         particlestartsize,
                         particleendsize,
                         maxlife,
-                        r: 55,
-                        r2: 55,
-                        g: 55,
-                        g2: 35,
-                        particlesize: 6.75f
+                        55,
+                        55,
+                        55,
+                        35,
+                        6.75f
                         );
                 }
                 // Deduct mana points here, account for infinite

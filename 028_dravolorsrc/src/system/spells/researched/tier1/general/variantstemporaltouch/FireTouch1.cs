@@ -13,7 +13,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using VSSurvivalMod.Systems.GlobalTemporalStability;
 
 namespace dravolor.src.system.spells.researched.tier1.general.variantstemporaltouch
 {
@@ -92,7 +91,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                 // now. A null result still goes to DamageEntitiesWithArea; only the particle step
                 // checks for it.
                 var castdestination = RayTraceDestination(player, Range);
-                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.FIRETOUCH1_BASE_MAXTARGETS, moddedDamage, Element);
+                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.FIRETOUCH1_BASE_MAXTARGETS, moddedDamage, Element, 0);
 
                 // Only the server plays the completion sound, so it plays once, at the caster's
                 // position rather than at the target.

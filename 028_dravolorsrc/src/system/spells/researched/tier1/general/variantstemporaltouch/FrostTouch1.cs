@@ -13,7 +13,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using VSSurvivalMod.Systems.GlobalTemporalStability;
 
 namespace dravolor.src.system.spells.researched.tier1.general.variantstemporaltouch
 {
@@ -89,7 +88,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                 var castdestination = RayTraceDestination(player, Range);
                 // Hits at most FROSTTOUCH1_BASE_MAXTARGETS creatures within 2.5 of the aimed
                 // point, each with this spell's frost element.
-                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.FROSTTOUCH1_BASE_MAXTARGETS, moddedDamage, Element);
+                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.FROSTTOUCH1_BASE_MAXTARGETS, moddedDamage, Element, 0);
 
                 if (player.World.Side == EnumAppSide.Server)
                 {

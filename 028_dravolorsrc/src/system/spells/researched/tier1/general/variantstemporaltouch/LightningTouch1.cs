@@ -13,7 +13,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using VSSurvivalMod.Systems.GlobalTemporalStability;
 
 namespace dravolor.src.system.spells.researched.tier1.general.variantstemporaltouch
 {
@@ -88,7 +87,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                 var castdestination = RayTraceDestination(player, Range);
                 // Up to LIGHTNINGTOUCH1_BASE_MAXTARGETS creatures within 2.5 of the aimed point
                 // take moddedDamage as lightning.
-                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.LIGHTNINGTOUCH1_BASE_MAXTARGETS, moddedDamage, Element);
+                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.LIGHTNINGTOUCH1_BASE_MAXTARGETS, moddedDamage, Element, 0);
 
                 // This runs on the server side only and names no dual-call player, so everyone
                 // nearby, the caster included, hears the completion sound once.

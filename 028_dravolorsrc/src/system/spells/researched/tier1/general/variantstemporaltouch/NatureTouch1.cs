@@ -12,7 +12,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using VSSurvivalMod.Systems.GlobalTemporalStability;
 
 namespace dravolor.src.system.spells.researched.tier1.general.variantstemporaltouch
 {
@@ -94,7 +93,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                 var castdestination = RayTraceDestination(player, Range);
                 // moddedDamage is applied as nature damage to at most NATURETOUCH1_BASE_MAXTARGETS
                 // creatures within 2.5 of the traced point. castdestination may be null here.
-                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.NATURETOUCH1_BASE_MAXTARGETS, moddedDamage, Element);
+                DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.NATURETOUCH1_BASE_MAXTARGETS, moddedDamage, Element, 0);
 
                 if (player.World.Side == EnumAppSide.Server)
                 {

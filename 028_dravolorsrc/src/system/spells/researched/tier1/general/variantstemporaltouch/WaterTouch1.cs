@@ -12,7 +12,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.GameContent;
-using VSSurvivalMod.Systems.GlobalTemporalStability;
 
 namespace dravolor.src.system.spells.researched.tier1.general.variantstemporaltouch
 {
@@ -89,7 +88,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
             var castdestination = RayTraceDestination(player, Range);
             // Damages up to WATERTOUCH1_BASE_MAXTARGETS creatures within 2.5 of the traced point
             // with the water element. This call is reached even when the trace is null.
-            DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.WATERTOUCH1_BASE_MAXTARGETS, moddedDamage, Element);
+            DamageEntitiesWithArea(player, castdestination, 2.5f, DravoLor.configSpell.WATERTOUCH1_BASE_MAXTARGETS, moddedDamage, Element, 0);
 
             // Server side only, so the completion sound plays once, at the caster.
             if (player.World.Side == EnumAppSide.Server)

@@ -140,7 +140,7 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                 // Hits at most WINDTOUCH1_BASE_MAXTARGETS creatures within a 2.5-block radius of
                 // the traced point, tagging the damage with the wind element and zero stagger.
                 this.DamageEntitiesWithArea(appliedByPlayerGlideSpell, blockHit, 2.5f, DravoLor.configSpell.WINDTOUCH1_BASE_MAXTARGETS,
-                                                 damageSpell, this.Element, staggerpercent: 0.0f);
+                                                 damageSpell, this.Element, 0.0f);
 
                 // Only the server plays the completion sound, at the caster's position with pitch
                 // 1, range 16 and volume 1.
@@ -170,15 +170,15 @@ namespace dravolor.src.system.spells.researched.tier1.general.variantstemporalto
                                                                 true, 10.0f,
                                                                 blockHit,
                                                                 color_r, color_g, color_b, color_a, color_minred, color_mingreen, color_minblue, color_alpha,
-                                                                sizestart: 0.15f, sizeend: 0.35f, sizevariation: 0.05f,
-                                                                velocitymain: 0.2f, velocityvariation: 0.0f, velocitydifferential: -1.0f);
+                                                                0.15f, 0.35f, 0.05f,
+                                                                0.2f, 0.0f, -1.0f);
 
                     TrySpawnParticlesEntitySelectionSphere(appliedByPlayerGlideSpell, 100,
                                                                 true, -1.0f,
                                                                 blockHit,
                                                                 color_r, color_g, color_b, color_a, color_minred, color_mingreen, color_minblue, color_alpha,
-                                                                sizestart: 1.5f, sizeend: 0.35f, sizevariation: 0.05f,
-                                                                velocitymain: 0.15f, velocityvariation: 0.05f, velocitydifferential: -1.0f);
+                                                                1.5f, 0.35f, 0.05f,
+                                                                0.15f, 0.05f, -1.0f);
                 }
 
                 // Mana is taken last; the spell id and the isspellscrollIn flag are passed on to

@@ -110,7 +110,7 @@ public class EarthTouch1 : SpellBase
             Vec3d target = RayTraceDestination(player, Range);
             // Radius 2.5 and the configured cap bound the hit. If the trace found nothing, target
             // is null; the call still runs, and only the visuals below check for null.
-            DamageEntitiesWithArea(player, target, 2.5f, DravoLor.configSpell.EARTHTOUCH1_BASE_MAXTARGETS, damageTransform, Element);
+            DamageEntitiesWithArea(player, target, 2.5f, DravoLor.configSpell.EARTHTOUCH1_BASE_MAXTARGETS, damageTransform, Element, 0);
 
             //boom sound
             if (player.World.Side == EnumAppSide.Server)

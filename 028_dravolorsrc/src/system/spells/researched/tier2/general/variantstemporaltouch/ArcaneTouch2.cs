@@ -82,7 +82,7 @@ namespace dravolor.src.system.spells.researched.tier2.general.variantstemporalto
                 var destination = RayTraceDestination(player, Range);
 
                 // The destination goes in unchecked; only the particles below test it for null.
-                DamageEntitiesWithArea(byEntity, destination, 2.5f, DravoLor.configSpell.ARCANETOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
+                DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.ARCANETOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
 
                 if (player.World.Side == EnumAppSide.Server)
                 {

@@ -82,7 +82,7 @@ namespace dravolor.src.system.spells.researched.tier2.general.variantstemporalto
 
                 // A null destination is not filtered here; 2.5 and the max-target count are passed
                 // as given, along with the element string.
-                DamageEntitiesWithArea(byEntity, destination, 2.5f, DravoLor.configSpell.EARTHTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
+                DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.EARTHTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
 
                 // Only the server plays the general-school success sound, at the caster's
                 // position.

@@ -82,7 +82,7 @@ namespace dravolor.src.system.spells.researched.tier2.general.variantstemporalto
                 var destination = RayTraceDestination(player, Range);
 
                 // The release trace is passed even if null; only the burst below checks it.
-                DamageEntitiesWithArea(byEntity, destination, 2.5f, DravoLor.configSpell.FIRETOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
+                DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.FIRETOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
 
                 // The success sound plays only on the server side.
                 if (player.World.Side == EnumAppSide.Server)

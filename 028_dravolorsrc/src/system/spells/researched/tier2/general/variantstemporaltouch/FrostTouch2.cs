@@ -84,7 +84,7 @@ namespace dravolor.src.system.spells.researched.tier2.general.variantstemporalto
 
                 // A null release trace is passed straight through; 2.5 and
                 // FROSTTOUCH2_BASE_MAXTARGETS are fixed arguments.
-                DamageEntitiesWithArea(byEntity, destination, 2.5f, DravoLor.configSpell.FROSTTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
+                DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.FROSTTOUCH2_BASE_MAXTARGETS, activeDamage, Element, 0);
 
                 if (player.World.Side == EnumAppSide.Server)
                 {

@@ -87,7 +87,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation.variantsresist
 
                 // The shared dic is emptied first so entries from an earlier cast are not applied
                 // again. Upkeep particles are shown only when this is not a restore.
-                this.ApplyChangesTypeBuff(durationleon, statleon: this.StatusEffects, dicin: dic, victim: victim, isspellscrollIn: isspellscrollIn, applyAsInfiniteIn: applyAsInfiniteIn, applyServerMagicUpkeepParticlesIn: !isrestoring);
+                this.ApplyChangesTypeBuff(durationleon, this.StatusEffects, dic, victim, isspellscrollIn, applyAsInfiniteIn, !isrestoring);
 
                 if (isrestoring == false)
                 {
@@ -103,7 +103,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation.variantsresist
                 {
                     // Charged after the buff is applied, and never on a restore, so logging back
                     // in costs no mana.
-                    ConsumeManaForSpell(player: player, Id: this.Id, isspellscrollIn: isspellscrollIn);
+                    ConsumeManaForSpell(player, this.Id, isspellscrollIn);
                 }
             }
         }

@@ -86,7 +86,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation.variantsresist
                 // dic is shared state, so it is cleared just before use to stop entries from a
                 // previous cast carrying over. Upkeep particles are requested only for a fresh
                 // cast.
-                this.ApplyChangesTypeBuff(durationleon, statleon: this.StatusEffects, dicin: dic, victim: victim, isspellscrollIn: isspellscrollIn, applyAsInfiniteIn: applyAsInfiniteIn, applyServerMagicUpkeepParticlesIn: !isrestoring);
+                this.ApplyChangesTypeBuff(durationleon, this.StatusEffects, dic, victim, isspellscrollIn, applyAsInfiniteIn, !isrestoring);
 
                 if (isrestoring == false)
                 {
@@ -102,7 +102,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation.variantsresist
                 {
                     // Spent after the buff is applied and skipped on a restore, so restoring the
                     // buff after login costs no mana.
-                    ConsumeManaForSpell(player: player, Id: this.Id, isspellscrollIn: isspellscrollIn);
+                    ConsumeManaForSpell(player, this.Id, isspellscrollIn);
                 }
             }
         }

@@ -2,7 +2,7 @@ using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.Server;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using Vintagestory.GameContent;
 using dravolor.src.common.entity.projectile;
 using Vintagestory.API;
@@ -68,7 +68,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
         /// On release, this plays the explosion at the aimed spot, plays the sounds, summons the
         /// weapon entity there and spends the mana, in that order.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer)
             {

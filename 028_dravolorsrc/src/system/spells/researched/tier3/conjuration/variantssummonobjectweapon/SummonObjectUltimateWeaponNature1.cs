@@ -1,7 +1,7 @@
 using System;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
@@ -52,21 +52,21 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 if (RayTraceDestination(player, Range) != null)
                 {
                     Vec3d _targetLocation = RayTraceDestination(player, Range);
-                    EntityParticleEmitterSphere _emitter = TrySpawnParticlesEntitySelectionSphere(
-                         entity: player,
-                         emitterLevel: 2,
-                         lingering: true,
-                         intensity: 100f,
-                         targetLocation: _targetLocation,
-                         rColorStart: 0,
-                         gColorStart: 100,
-                         bColorStart: 0,
-                         aColorStart: 120,
-                         rColorEnd: 30,
-                         gColorEnd: 100,
-                         bColorEnd: 30,
-                         aColorEnd: 135,
-                         visualSizeMultiplier: 0.15f
+                    TrySpawnParticlesEntitySelectionSphere(
+                         player,
+                         2,
+                         true,
+                         100f,
+                         _targetLocation,
+                         0,
+                         100,
+                         0,
+                         120,
+                         30,
+                         100,
+                         30,
+                         135,
+                         0.15f
                      );
                 }
             }
@@ -77,7 +77,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
         /// On release, explosion particles and sounds play, the weapon entity is spawned at the
         /// aimed spot, and mana is consumed last.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer player)
             {

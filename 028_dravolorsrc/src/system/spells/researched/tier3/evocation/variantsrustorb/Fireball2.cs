@@ -6,7 +6,7 @@ using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Config;
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 
 namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
 {
@@ -62,7 +62,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
         /// Fires one orb per call. Only an EntityPlayer can cast; any other entity returns before
         /// any sound, spawn or mana use.
         /// </summary>
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0f)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn = false, bool inprismofmagnificationIn = false, bool inprismofduplicationIn = false, float durationleftafterlogoutIn = 0f, bool applyAsInfiniteIn = false)
         {
             // Startcode: Check if Player is eligible to cast it
             if (byEntity is not EntityPlayer playerEligible) return;

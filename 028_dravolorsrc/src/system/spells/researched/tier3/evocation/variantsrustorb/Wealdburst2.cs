@@ -1,6 +1,6 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using dravolor.src.system.enums.spells;
 using System;
 using Vintagestory.API.Common;
@@ -89,7 +89,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
             bool isspellscrollIn,
             bool inprismofmagnificationIn,
             bool inprismofduplicationIn,
-            float durationleftafterlogoutIn)
+            float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             //if not a player => do nothing
             if (byEntity is not EntityPlayer) return;

@@ -1,7 +1,7 @@
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
@@ -48,14 +48,14 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
 
                     int extraalpha = 135;
 
-                    TrySpawnParticlesEntitySelectionSphere(entityPlayer, range: 2, includesNaturalEnities: true, particlesradiusblocksIn: 100, position: position, red: red, green: green, blue: blue, alpha: alpha, velx: velx, vely: vely, velz: velz, extraalpha: extraalpha, shape: 0.15f);
+                    TrySpawnParticlesEntitySelectionSphere(entityPlayer, 2, true, 100, position, red, green, blue, alpha, velx, vely, velz, extraalpha, 0.15f);
                 }
             }
 
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer entityPlayer)
             {

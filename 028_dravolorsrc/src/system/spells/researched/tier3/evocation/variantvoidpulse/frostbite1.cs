@@ -2,7 +2,7 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -55,13 +55,13 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 // no particles are shown for this step.
                 if (rayTraceResult != null)
                 {
-                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, rndmin: 0, rndmax: 150, r: 180, g: 120, wr: 0, wrrnd: 10, wg: 20, wgrnd: 135);
+                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, 0, 150, 180, 120, 0, 10, 20, 135, 0.15f);
                 }
             }
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer player)
             {

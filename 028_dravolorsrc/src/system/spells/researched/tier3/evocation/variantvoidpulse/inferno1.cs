@@ -2,7 +2,7 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -53,13 +53,13 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 // marker.
                 if (rayTraceResult != null)
                 {
-                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, rndmin: 150, rndmax: 0, r: 0, g: 120, wr: 155, wrrnd: 105, wg: 15, wgrnd: 135);
+                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, 150, 0, 0, 120, 155, 105, 15, 135, 0.15f);
                 }
             }
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer player)
             {

@@ -2,7 +2,7 @@ using dravolor.src.common.blockentity;
 using dravolor.src.common.entity.projectile;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
-using dravolor.src.system.interfaces;
+using dravolor.src.system.abstracts;
 using System;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -58,13 +58,13 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 // A null trace means nothing was hit within Range, and no marker is drawn.
                 if (rayTraceResult != null)
                 {
-                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, rndmin: 150, rndmax: 150, r: 0, g: 120, wr: 35, wrrnd: 35, wg: 0, wgrnd: 135);
+                    TrySpawnParticlesEntitySelectionSphere(player, 2, true, 100, rayTraceResult, 150, 150, 0, 120, 35, 35, 0, 135, 0.15f);
                 }
             }
             return false;
         }
 
-        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
+        public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             if (byEntity is EntityPlayer player)
             {

@@ -14,6 +14,7 @@ using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
+using SpellBase = dravolor.src.system.abstracts.SpellBase;
 
 namespace dravolor.src.system.spells.researched.tier3.general.variantstemporaltouch
 {
@@ -104,49 +105,49 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
                     //ARCANETOUCH PARTICLES STEP
                     this.TrySpawnParticlesEntitySelectionSphere
                     (
-                        pplayerIn: byPlayer, 
-                        pParticleCount: 1,
-                        pBackwards: true,
-                        pForwardOffset: 25f,
-                        pCoords: rayTraceDest,
-                        pColorR: color_r,
-                        pColorG: color_g,
-                        pColorB: color_b,
-                        pColorIntensity: color_intensity,
-                        pMaxQuantitySpawn: 45, 
-                        pQuantityColors: 30,
-                        pMaxQuantityFrames: 40,
-                        pResolution: 35,
-                        pSphereMinRadius: 0.25f,
-                        pSphereMaxRadius: 0.14f,
-                        pSparkLength: 0.12f,
-                        pParticleRadius: 0.25f,
-                        pGravityStrength: 0.05f,
-                        pSpeedStrengthIn: -0.2f
+                        byPlayer, 
+                        1,
+                        true,
+                        25f,
+                        rayTraceDest,
+                        color_r,
+                        color_g,
+                        color_b,
+                        color_intensity,
+                        45, 
+                        30,
+                        40,
+                        35,
+                        0.25f,
+                        0.14f,
+                        0.12f,
+                        0.25f,
+                        0.05f,
+                        -0.2f
                     );
                     
                     //ARCANETOUCH SKULK PARTICLES STEP
                     this.TrySpawnParticlesEntitySelectionSphere
                     (
-                        pplayerIn: byPlayer, 
-                        pParticleCount: 3,
-                        pBackwards: false,
-                        pForwardOffset: 0f,
-                        pCoords: rayTraceDest,
-                        pColorR: color_r,
-                        pColorG: color_g,
-                        pColorB: color_b,
-                        pColorIntensity: color_intensity,
-                        pMaxQuantitySpawn: 45, 
-                        pQuantityColors: 30,
-                        pMaxQuantityFrames: 40,
-                        pResolution: 35,
-                        pSphereMinRadius: 0.25f,
-                        pSphereMaxRadius: 0.14f,
-                        pSparkLength: 0.12f,
-                        pParticleRadius: 0.25f,
-                        pGravityStrength: 0.05f,
-                        pSpeedStrengthIn: -0.2f
+                        byPlayer, 
+                        3,
+                        false,
+                        0f,
+                        rayTraceDest,
+                        color_r,
+                        color_g,
+                        color_b,
+                        color_intensity,
+                        45, 
+                        30,
+                        40,
+                        35,
+                        0.25f,
+                        0.14f,
+                        0.12f,
+                        0.25f,
+                        0.05f,
+                        -0.2f
                     );
                 }
             }
@@ -227,49 +228,49 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
                     //ARCANETOUCH SKULK AMBIENT PARTICLES STEP
                     this.TrySpawnParticlesEntitySelectionSphere
                     (
-                        pplayerIn: byPlayer, 
-                        pParticleCount: 100,
-                        pBackwards: true,
-                        pForwardOffset: 10f,
-                        pCoords: rayTraceDest,
-                        pColorR: color_r,
-                        pColorG: color_g,
-                        pColorB: color_b,
-                        pColorIntensity: color_intensity,
-                        pMaxQuantitySpawn: 45, 
-                        pQuantityColors: 30,
-                        pMaxQuantityFrames: 40,
-                        pResolution: 35,
-                        pSphereMinRadius: 0.15f,
-                        pSphereMaxRadius: 0.35f,
-                        pSparkLength: 0.05f,
-                        pParticleRadius: 0.2f,
-                        pGravityStrength: 0f,
-                        pSpeedStrengthIn: -1f
+                        byPlayer, 
+                        100,
+                        true,
+                        10f,
+                        rayTraceDest,
+                        color_r,
+                        color_g,
+                        color_b,
+                        color_intensity,
+                        45, 
+                        30,
+                        40,
+                        35,
+                        0.15f,
+                        0.35f,
+                        0.05f,
+                        0.2f,
+                        0f,
+                        -1f
                     );
 
                     //ARCANETOUCH SKULK AMBIENT PARTICLES STEP
                     this.TrySpawnParticlesEntitySelectionSphere
                     (
-                        pplayerIn: byPlayer, 
-                        pParticleCount: 100,
-                        pBackwards: true,
-                        pForwardOffset: -1f,
-                        pCoords: rayTraceDest,
-                        pColorR: color_r,
-                        pColorG: color_g,
-                        pColorB: color_b,
-                        pColorIntensity: color_intensity,
-                        pMaxQuantitySpawn: 45, 
-                        pQuantityColors: 30,
-                        pMaxQuantityFrames: 40,
-                        pResolution: 35,
-                        pSphereMinRadius: 1.5f,
-                        pSphereMaxRadius: 0.35f,
-                        pSparkLength: 0.05f,
-                        pParticleRadius: 0.15f,
-                        pGravityStrength: 0.05f,
-                        pSpeedStrengthIn: -1f
+                        byPlayer, 
+                        100,
+                        true,
+                        -1f,
+                        rayTraceDest,
+                        color_r,
+                        color_g,
+                        color_b,
+                        color_intensity,
+                        45, 
+                        30,
+                        40,
+                        35,
+                        1.5f,
+                        0.35f,
+                        0.05f,
+                        0.15f,
+                        0.05f,
+                        -1f
                     );
                 }
                 

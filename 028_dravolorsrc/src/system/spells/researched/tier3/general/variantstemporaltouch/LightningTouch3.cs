@@ -75,7 +75,7 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
                 Vec3d destination = RayTraceDestination(byPlayer, Range);
                 // Hits at most the configured number of targets within 2.5 blocks of the aim
                 // point, tagged with Element ("lightning").
-                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.LIGHTNINGTOUCH3_BASE_MAXTARGETS, damage, Element);
+                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.LIGHTNINGTOUCH3_BASE_MAXTARGETS, damage, Element, 0);
                 if (byPlayer.World.Side == EnumAppSide.Server)
                 {
                     // Played only on the server with no dual-call player and range 16, so every

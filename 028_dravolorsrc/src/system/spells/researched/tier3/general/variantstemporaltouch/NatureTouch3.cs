@@ -72,7 +72,7 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
                 Vec3d destination = RayTraceDestination(byPlayer, Range);
                 // The area is 2.5 blocks around the aim point, the target cap is
                 // NATURETOUCH3_BASE_MAXTARGETS, and Element passes "nature" through to the damage.
-                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.NATURETOUCH3_BASE_MAXTARGETS, damage, Element);
+                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.NATURETOUCH3_BASE_MAXTARGETS, damage, Element, 0);
                 // Gated to the server because the call names no dual-call player; that way each
                 // client hears the completion sound exactly once, at the caster's position.
                 if (byPlayer.World.Side == EnumAppSide.Server)

@@ -73,7 +73,7 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
             Vec3d destination = RayTraceDestination(player, Range);
             // Up to WATERTOUCH3_BASE_MAXTARGETS entities within 2.5 blocks of the aim point take
             // damage of Element "water".
-            DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.WATERTOUCH3_BASE_MAXTARGETS, damage, Element);
+            DamageEntitiesWithArea(player, destination, 2.5f, DravoLor.configSpell.WATERTOUCH3_BASE_MAXTARGETS, damage, Element, 0);
             if (byEntity.World.Side == EnumAppSide.Server)
             {
                 // Played only on the server, with range 16 and no dual-call player, so every

@@ -73,7 +73,7 @@ namespace dravolor.src.system.spells.researched.tier3.general.variantstemporalto
                 Vec3d destination = RayTraceDestination(byPlayer, Range);
                 // Up to WINDTOUCH3_BASE_MAXTARGETS entities within 2.5 blocks of the aim point are
                 // hit, with Element "wind".
-                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.WINDTOUCH3_BASE_MAXTARGETS, damage, Element);
+                DamageEntitiesWithArea(byPlayer, destination, 2.5f, DravoLor.configSpell.WINDTOUCH3_BASE_MAXTARGETS, damage, Element, 0);
                 // Server-only, because with a null dual-call player the server's broadcast already
                 // reaches every nearby client, including the caster, once.
                 if (byPlayer.World.Side == EnumAppSide.Server)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 
-namespace Vintagestory.GameContent
+namespace Vintagestory.API.Client
 {
     /// <summary>Textures of an item shown in a container, by code, placed in the given atlas.</summary>
     public class ContainedTextureSource : ITexPositionSource
