@@ -344,6 +344,7 @@ namespace dravolor.src
             api.RegisterEntity(common.entity.projectile.EntityProjectileSpellRustNovaRM.NAME, typeof(common.entity.projectile.EntityProjectileSpellRustNovaRM));
             api.RegisterEntity(common.entity.projectile.EntityProjectileSpellCorpseExplosionRM.NAME, typeof(common.entity.projectile.EntityProjectileSpellCorpseExplosionRM));
             api.RegisterEntity(common.entity.projectile.EntityProjectileSpellSerenityRM.NAME, typeof(common.entity.projectile.EntityProjectileSpellSerenityRM));
+            api.RegisterEntity(common.entity.projectile.EntityProjectileSpellCleansingLightRM.NAME, typeof(common.entity.projectile.EntityProjectileSpellCleansingLightRM));
             api.RegisterEntity(common.entity.projectile.EntityProjectileSpellMagicMissilesRM.NAME, typeof(common.entity.projectile.EntityProjectileSpellMagicMissilesRM));
 
             // Creatures and companions follow. The companions come in three families, rock golem,
@@ -377,6 +378,7 @@ namespace dravolor.src
 
             //Spell/Non Entity
             api.RegisterEntity(common.entity.projectile.EntitySpellDebug1RM.NAME, typeof(common.entity.projectile.EntitySpellDebug1RM));
+            api.RegisterEntity(common.entity.EntityDummySpellEffectsRM.NAME, typeof(common.entity.EntityDummySpellEffectsRM));
             // Spell effects that exist in the world as objects are registered through
             // RegisterEntity too. To the game they are entities, even though they sit under the
             // projectile namespace.

@@ -63,6 +63,10 @@ public partial class DravoLor : ModSystem
         api.RegisterEntityRendererClass(ShapeEntityRendererSpellSummonLightRM.NAME, typeof(ShapeEntityRendererSpellSummonLightRM));
         api.RegisterEntityRendererClass(ShapeEntityRendererSpellCorpseExplosionRM.NAME, typeof(ShapeEntityRendererSpellCorpseExplosionRM));
         api.RegisterEntityRendererClass(ShapeEntityRendererSpellSerenityRM.NAME, typeof(ShapeEntityRendererSpellSerenityRM));
+        api.RegisterEntityRendererClass(ShapeEntityRendererSpellCleansingLightRM.NAME, typeof(ShapeEntityRendererSpellCleansingLightRM));
+        api.RegisterEntityRendererClass(ShapeEntityRendererSpellRegenerationRM.NAME, typeof(ShapeEntityRendererSpellRegenerationRM));
+        api.RegisterEntityRendererClass(ShapeEntityRendererSpellTransmutationRM.NAME, typeof(ShapeEntityRendererSpellTransmutationRM));
+        api.RegisterEntityRendererClass(ShapeEntityRendererSpellDecomposeObjectRM.NAME, typeof(ShapeEntityRendererSpellDecomposeObjectRM));
         // Station and block-spell renderers live in another namespace, written out in full here,
         // but are still registered as entity renderer classes.
         api.RegisterEntityRendererClass(dravolor.src.client.renderer.block.MagicStationDevouringVoidRendererRM.NAME, typeof(dravolor.src.client.renderer.block.MagicStationDevouringVoidRendererRM));

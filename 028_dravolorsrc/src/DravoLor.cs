@@ -150,11 +150,6 @@ public partial class DravoLor : ModSystem
     /// Stays null until a Harmony instance is assigned elsewhere.
     /// </summary>
     public Harmony? harmony;
-    /// <summary>
-    /// A two-level lookup from a string to a string to a float. It is null until assigned, so reads
-    /// must guard against null.
-    /// </summary>
-    public static Dictionary<string, Dictionary<string, float>>? SpellBuffStats;
     #endregion
     public override void StartPre(ICoreAPI api)
     {

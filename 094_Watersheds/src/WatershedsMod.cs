@@ -112,8 +112,8 @@ namespace Watersheds
             IsBiomesLoaded = AccessTools.TypeByName("Biomes.BiomesModSystem") != null;
 
             // Runs before the compatibility setups below, which are handed this same Harmony
-            // instance.
-            harmony.PatchAll();
+            // instance. The server and client sides start in one process, so only the first patches.
+            if (!Harmony.HasAnyPatches("WatershedsMod")) harmony.PatchAll();
 
             if (IsRiversLoaded)
             {

@@ -3,14 +3,21 @@ using dravolor.src;
 using dravolor.src.client;
 using dravolor.src.client.dialog;
 using dravolor.src.client.dialog.guidebook;
+using dravolor.src.client.dialog.entities.companions;
 using dravolor.src.client.dialog.stations;
+using dravolor.src.common.entity;
+using dravolor.src.common.entity.companion.skeleton;
+using dravolor.src.common.entitybehavior.companion;
+using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.blockentity.station.extra;
 using dravolor.src.common.item;
 using Vintagestory.API.MathTools;
+using dravolor.src.common.item.resource;
 using dravolor.src.common.item.tool;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
 using Vintagestory.Common;
 using Xunit;
 
@@ -91,7 +98,7 @@ namespace Tests.P028
         }
 
         [Fact]
-        public void TransmogStoneDialogListsTheOffhandVariantsAndStoresTheChoiceOnBothSides()
+        public void ItemDialogsOpenFromTheirItemsAndTheTransmogChoiceReachesTheServer()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var sp = host.Join("Mage");
@@ -106,7 +113,8 @@ namespace Tests.P028
                 }
             }
             var stone = host.Client.WorldImpl.AddItem(new ItemToolTransmogStoneRM { Code = new AssetLocation("dravolor", "transmogstone-staff-shape") });
-            me.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            sp.Entity.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            host.SyncWatchedAttributes();
             me.LeftHandItemSlot = new DummySlot(new ItemStack(host.Client.World.GetItem(new AssetLocation("dravolor", "toolstaff-oak"))));
             var stoneSlot = new DummySlot(new ItemStack(stone));
             sp.Entity.RightHandItemSlot = new DummySlot(new ItemStack(host.Server.WorldImpl.AddItem(new ItemToolTransmogStoneRM { Code = stone.Code })));
@@ -123,6 +131,33 @@ namespace Tests.P028
             Assert.Equal("ash", stoneSlot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm"));
             host.Tick(50);
             Assert.Equal("ash", sp.Entity.RightHandItemSlot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm"));
+
+            // The essence core opens its school picker on a plain use, the keystone its lock dialog on a sneaking one.
+            var core = host.Client.WorldImpl.AddItem(new ItemEssenceCoreRM { Code = new AssetLocation("dravolor", "essencecore-light") });
+            me.RightHandItemSlot = new DummySlot(new ItemStack(core));
+            core.OnHeldInteractStart(me.RightHandItemSlot, me, null, null, true, ref handling);
+            Opened<GuiDialogEssenceCoreRM>(host);
+            var keystone = host.Client.WorldImpl.AddItem(new ItemToolKeystoneRM { Code = new AssetLocation("dravolor", "toolkeystone-gateway") });
+            me.Controls.Sneak = true;
+            keystone.OnHeldInteractStart(new DummySlot(new ItemStack(keystone)), me, null, null, true, ref handling);
+            Opened<GuiDialogToolKeystoneRM>(host);
+        }
+
+        static BlockEntity Place(GameHost host, Block block, int x)
+        {
+            var at = new BlockPos(512000 + x, 120, 512000);
+            block.Shape = new CompositeShape();
+            block.Attributes = new Vintagestory.API.Datastructures.JsonObject(Newtonsoft.Json.Linq.JToken.Parse("{}"));
+            host.Client.WorldImpl.AddBlock(block);
+            host.Client.World.BlockAccessor.SetBlock(block.BlockId, at);
+            return host.Client.World.BlockAccessor.GetBlockEntity(at);
+        }
+
+        static T Opened<T>(GameHost host) where T : GuiDialog
+        {
+            var dialog = host.Client.GuiImpl.OpenedGuis.OfType<T>().Single();
+            Assert.All(dialog.Composers.Values, c => Assert.True(c.Composed));
+            return dialog;
         }
 
         [Fact]
@@ -131,27 +166,31 @@ namespace Tests.P028
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             host.Join("Mage");
             var player = host.Client.WorldImpl.Player;
-            var world = host.Client.World;
-            var obeliskAt = new BlockPos(512000, 120, 512000);
-            var portalAt = new BlockPos(512004, 120, 512000);
-            var obelisk = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("dravolor", "obelisk-north"), EntityClass = BlockEntityStationObeliskRM.NAME });
-            var portal = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("dravolor", "thaumicfoundryportal-north"), EntityClass = BlockEntityStationThaumicFoundryPortalRM.NAME, Shape = new CompositeShape() });
-            world.BlockAccessor.SetBlock(obelisk.BlockId, obeliskAt);
-            world.BlockAccessor.SetBlock(portal.BlockId, portalAt);
-            var obeliskBe = (BlockEntityStationObeliskRM)world.BlockAccessor.GetBlockEntity(obeliskAt);
-            var portalBe = (BlockEntityStationThaumicFoundryPortalRM)world.BlockAccessor.GetBlockEntity(portalAt);
+            var click = new BlockSelection();
+            var obelisk = (BlockEntityStationObeliskRM)Place(host, new Block { Code = new AssetLocation("dravolor", "obelisk-north"), EntityClass = BlockEntityStationObeliskRM.NAME }, 0);
 
             // Without unlocked magic the obelisk keeps its window shut.
-            Assert.False(obeliskBe.OnPlayerRightClick(player, new BlockSelection { Position = obeliskAt.Copy() }));
+            Assert.False(obelisk.OnPlayerRightClick(player, click));
             Assert.Empty(host.Client.GuiImpl.OpenedGuis.OfType<GuiDialogStationObeliskRM>());
 
             player.Entity.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
-            Assert.True(obeliskBe.OnPlayerRightClick(player, new BlockSelection { Position = obeliskAt.Copy() }));
-            Assert.True(host.Client.GuiImpl.OpenedGuis.OfType<GuiDialogStationObeliskRM>().Single().SingleComposer.Composed);
+            Assert.True(obelisk.OnPlayerRightClick(player, click));
+            Opened<GuiDialogStationObeliskRM>(host);
+            Assert.True(((BlockEntityStationDevouringVoidRM)Place(host, new Block { Code = new AssetLocation("dravolor", "devouringvoid-north"), EntityClass = BlockEntityStationDevouringVoidRM.NAME }, 4)).OnPlayerRightClick(player, click));
+            Opened<GuiDialogStationDevouringVoidRM>(host);
+            Assert.True(((BlockEntityStationCelestialPrismRM)Place(host, new Block { Code = new AssetLocation("dravolor", "celestialprism-north"), EntityClass = BlockEntityStationCelestialPrismRM.NAME }, 8)).OnPlayerRightClick(player, click));
+            Opened<GuiDialogStationCelestialPrismRM>(host);
+            Assert.True(((BlockEntityStationGatewayPedestalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "gatewaypedestal-north"), EntityClass = BlockEntityStationGatewayPedestalRM.NAME }, 12)).OnPlayerRightClick(player, click));
+            Opened<GuiDialogStationGatewaySystemRM>(host);
 
-            portalBe.OnPlayerRightClick(player, new BlockSelection { Position = portalAt.Copy() });
-            var portalDialog = host.Client.GuiImpl.OpenedGuis.OfType<GuiDialogStationThaumicFoundryPortalRM>().Single();
-            Assert.Equal(16, ((GuiElementItemSlotGrid)portalDialog.SingleComposer.GetElement("portalslots")).inventory.Count);
+            ((BlockEntityStationThaumicFoundryPortalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "thaumicfoundryportal-north"), EntityClass = BlockEntityStationThaumicFoundryPortalRM.NAME }, 16)).OnPlayerRightClick(player, click);
+            var portal = Opened<GuiDialogStationThaumicFoundryPortalRM>(host);
+            Assert.Equal(16, ((GuiElementItemSlotGrid)portal.SingleComposer.GetElement("portalslots")).inventory.Count);
+
+            var sanctum = new BlockStationSanctumRM { Code = new AssetLocation("dravolor", "sanctum-north"), EntityClass = BlockEntityStationSanctumRM.NAME };
+            Place(host, sanctum, 20);
+            Assert.True(sanctum.OnBlockInteractStart(host.Client.World, player, new BlockSelection { Position = new BlockPos(512020, 120, 512000) }));
+            Opened<GuiDialogStationSanctumRM>(host);
         }
 
         [Fact]
@@ -175,6 +214,33 @@ namespace Tests.P028
             var bar = guis.OfType<HudPlayerManaBarRM>().Single();
             Assert.True(bar.IsOpened());
             Assert.Contains(bar.Composers.Values, c => c.Composed && c.GetStatbar("manastatbar") != null);
+        }
+
+        [Fact]
+        public void CompanionInventoryOpensOnlyOnItsOwnersShiftClick()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            host.Join("Owner");
+            var me = host.Client.WorldImpl.Player.Entity;
+            EntityCompanionRM companion = new EntityCompanionSkeletonWardenRM { Code = new AssetLocation("dravolor", "companion-skeleton-warden") };
+            companion.Pos.SetPos(me.Pos.X + 1, me.Pos.Y, me.Pos.Z);
+            host.Client.WorldImpl.SpawnEntity(companion);
+            var inventory = new EntityBehaviorCompanionInventoryRM(companion);
+            companion.AddBehavior(inventory);
+            inventory.Initialize(companion.Properties, null);
+            var handled = EnumHandling.PassThrough;
+            me.Controls.ShiftKey = true;
+
+            // A companion that belongs to someone else keeps its bags shut.
+            companion.WatchedAttributes.SetString("companionownerplayeruid_rm", "someone-else");
+            inventory.OnInteract(me, me.RightHandItemSlot, companion.Pos.XYZ, EnumInteractMode.Interact, ref handled);
+            Assert.Empty(host.Client.GuiImpl.OpenedGuis.OfType<GuiDialogCompanionInventoryRM>());
+
+            companion.WatchedAttributes.SetString("companionownerplayeruid_rm", me.PlayerUID);
+            inventory.OnInteract(me, me.RightHandItemSlot, companion.Pos.XYZ, EnumInteractMode.Interact, ref handled);
+            var dialog = host.Client.GuiImpl.OpenedGuis.OfType<GuiDialogCompanionInventoryRM>().Single();
+            Assert.All(dialog.Composers.Values, c => Assert.True(c.Composed));
+            Assert.Equal(EnumHandling.PreventSubsequent, handled);
         }
     }
 }

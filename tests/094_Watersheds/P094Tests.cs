@@ -23,7 +23,7 @@ namespace Tests.P094
     [Collection("P094")]
     public class P094Tests
     {
-        static GameHost Start() => TestHost.Start(typeof(WatershedsMod), "094_Watersheds");
+        static GameHost Start() => TestHost.Start(typeof(WatershedsMod), "094_Watersheds", P094StreamWorldTests.SmallStreamModel);
 
         [Fact]
         public void WatershedsStartsAndItsMapSystemAloneBuildsTheRegionMaps()
@@ -127,6 +127,7 @@ namespace Tests.P094
         {
             using var host = TestHost.Start(typeof(WatershedsMod), "094_Watersheds", h =>
             {
+                P094StreamWorldTests.SmallStreamModel(h);
                 foreach (var code in new[] { "rock-granite", "water-still-7", "saltwater-still-7", "mantle", "lakeice" })
                     h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", code) });
             });

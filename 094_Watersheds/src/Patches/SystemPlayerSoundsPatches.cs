@@ -62,10 +62,12 @@ namespace Watersheds.Patches
                             continue;
                         }
 
+                        // The game's VolumeMul is recorded as the base before registering fades
+                        // it, so later modulation scales from the game's value rather than
+                        // compounding on itself.
+                        float gameVolume = ambientSound.VolumeMul;
                         StreamSoundManager.RegisterStreamSound(ambientSound, ambientSound.Sound);
-                        // The current VolumeMul is recorded as the base so later modulation scales
-                        // from the game's value rather than compounding on itself.
-                        StreamSoundManager.UpdateBaseVolume(ambientSound, ambientSound.VolumeMul);
+                        StreamSoundManager.UpdateBaseVolume(ambientSound, gameVolume);
                     }
                 }
 

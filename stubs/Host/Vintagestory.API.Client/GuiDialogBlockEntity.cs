@@ -24,8 +24,9 @@ namespace Vintagestory.API.Client
         /// <summary>A dialog for the same block is open already.</summary>
         public bool IsDuplicate { get; }
 
-        public override void OnGuiOpened() => capi.World.Player?.InventoryManager.OpenInventory(Inventory);
-        public override void OnGuiClosed() => capi.World.Player?.InventoryManager.CloseInventory(Inventory);
+        /// <summary>Opens (closes) the block's inventory for the player; a dialog without an inventory opens none.</summary>
+        public override void OnGuiOpened() { if (Inventory != null) capi.World.Player?.InventoryManager.OpenInventory(Inventory); }
+        public override void OnGuiClosed() { if (Inventory != null) capi.World.Player?.InventoryManager.CloseInventory(Inventory); }
 
         /// <summary>Slot clicks go to the server as packets; the stand-in's client and server share no inventory sync, so this sends nothing.</summary>
         protected void DoSendPacket(object packet) { }

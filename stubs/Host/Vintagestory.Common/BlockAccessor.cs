@@ -81,7 +81,7 @@ namespace Vintagestory.Common
         }
 
         /// <summary>The chunk at chunk coordinates, with the block entities that stand in it.</summary>
-        public IWorldChunk GetChunk(int chunkX, int chunkY, int chunkZ)
+        public virtual IWorldChunk GetChunk(int chunkX, int chunkY, int chunkZ)
         {
             int size = Vintagestory.API.Config.GlobalConstants.ChunkSize;
             var chunk = new ServerChunk(size, null);

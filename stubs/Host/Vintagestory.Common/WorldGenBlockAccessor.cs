@@ -42,6 +42,10 @@ namespace Vintagestory.Common
             else base.SetBlock(blockId, pos);
         }
 
+        /// <summary>A chunk of a column being generated is that column's own chunk.</summary>
+        public override IWorldChunk GetChunk(int chunkX, int chunkY, int chunkZ)
+            => Columns.TryGetValue((chunkX, chunkZ), out var r) && r.Chunks != null && chunkY >= 0 && chunkY < r.Chunks.Length ? r.Chunks[chunkY] : base.GetChunk(chunkX, chunkY, chunkZ);
+
         /// <summary>The fluid layer of a column being generated is that column's chunks' fluid layer.</summary>
         public override Block GetBlock(BlockPos pos, int layer)
         {

@@ -1,0 +1,431 @@
+using System.Collections.Generic;
+using System.Linq;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+using dravolor.src.common.entity.companion.rockgolem;
+using dravolor.src.common.entity.companion;
+using dravolor.src.common.entity;
+using dravolor.src.common.entitybehavior;
+using dravolor.src.common.item.resource;
+using dravolor.src.system.effects;
+using dravolor.src.system.enums.companions;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.modsystems;
+using dravolor.src;
+
+namespace Tests.P028
+{
+    /// <summary>Starts the part as the start does, with the player "Mage" online (its client is the own one).</summary>
+    static class P028EntStart
+    {
+        public static GameHost Host()
+        {
+            var host = TestHost.Start(typeof(ModSystemGatewaysRM), "028_dravolorsrc");
+            host.Join("Mage");
+            return host;
+        }
+    }
+
+    public class P028GatewayTests
+    {
+        [Fact]
+        public void GatewayInventoriesGoIntoTheSaveGameAndComeBack()
+        {
+            using var host = P028EntStart.Host();
+            var gateways = host.Server.ModLoader.GetModSystem<ModSystemGatewaysRM>();
+            Assert.NotNull(gateways);
+            var keystone = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("dravolor:gatewaykeystone") });
+            var pos = new BlockPos(10, 20, 30);
+            var inv = new InventoryGeneric(1, "storedgatewaypedestal-" + pos, host.Server);
+            inv[0].Itemstack = new ItemStack(keystone);
+            inv[0].Itemstack.Attributes.SetString("destination", "north tower");
+            DravoLor.FullGatewayDictionary = new Dictionary<BlockPos, InventoryGeneric> { [pos] = inv };
+
+            // Not marked dirty: the world save leaves the save game alone.
+            host.Server.EventImpl.TriggerGameWorldSave();
+            Assert.Null(host.Server.WorldManager.SaveGame.GetData("dravolor-gatewaydata"));
+
+            ModSystemGatewaysRM.MarkGatewayDataDirty();
+            host.Server.EventImpl.TriggerGameWorldSave();
+            Assert.NotNull(host.Server.WorldManager.SaveGame.GetData("dravolor-gatewaydata"));
+
+            DravoLor.FullGatewayDictionary = null;
+            host.Server.EventImpl.TriggerSaveGameLoaded();
+            var loaded = Assert.Single(DravoLor.FullGatewayDictionary);
+            Assert.Equal(pos, loaded.Key);
+            Assert.Equal("dravolor:gatewaykeystone", loaded.Value[0].Itemstack.Collectible.Code.ToString());
+            Assert.Equal("north tower", gateways.TryToGetItemStackAttributes(new BlockPos(10, 20, 30)).GetString("destination"));
+            Assert.Null(gateways.TryToGetItemStackAttributes(new BlockPos(1, 2, 3)).GetString("destination"));
+        }
+    }
+
+    public class P028ElementalDamageTests
+    {
+        const string Elements = "{ weaknessElement1RM: 'fire', weaknessAmount1RM: 2, resistanceElement1RM: 'water', resistanceAmount1RM: 0.5, strengthElement1RM: 'nature', strengthAmount1RM: 1 }";
+
+        static Vintagestory.API.Common.EntityAgent Creature(GameHost host)
+        {
+            var e = new Vintagestory.API.Common.EntityAgent { Code = new AssetLocation("dravolor:elementaldrone-fire") };
+            e.Properties = new Vintagestory.API.Common.Entities.EntityProperties { Code = e.Code, Attributes = Vintagestory.API.Datastructures.JsonObject.FromJson(Elements) };
+            e.AddBehavior(new Vintagestory.GameContent.EntityBehaviorHealth(e));
+            host.Server.WorldImpl.SpawnEntity(e);
+            return e;
+        }
+
+        static dravolor.src.system.effects.ElementalDamageSource Hit(dravolor.src.system.enums.spells.EnumMagicElement element)
+            => new dravolor.src.system.effects.ElementalDamageSource { Source = EnumDamageSource.Entity, Type = EnumDamageType.Injury, ElementalType = element };
+
+        [Fact]
+        public void WeaknessResistanceAndStrengthChangeTheDamageACreatureTakes()
+        {
+            using var host = P028EntStart.Host();
+            var drone = Creature(host);
+            var health = drone.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>();
+            health.Health = 15;
+            Assert.True(drone.HasBehavior<dravolor.src.common.entitybehavior.EntityBehaviorElementalDamageModifiersRM>());
+
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.fire), 3);
+            Assert.Equal(9, health.Health);
+            host.Tick(600);
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.water), 4);
+            Assert.Equal(7, health.Health);
+            host.Tick(600);
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.nature), 5);
+            Assert.Equal(12, health.Health);
+            host.Tick(600);
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.rust), 2);
+            Assert.Equal(10, health.Health);
+        }
+
+        [Fact]
+        public void ASpellOrbHitsTheCreatureInItsPathWithItsElementButNeverItsCaster()
+        {
+            using var host = P028EntStart.Host();
+            var caster = host.Join("Mage").Entity;
+            var drone = Creature(host);
+            var health = drone.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>();
+            health.Health = 15;
+            drone.ServerPos.SetPos(caster.ServerPos.X + 3, caster.ServerPos.Y, caster.ServerPos.Z);
+            drone.Pos.SetFrom(drone.ServerPos);
+
+            var orb = new dravolor.src.common.entity.projectile.EntityProjectileSpellRustOrbRM { Code = new AssetLocation("dravolor:spellrustorb-fire") };
+            orb.FiredBy = caster;
+            orb.Damage = 3;
+            orb.ServerPos.SetFrom(caster.ServerPos);
+            orb.ServerPos.Motion.Set(0.25, 0, 0);
+            host.Server.WorldImpl.SpawnEntity(orb);
+            Assert.Equal("fire", orb.Element);
+
+            host.Tick(1000);
+            Assert.False(orb.Alive);
+            Assert.Equal(9, health.Health);
+            Assert.Equal(15, caster.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>().Health);
+        }
+
+        [Fact]
+        public void AHealthBarrierTakesTheHitUntilItIsUsedUp()
+        {
+            using var host = P028EntStart.Host();
+            var drone = Creature(host);
+            var health = drone.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>();
+            health.Health = 20;
+            drone.WatchedAttributes.SetFloat("entitybehavior-spell-healthbarrier_rm", 5);
+
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.rust), 3);
+            Assert.Equal(20, health.Health);
+            Assert.Equal(2, drone.WatchedAttributes.GetFloat("entitybehavior-spell-healthbarrier_rm"));
+            host.Tick(600);
+            drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.rust), 6);
+            Assert.Equal(16, health.Health);
+            Assert.Equal(0, drone.WatchedAttributes.GetFloat("entitybehavior-spell-healthbarrier_rm"));
+        }
+    }
+
+    public class P028MagicKnowledgeTests
+    {
+        static (GameHost host, ServerPlayer player, EntityBehaviorMagicKnowledgeRM magic) Mage()
+        {
+            var host = P028EntStart.Host();
+            var player = host.Join("Mage");
+            return (host, player, player.Entity.GetBehavior<EntityBehaviorMagicKnowledgeRM>());
+        }
+
+        static ItemSlot HoldRustyDust(GameHost host, ServerPlayer player)
+        {
+            var dust = host.Server.WorldImpl.AddItem(new ItemRustyDustRM { Code = new AssetLocation("dravolor:rustydust") });
+            var slot = player.Entity.RightHandItemSlot;
+            slot.Itemstack = new ItemStack(dust, 2);
+            return slot;
+        }
+
+        [Fact]
+        public void RustyDustHeldLongEnoughUnlocksMagic()
+        {
+            var (host, player, magic) = Mage();
+            using var _ = host;
+            Assert.False(magic.IsMagicUnlocked);
+            var slot = HoldRustyDust(host, player);
+
+            slot.Itemstack.Collectible.OnHeldInteractStop(3f, slot, player.Entity, null, null);
+            Assert.False(magic.IsMagicUnlocked);
+
+            slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
+            Assert.True(magic.IsMagicUnlocked);
+            Assert.Equal(1, slot.StackSize);
+            Assert.Equal(DravoLor.config.ENTITYBEHAVIOR_MAXMANA_STARTINGPLAYERMANA, magic.TotalMaxMana);
+        }
+
+        [Fact]
+        public void SittingWithEmptyHandsStartsMeditationThatRefillsMana()
+        {
+            var (host, player, magic) = Mage();
+            using var _ = host;
+            var slot = HoldRustyDust(host, player);
+            slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
+            slot.Itemstack = null;
+            magic.CurrentMana = 0;
+            host.SyncWatchedAttributes();
+
+            var clientEntity = host.Client.WorldImpl.Player.Entity;
+            clientEntity.Controls.FloorSitting = true;
+            host.Tick((DravoLor.config.ENTITYBEHAVIOR_MEDITATION_TIMETOACTIVATE + 5) * 1000);
+
+            Assert.True(magic.MeditationActive);
+            Assert.True(magic.CurrentMana > 0);
+        }
+    
+        [Fact]
+        public void LookingAtAResearchBlockWhileMeditatingResearchesIt()
+        {
+            var (host, player, magic) = Mage();
+            using var _ = host;
+            var slot = HoldRustyDust(host, player);
+            slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
+            var moonstone = host.Server.WorldImpl.AddBlock(new dravolor.src.common.block.BlockMoonstoneRM { Code = new AssetLocation("dravolor:moonstone") });
+            var sel = new BlockSelection { Position = new Vintagestory.API.MathTools.BlockPos(512002, 120, 512000) };
+            int before = magic.ResearchedMaxMana;
+
+            // Not meditating: looking does nothing.
+            moonstone.OnBeingLookedAt(player, sel, true);
+            host.Server.WorldImpl.CalendarImpl.Add(1f);
+            moonstone.OnBeingLookedAt(player, sel, false);
+            Assert.Equal(before, magic.ResearchedMaxMana);
+
+            magic.MeditationActive = true;
+            moonstone.OnBeingLookedAt(player, sel, true);
+            moonstone.OnBeingLookedAt(player, sel, false);
+            Assert.Equal(before, magic.ResearchedMaxMana);
+            host.Server.WorldImpl.CalendarImpl.Add(1f);
+            moonstone.OnBeingLookedAt(player, sel, false);
+
+            Assert.Equal(before + DravoLor.MeditationInsightResearch["researchmoonstone"], magic.ResearchedMaxMana);
+            Assert.Contains("researchmoonstone", magic.MeditationInsightResearch);
+            Assert.False(magic.MeditationActive);
+        }
+}
+
+    public class P028BuffTests
+    {
+        [Fact]
+        public void ADebuffActsWhileItLastsAndIsUndoneWhenItTimesOut()
+        {
+            using var host = P028EntStart.Host();
+            var player = host.Join("Mage");
+            var effects = new StatusEffectsRM();
+            effects.ApplyStatusEffect(player.Entity, new Dictionary<string, float>(), "dravolor-" + ESpellNames.weighted, 3f, ESpellNames.weighted.ToString());
+            Assert.True(effects.IsEffectActive(player.Entity, ESpellNames.weighted.ToString()));
+
+            host.Tick(1000);
+            Assert.Equal(0.5f, player.WorldData.MoveSpeedMultiplier);
+
+            host.Tick(3000);
+            Assert.False(effects.IsEffectActive(player.Entity, ESpellNames.weighted.ToString()));
+            Assert.Equal(1f, player.WorldData.MoveSpeedMultiplier);
+        }
+    
+        [Fact]
+        public void TimedBuffsSavedAtLogoutAreRestoredOnTheFirstTickAfterLogin()
+        {
+            using var host = P028EntStart.Host();
+            var player = host.Join("Mage");
+            // What the logout handler leaves on the player: buff names and their remaining seconds.
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "swiftness1;nosuchbuff");
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "20;20");
+            var effects = new StatusEffectsRM();
+            Assert.False(effects.IsEffectActive(player.Entity, "swiftness1"));
+
+            host.Tick(500);
+            Assert.True(effects.IsEffectActive(player.Entity, "swiftness1"));
+            Assert.False(effects.IsEffectActive(player.Entity, "nosuchbuff"));
+        }
+}
+
+    public class P028RiftTests
+    {
+        [Fact]
+        public void PlantsNearARiftTurnIntoRiftbloomOnTheRiftTick()
+        {
+            using var host = P028EntStart.Host();
+            host.Join("Mage");
+            host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("dravolor:riftbloom-unstable-3-slow-rust-free") });
+            var plants = new[] { new BlockPos(512000, 120, 512002), new BlockPos(512001, 120, 512002), new BlockPos(511999, 120, 512002), new BlockPos(512000, 121, 512002), new BlockPos(512000, 120, 512003) };
+            foreach (var world in new[] { host.Server.WorldImpl, host.Client.WorldImpl })
+            {
+                var flower = world.AddBlock(new BlockPlant { Code = new AssetLocation("game:flower-lupine-blue-free") });
+                foreach (var pos in plants) world.BlockAccessor.SetBlock(flower.BlockId, pos);
+            }
+            var rifts = host.Client.ModLoader.GetModSystem<ModSystemRifts>();
+            rifts.riftsById[1] = new Rift { RiftId = 1, Position = new Vec3d(512000.5, 120.5, 512002.5), Size = 3 };
+            rifts.BroadCastRifts();
+
+            int Changed() => plants.Count(p => host.Server.WorldImpl.BlockAccessor.GetBlock(p).Code.Path == "riftbloom-unstable-3-slow-rust-free");
+            host.Tick(7000);
+            Assert.Equal(0, Changed());
+            host.Tick(2000);
+            Assert.InRange(Changed(), 1, 4);
+        }
+    }
+
+    public class P028RitualTests
+    {
+        [Fact]
+        public void TheMinorRitualOfCreationTurnsStoneIntoFlintOnlyOnACompletePattern()
+        {
+            using var host = P028EntStart.Host();
+            var player = host.Join("Mage");
+            var world = host.Server.WorldImpl;
+            var rituals = host.Server.ModLoader.GetModSystem<dravolor.src.system.modsystems.ModSystemRitualsRM>();
+            var rune = world.AddBlock(new dravolor.src.common.block.BlockMagicRuneRM { Code = new AssetLocation("dravolor:magicruneblock-evocation") });
+            var torch = world.AddBlock(new Block { Code = new AssetLocation("dravolor:manatorch-light-lit") });
+            var sigil = world.AddBlock(new Block { Code = new AssetLocation("dravolor:ritualsigil-minor-minorritualofcreation-north") });
+            var stone = world.AddItem(new Item { Code = new AssetLocation("game:stone-granite") });
+            var flint = world.AddItem(new Item { Code = new AssetLocation("game:flint") });
+            var center = new BlockPos(512000, 120, 512000);
+            world.BlockAccessor.SetBlock(sigil.BlockId, center);
+            var reagent = world.SpawnItemEntity(new ItemStack(stone, 6), center.ToVec3d().Add(1.5, 0.5, 0.5));
+            var pattern = rituals.GetRitualPattern("minorritualofcreation", "north");
+
+            bool Cast() => rituals.TriggerRitualOfCreation1(1, player.Entity, world, center, world.GetCachingBlockAccessor(false, false), "stone-", 4, "game:flint", 2, 1, false);
+            int Flint() => world.GetEntitiesAround(center.ToVec3d(), 5, 5, e => e is EntityItem ei && ei.Itemstack.Collectible == flint).Sum(e => ((EntityItem)e).Itemstack.StackSize);
+
+            // Runes only: the mana torches are missing, so nothing happens.
+            foreach (var p in pattern["runes"].Positions) world.BlockAccessor.SetBlock(rune.BlockId, center.AddCopy(p.X, p.Y, p.Z));
+            Assert.False(Cast());
+            Assert.Equal(6, ((EntityItem)reagent).Itemstack.StackSize);
+            Assert.Equal(0, Flint());
+
+            foreach (var p in pattern["manatorches"].Positions) world.BlockAccessor.SetBlock(torch.BlockId, center.AddCopy(p.X, p.Y, p.Z));
+            Assert.True(Cast());
+            Assert.Equal(2, ((EntityItem)reagent).Itemstack.StackSize);
+            Assert.Equal(2, Flint());
+            Assert.Equal(0, world.BlockAccessor.GetBlock(center).BlockId);
+        }
+    }
+
+    public class P028CompanionTests
+    {
+        [Fact]
+        public void ABoundCompanionFollowsItsOwnersOrdersOnly()
+        {
+            using var host = P028EntStart.Host();
+            var owner = host.Join("Mage");
+            var stranger = host.Join("Stranger");
+
+            Assert.True(CompanionManagerRM.TryBindAnimus(owner));
+            Assert.False(CompanionManagerRM.TryBindAnimus(owner));
+
+            var golem = new EntityCompanionRockGolemWarriorRM { Code = new AssetLocation("dravolor:companion-rockgolem-warrior") };
+            golem.Properties = new Vintagestory.API.Common.Entities.EntityProperties { Code = golem.Code, Attributes = JsonObject.FromJson("{ maxMana: 20 }") };
+            golem.AddBehavior(new EntityBehaviorHealth(golem));
+            golem.ServerPos.SetPos(512002, 120, 512000);
+            host.Server.WorldImpl.SpawnEntity(golem);
+            golem.InitializeCompanion(owner);
+            golem.EnsureLinkedToOwner(owner);
+            Assert.True(golem.IsOwnedBy(owner));
+            Assert.Same(golem, CompanionManagerRM.GetActiveCompanion(owner));
+            Assert.Equal(ECompanionMovementOrder.Follow, golem.MovementOrder);
+
+            // The owner's client sends the orders, as the companion HUD does.
+            dravolor.src.system.RMHelpers.SendPacketCompanionCommands(host.Client.World, ECompanionCommand.Stay);
+            dravolor.src.system.RMHelpers.SendPacketCompanionCommands(host.Client.World, ECompanionCommand.Aggressive);
+            Assert.Equal(ECompanionMovementOrder.Stay, golem.MovementOrder);
+            Assert.Equal(ECompanionCombatStance.Aggressive, golem.CombatStance);
+
+            Assert.False(golem.ExecuteCommand(stranger, ECompanionCommand.Follow));
+            Assert.Equal(ECompanionMovementOrder.Stay, golem.MovementOrder);
+            Assert.True(golem.ExecuteCommand(owner, ECompanionCommand.Follow));
+            Assert.Equal(ECompanionMovementOrder.Follow, golem.MovementOrder);
+        }
+    }
+
+    public class P028CompanionTrainingTests
+    {
+        [Fact]
+        public void TrainingHitsAddExperienceOnlyWithTheTrainingWeaponOfItsCallingUpToTheCap()
+        {
+            using var host = P028EntStart.Host();
+            var golem = new EntityCompanionRockGolemWarriorRM { Code = new AssetLocation("dravolor:companion-rockgolem-warrior") };
+            golem.Properties = new Vintagestory.API.Common.Entities.EntityProperties { Code = golem.Code, Attributes = JsonObject.FromJson("{}") };
+            golem.AddBehavior(new dravolor.src.common.entitybehavior.companion.EntityBehaviorCompanionRideableAccessoriesRM(golem));
+            host.Server.WorldImpl.SpawnEntity(golem);
+            var sword = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("dravolor:companiontrainingweapon-warrior"),
+                Attributes = JsonObject.FromJson("{ attachableToEntity: { categoryCode: 'companiontrainingweapon' }, companiontrainingcalling: 'warrior', companiontrainingexperiencemaximum: 3 }") });
+            var slot = CompanionTrainingManagerRM.GetTrainingItemSlot(golem);
+
+            Assert.False(CompanionTrainingManagerRM.AddTrainingExperience(golem, ECompanionCallingRM.Warrior, 1));
+            slot.Itemstack = new ItemStack(sword);
+            Assert.False(CompanionTrainingManagerRM.AddTrainingExperience(golem, ECompanionCallingRM.Mage, 1));
+            Assert.True(CompanionTrainingManagerRM.AddTrainingExperience(golem, ECompanionCallingRM.Warrior, 2));
+            Assert.False(CompanionTrainingManagerRM.IsTrainingComplete(golem));
+            Assert.True(CompanionTrainingManagerRM.AddTrainingExperience(golem, ECompanionCallingRM.Warrior, 2));
+            Assert.Equal(3, CompanionTrainingManagerRM.GetTrainingExperience(golem));
+            Assert.True(CompanionTrainingManagerRM.IsTrainingComplete(golem));
+            Assert.False(CompanionTrainingManagerRM.AddTrainingExperience(golem, ECompanionCallingRM.Warrior, 1));
+            // The progress is kept with the companion's accessory inventory.
+            Assert.NotNull(golem.WatchedAttributes["rideableInventory"]);
+        }
+    }
+
+    public class P028GolemTests
+    {
+        [Fact]
+        public void AGolemWorksOnlyFromAChestItsOwnerMayLendIt()
+        {
+            using var host = P028EntStart.Host();
+            var owner = host.Join("Mage");
+            var stranger = host.Join("Stranger");
+            var world = host.Server.WorldImpl;
+            var golem = new dravolor.src.common.entity.golem.EntityGolemClayRM { Code = new AssetLocation("dravolor:golem-clay") };
+            golem.ServerPos.SetPos(512002, 120, 512000);
+            world.SpawnEntity(golem);
+            golem.AssignOwner(owner);
+            Assert.True(golem.IsOwner(owner));
+            Assert.False(golem.IsOwner(stranger));
+            Assert.Equal(8, golem.WorkRadius);
+            golem.SetWorkRadius(500);
+            Assert.Equal(64, golem.WorkRadius);
+
+            var chestBlock = world.AddBlock(new dravolor.src.common.block.tool.BlockGolemChestRM { Code = new AssetLocation("dravolor:golemchest"), EntityClass = dravolor.src.common.blockentity.tool.BlockEntityGolemChestRM.NAME });
+            var chestPos = new Vintagestory.API.MathTools.BlockPos(512004, 120, 512000);
+            golem.LinkChest(chestPos);
+            Assert.False(golem.IsLinkedChestValid());
+
+            world.BlockAccessor.SetBlock(chestBlock.BlockId, chestPos);
+            var chest = golem.GetLinkedChest();
+            Assert.NotNull(chest);
+            Assert.True(golem.IsLinkedChestValid());
+            chest.AssignOwner(stranger);
+            Assert.False(golem.IsLinkedChestValid());
+            chest.AssignOwner(owner);
+            Assert.True(golem.IsLinkedChestValid());
+
+            golem.UnlinkChest();
+            Assert.Null(golem.GetLinkedChest());
+            Assert.False(golem.IsLinkedChestValid());
+        }
+    }
+}

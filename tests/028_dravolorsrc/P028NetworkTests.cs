@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using dravolor.src;
+using dravolor.src.system;
+using ProtoBuf;
+using Vintagestory.API.Config;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P028
+{
+    public class P028NetworkTests
+    {
+        const string Channel = "dravolor-networkchannel";
+
+        static byte[] Serialize(Type t)
+        {
+            using var ms = new MemoryStream();
+            Serializer.NonGeneric.Serialize(ms, Activator.CreateInstance(t));
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void ChannelRegistersEveryPacketClassWithAHandlerOnBothSides()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var server = host.Hub.ServerChannels[Channel];
+            var client = host.Hub.ClientChannels[Channel];
+            var packets = typeof(NetworkHandlerRM).Assembly.GetTypes()
+                .Where(t => t.Namespace == "dravolor.src.system" && t.Name.StartsWith("PC") && t.IsDefined(typeof(ProtoContractAttribute), false))
+                .ToList();
+            Assert.True(packets.Count >= 100);
+            Assert.All(packets, t =>
+            {
+                Assert.Contains(t, server.MessageTypes);
+                Assert.Contains(t, client.MessageTypes);
+                Assert.True(server.Handlers.ContainsKey(t), t.Name + " has no server handler");
+                Assert.True(client.Handlers.ContainsKey(t), t.Name + " has no client handler");
+                Assert.NotNull(Serializer.NonGeneric.Deserialize(t, new MemoryStream(Serialize(t))));
+            });
+            Assert.Equal(server.MessageTypes, client.MessageTypes);
+        }
+
+        [Fact]
+        public void MessageSentFromTheClientReachesThePlayerThroughTheServerHandlerAndNotFromTheServer()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            RMHelpers.SendPacketPlayerMessage(host.Client.World, "p028-test-message");
+            Assert.Contains(Lang.Get("dravolor:p028-test-message"), player.Messages);
+
+            int count = player.Messages.Count;
+            RMHelpers.SendPacketPlayerMessage(host.Server.World, "p028-test-message");
+            Assert.Equal(count, player.Messages.Count);
+        }
+
+        [Fact]
+        public void ConfigSentByTheServerIsAppliedOnTheClient()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            bool locked = !DravoLor.config.LOCK_ALL_MAGIC_TO_RUSTMAGE_ONLY;
+            RMHelpers.SendPacketSyncConfigsAtLoginRustMage(host.Server.World, player, locked, 7, true);
+            Assert.Equal(locked, DravoLor.config.LOCK_ALL_MAGIC_TO_RUSTMAGE_ONLY);
+            Assert.Equal(7, DravoLor.config.ENTITYBEHAVIOR_MAXEXPTONEXTMAXMANALEVEL_MULTIPLIER_RUSTMAGE);
+            Assert.True(DravoLor.config.ITEMSPELLSCROLL_RESTRICTEDTOMAGES);
+        }
+
+        static CurrentPattern PatternOf(ModSystemRiftWeather weather) => (CurrentPattern)typeof(ModSystemRiftWeather).GetField("curPattern", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(weather);
+
+        [Fact]
+        public void RiftWeatherIsForcedOnlyWhileCalmAndReachesTheClient()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            host.Join("Mage");
+            var server = PatternOf(host.Server.ModLoader.GetModSystem<ModSystemRiftWeather>());
+            RMHelpers.ServerSideTriggerRiftWeatherChange(host.Server);
+            Assert.Equal("low", server.Code);
+            Assert.Equal("low", PatternOf(host.Client.ModLoader.GetModSystem<ModSystemRiftWeather>()).Code);
+
+            server.Code = "high";
+            RMHelpers.ServerSideTriggerRiftWeatherChange(host.Server);
+            Assert.Equal("high", server.Code);
+        }
+    }
+}

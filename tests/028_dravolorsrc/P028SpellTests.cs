@@ -1,0 +1,222 @@
+using System.Linq;
+using dravolor.src;
+using dravolor.src.common.entity.projectile;
+using dravolor.src.system.abstracts;
+using dravolor.src.system.effects;
+using dravolor.src.system.enums.spells;
+using Vintagestory.API.Common;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Vintagestory.GameContent;
+using Xunit;
+
+namespace Tests.P028
+{
+    /// <summary>One spell of each family cast from the spell table on the server, as the casting tools run it.</summary>
+    public class P028SpellTests
+    {
+        const string Mana = "entitybehavior-resource-currentmana_rm";
+
+        /// <summary>Casts as the casting tool does: start, a step every quarter second until the cast time has passed, stop.</summary>
+        static void Cast(SpellBase spell, EntityPlayer caster)
+        {
+            var slot = new DummySlot();
+            var handling = EnumHandHandling.NotHandled;
+            spell.OnCastStart(slot, caster, null, null, true, ref handling, false, false, false);
+            float secondsUsed = 0;
+            while (secondsUsed < spell.CastTime)
+            {
+                secondsUsed += 0.25f;
+                spell.OnCastStep(secondsUsed, slot, caster, null, null, false, false, false);
+            }
+            spell.OnCastStop(secondsUsed, slot, caster, null, null, false, false, false, 0f);
+        }
+
+        /// <summary>The started part, a caster with 100 mana facing north (-Z), and the spell from the table with its cost and cast time.</summary>
+        static (GameHost host, EntityPlayer caster, SpellBase spell) Setup(ESpellNames name, int manaCost)
+        {
+            var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var caster = host.Join("Caster").Entity;
+            caster.WatchedAttributes.SetInt(Mana, 100);
+            var spell = DravoLor.FullSpellDictionary[name.ToString()];
+            spell.ManaCost = manaCost;
+            spell.CastTime = 1f;
+            spell.Range = 10;
+            return (host, caster, spell);
+        }
+
+        /// <summary>A creature with health, standing three blocks ahead of the caster.</summary>
+        static EntityAgent CreatureAhead(GameHost host, EntityPlayer caster, float health)
+        {
+            var creature = new EntityAgent { Code = new AssetLocation("game:wolf-male") };
+            creature.SetCollisionBox(1, 1);
+            creature.ServerPos.SetPos(caster.ServerPos.X, caster.ServerPos.Y, caster.ServerPos.Z - 3);
+            host.Server.World.SpawnEntity(creature);
+            // The add-on gives spawned creatures their health behaviour; add one only where it did not.
+            var hp = creature.GetBehavior<EntityBehaviorHealth>();
+            if (hp == null) creature.AddBehavior(hp = new EntityBehaviorHealth(creature));
+            hp.MaxHealth = 20;
+            hp.Health = health;
+            return creature;
+        }
+
+        [Fact]
+        public void BuffSpellSetsItsStatsOnTheCasterAndSpendsMana()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.agility1, 12);
+            using var _ = host;
+            spell.Duration = 60;
+            spell.Stats = 0.25f;
+
+            Cast(spell, caster);
+
+            Assert.Equal(88, caster.WatchedAttributes.GetInt(Mana));
+            Assert.True(new StatusEffectsRM().IsEffectActive(caster, "agility1"));
+            Assert.Equal(-0.25f, caster.Stats.Values["armorWalkSpeedAffectedness"]["dravolor-agility1"]);
+        }
+
+        [Fact]
+        public void DebuffSpellSlowsTheCreatureInSight()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.slow1, 10);
+            using var _ = host;
+            spell.Duration = 30;
+            spell.Stats = 0.4f;
+            var wolf = CreatureAhead(host, caster, 20);
+
+            Cast(spell, caster);
+
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+            Assert.True(new StatusEffectsRM().IsEffectActive(wolf, "slow1"));
+            Assert.True(wolf.Stats.GetBlended("walkspeed") < 1);
+            Assert.False(caster.Stats.Values.TryGetValue("walkspeed", out var own) && own.ContainsKey("dravolor-slow1"));
+        }
+
+        [Fact]
+        public void SingleTargetSpellWithNoCreatureInSightCostsNothing()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.slow1, 10);
+            using var _ = host;
+            spell.Duration = 30;
+            var wolf = CreatureAhead(host, caster, 20);
+            wolf.ServerPos.X += 5;
+            wolf.Pos.X += 5;
+
+            Cast(spell, caster);
+
+            Assert.Equal(100, caster.WatchedAttributes.GetInt(Mana));
+            Assert.False(new StatusEffectsRM().IsEffectActive(wolf, "slow1"));
+        }
+
+        [Fact]
+        public void HealSpellRestoresTheHealthOfTheCreatureInSight()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.flashheal1, 15);
+            using var _ = host;
+            spell.Stats = 6;
+            var wolf = CreatureAhead(host, caster, 5);
+
+            Cast(spell, caster);
+
+            Assert.Equal(85, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Equal(11, wolf.GetBehavior<EntityBehaviorHealth>().Health);
+        }
+
+        [Fact]
+        public void SummonSpellPlacesTheSummonedToolWhereTheCasterLooks()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.summonobjectknife1, 20);
+            using var _ = host;
+
+            Cast(spell, caster);
+
+            var knife = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntitySpellSummonedObjectRM>().Single();
+            Assert.Equal(80, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Equal(caster.ServerPos.Z - 10, knife.ServerPos.Z, 3);
+            Assert.Equal(caster.ServerPos.X, knife.ServerPos.X, 3);
+        }
+
+        [Fact]
+        public void GravityWellSpellOpensAWellThatLastsTheSpellsDurationAndDiesWithItsCaster()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.gravitywell1, 25);
+            using var _ = host;
+            spell.Duration = 8;
+
+            Cast(spell, caster);
+
+            var well = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntitySpellGravityWellRM>().Single();
+            Assert.Equal(75, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Same(caster, well.FiredBy);
+            Assert.Equal(spell.GetModifiedDuration(caster, "gravitywell1"), well.GravityWellDurationSeconds);
+            Assert.Equal(caster.ServerPos.Z - 10, well.ServerPos.Z, 3);
+
+            host.Tick(200);
+            Assert.True(well.Alive);
+            caster.Die();
+            host.Tick(200);
+            Assert.False(well.Alive);
+        }
+
+        [Fact]
+        public void ProjectileSpellLaunchesAnOrbWithTheCastersDamage()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.rustorb1, 8);
+            using var _ = host;
+            spell.Damage = 7;
+
+            Cast(spell, caster);
+
+            var orb = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityProjectileSpellRustOrbRM>().Single();
+            Assert.Equal(92, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Same(caster, orb.FiredBy);
+            Assert.Equal(7, orb.Damage);
+            Assert.True(orb.ServerPos.Motion.Z < 0);
+        }
+
+        [Fact]
+        public void WorldSpellWetsTheFarmlandAroundTheBlockInSight()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.hydration1, 5);
+            using var _ = host;
+            spell.Stats = 0.5f;
+            host.Server.RegisterBlockEntityClass("Farmland", typeof(BlockEntityFarmland));
+            var farmland = host.Server.WorldImpl.AddBlock(new BlockFarmland { Code = new AssetLocation("game:farmland-dry-low"), EntityClass = "Farmland" });
+            var target = caster.ServerPos.AsBlockPos.Add(0, 0, -3);
+            var beside = target.AddCopy(1, -1, 0);
+            host.Server.World.BlockAccessor.SetBlock(farmland.BlockId, target);
+            host.Server.World.BlockAccessor.SetBlock(farmland.BlockId, beside);
+            var wet = (BlockEntityFarmland)host.Server.World.BlockAccessor.GetBlockEntity(beside);
+            wet.MoistureLevel = 0.2f;
+
+            Cast(spell, caster);
+
+            Assert.Equal(95, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Equal(0.7f, wet.MoistureLevel, 3);
+            Assert.Equal(0.5f, ((BlockEntityFarmland)host.Server.World.BlockAccessor.GetBlockEntity(target)).MoistureLevel, 3);
+        }
+        [Fact]
+        public void SpellTableHoldsEveryBuiltSpellAndSortsThemByTierAndEssence()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            // The spells the first commit keeps out of its table: work in progress, unused, and the old system.spell ones.
+            static bool Disabled(System.Type t) => t.Namespace.EndsWith(".wipdisabled") || t.Namespace.EndsWith(".unused") || t.Namespace == "dravolor.src.system.spell";
+            var built = typeof(DravoLor).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(SpellBase)) && !t.IsAbstract && !Disabled(t)).ToList();
+            var registered = DravoLor.FullSpellDictionary.Values.Select(s => s.GetType()).ToHashSet();
+            Assert.Empty(built.Where(t => !registered.Contains(t)).Select(t => t.FullName));
+
+            var byTierAndEssence = new[]
+            {
+                (1, "light", DravoLor.SubSpellDictionaryTier1Light), (1, "neutral", DravoLor.SubSpellDictionaryTier1Neutral), (1, "dark", DravoLor.SubSpellDictionaryTier1Dark),
+                (2, "light", DravoLor.SubSpellDictionaryTier2Light), (2, "neutral", DravoLor.SubSpellDictionaryTier2Neutral), (2, "dark", DravoLor.SubSpellDictionaryTier2Dark),
+                (3, "light", DravoLor.SubSpellDictionaryTier3Light), (3, "neutral", DravoLor.SubSpellDictionaryTier3Neutral), (3, "dark", DravoLor.SubSpellDictionaryTier3Dark),
+            };
+            foreach (var (tier, essence, table) in byTierAndEssence)
+            {
+                var expected = DravoLor.FullSpellDictionary.Where(kv => kv.Value.Tier == tier && kv.Value.EssenceType == essence).Select(kv => kv.Key).OrderBy(k => k);
+                Assert.Equal(expected, table.Keys.OrderBy(k => k));
+            }
+            Assert.Contains("gravitywell1", DravoLor.SubSpellDictionaryTier3Dark.Keys);
+        }
+    }
+}

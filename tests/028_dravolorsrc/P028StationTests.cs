@@ -1,0 +1,225 @@
+using System;
+using dravolor.src;
+using dravolor.src.common.block.station;
+using dravolor.src.common.blockentity.station;
+using System.Linq;
+using dravolor.src.common.block.station.extra;
+using dravolor.src.common.blockentity.station.extra;
+using dravolor.src.common.item;
+using dravolor.src.system;
+using Vintagestory.API.Common;
+using Vintagestory.API.Datastructures;
+using Vintagestory.API.MathTools;
+using Vintagestory.Common;
+using Xunit;
+
+namespace Tests.P028
+{
+    public class P028StationTests
+    {
+        const string MagicUnlocked = "entitybehavior-player-ismagicunlocked_rm";
+        static readonly BlockPos ObeliskPos = new BlockPos(10, 4, 10);
+        static readonly BlockPos FurnacePos = new BlockPos(14, 4, 10);
+
+        /// <summary>A station block of the part's class, with its block entity, placed at pos.</summary>
+        internal static Block Station(CoreAPIBase api, WorldImpl world, string blockClass, string code, string entityClass, BlockPos pos, string attributes = null)
+        {
+            var block = (Block)Activator.CreateInstance(api.ClassRegistry.GetBlockClass(blockClass));
+            block.Code = new AssetLocation("dravolor", code);
+            block.EntityClass = entityClass;
+            if (attributes != null) block.Attributes = JsonObject.FromJson(attributes);
+            world.AddBlock(block);
+            world.BlockAccessor.SetBlock(block.BlockId, pos);
+            return block;
+        }
+
+        /// <summary>One right click with the held tool on the block at pos: interact start, then stop.</summary>
+        internal static void Click(Item tool, ItemSlot slot, IPlayer player, BlockPos pos)
+        {
+            var sel = new BlockSelection { Position = pos.Copy() };
+            var handling = EnumHandHandling.NotHandled;
+            tool.OnHeldInteractStart(slot, player.Entity, sel, null, true, ref handling);
+            tool.OnHeldInteractStop(0.1f, slot, player.Entity, sel, null);
+        }
+
+        [Fact]
+        public void ResonatorLinksAnObeliskToAFurnaceWhichDrawsItsEssence()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, FurnacePos);
+            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
+            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
+            var player = host.Join("Mage");
+            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(resonator);
+
+            Click(resonator, slot, player, ObeliskPos);
+            Click(resonator, slot, player, FurnacePos);
+
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            var consumer = (BEMSEssenceConsumerRM)world.BlockAccessor.GetBlockEntity(FurnacePos);
+            Assert.Equal(ObeliskPos.AsVec3i, consumer.ConnectedEssenceProviderPos);
+            Assert.Equal(FurnacePos.AsVec3i, Assert.Single(provider.ConnectedEssenceConsumerPositions));
+            Assert.Equal("neutral", consumer.GetConnectedProviderEssenceType());
+
+            provider.StoredEssenceCurrent = 50;
+            Assert.Equal(50, consumer.GetConnectedProviderAvailableEssence());
+            Assert.True(consumer.TryConsumeEssenceFromConnectedProvider(30));
+            Assert.False(consumer.TryConsumeEssenceFromConnectedProvider(30));
+            Assert.Equal(20, provider.StoredEssenceCurrent);
+        }
+
+        [Fact]
+        public void LinksAndStoredEssenceSurviveSavingAndTheUnlinkModeCutsBothSides()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, FurnacePos);
+            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
+            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
+            var player = host.Join("Mage");
+            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(resonator);
+            Click(resonator, slot, player, ObeliskPos);
+            Click(resonator, slot, player, FurnacePos);
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            var consumer = (BEMSEssenceConsumerRM)world.BlockAccessor.GetBlockEntity(FurnacePos);
+            provider.StoredEssenceCurrent = 70;
+
+            var providerTree = new TreeAttribute();
+            provider.ToTreeAttributes(providerTree);
+            var consumerTree = new TreeAttribute();
+            consumer.ToTreeAttributes(consumerTree);
+            var loadedProvider = new BlockEntityStationObeliskRM();
+            loadedProvider.FromTreeAttributes(providerTree, world);
+            var loadedConsumer = new BlockEntityStationArclightFurnaceRM();
+            loadedConsumer.FromTreeAttributes(consumerTree, world);
+            Assert.Equal(70, loadedProvider.StoredEssenceCurrent);
+            Assert.Equal(FurnacePos.AsVec3i, Assert.Single(loadedProvider.ConnectedEssenceConsumerPositions));
+            Assert.Equal(ObeliskPos.AsVec3i, loadedConsumer.ConnectedEssenceProviderPos);
+
+            resonator.SetToolMode(slot, player, null, 1);
+            Click(resonator, slot, player, FurnacePos);
+            Assert.Null(consumer.ConnectedEssenceProviderPos);
+            Assert.Empty(provider.ConnectedEssenceConsumerPositions);
+            Assert.False(consumer.TryConsumeEssenceFromConnectedProvider(1));
+        }
+
+        [Fact]
+        public void GatewayPairsWithItsPedestalAndItsPortalTeleportsForEssence()
+        {
+            var corePos = new BlockPos(20, 6, 20);
+            var pedestalPos = new BlockPos(22, 4, 20);
+            var portalPos = corePos.DownCopy(2);
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationGatewayCoreRM.NAME, "magicstationgateway-core-north", BlockEntityStationGatewayCoreRM.NAME, corePos);
+            Station(host.Server, world, BlockStationGatewayPedestalRM.NAME, "magicstationgateway-pedestal-north", BlockEntityStationGatewayPedestalRM.NAME, pedestalPos);
+            var portal = (BlockStationGatewayPortalRM)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationGatewayPortalRM.NAME));
+            portal.Code = new AssetLocation("dravolor", "magicstationgateway-portal-north");
+            world.AddBlock(portal);
+            world.BlockAccessor.SetBlock(portal.BlockId, portalPos);
+            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
+            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
+            var player = host.Join("Traveller");
+            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(resonator);
+
+            Click(resonator, slot, player, corePos);
+            Click(resonator, slot, player, pedestalPos);
+            Click(resonator, slot, player, ObeliskPos);
+            Click(resonator, slot, player, corePos);
+            var core = (BlockEntityStationGatewayCoreRM)world.BlockAccessor.GetBlockEntity(corePos);
+            var pedestal = (BlockEntityStationGatewayPedestalRM)world.BlockAccessor.GetBlockEntity(pedestalPos);
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            Assert.Equal(pedestalPos.AsVec3i, core.ConnectedGatewayPedestalPos);
+            Assert.Equal(corePos.AsVec3i, pedestal.ConnectedGatewayCorePos);
+            Assert.Equal(ObeliskPos.AsVec3i, core.ConnectedEssenceProviderPos);
+
+            provider.StoredEssenceCurrent = 10000;
+            NetworkMessageRM.ServerPacketBlockGatewaySetDestination(player, new PCBlockGatewaySetDestination
+            {
+                inputIntGatewayCorePosX = corePos.X, inputIntGatewayCorePosY = corePos.Y, inputIntGatewayCorePosZ = corePos.Z,
+                inputIntDestinationPosX = 200, inputIntDestinationPosY = 12, inputIntDestinationPosZ = 300, inputStringDestinationName = "Far"
+            });
+            portal.OnEntityInside(world, player.Entity, portalPos);
+
+            Assert.Equal(200.5, player.Entity.Pos.X);
+            Assert.Equal(10, player.Entity.Pos.Y);
+            Assert.Equal(300.5, player.Entity.Pos.Z);
+            Assert.True(provider.StoredEssenceCurrent < 10000);
+        }
+            [Fact]
+        public void ArclightFurnaceInfusesGraniteIntoEnchantedStoneWithTheObelisksEssence()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, FurnacePos);
+            var granite = world.AddItem(new Item { Code = new AssetLocation("game", "stone-granite") });
+            var enchantedStone = world.AddItem(new Item { Code = new AssetLocation("dravolor", "enchantedstone") });
+            world.AddItem(new Item { Code = new AssetLocation("dravolor", "primordialfragment") });
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            var furnace = (BlockEntityStationArclightFurnaceRM)world.BlockAccessor.GetBlockEntity(FurnacePos);
+            furnace.ConnectedEssenceProviderPos = ObeliskPos.AsVec3i;
+            provider.AddConnectedConsumer(FurnacePos);
+            provider.StoredEssenceCurrent = 100;
+            furnace.Inventory[furnace.SlotInput].Itemstack = new ItemStack(granite, 2);
+            host.Join("Mage");
+
+            host.Tick(17000);
+
+            var output = furnace.Inventory[furnace.UsableOutputSlots[0]].Itemstack;
+            Assert.NotNull(output);
+            Assert.Same(enchantedStone, output.Collectible);
+            Assert.Equal(1, output.StackSize);
+            Assert.Equal(1, furnace.Inventory[furnace.SlotInput].Itemstack.StackSize);
+            Assert.Equal(97, provider.StoredEssenceCurrent);
+        }
+            [Fact]
+        public void ThaumicFoundrySynthesisesTheTabletsRecipeFromThePortalsIngredients()
+        {
+            var corePos = new BlockPos(30, 4, 30);
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            foreach (var state in new[] { "idle", "synthesis" })
+            {
+                var portalBlock = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationThaumicFoundryPortalRM.NAME));
+                portalBlock.Code = new AssetLocation("dravolor", "thaumicfoundryportal-" + state);
+                world.AddBlock(portalBlock);
+            }
+            Item Add(string code) => world.AddItem(new Item { Code = new AssetLocation(code) });
+            var dust = Add("dravolor:rustydust");
+            var fibers = Add("dravolor:shiftingfibers");
+            var rot = Add("game:rot");
+            var compound = Add("dravolor:rusticcompound");
+            var tablet = world.AddItem(new ItemToolThaumicFoundryTabletRM { Code = new AssetLocation("dravolor", "toolthaumicfoundrytablet-rusticcompound") });
+            Station(host.Server, world, BlockStationThaumicFoundryCoreRM.NAME, "magicstationthaumicfoundry-core-north", BlockEntityStationThaumicFoundryCoreRM.NAME, corePos, "{ shape: { base: 'dravolor:block/thaumicfoundry' }, textures: {} }");
+            var core = (BlockEntityStationThaumicFoundryCoreRM)world.BlockAccessor.GetBlockEntity(corePos);
+            core.CurrentStoredCharge = 5;
+            host.Join("Mage");
+
+            core.Inventory[core.SlotTablet].Itemstack = new ItemStack(tablet);
+            core.Inventory[core.SlotTablet].MarkDirty();
+            var portal = (BlockEntityStationThaumicFoundryPortalRM)world.BlockAccessor.GetBlockEntity(corePos.UpCopy());
+            Assert.NotNull(portal);
+            portal.Inventory[0].Itemstack = new ItemStack(dust, 2);
+            portal.Inventory[1].Itemstack = new ItemStack(fibers, 2);
+            portal.Inventory[2].Itemstack = new ItemStack(rot, 1);
+
+            host.Tick(4000);
+
+            var made = world.LoadedEntities.Values.OfType<EntityItem>().Single();
+            Assert.Same(compound, made.Itemstack.Collectible);
+            Assert.True(portal.Inventory.Empty);
+            Assert.Equal(3, core.CurrentStoredCharge);
+        }
+    }
+}
