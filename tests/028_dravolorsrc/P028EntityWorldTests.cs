@@ -127,6 +127,32 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void ASummonLightOrbLeavesItsLightWhereItHitsAWall()
+        {
+            using var host = P028EntStart.Host();
+            var caster = host.Join("Mage").Entity;
+            var world = host.Server.WorldImpl;
+            var light = world.AddBlock(new dravolor.src.common.block.spell.BlockSpellSummonLightRM { Code = new AssetLocation("dravolor:spellsummonlight-tier2"), EntityClass = dravolor.src.common.blockentity.spell.BlockEntitySpellSummonLightRM.NAME });
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+
+            DravoLor.FullSpellDictionary["summonlight1"].OnCastStop(0f, caster.RightHandItemSlot, caster, null, null, false, false, false, 0f);
+            var orb = world.LoadedEntities.Values.OfType<dravolor.src.common.entity.projectile.EntityProjectileSpellSummonLightRM>().Single();
+            var motion = orb.ServerPos.Motion.Clone().Normalize();
+            var start = orb.ServerPos.XYZ;
+            var wall = start.AddCopy(motion.X * 4, motion.Y * 4, motion.Z * 4).AsBlockPos;
+            world.BlockAccessor.SetBlock(stone.BlockId, wall);
+
+            host.Tick(3000);
+            Assert.False(orb.Alive);
+            var lit = orb.LastFreePos;
+            Assert.NotNull(lit);
+            Assert.Same(light, world.BlockAccessor.GetBlock(lit));
+            Assert.IsType<dravolor.src.common.blockentity.spell.BlockEntitySpellSummonLightRM>(world.BlockAccessor.GetBlockEntity(lit));
+            Assert.True(lit.DistanceTo(wall) < 2);
+            Assert.Same(stone, world.BlockAccessor.GetBlock(wall));
+        }
+
+        [Fact]
         public void AHealthBarrierTakesTheHitUntilItIsUsedUp()
         {
             using var host = P028EntStart.Host();

@@ -7,6 +7,7 @@ using dravolor.src.common.item;
 using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.system.craftingtables.thaumicworkbench.inventory;
 using dravolor.src.system.enums;
+using dravolor.src.system.enums.magicsystem;
 using HarmonyLib;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -89,6 +90,25 @@ namespace Tests.P028
             // A second join event adds no second copy of a behaviour.
             host.Server.EventImpl.TriggerPlayerJoin(player);
             Assert.Single(player.Entity.Behaviors.OfType<EntityBehaviorBuffSystemRM>());
+        }
+
+        [Fact]
+        public void MasteryWaitsForItsPrerequisiteAndUnlocksWithIt()
+        {
+            using var host = Start();
+            var player = host.Join("Mage").Entity;
+            var understandings = new EntityBehaviorMagicalUnderstandingsRM(player);
+            player.AddBehavior(understandings);
+
+            // DravoLor's prerequisite table: fire mastery needs fire; fire needs nothing.
+            understandings.AddUnderstandingProgress(player, EMagicalUnderstanding.FireMastery, 150f);
+            Assert.Equal(100f, understandings.GetUnderstandingProgress(player, EMagicalUnderstanding.FireMastery));
+            Assert.False(understandings.HasUnderstanding(player, EMagicalUnderstanding.FireMastery));
+
+            understandings.AddUnderstandingProgress(player, EMagicalUnderstanding.Fire, 100f);
+            Assert.True(understandings.HasUnderstanding(player, EMagicalUnderstanding.Fire));
+            Assert.True(understandings.HasUnderstanding(player, EMagicalUnderstanding.FireMastery));
+            Assert.False(understandings.HasUnderstanding(player, EMagicalUnderstanding.ElementalMastery));
         }
 
         [Fact]

@@ -73,6 +73,36 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void ResonatorRefusesTwoProvidersAndAConsumerOutOfRange()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            var otherObeliskPos = new BlockPos(12, 4, 10);
+            var farFurnacePos = ObeliskPos.AddCopy(DravoLor.config.ITEM_LEYLINERESONATOR_CONNECTIONRANGE + 1, 0, 0);
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, otherObeliskPos);
+            Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, farFurnacePos);
+            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
+            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
+            var player = host.Join("Mage");
+            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(resonator);
+
+            Click(resonator, slot, player, ObeliskPos);
+            Click(resonator, slot, player, otherObeliskPos);
+            Click(resonator, slot, player, ObeliskPos);
+            Click(resonator, slot, player, farFurnacePos);
+
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            var other = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(otherObeliskPos);
+            var consumer = (BEMSEssenceConsumerRM)world.BlockAccessor.GetBlockEntity(farFurnacePos);
+            Assert.Empty(provider.ConnectedEssenceConsumerPositions);
+            Assert.Empty(other.ConnectedEssenceConsumerPositions);
+            Assert.Null(consumer.ConnectedEssenceProviderPos);
+        }
+
+        [Fact]
         public void LinksAndStoredEssenceSurviveSavingAndTheUnlinkModeCutsBothSides()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

@@ -75,6 +75,7 @@ namespace Vintagestory.Common
                 api.RegisterEntityBehaviorClass("bodytemperature", typeof(Vintagestory.GameContent.EntityBehaviorBodyTemperature));
                 api.RegisterEntityBehaviorClass("skinnableplayer", typeof(Vintagestory.GameContent.EntityBehaviorExtraSkinnable));
                 api.RegisterEntityBehaviorClass("controlledphysics", typeof(Vintagestory.GameContent.EntityBehaviorControlledPhysics));
+                api.RegisterEntityBehaviorClass("passivephysics", typeof(Vintagestory.GameContent.EntityBehaviorPassivePhysics));
             }
             Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskIdle>("idle");
             Vintagestory.GameContent.AiTaskRegistry.Register<Vintagestory.GameContent.AiTaskSeekEntity>("seekentity");

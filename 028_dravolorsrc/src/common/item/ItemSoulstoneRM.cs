@@ -11,6 +11,42 @@ using Vintagestory.API.Config;
 namespace dravolor.src.common.item
 {
     /// <summary>
+    /// On the client, a missing or false magic flag gives the obscured text; on the server, the
+    /// full description is always written.
+    /// </summary>
+    public class ItemBloodstoneRM : Item
+    {
+        public static string NAME { get; } = "ItemBloodstoneRM";
+
+        public ItemBloodstoneRM() { }
+
+        public override void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo)
+        {
+            string itemDescriptor = inSlot.Itemstack.Collectible.FirstCodePart(0);
+
+            // The gate runs only on the client, because it reads the local player's entity.
+            if (world.Side.IsClient())
+            {
+                ICoreClientAPI capi = api as ICoreClientAPI;
+
+                // The early return skips the description and still adds the spacer and base info.
+                if (capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false) == false)
+                {
+                    dsc.AppendLine(Lang.Get("dravolor:msg-world-thisisbeyondyourcomprehension"));
+                    dsc.AppendLine(Lang.Get(" "));
+                    base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
+                    return;
+                }
+            }
+
+            dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + itemDescriptor + "-1"));
+            dsc.AppendLine(Lang.Get(" "));
+            
+            base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
+        }
+    }
+
+    /// <summary>
     /// Like the bloodstone, it needs the magic flag to be both present and true. On the server it
     /// writes neither line, only the spacer and base info.
     /// </summary>

@@ -16,6 +16,31 @@ namespace dravolor.src.client.renderer.block
         EnumRenderStage renderstage { get; set; }
 
 
+        /// <summary>
+        /// Registers itself for the AfterBlit stage and uploads one quad mesh that every draw call
+        /// reuses. Each of the three shaders is loaded once now and again on every ReloadShader
+        /// event.
+        /// </summary>
+        public MagicStationThaumicFoundryRendererRM(ICoreClientAPI capi, BlockPos pos)
+        {
+            this.capi = capi;
+            this.pos = pos;
+            // The starting size, and the value the size grows back to when the tablet is removed.
+            // The per-frame decay in OnRenderFrame only runs while the size is below 21, so this
+            // value must stay under 21.
+            CurrentSize = 20f;
+            renderstage = EnumRenderStage.AfterBlit;
+            this.capi.Event.RegisterRenderer(this, renderstage, "magicstationthaumicfoundryrenderer");
+            MeshData modeldata = QuadMeshUtil.GetQuad();
+            meshref = capi.Render.UploadMesh(modeldata);
+            matrixf = new Matrixf();
+            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryInner;
+            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryOuter;
+            capi.Event.ReloadShader += LoadShaderMagicStationThaumicFoundryEye;
+            LoadShaderMagicStationThaumicFoundryInner();
+            LoadShaderMagicStationThaumicFoundryOuter();
+            LoadShaderMagicStationThaumicFoundryEye();
+        }
 
 
 
@@ -118,6 +143,15 @@ namespace dravolor.src.client.renderer.block
             RenderProjectileMagicStationThaumicFoundryOuter(1.5f + CurrentSize, rgbvecrouter, deltaTime, plrpos, true);
             RenderProjectileMagicStationThaumicFoundryInner(1.25f + CurrentSize, rgbveccrossone111one, deltaTime, plrpos, true);
             activeshader?.Use();
+        }
+
+        /// <summary>
+        /// Unregisters from the same stage used at registration and frees the uploaded quad.
+        /// </summary>
+        public void Dispose()
+        {
+            capi.Event.UnregisterRenderer(this, renderstage);
+            meshref?.Dispose();
         }
 
         private void RenderProjectileMagicStationThaumicFoundryEye(float projectileSize, Vec3f rgbcolorVec, float deltaTime, EntityPos plrPos, bool rotation)

@@ -1,8 +1,7 @@
 /*
- * Sets up and tears down a renderer tied to one block position. The constructor registers it for
- * the AfterBlit stage under NAME and prepares a particle system and one Matrixf, and Dispose
- * unregisters it. The registration flag makes teardown run only once, and CurrentSize starts at
- * 20.
+ * The fields of a renderer tied to one block position; its constructor (AfterBlit registration,
+ * quad mesh, shaders), drawing and Dispose are in MagicStationThaumicFoundryRendererRM.2.cs.
+ * CurrentSize starts at 20.
  */
 using Vintagestory.API.Client;
 using Vintagestory.API.Common.Entities;
@@ -40,32 +39,6 @@ public partial class MagicStationThaumicFoundryRendererRM : IRenderer, IDisposab
     
     public int RenderRange => 100;
 
-    public void Dispose()
-    {
-        // Remove rendering listener
-        UnregisterRenderer();
-    }
-
-    // Methods
-    public MagicStationThaumicFoundryRendererRM(ICoreClientAPI capi, BlockPos pos)
-    {
-        this.capi = capi;
-        this.matrixf = new Matrixf();
-        
-        // Registering here adds the instance to the render loop as soon as it is created.
-        this.capi.Event.RegisterRenderer(this, EnumRenderStage.AfterBlit, NAME);
-
-        this.rendererRegistered = true;
-        
-        this.ParticlesRM = new ParticleSystemRM();
-        this.ParticlesRM.InitEntityParticles();
-
-        this.pos = pos;
-        this.CurrentSize = 20f;
-        this.capi = capi;
-        this.pos = pos;
-        this.CurrentSize = 20f;
-    }
     
     /// <summary>
     /// Field initializers run before the constructor body, so this 0 is replaced by 20 before any

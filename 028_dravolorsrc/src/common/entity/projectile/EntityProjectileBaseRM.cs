@@ -1,13 +1,15 @@
 /*
  * The common spell projectile: flies along its motion, hits the first living entity in its path
- * with elemental damage from its element, and despawns on impact, on touching a block, or when its
- * time to live runs out. FiredBy and the player named by IgnoredPlayerUID are never hit.
+ * with elemental damage from its element, and despawns on impact, on flying into a block that is
+ * not replaceable, or when its time to live runs out. FiredBy and the player named by
+ * IgnoredPlayerUID are never hit. LastFreePos is the last block it passed through that is free.
  */
 using System;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
+using Vintagestory.API.MathTools;
 
 namespace dravolor.src.common.entity.projectile
 {
@@ -23,6 +25,7 @@ namespace dravolor.src.common.entity.projectile
         /// <summary>Lifetime in milliseconds after launch.</summary>
         public long TimeToLive = 10000;
         protected long msLaunch;
+        public BlockPos LastFreePos;
 
         public override bool IsInteractable => false;
         public override bool ApplyGravity => false;
@@ -41,6 +44,10 @@ namespace dravolor.src.common.entity.projectile
             if (World.ElapsedMilliseconds - msLaunch > TimeToLive) { Die(EnumDespawnReason.Expire); return; }
             Pos.Add(Pos.Motion.X, Pos.Motion.Y, Pos.Motion.Z);
             ServerPos.SetFrom(Pos);
+            BlockPos at = Pos.AsBlockPos;
+            Block block = World.BlockAccessor.GetBlock(at);
+            if (block.BlockId != 0 && block.Replaceable < 6000) { OnCollided(); return; }
+            LastFreePos = at;
             Entity hit = World.GetNearestEntity(Pos.XYZ, 1, 1, e => e != this && e != FiredBy && e.Alive && e.IsInteractable
                 && !(e is EntityPlayer ep && ep.PlayerUID == IgnoredPlayerUID));
             if (hit != null) ImpactOnEntity(hit);

@@ -716,10 +716,5 @@ namespace dravolor.src.system.enums.spells
         /// </summary>
         [Description("Grants greatly increased runspeed.")]
         velocity1,
-        // The research spells of DravoLor's research tables.
-        IonicBurst, Fireball, FlameDash, Safeguard, DarkBall,
-        Whispers, Branch, Embrace, WarPaint, DarkPact,
-        LifeAndDeath, DeathAndLife, UnnaturalBeing, Psylocibe, CalloutTheDead,
-        SmallLight, ComeBack, GoodNight, DustDevil, DepthDelver,
     }
 }
