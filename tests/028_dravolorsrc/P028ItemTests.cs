@@ -1,7 +1,10 @@
 using dravolor.src;
 using dravolor.src.common.block.station;
 using dravolor.src.common.blockentity.station;
+using System.Linq;
 using dravolor.src.common.collectiblebehavior;
+using dravolor.src.common.entitybehavior;
+using dravolor.src.common.item;
 using dravolor.src.common.item.tool;
 using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.common.item.wearable;
@@ -122,6 +125,29 @@ namespace Tests.P028
             Assert.Equal(40, result.Attributes.GetInt("durability"));
             Assert.Equal(player.PlayerUID, result.Attributes.GetString("item-attribute-soulbound-playerid_rm"));
             Assert.True(stoneSlot.Empty);
+        }
+            [Fact]
+        public void ReadingAnEvocationJournalAdvancesItsSchoolsUnderstandingsAndUsesItUp()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            var journal = world.AddItem(new ItemResearchJournalEvocationRM { Code = new AssetLocation("dravolor", "researchjournal-evocation") });
+            var player = host.Join("Scholar");
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(journal, 2);
+            // The player entity type attaches the behaviour by its json; the stand-in player type has none.
+            var understandings = new EntityBehaviorMagicalUnderstandingsRM(player.Entity);
+            player.Entity.AddBehavior(understandings);
+            var taught = journal.Understandings.First();
+            var handling = EnumHandHandling.NotHandled;
+
+            journal.OnHeldInteractStart(slot, player.Entity, null, null, true, ref handling);
+            journal.OnHeldInteractStop(1f, slot, player.Entity, null, null);
+            Assert.Equal(0f, understandings.GetUnderstandingProgress(player.Entity, taught));
+
+            journal.OnHeldInteractStop(ItemResearchJournalRM.ReadSeconds, slot, player.Entity, null, null);
+            Assert.Equal(10f, understandings.GetUnderstandingProgress(player.Entity, taught));
+            Assert.Equal(1, slot.Itemstack.StackSize);
         }
     }
 }

@@ -1,12 +1,17 @@
 /*
- * Research journals: holding use for ReadSeconds reads the journal. On the server the reader's
- * understanding of the journal's school grows by the journal's "understandingProgress" attribute
- * (default 10) and one journal is used up. Each school has its own class, registered by name.
+ * Research journals: holding use for ReadSeconds reads the journal. On the server every
+ * understanding that the school's research table names grows by the journal's
+ * "understandingProgress" attribute (default 10), and one journal is used up. Each school has its
+ * own class, registered by name.
  */
+using System.Collections.Generic;
+using System.Linq;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
 using dravolor.src.common.entitybehavior;
 using dravolor.src.system.enums.magicsystem;
+using dravolor.src.system.enums.spells;
+using dravolor.src.system.spells;
 
 namespace dravolor.src.common.item
 {
@@ -15,9 +20,27 @@ namespace dravolor.src.common.item
         public const float ReadSeconds = 2f;
 
         /// <summary>
-        /// The school whose understanding the journal teaches.
+        /// The school whose research the journal teaches.
         /// </summary>
-        public abstract EMagicalUnderstanding School { get; }
+        public abstract ESpellSchool School { get; }
+
+        /// <summary>
+        /// The understandings the school's research table names.
+        /// </summary>
+        public IEnumerable<EMagicalUnderstanding> Understandings
+        {
+            get
+            {
+                Dictionary<ESpellNames, SpellResearchDefinition> table = School switch
+                {
+                    ESpellSchool.Evocation => DravoLor.EvocationResearchDefinitions,
+                    ESpellSchool.Alteration => DravoLor.AlterationResearchDefinitions,
+                    ESpellSchool.Incantation => DravoLor.IncantationResearchDefinitions,
+                    _ => DravoLor.ConjurationResearchDefinitions
+                };
+                return table.Values.SelectMany(d => d.Understandings).Distinct();
+            }
+        }
 
         public override void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling)
         {
@@ -40,7 +63,11 @@ namespace dravolor.src.common.item
             if (byEntity is not EntityPlayer player) return;
             EntityBehaviorMagicalUnderstandingsRM understandings = player.GetBehavior<EntityBehaviorMagicalUnderstandingsRM>();
             if (understandings == null) return;
-            understandings.AddUnderstandingProgress(player, School, Attributes?["understandingProgress"].AsFloat(10f) ?? 10f);
+            float amount = Attributes?["understandingProgress"].AsFloat(10f) ?? 10f;
+            foreach (EMagicalUnderstanding understanding in Understandings)
+            {
+                understandings.AddUnderstandingProgress(player, understanding, amount);
+            }
             slot.TakeOut(1);
             slot.MarkDirty();
         }
@@ -49,24 +76,24 @@ namespace dravolor.src.common.item
     public class ItemResearchJournalEvocationRM : ItemResearchJournalRM
     {
         public static string NAME { get; } = "ItemResearchJournalEvocationRM";
-        public override EMagicalUnderstanding School => EMagicalUnderstanding.Evocation;
+        public override ESpellSchool School => ESpellSchool.Evocation;
     }
 
     public class ItemResearchJournalAlterationRM : ItemResearchJournalRM
     {
         public static string NAME { get; } = "ItemResearchJournalAlterationRM";
-        public override EMagicalUnderstanding School => EMagicalUnderstanding.Alteration;
+        public override ESpellSchool School => ESpellSchool.Alteration;
     }
 
     public class ItemResearchJournalIncantationRM : ItemResearchJournalRM
     {
         public static string NAME { get; } = "ItemResearchJournalIncantationRM";
-        public override EMagicalUnderstanding School => EMagicalUnderstanding.Incantation;
+        public override ESpellSchool School => ESpellSchool.Incantation;
     }
 
     public class ItemResearchJournalConjurationRM : ItemResearchJournalRM
     {
         public static string NAME { get; } = "ItemResearchJournalConjurationRM";
-        public override EMagicalUnderstanding School => EMagicalUnderstanding.Conjuration;
+        public override ESpellSchool School => ESpellSchool.Conjuration;
     }
 }

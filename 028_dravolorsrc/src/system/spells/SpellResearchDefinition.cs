@@ -23,14 +23,5 @@ namespace dravolor.src.system.spells
             School = school;
             Understandings = understandings;
         }
-
-        /// <summary>
-        /// The school given as its understanding (Evocation, Alteration, Incantation or Conjuration), which names the
-        /// ESpellSchool member of the same name.
-        /// </summary>
-        public SpellResearchDefinition(ESpellNames spell, EMagicalUnderstanding[] schools, EMagicalUnderstanding[] understandings)
-            : this(spell, System.Enum.Parse<ESpellSchool>(schools[0].ToString()), understandings)
-        {
-        }
     }
 }

@@ -1,6 +1,5 @@
 /*
- * Lists the magical understanding names as one flat run from Clear 0 to Fortune 53, then the four
- * schools and the derived understandings from Evocation 54 to Depravity 61, grouped by the
+ * Lists the magical understanding names as one flat run from Clear 0 to Fortune 53, grouped by the
  * section comments inside the enum. The group comments add no values, so a group's range is known
  * only by counting its members. For example, Projection starts at 20 and Protection at 38.
  */
@@ -77,14 +76,5 @@ namespace dravolor.src.system.enums.magicsystem
         Weapon,
         // Affluence
         Fortune,
-        // Schools and the understandings derived from them (DravoLor's research tables)
-        Evocation,
-        Alteration,
-        Incantation,
-        Conjuration,
-        Stellar,
-        Enrichment,
-        Choler,
-        Depravity,
     } // Close enum EMagicalUnderstanding
 } // Close namespace dravolor.src.system.enums.magicsystem
