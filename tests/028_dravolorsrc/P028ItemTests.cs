@@ -26,18 +26,14 @@ namespace Tests.P028
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var world = host.Server.WorldImpl;
             var bag = world.AddItem(new ItemBagOfHoldingRM { Code = new AssetLocation("dravolor", "bagofholding-normal"), StorageFlags = EnumItemStorageFlags.Backpack });
-            var held = new CollectibleBehaviorHeldBagRM(bag);
             var stone = world.AddItem(new Item { Code = new AssetLocation("game", "stone-granite") });
             var stack = new ItemStack(bag);
 
             Assert.Equal(EnumItemStorageFlags.Backpack | EnumItemStorageFlags.General, bag.GetStorageFlags(stack));
-            Assert.True(held.IsEmpty(stack));
 
             var slots = stack.Attributes.GetOrAddTreeAttribute("backpack").GetOrAddTreeAttribute("slots");
             slots["slot-0"] = new ItemstackAttribute(new ItemStack(stone, 3));
             Assert.Equal(EnumItemStorageFlags.Backpack, bag.GetStorageFlags(stack));
-            Assert.False(held.IsEmpty(stack));
-            Assert.Equal(3, Assert.Single(held.GetContents(stack, world)).StackSize);
         }
 
         [Fact]

@@ -6,6 +6,8 @@ using System.Linq;
 using dravolor.src.common.block.station.extra;
 using dravolor.src.common.blockentity.station.extra;
 using dravolor.src.common.item;
+using dravolor.src.common.item.spell;
+using dravolor.src.common.block;
 using dravolor.src.system;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
@@ -251,5 +253,65 @@ namespace Tests.P028
             Assert.True(portal.Inventory.Empty);
             Assert.Equal(3, core.CurrentStoredCharge);
         }
-    }
+            [Fact]
+        public void OculusTurnsItsRecipesInputsIntoItsOutput()
+        {
+            var corePos = new BlockPos(40, 8, 40);
+            var pedestalPos = new BlockPos(40, 8, 46);
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            var spell = DravoLor.OculusRecipes.First(r => r.Value.RunestoneTier == 1 && r.Value.RequiredEssenceType == "onrequiresessenceneutral").Key;
+            var recipe = DravoLor.OculusRecipes[spell];
+            Block Put(Block block, string code, params BlockPos[] at)
+            {
+                block.Code = new AssetLocation("dravolor", code);
+                world.AddBlock(block);
+                foreach (var pos in at) world.BlockAccessor.SetBlock(block.BlockId, pos);
+                return block;
+            }
+            Put(new BlockRunestoneRM(), "runestone-basic", corePos.AddCopy(-2, 0, -1), corePos.AddCopy(-2, 0, 1), corePos.AddCopy(2, 0, -1), corePos.AddCopy(2, 0, 1));
+            Put(new BlockMultiblockMagicFrameRM(), "magicframe", new[] { (-1, -4), (0, -4), (1, -4), (2, -3), (2, -2), (2, -1), (-2, -3), (-2, -2), (-2, -1), (1, 0), (-1, 0) }.Select(o => corePos.AddCopy(o.Item1, o.Item2, 0)).ToArray());
+            foreach (var state in new[] { "off", "on", "onrequiresessenceneutral" })
+                Put((Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationOculusPortalRM.NAME)), "oculusportal-" + state + "-north");
+            var cipher = new ItemSpellCipherRM { Code = new AssetLocation("dravolor", "spellcipher-" + spell) };
+            cipher.VariantStrict["type"] = spell;
+            world.AddItem(cipher);
+            var grimoire = world.AddItem(new Item { Code = new AssetLocation("dravolor", "grimoire-" + spell) });
+            var ingredients = recipe.IngredientItems.OrderBy(i => i.Key).Select(i => (world.GetItem(i.Value) ?? world.AddItem(new Item { Code = i.Value }), recipe.IngredientAmounts[i.Key])).ToList();
+            Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
+            Station(host.Server, world, BlockStationOculusPedestalRM.NAME, "magicstationoculus-normal-pedestal-north", BlockEntityStationOculusPedestalRM.NAME, pedestalPos);
+            Station(host.Server, world, BlockStationOculusCoreRM.NAME, "magicstationoculus-normal-core-north", BlockEntityStationOculusCoreRM.NAME, corePos);
+            var core = (BlockEntityStationOculusCoreRM)world.BlockAccessor.GetBlockEntity(corePos);
+            var pedestal = (BlockEntityStationOculusPedestalRM)world.BlockAccessor.GetBlockEntity(pedestalPos);
+            var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
+            core.ConnectedOculusPedestalPos = pedestalPos.AsVec3i;
+            pedestal.ConnectedOculusCorePos = corePos.AsVec3i;
+            core.ConnectedEssenceProviderPos = ObeliskPos.AsVec3i;
+            provider.AddConnectedConsumer(corePos);
+            provider.StoredEssenceCurrent = recipe.RequiredEssenceAmount + 5;
+            var player = host.Join("Mage");
+            host.Tick(1000);
+
+            var portalPos = corePos.AddCopy(0, -2, 0);
+            Assert.IsType<BlockStationOculusPortalRM>(world.BlockAccessor.GetBlock(portalPos));
+            var dropped = new System.Collections.Generic.List<EntityItem>();
+            void Drop(Item item)
+            {
+                var entity = (EntityItem)world.SpawnItemEntity(new ItemStack(item), portalPos.ToVec3d());
+                dropped.Add(entity);
+                ((BlockStationOculusPortalRM)world.BlockAccessor.GetBlock(portalPos)).OnEntityInside(world, entity, portalPos);
+            }
+            Drop(cipher);
+            foreach (var (item, amount) in ingredients)
+                for (int i = 0; i < amount; i++) Drop(item);
+            Assert.Equal("onrequiresessenceneutral", core.PowerStatus);
+            Assert.True(core.TryConsumeRequiredRecipeEssence(player.Entity));
+
+            var made = world.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Alive).ToList();
+            Assert.Same(grimoire, Assert.Single(made).Itemstack.Collectible);
+            Assert.All(dropped, e => Assert.False(e.Alive));
+            Assert.True(core.Inventory.Empty);
+            Assert.Equal(5, provider.StoredEssenceCurrent);
+        }
+}
 }

@@ -52,9 +52,6 @@ public partial class ModSystemRitualsRM : ModSystem
     public SpellcastingModifierSystemRM SpellcastingModifiersRM;
 
     /// <summary>
-    /// The base amount of damage done to blocks inside the area of effect, works like TNT.
-    /// </summary>
-    /// <summary>
     /// Positions charged for the next alteration or transmutation pulse. A pulse clears the
     /// mark of every position it passes (the Remove methods tell whether one was there).
     /// </summary>
@@ -65,6 +62,9 @@ public partial class ModSystemRitualsRM : ModSystem
 
     public bool RemoveTransmutationChargedOrePos(BlockPos pos) => TransmutationChargedOrePositions.Remove(pos);
 
+    /// <summary>
+    /// The base amount of damage done to blocks inside the area of effect, works like TNT.
+    /// </summary>
     public double BlastRadiusDamageBlock { get; set; }
 
     /// <summary>

@@ -31,6 +31,9 @@ namespace dravolor.src.client.renderer.block
             CurrentSize = 20f;
             renderstage = EnumRenderStage.AfterBlit;
             this.capi.Event.RegisterRenderer(this, renderstage, "magicstationthaumicfoundryrenderer");
+            this.rendererRegistered = true;
+            this.ParticlesRM = new dravolor.src.common.particle.ParticleSystemRM();
+            this.ParticlesRM.InitEntityParticles();
             MeshData modeldata = QuadMeshUtil.GetQuad();
             meshref = capi.Render.UploadMesh(modeldata);
             matrixf = new Matrixf();
