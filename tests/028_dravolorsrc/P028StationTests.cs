@@ -44,6 +44,18 @@ namespace Tests.P028
             tool.OnHeldInteractStop(0.1f, slot, player.Entity, sel, null);
         }
 
+        /// <summary>A player with magic unlocked, holding a resonator; the rune block the resonator reads is registered.</summary>
+        static (Item resonator, ItemSlot slot, ServerPlayer player) HoldResonator(GameHost host, WorldImpl world, string name)
+        {
+            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
+            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
+            var player = host.Join(name);
+            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(resonator);
+            return (resonator, slot, player);
+        }
+
         [Fact]
         public void ResonatorLinksAnObeliskToAFurnaceWhichDrawsItsEssence()
         {
@@ -51,12 +63,7 @@ namespace Tests.P028
             var world = host.Server.WorldImpl;
             Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
             Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, FurnacePos);
-            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
-            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
-            var player = host.Join("Mage");
-            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
-            var slot = player.InventoryManager.ActiveHotbarSlot;
-            slot.Itemstack = new ItemStack(resonator);
+            var (resonator, slot, player) = HoldResonator(host, world, "Mage");
 
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, FurnacePos);
@@ -84,12 +91,7 @@ namespace Tests.P028
             Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
             Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, otherObeliskPos);
             Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, farFurnacePos);
-            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
-            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
-            var player = host.Join("Mage");
-            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
-            var slot = player.InventoryManager.ActiveHotbarSlot;
-            slot.Itemstack = new ItemStack(resonator);
+            var (resonator, slot, player) = HoldResonator(host, world, "Mage");
 
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, otherObeliskPos);
@@ -111,12 +113,7 @@ namespace Tests.P028
             var world = host.Server.WorldImpl;
             Station(host.Server, world, BlockStationObeliskRM.NAME, "magicstationobelisk-north", BlockEntityStationObeliskRM.NAME, ObeliskPos);
             Station(host.Server, world, BlockStationArclightFurnaceRM.NAME, "magicstationarclightfurnace-north", BlockEntityStationArclightFurnaceRM.NAME, FurnacePos);
-            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
-            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
-            var player = host.Join("Mage");
-            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
-            var slot = player.InventoryManager.ActiveHotbarSlot;
-            slot.Itemstack = new ItemStack(resonator);
+            var (resonator, slot, player) = HoldResonator(host, world, "Mage");
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, FurnacePos);
             var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
@@ -157,12 +154,7 @@ namespace Tests.P028
             portal.Code = new AssetLocation("dravolor", "magicstationgateway-portal-north");
             world.AddBlock(portal);
             world.BlockAccessor.SetBlock(portal.BlockId, portalPos);
-            world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
-            var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
-            var player = host.Join("Traveller");
-            player.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
-            var slot = player.InventoryManager.ActiveHotbarSlot;
-            slot.Itemstack = new ItemStack(resonator);
+            var (resonator, slot, player) = HoldResonator(host, world, "Traveller");
 
             Click(resonator, slot, player, corePos);
             Click(resonator, slot, player, pedestalPos);
