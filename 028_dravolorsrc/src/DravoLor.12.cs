@@ -1,6 +1,6 @@
 /*
  * Prepares a joining player's entity for the magic systems and pushes the server's settings to
- * that client, all from the single method OnPlayerJoin. It first attaches four entity behaviours, each only
+ * that client, all from the single method OnPlayerJoin. It first attaches five entity behaviours, each only
  * if it is missing. It then makes sixteen RMHelpers send calls: nine carry general, item, ritual
  * and crafting values read from the config field, and seven carry per-spell values read from the
  * configSpell field. Last, it calls SpellList, CreateSubSpellLists and
@@ -35,7 +35,7 @@ namespace dravolor.src
             // player unprepared until OnPlayerJoin is called again.
             if (((IPlayer)iServerPlayer).Entity != null)
                 {
-                    // Keeps the entity in a local for the four behaviour checks below, which
+                    // Keeps the entity in a local for the five behaviour checks below, which
                     // avoids repeating the cast for each one. The later send calls do not use this
                     // local and read the entity again through the player instead.
                     EntityPlayer addingBehavior = ((IPlayer)iServerPlayer).Entity;
@@ -48,11 +48,11 @@ namespace dravolor.src
                     if (!addingBehavior.HasBehavior<EntityBehaviorMagicKnowledgeRM>())
                     {
                         // The behaviour is built with the entity it belongs to and attached
-                        // through AddBehavior. It is added first of the four, ahead of the buff,
-                        // pet and particle behaviours, whenever all four are new in the same call.
+                        // through AddBehavior. It is added first of the five, ahead of the buff,
+                        // pet and particle behaviours, whenever all five are new in the same call.
                         addingBehavior.AddBehavior(new EntityBehaviorMagicKnowledgeRM(addingBehavior));
                     }
-                    // The four guards are independent of one another, so an entity that already
+                    // The five guards are independent of one another, so an entity that already
                     // has some behaviours gets only the missing ones. Example: an entity that
                     // already carries knowledge and particles gets just the buff and pet
                     // behaviours added here and below, and the other two are left untouched.
@@ -70,14 +70,18 @@ namespace dravolor.src
                         // after knowledge and buff in call order.
                         addingBehavior.AddBehavior(new EntityBehaviorPetSystemRM(addingBehavior));
                     }
-                    // The particle behaviour is the last of the four checks. By the time any
-                    // packet below is sent, every one of the four behaviours is attached to the
+                    // The particle behaviour is the fourth of the five checks. By the time any
+                    // packet below is sent, every one of the five behaviours is attached to the
                     // entity, whether it was added now or earlier.
                     if (!addingBehavior.HasBehavior<EntityBehaviorMagicParticlesRM>())
                     {
                         // The particle behaviour is attached last, with the same entity passed to
                         // its constructor as the other three.
                         addingBehavior.AddBehavior(new EntityBehaviorMagicParticlesRM(addingBehavior));
+                    }
+                    if (!addingBehavior.HasBehavior<EntityBehaviorMagicalUnderstandingsRM>())
+                    {
+                        addingBehavior.AddBehavior(new EntityBehaviorMagicalUnderstandingsRM(addingBehavior));
                     }
 
                     // GENERAL SETTINGS

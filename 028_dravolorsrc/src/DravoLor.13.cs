@@ -168,6 +168,11 @@ public partial class DravoLor : ModSystem
                 entityPlayer.AddBehavior(new EntityBehaviorMagicParticlesRM(entityPlayer));
             }
 
+            if (entityPlayer.HasBehavior<EntityBehaviorMagicalUnderstandingsRM>() is false)
+            {
+                entityPlayer.AddBehavior(new EntityBehaviorMagicalUnderstandingsRM(entityPlayer));
+            }
+
             if (entityPlayer.HasBehavior<EntityBehaviorPlayerHeadlessRM>() is false)
             {
                 entityPlayer.AddBehavior(new EntityBehaviorPlayerHeadlessRM(entityPlayer));

@@ -166,7 +166,7 @@ public class ApparatusReactionVesselEntity : BlockEntityOpenableContainer, IGasE
         float temp = HeatTemperature;
         VesselInitiationState state = new VesselInitiationState(isIgnited, temp);
         ItemSlot[] inputSlots = { inventory[0], inventory[1], inventory[2] };
-        ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(inputSlots, state);
+        ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(Api.Side, inputSlots, state);
         if (match == null)
         {
             return;
@@ -313,7 +313,7 @@ public class ApparatusReactionVesselEntity : BlockEntityOpenableContainer, IGasE
         // The temperature is 0 so only recipes that need ignition, not heat, count toward allowing
         // ignition.
         VesselInitiationState state = new VesselInitiationState(true, 0);
-        ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(new ItemSlot[]
+        ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(Api.Side, new ItemSlot[]
         {
             inventory[0],
             inventory[1],
@@ -372,7 +372,7 @@ public class ApparatusReactionVesselEntity : BlockEntityOpenableContainer, IGasE
         string code = tree.GetString("reactingRecipeCode", "");
         // If the saved code is no longer registered, reactingRecipe becomes null while isReacting
         // may stay true. FinishReaction then resets state without emitting anything.
-        reactingRecipe = !string.IsNullOrEmpty(code) && ApparatusRecipeSystem.RecipesByCode.TryGetValue(code, out ApparatusRecipe r) ? r : null;
+        reactingRecipe = !string.IsNullOrEmpty(code) && ApparatusRecipeSystem.RecipesByCode(world.Side).TryGetValue(code, out ApparatusRecipe r) ? r : null;
         previewOutput = tree.GetString("previewOutput", "");
     }
 
@@ -447,7 +447,7 @@ public class ApparatusReactionVesselEntity : BlockEntityOpenableContainer, IGasE
             // contents could make under any initiation.
             VesselInitiationState ignited = new VesselInitiationState(true, float.MaxValue);
             ItemSlot[] inputs = { inventory[0], inventory[1], inventory[2] };
-            ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(inputs, ignited);
+            ApparatusMatch match = ApparatusRecipeSystem.MatchVesselRecipe(Api.Side, inputs, ignited);
             if (match == null)
             {
                 return "";

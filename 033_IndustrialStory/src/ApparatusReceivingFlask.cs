@@ -197,7 +197,7 @@ public class ApparatusReceivingFlaskEntity : BlockEntityOpenableContainer, IGasC
         {
             return false;
         }
-        ApparatusRecipe recipe = ApparatusRecipeSystem.MatchFlaskRecipe(gasCode);
+        ApparatusRecipe recipe = ApparatusRecipeSystem.MatchFlaskRecipe(Api.Side, gasCode);
         if (recipe == null)
         {
             return false;

@@ -97,7 +97,11 @@ namespace IndustrialStory
         public static readonly List<string> SyncDomains = new List<string>();
         public static readonly List<string> SyncJsons = new List<string>();
 
-        public static readonly Dictionary<string, ApparatusRecipe> RecipesByCode = new Dictionary<string, ApparatusRecipe>();
+        /// <summary>Each side's recipes by code, their stacks resolved in that side's world.</summary>
+        static readonly Dictionary<EnumAppSide, Dictionary<string, ApparatusRecipe>> recipesBySide = new Dictionary<EnumAppSide, Dictionary<string, ApparatusRecipe>>();
+
+        public static Dictionary<string, ApparatusRecipe> RecipesByCode(EnumAppSide side)
+            => recipesBySide.TryGetValue(side, out var recipes) ? recipes : recipesBySide[side] = new Dictionary<string, ApparatusRecipe>();
 
         /// <summary>Full codes ("domain:path") of every collectible a recipe takes or gives.</summary>
         public static readonly HashSet<string> InvolvedCollectibleCodes = new HashSet<string>();
@@ -135,7 +139,8 @@ namespace IndustrialStory
         /// </summary>
         public static void RegisterRecipes(IWorldAccessor world)
         {
-            RecipesByCode.Clear();
+            var byCode = RecipesByCode(world.Side);
+            byCode.Clear();
             InvolvedCollectibleCodes.Clear();
             for (int i = 0; i < SyncJsons.Count; i++)
             {
@@ -154,12 +159,12 @@ namespace IndustrialStory
                 {
                     if (recipe == null || !recipe.Enabled || string.IsNullOrEmpty(recipe.code)) continue;
                     if (!Resolve(world, recipe, SyncDomains[i])) continue;
-                    RecipesByCode[recipe.code] = recipe;
+                    byCode[recipe.code] = recipe;
                     foreach (JsonItemStack jis in Stacks(recipe))
                         InvolvedCollectibleCodes.Add(jis.ResolvedItemstack.Collectible.Code.ToString());
                 }
             }
-            world.Logger.Notification($"[Apparatus] Registered {RecipesByCode.Count} apparatus recipes");
+            world.Logger.Notification($"[Apparatus] Registered {byCode.Count} apparatus recipes");
         }
 
         static IEnumerable<JsonItemStack> Stacks(ApparatusRecipe recipe)
@@ -191,11 +196,11 @@ namespace IndustrialStory
         /// a different slot, with no other slot filled. SlotBindings[r] is the slot of the r-th input
         /// (in <see cref="ApparatusRecipe.AllInputs"/> order). Amounts are not checked here.
         /// </summary>
-        public static ApparatusMatch MatchVesselRecipe(ItemSlot[] inputs, VesselInitiationState state)
+        public static ApparatusMatch MatchVesselRecipe(EnumAppSide side, ItemSlot[] inputs, VesselInitiationState state)
         {
             int filled = inputs.Count(s => s?.Itemstack != null);
             if (filled == 0) return null;
-            foreach (ApparatusRecipe recipe in RecipesByCode.Values)
+            foreach (ApparatusRecipe recipe in RecipesByCode(side).Values)
             {
                 if (recipe.device != "reactionvessel" || recipe.InputCount != filled || !Initiated(recipe, state)) continue;
                 int[] bindings = new int[recipe.InputCount];
@@ -220,14 +225,14 @@ namespace IndustrialStory
         }
 
         /// <summary>The receiving flask recipe that takes the gas, or null.</summary>
-        public static ApparatusRecipe MatchFlaskRecipe(string gasCode)
-            => RecipesByCode.Values.FirstOrDefault(r => r.device == "receivingflask" && r.gasInput != null && r.gasInput.Code == gasCode);
+        public static ApparatusRecipe MatchFlaskRecipe(EnumAppSide side, string gasCode)
+            => RecipesByCode(side).Values.FirstOrDefault(r => r.device == "receivingflask" && r.gasInput != null && r.gasInput.Code == gasCode);
 
-        public static List<ApparatusRecipe> GetRecipesProducing(ItemStack stack)
-            => RecipesByCode.Values.Where(r => new[] { r.product, r.solidByproduct, r.liquidByproduct }.Any(j => Same(j, stack))).ToList();
+        public static List<ApparatusRecipe> GetRecipesProducing(EnumAppSide side, ItemStack stack)
+            => RecipesByCode(side).Values.Where(r => new[] { r.product, r.solidByproduct, r.liquidByproduct }.Any(j => Same(j, stack))).ToList();
 
-        public static List<ApparatusRecipe> GetRecipesConsuming(ItemStack stack)
-            => RecipesByCode.Values.Where(r => r.AllInputs().Append(r.endInput).Any(j => Same(j, stack))).ToList();
+        public static List<ApparatusRecipe> GetRecipesConsuming(EnumAppSide side, ItemStack stack)
+            => RecipesByCode(side).Values.Where(r => r.AllInputs().Append(r.endInput).Any(j => Same(j, stack))).ToList();
 
         static bool Same(JsonItemStack jis, ItemStack stack)
             => jis?.ResolvedItemstack != null && stack?.Collectible != null && jis.ResolvedItemstack.Collectible.Code.Equals(stack.Collectible.Code);

@@ -173,7 +173,7 @@ namespace IndustrialStory
         /// The vessel is only heated while the pan holds a fill. With an empty pan, the vessel
         /// reads zero.
         /// </summary>
-        float VesselTemperature => inventory.PanSlot.Itemstack is ItemStack p && ItemHeatingPan.GetFill(p) != 0 ? furnaceTemperature : 0;
+        float VesselTemperature => PanFillState != PanFill.None ? furnaceTemperature : 0;
 
         public override void Initialize(ICoreAPI api)
         {

@@ -23,8 +23,8 @@ public class CollectibleBehaviorChemistryHandbook : CollectibleBehavior, ICustom
 
     // Produced recipes are listed before consumed ones, so the "created by" headings come first on
     // the page.
-    AddSection(components, capi, ApparatusRecipeSystem.GetRecipesProducing(stack), produced: true, openDetailPageFor);
-    AddSection(components, capi, ApparatusRecipeSystem.GetRecipesConsuming(stack), produced: false, openDetailPageFor);
+    AddSection(components, capi, ApparatusRecipeSystem.GetRecipesProducing(capi.Side, stack), produced: true, openDetailPageFor);
+    AddSection(components, capi, ApparatusRecipeSystem.GetRecipesConsuming(capi.Side, stack), produced: false, openDetailPageFor);
 
   }
   static void AddSection(List<RichTextComponentBase> components, ICoreClientAPI capi, List<ApparatusRecipe> recipes, bool produced, ActionConsumable<string> openDetailPageFor)

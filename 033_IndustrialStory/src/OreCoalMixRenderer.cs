@@ -7,7 +7,7 @@ namespace IndustrialStory
 {
     /// <summary>
     /// Draws the ore and coal mix inside a smelter as a cube whose height follows the fill level
-    /// (0..1), tinted brighter with glowLevel while it burns or holds molten metal.
+    /// (in sixteenths, 0..14, as the smelters give it), tinted brighter with glowLevel while it burns or holds molten metal.
     /// </summary>
     public class OreCoalMixRenderer : IRenderer, IDisposable
     {
@@ -34,7 +34,7 @@ namespace IndustrialStory
 
         public void SetFillLevel(float level)
         {
-            fillLevel = GameMath.Clamp(level, 0, 1);
+            fillLevel = GameMath.Clamp(level, 0, 14) / 14f;
         }
 
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)

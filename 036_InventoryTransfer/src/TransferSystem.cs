@@ -493,9 +493,13 @@ namespace InventoryTransfer
                             else
                             {
                                 StoreInOverflowChest(api, resolvedStack, ref importChestPos);
-                                landedInChests++;
-                                totalAdded++;
-                                landed = true;
+                                // Landed only when the chests took all of it; else it is listed as missing.
+                                if (resolvedStack.StackSize == 0)
+                                {
+                                    landedInChests++;
+                                    totalAdded++;
+                                    landed = true;
+                                }
                             }
                         }
                         catch (Exception)
@@ -504,9 +508,12 @@ namespace InventoryTransfer
                             try
                             {
                                 StoreInOverflowChest(api, resolvedStack, ref importChestPos);
-                                landedInChests++;
-                                totalAdded++;
-                                landed = true;
+                                if (resolvedStack.StackSize == 0)
+                                {
+                                    landedInChests++;
+                                    totalAdded++;
+                                    landed = true;
+                                }
                             }
                             catch (Exception)
                             {

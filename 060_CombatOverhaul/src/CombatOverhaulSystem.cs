@@ -9,7 +9,7 @@ namespace CombatOverhaul;
 
 /// <summary>
 /// Main system: reads the settings (ModConfig/combatoverhaul.json), makes the armour inventory the
-/// character inventory while the armour system is on, and applies the compatibility
+/// character inventory while the armour system is on (and PlayerInventoryLib does not own it), and applies the compatibility
 /// patches: legacy mod ids and asset folders, PlayerInventoryLib slot fitting, and (server) the
 /// Alchemy potion fix.
 /// </summary>
@@ -43,8 +43,8 @@ public class CombatOverhaulSystem : ModSystem
 
     public override void Start(ICoreAPI api)
     {
-        // With the armour system on, the player's character inventory is the armour inventory.
-        if (Config.ArmorSystemEnabled) (api.ClassRegistry as ClassRegistry)?.RegisterInventoryClass(ArmorInventory.InventoryClassName, typeof(ArmorInventory));
+        // With the armour system on, the player's character inventory is the armour inventory, unless PlayerInventoryLib owns it.
+        if (Config.ArmorSystemEnabled && !PlayerInventoryLibCompatibility.ShouldLetPlayerInventoryLibOwnInventories(api)) (api.ClassRegistry as ClassRegistry)?.RegisterInventoryClass(ArmorInventory.InventoryClassName, typeof(ArmorInventory));
         LegacyModIdAliasPatches.Patch();
         if (!Harmony.HasAnyPatches(HarmonyId)) PlayerInventoryLibCompatibility.Patch(HarmonyId, api);
     }

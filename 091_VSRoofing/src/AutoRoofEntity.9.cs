@@ -30,9 +30,9 @@ namespace VSRoofing
             }
             base.RebuildCuboidList();
 
-            // The cached voxel selection boxes are emptied so they no longer match the old voxel
+            // The cached voxel selection boxes are dropped so they are made anew for the new voxel
             // layout.
-            selectionBoxesVoxels = [];
+            selectionBoxesVoxels = null;
 
             if (Api.Side == EnumAppSide.Client)
             {

@@ -18,6 +18,9 @@ namespace PlayerInventoryLib
             slots = system.Slots.Where(s => !s.Value.Disabled).OrderBy(s => s.Value.Priority).Select(s => new PlayerInventorySlot(this, s.Key, s.Value)).ToArray();
         }
 
+        /// <summary>The form the class registry creates as a player's "character" inventory, by inventory id.</summary>
+        public CharacterInventory(string inventoryId, ICoreAPI api) : this(api.ModLoader.GetModSystem<CharacterSlotsSystem>(), inventoryId.Substring(inventoryId.IndexOf('-') + 1), api) { }
+
         public override int Count => slots.Length;
         public override ItemSlot this[int slotId] { get => slots[slotId]; set => throw new NotSupportedException(); }
         public override void FromTreeAttributes(ITreeAttribute tree) => SlotsFromTreeAttributes(tree, slots);

@@ -2,17 +2,26 @@
 using System;
 using System.Collections.Generic;
 using Vintagestory.API.Common;
+using Vintagestory.API.Config;
+using Vintagestory.Common;
 
 namespace PlayerInventoryLib
 {
-    /// <summary>Takes slot and group registrations until assets are finalized; then it is Ready and the slot list is fixed.</summary>
+    /// <summary>Takes slot and group registrations until assets are finalized; then it is Ready, the slot list is fixed
+    /// and players' "character" inventory is the CharacterInventory built from it.</summary>
     public class CharacterSlotsSystem : ModSystem
     {
         public readonly Dictionary<string, CharacterSlotConfig> Slots = new Dictionary<string, CharacterSlotConfig>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, CharacterSlotGroupGuiConfig> Groups = new Dictionary<string, CharacterSlotGroupGuiConfig>();
         public bool Ready { get; private set; }
 
-        public override void AssetsFinalize(ICoreAPI api) => Ready = true;
+        public override void AssetsFinalize(ICoreAPI api)
+        {
+            Ready = true;
+            // A mod that registered its own character inventory class (060's armour inventory) keeps it.
+            if (api.ClassRegistry is ClassRegistry registry && !registry.InventoryClassToTypeMapping.ContainsKey(GlobalConstants.characterInvClassName))
+                registry.RegisterInventoryClass(GlobalConstants.characterInvClassName, typeof(CharacterInventory));
+        }
 
         public void RegisterPlayerInventorySlot(string slotId, CharacterSlotConfig config)
         {

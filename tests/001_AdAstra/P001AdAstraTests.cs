@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using System.Text;
 using AdAstra;
 using AdAstra.Compat;
@@ -13,7 +12,6 @@ using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
 using Vintagestory.Common;
 using Xunit;
-using ClientSettings = Vintagestory.Client.NoObf.ClientSettings;
 
 namespace Tests.P001
 {
@@ -248,14 +246,14 @@ namespace Tests.P001
             sextant.SetToolMode(slot, host.Client.WorldImpl.Player, null, 1);
 
             Wheel(host, 1);
-            Assert.Equal(ClientSettings.FieldOfView, Fov(host));
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"], Fov(host));
             Use(sextant, slot, me);
             Wheel(host, 1);
             Wheel(host, 1);
-            Assert.Equal(ClientSettings.FieldOfView * 0.9f, Fov(host), 3);
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"] * 0.9f, Fov(host), 3);
             sextant.OnHeldInteractStop(1, slot, me, null, null);
 
-            Assert.Equal(ClientSettings.FieldOfView, Fov(host));
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"], Fov(host));
             Assert.Equal("beacon-north", Assert.Single(atlas.GetAtlasData(me.LeftHandItemSlot.Itemstack).Entries).Code);
         }
 
@@ -269,14 +267,14 @@ namespace Tests.P001
 
             Use(telescope, slot, me);
             Wheel(host, 1);
-            Assert.Equal(ClientSettings.FieldOfView * 0.98f, Fov(host), 3);
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"] * 0.98f, Fov(host), 3);
             Wheel(host, -1);
             Wheel(host, -1);
-            Assert.Equal(ClientSettings.FieldOfView, Fov(host), 3);
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"], Fov(host), 3);
             Wheel(host, 1);
             telescope.OnHeldInteractStop(1, slot, me, null, null);
 
-            Assert.Equal(ClientSettings.FieldOfView, Fov(host));
+            Assert.Equal(host.Client.Settings.Int["fieldOfView"], Fov(host));
         }
 
         [Fact]
@@ -335,31 +333,40 @@ namespace Tests.P001
             Assert.Equal(7, Stars());
         }
 
-        /// <summary>A mod system under DarkVision's API type name whose eye adaptation is fixed.</summary>
-        static ModSystem DarkVisionApi(float adaptation)
-        {
-            var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("P001DarkVision"), AssemblyBuilderAccess.Run).DefineDynamicModule("P001DarkVision");
-            var type = module.DefineType("DarkVision.DarkVisionAPI", TypeAttributes.Public, typeof(ModSystem));
-            type.DefineDefaultConstructor(MethodAttributes.Public);
-            var il = type.DefineMethod("GetAdaptationLevel", MethodAttributes.Public, typeof(float), Type.EmptyTypes).GetILGenerator();
-            il.Emit(OpCodes.Ldc_R4, adaptation);
-            il.Emit(OpCodes.Ret);
-            return (ModSystem)Activator.CreateInstance(type.CreateType());
-        }
-
         [Fact]
-        public void DarkVisionEyeAdaptationSetsTheNightLimitingMagnitudeOnlyWhenItsApiIsLoaded()
+        public void DarkVisionsEyeAdaptationRaisesTheNightLimitingMagnitudeOnlyWhenItRuns()
         {
             using (var host = Start())
             {
                 Assert.False(DarkVisionCompat.IsAvailable);
                 Assert.Null(DarkVisionCompat.GetNighttimeLimitingMagnitude());
             }
-            using (var host = Start(h => h.Client.ModLoaderImpl.SystemList.Add(DarkVisionApi(0.375f))))
+            using (var host = Start(h => h.AddMod(Assembly.Load("018_DarkVision"), System.IO.Path.Combine(TestHost.RepoRoot, "018_DarkVision"))))
             {
-                Assert.Equal(3.8f + MathF.Pow(0.5f, 1.5f) * 4.2f, DarkVisionCompat.GetNighttimeLimitingMagnitude().Value, 3);
+                // Tom stands walled in by rock, where no light reaches him.
+                host.FrameMs = 100;
+                Me(host).Pos.SetPos(100.5, 50, 100.5);
+                var rock = host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite"), BlockMaterial = EnumBlockMaterial.Stone });
+                for (int x = 99; x <= 101; x++) for (int y = 49; y <= 52; y++) for (int z = 99; z <= 101; z++)
+                    if (x != 100 || z != 100 || y == 49 || y == 52) host.Client.World.BlockAccessor.SetBlock(rock.BlockId, new BlockPos(x, y, z));
+                Assert.Equal(3.8f, DarkVisionCompat.GetNighttimeLimitingMagnitude());
+                host.Tick(20000);
+                Assert.InRange(DarkVisionCompat.GetNighttimeLimitingMagnitude().Value, 7f, 7.5f);
             }
             Assert.False(DarkVisionCompat.IsAvailable);
+        }
+
+        [Fact]
+        public void TheClientSeesTheServersSkyForTheWorldSeed()
+        {
+            using var host = Start(null,
+                ("config/constellations/spring/a.json", Constellation("spring-a", ", eclipticPosition:{ra:6, dec:20}")),
+                ("config/constellations/spring/b.json", Constellation("spring-b", ", eclipticPosition:{ra:6, dec:20}")),
+                ("config/constellations/spring/c.json", Constellation("spring-c", ", eclipticPosition:{ra:6, dec:20}")));
+            string[] Sky(ICoreAPI api) => Sys(api).Constellations.Select(d => d.Code)
+                .Concat(Sys(api).GetVisibleCelestialObjectsNow(api).Select(o => $"{o.Definition.Code} {o.Definition.RightAscensionHours} {o.Definition.DeclinationDegrees}")).OrderBy(c => c).ToArray();
+
+            Assert.Equal(Sky(host.Server), Sky(host.Client));
         }
     }
 }

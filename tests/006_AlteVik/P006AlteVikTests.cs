@@ -201,11 +201,11 @@ namespace Tests.P006
             Assert.Equal(36, source.StackSize);
 
             var stack = be.Inventory[3].Itemstack;
-            float roomRate = AlteVik.Shared.Util.VanillaContainerPerishRateUtil.GetPerishRate(host.Server, Pos);
-            Assert.Equal(roomRate * 0.5f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+            // The rate of a container in the open (0.537) times the configured 0.5, then 0.25.
+            Assert.Equal(0.2685f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
             Assert.Equal(1f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Dry, stack));
             CoreModSystem.ServerConfig.MushroomBasketsPerishMultiplier = 0.25f;
-            Assert.Equal(roomRate * 0.25f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+            Assert.Equal(0.1342f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
 
             Assert.True(be.TryTake(player, 3, 64));
             Assert.True(be.Inventory[3].Empty);
@@ -263,7 +263,7 @@ namespace Tests.P006
             Assert.Equal(7, Fillers());
             var above = (BlockMultiblock)world.BlockAccessor.GetBlock(Pos.UpCopy());
             Assert.Equal(Pos, above.GetControlBlockPos(Pos.UpCopy()));
-            barrel.OnBlockRemoved(world, Pos);
+            world.BlockAccessor.BreakBlock(Pos, host.Join("Tom"));
             Assert.Equal(0, Fillers());
         }
 
@@ -291,6 +291,14 @@ namespace Tests.P006
             Assert.Equal(600, be.Inventory[1].StackSize);
             // A bag holds one kind only.
             Assert.False(be.TryPut(fertilizer, 0, 1));
+
+            // Grain keeps at 0.2 (the container's own 1 outside a room times 0.2), and at the cellar's 0.08 in a small
+            // room closed by stone (the container's own 0.5 in a closed room times 0.16).
+            var stack = be.Inventory[0].Itemstack;
+            Assert.Equal(0.2f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite"), BlockMaterial = EnumBlockMaterial.Stone });
+            foreach (var face in BlockFacing.ALLFACES) world.BlockAccessor.SetBlock(stone.BlockId, Pos.AddCopy(face));
+            Assert.Equal(0.16f, be.Inventory.GetTransitionSpeedMul(EnumTransitionType.Perish, stack), 4);
         }
 
         [Fact]
@@ -587,19 +595,104 @@ namespace Tests.P006
             Assert.True(be.TryPut(new DummySlot(new ItemStack(bead, 1)), 2, 1));
         }
 
-        [Fact]
-        public void DisplayBehaviorSkipsBlockPlacedWithoutAStack()
+        /// <summary>A hanging shelf with one display surface 16 voxels wide, 12 high and 1 deep: four slots along x.</summary>
+        static Block Shelf(GameHost host, string displayProperties = "{ placementSurfaces: [ { size: { width: 16, height: 12, length: 1 }, voxelPosition: { x: 0, y: 8, z: 0 } } ] }")
         {
-            using var host = Start();
-            var be = new PlainEntity();
-            var behavior = new BEBehaviorDisplay(be);
-
-            // The host's own OnBlockPlaced reads the placing stack; the guard skips it when there is none.
-            behavior.OnBlockPlaced(null);
-            Assert.Empty(behavior.Inventory.SlotsByslotId);
+            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockHangingShelf"));
+            block.Code = new AssetLocation("altevik", "hangingshelf-north");
+            block.EntityClass = "BlockEntityHangingShelf";
+            block.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "HangingShelfDisplay" } };
+            block.Shape = new CompositeShape { Base = new AssetLocation("altevik:block/hangingshelf") };
+            var display = new BlockBehaviorDisplay(block);
+            display.Initialize(JsonObject.FromJson(displayProperties));
+            block.CollectibleBehaviors = block.BlockBehaviors = new BlockBehavior[] { display };
+            return host.Server.WorldImpl.AddBlock(block);
         }
 
-        class PlainEntity : BlockEntity { }
+        static Item Jug(GameHost host) => host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:jug-burned"), MaxStackSize = 8, Attributes = JsonObject.FromJson("{ displayable: { shelf: { size: { width: 6, height: 6, length: 4 } } } }") });
+
+        [Fact]
+        public void DisplayItemsStackOnAnOverlappingNeighbourUpToTheSurfaceHeight()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var shelf = Shelf(host);
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            var jug = Jug(host);
+            var player = host.Join("Tom");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(jug, 3);
+            bool Click(int box) => shelf.OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = box });
+            var inventory = world.BlockAccessor.GetBlockEntity(Pos).GetBehavior<BEBehaviorDisplay>().Inventory;
+
+            Assert.True(Click(0));
+            // The slot beside it (4 voxels on) overlaps the 6 wide jug, so the next jug stacks on it,
+            // and a third would stand higher than the surface.
+            Assert.True(Click(1));
+            Click(1);
+            Assert.Equal(1, hand.StackSize);
+            Assert.False(inventory["0-0-0-1"]?.Empty ?? true);
+            Assert.True(inventory["0-4-0"]?.Empty ?? true);
+        }
+
+        [Fact]
+        public void DisplaySurfacesNestedInTheShapeTakeItems()
+        {
+            using var host = Start(h => h.Server.AssetsImpl.Add(new AssetLocation("altevik:shapes/block/hangingshelf.json"), System.Text.Encoding.UTF8.GetBytes(
+                "{ \"elements\": [ { \"name\": \"frame\", \"from\": [0, 0, 0], \"to\": [16, 16, 2], \"children\": [ { \"name\": \"psurface0-w16-h12-l1\", \"from\": [0, 8, 0], \"to\": [16, 8, 1] } ] } ] }")));
+            var world = host.Server.WorldImpl;
+            var shelf = Shelf(host, "{}");
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            var player = host.Join("Tom");
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Jug(host));
+
+            Assert.True(shelf.OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = 3 }));
+            Assert.False(world.BlockAccessor.GetBlockEntity(Pos).GetBehavior<BEBehaviorDisplay>().Inventory["0-12-0"]?.Empty ?? true);
+        }
+
+        [Fact]
+        public void HangingShelfLoadsWithDefaultSoundsAndDropsItsDisplayedItemsWhenBroken()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var shelf = Shelf(host);
+            // Loaded with the default sounds, it takes plank sounds.
+            Assert.Equal(new AssetLocation("game:sounds/block/planks"), shelf.Sounds.Place);
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            var jug = Jug(host);
+            var player = host.Join("Tom");
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(jug);
+
+            Assert.True(shelf.OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = 2 }));
+            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+            world.BlockAccessor.BreakBlock(Pos, player);
+
+            Assert.Contains(world.LoadedEntities.Values, e => (e as EntityItem)?.Itemstack?.Collectible == jug);
+        }
+
+        [Fact]
+        public void DisplayBlockPlacedWithoutAStackStartsEmptyAndFromAStackGetsItsItems()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var shelf = Shelf(host);
+            var jug = Jug(host);
+            var player = host.Join("Tom");
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(jug);
+            shelf.OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = 0 });
+            var tree = new TreeAttribute();
+            world.BlockAccessor.GetBlockEntity(Pos).GetBehavior<BEBehaviorDisplay>().ToTreeAttributes(tree);
+            var stack = new ItemStack(shelf);
+            stack.Attributes["displayInventory"] = tree["displayInventory"];
+            BEBehaviorDisplay Placed(BlockPos at) => world.BlockAccessor.GetBlockEntity(at).GetBehavior<BEBehaviorDisplay>();
+
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos.EastCopy(2));
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos.EastCopy(4), stack);
+
+            Assert.DoesNotContain(Placed(Pos.EastCopy(2)).Inventory.SlotsByslotId.Values, s => !s.Empty);
+            Assert.Same(jug, Placed(Pos.EastCopy(4)).Inventory["0-0-0"]?.Itemstack?.Collectible);
+        }
 
         class Recorder : CollectibleBehavior
         {
@@ -793,6 +886,42 @@ namespace Tests.P006
             // A two-compartment stall has no third compartment.
             Assert.False(be.TryPut(new DummySlot(new ItemStack(carrot, 4)), 2, 4));
             Assert.Equal(44, be.Inventory.Sum(s => s.StackSize));
+            // A compartment holds the configured 8 stacks, past the item's own stack size.
+            for (int i = 0; i < 10; i++) be.TryPut(new DummySlot(new ItemStack(carrot, 64)), 0, 64);
+            Assert.Equal(8 * 64 + 4, be.Inventory.Sum(s => s.StackSize));
+        }
+
+        [Fact]
+        public void ClaymakersBenchTakesClayAndFlintPastAStackAndGivesThemBack()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var be = Place<AlteVik.Features.ClaymakersBench.BlockEntityClaymakersBench>(host, "BlockClaymakersBench", "claymakersbench-north", "BlockEntityClaymakersBench");
+            var bench = world.BlockAccessor.GetBlock(Pos);
+            var clay = world.AddItem(new Item { Code = new AssetLocation("game:clay-blue"), MaxStackSize = 64 });
+            var flint = world.AddItem(new Item { Code = new AssetLocation("game:flint"), MaxStackSize = 64 });
+            var player = host.Join("Potter");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            player.Entity.Controls.ShiftKey = player.Entity.Controls.CtrlKey = true;
+            void Click(int box) => Assert.True(bench.OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = box }));
+
+            hand.Itemstack = new ItemStack(flint, 64);
+            Click(0);
+            Assert.True(be.Inventory[0].Empty);
+            // The flint slot holds 128, two stacks.
+            for (int i = 0; i < 3; i++) { hand.Itemstack = new ItemStack(flint, 64); Click(3); }
+            Assert.Equal(128, be.Inventory[3].StackSize);
+            Assert.Equal(64, hand.StackSize);
+            hand.Itemstack = new ItemStack(clay, 64);
+            Click(3);
+            Click(1);
+            Assert.Equal(64, be.Inventory[1].StackSize);
+
+            hand.Itemstack = null;
+            player.Entity.Controls.ShiftKey = false;
+            Click(1);
+            Assert.True(be.Inventory[1].Empty);
+            Assert.Same(clay, hand.Itemstack?.Collectible);
         }
             static (BlockLiquidContainerTopOpened bucket, Item liquid) Bucket(GameHost host, string liquidCode)
         {
@@ -871,27 +1000,6 @@ namespace Tests.P006
             hand.Itemstack = null;
             Assert.True(be.OnInteract(player, sel));
             Assert.True(be.Inventory[1].Empty);
-        }
-            [Fact]
-        public void HangingShelfDropsItsDisplayedItemsWhenBroken()
-        {
-            using var host = Start();
-            var world = host.Server.WorldImpl;
-            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockHangingShelf"));
-            block.Code = new AssetLocation("altevik", "hangingshelf-north");
-            block.EntityClass = "BlockEntityHangingShelf";
-            block.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "HangingShelfDisplay" } };
-            block.Sounds = null; // the stand-in's sounds are AssetLocations, not the host's sound structs
-            world.AddBlock(block);
-            world.BlockAccessor.SetBlock(block.BlockId, Pos);
-            var be = world.BlockAccessor.GetBlockEntity(Pos);
-            var display = be.GetBehavior<AlteVik.Features.HangingShelf.BEBehaviorHangingShelfDisplay>();
-            var jug = world.AddItem(new Item { Code = new AssetLocation("game:jug-burned") });
-            display.Inventory.GetOrCreateSlot("surface-0-0").Itemstack = new ItemStack(jug);
-
-            be.OnBlockBroken(null);
-
-            Assert.Contains(world.LoadedEntities.Values, e => (e as EntityItem)?.Itemstack?.Collectible == jug);
         }
             [Fact]
         public void CollectiblesCabinetOpensByItsDoorsAndSwitchesItsCandles()
@@ -999,14 +1107,14 @@ namespace Tests.P006
             Assert.Equal(Pos.UpCopy(), sel.Position);
         }
             [Fact]
-        public void ChefsCounterPotTakesUpToSixteenServingsOfOneRecipe()
+        public void ChefsCounterPotTakesUpToSixteenServingsOfOneRecipeAndServesIntoABowl()
         {
             using var host = Start();
             var world = host.Server.WorldImpl;
-            var potMeal = world.AddBlock(new BlockMeal { Code = new AssetLocation("game:claypot-brown-meal") });
-            world.AddBlock(new Block { Code = new AssetLocation("game:claypot-brown-fired"), Attributes = JsonObject.FromJson("{ mealBlockCode: \"game:claypot-brown-meal\" }") });
+            world.AddBlock(new BlockCookedContainer { Code = new AssetLocation("game:claypot-brown-cooked") });
+            world.AddBlock(new Block { Code = new AssetLocation("game:claypot-brown-fired"), Attributes = JsonObject.FromJson("{ mealBlockCode: \"game:claypot-brown-cooked\" }") });
             var be = Place<AlteVik.Features.ChefsCounter.BlockEntityChefsCounter>(host, "BlockChefsCounter", "chefscounter-north", "BlockEntityChefsCounter");
-            var bowl = world.AddBlock(new BlockMeal { Code = new AssetLocation("game:bowl-meal") });
+            var bowl = world.AddBlock(new BlockMeal { Code = new AssetLocation("game:bowl-meal"), Attributes = JsonObject.FromJson("{ mealContainer: true }") });
             var carrot = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot"), MaxStackSize = 64 });
             var player = host.Join("Cook");
             var hand = player.InventoryManager.ActiveHotbarSlot;
@@ -1022,6 +1130,13 @@ namespace Tests.P006
             bowl.SetContents("meatystew", hand.Itemstack, new[] { new ItemStack(carrot, 2) }, 4);
             Assert.False(be.OnMountedPotInteract(player, 0));
             Assert.False(be.OnMountedPotInteract(player, 5));
+
+            // Without shift, the pot serves one serving into an empty bowl.
+            hand.Itemstack = new ItemStack(bowl);
+            player.Entity.Controls.ShiftKey = player.Entity.Controls.CtrlKey = false;
+            Assert.True(be.OnMountedPotInteract(player, 0));
+            Assert.Equal(1f, bowl.GetQuantityServings(world, hand.Itemstack), 3);
+            Assert.Equal("vegetablestew", bowl.GetRecipeCode(world, hand.Itemstack));
         }
             [Fact]
         public void ChefsCounterBuildsARawPieCrustFirstThenFourFillingsThenTopCrust()
@@ -1073,5 +1188,134 @@ namespace Tests.P006
             Assert.True(be.TryPutHoneycomb(new DummySlot(new ItemStack(comb, 4)), combSlot, 4));
             Assert.False(be.TryPutHoneycomb(new DummySlot(new ItemStack(wax, 4)), combSlot, 4));
         }
+
+        /// <summary>Clicks the block at Pos with the player's held stack, on that selection box.</summary>
+        static bool Use(GameHost host, IPlayer player, int box = 0)
+        {
+            var world = host.Server.WorldImpl;
+            return world.BlockAccessor.GetBlock(Pos).OnBlockInteractStart(world, player, new BlockSelection { Position = Pos.Copy(), SelectionBoxIndex = box });
+        }
+
+        [Fact]
+        public void MetalToolRackHangsEachToolInItsOwnSlotInOneMetal()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.MetalToolDisplay.BlockEntityMetalToolDisplay>(host, "BlockMetalToolDisplay", "metaltooldisplay-north", "BlockEntityMetalToolDisplay");
+            Item Tool(string code) => host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation(code) });
+            var player = host.Join("Smith");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+
+            hand.Itemstack = new ItemStack(Tool("game:pickaxe-iron"));
+            Assert.True(Use(host, player));
+            hand.Itemstack = new ItemStack(Tool("game:axe-felling-iron"));
+            Assert.True(Use(host, player));
+            Assert.Equal("axe-felling-iron", be.Inventory[0].Itemstack?.Collectible.Code.Path);
+            Assert.Equal("pickaxe-iron", be.Inventory[2].Itemstack?.Collectible.Code.Path);
+            // A rack of iron tools takes no steel one.
+            hand.Itemstack = new ItemStack(Tool("game:sword-steel"));
+            Use(host, player);
+            Assert.False(hand.Empty);
+        }
+
+        [Fact]
+        public void ARulesAssetReplacesTheMetalToolRackSlotRules()
+        {
+            using var host = Start(h => h.Server.AssetsImpl.Add(new AssetLocation("altevik:config/displays/metaltooldisplay-rules.json"),
+                System.Text.Encoding.UTF8.GetBytes("{ \"slots\": { \"axe\": { \"allowedCodes\": [ \"*:scythe-*\" ] } } }")));
+            var be = Place<AlteVik.Features.MetalToolDisplay.BlockEntityMetalToolDisplay>(host, "BlockMetalToolDisplay", "metaltooldisplay-north", "BlockEntityMetalToolDisplay");
+            var player = host.Join("Smith");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+
+            hand.Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:axe-felling-iron") }));
+            Use(host, player);
+            Assert.False(hand.Empty);
+            hand.Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:scythe-iron") }));
+            Assert.True(Use(host, player));
+            Assert.Equal("scythe-iron", be.Inventory[0].Itemstack?.Collectible.Code.Path);
+        }
+
+        [Fact]
+        public void BakeryLadderShelvesTakeBakedBreadUpToTheirCapacity()
+        {
+            using var host = Start();
+            var be = Place<AlteVik.Features.BakeryDisplayLadder.BlockEntityBakeryDisplayLadder>(host, "BlockBakeryDisplayLadder", "bakerydisplayladder-north", "BlockEntityBakeryDisplayLadder");
+            var bread = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bread-spelt-perfect"), MaxStackSize = 32 });
+            var dough = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bread-spelt-partbaked"), MaxStackSize = 32 });
+            var player = host.Join("Baker");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            player.Entity.Controls.ShiftKey = player.Entity.Controls.CtrlKey = true;
+
+            hand.Itemstack = new ItemStack(dough, 5);
+            Use(host, player, 0);
+            Assert.True(be.Inventory[0].Empty);
+            hand.Itemstack = new ItemStack(bread, 10);
+            Use(host, player, 0);
+            Use(host, player, 3);
+            // The two lower shelves hold 8, the upper ones 4.
+            Assert.Equal(8, be.Inventory[0].StackSize);
+            Assert.Equal(2, be.Inventory[3].StackSize);
+        }
+
+        [Fact]
+        public void AnvilMountHoldsOneAnvilAndGivesItBack()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            var mount = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockAnvilMount"));
+            mount.Code = new AssetLocation("altevik", "anvilmount-north");
+            mount.EntityClass = "BlockEntityAnvilMount";
+            mount.Attributes = JsonObject.FromJson("{ wallHook: { acceptedCodeParts: [\"anvil\"] } }");
+            world.AddBlock(mount);
+            world.BlockAccessor.SetBlock(mount.BlockId, Pos);
+            var anvil = world.AddBlock(new Block { Code = new AssetLocation("game:anvil-iron") });
+            var player = host.Join("Smith");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var be = (BlockEntityDisplay)world.BlockAccessor.GetBlockEntity(Pos);
+
+            hand.Itemstack = new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:ingot-iron") }));
+            Use(host, player);
+            Assert.True(be.Inventory[0].Empty);
+            hand.Itemstack = new ItemStack(anvil, 2);
+            Use(host, player);
+            Use(host, player);
+            Assert.Equal(1, hand.StackSize);
+            Assert.Same(anvil, be.Inventory[0].Itemstack?.Collectible);
+
+            hand.Itemstack = null;
+            Assert.True(Use(host, player));
+            Assert.Same(anvil, hand.Itemstack?.Collectible);
+        }
+
+        [Fact]
+        public void StorageControllerMovesIntoStoneStorageInASecondWorld()
+        {
+            Start().Dispose();
+            using var host = Start();
+            var be = Place<AlteVik.Features.StoneStorage.BlockEntityStoneStorage>(host, "BlockStoneStorage", "stonestorage-north", "BlockEntityStoneStorage");
+            var granite = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stone-granite"), MaxStackSize = 64 });
+            var controller = new storagecontroller.BlockEntityStorageController { Pos = Pos.EastCopy() };
+            controller.Initialize(host.Server);
+            controller.ContainerList.Add(Pos.Copy());
+            controller.Inventory[0].Itemstack = new ItemStack(granite, 20);
+
+            controller.OnServerTick(1);
+
+            Assert.Equal(16, be.Inventory[0].StackSize);
+            Assert.Equal(4, controller.Inventory[0].StackSize);
+        }
+    }
+}
+
+namespace storagecontroller
+{
+    /// <summary>The outside storage controller that 006 finds by its type name and patches.</summary>
+    public class BlockEntityStorageController : Vintagestory.API.Common.BlockEntityContainer
+    {
+        readonly InventoryGeneric inventory = new InventoryGeneric(1, "controller", "0", null);
+        public override InventoryBase Inventory => inventory;
+        public System.Collections.Generic.List<BlockPos> ContainerList { get; } = new();
+        public int MaxTransferPerTick => 16;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void OnServerTick(float dt) { }
     }
 }

@@ -85,6 +85,32 @@ namespace Tests.P018
         }
 
         [Fact]
+        public void ALampInViewKeepsTheEyesFromAdaptingUntilThePlayerTurnsAway()
+        {
+            using var host = Start();
+            Setup(host);
+            // Through an opening in the east wall, a lamp lights the end of a short walled tunnel.
+            var ba = host.Client.WorldImpl.BlockAccessorImpl;
+            int rock = ba.GetBlockId(new BlockPos(100, 52, 100));
+            for (int x = 101; x <= 103; x++) for (int y = 49; y <= 52; y++) for (int z = 99; z <= 101; z++)
+            {
+                var pos = new BlockPos(x, y, z);
+                bool tunnel = x < 103 && z == 100 && y is 50 or 51;
+                ba.SetBlock(tunnel ? 0 : rock, pos);
+                if (tunnel && x == 102) ba.BlockLight[pos] = 14;
+            }
+            var alice = host.Client.WorldImpl.Player.Entity;
+            alice.Pos.Yaw = -GameMath.PIHALF;
+            host.Tick(20000);
+            float facingTheLamp = Api(host).GetAdaptationLevel();
+            alice.Pos.Yaw = 0;
+            host.Tick(20000);
+
+            Assert.Equal(0f, facingTheLamp);
+            Assert.InRange(Api(host).GetAdaptationLevel(), 0.6f, 0.7f);
+        }
+
+        [Fact]
         public void UniformsGoOnlyToTheAllowedPassesAndTheGlowTextureIsTakenFromFindbright()
         {
             using var host = Start();

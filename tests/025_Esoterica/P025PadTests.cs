@@ -23,23 +23,31 @@ namespace Tests.P025
             pick.Attributes.SetInt("durability", 90);
             player.InventoryManager.ActiveHotbarSlot.Itemstack = pick;
             host.Tick(5100);
-            void Step(string cls, int x) => world.GetBlock(new AssetLocation("esoterica:pad-" + cls))?.OnEntityCollide(world, e, new BlockPos(x, 1, 0), BlockFacing.UP, new Vec3d(), false);
+            // Standing on the pad at x, the host's physics has the pad hear of it in the next frame.
+            void Step(int x) { e.ServerPos.SetPos(x + 0.5, 2, 0.5); host.Tick(50); }
             string[] pads = { "Edge", "Heart", "Forge", "Moth", "Winter" };
             for (int i = 0; i < pads.Length; i++) P025WorkstationTests.Place(host, "BlockoEsoterica" + pads[i], "esoterica:pad-" + pads[i], null, new BlockPos(i, 1, 0));
 
-            Step("Edge", 0);
+            e.ServerPos.SetPos(-0.5, 2, 0.5);
+            e.OnGround = true;
+            e.Controls.WalkVector.X = 0.05;
+            host.Tick(50);
+            Assert.Equal(10f, health.Health);
+            host.Tick(50);
             Assert.Equal(8.5f, health.Health);
-            Step("Edge", 0);
+            e.Controls.WalkVector.X = 0;
+            Step(0);
             Assert.Equal(8.5f, health.Health);
-            Step("Heart", 1);
+            Step(1);
             Assert.Equal(9.5f, health.Health);
             Assert.Contains(world.Sounds, s => s.StartsWith("esoterica:sounds/drum"));
-            Step("Forge", 2);
+            Step(2);
             Assert.Equal(91, pick.Attributes.GetInt("durability"));
-            Step("Moth", 3);
+            Step(3);
             Assert.Equal(1.5f, e.Stats.GetBlended("walkspeed"));
-            Step("Winter", 4);
+            Step(4);
             Assert.Equal(1f, e.Stats.GetBlended("walkspeed"));
+            e.ServerPos.SetPos(0.5, 10, 0.5);
             host.Tick(3100);
             Assert.Equal(1.5f, e.Stats.GetBlended("walkspeed"));
             host.Tick(2000);

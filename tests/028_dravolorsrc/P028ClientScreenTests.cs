@@ -180,8 +180,21 @@ namespace Tests.P028
             Opened<GuiDialogStationDevouringVoidRM>(host);
             Assert.True(((BlockEntityStationCelestialPrismRM)Place(host, new Block { Code = new AssetLocation("dravolor", "celestialprism-north"), EntityClass = BlockEntityStationCelestialPrismRM.NAME }, 8)).OnPlayerRightClick(player, click));
             Opened<GuiDialogStationCelestialPrismRM>(host);
-            Assert.True(((BlockEntityStationGatewayPedestalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "gatewaypedestal-north"), EntityClass = BlockEntityStationGatewayPedestalRM.NAME }, 12)).OnPlayerRightClick(player, click));
-            Opened<GuiDialogStationGatewaySystemRM>(host);
+            // The gateway pedestal with a keystone lists the other gateways whose keystones agree with it.
+            var pedestal = (BlockEntityStationGatewayPedestalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "gatewaypedestal-north"), EntityClass = BlockEntityStationGatewayPedestalRM.NAME }, 12);
+            var keystone = host.Client.WorldImpl.AddItem(new ItemToolKeystoneRM { Code = new AssetLocation("dravolor", "toolkeystone-gateway") });
+            pedestal.ConnectedGatewayCorePos = new Vec3i(512012, 122, 512000);
+            pedestal.inventory[pedestal.SlotKeystone].Itemstack = new ItemStack(keystone);
+            var farPos = new BlockPos(600, 10, 600);
+            var far = new InventoryGeneric(1, "gatewayfar", host.Client);
+            far[0].Itemstack = new ItemStack(keystone);
+            far[0].Itemstack.Attributes.SetString("item-attribute-toolkeystonegateway-name_rm", "Far");
+            DravoLor.SyncFullGatewayInfoToDictionary(farPos, far, host.Client);
+            Assert.True(pedestal.OnPlayerRightClick(player, click));
+            var gateway = Opened<GuiDialogStationGatewaySystemRM>(host);
+            DravoLor.FullGatewayDictionary.Remove(farPos);
+            Assert.Same(pedestal.inventory, gateway.SingleComposer.GetSlotGrid("keystoneslot").inventory);
+            Assert.Equal(new[] { "Far" }, gateway.SingleComposer.GetDropDown("duration").Names);
 
             ((BlockEntityStationThaumicFoundryPortalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "thaumicfoundryportal-north"), EntityClass = BlockEntityStationThaumicFoundryPortalRM.NAME }, 16)).OnPlayerRightClick(player, click);
             var portal = Opened<GuiDialogStationThaumicFoundryPortalRM>(host);

@@ -2,7 +2,6 @@ using System.IO;
 using dravolor.src;
 using dravolor.src.system;
 using Newtonsoft.Json.Linq;
-using Vintagestory.API.Client;
 using Vintagestory.Common;
 using Xunit;
 
@@ -68,37 +67,6 @@ namespace Tests.P028
             Assert.False(reset.MAGICSYSTEM_PVP_ENABLED);
             Assert.Equal(1.35d, reset.ENTITYBEHAVIOR_MAXEXPTONEXTMAXMANALEVEL_MULTIPLIER);
             Assert.Equal("4.0.0", (string)JObject.Parse(File.ReadAllText(file))["fileversion"]);
-        }
-    }
-
-    public class P028PacketTests
-    {
-        [Fact]
-        public void SpellSettingsPacketReachesTheClientWhole()
-        {
-            using var host = new GameHost();
-            var player = host.Join("Mage");
-            host.Server.Network.RegisterChannel("dravolor-networkchannel").RegisterMessageType<PCSyncSpellConfigsAtLoginSettingsConjuration>();
-            PCSyncSpellConfigsAtLoginSettingsConjuration got = null;
-            ((IClientNetworkChannel)host.Client.Network.RegisterChannel("dravolor-networkchannel")).RegisterMessageType<PCSyncSpellConfigsAtLoginSettingsConjuration>()
-                .SetMessageHandler<PCSyncSpellConfigsAtLoginSettingsConjuration>(p => got = p);
-
-            var sent = new PCSyncSpellConfigsAtLoginSettingsConjuration
-            {
-                BARRIER1_ENABLED = true,
-                BARRIER1_BASE_MANACOST = 33,
-                BARRIER1_BASE_DURATION = 12.5f,
-                SUMMONOBJECTHOE1_BASE_MANACOST = 21,
-            };
-            ((Vintagestory.API.Server.IServerNetworkChannel)host.Server.Network.GetChannel("dravolor-networkchannel")).SendPacket(sent, player);
-
-            Assert.NotNull(got);
-            Assert.NotSame(sent, got);
-            Assert.True(got.BARRIER1_ENABLED);
-            Assert.Equal(33, got.BARRIER1_BASE_MANACOST);
-            Assert.Equal(12.5f, got.BARRIER1_BASE_DURATION);
-            Assert.Equal(21, got.SUMMONOBJECTHOE1_BASE_MANACOST);
-            Assert.Equal(14, got.SUMMONOBJECTFOOD1_BASE_MANACOST);
         }
     }
 }

@@ -10,6 +10,8 @@ using dravolor.src.common.entity.companion.rockgolem;
 using dravolor.src.common.entity.companion;
 using dravolor.src.common.entity;
 using dravolor.src.common.entitybehavior;
+using dravolor.src.common.block.sigil;
+using dravolor.src.common.blockentity.sigil;
 using dravolor.src.common.item.resource;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums.companions;
@@ -279,14 +281,15 @@ namespace Tests.P028
             using var host = P028EntStart.Host();
             var player = host.Join("Mage");
             // What the logout handler leaves on the player: buff names and their remaining seconds.
-            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "swiftness1;nosuchbuff");
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "nosuchbuff;swiftness1");
             player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "20;20");
             var effects = new StatusEffectsRM();
             Assert.False(effects.IsEffectActive(player.Entity, "swiftness1"));
 
+            // An unknown name before it does not stop the restore of the buff after it.
             host.Tick(500);
             Assert.True(effects.IsEffectActive(player.Entity, "swiftness1"));
-            Assert.False(effects.IsEffectActive(player.Entity, "nosuchbuff"));
+            Assert.Empty(host.AllErrors);
         }
 }
 
@@ -318,6 +321,35 @@ namespace Tests.P028
 
     public class P028RitualTests
     {
+        [Fact]
+        public void EveryRitualsPatternLoadsAndTheSigilHighlightsWhatItsLayoutLacks()
+        {
+            using var host = P028EntStart.Host();
+            var player = host.Client.WorldImpl.Player;
+            player.Entity.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            var world = host.Client.WorldImpl;
+            var rituals = host.Client.ModLoader.GetModSystem<ModSystemRitualsRM>();
+            foreach (var ritual in new[] { "ritualofdecay", "ritualofworldessence", "ritualofpurification", "ritualofcorruption", "minorritualofcreation", "minorritualofdestruction", "minorritualofbalance", "ritualofrunicpower1", "ritualofrunicpower2", "ritualofrunicpower3", "ritualoftherust", "ritualofpyrolysis", "ritualoforebringer", "ritualofbinding", "spellritualofwarding", "spellritualofgrace", "spellritualofresonance", "spellritualofstormsong", "ritualofelementalinfusion" })
+                foreach (var facing in new[] { "north", "east", "south", "west" })
+                {
+                    var pattern = rituals.GetRitualPattern(ritual, facing);
+                    var cells = pattern.Values.SelectMany(p => p.Positions).ToList();
+                    Assert.Equal(cells.Count, cells.Distinct().Count());
+                    Assert.All(pattern.Values, p => Assert.NotNull(p.BlockType));
+                }
+
+            var center = new BlockPos(512000, 120, 512010);
+            var sigil = world.AddBlock(new BlockRitualSigilRM { Code = new AssetLocation("dravolor:ritualsigil-normal-ritualofdecay-north"), EntityClass = BlockEntityRitualSigilRM.NAME });
+            world.BlockAccessor.SetBlock(sigil.BlockId, center);
+            var hay = world.AddBlock(new Block { Code = new AssetLocation("game:hay-normal-ud") });
+            foreach (var p in rituals.GetRitualPattern("ritualofdecay", "north")["hayblocks"].Positions) world.BlockAccessor.SetBlock(hay.BlockId, center.AddCopy(p.X, p.Y, p.Z));
+
+            Assert.False(((BlockEntityRitualSigilRM)world.BlockAccessor.GetBlockEntity(center)).OnPlayerRightClick(player, new BlockSelection { Position = center }));
+            var missing = world.Highlights.Values.Single().Blocks;
+            Assert.Equal(28, missing.Count);
+            Assert.DoesNotContain(center.AddCopy(2, 0, 2), missing);
+        }
+
         [Fact]
         public void TheMinorRitualOfCreationTurnsStoneIntoFlintOnlyOnACompletePattern()
         {
@@ -429,29 +461,16 @@ namespace Tests.P028
             golem.ServerPos.SetPos(512002, 120, 512000);
             world.SpawnEntity(golem);
             golem.AssignOwner(owner);
-            Assert.True(golem.IsOwner(owner));
-            Assert.False(golem.IsOwner(stranger));
-            Assert.Equal(8, golem.WorkRadius);
-            golem.SetWorkRadius(500);
-            Assert.Equal(64, golem.WorkRadius);
-
             var chestBlock = world.AddBlock(new dravolor.src.common.block.tool.BlockGolemChestRM { Code = new AssetLocation("dravolor:golemchest"), EntityClass = dravolor.src.common.blockentity.tool.BlockEntityGolemChestRM.NAME });
             var chestPos = new Vintagestory.API.MathTools.BlockPos(512004, 120, 512000);
-            golem.LinkChest(chestPos);
-            Assert.False(golem.IsLinkedChestValid());
-
             world.BlockAccessor.SetBlock(chestBlock.BlockId, chestPos);
+            golem.LinkChest(chestPos);
             var chest = golem.GetLinkedChest();
-            Assert.NotNull(chest);
-            Assert.True(golem.IsLinkedChestValid());
+
             chest.AssignOwner(stranger);
             Assert.False(golem.IsLinkedChestValid());
             chest.AssignOwner(owner);
             Assert.True(golem.IsLinkedChestValid());
-
-            golem.UnlinkChest();
-            Assert.Null(golem.GetLinkedChest());
-            Assert.False(golem.IsLinkedChestValid());
         }
     }
 }

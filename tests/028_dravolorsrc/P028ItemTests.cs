@@ -131,9 +131,7 @@ namespace Tests.P028
             var player = host.Join("Scholar");
             var slot = player.InventoryManager.ActiveHotbarSlot;
             slot.Itemstack = new ItemStack(journal, 2);
-            // The player entity type attaches the behaviour by its json; the stand-in player type has none.
-            var understandings = new EntityBehaviorMagicalUnderstandingsRM(player.Entity);
-            player.Entity.AddBehavior(understandings);
+            var understandings = player.Entity.GetBehavior<EntityBehaviorMagicalUnderstandingsRM>();
             var taught = journal.Understandings.First();
             var handling = EnumHandHandling.NotHandled;
 

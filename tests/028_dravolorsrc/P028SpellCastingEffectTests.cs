@@ -65,7 +65,8 @@ namespace Tests.P028
             {
                 effects.AddEffect(new Vec3d(512000, 121, 512002), 0f, type, 500f, 1f, new Vec4f(1, 0, 0, 1), new Vec4f(0, 0, 1, 1));
             }
-            int all = active.Count;
+            int all = System.Enum.GetValues(typeof(EShaderWorldEffectType)).Length;
+            Assert.Equal(all, active.Count);
             host.Tick(300);
             Assert.Equal(all, active.Count);
             host.Tick(300);

@@ -1,10 +1,12 @@
 using System.Linq;
 using dravolor.src;
 using dravolor.src.common.entity.projectile;
+using dravolor.src.common.item.tool.spellcasting;
 using dravolor.src.system.abstracts;
 using dravolor.src.system.effects;
 using dravolor.src.system.enums.spells;
 using Vintagestory.API.Common;
+using Vintagestory.API.Config;
 using Vintagestory.API.MathTools;
 using Vintagestory.Common;
 using Vintagestory.GameContent;
@@ -17,25 +19,47 @@ namespace Tests.P028
     {
         const string Mana = "entitybehavior-resource-currentmana_rm";
 
-        /// <summary>Casts as the casting tool does: start, a step every quarter second until the cast time has passed, stop.</summary>
-        static void Cast(SpellBase spell, EntityPlayer caster)
+        /// <summary>Casts as a player does with the casting staff: the staff in the right hand with the spell selected and the
+        /// attunement core of its school worn, the use held a quarter second a step until the cast time has passed, then let go.</summary>
+        internal static void Cast(SpellBase spell, EntityPlayer caster)
         {
-            var slot = new DummySlot();
+            var world = (WorldImpl)caster.World;
+            T Item<T>(T item) where T : Item => world.GetItem(item.Code) as T ?? world.AddItem(item);
+            var staff = Item(new ItemToolStaffRM { Code = new AssetLocation("dravolor", "toolspellcasting-crude-plain"), Durability = 100 });
+            var core = Item(new Item { Code = new AssetLocation("dravolor", "attunementcore-basic-" + spell.School) });
+            caster.Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[7].Itemstack = new ItemStack(core);
+            var slot = caster.RightHandItemSlot;
+            slot.Itemstack = new ItemStack(staff);
+            caster.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            caster.WatchedAttributes.SetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", spell.Id);
             var handling = EnumHandHandling.NotHandled;
-            spell.OnCastStart(slot, caster, null, null, true, ref handling, false, false, false);
+            staff.OnHeldInteractStart(slot, caster, null, null, true, ref handling);
             float secondsUsed = 0;
-            while (secondsUsed < spell.CastTime)
-            {
-                secondsUsed += 0.25f;
-                spell.OnCastStep(secondsUsed, slot, caster, null, null, false, false, false);
-            }
-            spell.OnCastStop(secondsUsed, slot, caster, null, null, false, false, false, 0f);
+            while (secondsUsed < spell.CastTime && staff.OnHeldInteractStep(secondsUsed += 0.25f, slot, caster, null, null)) { }
+            staff.OnHeldInteractStop(secondsUsed, slot, caster, null, null);
         }
 
-        /// <summary>The started part, a caster with 100 mana facing north (-Z), and the spell from the table with its cost and cast time.</summary>
+        /// <summary>Puts the caster three blocks above the block, looking straight down at it, or, from the side, three blocks south of it looking north.</summary>
+        internal static void Aim(EntityPlayer caster, BlockPos at, bool fromAbove = true)
+        {
+            foreach (var pos in new[] { caster.Pos, caster.ServerPos })
+            {
+                pos.SetPos(at.X + 0.5, at.Y + (fromAbove ? 3 : 0), at.Z + (fromAbove ? 0.5 : 3.5));
+                pos.Yaw = 0;
+                pos.Pitch = fromAbove ? -GameMath.PIHALF : 0;
+            }
+        }
+
+        /// <summary>The started part with the spell switched on in its spell config, a caster with 100 mana facing north (-Z),
+        /// and the spell from the table with its cost and cast time.</summary>
         static (GameHost host, EntityPlayer caster, SpellBase spell) Setup(ESpellNames name, int manaCost)
         {
-            var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc", h =>
+            {
+                var config = RMModConfigSpells.Load(h.Server);
+                typeof(RMModConfigSpells).GetField(name.ToString().ToUpperInvariant() + "_ENABLED").SetValue(config, true);
+                RMModConfigSpells.Save(h.Server, config);
+            });
             var caster = host.Join("Caster").Entity;
             caster.WatchedAttributes.SetInt(Mana, 100);
             var spell = DravoLor.FullSpellDictionary[name.ToString()];

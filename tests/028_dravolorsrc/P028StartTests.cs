@@ -77,6 +77,7 @@ namespace Tests.P028
                 Assert.NotNull(entity.GetBehavior<EntityBehaviorBuffSystemRM>());
                 Assert.NotNull(entity.GetBehavior<EntityBehaviorPetSystemRM>());
                 Assert.NotNull(entity.GetBehavior<EntityBehaviorMagicParticlesRM>());
+                Assert.NotNull(entity.GetBehavior<EntityBehaviorMagicalUnderstandingsRM>());
             }
             Assert.NotNull(host.Client.WorldImpl.Player.Entity.GetBehavior<EntityBehaviorPlayerHeadlessRM>());
             Assert.IsType<InventoryPlayerVoidVaultRM>(player.InventoryManager.GetOwnInventory("voidvault"));
@@ -97,8 +98,7 @@ namespace Tests.P028
         {
             using var host = Start();
             var player = host.Join("Mage").Entity;
-            var understandings = new EntityBehaviorMagicalUnderstandingsRM(player);
-            player.AddBehavior(understandings);
+            var understandings = player.GetBehavior<EntityBehaviorMagicalUnderstandingsRM>();
 
             // DravoLor's prerequisite table: fire mastery needs fire; fire needs nothing.
             understandings.AddUnderstandingProgress(player, EMagicalUnderstanding.FireMastery, 150f);

@@ -7,6 +7,7 @@ using dravolor.src.common.block.station.extra;
 using dravolor.src.common.blockentity.station.extra;
 using dravolor.src.common.item;
 using dravolor.src.common.item.spell;
+using dravolor.src.common.item.tool;
 using dravolor.src.common.block;
 using dravolor.src.system;
 using Vintagestory.API.Common;
@@ -95,14 +96,14 @@ namespace Tests.P028
 
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, otherObeliskPos);
+            Assert.Contains(player.Messages, m => m.Contains("cannotconnectessenceproviders"));
+            Assert.Null(slot.Itemstack.Attributes.GetBlockPos("selectedblock"));
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, farFurnacePos);
 
             var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
-            var other = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(otherObeliskPos);
             var consumer = (BEMSEssenceConsumerRM)world.BlockAccessor.GetBlockEntity(farFurnacePos);
             Assert.Empty(provider.ConnectedEssenceConsumerPositions);
-            Assert.Empty(other.ConnectedEssenceConsumerPositions);
             Assert.Null(consumer.ConnectedEssenceProviderPos);
         }
 
@@ -304,6 +305,31 @@ namespace Tests.P028
             Assert.All(dropped, e => Assert.False(e.Alive));
             Assert.True(core.Inventory.Empty);
             Assert.Equal(5, provider.StoredEssenceCurrent);
+        }
+
+        [Fact]
+        public void ManaVaultSneakClickOnTheClientStoresTheCastersManaInItsLacrima()
+        {
+            var vaultPos = new BlockPos(50, 4, 50);
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var sp = host.Join("Mage");
+            sp.Entity.WatchedAttributes.SetBool(MagicUnlocked, true);
+            sp.Entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", 5);
+            host.SyncWatchedAttributes();
+            foreach (CoreAPIBase api in new CoreAPIBase[] { host.Server, host.Client })
+            {
+                Station(api, api.WorldImpl, BlockStationManaVaultRM.NAME, "magicstationmanavault-north", BlockEntityStationManaVaultRM.NAME, vaultPos);
+                var lacrima = api.WorldImpl.AddItem(new ItemManaLacrimaRM { Code = new AssetLocation("dravolor", "toolmanalacrima-tier1") });
+                ((BlockEntityStationManaVaultRM)api.World.BlockAccessor.GetBlockEntity(vaultPos)).inventory[1].Itemstack = new ItemStack(lacrima);
+            }
+            var player = host.Client.WorldImpl.Player;
+            player.Entity.Controls.Sneak = true;
+
+            host.Client.World.BlockAccessor.GetBlock(vaultPos).OnBlockInteractStart(host.Client.World, player, new BlockSelection { Position = vaultPos, SelectionBoxIndex = 0 });
+
+            var stored = ((BlockEntityStationManaVaultRM)host.Server.World.BlockAccessor.GetBlockEntity(vaultPos)).inventory[1].Itemstack;
+            Assert.Equal(1, stored.Attributes.GetInt("itemstack-attribute-manalacrima-storedmana_rm"));
+            Assert.Equal(4, sp.Entity.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm"));
         }
 }
 }

@@ -81,18 +81,21 @@ namespace Tests.P033
         [Fact]
         public void CrucibleSmeltsItsAlloyByTheRecipeAndCarriesTheSilver()
         {
-            using var host = Start(h => AddAsset(h, "industrialstory:recipes/crucible/bronze.json",
-                @"[{ ""code"": ""tinbronze"", ""ingredients"": [ { ""code"": ""game:nugget-copper"", ""minRatio"": 0.88, ""maxRatio"": 0.92 }, { ""code"": ""game:nugget-tin"", ""minRatio"": 0.08, ""maxRatio"": 0.12 } ],
-                    ""output"": { ""type"": ""item"", ""code"": ""game:ingot-tinbronze"" } }]"));
+            Item copper = null, tin = null;
+            Item Nugget(GameHost h, string metal) => Add(h, new Item { Code = new AssetLocation("game:nugget-" + metal), CombustibleProps = new CombustibleProperties { SmeltedRatio = 20 } });
+            using var host = Start(h =>
+            {
+                AddAsset(h, "industrialstory:recipes/crucible/bronze.json",
+                    @"[{ ""code"": ""tinbronze"", ""ingredients"": [ { ""code"": ""game:nugget-copper"", ""minRatio"": 0.88, ""maxRatio"": 0.92 }, { ""code"": ""game:nugget-tin"", ""minRatio"": 0.08, ""maxRatio"": 0.12 } ],
+                        ""output"": { ""type"": ""item"", ""code"": ""game:ingot-tinbronze"" } }]");
+                copper = Nugget(h, "copper");
+                tin = Nugget(h, "tin");
+                Add(h, new Item { Code = new AssetLocation("game:ingot-tinbronze") });
+            });
             var w = host.Server.World;
-            Item Nugget(string metal) => Add(host, new Item { Code = new AssetLocation("game:nugget-" + metal), CombustibleProps = new CombustibleProperties { SmeltedRatio = 20 } });
-            var copper = Nugget("copper");
-            var tin = Nugget("tin");
-            Add(host, new Item { Code = new AssetLocation("game:ingot-tinbronze") });
             var crucible = host.Server.WorldImpl.AddBlock(new BlockSmeltingContainer { Code = new AssetLocation("game:crucible-burned") });
             crucible.VariantStrict["type"] = "burned";
             host.Server.WorldImpl.AddBlock(new BlockSmeltedContainer { Code = new AssetLocation("game:crucible-smelted") });
-            host.Server.ModLoader.GetModSystem<IndustrialStoryModSystem>().CrucibleAlloyRegistry.LoadRecipes();
 
             var copperStack = new ItemStack(copper, 18);
             copperStack.Attributes.SetDouble("silverGrade", 0.1);
@@ -108,9 +111,10 @@ namespace Tests.P033
             Assert.Equal(0.09, metal.Attributes.GetDouble("silverGrade"), 6);
             Assert.All(slots.Slots, s => Assert.True(s.Empty));
 
-            // Copper alone is outside the ratios: the recipe does not match and the output says so.
+            // A mix outside the ratios matches no recipe: the crucible neither smelts it nor promises an output.
             var wrong = new CookingSlots(new ItemStack(copper, 20), new ItemStack(tin, 10));
-            Assert.Null(host.Server.ModLoader.GetModSystem<IndustrialStoryModSystem>().CrucibleAlloyRegistry.GetMatchingRecipe(wrong.Slots.Select(s => s.Itemstack).ToArray()));
+            Assert.False(crucible.CanSmelt(w, wrong, input.Itemstack, null));
+            Assert.Null(crucible.GetOutputText(w, wrong, input));
         }
 
         [Fact]
@@ -265,10 +269,18 @@ namespace Tests.P033
             var kiln = (BlockEntityPitKiln)w.BlockAccessor.GetBlockEntity(At);
             kiln.Inventory[0].Itemstack = new ItemStack(bowl, 2);
             kiln.Inventory[1].Itemstack = new ItemStack(crucible);
-            kiln.Lit = true;
+            var firestarter = Add(host, new ItemFirestarter { Code = new AssetLocation("game:firestarter") });
+            var player = host.Join("P033");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(firestarter);
+            var sel = new BlockSelection { Position = At.Copy(), Face = BlockFacing.UP };
+            var handling = EnumHandHandling.NotHandled;
+            firestarter.OnHeldInteractStart(hand, player.Entity, sel, null, true, ref handling);
+            Assert.False(firestarter.OnHeldInteractStep(2.5f, hand, player.Entity, sel, null));
+            Assert.True(kiln.Lit);
 
-            AccessTools.Method(typeof(BlockEntityPitKiln), "OnFired").Invoke(kiln, null);
-
+            host.Server.WorldImpl.CalendarImpl.CalendarSpeedMul = 600;
+            host.Tick(3000);
             Assert.Equal(fired, kiln.Inventory[0].Itemstack.Collectible);
             Assert.Equal(2, kiln.Inventory[0].StackSize);
             Assert.Equal(crucible, kiln.Inventory[1].Itemstack.Collectible);
@@ -291,6 +303,8 @@ namespace Tests.P033
             { ""code"": ""burnsulfur"", ""device"": ""reactionvessel"", ""initiationType"": ""instantaneous"", ""ticksPerItem"": 2,
               ""solidInputs"": [ { ""type"": ""item"", ""code"": ""industrialstory:powder-sulfur"" } ],
               ""product"": { ""type"": ""item"", ""code"": ""industrialstory:ash"" }, ""gasOutput"": { ""code"": ""sulfurdioxide"", ""quantity"": 2 } },
+            { ""code"": ""calcinesalt"", ""device"": ""reactionvessel"", ""initiationType"": ""heating"", ""requiredTemperature"": 300, ""ticksPerItem"": 2,
+              ""solidInputs"": [ { ""type"": ""item"", ""code"": ""industrialstory:powder-salt"" } ], ""product"": { ""type"": ""item"", ""code"": ""industrialstory:ash"" } },
             { ""code"": ""absorbso2"", ""device"": ""receivingflask"", ""gasInput"": { ""code"": ""sulfurdioxide"", ""quantity"": 2 },
               ""endInput"": { ""type"": ""item"", ""code"": ""game:waterportion"", ""stackSize"": 100 },
               ""product"": { ""type"": ""item"", ""code"": ""industrialstory:sulfurousacidportion"", ""stackSize"": 100 } } ]";
@@ -302,6 +316,7 @@ namespace Tests.P033
             foreach (var world in new[] { h.Server.WorldImpl, h.Client.WorldImpl })
             {
                 world.AddItem(new Item { Code = new AssetLocation("industrialstory:powder-sulfur") });
+                world.AddItem(new Item { Code = new AssetLocation("industrialstory:powder-salt") });
                 world.AddItem(new Item { Code = new AssetLocation("industrialstory:ash") });
                 world.AddItem(new Item { Code = new AssetLocation("game:waterportion"), Attributes = Json(@"{ ""waterTightContainerProps"": { ""itemsPerLitre"": 100 } }") });
                 world.AddItem(new Item { Code = new AssetLocation("industrialstory:sulfurousacidportion"), Attributes = Json(@"{ ""waterTightContainerProps"": { ""itemsPerLitre"": 100 } }") });
@@ -322,14 +337,18 @@ namespace Tests.P033
             var fe = (ApparatusReceivingFlaskEntity)w.BlockAccessor.GetBlockEntity(At.NorthCopy());
             fe.WaterSlot.Itemstack = new ItemStack(w.GetItem(new AssetLocation("game:waterportion")), 300);
             ve.Inventory[0].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-sulfur")), 2);
+            // A joining client resolves the recipes in its own world; the server's stay its own.
+            host.Join("P033");
+            ve.Inventory[4].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:ash")), 1);
+            fe.ProductSlot.Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:sulfurousacidportion")), 100);
 
             host.Tick(500);
 
             Assert.True(ve.Inventory[0].Empty);
             Assert.Equal("industrialstory:ash", ve.Inventory[4].Itemstack.Collectible.Code.ToString());
-            Assert.Equal(2, ve.Inventory[4].StackSize);
+            Assert.Equal(3, ve.Inventory[4].StackSize);
             Assert.Equal("industrialstory:sulfurousacidportion", fe.ProductSlot.Itemstack.Collectible.Code.ToString());
-            Assert.Equal(200, fe.ProductSlot.StackSize);
+            Assert.Equal(300, fe.ProductSlot.StackSize);
             Assert.Equal(100, fe.WaterSlot.StackSize);
         }
 
@@ -343,8 +362,8 @@ namespace Tests.P033
             host.Join("P033");
 
             Assert.NotNull(clientSulfur.GetBehavior<CollectibleBehaviorChemistryHandbook>());
-            Assert.Equal(new[] { "absorbso2", "burnsulfur" }, ApparatusRecipeSystem.RecipesByCode.Keys.OrderBy(k => k));
-            Assert.Equal("burnsulfur", ApparatusRecipeSystem.GetRecipesConsuming(new ItemStack(clientSulfur)).Single().code);
+            Assert.Equal(new[] { "absorbso2", "burnsulfur", "calcinesalt" }, ApparatusRecipeSystem.RecipesByCode(EnumAppSide.Client).Keys.OrderBy(k => k));
+            Assert.Equal("burnsulfur", ApparatusRecipeSystem.GetRecipesConsuming(EnumAppSide.Client, new ItemStack(clientSulfur)).Single().code);
         }
             [Fact]
         public void SmallSmelterMeltsItsChargeByTheSmelterRecipe()
@@ -376,6 +395,26 @@ namespace Tests.P033
             Assert.Equal("copper", be.moltenMetalType);
             Assert.Equal(100, be.moltenMetalUnits);
             Assert.False(be.IsBurning);
+        }
+        [Fact]
+        public void SmelterDrawsItsChargeAsHighAsItsFillLevel()
+        {
+            using var host = Start();
+            host.Join("P033");
+            var w = host.Client.World;
+            var coal = host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:charcoal") });
+            var ore = host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:nugget-malachite") });
+            var smelter = host.Client.WorldImpl.AddBlock(new BlockSmallSmelter { Code = new AssetLocation("industrialstory:smallsmelter-north"), EntityClass = "SmallSmelter" });
+            w.BlockAccessor.SetBlock(smelter.BlockId, At);
+            var be = (BlockEntitySmallSmelter)w.BlockAccessor.GetBlockEntity(At);
+            var shader = (RenderAPI.StandardShaderProgram)host.Client.Render.StandardShader;
+            float Height() { host.Tick(200); return ((float[])shader.Uniforms["modelMatrix"])[5]; }
+
+            be.FuelSlot.Itemstack = new ItemStack(coal, 1);
+            Assert.Equal(10 / 16f / 14, Height(), 4);
+            be.FuelSlot.Itemstack = new ItemStack(coal, 12);
+            be.OreSlot.Itemstack = new ItemStack(ore, 240);
+            Assert.Equal(10 / 16f, Height(), 4);
         }
             [Fact]
         public void ClayOnAFiveBlockBaseBuildsAPitFurnaceThatFiresOreIntoMetalMass()
@@ -427,6 +466,24 @@ namespace Tests.P033
             Assert.True(be.OreSlot.Empty);
             var dropped = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().Single(e => e.Itemstack?.Collectible == mass);
             Assert.Equal(1, dropped.Itemstack.StackSize);
+        }
+        [Fact]
+        public void PlateGlassTableJudgesItsGlassByTheMeltingPointOfTheGlassTypes()
+        {
+            using var host = Start(h =>
+            {
+                AddAsset(h, "glassmaking:config/glasstypes.json", @"[{ ""code"": ""glass-green"", ""meltingPoint"": 1500 }]");
+                AddAsset(h, "industrialstory:recipes/plateglass/panes.json", @"[{ ""GlassCode"": ""glassmaking:glass-*"", ""UnitsCost"": 100, ""Output"": { ""type"": ""item"", ""code"": ""industrialstory:plateglass-{glass}"" } }]");
+            });
+            var table = host.Server.WorldImpl.AddBlock(new BlockPlateGlassTable { Code = new AssetLocation("industrialstory:plateglasstable-north"), EntityClass = "PlateGlassTable" });
+            host.Server.World.BlockAccessor.SetBlock(table.BlockId, At);
+            var be = (BlockEntityPlateGlassTable)host.Server.World.BlockAccessor.GetBlockEntity(At);
+            int amount = 50;
+            be.ReceiveGlass(null, new AssetLocation("glassmaking:glass-green"), ref amount, 1100);
+
+            // 1100° is below four fifths of green glass's 1500°: no longer liquid, so no more may be poured on.
+            Assert.False(((GlassMaking.Blocks.IGlassmeltSink)be).IsLiquid);
+            Assert.False(be.CanReceiveGlass(new AssetLocation("glassmaking:glass-green"), 10));
         }
             [Fact]
         public void PlateGlassTableTakesPouredGlassRollsItAndGivesThePaneOfItsRecipe()
@@ -579,7 +636,7 @@ namespace Tests.P033
 
             Assert.True(be.Burnt);
             Assert.False(be.Burning);
-            be.DropContents();
+            w.BlockAccessor.BreakBlock(At, player);
             Assert.Contains(host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>(), e => e.Itemstack?.Collectible == roasted);
         }
             [Fact]
@@ -588,9 +645,13 @@ namespace Tests.P033
             using var host = Start();
             var w = host.Server.World;
             host.Server.RegisterBlockEntityClass("BeeHiveKiln", typeof(BlockEntityBeeHiveKiln));
+            host.Server.RegisterBlockEntityClass("GroundStorage", typeof(BlockEntityGroundStorage));
             var kilnBlock = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:kiln"), EntityClass = "BeeHiveKiln" });
+            var pile = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:groundstorage"), EntityClass = "GroundStorage" });
             w.BlockAccessor.SetBlock(kilnBlock.BlockId, At);
+            w.BlockAccessor.SetBlock(pile.BlockId, At.UpCopy());
             var kiln = (BlockEntityBeeHiveKiln)w.BlockAccessor.GetBlockEntity(At);
+            var slot = ((BlockEntityGroundStorage)w.BlockAccessor.GetBlockEntity(At.UpCopy())).Inventory[0];
             Item Pottery(string code, Item firesInto)
             {
                 var item = Add(host, new Item { Code = new AssetLocation(code) });
@@ -607,15 +668,63 @@ namespace Tests.P033
             var saggar = host.Server.WorldImpl.AddBlock(new BlockSaggar { Code = new AssetLocation("industrialstory:saggar-fired"), Attributes = Json(@"{ ""saggarContainer"": true }") });
             var stack = new ItemStack(saggar);
             saggar.SetContents(stack, new[] { new ItemStack(raw, 4) });
-            var slot = new DummySlot(stack);
+            slot.Itemstack = stack;
+            var firestarter = Add(host, new ItemFirestarter { Code = new AssetLocation("game:firestarter") });
+            var player = host.Join("P033");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(firestarter);
+            var sel = new BlockSelection { Position = At.Copy(), Face = BlockFacing.NORTH };
+            host.Server.WorldImpl.CalendarImpl.CalendarSpeedMul = 600;
+            void Fire()
+            {
+                var handling = EnumHandHandling.NotHandled;
+                firestarter.OnHeldInteractStart(hand, player.Entity, sel, null, true, ref handling);
+                firestarter.OnHeldInteractStep(2.5f, hand, player.Entity, sel, null);
+                Assert.True(kiln.Lit);
+                host.Tick(2000);
+                Assert.False(kiln.Lit);
+            }
 
-            kiln.ConvertItemToBurned(null, slot, 0);
+            Fire();
             Assert.Equal(fired, saggar.GetContents(w, slot.Itemstack)[0].Collectible);
             Assert.True(slot.Itemstack.Attributes.GetBool("contentsFired"));
 
-            kiln.ConvertItemToBurned(null, slot, 0);
+            Fire();
             Assert.Equal(fired, saggar.GetContents(w, slot.Itemstack)[0].Collectible);
             Assert.Equal(4, saggar.GetContents(w, slot.Itemstack)[0].StackSize);
+        }
+
+        [Fact]
+        public void LoadedSaggarKeepsItsBowlsWhenPickedUpAndPlacedAgain()
+        {
+            using var host = Start();
+            var w = host.Server.World;
+            var fired = Add(host, new Item { Code = new AssetLocation("game:bowl-fired") });
+            var raw = Add(host, new Item { Code = new AssetLocation("game:bowl-raw"),
+                CombustibleProps = new CombustibleProperties { SmeltingType = EnumSmeltType.Fire, SmeltedStack = new JsonItemStack { Type = EnumItemClass.Item, Code = fired.Code } } });
+            raw.CombustibleProps.SmeltedStack.Resolve(w, "test");
+            var storable = new CollectibleBehaviorGroundStorable(raw);
+            storable.Initialize(Json(@"{ ""layout"": ""Quadrants"" }"));
+            raw.CollectibleBehaviors = new CollectibleBehavior[] { storable };
+            var saggar = host.Server.WorldImpl.AddBlock(new BlockSaggar { Code = new AssetLocation("industrialstory:saggar-fired"), EntityClass = "Saggar" });
+            w.BlockAccessor.SetBlock(saggar.BlockId, At);
+            var player = host.Join("P033");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            var sel = new BlockSelection { Position = At.Copy(), Face = BlockFacing.UP };
+            hand.Itemstack = new ItemStack(raw, 2);
+            Assert.True(saggar.OnBlockInteractStart(w, player, sel));
+            Assert.True(saggar.OnBlockInteractStart(w, player, sel));
+
+            player.Entity.Controls.ShiftKey = true;
+            Assert.True(saggar.OnBlockInteractStart(w, player, sel));
+            Assert.Equal(0, w.BlockAccessor.GetBlock(At).Id);
+            var picked = player.InventoryManager.GetHotbarInventory().Single(s => !s.Empty).Itemstack;
+            Assert.Equal(2, saggar.GetNonEmptyContents(w, picked).Sum(s => s.StackSize));
+
+            string failure = null;
+            Assert.True(saggar.TryPlaceBlock(w, player, picked, sel, ref failure));
+            var be = (BlockEntitySaggar)w.BlockAccessor.GetBlockEntity(At);
+            Assert.Equal(new[] { raw, raw }, be.Inventory.Where(s => !s.Empty).Select(s => s.Itemstack.Collectible));
         }
             [Fact]
         public void CastingSandChannelRoutesPouredMetalIntoAStampedMoldThatGivesTheCastWhenCool()
@@ -952,8 +1061,14 @@ namespace Tests.P033
             Assert.True(be.HasVessel);
             Assert.NotNull(be.hostedVessel);
 
-            be.inventory.VesselContentSlot(0).Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-sulfur")), 2);
+            // The salt reacts only at 300°, which the vessel has from the lit stove through the sand.
+            be.inventory.VesselContentSlot(0).Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-salt")), 2);
             host.Tick(1000);
+            Assert.Equal(2, be.inventory.VesselContentSlot(0).StackSize);
+            be.FuelSlot.Itemstack = new ItemStack(Add(host, new Item { Code = new AssetLocation("game:charcoal"), CombustibleProps = new CombustibleProperties { BurnTemperature = 1000, BurnDuration = 400 } }), 4);
+            Assert.True(be.TryIgnite());
+            host.Tick(40000);
+            Assert.True(be.furnaceTemperature >= 300);
             Assert.True(be.inventory.VesselContentSlot(0).Empty);
             Assert.Equal("industrialstory:ash", be.inventory.VesselContentSlot(4).Itemstack?.Collectible.Code.ToString());
         }
@@ -981,6 +1096,12 @@ namespace Tests.P033
         {
             using var host = Start();
             var player = host.Join("P033");
+            var serverFurnace = host.Server.WorldImpl.AddBlock(new BlockBrickFurnace { Code = new AssetLocation("industrialstory:brickfurnace-north"), EntityClass = "BrickFurnace" });
+            host.Server.World.BlockAccessor.SetBlock(serverFurnace.BlockId, At);
+            var serverBe = (BlockEntityBrickFurnace)host.Server.World.BlockAccessor.GetBlockEntity(At);
+            bool OpenOnServer() { var tree = new TreeAttribute(); serverBe.ToTreeAttributes(tree); return tree.GetBool("isDeviceOpen"); }
+            Assert.True(serverBe.OnPlayerRightClick(player, new BlockSelection { Position = At.Copy() }));
+            Assert.True(OpenOnServer());
             var w = host.Client.World;
             var furnace = host.Client.WorldImpl.AddBlock(new BlockBrickFurnace { Code = new AssetLocation("industrialstory:brickfurnace-north"), EntityClass = "BrickFurnace" });
             w.BlockAccessor.SetBlock(furnace.BlockId, At);
@@ -992,6 +1113,7 @@ namespace Tests.P033
             Assert.Equal(850, dialog.Attributes.GetFloat("furnaceTemperature"), 1);
             Assert.True(be.OnPlayerRightClick(host.Client.WorldImpl.Player, new BlockSelection { Position = At.Copy() }));
             Assert.False(dialog.IsOpened());
+            Assert.False(OpenOnServer());
         }
 
         [Fact]

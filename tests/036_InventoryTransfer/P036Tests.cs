@@ -136,6 +136,36 @@ namespace Tests.P036
         }
 
         [Fact]
+        public void ImportListsWhatNoChestCouldTakeAsMissing()
+        {
+            using var host = Start();
+            var player = host.Join("P036");
+            var flint = AddItem(host, "game:flint");
+            AddItem(host, "game:stick");
+            foreach (var name in new[] { "hotbar", "backpack" })
+                foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
+            // Full chests fill the whole row the import may step along, so no chest can be placed.
+            var acc = host.Server.World.BlockAccessor;
+            var chest = host.Server.World.GetBlock(new AssetLocation("inventorytransfer:importchest-east"));
+            for (int i = 0; i < 256; i++)
+            {
+                var pos = player.Entity.Pos.AsBlockPos.AddCopy(i, 0, 0);
+                acc.SetBlock(chest.Id, pos);
+                foreach (var slot in ((IBlockEntityContainer)acc.GetBlockEntity(pos)).Inventory) slot.Itemstack = new ItemStack(flint, 64);
+            }
+            var data = new SavedInventoryData();
+            data.Items.Add(new TransferableItem { ItemCode = "game:stick", ItemType = "Item", Quantity = 10, Source = "container" });
+            host.Server.StoreModConfig(data, Manifest);
+
+            var result = host.RunServerLine("/importinv", player);
+
+            Assert.Contains("container: 0 / 1  [MISSING 1]", result);
+            Assert.Contains(" - In Chests: 0", result);
+            Assert.Contains("[!] game:stick", result);
+            Assert.DoesNotContain("PERFECT", result);
+        }
+
+        [Fact]
         public void ImportEmptiesVesselsSwapsMealBowlsAndReportsUnknownCodes()
         {
             using var host = Start();

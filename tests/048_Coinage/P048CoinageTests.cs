@@ -403,8 +403,11 @@ namespace Tests.P048
             Assert.Equal(2, api.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().Count());
 
             var press = api.World.BlockAccessor.GetBlockEntity(At);
-            Traverse.Create(press).Property("IsControlledByNetwork").SetValue(true);
-            top.OnBlockInteractStart(api.World, bob, new BlockSelection { Position = At.UpCopy() });
+            Assert.True((bool)Get(press, "IsScrewed"));
+            var feeder = Place<BlockEntity>(host, api, "coinage:pressautofeed-east", At.EastCopy());
+            feeder.GetBehavior<BEBehaviorMPConsumer>().JoinNetwork(new MechanicalNetwork { Speed = 1 });
+            Assert.False(top.OnBlockInteractStart(api.World, bob, new BlockSelection { Position = At.UpCopy() }));
+            Assert.True((bool)Get(press, "IsScrewed"));
             Assert.Equal(2, api.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().Count());
         }
 

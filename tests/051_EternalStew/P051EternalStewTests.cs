@@ -40,9 +40,10 @@ namespace Tests.P051
                 Firewood = world.AddItem(new Item { Code = new AssetLocation("game:firewood"), CombustibleProps = new CombustibleProperties { BurnDuration = 10, BurnTemperature = 700 } });
                 Water = world.AddItem(new Item { Code = new AssetLocation("game:waterportion"), Attributes = JsonObject.FromJson("{waterTightContainerProps:{itemsPerLitre:1}}") });
                 Meat = world.AddItem(new Item { Code = new AssetLocation("game:redmeat-raw"), NutritionProps = new FoodNutritionProperties { FoodCategory = EnumFoodCategory.Protein, Satiety = 400 } });
-                EmptyBowl = world.AddBlock(new Block { Code = new AssetLocation("game:bowl-blue-fired") });
-                EmptyBowl.VariantStrict["color"] = "blue";
-                MealBowl = (BlockMealEternalStewBowl)world.GetBlock(new AssetLocation("eternalstew:bowl-blue-meal"));
+                // A red bowl: the bowl type comes in each clay colour of the host's fired bowls.
+                EmptyBowl = world.AddBlock(new Block { Code = new AssetLocation("game:bowl-red-fired") });
+                EmptyBowl.VariantStrict["color"] = "red";
+                MealBowl = (BlockMealEternalStewBowl)world.GetBlock(new AssetLocation("eternalstew:bowl-red-meal"));
             }
 
             /// <summary>Ground, the stove on it and, when asked, the pot on the stove.</summary>
@@ -83,11 +84,11 @@ namespace Tests.P051
         }
 
         /// <summary>A lit stove hot enough to simmer, with the pot on it.</summary>
-        static BlockEntityEternalStewPot HotPot(World w, IServerPlayer player)
+        static BlockEntityEternalStewPot HotPot(World w, IServerPlayer player, int burnSeconds = 1000)
         {
             var stove = w.PlaceStove(withPot: true);
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Firewood, 1);
-            w.Firewood.CombustibleProps.BurnDuration = 1000;
+            w.Firewood.CombustibleProps.BurnDuration = burnSeconds;
             Assert.True(w.Use(w.Stove, player, At));
             Assert.True(stove.TryIgnite(player));
             w.Host.Tick(13000);
@@ -95,13 +96,10 @@ namespace Tests.P051
             return (BlockEntityEternalStewPot)w.Host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
         }
 
-        [Fact]
-        public void WaterAndMeatSimmerIntoAStewThatIsLadledIntoABowl()
+        /// <summary>Ten litres of water and four meat by hand into the hot pot, then ticks until the stew simmers and is kept warm.</summary>
+        static BlockEntityEternalStewPot CookedPot(World w, IServerPlayer player, int burnSeconds = 1000)
         {
-            using var host = Start();
-            var w = new World(host);
-            var player = host.Join("Cook");
-            var pot = HotPot(w, player);
+            var pot = HotPot(w, player, burnSeconds);
             var hand = player.InventoryManager.ActiveHotbarSlot;
             hand.Itemstack = new ItemStack(w.Water, 10);
             for (int i = 0; i < 10; i++) Assert.True(w.Use(w.Pot, player, At.UpCopy()));
@@ -111,12 +109,27 @@ namespace Tests.P051
             hand.Itemstack = new ItemStack(w.Meat, 4);
             for (int i = 0; i < 4; i++) Assert.True(w.Use(w.Pot, player, At.UpCopy()));
             Assert.Equal(4f, pot.PendingIngredientUnits);
-            pot.Stew.CurrentTempF = 95f;
-            host.Tick(1000);
-            Assert.Equal(EsStewState.Simmering, pot.Stew.State);
-            host.Tick(121000);
+            TickUntil(w.Host, () => pot.Stew.State == EsStewState.Simmering);
+            TickUntil(w.Host, () => pot.Stew.State != EsStewState.Simmering);
             Assert.Equal(EsStewState.KeptWarm, pot.Stew.State);
             Assert.Equal(2, pot.Stew.ServingsRemaining);
+            return pot;
+        }
+
+        static void TickUntil(GameHost host, Func<bool> done)
+        {
+            for (int s = 0; s < 1000 && !done(); s++) host.Tick(1000);
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void WaterAndMeatSimmerIntoAStewThatIsLadledIntoABowl()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            var pot = CookedPot(w, player);
+            var hand = player.InventoryManager.ActiveHotbarSlot;
 
             hand.Itemstack = new ItemStack(w.EmptyBowl, 1);
             Assert.True(w.Use(w.Pot, player, At.UpCopy()));
@@ -127,20 +140,48 @@ namespace Tests.P051
         }
 
         [Fact]
-        public void AStewLeftToCoolSpoilsAServingPerPerishSpanAndIsNotServed()
+        public void APotOfBrothCooksTheIngredientsInItsCookingSlotsInAFirepit()
         {
             using var host = Start();
             var w = new World(host);
             var player = host.Join("Cook");
             w.PlaceStove(withPot: true);
-            var pot = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
-            pot.SetStew(new EsStewData { State = EsStewState.KeptWarm, ServingsRemaining = 3, TotalSatietyMass = 1200, BaseLiquidLitres = 5, CurrentTempF = 60, ServingContents = new[] { new ItemStack(w.Meat, 1) } });
+            var placed = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Water, 10);
+            for (int i = 0; i < 10; i++) w.Use(w.Pot, player, At.UpCopy());
+            host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
+            var pit = host.Server.WorldImpl.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit"), EntityClass = "Firepit" });
+            var pitPos = At.EastCopy(3);
+            host.Server.World.BlockAccessor.SetBlock(pit.BlockId, pitPos);
+            var firepit = (BlockEntityFirepit)host.Server.World.BlockAccessor.GetBlockEntity(pitPos);
 
-            host.Tick(500);
-            Assert.Equal(EsStewState.Cooling, pot.Stew.State);
+            // No pot, no cooking slots.
+            Assert.Empty(firepit.Inventory.CookingSlots);
+            new DummySlot(placed.CreatePickupStack()).TryPutInto(host.Server.World, firepit.inputSlot);
+            new DummySlot(new ItemStack(w.Meat, 4)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[0], 4);
+            w.Firewood.CombustibleProps.BurnDuration = 100;
+            firepit.igniteWithFuel(new ItemStack(w.Firewood));
+            // Hot enough within two seconds, then it simmers for ten.
+            host.Tick(15000);
+
+            Assert.Same(w.Pot, firepit.inputSlot.Itemstack?.Collectible);
+            Assert.Equal(2, EsStewData.FromItem(firepit.inputSlot.Itemstack, host.Server).ServingsRemaining);
+            Assert.All(firepit.Inventory.CookingSlots, s => Assert.True(s.Empty));
+        }
+
+        [Fact]
+        public void AStewLeftToCoolSpoilsAServingPerPerishSpanAndIsNotServed()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            // The stove's one piece of fuel runs out soon after the stew is cooked.
+            var pot = CookedPot(w, player, burnSeconds: 120);
+
+            TickUntil(host, () => pot.Stew.State == EsStewState.Cooling);
             host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 50;
             host.Tick(300);
-            Assert.Equal(2, pot.Stew.ServingsRemaining);
+            Assert.Equal(1, pot.Stew.ServingsRemaining);
             Assert.True(pot.Stew.IsRotten);
 
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.EmptyBowl, 1);
@@ -155,14 +196,13 @@ namespace Tests.P051
             using var host = Start();
             var w = new World(host);
             var player = host.Join("Cook");
-            var stove = w.PlaceStove(withPot: true);
-            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Firewood, 2);
-            w.Use(w.Stove, player, At);
-            w.Use(w.Stove, player, At);
-            Assert.True(stove.TryIgnite(player));
-            var pot = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
-            pot.SetStew(new EsStewData { State = EsStewState.Raw, BaseLiquidLitres = 7 });
-            Assert.True(pot.AddPendingIngredient(new ItemStack(w.Meat, 3)));
+            var pot = HotPot(w, player);
+            var stove = (BlockEntityEternalStewStove)host.Server.World.BlockAccessor.GetBlockEntity(At);
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(w.Water, 7);
+            for (int i = 0; i < 7; i++) w.Use(w.Pot, player, At.UpCopy());
+            hand.Itemstack = new ItemStack(w.Meat, 3);
+            for (int i = 0; i < 3; i++) w.Use(w.Pot, player, At.UpCopy());
             TreeAttribute stoveTree = new TreeAttribute(), potTree = new TreeAttribute();
             stove.ToTreeAttributes(stoveTree);
             pot.ToTreeAttributes(potTree);
@@ -176,7 +216,8 @@ namespace Tests.P051
             Assert.NotSame(stove, stove2);
             stove2.FromTreeAttributes(stoveTree, host.Server.World);
             pot2.FromTreeAttributes(potTree, host.Server.World);
-            Assert.Equal(20f, stove2.FuelBufferSeconds);
+            Assert.True(stove.FuelBufferSeconds > 0);
+            Assert.Equal(stove.FuelBufferSeconds, stove2.FuelBufferSeconds);
             Assert.True(stove2.IsBurning);
             Assert.Equal(7f, pot2.Stew.BaseLiquidLitres);
             Assert.Equal(EsStewState.Raw, pot2.Stew.State);
@@ -194,7 +235,6 @@ namespace Tests.P051
                 File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "eternalstew_ingredient_rules.json"), rules);
             });
             var world = host.Server.WorldImpl;
-            EsIngredientResolver.Load(host.Server);
             var resolver = EsIngredientResolver.Current;
 
             var carrot = resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:carrot") })));

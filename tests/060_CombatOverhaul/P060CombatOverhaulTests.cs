@@ -45,13 +45,9 @@ namespace Tests.P060
             public ItemSlot Hotbar(int i) => Player.InventoryManager.GetHotbarInventory()[i];
         }
 
-        /// <summary>Gives the player PlayerInventoryLib's character inventory of the registered slots.</summary>
-        static CharacterInventory UsePlayerInventoryLib(GameHost host, IPlayer player)
-        {
-            var inv = new CharacterInventory(host.Server.ModLoader.GetModSystem<CharacterSlotsSystem>(), player.PlayerUID, host.Server);
-            ((PlayerInventoryManager)player.InventoryManager).Inventories[GlobalConstants.characterInvClassName + "-" + player.PlayerUID] = inv;
-            return inv;
-        }
+        /// <summary>The player's character inventory, which PlayerInventoryLib builds from the registered slots.</summary>
+        static CharacterInventory PlayerInventoryLibInventory(IPlayer player)
+            => Assert.IsType<CharacterInventory>(player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName));
 
         static Item Armor(GameHost host, string code, string json)
         {
@@ -88,6 +84,10 @@ namespace Tests.P060
             Assert.Equal(17, slots.Slots.Keys.Count(k => k.StartsWith("combatoverhaul:gear-")));
             Assert.Equal("armorbody", slots.Slots["combatoverhaul:armor-outer-hands"].Icon);
             Assert.Equal(7, host.Client.ModLoader.GetModSystem<PlayerInventoryLibSystem>().SlotIcons.Count);
+            var inv = PlayerInventoryLibInventory(Knight(host).Player);
+            Assert.Equal(41, inv.Count);
+            Assert.Equal("combatoverhaul:armor-skin-head", ((PlayerInventorySlot)inv[0]).SlotId);
+            Assert.NotNull(inv.GetSlot("combatoverhaul:gear-addBackpack4"));
         }
 
         [Theory]
@@ -113,7 +113,7 @@ namespace Tests.P060
         public void CoSlotsOnlyFitMatchingArmorAndGearWithoutOverlap()
         {
             using var host = Start(typeof(CharacterSlotsSystem));
-            var inv = UsePlayerInventoryLib(host, Knight(host).Player);
+            var inv = PlayerInventoryLibInventory(Knight(host).Player);
             var coat = new ItemStack(Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'] }"));
             var vest = new ItemStack(Armor(host, "game:vest", "{ layers: ['Outer'], zones: ['Torso'] }"));
             var stick = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:stick") }));
@@ -135,7 +135,7 @@ namespace Tests.P060
         {
             using var host = Start(typeof(CharacterSlotsSystem));
             var knight = Knight(host);
-            var inv = UsePlayerInventoryLib(host, knight.Player);
+            var inv = PlayerInventoryLibInventory(knight.Player);
             var vest = host.Server.WorldImpl.AddItem(new P060ArmorItem { Code = new AssetLocation("game:vest"), ArmorType = new ArmorType(ArmorLayers.Outer, DamageZone.Torso), Resists = new DamageResistData(new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 0.2f }, new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 2 }) });
             var coat = Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'] }");
             var shirt = Armor(host, "game:shirt", "{ layers: ['Skin'], zones: ['Torso'] }");
@@ -160,20 +160,31 @@ namespace Tests.P060
         }
 
         [Fact]
-        public void PlayersWearTheArmorInventoryWhichListsWornPiecesOfAZoneOuterFirst()
+        public void PlayersWearTheArmorInventoryWhichSwapsOverlappingPiecesAndListsAZoneOuterFirst()
         {
             using var host = Start();
-            var inv = Assert.IsType<ArmorInventory>(Knight(host).Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName));
-            var helmet = Armor(host, "game:helmet", "{ layers: ['Outer'], zones: ['Head', 'Face'] }");
+            var knight = Knight(host);
+            var inv = Assert.IsType<ArmorInventory>(knight.Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName));
+            var helmet = host.Server.WorldImpl.AddItem(new P060ArmorItem { Code = new AssetLocation("game:helmet"), ArmorType = new ArmorType(ArmorLayers.Outer, DamageZone.Head | DamageZone.Face), Resists = new DamageResistData(new Dictionary<EnumDamageType, float> { [EnumDamageType.BluntAttack] = 0.5f }, new Dictionary<EnumDamageType, float>()) });
             var cap = Armor(host, "game:cap", "{ layers: ['Skin'], zones: ['Head'] }");
+            var visor = Armor(host, "game:visor", "{ layers: ['Outer'], zones: ['Face'] }");
+            bool Equip(Item item, ArmorType type)
+            {
+                knight.Hotbar(0).Itemstack = new ItemStack(item);
+                return Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, type);
+            }
 
-            inv[inv.GetFittingSlotIndex(new ArmorType(ArmorLayers.Skin, DamageZone.Head))].Itemstack = new ItemStack(cap);
-            int helmetAt = inv.GetFittingSlotIndex(new ArmorType(ArmorLayers.Outer, DamageZone.Head | DamageZone.Face));
-            inv[helmetAt].Itemstack = new ItemStack(helmet);
+            Assert.True(Equip(cap, new ArmorType(ArmorLayers.Skin, DamageZone.Head)));
+            Assert.True(Equip(helmet, new ArmorType(ArmorLayers.Outer, DamageZone.Head | DamageZone.Face)));
+            var worn = Call<IEnumerable<ItemSlot>>(Compat, "GetNotEmptyArmorSlots", knight.Player, DamageZone.Head).ToList();
+            Assert.Equal(new[] { "game:helmet", "game:cap" }, worn.Select(s => s.Itemstack.Collectible.Code.ToString()));
+            Assert.Same(inv[ArmorInventory.IndexFromArmorType(ArmorLayers.Outer, DamageZone.Head)], worn[0]);
+            worn[0].Itemstack.Attributes.SetFloat(QuenchableStatUtil.ProtectionMultiplierAttribute, 1.5f);
+            Assert.Equal(0.75f, Call<DamageResistData>(Compat, "GetResists", worn[0], DamageZone.Head).Resists[EnumDamageType.BluntAttack], 4);
 
-            Assert.Equal(ArmorInventory.IndexFromArmorType(ArmorLayers.Outer, DamageZone.Head), helmetAt);
-            Assert.Equal(new[] { "game:helmet", "game:cap" }, inv.GetNotEmptyZoneSlots(DamageZone.Head).Select(s => s.Itemstack.Collectible.Code.ToString()));
-            Assert.Equal(new[] { helmetAt }, inv.GetSlotBlockingSlotsIndices(new ArmorType(ArmorLayers.Outer, DamageZone.Face)));
+            Assert.True(Equip(visor, new ArmorType(ArmorLayers.Outer, DamageZone.Face)));
+            Assert.Equal(new[] { "game:cap" }, Call<IEnumerable<ItemSlot>>(Compat, "GetNotEmptyArmorSlots", knight.Player, DamageZone.Head).Select(s => s.Itemstack.Collectible.Code.ToString()));
+            Assert.Equal("game:helmet", knight.Hotbar(0).Itemstack?.Collectible.Code.ToString() ?? knight.Hotbar(1).Itemstack.Collectible.Code.ToString());
         }
 
         [Fact]

@@ -38,24 +38,25 @@ namespace Tests.P065
             using var host = Start();
             var player = host.Join("Walker");
             var phys = player.Entity.GetBehavior<EntityBehaviorControlledPhysics>();
+            var clientPhys = ClientPlayer(host).Entity.GetBehavior<EntityBehaviorControlledPhysics>();
             var stick = Add(host.Server, "walkingstick:walkingstick");
 
             Hotbar(player, 0).Itemstack = new ItemStack(stick);
             Hotbar(player, 0).MarkDirty();
-            host.Tick(50);
+            host.Tick(100);
 
             Assert.Equal(0.05f, Stat(player.Entity, "walkspeed", "walkingstick"));
             Assert.Equal(-0.1f, Stat(player.Entity, "hungerrate", "walkingstick"));
             Assert.Equal(1.1f, phys.StepHeight);
+            Assert.Equal(1.1f, clientPhys.StepHeight);
             Assert.Equal(0.05f, WalkingStick.WalkingStick.ConfigWalkAdd);
-            Assert.True(WalkingStick.WalkingStick.ConfigAutoStep);
 
             Hotbar(player, 0).Itemstack = null;
             Hotbar(player, 0).MarkDirty();
-            host.Tick(50);
+            host.Tick(100);
             Assert.Null(Stat(player.Entity, "walkspeed", "walkingstick"));
             Assert.Equal(0.6f, phys.StepHeight);
-            Assert.False(WalkingStick.WalkingStick.ConfigAutoStep);
+            Assert.Equal(0.6f, clientPhys.StepHeight);
         }
 
         [Fact]
@@ -223,7 +224,7 @@ namespace Tests.P065
             clientSlot.Itemstack.Attributes.SetInt("isLoaded", 1);
             var target = host.Server.CreateEntity("EntityAgent", new AssetLocation("game:wolf"));
             target.SetSelectionBox(1, 2);
-            target.ServerPos.SetPos(512000, 119, 511995);
+            target.ServerPos.SetPos(512000, 120, 511995);
             host.Server.World.SpawnEntity(target);
             var shooter = (EntityAgent)ClientPlayer(host).Entity;
 
@@ -244,7 +245,7 @@ namespace Tests.P065
             using var host = Start();
             var player = host.Join("Burner");
             var stick = Add(host.Server, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
-            var fire = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:fire") });
+            var fire = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:fire"), ParticleProperties = new[] { new AdvancedParticleProperties() } });
             var log = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:log"), CombustibleProps = new CombustibleProperties { BurnDuration = 10 } });
             var stone = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock") });
             var ba = host.Server.World.BlockAccessor;
@@ -260,6 +261,7 @@ namespace Tests.P065
             Assert.Equal(fire.BlockId, ba.GetBlock(new BlockPos(512000, 120, 511996)).BlockId);
             Assert.Equal(0, ba.GetBlock(new BlockPos(512002, 120, 511996)).BlockId);
             Assert.Equal(0, ba.GetBlock(new BlockPos(512000, 120, 512004)).BlockId);
+            Assert.Equal(10, host.Server.WorldImpl.ParticleSpawnCount);
             Assert.Equal(99.95, ((ItemFennotraWalkingStick)stick).GetFuelSeconds(slot.Itemstack), 3);
         }
 
@@ -292,7 +294,6 @@ namespace Tests.P065
             using var host = Start();
             host.Join("Scout");
             ItemPathfinderWalkingStick.FovTarget = 30;
-            host.Client.SettingsImpl.Int["fieldOfView"] = 70;
             var (_, stick) = AddBoth(host, "walkingstick:walkingstick-pathfinder", "ItemPathfinderWalkingStick");
             var slot = Hotbar(ClientPlayer(host), 0);
             slot.Itemstack = new ItemStack(stick);
@@ -306,10 +307,12 @@ namespace Tests.P065
             capture.OnMouseWheel(wheel);
             Assert.True(wheel.IsHandled);
             stick.OnHeldInteractStep(0.5f, slot, scout, null, null);
-            Assert.Equal(25, host.Client.SettingsImpl.Int["fieldOfView"]);
+            host.Tick(host.FrameMs);
+            Assert.Equal(25, host.Client.Game.ProjectionFov);
 
             stick.OnHeldInteractStop(1f, slot, scout, null, null);
-            Assert.Equal(70, host.Client.SettingsImpl.Int["fieldOfView"]);
+            host.Tick(host.FrameMs);
+            Assert.Equal(70, host.Client.Game.ProjectionFov);
             Assert.False(ItemPathfinderWalkingStick.Active);
             Assert.Empty(host.Client.GuiImpl.OpenedGuis.OfType<WalkingStickScrollCapture>());
         }

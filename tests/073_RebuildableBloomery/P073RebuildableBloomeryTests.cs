@@ -20,7 +20,6 @@ namespace Tests.P073
     public class P073RebuildableBloomeryTests : IDisposable
     {
         static readonly BlockPos At = new BlockPos(512002, 120, 512000);
-        const string RuinClass = "rebuildablebloomery:DestroyedBloomeryBlock", RuinEntity = "rebuildablebloomery:DestroyedBloomeryBlockEntity";
 
         // The part patches on start and never unpatches.
         public void Dispose() => new Harmony("rebuildablebloomery").UnpatchAll("rebuildablebloomery");
@@ -28,22 +27,20 @@ namespace Tests.P073
         static GameHost Start(Action<GameHost> beforeStart = null) => TestHost.Start(typeof(RebuildableBloomeryModSystem), "073_RebuildableBloomery", h =>
         {
             RebuildableBloomeryModSystem.config = null;
+            // The game's fire brick, chimney and bloomery base, there on both sides before the ruin loads.
+            foreach (var world in new[] { h.Server.WorldImpl, h.Client.WorldImpl })
+            {
+                world.AddItem(new Item { Code = new AssetLocation("game:burnedbrick-fire") });
+                world.AddBlock(new Block { Code = new AssetLocation("game:bloomerychimney") });
+                world.AddBlock(new BlockBloomery { Code = new AssetLocation("game:bloomerybase-north") });
+            }
             beforeStart?.Invoke(h);
         });
 
-        /// <summary>The ruin (from its registered class, as the shipped blocktype names it), chimney, bloomery base and fire brick of one side.</summary>
-        static (Block ruin, Item brick) AddBlocks(CoreAPIBase api)
-        {
-            var world = api.WorldImpl;
-            var brick = world.AddItem(new Item { Code = new AssetLocation("game:burnedbrick-fire") });
-            world.AddBlock(new Block { Code = new AssetLocation("game:bloomerychimney") });
-            world.AddBlock(new BlockBloomery { Code = new AssetLocation("game:bloomerybase-north") });
-            var ruin = (Block)Activator.CreateInstance(api.ClassRegistry.GetBlockClass(RuinClass));
-            ruin.Code = new AssetLocation("rebuildablebloomery:destroyedbloomery-north");
-            ruin.EntityClass = RuinEntity;
-            ruin.Shape = new CompositeShape { Base = new AssetLocation("rebuildablebloomery:block/2_brick_per_action_bloomery") };
-            return (world.AddBlock(ruin), brick);
-        }
+        /// <summary>The ruin as its shipped blocktype loads, and the fire brick, of one side.</summary>
+        static (Block ruin, Item brick) RuinAndBrick(ICoreAPI api) => (Ruin(api), api.World.GetItem(new AssetLocation("game:burnedbrick-fire")));
+
+        static Block Ruin(ICoreAPI api) => api.World.GetBlock(new AssetLocation("rebuildablebloomery:destroyedbloomery-north"));
 
         static BlockEntityDestroyedBloomery PlaceRuin(ICoreAPI api, Block ruin, int stage)
         {
@@ -61,7 +58,6 @@ namespace Tests.P073
         {
             using var host = Start();
             var player = host.Join("P073");
-            AddBlocks(host.Server);
             var acc = host.Server.World.BlockAccessor;
             acc.SetBlock(acc.GetBlock(new AssetLocation("game:bloomerybase-north")).BlockId, At);
 
@@ -76,7 +72,7 @@ namespace Tests.P073
         {
             using var host = Start();
             var player = host.Join("P073");
-            var (ruin, brick) = AddBlocks(host.Server);
+            var (ruin, brick) = RuinAndBrick(host.Server);
             var world = host.Server.World;
             var be = PlaceRuin(host.Server, ruin, 0);
             var slot = player.InventoryManager.ActiveHotbarSlot;
@@ -107,7 +103,7 @@ namespace Tests.P073
         {
             using var host = Start();
             var player = host.Join("P073");
-            var (ruin, brick) = AddBlocks(host.Server);
+            var (ruin, brick) = RuinAndBrick(host.Server);
             var world = host.Server.World;
             var be = PlaceRuin(host.Server, ruin, 2);
             var slot = player.InventoryManager.ActiveHotbarSlot;
@@ -128,7 +124,7 @@ namespace Tests.P073
         {
             using var host = Start();
             var player = host.Join("P073");
-            var (ruin, brick) = AddBlocks(host.Server);
+            var (ruin, brick) = RuinAndBrick(host.Server);
             var world = host.Server.World;
 
             var be = PlaceRuin(host.Server, ruin, 0);
@@ -140,7 +136,7 @@ namespace Tests.P073
             be.GetBlockInfo(player, info);
             Assert.Equal("rebuildablebloomery:block-destroyedbloomery-missingbricks8", info.ToString().Trim());
 
-            var (clientRuin, clientBrick) = AddBlocks(host.Client);
+            var (clientRuin, clientBrick) = RuinAndBrick(host.Client);
             var help = clientRuin.GetPlacedBlockInteractionHelp(host.Client.World, new BlockSelection { Position = At }, host.Client.WorldImpl.Player);
             Assert.Equal(new[] { (string)null, "ctrl" }, help.Select(h => h.HotKeyCode));
             Assert.All(help, h => Assert.Equal(clientBrick, Assert.Single(h.Itemstacks).Item));
@@ -162,7 +158,7 @@ namespace Tests.P073
         public void RuinDrawsTheWholeBaseAndOneSectionPerBrickPlaced()
         {
             using var host = Start();
-            var (ruin, _) = AddBlocks(host.Client);
+            var (ruin, _) = RuinAndBrick(host.Client);
             var be = PlaceRuin(host.Client, ruin, 3);
             var mesher = DispatchProxy.Create<ITerrainMeshPool, Recorder>();
             var tesselator = DispatchProxy.Create<ITesselatorAPI, Recorder>();
@@ -181,6 +177,7 @@ namespace Tests.P073
             using (var host = Start(h => h.Server.StoreModConfig(new RebuildableBloomeryConfig { BricksPerBricks = 1 }, "RebuildableBloomeryConfig.json")))
             {
                 Assert.Contains("\"rebuildablebloomery:block/1_brick_per_action_bloomery\"", host.Server.Assets.Get(asset).ToText());
+                Assert.Equal("rebuildablebloomery:block/1_brick_per_action_bloomery", Ruin(host.Server).Shape.Base.ToString());
                 Assert.Equal(1, host.Server.World.Config.GetInt(RebuildableBloomeryConfig.WorldConfig_BricksPerFireBrick));
             }
             Dispose();
@@ -189,6 +186,7 @@ namespace Tests.P073
             using (var host = Start(h => h.Server.StoreModConfig(new RebuildableBloomeryConfig { BricksPerBricks = 7 }, "RebuildableBloomeryConfig.json")))
             {
                 Assert.Contains("2_brick_per_action_bloomery", host.Server.Assets.Get(asset).ToText());
+                Assert.Equal("rebuildablebloomery:block/2_brick_per_action_bloomery", Ruin(host.Client).Shape.Base.ToString());
                 Assert.Equal(2, host.Server.World.Config.GetInt(RebuildableBloomeryConfig.WorldConfig_BricksPerFireBrick));
             }
         }

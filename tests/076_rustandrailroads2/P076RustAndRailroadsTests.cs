@@ -371,9 +371,9 @@ namespace Tests.P076
             Assert.Equal(8, mesh.VerticesCount);
             Assert.All(mesh.Rgba, b => Assert.Equal(255, b));
 
-            // The seat's box (above the cart) is aimed at from 3 blocks south at seat height.
+            // The seat's box (above the cart) is aimed at from 3 blocks south with the eyes at seat height.
             host.Tick(50);
-            player.Entity.ServerPos.SetPos(cart.ServerPos.X, cart.ServerPos.Y + 1.5, cart.ServerPos.Z + 3);
+            player.Entity.ServerPos.SetPos(cart.ServerPos.X, cart.ServerPos.Y + 1.5 - player.Entity.LocalEyePos.Y, cart.ServerPos.Z + 3);
             cart.OnInteract(player.Entity, new DummySlot(), cart.ServerPos.XYZ, EnumInteractMode.Interact);
             Assert.Same(cart.GetBehavior<Vintagestory.GameContent.EntityBehaviorSeatable>().Seats[0], player.Entity.MountedOn);
         }

@@ -101,7 +101,7 @@ namespace Tests.P091
             w.Hammer = AddItem(new Item { Code = new AssetLocation("game:hammer"), Tool = EnumTool.Hammer });
             w.Shovel = AddItem(new Item { Code = new AssetLocation("game:shovel"), Tool = EnumTool.Shovel });
             w.Chisel = AddItem(new ItemChisel { Code = new AssetLocation("game:chisel") }, "vsroofing.ChiselRoof");
-            w.Planks = world.AddBlock(new Block { Code = new AssetLocation("game:planks-oak") });
+            w.Planks = world.AddBlock(new P091Planks { Code = new AssetLocation("game:planks-oak") });
             w.Flower = world.AddBlock(new BlockPlant { Code = new AssetLocation("game:flower") });
             w.Firepit = world.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit") });
             world.AddBlock(new Block { Code = new AssetLocation("game:snowblock") });
@@ -340,19 +340,27 @@ namespace Tests.P091
         }
 
         [Fact]
-        public void BrokenRoofParticlesCarryTheirColourThroughTheirBytes()
+        public void CtrlBreakingAFillOnTheClientSpawnsParticlesOfTheFillsColour()
         {
             var w = Start();
             using var host = w.Host;
-            var props = new AutoRoofBlockBrokenParticleProps { rgbaColor = 0x11223344, blockdamage = new BlockDamage { Block = w.Roof, Facing = BlockFacing.UP, Position = At } };
-            using var ms = new MemoryStream();
-            props.ToBytes(new BinaryWriter(ms));
-            ms.Position = 0;
-            var back = new AutoRoofBlockBrokenParticleProps();
-            back.FromBytes(new BinaryReader(ms), w.W);
+            w.PlaceFrame(At);
+            w.Use(At, new ItemStack(w.Planks, 1), ctrl: true);
+            var cworld = host.Client.World;
+            cworld.BlockAccessor.SetBlock(w.Acc.GetBlock(At).BlockId, At, w.Roof.OnPickBlock(w.W, At));
+            var cplayer = ((IClientWorldAccessor)cworld).Player;
+            cplayer.Entity.Controls.CtrlKey = true;
 
-            Assert.Equal(0x11223344, back.GetRgbaColor(host.Client));
-            Assert.Same(w.Roof, back.blockdamage.Block);
+            cworld.BlockAccessor.BreakBlock(At, cplayer);
+            var particles = Assert.IsType<AutoRoofBlockBrokenParticleProps>(host.Client.WorldImpl.LastParticles);
+            Assert.Equal(P091Planks.Colour, particles.GetRgbaColor(host.Client));
+        }
+
+        /// <summary>Planks whose texture colour is a known one.</summary>
+        class P091Planks : Block
+        {
+            public const int Colour = 0x11223344;
+            public override int GetRandomColor(ICoreClientAPI capi, BlockPos pos, BlockFacing facing, int rndIndex = -1) => Colour;
         }
 
         [Fact]
@@ -477,10 +485,12 @@ namespace Tests.P091
             w.Use(At, new ItemStack(w.Planks, 1), ctrl: true);
             var server = w.At(At);
             var cworld = host.Client.World;
-            cworld.BlockAccessor.SetBlock(w.Acc.GetBlock(At).BlockId, At, new ItemStack(cworld.GetItem(new AssetLocation("game:stick"))));
+            // The client's copy is the server's roof as its tree reads.
+            cworld.BlockAccessor.SetBlock(w.Acc.GetBlock(At).BlockId, At, w.Roof.OnPickBlock(w.W, At));
             var client = cworld.BlockAccessor.GetBlockEntity<AutoRoofEntity>(At);
-            client.EnableChisel(cworld.GetBlock(w.Planks.BlockId));
             var before = server.VolumeRel;
+            Assert.Equal(before, client.VolumeRel);
+            Assert.Equal(server.sideAlmostSolid, client.sideAlmostSolid);
             var cplayer = ((IClientWorldAccessor)cworld).Player;
             var slot = cplayer.InventoryManager.ActiveHotbarSlot;
             slot.Itemstack = new ItemStack(cworld.GetItem(new AssetLocation("game:chisel")));
@@ -498,8 +508,10 @@ namespace Tests.P091
         {
             var w = Start();
             using var host = w.Host;
-            Assert.True(w.Rope.StorageFlags.HasFlag(EnumItemStorageFlags.Offhand));
-            Assert.False(w.Grass.StorageFlags.HasFlag(EnumItemStorageFlags.Offhand));
+            var offhand = w.Player.InventoryManager.OffhandHotbarSlot;
+            Assert.Equal(0, new DummySlot(new ItemStack(w.Grass)).TryPutInto(w.W, offhand));
+            Assert.Equal(1, new DummySlot(new ItemStack(w.Rope)).TryPutInto(w.W, offhand));
+            Assert.Same(w.Rope, offhand.Itemstack.Collectible);
         }
 
         [Fact]

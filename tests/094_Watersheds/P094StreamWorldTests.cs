@@ -5,6 +5,7 @@ using System.Linq;
 using HarmonyLib;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 using Vintagestory.API.Server;
 using Vintagestory.API.Util;
@@ -58,7 +59,8 @@ namespace Tests.P094
         /// <summary>
         /// A rainy world of 32 x 32 chunks (streams start at least 3 stream lengths from the map's edge)
         /// with the sea west of chunk X 16 (the ocean map has one cell per chunk), gravel lake and stream
-        /// beds, and driftwood on every bank column that the climate allows instead of one in a thousand.
+        /// beds, driftwood on every bank column that the climate allows instead of one in a thousand,
+        /// and a freshwater fish that generation puts in every stream water block with water above it.
         /// </summary>
         static GameHost StartCoastWorld()
         {
@@ -66,9 +68,13 @@ namespace Tests.P094
             {
                 SmallStreamModel(h);
                 File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "Watersheds", "StreamBankDecorationConfig.json"), "{ \"DriftwoodConfig\": { \"SpawnWeight\": 1 } }");
+                File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "Watersheds", "ExtraFeaturesConfig.json"), "{ \"StreamFishSpawn\": { \"ChunkGenBaseSpawnChance\": 1 } }");
                 h.Server.WorldManagerImpl.MapSizeX = h.Server.WorldManagerImpl.MapSizeZ = 1024;
-                foreach (var code in new[] { "rock-granite", "water-still-7", "saltwater-still-7", "mantle", "lakeice", "gravel-granite", "loosestones-granite-free", "flotsam-driftwood-1" })
-                    h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", code), LiquidCode = code.Contains("water-") ? "water" : null, BlockMaterial = code.StartsWith("loose") ? EnumBlockMaterial.Stone : EnumBlockMaterial.Wood });
+                foreach (var code in new[] { "rock-granite", "water-still-7", "saltwater-still-7", "mantle", "lakeice", "gravel-granite", "loosestones-granite-free", "flotsam-driftwood-1", "tallgrass-medium-free" })
+                    h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", code), LiquidCode = code.Contains("water-") ? "water" : null, Replaceable = code.Contains("water-") ? 6000 : 0,
+                        BlockMaterial = code.Contains("water-") ? EnumBlockMaterial.Liquid : code.StartsWith("loose") ? EnumBlockMaterial.Stone : code.StartsWith("tallgrass") ? EnumBlockMaterial.Plant : EnumBlockMaterial.Wood });
+                h.Server.RegisterEntity("EntityFish", typeof(EntityAgent));
+                h.Server.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game", "fish-freshwater-trout"), Class = "EntityFish" });
                 BlockLayerConfig.GetInstance(h.Server).LakeBedLayer.BlockCodeByMin = new[] { new BlockLayerCodeByMin { BlockId = h.Server.WorldImpl.GetBlock(new AssetLocation("game", "gravel-granite")).BlockId } };
             });
             host.Server.WorldImpl.BlockAccessorImpl.Climate.WorldgenRainfall = 0.6f;
@@ -76,32 +82,84 @@ namespace Tests.P094
             return host;
         }
 
+        /// <summary>Generates the column at chunk 17, 16, just east of the coast: its terrain, features and vegetation passes.</summary>
+        static ChunkColumnGenerateRequest GenerateCoastColumn(GameHost host)
+        {
+            IntDataMap2D Filled(int value) { var m = new IntDataMap2D { Data = new int[18 * 18], Size = 18, TopLeftPadding = 1, BottomRightPadding = 1 }; Array.Fill(m.Data, value); return m; }
+            var map = new MapChunk { RainHeightMap = new ushort[1024], WorldGenTerrainHeightMap = new ushort[1024], TopRockIdMap = new int[1024], MapRegion = new MapRegion { ClimateMap = Filled(0x80_80_80), ForestMap = Filled(0x80), BeachMap = Filled(0), BiomeMap = Filled(0) } };
+            var request = new ChunkColumnGenerateRequest { Chunks = Enumerable.Range(0, 8).Select(_ => (IServerChunk)new ServerChunk(32, map)).ToArray(), ChunkX = 17, ChunkZ = 16 };
+            foreach (var pass in new[] { EnumWorldGenPass.Terrain, EnumWorldGenPass.TerrainFeatures, EnumWorldGenPass.Vegetation })
+                host.Server.EventImpl.TriggerChunkColumnGeneration(request, pass, "standard");
+            return request;
+        }
+
+        static List<StreamWaterEntry> StreamWater(IChunkColumnGenerateRequest request) => SerializerUtil.Deserialize<StreamWaterChunkData>(request.Chunks[0].GetModdata("watersheds:streamwater")).StreamWaterList;
+
         [Fact]
-        public void ARainyCoastGrowsAStreamWhoseWaterBankAndBedAreGenerated()
+        public void ARainyCoastGrowsAStreamWhoseWaterBankAndBedAreGeneratedAndWhoseWaterRunsToTheSea()
         {
             using var host = StartCoastWorld();
             var world = host.Server.WorldImpl;
-            IntDataMap2D Filled(int value) { var m = new IntDataMap2D { Data = new int[18 * 18], Size = 18, TopLeftPadding = 1, BottomRightPadding = 1 }; Array.Fill(m.Data, value); return m; }
-            var map = new MapChunk { RainHeightMap = new ushort[1024], WorldGenTerrainHeightMap = new ushort[1024], TopRockIdMap = new int[1024], MapRegion = new MapRegion { ClimateMap = Filled(0x80_80_80), ForestMap = Filled(0x80), BeachMap = Filled(0), BiomeMap = Filled(0) } };
-            var chunks = Enumerable.Range(0, 8).Select(_ => new ServerChunk(32, map)).ToArray();
-            var request = new ChunkColumnGenerateRequest { Chunks = chunks, ChunkX = 17, ChunkZ = 16 };
-            foreach (var pass in new[] { EnumWorldGenPass.Terrain, EnumWorldGenPass.TerrainFeatures, EnumWorldGenPass.Vegetation })
-                host.Server.EventImpl.TriggerChunkColumnGeneration(request, pass, "standard");
+            var request = GenerateCoastColumn(host);
+            var chunks = request.Chunks.Cast<ServerChunk>().ToArray();
 
             // The drainage model ran to its last stage, and a stream runs by the column.
             var storage = WatershedsMod.Instance.watershedGeneration.chunkStorage;
             var small = storage.GetSmall((17, 16));
             Assert.Equal(GenerationStage.SmallFinalPreparation, small.LastCompletedStageGroup);
             Assert.True((small.StreamsInfluencingThisChunk.Value?.Count ?? 0) + (storage.GetLarge((8, 8)).LargeStreamsInfluencingThisChunk.Value?.Count ?? 0) > 0);
-            // Its water was placed in the column and recorded for the later passes.
-            var water = SerializerUtil.Deserialize<StreamWaterChunkData>(chunks[0].GetModdata("watersheds:streamwater"));
-            Assert.NotEmpty(water.StreamWaterList);
-            Assert.All(water.StreamWaterList, e => Assert.True(world.GetBlock(chunks[e.WorldY / 32].DataImpl.Fluids[((e.WorldY % 32) * 32 + e.LocalZ) * 32 + e.LocalX]).IsLiquid()));
+            // Its water was placed in the column and recorded for the later passes; it is pushed west, to the sea.
+            var water = StreamWater(request);
+            Assert.NotEmpty(water);
+            Assert.All(water, e => Assert.True(world.GetBlock(chunks[e.WorldY / 32].DataImpl.Fluids[((e.WorldY % 32) * 32 + e.LocalZ) * 32 + e.LocalX]).IsLiquid()));
+            Assert.True(water.Sum(e => e.PushX) < -Math.Abs(water.Sum(e => e.PushZ)));
+            // Fish were put in the water where water lies above it.
+            var fish = world.LoadedEntities.Values.Where(e => e.Code.Path == "fish-freshwater-trout").ToList();
+            Assert.NotEmpty(fish);
+            Assert.All(fish, f => Assert.Contains(water, e => 17 * 32 + e.LocalX == (int)f.Pos.X && e.WorldY == (int)f.Pos.Y && 16 * 32 + e.LocalZ == (int)f.Pos.Z));
             // The bed got its gravel layer and loose stones, the bank driftwood.
             int Placed(string code) { int blockId = world.GetBlock(new AssetLocation("game", code)).BlockId; return chunks.Sum(c => c.DataImpl.Blocks.Count(id => id == blockId)); }
             Assert.True(Placed("gravel-granite") > 0);
             Assert.True(Placed("loosestones-granite-free") > 0);
             Assert.True(Placed("flotsam-driftwood-1") > 0);
+        }
+
+        [Fact]
+        public void WorldGenerationPlantsNoVegetationOnAStreamBedButPlacesStonesThere()
+        {
+            using var host = StartCoastWorld();
+            var world = host.Server.WorldImpl;
+            var request = GenerateCoastColumn(host);
+            var top = StreamWater(request).OrderByDescending(e => e.WorldY).First();
+            var above = new BlockPos(17 * 32 + top.LocalX, top.WorldY + 1, 16 * 32 + top.LocalZ);
+            var accessor = host.Server.EventImpl.WorldgenBlockAccessor;
+            var rand = new LCGRandom(1);
+            Assert.False(world.GetBlock(new AssetLocation("game", "tallgrass-medium-free")).TryPlaceBlockForWorldGen(accessor, above, BlockFacing.UP, rand));
+            Assert.Equal(0, accessor.GetBlockId(above));
+            Assert.True(world.GetBlock(new AssetLocation("game", "loosestones-granite-free")).TryPlaceBlockForWorldGen(accessor, above, BlockFacing.UP, rand));
+        }
+
+        [Fact]
+        public void WgenRegenGeneratesTheColumnsAroundThePlayerAnew()
+        {
+            using var host = StartCoastWorld();
+            var world = host.Server.WorldImpl;
+            var request = GenerateCoastColumn(host);
+            var water = StreamWater(request);
+            var admin = host.Join(host.AdminName);
+            admin.Entity.ServerPos.SetPos(17 * 32 + 5, 150, 16 * 32 + 5);
+            // A dug-out block comes back.
+            var at = new BlockPos(17 * 32 + 5, 1, 16 * 32 + 5);
+            int rock = host.Server.EventImpl.WorldgenBlockAccessor.GetBlockId(at);
+            Assert.NotEqual(0, rock);
+            host.Server.EventImpl.WorldgenBlockAccessor.SetBlock(0, at);
+
+            Assert.Equal("Regenerated 1 chunk columns", host.RunLine("/wgen regen 0"));
+            var again = host.Server.EventImpl.WorldgenBlockAccessor.Columns[(17, 16)];
+            Assert.Equal(rock, host.Server.EventImpl.WorldgenBlockAccessor.GetBlockId(at));
+            Assert.Equal(water.Count, StreamWater(again).Count);
+            // The next regeneration may run: the first one finished.
+            Assert.Equal("Regenerated 1 chunk columns", host.RunLine("/wgen regen 0"));
         }
 
         class P094WheelBlockEntity : BlockEntity { }

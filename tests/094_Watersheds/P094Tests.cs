@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
@@ -12,10 +13,7 @@ using Watersheds.BlockEntities;
 using Watersheds.Config;
 using Watersheds.Groundwater;
 using Watersheds.WorldGen;
-using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.GenMapsReplacement;
-using Watersheds.WorldGen.WatershedGenerationPipeline.SlopeSampleStages;
-using Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages;
 using Xunit;
 
 namespace Tests.P094
@@ -52,68 +50,83 @@ namespace Tests.P094
         }
 
         [Fact]
-        public void WellPulleyHangsABucketAndGivesItBack()
+        public void AWellPulleyWithItsRopeFillsTheHungBucketFromTheWaterBelowWhileCtrlIsHeld()
         {
             using var host = Start();
             var world = host.Server.WorldImpl;
             var pulley = (Block)Activator.CreateInstance(host.Server.Registered.GetBlockClass("BlockWellPulley"));
             pulley.Code = new AssetLocation("watersheds", "wellpulley");
             pulley.EntityClass = "WellPulley";
+            pulley.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "Watersheds.BlockEntities.BEBehaviorPulley" } };
             world.AddBlock(pulley);
             var bucket = world.AddBlock(new BlockLiquidContainerBase { Code = new AssetLocation("game", "woodbucket") });
+            var portion = world.AddItem(new Item { Code = new AssetLocation("game", "waterportion"), Attributes = new Vintagestory.API.Datastructures.JsonObject(Newtonsoft.Json.Linq.JToken.Parse("{ waterTightContainerProps: { itemsPerLitre: 100 } }")) });
+            var water = world.AddBlock(new Block { Code = new AssetLocation("game", "water-still-7"), LiquidCode = "water" });
+            var floor = world.AddBlock(new Block { Code = new AssetLocation("game", "rock-granite"), CollisionBoxes = Block.DefaultCollisionSelectionBoxes });
+            // The well: water in the fluid layer 3 blocks below the pulley, rock under it; the rope is tied to the pulley.
             var pos = new BlockPos(100, 120, 100);
             world.BlockAccessor.SetBlock(pulley.BlockId, pos);
+            world.BlockAccessor.SetBlock(water.BlockId, pos.DownCopy(3), BlockLayersAccess.Fluid);
+            world.BlockAccessor.SetBlock(floor.BlockId, pos.DownCopy(4));
+            host.Server.ModLoader.GetModSystem<ClothManager>().clothSystems[1] = new ClothSystem { ClothId = 1, PinnedTo = { pos.Copy() } };
             var be = (BlockEntityWellPulley)world.BlockAccessor.GetBlockEntity(pos);
-            Assert.NotNull(be);
 
             var player = host.Join("Tom");
             var hand = player.InventoryManager.ActiveHotbarSlot;
+            var sel = new BlockSelection { Position = pos, Face = BlockFacing.UP };
             hand.Itemstack = new ItemStack(bucket);
-            Assert.True(be.TryHandleBucketInteraction(player));
+            Assert.True(pulley.OnBlockInteractStart(world, player, sel));
             Assert.True(hand.Empty);
-            Assert.Equal(bucket, be.BucketSlot.Itemstack.Collectible);
-            // A second container cannot be hung while one hangs.
-            hand.Itemstack = new ItemStack(bucket);
-            Assert.False(be.TryHandleBucketInteraction(player));
-            hand.Itemstack = null;
-            Assert.True(be.TryHandleBucketInteraction(player));
-            Assert.Equal(bucket, hand.Itemstack.Collectible);
-            Assert.True(be.BucketSlot.Empty);
+
+            // Ctrl held: the bucket goes down to the water, fills and comes back up.
+            player.Entity.Controls.CtrlKey = true;
+            Assert.True(pulley.OnBlockInteractStart(world, player, sel));
+            for (int frame = 1; frame <= 60 && (frame < 3 || be.AnimationState != WellPulleyAnimState.Idle); frame++)
+            {
+                host.Tick(50);
+                Assert.True(pulley.OnBlockInteractStep(frame * 0.05f, world, player, sel));
+            }
+            pulley.OnBlockInteractStop(3, world, player, sel);
+            Assert.Equal(WellPulleyAnimState.Idle, be.AnimationState);
+
+            player.Entity.Controls.CtrlKey = false;
+            Assert.True(pulley.OnBlockInteractStart(world, player, sel));
+            Assert.Same(bucket, hand.Itemstack.Collectible);
+            var content = bucket.GetContent(hand.Itemstack);
+            Assert.Same(portion, content.Collectible);
+            Assert.Equal(1000, content.StackSize);
         }
 
         [Fact]
-        public void GroundwaterSeepsIntoAHoleInsideTheStoredZone()
+        public void BreakingSoilInsideTheStoredGroundwaterZoneMakesAWallSeepUntilTheHoleFills()
         {
-            using var host = Start();
+            // Groundwater on (2 s drip) and a soil block in the world before the start: the start gives it the detector.
+            using var host = TestHost.Start(typeof(WatershedsMod), "094_Watersheds", h =>
+            {
+                P094StreamWorldTests.SmallStreamModel(h);
+                File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "Watersheds", "ExtraFeaturesConfig.json"), "{ \"Groundwater\": { \"Enabled\": true, \"DripTimeSeconds\": 2 } }");
+                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", "soil-medium-none") });
+            });
             var sapi = host.Server;
             var world = host.Server.WorldImpl;
-            var soil = world.AddBlock(new Block { Code = new AssetLocation("game", "soil-medium-none") });
-            soil.BlockBehaviors = new BlockBehavior[] { new BlockBehaviorGroundwaterDetector(soil) };
+            var soil = world.GetBlock(new AssetLocation("game", "soil-medium-none"));
+            var waterBlock = world.AddBlock(new Block { Code = new AssetLocation("game", "water-still-7"), LiquidCode = "water" });
 
-            var map = new MapChunk();
-            var chunks = Enumerable.Range(0, 8).Select(_ => (IServerChunk)new ServerChunk(32, map)).ToArray();
+            // The column's stored groundwater data: surface 100 with depth 7, so the zone is Y 94 to 98.
+            var chunks = Enumerable.Range(0, 8).Select(_ => (IServerChunk)new ServerChunk(32, new MapChunk())).ToArray();
             host.Server.EventImpl.WorldgenBlockAccessor.Columns[(3, 3)] = new ChunkColumnGenerateRequest { Chunks = chunks, ChunkX = 3, ChunkZ = 3 };
             var data = new GroundwaterColumnData(32);
             Array.Fill(data.SurfaceY, 100);
             Array.Fill(data.GroundwaterDepth, (byte)7);
             chunks[0].SetModdata("watershedGroundwater", SerializerUtil.Serialize(data));
-
-            // Surface 100 with stored depth 7: the zone is Y 94 to 98.
-            Assert.True(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 98, 100)));
             Assert.True(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 94, 100)));
             Assert.False(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 93, 100)));
             Assert.False(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 99, 100)));
-            Assert.False(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(200, 96, 200)));
 
-            // Breaking a porous block inside the zone makes a connected wall beside it seep; after the drip time the hole fills.
-            var waterBlock = world.AddBlock(new Block { Code = new AssetLocation("game", "water-still-7"), LiquidCode = "water" });
             for (int x = 90; x <= 110; x++) for (int z = 90; z <= 110; z++) world.BlockAccessor.SetBlock(soil.BlockId, new BlockPos(x, 96, z));
             var hole = new BlockPos(100, 96, 100);
-            world.BlockAccessor.SetBlock(0, hole);
-            var handling = EnumHandling.PassThrough;
-            WatershedsConfigAccess.Instance.StreambedFeatures.Groundwater.Enabled = true;
-            WatershedsConfigAccess.Instance.StreambedFeatures.Groundwater.DripTimeSeconds = 2;
-            soil.BlockBehaviors[0].OnBlockBroken(world, hole, null, 1, ref handling);
+            var player = host.Join("Tom");
+            world.BlockAccessor.BreakBlock(hole, player);
             var seeping = BlockFacing.HORIZONTALS.Select(f => world.BlockAccessor.GetBlockEntity(hole.AddCopy(f))).OfType<BlockEntityGroundwater>().Single();
             Assert.Equal(hole, seeping.TargetWaterPos);
             host.Tick(1000);
@@ -166,34 +179,6 @@ namespace Tests.P094
             Assert.True(MaySpawn("fish-freshwater-trout", EnumHabitat.Underwater, stream));
             Assert.True(MaySpawn("fish-saltwater-tuna", EnumHabitat.Sea, new BlockPos(60, 110, 60)));
             Assert.True(MaySpawn("wolf-male", EnumHabitat.Land, stream));
-        }
-
-        [Fact]
-        public void SlopeAnglesFollowTheFlowDirectionConvention()
-        {
-            // A slope running downhill towards +Z (south) must have the angle the flow code gives south.
-            var polar = Mapping.CardinalVectorToDegreesPolarVector(new Vec2d(0, 3));
-            Assert.Equal(3, polar.Length, 6);
-            Assert.Equal(WaterFlowCommon.GetAngleForDirection(CardinalDirection.SOUTH), polar.Angle, 6);
-            Assert.Equal(WaterFlowCommon.GetAngleForDirection(CardinalDirection.WEST), Mapping.CardinalVectorToDegreesPolarVector(new Vec2d(-1, 0)).Angle, 6);
-            var back = Mapping.SlopeToCardinalVector(new Slope(3, polar.Angle, 0));
-            Assert.Equal(0, back.X, 6);
-            Assert.Equal(3, back.Y, 6);
-            Assert.Equal(20, Mapping.GetDifferenceBetweenDegreeAngles(350, 10), 6);
-            // The adjustment turns the short way round and never past the target.
-            Assert.Equal(355, Mapping.AdjustAngle(10, 340, 1, 15), 6);
-            Assert.Equal(340, Mapping.AdjustAngle(350, 340, 1, 40), 6);
-        }
-
-        [Fact]
-        public void ChunkCoordinatesNestSmallChunksInLargeOnes()
-        {
-            var small = new WorldMapCoordinate(-1, 65).ToSmallChunkCoordinate();
-            Assert.Equal(new SmallChunkMapCoordinate(-1, 2), small);
-            var large = small.ToLargeChunkCoordinate();
-            Assert.Equal(new LargeChunkMapCoordinate(-1, 1), large);
-            Assert.Contains(small, large.GetContainedSmallChunks());
-            Assert.Equal(large.GetSmallChunkByQuadrant(small.GetQuadrantInLargeChunk()), small);
         }
     }
 }

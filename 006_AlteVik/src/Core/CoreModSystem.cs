@@ -175,6 +175,7 @@ public sealed class CoreModSystem : ModSystem
             }
 
             sharedHarmony?.UnpatchAll("altevik.code.core");
+            Features.Compat.StorageControllerCompatSystem.patchAttempted = false;
             sharedHarmony = null;
             sharedPatchAllApplied = false;
             // Resetting to zero stops a Dispose without a matching Start from leaving the count

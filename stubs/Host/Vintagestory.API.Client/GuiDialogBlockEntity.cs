@@ -26,7 +26,12 @@ namespace Vintagestory.API.Client
 
         /// <summary>Opens (closes) the block's inventory for the player; a dialog without an inventory opens none.</summary>
         public override void OnGuiOpened() { if (Inventory != null) capi.World.Player?.InventoryManager.OpenInventory(Inventory); }
-        public override void OnGuiClosed() { if (Inventory != null) capi.World.Player?.InventoryManager.CloseInventory(Inventory); }
+        /// <summary>Closing also tells the server's block entity (packet Close, 1001).</summary>
+        public override void OnGuiClosed()
+        {
+            if (Inventory != null) capi.World.Player?.InventoryManager.CloseInventory(Inventory);
+            if (BlockEntityPosition != null) capi.Network.SendBlockEntityPacket(BlockEntityPosition, (int)EnumBlockEntityPacketId.Close);
+        }
 
         /// <summary>Slot clicks go to the server as packets; the stand-in's client and server share no inventory sync, so this sends nothing.</summary>
         protected void DoSendPacket(object packet) { }

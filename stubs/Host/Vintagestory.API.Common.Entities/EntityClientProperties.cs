@@ -19,6 +19,9 @@ namespace Vintagestory.API.Common.Entities
         public Vintagestory.API.Client.CompositeTexture FirstTexture;
         /// <summary>The renderer drawing the entity on the client, if any.</summary>
         public Vintagestory.API.Client.EntityRenderer Renderer;
+        /// <summary>The renderer class the type names (registered with RegisterEntityRendererClass); the client makes one per entity.</summary>
+        public string RendererName;
+        internal EntityClientProperties Copy() => (EntityClientProperties)MemberwiseClone();
         public Dictionary<string, AnimationMetaData> AnimationsByMetaCode = new Dictionary<string, AnimationMetaData>();
     }
 }

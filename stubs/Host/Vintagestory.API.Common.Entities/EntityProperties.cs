@@ -28,6 +28,7 @@ namespace Vintagestory.API.Common.Entities
         public EntityProperties Clone()
         {
             var c = (EntityProperties)MemberwiseClone();
+            c.Client = Client?.Copy();
             c.CollisionBoxSize = new Vintagestory.API.MathTools.Vec2f(CollisionBoxSize.X, CollisionBoxSize.Y);
             if (SelectionBoxSize != null) c.SelectionBoxSize = new Vintagestory.API.MathTools.Vec2f(SelectionBoxSize.X, SelectionBoxSize.Y);
             return c;

@@ -1,4 +1,5 @@
 // Stand-in for the host game's API.
+using System.Linq;
 using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common
@@ -8,12 +9,13 @@ namespace Vintagestory.API.Common
     {
         public NatFloat[] HsvaColor;
         public NatFloat GravityEffect;
-        public NatFloat[] PosOffset;
+        /// <summary>A new set spawns one particle of size 1 living 1 second at its base position.</summary>
+        public NatFloat[] PosOffset = { NatFloat.createUniform(0, 0), NatFloat.createUniform(0, 0), NatFloat.createUniform(0, 0) };
         public NatFloat[] Velocity;
-        public NatFloat Quantity;
-        public NatFloat Size;
+        public NatFloat Quantity = NatFloat.createUniform(1, 0);
+        public NatFloat Size = NatFloat.createUniform(1, 0);
         public EvolvingNatFloat SizeEvolve;
-        public NatFloat LifeLength;
+        public NatFloat LifeLength = NatFloat.createUniform(1, 0);
         public bool TerrainCollision = true;
         public EnumParticleModel ParticleModel;
         public float WindAffectednes;
@@ -36,10 +38,14 @@ namespace Vintagestory.API.Common
 
         public void Init(ICoreAPI api) { }
 
-        /// <summary>A copy whose base position can be moved without touching this one.</summary>
+        /// <summary>A copy whose base position and numbers can be changed without touching this one.</summary>
         public AdvancedParticleProperties Clone()
         {
             var c = (AdvancedParticleProperties)MemberwiseClone();
+            c.PosOffset = PosOffset?.Select(n => n?.Clone()).ToArray();
+            c.Quantity = Quantity?.Clone();
+            c.Size = Size?.Clone();
+            c.LifeLength = LifeLength?.Clone();
             c.basePos = basePos?.Clone();
             c.baseVelocity = baseVelocity?.Clone();
             return c;

@@ -60,8 +60,6 @@ namespace Vintagestory.API.Common
         public bool PathStartsWith(string partialPath) => Path.StartsWith(partialPath);
 
         public AssetLocation Clone() => new AssetLocation(Domain, Path);
-        /// <summary>The location itself: block sounds (stand-in: AssetLocation fields) are read as sound attributes' Location.</summary>
-        [Newtonsoft.Json.JsonIgnore] public AssetLocation Location => this;
         public AssetLocation CopyWithPath(string path) => new AssetLocation(Domain, path);
         public AssetLocation CopyWithPathPrefixAndAppendixOnce(string prefix, string appendix) => Clone().WithPathPrefixOnce(prefix).WithPathAppendixOnce(appendix);
         public AssetLocation WithPathPrefix(string prefix) { Path = prefix + Path; return this; }

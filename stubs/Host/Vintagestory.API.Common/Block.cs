@@ -135,9 +135,18 @@ namespace Vintagestory.API.Common
         /// <summary>One step of mining the block: the resistance left after dt seconds of work (the stand-in mines at speed 1).</summary>
         public virtual float OnGettingBroken(IPlayer player, BlockSelection blockSel, ItemSlot itemslot, float remainingResistance, float dt, int counter) => remainingResistance - dt;
 
+        /// <summary>Each behaviour hears of the break first and may prevent the drops and removal.</summary>
         public virtual void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
-            SpawnDropsAndRemoveBlock(world, pos, byPlayer, dropQuantityMultiplier);
+            bool preventDefault = false;
+            foreach (var b in BlockBehaviors)
+            {
+                var h = EnumHandling.PassThrough;
+                b.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier, ref h);
+                if (h == EnumHandling.PreventSubsequent) return;
+                preventDefault |= h == EnumHandling.PreventDefault;
+            }
+            if (!preventDefault) SpawnDropsAndRemoveBlock(world, pos, byPlayer, dropQuantityMultiplier);
         }
 
         /// <summary>The harvest of a broken block: its block entity hears of it, the server spawns the drops (not for a creative player), then the block becomes air.</summary>

@@ -36,13 +36,25 @@ namespace Vintagestory.API.Common
             }
         }
 
-        /// <summary>The inventory gets its id from the class name and the position, and knows the api and the position.</summary>
+        /// <summary>The inventory gets its id from the class name and the position, and knows the api and the position; the container finds its room from there.</summary>
         public override void Initialize(ICoreAPI api)
         {
             base.Initialize(api);
+            container.Init(api, () => Pos, () => MarkDirty(true));
             if (Inventory == null || Pos == null) return;
             Inventory.LateInitialize(InventoryClassName + "-" + Pos.X + "/" + Pos.Y + "/" + Pos.Z, api);
             Inventory.Pos = Pos;
+        }
+
+        /// <summary>A placed container stack's contents go into the inventory, slot by slot.</summary>
+        public override void OnBlockPlaced(ItemStack byItemStack = null)
+        {
+            if (byItemStack?.Block is Vintagestory.GameContent.BlockContainer container && Inventory != null)
+            {
+                var contents = container.GetContents(Api.World, byItemStack);
+                for (int i = 0; i < contents.Length && i < Inventory.Count; i++) Inventory[i].Itemstack = contents[i]?.Clone();
+            }
+            base.OnBlockPlaced(byItemStack);
         }
 
         /// <summary>The inventory is read back from the "inventory" tree, where ToTreeAttributes keeps it.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the host game's API.
 namespace Vintagestory.API.Common
 {
+    /// <summary>A block's sounds; a sound not set is null, and its Location (SoundLocationExtensions) reads as null.</summary>
     public class BlockSounds
     {
         public AssetLocation Walk;

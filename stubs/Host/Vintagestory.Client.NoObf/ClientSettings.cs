@@ -14,8 +14,6 @@ namespace Vintagestory.Client.NoObf
 
         /// <summary>How far the client sees, in blocks.</summary>
         public static int ViewDistance { get; set; } = 256;
-        /// <summary>The field of view, in degrees.</summary>
-        public static int FieldOfView { get; set; } = 70;
         public static int MaxTextureAtlasWidth => Inst.GetIntSetting("maxTextureAtlasWidth");
         public static int MaxTextureAtlasHeight => Inst.GetIntSetting("maxTextureAtlasHeight");
     }

@@ -25,7 +25,8 @@ namespace Vintagestory.Common
         public int MapSizeZ => 1024000;
         public bool IsValidPos(BlockPos pos) => pos.X >= 0 && pos.Z >= 0 && pos.Y >= 0 && pos.X < MapSizeX && pos.Z < MapSizeZ && pos.Y < MapSizeY;
 
-        public Block GetBlock(BlockPos pos) => world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0);
+        /// <summary>The default read: the solid block, or the fluid where the solid layer is empty.</summary>
+        public Block GetBlock(BlockPos pos) { int id = GetBlockId(pos); return id == 0 ? GetBlock(pos, BlockLayersAccess.Fluid) : world.GetBlock(id) ?? world.GetBlock(0); }
         public Block GetBlockBelow(BlockPos pos, int distance = 1) => GetBlock(pos.DownCopy(distance));
         /// <summary>The stand-in keeps no light levels.</summary>
         public void MarkAbsorptionChanged(int oldAbsorption, int newAbsorption, BlockPos pos) { }
@@ -35,7 +36,7 @@ namespace Vintagestory.Common
             if (layer == BlockLayersAccess.Fluid) return hasFluid ? world.GetBlock(f) : world.GetBlock(0);
             // FluidOrSolid: the fluid where there is one, else the solid block.
             if (layer == BlockLayersAccess.FluidOrSolid && hasFluid) return world.GetBlock(f);
-            return GetBlock(pos);
+            return layer == BlockLayersAccess.Solid ? world.GetBlock(GetBlockId(pos)) ?? world.GetBlock(0) : GetBlock(pos);
         }
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));
         public Block GetBlock(int blockId) => world.GetBlock(blockId);

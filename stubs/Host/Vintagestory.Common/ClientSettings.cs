@@ -7,7 +7,8 @@ namespace Vintagestory.Common
     /// <summary>The client's settings, kept for the session.</summary>
     public class ClientSettings : ISettings
     {
-        public ISettingsClass<int> Int { get; } = new Values<int>();
+        /// <summary>The field of view (degrees) starts at 70.</summary>
+        public ISettingsClass<int> Int { get; } = new Values<int> { Stored = { ["fieldOfView"] = 70 } };
         public ISettingsClass<string> String { get; } = new Values<string>();
         public ISettingsClass<bool> Bool { get; } = new Values<bool>();
         public ISettingsClass<float> Float { get; } = new Values<float>();

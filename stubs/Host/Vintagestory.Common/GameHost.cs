@@ -52,6 +52,7 @@ namespace Vintagestory.Common
             Server = new ServerCoreAPI(DataPath, assets, Hub);
             Client = new ClientCoreAPI(DataPath, assets, Hub);
             Server.WorldImpl.SavegameIdentifierSource = Client.WorldImpl.SavegameIdentifierSource = () => Server.WorldManagerImpl.SaveGameImpl.SavegameIdentifier;
+            Client.WorldImpl.SeedSource = () => Server.WorldManagerImpl.Seed;
             Hub.ClientPlayer = () => Server.ServerImpl.Players.FirstOrDefault(p => p.PlayerName != AdminName) ?? Server.ServerImpl.Players.FirstOrDefault();
             Hub.ServerEntity = id => Server.WorldImpl.GetEntityById(id);
             Hub.ServerBlockEntity = pos => Server.WorldImpl.BlockAccessor.GetBlockEntity(pos);
@@ -185,7 +186,7 @@ namespace Vintagestory.Common
         }
 
         /// <summary>Loads the types of the assets' entities/, blocktypes/ and itemtypes/ folders into the side's world, after the
-        /// patches/ assets are applied: each variant's code (in the asset's domain) with its class, attributes and behaviours.</summary>
+        /// patches/ assets are applied: each variant's code (in the asset's domain) with its class, attributes and behaviours (a block's shape too).</summary>
         static void LoadEntityTypes(CoreAPIBase api)
         {
             var patches = new List<(JObject op, string domain)>();
@@ -220,7 +221,7 @@ namespace Vintagestory.Common
                                 CollisionBoxSize = box == null ? new Vintagestory.API.MathTools.Vec2f(0.5f, 0.5f) : new Vintagestory.API.MathTools.Vec2f((float)box["x"], (float)box["y"]),
                                 EyeHeight = (double?)j.GetValue("eyeHeight", StringComparison.OrdinalIgnoreCase) ?? 0.1,
                                 Server = new Vintagestory.API.Common.Entities.EntityServerProperties { BehaviorsAsJsonObj = Sided("server") },
-                                Client = new Vintagestory.API.Common.Entities.EntityClientProperties { BehaviorsAsJsonObj = Sided("client") } });
+                                Client = new Vintagestory.API.Common.Entities.EntityClientProperties { BehaviorsAsJsonObj = Sided("client"), RendererName = (string)j["client"]?["renderer"] } });
                             continue;
                         }
                         if (api.WorldImpl.GetBlock(code) != null || api.WorldImpl.GetItem(code) != null) continue;
@@ -245,6 +246,7 @@ namespace Vintagestory.Common
                         {
                             block.BlockBehaviors = behaviors.OfType<BlockBehavior>().ToArray();
                             block.EntityClass = Value(j, "entityClass");
+                            if (j.GetValue("shape", StringComparison.OrdinalIgnoreCase)?["base"] is JToken shape) block.Shape = new CompositeShape { Base = AssetLocation.Create((string)shape, asset.Location.Domain) };
                             if (Value(j, "blockmaterial") is string mat) block.BlockMaterial = Enum.Parse<EnumBlockMaterial>(mat, true);
                             api.WorldImpl.AddBlock(block);
                         }
@@ -458,9 +460,12 @@ namespace Vintagestory.Common
                     Guard(null, "client entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
                     if (e is EntityPlayer ep) Guard(null, "player physics " + e.Code, () => ep.PhysicsUpdateWatcher?.Invoke(step / 1000f, ep.Pos.XYZ));
                     Guard(null, "client animation frame " + e.Code, () => (e.AnimManager as AnimationManager)?.OnClientFrame(step / 1000f));
+                    if (e.Properties?.Client?.Renderer is Vintagestory.API.Client.EntityRenderer r) Guard(null, "entity renderer " + e.Code, () => { r.BeforeRender(step / 1000f); r.DoRender3DOpaque(step / 1000f, false); });
                 }
                 Client.WorldImpl.CalendarImpl.TotalHoursValue = Server.WorldImpl.CalendarImpl.TotalHoursValue;
-                Guard(null, "3D projection", () => Client.Game.Set3DProjection(Vintagestory.Client.NoObf.ClientSettings.ViewDistance, Vintagestory.Client.NoObf.ClientSettings.FieldOfView));
+                // The camera looks along the own player's view; the projection takes the field of view setting.
+                if (Client.WorldImpl.Player?.Entity is EntityPlayer eye) Client.RenderImpl.LookAlong(eye.Pos.Pitch, eye.Pos.Yaw);
+                Guard(null, "3D projection", () => Client.Game.Set3DProjection(Vintagestory.Client.NoObf.ClientSettings.ViewDistance, Client.Settings.Int["fieldOfView"]));
                 Guard(null, "sun and moon", () => Client.SunMoonRenderer.OnRenderFrame3D(step / 1000f));
                 Client.EventImpl.RenderFrame(step / 1000f);
                 Guard(null, "looked-at block", LookAt);

@@ -7,7 +7,7 @@ using Vintagestory.API.Config;
 
 namespace Vintagestory.Common
 {
-    /// <summary>The player's hotbar: ten slots, a spare slot (10) and the off hand (11). A changed off-hand or active slot puts
+    /// <summary>The player's hotbar: ten slots, a spare slot (10) and the off hand (11, an ItemSlotOffhand). A changed off-hand or active slot puts
     /// its item's "statModifier" attributes ({ stat: value }) on the player's stats, under "offhanditem" or "mainhanditem".</summary>
     public class InventoryPlayerHotbar : InventoryGeneric
     {
@@ -16,7 +16,7 @@ namespace Vintagestory.Common
 
         public IPlayer Player { get; }
 
-        public InventoryPlayerHotbar(IPlayer player, ICoreAPI api) : base(12, GlobalConstants.hotBarInvClassName, player.PlayerUID, api) { Player = player; }
+        public InventoryPlayerHotbar(IPlayer player, ICoreAPI api) : base(12, GlobalConstants.hotBarInvClassName, player.PlayerUID, api, (i, inv) => i == OffHandSlotId ? new ItemSlotOffhand(inv) : null) { Player = player; }
 
         public override void OnItemSlotModified(ItemSlot slot)
         {

@@ -25,6 +25,15 @@ namespace Vintagestory.Common
         public float[] CurrentProjectionMatrix { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public float[] CameraMatrixOriginf { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
         public double[] CameraMatrixOrigin { get; set; } = { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        /// <summary>Turns the camera to look along the pitch and yaw: the rotation's rows are the camera's right, up and back axes.</summary>
+        public void LookAlong(float pitch, float yaw)
+        {
+            var f = Vintagestory.API.Common.Entities.EntityPos.GetViewVector(pitch, yaw);
+            var r = new Vec3f((float)System.Math.Cos(yaw), 0, -(float)System.Math.Sin(yaw));
+            var u = new Vec3f(r.Y * f.Z - r.Z * f.Y, r.Z * f.X - r.X * f.Z, r.X * f.Y - r.Y * f.X);
+            CameraMatrixOriginf = new[] { r.X, u.X, -f.X, 0, r.Y, u.Y, -f.Y, 0, r.Z, u.Z, -f.Z, 0, 0, 0, 0, 1f };
+            CameraMatrixOrigin = CameraMatrixOriginf.Select(v => (double)v).ToArray();
+        }
         public IShaderProgram CurrentActiveShader => (capi as ClientCoreAPI)?.ShaderImpl.Current;
         public bool DepthTest = true;
         public int ScissorDepth => scissors.Count;
@@ -67,7 +76,8 @@ namespace Vintagestory.Common
             Drawn.Add("mesh");
         }
         public IStandardShaderProgram StandardShader { get; } = new StandardShaderProgram();
-        public IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null) => new StandardShaderProgram();
+        /// <summary>The standard shader, in use, so that what a renderer sets on it can be read back.</summary>
+        public IStandardShaderProgram PreparedStandardShader(int posX, int posY, int posZ, Vec4f colorMul = null) { StandardShader.Use(); return StandardShader; }
         public bool CullFace = true;
         public void GlDisableCullFace() => CullFace = false;
         public void GlEnableCullFace() => CullFace = true;

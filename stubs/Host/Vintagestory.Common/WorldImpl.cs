@@ -41,8 +41,9 @@ namespace Vintagestory.Common
         public ICoreAPI Api => api;
         public EnumAppSide Side => api.Side;
         public Random Rand { get; set; } = new Random(1);
-        /// <summary>The server world's seed (0 on the client world).</summary>
-        public int Seed => (api as ServerCoreAPI)?.WorldManagerImpl.Seed ?? 0;
+        /// <summary>The server world's seed; the client world has it from SeedSource (the server it joined).</summary>
+        public int Seed => (api as ServerCoreAPI)?.WorldManagerImpl.Seed ?? SeedSource?.Invoke() ?? 0;
+        public Func<int> SeedSource;
         /// <summary>The server's sea level; the client world has the same (the stand-in's world manager fixes it).</summary>
         public int SeaLevel => (api as ServerCoreAPI)?.WorldManagerImpl.SeaLevel ?? 110;
         public int MapSizeY => BlockAccessorImpl.MapSizeY;
@@ -192,6 +193,9 @@ namespace Vintagestory.Common
             LoadedEntities[entity.EntityId] = entity;
             entity.OnEntitySpawn();
             entity.AfterInitialized(true);
+            // The client draws the entity with the renderer class its type names.
+            if (api is ClientCoreAPI capi && entity.Properties?.Client?.RendererName is string rn && api.Registered.EntityRendererClassNameToTypeMapping.TryGetValue(rn, out var rt))
+                entity.Properties.Client.Renderer = (Vintagestory.API.Client.EntityRenderer)Activator.CreateInstance(rt, entity, capi);
             api.EventBase.TriggerEntitySpawn(entity);
         }
 
@@ -230,6 +234,7 @@ namespace Vintagestory.Common
         {
             entity.OnEntityDespawn(reason);
             entity.State = EnumEntityState.Despawned;
+            entity.Properties?.Client?.Renderer?.Dispose();
             LoadedEntities.TryRemove(entity.EntityId, out _);
             api.EventBase.TriggerEntityDespawn(entity, reason);
         }

@@ -25,6 +25,18 @@ namespace Vintagestory.GameContent
         public bool IsEmpty(ItemStack itemstack) => (GetNonEmptyContents(api?.World, itemstack)?.Length ?? 0) == 0;
         public ItemStack[] GetNonEmptyContents(IWorldAccessor world, ItemStack itemstack) => GetContents(world, itemstack)?.Where(s => s != null).ToArray();
 
+        /// <summary>The picked stack carries the block entity's contents.</summary>
+        public override ItemStack OnPickBlock(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos)
+        {
+            var stack = base.OnPickBlock(world, pos);
+            if (world.BlockAccessor.GetBlockEntity(pos) is BlockEntityContainer be) SetContents(stack, be.GetContentStacks());
+            return stack;
+        }
+
+        /// <summary>Broken, it drops itself with the block entity's contents.</summary>
+        public override ItemStack[] GetDrops(IWorldAccessor world, Vintagestory.API.MathTools.BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
+            => new[] { OnPickBlock(world, pos) };
+
         public virtual void SetContents(ItemStack containerStack, ItemStack[] stacks)
         {
             var tree = new TreeAttribute();

@@ -4,7 +4,7 @@ using Vintagestory.API.Common;
 namespace Vintagestory.GameContent
 {
     /// <summary>A pot of a cooked meal: the stack keeps the ingredients, the recipe's code and the servings.</summary>
-    public class BlockCookedContainer : BlockCookedContainerBase
+    public class BlockCookedContainer : BlockCookedContainerBase, IBlockMealContainer
     {
         public void SetContents(string recipeCode, ItemStack containerStack, ItemStack[] stacks, float quantityServings = 1)
         {

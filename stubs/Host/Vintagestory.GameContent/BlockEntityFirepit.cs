@@ -38,7 +38,8 @@ namespace Vintagestory.GameContent
         public override InventorySmelting Inventory => inventory;
         public override string InventoryClassName => "firepit";
         public virtual string DialogTitle => Lang.Get("Firepit");
-        public ItemSlot[] Slots => new[] { inventory[1] };
+        /// <summary>The cooking slots of a pot in the input, where it cooks from.</summary>
+        public ItemSlot[] Slots => inventory.CookingSlots;
         public ItemSlot fuelSlot => inventory[0];
         public ItemSlot inputSlot => inventory[1];
         public ItemSlot outputSlot => inventory[2];

@@ -194,6 +194,7 @@ namespace Vintagestory.GameContent
             BlockIds = (tree["materials"] as IntArrayAttribute)?.value ?? new int[0];
             VoxelCuboids = new List<uint>((tree["cuboids"] as IntArrayAttribute)?.AsUint ?? new uint[0]);
             BlockName = tree.GetString("blockName", "");
+            RebuildCuboidList();
         }
     }
 
@@ -234,6 +235,13 @@ namespace Vintagestory.GameContent
                 if (any) boxes.Add(new Cuboidf(x / 16f, y / 16f, z / 16f, (x + size) / 16f, (y + size) / 16f, (z + size) / 16f));
             }
             selectionBoxesVoxels = boxes.ToArray();
+        }
+
+        /// <summary>The voxel selection boxes are made anew from the voxels read.</summary>
+        public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
+        {
+            base.FromTreeAttributes(tree, worldAccessForResolve);
+            selectionBoxesVoxels = null;
         }
 
         public void RegenSelectionBoxes(IWorldAccessor worldForResolve, IPlayer byPlayer)

@@ -25,11 +25,13 @@ namespace Vintagestory.GameContent
             }
         }
 
-        /// <summary>Gives the item's stack to the collector; the item is gone once all of it is taken.</summary>
+        /// <summary>Gives the item's stack to the collector, whose collectible hears of it (OnCollected); the item is gone once all of it is taken.</summary>
         public virtual void OnFoundCollectible(Entity foundEntity)
         {
+            var stack = (foundEntity as EntityItem)?.Itemstack?.Clone();
             if (foundEntity is EntityItem item && item.Itemstack != null && entity is EntityAgent agent && agent.TryGiveItemStack(item.Itemstack))
             {
+                stack.Collectible.OnCollected(stack, entity);
                 item.Die(EnumDespawnReason.PickedUp);
             }
         }

@@ -20,8 +20,8 @@ namespace Vintagestory.GameContent
         public BlockPos pos;
         /// <summary>How many litres each cooking slot of a cooking container holds.</summary>
         public float CookingSlotCapacityLitres = 6;
-        /// <summary>The input slot holds a cooking container (a pot), whose contents go in the cooking slots.</summary>
-        public bool HaveCookingContainer => slots[1].Itemstack?.Collectible is BlockCookingContainer;
+        /// <summary>The input slot holds a cooking container (a pot or a crucible), whose contents go in the cooking slots.</summary>
+        public bool HaveCookingContainer => slots[1].Itemstack?.Collectible is BlockCookingContainer or BlockSmeltingContainer;
 
         public InventorySmelting(string inventoryID, ICoreAPI api) : base(inventoryID, api)
         {
@@ -31,8 +31,8 @@ namespace Vintagestory.GameContent
         public override int Count => slots.Length;
         public override ItemSlot this[int slotId] { get => slotId >= 0 && slotId < slots.Length ? slots[slotId] : null; set => slots[slotId] = value; }
         public ItemSlot[] Slots => slots.Skip(3).ToArray();
-        /// <summary>The cooking slots (after fuel, input and output).</summary>
-        public ItemSlot[] CookingSlots => Slots;
+        /// <summary>The cooking slots (after fuel, input and output), none while no cooking container is in the input.</summary>
+        public ItemSlot[] CookingSlots => HaveCookingContainer ? Slots : new ItemSlot[0];
 
         public override float GetSuitability(ItemSlot sourceSlot, ItemSlot targetSlot, bool isMerge)
         {

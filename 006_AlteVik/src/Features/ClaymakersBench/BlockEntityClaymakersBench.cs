@@ -129,7 +129,7 @@ public sealed class BlockEntityClaymakersBench : BlockEntityDisplay
         );
         if (desired <= 0) return false;
 
-        int moved = sourceSlot.TryPutInto(Api.World, targetSlot, desired);
+        int moved = StorageTransferUtil.MoveIntoSlot(sourceSlot, targetSlot, desired);
         if (moved <= 0) return false;
 
         sourceSlot.MarkDirty();

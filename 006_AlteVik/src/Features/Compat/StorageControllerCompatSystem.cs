@@ -36,7 +36,7 @@ namespace AlteVik.Features.Compat
             "BlockEntityPalet"
         };
 
-        private static bool patchAttempted;
+        internal static bool patchAttempted;
 
         public static void TryApply(ICoreAPI api, Harmony harmony)
         {

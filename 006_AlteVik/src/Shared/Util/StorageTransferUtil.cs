@@ -108,7 +108,7 @@ namespace AlteVik.Shared.Util
                 // Raised so the target slot can grow to the container capacity instead of the
                 // item's normal stack limit.
                 slot.MaxSlotStackSize = maxContentCount;
-                var transferred = sourceSlot.TryPutInto(world, slot, remaining);
+                var transferred = MoveIntoSlot(sourceSlot, slot, remaining);
                 if (transferred > 0)
                 {
                     moved += transferred;

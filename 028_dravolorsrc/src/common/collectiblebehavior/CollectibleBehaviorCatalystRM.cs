@@ -1,8 +1,8 @@
 /*
  * Adds a catalyst line and a blank line to an item's tooltip, but only on a client whose own
  * player entity has the watched attribute entitybehavior-player-ismagicunlocked_rm present and
- * true. The client API is captured in OnLoaded and stays null on the server, where GetHeldItemInfo
- * returns before adding anything.
+ * true. The client API is captured in OnLoaded or from the world and stays null on the server, where
+ * GetHeldItemInfo returns before adding anything.
  */
 using System.Text;
 using Vintagestory.API.Client;
@@ -34,6 +34,8 @@ namespace dravolor.src.common.collectiblebehavior
 		public override void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo)
 		{
 			string codePart = inSlot.Itemstack.Collectible.FirstCodePart(0);
+			// Attached at AssetsFinalize, after loading, so OnLoaded may never have run.
+			capi ??= world.Api as ICoreClientAPI;
 			if (capi == null)
 			{
 				return;

@@ -82,8 +82,7 @@ namespace dravolor.src.system.abstracts
             if (BlockAccess != null)
             {
                 //Chunks are being processed
-                bool triggeredbasicinteraction = false;
-                var chargedThaumicFoundries = new HashSet<BlockPos>();
+                walk = new cl { chargedThaumicFoundries = new HashSet<BlockPos>(), adp = new ck { playerIn = player, worldIn = world, spellidIn = spellid, WorldMagic = WorldMagic, BlockAccess = BlockAccess, adn = this } };
 
                 // Begin is called once here, and both walks below share the same accessor
                 // afterwards.
@@ -95,6 +94,10 @@ namespace dravolor.src.system.abstracts
                 BlockAccess.WalkBlocks(targetposition, targetposition2, (block, x, y, z) =>
                 {
                     BlockPos pos = new BlockPos(x, y, z);
+                    // Each block first meets the pedestals and sigils it may trigger, then the
+                    // transmutation of its own kind (which charges a thaumic foundry once).
+                    walk.adp.ado(block, x, y, z);
+                    RunSpellTransmuteAbility(block, x, y, z, player, spellid, customchargeamount, walk.chargedThaumicFoundries);
                     // The flag is set before the check below, so the position holding the
                     // BlockBasicInteraction is itself skipped as well.
                     if (block is BlockBasicInteraction)

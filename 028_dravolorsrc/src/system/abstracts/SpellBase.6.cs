@@ -12,7 +12,6 @@ using ProtoBuf;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
-using Vintagestory.API.Common.Interfaces;
 using Vintagestory.API.Config;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
@@ -31,6 +30,16 @@ namespace dravolor.src.system.abstracts;
 
 public abstract partial class SpellBase : ISpell
 {
+    /// <summary>
+    /// The block walk the transmutation pulse runs now; the names below read its state, and the
+    /// flag is written back to it.
+    /// </summary>
+    private cl walk;
+    private IWorldAccessor worldIn => walk.adp.worldIn;
+    private dravolor.src.system.modsystems.ModSystemRitualsRM WorldMagic => walk.adp.WorldMagic;
+    private ICachingBlockAccessor BlockAccess => walk.adp.BlockAccess;
+    private bool triggeredbasicinteraction { get => walk.triggeredbasicinteraction; set => walk.triggeredbasicinteraction = value; }
+
     /// <summary>
     /// Handles one block per call. The world and accessor come from the class fields worldIn and
     /// BlockAccess, not from parameters. block should be the block at (x, y, z) in the player's

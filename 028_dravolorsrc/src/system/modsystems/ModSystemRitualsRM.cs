@@ -83,6 +83,8 @@ public partial class ModSystemRitualsRM : ModSystem
     /// </summary>
     private readonly ParticleSystemRM ParticleSystem = new ParticleSystemRM();
 
+    // These larger layouts stay out of the build (see the README): the ones built are ModSystemRitualsRM.10.cs's.
+#if RITUALSRM_LARGE_LAYOUTS
     /// <summary>
     /// Layout for RunPatternCheckForRitualOfDecay. Runes must fill the runes offsets, lit basic
     /// torches or upright large lanterns the torches offsets, and hay the hayblocks offsets.
@@ -1079,6 +1081,7 @@ public partial class ModSystemRitualsRM : ModSystem
     private static readonly Dictionary<string, RitualPatternPartRM> PatternForRitualOfBinding;
 
     private static readonly Dictionary<string, RitualPatternPartRM> PatternForRitualOfStormsong1;
+#endif
 
     /// <summary>
     /// Sets both blast damage values to 5 as soon as the object is built, before any Start hook

@@ -342,6 +342,23 @@ namespace dravolor.src.client.dialog.stations
         }
 
 
+        public override void OnGuiOpened()
+        {
+            base.OnGuiOpened();
+            Inventory.SlotModified += OnInventorySlotModified;
+            screenPos = GetFreePos("smallblockgui");
+            OccupyPos("smallblockgui", screenPos);
+            RunAllSetupDialogs();
+        }
+
+        public override void OnGuiClosed()
+        {
+            SingleComposer.GetSlotGrid("keystoneslot")?.OnGuiClosed(capi);
+            Inventory.SlotModified -= OnInventorySlotModified;
+            base.OnGuiClosed();
+            FreePos("smallblockgui", screenPos);
+        }
+
         private void SendInvPacket(object packet)
         {
             capi.Network.SendPacketClient(packet);

@@ -147,6 +147,11 @@ namespace dravolor.src.common.block.utility
             };
         }
         /// <summary>
+        /// A right click goes to the block entity: fuel, and the sneaking switch on and off.
+        /// </summary>
+        public override bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
+            => world.BlockAccessor.GetBlockEntity(blockSel.Position) is BlockEntityUtilityGenericRM be ? be.OnPlayerRightClick(byPlayer, blockSel) : base.OnBlockInteractStart(world, byPlayer, blockSel);
+        /// <summary>
         /// No body, so entity collisions with utility blocks trigger nothing, and subclasses that
         /// call base get the same.
         /// </summary>

@@ -87,6 +87,11 @@ namespace dravolor.src.common.blockentity.station
             base.Initialize(api);
             capi = api as ICoreClientAPI;
             BlockAccess = api.World.GetCachingBlockAccessor(false, false);
+            if (capi != null)
+            {
+                ParticleSystem.InitEntityParticles();
+                ParticlesRM.InitEntityParticles();
+            }
         }
 
         /// <summary>
