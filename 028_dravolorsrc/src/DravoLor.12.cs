@@ -83,6 +83,10 @@ namespace dravolor.src
                     {
                         addingBehavior.AddBehavior(new EntityBehaviorMagicalUnderstandingsRM(addingBehavior));
                     }
+                    if (!addingBehavior.HasBehavior<EntityBehaviorRustWatcherRM>())
+                    {
+                        addingBehavior.AddBehavior(new EntityBehaviorRustWatcherRM(addingBehavior));
+                    }
 
                     // GENERAL SETTINGS
                     RMHelpers.SendPacketSyncConfigsAtLoginGeneral(((IPlayer)iServerPlayer).Entity.World, iServerPlayer,

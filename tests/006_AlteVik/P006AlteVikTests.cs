@@ -1218,10 +1218,15 @@ namespace Tests.P006
         }
 
         [Fact]
-        public void ARulesAssetReplacesTheMetalToolRackSlotRules()
+        public void RuleAssetsReplaceTheMetalToolRackSlotRulesAndWidenTheWorkbenchFirewood()
         {
-            using var host = Start(h => h.Server.AssetsImpl.Add(new AssetLocation("altevik:config/displays/metaltooldisplay-rules.json"),
-                System.Text.Encoding.UTF8.GetBytes("{ \"slots\": { \"axe\": { \"allowedCodes\": [ \"*:scythe-*\" ] } } }")));
+            using var host = Start(h =>
+            {
+                h.Server.AssetsImpl.Add(new AssetLocation("altevik:config/displays/metaltooldisplay-rules.json"),
+                    System.Text.Encoding.UTF8.GetBytes("{ \"slots\": { \"axe\": { \"allowedCodes\": [ \"*:scythe-*\" ] } } }"));
+                h.Server.AssetsImpl.Add(new AssetLocation("altevik:config/restrictions/firewood.json"),
+                    System.Text.Encoding.UTF8.GetBytes("{ \"entries\": [ { \"code\": \"game:plank-*\", \"allow\": true } ] }"));
+            });
             var be = Place<AlteVik.Features.MetalToolDisplay.BlockEntityMetalToolDisplay>(host, "BlockMetalToolDisplay", "metaltooldisplay-north", "BlockEntityMetalToolDisplay");
             var player = host.Join("Smith");
             var hand = player.InventoryManager.ActiveHotbarSlot;
@@ -1232,6 +1237,10 @@ namespace Tests.P006
             hand.Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:scythe-iron") }));
             Assert.True(Use(host, player));
             Assert.Equal("scythe-iron", be.Inventory[0].Itemstack?.Collectible.Code.Path);
+
+            var bench = Place<AlteVik.Features.Workbench.BlockEntityWorkbench>(host, "BlockWorkbench", "workbench-north", "BlockEntityWorkbench");
+            var plank = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:plank-oak"), MaxStackSize = 32 });
+            Assert.True(bench.TryPut(new DummySlot(new ItemStack(plank, 4)), 0, 4));
         }
 
         [Fact]

@@ -307,9 +307,10 @@ namespace Tests.P028
                 var flower = world.AddBlock(new BlockPlant { Code = new AssetLocation("game:flower-lupine-blue-free") });
                 foreach (var pos in plants) world.BlockAccessor.SetBlock(flower.BlockId, pos);
             }
-            var rifts = host.Client.ModLoader.GetModSystem<ModSystemRifts>();
+            var rifts = host.Server.ModLoader.GetModSystem<ModSystemRifts>();
             rifts.riftsById[1] = new Rift { RiftId = 1, Position = new Vec3d(512000.5, 120.5, 512002.5), Size = 3 };
             rifts.BroadCastRifts();
+            host.Tick(50);
 
             int Changed() => plants.Count(p => host.Server.WorldImpl.BlockAccessor.GetBlock(p).Code.Path == "riftbloom-unstable-3-slow-rust-free");
             host.Tick(7000);
@@ -350,37 +351,72 @@ namespace Tests.P028
             Assert.DoesNotContain(center.AddCopy(2, 0, 2), missing);
         }
 
+        /// <summary>The caster looks down at the block and casts the transmutation spell with the staff.</summary>
+        static void Transmute(EntityPlayer caster, BlockPos at)
+        {
+            var transmutation = DravoLor.FullSpellDictionary["transmutation1"];
+            transmutation.Range = 10;
+            P028SpellTests.Aim(caster, at);
+            P028SpellTests.Cast(transmutation, caster);
+        }
+
         [Fact]
         public void TheMinorRitualOfCreationTurnsStoneIntoFlintOnlyOnACompletePattern()
         {
             using var host = P028EntStart.Host();
-            var player = host.Join("Mage");
+            var caster = host.Join("Mage").Entity;
             var world = host.Server.WorldImpl;
-            var rituals = host.Server.ModLoader.GetModSystem<dravolor.src.system.modsystems.ModSystemRitualsRM>();
+            var rituals = host.Server.ModLoader.GetModSystem<ModSystemRitualsRM>();
             var rune = world.AddBlock(new dravolor.src.common.block.BlockMagicRuneRM { Code = new AssetLocation("dravolor:magicruneblock-evocation") });
             var torch = world.AddBlock(new Block { Code = new AssetLocation("dravolor:manatorch-light-lit") });
-            var sigil = world.AddBlock(new Block { Code = new AssetLocation("dravolor:ritualsigil-minor-minorritualofcreation-north") });
+            var sigil = world.AddBlock(new BlockRitualSigilRM { Code = new AssetLocation("dravolor:ritualsigil-minor-minorritualofcreation-north"), EntityClass = BlockEntityRitualSigilRM.NAME });
             var stone = world.AddItem(new Item { Code = new AssetLocation("game:stone-granite") });
             var flint = world.AddItem(new Item { Code = new AssetLocation("game:flint") });
             var center = new BlockPos(512000, 120, 512000);
             world.BlockAccessor.SetBlock(sigil.BlockId, center);
             var reagent = world.SpawnItemEntity(new ItemStack(stone, 6), center.ToVec3d().Add(1.5, 0.5, 0.5));
             var pattern = rituals.GetRitualPattern("minorritualofcreation", "north");
-
-            bool Cast() => rituals.TriggerRitualOfCreation1(1, player.Entity, world, center, world.GetCachingBlockAccessor(false, false), "stone-", 4, "game:flint", 2, 1, false);
             int Flint() => world.GetEntitiesAround(center.ToVec3d(), 5, 5, e => e is EntityItem ei && ei.Itemstack.Collectible == flint).Sum(e => ((EntityItem)e).Itemstack.StackSize);
 
             // Runes only: the mana torches are missing, so nothing happens.
             foreach (var p in pattern["runes"].Positions) world.BlockAccessor.SetBlock(rune.BlockId, center.AddCopy(p.X, p.Y, p.Z));
-            Assert.False(Cast());
+            Transmute(caster, center);
             Assert.Equal(6, ((EntityItem)reagent).Itemstack.StackSize);
             Assert.Equal(0, Flint());
 
+            // Complete: one batch of the configured 4 stone gives 1 flint, and the sigil is used up.
             foreach (var p in pattern["manatorches"].Positions) world.BlockAccessor.SetBlock(torch.BlockId, center.AddCopy(p.X, p.Y, p.Z));
-            Assert.True(Cast());
+            Transmute(caster, center);
             Assert.Equal(2, ((EntityItem)reagent).Itemstack.StackSize);
-            Assert.Equal(2, Flint());
+            Assert.Equal(1, Flint());
             Assert.Equal(0, world.BlockAccessor.GetBlock(center).BlockId);
+        }
+
+        [Fact]
+        public void TransmutationCastAtACompleteRitualOfDecaysSigilFiresIt()
+        {
+            using var host = P028EntStart.Host();
+            var caster = host.Join("Mage").Entity;
+            var world = host.Server.WorldImpl;
+            var rituals = host.Server.ModLoader.GetModSystem<ModSystemRitualsRM>();
+            var center = new BlockPos(512000, 120, 512020);
+            var sigil = world.AddBlock(new BlockRitualSigilRM { Code = new AssetLocation("dravolor:ritualsigil-normal-ritualofdecay-north"), EntityClass = BlockEntityRitualSigilRM.NAME });
+            world.BlockAccessor.SetBlock(sigil.BlockId, center);
+            var parts = new Dictionary<string, Block>
+            {
+                ["runes"] = world.AddBlock(new dravolor.src.common.block.BlockMagicRuneRM { Code = new AssetLocation("dravolor:magicruneblock-evocation") }),
+                ["torches"] = world.AddBlock(new Block { Code = new AssetLocation("game:torch-basic-lit-up") }),
+                ["hayblocks"] = world.AddBlock(new Block { Code = new AssetLocation("game:hay-normal-ud") }),
+            };
+            foreach (var (part, cells) in rituals.GetRitualPattern("ritualofdecay", "north"))
+                foreach (var p in cells.Positions) world.BlockAccessor.SetBlock(parts[part].BlockId, center.AddCopy(p.X, p.Y, p.Z));
+            var rot = world.AddItem(new Item { Code = new AssetLocation("game:rot") });
+            world.SpawnItemEntity(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("dravolor:primordialfragment") })), center.ToVec3d().Add(1.5, 0.5, 0.5));
+
+            Transmute(caster, center);
+
+            Assert.Equal(32, world.GetEntitiesAround(center.ToVec3d(), 5, 5, e => e is EntityItem ei && ei.Alive && ei.Itemstack.Collectible == rot).Sum(e => ((EntityItem)e).Itemstack.StackSize));
+            Assert.Equal(0, world.BlockAccessor.GetBlock(center.AddCopy(2, 0, 2)).BlockId);
         }
     }
 

@@ -198,6 +198,34 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void AnimusSoulHeldBesideARiftIsChargedAndTheRiftCloses()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            var spawner = world.AddItem(new ItemToolAdminRM { Code = new AssetLocation("dravolor:admintool-riftspawner") });
+            ItemAnimusSoulRM Soul(string type)
+            {
+                var soul = new ItemAnimusSoulRM { Code = new AssetLocation("dravolor:animussoul-" + type) };
+                soul.VariantStrict["type"] = type;
+                return world.AddItem(soul);
+            }
+            var (normal, charged) = (Soul("normal"), Soul("charged"));
+            var rifts = host.Server.ModLoader.GetModSystem<Vintagestory.GameContent.ModSystemRifts>();
+            var admin = host.Join(host.AdminName).Entity;
+            admin.WatchedAttributes.SetBool(MagicUnlocked, true);
+            var slot = new DummySlot(new ItemStack(normal));
+
+            Hold(normal, slot, admin, 5.5f);
+            Assert.Same(normal, slot.Itemstack.Collectible);
+
+            Hold(spawner, new DummySlot(new ItemStack(spawner)), admin, 1f);
+            Assert.Single(rifts.ServerRifts);
+            Hold(normal, slot, admin, 5.5f);
+            Assert.Same(charged, slot.Itemstack.Collectible);
+            Assert.Empty(rifts.ServerRifts);
+        }
+
+        [Fact]
         public void RemoveMagicToolHeldTenSecondsTakesMagicAndManaAway()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

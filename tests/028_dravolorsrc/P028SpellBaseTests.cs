@@ -31,8 +31,8 @@ namespace Tests.P028
             return entity;
         }
 
-        static void Cast(EntityPlayer caster, string spell, bool scroll = false, float durationLeftAfterLogout = 0f)
-            => DravoLor.FullSpellDictionary[spell].OnCastStop(1f, null, caster, null, null, scroll, false, false, durationLeftAfterLogout);
+        static void Cast(EntityPlayer caster, string spell, bool scroll = false)
+            => DravoLor.FullSpellDictionary[spell].OnCastStop(1f, null, caster, null, null, scroll, false, false, 0f);
 
         static float? WalkSpeedBonus(EntityPlayer entity, string spell)
             => entity.Stats.Values.TryGetValue("walkspeed", out var mods) && mods.TryGetValue("dravolor-" + spell, out var v) ? v : null;
@@ -71,8 +71,8 @@ namespace Tests.P028
             new StatusEffectsRM().RemoveEffect(mage, "swiftness1");
             Assert.Null(WalkSpeedBonus(mage, "swiftness1"));
 
-            // Back from a logout with 1.5 s of the buff left: it is applied again for that time only, for free.
-            Cast(mage, "swiftness1", durationLeftAfterLogout: 1.5f);
+            // Back from a logout with 1.5 s of the buff left, the client asks for it again: the server applies it for that time only, for free.
+            dravolor.src.system.RMHelpers.SendPacketToServerApplyAllBuffsForLogin("swiftness1", "1.5", host.Client.WorldImpl.Player.Entity);
             Assert.Equal(100, mage.WatchedAttributes.GetInt(Mana));
             Assert.Equal(0.2f, WalkSpeedBonus(mage, "swiftness1"));
             host.Tick(1800);

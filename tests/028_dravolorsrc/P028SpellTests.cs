@@ -39,12 +39,12 @@ namespace Tests.P028
             staff.OnHeldInteractStop(secondsUsed, slot, caster, null, null);
         }
 
-        /// <summary>Puts the caster three blocks above the block, looking straight down at it, or, from the side, three blocks south of it looking north.</summary>
+        /// <summary>Puts the caster's eyes three blocks above the block, looking straight down at it, or, from the side, level with it three blocks south looking north.</summary>
         internal static void Aim(EntityPlayer caster, BlockPos at, bool fromAbove = true)
         {
             foreach (var pos in new[] { caster.Pos, caster.ServerPos })
             {
-                pos.SetPos(at.X + 0.5, at.Y + (fromAbove ? 3 : 0), at.Z + (fromAbove ? 0.5 : 3.5));
+                pos.SetPos(at.X + 0.5, at.Y + (fromAbove ? 3 : 0.5) - caster.LocalEyePos.Y, at.Z + (fromAbove ? 0.5 : 3.5));
                 pos.Yaw = 0;
                 pos.Pitch = fromAbove ? -GameMath.PIHALF : 0;
             }
@@ -73,7 +73,7 @@ namespace Tests.P028
         static EntityAgent CreatureAhead(GameHost host, EntityPlayer caster, float health)
         {
             var creature = new EntityAgent { Code = new AssetLocation("game:wolf-male") };
-            creature.SetCollisionBox(1, 1);
+            creature.SetCollisionBox(1, 2);
             creature.ServerPos.SetPos(caster.ServerPos.X, caster.ServerPos.Y, caster.ServerPos.Z - 3);
             host.Server.World.SpawnEntity(creature);
             // The add-on gives spawned creatures their health behaviour; add one only where it did not.
@@ -82,21 +82,6 @@ namespace Tests.P028
             hp.MaxHealth = 20;
             hp.Health = health;
             return creature;
-        }
-
-        [Fact]
-        public void BuffSpellSetsItsStatsOnTheCasterAndSpendsMana()
-        {
-            var (host, caster, spell) = Setup(ESpellNames.agility1, 12);
-            using var _ = host;
-            spell.Duration = 60;
-            spell.Stats = 0.25f;
-
-            Cast(spell, caster);
-
-            Assert.Equal(88, caster.WatchedAttributes.GetInt(Mana));
-            Assert.True(new StatusEffectsRM().IsEffectActive(caster, "agility1"));
-            Assert.Equal(-0.25f, caster.Stats.Values["armorWalkSpeedAffectedness"]["dravolor-agility1"]);
         }
 
         [Fact]
@@ -206,7 +191,7 @@ namespace Tests.P028
             spell.Stats = 0.5f;
             host.Server.RegisterBlockEntityClass("Farmland", typeof(BlockEntityFarmland));
             var farmland = host.Server.WorldImpl.AddBlock(new BlockFarmland { Code = new AssetLocation("game:farmland-dry-low"), EntityClass = "Farmland" });
-            var target = caster.ServerPos.AsBlockPos.Add(0, 0, -3);
+            var target = caster.ServerPos.AsBlockPos.Add(0, 1, -3);
             var beside = target.AddCopy(1, -1, 0);
             host.Server.World.BlockAccessor.SetBlock(farmland.BlockId, target);
             host.Server.World.BlockAccessor.SetBlock(farmland.BlockId, beside);

@@ -46,7 +46,7 @@ namespace Tests.P028
         }
 
         /// <summary>A player with magic unlocked, holding a resonator; the rune block the resonator reads is registered.</summary>
-        static (Item resonator, ItemSlot slot, ServerPlayer player) HoldResonator(GameHost host, WorldImpl world, string name)
+        internal static (Item resonator, ItemSlot slot, ServerPlayer player) HoldResonator(GameHost host, WorldImpl world, string name)
         {
             world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
             var resonator = world.AddItem(new ItemToolResonatorRM { Code = new AssetLocation("dravolor", "toolresonator-normal") });
@@ -298,13 +298,42 @@ namespace Tests.P028
             foreach (var (item, amount) in ingredients)
                 for (int i = 0; i < amount; i++) Drop(item);
             Assert.Equal("onrequiresessenceneutral", core.PowerStatus);
-            Assert.True(core.TryConsumeRequiredRecipeEssence(player.Entity));
+            // The recipe is paid when the transmutation spell is cast at the linked pedestal.
+            var transmutation = DravoLor.FullSpellDictionary["transmutation1"];
+            transmutation.Range = 10;
+            P028SpellTests.Aim(player.Entity, pedestalPos);
+            P028SpellTests.Cast(transmutation, player.Entity);
 
             var made = world.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Alive).ToList();
             Assert.Same(grimoire, Assert.Single(made).Itemstack.Collectible);
             Assert.All(dropped, e => Assert.False(e.Alive));
             Assert.True(core.Inventory.Empty);
             Assert.Equal(5, provider.StoredEssenceCurrent);
+        }
+
+        [Fact]
+        public void TransmutationCastAtAThaumicFoundryChargesItOncePerCast()
+        {
+            var corePos = new BlockPos(30, 4, 30);
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            foreach (var state in new[] { "idle", "synthesis" })
+            {
+                var portalBlock = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationThaumicFoundryPortalRM.NAME));
+                portalBlock.Code = new AssetLocation("dravolor", "thaumicfoundryportal-" + state);
+                world.AddBlock(portalBlock);
+            }
+            Station(host.Server, world, BlockStationThaumicFoundryCoreRM.NAME, "magicstationthaumicfoundry-normal-core-north", BlockEntityStationThaumicFoundryCoreRM.NAME, corePos, "{ shape: { base: 'dravolor:block/thaumicfoundry' }, textures: {} }");
+            var core = (BlockEntityStationThaumicFoundryCoreRM)world.BlockAccessor.GetBlockEntity(corePos);
+            var caster = host.Join("Mage").Entity;
+            var transmutation = DravoLor.FullSpellDictionary["transmutation1"];
+            transmutation.Range = 10;
+
+            P028SpellTests.Aim(caster, corePos, fromAbove: false);
+            P028SpellTests.Cast(transmutation, caster);
+            Assert.Equal(2, core.CurrentStoredCharge);
+            P028SpellTests.Cast(transmutation, caster);
+            Assert.Equal(4, core.CurrentStoredCharge);
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace Tests.P063
             var near = Locust(host);
             var stranger = Locust(host, 0, -5);
             stranger.WatchedAttributes.SetString("guardedPlayerUid", "uid-Ann");
-            stranger.SetSelectionBox(1, 1);
+            stranger.SetSelectionBox(1, 2);
 
             Hit(host, Spear(host, 2));
             Assert.True(near.WatchedAttributes.GetBool("passiveMode"));

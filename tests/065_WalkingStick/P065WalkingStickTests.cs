@@ -249,18 +249,19 @@ namespace Tests.P065
             var log = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:log"), CombustibleProps = new CombustibleProperties { BurnDuration = 10 } });
             var stone = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock") });
             var ba = host.Server.World.BlockAccessor;
-            ba.SetBlock(log.BlockId, new BlockPos(512000, 119, 511996));
-            ba.SetBlock(stone.BlockId, new BlockPos(512002, 119, 511996));
-            ba.SetBlock(log.BlockId, new BlockPos(512000, 119, 512004));
+            // At eye height (1.7 above the feet at y 120) ahead, beside it, and behind.
+            ba.SetBlock(log.BlockId, new BlockPos(512000, 121, 511996));
+            ba.SetBlock(stone.BlockId, new BlockPos(512002, 121, 511996));
+            ba.SetBlock(log.BlockId, new BlockPos(512000, 121, 512004));
             var slot = Hotbar(player, 0);
             slot.Itemstack = new ItemStack(stick);
             ((ItemFennotraWalkingStick)stick).SetFuelSeconds(slot.Itemstack, 100);
 
             Assert.True(stick.OnHeldInteractStep(1f, slot, player.Entity, null, null));
 
-            Assert.Equal(fire.BlockId, ba.GetBlock(new BlockPos(512000, 120, 511996)).BlockId);
-            Assert.Equal(0, ba.GetBlock(new BlockPos(512002, 120, 511996)).BlockId);
-            Assert.Equal(0, ba.GetBlock(new BlockPos(512000, 120, 512004)).BlockId);
+            Assert.Equal(fire.BlockId, ba.GetBlock(new BlockPos(512000, 122, 511996)).BlockId);
+            Assert.Equal(0, ba.GetBlock(new BlockPos(512002, 122, 511996)).BlockId);
+            Assert.Equal(0, ba.GetBlock(new BlockPos(512000, 122, 512004)).BlockId);
             Assert.Equal(10, host.Server.WorldImpl.ParticleSpawnCount);
             Assert.Equal(99.95, ((ItemFennotraWalkingStick)stick).GetFuelSeconds(slot.Itemstack), 3);
         }

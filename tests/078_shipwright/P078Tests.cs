@@ -21,7 +21,7 @@ namespace Tests.P078
                 host.Join("Sailor");
                 var player = host.Client.WorldImpl.Player;
                 player.WorldData.PickingRange = 3;
-                var eye = player.Entity.Pos.XYZ;
+                var eye = player.Entity.Pos.XYZ.Add(player.Entity.LocalEyePos);
                 var boat = new EntityShipwrightBoat();
                 var dlg = new GuiDialogCreatureContents(null, boat, host.Client, "boat");
 

@@ -98,18 +98,18 @@ namespace Tests.P094
         }
 
         [Fact]
-        public void BreakingSoilInsideTheStoredGroundwaterZoneMakesAWallSeepUntilTheHoleFills()
+        public void BreakingPorousRockInsideTheStoredGroundwaterZoneMakesAWallSeepUntilTheHoleFills()
         {
-            // Groundwater on (2 s drip) and a soil block in the world before the start: the start gives it the detector.
+            // Groundwater on (2 s drip) and limestone in the world before the start: the start gives it the detector.
             using var host = TestHost.Start(typeof(WatershedsMod), "094_Watersheds", h =>
             {
                 P094StreamWorldTests.SmallStreamModel(h);
                 File.WriteAllText(Path.Combine(h.DataPath, "ModConfig", "Watersheds", "ExtraFeaturesConfig.json"), "{ \"Groundwater\": { \"Enabled\": true, \"DripTimeSeconds\": 2 } }");
-                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", "soil-medium-none") });
+                h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game", "rock-limestone") });
             });
             var sapi = host.Server;
             var world = host.Server.WorldImpl;
-            var soil = world.GetBlock(new AssetLocation("game", "soil-medium-none"));
+            var rock = world.GetBlock(new AssetLocation("game", "rock-limestone"));
             var waterBlock = world.AddBlock(new Block { Code = new AssetLocation("game", "water-still-7"), LiquidCode = "water" });
 
             // The column's stored groundwater data: surface 100 with depth 7, so the zone is Y 94 to 98.
@@ -123,7 +123,7 @@ namespace Tests.P094
             Assert.False(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 93, 100)));
             Assert.False(BlockBehaviorGroundwaterDetector.IsInGroundwaterZone(sapi, new BlockPos(100, 99, 100)));
 
-            for (int x = 90; x <= 110; x++) for (int z = 90; z <= 110; z++) world.BlockAccessor.SetBlock(soil.BlockId, new BlockPos(x, 96, z));
+            for (int x = 90; x <= 110; x++) for (int z = 90; z <= 110; z++) world.BlockAccessor.SetBlock(rock.BlockId, new BlockPos(x, 96, z));
             var hole = new BlockPos(100, 96, 100);
             var player = host.Join("Tom");
             world.BlockAccessor.BreakBlock(hole, player);

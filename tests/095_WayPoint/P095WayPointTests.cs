@@ -17,7 +17,8 @@ namespace Tests.P095
         {
             var host = TestHost.Start(typeof(ModSystemWayPoint), "095_WayPoint");
             host.Join("Alice");
-            host.Client.WorldImpl.Player.Entity.Pos.SetPos(0, 0, 0);
+            // The camera (at the eyes) at the origin.
+            host.Client.WorldImpl.Player.Entity.Pos.SetPos(0, -host.Client.WorldImpl.Player.Entity.LocalEyePos.Y, 0);
             var layer = host.Client.ModLoader.GetModSystem<WorldMapManager>().MapLayers.OfType<WaypointMapLayer>().Single();
             layer.ownWaypoints.AddRange(own);
             return (host, layer);

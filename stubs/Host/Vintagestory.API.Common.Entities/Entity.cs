@@ -134,6 +134,8 @@ namespace Vintagestory.API.Common.Entities
             World = api.World;
             Properties = properties;
             if (properties != null && Code == null) Code = properties.Code;
+            // The eyes sit at the type's eye height above the feet.
+            if (properties != null) LocalEyePos.Y = properties.EyeHeight;
             this.InChunkIndex3d = InChunkIndex3d;
             (AnimManager as AnimationManager)?.Init(api, this);
             // The behaviours the type lists for this side are made from their registered classes, each initialized with its own JSON.
@@ -193,6 +195,8 @@ namespace Vintagestory.API.Common.Entities
             if (!Alive) return false;
             foreach (var b in Behaviors.ToArray()) b.OnEntityReceiveDamage(damageSource, ref damage);
             if (damage > 0) WatchedAttributes.SetFloat("onHurt", damage);
+            // A hit plays the plain "hurt" animation, the killing one too.
+            if (damage > 0) AnimManager?.StartAnimation("hurt");
             if (damage > 0) OnHurt(damageSource, damage);
             return damage > 0;
         }

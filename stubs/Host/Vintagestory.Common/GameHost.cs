@@ -448,7 +448,7 @@ namespace Vintagestory.Common
                 Server.WorldImpl.CalendarImpl.Tick(step);
                 foreach (var e in Server.WorldImpl.LoadedEntities.Values.OrderBy(e => e.EntityId).ToList())
                 {
-                    if (!e.Alive) continue;
+                    // A dead entity stays loaded and ticks until it despawns.
                     Guard(null, "entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
                 }
                 SyncWatchedAttributes();
@@ -456,7 +456,6 @@ namespace Vintagestory.Common
                 Guard(null, "player controls", () => Client.PlayerControl.OnGameTick(step / 1000f));
                 foreach (var e in Client.WorldImpl.LoadedEntities.Values.OrderBy(e => e.EntityId).ToList())
                 {
-                    if (!e.Alive) continue;
                     Guard(null, "client entity tick " + e.Code, () => e.OnGameTick(step / 1000f));
                     if (e is EntityPlayer ep) Guard(null, "player physics " + e.Code, () => ep.PhysicsUpdateWatcher?.Invoke(step / 1000f, ep.Pos.XYZ));
                     Guard(null, "client animation frame " + e.Code, () => (e.AnimManager as AnimationManager)?.OnClientFrame(step / 1000f));

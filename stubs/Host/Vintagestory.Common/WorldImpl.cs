@@ -134,7 +134,7 @@ namespace Vintagestory.Common
         public EntityProperties GetEntityType(AssetLocation entityCode) => EntityTypes.FirstOrDefault(t => t.Code == entityCode);
         public Entity GetEntityById(long entityId) => LoadedEntities.TryGetValue(entityId, out var e) ? e : null;
 
-        /// <summary>Walks the line in steps of 1/20 block: the first entity box or non-air block reached is the hit; an entity whose box holds the start (the caster) is passed over.</summary>
+        /// <summary>Walks the line in steps of 1/20 block: the first entity box or non-air block reached is the hit; an entity whose box holds the start (the caster) and the block the ray starts in are passed over, as a ray leaving a box never enters it.</summary>
         public void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection)
             => RayTraceForSelection(fromPos, toPos, ref blockSelection, ref entitySelection, null, null);
 
@@ -159,7 +159,7 @@ namespace Vintagestory.Common
                 }
                 var pos = p.AsBlockPos;
                 var block = BlockAccessor.GetBlock(pos);
-                if (block != null && block.BlockId != 0 && (bfilter == null || bfilter(pos, block)))
+                if (block != null && block.BlockId != 0 && !pos.Equals(fromPos.AsBlockPos) && (bfilter == null || bfilter(pos, block)))
                 {
                     blockSelection = new BlockSelection { Position = pos, HitPosition = new Vec3d(p.X - pos.X, p.Y - pos.Y, p.Z - pos.Z), Block = block };
                     return;
