@@ -596,9 +596,10 @@ namespace Tests.P006
         }
 
         /// <summary>A hanging shelf with one display surface 16 voxels wide, 12 high and 1 deep: four slots along x.</summary>
-        static Block Shelf(GameHost host, string displayProperties = "{ placementSurfaces: [ { size: { width: 16, height: 12, length: 1 }, voxelPosition: { x: 0, y: 8, z: 0 } } ] }")
+        static Block Shelf(GameHost host, string displayProperties = "{ placementSurfaces: [ { size: { width: 16, height: 12, length: 1 }, voxelPosition: { x: 0, y: 8, z: 0 } } ] }", CoreAPIBase side = null)
         {
-            var block = (Block)System.Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass("BlockHangingShelf"));
+            side ??= host.Server;
+            var block = (Block)System.Activator.CreateInstance(side.ClassRegistry.GetBlockClass("BlockHangingShelf"));
             block.Code = new AssetLocation("altevik", "hangingshelf-north");
             block.EntityClass = "BlockEntityHangingShelf";
             block.BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "HangingShelfDisplay" } };
@@ -606,10 +607,10 @@ namespace Tests.P006
             var display = new BlockBehaviorDisplay(block);
             display.Initialize(JsonObject.FromJson(displayProperties));
             block.CollectibleBehaviors = block.BlockBehaviors = new BlockBehavior[] { display };
-            return host.Server.WorldImpl.AddBlock(block);
+            return side.WorldImpl.AddBlock(block);
         }
 
-        static Item Jug(GameHost host) => host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:jug-burned"), MaxStackSize = 8, Attributes = JsonObject.FromJson("{ displayable: { shelf: { size: { width: 6, height: 6, length: 4 } } } }") });
+        static Item Jug(GameHost host, CoreAPIBase side = null) => (side ?? host.Server).WorldImpl.AddItem(new Item { Code = new AssetLocation("game:jug-burned"), MaxStackSize = 8, Attributes = JsonObject.FromJson("{ displayable: { shelf: { size: { width: 6, height: 6, length: 4 } } } }") });
 
         [Fact]
         public void DisplayItemsStackOnAnOverlappingNeighbourUpToTheSurfaceHeight()
@@ -1311,6 +1312,30 @@ namespace Tests.P006
 
             Assert.Equal(16, be.Inventory[0].StackSize);
             Assert.Equal(4, controller.Inventory[0].StackSize);
+        }
+
+        [Fact]
+        public void DisplayPreviewGuardAnswersTrueWithoutAHeldItemOrSlotAndFalseForAFreeSlot()
+        {
+            using var host = Start();
+            host.Join("Tom");
+            var world = host.Client.WorldImpl;
+            var shelf = Shelf(host, side: host.Client);
+            world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
+            var be = world.BlockAccessor.GetBlockEntity(Pos).GetBehavior<BEBehaviorDisplay>();
+            var player = (ClientPlayer)world.Player;
+            // What the client asks of the display the player looks at.
+            bool Preview(string boxId)
+            {
+                player.CurrentBlockSelection = new BlockSelection { Position = Pos.Copy(), SelectionBoxId = boxId };
+                return shelf.GetBehavior<BlockBehaviorDisplay>().placingItemsPreview(be);
+            }
+
+            Assert.True(Preview("0-0-0"));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Jug(host, host.Client));
+            Assert.False(Preview("0-0-0"));
+            Assert.True(Preview(null));
+            Assert.True(Preview("shelf"));
         }
     }
 }

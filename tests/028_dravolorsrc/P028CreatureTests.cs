@@ -83,9 +83,10 @@ namespace Tests.P028
                 (BlockStationCelestialPrismRM.NAME, "magicstationcelestialprism-north", BlockEntityStationCelestialPrismRM.NAME, "light"),
                 (BlockStationDevouringVoidRM.NAME, "magicstationdevouringvoid-north", BlockEntityStationDevouringVoidRM.NAME, "dark") };
             var crystals = stations.ToDictionary(s => s.Item4, s => world.AddItem(new ItemEssenceLacrimaRM { Code = new AssetLocation("dravolor:toolessencelacrima-" + s.Item4) }));
-            foreach (var (cls, code, entityClass, kind) in stations)
+            for (int i = 0; i < stations.Length; i++)
             {
-                var pos = At.AddCopy(3 * crystals.Keys.ToList().IndexOf(kind), 0, 0);
+                var (cls, code, entityClass, kind) = stations[i];
+                var pos = At.AddCopy(3 * i, 0, 0);
                 P028StationTests.Station(host.Server, world, cls, code, entityClass, pos);
                 var slot = ((BlockEntityContainer)world.BlockAccessor.GetBlockEntity(pos)).Inventory[1];
                 foreach (var other in crystals.Where(c => c.Key != kind))

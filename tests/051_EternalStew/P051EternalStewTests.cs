@@ -248,19 +248,31 @@ namespace Tests.P051
         }
 
         [Fact]
-        public void BowlContentsGiveARotLookOnlyWhenRotten()
+        public void AServedBowlIsMeshedWithItsStewAndOnceRottenWithRotOnTheClient()
         {
             using var host = Start();
-            var world = host.Server.WorldImpl;
-            var meat = world.AddItem(new Item { Code = new AssetLocation("game:redmeat-cooked") });
-            var rot = world.AddItem(new Item { Code = new AssetLocation("game:rot") });
+            var w = new World(host);
+            var player = host.Join("Cook");
+            CookedPot(w, player);
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(w.EmptyBowl, 1);
+            Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            // The client gets the served bowl; the game's claypot lends the textures, and its shapes have 1 (bowl), 2 (meaty stew) and 3 (rot) boxes of 24 vertices.
+            var client = new World(host, client: true);
+            var bowl = new ItemStack(hand.Itemstack.ToBytes());
+            bowl.ResolveBlockOrItem(host.Client.World);
+            host.Client.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:claypot-blue-cooked") });
+            var rot = host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:rot") });
+            client.MealBowl.Shape = new CompositeShape { Base = new AssetLocation("game:block/clay/bowl") };
+            foreach (var (path, boxes) in new[] { ("block/clay/bowl", 1), ("block/food/meal/meaty-stew", 2), ("block/food/meal/rot", 3) })
+                host.Client.AssetsImpl.Add(new AssetLocation("game:shapes/" + path + ".json"), Encoding.UTF8.GetBytes("{ \"elements\": [" + string.Join(",", Enumerable.Repeat("{ \"from\": [0, 0, 0], \"to\": [1, 1, 1] }", boxes)) + "] }"));
+            int Vertices(ItemStack stack) => client.MealBowl.GenMesh(new DummySlot(stack), host.Client.BlockTextureAtlas).VerticesCount;
 
-            var fresh = EsVisualSelector.BuildDescriptor(new[] { new ItemStack(meat, 2) }, convertRotten: true, fallbackContents: false);
-            Assert.Equal(EsMealVisualLayout.MeatyStew, fresh.Layout);
-            Assert.True(fresh.HasBroth);
-            var rotten = EsVisualSelector.BuildDescriptor(new[] { new ItemStack(meat, 2), new ItemStack(rot, 1) }, convertRotten: true, fallbackContents: true);
-            Assert.Equal(EsMealVisualLayout.Rot, rotten.Layout);
-            Assert.True(rotten.Rotten);
+            Assert.Equal(24 + 48, Vertices(bowl));
+            // Perished, its meat turns into rot while the bowl keeps the stew's stored look.
+            var rotten = bowl.Clone();
+            client.MealBowl.SetContents(rotten, new[] { new ItemStack(rot, 4) });
+            Assert.Equal(24 + 72, Vertices(rotten));
         }
 
         [Fact]

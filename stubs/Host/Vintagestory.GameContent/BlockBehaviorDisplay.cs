@@ -80,8 +80,8 @@ namespace Vintagestory.GameContent
             return new SlotLocation { PlacementSurfaceIndex = surface, X = x, Z = z, Y = y };
         }
 
-        /// <summary>Whether the client shows where the held item would go (the stand-in draws nothing).</summary>
-        protected bool placingItemsPreview(BEBehaviorDisplay be) => be != null;
+        /// <summary>Whether the client shows where the held item would go; the client asks it of the display the player looks at (the stand-in draws nothing).</summary>
+        public bool placingItemsPreview(BEBehaviorDisplay be) => be != null;
 
         /// <summary>The texture particles of this block take their colour from.</summary>
         public int GetParticleColorTextureSubId() => 0;
