@@ -233,26 +233,27 @@ namespace Tests.P028
             using var _ = host;
             var slot = HoldRustyDust(host, player);
             slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
-            var moonstone = host.Server.WorldImpl.AddBlock(new dravolor.src.common.block.BlockMoonstoneRM { Code = new AssetLocation("dravolor:moonstone") });
-            var sel = new BlockSelection { Position = new Vintagestory.API.MathTools.BlockPos(512002, 120, 512000) };
-            int before = magic.ResearchedMaxMana;
+            slot.Itemstack = null;
+            // The moonstone stands three blocks ahead of the client's player, level with its eyes.
+            var at = new BlockPos(512000, 121, 511997);
+            var moonstone = host.Client.WorldImpl.AddBlock(new dravolor.src.common.block.BlockMoonstoneRM { Code = new AssetLocation("dravolor:moonstone") });
+            host.Client.WorldImpl.BlockAccessor.SetBlock(moonstone.BlockId, at);
+            var me = host.Client.WorldImpl.Player.Entity;
+            P028SpellTests.Aim(me, at, fromAbove: false);
+            int before = me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm");
 
             // Not meditating: looking does nothing.
-            moonstone.OnBeingLookedAt(player, sel, true);
-            host.Server.WorldImpl.CalendarImpl.Add(1f);
-            moonstone.OnBeingLookedAt(player, sel, false);
-            Assert.Equal(before, magic.ResearchedMaxMana);
+            host.Tick((DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 1000);
+            Assert.Equal(before, me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
+            Assert.Equal(0, host.Client.WorldImpl.ParticleSpawnCount);
 
-            magic.MeditationActive = true;
-            moonstone.OnBeingLookedAt(player, sel, true);
-            moonstone.OnBeingLookedAt(player, sel, false);
-            Assert.Equal(before, magic.ResearchedMaxMana);
-            host.Server.WorldImpl.CalendarImpl.Add(1f);
-            moonstone.OnBeingLookedAt(player, sel, false);
+            me.Controls.FloorSitting = true;
+            host.Tick((DravoLor.config.ENTITYBEHAVIOR_MEDITATION_TIMETOACTIVATE + DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 1000);
 
-            Assert.Equal(before + DravoLor.MeditationInsightResearch["researchmoonstone"], magic.ResearchedMaxMana);
-            Assert.Contains("researchmoonstone", magic.MeditationInsightResearch);
-            Assert.False(magic.MeditationActive);
+            Assert.Equal(before + DravoLor.MeditationInsightResearch["researchmoonstone"], me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
+            Assert.Contains("researchmoonstone", me.WatchedAttributes.GetStringArray("extraResearchedMaxManaTraits"));
+            Assert.True(host.Client.WorldImpl.ParticleSpawnCount > 0);
+            Assert.Empty(host.AllErrors);
         }
 }
 

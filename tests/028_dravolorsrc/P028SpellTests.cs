@@ -203,6 +203,14 @@ namespace Tests.P028
             Assert.Equal(95, caster.WatchedAttributes.GetInt(Mana));
             Assert.Equal(0.7f, wet.MoistureLevel, 3);
             Assert.Equal(0.5f, ((BlockEntityFarmland)host.Server.World.BlockAccessor.GetBlockEntity(target)).MoistureLevel, 3);
+
+            // The same cast on the client shows its particles at the farmland in sight.
+            host.Client.World.BlockAccessor.SetBlock(host.Client.WorldImpl.AddBlock(new BlockFarmland { Code = farmland.Code }).BlockId, target);
+            host.Tick(50);
+            int shown = host.Client.WorldImpl.ParticleSpawnCount;
+            Cast(spell, host.Client.WorldImpl.Player.Entity);
+            Assert.True(host.Client.WorldImpl.ParticleSpawnCount > shown);
+            Assert.Empty(host.AllErrors);
         }
         [Fact]
         public void SpellTableHoldsEveryBuiltSpellAndSortsThemByTierAndEssence()

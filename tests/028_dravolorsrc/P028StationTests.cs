@@ -68,6 +68,10 @@ namespace Tests.P028
 
             Click(resonator, slot, player, ObeliskPos);
             Click(resonator, slot, player, FurnacePos);
+            // The client shows the link with its particles.
+            host.Tick(200);
+            Assert.True(host.Client.WorldImpl.ParticleSpawnCount > 0);
+            Assert.Empty(host.AllErrors);
 
             var provider = (BEMSEssenceProviderRM)world.BlockAccessor.GetBlockEntity(ObeliskPos);
             var consumer = (BEMSEssenceConsumerRM)world.BlockAccessor.GetBlockEntity(FurnacePos);

@@ -473,10 +473,17 @@ namespace Vintagestory.Common
 
         Vintagestory.API.MathTools.BlockPos lookedAt;
 
-        /// <summary>Each frame the block the client's player aims at hears of it; firstTick when the aim came to it.</summary>
+        /// <summary>Each frame the client's player's aim picks the block ahead of the eye within picking range (with none in reach
+        /// a selection set otherwise stays), and the selected block hears of it; firstTick when the aim came to it.</summary>
         void LookAt()
         {
             var player = Client.WorldImpl.Player;
+            if (player is ClientPlayer cp && cp.Entity != null)
+            {
+                BlockSelection bs = null; EntitySelection es = null;
+                ((IWorldAccessor)Client.WorldImpl).RayTraceForSelection(cp.Entity.Pos.XYZ.Add(cp.Entity.LocalEyePos), cp.Entity.Pos.Pitch, cp.Entity.Pos.Yaw, cp.WorldData.PickingRange, ref bs, ref es);
+                if (bs != null) cp.CurrentBlockSelection = bs;
+            }
             var sel = player?.CurrentBlockSelection;
             if (sel?.Position == null) { lookedAt = null; return; }
             bool first = lookedAt == null || !lookedAt.Equals(sel.Position);
