@@ -46,6 +46,17 @@ namespace Tests.P028
         }
 
         /// <summary>A player with magic unlocked, holding a resonator; the rune block the resonator reads is registered.</summary>
+        /// <summary>The thaumic foundry portal's idle and synthesis blocks, of the part's registered class.</summary>
+        static void AddFoundryPortalBlocks(GameHost host, WorldImpl world)
+        {
+            foreach (var state in new[] { "idle", "synthesis" })
+            {
+                var portalBlock = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationThaumicFoundryPortalRM.NAME));
+                portalBlock.Code = new AssetLocation("dravolor", "thaumicfoundryportal-" + state);
+                world.AddBlock(portalBlock);
+            }
+        }
+
         internal static (Item resonator, ItemSlot slot, ServerPlayer player) HoldResonator(GameHost host, WorldImpl world, string name)
         {
             world.AddBlock(new Block { Code = new AssetLocation("dravolor", "magicruneblock-normal") });
@@ -218,12 +229,7 @@ namespace Tests.P028
             var corePos = new BlockPos(30, 4, 30);
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var world = host.Server.WorldImpl;
-            foreach (var state in new[] { "idle", "synthesis" })
-            {
-                var portalBlock = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationThaumicFoundryPortalRM.NAME));
-                portalBlock.Code = new AssetLocation("dravolor", "thaumicfoundryportal-" + state);
-                world.AddBlock(portalBlock);
-            }
+            AddFoundryPortalBlocks(host, world);
             Item Add(string code) => world.AddItem(new Item { Code = new AssetLocation(code) });
             var dust = Add("dravolor:rustydust");
             var fibers = Add("dravolor:shiftingfibers");
@@ -321,12 +327,7 @@ namespace Tests.P028
             var corePos = new BlockPos(30, 4, 30);
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var world = host.Server.WorldImpl;
-            foreach (var state in new[] { "idle", "synthesis" })
-            {
-                var portalBlock = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(BlockStationThaumicFoundryPortalRM.NAME));
-                portalBlock.Code = new AssetLocation("dravolor", "thaumicfoundryportal-" + state);
-                world.AddBlock(portalBlock);
-            }
+            AddFoundryPortalBlocks(host, world);
             Station(host.Server, world, BlockStationThaumicFoundryCoreRM.NAME, "magicstationthaumicfoundry-normal-core-north", BlockEntityStationThaumicFoundryCoreRM.NAME, corePos, "{ shape: { base: 'dravolor:block/thaumicfoundry' }, textures: {} }");
             var core = (BlockEntityStationThaumicFoundryCoreRM)world.BlockAccessor.GetBlockEntity(corePos);
             var caster = host.Join("Mage").Entity;

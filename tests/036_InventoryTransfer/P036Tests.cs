@@ -26,6 +26,16 @@ namespace Tests.P036
         static Block AddBlock(GameHost host, string code, EnumBlockMaterial mat, string entityClass = null)
             => host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation(code), BlockMaterial = mat, EntityClass = entityClass });
 
+        /// <summary>Fills the player's hotbar and backpack with flint (so nothing more fits) and adds the stick item; gives the flint.</summary>
+        static Item FillBagsWithFlint(GameHost host, IPlayer player)
+        {
+            var flint = AddItem(host, "game:flint");
+            AddItem(host, "game:stick");
+            foreach (var name in new[] { "hotbar", "backpack" })
+                foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
+            return flint;
+        }
+
         static Item AddItem(GameHost host, string code) => host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation(code) });
 
         static string Base64(ITreeAttribute tree)
@@ -116,10 +126,7 @@ namespace Tests.P036
         {
             using var host = Start();
             var player = host.Join("P036");
-            var flint = AddItem(host, "game:flint");
-            AddItem(host, "game:stick");
-            foreach (var name in new[] { "hotbar", "backpack" })
-                foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
+            FillBagsWithFlint(host, player);
             var data = new SavedInventoryData();
             data.Items.Add(new TransferableItem { ItemCode = "game:stick", ItemType = "Item", Quantity = 17 * 64, Source = "container" });
             host.Server.StoreModConfig(data, Manifest);
@@ -140,10 +147,7 @@ namespace Tests.P036
         {
             using var host = Start();
             var player = host.Join("P036");
-            var flint = AddItem(host, "game:flint");
-            AddItem(host, "game:stick");
-            foreach (var name in new[] { "hotbar", "backpack" })
-                foreach (var slot in player.InventoryManager.GetOwnInventory(name)) slot.Itemstack = new ItemStack(flint, 64);
+            var flint = FillBagsWithFlint(host, player);
             // Full chests fill the whole row the import may step along, so no chest can be placed.
             var acc = host.Server.World.BlockAccessor;
             var chest = host.Server.World.GetBlock(new AssetLocation("inventorytransfer:importchest-east"));
