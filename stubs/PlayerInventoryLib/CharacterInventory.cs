@@ -1,4 +1,4 @@
-// Replaces the PlayerInventoryLib plug-in (not served): the character inventory made of the registered slots.
+// Replaces the PlayerInventoryLib plug-in (not served): the character inventory, the host's dress slots and the registered slots.
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -8,14 +8,15 @@ using Vintagestory.API.Datastructures;
 
 namespace PlayerInventoryLib
 {
-    /// <summary>One slot per enabled registered slot, in priority order.</summary>
+    /// <summary>The host's slot per dress type (at that index), then one slot per enabled registered slot, in priority order.</summary>
     public class CharacterInventory : InventoryBase
     {
-        readonly PlayerInventorySlot[] slots;
+        readonly ItemSlot[] slots;
 
         public CharacterInventory(CharacterSlotsSystem system, string playerUID, ICoreAPI api) : base(GlobalConstants.characterInvClassName, playerUID, api)
         {
-            slots = system.Slots.Where(s => !s.Value.Disabled).OrderBy(s => s.Value.Priority).Select(s => new PlayerInventorySlot(this, s.Key, s.Value)).ToArray();
+            slots = Enum.GetValues<EnumCharacterDressType>().Where(t => t >= 0).Select(t => (ItemSlot)new ItemSlotCharacter(t, this))
+                .Concat(system.Slots.Where(s => !s.Value.Disabled).OrderBy(s => s.Value.Priority).Select(s => new PlayerInventorySlot(this, s.Key, s.Value))).ToArray();
         }
 
         /// <summary>The form the class registry creates as a player's "character" inventory, by inventory id.</summary>
@@ -26,7 +27,7 @@ namespace PlayerInventoryLib
         public override void FromTreeAttributes(ITreeAttribute tree) => SlotsFromTreeAttributes(tree, slots);
         public override void ToTreeAttributes(ITreeAttribute tree) => SlotsToTreeAttributes(slots, tree);
 
-        public PlayerInventorySlot GetSlot(string slotId) => slots.FirstOrDefault(s => string.Equals(s.SlotId, slotId, StringComparison.OrdinalIgnoreCase));
+        public PlayerInventorySlot GetSlot(string slotId) => slots.OfType<PlayerInventorySlot>().FirstOrDefault(s => string.Equals(s.SlotId, slotId, StringComparison.OrdinalIgnoreCase));
     }
 
     public class PlayerInventorySlot : ItemSlot

@@ -1324,18 +1324,18 @@ namespace Tests.P006
             world.BlockAccessor.SetBlock(shelf.BlockId, Pos);
             var be = world.BlockAccessor.GetBlockEntity(Pos).GetBehavior<BEBehaviorDisplay>();
             var player = (ClientPlayer)world.Player;
-            // What the client asks of the display the player looks at.
-            bool Preview(string boxId)
+            // What the client asks of the display while the player looks, from the north, at a point of the shelf.
+            bool Preview(double y, double z)
             {
-                player.CurrentBlockSelection = new BlockSelection { Position = Pos.Copy(), SelectionBoxId = boxId };
+                TestHost.Aim(host, Pos.ToVec3d().Add(0.125, y, z), Pos.ToVec3d().Add(0.125, 0.47, -2));
                 return shelf.GetBehavior<BlockBehaviorDisplay>().placingItemsPreview(be);
             }
 
-            Assert.True(Preview("0-0-0"));
+            Assert.True(Preview(0.47, 0.03));
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Jug(host, host.Client));
-            Assert.False(Preview("0-0-0"));
-            Assert.True(Preview(null));
-            Assert.True(Preview("shelf"));
+            Assert.False(Preview(0.47, 0.03));
+            // Below the slot the aim passes through the shelf and reaches no box.
+            Assert.True(Preview(0.3, 0.5));
         }
     }
 }

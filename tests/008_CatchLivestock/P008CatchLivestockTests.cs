@@ -24,8 +24,8 @@ namespace Tests.P008
         });
 
         /// <summary>A chicken type (0.4 high) with its creature item, and one chicken of the given generation
-        /// standing dx/dz blocks from the player, seen by the client as its current entity selection.</summary>
-        static (ServerPlayer player, EntityAgent animal, ClientPlayer me) Setup(GameHost host, int generation = 1, double dx = 3, double dz = 4)
+        /// standing dx/dz blocks from the player, who looks at it from where it stands.</summary>
+        static (ServerPlayer player, EntityAgent animal, ClientPlayer me) Setup(GameHost host, int generation = 1, double dx = 2, double dz = 2)
         {
             var player = host.Join("Farmer");
             host.Server.RegisterEntity("EntityAgent", typeof(EntityAgent));
@@ -40,11 +40,13 @@ namespace Tests.P008
             animal.Attributes.SetString("name", "Bob");
             host.Server.WorldImpl.SpawnEntity(animal);
 
+            host.Client.WorldImpl.EntityTypes.Add(type);
             var seen = new EntityAgent { EntityId = animal.EntityId, Code = animal.Code };
+            seen.ServerPos.SetPos(animal.ServerPos);
             seen.WatchedAttributes.SetInt("generation", generation);
             host.Client.WorldImpl.SpawnEntity(seen);
             var me = (ClientPlayer)host.Client.WorldImpl.Player;
-            me.CurrentEntitySelection = new EntitySelection { Entity = seen };
+            TestHost.Aim(host, seen.Pos.XYZ.AddCopy(0, 0.2, 0), me.Entity.Pos.XYZ.Add(me.Entity.LocalEyePos));
             return (player, animal, me);
         }
 
@@ -92,7 +94,8 @@ namespace Tests.P008
             using (var host = Start())
             {
                 var (player, animal, me) = Setup(host, dx: 4, dz: 4);
-                Assert.True(CtrlRightClick(host, me).Handled);
+                Assert.False(CtrlRightClick(host, me).Handled);
+                host.Client.NetworkImpl.GetChannel("catchlivestock").SendPacket(new Network.CatchLivestockRequestPacket { EntityId = animal.EntityId });
                 Assert.True(animal.Alive);
                 Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
             }

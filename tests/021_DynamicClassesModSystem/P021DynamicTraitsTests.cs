@@ -131,9 +131,10 @@ namespace Tests.P021
             { code: 'hunter', gear: [ { type: 'item', code: 'game:clothes-upperbody-hunter' }, { type: 'item', code: 'game:clothes-foot-boots' } ] },
             { code: 'miner', gear: [ { type: 'item', code: 'game:clothes-upperbody-miner' }, { type: 'item', code: 'game:clothes-neck-scarf' } ] } ]";
 
-        /// <summary>Starts with the host's class file and its wearables.</summary>
+        /// <summary>Starts with the host's class file and its wearables, and PlayerInventoryLib as the start loads it.</summary>
         static GameHost StartWithClasses() => TestHost.Start(typeof(DynamicClassesModSystem.DynamicClassesModSystem), "021_DynamicClassesModSystem", h =>
         {
+            h.AddMod(typeof(PlayerInventoryLib.CharacterSlotsSystem).Assembly, System.IO.Path.Combine(TestHost.RepoRoot, "stubs", "PlayerInventoryLib"));
             h.Server.AssetsImpl.Add(new AssetLocation("game:config/characterclasses/characterclasses.json"), System.Text.Encoding.UTF8.GetBytes(Classes));
             foreach (var (code, category) in new[] { ("upperbody-hunter", "upperbody"), ("foot-boots", "foot"), ("upperbody-miner", "upperbody"), ("neck-scarf", "neck") })
                 h.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:clothes-" + code), Attributes = Vintagestory.API.Datastructures.JsonObject.FromJson("{ clothescategory: '" + category + "' }") });

@@ -31,7 +31,7 @@ namespace Tests.P025
             Assert.True(world.ParticleSpawnCount > before);
             Assert.False(hinter.WatchedAttributes.GetBool("being_watched"));
 
-            ((ClientPlayer)world.Player).CurrentEntitySelection = new EntitySelection { Entity = hinter };
+            TestHost.Aim(host, hinter.Pos.XYZ.AddCopy(0, hinter.CollisionBox.Y2 / 2, 0), hinter.Pos.XYZ.AddCopy(0, 1, 3));
             host.Tick(900);
             Assert.True(hinter.WatchedAttributes.GetBool("being_watched"));
         }

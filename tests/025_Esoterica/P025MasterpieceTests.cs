@@ -17,8 +17,7 @@ namespace Tests.P025
             host.Join("Dreamer");
             var pos = new BlockPos(12, 6, 12);
             P025WorkstationTests.Place(host, "BlockMasterpiece", "esoterica:masterpiece-moth-north", null, pos);
-            var eye = (ClientPlayer)host.Client.WorldImpl.Player;
-            eye.CurrentBlockSelection = new BlockSelection { Position = pos.Copy() };
+            TestHost.Aim(host, pos, BlockFacing.NORTH);
 
             host.Tick(29000);
             Assert.NotEqual(0, host.Client.WorldImpl.BlockAccessor.GetBlock(pos).BlockId);

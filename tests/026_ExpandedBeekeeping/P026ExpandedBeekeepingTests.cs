@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ExpandedBeekeeping;
 using Vintagestory.API.Client;
@@ -23,6 +24,7 @@ namespace Tests.P026
                 h.Server.RegisterEntity("EntityAgent", typeof(EntityAgent));
                 h.Server.RegisterBlockEntityClass("Beehive", typeof(BlockEntityBeehive));
                 h.Server.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game:beemob"), Class = "EntityAgent" });
+                h.AddMod(typeof(PlayerInventoryLib.CharacterSlotsSystem).Assembly, Path.Combine(TestHost.RepoRoot, "stubs", "PlayerInventoryLib"));
             });
             host.Join(player);
             return host;
@@ -153,9 +155,8 @@ namespace Tests.P026
             using var host = Start();
             var player = Player(host);
             var character = player.InventoryManager.GetOwnInventory("character");
-            int i = 0;
-            foreach (var part in new[] { "head", "upperbody", "hand", "foot" })
-                character[i++].Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:clothes-nadiya-" + part + "-beekeeper") }));
+            foreach (var part in new[] { EnumCharacterDressType.Head, EnumCharacterDressType.UpperBody, EnumCharacterDressType.Hand, EnumCharacterDressType.Foot })
+                character[(int)part].Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:clothes-nadiya-" + part.ToString().ToLowerInvariant() + "-beekeeper") }));
             var bee = (EntityAgent)host.Server.ClassRegistry.CreateEntity(host.Server.World.GetEntityType(new AssetLocation("beemob")));
             host.Server.World.SpawnEntity(bee);
 

@@ -234,23 +234,25 @@ namespace Tests.P028
             var slot = HoldRustyDust(host, player);
             slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
             slot.Itemstack = null;
-            // The moonstone stands three blocks ahead of the client's player, level with its eyes.
+            // The moonstone stands in both worlds; the player looks at it from three blocks south, level with it.
             var at = new BlockPos(512000, 121, 511997);
-            var moonstone = host.Client.WorldImpl.AddBlock(new dravolor.src.common.block.BlockMoonstoneRM { Code = new AssetLocation("dravolor:moonstone") });
-            host.Client.WorldImpl.BlockAccessor.SetBlock(moonstone.BlockId, at);
+            foreach (var world in new WorldImpl[] { host.Server.WorldImpl, host.Client.WorldImpl })
+                world.BlockAccessor.SetBlock(world.AddBlock(new dravolor.src.common.block.BlockMoonstoneRM { Code = new AssetLocation("dravolor:moonstone") }).BlockId, at);
+            TestHost.Aim(host, at.ToCenter(), at.ToCenter().Add(0, 0, 3));
             var me = host.Client.WorldImpl.Player.Entity;
-            P028SpellTests.Aim(me, at, fromAbove: false);
-            int before = me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm");
+            int before = player.Entity.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm");
+            string line = Vintagestory.API.Config.Lang.Get("dravolor:msg-meditationinsight-maxmanaincreased", DravoLor.MeditationInsightResearch["researchmoonstone"]);
 
             // Not meditating: looking does nothing.
             host.Tick((DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 1000);
-            Assert.Equal(before, me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
+            Assert.Equal(before, player.Entity.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
             Assert.Equal(0, host.Client.WorldImpl.ParticleSpawnCount);
 
+            // The server's player researches it, once, with its chat line; the client shows it.
             me.Controls.FloorSitting = true;
-            host.Tick((DravoLor.config.ENTITYBEHAVIOR_MEDITATION_TIMETOACTIVATE + DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 1000);
-
-            Assert.Equal(before + DravoLor.MeditationInsightResearch["researchmoonstone"], me.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
+            host.Tick((DravoLor.config.ENTITYBEHAVIOR_MEDITATION_TIMETOACTIVATE + DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 2000);
+            Assert.Equal(before + DravoLor.MeditationInsightResearch["researchmoonstone"], player.Entity.WatchedAttributes.GetInt("entitybehavior-resource-researchedmaxmana_rm"));
+            Assert.Single(player.Messages, line);
             Assert.Contains("researchmoonstone", me.WatchedAttributes.GetStringArray("extraResearchedMaxManaTraits"));
             Assert.True(host.Client.WorldImpl.ParticleSpawnCount > 0);
             Assert.Empty(host.AllErrors);

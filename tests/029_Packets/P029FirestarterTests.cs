@@ -56,13 +56,16 @@ namespace Tests.P029
 
         static void AtHour(GameHost host, float hour)
         {
-            var calendar = host.Client.WorldImpl.CalendarImpl;
+            // The server's clock, which the client's follows each frame.
+            var calendar = host.Server.WorldImpl.CalendarImpl;
             calendar.TotalHoursValue = calendar.TotalHoursValue - calendar.HourOfDay + hour;
         }
 
         static MouseEvent RightClick(GameHost host)
         {
-            ((ClientPlayer)host.Client.WorldImpl.Player).CurrentBlockSelection = new BlockSelection { Position = Log.Copy(), Face = BlockFacing.UP };
+            // From where it stands, the player looks at the log two blocks ahead.
+            var me = host.Client.WorldImpl.Player.Entity;
+            TestHost.Aim(host, Log.ToCenter(), me.Pos.XYZ.Add(me.LocalEyePos));
             var e = new MouseEvent { Button = EnumMouseButton.Right };
             host.Client.EventImpl.TriggerMouseDown(e);
             return e;
@@ -231,7 +234,7 @@ namespace Tests.P029
             Assert.Equal("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code.Path);
 
             // A block that neither ignites nor burns is no target.
-            host.Client.WorldImpl.BlockAccessorImpl.SetBlock(0, Log);
+            host.Client.WorldImpl.BlockAccessorImpl.SetBlock(host.Client.World.GetBlock(new AssetLocation("game:torch-basic-extinct-up")).BlockId, Log);
             Assert.False(RightClick(host).Handled);
         }
 

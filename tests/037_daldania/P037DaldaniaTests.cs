@@ -18,15 +18,19 @@ namespace Tests.P037
 
         static GameHost Start() => TestHost.Start(typeof(GalileoBlock), "037_daldania");
 
-        /// <summary>A block of a registered class with its block entity, placed as a blocktype would give it.</summary>
-        static T Place<T>(GameHost host, string blockClass, string entityClass, string code) where T : BlockEntity
+        /// <summary>A block of a registered class with its block entity, placed in both worlds as a blocktype would give it.</summary>
+        static T Place<T>(GameHost host, string blockClass, string entityClass, string code, Cuboidf[] selectionBoxes = null) where T : BlockEntity
         {
-            var block = (Block)Activator.CreateInstance(host.Server.ClassRegistry.GetBlockClass(blockClass));
-            block.Code = new AssetLocation("daldania", code);
-            block.EntityClass = entityClass;
-            block.Shape = new CompositeShape();
-            host.Server.WorldImpl.AddBlock(block);
-            host.Server.World.BlockAccessor.SetBlock(block.BlockId, At);
+            foreach (var api in new CoreAPIBase[] { host.Server, host.Client })
+            {
+                var block = (Block)Activator.CreateInstance(api.ClassRegistry.GetBlockClass(blockClass));
+                block.Code = new AssetLocation("daldania", code);
+                block.EntityClass = entityClass;
+                block.Shape = new CompositeShape();
+                block.SelectionBoxes = selectionBoxes;
+                api.WorldImpl.AddBlock(block);
+                api.World.BlockAccessor.SetBlock(block.BlockId, At);
+            }
             return (T)host.Server.World.BlockAccessor.GetBlockEntity(At);
         }
 
@@ -43,7 +47,10 @@ namespace Tests.P037
 
         static BlockEntityStove LitStove(GameHost host, IServerPlayer player)
         {
-            var stove = Place<BlockEntityStove>(host, "blockstove", "blockentitystove", "stove");
+            // The firebox, four burners on top, the door in front (north).
+            var stove = Place<BlockEntityStove>(host, "blockstove", "blockentitystove", "stove", new[] { new Cuboidf(0, 0, 0.1f, 1, 0.8f, 1),
+                new Cuboidf(0, 0.8f, 0.1f, 0.5f, 1, 0.55f), new Cuboidf(0.5f, 0.8f, 0.1f, 1, 1, 0.55f), new Cuboidf(0, 0.8f, 0.55f, 0.5f, 1, 1),
+                new Cuboidf(0.5f, 0.8f, 0.55f, 1, 1, 1), new Cuboidf(0.2f, 0.1f, 0, 0.8f, 0.7f, 0.1f) });
             Assert.False(Use(host, player, 0, new ItemStack(AddItem(host, "game:firewood"), 10)));
             Assert.True(Use(host, player, 5, ctrl: true));
             Assert.True(stove.IsDoorOpen());
@@ -172,7 +179,7 @@ namespace Tests.P037
             Assert.Equal(1, stove.Inventory[2].Itemstack.StackSize);
 
             var info = new StringBuilder();
-            player.CurrentBlockSelection = new BlockSelection { Position = At, SelectionBoxIndex = 5 };
+            TestHost.Aim(host, At, BlockFacing.NORTH);
             stove.GetBlockInfo(player, info);
             Assert.Contains("control right click", info.ToString());
         }

@@ -33,11 +33,20 @@ namespace Tests.P041
             return stack;
         }
 
-        static void LookAtWater(GameHost host, ServerPlayer player)
+        /// <summary>Puts a block of that code in both worlds.</summary>
+        static void Put(GameHost host, string code, BlockPos pos, int layer = BlockLayersAccess.Default, Cuboidf[] selectionBoxes = null)
         {
-            var water = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:water-still-7") });
-            host.Server.World.BlockAccessor.SetBlock(water.BlockId, Target);
-            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, water);
+            foreach (var api in new CoreAPIBase[] { host.Server, host.Client })
+            {
+                var block = api.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:" + code), SelectionBoxes = selectionBoxes });
+                api.World.BlockAccessor.SetBlock(block.BlockId, pos, layer);
+            }
+        }
+
+        static void LookAtWater(GameHost host)
+        {
+            Put(host, "water-still-7", Target);
+            TestHost.Aim(host, Target, BlockFacing.UP);
         }
 
         static float Temp(GameHost host, ItemStack stack) => stack.Collectible.GetTemperature(host.Server.World, stack);
@@ -48,7 +57,7 @@ namespace Tests.P041
         public void LookingAtWater_CoolsHeldItemStepwiseToZero_WithOneSizzle()
         {
             using var host = Start(out var player);
-            LookAtWater(host, player);
+            LookAtWater(host);
             var stack = Hold(host, player, "ingot-iron", 420);
 
             host.Tick(400);
@@ -67,7 +76,7 @@ namespace Tests.P041
         public void ReleasingRightMouse_StopsTheChain()
         {
             using var host = Start(out var player);
-            LookAtWater(host, player);
+            LookAtWater(host);
             var stack = Hold(host, player, "ingot-iron", 420);
             host.Tick(400);
             player.Entity.Controls.RightMouseDown = false;
@@ -82,7 +91,7 @@ namespace Tests.P041
         public void ItemBelowFiftyDegrees_IsNotQuenched()
         {
             using var host = Start(out var player);
-            LookAtWater(host, player);
+            LookAtWater(host);
             var stack = Hold(host, player, "ingot-iron", 40);
             host.Tick(1000);
             Assert.Equal(40, Temp(host, stack));
@@ -93,7 +102,7 @@ namespace Tests.P041
         public void SwitchingHotbarSlot_EndsTheQuench()
         {
             using var host = Start(out var player);
-            LookAtWater(host, player);
+            LookAtWater(host);
             var stack = Hold(host, player, "ingot-iron", 420);
             host.Tick(400);
             player.Inventory.ActiveHotbarSlotNumber = 1;
@@ -105,10 +114,11 @@ namespace Tests.P041
         public void FreshIngotPutIntoTheSameSlot_IsNotQuenchedByTheRunningChain()
         {
             using var host = Start(out var player);
-            LookAtWater(host, player);
+            LookAtWater(host);
             Hold(host, player, "ingot-iron", 420);
             host.Tick(400);
-            player.CurrentBlockSelection = null;
+            // The player looks up at the sky.
+            TestHost.Aim(host, Target.UpCopy(9).ToCenter(), Target.UpCopy(2).ToCenter());
             var fresh = Hold(host, player, "ingot-copper", 420);
             host.Tick(2000);
             Assert.Equal(420, Temp(host, fresh));
@@ -118,17 +128,15 @@ namespace Tests.P041
         public void FaceTouchingFluidLayerWater_CountsAsWater()
         {
             using var host = Start(out var player);
-            var world = host.Server.WorldImpl;
-            var stone = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
-            var water = world.AddBlock(new Block { Code = new AssetLocation("game:water-still-7") });
-            world.BlockAccessor.SetBlock(stone.BlockId, Target);
-            world.BlockAccessor.SetBlock(water.BlockId, Target.UpCopy(), BlockLayersAccess.Fluid);
-            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.DOWN, stone);
+            Put(host, "slab-granite-down", Target, selectionBoxes: new[] { new Cuboidf(0, 0, 0, 1, 0.5f, 1) });
+            Put(host, "water-still-7", Target.UpCopy(), BlockLayersAccess.Fluid);
+            TestHost.Aim(host, Target, BlockFacing.DOWN);
             var stack = Hold(host, player, "ingot-iron", 420);
             host.Tick(400);
             Assert.Equal(420, Temp(host, stack));
 
-            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, stone);
+            // From the side, under the water, the aim meets the slab's top.
+            TestHost.Aim(host, Target.ToCenter(), new Vec3d(Target.X + 0.5, Target.Y + 0.95, Target.Z - 1.5));
             host.Tick(400);
             Assert.Equal(370, Temp(host, stack));
         }
@@ -154,8 +162,9 @@ namespace Tests.P041
             var portion = world.AddItem(new Item { Code = new AssetLocation("game:waterportion") });
             var barrel = new P041Barrel { Pos = Target.Copy(), Inv = new InventoryGeneric(2, "barrel-1", host.Server) };
             barrel.Inv[1].Itemstack = new ItemStack(portion, 10);
+            Put(host, "barrel", Target);
             world.BlockAccessorImpl.BlockEntities[Target.Copy()] = barrel;
-            player.CurrentBlockSelection = new BlockSelection(Target, BlockFacing.UP, world.GetBlock(0));
+            TestHost.Aim(host, Target, BlockFacing.UP);
             player.Entity.Controls.Sneak = true;
             var stack = Hold(host, player, "ingot-iron", 420);
             host.Tick(400);

@@ -38,7 +38,7 @@ namespace Tests.P058
             w.Host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:bowl-burned") });
             var water = w.Host.Client.WorldImpl.AddBlock(new BlockWater { Code = new AssetLocation("game:water-still-7") });
             w.Host.Client.World.BlockAccessor.SetBlock(water.BlockId, Pool, BlockLayersAccess.Fluid);
-            w.Me.CurrentBlockSelection = new BlockSelection { Position = Pool, Face = BlockFacing.UP };
+            TestHost.Aim(w.Host, Pool, BlockFacing.UP);
             w.Me.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.ClientMeal);
             w.Player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.ServerMeal);
             return w;
@@ -101,15 +101,17 @@ namespace Tests.P058
             capi.Registered.BlockEntityClassToTypeMapping["Bucket"] = typeof(BlockEntityBucket);
             capi.Registered.BlockEntityClassToTypeMapping["Barrel"] = typeof(BlockEntityBarrel);
 
-            // Aiming at the pool's floor: the water lies in front of the clicked face.
-            w.Me.CurrentBlockSelection = new BlockSelection { Position = Pool.DownCopy(), Face = BlockFacing.UP };
+            // Aiming at the pool's floor from inside the water: the water lies in front of the face aimed at.
+            var floor = capi.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+            acc.SetBlock(floor.BlockId, Pool.DownCopy());
+            TestHost.Aim(host, Pool.ToCenter().Add(0, -0.5, 0), Pool.ToCenter());
             Assert.True(AvailableContainers.CanWashNow(capi));
-            w.Me.CurrentBlockSelection.Face = BlockFacing.NORTH;
+            TestHost.Aim(host, Pool.DownCopy(), BlockFacing.NORTH);
             Assert.False(AvailableContainers.CanWashNow(capi));
 
             var at = Pool.AddCopy(0, 5, 0);
-            w.Me.CurrentBlockSelection = new BlockSelection { Position = at, Face = BlockFacing.UP };
             acc.SetBlock(bucketBlock.BlockId, at);
+            TestHost.Aim(host, at, BlockFacing.UP);
             var bucket = (BlockEntityBucket)acc.GetBlockEntity(at);
             bucket.Inventory[0].Itemstack = new ItemStack(liquid, 99);
             Assert.False(AvailableContainers.CanWashNow(capi));

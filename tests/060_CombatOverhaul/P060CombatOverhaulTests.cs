@@ -85,8 +85,10 @@ namespace Tests.P060
             Assert.Equal("armorbody", slots.Slots["combatoverhaul:armor-outer-hands"].Icon);
             Assert.Equal(7, host.Client.ModLoader.GetModSystem<PlayerInventoryLibSystem>().SlotIcons.Count);
             var inv = PlayerInventoryLibInventory(Knight(host).Player);
-            Assert.Equal(41, inv.Count);
-            Assert.Equal("combatoverhaul:armor-skin-head", ((PlayerInventorySlot)inv[0]).SlotId);
+            // The host's slot per dress type at its index, then the registered slots.
+            Assert.Equal(15 + 41, inv.Count);
+            Assert.Equal(EnumCharacterDressType.Head, ((ItemSlotCharacter)inv[(int)EnumCharacterDressType.Head]).Type);
+            Assert.Equal("combatoverhaul:armor-skin-head", ((PlayerInventorySlot)inv[15]).SlotId);
             Assert.NotNull(inv.GetSlot("combatoverhaul:gear-addBackpack4"));
         }
 

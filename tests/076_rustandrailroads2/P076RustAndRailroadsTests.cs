@@ -281,7 +281,7 @@ namespace Tests.P076
             var block = host.Client.World.Collectibles.OfType<BlockPlatform>().First();
             var slot = new DummySlot(new ItemStack(block));
             slot.Itemstack.Attributes.SetBlockPos(BEPlatform.LinkToKey, A);
-            ((ClientPlayer)player).CurrentBlockSelection = new BlockSelection { Position = nodes[1].Pos };
+            TestHost.Aim(host, nodes[1].Pos, BlockFacing.UP);
 
             block.OnHeldIdle(slot, player.Entity);
             var (blocks, colors, _) = host.Client.WorldImpl.Highlights[0];

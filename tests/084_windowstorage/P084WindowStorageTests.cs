@@ -23,11 +23,13 @@ namespace Tests.P084
             File.WriteAllText(Path.Combine(host.DataPath, "ModConfig", "vanillapanestorageconfig.json"), config);
         });
 
-        /// <summary>Adds the rack's unlit and lit variants to one side's world and places the unlit one.</summary>
+        /// <summary>Adds the rack's unlit and lit variants to one side's world and places the unlit one; a selection box per slot
+        /// stands side by side along the rack, as its block type gives them.</summary>
         static BEVanillaPaneStorage Place(WorldImpl world, float rotateY = 0)
         {
+            var boxes = Enumerable.Range(0, 7).Select(i => new Cuboidf(0.08f + 0.12f * i, 0, 0, 0.2f + 0.12f * i, 1, 1)).ToArray();
             foreach (var state in new[] { "unlit", "lit" })
-                world.AddBlock(new BlockVanillaPaneStorage { Code = new AssetLocation("084_windowstorage", "panerack-" + state + "-north"), EntityClass = "BEVanillaPaneStorage", Shape = new CompositeShape { rotateY = rotateY } });
+                world.AddBlock(new BlockVanillaPaneStorage { Code = new AssetLocation("084_windowstorage", "panerack-" + state + "-north"), EntityClass = "BEVanillaPaneStorage", Shape = new CompositeShape { rotateY = rotateY }, SelectionBoxes = boxes });
             world.BlockAccessor.SetBlock(world.GetBlock(new AssetLocation("084_windowstorage", "panerack-unlit-north")).BlockId, At);
             return (BEVanillaPaneStorage)world.BlockAccessor.GetBlockEntity(At);
         }
@@ -81,17 +83,19 @@ namespace Tests.P084
         public void P084StoredFoodPerishesAtTheConfiguredRateAndTheInfoSaysSo()
         {
             using var host = Start();
-            var be = Place(host.Server.WorldImpl);
-            var player = host.Join("Player");
-            var bread = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bread") });
+            host.Join("Player");
+            var world = host.Client.WorldImpl;
+            var be = Place(world);
+            var bread = world.AddItem(new Item { Code = new AssetLocation("game:bread") });
             be.Inventory[1].Itemstack = new ItemStack(bread, 1);
 
-            Assert.Equal(0.8f, bread.GetTransitionRateMul(host.Server.World, be.Inventory[1], EnumTransitionType.Perish), 3);
-            Assert.Equal(1f, bread.GetTransitionRateMul(host.Server.World, be.Inventory[1], EnumTransitionType.Dry), 3);
+            Assert.Equal(0.8f, bread.GetTransitionRateMul(world, be.Inventory[1], EnumTransitionType.Perish), 3);
+            Assert.Equal(1f, bread.GetTransitionRateMul(world, be.Inventory[1], EnumTransitionType.Dry), 3);
 
-            player.CurrentBlockSelection = new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 1 };
+            // The player looks at the rack's second slot from the south.
+            TestHost.Aim(host, new Vec3d(At.X + 0.26, At.Y + 0.5, At.Z + 1), new Vec3d(At.X + 0.26, At.Y + 0.5, At.Z + 3));
             var info = new StringBuilder();
-            be.GetBlockInfo(player, info);
+            be.GetBlockInfo(world.Player, info);
             Assert.Equal(new[] { "Stored food perishes 1.25x slower", "game:bread" }, info.ToString().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Select(l => l.Trim()));
         }
 

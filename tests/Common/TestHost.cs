@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Vintagestory.API.MathTools;
 using Vintagestory.Common;
 using Xunit;
 
@@ -45,5 +46,25 @@ namespace Tests
             }
             return host;
         }
+
+        /// <summary>The player moves: its eye stands at the eye point (on the client and the server), looking at the target; one frame
+        /// passes, in which the host picks what the aim reaches.</summary>
+        public static void Aim(GameHost host, Vec3d target, Vec3d eye)
+        {
+            var uid = host.Client.WorldImpl.Player.PlayerUID;
+            foreach (var entity in new[] { host.Client.WorldImpl.Player.Entity, host.Server.WorldImpl.PlayerByUid(uid).Entity })
+                foreach (var pos in new[] { entity.Pos, entity.ServerPos })
+                {
+                    pos.SetPos(eye.X, eye.Y - entity.LocalEyePos.Y, eye.Z);
+                    double dx = target.X - eye.X, dy = target.Y - eye.Y, dz = target.Z - eye.Z;
+                    pos.Pitch = (float)Math.Atan2(dy, Math.Sqrt(dx * dx + dz * dz));
+                    pos.Yaw = (float)Math.Atan2(-dx, -dz);
+                }
+            host.Tick(host.FrameMs);
+        }
+
+        /// <summary>The player looks at the centre of the block's face from two blocks in front of it.</summary>
+        public static void Aim(GameHost host, BlockPos at, BlockFacing face)
+            => Aim(host, at.ToCenter().Add(face.Normald.Mul(0.5)), at.ToCenter().Add(face.Normald.Mul(2.5)));
     }
 }

@@ -136,6 +136,8 @@ namespace Vintagestory.API.Common.Entities
             if (properties != null && Code == null) Code = properties.Code;
             // The eyes sit at the type's eye height above the feet.
             if (properties != null) LocalEyePos.Y = properties.EyeHeight;
+            // An entity without a box of its own (a player has one) takes its type's.
+            if (properties != null && CollisionBox.XSize == 0 && CollisionBox.YSize == 0) CollisionBox = properties.SpawnCollisionBox;
             this.InChunkIndex3d = InChunkIndex3d;
             (AnimManager as AnimationManager)?.Init(api, this);
             // The behaviours the type lists for this side are made from their registered classes, each initialized with its own JSON.

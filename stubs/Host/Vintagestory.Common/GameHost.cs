@@ -471,24 +471,30 @@ namespace Vintagestory.Common
             }
         }
 
-        Vintagestory.API.MathTools.BlockPos lookedAt;
+        Vintagestory.API.MathTools.BlockPos lookedAt, serverLookedAt;
 
-        /// <summary>Each frame the client's player's aim picks the block ahead of the eye within picking range (with none in reach
-        /// a selection set otherwise stays), and the selected block hears of it; firstTick when the aim came to it.</summary>
+        /// <summary>Each frame the client's player's aim picks the block or entity ahead of the eye within picking range (none when it
+        /// reaches nothing); the server's player gets the block selection, and on each side the selected block hears of it, firstTick
+        /// when the selection changed.</summary>
         void LookAt()
         {
-            var player = Client.WorldImpl.Player;
-            if (player is ClientPlayer cp && cp.Entity != null)
-            {
-                BlockSelection bs = null; EntitySelection es = null;
-                ((IWorldAccessor)Client.WorldImpl).RayTraceForSelection(cp.Entity.Pos.XYZ.Add(cp.Entity.LocalEyePos), cp.Entity.Pos.Pitch, cp.Entity.Pos.Yaw, cp.WorldData.PickingRange, ref bs, ref es);
-                if (bs != null) cp.CurrentBlockSelection = bs;
-            }
-            var sel = player?.CurrentBlockSelection;
-            if (sel?.Position == null) { lookedAt = null; return; }
-            bool first = lookedAt == null || !lookedAt.Equals(sel.Position);
-            lookedAt = sel.Position.Copy();
-            Client.WorldImpl.BlockAccessor.GetBlock(sel.Position)?.OnBeingLookedAt(player, sel, first);
+            if (Client.WorldImpl.Player is not ClientPlayer cp || cp.Entity == null) return;
+            BlockSelection bs = null; EntitySelection es = null;
+            ((IWorldAccessor)Client.WorldImpl).RayTraceForSelection(cp.Entity.Pos.XYZ.Add(cp.Entity.LocalEyePos), cp.Entity.Pos.Pitch, cp.Entity.Pos.Yaw, cp.WorldData.PickingRange, ref bs, ref es);
+            cp.CurrentBlockSelection = bs;
+            cp.CurrentEntitySelection = es;
+            HearLookedAt(cp, bs, ref lookedAt);
+            if (Server.WorldImpl.PlayerByUid(cp.PlayerUID) is not ServerPlayer sp) return;
+            sp.CurrentBlockSelection = bs?.Clone();
+            if (bs != null) sp.CurrentBlockSelection.Block = Server.WorldImpl.BlockAccessor.GetBlock(bs.Position);
+            HearLookedAt(sp, sp.CurrentBlockSelection, ref serverLookedAt);
+        }
+
+        static void HearLookedAt(IPlayer player, BlockSelection sel, ref Vintagestory.API.MathTools.BlockPos last)
+        {
+            bool first = sel != null && (last == null || !last.Equals(sel.Position));
+            last = sel?.Position.Copy();
+            sel?.Block?.OnBeingLookedAt(player, sel, first);
         }
 
         readonly Dictionary<long, Dictionary<string, byte[]>> syncedWatched = new Dictionary<long, Dictionary<string, byte[]>>();

@@ -134,7 +134,10 @@ namespace Vintagestory.Common
         public EntityProperties GetEntityType(AssetLocation entityCode) => EntityTypes.FirstOrDefault(t => t.Code == entityCode);
         public Entity GetEntityById(long entityId) => LoadedEntities.TryGetValue(entityId, out var e) ? e : null;
 
-        /// <summary>Walks the line in steps of 1/20 block: the first entity box or non-air block reached is the hit; an entity whose box holds the start (the caster) and the block the ray starts in are passed over, as a ray leaving a box never enters it.</summary>
+        /// <summary>The first entity box or block selection box that the line meets: entities whose box holds the start (the caster)
+        /// and the block the ray starts in are passed over, as a ray leaving a box never enters it. The blocks are visited in steps of
+        /// 1/20 block; a block without boxes of its own is a full cube. The selection tells the box hit (index, id), the face it was
+        /// entered by and the hit point.</summary>
         public void RayTraceForSelection(Vec3d fromPos, Vec3d toPos, ref BlockSelection blockSelection, ref EntitySelection entitySelection)
             => RayTraceForSelection(fromPos, toPos, ref blockSelection, ref entitySelection, null, null);
 
@@ -143,28 +146,67 @@ namespace Vintagestory.Common
         {
             blockSelection = null;
             entitySelection = null;
-            bool Inside(Entity e, Vec3d p) => e.CollisionBox != null && p.X >= e.Pos.X + e.CollisionBox.X1 && p.X <= e.Pos.X + e.CollisionBox.X2 && p.Y >= e.Pos.Y + e.CollisionBox.Y1 && p.Y <= e.Pos.Y + e.CollisionBox.Y2 && p.Z >= e.Pos.Z + e.CollisionBox.Z1 && p.Z <= e.Pos.Z + e.CollisionBox.Z2;
-            var entities = LoadedEntities.Values.Where(e => e.Alive && !Inside(e, fromPos) && (efilter == null || efilter(e))).OrderBy(e => e.EntityId).ToList();
-            double length = fromPos.DistanceTo(toPos);
-            int steps = (int)Math.Ceiling(length * 20);
+            var dir = new Vec3d(toPos.X - fromPos.X, toPos.Y - fromPos.Y, toPos.Z - fromPos.Z);
+            double nearest = double.MaxValue;
+            foreach (var e in LoadedEntities.Values.Where(e => e.Alive && e.CollisionBox != null && (efilter == null || efilter(e))).OrderBy(e => e.EntityId))
+            {
+                var box = e.CollisionBox;
+                if (box.Contains(fromPos.X - e.Pos.X, fromPos.Y - e.Pos.Y, fromPos.Z - e.Pos.Z) || !Enters(box, e.Pos.XYZ, fromPos, dir, out double t, out var face) || t >= nearest) continue;
+                nearest = t;
+                entitySelection = new EntitySelection { Entity = e, Position = e.Pos.XYZ, Face = face, HitPosition = new Vec3d(fromPos.X + dir.X * t - e.Pos.X, fromPos.Y + dir.Y * t - e.Pos.Y, fromPos.Z + dir.Z * t - e.Pos.Z) };
+            }
+            var start = fromPos.AsBlockPos;
+            BlockPos last = null;
+            int steps = (int)Math.Ceiling(dir.Length() * 20);
             for (int i = 0; i <= steps; i++)
             {
-                double t = steps == 0 ? 0 : (double)i / steps;
-                var p = new Vec3d(fromPos.X + (toPos.X - fromPos.X) * t, fromPos.Y + (toPos.Y - fromPos.Y) * t, fromPos.Z + (toPos.Z - fromPos.Z) * t);
-                var hit = entities.FirstOrDefault(e => Inside(e, p));
-                if (hit != null)
-                {
-                    entitySelection = new EntitySelection { Entity = hit, Position = hit.Pos.XYZ, HitPosition = p.Clone().Sub(hit.Pos.XYZ) };
-                    return;
-                }
-                var pos = p.AsBlockPos;
+                double at = steps == 0 ? 0 : (double)i / steps;
+                if (at > nearest) return;
+                var pos = new Vec3d(fromPos.X + dir.X * at, fromPos.Y + dir.Y * at, fromPos.Z + dir.Z * at).AsBlockPos;
+                if (pos.Equals(last) || pos.Equals(start)) continue;
+                last = pos;
                 var block = BlockAccessor.GetBlock(pos);
-                if (block != null && block.BlockId != 0 && !pos.Equals(fromPos.AsBlockPos) && (bfilter == null || bfilter(pos, block)))
+                if (block == null || block.BlockId == 0 || bfilter != null && !bfilter(pos, block)) continue;
+                var boxes = block.GetSelectionBoxes(BlockAccessor, pos) ?? Block.DefaultCollisionSelectionBoxes;
+                for (int b = 0; b < boxes.Length; b++)
                 {
-                    blockSelection = new BlockSelection { Position = pos, HitPosition = new Vec3d(p.X - pos.X, p.Y - pos.Y, p.Z - pos.Z), Block = block };
+                    if (boxes[b] == null || !Enters(boxes[b], pos.ToVec3d(), fromPos, dir, out double t, out var face) || t >= nearest) continue;
+                    nearest = t;
+                    blockSelection = new BlockSelection { Position = pos, Face = face, SelectionBoxIndex = b, SelectionBoxId = (boxes[b] as CuboidfWithId)?.Id, Block = block,
+                        HitPosition = new Vec3d(fromPos.X + dir.X * t - pos.X, fromPos.Y + dir.Y * t - pos.Y, fromPos.Z + dir.Z * t - pos.Z) };
+                }
+                if (blockSelection != null)
+                {
+                    entitySelection = null;
                     return;
                 }
             }
+        }
+
+        /// <summary>Where (0 to 1 along dir) the line from the start meets the box placed at the offset, and the face it comes in by.</summary>
+        static bool Enters(Cuboidf box, Vec3d offset, Vec3d from, Vec3d dir, out double t, out BlockFacing face)
+        {
+            t = 0;
+            face = null;
+            double exit = 1;
+            double[] o = { from.X - offset.X, from.Y - offset.Y, from.Z - offset.Z }, d = { dir.X, dir.Y, dir.Z };
+            BlockFacing[] low = { BlockFacing.WEST, BlockFacing.DOWN, BlockFacing.NORTH };
+            for (int axis = 0; axis < 3; axis++)
+            {
+                double lo = box[axis], hi = box[axis + 3];
+                if (d[axis] == 0)
+                {
+                    if (o[axis] < lo || o[axis] > hi) return false;
+                    continue;
+                }
+                double a = (lo - o[axis]) / d[axis], b = (hi - o[axis]) / d[axis];
+                var entering = d[axis] > 0 ? low[axis] : low[axis].Opposite;
+                if (a > b) (a, b) = (b, a);
+                if (a >= t && (face == null || a > t)) { t = a; face = entering; }
+                exit = Math.Min(exit, b);
+                if (t > exit) return false;
+            }
+            return face != null;
         }
 
         public Entity[] GetEntitiesAround(Vec3d position, float horRange, float vertRange, ActionConsumable<Entity> matches = null)
