@@ -114,6 +114,9 @@ public partial class ConstellationSkyRenderer
             double nextX = cosStep * streak.HeadX + sinStep * streak.TravelX;
             double nextY = cosStep * streak.HeadY + sinStep * streak.TravelY;
             double nextZ = cosStep * streak.HeadZ + sinStep * streak.TravelZ;
+            double nextTravelX = cosStep * streak.TravelX - sinStep * streak.HeadX;
+            double nextTravelY = cosStep * streak.TravelY - sinStep * streak.HeadY;
+            double nextTravelZ = cosStep * streak.TravelZ - sinStep * streak.HeadZ;
             // Renormalise to stop float drift from shrinking or growing the head vector over many
             // frames. A near-zero result keeps the previous head.
             double nextLen = Math.Sqrt(nextX * nextX + nextY * nextY + nextZ * nextZ);
@@ -122,6 +125,9 @@ public partial class ConstellationSkyRenderer
                 streak.HeadX = nextX / nextLen;
                 streak.HeadY = nextY / nextLen;
                 streak.HeadZ = nextZ / nextLen;
+                streak.TravelX = nextTravelX / nextLen;
+                streak.TravelY = nextTravelY / nextLen;
+                streak.TravelZ = nextTravelZ / nextLen;
             }
         }
 
@@ -238,7 +244,7 @@ public partial class ConstellationSkyRenderer
         if (milkyWayBlobsTexCount != paths.Length) GenerateMilkyWayBlobs();
 
         float placementDist = Math.Max(1f, ConfigLoader.Internal.StellarCelestialPlacementDistance);
-        MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef();
+        MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef(sunMoonRenderer);
         int sunTexSize   = GetSunMoonImageSize(sunMoonRenderer);
 
         float blobSizeWorld = ResolveCelestialWorldSizeFromDegrees(ConfigLoader.Internal.MilkyWayBlobAngularSizeDegrees, placementDist);
@@ -386,9 +392,8 @@ public partial class ConstellationSkyRenderer
             return;
         }
 
-        // On .NET, string hash codes vary per process, so this layout repeats within a session but
-        // may differ between sessions.
-        Random rng = new(cfg.MilkyWayBlobSeedSalt.GetHashCode());
+        // A stable string hash keeps this layout the same between sessions.
+        Random rng = new(StableStringHash(cfg.MilkyWayBlobSeedSalt));
 
         // Galactic north pole direction in equatorial xyz.
         const double northDecRad = 0.4734729194810217;   // NGP dec ≈ 27.128°N
@@ -520,10 +525,10 @@ public partial class ConstellationSkyRenderer
                 continue;
             }
 
-            int saltHash = string.IsNullOrEmpty(patch.SeedSalt) ? 0 : patch.SeedSalt.GetHashCode();
+            int saltHash = string.IsNullOrEmpty(patch.SeedSalt) ? 0 : StableStringHash(patch.SeedSalt);
             // The 64-bit seed is split into two 32-bit halves, so both halves affect the patch. An
             // empty salt hashes as 0.
-            int baseSeed = HashCode.Combine((int)worldSeed, (int)(worldSeed >> 32), saltHash);
+            int baseSeed = unchecked(((((int)worldSeed * 397) ^ (int)(worldSeed >> 32)) * 397) ^ saltHash);
             Random rng = new(baseSeed);
 
             // Uniform random direction on the sky sphere as fixed patch center.
@@ -692,5 +697,15 @@ public partial class ConstellationSkyRenderer
         px = px * cosAngle + qx * sinAngle;
         py = py * cosAngle + qy * sinAngle;
         pz = pz * cosAngle + qz * sinAngle;
+    }
+
+    private static int StableStringHash(string s)
+    {
+        int hash = unchecked((int)2166136261);
+        foreach (char c in s)
+        {
+            hash = unchecked((hash ^ c) * 16777619);
+        }
+        return hash;
     }
 }
