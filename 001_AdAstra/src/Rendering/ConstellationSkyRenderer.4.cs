@@ -57,7 +57,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
                 sunPositionAbsolute.Z / sunPositionAbsoluteLength)
             : new Vec3f(0f, 1f, 0f);
 
-        MeshRef? quadMeshRef = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef();
+        MeshRef? quadMeshRef = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef(sunMoonRenderer);
         MeshRef quadRef = quadMeshRef!;
         IStandardShaderProgram shader = capi.Render.StandardShader;
         float skyDistance = MathF.Max(1f, ConfigLoader.Internal.StellarCelestialPlacementDistance);
@@ -803,18 +803,20 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
         return 20;
     }
 
-    private MeshRef? GetCelestialQuadMeshRef()
+    private MeshRef? GetCelestialQuadMeshRef(object sunMoonRenderer)
     {
         if (celestialQuadMeshRef != null)
         {
             return celestialQuadMeshRef;
         }
 
+        // The quad spans 0..imageSize like the vanilla one, as BuildSunStyleModelMatrix expects.
+        float s = MathF.Max(1f, GetSunMoonImageSize(sunMoonRenderer));
         var data = new MeshData(4, 6, false, true, true, true);
-        data.AddVertexWithFlags(-0.5f, -0.5f, 0, 0, 1, ColorUtil.WhiteArgb, 255);
-        data.AddVertexWithFlags( 0.5f, -0.5f, 0, 1, 1, ColorUtil.WhiteArgb, 255);
-        data.AddVertexWithFlags( 0.5f,  0.5f, 0, 1, 0, ColorUtil.WhiteArgb, 255);
-        data.AddVertexWithFlags(-0.5f,  0.5f, 0, 0, 0, ColorUtil.WhiteArgb, 255);
+        data.AddVertexWithFlags(0, 0, 0, 0, 1, ColorUtil.WhiteArgb, 255);
+        data.AddVertexWithFlags(s, 0, 0, 1, 1, ColorUtil.WhiteArgb, 255);
+        data.AddVertexWithFlags(s, s, 0, 1, 0, ColorUtil.WhiteArgb, 255);
+        data.AddVertexWithFlags(0, s, 0, 0, 0, ColorUtil.WhiteArgb, 255);
         data.AddIndices(0, 1, 2, 0, 2, 3);
 
         celestialQuadMeshRef = capi.Render.UploadMesh(data);
