@@ -70,13 +70,13 @@ for (int i = 0; i <= sampleCount; i++)
     }
 }
 
-// Past samples are stored from now backwards, so later indices lie further back yet are drawn
-// larger and more opaque: alpha runs 0.2 to 0.8 and size grows by 2 px across the list.
+// Past samples are stored from now backwards, so later indices lie further back and are drawn
+// smaller and fainter: alpha runs 0.8 to 0.2 and size shrinks by 2 px across the list.
 for (int i = 0; i < pastSamples.Count; i++)
 {
-    var alpha = pastSamples.Count <= 1 ? 1f : 0.2f + 0.6f * i / (pastSamples.Count - 1f);
+    var alpha = pastSamples.Count <= 1 ? 1f : 0.2f + 0.6f * (pastSamples.Count - 1 - i) / (pastSamples.Count - 1f);
     var color = ColorToArgb(persistentSelection ? new Vec4f(1f, 0.72f, 0.35f, alpha) : new Vec4f(1f, 0.45f, 0.7f, alpha));
-    var size = (persistentSelection ? 4f : 3f) + 2f * i / Math.Max(1, pastSamples.Count - 1);
+    var size = (persistentSelection ? 4f : 3f) + 2f * (pastSamples.Count - 1 - i) / Math.Max(1, pastSamples.Count - 1);
     capi.Render.RenderRectangle(pastSamples[i].pixelX - size * 0.5f, pastSamples[i].pixelY - size * 0.5f, 0f, size, size, color);
 }
 
@@ -572,8 +572,8 @@ foreach (var celestialObject in celestialObjects)
 }
 
 // Drawn from far layers to near, smallest first within a layer, so larger sprites land on top. The
-// sort sees the raw AngularSize, so objects that rely on type defaults (0 or less) sort ahead of
-// those with explicit sizes.
+// sort sees the resolved size, so objects that rely on type defaults (0 or less) sort by their
+// default size.
 ordered.Sort((left, right) =>
 {
     var leftLayer = ResolveDisplayLayer(left.Definition);
@@ -584,7 +584,7 @@ ordered.Sort((left, right) =>
         return layerOrder;
     }
 
-    return left.Definition.AngularSize.CompareTo(right.Definition.AngularSize);
+    return ResolveCelestialObjectAngularSizeDegrees(left.Definition).CompareTo(ResolveCelestialObjectAngularSizeDegrees(right.Definition));
 });
 
 return ordered;
