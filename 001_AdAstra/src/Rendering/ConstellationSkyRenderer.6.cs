@@ -393,11 +393,11 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
 
     private void RenderHoverLabel(string text, float x, float y)
     {
-        if (!labelTexturesByText.TryGetValue(text, out LoadedTexture? tex))
+        if (!labelTexturesByText.TryGetValue("hover:" + text, out LoadedTexture? tex))
         {
             CairoFont font = CairoFont.WhiteSmallText().WithColor(new double[] { 1.0, 0.94, 0.82, 0.96 }).WithRenderTwice();
             tex = capi.Gui.TextTexture.GenTextTexture(text, font);
-            labelTexturesByText[text] = tex;
+            labelTexturesByText["hover:" + text] = tex;
         }
         float plateW = tex.Width + 8f;
         float plateH = tex.Height + 6f;
@@ -598,6 +598,9 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
 
         if (bestCoord == null)
         {
+            sextantObjectInfoHud?.SetContent(null, null);
+            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedName");
+            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedCoords");
             return;
         }
 
