@@ -872,7 +872,7 @@ namespace BarkCanoe
             base.GetInfoText(infotext);
             
             // Show owner name if registered
-            string ownerName = canoeOwnerName;
+            string ownerName = GetOwnerName();
             if (!string.IsNullOrEmpty(ownerName))
             {
                 infotext.AppendLine($"Placed By: {ownerName}");
