@@ -90,10 +90,10 @@ namespace BarkCanoe
                     var code = behavior["code"].AsString();
                     if (code != null && code.EndsWith("passivephysicsmultibox"))
                     {
-                        // These are locals. The waterDragFactor declared here hides the field, so
-                        // the field keeps its initial 0.25 whatever the JSON says.
+                        // The ground and air factors are locals. The water drag factor is stored
+                        // in the field used by the tick.
                         float groundDragFactor = behavior["groundDragFactor"].AsFloat(1f);
-                        float waterDragFactor = behavior["waterDragFactor"].AsFloat(0.85f);
+                        waterDragFactor = behavior["waterDragFactor"].AsFloat(0.85f);
                         float airDragFactor = behavior["airDragFactor"].AsFloat(1f); // Would have been be used to do passengers slowing down another passenger by reducing air drag factor
                         break;
                     }
@@ -104,7 +104,7 @@ namespace BarkCanoe
             if (configDeconstructible)
             {
                 // Set initial health to maxhealth if not set
-                float initialHealth = properties.Attributes["health"].AsFloat(100);
+                float initialHealth = WatchedAttributes.GetFloat("health", properties.Attributes["health"].AsFloat(100));
                 float maxHealth = properties.Attributes["maxhealth"].AsFloat(100);
                 WatchedAttributes.SetFloat("health", initialHealth);
                 WatchedAttributes.SetFloat("maxhealth", maxHealth);
@@ -288,11 +288,11 @@ namespace BarkCanoe
             // outside that range.
             float healthPercent = Math.Max(0f, Math.Min(1f, health / maxhealth));
             
-            // Above the threshold speed scales with health
-            if (healthPercent > HEALTH_DAMAGE_THRESHOLD) {
+            // At or below the threshold speed scales with health
+            if (healthPercent <= HEALTH_DAMAGE_THRESHOLD) {
                 return healthPercent;
             }
-            return 1.0f; // No health scaling at or below the threshold
+            return 1.0f; // No health scaling above the threshold
         }
         
         private float GetDeepWaterSpeedMultiplier()
@@ -621,7 +621,8 @@ namespace BarkCanoe
 			// Behaviors get the click first unless this is an empty-handed interact on an empty
 			// canoe. A behavior that returns PreventSubsequent stops the saw, attack and repair
 			// logic below.
-			if (!(mode == EnumInteractMode.Interact && IsEmpty() && itemslot.Empty))
+			bool behaviorsHandled = !(mode == EnumInteractMode.Interact && IsEmpty() && itemslot.Empty);
+			if (behaviorsHandled)
 			{
 				var handled = EnumHandling.PassThrough;
 				foreach (EntityBehavior behavior in SidedProperties.Behaviors)
@@ -781,9 +782,9 @@ namespace BarkCanoe
 					
 					// When health reaches 0, trigger complete destruction - CANOE DESTROY
 					damageState = WatchedAttributes.GetString("damageState", "intact");
-					// Death here is skipped when the state is "damaged" or "wrecked". Health at 0
+					// Death here is skipped when the state is "wrecked". Health at 0
 					// then stays at 0 until some other path kills the canoe.
-					if (newHealth <= 0 && damageState != "damaged" && damageState != "wrecked")
+					if (newHealth <= 0 && damageState != "wrecked")
 					{
 						Die(EnumDespawnReason.Death, new DamageSource() { 
 							Source = EnumDamageSource.Entity, 
@@ -888,7 +889,7 @@ namespace BarkCanoe
 				}
 			} 
 			// PASS TO BEHAVIOR
-			if (Api.Side == EnumAppSide.Server){
+			if (Api.Side == EnumAppSide.Server && !behaviorsHandled){
 				var handled = EnumHandling.PassThrough;
 				foreach (EntityBehavior behavior in SidedProperties.Behaviors) {
 					behavior.OnInteract(byEntity, itemslot, hitPosition, mode, ref handled);
@@ -1273,8 +1274,8 @@ namespace BarkCanoe
 		public override void OnEntityDespawn(EntityDespawnData despawn)
 		{
             if (Api.Side == EnumAppSide.Server) {
-				// Spawn the wreck unless Die() already did
-				if (!wreckAlreadySpawned)
+				// Spawn the wreck on death unless Die() already did
+				if (!wreckAlreadySpawned && despawn?.Reason == EnumDespawnReason.Death)
 				{
 					SpawnWreckBlock(); // Spawn "wrecked" shell.
 				}
