@@ -74,8 +74,8 @@ namespace BarkCanoe.Utility
 
 		private void GenerateConfig(ICoreAPI api, BarkCanoeConfig previousConfig)
 		{
-			// Works on a copy, so the tidied values are written to the file but BCConfig keeps the
-			// unclamped ones that ReadConfig then applies.
+			// Works on a copy; the tidied values are written to the file and become BCConfig, which
+			// ReadConfig then applies.
 			var bcConfig = new BarkCanoeConfig(previousConfig);
 
 			// Rounds before clamping: 1.47 rounds to 1.5 and stays, 2.0 clamps to 1.5, 0.2 clamps
@@ -92,6 +92,7 @@ namespace BarkCanoe.Utility
 
 			// generate the config with the updated settings
 			api.StoreModConfig<BarkCanoeConfig>(bcConfig, "barkcanoeconfig.json");
+			BCConfig = bcConfig;
 		}
 
 		private void GenerateConfig(ICoreAPI api)
@@ -118,10 +119,10 @@ namespace BarkCanoe.Utility
 					GenerateConfig(api, BCConfig);
 				}
 			}
-			catch
+			catch (Exception e)
 			{
-				GenerateConfig(api);
-				BCConfig = LoadConfig(api);
+				api.Logger.Error("Could not load barkcanoeconfig.json, using default settings: {0}", e);
+				BCConfig = new BarkCanoeConfig();
 			}
 
 			// apply the config to the world config
