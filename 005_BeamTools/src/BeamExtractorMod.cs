@@ -221,30 +221,30 @@ namespace BeamTools
 
             public bool MoveNext()
             {
-                if (offset.Y < 3)
+                if (offset.X < 3)
                 {
-                    if (offset.X < 3)
-                    {
-                        offset.X++;
-                    }
-                    else
-                    {
-                        offset.Y++;
-                        offset.X = 0;
-                    }
+                    offset.X++;
                 }
                 else
                 {
-                    offset.Y = 0;
-                    offset.Z++;
+                    offset.X = 0;
+                    if (offset.Y < 3)
+                    {
+                        offset.Y++;
+                    }
+                    else
+                    {
+                        offset.Y = 0;
+                        offset.Z++;
+                    }
                 }
 
                 Current.X = position.X + offset.X - 1;
                 Current.Y = position.Y + offset.Y - 1;
                 Current.Z = position.Z + offset.Z - 1;
-                // Returns false once Z reaches 3; Current then points one past the range and must
+                // Returns false once Z reaches 4; Current then points one past the range and must
                 // not be used.
-                return offset.Z < 3;
+                return offset.Z < 4;
             }
         }
 
