@@ -90,8 +90,7 @@ namespace BeamTools.Items
         {
             if (blockSel == null || byEntity?.Controls.ShiftKey != true)
             {
-                handling = EnumHandling.PreventDefault;
-                return true;
+                return false;
             }
 
             // Keeps the interaction running until useTime elapses; only the server removes beams,
