@@ -363,7 +363,7 @@ namespace AlteVik.Features.ChefsCounter
                 return heldServings > 0 && this.TryAddToMountedPot(byPlayer, potIndex, wholeTransfer ? heldServings : 1f, wholeTransfer);
             }
 
-            return IsMealContainerStack(heldSlot.Itemstack) && this.TryServeMountedPotIntoHeldContainer(byPlayer, potIndex, wholeTransfer);
+            return IsMealContainerStack(heldSlot.Itemstack) && this.TryServeMountedPotIntoHeldContainer(byPlayer, potIndex, !wholeTransfer);
         }
 
         public override void GetBlockInfo(IPlayer forPlayer, StringBuilder dsc)
@@ -1087,14 +1087,14 @@ namespace AlteVik.Features.ChefsCounter
             // Walks the filling slots pairwise, checking whether each neighbour is the same item,
             // the same food category, and allows mixing, and narrowing the shared mixing codes.
             // The walk can end early once none of these can still pass.
-            for (int i = 1; (allowedNow || allowedPrevious || mixingCodesArray.Any()) && i < contents.Length - 1; ++i)
+            for (int i = 1; (allowedNow || allowedPrevious || mixingCodes.Any()) && i < contents.Length - 1; ++i)
             {
                 if (fillingStack != null)
                 {
                     allowedNow &= contents[i] == null || fillingStack.Equals(this.Api.World, contents[i], GlobalConstants.IgnoredStackAttributes);
                     allowedPrevious &= contents[i] == null || foodCategories[i] == category;
                     allowedMixing &= pieProps[i]?.AllowMixing ?? true;
-                    mixingCodes = pieProps[i]?.MixingCodes?.Intersect(mixingCodesArray) ?? mixingCodes;
+                    mixingCodes = pieProps[i]?.MixingCodes?.Intersect(mixingCodes).ToArray() ?? mixingCodes;
                     fillingStack = contents[i];
                     category = foodCategories[i];
                 }
@@ -1103,7 +1103,7 @@ namespace AlteVik.Features.ChefsCounter
             // The next filling goes into slot 2, 3 or 4, whichever is first empty after slot 2.
             int insertIndex = 2 + (contents[2] != null ? 1 + (contents[3] != null ? 1 : 0) : 0);
 
-            if (allowedNow || allowedPrevious || mixingCodesArray.Any())
+            if (allowedNow || allowedPrevious || mixingCodes.Any())
             {
                 // A different item may join only when every existing filling allows mixing.
                 if (!allowedNow && !allowedMixing)
