@@ -73,7 +73,7 @@ public sealed class ItemSlotChefBurnerInput : ItemSlotInput
         // emptied.
         if (itemSlot.Empty)
         {
-            return true;
+            return base.TryFlipWith(itemSlot);
         }
 
         // Only a single allowed container may be swapped in, keeping the one-item limit.
