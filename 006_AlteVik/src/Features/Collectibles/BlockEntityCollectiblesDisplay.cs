@@ -45,6 +45,7 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
 
     private ICoreClientAPI capi;
     private MeshData staticBlockMesh;
+    private ITesselatorAPI staticMeshTesselator;
     private bool animationReady;
     private bool staticBlockMeshDirty = true;
     private byte lightMask;
@@ -156,6 +157,7 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
         // static mesh is left out to avoid drawing the doors twice.
         if (!HasDynamicDoorVisuals())
         {
+            staticMeshTesselator = tessThreadTesselator;
             if (staticBlockMeshDirty || staticBlockMesh == null)
                 RebuildStaticBlockMesh();
             if (staticBlockMesh != null)
@@ -286,7 +288,7 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
                 IgnoreElements = GetStaticMeshIgnoreElements(shape)
             };
 
-            capi.Tesselator.TesselateShape(tessellationData, shape, out staticBlockMesh);
+            (staticMeshTesselator ?? capi.Tesselator).TesselateShape(tessellationData, shape, out staticBlockMesh);
         }
         catch (Exception error)
         {
