@@ -11,12 +11,16 @@ namespace Vintagestory.API.Client
         public bool ShowTextWhenResting;
         public SliderTooltipDelegate OnSliderTooltip;
         int currentValue, minValue, maxValue = 100, step = 1;
+        bool triggerOnMouseUp, movedSinceMouseUp;
         public GuiElementSlider(ICoreClientAPI capi, ActionConsumable<int> onNewSliderValue, ElementBounds bounds) : base(capi, bounds) { this.onNewSliderValue = onNewSliderValue; }
         public void SetValues(int currentValue, int minValue, int maxValue, int step, string unit = "") { this.minValue = minValue; this.maxValue = maxValue; this.step = step; this.currentValue = Math.Clamp(currentValue, minValue, maxValue); }
         public void SetValue(int value) => currentValue = Math.Clamp(value, minValue, maxValue);
         public int GetValue() => currentValue;
         /// <summary>Moves the handle as a drag would: clamps, then calls the handler.</summary>
-        public void TriggerOnlySetValue(int value) { currentValue = Math.Clamp(value, minValue, maxValue); onNewSliderValue?.Invoke(currentValue); }
+        public void TriggerOnlySetValue(int value) { currentValue = Math.Clamp(value, minValue, maxValue); if (triggerOnMouseUp) movedSinceMouseUp = true; else onNewSliderValue?.Invoke(currentValue); }
+        /// <summary>From now on a drag only moves the handle; the handler is called once, when the mouse is released.</summary>
+        public void TriggerOnlyOnMouseUp(bool trigger = true) => triggerOnMouseUp = trigger;
+        public override void OnMouseUp(ICoreClientAPI api, MouseEvent args) { if (!movedSinceMouseUp) return; movedSinceMouseUp = false; onNewSliderValue?.Invoke(currentValue); }
     }
 
     public class GuiElementScrollbar : GuiElement

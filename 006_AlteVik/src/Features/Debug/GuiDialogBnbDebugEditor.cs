@@ -724,15 +724,16 @@ namespace AlteVik.Features.Debug
 
         private bool OnUseLookedMushroomClutter()
         {
-            targetCode = TryGetLookedMushroomCode();
+            string lookedCode = TryGetLookedMushroomCode();
             // A basket without mushrooms gives no code. In that case the previous target is
-            // already overwritten with null, and the sliders are not re-synced.
-            if (string.IsNullOrWhiteSpace(targetCode))
+            // kept, and the sliders are not re-synced.
+            if (string.IsNullOrWhiteSpace(lookedCode))
             {
                 capi.ShowChatMessage("Look at a mushroom basket that contains mushrooms first.");
                 return true;
             }
 
+            targetCode = lookedCode;
             ClutterDebugState.EnsureEditableOverride(CurrentClutterProfile, targetCode);
             selectedPileIndex = 0;
             SyncClutterControls();
@@ -1357,6 +1358,7 @@ namespace AlteVik.Features.Debug
             if (presets.Count > pageSize)
             {
                 ConfigureSlider(PresetScrollSliderKey, presetListStartIndex + 1, 1, maxStartIndex + 1, value => $"Start {value}");
+                SingleComposer.GetSlider(PresetScrollSliderKey).TriggerOnlyOnMouseUp();
             }
         }
 
@@ -1465,12 +1467,13 @@ namespace AlteVik.Features.Debug
 
         private bool OnUseHeldSelectionBox()
         {
-            if (!SelectionBoxDebugState.TryCreateHeldBlockTarget(capi, out selectionTarget))
+            if (!SelectionBoxDebugState.TryCreateHeldBlockTarget(capi, out SelectionBoxDebugTarget heldTarget))
             {
                 capi.ShowChatMessage("Hold a block item first.");
                 return true;
             }
 
+            selectionTarget = heldTarget;
             LoadSelectionBoxesFromTarget();
             SyncSelectionBoxControls();
             return true;
@@ -1482,7 +1485,7 @@ namespace AlteVik.Features.Debug
         /// </summary>
         private void LoadLookedSelectionBox(bool showMessages)
         {
-            if (!SelectionBoxDebugState.TryCreateLookedTarget(capi, out selectionTarget, out selectedSelectionBoxIndex))
+            if (!SelectionBoxDebugState.TryCreateLookedTarget(capi, out SelectionBoxDebugTarget lookedTarget, out int lookedBoxIndex))
             {
                 if (showMessages)
                 {
@@ -1492,6 +1495,8 @@ namespace AlteVik.Features.Debug
                 return;
             }
 
+            selectionTarget = lookedTarget;
+            selectedSelectionBoxIndex = lookedBoxIndex;
             LoadSelectionBoxesFromTarget();
         }
 
@@ -2628,7 +2633,7 @@ namespace AlteVik.Features.Debug
         /// </summary>
         private void LoadLookedPlacement(bool showMessages)
         {
-            if (!BlockPlacementDebugState.TryCreateLookedTarget(capi, out placementTarget))
+            if (!BlockPlacementDebugState.TryCreateLookedTarget(capi, out BlockPlacementDebugTarget lookedTarget))
             {
                 if (showMessages)
                 {
@@ -2637,6 +2642,8 @@ namespace AlteVik.Features.Debug
 
                 return;
             }
+
+            placementTarget = lookedTarget;
 
             // The offset currently applied to the block is read back, so the sliders start from
             // its real position.
@@ -2958,7 +2965,7 @@ namespace AlteVik.Features.Debug
 
             if (activeTab == DebugTab.MushroomBaskets)
             {
-                return 560;
+                return showPresetList ? 760 : 560;
             }
 
             if (activeTab == DebugTab.FlintStorage)
