@@ -529,6 +529,27 @@ public sealed class BlockEntityGemShelf : BlockEntityDisplay
 		MarkDirty(true);
 	}
 
+	public override void OnBlockRemoved()
+	{
+		UnregisterEventListener();
+		base.OnBlockRemoved();
+	}
+
+	public override void OnBlockUnloaded()
+	{
+		UnregisterEventListener();
+		base.OnBlockUnloaded();
+	}
+
+	private void UnregisterEventListener()
+	{
+		if (eventListenerRegistered && Api != null)
+		{
+			Api.Event.UnregisterEventBusListener(OnEventBusEvent);
+			eventListenerRegistered = false;
+		}
+	}
+
 	private void OnEventBusEvent(string eventName, ref EnumHandling handling, IAttribute data)
 	{
 		if (eventName != "genjsontransform" && eventName != "oncloseedittransforms" && eventName != "onapplytransforms")
