@@ -365,7 +365,7 @@ public sealed class BlockLargeBarrelSpout : BlockBucket, IMultiBlockColSelBoxes
         // is tried again on the next call.
         if (shape == null)
         {
-            shape = Shape.TryGet(
+            shape = Vintagestory.API.Common.Shape.TryGet(
                 capi,
                 shapeLocation
                     .WithPathAppendixOnce(".json")
@@ -490,7 +490,8 @@ public sealed class BlockLargeBarrelSpout : BlockBucket, IMultiBlockColSelBoxes
         foreach (Vec3i offset in AllPossibleOffsets)
         {
             BlockPos pos = controllerPos.AddCopy(offset);
-            if (world.BlockAccessor.GetBlock(pos) is BlockMultiblock)
+            if (world.BlockAccessor.GetBlock(pos) is BlockMultiblock multiblock &&
+                pos.AddCopy(multiblock.OffsetInv).Equals(controllerPos))
             {
                 world.BlockAccessor.SetBlock(0, pos);
             }
