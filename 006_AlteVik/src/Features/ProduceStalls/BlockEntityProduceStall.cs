@@ -252,15 +252,19 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
     /// </summary>
     internal static void PrimeSharedApi(ICoreAPI api)
     {
-        if (ReferenceEquals(sharedApi, api))
+        // Client and server sides of a single-player world prime it from their own threads.
+        lock (AttributeDrivenAutoProfiles)
         {
-            return;
-        }
+            if (ReferenceEquals(sharedApi, api))
+            {
+                return;
+            }
 
-        // The static API is shared by all stalls; the static profile lookups use it to reach the
-        // world and the registry.
-        sharedApi = api;
-        AttributeDrivenAutoProfiles.Clear();
+            // The static API is shared by all stalls; the static profile lookups use it to reach
+            // the world and the registry.
+            sharedApi = api;
+            AttributeDrivenAutoProfiles.Clear();
+        }
     }
 
     internal static bool HasAutoPileProfile(ItemStack? stack)
@@ -1202,6 +1206,7 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
     {
         for (int i = 0; i < MaxCompartments; i++)
         {
+            slotLabelMeshRequestIds[i]++;
             FreeLabelAtlasSpace(i);
         }
     }
@@ -2516,14 +2521,25 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
         }
 
         string normalizedCode = code.ToLowerInvariant();
-        if (AttributeDrivenAutoProfiles.TryGetValue(normalizedCode, out StallAutoPileProfileOverride? cachedProfile))
+        StallAutoPileProfileOverride? cachedProfile;
+        bool cached;
+        lock (AttributeDrivenAutoProfiles)
+        {
+            cached = AttributeDrivenAutoProfiles.TryGetValue(normalizedCode, out cachedProfile);
+        }
+
+        if (cached)
         {
             profile = cachedProfile;
             return cachedProfile != null;
         }
 
         StallAutoPileProfileOverride? loadedProfile = LoadStallAutoPileProfile(normalizedCode);
-        AttributeDrivenAutoProfiles[normalizedCode] = loadedProfile;
+        lock (AttributeDrivenAutoProfiles)
+        {
+            AttributeDrivenAutoProfiles[normalizedCode] = loadedProfile;
+        }
+
         profile = loadedProfile;
         return loadedProfile != null;
     }
