@@ -476,15 +476,15 @@ public sealed class BlockEntityStoneStorage : BlockEntityDisplay
     }
 
     /// <summary>
-    /// This counts parent elements that have faces, while CloneWithVisiblePieces counts only
-    /// leaves. A faced parent therefore raises the maximum without ever being drawn.
+    /// This counts only renderable leaves, the same pieces that CloneWithVisiblePieces counts.
     /// </summary>
     private static int CountRenderablePieces(ShapeElement? element)
     {
         if (element == null) return 0;
 
-        int count = IsRenderablePiece(element) ? 1 : 0;
-        if (element.Children == null || element.Children.Length == 0) return count;
+        if (element.Children == null || element.Children.Length == 0) return IsRenderablePiece(element) ? 1 : 0;
+
+        int count = 0;
 
         foreach (var child in element.Children)
             count += CountRenderablePieces(child);
