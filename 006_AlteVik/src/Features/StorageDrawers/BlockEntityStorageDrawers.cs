@@ -118,9 +118,8 @@ public sealed class BlockEntityStorageDrawers : BlockEntityDisplay
 
         for (var i = 0; i < drawerOpen.Length; i++)
         {
-            // On first load every drawer reads as closed, whatever flags were saved, so a freshly
-            // loaded block always starts with drawers shut.
-            drawerOpen[i] = !wasNew && tree.GetBool($"drawerOpen{i}");
+            // Every drawer takes its saved open flag, on first load as well as on later updates.
+            drawerOpen[i] = tree.GetBool($"drawerOpen{i}");
         }
 
         if (worldForResolving.Side == EnumAppSide.Client)
