@@ -227,10 +227,13 @@ public sealed class BlockEntityVeggieBasketRack : BlockEntityDisplay
 
         // Profiles are cached in static state that is tied to one API instance. A new world or
         // side clears them so that entries from the previous API are never reused.
-        if (!ReferenceEquals(sharedApi, api))
+        lock (AttributeDrivenAutoProfilesLock)
         {
-            sharedApi = api;
-            AttributeDrivenAutoProfiles.Clear();
+            if (!ReferenceEquals(sharedApi, api))
+            {
+                sharedApi = api;
+                AttributeDrivenAutoProfiles.Clear();
+            }
         }
 
         base.Initialize(api);
@@ -1229,7 +1232,14 @@ public sealed class BlockEntityVeggieBasketRack : BlockEntityDisplay
         }
 
         var normalized = code.ToLowerInvariant();
-        if (AttributeDrivenAutoProfiles.TryGetValue(normalized, out var attributeProfile))
+        RackAutoPileProfileOverride? attributeProfile;
+        bool cached;
+        lock (AttributeDrivenAutoProfilesLock)
+        {
+            cached = AttributeDrivenAutoProfiles.TryGetValue(normalized, out attributeProfile);
+        }
+
+        if (cached)
         {
             if (attributeProfile is not null)
             {
@@ -1242,7 +1252,10 @@ public sealed class BlockEntityVeggieBasketRack : BlockEntityDisplay
         }
 
         var loadedProfile = LoadRackAutoPileProfile(normalized);
-        AttributeDrivenAutoProfiles[normalized] = loadedProfile;
+        lock (AttributeDrivenAutoProfilesLock)
+        {
+            AttributeDrivenAutoProfiles[normalized] = loadedProfile;
+        }
         if (loadedProfile is not null)
         {
             profile = loadedProfile;
@@ -1503,6 +1516,8 @@ public sealed class BlockEntityVeggieBasketRack : BlockEntityDisplay
     /// </summary>
     private static readonly Dictionary<string, RackAutoPileProfileOverride?> AttributeDrivenAutoProfiles =
         new(StringComparer.OrdinalIgnoreCase);
+
+    private static readonly object AttributeDrivenAutoProfilesLock = new();
 
     /// <summary>
     /// Example: a pile 0.1 forward on a 10 degree slope rises by 0.1 * tan(10°), about 0.0176.
