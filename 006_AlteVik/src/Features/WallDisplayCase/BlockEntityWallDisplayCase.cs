@@ -40,9 +40,10 @@ public sealed class BlockEntityWallDisplayCase : BlockEntityDisplay, IRotatable
         CollectibleObject obj = slot.Itemstack?.Collectible;
         bool canDisplay = obj?.Attributes != null && obj.Attributes["displaycaseable"].AsBool(false);
 
+        AssetLocation placeSound = slot.Itemstack?.Block?.Sounds?.Place ?? GlobalConstants.DefaultBuildSound;
         if (canDisplay && TryPut(slot, blockSel, byPlayer))
         {
-            Api.World.PlaySoundAt(slot.Itemstack?.Block?.Sounds?.Place ?? GlobalConstants.DefaultBuildSound, byPlayer.Entity, byPlayer);
+            Api.World.PlaySoundAt(placeSound, byPlayer.Entity, byPlayer);
             return true;
         }
 
@@ -244,11 +245,11 @@ public sealed class BlockEntityWallDisplayCase : BlockEntityDisplay, IRotatable
             return false;
         }
 
-        // Set before the slot checks, so a failed insert can still change the centring mode.
-        haveCenterPlacement = centered;
-
         if (!Inventory[index].Empty) return false;
         if (slot.TryPutInto(Api.World, Inventory[index], 1) <= 0) return false;
+
+        // Set after the slot checks, so only a successful insert changes the centring mode.
+        haveCenterPlacement = centered;
 
         // When the selection was offset onto a neighbouring block, the case position is recovered
         // from it.
