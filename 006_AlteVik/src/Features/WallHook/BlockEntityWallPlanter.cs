@@ -45,6 +45,27 @@ public sealed class BlockEntityWallPlanter : BlockEntityPlantContainer
         RefreshWallPlanterContentMesh();
     }
 
+    public override void OnBlockRemoved()
+    {
+        base.OnBlockRemoved();
+        UnregisterEventListener();
+    }
+
+    public override void OnBlockUnloaded()
+    {
+        base.OnBlockUnloaded();
+        UnregisterEventListener();
+    }
+
+    private void UnregisterEventListener()
+    {
+        if (eventListenerRegistered)
+        {
+            Api?.Event.UnregisterEventBusListener(OnEventBusEvent);
+            eventListenerRegistered = false;
+        }
+    }
+
     public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldForResolving)
     {
         // The angle is written into the tree before the base reads it, so the base restores the
