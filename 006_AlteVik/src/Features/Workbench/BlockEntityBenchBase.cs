@@ -221,7 +221,7 @@ namespace AlteVik.Features.Workbench
         {
             EnsureInventory();
             // Api is still null while the entity arrives in a chunk packet before Initialize, so
-            // the stored drawer flags are then ignored and every drawer starts closed.
+            // the drawers then snap to their stored state instead of animating.
             bool clientSideReceive = Api == null;
             // The copy is taken before base.FromTreeAttributes so SyncDrawerAnimations can tell
             // which drawers changed and animate only those.
@@ -247,7 +247,7 @@ namespace AlteVik.Features.Workbench
             {
                 // Each drawer index maps to its own "drawerOpenN" key, so DrawerCount must not
                 // exceed the length of drawerOpen given to the constructor.
-                drawerOpen[drawer] = !clientSideReceive && tree.GetBool($"drawerOpen{drawer}", false);
+                drawerOpen[drawer] = tree.GetBool($"drawerOpen{drawer}", false);
             }
 
             staticBlockMeshDirty = true;
@@ -998,6 +998,11 @@ namespace AlteVik.Features.Workbench
             OnDisposeClientResources();
             staticBlockMesh = null;
             staticBlockMeshDirty = true;
+            if (eventListenerRegistered)
+            {
+                Api?.Event.UnregisterEventBusListener(OnEventBusEvent);
+                eventListenerRegistered = false;
+            }
         }
 
         /// <summary>
