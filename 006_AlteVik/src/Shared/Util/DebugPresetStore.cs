@@ -19,6 +19,7 @@ internal sealed class DebugPresetStore
     private readonly ICoreClientAPI capi;
     private readonly List<ClutterDebugPreset> presets = new();
     private bool loaded;
+    private bool loadFailed;
 
     public DebugPresetStore(ICoreClientAPI capi)
     {
@@ -125,6 +126,7 @@ internal sealed class DebugPresetStore
         }
         catch (Exception ex)
         {
+            loadFailed = true;
             capi.Logger.Warning("[AlteVik.Code] Could not load debug presets: " + ex.Message);
         }
     }
@@ -136,6 +138,13 @@ internal sealed class DebugPresetStore
             string filePath = GetFilePath();
             // The folder under ModData may not exist yet on first save.
             Directory.CreateDirectory(Path.GetDirectoryName(filePath)!);
+            if (loadFailed)
+            {
+                // The file that could not be read is kept beside the new one, not overwritten.
+                File.Copy(filePath, filePath + ".unreadable", true);
+                loadFailed = false;
+            }
+
             DebugPresetFile file = new()
             {
                 Presets = presets
