@@ -90,8 +90,8 @@ internal static class DisplayPileLayout
             {
                 // Square-root radius on a golden-angle spiral spreads items evenly by area; a
                 // single item sits at the centre.
-                float radialFactor = layerVisibleCount > 1
-                    ? MathF.Sqrt((layerOffset + 0.35f) / Math.Max(layerVisibleCount - 0.2f, 1f))
+                float radialFactor = visibleCount > 1
+                    ? MathF.Sqrt((index + 0.35f) / Math.Max(visibleCount - 0.2f, 1f))
                     : 0f;
                 offsetX = MathF.Cos(angleRadians) * radiusX * radialFactor + offsetX;
                 offsetZ = MathF.Sin(angleRadians) * radiusZ * radialFactor + offsetZ;
