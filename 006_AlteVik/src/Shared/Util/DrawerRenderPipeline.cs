@@ -190,6 +190,7 @@ public abstract class DrawerItemRendererBase : IRenderer
 		// The shader returned by PreparedStandardShader is stopped once after all slots have been
 		// drawn.
 		shaderProgram.Stop();
+		renderApi.GlEnableCullFace();
 	}
 
 	public void Dispose()
