@@ -93,7 +93,7 @@ internal static class FillShapeLoader
 		mesh = null;
 		failureReason = null;
 
-		var shape = LoadFreshShape(capi, shapeLocation!);
+		var shape = shapeLocation == null ? null : LoadFreshShape(capi, shapeLocation);
 		if (shape?.Elements == null || shape.Elements.Length == 0)
 		{
 			failureReason = $"Shape asset not found or empty: {shapeLocation}";
