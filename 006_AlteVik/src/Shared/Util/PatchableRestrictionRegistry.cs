@@ -499,6 +499,7 @@ namespace AlteVik.Shared.Util
     {
         private const string AssetPath = "altevik:config/produce-auto-pile-profiles.json";
         private static readonly Dictionary<string, JsonObject> profileCache = new(StringComparer.OrdinalIgnoreCase);
+        private static readonly object ProfileLock = new object();
         private static ICoreAPI loadedApi;
         private static Newtonsoft.Json.Linq.JObject root;
         private static bool loadAttempted;
@@ -510,43 +511,46 @@ namespace AlteVik.Shared.Util
                 return null;
             }
 
-            // Expects root.profiles.<profileKey> to be an object whose property names are item
-            // patterns.
-            var profiles = GetRoot(api)?["profiles"]?[profileKey] as Newtonsoft.Json.Linq.JObject;
-            if (profiles == null)
+            lock (ProfileLock)
             {
-                return null;
-            }
-
-            var location = AssetLocation.CreateOrNull(itemCode);
-            var normalizedItemCode = itemCode.ToLowerInvariant();
-            var cacheKey = profileKey + "|" + normalizedItemCode;
-            // Null results are cached too, so a code with no profile is not re-matched on every
-            // call.
-            if (profileCache.TryGetValue(cacheKey, out var cachedProfile))
-            {
-                return cachedProfile;
-            }
-
-            var codePath = location?.Path?.ToLowerInvariant() ?? normalizedItemCode;
-            JsonObject match = null;
-            // Every property is tested and the last matching object wins, so broader patterns
-            // should come before specific ones in the file.
-            foreach (var prop in profiles.Properties())
-            {
-                if (!MatchesPattern(prop.Name, codePath, normalizedItemCode))
+                // Expects root.profiles.<profileKey> to be an object whose property names are item
+                // patterns.
+                var profiles = GetRoot(api)?["profiles"]?[profileKey] as Newtonsoft.Json.Linq.JObject;
+                if (profiles == null)
                 {
-                    continue;
+                    return null;
                 }
 
-                if (prop.Value is Newtonsoft.Json.Linq.JObject obj)
+                var location = AssetLocation.CreateOrNull(itemCode);
+                var normalizedItemCode = itemCode.ToLowerInvariant();
+                var cacheKey = profileKey + "|" + normalizedItemCode;
+                // Null results are cached too, so a code with no profile is not re-matched on every
+                // call.
+                if (profileCache.TryGetValue(cacheKey, out var cachedProfile))
                 {
-                    match = new JsonObject(obj);
+                    return cachedProfile;
                 }
-            }
 
-            profileCache[cacheKey] = match;
-            return match;
+                var codePath = location?.Path?.ToLowerInvariant() ?? normalizedItemCode;
+                JsonObject match = null;
+                // Every property is tested and the last matching object wins, so broader patterns
+                // should come before specific ones in the file.
+                foreach (var prop in profiles.Properties())
+                {
+                    if (!MatchesPattern(prop.Name, codePath, normalizedItemCode))
+                    {
+                        continue;
+                    }
+
+                    if (prop.Value is Newtonsoft.Json.Linq.JObject obj)
+                    {
+                        match = new JsonObject(obj);
+                    }
+                }
+
+                profileCache[cacheKey] = match;
+                return match;
+            }
         }
 
         private static Newtonsoft.Json.Linq.JObject GetRoot(ICoreAPI api)
