@@ -135,11 +135,15 @@ namespace AlteVik.Shared.Util
                 source[i] = Normalize(source[i]);
             }
 
-            // Only workbench rows are stored in north orientation and need turning to the world
-            // facing; other kinds are returned as they are.
-            return target.Kind == SelectionBoxDebugTargetKind.WorkbenchToolSlots
-                ? RotateWorkbenchToolBoxesForWorld(source, target.Facing)
-                : source;
+            // Workbench rows are stored in north orientation and need turning to the world facing;
+            // produce stall boxes, applied before each preview, are read back from the stall,
+            // which turns and offsets them for its facing; other kinds are returned as they are.
+            return target.Kind switch
+            {
+                SelectionBoxDebugTargetKind.WorkbenchToolSlots => RotateWorkbenchToolBoxesForWorld(source, target.Facing),
+                SelectionBoxDebugTargetKind.ProduceStall => target.Block.GetSelectionBoxes(null, target.Position),
+                _ => source
+            };
         }
 
         public static void MarkTargetDirty(ICoreClientAPI capi, SelectionBoxDebugTarget target)
