@@ -367,12 +367,12 @@ namespace AlteVik.Shared.Util
         }
 
         /// <summary>
-        /// TryGiveItemstack may place only part of the stack, so only an outright failure spawns
-        /// the stack in the world.
+        /// TryGiveItemstack may place only part of the stack, so whatever it leaves behind is
+        /// spawned in the world.
         /// </summary>
         private static void GiveOrDrop(ICoreAPI api, BlockPos pos, IPlayer byPlayer, ItemStack stack, Vec3d spawnOffset)
         {
-            if (!byPlayer.InventoryManager.TryGiveItemstack(stack))
+            if (!byPlayer.InventoryManager.TryGiveItemstack(stack) || stack.StackSize > 0)
             {
                 api.World.SpawnItemEntity(stack, pos.ToVec3d().Add(spawnOffset.X, spawnOffset.Y, spawnOffset.Z));
             }
