@@ -54,7 +54,7 @@ namespace Butchering.src.common.blockentity
             {
                 // Only the server checks for expiry and swaps to the off variant, roughly every
                 // 1.2 seconds; clients see the change through block sync.
-                powerDrainingListenerId = api.World.RegisterGameTickListener(PowerDrain, 1200);
+                powerDrainingListenerId = RegisterGameTickListener(PowerDrain, 1200);
             }
         }
 
