@@ -170,9 +170,9 @@ namespace CatchingLedge
                 if (mgr.IsAnimationActive(anim)) mgr.StopAnimation(anim);
             }
 
-            // StopAnimation is called while enumerating ActiveAnimationsByAnimCode; the hanging
-            // branches above copy the keys first for the same kind of loop.
-            foreach (var kvp in mgr.ActiveAnimationsByAnimCode)
+            // StopAnimation can change ActiveAnimationsByAnimCode, so a copy is enumerated; the
+            // hanging branches above copy the keys first for the same kind of loop.
+            foreach (var kvp in mgr.ActiveAnimationsByAnimCode.ToList())
             {
                 string code = kvp.Key.ToLowerInvariant();
                 if (code.Contains("walk") || code.Contains("idle") || code.Contains("look") || code.Contains("sprint") || code.Contains("sneak") || code.Contains("fly") || code.Contains("creative"))
