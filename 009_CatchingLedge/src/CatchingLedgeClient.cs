@@ -251,6 +251,10 @@ namespace CatchingLedge
                     // flag are gone once the hang begins.
                     CancelWait();
                     HangingState.Start(capi, player);
+                    if (CatchingLedgeConfig.HoldToCatch)
+                    {
+                        StartHoldMonitor();
+                    }
                 }
             }, 0);
         }
