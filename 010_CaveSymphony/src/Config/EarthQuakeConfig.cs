@@ -119,11 +119,12 @@ namespace CaveSymphony.Config
                 CeilingSpawnChance = cfg.CeilingSpawnChance;
                 QuakeChance = cfg.QuakeChance;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // Any exception, including malformed JSON, applies the schema defaults. The error
-                // is swallowed without logging, so a broken file goes unnoticed. Keep this list in
+                // is written to the log so a broken file can be found. Keep this list in
                 // step with the assignments above when a field is added.
+                api.Logger.Error("Failed to read {0}, using default earthquake settings: {1}", file, e);
                 var fallback = new ConfigData();
                 Enabled = fallback.Enabled;
                 CameraShakeMax = fallback.CameraShakeMax;
