@@ -24,7 +24,7 @@ namespace CaveSymphony.Network {
 
         public static QuakeChannel GetOrCreate(ICoreAPI api) {
             if (api.Side == EnumAppSide.Client) {
-                if (clientInstance == null) {
+                if (clientInstance == null || clientInstance.api != api) {
                     api.Logger.Notification("[CaveSymphony] QuakeChannel.GetOrCreate: creating new CLIENT instance (side={0})", api.Side);
                     clientInstance = new QuakeChannel(api);
                 } else {
@@ -32,7 +32,7 @@ namespace CaveSymphony.Network {
                 }
                 return clientInstance;
             } else {
-                if (serverInstance == null) {
+                if (serverInstance == null || serverInstance.api != api) {
                     api.Logger.Notification("[CaveSymphony] QuakeChannel.GetOrCreate: creating new SERVER instance (side={0})", api.Side);
                     serverInstance = new QuakeChannel(api);
                 } else {
