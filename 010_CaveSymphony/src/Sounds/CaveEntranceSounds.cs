@@ -18,6 +18,7 @@ namespace CaveSymphony.Sounds
         private readonly ICoreClientAPI api;
         private readonly List<AssetLocation> howlLocs = new List<AssetLocation>();
         private readonly List<ActiveHowl> activeHowls = new List<ActiveHowl>();
+        private readonly List<ActiveHowl> pendingRemovals = new List<ActiveHowl>();
 
         private class ActiveHowl
         {
@@ -93,9 +94,9 @@ namespace CaveSymphony.Sounds
             bool playerInClosedRoom = playerRoom.ExitCount == 0;
 
             // Removals are collected here because the list cannot change while foreach runs.
-            // Fade-out callbacks also add to this list, but only entries added before the loop
-            // ends get removed in this call.
-            var toRemove = new List<ActiveHowl>();
+            // Fade-out callbacks also add to this list; entries added after the loop ends get
+            // removed in a later call.
+            var toRemove = pendingRemovals;
 
             // Loop through each active howl:
             foreach (var howl in activeHowls)
@@ -188,6 +189,7 @@ namespace CaveSymphony.Sounds
             // Actually remove them from the active list:
             foreach (var h3 in toRemove)
                 activeHowls.Remove(h3);
+            toRemove.Clear();
         }
 
 
