@@ -116,8 +116,10 @@ namespace CaveSymphony.Sounds
             if (ambientSound == null) return;
             // Uses a fixed 8 s fade, separate from the config times. The callback nulls
             // ambientSound, so UpdateAmbient may start a new loop afterwards.
+            var fading = ambientSound;
             ambientSound.FadeOut(8f, snd =>
             {
+                if (ambientSound != fading) return;
                 snd.Stop();
                 snd.Dispose();
                 ambientSound = null;
