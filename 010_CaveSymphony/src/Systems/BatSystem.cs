@@ -10,7 +10,7 @@ using Vintagestory.API.Server;
 namespace CaveSymphony.Systems
 {
     /// <summary>
-    /// Client-side bat ambience. At most one bat setup runs at a time; activeBatSound being
+    /// Client-side bat ambience. At most one bat setup runs at a time; activeBatSound or activeFlockSound being
     /// non-null is what blocks new spawns, and the proximity listener then drives the loop, flock
     /// and scared states.
     /// </summary>
@@ -61,8 +61,8 @@ namespace CaveSymphony.Systems
 
         private void BatUpdate(float dt)
         {
-            // While a bat loop plays, no new spawn is rolled and the timer stays frozen.
-            if (activeBatSound != null)
+            // While a bat or flock loop plays, no new spawn is rolled and the timer stays frozen.
+            if (activeBatSound != null || activeFlockSound != null)
                 return;
 
             var player = api.World.Player.Entity;
