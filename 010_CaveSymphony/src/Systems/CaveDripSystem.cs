@@ -93,10 +93,10 @@ namespace CaveSymphony.Systems
                     );
 
                     int vertDist = ceiling.Y - waterBlock.Y - 1;
-                    // Particles fall 6 blocks per second, about 0.055 s per block less a small
-                    // margin; a 10-block gap gives 0.55 s, and the 0.055 s floor covers gaps of 0
+                    // Particles fall 6 blocks per second, about 0.167 s per block; a 10-block gap
+                    // gives about 1.67 s, and the 0.055 s floor covers gaps of 0
                     // blocks.
-                    float lifeLen = Math.Max(vertDist * 0.055f, 0.055f);
+                    float lifeLen = Math.Max(vertDist / 6f, 0.055f);
                     StartSyncedCycle(dripPosition, cubePos, lifeLen, cluster.Count);
                     anyDrawn = true;
                 }
@@ -152,10 +152,10 @@ namespace CaveSymphony.Systems
 
         private void SpawnFallingParticle(Vec3d centerPos, float lifeLen)
         {
-            double x0 = centerPos.X + 0.1;
-            double x1 = centerPos.X + 0.9;
-            double z0 = centerPos.Z + 0.1;
-            double z1 = centerPos.Z + 0.9;
+            double x0 = centerPos.X - 0.4;
+            double x1 = centerPos.X + 0.4;
+            double z0 = centerPos.Z - 0.4;
+            double z1 = centerPos.Z + 0.4;
 
             var particleProps = new SimpleParticleProperties(
                 1f,
