@@ -413,12 +413,12 @@ namespace Champion_and_Elite_Mobs
             tree.SetDouble(SplitBaseSelectionLengthKey, selectionX);
             tree.SetDouble(SplitBaseSelectionHeightKey, selectionY);
 
-            // The health read here is the parent's at the moment of death. The first value out of
+            // The health read here is the parent's at the moment of death. The second value out of
             // TryGetHealth is stored as "max health" and becomes the base for the offspring's
             // health.
-            if (ChampionEliteReflection.TryGetHealth(entity, out float parentHealth, out _))
+            if (ChampionEliteReflection.TryGetHealth(entity, out _, out float parentMaxHealth))
             {
-                tree.SetDouble(SplitParentMaxHealthKey, parentHealth);
+                tree.SetDouble(SplitParentMaxHealthKey, parentMaxHealth);
             }
         }
 
@@ -528,7 +528,7 @@ namespace Champion_and_Elite_Mobs
             {
                 if (Rank == MonsterRank.None)
                 {
-                    if (canRerollElite)
+                    if (canRerollElite && GetStorageAttributes()?.HasAttribute(RankKey) != true)
                     {
                         // The roll happens only when the stored rank is None. RollNewState may
                         // leave the rank at None, and the following steps then save None so the
