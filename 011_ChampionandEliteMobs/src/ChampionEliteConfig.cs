@@ -262,10 +262,10 @@ public sealed class ChampionEliteConfig
     private static void Append(StringBuilder builder, string description, string propertyName, float value, bool trailingComma = true)
     {
         builder.AppendLine($"  // {description}");
-        // "0.###" keeps at most three decimals and drops trailing zeros. For example, 1.375 is
-        // written as 1.375, 0.50 as 0.5, and 2 as 2. A value such as 0.00049 rounds to 0, so finer
-        // chances are lost in the written file. InvariantCulture keeps the decimal point a dot, as
+        // "R" writes the shortest text that reads back as the same float. For example, 1.375 is
+        // written as 1.375, 0.50 as 0.5, and 2 as 2. Very small values such as 0.00049 are kept,
+        // possibly in exponent form. InvariantCulture keeps the decimal point a dot, as
         // JSON requires, on servers that use a comma locale.
-        builder.AppendLine($"  \"{propertyName}\": {value.ToString("0.###", CultureInfo.InvariantCulture)}{(trailingComma ? "," : string.Empty)}");
+        builder.AppendLine($"  \"{propertyName}\": {value.ToString("R", CultureInfo.InvariantCulture)}{(trailingComma ? "," : string.Empty)}");
     }
 }
