@@ -95,7 +95,12 @@ namespace CharselItem
 
             // The old owner must be handled first, because it reads "owner" before
             // GiveRoleForNewOwner overwrites it.
-            RevokeRoleFromOldOwner(serverApi, playerEntity.Player.PlayerName, slot);
+            bool canGive = serverApi.PlayerData.GetPlayerDataByUid(playerEntity.Player.PlayerUID) is ServerPlayerData
+                && serverApi.Server.Config.Roles.Any(role => role.Code == "vol");
+            if (canGive)
+            {
+                RevokeRoleFromOldOwner(serverApi, playerEntity.Player.PlayerName, slot);
+            }
             GiveRoleForNewOwner(serverApi, playerEntity.Player, slot);
         }
 
@@ -135,8 +140,8 @@ namespace CharselItem
 
         private void GiveRoleForNewOwner(ICoreServerAPI sapi, IPlayer player, ItemSlot slot)
         {
-            // If the role "vol" is missing, the document keeps its old owner, but the old owner
-            // may already have been demoted by this point.
+            // If the role "vol" is missing, the document keeps its old owner, and the old owner
+            // keeps their role.
             if (sapi.PlayerData.GetPlayerDataByUid(player.PlayerUID) is not ServerPlayerData playerData)
             {
                 return;
