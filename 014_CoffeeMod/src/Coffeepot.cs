@@ -22,12 +22,13 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
     private const string CurrentRecipeAttribute = "currentRecipeId";
     private const string CraftingTimeAttribute = "craftingTime";
     private const string CraftingQualityAttribute = "craftingQuality";
+    private const string LastUpdateAttribute = "lastBrewUpdate";
 
     public override bool CanDrinkFrom => true;
 
     /// <summary>
-    /// Timestamp of the last brew update, in the units Now returns. It is a field on the block, so
-    /// every pot of this block type shares it.
+    /// Not used for brewing. Each pot keeps its own last brew update timestamp, in the units Now
+    /// returns, in its stack attributes.
     /// </summary>
     private double? lastUpdate;
     public override void OnLoaded(ICoreAPI api)
@@ -321,14 +322,13 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
         double now = Now(api);
         double quality = GetCraftingQuality(potStack);
 
-        // The first call after load has no previous timestamp, so it counts as zero elapsed time
+        // The first call for a pot has no previous timestamp, so it counts as zero elapsed time
         // rather than all time since the world began.
-        if (!lastUpdate.HasValue)
-            lastUpdate = now;
+        double previousUpdate = potStack.Attributes.TryGetDouble(LastUpdateAttribute) ?? now;
         // Progress per call is capped at what the recipe still needs, so a long gap since the last
         // update cannot overshoot. Example: Duration 10, quality 7, gap 5 gives only 3.
-        double durationElapsed = Math.Max(0, Math.Min(recipe.Duration - quality, now - lastUpdate.Value));
-        lastUpdate = now;
+        double durationElapsed = Math.Max(0, Math.Min(recipe.Duration - quality, now - previousUpdate));
+        potStack.Attributes.SetDouble(LastUpdateAttribute, now);
 
         float liquidTemp = GetLiquidTemperature(potStack);
         inventory ??= MakeTemporaryInventory(stacks);
@@ -395,7 +395,8 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
                 {
                     CraftingTimeAttribute,
                     CraftingQualityAttribute,
-                    CurrentRecipeAttribute
+                    CurrentRecipeAttribute,
+                    LastUpdateAttribute
                 })
                 .ToArray();
         }
@@ -654,6 +655,7 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
             SetCurrentRecipe(stack, recipe);
             SetCraftingQuality(stack, 0);
             SetCraftingTime(stack, Now(api));
+            stack.Attributes.RemoveAttribute(LastUpdateAttribute);
         }
 
         return recipe;
@@ -905,6 +907,10 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
             return;
         }
 
+        // Only a held container that gained coffee took it from the pot.
+        if (GetContainedCoffeeAmount(activeNow) <= GetContainedCoffeeAmount(activeBeforeClone))
+            return;
+
         bool changed = TrySetContainedCoffeeTemperature(world, activeNow, sourceCoffeeTemperature);
         DebugLog(world, $"Coffeepot sync active slot: sourceTemp={sourceCoffeeTemperature:0.0} applied={changed}");
 
@@ -912,6 +918,15 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
             return;
 
         activeSlot.MarkDirty();
+    }
+
+    private static int GetContainedCoffeeAmount(ItemStack containerStack)
+    {
+        if (containerStack?.Collectible is not BlockLiquidContainerBase liquidContainer)
+            return 0;
+
+        ItemStack content = liquidContainer.GetContent(containerStack);
+        return IsCoffeePortion(content) ? content.StackSize : 0;
     }
 
     private static float GetCoffeeTemperatureFromStack(IWorldAccessor world, ItemStack stack)
