@@ -54,6 +54,7 @@ internal sealed class Networking {
         // Players joining later get the config here; those already online get it from
         // SendConfigToAll below.
         api.Event.PlayerNowPlaying += OnPlayerNowPlaying;
+        api.Event.PlayerDisconnect += OnPlayerDisconnect;
 
         SendConfigToAll();
     }
@@ -90,7 +91,7 @@ internal sealed class Networking {
                 if (cur + delta < 0.05f) {
                     delta = 0.05f - cur;
                 }
-                stats.Set(SpeedStatKey, SpeedSource, delta, true);
+                stats.Set(SpeedStatKey, SpeedSource, delta, false);
             }
         }
 
@@ -144,6 +145,13 @@ internal sealed class Networking {
 
     private void OnPlayerNowPlaying(IServerPlayer player) {
         SendConfigTo(player);
+    }
+
+    private static void OnPlayerDisconnect(IServerPlayer player) {
+        EntityPlayer? entity = player?.Entity;
+        if (entity == null) return;
+        PlayerDims.Deactivate(entity, PlayerDims.SourceCrawl);
+        PlayerDims.Deactivate(entity, PlayerDims.SourceDive);
     }
 
     private static void SendConfigTo(IServerPlayer? player) {
