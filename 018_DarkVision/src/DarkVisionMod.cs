@@ -452,7 +452,7 @@ namespace DarkVision
                     // MaxExposureAtAdaptation 0.5 and adaptation 0.25, the target is 0.5, and
                     // anything at or above 0.5 clamps to 1. A zero MaxExposureAtAdaptation with a
                     // positive adaptation divides to infinity and clamps to 1.
-                    float targetLag = Math.Clamp(targetAdaptation / maxExposureAtAdaptation, 0f, 1f);
+                    float targetLag = targetAdaptation == 0f ? 0f : Math.Clamp(targetAdaptation / maxExposureAtAdaptation, 0f, 1f);
                     if (targetLag > Lag)
                     {
                         // Attack: calculate how far we COULD move this frame
