@@ -209,7 +209,7 @@ private MeshData CreateFullscreenTriangle()
 
         // ── Multi-pass ping-pong star pass ─────────────────────────────────────
         // The chain is seeded from the captured glow texture in DarkVisionMod.
-        if (streaksBlurShader != null && streaksFbos[0] != null && streaksCompositeFbo != null && streaksSeedFbo != null
+        if (streaksBlurShader != null && streaksShader != null && streaksFbos[0] != null && streaksCompositeFbo != null && streaksSeedFbo != null
             && DarkVisionMod.CapturedGlowTexId > 0)
         {
             FrameBufferRef origFb = capi.Render.CurrentFrameBuffer;
