@@ -89,6 +89,11 @@ public class EyeAdaptationSystem
                 {
                     // Set only from the raycast; ambient-only darkness keeps multiplier 1.
                     unadaptationMultiplier = CalculateDistanceMultiplier(lightRaycastDistance);
+                    if (rawLightLevel >= config.MinUnadaptationBrightnessLevel)
+                    {
+                        // Bright surroundings keep at least the normal de-adaptation rate.
+                        unadaptationMultiplier = System.Math.Max(unadaptationMultiplier, 1.0f);
+                    }
                 }
             }
         }
@@ -298,6 +303,10 @@ public class EyeAdaptationSystem
                         targetValue
                     );
                 }
+                else
+                {
+                    currentAdaptation = targetValue;
+                }
             }
         }
         else
@@ -370,7 +379,7 @@ public class EyeAdaptationSystem
         if (!hasLightSourcePenalty)
         {
             // A raycast source beyond RaycastMaxDistance yields 0 here, which halts de-adaptation
-            // completely for that frame.
+            // for that frame, unless the player's own spot is bright.
             deAdaptRate *= unadaptationMultiplier;
         }
 
