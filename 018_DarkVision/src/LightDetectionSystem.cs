@@ -102,7 +102,7 @@ namespace DarkVision
             {
                 BlockPos pos = player.Pos.AsBlockPos;
                 
-                int blockLight = capi.World.BlockAccessor.GetLightLevel(pos, EnumLightLevelType.MaxLight);
+                int blockLight = capi.World.BlockAccessor.GetLightLevel(pos, EnumLightLevelType.OnlyBlockLight);
                 int rawSunLight = capi.World.BlockAccessor.GetLightLevel(pos, EnumLightLevelType.OnlySunLight);
                 // Compensation is subtracted before taking the max, so it can go negative; for
                 // example with raw 3 and compensation 5 it gives -2, and block light then wins.
@@ -231,7 +231,7 @@ namespace DarkVision
                 if (!blockIsActuallyAir && !blockIsIgnored)
                 {
                     // 碰撞：取相邻空气方块光
-                    tempAirPos.Set(x - stepX, y - stepY, z - stepZ);
+                    tempAirPos.Set(x - (lastAxis == 0 ? stepX : 0), y - (lastAxis == 1 ? stepY : 0), z - (lastAxis == 2 ? stepZ : 0));
                     
                     // Distance is reported at the previous boundary crossing. When the very first
                     // cell is solid, lastAxis is -1 and the distance is 0.
@@ -243,7 +243,7 @@ namespace DarkVision
                         _ => currentT
                     };
                     
-                    int blockLight = capi.World.BlockAccessor.GetLightLevel(tempAirPos, EnumLightLevelType.MaxLight);
+                    int blockLight = capi.World.BlockAccessor.GetLightLevel(tempAirPos, EnumLightLevelType.OnlyBlockLight);
                     int airSunRaw = capi.World.BlockAccessor.GetLightLevel(tempAirPos, EnumLightLevelType.OnlySunLight);
                     int airSunLight = airSunRaw - (int)config.SunLightCompensation;
                     int airFinal = Math.Max(blockLight, airSunLight);
@@ -268,7 +268,7 @@ namespace DarkVision
                 }
 
                 // 继续：更新最亮光
-                int currentBlockLight = capi.World.BlockAccessor.GetLightLevel(tempPos, EnumLightLevelType.MaxLight);
+                int currentBlockLight = capi.World.BlockAccessor.GetLightLevel(tempPos, EnumLightLevelType.OnlyBlockLight);
                 int currentSunRaw = capi.World.BlockAccessor.GetLightLevel(tempPos, EnumLightLevelType.OnlySunLight);
                 int currentSunLight = currentSunRaw - (int)config.SunLightCompensation;
                 int currentFinal = Math.Max(currentBlockLight, currentSunLight);
