@@ -174,7 +174,7 @@ internal class ShaderPatchManager
             if (!shader.Code.Contains(entry.Contains)) continue;
 
             string watermark = WATERMARK_PREFIX + entry.WatermarkKey;
-            if (shader.Code.Contains(watermark)) continue;
+            if (shader.Code.Contains("\n" + watermark + "\n")) continue;
             
             shader.Code += "\n" + watermark + "\n";
 
