@@ -309,8 +309,8 @@ public class DodgeMasterMod : ModSystem
         dodgeDir.Set(0, 0, 0);
 
         double walkValue = plr.Stats.GetBlended("walkspeed");
-        // A walkspeed stat of zero or below would cancel the dodge, so it is treated as 100.
-        if (walkValue <= 0) walkValue = 100;                                   // защита при «замороженном» игроке
+        // A walkspeed stat of zero or below would cancel the dodge, so it is treated as 1.
+        if (walkValue <= 0) walkValue = 1;                                     // защита при «замороженном» игроке
 
         // The stat is divided by 100; with the defaults and walkspeed 1.0 this gives 100.5 * 0.01
         // = 1.005.
