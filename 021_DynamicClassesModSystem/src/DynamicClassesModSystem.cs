@@ -57,6 +57,8 @@ namespace DynamicClassesModSystem
 
         private static HashSet<string> serverAllowChangeSkinOnce = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
+        private static HashSet<string> serverPendingTraitChange = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         // Kemono pending guard
         private static volatile bool kemonoOpenPending = false;
 
@@ -2346,6 +2348,7 @@ namespace DynamicClassesModSystem
                                         "");
                                 }
 
+                                serverPendingTraitChange.Add(caller.PlayerUID);
                                 serverCh.SendPacket(new OpenTraitsDialogPacket { TraitsOnly = true }, new[] { caller });
                                 Log(api, "Command changetraits: opening dialog for " + caller.PlayerName);
                                 return TextCommandResult.Success("Opening trait menu...");
@@ -2510,6 +2513,12 @@ namespace DynamicClassesModSystem
             {
                 fromPlayer.BroadcastPlayerData();
                 Log(api, "OnServerTraitsSelected: SkinOnly packet — skipped traits/class/gear, exit");
+                return;
+            }
+
+            if (entity.WatchedAttributes.HasAttribute("extraTraits") && !serverPendingTraitChange.Remove(fromPlayer.PlayerUID))
+            {
+                Log(api, "OnServerTraitsSelected: traits already chosen and no allowance for " + fromPlayer.PlayerName + ", abort");
                 return;
             }
 
