@@ -511,7 +511,7 @@ namespace DynamicClassesModSystem
 
             // Until the trait catalog arrives, the traits tab shows only a placeholder and returns
             // early. OnGuiOpened asks the server for the catalog when it is empty.
-            if (curTab == 1 && availPos.Count == 0 && availNeg.Count == 0)
+            if (curTab == 1 && availPos.Count == 0 && availNeg.Count == 0 && chosenTraits.Count == 0)
             {
                 var bgb0 = ElementBounds.FixedSize(TraitUI.S(TraitUI.BaseBackgroundWidth), dlgHeight)
                                         .WithFixedPadding(GuiStyle.ElementToDialogPadding);
@@ -614,7 +614,7 @@ namespace DynamicClassesModSystem
                             int curItemSelectedIndex = 0;
                             composer
                                 .AddRichtext(Lang.Get("skinpart-" + partcode), CairoFont.WhiteSmallText(), pressBounds = pressBounds.BelowCopy(0, TraitUI.S(10)).WithFixedSize(TraitUI.S(210), TraitUI.S(22)))
-                                .AddColorListPicker(nextVariantColors, index => onToggleSkinPart(partcode, index), pressBounds = pressBounds.BelowCopy().WithFixedSize(pickerScale, pickerScale), 180, "picker-" + partcode);
+                                .AddColorListPicker(nextVariantColors, index => onToggleSkinPart(partcode, variants[index].Code), pressBounds = pressBounds.BelowCopy().WithFixedSize(pickerScale, pickerScale), 180, "picker-" + partcode);
 
                             var selvar = applied.ContainsKey(partcode) ? applied[partcode] : null;
                             for (int i = 0; i < variants.Length; i++)
@@ -1036,6 +1036,7 @@ namespace DynamicClassesModSystem
             // selection.
             selChosen = GameMath.Clamp(index, -1, chosenTraits.Count - 1);
             selAvailPos = -1; selAvailNeg = -1;
+            selectedAvailPosCode = null; selectedAvailNegCode = null;
             UpdateSelectedDescription();
             ComposeGuis();
         }
@@ -1109,9 +1110,10 @@ namespace DynamicClassesModSystem
             var entry = chosenTraits[selChosen];
             chosenTraits.RemoveAt(selChosen);
 
-            // Zero-point entries always return to the negative list, even those first placed in
-            // the positive list because TypeOrd > 0.
-            if (entry.Points < 0) availPos.Add(entry);
+            // Entries return to the list InitTraitsFromConfig placed them in, using TypeOrd from
+            // the catalog.
+            var traits = DynamicClassesModSystem.ReadTraitsClient(capi);
+            if (entry.Points < 0 || (traits.TryGetValue(entry.Code, out var info) && info != null && info.TypeOrd > 0)) availPos.Add(entry);
             else availNeg.Add(entry);
 
             selChosen = -1;
@@ -1355,6 +1357,9 @@ namespace DynamicClassesModSystem
                 float pad = (float)GuiElement.scaled(TraitUI.IconTextPad);
                 float iconSize = (float)GuiElement.scaled(TraitUI.IconSize);
                 float tx = (float)(x + pad);
+
+                if (Selected)
+                    capi.Render.RenderRectangle((float)x, (float)y, 50f, (float)cellWidth, (float)cellHeight, ColorUtil.ToRgba(60, 255, 255, 255));
 
                 var tex = GuiDialogDynamicTraitsCreate.GetTraitIcon(capi, Code);
                 // Icon, title, star and points are all moved up by 7 pixels from the centre of the
@@ -1700,10 +1705,11 @@ namespace DynamicClassesModSystem
             string flavor = "";
             if (entry != null)
             {
-                bool groupBlocked = WouldViolateGroupRules(entry.Code);
+                bool isChosen = chosenTraits.Contains(entry);
+                bool groupBlocked = !isChosen && WouldViolateGroupRules(entry.Code);
                 bool incompatBlocked = TraitConflictsWithChosen(entry.Code);
-                int effective = EffectivePointsForAdding(entry);
-                bool notEnoughPts = (remainingPoints + effective) < 0;
+                int effective = EffectivePointsForAdding(entry, chosenTraits.IndexOf(entry));
+                bool notEnoughPts = !isChosen && (remainingPoints + effective) < 0;
                 flavor = entry.Title + ": " + entry.Description;
                 if (effective != entry.Points) flavor += $"  (effective {(effective >= 0 ? "+" : "")}{effective})";
                 if (groupBlocked) flavor += "  (group limit)";
@@ -1892,7 +1898,7 @@ namespace DynamicClassesModSystem
         /// appended now. The Add check, the disabled state and the "(effective …)" hint all rely on
         /// the two agreeing.
         /// </summary>
-        private int EffectivePointsForAdding(TraitEntry t)
+        private int EffectivePointsForAdding(TraitEntry t, int before = -1)
         {
             string groupTitle = null;
             if (!string.IsNullOrEmpty(t.Code)) traitToGroup.TryGetValue(t.Code, out groupTitle);
@@ -1900,7 +1906,8 @@ namespace DynamicClassesModSystem
             int countGroup = 0;
             if (!string.IsNullOrWhiteSpace(groupTitle))
             {
-                for (int i = 0; i < chosenTraits.Count; i++)
+                // A chosen trait counts only the traits chosen before it, as RecalculateRemainingPoints does.
+                for (int i = 0; i < (before < 0 ? chosenTraits.Count : before); i++)
                 {
                     if (traitToGroup.TryGetValue(chosenTraits[i].Code, out var ct) && string.Equals(ct, groupTitle, StringComparison.OrdinalIgnoreCase))
                         countGroup++;
@@ -2431,9 +2438,10 @@ namespace DynamicClassesModSystem
         /// </summary>
         private void ApplyLoadout(TraitLoadout entry)
         {
+            var traits = DynamicClassesModSystem.ReadTraitsClient(capi);
             foreach (var t in chosenTraits.ToList())
             {
-                if (t.Points < 0) availPos.Add(t);
+                if (t.Points < 0 || (traits.TryGetValue(t.Code, out var info) && info != null && info.TypeOrd > 0)) availPos.Add(t);
                 else availNeg.Add(t);
             }
             chosenTraits.Clear();
