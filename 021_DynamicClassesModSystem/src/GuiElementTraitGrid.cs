@@ -40,6 +40,9 @@ namespace DynamicClassesModSystem
             {
                 base.ComposeElements(ctx, surface);
 
+                foreach (var old in titleTextures) old?.Dispose();
+                titleTextures.Clear();
+
                 var textFont = CairoFont.WhiteSmallText().Clone().WithFontSize(12f);
 
                 foreach (var it in items)
