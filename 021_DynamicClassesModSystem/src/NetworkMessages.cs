@@ -12,7 +12,7 @@ namespace DynamicClassesModSystem
         /// ProtoMember numbers identify fields on the wire. Client and server must agree on them,
         /// so existing numbers must not be reused or renumbered.
         /// </summary>
-        [ProtoMember(1)] public bool TraitsOnly = true;
+        [ProtoMember(1, IsRequired = true)] public bool TraitsOnly = true;
         [ProtoMember(2)] public bool SkinOnly;
     }
 
