@@ -225,7 +225,7 @@ namespace ElkMaterializer
                         if (task["code"].AsString() != "cometoowner") continue;
                         // Writes into the behavior JSON token itself, so the change takes effect
                         // only if this runs before entities build their AI tasks from it.
-                        task.Token?[("teleportMaxRange")] = JToken.FromObject(teleportMaxRange);
+                        if (task.Token != null) task.Token[("teleportMaxRange")] = JToken.FromObject(teleportMaxRange);
                         patched++;
                     }
                 }
