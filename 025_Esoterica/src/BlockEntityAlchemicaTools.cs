@@ -136,7 +136,8 @@ namespace Esoterica
 
             // Check if output slot can accept it
             if (output != null &&
-                output.StackSize >= output.Collectible.MaxStackSize)
+                (!new AssetLocation("esoterica", $"subsaesoterica-{resultType}").Equals(output.Collectible.Code) ||
+                 output.StackSize >= Math.Min(outputSlot.MaxSlotStackSize, output.Collectible.MaxStackSize)))
             {
                 return false;
             }
@@ -454,12 +455,14 @@ namespace Esoterica
 
         public override void OnBlockRemoved()
         {
+            clientDialog?.TryClose();
             base.OnBlockRemoved();
             
         }
 
         public override void OnBlockUnloaded()
         {
+            clientDialog?.TryClose();
             base.OnBlockUnloaded();
             
         }
