@@ -111,7 +111,7 @@ public class BlockEntityEasel : BlockEntityOpenableContainer
         if (output != null)
         {
             // Output slot is full - don't paint!
-            if (output.StackSize >= output.Collectible.MaxStackSize)
+            if (output.StackSize >= Math.Min(output.Collectible.MaxStackSize, inventory[SLOT_OUTPUT].MaxSlotStackSize))
             {
                 return false;
             }
@@ -717,11 +717,13 @@ private string GetLoreType(ItemStack stack)
 
     public override void OnBlockRemoved()
     {
+        clientDialog?.TryClose();
         base.OnBlockRemoved();
     }
 
     public override void OnBlockUnloaded()
     {
+        clientDialog?.TryClose();
         base.OnBlockUnloaded();
     }
 }
