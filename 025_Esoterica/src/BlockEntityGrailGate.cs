@@ -199,8 +199,8 @@ namespace Esoterica
                             ItemStack existingStack = slot.Itemstack;
                             var slotProps = BlockLiquidContainerBase.GetContainableProps(existingStack);
 
-                            // Accept containers explicitly (props) or any item whose code includes 'bowl' or 'bucket'
-                            if (slotProps == null && !existingStack.Collectible.Code.Path.Contains("bowl") && !existingStack.Collectible.Code.Path.Contains("bucket")) {
+                            // Accept any item whose code includes 'bowl' or 'bucket', but not liquid items that have props themselves
+                            if (slotProps != null || (!existingStack.Collectible.Code.Path.Contains("bowl") && !existingStack.Collectible.Code.Path.Contains("bucket"))) {
                                 Api.Logger.Debug($"Slot {i} item {existingStack.Collectible.Code} cannot hold liquid");
                                 continue;
                             }
@@ -220,7 +220,7 @@ namespace Esoterica
                             {
                                 // A read that throws is treated the same as no contents, so the
                                 // container counts as empty.
-                                contents = existingStack.Attributes.GetItemstack("contents");
+                                contents = (existingStack.Collectible as BlockLiquidContainerBase)?.GetContent(existingStack) ?? existingStack.Attributes.GetItemstack("contents");
                             }
                             catch
                             {
@@ -230,6 +230,8 @@ namespace Esoterica
                             // Get container capacity - default to bucket size
                             int containerCapacity = slotProps != null ? (int)(slotProps.ItemsPerLitre * 10) :
                                                    (existingStack.Collectible.Code.Path.Contains("bucket") ? itemsPerLitre * 10 : itemsPerLitre * 10);
+
+                            if (existingStack.StackSize > 1) continue;
                             
                             // An empty container gets exactly one litre, written as a serialized
                             // stack under "contents".
@@ -238,7 +240,8 @@ namespace Esoterica
                                 // Empty container - add red honey using proper liquid attributes
                                 ItemStack redHoneyStack = new ItemStack(redHoney, itemsPerLitre);
                                 redHoneyStack.ResolveBlockOrItem(Api.World);
-                                existingStack.Attributes.SetItemstack("contents", redHoneyStack);
+                                if (existingStack.Collectible is BlockLiquidContainerBase emptyHolder) emptyHolder.SetContent(existingStack, redHoneyStack);
+                                else existingStack.Attributes.SetItemstack("contents", redHoneyStack);
                                 
                                 // The slot, the block entity and the block are all marked dirty so
                                 // the change is saved and reaches clients.
@@ -259,7 +262,8 @@ namespace Esoterica
                                 {
                                     int addAmount = Math.Min(itemsPerLitre, space);
                                     contents.StackSize += addAmount;
-                                    existingStack.Attributes.SetItemstack("contents", contents);
+                                    if (existingStack.Collectible is BlockLiquidContainerBase fillHolder) fillHolder.SetContent(existingStack, contents);
+                                    else existingStack.Attributes.SetItemstack("contents", contents);
                                     
                                     slot.MarkDirty();
                                     blockEntity.MarkDirty(true);
@@ -298,8 +302,8 @@ namespace Esoterica
                             ItemStack existingStack = ei.Itemstack;
                             var slotProps = BlockLiquidContainerBase.GetContainableProps(existingStack);
                             // Dropped items use the same acceptance rule as inventory slots:
-                            // liquid props, or "bowl" or "bucket" in the code path.
-                            if (slotProps == null && !existingStack.Collectible.Code.Path.Contains("bowl") && !existingStack.Collectible.Code.Path.Contains("bucket")) {
+                            // "bowl" or "bucket" in the code path, but no liquid props.
+                            if (slotProps != null || (!existingStack.Collectible.Code.Path.Contains("bowl") && !existingStack.Collectible.Code.Path.Contains("bucket"))) {
                                 continue;
                             }
 
@@ -313,18 +317,21 @@ namespace Esoterica
                             ItemStack contents = null;
                             try
                             {
-                                contents = existingStack.Attributes.GetItemstack("contents");
+                                contents = (existingStack.Collectible as BlockLiquidContainerBase)?.GetContent(existingStack) ?? existingStack.Attributes.GetItemstack("contents");
                             }
                             catch { }
 
                             int containerCapacity = slotProps != null ? (int)(slotProps.ItemsPerLitre * 10) :
                                                    (existingStack.Collectible.Code.Path.Contains("bucket") ? itemsPerLitre * 10 : itemsPerLitre * 10);
 
+                            if (existingStack.StackSize > 1) continue;
+
                             if (contents == null)
                             {
                                 ItemStack redHoneyStack = new ItemStack(redHoney, itemsPerLitre);
                                 redHoneyStack.ResolveBlockOrItem(Api.World);
-                                existingStack.Attributes.SetItemstack("contents", redHoneyStack);
+                                if (existingStack.Collectible is BlockLiquidContainerBase emptyHolder) emptyHolder.SetContent(existingStack, redHoneyStack);
+                                else existingStack.Attributes.SetItemstack("contents", redHoneyStack);
                                 // Mark entity watched attributes dirty so client updates
                                 ei.WatchedAttributes.MarkPathDirty("itemstack");
                                 Api.Logger.Debug($"Added {itemsPerLitre} red honey to dropped container");
@@ -339,7 +346,8 @@ namespace Esoterica
                                 {
                                     int addAmount = Math.Min(itemsPerLitre, space);
                                     contents.StackSize += addAmount;
-                                    existingStack.Attributes.SetItemstack("contents", contents);
+                                    if (existingStack.Collectible is BlockLiquidContainerBase fillHolder) fillHolder.SetContent(existingStack, contents);
+                                    else existingStack.Attributes.SetItemstack("contents", contents);
                                     ei.WatchedAttributes.MarkPathDirty("itemstack");
                                     Api.Logger.Debug($"Added {addAmount} to dropped container, new total: {contents.StackSize}");
                                     return;
