@@ -125,10 +125,10 @@ public class BlockEntityMansusPortal : BlockEntity
                 var block = world.BlockAccessor.GetBlock(framePos);
                 if (block?.Code?.Path?.Contains("blockoesoterica-knock") == true)
                 {
+                    world.SpawnCubeParticles(framePos, framePos.ToVec3d().Add(0.5, 0.5, 0.5), 1.0f, 32);
+
                     world.BlockAccessor.SetBlock(0, framePos);
                     world.BlockAccessor.MarkBlockDirty(framePos);
-
-                    world.SpawnCubeParticles(framePos, framePos.ToVec3d().Add(0.5, 0.5, 0.5), 1.0f, 32);
                 }
             }
         }
