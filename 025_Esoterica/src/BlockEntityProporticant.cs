@@ -527,10 +527,18 @@ public class BlockEntityProporticant : BlockEntityOpenableContainer
     public override void OnBlockRemoved()
     {
         base.OnBlockRemoved();
+        var dlg = clientDialog;
+        clientDialog = null;
+        dlg?.TryClose();
+        dlg?.Dispose();
     }
 
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        var dlg = clientDialog;
+        clientDialog = null;
+        dlg?.TryClose();
+        dlg?.Dispose();
     }
 }
