@@ -114,7 +114,7 @@ namespace Esoterica
             }
 
             // Output slot must have space
-            if (slot2Stack != null && slot2Stack.StackSize >= slot2Stack.Collectible.MaxStackSize)
+            if (slot2Stack != null && slot2Stack.StackSize >= Math.Min(slot2Stack.Collectible.MaxStackSize, inventory[2].MaxSlotStackSize))
             {
                 return false;
             }
@@ -130,6 +130,7 @@ namespace Esoterica
             
             string candleColor = GetCandleColor(blockAbove);
             ItemStack lootItem = null;
+            bool candleUsed = false;
 
             // If candle is present, use it to determine loot
             if (candleColor != null && CandleToLoreMap.ContainsKey(candleColor))
@@ -139,9 +140,10 @@ namespace Esoterica
                     
                 if (lootItem != null)
                 {
-                    // The candle is spent only after the matching lore item was found, so an
-                    // unregistered lore type leaves the candle and falls back to a random book.
-                    ConsumeCandle(abovePos, blockAbove);
+                    // The candle is spent only after the matching lore item was found and the output
+                    // slot took it, so an unregistered lore type leaves the candle and falls back to
+                    // a random book.
+                    candleUsed = true;
                     Api.Logger.Debug($"Reconciliarch: Used {candleColor} candle to create {loreType} lore");
                 }
             }
@@ -177,6 +179,11 @@ namespace Esoterica
             // never destroys them.
             inventory[0].TakeOut(1);
             inventory[1].TakeOut(1);
+
+            if (candleUsed)
+            {
+                ConsumeCandle(abovePos, blockAbove);
+            }
 
             inventory[0].MarkDirty();
             inventory[1].MarkDirty();
@@ -557,11 +564,13 @@ namespace Esoterica
 
         public override void OnBlockRemoved()
         {
+            clientDialog?.TryClose();
             base.OnBlockRemoved();
         }
 
         public override void OnBlockUnloaded()
         {
+            clientDialog?.TryClose();
             base.OnBlockUnloaded();
         }
     }
