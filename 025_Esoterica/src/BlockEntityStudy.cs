@@ -36,7 +36,7 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
     public BlockEntityStudy()
     {
         // Three slots: 0 is lore, 1 is ink, 2 is output. Study accepts the two inputs in either
-        // order, but only slot 1 is consumed.
+        // order, but only the ink is consumed.
         inventory = new InventoryGeneric(3, null, null);
         inventory.SlotModified += OnSlotModified;
 
@@ -94,15 +94,15 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
     {
         var loreStack = inventory[0]?.Itemstack;
         var inkStack = inventory[1]?.Itemstack;
-        // Room is measured against the current item's own max stack, not against the max of 1 set
-        // on the slot.
+        // Room is measured against the smaller of the current item's own max stack and the max of
+        // 1 set on the slot.
         var outputStack = inventory[2]?.Itemstack;
 
         // Check if both input slots have items
         if (loreStack == null || inkStack == null) return false;
 
         // Check if output slot is full (respecting max stack size)
-        if (outputStack != null && outputStack.StackSize >= outputStack.Collectible.MaxStackSize) return false;
+        if (outputStack != null && outputStack.StackSize >= Math.Min(outputStack.Collectible.MaxStackSize, inventory[2].MaxSlotStackSize)) return false;
 
         // Check for a history lore book
         bool hasLore = IsHistoryLore(loreStack) || IsHistoryLore(inkStack);
@@ -166,12 +166,11 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
         }
 
         // Don't consume history lore, only ink
-        inventory[1].TakeOut(1);
+        (actualInkStack == loreStack ? inventory[0] : inventory[1]).TakeOut(1);
 
         // Mark dirty
         inventory[0].MarkDirty();
-        // TakeOut always draws from slot 1. When the ink was placed in slot 0, slot 1 holds the
-        // history book, and that is what gets reduced.
+        // TakeOut draws from whichever input slot holds the ink, so the history book is kept.
         inventory[1].MarkDirty();
         inventory[2].MarkDirty();
 
@@ -425,11 +424,13 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
 
     public override void OnBlockRemoved()
     {
+        clientDialog?.TryClose();
         base.OnBlockRemoved();
     }
 
     public override void OnBlockUnloaded()
     {
+        clientDialog?.TryClose();
         base.OnBlockUnloaded();
     }
 }
