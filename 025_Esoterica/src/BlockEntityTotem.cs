@@ -282,13 +282,20 @@ public class BlockEntityTotem : BlockEntityOpenableContainer
         }
         else if (inventory[slotId].Itemstack.Equals(Api.World, stack, GlobalConstants.IgnoredStackAttributes))
         {
-            // This can exceed the max stack size: CanProcess only checks that the slot is not
-            // already full, not that the whole batch fits.
-            inventory[slotId].Itemstack.StackSize += stack.StackSize;
+            // CanProcess only checks that the slot is not already full, not that the whole batch
+            // fits, so whatever exceeds the max stack size is dropped beside the totem.
+            int moved = Math.Min(stack.Collectible.MaxStackSize - inventory[slotId].Itemstack.StackSize, stack.StackSize);
+            inventory[slotId].Itemstack.StackSize += moved;
+            stack.StackSize -= moved;
+            if (stack.StackSize > 0)
+            {
+                Api.World.SpawnItemEntity(stack, Pos.ToVec3d().Add(0.5, 1.1, 0.5));
+            }
         }
         else
         {
-            // Can't stack, discard (shouldn't happen due to CanProcess check)
+            // Can't stack, drop it beside the totem
+            Api.World.SpawnItemEntity(stack, Pos.ToVec3d().Add(0.5, 1.1, 0.5));
             return;
         }
 
@@ -557,10 +564,20 @@ public class BlockEntityTotem : BlockEntityOpenableContainer
     public override void OnBlockRemoved()
     {
         base.OnBlockRemoved();
+        CloseClientDialog();
     }
 
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        CloseClientDialog();
+    }
+
+    private void CloseClientDialog()
+    {
+        var dialog = clientDialog;
+        clientDialog = null;
+        dialog?.TryClose();
+        dialog?.Dispose();
     }
 }
