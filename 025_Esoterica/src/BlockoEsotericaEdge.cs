@@ -37,7 +37,7 @@ namespace Esoterica
             
             // A missing key reads as 0, so the first contact always passes once world time exceeds
             // 3000 ms.
-            if (currentTime - lastDamageTime < 3000) // 3 second cooldown (3000 ms)
+            if (currentTime >= lastDamageTime && currentTime - lastDamageTime < 3000) // 3 second cooldown (3000 ms)
             {
                 return;
             }
