@@ -41,7 +41,7 @@ namespace Esoterica
             
             // Example: the last repair at 12000 ms and now at 15000 ms gives 3000, which is under
             // 5000, so nothing happens until 17000 ms.
-            if (currentTime - lastForge < 5000)
+            if (lastForge <= currentTime && currentTime - lastForge < 5000)
             {
                 return;
             }
