@@ -42,7 +42,7 @@ namespace Esoterica
             
             // Example: the last heal at 10000 ms and now at 12500 ms gives 2500, which is under
             // 3000, so the call is skipped.
-            if (currentTime - lastHeal < 3000) // 3 second cooldown per block position
+            if (currentTime >= lastHeal && currentTime - lastHeal < 3000) // 3 second cooldown per block position
             {
                 return;
             }
