@@ -43,7 +43,7 @@ namespace Esoterica
 
             // A 5000 ms cooldown equals the boost length, so a new boost never starts while one is
             // still active.
-            if (now - lastTrigger < 5000)
+            if (now >= lastTrigger && now - lastTrigger < 5000)
             {
                 world.Logger.Debug($"Moth block on cooldown. Time since last: {now - lastTrigger}ms");
                 return;
@@ -66,9 +66,9 @@ namespace Esoterica
 
                 world.RegisterCallback(_ =>
                 {
-                    // If the player is dead when the timer fires, the modifier is not removed
-                    // here.
-                    if (player != null && player.Alive)
+                    // The modifier is removed whether or not the player is alive when the timer
+                    // fires.
+                    if (player != null)
                     {
                         player.Stats.Remove("walkspeed", "mothspeed");
                         world.Logger.Debug("Moth speed effect expired");
