@@ -41,7 +41,7 @@ namespace Esoterica
 
             // A 3000 ms cooldown matches the slow length, so the slow is only applied again after
             // the last one has timed out.
-            if (now - lastTrigger < 3000)
+            if (now >= lastTrigger && now - lastTrigger < 3000)
             {
                 return;
             }
@@ -59,9 +59,8 @@ namespace Esoterica
 
                 world.RegisterCallback(_ =>
                 {
-                    // If the player is dead when the timer fires, the modifier is not removed
-                    // here.
-                    if (player != null && player.Alive)
+                    // The modifier is removed even if the player is dead when the timer fires.
+                    if (player != null)
                     {
                         player.Stats.Remove("walkspeed", "winterfrost");
                         world.Logger.Debug("Winter frost effect expired");
