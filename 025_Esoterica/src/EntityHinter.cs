@@ -118,8 +118,9 @@ namespace Esoterica
             {
                 if (!isBeingGazedAt)
                 {
-                    // First check with this entity selected starts the gaze timer.
-                    gazeStartTime = World.ElapsedMilliseconds;
+                    // First check with this entity selected starts the gaze timer, unless a
+                    // cooldown is still pending.
+                    gazeStartTime = Math.Max(gazeStartTime, World.ElapsedMilliseconds);
                     isBeingGazedAt = true;
                 }
                 else if (World.ElapsedMilliseconds - gazeStartTime > 500)
@@ -148,7 +149,8 @@ namespace Esoterica
             }
             else
             {
-                // Looking away resets the gaze, so the next selection starts a fresh 500 ms count.
+                // Looking away resets the gaze, so the next selection starts a fresh 500 ms count
+                // once any pending cooldown has passed.
                 isBeingGazedAt = false;
                 // The start is cleared only once it is more than 5000 ms in the past; while a
                 // cooldown is pending it stays set.
