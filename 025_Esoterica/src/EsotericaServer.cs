@@ -44,10 +44,16 @@ namespace Esoterica
             if (packet.PosX != 0 || packet.PosY != 0 || packet.PosZ != 0)
             {
                 BlockPos blockPos = new BlockPos(packet.PosX, packet.PosY, packet.PosZ);
-                sapi.World.BlockAccessor.SetBlock(0, blockPos);
-                sapi.World.BlockAccessor.MarkBlockDirty(blockPos);
-                
-                sapi.World.Logger.Debug($"Server: Consumed block at {blockPos}");
+                Vec3d eyePos = player.Entity.Pos.XYZ.Add(player.Entity.LocalEyePos);
+                Cuboidd blockBox = new Cuboidd(blockPos.X, blockPos.Y, blockPos.Z, blockPos.X + 1, blockPos.Y + 1, blockPos.Z + 1);
+                if (blockBox.ShortestDistanceFrom(eyePos) <= player.WorldData.PickingRange
+                    && sapi.World.Claims.TryAccess(player, blockPos, EnumBlockAccessFlags.BuildOrBreak))
+                {
+                    sapi.World.BlockAccessor.SetBlock(0, blockPos);
+                    sapi.World.BlockAccessor.MarkBlockDirty(blockPos);
+                    
+                    sapi.World.Logger.Debug($"Server: Consumed block at {blockPos}");
+                }
             }
             
             // Handle gear consumption for Araneon interactions
