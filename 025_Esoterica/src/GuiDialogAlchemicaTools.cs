@@ -35,6 +35,7 @@ namespace Esoterica
                 {
                     ctrl.Bounds.fixedWidth = 100 * progress;
                     ctrl.Bounds.CalcWorldBounds();
+                    (ctrl as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
@@ -98,7 +99,7 @@ namespace Esoterica
                             ColorUtil.ColorB(color) / 255.0,
                             ColorUtil.ColorA(color) / 255.0
                         );
-                        ctx.Rectangle(bounds.absX, bounds.absY, width, bounds.fixedHeight);
+                        ctx.Rectangle(0, 0, width, bounds.fixedHeight);
                         ctx.Fill();
                         ctx.Restore();
                         }, "progressfill")
