@@ -36,6 +36,7 @@ namespace Esoterica
                 {
                     ctrl.Bounds.fixedWidth = 120 * progress;
                     ctrl.Bounds.CalcWorldBounds();
+                    (ctrl as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
@@ -109,7 +110,7 @@ namespace Esoterica
                             ColorUtil.ColorB(color) / 255.0,
                             ColorUtil.ColorA(color) / 255.0
                         );
-                        ctx.Rectangle(bounds.absX, bounds.absY, width, bounds.fixedHeight);
+                        ctx.Rectangle(0, 0, width, bounds.fixedHeight);
                         ctx.Fill();
                         ctx.Restore();
                         }, "progressfill")
