@@ -25,6 +25,7 @@ namespace Esoterica
         // Movement prevention variables
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
         private System.Timers.Timer movementPreventionTimer;
+        private bool locationChosen;
         
         /// <summary>
         /// Null means no hotkey toggles this dialog, so only code can open it.
@@ -43,6 +44,7 @@ namespace Esoterica
         public override void OnGuiOpened()
         {
             base.OnGuiOpened();
+            locationChosen = false;
             SetupDialog();
             EnterSleepState();
             StartMovementPrevention();
@@ -184,6 +186,7 @@ namespace Esoterica
             storyDialog.TryOpen();
             // Closing runs OnGuiClosed, which stops the position timer, so the player can move
             // again while reading the story.
+            locationChosen = true;
             TryClose(); // Close the main Mansus dialog
         }
         
@@ -198,7 +201,10 @@ namespace Esoterica
             {
                 try
                 {
-                    capi.World.Player.Entity.AnimManager.StartAnimation("sleep");
+                    if (!capi.World.Player.Entity.AnimManager.StartAnimation("sleep"))
+                    {
+                        throw new Exception("sleep animation not found");
+                    }
                     capi.World.Logger.Debug("Started sleep animation");
                 }
                 catch (Exception)
@@ -235,7 +241,7 @@ namespace Esoterica
                 
                 // Create timer to constantly reset player position
                 movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(PreventPlayerMovement, "mansuspreventmovement");
                 movementPreventionTimer.Start();
             }
         }
@@ -305,6 +311,13 @@ namespace Esoterica
         {
             base.OnGuiClosed();
             StopMovementPrevention();
+            
+            // A chosen place hands the sleep pose to the story dialog, which ends it on close.
+            if (!locationChosen && capi.World.Player?.Entity?.AnimManager != null)
+            {
+                capi.World.Player.Entity.AnimManager.StopAnimation("sleep");
+                capi.World.Player.Entity.AnimManager.StopAnimation("sit");
+            }
             
 
             
