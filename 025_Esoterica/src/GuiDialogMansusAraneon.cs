@@ -25,6 +25,7 @@ namespace Esoterica
         // Movement prevention variables
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
         private System.Timers.Timer movementPreventionTimer;
+        private bool locationChosen;
         
         /// <summary>
         /// Null means no hotkey toggles this dialog, so only code can open it.
@@ -43,6 +44,7 @@ namespace Esoterica
         public override void OnGuiOpened()
         {
             base.OnGuiOpened();
+            locationChosen = false;
             SetupDialog();
             EnterSleepState();
             StartMovementPrevention();
@@ -158,6 +160,7 @@ namespace Esoterica
             storyDialog.TryOpen();
             // Closing triggers OnGuiClosed, which stops the position timer before the story dialog
             // is read.
+            locationChosen = true;
             TryClose(); // Close the main Mansus dialog
         }
         
@@ -172,7 +175,10 @@ namespace Esoterica
             {
                 try
                 {
-                    capi.World.Player.Entity.AnimManager.StartAnimation("sleep");
+                    if (!capi.World.Player.Entity.AnimManager.StartAnimation("sleep"))
+                    {
+                        throw new Exception("sleep animation not found");
+                    }
                     capi.World.Logger.Debug("Started sleep animation");
                 }
                 catch (Exception)
@@ -180,7 +186,10 @@ namespace Esoterica
                     // Fallback to sitting if sleep animation doesn't exist
                     try
                     {
-                        capi.World.Player.Entity.AnimManager.StartAnimation("sit");
+                        if (!capi.World.Player.Entity.AnimManager.StartAnimation("sit"))
+                        {
+                            throw new Exception("sit animation not found");
+                        }
                         capi.World.Logger.Debug("Started sit animation as fallback");
                     }
                     catch (Exception ex2)
@@ -207,9 +216,13 @@ namespace Esoterica
                 originalPlayerZ = player.Entity.Pos.Z;
                 
                 // Create timer to constantly reset player position
-                movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
-                movementPreventionTimer.Start();
+                var timer = new System.Timers.Timer(100); // Check every 100ms
+                movementPreventionTimer = timer;
+                timer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer == timer) PreventPlayerMovement();
+                }, "mansusaraneonmovement");
+                timer.Start();
             }
         }
         
@@ -272,6 +285,12 @@ namespace Esoterica
         {
             base.OnGuiClosed();
             StopMovementPrevention();
+            // A chosen place hands the sleep pose to the story dialog, which ends it on close.
+            if (!locationChosen)
+            {
+                capi.World.Player?.Entity?.AnimManager?.StopAnimation("sleep");
+                capi.World.Player?.Entity?.AnimManager?.StopAnimation("sit");
+            }
             
             // Clean up background image
             if (bgImage != null)
