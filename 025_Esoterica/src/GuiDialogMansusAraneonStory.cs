@@ -51,11 +51,14 @@ namespace Esoterica
                 // Create timer to continuously reset position
                 movementPreventionTimer = new Timer(100); // Check every 100ms
                 // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game's main
-                // thread, so this handler writes the player's position from off the main thread
+                // thread, so this handler queues the position reset onto the main thread
                 // every 100 ms.
                 movementPreventionTimer.Elapsed += (sender, e) =>
                 {
-                    PreventPlayerMovement();
+                    capi.Event.EnqueueMainThreadTask(() =>
+                    {
+                        if (movementPreventionTimer != null) PreventPlayerMovement();
+                    }, "araneonstorymovementlock");
                 };
                 movementPreventionTimer.Start();
             }
@@ -222,8 +225,8 @@ namespace Esoterica
                     return "You pass through the Spider Door and find " + itemName.Replace("volume-edgeblock", "a delicate volume on Sevrite") + " caught in the web, held in place by threads that vibrate faintly. You get a papercut removing it from the web.";
                 default:
                     // For a name such as "volume-foo", only the "volume-" prefix is replaced. This
-                    // gives "a delicate volumefoo", with no space before the rest of the name.
-                    return $"You pass through the Spider Door and find {itemName.Replace("volume-", "a delicate volume")} caught in the web, held in place by threads that vibrate faintly. It waits only for you.";
+                    // gives "a delicate volume foo".
+                    return $"You pass through the Spider Door and find {itemName.Replace("volume-", "a delicate volume ")} caught in the web, held in place by threads that vibrate faintly. It waits only for you.";
             }
         }
 
