@@ -17,6 +17,7 @@ namespace Esoterica
         private GuiElementImage bgImage;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
         private Timer movementPreventionTimer;
+        private bool locationChosen;
 
         /// <summary>
         /// Null means no hotkey toggles this dialog, so it only opens from code and only closes
@@ -39,6 +40,7 @@ namespace Esoterica
         public override void OnGuiOpened()
         {
             base.OnGuiOpened();
+            locationChosen = false;
             SetupDialog();
             EnterSleepState();
             StartMovementPrevention();
@@ -188,12 +190,13 @@ namespace Esoterica
             // The story dialog opens before this one closes. Closing runs OnGuiClosed, which stops
             // the movement pinning.
             new GuiDialogMansusHeartStory(capi, source, story).TryOpen();
+            locationChosen = true;
             TryClose();
         }
 
         /// <summary>
         /// StartAnimation is wrapped in try blocks so that an entity without the animation cannot
-        /// stop the dialog from opening. The sit pose is tried only if the sleep call throws.
+        /// stop the dialog from opening. The sit pose is tried if sleep throws or is not found.
         /// </summary>
         private void EnterSleepState()
         {
@@ -204,7 +207,10 @@ namespace Esoterica
                 try
                 {
                     // Try sleep first, fallback to sit if sleep doesn't exist
-                    player.Entity.AnimManager.StartAnimation("sleep");
+                    if (!player.Entity.AnimManager.StartAnimation("sleep"))
+                    {
+                        throw new Exception("sleep animation not found");
+                    }
                     capi.World.Logger.Debug("Started sleep animation");
                 }
                 catch (Exception)
@@ -238,7 +244,10 @@ namespace Esoterica
 
                 // Start timed movement prevention
                 movementPreventionTimer = new Timer(100); // Check every 0.1 seconds
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer != null) PreventPlayerMovement();
+                }, "mansusheartpin");
                 movementPreventionTimer.Start();
             }
         }
@@ -308,6 +317,14 @@ namespace Esoterica
             base.OnGuiClosed();
 
             StopMovementPrevention();
+
+            // A chosen place hands the sleep pose to the story dialog, which ends it on close.
+            var player = capi.World.Player;
+            if (!locationChosen && player?.Entity?.AnimManager != null)
+            {
+                player.Entity.AnimManager.StopAnimation("sleep");
+                player.Entity.AnimManager.StopAnimation("sit");
+            }
 
             // Dispose of the image element
             if (bgImage != null)
