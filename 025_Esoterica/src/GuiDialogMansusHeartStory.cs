@@ -57,9 +57,12 @@ namespace Esoterica
                 originalPlayerZ = capi.World.Player.Entity.Pos.Z;
 
                 // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game thread,
-                // so PreventPlayerMovement runs alongside the game's own position updates.
+                // so each tick hands PreventPlayerMovement to the game thread to run there.
                 movementPreventionTimer = new System.Timers.Timer(100); // 10 times per second
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer != null) PreventPlayerMovement();
+                }, "mansusheartstory-preventmovement");
                 movementPreventionTimer.Start();
             }
         }
