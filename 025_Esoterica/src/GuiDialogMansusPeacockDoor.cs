@@ -17,6 +17,7 @@ namespace Esoterica
         private GuiElementImage bgImage;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
         private System.Timers.Timer movementPreventionTimer;
+        private bool locationChosen;
 
         public override string ToggleKeyCombinationCode => null;
 
@@ -30,6 +31,7 @@ namespace Esoterica
             // Order matters: the sleep animation starts before the timer begins stopping walk, run
             // and move animations every 100 ms.
             base.OnGuiOpened();
+            locationChosen = false;
             SetupDialog();
             EnterSleepState();
             StartMovementPrevention();
@@ -131,11 +133,12 @@ namespace Esoterica
             
             // Closing here stops this dialog's timer, so the player is no longer pinned until the
             // story dialog starts its own timer from the current position.
+            locationChosen = true;
             TryClose();
         }
 
         /// <summary>
-        /// Falls back to "sit" only when starting "sleep" throws.
+        /// Falls back to "sit" when "sleep" throws or is not found.
         /// </summary>
         private void EnterSleepState()
         {
@@ -145,7 +148,10 @@ namespace Esoterica
                 // Try to play "sleep" animation first, not "sit"
                 try
                 {
-                    player.Entity.AnimManager.StartAnimation("sleep");
+                    if (!player.Entity.AnimManager.StartAnimation("sleep"))
+                    {
+                        throw new Exception("sleep animation not found");
+                    }
                     capi.World.Logger.Debug("Started sleep animation");
                 }
                 catch (Exception)
@@ -176,7 +182,7 @@ namespace Esoterica
                 originalPlayerZ = player.Entity.Pos.Z;
                 
                 movementPreventionTimer = new System.Timers.Timer(100);
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(PreventPlayerMovement, "mansusmovementprevention");
                 movementPreventionTimer.Start();
             }
         }
@@ -194,8 +200,8 @@ namespace Esoterica
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread from the timer, so the position is written from outside the
-        /// game thread. Errors are logged so the timer keeps firing.
+        /// Queued onto the game thread by the timer, so the position is written from the game
+        /// thread. Errors are logged so the timer keeps firing.
         /// </summary>
         private void PreventPlayerMovement()
         {
@@ -232,6 +238,12 @@ namespace Esoterica
         {
             base.OnGuiClosed();
             StopMovementPrevention();
+            
+            if (!locationChosen && capi.World.Player?.Entity?.AnimManager != null)
+            {
+                capi.World.Player.Entity.AnimManager.StopAnimation("sleep");
+                capi.World.Player.Entity.AnimManager.StopAnimation("sit");
+            }
             
             // Clean up gui element
             if (bgImage != null)
