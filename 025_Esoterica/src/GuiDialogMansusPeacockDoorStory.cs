@@ -61,11 +61,15 @@ namespace Esoterica
                 
                 // Start a timer to prevent movement
                 movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game thread,
-                // so the position writes below run concurrently with the client's own updates.
+                var holdTimer = movementPreventionTimer;
+                // System.Timers.Timer raises Elapsed on a thread-pool thread, so the position writes
+                // are queued onto the game thread and skipped once this timer is no longer current.
                 // Every 100 ms the player is snapped back, so any drift lasts at most about a
                 // tenth of a second.
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer == holdTimer) PreventPlayerMovement();
+                }, "mansusPeacockDoorHoldPosition");
                 movementPreventionTimer.Start();
             }
         }
