@@ -18,6 +18,7 @@ namespace Esoterica
         private double originalPlayerX;
         private double originalPlayerY;
         private double originalPlayerZ;
+        private bool pathChosen;
 
         /// <summary>
         /// No hotkey, so this screen opens only through code.
@@ -32,6 +33,7 @@ namespace Esoterica
         public override void OnGuiOpened()
         {
             base.OnGuiOpened();
+            pathChosen = false;
             SetupDialog();
             EnterSleepState();
             StartMovementPrevention();
@@ -163,6 +165,7 @@ namespace Esoterica
             storyDialog.TryOpen();
             
             // Close this dialog
+            pathChosen = true;
             TryClose();
         }
 
@@ -170,13 +173,16 @@ namespace Esoterica
         {
             // Use vanilla sleep animation system
             var player = capi.World.Player;
-            // Sit is tried only when starting sleep throws, not when it silently fails to play.
+            // Sit is tried when starting sleep throws or finds no such animation.
             if (player?.Entity?.AnimManager != null)
             {
                 try
                 {
                     // Start the sleep animation directly
-                    player.Entity.AnimManager.StartAnimation("sleep");
+                    if (!player.Entity.AnimManager.StartAnimation("sleep"))
+                    {
+                        throw new Exception("sleep animation not found");
+                    }
                     capi.World.Logger.Debug("Started sleep animation");
                 }
                 catch (Exception)
@@ -209,9 +215,9 @@ namespace Esoterica
                 
                 // Start a timer to prevent movement
                 movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                // Elapsed fires on a thread-pool thread, so the position reset runs off the game
-                // thread about every 100 ms.
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                // Elapsed fires on a thread-pool thread, so the position reset is queued onto the
+                // game thread about every 100 ms.
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(PreventPlayerMovement, "mansusmovementprevention");
                 movementPreventionTimer.Start();
             }
         }
@@ -265,9 +271,19 @@ namespace Esoterica
 
         public override void OnGuiClosed()
         {
-            // Closing this screen never ends the sleep animation; only the story dialog does.
-            // Closing it by other means, such as Escape, leaves the player in the sleep pose.
+            // When a path is chosen the story dialog ends the sleep animation.
+            // Closing it by other means, such as Escape, wakes the player here.
             base.OnGuiClosed();
+
+            if (!pathChosen)
+            {
+                var player = capi.World.Player;
+                if (player?.Entity?.AnimManager != null)
+                {
+                    player.Entity.AnimManager.StopAnimation("sleep");
+                    player.Entity.AnimManager.StopAnimation("sit");
+                }
+            }
             
             // Stop movement prevention first
             StopMovementPrevention();
