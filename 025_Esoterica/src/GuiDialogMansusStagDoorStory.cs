@@ -63,11 +63,15 @@ namespace Esoterica
                 originalPlayerZ = player.Entity.Pos.Z;
                 
                 // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game's main
-                // thread. PreventPlayerMovement therefore writes to the entity position from off
-                // the main thread.
-                movementPreventionTimer = new System.Timers.Timer(100);
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
-                movementPreventionTimer.Start();
+                // thread. Each tick therefore queues PreventPlayerMovement onto the main thread,
+                // where it runs only while this timer is still the active one.
+                var timer = new System.Timers.Timer(100);
+                movementPreventionTimer = timer;
+                timer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer == timer) PreventPlayerMovement();
+                }, "esotericaStagDoorMovementPrevention");
+                timer.Start();
             }
         }
         
