@@ -56,10 +56,13 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // Elapsed fires on a thread-pool thread. The callback catches everything so that
-                // no exception escapes there.
+                // Elapsed fires on a thread-pool thread, so the reset is queued onto the main
+                // thread. The reset catches everything so that no exception escapes there.
                 movementPreventionTimer = new System.Timers.Timer(100);
-                movementPreventionTimer.Elapsed += (sender, e) => PreventPlayerMovement();
+                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
+                {
+                    if (movementPreventionTimer != null) PreventPlayerMovement();
+                }, "mansusStoryPin");
                 movementPreventionTimer.Start();
             }
         }
