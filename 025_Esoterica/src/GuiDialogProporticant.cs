@@ -47,6 +47,7 @@ namespace Esoterica
                     progressElement.Bounds.fixedWidth = 100f * progress;
                     // Recomputes absolute bounds so the new fixed width takes effect.
                     progressElement.Bounds.CalcWorldBounds();
+                    (progressElement as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
@@ -102,7 +103,7 @@ namespace Esoterica
                         ColorUtil.ColorB(fillColor) / 255.0,
                         ColorUtil.ColorA(fillColor) / 255.0
                     );
-                    ctx.Rectangle(bounds.absX, bounds.absY, fillWidth, bounds.fixedHeight);
+                    ctx.Rectangle(0, 0, fillWidth, bounds.fixedHeight);
                     ctx.Fill();
                     ctx.Restore();
                 }, "progressfill")
