@@ -46,6 +46,7 @@ namespace Esoterica
                     // Needed after changing fixedWidth, otherwise the absolute bounds keep the old
                     // size.
                     progressElement.Bounds.CalcWorldBounds();
+                    this.SingleComposer.GetCustomDraw("progressfill").Redraw();
                 }
             }
         }
@@ -99,7 +100,7 @@ namespace Esoterica
                         ColorUtil.ColorB(fillColor) / 205.0,
                         ColorUtil.ColorA(fillColor) / 255.0
                     );
-                    ctx.Rectangle(bounds.absX, bounds.absY, fillWidth, bounds.fixedHeight);
+                    ctx.Rectangle(0, 0, fillWidth, bounds.fixedHeight);
                     ctx.Fill();
                     ctx.Restore();
                 }, "progressfill")
