@@ -44,6 +44,7 @@ namespace Esoterica
                     progressElement.Bounds.fixedWidth = 100f * progress;
                     // Refreshes absolute bounds after the width change.
                     progressElement.Bounds.CalcWorldBounds();
+                    (progressElement as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
@@ -95,7 +96,7 @@ namespace Esoterica
                         ColorUtil.ColorB(fillColor) / 255.0,
                         ColorUtil.ColorA(fillColor) / 255.0
                     );
-                    ctx.Rectangle(bounds.absX, bounds.absY, fillWidth, bounds.fixedHeight);
+                    ctx.Rectangle(0, 0, fillWidth, bounds.fixedHeight);
                     ctx.Fill();
                     ctx.Restore();
                 }, "progressfill")
