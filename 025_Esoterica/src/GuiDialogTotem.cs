@@ -49,6 +49,7 @@ namespace Esoterica
                     progressElement.Bounds.fixedWidth = 120f * progress;
                     // Recomputes absolute bounds so the new width applies.
                     progressElement.Bounds.CalcWorldBounds();
+                    (progressElement as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
@@ -109,7 +110,7 @@ namespace Esoterica
                         ColorUtil.ColorB(fillColor) / 255.0,
                         ColorUtil.ColorA(fillColor) / 255.0
                     );
-                    ctx.Rectangle(bounds.absX, bounds.absY, fillWidth, bounds.fixedHeight);
+                    ctx.Rectangle(0, 0, fillWidth, bounds.fixedHeight);
                     ctx.Fill();
                     ctx.Restore();
                 }, "progressfill")
