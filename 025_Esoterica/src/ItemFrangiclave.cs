@@ -57,7 +57,7 @@ namespace Esoterica
                         BlockPos targetPos = centerPos.AddCopy(x, y, z);
                         Block block = api.World.BlockAccessor.GetBlock(targetPos);
                         
-                        if (block.Id != 0 && block.RequiredMiningTier < 99)
+                        if (block.Id != 0 && block.RequiredMiningTier < 99 && api.World.Claims.TryAccess(player, targetPos, EnumBlockAccessFlags.BuildOrBreak))
                         {
                             SpawnPurpleParticles(targetPos);
                             api.World.BlockAccessor.BreakBlock(targetPos, player);
@@ -107,7 +107,7 @@ namespace Esoterica
             if (world.Side != EnumAppSide.Server) return true;
             
             IPlayer player = (byEntity as EntityPlayer)?.Player;
-            if (player != null && blockSel != null)
+            if (player != null && blockSel != null && !player.Entity.Controls.CtrlKey)
             {
                 BreakAreaOfBlocks(player, blockSel.Position, itemslot);
                 return true;
