@@ -173,10 +173,9 @@ public partial class BlockHiveFrame : Block
 
     private BlockPos GetPlacedPos(BlockSelection sel)
     {
-        // When the selection was already offset its position is the target cell; otherwise the
-        // target is the cell next to the clicked face.
-        bool replaced = sel.DidOffset;
-        return replaced ? sel.Position : sel.Position.AddCopy(sel.Face);
+        // The selection handed to placement is already the target cell: offset past the clicked
+        // face, or the clicked replaceable block itself.
+        return sel.Position;
     }
 
     private float SnapAngleFromPlayerYaw(IPlayer byPlayer)
