@@ -213,7 +213,7 @@ public partial class BlockHiveSmoker : Block, IIgnitable
     private BlockPos GetPlacedPos(BlockSelection sel)
     {
         bool replaced = sel.DidOffset;
-        return replaced ? sel.Position : sel.Position.AddCopy(sel.Face);
+        return replaced ? sel.Position : sel.Position.Copy();
     }
 
     private static int YawTo90(float yawRad)
