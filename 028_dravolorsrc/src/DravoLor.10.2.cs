@@ -82,7 +82,10 @@ namespace dravolor.src
                     voidVaultInventory = new InventoryPlayerVoidVaultRM("voidvault", player.PlayerUID, player.Entity.Api);
                     playerInv.Inventories.Add(voidVaultInventory.InventoryID, voidVaultInventory);
                 }
-                catch (Exception) { }
+                catch (Exception e)
+                {
+                    Mod.Logger.Error("Could not create void vault inventory for player {0}: {1}", player.PlayerUID, e);
+                }
             }
         }
 
