@@ -105,9 +105,9 @@ namespace dravolor.src
                     // lookups with "voidvault" return this instance.
                     playerIndexManager.Inventories.Add(voidVaultInventory.InventoryID, voidVaultInventory);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    Mod.Logger.Error("Failed to create void vault inventory for {0}: {1}", player.PlayerUID, e);
                 }
             }
         }
