@@ -65,9 +65,12 @@ namespace dravolor.src
                 ref int ___ctrlKey, ref int ___shiftKey
             ){
 
-                // Assumes the local player entity exists on every tick; unlike the spell-cycling
-                // postfix, there is no null guard here.
-                EntityPlayer iEntityPlayer = (DravoLor.api as ICoreClientAPI).World.Player.Entity;
+                // Like the spell-cycling postfix, this returns early while the local player
+                // entity is not ready.
+                EntityPlayer iEntityPlayer = (DravoLor.api as ICoreClientAPI)?.World?.Player?.Entity;
+                if (iEntityPlayer == null){
+                    return;
+                }
                 int int_Confused = iEntityPlayer.WatchedAttributes.GetInt("entitybehavior-debuff-confusion-timer_rm",0);
 
                 //CONFUSED FLIP MOVEMENT KEYS
@@ -101,10 +104,11 @@ namespace dravolor.src
                     FatigueActive = true;
                 }
                 if (FatigueActive && !(int_Fatigued > 0)){
-                    // Sprint is also cleared by silence. If silence is still active when fatigue
-                    // ends, this line gives sprint back even though silence has not ended, because
-                    // the two flags are tracked separately.
-                    ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                    // Sprint is also cleared by silence, so it is only given back here when
+                    // silence is not active.
+                    if (!WhisperingVoidActive){
+                        ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                    }
                     ___jumpKey = ScreenManager.hotkeyManager.HotKeys["jump"].CurrentMapping.KeyCode;
                     FatigueActive = false;
                 }
@@ -119,9 +123,11 @@ namespace dravolor.src
                 }
 
                 if(WhisperingVoidActive && !bool_Silenced){
-                    // Sprint is restored from the hotkey manager even while fatigue may still be
+                    // Sprint is restored from the hotkey manager only when fatigue is not
                     // active.
-                    ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                    if (!FatigueActive){
+                        ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                    }
                     WhisperingVoidActive = false;
                 }
             }
