@@ -321,8 +321,9 @@ public partial class DravoLor : ModSystem
             ref int ___shiftKey
         )
         {
-            // Reads the local player's entity again on each tick.
-            EntityPlayer EntityPlayer = (DravoLor.api as ICoreClientAPI).World.Player.Entity;
+            // Reads the local player's entity again on each tick; before the player has joined it
+            // is null, and no effect counts as active.
+            EntityPlayer EntityPlayer = (DravoLor.api as ICoreClientAPI).World.Player?.Entity;
 
             // Confusion
             if (ConfusionActive is false && StatusEffects.IsEffectActive(EntityPlayer, ESpellNames.confusion.ToString()))
@@ -358,8 +359,11 @@ public partial class DravoLor : ModSystem
             }
             if (FatigueActive && StatusEffects.IsEffectActive(EntityPlayer, ESpellNames.fatigue.ToString()) is false)
             {
-                // Restoring fatigue brings back sprint and jump together.
-                ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                // Restoring fatigue brings back jump, and sprint unless whispering void still holds it.
+                if (WhisperingVoidActive is false)
+                {
+                    ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                }
                 ___jumpKey = ScreenManager.hotkeyManager.HotKeys["jump"].CurrentMapping.KeyCode;
 
                 FatigueActive = false;
@@ -375,7 +379,10 @@ public partial class DravoLor : ModSystem
             }
             if (WhisperingVoidActive && whisperingVoidTier1Active is false)
             {
-                ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                if (FatigueActive is false)
+                {
+                    ___sprintKey = ScreenManager.hotkeyManager.HotKeys["sprint"].CurrentMapping.KeyCode;
+                }
 
                 WhisperingVoidActive = false;
             }
