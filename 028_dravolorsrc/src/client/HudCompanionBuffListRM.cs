@@ -850,7 +850,7 @@ namespace dravolor.src.client
         }
 
         /// <summary>
-        /// Hit test against the row's absolute position and fixed size, with edges counted as
+        /// Hit test against the row's absolute position and scaled outer size, with edges counted as
         /// inside.
         /// </summary>
         private bool IsMouseInside(ElementBounds bounds, ICoreClientAPI capi)
@@ -859,9 +859,9 @@ namespace dravolor.src.client
             double mouseY = capi.Input.MouseY;
 
             return mouseX >= bounds.absX
-                   && mouseX <= bounds.absX + bounds.fixedWidth
+                   && mouseX <= bounds.absX + bounds.OuterWidth
                    && mouseY >= bounds.absY
-                   && mouseY <= bounds.absY + bounds.fixedHeight;
+                   && mouseY <= bounds.absY + bounds.OuterHeight;
         }
 
         /// <summary>
@@ -900,7 +900,7 @@ namespace dravolor.src.client
                         out var spell)
                     && spell.BuffDurationType == EnumBuffDurationType.infinite;
 
-                if (spellSaysInfinite)
+                if (spellSaysInfinite || pair.Value.RemainingDuration < 0f)
                 {
                     pair.Value.RemainingDuration = -1f;
                     pair.Value.ExpirationTimeMilliseconds = 0L;
