@@ -157,7 +157,7 @@ public class HudPlayerBuffListRM : HudElement
             }
 
             // Loops through main dictionary
-            foreach (KeyValuePair<string, BuffTimersRM> kvp in BuffList)
+            foreach (KeyValuePair<string, BuffTimersRM> kvp in BuffList.ToList())
             {
                 if (kvp.Value.EffectedPlayerID.Equals(Player.PlayerUID))
                 {
@@ -167,11 +167,9 @@ public class HudPlayerBuffListRM : HudElement
                     kvp.Value.RemainingDuration -= 1.0f;
                     if (kvp.Value.RemainingDuration <= 0f && BuffList.ContainsKey(kvp.Key))
                     {
-                        // Removing during a foreach over the same dictionary would invalidate the
-                        // enumerator, so the loop stops at the first expired entry; any other
-                        // expired effects are removed on later ticks, one per second.
+                        // The loop runs over a copy of the dictionary, so expired entries can be
+                        // removed here while the remaining effects keep counting down.
                         BuffList.Remove(kvp);
-                        break;
                     }
                 }
             }
