@@ -580,7 +580,7 @@ namespace dravolor.src.client
         }
 
         /// <summary>
-        /// Edges are inclusive. Width and height come from the bounds' fixed size, and the absolute
+        /// Edges are inclusive. Width and height come from the bounds' scaled outer size, and the absolute
         /// position must already have been calculated.
         /// </summary>
         private bool IsMouseInside(ElementBounds bounds, ICoreClientAPI capi)
@@ -588,8 +588,8 @@ namespace dravolor.src.client
             double mouseX = capi.Input.MouseX;
             double mouseY = capi.Input.MouseY;
 
-            return mouseX >= bounds.absX && mouseX <= bounds.absX + bounds.fixedWidth &&
-                   mouseY >= bounds.absY && mouseY <= bounds.absY + bounds.fixedHeight;
+            return mouseX >= bounds.absX && mouseX <= bounds.absX + bounds.OuterWidth &&
+                   mouseY >= bounds.absY && mouseY <= bounds.absY + bounds.OuterHeight;
         }
 
         /// <summary>
