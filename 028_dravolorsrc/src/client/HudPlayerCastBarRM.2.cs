@@ -257,7 +257,7 @@ namespace dravolor.src.client
                 Composers[key2].Dispose(); // Ensures proper cleanup
                 Composers.Remove(key2);
             }
-            string key3 = "gui-hud-castbar-selectedspellicon_rm";
+            string key3 = "gui-hud-castbar-castbar_rmtest";
             if (Composers.ContainsKey(key3))
             {
                 Composers[key3].Dispose(); // Ensures proper cleanup
@@ -334,8 +334,7 @@ namespace dravolor.src.client
                 200, 42).WithScale(1).WithAlignment(EnumDialogArea.CenterMiddle);
 
 
-            // This key differs from the "_rm" key that RemoveCastbar disposes, so removing the
-            // cast bar leaves this composer registered.
+            // RemoveCastbar disposes this "_rmtest" key as well as the "_rm" one.
             string key = "gui-hud-castbar-castbar_rmtest";
             Composers[key] =
             capi.Gui
@@ -347,6 +346,11 @@ namespace dravolor.src.client
                 CastBar = Composers[key].GetStatbar("caststatbar");
 
             Composers[key].Compose();
+            if (CastBar != null)
+            {
+                CastBar.SetLineInterval(Currentcasttime >= Maxcasttime ? 0.1f : 100f);
+                CastBar.SetValues(Currentcasttime, 0, Maxcasttime);
+            }
 
             TryOpen();
         }
@@ -689,7 +693,7 @@ namespace dravolor.src.client
 
                     // The selected spell name is normalized again here, before it is used to build
                     // the staff icon path below.
-                    if (!DravoLor.FullSpellDictionary.ContainsKey(treeAttr.GetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, null)))
+                    if (!DravoLor.FullSpellDictionary.ContainsKey(treeAttr.GetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, "")))
                     {
                         treeAttr.SetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, ESpellNames.nospell.ToString());
                     }
@@ -731,9 +735,9 @@ namespace dravolor.src.client
                     if (!Player.RightHandItemSlot.Empty && Player.RightHandItemSlot.Itemstack.Collectible.Code.Path.Contains("-tier2"))
                     {
                         maxslotsinWand = 2;
-                        // The default differs by tier: 1 for tier2 here and 2 for tier3 below,
-                        // while ComposeGuisManaStats and UpdateCast default to 0.
-                        wandcurrentSlot = treeAttr.GetInt("entitybehavior-castingtoolwandtier2-currentlyselectedspell-sanctumslot_rm", 1);
+                        // The default is 0 for every tier, matching ComposeGuisManaStats and
+                        // UpdateCast.
+                        wandcurrentSlot = treeAttr.GetInt("entitybehavior-castingtoolwandtier2-currentlyselectedspell-sanctumslot_rm", 0);
                         wandnextSlot = (wandcurrentSlot + 1) % maxslotsinWand;
                         wandprevSlot = (wandcurrentSlot - 1 + maxslotsinWand) % maxslotsinWand;
                         wandnextSpell = treeAttr.GetString("entitybehavior-memorizedspellfromwandtier2-slot" + (wandnextSlot + 1) + "-name_rm", ESpellNames.nospell.ToString());
@@ -744,7 +748,7 @@ namespace dravolor.src.client
                     if (!Player.RightHandItemSlot.Empty && Player.RightHandItemSlot.Itemstack.Collectible.Code.Path.Contains("-tier3"))
                     {
                         maxslotsinWand = 3;
-                        wandcurrentSlot = treeAttr.GetInt("entitybehavior-castingtoolwandtier3-currentlyselectedspell-sanctumslot_rm", 2);
+                        wandcurrentSlot = treeAttr.GetInt("entitybehavior-castingtoolwandtier3-currentlyselectedspell-sanctumslot_rm", 0);
                         wandnextSlot = (wandcurrentSlot + 1) % maxslotsinWand;
                         wandprevSlot = (wandcurrentSlot - 1 + maxslotsinWand) % maxslotsinWand;
                         wandnextSpell = treeAttr.GetString("entitybehavior-memorizedspellfromwandtier3-slot" + (wandnextSlot + 1) + "-name_rm", ESpellNames.nospell.ToString());
@@ -839,7 +843,7 @@ namespace dravolor.src.client
                         float offsetmultiply = 16;
                         ElementBounds iconbounds = ElementBounds.Fixed(34, 0, 32, 32);
 
-                        if (!DravoLor.FullSpellDictionary.ContainsKey(treeAttr.GetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, null)))
+                        if (!DravoLor.FullSpellDictionary.ContainsKey(treeAttr.GetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, "")))
                         {
                             treeAttr.SetString(this.CastingToolCurrentlySelectedSpellNameTextOnly, ESpellNames.nospell.ToString());
                         }
