@@ -383,6 +383,10 @@ namespace dravolor.src.client
             }
             // Looks the statbar up by the key given to AddStatbar.
             CastBar = composer.GetStatbar("caststatbar");
+            // The new statbar holds no values yet, so the next UpdateCast draws it even when the
+            // cast times are unchanged.
+            lastCastTimer = -1f;
+            lastMaxCastTimer = -1f;
 
 
             Composers[composerName] = composer;
@@ -730,8 +734,8 @@ namespace dravolor.src.client
                 string wandTier1SelectedSpell = playerAttribute.GetString($"entitybehavior-memorizedspellfromwandtier1-slot{wandTier1WandChargeCurrent2 + 1}-name_rm", ESpellNames.nospell.ToString());
                 string wandTier1NextSpell = playerAttribute.GetString($"entitybehavior-memorizedspellfromwandtier1-slot{wandTier1WandChargePrev2 + 1}-name_rm", ESpellNames.nospell.ToString());
 
-                // The tier blocks replace the values above. Tier 2 and tier 3 use default slot
-                // indexes of 1 and 2 when the attribute is missing.
+                // The tier blocks replace the values above. Tier 2 and tier 3 use slot index 0,
+                // like the text layer and the cast time, when the attribute is missing.
                 if (!Player.RightHandItemSlot.Empty && Player.RightHandItemSlot.Itemstack.Collectible.Code.Path.Contains("-tier1"))
                 {
                     magicChargeFrame2 = 1;
@@ -749,7 +753,7 @@ namespace dravolor.src.client
                 {
                     magicChargeFrame2 = 2;
 
-                    wandTier1WandChargeIndexOffsetForPrevious2 = playerAttribute.GetInt("entitybehavior-castingtoolwandtier2-currentlyselectedspell-sanctumslot_rm", 1);
+                    wandTier1WandChargeIndexOffsetForPrevious2 = playerAttribute.GetInt("entitybehavior-castingtoolwandtier2-currentlyselectedspell-sanctumslot_rm", 0);
                     wandTier1WandChargeCurrent2 = (wandTier1WandChargeIndexOffsetForPrevious2 + 1) % magicChargeFrame2;
                     wandTier1WandChargePrev2 = (wandTier1WandChargeIndexOffsetForPrevious2 - 1 + magicChargeFrame2) % magicChargeFrame2;
 
@@ -762,7 +766,7 @@ namespace dravolor.src.client
                 {
                     magicChargeFrame2 = 3;
 
-                    wandTier1WandChargeIndexOffsetForPrevious2 = playerAttribute.GetInt("entitybehavior-castingtoolwandtier3-currentlyselectedspell-sanctumslot_rm", 2);
+                    wandTier1WandChargeIndexOffsetForPrevious2 = playerAttribute.GetInt("entitybehavior-castingtoolwandtier3-currentlyselectedspell-sanctumslot_rm", 0);
                     wandTier1WandChargeCurrent2 = (wandTier1WandChargeIndexOffsetForPrevious2 + 1) % magicChargeFrame2;
                     wandTier1WandChargePrev2 = (wandTier1WandChargeIndexOffsetForPrevious2 - 1 + magicChargeFrame2) % magicChargeFrame2;
 
@@ -913,7 +917,7 @@ namespace dravolor.src.client
         
         /// <summary>
         /// Per-tick bridge from the watched attributes to the statbar. Removes everything for an
-        /// empty hand, for anything other than a proto wand, staff, summoning staff or spell
+        /// empty hand, for anything other than a proto wand, staff, summoning staff, basic wand or spell
         /// scroll, and for a locked player without a scroll. After a removal it rebuilds once.
         /// Then, outside the global cooldown, it writes the current timer and duration into
         /// CastBar.
@@ -939,7 +943,8 @@ namespace dravolor.src.client
             bool IsStaff = item is ItemToolStaffRM;
             bool IsSummoningStaff = item is ItemToolSummoningStaffRM;
             bool IsSpellScroll = item is ItemToolSpellScrollRM;
-            if (!IsProtoWand && !IsStaff && !IsSummoningStaff && !IsSpellScroll)
+            bool IsBasicSpellcastingFocus = item is ItemToolBasicWandRM;
+            if (!IsProtoWand && !IsStaff && !IsSummoningStaff && !IsSpellScroll && !IsBasicSpellcastingFocus)
             {
                 RemoveCastbar();
                 return;
