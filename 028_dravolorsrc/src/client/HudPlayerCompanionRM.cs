@@ -210,8 +210,9 @@ namespace dravolor.src.client
 
         /// <summary>
         /// Called after player data arrives and on every player attribute change. Without a
-        /// companion it resets all per-companion state, so a later companion starts clean. With
-        /// one, it composes on first showing and otherwise only refreshes the open panel.
+        /// companion it resets the per-companion display state, while the listener tracking is kept
+        /// so an entity instance is never hooked twice. With one, it composes on first showing and
+        /// otherwise only refreshes the open panel.
         /// </summary>
         private void UpdateCompanionHud()
         {
@@ -219,8 +220,6 @@ namespace dravolor.src.client
             {
                 CompanionHudVisible = false;
                 ActiveCompanion = null;
-                RegisteredHealthCompanion = null;
-                RegisteredCommandCompanion = null;
                 IsRenamingCompanion = false;
                 PendingCompanionName = string.Empty;
 
@@ -1317,7 +1316,8 @@ namespace dravolor.src.client
 
         /// <summary>
         /// Focus and mouse-grab behaviour follow rename mode, so these settings change only while
-        /// the name input is shown.
+        /// the name input is shown; the ungrabbed mouse is always preferred, so that the command
+        /// and rename buttons can be clicked.
         /// </summary>
         public override bool Focusable => IsRenamingCompanion;
 
