@@ -263,9 +263,8 @@ namespace dravolor.src.client
                         float total = Player.WatchedAttributes.GetFloat(TotalMaxManaExpTextOnly, 0.0f);
 
                         // Percentage of the way to the next level: 45 of 180 gives 25. When total
-                        // is 0 the float division does not throw; it yields Infinity, or NaN when
-                        // cur is also 0.
-                        float currentmana = ((cur / total) * 100);
+                        // is 0 or less the percentage is taken as 0.
+                        float currentmana = total > 0f ? ((cur / total) * 100) : 0f;
                         // The bar always runs from 0 to 100 percent.
                         float maxexppercenttolevel = 100f;
 
