@@ -157,6 +157,7 @@ namespace dravolor.src.client
                .Compose();
 
             RustAttentionBar = Composers[statbarKey].GetStatbar("rustattentionstatbar");
+            lastRustAttention = -1f;
             // Applies the open state right after building and records it, so the next tick does
             // not toggle the element again.
             if (ShouldShowRustAttentionBar())
