@@ -25,6 +25,8 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
 
     private int dlgHeight = 224;
 
+    private long? tickListenerId;
+
     public GuiDialogEssenceCoreRM(EntityPlayer playerIn, ItemStack itemIn, ICoreClientAPI capi, int rows = 4, int cols = 4)
         : base("Charged Essence Core", capi)
     {
@@ -32,7 +34,7 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
         Player = playerIn;
 
         // Refreshes twice a second while open so the dialog closes once the core leaves the hand.
-        capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
+        tickListenerId = capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
 
         // The item path suffix sets the school list; if none of the three match, codes and values
         // stay null.
@@ -69,7 +71,7 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
     public override double DrawOrder => 0.2;
 
     protected void UpdateMachineInfo(float dt) {
-        // The listener keeps running while closed, so this check stops rebuilding a hidden dialog.
+        // This check stops rebuilding a hidden dialog.
         if (!IsOpened()) return;
 
         // Closes the dialog unless the right hand still holds the same item type.
@@ -181,6 +183,7 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
 
     public override void OnGuiOpened() {
         base.OnGuiOpened();
+        if (tickListenerId == null) tickListenerId = capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
         // Order matters: ComposeGuisData reads the composer that ComposeGuis creates.
         ComposeGuis();
         ComposeGuisData();
@@ -188,6 +191,10 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
 
     public override void OnGuiClosed() {
         base.OnGuiClosed();
+        if (tickListenerId != null) {
+            capi.Event.UnregisterGameTickListener(tickListenerId.Value);
+            tickListenerId = null;
+        }
     }
 
     /// <summary>
