@@ -112,7 +112,7 @@ public class GuiDialogStationArclightFurnaceRM : GuiDialogBlockEntity
     public override void OnGuiClosed()
     {
         // Null checks let closing go on when no grid by that key was composed.
-        SingleComposer.GetSlotGrid("slottablet")?.OnGuiClosed(capi);
+        SingleComposer.GetSlotGrid("outputresults")?.OnGuiClosed(capi);
         SingleComposer.GetSlotGrid("slotfuel")?.OnGuiClosed(capi);
         // Unsubscribing before base close stops queued rebuilds from being started for a closed
         // dialog.
