@@ -10,7 +10,7 @@ namespace dravolor.src.client.dialog.stations;
 
 /// <summary>
 /// Block entity screen for the prism; it switches between the storing and siphoning modes, holds
-/// the core slot and can overlay the stored essence.
+/// the core slot and overlays the stored essence.
 /// </summary>
 public class GuiDialogStationCelestialPrismRM : GuiDialogBlockEntity
 {
@@ -49,6 +49,7 @@ public class GuiDialogStationCelestialPrismRM : GuiDialogBlockEntity
     private void RunAllSetupDialogs()
     {
         SetupDialogMain();
+        SetupDialogMainOverlay();
     }
 
     private void SetupDialogMain()
