@@ -115,7 +115,7 @@ namespace dravolor.src.client.dialog.stations
         /// </summary>
         private void SetupDialogMain()
         {
-            int duration = 0;
+            int duration = -1;
             values = new string[0];
             codes = new string[0];
             List<string> listValues = new List<string>();
@@ -147,10 +147,6 @@ namespace dravolor.src.client.dialog.stations
                 // The target keystone is read from the same slot index as the local one.
                 foreach (var entry in DravoLor.FullGatewayDictionary)
                 {
-                    if (CurrentDestinationGatewayBlockPos != null)
-                    {
-                        duration = Array.IndexOf(codes, CurrentDestinationGatewayBlockPos.ToString());
-                    }
                     if (entry.Key == sourceGatewayBlockPos)
                     {
                         continue;
@@ -275,6 +271,10 @@ namespace dravolor.src.client.dialog.stations
             // handler read the arrays, not the lists.
             values = listValues.ToArray();
             codes = listCodes.ToArray();
+            if (CurrentDestinationGatewayBlockPos != null)
+            {
+                duration = Array.IndexOf(codes, CurrentDestinationGatewayBlockPos.ToString());
+            }
 
             ElementBounds elementBounds1 = ElementBounds.Fixed(0.0, 0.0, 631.0, 409.0);
             ElementBounds elementBounds2 = ElementBounds.Fill.WithFixedPadding(0.0);
@@ -304,7 +304,7 @@ namespace dravolor.src.client.dialog.stations
                 // linking falls back to the not-connected title.
                 if (this.capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedGatewayCorePos.X, GatewayPedestal.ConnectedGatewayCorePos.Y, GatewayPedestal.ConnectedGatewayCorePos.Z)) is BlockStationGatewayCoreRM)
                 {
-                    containsLinkTextMessage = Lang.Get("dravolor:gui-gateway-corepos") + " " + (GatewayPedestal.ConnectedGatewayCorePos.X - capi.World.BlockAccessor.MapSizeX / 2 + 32).ToString() + ", " +
+                    containsLinkTextMessage = Lang.Get("dravolor:gui-gateway-corepos") + " " + (GatewayPedestal.ConnectedGatewayCorePos.X - capi.World.BlockAccessor.MapSizeX / 2).ToString() + ", " +
                                               GatewayPedestal.ConnectedGatewayCorePos.Y.ToString() + ", " +
                                               (GatewayPedestal.ConnectedGatewayCorePos.Z - capi.World.BlockAccessor.MapSizeZ / 2).ToString();
 
@@ -333,7 +333,7 @@ namespace dravolor.src.client.dialog.stations
                         .AddItemSlotGrid(base.Inventory, new Action<object>(this.SendInvPacket), 1, new int[] { GatewayPedestal.SlotKeystone }, essenceSlot, "keystoneslot")
                     .EndIf()
                     .AddIf(!base.Inventory[GatewayPedestal.SlotKeystone].Empty && DravoLor.FullGatewayDictionary.Count > 0 && codes.Length > 0 && this.values.Length > 0)
-                        .AddDropDown(codes, values, -1, onDurationChanged, dropDownBounds, CairoFont.WhiteSmallText(), "duration")
+                        .AddDropDown(codes, values, duration, onDurationChanged, dropDownBounds, CairoFont.WhiteSmallText(), "duration")
                     .EndIf();
             // The confirmation text appears only after a selection in this dialog instance, and
             // only while the keystone is still inserted.
@@ -489,7 +489,7 @@ namespace dravolor.src.client.dialog.stations
                             int zDestination = int.Parse(zDestinationString);
                             var tempBlockPos = new BlockPos(xDestination, yDestination, zDestination);
                             CurrentDestinationGatewayBlockPos = tempBlockPos;
-                            if (!code[position].Equals(values[position]))
+                            if (!codes[position].Equals(values[position]))
                             {
                                 CurrentDestinationGatewayName = values[position];
                             }
@@ -517,8 +517,8 @@ namespace dravolor.src.client.dialog.stations
                                                                                               CurrentDestinationGatewayName, orientation);
 
                                 GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetInt("item-attribute-toolkeystonegateway-destinationgatewaypedestal-posx_rm", xDestination);
-                                GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetInt("item-attribute-toolkeystonegateway-destinationgatewaypedestal-posx_rm", yDestination);
-                                GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetInt("item-attribute-toolkeystonegateway-destinationgatewaypedestal-posx_rm", zDestination);
+                                GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetInt("item-attribute-toolkeystonegateway-destinationgatewaypedestal-posy_rm", yDestination);
+                                GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetInt("item-attribute-toolkeystonegateway-destinationgatewaypedestal-posz_rm", zDestination);
                                 GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetString("item-attribute-toolkeystonegateway-destinationgatewaypedestal-name_rm", CurrentDestinationGatewayName);
                                 GatewayPedestal.inventory[GatewayPedestal.SlotKeystone].Itemstack.Attributes.SetString("item-attribute-toolkeystonegateway-destinationgatewaycoreorientation_rm", orientation);
                             }
