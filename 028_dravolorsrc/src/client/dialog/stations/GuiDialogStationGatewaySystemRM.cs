@@ -121,9 +121,9 @@ namespace dravolor.src.client.dialog.stations
             codes = [];
             var DropDownValues = new List<String>();
             var DropDownCodes = new List<String>();
-            // Recomputed inside the loop, but the dropdown below is always created with selected
-            // index -1, so no entry is preselected.
-            int value = 0;
+            // Index of the current destination in codes, or -1 (no entry preselected) when none is
+            // set or it is no longer listed.
+            int value = -1;
 
             // The list is built only when a keystone is present, the dictionary has entries and a
             // gateway core is connected. Otherwise both arrays stay empty and the dropdown is left
@@ -155,9 +155,6 @@ namespace dravolor.src.client.dialog.stations
                 // states.
                 foreach (var gateway in DravoLor.FullGatewayDictionary)
                 {
-                    if (CurrentDestinationGatewayBlockPos != null)
-                        value = Array.IndexOf<String>(codes, CurrentDestinationGatewayBlockPos.ToString());
-
                     //check if its current block pos, if yes skip
                     if (gateway.Key == ConnectedGatewayCorePosBlockPos)
                         continue;
@@ -259,6 +256,8 @@ namespace dravolor.src.client.dialog.stations
             // index-aligned.
             values = DropDownValues.ToArray();
             codes = DropDownCodes.ToArray();
+            if (CurrentDestinationGatewayBlockPos is BlockPos dest)
+                value = Array.IndexOf<String>(codes, dest.X + "," + dest.Y + "," + dest.Z + "," + dest.dimension);
 
             ElementBounds bgBounds = ElementBounds.Fixed(0, 0, 400 + 231, 409);
             ElementBounds textBounds = ElementBounds.Fill.WithFixedPadding(0);
@@ -292,8 +291,8 @@ namespace dravolor.src.client.dialog.stations
             var DisplayWarpRuneInSocketName1 = Lang.Get("dravolor:gui-gateway-gatewaycorenotconnected");
             if (GatewayPedestal.ConnectedGatewayCorePos != null)
             {
-                if(capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedGatewayCorePos.X, GatewayPedestal.ConnectedGatewayCorePos.Y, GatewayPedestal.ConnectedGatewayCorePos.Z, 0)) is src.common.block.station.BlockStationGatewayCoreRM)
-                    DisplayWarpRuneInSocketName1 = Lang.Get("dravolor:gui-gateway-corepos") + " " + (GatewayPedestal.ConnectedGatewayCorePos.X - capi.World.BlockAccessor.MapSizeX / 2 + 32) + ", " + GatewayPedestal.ConnectedGatewayCorePos.Y + ", " + (GatewayPedestal.ConnectedGatewayCorePos.Z - capi.World.BlockAccessor.MapSizeZ / 2);
+                if(capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedGatewayCorePos.X, GatewayPedestal.ConnectedGatewayCorePos.Y, GatewayPedestal.ConnectedGatewayCorePos.Z, GatewayPedestal.Pos.dimension)) is src.common.block.station.BlockStationGatewayCoreRM)
+                    DisplayWarpRuneInSocketName1 = Lang.Get("dravolor:gui-gateway-corepos") + " " + (GatewayPedestal.ConnectedGatewayCorePos.X - capi.World.BlockAccessor.MapSizeX / 2) + ", " + GatewayPedestal.ConnectedGatewayCorePos.Y + ", " + (GatewayPedestal.ConnectedGatewayCorePos.Z - capi.World.BlockAccessor.MapSizeZ / 2);
             }
                 //---------------------------------------------
             //Destination Set Succesfully
@@ -308,14 +307,14 @@ namespace dravolor.src.client.dialog.stations
                 .AddDialogTitleBar(DisplayWarpRuneInSocketName1, OnTitleBarClose, CairoFont.WhiteSmallishText())
                 .BeginChildElements(textBounds)
                 .AddStaticImage(new AssetLocation("dravolor:dialogs/stations/gateway/gatewaypedestal-bg.png"), BgElementBounds, Cairo.Operator.Over)
-                .AddIf(GatewayPedestal.ConnectedEssenceProviderPos != null && Inventory[GatewayPedestal.SlotKeystone].Empty && (capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, 0)) is src.common.block.station.BlockStationObeliskRM || capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, 0)) is src.common.block.station.BlockStationCelestialPrismRM || capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, 0)) is src.common.block.station.BlockStationDevouringVoidRM))
+                .AddIf(GatewayPedestal.ConnectedEssenceProviderPos != null && Inventory[GatewayPedestal.SlotKeystone].Empty && (capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, GatewayPedestal.Pos.dimension)) is src.common.block.station.BlockStationObeliskRM || capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, GatewayPedestal.Pos.dimension)) is src.common.block.station.BlockStationCelestialPrismRM || capi.World.BlockAccessor.GetBlock(new BlockPos(GatewayPedestal.ConnectedEssenceProviderPos.X, GatewayPedestal.ConnectedEssenceProviderPos.Y, GatewayPedestal.ConnectedEssenceProviderPos.Z, GatewayPedestal.Pos.dimension)) is src.common.block.station.BlockStationDevouringVoidRM))
                 .AddAutoSizeHoverText(Lang.Get("dravolor:gui-gateway-insertanyitemtaggedasacatalyst"), CairoFont.WhiteSmallishText().WithFontSize(15f).WithWeight(FontWeight.Normal).WithColor(White), 180, slotBoundsKeystoneSlot, "slotleylineinputhovertext1")
                 .EndIf()
                 .AddIf((bool)OwningPlayer.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false))
                 .AddItemSlotGrid(Inventory, SendInvPacket, 1, [GatewayPedestal.SlotKeystone], slotBoundsKeystoneSlot, "keystoneslot")
                 .EndIf()
                 .AddIf(!Inventory[GatewayPedestal.SlotKeystone].Empty && DravoLor.FullGatewayDictionary is { Count: > 0 } && codes.Length > 0 && values.Length > 0)
-                .AddDropDown(codes, values, -1, onDurationChanged, ydurationtext, CairoFont.WhiteSmallText(), "duration")
+                .AddDropDown(codes, values, value, onDurationChanged, ydurationtext, CairoFont.WhiteSmallText(), "duration")
                 .EndIf()
                 ;
             
