@@ -52,8 +52,8 @@ public class ParticleManastreamGeneratorArea : ParticlesProviderBase
         // Green tint when on: red and blue stay in 0..24 and alpha is 220..254.
         if (IsPortalOn) {
             r = capi.World.Rand.Next(25);
-            // Green spans 230..354, above the 0..255 channel range.
-            g = 230 + capi.World.Rand.Next(125);
+            // Green spans 230..354, capped at 255 to stay in the 0..255 channel range.
+            g = Math.Min(255, 230 + capi.World.Rand.Next(125));
             b = capi.World.Rand.Next(25);
             a = 220 + capi.World.Rand.Next(35);
         }
