@@ -78,9 +78,9 @@ public class ParticleNexusOnArea : ParticlesProviderBase
     if (this.IsPortalOn)
     {
       a = capi.World.Rand.Next(25);
-      // The sum here ranges up to 354, past the usual 255 channel range, so the result relies on
-      // how ToRgba handles values outside that range.
-      b = 230 + capi.World.Rand.Next(125);
+      // The sum here ranges up to 354, so it is capped at 255, the usual channel range, before
+      // being passed to ToRgba.
+      b = Math.Min(255, 230 + capi.World.Rand.Next(125));
       e = capi.World.Rand.Next(25);
       g = 220 + capi.World.Rand.Next(35);
     }
