@@ -49,8 +49,8 @@ public class ParticleStabilityStabilizerArea : ParticlesProviderBase
         // Green tint when on: red and blue stay in 0..24 and alpha is 220..254.
         if (IsPortalOn) {
             r = capi.World.Rand.Next(25);
-            // Green spans 230..354, above the 0..255 channel range.
-            g = 230 + capi.World.Rand.Next(125);
+            // Green spans 230..254, inside the 0..255 channel range.
+            g = 230 + capi.World.Rand.Next(25);
             b = capi.World.Rand.Next(25);
             a = 220 + capi.World.Rand.Next(35);
         }
