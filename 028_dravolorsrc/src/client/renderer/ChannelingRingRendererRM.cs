@@ -79,12 +79,12 @@ namespace dravolor.src.client.renderer
                 return;
             }
 
-            // A repeat start for the same entity restarts the entry in place: code and duration
-            // are replaced and rotation goes back to zero, while SpellId keeps the value from the
-            // first start.
+            // A repeat start for the same entity restarts the entry in place: code, duration and
+            // SpellId are replaced and rotation goes back to zero.
             if (activeEffects.TryGetValue(entityIdIn, out SpellCastingEffectRM effect))
             {
                 effect.EffectCode = effectCodeIn;
+                effect.SpellId = spellidIn;
                 effect.DurationRemaining = durationIn;
                 effect.RotationDegrees = 0f;
                 return;
