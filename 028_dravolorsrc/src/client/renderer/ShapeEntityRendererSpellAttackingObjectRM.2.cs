@@ -302,10 +302,10 @@ namespace dravolor.src.client.renderer {
             matrixf.Values[8] = 0f;
             matrixf.Values[9] = 0f;
             matrixf.Values[10] = 1f;
-            // Wrapping at 628.31854 (200π) keeps counter2 small so float precision does not
-            // degrade during long sessions. It advances at four times real time, plus the
-            // deltaTime added at the top of the method.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4f, 628.31854f);
+            // Wrapping at 1256.6371 (400π), a whole number of turns at 0.075, keeps counter2 small so
+            // float precision does not degrade during long sessions. It advances at four times real
+            // time, plus the deltaTime added at the top of the method.
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4f, 1256.6371f);
 
             // Spell spinning
             Vec3d vec = new Vec3d(0.0, 0.0, (double)(0f + this.counter2 * 0.075f));
@@ -411,6 +411,10 @@ namespace dravolor.src.client.renderer {
             capi.Render.GLDepthMask(true);
         }
         public override void Dispose() {
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
             MeshRef mesh = meshref;
             // Without an uploaded quad there is nothing to release, and the renderer is not
             // unregistered either.
