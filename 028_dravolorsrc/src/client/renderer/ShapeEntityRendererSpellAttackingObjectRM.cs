@@ -439,9 +439,10 @@ public class ShapeEntityRendererSpellAttackingObjectRM : EntityShapeRenderer, IR
         matrixf.Identity();
 
         // rotate relative to entity pos
-        float dx = (float)(this.entity.Pos.X - plrPos.X);
-        float dy = (float)(this.entity.Pos.Y - plrPos.Y);
-        float dz = (float)(this.entity.Pos.Z - plrPos.Z);
+        Vec3d camPos = capi.World.Player.Entity.CameraPos;
+        float dx = (float)(this.entity.Pos.X - camPos.X);
+        float dy = (float)(this.entity.Pos.Y - camPos.Y);
+        float dz = (float)(this.entity.Pos.Z - camPos.Z);
         // Positions are relative to the player, so the matrix works near the camera origin rather
         // than with large world coordinates.
         matrixf.Translate((double)dx, dy + this.PosOffsetY, (double)dz);
@@ -464,8 +465,8 @@ public class ShapeEntityRendererSpellAttackingObjectRM : EntityShapeRenderer, IR
         matrixf.Values[10] = 1f;
         
         
-        // Euler rotation (counter-based, independent of camera FPS)
-        this.counter2 = GameMath.Mod(this.counter2 + deltaTime * 4, 628.31854f);
+        // Euler rotation (counter-based, independent of camera FPS), wrapped at 400π, a whole number of turns at 0.075
+        this.counter2 = GameMath.Mod(this.counter2 + deltaTime * 4, 1256.6371f);
         // The spin angle in radians is counter2 times 0.075; at five units of counter2 per second
         // that is about 0.375 rad per second, negated when rotation is true.
         var rotVec = new Vec3d(0.0, 0.0, 0.0 + this.counter2 * 0.075f);
