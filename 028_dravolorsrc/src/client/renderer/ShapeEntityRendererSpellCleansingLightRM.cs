@@ -71,7 +71,8 @@ namespace dravolor.src.client.renderer
 
 		public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            var playerpos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos playerpos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // Once the entity has died the renderer removes itself from the OIT stage, so drawing
             // stops without waiting for Dispose.
@@ -150,7 +151,14 @@ namespace dravolor.src.client.renderer
 
             capi.Event.UnregisterRenderer(this, EnumRenderStage.OIT);
 
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+
             mr.Dispose();
+            this.meshref = null;
+
+            base.Dispose();
         }
 
 		public override void DoRender3DOpaque(float dt, bool isShadowPass)
