@@ -91,7 +91,8 @@ namespace dravolor.src.client.renderer
 
         public void OnRenderFrame(float deltaTime, Vintagestory.API.Client.EnumRenderStage stage)
         {
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // If the entity is no longer alive, stop renering forever and ever.
             if (!this.entity.Alive)
@@ -219,6 +220,19 @@ namespace dravolor.src.client.renderer
             }
             capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
             mesh.Dispose();
+
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            for (int k = 0; k < 2; k++)
+            {
+                capi.Event.ReloadShader -= this.LoadShaderRust;
+                capi.Event.ReloadShader -= this.LoadShaderSmooth;
+                capi.Event.ReloadShader -= this.LoadShaderSmoothBubble;
+                capi.Event.ReloadShader -= this.LoadShaderSpike;
+                capi.Event.ReloadShader -= this.LoadShaderSpikeElectric;
+            }
+            capi.Event.ReloadShader -= this.LoadShaderSmoothFaded;
+
+            base.Dispose();
         }
 
         /// <summary>
