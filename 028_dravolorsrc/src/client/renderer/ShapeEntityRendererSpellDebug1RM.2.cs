@@ -127,6 +127,7 @@ public partial class ShapeEntityRendererSpellDebug1RM : EntityShapeRenderer, IRe
 				{
 					capi.World.Logger.Fatal("Failed tesselating entity {0} with id {1}. Entity will probably be invisible!.", entity.Code, entity.EntityId);
 					capi.World.Logger.Fatal(ex);
+					capi.TesselatorManager.ThreadDispose();
 					return;
 				}
 			}
@@ -243,12 +244,16 @@ public partial class ShapeEntityRendererSpellDebug1RM : EntityShapeRenderer, IRe
 
 	public override void Dispose()
 	{
+		capi.Event.ReloadShader -= LoadShaderVisual1;
+		capi.Event.ReloadShader -= LoadShaderVisual1;
+		capi.Event.ReloadShapes -= entity.MarkShapeModified;
 		// A null meshref also skips removing the renderer.
 		if (meshref != null)
 		{
 			capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
 			meshref.Dispose();
 		}
+		base.Dispose();
 	}
 
 	public override void DoRender3DOpaque(float dt, bool isShadowPass)
