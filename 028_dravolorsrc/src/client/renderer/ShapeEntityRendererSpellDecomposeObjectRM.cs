@@ -134,6 +134,7 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
                     capi.World.Logger.Fatal(e);
                     // On failure onMeshDataReady is never called, so the entity keeps whatever
                     // mesh it had before, or none.
+                    capi.TesselatorManager.ThreadDispose();
                     return;
                 }
             }
@@ -151,7 +152,8 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
 
     public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
     {
-        var plrPos = capi.World.Player.Entity.Pos;
+        var camPos = capi.World.Player.Entity.CameraPos;
+        var plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
         // Whatever shader is active is stopped before this pass and resumed at the end, so the
         // surrounding render stage continues with its own program.
         var prog = capi.Render.CurrentActiveShader;
@@ -336,9 +338,9 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         this.matrixf.Values[10] = 1;
 
         // This adds 4*dt on top of the dt already added above, so counter2 grows by 5*dt per
-        // frame. It wraps into the range 0 to 200π, which keeps the float from growing without
-        // bound.
-        counter2 = GameMath.Mod(counter2 + (deltaTime) * 4, 2 * GameMath.PI * 100);
+        // frame. It wraps into the range 0 to 400π, which keeps the float from growing without
+        // bound and is a whole number of turns at 0.075.
+        counter2 = GameMath.Mod(counter2 + (deltaTime) * 4, 2 * GameMath.PI * 200);
         System.Random rng = (this.capi.World as IClientWorldAccessor).Rand;
         Vec3d rotationVec = new Vec3d(0, 0, 0 + counter2 * 0.075f);
         if (rotation == true)
@@ -470,6 +472,10 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
 
     public override void Dispose()
     {
+        base.Dispose();
+        capi.Event.ReloadShader -= LoadShaderVisual1;
+        capi.Event.ReloadShader -= LoadShaderVisual1;
+        capi.Event.ReloadShapes -= entity.MarkShapeModified;
         // Unregistering and disposing happen only while a quad mesh reference exists.
         if (this.meshref == null) return;
         capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
