@@ -140,7 +140,8 @@ namespace dravolor.src.client.renderer
         /// </summary>
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            var playerpos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos playerpos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // Once the entity is dead, the renderer takes itself out of AfterBlit and draws
             // nothing more. The return comes before any program is stopped, so the caller's bound
@@ -380,6 +381,22 @@ namespace dravolor.src.client.renderer
         /// </summary>
         public override void Dispose()
         {
+            // The constructor subscribes most loaders twice, so each is removed as often.
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+
+            base.Dispose();
+
             var mesh = this.meshref;
             if (mesh == null)
             {
