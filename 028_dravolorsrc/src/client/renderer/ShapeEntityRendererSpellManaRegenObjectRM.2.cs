@@ -146,6 +146,7 @@ namespace dravolor.src.client.renderer
                         capi.World.Logger.Fatal(e);
                         // On failure the callback is never queued, so no mesh reaches
                         // onMeshDataReady for this entity.
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -302,12 +303,12 @@ namespace dravolor.src.client.renderer
             matrixf.Values[9] = 0f;
             matrixf.Values[10] = 1f;
 
-            // The angle source wraps at 200π. This keeps float precision from degrading over long
+            // The angle source wraps at 400π. This keeps float precision from degrading over long
             // sessions, and because it is a whole number of turns, the wrap causes no visible
             // jump. At 60 fps, deltaTime is about 0.0167, so counter2 grows by about 0.083 per
             // frame (the +deltaTime above plus 4×deltaTime here). Multiplied by 0.075, the quad
             // turns roughly 0.00625 rad per frame.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4f, GameMath.TWOPI_F * 100);
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4f, GameMath.TWOPI_F * 200);
             Random rand = capi.World.Rand;
             Vec3d vec = new Vec3d(0.0, 0.0, 0f + counter2 * 0.075f);
             if (rotation)
@@ -422,7 +423,7 @@ namespace dravolor.src.client.renderer
         }
 
         /// <summary>
-        /// Unregistering and freeing happen only when a quad mesh exists.
+        /// The renderer is unregistered and the quad mesh freed only when a quad mesh exists.
         /// </summary>
         public override void Dispose()
         {
@@ -431,6 +432,10 @@ namespace dravolor.src.client.renderer
                 capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
                 meshref.Dispose();
             }
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
         }
 
         private float convertRGBToFloat(int rgbValue, float maxValue)
