@@ -49,7 +49,8 @@ namespace dravolor.src.client.renderer
 
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            EntityPos plrPos = this.capi.World.Player.Entity.Pos;
+            var camPos = this.capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // Once the spell entity has died, stop receiving frames and draw nothing more.
             if (!this.entity.Alive)
             {
@@ -147,6 +148,10 @@ namespace dravolor.src.client.renderer
 
         public override void Dispose()
         {
+            this.capi.Event.ReloadShader -= LoadShaderRust;
+            this.capi.Event.ReloadShader -= LoadShaderRust;
+            this.capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
             // Without a mesh there is nothing to release, and the renderer is left registered.
             MeshRef meshRef = this.meshref;
             if (meshRef == null)
