@@ -420,6 +420,19 @@ public partial class ShapeEntityRendererSpellRustNovaRM : EntityShapeRenderer, I
 			capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
 			val.Dispose();
 		}
+		capi.Event.ReloadShader -= LoadShaderRust;
+		capi.Event.ReloadShader -= LoadShaderSmooth;
+		capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+		capi.Event.ReloadShader -= LoadShaderSpike;
+		capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+		capi.Event.ReloadShader -= LoadShaderRust;
+		capi.Event.ReloadShader -= LoadShaderSmooth;
+		capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+		capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+		capi.Event.ReloadShader -= LoadShaderSpike;
+		capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+		capi.Event.ReloadShapes -= entity.MarkShapeModified;
+		base.Dispose();
 	}
 
 	/// <summary>
