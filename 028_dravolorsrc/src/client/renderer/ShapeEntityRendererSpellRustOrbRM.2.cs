@@ -351,11 +351,24 @@ namespace dravolor.src.client.renderer
         }
 
         /// <summary>
-        /// Only disposes when the quad was uploaded. In that case the renderer is also unregistered
+        /// Reload handlers and base resources are always released; the quad only when it was uploaded. In that case the renderer is also unregistered
         /// from AfterBlit, so the released mesh is not drawn again.
         /// </summary>
         public override void Dispose()
         {
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
             MeshRef meshref1 = meshref;
             if (meshref1 == null)
             {
