@@ -155,6 +155,17 @@ namespace dravolor.src.client.renderer
             }
             this.capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
             meshrefor.Dispose();
+            for (int n = 0; n < 2; n++)
+            {
+                capi.Event.ReloadShader -= LoadShaderRust;
+                capi.Event.ReloadShader -= LoadShaderSmooth;
+                capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+                capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+                capi.Event.ReloadShader -= LoadShaderSpike;
+                capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+            }
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
         }
 
         public override void DoRender3DOpaque(float dt, bool isShadowPass)
