@@ -156,6 +156,7 @@ namespace dravolor.src.client.renderer
                         this.capi.World.Logger.Fatal(e);
                         // On failure the callback is never invoked, so the entity receives no mesh
                         // from this call.
+                        this.capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -427,8 +428,9 @@ namespace dravolor.src.client.renderer
 
 
             // counter2 already gained deltaTime above and gains deltaTime * 4 more here, so it
-            // advances about five times as fast as real time before wrapping.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4, 628.31854f);
+            // advances about five times as fast as real time before wrapping at 400π, a whole
+            // number of turns at 0.075.
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4, 1256.6371f);
 
             var random = capi.World.Rand;
 
@@ -563,6 +565,11 @@ namespace dravolor.src.client.renderer
 
         public override void Dispose()
         {
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
+
             var meshrefLocal = meshref;
             // A null mesh means there is nothing to release, and the renderer is left registered.
             if (meshrefLocal == null) return;
