@@ -66,7 +66,8 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
 
     public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
     {
-        EntityPos plrPos = ((EntityPlayer)capi.World.Player.Entity).Pos;
+        var camPos = capi.World.Player.Entity.CameraPos;
+        EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
         
         // Once the entity is dead this only unregisters; the mesh is freed in Dispose. Any frame
         // already queued for this stage still runs this method and takes the same branch, so
@@ -177,12 +178,23 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
     }
 
     /// <summary>
-    /// A null mesh means there is nothing to free, and the early return also skips unregistering.
-    /// Reload event subscriptions are never removed here, so the API keeps this instance reachable
-    /// through them.
+    /// A null mesh means there is nothing to free, and the early return also skips unregistering
+    /// the renderer. Reload event subscriptions are removed first, so the API no longer keeps this
+    /// instance reachable through them.
     /// </summary>
     public override void Dispose()
     {
+        base.Dispose();
+        capi.Event.ReloadShapes -= entity.MarkShapeModified;
+        for (int i = 0; i < 2; i++)
+        {
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
+        }
         MeshRef val = meshref;
         if (val == null)
         {
