@@ -174,7 +174,8 @@ namespace dravolor.src.client.renderer
                         capi.World.Logger.Fatal("Failed tesselating entity {0} with id {1}. Entity will probably be invisible!.", entity.Code, entity.EntityId);
                         capi.World.Logger.Fatal(e);
                         // When tesselation fails, it returns before onMeshDataReady, so the entity
-                        // keeps no new mesh, and ThreadDispose is skipped on this path.
+                        // keeps no new mesh; the worker's tesselator is still released.
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -350,9 +351,9 @@ namespace dravolor.src.client.renderer
             matrixf.Values[9] = 0f;
             matrixf.Values[10] = 1f;
 
-            // 628.31854 is 200π. Wrapping there keeps the float bounded, and since it is a whole
-            // number of turns the sine-based motion shows no jump at the wrap.
-            counter2 = VSMath.Mod(counter2 + deltaTime * 4, 628.31854f);
+            // 1256.6371 is 400π. Wrapping there keeps the float bounded, and since the spin at
+            // 0.075 rad per unit is then a whole number of turns, the motion shows no jump at the wrap.
+            counter2 = VSMath.Mod(counter2 + deltaTime * 4, 1256.6371f);
 
             Random rand = capi.World.Rand;
             Vec3d randomRotation = new Vec3d(0, 0, 0 + (counter2 * (0.075)));
@@ -486,6 +487,11 @@ namespace dravolor.src.client.renderer
         }
         public override void Dispose()
         {
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShader -= LoadShaderVisual1;
+            capi.Event.ReloadShapes -= entity.MarkShapeModified;
+            base.Dispose();
+
             MeshRef mr = meshref;
             // A null mesh means there is nothing to release, and the renderer is then left
             // registered.
