@@ -49,8 +49,8 @@ public partial class MagicStationCelestialPrismRendererRM : IRenderer
         meshref = capi.Render.UploadMesh(meshData);
         matrixf = new Matrixf();
 
-        // Subscribing to ReloadShader rebuilds both programs after a shader reload; the handlers
-        // stay attached after Dispose because Dispose does not remove them.
+        // Subscribing to ReloadShader rebuilds both programs after a shader reload; Dispose
+        // removes the handlers again.
         capi.Event.ReloadShader += LoadShaderMagicStationCelestialPrismInner;
         capi.Event.ReloadShader += LoadShaderMagicStationCelestialPrismOuter;
         LoadShaderMagicStationCelestialPrismInner();
@@ -174,13 +174,16 @@ public partial class MagicStationCelestialPrismRendererRM : IRenderer
     }
 
     /// <summary>
-    /// Only unregisters and frees the mesh; shaders and ReloadShader subscriptions are not released
-    /// here.
+    /// Unregisters, frees the mesh and shaders, and removes the ReloadShader subscriptions.
     /// </summary>
     public void Dispose()
     {
         capi.Event.UnregisterRenderer(this, renderstage);
         meshref?.Dispose();
+        capi.Event.ReloadShader -= LoadShaderMagicStationCelestialPrismInner;
+        capi.Event.ReloadShader -= LoadShaderMagicStationCelestialPrismOuter;
+        ShaderMagicStationCelestialPrismInner?.Dispose();
+        ShaderMagicStationCelestialPrismOuter?.Dispose();
     }
 
     /// <summary>
