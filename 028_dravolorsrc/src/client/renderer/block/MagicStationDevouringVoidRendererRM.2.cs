@@ -45,7 +45,7 @@ public partial class MagicStationDevouringVoidRendererRM : IRenderer
         meshref = capi.Render.UploadMesh(meshData);
         matrixf = new Matrixf();
 
-        // Both programs are rebuilt after a shader reload; Dispose does not remove these handlers.
+        // Both programs are rebuilt after a shader reload; Dispose removes these handlers.
         capi.Event.ReloadShader += LoadShaderMagicStationDevouringVoidInner;
         capi.Event.ReloadShader += LoadShaderMagicStationDevouringVoidOuter;
         LoadShaderMagicStationDevouringVoidInner();
@@ -176,12 +176,16 @@ public partial class MagicStationDevouringVoidRendererRM : IRenderer
     }
 
     /// <summary>
-    /// Frees the renderer slot and mesh only; shader programs and ReloadShader handlers remain.
+    /// Frees the renderer slot, mesh, shader programs and ReloadShader handlers.
     /// </summary>
     public void Dispose()
     {
         capi.Event.UnregisterRenderer(this, renderstage);
         meshref?.Dispose();
+        capi.Event.ReloadShader -= LoadShaderMagicStationDevouringVoidInner;
+        capi.Event.ReloadShader -= LoadShaderMagicStationDevouringVoidOuter;
+        ShaderMagicStationDevouringVoidInner?.Dispose();
+        ShaderMagicStationDevouringVoidOuter?.Dispose();
     }
 
     /// <summary>
