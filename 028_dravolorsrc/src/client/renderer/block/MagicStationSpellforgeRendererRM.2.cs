@@ -221,6 +221,9 @@ namespace dravolor.src.client.renderer.block
             // Unregister with the same stage used at registration, then free the uploaded quad
             // mesh.
             capi.Event.UnregisterRenderer(this, renderstage);
+            capi.Event.ReloadShader -= LoadShaderMagicStationSpellforgeInner;
+            capi.Event.ReloadShader -= LoadShaderMagicStationSpellforgeOuter;
+            capi.Event.ReloadShader -= LoadShaderMagicStationSpellforgeEye;
             meshref?.Dispose();
         }
         private void RenderProjectileMagicStationSpellforgeEye(float projectileSize, Vec3f rgbcolorVec, float deltaTime, EntityPos plrPos, bool rotation)
