@@ -154,6 +154,9 @@ namespace dravolor.src.client.renderer.block
         public void Dispose()
         {
             capi.Event.UnregisterRenderer(this, renderstage);
+            capi.Event.ReloadShader -= LoadShaderMagicStationThaumicFoundryInner;
+            capi.Event.ReloadShader -= LoadShaderMagicStationThaumicFoundryOuter;
+            capi.Event.ReloadShader -= LoadShaderMagicStationThaumicFoundryEye;
             meshref?.Dispose();
         }
 
