@@ -186,6 +186,8 @@ public partial class ShapeBlockSpellSummonLightRendererRM : IRenderer, IDisposab
 		// Uses the same stage that was used at registration, otherwise the renderer would stay
 		// registered.
 		capi.Event.UnregisterRenderer(this, renderstage);
+		capi.Event.ReloadShader -= this.LoadShaderMagicSummonLightInner;
+		capi.Event.ReloadShader -= this.LoadShaderMagicSummonLightOuter;
 		meshref?.Dispose();
 	}
 
