@@ -206,6 +206,8 @@ namespace dravolor.src.client.renderer.block
             // Must use the same stage the renderer was registered with, or the registration is
             // left behind.
             capi.Event.UnregisterRenderer(this, renderstage);
+            capi.Event.ReloadShader -= LoadShaderMagicStationDevouringVoidInner;
+            capi.Event.ReloadShader -= LoadShaderMagicStationDevouringVoidOuter;
             meshref?.Dispose();
         }
         private void RenderProjectileMagicStationDevouringVoidInner(float projectileSize, Vec3f rgbcolorVec, float deltaTime, EntityPos plrPos, bool rotation)
