@@ -152,7 +152,7 @@ namespace dravolor.src.client.renderer.block
 
                 EntityPos plrPos = capi.World.Player.Entity.Pos;
 
-                if (be.animUtil == null) { return; }
+                if (be.animUtil == null) { currentShader?.Use(); return; }
 
                     // While "open" plays, the size shrinks by 2.5% per frame. For example, 25
                     // becomes 24.375, then about 23.77. It approaches 0 but never reaches it.
@@ -181,7 +181,7 @@ namespace dravolor.src.client.renderer.block
                     if ((CurrentSize > 26.0f))
                     {
                         CurrentSize = 25f;
-                    } return;
+                    } currentShader?.Use(); return;
                     }
 
                     // Layers are drawn smallest first, each offset from CurrentSize. Types 0 and 1
@@ -206,6 +206,8 @@ namespace dravolor.src.client.renderer.block
         public void Dispose()
         {
             capi.Event.UnregisterRenderer(this, renderstage);
+            capi.Event.ReloadShader -= LoadShaderMagicSummonVoidVaultInner;
+            capi.Event.ReloadShader -= LoadShaderMagicSummonVoidVaultOuter;
             meshref?.Dispose();
         }
 
