@@ -96,7 +96,8 @@ namespace dravolor.src.client.renderer.block
             }
 
             var player = capi.World.Player;
-            EntityPos plrPos = player.Entity.Pos;
+            var camPos = player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // The engine's active shader is stopped here and resumed at the end, so the custom
             // shader programs can be bound in between.
@@ -116,7 +117,7 @@ namespace dravolor.src.client.renderer.block
             Vec3f cccolor = new Vec3f();
             ColorUtil.ToRGBVec3f(ColorUtil.ToRgba(alpha,255,255,255), ref cccolor);
             
-            if (blockEntity.animUtil == null) { return; }
+            if (blockEntity.animUtil == null) { prog?.Use(); return; }
             // While open, the size loses 2.5% of itself each frame: 25, 24.375, about 23.77, and
             // about 5.5 after 60 frames. It approaches zero but stays above it, and the rate is
             // per frame, not scaled by deltaTime.
@@ -137,6 +138,7 @@ namespace dravolor.src.client.renderer.block
                 // While closed, the size grows by a quarter. From 25 that gives 31.25, which the
                 // next check resets to 25, so closing restores the full size within one frame.
                 // Nothing is drawn while closed.
+                prog?.Use();
                 if (CurrentSize < 26)
                 {
                     CurrentSize += CurrentSize * 0.25f;
