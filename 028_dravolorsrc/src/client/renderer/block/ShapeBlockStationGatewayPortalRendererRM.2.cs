@@ -306,8 +306,10 @@ public partial class ShapeBlockStationGatewayPortalRendererRM : IRenderer, IDisp
 
 	public void Dispose() {
 		this.capi.Event.UnregisterRenderer(this, renderstage);
-		// The shader programs are not released here; only the renderer registration and the mesh
-		// are.
+		this.capi.Event.ReloadShader -= new ActionBoolReturn(this.LoadShaderMagicStationGatewayInner);
+		this.capi.Event.ReloadShader -= new ActionBoolReturn(this.LoadShaderMagicStationGatewayOuter);
+		// The shader programs are not released here; only the renderer registration, the reload
+		// handlers and the mesh are.
 		this.meshref?.Dispose();
 	}
 }
