@@ -1,7 +1,7 @@
 /*
  * Sets the engine's night-vision shader strength from the player's status effects at the Before
  * stage of each frame. Blindness forces the strength to 0 and night vision sets it to 0.4, with
- * blindness winning when both are active. With neither effect active, the value is left as it was.
+ * blindness winning when both are active. With neither effect active, a strength this renderer set is reset to 0.
  * Dispose unregisters the renderer once.
  */
 using System;
@@ -21,6 +21,7 @@ public class NightVisionOverlayRendererRM
     private readonly ICoreClientAPI capi;
     private readonly StatusEffectsRM StatusEffects = new();
     private bool rendererRegistered;
+    private bool nightVisionApplied;
 
     public double RenderOrder => 0.01;
     public int RenderRange => 1;
@@ -51,13 +52,19 @@ public class NightVisionOverlayRendererRM
             return;
         }
 
-        // Without night vision, a strength set earlier, such as 0.4, is not cleared here.
+        // Without night vision, a strength this renderer set earlier is cleared here.
         if (!nightVision)
         {
+            if (nightVisionApplied)
+            {
+                capi.Render.ShaderUniforms.NightVisionStrength = 0f;
+                nightVisionApplied = false;
+            }
             return;
         }
 
         capi.Render.ShaderUniforms.NightVisionStrength = 0.4f;
+        nightVisionApplied = true;
     }
 
     public void Dispose()
