@@ -40,6 +40,8 @@ namespace dravolor.src.client.renderer.overlay
 
         public void Dispose()
         {
+            capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
+            capi.Event.ReloadShader -= LoadShader;
             meshref?.Dispose();
         }
 
