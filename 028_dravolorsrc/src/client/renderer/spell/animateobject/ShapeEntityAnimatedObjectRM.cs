@@ -2,7 +2,7 @@
  * Draws an animated-object spell creature's carried item on top of its normal shape. Each opaque
  * pass first renders the base entity shape. It then reads the given slot of the creature's pet
  * inventory behavior, and if that slot holds a real item and the model has the named attachment
- * point, it fetches third-person held-item render info and passes it to RenderItem. RenderSlotItem
+ * point, it fetches third-person held-item render info and passes it to RenderSlotItem, which
  * builds the item matrix from the attachment pose and the item's transform, sets shadow or
  * standard shader uniforms, and draws the mesh. It then emits the item's particles from its top
  * point, with the shared accum timer limiting how often they spawn.
@@ -102,7 +102,7 @@ public class ShapeEntityAnimatedObjectRM
         }
 
         ItemRenderInfo renderInfo = capi.Render.GetItemStackRenderInfo(slot, EnumItemRenderTarget.HandTp, dt);
-        RenderItem(dt, isShadowPass, stack, apap, renderInfo);
+        RenderSlotItem(dt, isShadowPass, stack, apap, renderInfo);
     }
 
     protected virtual void RenderSlotItem
