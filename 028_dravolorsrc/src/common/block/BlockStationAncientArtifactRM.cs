@@ -28,11 +28,13 @@ namespace dravolor.src.common.block
         public ICoreClientAPI capi;
         public MagicalTraitsRM MeditationInsightDiscovery;
         /// <summary>
-        /// This is shared block-type state rather than per-position or per-player state, so every
-        /// block of this type shares one study timer.
+        /// This holds the study timer of the player currently being processed; each player's
+        /// value is kept in a per-player map between look ticks.
         /// </summary>
         protected double MeditationInsightResearchTimer { get; set; }
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         protected string IsMagicUnlockedTextOnly { get; } = "entitybehavior-player-ismagicunlocked_rm";
 
@@ -117,11 +119,15 @@ namespace dravolor.src.common.block
             if(Code.Path.Contains("-inert-") || Code.Path.Contains("-unstable-")) {
                 return;
             }
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // Looking away from meditation resets the timer, so study has to be continuous.
             // Stopping meditation restarts the count from zero.
             if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false) == false) {
                 MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
             // Both the first tick and a zeroed timer start a new study session and re-arm the
@@ -139,7 +145,7 @@ namespace dravolor.src.common.block
 
             // Once the player already knows this artifact's trait, nothing further happens: no
             // particles, no trait and no change of block.
-            if(MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, MeditationInsightDiscovery.Trait) == false){
+            if(MeditationInsightDiscovery != null && MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, MeditationInsightDiscovery.Trait) == false){
                 // discovery
                 if (byPlayer.Entity.World.Side.IsClient() && blockSel != null && MeditationInsightResearchTimerSpawnParticles) {
                     MeditationInsightResearchTimerSpawnParticles = false;
@@ -176,6 +182,8 @@ namespace dravolor.src.common.block
                     byPlayer.Entity.World.BlockAccessor.MarkBlockDirty(blockSel.Position);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
         public override Vec4f GetSelectionColor(ICoreClientAPI capi, BlockPos pos)
         {
