@@ -128,7 +128,7 @@ namespace dravolor.src.common.block
             // below.
             if (Code.Path.Contains("-inert-") || Code.Path.Contains("-charged"))
             {
-                if (Code.Path.Contains("-inert-"))
+                if (Code.Path.Contains("-inert-") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
                     // An inert block drops itself, looked up under the dravolor domain with
                     // its own path.
@@ -139,7 +139,7 @@ namespace dravolor.src.common.block
                 // "inert", plus the item it was charged with: 1 gives a rift charge, 2 etherium, 3
                 // chimerite. Everything spawns at the block's centre. These are separate ifs, so a
                 // path matching more than one spawns each set.
-                if (Code.Path.Contains("-charged1"))
+                if (Code.Path.Contains("-charged1") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
                     Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
                     world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
@@ -147,7 +147,7 @@ namespace dravolor.src.common.block
                     Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:riftcharge"));
                     world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
                 }
-                if (Code.Path.Contains("-charged2"))
+                if (Code.Path.Contains("-charged2") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
                     Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
                     world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
@@ -155,7 +155,7 @@ namespace dravolor.src.common.block
                     Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:etherium-normal"));
                     world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
                 }
-                if (Code.Path.Contains("-charged3"))
+                if (Code.Path.Contains("-charged3") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
                     Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
                     world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
