@@ -91,17 +91,16 @@ public class BlockElementalCrystalLightRM : BlockElementalCrystalRM
             }
             world.PlaySoundAt(Sounds.GetBreakSound(byPlayer).Location, pos.X, pos.Y, pos.Z, byPlayer);
         }
-
-        base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+        else base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
         SpawnBlockBrokenParticles(pos, null);
         world.BlockAccessor.SetBlock(0, pos);
     }
 
     public override ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
     {
-        // Unstable and impure variants return one empty ItemStack in place of their normal drops.
+        // Unstable and impure variants return no drops in place of their normal drops.
         if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-")) {
-            return new ItemStack[] { new ItemStack() };
+            return new ItemStack[0];
         } else return base.GetDrops(world, pos, byPlayer, dropQuantityMultiplier);
     }
     #endregion Block
