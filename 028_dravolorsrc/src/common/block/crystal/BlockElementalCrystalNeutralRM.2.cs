@@ -60,8 +60,8 @@ namespace dravolor.src.common.block.crystal
         }
 
         /// <summary>
-        /// Unlike the base class, drops are spawned here by hand at the block centre, then the base
-        /// still runs and the block is set to air.
+        /// Unlike the base class, drops are spawned here by hand at the block centre; the base runs
+        /// only where they were not, and the block is set to air.
         /// </summary>
         public override void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
@@ -86,7 +86,7 @@ namespace dravolor.src.common.block.crystal
                 }
             }
 
-            base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+            if (world.Side != EnumAppSide.Server || byPlayer?.WorldData.CurrentGameMode == EnumGameMode.Creative) base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
             base.SpawnBlockBrokenParticles(pos);
 
             // Block id 0 clears the position after the base handler has run.
@@ -97,9 +97,9 @@ namespace dravolor.src.common.block.crystal
         {
             if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-"))
             {
-                // Unstable or impure crystals return a single empty stack instead of their
+                // Unstable or impure crystals return no stacks instead of their
                 // configured drops.
-                return [new ItemStack()];
+                return [];
             }
             else
             {
