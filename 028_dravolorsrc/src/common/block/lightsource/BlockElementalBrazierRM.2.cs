@@ -342,15 +342,13 @@ namespace dravolor.src.common.block.lightsource
         }
         public override void OnAsyncClientParticleTick(IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking)
         {
-            // Only every fourth tick spawns particles, so particles come at a quarter of the tick
-            // rate; the counter is shared by every brazier of this block type.
-            particleCounter++;
-            if (particleCounter < 4)
+            // About one tick in four, picked at random, spawns particles, so each brazier emits at
+            // roughly a quarter of the tick rate.
+            if (api.World.Rand.Next(4) != 0)
             {
                 base.OnAsyncClientParticleTick(manager, pos, windAffectednessAtPos, secondsTicking);
                 return;
             }
-            particleCounter = 0;
 
             if (!Code.Path.Contains("-none-"))
             {
