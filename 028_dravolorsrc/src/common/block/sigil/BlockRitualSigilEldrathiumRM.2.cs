@@ -23,7 +23,7 @@ namespace dravolor.src.common.block.sigil
         public static string NAME { get; } = "BlockRitualSigilEldrathiumRM";
 
         /// <summary>
-        /// Hides the base field of the same name; this class reads its own copy.
+        /// Hides the base field of the same name; set to the eldrathium research trait on load.
         /// </summary>
         public MagicalTraitsRM MeditationInsightDiscovery;
 
@@ -42,6 +42,7 @@ namespace dravolor.src.common.block.sigil
         {
             base.OnLoaded(api);
 
+            MeditationInsightDiscovery = new MagicalTraitsRM(EMagicalTraits.researcheldrathium.ToString());
             MeditationInsightResearchTimer = 0;
             MeditationInsightResearchTimerSpawnParticles = false;
         }
