@@ -151,7 +151,7 @@ namespace dravolor.src.common.block.spell
             // block (10, 64, -3) becomes (10.5, 64.5, -2.5).
             Vec3d Blockpos = pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
             entity.Pos.SetPos(Blockpos);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = player.World;
 
             // The cast fails if the entity type registered under that code is not an
@@ -174,7 +174,7 @@ namespace dravolor.src.common.block.spell
             Entity entity = player.World.ClassRegistry.CreateEntity(entityType);
             Vec3d Blockpos = pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
             entity.Pos.SetPos(Blockpos);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = player.World;
                 
             EntityDummySpellEffectsRM entitydummyspelleffects = (EntityDummySpellEffectsRM)entity;
