@@ -480,6 +480,7 @@ internal sealed class ChefsCounterBurnerRenderer : IRenderer
 		}
 
 		prog.Stop();
+		rpi.GlEnableCullFace();
 	}
 
 	public void Dispose()

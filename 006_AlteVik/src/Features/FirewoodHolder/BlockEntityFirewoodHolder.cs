@@ -918,12 +918,12 @@ namespace AlteVik.Features.FirewoodHolder
                 return 0;
             }
 
-            int count = IsRenderablePiece(element) ? 1 : 0;
             if (element.Children == null || element.Children.Length == 0)
             {
-                return count;
+                return IsRenderablePiece(element) ? 1 : 0;
             }
 
+            int count = 0;
             foreach (ShapeElement child in element.Children)
             {
                 count += CountRenderablePieces(child);
