@@ -109,6 +109,52 @@ namespace Tests.P006
             Assert.Contains(host.Client.GuiImpl.OpenedGuis, g => g.GetType().Name == "GuiDialogBnbDebugEditor");
         }
 
+        static Vintagestory.API.Client.GuiDialog OpenBnbDebug(GameHost host, string presetFileText)
+        {
+            var file = Path.Combine(host.Client.GetOrCreateDataPath("ModData"), "AlteVik", "debug-presets.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, presetFileText);
+            host.RunLine(".bnb debug");
+            return host.Client.GuiImpl.OpenedGuis.Single(g => g.GetType().Name == "GuiDialogBnbDebugEditor");
+        }
+
+        static void ClickButton(Vintagestory.API.Client.GuiDialog dialog, string text)
+            => Assert.True(dialog.SingleComposer.Elements.OfType<Vintagestory.API.Client.GuiElementTextButton>().Single(b => b.Text == text).Click());
+
+        [Fact]
+        public void BnbDebugPresetListScrollsWhenTheDraggedSliderIsReleased()
+        {
+            using var host = Start();
+            host.Join("Tom");
+            var presets = Enumerable.Range(1, 10).Select(i => $"{{ \"Name\": \"P{i:00}\", \"ProfileKey\": \"producerack\" }}");
+            var dialog = OpenBnbDebug(host, "{ \"Presets\": [" + string.Join(",", presets) + "] }");
+            ClickButton(dialog, "Load Preset");
+
+            var slider = dialog.SingleComposer.GetSlider("preset-scroll");
+            slider.TriggerOnlySetValue(2);
+            slider.TriggerOnlySetValue(3);
+            // The drag does not rebuild the dialog under the slider; the release scrolls the list.
+            Assert.Same(slider, dialog.SingleComposer.GetSlider("preset-scroll"));
+            dialog.OnMouseUp(new Vintagestory.API.Client.MouseEvent(0, 0));
+            Assert.Contains(dialog.SingleComposer.Elements.OfType<Vintagestory.API.Client.GuiElementStaticText>(), t => t.Text == "Showing 3-10 of 10");
+        }
+
+        [Fact]
+        public void BnbDebugPresetSaveKeepsAPresetFileItCouldNotRead()
+        {
+            using var host = Start();
+            host.Join("Tom");
+            var carrot = host.Client.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot") });
+            host.Client.WorldImpl.Player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(carrot);
+            var dialog = OpenBnbDebug(host, "{ \"Presets\": [ { \"Name\": \"Old\", ");
+            ClickButton(dialog, "Use Held Item");
+            ClickButton(dialog, "Save Preset");
+
+            var file = Path.Combine(host.Client.GetOrCreateDataPath("ModData"), "AlteVik", "debug-presets.json");
+            Assert.Contains("\"Preset\"", File.ReadAllText(file));
+            Assert.Equal("{ \"Presets\": [ { \"Name\": \"Old\", ", File.ReadAllText(file + ".unreadable"));
+        }
+
         [Fact]
         public void IngotDisplayAddsAndTakesBySlot()
         {
@@ -263,7 +309,15 @@ namespace Tests.P006
             Assert.Equal(7, Fillers());
             var above = (BlockMultiblock)world.BlockAccessor.GetBlock(Pos.UpCopy());
             Assert.Equal(Pos, above.GetControlBlockPos(Pos.UpCopy()));
+            // A neighbouring spout keeps its own cells when this one is broken.
+            var neighbour = Pos.AddCopy(-2, 0, 0);
+            Assert.True(barrel.DoPlaceBlock(world, null, new BlockSelection { Position = neighbour.Copy() }, new ItemStack(barrel)));
+            int NeighbourCells() => Enumerable.Range(0, 27).Select(i => neighbour.AddCopy(i % 3 - 1, i / 9 % 3 - 1, i / 3 % 3 - 1))
+                .Count(p => world.BlockAccessor.GetBlock(p) is BlockMultiblock mb && mb.GetControlBlockPos(p).Equals(neighbour));
+            Assert.Equal(7, NeighbourCells());
             world.BlockAccessor.BreakBlock(Pos, host.Join("Tom"));
+            Assert.Equal(7, NeighbourCells());
+            world.BlockAccessor.BreakBlock(neighbour, host.Join("Ann"));
             Assert.Equal(0, Fillers());
         }
 
@@ -328,8 +382,8 @@ namespace Tests.P006
             loaded.Pos = Pos.Copy();
             loaded.Block = block;
             loaded.FromTreeAttributes(tree, world);
-            // A freshly loaded block starts with its drawers shut; later syncs carry their state.
-            Assert.False(loaded.IsDrawerOpen(2));
+            // A freshly loaded block takes its saved drawer state, as later syncs do.
+            Assert.True(loaded.IsDrawerOpen(2));
             Assert.Equal(16, loaded.Inventory[12].StackSize);
             loaded.Api = host.Server;
             loaded.FromTreeAttributes(tree, world);
