@@ -50,8 +50,8 @@ namespace dravolor.src.client.renderer.overlay
 
         public void Dispose()
         {
-            // Only the quad mesh is released; the ReloadShader subscription and the renderer
-            // registration are left in place.
+            capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
+            capi.Event.ReloadShader -= LoadShader;
             meshref?.Dispose();
         }
 

@@ -106,21 +106,17 @@ namespace dravolor.src.common.block.crystal
 
 				world.PlaySoundAt(Sounds.GetBreakSound(byPlayer).Location, pos.X, pos.Y, pos.Z, byPlayer, randomizePitch: true, 32f);
 			}
-
-			base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+			else base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
 			base.SpawnBlockBrokenParticles(pos);
 			world.BlockAccessor.SetBlock(0, pos);
 		}
 
 		public override ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
 		{
-			// Unstable and impure crystals yield a single empty stack instead of the normal drops.
+			// Unstable and impure crystals yield no stacks instead of the normal drops.
 			if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-"))
 			{
-				return new ItemStack[1]
-				{
-					new ItemStack()
-				};
+				return new ItemStack[0];
 			}
 
 			return base.GetDrops(world, pos, byPlayer, dropQuantityMultiplier);

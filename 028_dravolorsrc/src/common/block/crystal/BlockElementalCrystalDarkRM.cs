@@ -91,18 +91,16 @@ public class BlockElementalCrystalDarkRM : BlockElementalCrystalRM
             }
             world.PlaySoundAt(Sounds.GetBreakSound(byPlayer).Location, pos.X, pos.Y, pos.Z, byPlayer);
         }
-
-        base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+        else base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
         SpawnBlockBrokenParticles(pos, null);
         world.BlockAccessor.SetBlock(0, pos);
     }
 
     public override ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
     {
-        // Unstable and impure variants return a single empty ItemStack instead of their listed
-        // drops.
+        // Unstable and impure variants return no drops instead of their listed drops.
         if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-")) {
-            return new ItemStack[] { new ItemStack() };
+            return new ItemStack[0];
         } else return base.GetDrops(world, pos, byPlayer, dropQuantityMultiplier);
     }
     #endregion Block

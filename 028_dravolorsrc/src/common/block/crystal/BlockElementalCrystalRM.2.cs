@@ -110,9 +110,9 @@ namespace dravolor.src.common.block.crystal
         {
             if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-"))
             {
-                // Unstable or impure crystals return a single empty stack instead of their
+                // Unstable or impure crystals return no stacks instead of their
                 // configured drops.
-                return [new ItemStack()];
+                return [];
             }
             else
             {

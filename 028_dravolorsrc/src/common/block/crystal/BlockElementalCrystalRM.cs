@@ -132,11 +132,11 @@ namespace dravolor.src.common.block.crystal
 
         public override ItemStack[] GetDrops(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
-            // Unstable and impure variants return a single default-constructed ItemStack instead
-            // of the block's normal drops; every other variant keeps the base drops.
+            // Unstable and impure variants return no drops instead of the block's normal drops;
+            // every other variant keeps the base drops.
             if (Code.Path.Contains("-unstable-") || Code.Path.Contains("-impure-"))
             {
-                return new ItemStack[] { new ItemStack() };
+                return new ItemStack[0];
 
             }
             else

@@ -41,12 +41,6 @@ public class BlockElementalBrazierRM : Block
     /// </summary>
     private readonly ParticleSystemRM ParticleSystem = new ParticleSystemRM();
 
-    /// <summary>
-    /// Counts client particle ticks so that only every fourth one spawns a particle. As a field of
-    /// the block object it is not tied to any one position.
-    /// </summary>
-    int particleCounter = 0;
-
     public BlockElementalBrazierRM()
     {
     }
@@ -428,18 +422,14 @@ public class BlockElementalBrazierRM : Block
         return true;
     }
     /// <summary>
-    /// Every tick advances the counter, and only every fourth one does any work. For example, ticks
-    /// 1 to 3 only pass through to the base method; tick 4 resets the counter to 0 and may spawn a
-    /// particle. Both paths call the base method.
+    /// About one tick in four, picked at random for each brazier, does any work and may spawn a
+    /// particle; the others only pass through to the base method. Both paths call the base method.
     /// </summary>
     public override void OnAsyncClientParticleTick(IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking)
     {
-        particleCounter++;
-        if (particleCounter >= 4)
+        if (api.World.Rand.Next(4) == 0)
         {
-            particleCounter = 0;
-
-            // An empty brazier still counts ticks but never spawns a particle.
+            // An empty brazier never spawns a particle.
             if (!Code.Path.Contains("-none-"))
             {
                 // Default colour used when no element below matches. Rand.Next(n) adds 0 to n-1,

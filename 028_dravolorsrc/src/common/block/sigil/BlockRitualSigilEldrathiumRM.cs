@@ -12,6 +12,8 @@ using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
+using dravolor.src.system.enums;
+using dravolor.src.system.traits;
 
 namespace dravolor.src.common.block.sigil
 {
@@ -49,10 +51,12 @@ namespace dravolor.src.common.block.sigil
         /// <param name="api">The ICoreAPI instance.</param>
         public override void OnLoaded(ICoreAPI api)
         {
-            // The base class loads first. Then the inherited particle system is initialised and
-            // the timer set to 0, a value that later means research has not started.
+            // The base class loads first. Then the inherited particle system is initialised, the
+            // trait to research is set and the timer set to 0, a value that later means research
+            // has not started.
             base.OnLoaded(api);
             this.ParticleSystem.InitEntityParticles();
+            MeditationInsightDiscovery = new MagicalTraitsRM(EMagicalTraits.researcheldrathium.ToString());
 
             this.MeditationInsightResearchTimer = 0;
             this.MeditationInsightResearchTimerSpawnParticles = false;

@@ -101,7 +101,7 @@ namespace dravolor.src.common.block.spell
             // Adds 0.5 per axis to move from the block corner to its centre.
             Vec3d Blockpos = pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
             entity.Pos.SetPos(Blockpos);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = player.World;
 
             EntityDummySpellEffectsRM entitydummyspelleffects = (EntityDummySpellEffectsRM)entity;
@@ -122,7 +122,7 @@ namespace dravolor.src.common.block.spell
             Entity entity = player.World.ClassRegistry.CreateEntity(entityType);
             Vec3d Blockpos = pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
             entity.Pos.SetPos(Blockpos);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = player.World;
 
             EntityDummySpellEffectsRM entitydummyspelleffects = (EntityDummySpellEffectsRM)entity;

@@ -161,7 +161,7 @@ namespace dravolor.src.common.blockentity.station.extra
                     }
                     // Shown as well as the tier warning, so a high-tier transmutation can print
                     // both lines.
-                    if (capi.World.Player.Entity.WatchedAttributes.GetString("entitybehavior-castingtool-currentlyselectedspell-name_rm").Equals("transmutation"))
+                    if (capi.World.Player.Entity.WatchedAttributes.GetString("entitybehavior-castingtool-currentlyselectedspell-name_rm").Contains("transmutation"))
                     {
                         dsc.AppendLine(" ");
                         dsc.AppendLine(Lang.Get("dravolor:msg-world-magitrix-theselectedspellcannotbeduplicated"));
