@@ -45,6 +45,24 @@ namespace Tests.P025
         }
 
         [Fact]
+        public void DreamerSleepsThroughTheStoryAndWakesWhenTheMapIsClosedWithoutAPlace()
+        {
+            using var host = P025WorkstationTests.Start();
+            host.Join("Dreamer");
+            var anims = host.Client.WorldImpl.Player.Entity.AnimManager.ActiveAnimationsByAnimCode;
+            UseRelic(host, "ItemSubsaEsotericaMoth", "esoterica:subsaesoterica-moth");
+            Assert.True(host.Client.Gui.OpenedGuis.OfType<GuiDialogMansus>().Single().SingleComposer.GetButton("woodButton").Click());
+            Assert.True(anims.ContainsKey("sleep"));
+            host.Client.Gui.OpenedGuis.OfType<GuiDialogMansusStory>().Single().SingleComposer.GetButton("awakenButton").Click();
+            Assert.False(anims.ContainsKey("sleep"));
+
+            UseRelic(host, "ItemSubsaEsotericaMoth", "esoterica:subsaesoterica-moth");
+            Assert.True(anims.ContainsKey("sleep"));
+            Assert.True(host.Client.Gui.OpenedGuis.OfType<GuiDialogMansus>().Single().TryClose());
+            Assert.False(anims.ContainsKey("sleep"));
+        }
+
+        [Fact]
         public void HeartRelicOpensTheHeartDream()
         {
             using var host = P025WorkstationTests.Start();
@@ -58,14 +76,18 @@ namespace Tests.P025
         }
 
         [Fact]
-        public void ServerRemovesTheSentBlockAndGivesTheChosenItem()
+        public void ServerRemovesTheSentBlockInReachAndGivesTheChosenItem()
         {
             using var host = P025WorkstationTests.Start();
             var player = host.Join("Dreamer");
             var pos = new BlockPos(14, 6, 14);
             P025WorkstationTests.Place(host, null, "esoterica:masterpiece-edge-north", null, pos);
             P025WorkstationTests.Item(host, "esoterica:lore-gray");
-            host.Client.ModLoader.GetModSystem<EsotericaClient>().SendMansusInteract(pos, "esoterica:lore-gray");
+            var client = host.Client.ModLoader.GetModSystem<EsotericaClient>();
+            client.SendMansusInteract(pos);
+            Assert.NotEqual(0, host.Server.WorldImpl.BlockAccessor.GetBlock(pos).BlockId);
+            TestHost.Aim(host, pos, BlockFacing.NORTH);
+            client.SendMansusInteract(pos, "esoterica:lore-gray");
             Assert.Equal(0, host.Server.WorldImpl.BlockAccessor.GetBlock(pos).BlockId);
             Assert.Equal("lore-gray", player.InventoryManager.GetHotbarInventory().First(s => !s.Empty).Itemstack.Collectible.Code.Path);
         }

@@ -52,6 +52,13 @@ namespace Tests.P025
             Assert.Equal(1.5f, e.Stats.GetBlended("walkspeed"));
             host.Tick(2000);
             Assert.Equal(1f, e.Stats.GetBlended("walkspeed"));
+
+            // A player who dies while boosted loses the boost all the same.
+            Step(3);
+            Assert.Equal(1.5f, e.Stats.GetBlended("walkspeed"));
+            e.Die();
+            host.Tick(5100);
+            Assert.Equal(1f, e.Stats.GetBlended("walkspeed"));
         }
     }
 }

@@ -95,5 +95,26 @@ namespace Tests.P025
             Assert.Same(stone, world.BlockAccessor.GetBlock(center.AddCopy(2, 0, 0)));
             Assert.Equal(74, slot.Itemstack.Collectible.GetRemainingDurability(slot.Itemstack));
         }
+
+        [Fact]
+        public void FrangiclaveLeavesTheBlocksInANeighboursClaim()
+        {
+            using var host = P025WorkstationTests.Start();
+            var world = host.Server.WorldImpl;
+            var player = host.Join("Miner");
+            var key = ItemOf(host, "ItemFrangiclave", "esoterica:frangiclave", 100);
+            var stone = world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });
+            var center = new BlockPos(40, 10, 40);
+            for (int x = -1; x <= 1; x++) for (int y = -1; y <= 1; y++) for (int z = -1; z <= 1; z++) world.BlockAccessor.SetBlock(stone.BlockId, center.AddCopy(x, y, z));
+            world.ClaimsImpl.Areas.Add((center.AddCopy(1, -1, -1), center.AddCopy(5, 1, 1), "neighbour"));
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(key);
+            var handling = EnumHandHandling.NotHandled;
+
+            key.OnHeldInteractStart(slot, player.Entity, new BlockSelection { Position = center.Copy() }, null, true, ref handling);
+            Assert.Equal(0, world.BlockAccessor.GetBlock(center.AddCopy(-1, 0, 0)).BlockId);
+            Assert.Same(stone, world.BlockAccessor.GetBlock(center.AddCopy(1, 0, 0)));
+            Assert.Equal(82, slot.Itemstack.Collectible.GetRemainingDurability(slot.Itemstack));
+        }
     }
 }

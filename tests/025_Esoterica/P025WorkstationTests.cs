@@ -60,6 +60,16 @@ namespace Tests.P025
             Assert.Same(book, be.Inventory[2].Itemstack.Collectible);
             Assert.Equal(1, be.Inventory[1].StackSize);
             Assert.Equal("lore3-history3", be.Inventory[0].Itemstack.Collectible.Code.Path);
+
+            // With the ink in the first slot it is still the ink that is used up, not the history.
+            var history = be.Inventory[0].Itemstack;
+            be.Inventory[0].Itemstack = be.Inventory[1].Itemstack;
+            be.Inventory[1].Itemstack = history;
+            be.Inventory[2].Itemstack = null;
+            host.Tick(30500);
+            Assert.Same(book, be.Inventory[2].Itemstack.Collectible);
+            Assert.True(be.Inventory[0].Empty);
+            Assert.Equal("lore3-history3", be.Inventory[1].Itemstack.Collectible.Code.Path);
         }
 
         [Fact]
