@@ -50,6 +50,7 @@ namespace dravolor.src.client.dialog.stations
         private void RunAllSetupDialogs()
         {
             this.SetupDialogMain();
+            this.SetupDialogMainOverlay();
         }
         private void SetupDialogMain()
         {

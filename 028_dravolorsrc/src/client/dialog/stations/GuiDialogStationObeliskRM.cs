@@ -52,6 +52,7 @@ namespace dravolor.src.client.dialog.stations
         private void RunAllSetupDialogs()
         {
             SetupDialogMain();
+            SetupDialogMainOverlay();
         }
         private void SetupDialogMain()
         {
