@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using CoffeeMod;
 using Vintagestory.API.Common;
@@ -62,22 +63,30 @@ namespace Tests.P014
             var firepit = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:firepit-lit") });
             var pot = w.Block("Coffeepot", "coffeepot", "CoffeepotEntity");
             var ba = host.Server.World.BlockAccessor;
-            ba.SetBlock(firepit.BlockId, At.DownCopy());
-            ba.SetBlock(pot.BlockId, At);
-            var inv = ((BlockEntityContainer)ba.GetBlockEntity(At)).Inventory;
-            inv[0].Itemstack = new ItemStack(w.Water, 100);
-            inv[1].Itemstack = new ItemStack(w.Grounds, 1);
-            inv[1].MarkDirty();
+            // Two pots brew side by side, each on its own time.
+            var invs = new[] { At, At.EastCopy(2) }.Select(pos =>
+            {
+                ba.SetBlock(firepit.BlockId, pos.DownCopy());
+                ba.SetBlock(pot.BlockId, pos);
+                var inv = ((BlockEntityContainer)ba.GetBlockEntity(pos)).Inventory;
+                inv[0].Itemstack = new ItemStack(w.Water, 100);
+                inv[1].Itemstack = new ItemStack(w.Grounds, 1);
+                inv[1].MarkDirty();
+                return inv;
+            }).ToArray();
 
             host.Tick(200);
-            Assert.Equal(w.Water, inv[0].Itemstack.Collectible);
+            Assert.All(invs, inv => Assert.Equal(w.Water, inv[0].Itemstack.Collectible));
             // Two brewing units (real minutes) at 100 °C.
             host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 1;
             host.Tick(200);
-            Assert.Equal(w.Coffee, inv[0].Itemstack.Collectible);
-            Assert.Equal(100, inv[0].StackSize);
-            Assert.Equal(100f, w.Coffee.GetTemperature(host.Server.World, inv[0].Itemstack));
-            Assert.True(inv[1].Empty);
+            foreach (var inv in invs)
+            {
+                Assert.Equal(w.Coffee, inv[0].Itemstack.Collectible);
+                Assert.Equal(100, inv[0].StackSize);
+                Assert.Equal(100f, w.Coffee.GetTemperature(host.Server.World, inv[0].Itemstack));
+                Assert.True(inv[1].Empty);
+            }
         }
 
         [Fact]

@@ -64,6 +64,19 @@ namespace Tests.P017
         }
 
         [Fact]
+        public void LeavingWhileCrawlingGivesTheServerEntityItsSizeBack()
+        {
+            using var host = Start();
+            var (_, onServer) = Join(host);
+            Tap(host);
+            Assert.Equal(0.85, onServer.Properties.EyeHeight, 6);
+
+            host.Leave("Crawler");
+            Assert.Equal(1.7, onServer.Properties.EyeHeight, 6);
+            Assert.Equal(1.85f, onServer.Properties.CollisionBoxSize.Y, 4);
+        }
+
+        [Fact]
         public void CrawlIsRefusedWhileSneakingOrHangingAndStandingNeedsHeadroom()
         {
             using var host = Start();

@@ -212,6 +212,16 @@ namespace Tests.P018
                 host.Tick(3000);
                 Assert.Equal(0.6f, DarkVisionMod.MaxBrightnessValue);
             }
+            // A minimum brightness level at its top value of 32 still keeps the rest of the file,
+            // as the server reads it and as a singleplayer client does.
+            foreach (bool singleplayer in new[] { false, true })
+            using (var host = Start(h => { Directory.CreateDirectory(GamePaths.ModConfig); File.WriteAllText(ConfigFile, "version: 6\nmin-brightness-level: 32\nmax-brightness: 0.4\n"); }))
+            {
+                host.Client.IsSinglePlayer = singleplayer;
+                Setup(host);
+                host.Tick(1000);
+                Assert.Equal(0.4f, DarkVisionMod.MaxBrightnessValue);
+            }
         }
 
         [Fact]

@@ -168,7 +168,13 @@ namespace Tests.P021
             Assert.Equal("short", applied.GetString("hairbase"));
             Assert.False(applied.HasAttribute("eyes"));
 
-            // A later pick changes the class but hands out no second set of gear.
+            // A later pick without an admin's allowance changes nothing.
+            Select(host, new TraitsSelectPacket { ClassCode = "miner" });
+            Assert.Equal("hunter", ann.Entity.WatchedAttributes.GetString("characterClass"));
+
+            // An allowed later pick changes the class but hands out no second set of gear.
+            host.RunLine("/allowchangetraitsonce Ann");
+            Assert.Contains("Opening", host.RunServerLine("/changetraits", ann));
             Select(host, new TraitsSelectPacket { ClassCode = "miner" });
             Assert.Equal("miner", ann.Entity.WatchedAttributes.GetString("characterClass"));
             Assert.Equal("clothes-upperbody-hunter", Worn(ann, EnumCharacterDressType.UpperBody));

@@ -95,6 +95,33 @@ namespace Tests.P026
         }
 
         [Fact]
+        public void P026SneakPlacingOnTallGrassPutsFrameAndSmokerInTheGrassCell()
+        {
+            using var host = Start();
+            var frame = Add(host, new BlockHiveFrame(), "expandedbeekeeping:hiveframe-empty", "BlockEntityHiveFrame", "empty");
+            var smoker = Add(host, new BlockHiveSmoker(), "expandedbeekeeping:hivesmoker-copper-empty", "BlockEntityHiveSmoker", "empty", "copper");
+            var soil = Add(host, new Block(), "game:soil");
+            var grass = Add(host, new Block { Replaceable = 6000, SideSolid = new SmallBoolArray(0) }, "game:tallgrass");
+            var world = host.Server.World;
+            var ba = host.Server.WorldImpl.BlockAccessorImpl;
+            var player = Player(host);
+            player.Entity.Controls.ShiftKey = true;
+            player.Entity.Pos.Yaw = 0;
+
+            foreach (var (block, pos) in new (Block, BlockPos)[] { (frame, At), (smoker, At.EastCopy()) })
+            {
+                ba.SetBlock(soil.BlockId, pos.DownCopy());
+                ba.SetBlock(grass.BlockId, pos);
+                string failure = null;
+                // A replaceable block is placed over in its own cell, so the selection is not offset.
+                Assert.True(block.TryPlaceBlock(world, player, new ItemStack(block), new BlockSelection { Position = pos.Copy(), Face = BlockFacing.UP }, ref failure));
+                Assert.Equal(block.BlockId, world.BlockAccessor.GetBlockId(pos));
+                Assert.Equal(0, world.BlockAccessor.GetBlockId(pos.UpCopy()));
+            }
+            Assert.Equal((float)System.Math.PI, world.BlockAccessor.GetBlockEntity<BlockEntityHiveFrame>(At).MeshAngle, 3);
+        }
+
+        [Fact]
         public void P026BrokenHivesAndSkepsReleaseBeesUnlessSmoked()
         {
             using var host = Start();
