@@ -180,6 +180,7 @@ namespace dravolor.src.client.renderer
                         capi.World.Logger.Fatal(e);
                         // On failure the method returns without queueing the upload, so
                         // onMeshDataReady and OnTesselated are not called for this attempt.
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }

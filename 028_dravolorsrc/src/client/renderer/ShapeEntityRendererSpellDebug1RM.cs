@@ -146,10 +146,11 @@ namespace dravolor.src.client.renderer
                     }
                     catch (Exception e)
                     {
-                        // Returning here skips the upload, OnTesselated and ThreadDispose, so the
-                        // entity keeps whatever mesh it had.
+                        // Returning here skips the upload and OnTesselated, so the entity keeps
+                        // whatever mesh it had; the worker's tesselator is still released.
                         capi.World.Logger.Fatal("Failed tesselating entity {0} with id {1}. Entity will probably be invisible!.", entity.Code, entity.EntityId);
                         capi.World.Logger.Fatal(e);
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -167,7 +168,8 @@ namespace dravolor.src.client.renderer
         
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // Saved so it can be rebound once the custom shader has drawn.
             var orig = capi.Render.CurrentActiveShader;
                     

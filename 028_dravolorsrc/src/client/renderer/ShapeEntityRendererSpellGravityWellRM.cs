@@ -34,7 +34,8 @@ public class ShapeEntityRendererSpellGravityWellRM : EntityShapeRenderer, IRende
         MeshRef meshRef = ModSystemShaderRegistryRM.SharedProjectileQuadMesh;
         if (prog == null || meshRef == null || !capi.PlayerReadyFired || capi.IsGamePaused) return;
         counter = GameMath.Mod(counter + deltaTime, 628.31854f);
-        EntityPos plrPos = capi.World.Player.Entity.Pos;
+        var camPos = capi.World.Player.Entity.CameraPos;
+        EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
         IShaderProgram prevProg = capi.Render.CurrentActiveShader;
         prevProg?.Stop();

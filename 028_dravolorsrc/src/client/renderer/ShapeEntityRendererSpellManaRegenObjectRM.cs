@@ -158,6 +158,7 @@ public class ShapeEntityRendererSpellManaRegenObjectRM : EntityShapeRenderer, IR
                     capi.World.Logger.Fatal("Failed tesselating entity {0} with id {1}. Entity will probably be invisible!.",
                         entity.Code, entity.EntityId);
                     capi.World.Logger.Fatal(e);
+                    capi.TesselatorManager.ThreadDispose();
                     return;
                 }
             }
@@ -175,7 +176,8 @@ public class ShapeEntityRendererSpellManaRegenObjectRM : EntityShapeRenderer, IR
 
     public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
     {
-        EntityPos plrPos = capi.World.Player.Entity.Pos;
+        var camPos = capi.World.Player.Entity.CameraPos;
+        EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
         // Whatever program was active is stopped and restored at the end, so the other renderers
         // in this stage find their shader state unchanged.
         IShaderProgram? prevProg = capi.Render.CurrentActiveShader;
@@ -383,8 +385,9 @@ public class ShapeEntityRendererSpellManaRegenObjectRM : EntityShapeRenderer, IR
             matrixf.Values[10] = 1f;
 
             // Together with the increment above, counter2 advances 5 units per second; at 60 fps
-            // that is about 0.083 per frame, or about 0.375 rad/s of spin at 0.075.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4, GameMath.TWOPI * 100);
+            // that is about 0.083 per frame, or about 0.375 rad/s of spin at 0.075; 400π is a
+            // whole number of turns at that rate.
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4, GameMath.TWOPI * 200);
             Random rand = capi.World.Rand;
 
 

@@ -188,7 +188,8 @@ namespace dravolor.src.client.renderer
             NovaGrowthDuration = 0.85f;
             NovaStartScale = 0.01f;
 
-            EntityPos playerPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos playerPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // Checked before the active shader is stopped, so returning here leaves the engine's
             // shader state untouched.

@@ -141,7 +141,8 @@ public class ShapeEntityRendererSpellRustOrbRM : EntityShapeRenderer, IRenderer,
 
         PosOffsetY = 0;
 
-        EntityPos playerPos = capi.World.Player.Entity.Pos;
+        var camPos = capi.World.Player.Entity.CameraPos;
+        EntityPos playerPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
         // A dead entity unregisters the renderer and returns before the active shader is stopped,
         // so there is nothing to restore.

@@ -112,7 +112,8 @@ namespace dravolor.src.client.renderer
 
 
             // Offsets are computed against the player entity's position, not the camera's.
-            var plrPos = this.capi.World.Player.Entity.Pos;
+            var camPos = this.capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // This exits before the active shader is stopped, so no GL state is touched once the
             // entity is dead.

@@ -118,7 +118,8 @@ namespace dravolor.src.client.renderer
             // player's head controller is still null.
             if (!capi.PlayerReadyFired) return;
             if (capi.IsGamePaused || capi.World.Player.Entity.AnimManager.HeadController == null) return;
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // A dead entity unregisters the renderer and draws nothing. This return comes before
             // any shader is stopped, so nothing has to be restored.
             if (!entity.Alive) { UnregisterRenderer(); return; }

@@ -202,6 +202,7 @@ namespace dravolor.src.client.renderer
                     {
                         capi.World.Logger.Fatal("Failed tesselating entity {0} with id {1}. Entity will probably be invisible!.", entity.Code, entity.EntityId);
                         capi.World.Logger.Fatal(e);
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -227,7 +228,8 @@ namespace dravolor.src.client.renderer
         /// </summary>
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             IShaderProgram currActiveShader = capi.Render.CurrentActiveShader;
             if (currActiveShader != null)
@@ -590,8 +592,8 @@ namespace dravolor.src.client.renderer
             matrixf.Values[10] = 1;
 
             // counter2 gains 4 × deltaTime here on top of the earlier deltaTime, then wraps at
-            // 200π. At 60 fps that is about 0.083 per frame, or 5 per second.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4, GameMath.TWOPI * 100);
+            // 400π, a whole number of turns at 0.075. At 60 fps that is about 0.083 per frame, or 5 per second.
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4, GameMath.TWOPI * 200);
 
             Random rnd = capi.World.Rand;
             // The spin angle is counter2 × 0.075 radians, about 0.375 radians per second; a true

@@ -178,6 +178,7 @@ namespace dravolor.src.client.renderer
                         capi.World.Logger.Fatal(ex);
                         // A failed tesselation logs and returns without calling onMeshDataReady,
                         // so the entity gets no new mesh from this call.
+                        capi.TesselatorManager.ThreadDispose();
                         return;
                     }
                 }
@@ -202,7 +203,8 @@ namespace dravolor.src.client.renderer
         /// </summary>
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
         {
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             IShaderProgram LanternShaderProgram = capi.Render.CurrentActiveShader;
             if (LanternShaderProgram != null) LanternShaderProgram.Stop();
 
@@ -380,8 +382,9 @@ namespace dravolor.src.client.renderer
             matrixf.Values[9] = 0;
             matrixf.Values[10] = 1;
 
-            // Adds four more frame times on top of the one added earlier, then wraps at 200π.
-            counter2 = GameMath.Mod(counter2 + deltaTime * 4, 628.31854f);
+            // Adds four more frame times on top of the one added earlier, then wraps at 400π,
+            // a whole number of turns at 0.075 rad per unit, so the spin shows no jump.
+            counter2 = GameMath.Mod(counter2 + deltaTime * 4, 1256.6371f);
             Random rand = capi.World.Rand;
             // Spin angle in radians is counter2 × 0.075, e.g. counter2 = 10 gives 0.75; rotation
             // true negates it. Only Z is non-zero, so the quad turns in the screen plane.

@@ -103,7 +103,8 @@ namespace dravolor.src.client.renderer.block
                 return;
             }
 
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // An idle station also disposes the renderer, so the effect does not come back from
             // this instance when generation resumes.
             if (!blockEntityInfuser.IsGeneratingEssence)

@@ -101,7 +101,8 @@ namespace dravolor.src.client.renderer.block
                 return;
             }
 
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // An idle station unregisters the renderer; this instance does not resume when
             // generation restarts.
             if (!blockEntityInfuser.IsGeneratingEssence)

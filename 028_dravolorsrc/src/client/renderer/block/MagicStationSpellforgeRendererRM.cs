@@ -129,7 +129,8 @@ namespace dravolor.src.client.renderer.block
             // so the renderer keeps waiting for it.
             if(blockEntityStationSpellforgeRM != null)
             {
-                EntityPos plrPos = capi.World.Player.Entity.Pos;
+                var camPos = capi.World.Player.Entity.CameraPos;
+                EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
                 var currentActiveShader = capi.Render.CurrentActiveShader;
                 // Whatever shader the engine had bound is stopped here and restored at the end,

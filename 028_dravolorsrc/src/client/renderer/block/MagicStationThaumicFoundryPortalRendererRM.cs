@@ -136,7 +136,8 @@ public class MagicStationThaumicFoundryPortalRendererRM : IRenderer, IDisposable
             return;
         }
 
-        EntityPos plrPos = this.capi.World.Player.Entity.Pos;
+        var camPos = this.capi.World.Player.Entity.CameraPos;
+        EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
         // The shader that was active before this renderer ran is stopped here and started again at
         // the end, so the passes can switch shaders freely in between.

@@ -88,7 +88,8 @@ public class ShapeBlockSpellSummonLightRendererRM : IRenderer
         // and the renderer stays registered.
         if (be != null)
         {
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             var prevShader = capi.Render.CurrentActiveShader;
             // Stops the shader that was active, so the glow programs can bind their own. It is
             // started again after the last quad.

@@ -95,7 +95,8 @@ namespace dravolor.src.client.renderer.block
                 return;
 
             // Affect by player position
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // Captured after the early returns, so the paths that draw nothing have nothing to
             // restore.

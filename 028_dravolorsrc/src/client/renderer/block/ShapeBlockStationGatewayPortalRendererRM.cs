@@ -84,7 +84,8 @@ namespace dravolor.src.client.renderer.block
             }
 
             var player = capi.World.Player;
-            EntityPos plrPos = player.Entity.Pos;
+            var camPos = player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // The engine's active shader is paused around the portal draw and the particle
             // spawning, then resumed.

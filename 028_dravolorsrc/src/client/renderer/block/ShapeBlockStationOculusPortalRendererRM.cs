@@ -113,7 +113,8 @@ namespace dravolor.src.client.renderer.block
                 return;
             }
 
-            EntityPos plrPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
             // The shader active at this stage is stopped so the portal shader can be bound. It is
             // resumed at the end of OnRenderFrame, so later drawing in the same stage finds it

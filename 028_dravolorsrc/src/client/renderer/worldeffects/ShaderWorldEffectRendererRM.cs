@@ -165,7 +165,8 @@ namespace dravolor.src.client.renderer.worldeffects
                 return;
 
             // Captured once so that every effect this frame is placed relative to the same point.
-            EntityPos playerPos = capi.World.Player.Entity.Pos;
+            var camPos = capi.World.Player.Entity.CameraPos;
+            EntityPos playerPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
             // Read once so that all effects in this pass are judged against the same time.
             long currentTime = capi.World.ElapsedMilliseconds;
 
