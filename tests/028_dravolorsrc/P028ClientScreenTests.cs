@@ -175,11 +175,12 @@ namespace Tests.P028
 
             player.Entity.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
             Assert.True(obelisk.OnPlayerRightClick(player, click));
-            Opened<GuiDialogStationObeliskRM>(host);
+            // The essence providers show their stored essence in an overlay over the main screen.
+            Assert.Contains(Opened<GuiDialogStationObeliskRM>(host).Composers.Keys, k => k.EndsWith("-overlay"));
             Assert.True(((BlockEntityStationDevouringVoidRM)Place(host, new Block { Code = new AssetLocation("dravolor", "devouringvoid-north"), EntityClass = BlockEntityStationDevouringVoidRM.NAME }, 4)).OnPlayerRightClick(player, click));
-            Opened<GuiDialogStationDevouringVoidRM>(host);
+            Assert.Contains(Opened<GuiDialogStationDevouringVoidRM>(host).Composers.Keys, k => k.EndsWith("-overlay"));
             Assert.True(((BlockEntityStationCelestialPrismRM)Place(host, new Block { Code = new AssetLocation("dravolor", "celestialprism-north"), EntityClass = BlockEntityStationCelestialPrismRM.NAME }, 8)).OnPlayerRightClick(player, click));
-            Opened<GuiDialogStationCelestialPrismRM>(host);
+            Assert.Contains(Opened<GuiDialogStationCelestialPrismRM>(host).Composers.Keys, k => k.EndsWith("-overlay"));
             // The gateway pedestal with a keystone lists the other gateways whose keystones agree with it.
             var pedestal = (BlockEntityStationGatewayPedestalRM)Place(host, new Block { Code = new AssetLocation("dravolor", "gatewaypedestal-north"), EntityClass = BlockEntityStationGatewayPedestalRM.NAME }, 12);
             var keystone = host.Client.WorldImpl.AddItem(new ItemToolKeystoneRM { Code = new AssetLocation("dravolor", "toolkeystone-gateway") });
@@ -192,6 +193,11 @@ namespace Tests.P028
             DravoLor.SyncFullGatewayInfoToDictionary(farPos, far, host.Client);
             Assert.True(pedestal.OnPlayerRightClick(player, click));
             var gateway = Opened<GuiDialogStationGatewaySystemRM>(host);
+            // The chosen destination stays selected when the dialog is rebuilt.
+            gateway.SingleComposer.GetDropDown("duration").Select(0);
+            pedestal.inventory[pedestal.SlotKeystone].MarkDirty();
+            host.Client.EventImpl.RunMainThreadTasks();
+            Assert.Equal(0, gateway.SingleComposer.GetDropDown("duration").SelectedIndex);
             DravoLor.FullGatewayDictionary.Remove(farPos);
             Assert.Same(pedestal.inventory, gateway.SingleComposer.GetSlotGrid("keystoneslot").inventory);
             Assert.Equal(new[] { "Far" }, gateway.SingleComposer.GetDropDown("duration").Names);
@@ -227,6 +233,21 @@ namespace Tests.P028
             var bar = guis.OfType<HudPlayerManaBarRM>().Single();
             Assert.True(bar.IsOpened());
             Assert.Contains(bar.Composers.Values, c => c.Composed && c.GetStatbar("manastatbar") != null);
+        }
+
+        [Fact]
+        public void CastBarStaysOpenForABasicWand()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var sp = host.Join("Mage");
+            sp.Entity.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            var wand = host.Client.WorldImpl.AddItem(new dravolor.src.common.item.tool.spellcasting.ItemToolBasicWandRM { Code = new AssetLocation("dravolor", "basicwand-wood-magiciansbrick0") });
+            host.Client.WorldImpl.Player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(wand);
+            host.Tick(200);
+            var castBar = host.Client.GuiImpl.LoadedGuis.OfType<HudPlayerCastBarRM>().Single();
+            Assert.True(castBar.IsOpened());
+            Assert.Contains(castBar.Composers.Values, c => c.Composed && c.GetStatbar("caststatbar") != null);
+            Assert.Empty(host.AllErrors);
         }
 
         [Fact]

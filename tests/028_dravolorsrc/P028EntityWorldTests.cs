@@ -257,10 +257,56 @@ namespace Tests.P028
             Assert.True(host.Client.WorldImpl.ParticleSpawnCount > 0);
             Assert.Empty(host.AllErrors);
         }
+
+        [Fact]
+        public void MeditatingAtTheEldrathiumSigilResearchesEldrathiumAndAnAdminArtifactStaysQuiet()
+        {
+            var (host, player, magic) = Mage();
+            using var _ = host;
+            var slot = HoldRustyDust(host, player);
+            slot.Itemstack.Collectible.OnHeldInteractStop(6f, slot, player.Entity, null, null);
+            slot.Itemstack = null;
+            // The player stands between the two blocks and turns from the admin artifact to the sigil.
+            var sigil = new BlockPos(512000, 121, 511997);
+            var artifact = new BlockPos(512000, 121, 512003);
+            foreach (var world in new WorldImpl[] { host.Server.WorldImpl, host.Client.WorldImpl })
+            {
+                world.BlockAccessor.SetBlock(world.AddBlock(new BlockRitualSigilEldrathiumRM { Code = new AssetLocation("dravolor:ritualsigil-eldrathium-north") }).BlockId, sigil);
+                world.BlockAccessor.SetBlock(world.AddBlock(new dravolor.src.common.block.BlockStationAncientArtifactRM { Code = new AssetLocation("dravolor:magicstationancientmonolith-admin-1") }).BlockId, artifact);
+            }
+            var eye = sigil.ToCenter().Add(0, 0, 3);
+            var me = host.Client.WorldImpl.Player.Entity;
+
+            TestHost.Aim(host, artifact.ToCenter(), eye);
+            me.Controls.FloorSitting = true;
+            host.Tick((DravoLor.config.ENTITYBEHAVIOR_MEDITATION_TIMETOACTIVATE + 5) * 1000);
+            Assert.True(magic.MeditationActive);
+            Assert.Empty(host.AllErrors);
+
+            TestHost.Aim(host, sigil.ToCenter(), eye);
+            host.Tick((DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME + 5) * 2000);
+            Assert.Contains("researcheldrathium", me.WatchedAttributes.GetStringArray("extraResearchedMaxManaTraits"));
+            Assert.Empty(host.AllErrors);
+        }
 }
 
     public class P028BuffTests
     {
+        [Fact]
+        public void NightVisionBrightensTheViewWhileItLastsAndStopsWhenItRunsOut()
+        {
+            using var host = P028EntStart.Host();
+            var player = host.Join("Mage");
+            new StatusEffectsRM().ApplyStatusEffect(player.Entity, new Dictionary<string, float>(), "dravolor-" + ESpellNames.nightvision1, 3f, ESpellNames.nightvision1.ToString());
+            var uniforms = host.Client.Render.ShaderUniforms;
+
+            host.Tick(1000);
+            Assert.Equal(0.4f, uniforms.NightVisionStrength);
+
+            host.Tick(4000);
+            Assert.Equal(0f, uniforms.NightVisionStrength);
+        }
+
         [Fact]
         public void ADebuffActsWhileItLastsAndIsUndoneWhenItTimesOut()
         {

@@ -146,6 +146,22 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void BrokenCrystalDropsItsItemsOnceAndAnUnstableOneDropsNothing()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            var player = host.Join("Mage");
+            var water = Put(host, BlockElementalCrystalNeutralRM.NAME, "elementalcrystals-water-small-up", At);
+            water.Drops = new[] { new BlockDropItemStack { ResolvedItemstack = new ItemStack(water) } };
+
+            world.BlockAccessor.BreakBlock(At, player);
+            Assert.Single(world.LoadedEntities.Values.OfType<EntityItem>());
+
+            Put(host, BlockElementalCrystalLightRM.NAME, "elementalcrystals-fire-small-unstable-up", At);
+            Assert.Empty(world.BlockAccessor.GetBlockDropsWithToolTier(player, 5, At, 1));
+        }
+
+        [Fact]
         public void ElementalBrazierTakesALargeCrystalAndGivesItBack()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
