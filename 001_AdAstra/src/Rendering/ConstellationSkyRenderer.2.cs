@@ -30,7 +30,7 @@ namespace AdAstra.Rendering
         {
             // The game's sun and moon quad is reused when it can be obtained, so that objects
             // share its geometry. The mod's own quad is the fallback.
-            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef();
+            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef(sunMoonRenderer);
             IStandardShaderProgram shader = capi.Render.StandardShader;
             Vec3d worldPos = new Vec3d(playerX, playerY, playerZ);
             IGameCalendar cal = capi.World.Calendar;
@@ -278,7 +278,7 @@ namespace AdAstra.Rendering
         {
             if (constellations.Count == 0) return;
 
-            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef();
+            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef(sunMoonRenderer);
             IStandardShaderProgram shader = capi.Render.StandardShader;
             float starPlacementDistance = Math.Max(1f, ConfigLoader.Internal.StellarCelestialPlacementDistance);
             int imageSize = GetSunMoonImageSize(sunMoonRenderer);
@@ -482,15 +482,21 @@ namespace AdAstra.Rendering
             // slot. Masking to int.MaxValue keeps the numerator non-negative. Slots are spaced
             // five apart per star, so the indices si*5+10 through si*5+16 never collide between
             // stars of one cluster.
-            float H(int seed, int dt, int dv) =>
-                ((uint)HashCode.Combine(seed, dt * 31 + dv, 23100) & int.MaxValue) / (float)int.MaxValue;
+            // The mix is fixed rather than HashCode.Combine, which is randomised per process.
+            float H(int seed, int dt, int dv)
+            {
+                uint h = unchecked((uint)seed * 0x9E3779B1u ^ (uint)(dt * 31 + dv) * 0x85EBCA77u ^ 23100u);
+                h = unchecked((h ^ (h >> 16)) * 0x7FEB352Du);
+                h = unchecked((h ^ (h >> 15)) * 0x846CA68Bu);
+                return ((h ^ (h >> 16)) & int.MaxValue) / (float)int.MaxValue;
+            }
 
             int procCount = ConfigLoader.Config.ProceduralMinorConstellationCount;
             if (procCount <= 0 || visibilityFactor <= 0f) return;
             // The sign bit is masked off so the world seed feeds the hash as a non-negative int.
             int worldSeed = (int)((uint)capi.World.Seed & int.MaxValue);
 
-            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef();
+            MeshRef quadMesh = GetSunMoonQuadMeshRef(sunMoonRenderer) ?? GetCelestialQuadMeshRef(sunMoonRenderer);
             IStandardShaderProgram shader = capi.Render.StandardShader;
             float starPlacementDistance = Math.Max(1f, ConfigLoader.Internal.StellarCelestialPlacementDistance);
             int imageSize = GetSunMoonImageSize(sunMoonRenderer);

@@ -70,7 +70,8 @@ namespace CaveSymphony.Config {
                 BatAssetPaths   = (json.BatAssetPaths?.Count > 0) ? json.BatAssetPaths : new() { "sounds/animals/bats" };
                 FlockAssetPaths = (json.FlockAssetPaths?.Count > 0) ? json.FlockAssetPaths : new() { "sounds/animals/flockofbats" };
                 ScaredAssetPaths = (json.ScaredAssetPaths?.Count > 0) ? json.ScaredAssetPaths : new() { "sounds/animals/scaredbats" };
-            } catch {
+            } catch (System.Exception ex) {
+                api.Logger.Error($"[BatConfig] Load failed: {ex}");
                 var def = new ConfigData();
                 Enabled = def.Enabled;
                 MinDepthForBat = def.MinDepthForBat;

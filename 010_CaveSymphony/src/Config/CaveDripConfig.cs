@@ -62,7 +62,8 @@ namespace CaveSymphony.Config {
                 LoopMaxMs          = json.LoopMaxMs;
                 DripAssetPaths = (json.DripAssetPaths?.Count > 0) ? json.DripAssetPaths : new() { "sounds/environment/drip" };
                 BigDripAssetPaths = (json.BigDripAssetPaths?.Count > 0) ? json.BigDripAssetPaths : new() { "sounds/environment/bigdrip" };
-            } catch (Exception) {
+            } catch (Exception ex) {
+                api.Logger.Error($"[CaveDripConfig] Load failed: {ex}");
                 var defaults = new ConfigData();
                 Enable = defaults.Enable;
                 MaxSunlightLevel = defaults.MaxSunlightLevel;

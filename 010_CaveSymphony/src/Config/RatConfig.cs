@@ -83,10 +83,11 @@ namespace CaveSymphony.Config
                                   ? cfg.SniffAssetPaths 
                                   : new() { "sounds/animals/ratsniff" });
             }
-            catch
+            catch (System.Exception ex)
             {
-                // The bare catch takes every exception, including I/O errors while reading, and
-                // applies the schema defaults.
+                // Every exception, including I/O errors while reading, is logged and the schema
+                // defaults apply.
+                api.Logger.Error($"[RatConfig] Load failed: {ex}");
                 var def = new ConfigData();
                 RatChance       = def.RatChance;
                 MinDepthForRat  = def.MinDepthForRat;
