@@ -258,6 +258,27 @@ namespace Tests.P001
         }
 
         [Fact]
+        public void AimingTheSextantAwayFromEveryObjectClearsTheLockedSighting()
+        {
+            using var host = Start(null, ("config/celestialobjects/beacon.json", Beacon));
+            var config = host.Client.LoadModConfig<ModConfig>("adastra.json");
+            config.GeneratedStarCount = 0;
+            host.Client.StoreModConfig(config, "adastra.json");
+            SetHour(host, 0);
+            var me = LookUp(host);
+            var slot = Give<ItemAstronomicalSextant>(host, Hand(host), "sextant");
+            Use(slot.Itemstack.Item, slot, me);
+            host.Tick(1000);
+            Assert.NotNull(slot.Itemstack.Attributes.GetString("sightedName", null));
+
+            me.Pos.Pitch = 0;
+            host.Tick(host.FrameMs);
+
+            Assert.Null(slot.Itemstack.Attributes.GetString("sightedName", null));
+            Assert.Null(slot.Itemstack.Attributes.GetString("sightedCoords", null));
+        }
+
+        [Fact]
         public void TelescopeWheelZoomsInWhileHeldAndReleaseEndsIt()
         {
             using var host = Start();

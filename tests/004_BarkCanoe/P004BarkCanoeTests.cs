@@ -177,6 +177,25 @@ namespace Tests.P004
         }
 
         [Fact]
+        public void AttackKillsADamagedCanoeAtZeroAndOnlyDeathLeavesAWreck()
+        {
+            using var host = Start();
+            var wreck = Add(host, new Block { Code = new AssetLocation("barkcanoe", "barkcanoe-wrecked-oak-north"), EntityClass = "BlockEntityCanoeWreck" });
+            var stick = Add(host, new Item { Code = new AssetLocation("game:stick") });
+            var player = host.Join("Rower");
+            var unloaded = Spawn(host.Server, Seats + ",deconstructible:true,health:100", x: 512010);
+            host.Server.WorldImpl.DespawnEntity(unloaded, new EntityDespawnData { Reason = EnumDespawnReason.Unload });
+            Assert.NotEqual(wreck, host.Server.World.BlockAccessor.GetBlock(unloaded.Pos.AsBlockPos));
+
+            var canoe = Spawn(host.Server, Seats + ",deconstructible:true,health:5");
+            Assert.Equal("damaged", canoe.WatchedAttributes.GetString("damageState"));
+            Hand(player).Itemstack = new ItemStack(stick);
+            canoe.OnInteract(player.Entity, Hand(player), canoe.Pos.XYZ, EnumInteractMode.Attack);
+            Assert.False(canoe.Alive);
+            Assert.Equal(wreck, host.Server.World.BlockAccessor.GetBlock(canoe.Pos.AsBlockPos));
+        }
+
+        [Fact]
         public void DeathPlacesACarriedChestOnTheWreckWithItsContents()
         {
             using var host = Start();
@@ -362,9 +381,9 @@ namespace Tests.P004
             host.Client.World.Config.SetBool("BarkCanoeCanBeDestroyed", false);
             host.Join("Rower");
             Assert.True(host.Client.World.Config.GetBool("BarkCanoeCanBeDestroyed"));
-            // The loaded values, not the tidied ones, are what the world uses.
-            Assert.Equal(2f, host.Client.World.Config.GetFloat("BarkCanoeWaterSpeedMultiplier"));
-            Assert.Equal(5, host.Server.World.Config.GetInt("BarkCanoeStorageFlag"));
+            // The tidied values are what the world uses.
+            Assert.Equal(1.5f, host.Client.World.Config.GetFloat("BarkCanoeWaterSpeedMultiplier"));
+            Assert.Equal(259, host.Server.World.Config.GetInt("BarkCanoeStorageFlag"));
         }
     }
 }

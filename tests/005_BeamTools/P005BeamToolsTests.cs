@@ -74,6 +74,21 @@ namespace Tests.P005
         }
 
         [Fact]
+        public void ABeamStartingTwoCellsBelowAndBesideItsHostBlockIsFoundAndRemoved()
+        {
+            var (host, player, tool, plank) = Start(10, 2);
+            using var _ = host;
+            var beamBlock = host.Server.WorldImpl.AddBlock(new BlockSupportBeam { Code = new AssetLocation("game:supportbeam"), EntityClass = "P005BeamHolder" });
+            var pos = new BlockPos(10, 5, 3);
+            var beams = Place(host, beamBlock, pos, plank);
+            beams.AddBeam(new Vec3d(0.5, -1.5, -1.5), new Vec3d(3.5, -1.5, -1.5), plank);
+
+            Assert.True(Use(tool, player, new BlockSelection(new BlockPos(10, 3, 1), BlockFacing.UP, null)));
+
+            Assert.Equal(0, host.Server.WorldImpl.BlockAccessor.GetBlockId(pos));
+        }
+
+        [Fact]
         public void CtrlTargetsTheNeighbourDurabilityCapsTheCountAndClaimsBlock()
         {
             var (host, player, tool, plank) = Start(5, 2);

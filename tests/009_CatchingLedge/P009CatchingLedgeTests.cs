@@ -167,6 +167,26 @@ namespace Tests.P009
         }
 
         [Fact]
+        public void HoldModeReleasesAHangThatTheWaitBelowTheLedgeLatched()
+        {
+            using var s = new Session(y: 120.2, beforeStart: h =>
+            {
+                var dir = Path.Combine(h.DataPath, "ModConfig");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "CatchingLedgeClient.json"), "{\"HoldToCatch\":true}");
+            });
+            s.Key(GlKeys.R, true);
+            s.Catch();
+            s.Me.Pos.Y = 120.4;
+            s.Host.Tick(50);
+            Assert.True(s.Hanging);
+
+            s.Key(GlKeys.R, false);
+            s.Host.Tick(50);
+            Assert.False(s.Hanging);
+        }
+
+        [Fact]
         public void WorldClicksAreBlockedWhileHanging()
         {
             using var s = new Session();

@@ -23,11 +23,9 @@ namespace Tests.P010
             public override double NextDouble() => 0;
         }
 
-        /// <summary>Starts the part (its quake channel singletons belong to the previous world, so they are cleared first), joins player P at X,Y,Z.</summary>
+        /// <summary>Starts the part (a world after an earlier one in the same process, as each test is), joins player P at X,Y,Z.</summary>
         static GameHost Start(Action<GameHost> beforeStart = null)
         {
-            foreach (var f in new[] { "clientInstance", "serverInstance" })
-                typeof(QuakeChannel).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var host = TestHost.Start(typeof(CaveSymphony.Client.CaveSymphonyClient), "010_CaveSymphony", h =>
             {
                 h.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") });

@@ -218,6 +218,20 @@ namespace Tests.P011
         }
 
         [Fact]
+        public void P011SplitOffspringOfAUniqueKilledByDamageGetAThirdOfItsMaxHealth()
+        {
+            using var host = Start();
+            var unique = Spawn(host, "drifter-normal", MonsterRank.Unique, MonsterAffix.Splitting);
+            float parentMax = unique.GetBehavior<EntityBehaviorHealth>().MaxHealth;
+            var before = Mobs(host, "drifter-normal");
+            unique.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Player, Type = EnumDamageType.BluntAttack }, 1000);
+
+            var offspring = Mobs(host, "drifter-normal").Except(before).ToArray();
+            Assert.NotEmpty(offspring);
+            Assert.All(offspring, o => Assert.Equal(parentMax * 0.33f, o.GetBehavior<EntityBehaviorHealth>().Health, 3));
+        }
+
+        [Fact]
         public void P011TreasureDrifterNeedsDepthAndGlows()
         {
             using var host = Start();

@@ -109,6 +109,23 @@ namespace Tests.P013
         }
 
         [Fact]
+        public void WithoutAVolRoleTheDocumentKeepsNamingOnlyItsOldOwner()
+        {
+            using var host = Start();
+            host.Join("Old");
+            var fresh = host.Join("New");
+            var volnya = NewItem(host.Server, "charselitem.volnya");
+            var slot = fresh.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(volnya);
+            slot.Itemstack.Attributes["owner"] = new StringAttribute("Old");
+
+            volnya.OnHeldInteractStop(3f, slot, fresh.Entity, null, null);
+
+            Assert.Equal("Old", slot.Itemstack.Attributes.GetString("owner"));
+            Assert.Null(slot.Itemstack.Attributes.GetString("prevOwner"));
+        }
+
+        [Fact]
         public void OnTheClientTheOwnerIsRefusedAndOthersGetTheHint()
         {
             using var host = Start();
