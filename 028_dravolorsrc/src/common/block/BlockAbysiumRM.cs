@@ -4,8 +4,8 @@
  * A player who is not meditating resets the timer, while a meditating player starts it, in in-game
  * hours, on the first tick or whenever it is zero. Particles spawn each frame, and the trait is
  * added once the elapsed hours pass the configured research time while the player does not know it
- * yet. The timer lives on the block object, so it is one value shared by every placement of this
- * block and every player looking at one.
+ * yet. The timer lives on the block object and is kept per player, so every placement of this
+ * block shares one value for each player looking at one.
  */
 using dravolor.src.common.entity;
 using dravolor.src.system;
@@ -33,6 +33,8 @@ namespace dravolor.src.common.block
         /// Set true whenever the timer starts and false on reset; nothing in this class reads it.
         /// </summary>
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         //constructor
         public BlockAbysiumRM() : base() { }
@@ -67,6 +69,8 @@ namespace dravolor.src.common.block
         /// <param name="firstTick">True the first time a player looks at a block (or looks at a different block then previously)</param>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //NOT meditating? reset!
             if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false) == false)
             {
@@ -74,6 +78,8 @@ namespace dravolor.src.common.block
                 // meditation restarts the research from scratch.
                 MeditationInsightResearchTimer = 0f;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
 
                 return;
             }
@@ -114,6 +120,8 @@ namespace dravolor.src.common.block
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
     }
 }

@@ -33,6 +33,8 @@ public class BlockAstralithRM : BlockMultiblockMagicFrameRM
     /// </summary>
     protected double MeditationInsightResearchTimer { get; set; }
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
     public BlockAstralithRM()
     {
@@ -56,6 +58,8 @@ public class BlockAstralithRM : BlockMultiblockMagicFrameRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Leaving meditation while still looking resets the timer, so the whole research time has
         // to pass in one unbroken meditation.
         if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false)
@@ -102,5 +106,7 @@ public class BlockAstralithRM : BlockMultiblockMagicFrameRM
                 }
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 }

@@ -33,6 +33,8 @@ public class BlockBloodstoneRM : Block
     /// </summary>
     protected double MeditationInsightResearchTimer { get; set; }
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
     /// <summary>
     /// Owned by this block because it does not derive from the frame base class; it is set up in
@@ -69,6 +71,8 @@ public class BlockBloodstoneRM : Block
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // A looking player who is not meditating resets the timer, so research cannot build up
         // over separate sessions.
         if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false)
@@ -118,5 +122,7 @@ public class BlockBloodstoneRM : Block
                 }
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 }

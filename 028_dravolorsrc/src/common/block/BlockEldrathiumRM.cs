@@ -33,6 +33,8 @@ public class BlockEldrathiumRM : BlockMultiblockMagicFrameRM
     /// </summary>
     protected double MeditationInsightResearchTimer { get; set; }
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
     public BlockEldrathiumRM()
     {
@@ -61,6 +63,8 @@ public class BlockEldrathiumRM : BlockMultiblockMagicFrameRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Not meditating clears the timer, so research must happen in one continuous meditating
         // look.
         if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false)
@@ -109,5 +113,7 @@ public class BlockEldrathiumRM : BlockMultiblockMagicFrameRM
                 }
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 }

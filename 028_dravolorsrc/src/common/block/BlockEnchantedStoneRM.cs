@@ -32,6 +32,8 @@ public class BlockEnchantedStoneRM : BlockMultiblockMagicFrameRM
     /// </summary>
     protected double MeditationInsightResearchTimer { get; set; }
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
     public BlockEnchantedStoneRM()
     {
@@ -56,6 +58,8 @@ public class BlockEnchantedStoneRM : BlockMultiblockMagicFrameRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // A tick where the looking player is not meditating wipes the timer, so progress does not
         // carry over.
         if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false)
@@ -103,6 +107,8 @@ public class BlockEnchantedStoneRM : BlockMultiblockMagicFrameRM
                 }
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 
     public override int GetColor(ICoreClientAPI capi, BlockPos pos)

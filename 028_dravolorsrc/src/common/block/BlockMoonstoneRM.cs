@@ -19,6 +19,8 @@ public class BlockMoonstoneRM : Block
     public MagicalTraitsRM MeditationInsightDiscovery;
     protected double MeditationInsightResearchTimer { get; set; }
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
     private readonly ParticleSystemRM ParticleSystem = new ParticleSystemRM();
 
@@ -49,6 +51,8 @@ public class BlockMoonstoneRM : Block
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false)
         {
             MeditationInsightResearchTimer = 0;
@@ -88,5 +92,7 @@ public class BlockMoonstoneRM : Block
                 }
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 }

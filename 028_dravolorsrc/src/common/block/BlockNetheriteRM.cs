@@ -28,6 +28,8 @@ namespace dravolor.src.common.block
 
         protected double MeditationInsightResearchTimer { set; get; }
         protected bool MeditationInsightResearchTimerSpawnParticles { set; get; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
         public static string NAME { get; } = "BlockNetheriteRM";
 
         public BlockNetheriteRM() : base()
@@ -52,6 +54,8 @@ namespace dravolor.src.common.block
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //Player not in meditation mode.
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
@@ -59,6 +63,8 @@ namespace dravolor.src.common.block
                 // instead of resuming.
                 MeditationInsightResearchTimer = 0.0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -97,6 +103,8 @@ namespace dravolor.src.common.block
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
     }
 }

@@ -31,6 +31,8 @@ namespace dravolor.src.common.block
 
         protected double MeditationInsightResearchTimer { set; get; }
         protected bool MeditationInsightResearchTimerSpawnParticles { set; get; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         /// <summary>
         /// One particle system per block object, created with the field and initialised in OnLoaded
@@ -111,12 +113,16 @@ namespace dravolor.src.common.block
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //Player not in meditation mode.
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
                 // Leaving meditation zeroes the timer, so an interrupted study has to begin again.
                 MeditationInsightResearchTimer = 0.0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -154,6 +160,8 @@ namespace dravolor.src.common.block
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
 
         public override int GetColor(ICoreClientAPI capi, BlockPos pos)

@@ -22,6 +22,8 @@ namespace dravolor.src.common.block
 
         protected double MeditationInsightResearchTimer { set; get; }
         protected bool MeditationInsightResearchTimerSpawnParticles { set; get; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         public BlockXegoniteRM() : base()
         {
@@ -47,12 +49,16 @@ namespace dravolor.src.common.block
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //Player not in meditation mode.
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
                 // Leaving meditation zeroes the timer, so research has to start over.
                 MeditationInsightResearchTimer = 0.0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -88,6 +94,8 @@ namespace dravolor.src.common.block
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
     }
 }

@@ -32,11 +32,13 @@ public class BlockElementalCrystalDarkRM : BlockElementalCrystalRM
     // Traits
     protected double MeditationInsightResearchTimer { get; set; }
     /// <summary>
-    /// The start time and the flag are fields of the block object, not of a block entity. All
-    /// placed crystals of this type, and all players looking at them, share one timer, and zero
+    /// The start time and the flag are fields of the block object, not of a block entity, kept
+    /// per player. All placed crystals of this type share one timer for each player, and zero
     /// means no research is running.
     /// </summary>
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
     public MagicalTraitsRM MeditationInsightDiscovery;
     #endregion Variables
 
@@ -118,6 +120,8 @@ public class BlockElementalCrystalDarkRM : BlockElementalCrystalRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Trigger Time tracking
         if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false)) {
             // Looking without meditating resets the timer, so research starts over.
@@ -145,6 +149,8 @@ public class BlockElementalCrystalDarkRM : BlockElementalCrystalRM
                 if ((MeditationInsightResearchTimer + (DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME * 0.01)) < byPlayer.Entity.World.Calendar.TotalHours) MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true, 0);
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
     #endregion Events
 }

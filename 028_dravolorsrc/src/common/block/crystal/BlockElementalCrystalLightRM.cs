@@ -33,11 +33,13 @@ public class BlockElementalCrystalLightRM : BlockElementalCrystalRM
     // Traits
     protected double MeditationInsightResearchTimer { get; set; }
     /// <summary>
-    /// The timer and the flag belong to the shared block object, not to a position or a player, so
-    /// every crystal of this type uses the same start time; a timer of zero marks research as not
-    /// running.
+    /// The timer and the flag belong to the shared block object, not to a position, and are kept
+    /// per player, so every crystal of this type uses the same start time for each player; a timer
+    /// of zero marks research as not running.
     /// </summary>
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
     public MagicalTraitsRM MeditationInsightDiscovery;
     #endregion Variables
 
@@ -118,6 +120,8 @@ public class BlockElementalCrystalLightRM : BlockElementalCrystalRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Trigger Time tracking
         if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false)) {
             // Without active meditation the timer goes back to zero, so research must restart.
@@ -146,6 +150,8 @@ public class BlockElementalCrystalLightRM : BlockElementalCrystalRM
                 if ((MeditationInsightResearchTimer + (DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME * 0.01)) < byPlayer.Entity.World.Calendar.TotalHours) MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true, 0);
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
     #endregion Events
 }

@@ -32,10 +32,12 @@ public class BlockElementalCrystalNeutralRM : BlockElementalCrystalRM
     // Traits
     protected double MeditationInsightResearchTimer { get; set; }
     /// <summary>
-    /// These fields sit on the block object, so every placed crystal of this type and every viewer
-    /// share one start time; zero means research has not started.
+    /// These fields sit on the block object, kept per player, so every placed crystal of this type
+    /// shares one start time for each viewer; zero means research has not started.
     /// </summary>
     protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+    private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+    private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
     public MagicalTraitsRM MeditationInsightDiscovery;
     #endregion Variables
 
@@ -115,6 +117,8 @@ public class BlockElementalCrystalNeutralRM : BlockElementalCrystalRM
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Trigger Time tracking
         if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false)) {
             // Looking while not meditating zeroes the timer, so progress is lost.
@@ -142,6 +146,8 @@ public class BlockElementalCrystalNeutralRM : BlockElementalCrystalRM
                 if ((MeditationInsightResearchTimer + (DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME * 0.01)) < byPlayer.Entity.World.Calendar.TotalHours) MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true, 0);
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
     #endregion Events
 }

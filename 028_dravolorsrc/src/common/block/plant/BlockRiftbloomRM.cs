@@ -31,13 +31,14 @@ namespace dravolor.src.common.block.plant
         public int StressCounter { get; set; } = 0;
 
         /// <summary>
-        /// Meditation state lives on the block type, which all placed riftblooms share, so the
-        /// timer and particle flag are common to every player looking at any riftbloom on this
-        /// side.
+        /// Meditation state lives on the block type, which all placed riftblooms share, and is kept
+        /// per player, so each player's timer and particle flag cover any riftbloom on this side.
         /// </summary>
         public MagicalTraitsRM MeditationInsightDiscovery;
         protected double MeditationInsightResearchTimer { get; set; } = 0;
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; } = false;
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         private WorldInteraction[] interactions;
 
@@ -159,12 +160,16 @@ namespace dravolor.src.common.block.plant
         /// </summary>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //if have not meditating then do nothing, only if meditating is active will MeditationResearchTimer be tracking seconds and spawning the particles of meditation and
             //MeditationResearchTimerSpawnParticles true to spawn particles
             if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false) == false)
             {
                 MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
             else
@@ -202,6 +207,8 @@ namespace dravolor.src.common.block.plant
                     }
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
 
         /// <summary>

@@ -37,6 +37,8 @@ namespace dravolor.src.common.block.sigil
         /// Indicates whether to spawn particles for meditation insight research timer.
         /// </summary>
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         /// <summary>
         /// Represents a block that has the shape of a Ritual of Eldrathium Sigil.
@@ -94,12 +96,16 @@ namespace dravolor.src.common.block.sigil
         /// <param name="firstTick">Specifies whether it is the first tick.</param>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            this.MeditationInsightResearchTimer = this.meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            this.MeditationInsightResearchTimerSpawnParticles = this.meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // A player who is not meditating clears the timer, so any research progress is lost
             // and the count starts over on the next meditating look.
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
                 this.MeditationInsightResearchTimer = 0;
                 this.MeditationInsightResearchTimerSpawnParticles = false;
+                this.meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                this.meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -115,6 +121,8 @@ namespace dravolor.src.common.block.sigil
                 this.MeditationInsightResearchTimer = byPlayer.Entity.World.Calendar.TotalHours;
                 this.MeditationInsightResearchTimerSpawnParticles = true;
             }
+            this.meditationTimersByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimer;
+            this.meditationParticlesByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimerSpawnParticles;
 
             // Particles spawn at the centre of the looked-at block on every call while the player
             // is meditating, even when the trait is already known.

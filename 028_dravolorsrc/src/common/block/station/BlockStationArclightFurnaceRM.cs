@@ -6,7 +6,8 @@
  * a selection tint, rotated hit boxes and particle colours for each kind of linked provider.
  * GenMesh stores five material codes and a texture source on the block, and the indexer reads them
  * back during tesselation, so GenMesh must set them first. The meditation research timer fields
- * belong to the block type, so every furnace position and every viewer share one timer.
+ * belong to the block type and are kept per player, so every furnace position shares one timer
+ * for each viewer.
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
@@ -356,12 +357,16 @@ namespace dravolor.src.common.block.station
         /// </summary>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            this.MeditationInsightResearchTimer = this.meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            this.MeditationInsightResearchTimerSpawnParticles = this.meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             bool isEntityMeditatingActive = byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm");
 
             if (!isEntityMeditatingActive)
             {
                 this.MeditationInsightResearchTimer = 0;
                 this.MeditationInsightResearchTimerSpawnParticles = false;
+                this.meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                this.meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -382,14 +387,16 @@ namespace dravolor.src.common.block.station
             if (!this.MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, this.MeditationInsightDiscovery.Trait))
             {
                 // The research time config is scaled by 0.01 into in-game hours. For example, a
-                // config value of 50 means 0.5 hours must pass after the timer started. Any look
-                // by a non-meditating player resets the shared timer to zero and restarts the
+                // config value of 50 means 0.5 hours must pass after the timer started. A look by
+                // this player without meditating resets their timer to zero and restarts the
                 // count.
                 if (this.MeditationInsightResearchTimer + ((DravoLor.config.MEDITATIONINSIGHT_RESEARCHTIME * 0.01)) < byPlayer.Entity.World.Calendar.TotalHours)
                 {
                     this.MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true, 0);
                 }
             }
+            this.meditationTimersByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimer;
+            this.meditationParticlesByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimerSpawnParticles;
         }
 
         /// <summary>

@@ -98,6 +98,8 @@ namespace dravolor.src.common.block.station
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            this.MeditationInsightResearchTimer = this.meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            this.MeditationInsightResearchTimerSpawnParticles = this.meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // The flag defaults to false when the attribute is absent, which also ends any
             // research run.
             bool isMeditating = byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false);
@@ -107,6 +109,8 @@ namespace dravolor.src.common.block.station
                 // restarts the wait from scratch.
                 this.MeditationInsightResearchTimer = 0;
                 this.MeditationInsightResearchTimerSpawnParticles = false;
+                this.meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                this.meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
 
                 return;
             }
@@ -144,6 +148,8 @@ namespace dravolor.src.common.block.station
                     }
                 }
             }
+            this.meditationTimersByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimer;
+            this.meditationParticlesByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimerSpawnParticles;
         }
 
         /// <summary>

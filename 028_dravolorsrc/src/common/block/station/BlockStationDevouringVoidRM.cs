@@ -96,6 +96,8 @@ namespace dravolor.src.common.block.station
         }
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            this.MeditationInsightResearchTimer = this.meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            this.MeditationInsightResearchTimerSpawnParticles = this.meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // A missing attribute reads as false, and any non-meditating tick wipes the run.
             bool isMeditating = byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false);
             if (!isMeditating)
@@ -104,6 +106,8 @@ namespace dravolor.src.common.block.station
                 // in one unbroken meditating look.
                 this.MeditationInsightResearchTimer = 0;
                 this.MeditationInsightResearchTimerSpawnParticles = false;
+                this.meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                this.meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
 
                 return;
             }
@@ -140,6 +144,8 @@ namespace dravolor.src.common.block.station
                     }
                 }
             }
+            this.meditationTimersByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimer;
+            this.meditationParticlesByPlayer[byPlayer.PlayerUID] = this.MeditationInsightResearchTimerSpawnParticles;
         }
 
         /// <summary>

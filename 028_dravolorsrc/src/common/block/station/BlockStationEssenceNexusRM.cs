@@ -209,11 +209,13 @@ namespace dravolor.src.common.block.station
         {
         }
         /// <summary>
-        /// The meditation timer and particle flag are kept on the block, not on the block entity,
-        /// so every nexus block of this type shares them.
+        /// The meditation timer and particle flag are kept on the block per player, not on the block
+        /// entity, so every nexus block of this type shares each player's.
         /// </summary>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // Looking at the block without meditating resets the timer, so progress only builds up
             // while meditation stays active.
             if (((TreeAttribute)byPlayer.Entity.WatchedAttributes).GetBool("entitybehavior-meditation-active_rm") == false) {
@@ -247,6 +249,8 @@ namespace dravolor.src.common.block.station
                     }
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
         public override void OnCollected(ItemStack stack, Entity entity)
         {

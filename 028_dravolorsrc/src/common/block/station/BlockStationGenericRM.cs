@@ -54,6 +54,8 @@ namespace dravolor.src.common.block.station
         /// a timer for particle spawning
         /// </summary>
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+        protected readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        protected readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         /// <summary>
         /// name of attribute that indicates that magic is unlocked
@@ -96,7 +98,7 @@ namespace dravolor.src.common.block.station
             //fields
             MeditationInsightResearchTimer = 0.0;
             // These research fields sit on the shared block, not on an entity, so every placed
-            // copy of a type uses the same values.
+            // copy of a type uses the same values; OnBeingLookedAt keeps them per player.
             MeditationInsightResearchTimerSpawnParticles = false;
 
             //init particles

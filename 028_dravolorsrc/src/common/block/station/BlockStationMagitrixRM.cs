@@ -107,6 +107,8 @@ namespace dravolor.src.common.block.station
         /// <param name="firstTick"></param>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //check that the player is meditating
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
@@ -115,6 +117,8 @@ namespace dravolor.src.common.block.station
                 // Looking away from meditation clears progress, so research needs unbroken
                 // meditation while looking at the block.
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 // Returning early means non-meditating players never reach the trait check or the
                 // particles.
                 return;
@@ -158,6 +162,8 @@ namespace dravolor.src.common.block.station
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer, true, 0);
                 }
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
 
         /// <summary>

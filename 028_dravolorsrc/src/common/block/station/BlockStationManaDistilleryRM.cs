@@ -171,6 +171,8 @@ namespace dravolor.src.common.block.station
         #region Behaviour - Magical Traits - Discovery Through World Interaction
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm"))           
             {
                 // Leaving meditation resets the timer, so research progress never carries over
@@ -183,8 +185,8 @@ namespace dravolor.src.common.block.station
                 if (firstTick)
                 {
                     // The timer and particle flag are fields on the block type, not on the block
-                    // entity or player, so they are shared by every placed distillery and every
-                    // player looking at one.
+                    // entity, kept per player, so every placed distillery shares each player's
+                    // values.
                     MeditationInsightResearchTimer = byPlayer.Entity.World.Calendar.TotalHours;
                     MeditationInsightResearchTimerSpawnParticles = true;
                 }
@@ -225,6 +227,8 @@ namespace dravolor.src.common.block.station
                     }                   
                 }
             }               
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
 
         #endregion

@@ -190,8 +190,10 @@ public class BlockStationManaVaultRM : BlockStationGenericRM, ITexPositionSource
 
     public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
     {
+        MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+        MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
         // Stopping meditation resets the timer, so research progress is not kept between sessions.
-        // Because the timer is a field on the Block, all vaults and all players share it.
+        // Because the timer is a field on the Block, kept per player, all vaults share each player's.
         if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm"))
         {
             MeditationInsightResearchTimer = 0;
@@ -235,6 +237,8 @@ public class BlockStationManaVaultRM : BlockStationGenericRM, ITexPositionSource
                     MeditationInsightDiscovery.AddMagicalTraitForResearchedMaxMana(byPlayer);
             }
         }
+        meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+        meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
     }
 
     /// <summary>

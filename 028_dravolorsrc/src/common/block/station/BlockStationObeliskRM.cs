@@ -3,8 +3,8 @@
  * configured span of in-game hours, and also drives its tooltip, map colour and client particles.
  * OnLoaded builds the trait helper and zeroes the research timer. OnBeingLookedAt then stamps a
  * start time, spawns particles on every call and grants the trait once enough hours have passed;
- * it resets whenever meditation stops. The timer is read and written on this block object, so
- * every obelisk of this block type shares one start time.
+ * it resets whenever meditation stops. The timer is kept per player on this block object, so
+ * every obelisk of this block type shares one start time for each player.
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system.enums;
@@ -148,12 +148,16 @@ namespace dravolor.src.common.block.station
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // Stopping meditation clears both the timer and the particle flag, so research
             // progress never survives a break in meditation.
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm"))
             {
                 MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
                 return;
             }
 
@@ -171,6 +175,8 @@ namespace dravolor.src.common.block.station
                 MeditationInsightResearchTimer = byPlayer.Entity.World.Calendar.TotalHours;
                 MeditationInsightResearchTimerSpawnParticles = true; 
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
 
             // player is looking at the block, count down the in-game hours (i.e., research timer)
             ParticleSystem.BlockParticlesForMeditationInsightResearch(api.World, 1, true, -40, blockSel.Position.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f), 0, 180, 180, 120, 0, 50, 50, 135, 1.5f);

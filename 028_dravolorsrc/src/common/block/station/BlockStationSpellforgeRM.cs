@@ -152,6 +152,8 @@ namespace dravolor.src.common.block.station
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
 
             // Leaving meditation resets the research timer and the particle flag. The next
             // meditative look then starts a new wait.
@@ -160,6 +162,8 @@ namespace dravolor.src.common.block.station
 
                 MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
+                meditationTimersByPlayer.Remove(byPlayer.PlayerUID);
+                meditationParticlesByPlayer.Remove(byPlayer.PlayerUID);
 
                 return;
             }
@@ -180,6 +184,8 @@ namespace dravolor.src.common.block.station
                 MeditationInsightResearchTimerSpawnParticles = true;
 
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
 
 
             if (byPlayer.Entity.Api.World.BlockAccessor.GetBlockEntity(blockSel?.Position) is BlockEntityStationSpellforgeRM blockEntityStationSpellforgeRm)
@@ -198,6 +204,7 @@ namespace dravolor.src.common.block.station
                     {
 
                         this.MeditationInsightResearchTimerSpawnParticles = false;
+                        meditationParticlesByPlayer[byPlayer.PlayerUID] = false;
 
                         
                         

@@ -134,6 +134,8 @@ namespace dravolor.src.common.block.station
 
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             //Used for Meditation to learn new recipe for thaumic foundry
             if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm"))
             {
@@ -153,8 +155,8 @@ namespace dravolor.src.common.block.station
                     MeditationInsightResearchTimerSpawnParticles = true;
                 }
 
-                // The timer and particle flag live on the block type, not on a position or a
-                // player, so every foundry and every looker shares them.
+                // The timer and particle flag live on the block type per player, not on a
+                // position, so every foundry shares each looker's.
                 if (!MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, MeditationInsightDiscovery.Trait))
                 {
                     if (byPlayer.Entity.World.Side.IsClient() && blockSel != null && MeditationInsightResearchTimerSpawnParticles)
@@ -179,6 +181,8 @@ namespace dravolor.src.common.block.station
                 MeditationInsightResearchTimer = (double)0;
                 MeditationInsightResearchTimerSpawnParticles = false;
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
 
 

@@ -39,11 +39,13 @@ namespace dravolor.src.common.block.utility
         public MagicalTraitsRM MeditationInsightDiscovery; 
         /// <summary>
         /// In-game total hours at which meditation research on this block started, with 0 meaning
-        /// none in progress. It is held on the block type, so every placed instance of a variant,
-        /// and every player looking at one, shares a single timer.
+        /// none in progress. It is held on the block type and kept per player, so every placed
+        /// instance of a variant shares a single timer for each player looking at one.
         /// </summary>
         protected double MeditationInsightResearchTimer { get; set; }
         protected bool MeditationInsightResearchTimerSpawnParticles { get; set; }
+        private readonly Dictionary<string, double> meditationTimersByPlayer = new Dictionary<string, double>();
+        private readonly Dictionary<string, bool> meditationParticlesByPlayer = new Dictionary<string, bool>();
 
         public BlockUtilityGenericRM()
         {
@@ -174,6 +176,8 @@ namespace dravolor.src.common.block.utility
         /// </summary>
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
+            MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
+            MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             if (!byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm", false))
             {
                 MeditationInsightResearchTimer = 0;
@@ -208,6 +212,8 @@ namespace dravolor.src.common.block.utility
                 }
 
             }
+            meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;
+            meditationParticlesByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimerSpawnParticles;
         }
         /// <summary>
         /// Recalculates MaxFuelBurnTime as 3600 * tier * 2 whenever a neighbour changes, so tier 1
