@@ -220,7 +220,7 @@ namespace Esoterica
                             {
                                 // A read that throws is treated the same as no contents, so the
                                 // container counts as empty.
-                                contents = (existingStack.Collectible as BlockLiquidContainerBase)?.GetContent(existingStack) ?? existingStack.Attributes.GetItemstack("contents");
+                                contents = GetContents(existingStack);
                             }
                             catch
                             {
@@ -240,8 +240,7 @@ namespace Esoterica
                                 // Empty container - add red honey using proper liquid attributes
                                 ItemStack redHoneyStack = new ItemStack(redHoney, itemsPerLitre);
                                 redHoneyStack.ResolveBlockOrItem(Api.World);
-                                if (existingStack.Collectible is BlockLiquidContainerBase emptyHolder) emptyHolder.SetContent(existingStack, redHoneyStack);
-                                else existingStack.Attributes.SetItemstack("contents", redHoneyStack);
+                                SetContents(existingStack, redHoneyStack);
                                 
                                 // The slot, the block entity and the block are all marked dirty so
                                 // the change is saved and reaches clients.
@@ -262,8 +261,7 @@ namespace Esoterica
                                 {
                                     int addAmount = Math.Min(itemsPerLitre, space);
                                     contents.StackSize += addAmount;
-                                    if (existingStack.Collectible is BlockLiquidContainerBase fillHolder) fillHolder.SetContent(existingStack, contents);
-                                    else existingStack.Attributes.SetItemstack("contents", contents);
+                                    SetContents(existingStack, contents);
                                     
                                     slot.MarkDirty();
                                     blockEntity.MarkDirty(true);
@@ -317,7 +315,7 @@ namespace Esoterica
                             ItemStack contents = null;
                             try
                             {
-                                contents = (existingStack.Collectible as BlockLiquidContainerBase)?.GetContent(existingStack) ?? existingStack.Attributes.GetItemstack("contents");
+                                contents = GetContents(existingStack);
                             }
                             catch { }
 
@@ -330,8 +328,7 @@ namespace Esoterica
                             {
                                 ItemStack redHoneyStack = new ItemStack(redHoney, itemsPerLitre);
                                 redHoneyStack.ResolveBlockOrItem(Api.World);
-                                if (existingStack.Collectible is BlockLiquidContainerBase emptyHolder) emptyHolder.SetContent(existingStack, redHoneyStack);
-                                else existingStack.Attributes.SetItemstack("contents", redHoneyStack);
+                                SetContents(existingStack, redHoneyStack);
                                 // Mark entity watched attributes dirty so client updates
                                 ei.WatchedAttributes.MarkPathDirty("itemstack");
                                 Api.Logger.Debug($"Added {itemsPerLitre} red honey to dropped container");
@@ -346,8 +343,7 @@ namespace Esoterica
                                 {
                                     int addAmount = Math.Min(itemsPerLitre, space);
                                     contents.StackSize += addAmount;
-                                    if (existingStack.Collectible is BlockLiquidContainerBase fillHolder) fillHolder.SetContent(existingStack, contents);
-                                    else existingStack.Attributes.SetItemstack("contents", contents);
+                                    SetContents(existingStack, contents);
                                     ei.WatchedAttributes.MarkPathDirty("itemstack");
                                     Api.Logger.Debug($"Added {addAmount} to dropped container, new total: {contents.StackSize}");
                                     return;
@@ -1094,6 +1090,19 @@ namespace Esoterica
             {
                 Api.Logger.Warning("SanitizeBelowContainer failed: " + ex.ToString());
             }
+        }
+
+        // Liquid containers keep their contents where their own GetContent/SetContent put them;
+        // other bowls and buckets use a "contents" stack attribute.
+        private static ItemStack GetContents(ItemStack container)
+        {
+            return (container.Collectible as BlockLiquidContainerBase)?.GetContent(container) ?? container.Attributes.GetItemstack("contents");
+        }
+
+        private static void SetContents(ItemStack container, ItemStack contents)
+        {
+            if (container.Collectible is BlockLiquidContainerBase holder) holder.SetContent(container, contents);
+            else container.Attributes.SetItemstack("contents", contents);
         }
 
         /// <summary>
