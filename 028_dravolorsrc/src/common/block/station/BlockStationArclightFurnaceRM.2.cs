@@ -252,7 +252,7 @@ namespace dravolor.src.common.block.station
 
         public override void OnCreatedByCrafting(ItemSlot[] allInputslots, ItemSlot outputSlot, IRecipeBase byRecipe)
         {
-            RMHelpers.SendPacketPlayerMagicalAchievementUnlock(api.World, EAchievementTriggers.achievementcraftthaumicworkbench.ToString(), true);
+            RMHelpers.SendPacketPlayerMagicalAchievementUnlock(api.World, EAchievementTriggers.achievementcraftarclightfurnace.ToString(), true);
         }
 
         /// <summary>
