@@ -345,7 +345,7 @@ namespace dravolor.src.common.block.station
         /// </summary>
         public override void OnCreatedByCrafting(ItemSlot[] allInputslots, ItemSlot outputSlot, IRecipeBase byRecipe)
         {
-            RMHelpers.SendPacketPlayerMagicalAchievementUnlock(api.World, EAchievementTriggers.achievementcraftthaumicworkbench.ToString(), true);
+            RMHelpers.SendPacketPlayerMagicalAchievementUnlock(api.World, EAchievementTriggers.achievementcraftarclightfurnace.ToString(), true);
         }
 
         /// <summary>
