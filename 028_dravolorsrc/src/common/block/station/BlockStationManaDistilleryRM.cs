@@ -376,6 +376,9 @@ namespace dravolor.src.common.block.station
             return true;
         }
 
+        // Used only from the particle thread, so it is never shared with the main thread.
+        private readonly Random particleRand = new Random();
+
         //allows appending particles to be rendered by the game engine
         public override void OnAsyncClientParticleTick(IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking)
         {
@@ -387,15 +390,15 @@ namespace dravolor.src.common.block.station
                 {
                     // The particle colour depends on the kind of linked provider; a provider of
                     // none of these three types spawns no particles.
-                    if (api.World.BlockAccessor.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationObeliskRM)
+                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationObeliskRM)
                     {
                         // Colours vary per tick within a band of 25 (alpha 35) above the base;
                         // e.g. this branch gives red 230 to 254 and alpha 220 to 254, so no
                         // channel passes 255.
-                        int colorB = 30 + api.World.Api.World.Rand.Next(25);
-                        int colorG = 120 + api.World.Api.World.Rand.Next(25); ;
-                        int colorR = 230 + api.World.Api.World.Rand.Next(25); ;
-                        int colorA = 220 + api.World.Api.World.Rand.Next(35); ;
+                        int colorB = 30 + particleRand.Next(25);
+                        int colorG = 120 + particleRand.Next(25); ;
+                        int colorR = 230 + particleRand.Next(25); ;
+                        int colorA = 220 + particleRand.Next(35); ;
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         // Extra processing particles appear only while essence is being processed.
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
@@ -403,24 +406,24 @@ namespace dravolor.src.common.block.station
                             ParticlesRM.SpawnParticleManaDistilleryProcessing(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         }
                     }
-                    if (api.World.BlockAccessor.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationCelestialPrismRM)
+                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationCelestialPrismRM)
                     {
-                        int colorB = 150 + api.World.Api.World.Rand.Next(25); ;
-                        int colorG = 150 + api.World.Api.World.Rand.Next(25); ;
-                        int colorR = 150 + api.World.Api.World.Rand.Next(25); ;
-                        int colorA = 220 + api.World.Api.World.Rand.Next(35); ;
+                        int colorB = 150 + particleRand.Next(25); ;
+                        int colorG = 150 + particleRand.Next(25); ;
+                        int colorR = 150 + particleRand.Next(25); ;
+                        int colorA = 220 + particleRand.Next(35); ;
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
                         {
                             ParticlesRM.SpawnParticleManaDistilleryProcessing(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         }
                     }
-                    if (api.World.BlockAccessor.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationDevouringVoidRM)
+                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationDevouringVoidRM)
                     {
-                        int colorB = 150 + api.World.Api.World.Rand.Next(25);
-                        int colorG = 0 + api.World.Api.World.Rand.Next(25);
-                        int colorR = 120 + api.World.Api.World.Rand.Next(25);
-                        int colorA = 220 + api.World.Api.World.Rand.Next(35);
+                        int colorB = 150 + particleRand.Next(25);
+                        int colorG = 0 + particleRand.Next(25);
+                        int colorR = 120 + particleRand.Next(25);
+                        int colorA = 220 + particleRand.Next(35);
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
                         {
