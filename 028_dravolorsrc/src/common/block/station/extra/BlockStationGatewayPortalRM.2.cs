@@ -39,7 +39,7 @@ public class BlockStationGatewayPortalRM : Block {
 
     public Dictionary<string, float> dic = new Dictionary<string, float>();
 
-    private long lastSentMessageTotalMs;
+    private Dictionary<string, long> lastSentMessageTotalMs = new Dictionary<string, long>();
 
     private long lastOrientationMessageTotalMs;
 
@@ -103,14 +103,14 @@ public class BlockStationGatewayPortalRM : Block {
                         // deducted; equal essence is enough and leaves the store at zero.
                         if(beob.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            // Messages are throttled to one per 5000 ms, and the timestamp is a
-                            // field on the block type, so the throttle is shared by every portal
-                            // of this type and every player.
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                            // Messages are throttled to one per 5000 ms for each player, and the
+                            // timestamps are a field on the block type, so the throttle is shared
+                            // by every portal of this type.
+                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                             {
                                 SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
 
-                                lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                             }
 
                             return;
@@ -134,11 +134,11 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(becp.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                             {
                                 SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
 
-                                lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                             }
                             return;
                         }
@@ -156,11 +156,11 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(bedv.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                             {
                                 SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
 
-                                lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                             }
                             return;
                         }
@@ -179,11 +179,11 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(bene.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                             {
                                 SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
 
-                                lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                             }
                             return;
                         }
@@ -201,11 +201,11 @@ public class BlockStationGatewayPortalRM : Block {
                 {
                     // A destination exists but no generator is linked, so the player only gets the
                     // throttled notice.
-                    if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                    if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                     {
                         SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnoessencegeneratorconnected");
 
-                        lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                        lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                     }	
                 }
 
@@ -213,11 +213,11 @@ public class BlockStationGatewayPortalRM : Block {
             }
             else
             {
-                if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs + 5000)
+                if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
                 {
                     SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnodestination");
 
-                    lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
+                    lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
                 }	
             }
         }
@@ -366,7 +366,7 @@ public class BlockStationGatewayPortalRM : Block {
         var newposition = pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
 
         entity.Pos.SetPos(newposition);
-        entity.Pos.SetFrom(entity.Pos);
+        entity.ServerPos.SetFrom(entity.Pos);
 
         entity.World = player.World;
 
