@@ -3,8 +3,8 @@
  * above, and shows portal particles on the client. OnEntityInside runs only on the server and
  * checks, in order: an active teleport cooldown, a destination on the core, a connected essence
  * provider, and whether the essence fee can be paid. Only when all pass does TriggerTeleport move
- * the player, start the cooldown and bring the companion along. Refusal messages share one
- * timestamp field, so a player gets at most one message every five seconds.
+ * the player, start the cooldown and bring the companion along. Refusal messages are timed
+ * per player, so a player gets at most one message every five seconds.
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.common.entity.companion;
@@ -23,7 +23,7 @@ using Vintagestory.GameContent;
 namespace dravolor.src.common.block.station.extra {
     public class BlockStationGatewayPortalRM : Block {
         public ICoreClientAPI? capi;
-        private long lastSentMessageTotalMs;
+        private readonly Dictionary<string, long> lastSentMessageByPlayer = [];
         private long lastOrientationMessageTotalMs;
         private readonly ParticleSystemRM ParticleSystem = new();
         private readonly StatusEffectsRM StatusEffects = new();
@@ -75,24 +75,21 @@ namespace dravolor.src.common.block.station.extra {
             }
 
             if (becore.CurrentDestinationGatewayPos == null!) {
-                // Sends the message only after 5000 ms have passed since the last one: if the last
-                // was sent at 10000, a check at 14999 stays silent and one at 15000 sends it.
-                if (!(api.World.ElapsedMilliseconds < lastSentMessageTotalMs + 5000)) {
+                // Sends the message only after 5000 ms have passed since this player's last one:
+                // if it was sent at 10000, a check at 14999 stays silent and one at 15000 sends it.
+                if (ShouldSendRefusalMessage(player)) {
                     RMUtilities.ServerToPlayerSendMessage(player, "msg-world-gateway-cannotteleportnodestination");
-                    lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
                 }
 
             }
             else if (becore.ConnectedEssenceProviderPos == null!) {
-                if (!(api.World.ElapsedMilliseconds < lastSentMessageTotalMs + 5000)) {
+                if (ShouldSendRefusalMessage(player)) {
                     RMUtilities.ServerToPlayerSendMessage(player, "msg-world-gateway-cannotteleportnoessencegeneratorconnected");
-                    lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
                 }
             }
             else if (!becore.TryConsumeEssenceForGatewayTravel()) {
-                if (!(api.World.ElapsedMilliseconds < lastSentMessageTotalMs + 5000)) {
+                if (ShouldSendRefusalMessage(player)) {
                     RMUtilities.ServerToPlayerSendMessage(player, "msg-world-gateway-notenoughessencefortrip");
-                    lastSentMessageTotalMs = api.World.ElapsedMilliseconds;
                 }
             }
             else {
@@ -225,6 +222,15 @@ namespace dravolor.src.common.block.station.extra {
 
             // Particles - On destination gateway
             SpawnParticlesForPortal(entityIn, posIn.AddCopy(0, -2, 0));
+        }
+
+        private bool ShouldSendRefusalMessage(EntityPlayer player) {
+            long now = api.World.ElapsedMilliseconds;
+            if (lastSentMessageByPlayer.TryGetValue(player.PlayerUID, out long last) && now < last + 5000) {
+                return false;
+            }
+            lastSentMessageByPlayer[player.PlayerUID] = now;
+            return true;
         }
 
         private void SpawnParticlesForPortal(EntityPlayer player, BlockPos pos) {
