@@ -153,12 +153,17 @@ namespace dravolor.src.common.block.station.extra
                                                             else
                                                             {
                                                                 // If the slot already holds a different item code,
-                                                                // nothing is stored, but the amount is still
-                                                                // decremented and the entity still dies below.
+                                                                // the item is handled as a wrong ingredient and
+                                                                // nothing is consumed.
                                                                 if (becc.Inventory[(int)recipeSlot + 1].Itemstack.Collectible.Code.Equals(ei.Itemstack.Collectible.Code))
                                                                 {
                                                                     becc.Inventory[(int)recipeSlot + 1].Itemstack.StackSize += ei.Itemstack.StackSize;
                                                                     becc.Inventory.MarkSlotDirty((int)recipeSlot + 1);
+                                                                }
+                                                                else
+                                                                {
+                                                                    EjectIncorrectIngredient(world, becc, ei);
+                                                                    break;
                                                                 }
 
                                                             }
@@ -232,6 +237,11 @@ namespace dravolor.src.common.block.station.extra
                                                                     becc.Inventory[(int)recipeSlot + 1].Itemstack.StackSize += ei.Itemstack.StackSize;
                                                                     becc.Inventory.MarkSlotDirty((int)recipeSlot + 1);
                                                                 }
+                                                                else
+                                                                {
+                                                                    EjectIncorrectIngredient(world, becc, ei);
+                                                                    break;
+                                                                }
 
                                                             }
 
@@ -291,6 +301,11 @@ namespace dravolor.src.common.block.station.extra
                                                                 {
                                                                     becc.Inventory[(int)recipeSlot + 1].Itemstack.StackSize += ei.Itemstack.StackSize;
                                                                     becc.Inventory.MarkSlotDirty((int)recipeSlot + 1);
+                                                                }
+                                                                else
+                                                                {
+                                                                    EjectIncorrectIngredient(world, becc, ei);
+                                                                    break;
                                                                 }
 
                                                             }
@@ -440,15 +455,16 @@ namespace dravolor.src.common.block.station.extra
 
         /// <summary>
         /// The name shown is the name of the block directly below. That block's GetPlacedBlockName
-        /// is still called with this portal's own position.
+        /// is called with the position of that block.
         /// </summary>
         public override string GetPlacedBlockName(IWorldAccessor world, BlockPos pos)
         {
             StringBuilder sb = new StringBuilder();
 
-            Block?b = world.BlockAccessor.GetBlock(pos.AddCopy(0,-1,0));
+            BlockPos belowPos = pos.AddCopy(0,-1,0);
+            Block?b = world.BlockAccessor.GetBlock(belowPos);
 
-            sb.Append(b.GetPlacedBlockName(world, pos));
+            sb.Append(b.GetPlacedBlockName(world, belowPos));
 
             return sb.ToString().TrimEnd();
         }
