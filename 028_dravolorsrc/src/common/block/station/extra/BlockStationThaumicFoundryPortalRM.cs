@@ -270,10 +270,10 @@ namespace dravolor.src.common.block.station.extra
         public override string GetPlacedBlockName(IWorldAccessor world, BlockPos pos)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            // The shown name comes from the block one step below, called with the portal's own
+            // The shown name comes from the block one step below, called with that block's own
             // position. TrimEnd strips any trailing whitespace that name carries.
             Block nblock = world.BlockAccessor.GetBlock(pos.AddCopy(0, -1, 0));
-            stringBuilder.Append(nblock.GetPlacedBlockName(world, pos));
+            stringBuilder.Append(nblock.GetPlacedBlockName(world, pos.AddCopy(0, -1, 0)));
             return stringBuilder.ToString().TrimEnd();
         }
 
@@ -468,8 +468,8 @@ namespace dravolor.src.common.block.station.extra
                 return false;
             }
 
-            // First pass tops up existing stacks that share the incoming stack's collectible code;
-            // only the code is compared. Empty slots wait for the second pass, and full slots are
+            // First pass tops up existing stacks that share the incoming stack's collectible code
+            // and attributes. Empty slots wait for the second pass, and full slots are
             // skipped.
             foreach (ItemSlot slot in inventory)
             {
@@ -478,7 +478,7 @@ namespace dravolor.src.common.block.station.extra
                     continue;
                 }
 
-                if (!slot.Itemstack.Collectible.Code.Equals(itemStack.Collectible.Code))
+                if (!slot.Itemstack.Collectible.Code.Equals(itemStack.Collectible.Code) || !slot.Itemstack.Equals(api.World, itemStack))
                 {
                     continue;
                 }
