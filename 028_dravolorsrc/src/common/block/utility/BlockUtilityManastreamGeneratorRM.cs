@@ -83,7 +83,7 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                 
                     // initialize the above block pos
                     // and check if it has a transcendent block stacked on top of it(Latest update check), if it has a transcendent block stacked on top of it, donm't force the particles upwards(Its an exception case)
-                    if ((this.api.World.BlockAccessor.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || this.api.World.BlockAccessor.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || this.api.World.BlockAccessor.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)) is BlockRunestoneRM)
+                    if ((manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)) is BlockRunestoneRM)
                     {
                         // A matching block above keeps the flag true and does not raise the count.
                         forceupwardsparticles = true;
@@ -95,7 +95,7 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                     }
                     // initialize the below block pos
                     // and check if it has a transcendent block stacked just below it(Latest update check), if it has a transcendent block stacked just below it, don't force the particles upwards(Its an exception case)
-                    if ((this.api.World.BlockAccessor.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || this.api.World.BlockAccessor.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || this.api.World.BlockAccessor.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)) is BlockRunestoneRM)
+                    if ((manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)) is BlockRunestoneRM)
                     {
                         // A matching block below clears the flag, and that flag is passed on as
                         // downwardparticles. So here the particles start just above the base and
