@@ -86,7 +86,6 @@ namespace dravolor.src.common.blockentity
             {
                 dsc.AppendLine(Lang.Get("dravolor:msg-world-thisisbeyondyourcomprehension"));
                 dsc.AppendLine(Lang.Get(" "));
-                base.GetBlockInfo(forPlayer, dsc);
                 return;
             }
 
@@ -392,17 +391,17 @@ namespace dravolor.src.common.blockentity
 
             // Neutral is checked first, then light, then dark. If several counters are past the
             // limit in the same tick, each sends its own block change.
-            if (TickerForConvertingToElementalCrystalUsingNeutral >= MaxTicksForConvertingToElementalCrystal)
+            if (TickerForConvertingToElementalCrystalUsingNeutral > MaxTicksForConvertingToElementalCrystal)
             {
                 ConvertToElementalCrystal(EEssenceAttunement.neutral.ToString());
             }
 
-            if (TickerForConvertingToElementalCrystalUsingLight >= MaxTicksForConvertingToElementalCrystal)
+            if (TickerForConvertingToElementalCrystalUsingLight > MaxTicksForConvertingToElementalCrystal)
             {
                 ConvertToElementalCrystal(EEssenceAttunement.light.ToString());
             }
 
-            if (TickerForConvertingToElementalCrystalUsingDark >= MaxTicksForConvertingToElementalCrystal)
+            if (TickerForConvertingToElementalCrystalUsingDark > MaxTicksForConvertingToElementalCrystal)
             {
                 ConvertToElementalCrystal(EEssenceAttunement.dark.ToString());
             }
