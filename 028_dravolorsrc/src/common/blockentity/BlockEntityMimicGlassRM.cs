@@ -66,8 +66,6 @@ namespace dravolor.src.common.blockentity
             {
                 dsc.AppendLine(Lang.Get("dravolor:msg-world-thisisbeyondyourcomprehension"));
                 dsc.AppendLine(Lang.Get(" "));
-
-                base.GetBlockInfo(forPlayer, dsc);
             }
         }
 
@@ -178,7 +176,7 @@ namespace dravolor.src.common.blockentity
             }
 
             Block renderBlock = mimicBlock;
-            if (capi.World.Player.PlayerUID == MimicOwnerUID && capi.World.Player.Entity.Controls.Sneak)
+            if (capi.World.Player != null && capi.World.Player.PlayerUID == MimicOwnerUID && capi.World.Player.Entity.Controls.Sneak)
             {
                 // While sneaking, the owner sees the block actually stored at Pos (the glass
                 // itself) instead of the mimicked one.
@@ -188,7 +186,7 @@ namespace dravolor.src.common.blockentity
             MimicMesh = capi.TesselatorManager.GetDefaultBlockMesh(renderBlock).Clone();
 
             var player = capi.World.Player;
-            bool sneaking = player.PlayerUID == MimicOwnerUID && player.Entity.Controls.Sneak;
+            bool sneaking = player != null && player.PlayerUID == MimicOwnerUID && player.Entity.Controls.Sneak;
             if (sneaking)
             {
                 // While sneaking, every face gets pass value 3; otherwise each face takes the
