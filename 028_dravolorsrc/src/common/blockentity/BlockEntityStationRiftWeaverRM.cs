@@ -330,7 +330,7 @@ namespace dravolor.src.common.blockentity
 
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
-            base.OnBlockBroken();
+            base.OnBlockBroken(byPlayer);
         }
         public override void OnBlockUnloaded()
         {
