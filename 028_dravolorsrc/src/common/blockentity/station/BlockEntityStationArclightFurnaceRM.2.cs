@@ -184,8 +184,8 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
         base.Initialize(api);
 
         capi = api as ICoreClientAPI;
-        CurrentLinkedEssenceProvider = ELinkedEssenceProvider.none.ToString();
-        PreviousLinkedEssenceProvider = CurrentLinkedEssenceProvider;
+        CurrentLinkedEssenceProvider ??= ELinkedEssenceProvider.none.ToString();
+        PreviousLinkedEssenceProvider ??= CurrentLinkedEssenceProvider;
 
         inventory.Pos = Pos;
         inventory.LateInitialize("arclightfurnaceinventoryid" + "-" + Pos.X + "/" + Pos.Y + "/" + Pos.Z, api);
@@ -703,6 +703,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
             clientDialog?.Dispose();
             clientDialog = null;
         }
+        capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
         base.OnBlockRemoved();
     }
@@ -715,6 +716,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
     }
 
     public override void OnReceivedServerPacket(int packetid, byte[] data)
@@ -1175,16 +1177,15 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
         Dictionary<int, AssetLocation> oldBlockIdMapping, Dictionary<int, AssetLocation> oldItemIdMapping,
         EnumAxis? flipAxis)
     {
-        // Slots 2 and 3 are swapped in the ring order, so a 90° step moves them through their
-        // physical positions and not their index order.
+        // Slots 2 and 3 are swapped in the ring order; with no steps each slot maps onto itself.
         int[] rotationMapping = { 0, 1, 3, 2 };
         var inventoryTree = tree.GetTreeAttribute("inventory");
         inventory.FromTreeAttributes(inventoryTree);
 
         var slots = new ItemSlot[4];
-        // Worked example: a 270° rotation gives 3 steps, so ring position 0 takes the old content
-        // of ring position 1, since (0-3) mod 4 is 1.
-        int rotationSteps = degreeRotation / 90 % 4;
+        // The input slot sits at the centre of the opening, so the slots keep their places under
+        // any rotation.
+        int rotationSteps = 0;
 
         for (int i = 0; i < 4; i++)
         {
@@ -2334,8 +2335,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
             BlockEntityStationEssenceNexusRM;
         if (tileNexus != null)
         {
-            // The provider type is worked out from the input path (path), not from the lacrima's
-            // own path (pat).
+            // The provider type is worked out from the lacrima's own path (pat).
             var invo = tileNexus.inventory[tileNexus.SlotEssenceLacrimaInput];
             if (!invo.Empty)
             {
@@ -2344,7 +2344,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
                 var loc = col.Code;
                 var pat = loc.Path;
 
-                if (path.Contains(ELinkedEssenceProvider.neutral.ToString()))
+                if (pat.Contains(ELinkedEssenceProvider.neutral.ToString()))
                 {
                     if (!CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.neutral.ToString()))
                     {
@@ -2352,7 +2352,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
                     }
                 }
 
-                if (path.Contains(ELinkedEssenceProvider.light.ToString()))
+                if (pat.Contains(ELinkedEssenceProvider.light.ToString()))
                 {
                     if (!CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.light.ToString()))
                     {
@@ -2360,7 +2360,7 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
                     }
                 }
 
-                if (path.Contains(ELinkedEssenceProvider.dark.ToString()))
+                if (pat.Contains(ELinkedEssenceProvider.dark.ToString()))
                 {
                     if (!CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.dark.ToString()))
                     {
