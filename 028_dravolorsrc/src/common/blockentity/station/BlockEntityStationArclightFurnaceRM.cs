@@ -290,11 +290,11 @@ namespace dravolor.src.common.blockentity.station
         {
             base.Initialize(api);
             this.capi = api as ICoreClientAPI;
-            // Both provider fields start at none. Once OnGameTick500 resolves a real provider, the
-            // processing tick sees them differ, clears any recipe state once and records the new
-            // kind.
-            CurrentLinkedEssenceProvider = ELinkedEssenceProvider.none.ToString();
-            PreviousLinkedEssenceProvider = CurrentLinkedEssenceProvider;
+            // Both provider fields start at none unless a saved tree already set them. Once
+            // OnGameTick500 resolves a new provider, the processing tick sees them differ, clears
+            // any recipe state once and records the new kind.
+            CurrentLinkedEssenceProvider ??= ELinkedEssenceProvider.none.ToString();
+            PreviousLinkedEssenceProvider ??= CurrentLinkedEssenceProvider;
             this.inventory.Pos = Pos;
             // The id includes the block position, e.g. "arclightfurnaceinventoryid-100/64/-20" at
             // X 100, Y 64, Z -20, so each furnace gets its own inventory id.
@@ -961,6 +961,7 @@ namespace dravolor.src.common.blockentity.station
                 this.clientDialog?.Dispose();
                 this.clientDialog = null;
             }
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
             base.OnBlockRemoved();
         }
@@ -973,6 +974,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
@@ -1538,8 +1540,9 @@ namespace dravolor.src.common.blockentity.station
         }
 
         /// <summary>
-        /// On a schematic rotation, reorders the first four slots in the saved inventory tree by
-        /// the number of quarter turns and writes the tree back.
+        /// On a schematic rotation, reads the saved inventory tree and writes it back. The input
+        /// slot sits at the centre of the opening, so the slots keep their places under any
+        /// rotation.
         /// </summary>
         public void OnTransformed(IWorldAccessor worldAccessor, ITreeAttribute tree, int degreeRotation, Dictionary<int, AssetLocation> oldBlockIdMapping, Dictionary<int, AssetLocation> oldItemIdMapping, EnumAxis? flipAxis)
         {
@@ -1550,9 +1553,9 @@ namespace dravolor.src.common.blockentity.station
             this.inventory.FromTreeAttributes(invtree);
             ItemSlot[] beforeSlots = new ItemSlot[4];
 
-            // Number of quarter turns: 90 gives 1 and 270 gives 3. GameMath.Mod below keeps
-            // indices in 0..3 even when i - steps is negative.
-            int steps = (degreeRotation / 90) % 4;
+            // No quarter turns are applied: every slot is drawn at the centre (see
+            // genTransformationMatrices), so the ring below maps each slot onto itself.
+            int steps = 0;
             for (int i = 0; i < 4; i++)
             {
                 rotatedRotations[i] = tree.GetFloat("rotation" + i, 0);
@@ -1561,9 +1564,7 @@ namespace dravolor.src.common.blockentity.station
             for (int i = 0; i < 4; i++)
             {
                 int fromIndex = GameMath.Mod(i - steps, 4);
-                // rotatedIndices {0, 1, 3, 2} walks the four places as a ring. With one step, slot
-                // 0 receives old slot 2, slot 1 old slot 0, slot 3 old slot 1 and slot 2 old slot
-                // 3.
+                // rotatedIndices {0, 1, 3, 2} walks the four places as a ring.
                 this.Inventory[rotatedIndices[i]] = beforeSlots[rotatedIndices[fromIndex]]; // use rotation array to reorder
             }
             // The reordered slots are written back into the same "inventory" subtree that was
@@ -1973,6 +1974,7 @@ namespace dravolor.src.common.blockentity.station
                             // Set to the grimoire's own id, so the hover text names it as the
                             // output.
                             EssenceInfusionOutputItemId = location4.Domain + ":" + location4.Path;
+                            EssenceInfusionOutputAmount = 1;
                             EssenceProcessingTimeCurrent = 0;
                             EssenceProcessingTimeMax = 0;
                             EssenceProcessingItemCost = 0;
