@@ -207,6 +207,7 @@ namespace dravolor.src.common.blockentity.station
             if (api.World.Side.IsClient())
             {
                 RegisterGameTickListener(OnGameTickHighlights, 1000, 0);
+                RegisterGameTickListener(OnClientGameTick, 1000, 0);
             }
 
             // For Animation/Sound
@@ -496,6 +497,8 @@ namespace dravolor.src.common.blockentity.station
 
         public override void OnBlockRemoved()
         {
+            if (renderer != null) capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer?.Dispose();
             BlockAccess.Dispose();
             translocatingSound?.Dispose();
             base.OnBlockRemoved();
@@ -519,6 +522,8 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
+            if (renderer != null) capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer?.Dispose();
             translocatingSound?.Dispose();
         }
 
@@ -935,11 +940,11 @@ namespace dravolor.src.common.blockentity.station
         {
             Vec3d worldPos = Pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
 
-            // If no live player is within the base range, the method returns here. In that case
-            // the wider rune range is never queried, even when runes are present.
+            // If no live player is within the base range and the runes are incomplete, the method
+            // returns here.
             Entity[] entnormal = Api.World.GetEntitiesAround(worldPos, RustSicknessRange, RustSicknessRange, e => e is EntityPlayer && e.Alive);
 
-            if (entnormal.Length == 0)
+            if (entnormal.Length == 0 && !RunNexusUpgradeCheckRunes(Api.World, Pos))
             {
                 return;
             }
@@ -1014,13 +1019,14 @@ namespace dravolor.src.common.blockentity.station
             {
                 if (items.Collectible.Code.Path.Equals("toolessencelacrima-light"))
                 {
-                    // Drain mode moves 25 per second while the vial holds at least 25 and the
-                    // station is below its maximum. For example, at 9990 the station goes to
-                    // 10015, and the next essence tick clamps it to 10000.
+                    // Drain mode moves up to 25 per second while the vial holds at least 25 and the
+                    // station is below its maximum. For example, at 9990 only 10 is moved, so the
+                    // station reaches 10000.
                     if (items.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) > 0 && StoredEssenceCurrent < StoredEssenceMax && items.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) >= LacrimaTransferAmount)
                     {
-                        items.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", items.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) - LacrimaTransferAmount);
-                        StoredEssenceCurrent = StoredEssenceCurrent + LacrimaTransferAmount;
+                        int transferAmount = Math.Min(LacrimaTransferAmount, StoredEssenceMax - StoredEssenceCurrent);
+                        items.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", items.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) - transferAmount);
+                        StoredEssenceCurrent = StoredEssenceCurrent + transferAmount;
                         inventory[SlotLacrima].MarkDirty();
                         MarkDirty(true);
                     }
