@@ -245,6 +245,8 @@ namespace dravolor.src.common.blockentity.station
                 // Runs once a second so that highlights can be cleared about 11 seconds after
                 // Interact starts the timer.
                 RegisterGameTickListener(OnGameTickHighlights, 1000);
+                // Starts the spin animation once the animator is ready.
+                RegisterGameTickListener(OnClientGameTick, 1000);
             }
 
             // Animations
@@ -663,8 +665,8 @@ namespace dravolor.src.common.blockentity.station
 
         /// <summary>
         /// Returns positions grouped by a category key, and an empty map means the structure is
-        /// complete. A corner fails when it is not a runestone or has no recognised tier, and when
-        /// all four are runestones but their tiers differ, all four are flagged.
+        /// complete. A corner fails when it is not a runestone or moonstone or has no recognised
+        /// tier, and when all four are valid but their tiers differ, all four are flagged.
         /// </summary>
         private Dictionary<string, List<BlockPos>> GetMissingCelestialPrismBlocks()
         {
@@ -682,7 +684,7 @@ namespace dravolor.src.common.blockentity.station
                 runestonePositions.Add(runestonePos);
 
                 Block requiredBlock = this.Api.World.BlockAccessor.GetBlock(runestonePos);
-                if (!(requiredBlock is dravolor.src.common.block.BlockRunestoneRM))
+                if (!(requiredBlock is dravolor.src.common.block.BlockRunestoneRM || requiredBlock is BlockMoonstoneRM))
                 {
                     isEveryBlockAnyRunestone = false;
                     AddMissingCelestialPrismBlock(missingBlocks, "runestone", runestonePos);
@@ -724,8 +726,9 @@ namespace dravolor.src.common.blockentity.station
         }
 
         /// <summary>
-        /// Reads the tier from a substring of the block code path, checking mastercraft first, then
-        /// advanced, then basic. A path with none of these, or a null block or code, returns null.
+        /// Reads the tier from a substring of the block code path, checking moonstone first, then
+        /// mastercraft, advanced and basic. A path with none of these, or a null block or code,
+        /// returns null.
         /// </summary>
         private string GetCelestialPrismRunestoneTier(Block blockIn)
         {
@@ -734,6 +737,10 @@ namespace dravolor.src.common.blockentity.station
                 return null;
             }
 
+            if (blockIn.Code.Path.Contains("moonstone"))
+            {
+                return "moonstone";
+            }
             if (blockIn.Code.Path.Contains("mastercraft"))
             {
                 return "mastercraft";
@@ -1185,7 +1192,7 @@ namespace dravolor.src.common.blockentity.station
 
         /// <summary>
         /// Finds living players within RustSicknessRange of the block centre, horizontally and
-        /// vertically. If there are none, it returns before the rune scan runs.
+        /// vertically. If there are none and the rune rings are incomplete, it returns there.
         /// </summary>
         private void OnTickDebuffRustSickness(float dt)
         {
@@ -1197,7 +1204,7 @@ namespace dravolor.src.common.blockentity.station
                 (e) => e is EntityPlayer playerEntity && playerEntity.Alive
             );
 
-            if (nearbyEntities.Length == 0)
+            if (nearbyEntities.Length == 0 && !this.RunNexusUpgradeCheckRunes(Api.World, Pos))
             {
                 return;
             }
