@@ -381,6 +381,7 @@ namespace dravolor.src.common.blockentity.station
             tree["inventory"] = treeAttribute;
 
             tree.SetBool("blockentity-nexus-islacrimastoragemode_rm", this.IsInLacrimaStorageMode);
+            tree.SetLong("sacrifice", this.DarkNexusSacrifice);
 
             tree.SetBool("blockentity-nexus-currentupgrade-runes_rm", this.CurrentUpgradeRunes);
             tree.SetInt("blockentity-nexus-currentupgrade-cap_rm", this.CurrentUpgradeCap);
@@ -495,6 +496,8 @@ namespace dravolor.src.common.blockentity.station
 
             translocatingSound?.Dispose();
             this.BlockAccess?.Dispose();
+            capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer?.Dispose();
             if (this.LeylineBlockPosConnectedStation1 != null)
             {
                 if (this.Api.World.BlockAccessor.GetBlockEntity(new BlockPos(this.LeylineBlockPosConnectedStation1.X, this.LeylineBlockPosConnectedStation1.Y, this.LeylineBlockPosConnectedStation1.Z)) != null)
@@ -544,6 +547,8 @@ namespace dravolor.src.common.blockentity.station
             base.OnBlockUnloaded();
 
             translocatingSound?.Dispose();
+            capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer?.Dispose();
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
@@ -790,7 +795,7 @@ namespace dravolor.src.common.blockentity.station
                                                     {
                                                         for (int index = 0; index < DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST.Count(); index++)
                                                         {
-                                                            if (listedentity.Code.Path.Contains(DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST[index]))
+                                                            if (listedentity.Code.Path.Contains(DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST[index]) || IsIgnored(listedentity))
                                                             {
                                                                 hasIgnore = true;
                                                             }
@@ -812,10 +817,9 @@ namespace dravolor.src.common.blockentity.station
 
                                                     if (!hasIgnore && listedentity.HasBehavior<EntityBehaviorHealth>() && listedentity.Alive)
                                                     {
-                                                        // This returns from the whole tick, so the remaining
-                                                        // entities in the list are not looked at until the
-                                                        // next search.
-                                                        if (!hasDirectContact(listedentity, 6, 6)) { return; }
+                                                        // An entity without direct contact is skipped, and the
+                                                        // search goes on with the next one.
+                                                        if (!hasDirectContact(listedentity, 6, 6)) { continue; }
 
                                                         if (listedentity.GetBehavior<EntityBehaviorHealth>().MaxHealth <= DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYMAXHEALTH)
                                                         {
@@ -1171,7 +1175,7 @@ namespace dravolor.src.common.blockentity.station
             });
 
             //default no runes, so get those in the radius
-            if (array3.Length == 0) { return; }
+            if (array3.Length == 0 && !this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos)) { return; }
 
             this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos);
             //now extend the range if has runes so they run away more
