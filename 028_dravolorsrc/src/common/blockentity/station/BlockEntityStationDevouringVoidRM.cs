@@ -430,6 +430,7 @@ namespace dravolor.src.common.blockentity.station
             tree["inventory"] = invtree;
 
             tree.SetBool("blockentity-nexus-islacrimastoragemode_rm", IsInLacrimaStorageMode);
+            tree.SetLong("sacrifice", DarkNexusSacrifice);
             tree.SetBool("blockentity-nexus-currentupgrade-runes_rm", CurrentUpgradeRunes);
             tree.SetInt("blockentity-nexus-currentupgrade-cap_rm", CurrentUpgradeCap);
 
@@ -650,9 +651,9 @@ namespace dravolor.src.common.blockentity.station
 
                 Block block = Api.World.BlockAccessor.GetBlock(checkPos);
 
-                // A corner that is not a runestone, or a runestone whose code path names no known
-                // tier, is listed as missing.
-                if (!(block is BlockRunestoneRM))
+                // A corner that is neither a runestone nor bloodstone, or one whose code path names
+                // no known tier, is listed as missing.
+                if (!(block is BlockRunestoneRM) && !(block is BlockBloodstoneRM))
                 {
                     runestonesValid = false;
                     AddMissingDevouringVoidBlock(missingBlocks, "runestone", checkPos);
@@ -701,6 +702,7 @@ namespace dravolor.src.common.blockentity.station
         {
             if (blockIn?.Code == null) return null;
 
+            if (blockIn.Code.Path.Contains("bloodstone")) return "bloodstone";
             if (blockIn.Code.Path.Contains("mastercraft")) return "mastercraft";
             if (blockIn.Code.Path.Contains("advanced")) return "advanced";
             if (blockIn.Code.Path.Contains("basic")) return "basic";
@@ -958,7 +960,7 @@ namespace dravolor.src.common.blockentity.station
                                                 {
                                                     if (!hasDirectContact(listedentity, 6, 6))
                                                     {
-                                                        return;
+                                                        continue;
                                                     }
 
                                                     // Only entities whose max health is at or below the
@@ -1329,12 +1331,12 @@ namespace dravolor.src.common.blockentity.station
         {
             Vec3d vec3d = Pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
 
-            // The first search with the base range only decides whether any living player is near;
-            // with nobody near, the rune refresh and second search are skipped.
+            // The first search uses the base range; with nobody near and the rune rings
+            // incomplete, the second search is skipped.
             Entity[] entitiesIn = Api.World.GetEntitiesAround(vec3d, RustSicknessRange, RustSicknessRange,
                     (e) => e is EntityPlayer && e.Alive);
 
-            if (entitiesIn.Length == 0)
+            if (entitiesIn.Length == 0 && !RunNexusUpgradeCheckRunes(Api.World, Pos))
                 return;
 
             RunNexusUpgradeCheckRunes(Api.World, Pos);
