@@ -337,13 +337,13 @@ public class BlockEntityStationGatewayCoreRM : BEMSEssenceConsumerRM
 
         base.GetBlockInfo(forPlayer, dsc);
 
-        // Counts the two possible links, pedestal and essence provider. Exactly one link adds the
-        // extra "full" text after the count. Zero or two links show the bare number.
+        // Counts the two possible links, pedestal and essence provider. Both links add the
+        // extra "full" text after the count. Zero or one link shows the bare number.
         int counter = 0;
         if (ConnectedEssenceProviderPos != null) counter++;
         if (ConnectedGatewayPedestalPos != null) counter++;
 
-        if (counter == 1)
+        if (counter == 2)
         {
             dsc.AppendLine(Lang.Get("dravolor:tooltip-block-essencegenerator-connectedmagicstations") + " " + counter + " " + Lang.Get("dravolor:tooltip-block-essencegenerator-full"));
         }
