@@ -1652,7 +1652,7 @@ namespace dravolor.src.common.blockentity.station
             entity.Pos.SetPos(spawnPosition);
             // Random facing between 0 and 2π radians.
             entity.Pos.SetYaw((float)Api.World.Rand.NextDouble() * ((float)Math.PI * 2f));
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             // Fall distance is measured from this point, so the spawn height itself counts as the
             // start of any fall.
             entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);
