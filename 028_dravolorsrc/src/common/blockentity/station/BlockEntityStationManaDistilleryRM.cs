@@ -747,6 +747,7 @@ namespace dravolor.src.common.blockentity.station
         {
             BlockAccess?.Dispose();
             translocatingSound?.Dispose();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
             base.OnBlockRemoved();
         }
@@ -789,6 +790,7 @@ namespace dravolor.src.common.blockentity.station
         {
             base.OnBlockUnloaded();
             translocatingSound?.Dispose();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
