@@ -845,6 +845,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockRemoved()
         {
             base.OnBlockRemoved();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
 
         public override void OnBlockBroken(IPlayer byPlayer = null)
@@ -855,6 +856,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
         }
 
