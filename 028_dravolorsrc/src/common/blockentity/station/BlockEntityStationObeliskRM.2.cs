@@ -959,9 +959,7 @@ namespace dravolor.src.common.blockentity.station
                         }
                     }
                 }
-                // This clamp catches the overshoot from the last payout and also from lacrima
-                // pushes, which only check that the store is below the maximum before adding a
-                // full transfer.
+                // This clamp catches the overshoot from the last payout.
                 if (this.StoredEssenceCurrent > this.StoredEssenceMax)
                 {
                     this.StoredEssenceCurrent = this.StoredEssenceMax;
@@ -1019,9 +1017,8 @@ namespace dravolor.src.common.blockentity.station
                         // each eligible crystal about a 51% chance per 10-second tick.
                         if (!(doItOnRandomChance < 50))
                         {
-                            // Path checks cover only "-small-" and "-large-". A crystal of any
-                            // other size is picked by the rune test but never ticked. The medium
-                            // cost is never read here.
+                            // Path checks cover "-small-", "-medium-" and "-large-", each with
+                            // its own cost.
                             if (block.Code.Path.Contains("-small-"))
                             {
                                 if (this.StoredEssenceCurrent >= this.EssenceCostForRustCrystalTickForSmall)
@@ -1049,6 +1046,35 @@ namespace dravolor.src.common.blockentity.station
                                     {
                                         // If the store cannot afford the cost, the crystal's
                                         // conversion progress is reset to 0 instead of being held.
+                                        if (blockEntity.TickerForConvertingToElementalCrystalUsingNeutral > 0)
+                                        {
+                                            blockEntity.TickerForConvertingToElementalCrystalUsingNeutral = 0;
+                                            blockEntity.MarkDirty();
+                                        }
+                                    }
+                                }
+                            }
+                            if (block.Code.Path.Contains("-medium-"))
+                            {
+                                if (this.StoredEssenceCurrent >= this.EssenceCostForRustCrystalTickForMedium)
+                                {
+                                    BlockEntityElementalCrystalRM blockEntity = this.Api.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z)) as BlockEntityElementalCrystalRM;
+                                    if (blockEntity != null)
+                                    {
+                                        if (blockEntity.TickerForConvertingToElementalCrystalUsingNeutral >= blockEntity.MaxTicksForConvertingToElementalCrystal)
+                                        {
+                                            this.StoredEssenceCurrent -= this.EssenceCostForRustCrystalTickForMedium;
+                                            this.MarkDirty();
+                                        }
+                                        blockEntity.TickerForConvertingToElementalCrystalUsingNeutral++;
+                                        blockEntity.MarkDirty();
+                                    }
+                                }
+                                else
+                                {
+                                    BlockEntityElementalCrystalRM blockEntity = this.Api.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z)) as BlockEntityElementalCrystalRM;
+                                    if (blockEntity != null)
+                                    {
                                         if (blockEntity.TickerForConvertingToElementalCrystalUsingNeutral > 0)
                                         {
                                             blockEntity.TickerForConvertingToElementalCrystalUsingNeutral = 0;
@@ -1097,9 +1123,9 @@ namespace dravolor.src.common.blockentity.station
             Vec3d start = this.Pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
 
             Entity[] entities = this.Api.World.GetEntitiesAround(start, RustSicknessRange, RustSicknessRange, e => e is EntityPlayer && e.Alive);
-            // With no living player inside the base range, the rune check and the wider search are
-            // skipped.
-            if (entities.Length <= 0) { return; } //return if empty as I don't want errors if false
+            // With no living player inside the base range and no completed rune rings, the rune
+            // check and the wider search are skipped.
+            if (entities.Length <= 0 && !this.CurrentUpgradeRunes) { return; } //return if empty as I don't want errors if false
             this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos);
             if (this.CurrentUpgradeRunes)
             {
@@ -1145,17 +1171,18 @@ namespace dravolor.src.common.blockentity.station
                 //essence to lacrima - pull
                 if (this.IsInLacrimaStorageMode)
                 {
-                    // The item limit is checked before the add, so a lacrima at 990 of 1000 still
-                    // receives 25 and ends at 1015.
+                    // The transfer is limited to the item's free room, so a lacrima at 990 of 1000
+                    // receives only 10 and ends at 1000.
                     if (lac.Collectible.Code.Path.Equals("toolessencelacrima-neutral") && lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) < DravoLor.config.ITEM_ESSENCELACRIMA_MAXESSENCE && this.StoredEssenceCurrent > 0)
                     {
-                        // Transfers move exactly LacrimaTransferAmount (25 by default), and only
-                        // when the source holds at least that much. A remainder below 25 stays
-                        // where it is.
+                        // Transfers move at most LacrimaTransferAmount (25 by default), limited by
+                        // the receiver's free room, and only when the source holds at least that
+                        // much. A remainder below 25 stays where it is.
                         if (!(this.StoredEssenceCurrent < this.LacrimaTransferAmount))
                         {
-                            lac.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) + this.LacrimaTransferAmount);
-                            this.StoredEssenceCurrent -= this.LacrimaTransferAmount;
+                            int amount = Math.Min(this.LacrimaTransferAmount, (int)DravoLor.config.ITEM_ESSENCELACRIMA_MAXESSENCE - lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0));
+                            lac.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) + amount);
+                            this.StoredEssenceCurrent -= amount;
                             this.inventory[this.SlotLacrima].MarkDirty();
                             this.MarkDirty();
                         }
@@ -1164,14 +1191,15 @@ namespace dravolor.src.common.blockentity.station
                 //for lacrima to essence - push
                 if (!this.IsInLacrimaStorageMode)
                 {
-                    // Push mode checks only that the store is below its maximum. The generate
-                    // tick's clamp removes any overshoot, which discards that essence.
+                    // Push mode runs while the store is below its maximum, and each transfer is
+                    // limited to the store's free room.
                     if (lac.Collectible.Code.Path.Equals("toolessencelacrima-neutral") && lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) > 0 && this.StoredEssenceCurrent < this.StoredEssenceMax)
                     {
                         if (!(lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) < this.LacrimaTransferAmount))
                         {
-                            lac.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) - this.LacrimaTransferAmount);
-                            this.StoredEssenceCurrent += this.LacrimaTransferAmount;
+                            int amount = Math.Min(this.LacrimaTransferAmount, this.StoredEssenceMax - this.StoredEssenceCurrent);
+                            lac.Attributes.SetInt("itemstack-attribute-essencelacrima-stored_rm", lac.Attributes.GetInt("itemstack-attribute-essencelacrima-stored_rm", 0) - amount);
+                            this.StoredEssenceCurrent += amount;
                             this.inventory[this.SlotLacrima].MarkDirty();
                             this.MarkDirty();
                         }
