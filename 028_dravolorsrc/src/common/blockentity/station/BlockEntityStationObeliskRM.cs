@@ -1266,7 +1266,7 @@ namespace dravolor.src.common.blockentity.station
 
         /// <summary>
         /// Every half second the server finds living players around the block centre. With nobody
-        /// in range it returns before the rune check. Otherwise, when the rune rings are complete,
+        /// in range and no completed rune rings it returns before the rune check. Otherwise, when the rune rings are complete,
         /// the search is repeated with RustSicknessRangeWithRunes and that result replaces the
         /// first.
         /// </summary>
@@ -1274,7 +1274,7 @@ namespace dravolor.src.common.blockentity.station
         {
             Vec3d centerPos = Pos.ToVec3d().AddCopy(0.5f, 0.5f, 0.5f);
             Entity[] entities = Api.World.GetEntitiesAround(centerPos, RustSicknessRange, RustSicknessRange, e => e is EntityPlayer && e.Alive);
-            if (entities.Length == 0)
+            if (entities.Length == 0 && !CurrentUpgradeRunes)
             {
                 return;
             }
