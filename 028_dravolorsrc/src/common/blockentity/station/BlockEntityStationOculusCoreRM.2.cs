@@ -441,10 +441,10 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
             string testarray2k = "";
             string testarray2v = "";
 
-            string intakeItem = inventory[0].Itemstack.Item.LastCodePart();
-            // The Dictionary indexer throws when the last code part of the intake item is not a
+            string intakeItem = inventory[0].Itemstack.Collectible.LastCodePart();
+            // The lookup leaves recipe null when the last code part of the intake item is not a
             // recipe key.
-            OculusRecipes recipe = DravoLor.OculusRecipes[intakeItem];
+            DravoLor.OculusRecipes.TryGetValue(intakeItem, out OculusRecipes recipe);
 
             foreach (var dict in IngredientItems)
             {
@@ -585,12 +585,13 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
             }
         }
 
-        base.OnBlockBroken();
+        base.OnBlockBroken(byPlayer);
     }
 
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        BlockAccess?.Dispose();
     }
 
     #endregion
@@ -811,6 +812,7 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
         // The completion check runs after the ingredient update, so a pedestal unlinked this tick
         // is seen before portal placement below.
         RunOculusChecksForCompletion(Api.World, Pos);
+        if (Api.World.Side != EnumAppSide.Server) return;
 
         if (MultiblockStructureComplete == true)
         {
@@ -1284,7 +1286,7 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
                     return;
                 }
                 if (powerstatusIn.Equals(EOculusCorePowerStatus.on.ToString()) 
-                    && block.Code.Path.Contains("oculusportal-" + EOculusCorePowerStatus.on.ToString()))
+                    && block.Code.Path.Contains("oculusportal-" + EOculusCorePowerStatus.on.ToString() + "-"))
                 {
                     return;
                 }
@@ -1425,12 +1427,12 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
             // 6000), for instance 5000, and 5000 / 100 = 50. The upper bound of Next is exclusive,
             // and Next throws if the low value is greater than the high one.
             var modmanacost = rng1.Next((int)(nmanacost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_LOWRNG), (int)(nmanacost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_HIGHRNG)) / 100;
-            // The float base is cast to int before scaling and the quotient is an integer, so
-            // fractions are lost. Example: cast time 1.5 with factors 90 and 110 gives Next(135,
-            // 165), and any result divided by 100 becomes 1.
-            var modcasttime = rng2.Next((int)(ncasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(ncasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100;
-            var modduration = rng3.Next((int)(nduration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(nduration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100;
-            var moddamage = rng4.Next((int)(ndamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(ndamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100;
+            // The float base is scaled and cast to int for the draw, and the quotient is a float,
+            // so fractions are kept. Example: cast time 1.5 with factors 90 and 110 gives
+            // Next(135, 165), for instance 150, and 150 / 100 = 1.5.
+            var modcasttime = rng2.Next((int)(ncasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(ncasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100f;
+            var modduration = rng3.Next((int)(nduration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(nduration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100f;
+            var moddamage = rng4.Next((int)(ndamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(ndamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100f;
             // Stats, effect and range are copied unchanged. Only mana cost, cast time, duration
             // and damage are randomized.
             var modstats = nstats;
@@ -1688,7 +1690,8 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
                         // drops 3.
                         var amountToDrop = totalAmount - totalAmountInRecipe;
                         // The slot receives a new stack of the same item with the trimmed size.
-                        var itemStack = new ItemStack(slot.Itemstack.Item, slot.StackSize - amountToDrop);
+                        var itemStack = slot.Itemstack.Clone();
+                        itemStack.StackSize = slot.StackSize - amountToDrop;
                         slot.Itemstack = itemStack;
                         slot.MarkDirty();
 
@@ -1712,7 +1715,8 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
                         
                         // The surplus is spawned as a separate stack at the facing-based drop
                         // point with zero velocity.
-                        var itemStackSingular = new ItemStack(slot.Itemstack.Item, amountToDrop);
+                        var itemStackSingular = slot.Itemstack.Clone();
+                        itemStackSingular.StackSize = amountToDrop;
                         Api.World.SpawnItemEntity(itemStackSingular, new Vec3d(targetpos.X + 0.5f, targetpos.Y + 0.5f, targetpos.Z + 0.5f), new Vec3d(0,0,0));
                     }
                 }
