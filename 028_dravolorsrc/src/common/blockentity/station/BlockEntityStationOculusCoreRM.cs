@@ -649,8 +649,8 @@ namespace dravolor.src.common.blockentity.station
 				string keystring2 = "";
 				string valuestring2 = "";
 
-				string lastcodepart = Inventory[0].Itemstack.Item.LastCodePart(0);
-				OculusRecipes oculusrecipesIn = DravoLor.OculusRecipes[lastcodepart];
+				string lastcodepart = Inventory[0].Itemstack.Collectible.LastCodePart(0);
+				DravoLor.OculusRecipes.TryGetValue(lastcodepart, out OculusRecipes oculusrecipesIn);
 
 				foreach (KeyValuePair<string, AssetLocation> entry in IngredientItems)
 				{
@@ -821,7 +821,7 @@ namespace dravolor.src.common.blockentity.station
 				}
 			}
 			//
-			base.OnBlockBroken();
+			base.OnBlockBroken(byPlayer);
 		}
 		//
 		/// <summary>
@@ -830,9 +830,10 @@ namespace dravolor.src.common.blockentity.station
 		/// </summary>
 		public override void OnBlockUnloaded()
 		{
-			// Unloading also frees the client renderer. The null guard in DisposeRenderer makes a
-			// later OnBlockRemoved call harmless.
+			// Unloading also frees the client renderer and the caching block accessor. The null
+			// guard in DisposeRenderer makes a later OnBlockRemoved call harmless.
 			DisposeRenderer();
+			BlockAccess?.Dispose();
 			//
 			base.OnBlockUnloaded();
 		}
@@ -1592,7 +1593,7 @@ namespace dravolor.src.common.blockentity.station
 					return;
 				}
 				//
-				else if (powerstatusIn.Equals(EOculusCorePowerStatus.on.ToString()) && block.Code.Path.Contains("oculusportal-" + EOculusCorePowerStatus.on.ToString()))
+				else if (powerstatusIn.Equals(EOculusCorePowerStatus.on.ToString()) && block.Code.Path.Contains("oculusportal-" + EOculusCorePowerStatus.on.ToString() + "-"))
 				{
 					return;
 				}
@@ -1715,9 +1716,9 @@ namespace dravolor.src.common.blockentity.station
 				// For example, base 50 with LOW 80 and HIGH 120 gives Next(4000, 6000), a value in
 				// 4000..5999, and 40..59 after integer division.
 				rolledManacost = (rngManacost.Next(baseManacost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_LOWRNG, baseManacost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_HIGHRNG)) / 100;
-				rolledCastTime = (rngCastTime.Next((int)(baseCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(baseCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG))) / 100;
-				rolledDuration = (rngDuration.Next((int)(baseDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(baseDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG))) / 100;
-				rolledDamage = (rngDamage.Next((int)(baseDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(baseDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG))) / 100;
+				rolledCastTime = (rngCastTime.Next((int)(baseCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(baseCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG))) / 100f;
+				rolledDuration = (rngDuration.Next((int)(baseDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(baseDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG))) / 100f;
+				rolledDamage = (rngDamage.Next((int)(baseDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(baseDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG))) / 100f;
 				// Stats, effect and range are copied from the spell as they are, without a roll.
 				rolledStats = baseStats;
 				rolledEffect = baseEffect;
@@ -1991,7 +1992,8 @@ namespace dravolor.src.common.blockentity.station
 							// Example: the recipe wants 4 and the slot holds 7, so the slot gets a
 							// new stack of 4 and a stack of 3 is spawned.
 							var firstSlotStackSize = ingredientSlotAmount - ingredientRecipeAmount;
-							ItemStack newFirstItemStackRM = new ItemStack(slot.Itemstack.Item, slot.StackSize - firstSlotStackSize);
+							ItemStack newFirstItemStackRM = slot.Itemstack.Clone();
+							newFirstItemStackRM.StackSize = slot.StackSize - firstSlotStackSize;
 							slot.Itemstack = newFirstItemStackRM;
 							slot.MarkDirty();
 							//
@@ -2015,7 +2017,8 @@ namespace dravolor.src.common.blockentity.station
 							//
 							MarkDirty(true);
 							//
-							ItemStack newSecondItemStack = new ItemStack(slot.Itemstack.Item, firstSlotStackSize);
+							ItemStack newSecondItemStack = slot.Itemstack.Clone();
+							newSecondItemStack.StackSize = firstSlotStackSize;
 							// Zero velocity, so the excess drops in place.
 							Api.World.SpawnItemEntity(newSecondItemStack, new Vec3d(vector.X + 0.5f, vector.Y + 0.5f, vector.Z + 0.5f), new Vec3d(0, 0, 0));
 						}
