@@ -261,11 +261,11 @@ namespace dravolor.src.common.blockentity.station
                             }
                             if (bec.ConnectedEssenceProviderPos != null)
                             {
-                                // This passes the inherited ConnectedEssenceProviderPos of the
-                                // pedestal, not the core's value that was just null-checked.
+                                // This passes the core's ConnectedEssenceProviderPos that was
+                                // just null-checked.
                                 // AddLeylineInfoToInfoBox skips null, so a null here prints
                                 // nothing.
-                                AddLeylineInfoToInfoBox(ConnectedEssenceProviderPos, dsc);
+                                AddLeylineInfoToInfoBox(bec.ConnectedEssenceProviderPos, dsc);
                             }
                             else
                             {
@@ -451,10 +451,10 @@ namespace dravolor.src.common.blockentity.station
                                 }
                                 if (!bec.Inventory[0].Empty)
                                 {
-                                    // Unlike the item branch, this heading prints the next
-                                    // ingredient's block name rather than the recipe stack's name.
+                                    // Unlike the item branch, this heading prints the recipe
+                                    // stack's name on its own line.
                                     dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-recipe"));
-                                    dsc.AppendLine("<font color=\"#99c9f9\">    • " + new ItemStack(Api.World.GetBlock(new AssetLocation(bec.NextIngredientInRecipe)), 1).GetName() + "</font>");
+                                    dsc.AppendLine("<font color=\"#99c9f9\">    • " + bec.Inventory[0].Itemstack.GetName() + "</font>");
                                     dsc.AppendLine("================================");
                                 }
                                 dsc.AppendLine(" ");
@@ -541,18 +541,18 @@ namespace dravolor.src.common.blockentity.station
                                 BlockEntityStationEssenceNexusRM beer = Api.World.BlockAccessor.GetBlockEntity(bec.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
                                 if (beer != null)
                                 {
-                                    // The provider message depends only on essencelight, even in
-                                    // the neutral, dark and "anything" branches. With no light
-                                    // essence required, the nolacrima line always shows.
-                                    if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.neutral.ToString()) && essencelight > 0)
-                                    {
-                                        dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
-                                    }
-                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.light.ToString()) && essencelight > 0)
+                                    // The provider message depends on the neutral requirement
+                                    // here. With no neutral essence required, the nolacrima line
+                                    // always shows.
+                                    if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.neutral.ToString()) && essencenn > 0)
                                     {
                                         dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-casttransmutationonthisblock"));
                                     }
-                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.dark.ToString()) && essencelight > 0)
+                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.light.ToString()) && essencenn > 0)
+                                    {
+                                        dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
+                                    }
+                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.dark.ToString()) && essencenn > 0)
                                     {
                                         dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
                                     }
@@ -644,17 +644,17 @@ namespace dravolor.src.common.blockentity.station
                                 BlockEntityStationEssenceNexusRM beer = Api.World.BlockAccessor.GetBlockEntity(bec.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
                                 if (beer != null)
                                 {
-                                    if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.neutral.ToString()) && essencelight > 0)
+                                    if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.neutral.ToString()) && essencedark > 0)
                                     {
                                         dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
                                     }
-                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.light.ToString()) && essencelight > 0)
+                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.light.ToString()) && essencedark > 0)
+                                    {
+                                        dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
+                                    }
+                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.dark.ToString()) && essencedark > 0)
                                     {
                                         dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-casttransmutationonthisblock"));
-                                    }
-                                    else if (beer.CurrentLinkedEssenceProvider.Equals(ELinkedEssenceProvider.dark.ToString()) && essencelight > 0)
-                                    {
-                                        dsc.AppendLine(Lang.Get("dravolor:tooltip-block-oculuspedestal-essencenexuswronglacrima"));
                                     }
                                     else
                                     {
