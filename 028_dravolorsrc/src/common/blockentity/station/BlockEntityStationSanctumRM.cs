@@ -386,10 +386,9 @@ namespace dravolor.src.common.blockentity.station
             {
                 // Starting at the aimed slot, the loop wraps to find the first empty one. With
                 // selidx 4 it checks 4, 5, 6 and so on, then 0 after 13. Slots 6-13 have a max
-                // stack size of 0 from initShelf, so the move puts nothing into them, yet it still
-                // returns there.
+                // stack size of 0 from initShelf, so they are skipped.
                 int currentIndex = (selidx + i) % inv.Count;
-                if (inv[currentIndex].Empty)
+                if (inv[currentIndex].Empty && UsableSlots.Contains(currentIndex))
                 {
                     // The spell packet below is sent whether or not anything moved, and reads
                     // whatever now sits in the slot.
@@ -612,12 +611,12 @@ namespace dravolor.src.common.blockentity.station
         // ITesselatorAPI renderer
         public override bool OnTesselation(ITerrainMeshPool mesher, ITesselatorAPI tessThreadTesselator)
         {
-            // The station mesh is added first, then the base adds the books. Returning false keeps
+            // The station mesh is added first, then the base adds the books. Returning true keeps
             // the default block mesh from also being drawn.
             mesher.AddMeshData(mesh, mat);
             base.OnTesselation(mesher, tessThreadTesselator);
 
-            return false;
+            return true;
         }
 
         private void SendPlayerMessage(Entity entityIn, string messageIn)
