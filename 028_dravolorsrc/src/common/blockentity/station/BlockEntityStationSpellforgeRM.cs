@@ -291,9 +291,8 @@ namespace dravolor.src.common.blockentity.station
                         
 
 
-                        // A "-none" school shows spells of the general school. Tier 2 lists every
-                        // researchable spell in that essence's dictionary whatever its school,
-                        // while tiers 1 and 3 filter by school.
+                        // A "-none" school shows spells of the general school. Every tier filters
+                        // by school.
                         bool bNoneSchool = DisplayCollectible?.Code?.Path?.Contains("-none") == true;
                         bool bEvocationSchool = DisplayCollectible?.Code?.Path?.Contains("-" + ESpellSchool.evocation) == true;
                         bool bAlterationSchool = DisplayCollectible?.Code?.Path?.Contains("-" + ESpellSchool.alteration) == true;
@@ -385,7 +384,7 @@ namespace dravolor.src.common.blockentity.station
                             {
                                 if (bNoneSchool)
                                 {
-                                    GetSpellNameAvailableForResearchAllSpellsInTier(dsc, DravoLor.SubSpellDictionaryTier2Neutral, ESpellSchool.general.ToString());
+                                    GetSpellNameAvailableForResearch(dsc, DravoLor.SubSpellDictionaryTier2Neutral, ESpellSchool.general.ToString());
                                 }
                                 if (bEvocationSchool)
                                 {
@@ -408,7 +407,7 @@ namespace dravolor.src.common.blockentity.station
                             {
                                 if (bNoneSchool)
                                 {
-                                    GetSpellNameAvailableForResearchAllSpellsInTier(dsc, DravoLor.SubSpellDictionaryTier2Light, ESpellSchool.general.ToString());
+                                    GetSpellNameAvailableForResearch(dsc, DravoLor.SubSpellDictionaryTier2Light, ESpellSchool.general.ToString());
                                 }
                                 if (bEvocationSchool)
                                 {
@@ -431,7 +430,7 @@ namespace dravolor.src.common.blockentity.station
                             {
                                 if (bNoneSchool)
                                 {
-                                    GetSpellNameAvailableForResearchAllSpellsInTier(dsc, DravoLor.SubSpellDictionaryTier2Dark, ESpellSchool.general.ToString());
+                                    GetSpellNameAvailableForResearch(dsc, DravoLor.SubSpellDictionaryTier2Dark, ESpellSchool.general.ToString());
                                 }
                                 if (bEvocationSchool)
                                 {
@@ -868,6 +867,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockRemoved()
         {
             base.OnBlockRemoved();
+            DisposeRenderer();
         }
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
@@ -878,6 +878,16 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
+            DisposeRenderer();
+            BlockAccess?.Dispose();
+        }
+
+        private void DisposeRenderer()
+        {
+            if (renderer == null) return;
+            (Api as ICoreClientAPI)?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer.Dispose();
+            renderer = null;
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
