@@ -135,6 +135,8 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
 
         RiftSys = api.ModLoader.GetModSystem<ModSystemRifts>();
 
+        RegisterGameTickListener(OnGameTick1000, 1000);
+
         if ( api.World.Side.IsClient() )
         {
             // The animator takes the shape's Y rotation so the animation lines up with the placed
@@ -202,7 +204,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
             string[] content = {
                 Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + ".",
                 Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + "..",
-                Lang.Get("dravolor:tooltip-block-thaumicfoundry-statusunknown") + "..."
+                Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + "..."
             };
             if ( this.PowerStatus.Equals(EThaumicFoundryCorePowerStatus.idle.ToString()) )
             {
@@ -780,6 +782,12 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
         this.RunRemoveThaumicFoundryPortal(this.Api.World, this.Pos);
         base.OnBlockRemoved();
         this.BlockAccess?.Dispose();
+        if ( this.renderer != null )
+        {
+            (this.Api as ICoreClientAPI)?.Event.UnregisterRenderer(this.renderer, EnumRenderStage.AfterBlit);
+            this.renderer.Dispose();
+            this.renderer = null;
+        }
     }
 
     //---Custom
@@ -795,6 +803,13 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        this.BlockAccess?.Dispose();
+        if ( this.renderer != null )
+        {
+            (this.Api as ICoreClientAPI)?.Event.UnregisterRenderer(this.renderer, EnumRenderStage.AfterBlit);
+            this.renderer.Dispose();
+            this.renderer = null;
+        }
     }
 
     public override void OnReceivedServerPacket(int packetid, byte[] data)
@@ -859,8 +874,6 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                 float x = -0.375f;
                 float y = 0.09f;
                 float z = 0.375f;
-                Vec3f nudge = new Vec3f(x, y, z);
-                nudge = new Matrixf().RotateY(this.MeshAngleRad).TransformVector(nudge.ToVec4f(0f)).XYZ;
                 if ( this.Block.Code.Path.Contains("-north") )
                 {
                     x = -0.375f;
@@ -885,6 +898,8 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                     y = 0.09f;
                     z = 0.375f;
                 }
+                Vec3f nudge = new Vec3f(x, y, z);
+                nudge = new Matrixf().RotateY(this.MeshAngleRad).TransformVector(nudge.ToVec4f(0f)).XYZ;
                 this.tfMatrices[i] = new Matrixf()
                     .Translate(nudge.X, nudge.Y, nudge.Z)
                     .Translate(0.5f, 0f, 0.5f)
@@ -957,10 +972,10 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
     public override bool OnTesselation(ITerrainMeshPool mesher, ITesselatorAPI tessThreadTesselator)
     {
         // The custom mesh is added before the base pass, so the displayed items are drawn on top
-        // of it. Returning false keeps the default block mesh from being drawn as well.
+        // of it. Returning true keeps the default block mesh from being drawn as well.
         mesher.AddMeshData(this.mesh, this.mat);
         base.OnTesselation(mesher, tessThreadTesselator);
-        return false;
+        return true;
     }
 
     //---Custom
@@ -1458,7 +1473,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
             // Motion is set to a new zero vector, so the spawned item does not inherit any
             // velocity.
             itemEntity.Pos.Motion = motion; // For some reason it made them fall upwards with just itemEntity.Pos.Motion.Y = 0;
-            itemEntity.Pos.SetFrom(itemEntity.Pos);
+            itemEntity.ServerPos.SetFrom(itemEntity.Pos);
             itemEntity.Slot.MarkDirty();
 
             worldIn.SpawnEntity(itemEntity);
