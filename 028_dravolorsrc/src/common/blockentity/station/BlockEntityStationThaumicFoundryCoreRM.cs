@@ -298,7 +298,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
         String[] CoreStatusArray = {
                 Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + ".",
                 Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + "..",
-                Lang.Get("dravolor:tooltip-block-thaumicfoundry-statusunknown") + "...",
+                Lang.Get("dravolor:tooltip-block-thaumicfoundry-status-unknown") + "...",
             };
 
         if (PowerStatus.Equals(EThaumicFoundryCorePowerStatus.idle.ToString()))
@@ -1002,6 +1002,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        BlockAccess?.Dispose();
     }
 
     //blockentityshelfrotatable
@@ -1066,9 +1067,6 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                 float modelOffsetY = 0.09f;
                 float modelOffsetZ = 0.375f;
 
-                Vec3f offset = new Vec3f(modelOffsetX, modelOffsetY, modelOffsetZ);
-                offset = new Matrixf().RotateY(MeshAngleRad).TransformVector(offset.ToVec4f(0)).XYZ;
-
                 if (Block.Code.Path.Contains("-north"))
                 {
                     modelOffsetX = -0.375f;
@@ -1093,6 +1091,9 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                     modelOffsetY = 0.09f;
                     modelOffsetZ = 0.375f;
                 }
+
+                Vec3f offset = new Vec3f(modelOffsetX, modelOffsetY, modelOffsetZ);
+                offset = new Matrixf().RotateY(MeshAngleRad).TransformVector(offset.ToVec4f(0)).XYZ;
 
                 tfMatrices[slotIndex] = new Matrixf()
                     .Translate(offset.X, offset.Y, offset.Z)
@@ -1174,7 +1175,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
 
         //Tesselate the items, block items or blocks in the shelf
         base.OnTesselation(mesher, tessThreadTesselator);
-        return false;
+        return true;
     }
 
     //onGameTickCheckRecipeIngredientsInPortal
@@ -1219,6 +1220,12 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                 }
 
                 if (!DoesItemMatchRecipeIngredient(recipeSlotKey, portalSlot.Itemstack))
+                {
+                    continue;
+                }
+
+                ItemSlot targetSlot = Inventory[(int)ingredientSlot + 1];
+                if (!targetSlot.Empty && !targetSlot.Itemstack.Collectible.Code.Equals(portalSlot.Itemstack.Collectible.Code))
                 {
                     continue;
                 }
@@ -1732,7 +1739,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
             Vec3d velocity = new Vec3d(0, 0, 0);
 
             entityitem.Pos.Motion = velocity;
-            entityitem.Pos.SetFrom(entityitem.Pos);
+            entityitem.ServerPos.SetFrom(entityitem.Pos);
             entityitem.Slot.MarkDirty();
 
             worldIn.SpawnEntity(entityitem);
@@ -1935,6 +1942,11 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
             return itemPath.Contains("elementalcrystals-") && itemPath.Contains("-large-");
         }
 
+        if (expectedIngredient.Equals("dravolor:wildcard-elementalcrystalsmedium"))
+        {
+            return itemPath.Contains("elementalcrystals-") && itemPath.Contains("-medium-");
+        }
+
         string fullItemCode = itemStack.Collectible.Code.Domain + ":" + itemStack.Collectible.Code.Path;
 
         return fullItemCode.Equals(expectedIngredient);
@@ -1973,6 +1985,11 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
         if (expectedIngredient.Equals("dravolor:wildcard-elementalcrystalslarge"))
         {
             return itemPath.Contains("elementalcrystals-") && itemPath.Contains("-large-");
+        }
+
+        if (expectedIngredient.Equals("dravolor:wildcard-elementalcrystalsmedium"))
+        {
+            return itemPath.Contains("elementalcrystals-") && itemPath.Contains("-medium-");
         }
 
         return expectedAssetLocation.Equals(itemStack.Collectible.Code);
