@@ -314,13 +314,17 @@ namespace dravolor.src.common.blockentity.station.extra
 
             BlockEntityStationMagitrixRM entity = this.BlockAccess.GetBlockEntity(inputLocation) as BlockEntityStationMagitrixRM;
 
-            // With no magitrix below, the last read tiers stay as they were instead of going back
-            // to 0.
+            // With no magitrix below, the tiers go back to 0.
             if (entity != null) {
 
                 RunestoneTier = entity.RunestoneTierCaps;
                 ElementalCrystalTier = entity.ElementalCrystalTier;
 
+            }
+            else
+            {
+                RunestoneTier = 0;
+                ElementalCrystalTier = 0;
             }
 
 
