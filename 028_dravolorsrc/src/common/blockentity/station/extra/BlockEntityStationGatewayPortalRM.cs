@@ -29,7 +29,7 @@ namespace dravolor.src.common.blockentity.station.extra
         public static string NAME { get; } = "BlockEntityStationGatewayPortalRM";
 
         /// <summary>
-        /// Caching accessor owned by this entity. It is disposed in OnBlockRemoved but not on
+        /// Caching accessor owned by this entity. It is disposed in OnBlockRemoved and on
         /// unload.
         /// </summary>
         private ICachingBlockAccessor BlockAccess;
@@ -167,6 +167,7 @@ namespace dravolor.src.common.blockentity.station.extra
                 BlockAccess.Dispose();
             }
 
+            DisposeClientResources();
 
             base.OnBlockRemoved();
         }
@@ -174,14 +175,30 @@ namespace dravolor.src.common.blockentity.station.extra
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
 
-            base.OnBlockBroken();
+            base.OnBlockBroken(byPlayer);
         }
 
         public override void OnBlockUnloaded()
         {           
-            
+            BlockAccess?.Dispose();
+            DisposeClientResources();
+
             base.OnBlockUnloaded();
 
+        }
+
+        private void DisposeClientResources()
+        {
+            translocatingSound?.Stop();
+            translocatingSound?.Dispose();
+            translocatingSound = null;
+
+            if (renderer != null)
+            {
+                (Api as ICoreClientAPI)?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+                renderer.Dispose();
+                renderer = null;
+            }
         }
 
         protected virtual void HandleSoundClient(float dt)
