@@ -92,9 +92,8 @@ namespace dravolor.src.common.blockentity.station.extra
             {
                 float meshAngle = Block.Shape.rotateY;
 
-                // Animator is set up with no rotation, unlike the duplication array, so the shape
-                // is not turned with rotateY.
-                animUtil?.InitializeAnimator("thaumicfoundryportal", null, null, new Vec3f(0, 0, 0));
+                // The animator is turned with the shape's rotateY, like the duplication array.
+                animUtil?.InitializeAnimator("thaumicfoundryportal", null, null, new Vec3f(0, meshAngle, 0));
 
                 AnimationActivate();
 
@@ -181,7 +180,7 @@ namespace dravolor.src.common.blockentity.station.extra
 
         public override void OnBlockUnloaded()
         {           
-            
+            this.BlockAccess?.Dispose();
             base.OnBlockUnloaded();
 
         }
@@ -209,11 +208,11 @@ namespace dravolor.src.common.blockentity.station.extra
 
         private void On500msGameTick(float dt)
         {
-            // Without a core position this runs OnBlockRemoved every 500 ms: core contents are not
-            // dropped, but the accessor is disposed each time and the block itself stays.
-            if(this.ThaumicFoundryCorePos == null)
+            // Without a core position the server removes the block, which runs OnBlockRemoved once
+            // and tears down this entity.
+            if(this.ThaumicFoundryCorePos == null && Api.Side == EnumAppSide.Server)
             {
-                OnBlockRemoved();
+                Api.World.BlockAccessor.SetBlock(0, Pos);
             }
 
         }
