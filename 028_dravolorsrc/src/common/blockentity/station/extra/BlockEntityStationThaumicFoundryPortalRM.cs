@@ -124,7 +124,7 @@ namespace dravolor.src.common.blockentity.station.extra
             {
                 float rotY = Block!.Shape.rotateY;
 
-                animUtil?.InitializeAnimator("thaumicfoundryportal", null, null, new Vec3f(0, 0, 0));
+                animUtil?.InitializeAnimator("thaumicfoundryportal", null, null, new Vec3f(0, rotY, 0));
 
                 AnimationActivate();
             }
@@ -313,12 +313,14 @@ namespace dravolor.src.common.blockentity.station.extra
         }
 
         /// <summary>
-        /// Unloading releases only the renderer. The inventory and core link stay, because the
-        /// block still exists and is saved.
+        /// Unloading releases only the renderer and the block accessor. The inventory and core link
+        /// stay, because the block still exists and is saved.
         /// </summary>
         public override void OnBlockUnloaded()
         {
             DisposeRenderer();
+            BlockAccess?.Dispose();
+            BlockAccess = null;
             base.OnBlockUnloaded();
         }
 
