@@ -41,7 +41,7 @@ namespace dravolor.src.common.blockentity.utility
             ParticlesRM = new ParticleSystemRM();
             ParticlesRM.InitEntityParticles();
 
-            // The caching accessor is owned here and released in OnBlockRemoved.
+            // The caching accessor is owned here and released in OnBlockRemoved or OnBlockUnloaded.
             BlockAccess = api.World.GetCachingBlockAccessor(false, false);
         }
 
@@ -61,7 +61,7 @@ namespace dravolor.src.common.blockentity.utility
 
         public override void OnBlockRemoved()
         {
-            // Disposed before base removal. An unload does not dispose it.
+            // Disposed before base removal. An unload disposes it as well.
             BlockAccess?.Dispose();
 
             base.OnBlockRemoved();
@@ -74,6 +74,7 @@ namespace dravolor.src.common.blockentity.utility
 
         public override void OnBlockUnloaded()
         {
+            BlockAccess?.Dispose();
             base.OnBlockUnloaded();
         }
 
