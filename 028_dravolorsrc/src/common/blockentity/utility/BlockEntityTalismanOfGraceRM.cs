@@ -87,7 +87,7 @@ namespace dravolor.src.common.blockentity.utility
             }
             if (this.Block.Code.Path.Contains("-permanent-"))
             {
-                AoE = 6;
+                AoE = 9;
                 dsc.AppendLine(Lang.Get("dravolor:tooltip-block-talismanofgrace-timeremaining", "∞"));
 
             }
@@ -196,7 +196,7 @@ namespace dravolor.src.common.blockentity.utility
             // check for destruction
             if (Api.World.Side.IsServer())
             {
-                if (this.Block.Code.Path.Contains("-unstable1-"))
+                if (this.Block.Code.Path.Contains("-unstable1-") || this.Block.Code.Path.Contains("-unstable2-") || this.Block.Code.Path.Contains("-unstable3-"))
                 {
                     //implode after duration is ended
                     if (this.TimeLived > DravoLor.config.BLOCK_TALISMANOFGRACE_DURATION)
