@@ -44,7 +44,7 @@ namespace dravolor.src.common.blockentity.utility
             base.Initialize(api);
             capi = api as ICoreClientAPI;
             // This is the only periodic listener on both sides. It ages the block and, on the
-            // server, removes expired unstable1 blocks.
+            // server, removes expired unstable blocks.
             RegisterGameTickListener(On1000msTick, 1000);
             if (api.World.Side.IsClient())
             {
@@ -100,7 +100,7 @@ namespace dravolor.src.common.blockentity.utility
 
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
-            base.OnBlockBroken();
+            base.OnBlockBroken(byPlayer);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace dravolor.src.common.blockentity.utility
             // check for destruction
             if (Api.World.Side.IsServer())
             {
-                if (this.Block.Code.Path.Contains("-unstable1-"))
+                if (this.Block.Code.Path.Contains("-unstable1-") || this.Block.Code.Path.Contains("-unstable2-") || this.Block.Code.Path.Contains("-unstable3-"))
                 {
                     //implode after duration is ended
                     if (this.TimeLived > DravoLor.config.BLOCK_TALISMANOFRESONANCE_DURATION)
@@ -213,10 +213,7 @@ namespace dravolor.src.common.blockentity.utility
                 for (int i = 0; i < EntityList.Count<Entity>(); i++)
                 {
                     var entity = (Entity)EntityList.GetValue(i);
-                    if (entity is not EntityPlayer)
-                    {
-                        ApplyEffect(entity, range);
-                    }
+                    ApplyEffect(entity, range);
                 }
             }
         }
