@@ -120,7 +120,7 @@ namespace dravolor.src.common.blockentity.utility
 
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
-            base.OnBlockBroken();
+            base.OnBlockBroken(byPlayer);
         }
 
         /// <summary>
@@ -193,9 +193,8 @@ namespace dravolor.src.common.blockentity.utility
 
             if (Api.World.Side.IsServer())
             {
-                // Only unstable1 is removed on expiry. Unstable2 and unstable3 keep counting past
-                // the duration without being removed.
-                if (Block.Code.Path.Contains("-unstable1-"))
+                // Every unstable variant is removed once its counted time passes the duration.
+                if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
                 {
 
                     if (TimeLived > DravoLor.config.BLOCK_TALISMANOFWARDING_DURATION)
@@ -274,11 +273,11 @@ namespace dravolor.src.common.blockentity.utility
                                 var _dummyTaskApi = new AiTaskSpellEffectFearRM(Tgt, _dummyJsonApi, _dummyJsonApi) { targetBlockPos = Pos, IsTalismanOfWarding = true, targetEntity = Tgt };
                                 tasknew.AddTask(_dummyTaskApi);
 
-                                // Relies on the task manager's equality check to detect an already
-                                // running fear, so an affected creature is not restarted every
-                                // tick.
-                                if (tasknew.ActiveTasksBySlot.Contains(_dummyTaskApi))
+                                // Checks the active slots for any fear task by type, so an
+                                // affected creature is not restarted every tick.
+                                if (tasknew.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM))
                                 {
+                                    tasknew.RemoveTask(_dummyTaskApi);
                                     return; //we are already running fear on this entity.
                                 }
 
@@ -307,8 +306,8 @@ namespace dravolor.src.common.blockentity.utility
                             }
 
 
-                            // Sent for every qualifying creature on every tick, even when fear was
-                            // already running.
+                            // Sent for every qualifying creature on every tick, unless the server
+                            // finds fear already running.
                             RMHelpers.SendPacketSpellEffectEntityPos(entity.World, entity.Pos, entity.EntityId, 6f, ESpellNames.fear1.ToString());
                         }
 
