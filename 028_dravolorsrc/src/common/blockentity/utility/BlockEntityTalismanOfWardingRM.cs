@@ -2,7 +2,7 @@
  * Manages a placed warding charm that counts its lifetime, spins on the client and scares weak AI
  * creatures around it. Two tick listeners run on both sides: the 500 ms tick picks a tier from the
  * block code's variant and runs the fear pass, and the 1000 ms tick advances TimeLived and, on the
- * server, removes an expired unstable1 block. TimeLived is saved in the tree attributes and read
+ * server, removes an expired unstable block. TimeLived is saved in the tree attributes and read
  * back by the tooltip to show the remaining time. A third, client-only listener starts the spin
  * animation once and then unregisters itself.
  */
@@ -136,7 +136,7 @@ namespace dravolor.src.common.blockentity.utility
 
         public override void OnBlockBroken(IPlayer? byPlayer = null)
         {
-            base.OnBlockBroken(null);
+            base.OnBlockBroken(byPlayer);
         }
 
         public void On500msTick(float dt)
@@ -197,7 +197,7 @@ namespace dravolor.src.common.blockentity.utility
             // normal block update.
             if (Api.World.Side.IsServer())
             {
-                if (Block.Code.Path.Contains("-unstable1-"))
+                if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
                 {
                     // The comparison is strictly greater. With a duration of 300, the block stays
                     // through TimeLived 300 and is removed when the count reaches 301.
@@ -281,9 +281,9 @@ namespace dravolor.src.common.blockentity.utility
                                 // and run it below.
                                 taskAi.AddTask(aiTask);
 
-                                // If this task instance is already in an active slot, the method
-                                // returns without restarting anything.
-                                if (taskAi.ActiveTasksBySlot.Contains(aiTask)) { return; }
+                                // If a fear task is already in an active slot, the temporary
+                                // registration is removed and the method returns without restarting anything.
+                                if (taskAi.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM)) { taskAi.RemoveTask(aiTask); return; }
 
                                 // Every task in the active slots is stopped by type, which frees
                                 // those slots before the fear task is started.
