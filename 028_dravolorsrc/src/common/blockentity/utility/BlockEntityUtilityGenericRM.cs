@@ -558,6 +558,10 @@ namespace dravolor.src.common.blockentity.utility {
 				actualvaluetimetext = string.Format("About {0:D1} hour {1:D1} minutes.", valtime.Hours, valtime.Minutes);
 			} else if (valtime.Hours > 0 && valtime.Minutes > 0) {  // INPUTS: "1 hour 1 minute"
 				actualvaluetimetext = string.Format("About {0:D1} hour {1:D1} minute.", valtime.Hours, valtime.Minutes);
+			} else if (valtime.Hours > 1) {// INPUTS: "2 hours"
+				actualvaluetimetext = string.Format("About {0:D1} hours.", valtime.Hours);
+			} else if (valtime.Hours > 0) {// INPUTS: "1 hour"
+				actualvaluetimetext = string.Format("About {0:D1} hour.", valtime.Hours);
 
 			} else if (valtime.Minutes > 9) {// INPUTS: "12 minutes"
 				actualvaluetimetext = string.Format("About {0:D2} minutes.", valtime.Minutes);
