@@ -240,14 +240,14 @@ public class BlockEntityUtilityManastreamGeneratorRM : BlockEntityUtilityGeneric
 
     /// <summary>
     /// Fills downward from y-1, stopping at the first non-air block. Because the loop runs i =
-    /// 1..max-1, a max of 15 fills at most 14 blocks (y-1..y-14), one fewer than the upward fill.
+    /// 1..max, a max of 15 fills at most 15 blocks (y-1..y-15), matching the upward fill.
     /// If the block directly below is not air, nothing is placed.
     /// </summary>
     protected void RunBlockAccessForBarrierBottom(BlockPos pos, int max)
     {
         if (Api.World.BlockAccessor.GetBlock(pos.AddCopy(0, -1, 0)).Id == 0)
         {
-            for (int i = 1; i < max; i++)
+            for (int i = 1; i <= max; i++)
             {
                 if (Api.World.BlockAccessor.GetBlock(pos.AddCopy(0, -i, 0)).Id == 0)
                 {
