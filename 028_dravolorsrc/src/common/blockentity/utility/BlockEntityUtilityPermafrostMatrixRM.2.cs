@@ -168,7 +168,7 @@ namespace dravolor.src.common.blockentity.utility
                         int chance = Api.World.Rand.Next(1, 101);
                         // Rand.Next(1, 101) yields 1 to 100, so each dead crop has a 2 in 100
                         // chance per call to be restored.
-                        if (chance <= 2)
+                        if (chance <= 2 && deadCrop.Inventory[0].Itemstack != null)
                         {
                             // Restoring places the block whose id is stored in the dead crop's
                             // first inventory slot, which must hold a stack.
