@@ -131,7 +131,7 @@ namespace dravolor.src.common.blockentity.utility
                 // Next(1, 101) returns 1 to 100, and only r of 1 or 2 revives the crop, a 2%
                 // chance for each dead crop on each pass.
                 int r = Api.World.Rand.Next(1, 100 + 1);
-                  if (2 >= r)
+                  if (2 >= r && bedc.Inventory[0].Itemstack != null)
                   {
                       // The dead crop is replaced by the block whose id is that of the stack in
                       // its first inventory slot.
