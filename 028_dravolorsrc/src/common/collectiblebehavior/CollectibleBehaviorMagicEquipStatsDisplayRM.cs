@@ -609,7 +609,7 @@ public class CollectibleBehaviorMagicEquipStatsDisplayRM : CollectibleBehavior
             if (jsonAttributes2?["flatMagicDamageReduction"] is { Exists: true } flatMagicDamageReduction2Attribute)
             {
                 flatMagicDamageReduction2 = flatMagicDamageReduction2Attribute.AsFloat(0f);
-                dsc.AppendLine(Lang.Get("dravolor:msg-collectiblebehavior-equipmentstatsdisplay-magicprotection", MagicStatModifers.maxmana));
+                dsc.AppendLine(Lang.Get("dravolor:msg-collectiblebehavior-equipmentstatsdisplay-magicprotection", MagicStatModifers?.maxmana ?? 0));
 
                 if (flatMagicDamageReduction2 > 0f)
                 {
