@@ -112,7 +112,10 @@ namespace dravolor.src.common.collectiblebehavior {
                                     base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling, ref handling);
                                     return;
                                 } else {
-                                    if (playerIn.Controls.Sneak == true) {
+                                    if (slot.Empty == false && slot.Itemstack.Attributes.GetBool(this.AttributeIsSoulboundTextOnly) == true && slot.Itemstack.Attributes.HasAttribute(this.AttributeSoulboundPlayerIDTextOnly) == true) {
+                                        handHandling = EnumHandHandling.NotHandled;
+                                        return;
+                                    } else if (playerIn.Controls.Sneak == true) {
                                         RMHelpers.SendPacketPlayerMessage(playerIn.World, "msg-world-startedsoulbinding");
                                         // PreventDefault keeps the hold going so that
                                         // OnHeldInteractStep runs and times the five second
@@ -135,7 +138,10 @@ namespace dravolor.src.common.collectiblebehavior {
                                             base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling, ref handling);
                                             return;
                                         } else {
-                                            if (playerIn.Controls.Sneak == true) {
+                                            if (slot.Empty == false && slot.Itemstack.Attributes.GetBool(this.AttributeIsSoulboundTextOnly) == true && slot.Itemstack.Attributes.HasAttribute(this.AttributeSoulboundPlayerIDTextOnly) == true) {
+                                                handHandling = EnumHandHandling.NotHandled;
+                                                return;
+                                            } else if (playerIn.Controls.Sneak == true) {
                                                 RMHelpers.SendPacketPlayerMessage(playerIn.World, "msg-world-startedsoulbinding");
                                                 handHandling = EnumHandHandling.PreventDefault;
                                                 return;
@@ -319,7 +325,7 @@ namespace dravolor.src.common.collectiblebehavior {
                                     } else {
                                         // Unlike the step handler, this uses Item.Code, so the
                                         // test applies to items only. Paths matching no tier are
-                                        // never bound even when they have a mana cost.
+                                        // bound as generic gear.
                                         if (slot.Itemstack.Item.Code.Path.Contains("attunementcore-") == true) {
                                             RunTierConversion(playerIn, "attunementcore");
                                         } else if (slot.Itemstack.Item.Code.Path.Contains("-tier3") == true) {
@@ -328,6 +334,8 @@ namespace dravolor.src.common.collectiblebehavior {
                                             RunTierConversion(playerIn, "2");
                                         } else if (slot.Itemstack.Item.Code.Path.Contains("-tier1") == true) {
                                             RunTierConversion(playerIn, "1");
+                                        } else {
+                                            RunTierConversion(playerIn, "none");
                                         }
                                     }
                                 }
