@@ -535,6 +535,12 @@ namespace dravolor.src.common.collectiblebehavior
                     return;
                 }
 
+                //item belongs to someone else, never rebind it
+                if (IsSoulboundToAnotherPlayer(slot, entityplayeryy))
+                {
+                    return;
+                }
+
                 //mana cost is 0, player is the only magical one in the world! No Soulbinding required!
                 if (SoulboundManaCost <= 0)
                 {
@@ -596,6 +602,11 @@ namespace dravolor.src.common.collectiblebehavior
                             {
                                 RunTierConversion(entityplayeryy, "1");
                             }
+                            //generic armor items
+                            else
+                            {
+                                RunTierConversion(entityplayeryy, "none");
+                            }
                         }
                     }
                 }
@@ -641,6 +652,17 @@ namespace dravolor.src.common.collectiblebehavior
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// True when the stack is bound and its stored UID belongs to a different player.
+        /// </summary>
+        private bool IsSoulboundToAnotherPlayer(ItemSlot slot, EntityPlayer playerIn)
+        {
+            return slot.Empty == false &&
+                slot.Itemstack.Attributes.GetBool(AttributeIsSoulboundTextOnly) &&
+                slot.Itemstack.Attributes.HasAttribute(AttributeSoulboundPlayerIDTextOnly) &&
+                !playerIn.PlayerUID.Equals(slot.Itemstack.Attributes.GetString(AttributeSoulboundPlayerIDTextOnly));
         }
 
         /// <summary>
