@@ -55,7 +55,7 @@ namespace dravolor.src.common.collectiblebehavior.wipdisabled {
                 return;
             } else {
                 List<GridRecipe> rblist = DravoLor.WorkbenchRecipes;
-                foreach (var recipe in rblist) {
+                if (byRecipeIn is GridRecipe recipe) {
                     if (recipe.Name.Path.Contains("repair") == true) {
                         int currentDurability = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);
                         int maxDurability = this.collObj.GetMaxDurability(outputSlot.Itemstack);
