@@ -77,11 +77,11 @@ namespace dravolor.src.common.collectiblebehavior.wipdisabled
                 return;
             }
 
-            // The durability step runs once for each registered workbench recipe whose name path
-            // contains "repair".
+            // The durability step runs only when the recipe used is a registered workbench recipe
+            // whose name path contains "repair".
             foreach (var recipe in DravoLor.WorkbenchRecipes)
             {
-                if (recipe.Name.Path.Contains("repair"))
+                if (ReferenceEquals(recipe, byRecipeIn) && recipe.Name.Path.Contains("repair"))
                 {
                     // Remaining durability is read through the collectible, while the maximum
                     // comes from this behavior's collectible.
