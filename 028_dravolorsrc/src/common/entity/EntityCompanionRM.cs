@@ -441,16 +441,22 @@ namespace dravolor.src.common.entity
             IServerPlayer owner = GetOwner();
             if (owner != null)
             {
+                long linkedEntityId = owner.Entity?.WatchedAttributes.GetLong("activecompanionentityid_rm", 0L) ?? 0L;
+                string linkedUID = owner.Entity?.WatchedAttributes.GetString("activecompanionuid_rm", string.Empty) ?? string.Empty;
+                bool linkedToOther = (linkedEntityId != 0L || !string.IsNullOrWhiteSpace(linkedUID)) &&
+                                     (linkedEntityId != EntityId || linkedUID != CompanionUID);
+
                 // Stability damage of 1 and clearing the saved body only happen when neither flag
-                // is set.
-                if (!DespawningForOwnerLogout && !DespawningForDismissal)
+                // is set and the owner's link does not name another companion.
+                if (!DespawningForOwnerLogout && !DespawningForDismissal && !linkedToOther)
                 {
                     CompanionManagerRM.DamageSoulStability(owner, this, 1);
                     CompanionManagerRM.ClearSavedCompanionBody(owner);
                 }
 
-                // Dismissal and unbinding also remove the soul division; only logout keeps it.
-                if (!DespawningForOwnerLogout)
+                // Dismissal and unbinding also remove the soul division; only logout, or a link
+                // that names another companion, keeps it.
+                if (!DespawningForOwnerLogout && !linkedToOther)
                 {
                     CompanionManagerRM.RemoveSoulDivision(owner);
                 }
@@ -523,7 +529,8 @@ namespace dravolor.src.common.entity
         /// </summary>
         public override bool ReceiveDamage(DamageSource damageSource, float damage)
         {
-            if (Api.Side == EnumAppSide.Server && damageSource != null && damage > 0.0f)
+            if (Api.Side == EnumAppSide.Server && damageSource != null && damage > 0.0f &&
+                damageSource.Type != EnumDamageType.Heal)
             {
                 damage = ApplyShieldDamageReduction(damageSource, damage);
             }
