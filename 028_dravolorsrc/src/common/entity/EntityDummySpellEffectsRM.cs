@@ -204,7 +204,7 @@ namespace dravolor.src.common.entity
                     EntityPlayer entityplayerattachedto = (EntityPlayer)EntityToAttachToE;
 
                     // IF YOUR BARRIER IS GONE YOUR ALNSO GONE
-                    if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Equals(ESpellNames.barrier1.ToString()) || this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Equals(ESpellNames.barrier2.ToString()))
+                    if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Equals(ESpellNames.barrier1.ToString()) || this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Equals(ESpellNames.barrier2.ToString()))
                     {
                         // A missing barrier attribute reads as 0, so it counts as a broken
                         // barrier.
@@ -240,7 +240,7 @@ namespace dravolor.src.common.entity
                     }
 
                     // Kill if let go of loadtype spell
-                    if (!entityplayerattachedto.Controls.RightMouseDown && this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Contains("casting"))
+                    if (!entityplayerattachedto.Controls.RightMouseDown && this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Contains("casting"))
                     {
                         // Check if we are in the exemption window, then skip the die call
                         if (this.TimeLapseNoMouseClick())
@@ -292,7 +292,7 @@ namespace dravolor.src.common.entity
                                     // held item's last code part instead.
                                     if (DravoLor.FullSpellDictionary[entityplayerattachedto.WatchedAttributes.GetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", null)].MoveWhileCasting == false)
                                     {
-                                        if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Contains("casting"))
+                                        if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Contains("casting"))
                                         {
                                             this.Die(EnumDespawnReason.Removed);
                                         }   
@@ -328,7 +328,7 @@ namespace dravolor.src.common.entity
                                 // If spell does not like to move, RIP
                                 if (DravoLor.FullSpellDictionary[entityplayerattachedto.RightHandItemSlot.Itemstack.Collectible.LastCodePart(0)].MoveWhileCasting == false)
                                 {
-                                    if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Contains("casting"))
+                                    if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Contains("casting"))
                                     {
                                         this.Die(EnumDespawnReason.Removed);
                                     }
@@ -339,7 +339,7 @@ namespace dravolor.src.common.entity
 
                         if (DravoLor.FullSpellDictionary[entityplayerattachedto.RightHandItemSlot.Itemstack.Collectible.LastCodePart(0)].MoveWhileCasting == true)
                         {
-                            if (entityplayerattachedto.ServerControls.Jump && this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Contains("casting"))
+                            if (entityplayerattachedto.ServerControls.Jump && this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Contains("casting"))
                             {
                                 this.Die(EnumDespawnReason.Removed);
                             }
@@ -349,7 +349,7 @@ namespace dravolor.src.common.entity
                         // spell's MoveWhileCasting setting.
                         if (entityplayerattachedto.ServerControls.Jump)
                         {
-                            if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", null).Contains("casting"))
+                            if (this.WatchedAttributes.GetString("entity-watchedattributes-spelleffects_rm", "").Contains("casting"))
                             {
                                 this.Die(EnumDespawnReason.Removed);
                             }
