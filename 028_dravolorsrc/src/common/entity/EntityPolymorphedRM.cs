@@ -235,7 +235,7 @@ namespace dravolor.src.common.entity
             restoredEntity.Pos.Yaw = yaw;
             restoredEntity.Pos.Pitch = pitch;
             restoredEntity.Pos.Roll = roll;
-            restoredEntity.Pos.SetFrom(restoredEntity.Pos);
+            restoredEntity.ServerPos.SetFrom(restoredEntity.Pos);
 
             // The flag is set before spawning, so anything that calls Die during the spawn does
             // not start a second restore.
