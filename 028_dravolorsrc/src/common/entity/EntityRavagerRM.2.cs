@@ -94,6 +94,12 @@ namespace dravolor.src.common.entity
             BlockAccess = api.World.GetCachingBlockAccessor(false, false);
         }
 
+        public override void OnEntityDespawn(EntityDespawnData despawn)
+        {
+            base.OnEntityDespawn(despawn);
+            BlockAccess?.Dispose();
+        }
+
         public override void OnEntitySpawn()
         {
             base.OnEntitySpawn();
@@ -451,7 +457,9 @@ namespace dravolor.src.common.entity
 
                         float knockbackForce = 1 * 1;
                         float knockbackResistance = playerTemp.Properties.KnockbackResistance;
-                        playerTemp.Pos.Motion.Add(knockbackResistance * playerTemp.Pos.Motion.X * knockbackForce, knockbackResistance * playerTemp.Pos.Motion.Y * knockbackForce, knockbackResistance * playerTemp.Pos.Motion.Z * knockbackForce);
+                        Vec3d knockbackDir = playerTemp.Pos.XYZ.SubCopy(Pos.X, Pos.Y, Pos.Z).Normalize();
+                        float knockbackScale = knockbackForce * (1 - knockbackResistance);
+                        playerTemp.Pos.Motion.Add(knockbackDir.X * knockbackScale, knockbackDir.Y * knockbackScale, knockbackDir.Z * knockbackScale);
                     }
                     continue;
                 }
