@@ -78,6 +78,12 @@ public class EntityRavagerRM : EntityAgent
         BlockAccess = api.World.GetCachingBlockAccessor(false, false);
     }
 
+    public override void OnEntityDespawn(EntityDespawnData despawn)
+    {
+        base.OnEntityDespawn(despawn);
+        BlockAccess?.Dispose();
+    }
+
     public override void OnEntitySpawn()
     {
         base.OnEntitySpawn();
@@ -405,15 +411,15 @@ public class EntityRavagerRM : EntityAgent
                         };
                         player.ReceiveDamage(rdam, damage);
 
-                        // The added motion is the player's own current motion scaled by their
-                        // knockback resistance and by knockbackForce. A player who is standing
-                        // still gets no push.
+                        // The added motion points from the creature towards the player, reduced
+                        // by the player's knockback resistance and scaled by knockbackForce.
                         float knockbackForce = 1.0f;
                         float resistance = player.Properties.KnockbackResistance;
+                        Vec3d pushDir = player.Pos.XYZ.Sub(base.Pos.XYZ).Normalize();
                         player.Pos.Motion.Add(
-                            x: resistance * player.Pos.Motion.X * knockbackForce,
-                            y: resistance * player.Pos.Motion.Y * knockbackForce,
-                            z: resistance * player.Pos.Motion.Z * knockbackForce
+                            x: (1 - resistance) * pushDir.X * knockbackForce,
+                            y: (1 - resistance) * pushDir.Y * knockbackForce,
+                            z: (1 - resistance) * pushDir.Z * knockbackForce
                         );
                     }
                 }
