@@ -90,7 +90,7 @@ namespace dravolor.src.common.entity.aitask
                     // player anywhere in range.
                     if(IsInEmotionState("aggressiveondamage")) {
 
-                        maxDist = 15;
+                        range = maxDist;
 
                     } else {
 
@@ -133,6 +133,10 @@ namespace dravolor.src.common.entity.aitask
                 {
                     minTurnAnglePerSec = pathfinder.GetFloat("minTurnAnglePerSec", 250);
                     maxTurnAnglePerSec = pathfinder.GetFloat("maxTurnAnglePerSec", 450);
+                } else
+                {
+                    minTurnAnglePerSec = 250;
+                    maxTurnAnglePerSec = 450;
                 }
             } else
             {
