@@ -256,7 +256,13 @@ namespace dravolor.src.common.entity.aitask.companion
         /// </summary>
         public override void FinishExecute(bool cancelled)
         {
-            entity.AnimManager.StopAnimation(ChargeAnimation);
+            string chargeAnimationCode = entity.Properties?.Client?.Animations?.FirstOrDefault(
+                animation =>
+                    animation.Code == ChargeAnimation ||
+                    animation.Animation == ChargeAnimation
+            )?.Code ?? ChargeAnimation;
+
+            entity.AnimManager.StopAnimation(chargeAnimationCode);
 
             entity.Controls.IsFlying = PreviousIsFlying;
             entity.Controls.DetachedMode = PreviousDetachedMode;
