@@ -26,10 +26,12 @@ namespace dravolor.src.common.entity.aitask.companion
         public static string NAME { get; } = "AiTaskCompanionCleaveRM";
 
         /// <summary>
-        /// Not readonly: GetEffectiveAttackAnimation overwrites it for swords and for the fallback
-        /// case, and the value carries over into later swings.
+        /// Not readonly: GetEffectiveAttackAnimation resets it to the configured speed on each swing
+        /// and overwrites it for swords and for the fallback case.
         /// </summary>
         private float AttackAnimationSpeed;
+
+        private readonly float ConfiguredAttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -66,6 +68,7 @@ namespace dravolor.src.common.entity.aitask.companion
                 .AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1.0f);
+            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
 
             CleaveRadius = taskConfig["cleaveRadius"].AsFloat(2.5f);
             CleaveDamageMultiplier = taskConfig["cleaveDamageMultiplier"].AsFloat(0.5f);
@@ -278,6 +281,8 @@ namespace dravolor.src.common.entity.aitask.companion
 
         private string GetEffectiveAttackAnimation()
         {
+            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
+
             ItemSlot rightHandAccessorySlot =
                 GetRightHandAccessorySlot();
 
@@ -303,7 +308,7 @@ namespace dravolor.src.common.entity.aitask.companion
             }
 
             // Only the sword and fallback branches assign AttackAnimationSpeed. Pickaxe, spear and
-            // axe keep whatever speed was last set, which after a sword swing is 1.5.
+            // axe keep the configured speed.
             switch (tool.Value)
             {
                 case EnumTool.Sword:
