@@ -6,7 +6,7 @@
  * changes; a speed change ends the run so the next ShouldExecute applies the new speed. Speed is
  * walk or run, scaled by the companion's multiplier and reduced while swimming, and a matching
  * walk, run or swim clip is played at a matching rate. Approach progress is timed, and a companion
- * that stops closing distance for too long is halted through TeleportToOwner.
+ * that stops closing distance for too long is moved to its owner through TeleportToOwner.
  */
 using System;
 using System.Linq;
@@ -293,8 +293,9 @@ namespace dravolor.src.common.entity.aitask.companion
         }
 
         /// <summary>
-        /// Clears path, controls and horizontal motion, stops all three movement clips and resets
-        /// stuck tracking so the timer starts over; both callers then return false, ending the run.
+        /// Clears path, controls and horizontal motion, stops all three movement clips, moves the
+        /// companion to the owner's position and resets stuck tracking so the timer starts over;
+        /// both callers then return false, ending the run.
         /// </summary>
         private void TeleportToOwner()
         {
@@ -306,6 +307,8 @@ namespace dravolor.src.common.entity.aitask.companion
 
             entity.Pos.Motion.X = 0;
             entity.Pos.Motion.Z = 0;
+
+            entity.TeleportToDouble(targetEntity.Pos.X, targetEntity.Pos.Y, targetEntity.Pos.Z);
 
             ResetStuckTracking();
         }
