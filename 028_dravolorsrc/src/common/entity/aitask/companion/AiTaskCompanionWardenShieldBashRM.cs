@@ -38,9 +38,11 @@ namespace dravolor.src.common.entity.aitask.companion
 
         /// <summary>
         /// Not readonly because GetEffectiveAttackAnimation overwrites it: a sword sets 1.5 and an
-        /// unmatched tool sets 1, while pickaxe, spear and axe keep whatever value was last set.
+        /// unmatched tool sets 1, while bare hand, pickaxe, spear and axe use the configured value.
         /// </summary>
         private float AttackAnimationSpeed;
+
+        private readonly float ConfiguredAttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -67,6 +69,7 @@ namespace dravolor.src.common.entity.aitask.companion
             AxeAttackAnimation = taskConfig["axeAnimation"].AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1f);
+            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
         }
 
         public override bool ShouldExecute()
@@ -328,6 +331,8 @@ namespace dravolor.src.common.entity.aitask.companion
 
         private string GetEffectiveAttackAnimation()
         {
+            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
+
             ItemSlot rightHandSlot = GetRightHandAccessorySlot();
 
             if (rightHandSlot == null ||
