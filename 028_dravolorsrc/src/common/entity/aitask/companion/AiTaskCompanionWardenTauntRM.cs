@@ -31,10 +31,11 @@ namespace dravolor.src.common.entity.aitask.companion
         private readonly string TauntEmotionState;
         /// <summary>
         /// Not readonly because GetEffectiveAttackAnimation overwrites it: a sword sets 1.5 and an
-        /// unlisted tool sets 1.0, while pickaxe, spear and axe keep whatever value was last set,
-        /// from config or from an earlier run.
+        /// unlisted tool sets 1.0, while bare hands, pickaxe, spear and axe use the configured value.
         /// </summary>
         private float AttackAnimationSpeed;
+
+        private readonly float ConfiguredAttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -68,6 +69,7 @@ namespace dravolor.src.common.entity.aitask.companion
             AxeAttackAnimation = taskConfig["axeAnimation"].AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1f);
+            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
         }
 
         public override bool ShouldExecute()
@@ -228,6 +230,7 @@ namespace dravolor.src.common.entity.aitask.companion
         private string GetEffectiveAttackAnimation()
         {
             ItemSlot rightHandSlot = GetRightHandAccessorySlot();
+            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
 
             if (rightHandSlot == null || rightHandSlot.Empty || rightHandSlot.Itemstack?.Collectible == null)
             {
@@ -237,7 +240,7 @@ namespace dravolor.src.common.entity.aitask.companion
             EnumTool? tool = rightHandSlot.Itemstack.Collectible.Tool;
 
             // An item that is not a tool is treated like an empty hand: it uses the bare-hand
-            // animation and leaves the speed unchanged.
+            // animation and the configured speed.
             if (tool == null)
             {
                 return BareHandAttackAnimation;
