@@ -214,49 +214,49 @@ namespace dravolor.src.common.entity.aitask.spell.animateobject
                         // several match, the last one applies.
                         pureDamage = 4f;
 
-                        if (itemcode.Contains("-ultimateweaponfire") == true)
+                        if (itemcode.Contains("-elementalweaponfire") == true)
                         {
                             elementIn = EnumMagicElement.fire;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponwater") == true)
+                        if (itemcode.Contains("-elementalweaponwater") == true)
                         {
                             elementIn = EnumMagicElement.water;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponwind") == true)
+                        if (itemcode.Contains("-elementalweaponwind") == true)
                         {
                             elementIn = EnumMagicElement.wind;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponearth") == true)
+                        if (itemcode.Contains("-elementalweaponearth") == true)
                         {
                             elementIn = EnumMagicElement.earth;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponlightning") == true)
+                        if (itemcode.Contains("-elementalweaponlightning") == true)
                         {
                             elementIn = EnumMagicElement.lightning;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponfrost") == true)
+                        if (itemcode.Contains("-elementalweaponfrost") == true)
                         {
                             elementIn = EnumMagicElement.frost;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponnature") == true)
+                        if (itemcode.Contains("-elementalweaponnature") == true)
                         {
                             elementIn = EnumMagicElement.nature;
                             isElementalAttack = true;
                         }
 
-                        if (itemcode.Contains("-ultimateweaponarcane") == true)
+                        if (itemcode.Contains("-elementalweaponarcane") == true)
                         {
                             elementIn = EnumMagicElement.arcane;
                             isElementalAttack = true;
