@@ -85,8 +85,8 @@ namespace dravolor.src.common.entity.aitask.unique
 
             // Lowers the sound chance by 0.2, with a floor of 0.025.
             soundChance = Math.Max(0.025f, soundChance - 0.2f);
-            // targetEntity is dereferenced here, so a target must be set before StartExecute.
-            float dist = targetEntity.SelectionBox.XSize;
+            // targetEntity may be unset here, in which case dist is 0.
+            float dist = targetEntity?.SelectionBox.XSize ?? 0f;
 
             // Start of the hold timer.
             fleeStartMs = entity.World.ElapsedMilliseconds;
@@ -97,7 +97,7 @@ namespace dravolor.src.common.entity.aitask.unique
         {
             // Ends only when the target dies or 10000 ms pass. There is no distance or path
             // condition.
-            return targetEntity.Alive && this.entity.World.ElapsedMilliseconds - this.fleeStartMs < this.fleeDurationMs;
+            return (targetEntity == null || targetEntity.Alive) && this.entity.World.ElapsedMilliseconds - this.fleeStartMs < this.fleeDurationMs;
         }
 
         public override void OnEntityHurt(DamageSource source, float damage)
