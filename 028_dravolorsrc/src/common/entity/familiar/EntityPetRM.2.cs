@@ -152,6 +152,7 @@ namespace dravolor.src.common.entity.familiar
             // Only right-click interaction is handled; attacks fall through unchanged.
             if (mode != EnumInteractMode.Interact)
             {
+                base.OnInteract(byEntity, itemslot, hitPosition, mode);
                 return;
             }
             if (byEntity is EntityPlayer)
