@@ -137,9 +137,10 @@ namespace dravolor.src.common.entity.projectile
                 // projectile sits exactly on the target's position, the direction has zero length.
                 Vintagestory.API.MathTools.Vec3d newMotion = dir * speed + Pos.Motion * 0.1;
                 Pos.Motion.Set(newMotion.X, newMotion.Y, newMotion.Z);
-                // This particle template is shared and its fields are overwritten here every tick,
-                // so anything else that spawns it sees these settings.
-                var particles = ExplosionParticles.ExplosionFireTrailCubicles;
+                motionBeforeCollide.Set(newMotion.X, newMotion.Y, newMotion.Z);
+                // A copy of the shared particle template is taken and adjusted here every tick, so
+                // other users of the template keep its original settings.
+                var particles = ExplosionParticles.ExplosionFireTrailCubicles.Clone();
                 particles.Velocity = new NatFloat[] { NatFloat.createUniform(0,0), NatFloat.createUniform(0, 0), NatFloat.createUniform(0, 0) };
                 particles.basePos.Set(Pos.X, Pos.Y, Pos.Z);
                 particles.GravityEffect = NatFloat.createUniform(0f, 0f);
@@ -323,6 +324,7 @@ namespace dravolor.src.common.entity.projectile
             // allowed; in that case the missile stays alive.
             msCollide = World.ElapsedMilliseconds;
 
+            Vec3d motionAtImpact = pos.Motion.Clone();
             pos.Motion.Set(0, 0, 0);
 
             if (canDamage && World.Side == EnumAppSide.Server)
@@ -356,10 +358,10 @@ namespace dravolor.src.common.entity.projectile
 
 
 
-                float kbresist = entity.Properties.KnockbackResistance;
-                // Motion has already been zeroed just above, so this adds nothing as written. The
-                // push is also scaled up by KnockbackResistance rather than reduced by it.
-                entity.Pos.Motion.Add(kbresist * pos.Motion.X * Weight, kbresist * pos.Motion.Y * Weight, kbresist * pos.Motion.Z * Weight);
+                float kbresist = 1 - entity.Properties.KnockbackResistance;
+                // The push uses the motion from just before it was zeroed above, and is reduced by
+                // KnockbackResistance.
+                entity.Pos.Motion.Add(kbresist * motionAtImpact.X * Weight, kbresist * motionAtImpact.Y * Weight, kbresist * motionAtImpact.Z * Weight);
 
 
                 if (FiredBy is EntityPlayer && didDamage)
