@@ -192,8 +192,8 @@ namespace dravolor.src.common.entity.projectile
                         }
                     }
                 }
-                // Runs once, and only on a tick whose dt is at least one second.
-                if (ShouldRunOnce && dt >= 1)
+                // Runs once, on the first server tick.
+                if (ShouldRunOnce)
                 {
                     WatchedAttributes.SetLong("timetolive", (long)(ModifiedDuration * 1000f));
                     WatchedAttributes.MarkPathDirty("timetolive");
