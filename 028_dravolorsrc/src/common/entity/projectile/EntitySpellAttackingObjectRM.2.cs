@@ -309,10 +309,11 @@ public class EntitySpellAttackingObjectRM : EntityAgent
             int b;
             int a;
             // Rand.Next(n) yields 0 to n-1, so each channel ranges from its base to base + random
-            // - 1. For example, red 150 with random 155 gives 150 to 304.
-            r = (int)(int)(rIn + (worldIn.Rand.Next(randomrIn)));
-            g = (int)(int)(gIn + (worldIn.Rand.Next(randomgIn)));
-            b = (int)(int)(bIn + (worldIn.Rand.Next(randombIn)));
+            // - 1, with red, green and blue capped at 255. For example, red 150 with random 155
+            // gives 150 to 255.
+            r = Math.Min(255, (int)(int)(rIn + (worldIn.Rand.Next(randomrIn))));
+            g = Math.Min(255, (int)(int)(gIn + (worldIn.Rand.Next(randomgIn))));
+            b = Math.Min(255, (int)(int)(bIn + (worldIn.Rand.Next(randombIn))));
             a = (int)(int)(aIn + (worldIn.Rand.Next(randomaIn)));
             var hsv = ColorUtil.RgbToHsvInts(r, g, b);
 
