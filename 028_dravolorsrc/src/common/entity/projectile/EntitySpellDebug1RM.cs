@@ -38,6 +38,7 @@ public class EntitySpellDebug1RM : EntityAgent
             if (entityPlayer.RightHandItemSlot.Empty == true) {
                 var weaponItem = (Item)entityPlayer.World.GetItem(new AssetLocation("dravolor:summonedweapon-lightning"));
                 entityPlayer.RightHandItemSlot.Itemstack = new ItemStack(weaponItem, 1);
+                entityPlayer.RightHandItemSlot.MarkDirty();
                 // The spell object is consumed once the weapon has been handed over.
                 this.Die(EnumDespawnReason.PickedUp);
             }
