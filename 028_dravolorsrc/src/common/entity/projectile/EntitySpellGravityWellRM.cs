@@ -410,6 +410,7 @@ namespace dravolor.src.common.entity.projectile {
 				if (entity == null || !entity.Alive || entity.EntityId == EntityId) continue;
 				if(entity is EntityPlayer) continue;
 				if (!(entity is EntityAgent)) continue;
+				if(entity is EntityCompanionRM) continue;
 				if (FiredBy != null && entity.EntityId == FiredBy.EntityId) continue;
 				if (!CanDamageTarget(FiredBy as EntityAgent, entity)) continue;
 
