@@ -204,7 +204,7 @@ namespace dravolor.src.common.entity.projectile
                             // still counts toward the ten restorations.
                             int regenmana = (int)Math.Ceiling(ManaCost * 0.10f);
 
-                            ep.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", currentmana + regenmana);
+                            ep.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", Math.Min(currentmana + regenmana, totalmaxmana));
                             ep.WatchedAttributes.MarkPathDirty("entitybehavior-resource-currentmana_rm");
                         }
                     }
@@ -212,12 +212,12 @@ namespace dravolor.src.common.entity.projectile
 
                 if (Code.Path.Contains("-giftofthemage1-"))
                 {
-                    TrySpawnParticlesEntityCompletionSphere(Api.World, 1, false, pos, maxloopspell, r, g, b, a, randomr, randomg, randomb, 0.5f, 0.1f);
+                    TrySpawnParticlesEntityCompletionSphere(Api.World, maxloopspell, false, pos, r, g, b, a, randomr, randomg, randomb, 1, 0.5f, 0.1f);
                 }
 
                 if (Code.Path.Contains("-giftofthemage2-"))
                 {
-                    TrySpawnParticlesEntityCompletionSphere(Api.World, 2, false, pos, maxloopspell, r, g, b, a, randomr, randomg, randomb, 0.75f, 0.2f);
+                    TrySpawnParticlesEntityCompletionSphere(Api.World, maxloopspell, false, pos, r, g, b, a, randomr, randomg, randomb, 2, 0.75f, 0.2f);
                 }
 
                 // The orb despawns once ten restorations have been given in total, whether they
@@ -235,12 +235,12 @@ namespace dravolor.src.common.entity.projectile
 
             if (Code.Path.Contains("-giftofthemage1-"))
             {
-                TrySpawnParticlesEntityCompletionSpherePulse(Api.World, 1, true, pos, maxloopspell, r, g, b, a, randomr, randomg, randomb, 0.25f);
+                TrySpawnParticlesEntityCompletionSpherePulse(Api.World, maxloopspell, true, pos, r, g, b, a, randomr, randomg, randomb, 1, 0.25f);
             }
 
             if (Code.Path.Contains("-giftofthemage2-"))
             {
-                TrySpawnParticlesEntityCompletionSpherePulse(Api.World, 2, true, pos, maxloopspell, r, g, b, a, randomr, randomg, randomb, 0.50f);
+                TrySpawnParticlesEntityCompletionSpherePulse(Api.World, maxloopspell, true, pos, r, g, b, a, randomr, randomg, randomb, 2, 0.50f);
             }
 
             // The spin animation is started only when it is not already playing. Starting it again
