@@ -191,6 +191,7 @@ namespace dravolor.src.common.entity.projectile {
 
 									explosionFireTrail.Size = NatFloat.createUniform(0.35f * size, 0.12f * size);
 									explosionFireTrail.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f*(float)Math.Pow(intensityF, 0.15), 0.015f * size);
+									Api.World.SpawnParticles(explosionFire);
 
 									Api.World.SpawnParticles(explosionFireTrail);
 									// The loop continues after Die, so every living entity with
@@ -245,6 +246,7 @@ namespace dravolor.src.common.entity.projectile {
 									
 									explosionFireTrail.Size = NatFloat.createUniform(0.35f * size, 0.12f * size);
 									explosionFireTrail.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(intensityF, 0.15), 0.015f * size);
+									Api.World.SpawnParticles(explosionFire);
 
 									Api.World.SpawnParticles(explosionFireTrail);
 									Die(EnumDespawnReason.Death);
