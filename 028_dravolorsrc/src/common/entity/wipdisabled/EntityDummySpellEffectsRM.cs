@@ -286,7 +286,7 @@ namespace dravolor.src.common.entity.wipdisabled
                     {
                         string currentspell = entityPlayer.WatchedAttributes.GetString(
                             "entitybehavior-castingtool-currentlyselectedspell-name_rm", null);
-                        if (DravoLor.FullSpellDictionary.ContainsKey(currentspell)
+                        if (currentspell != null && DravoLor.FullSpellDictionary.ContainsKey(currentspell)
                             && !DravoLor.FullSpellDictionary[currentspell].MoveWhileCasting
                             && this.WatchedAttributes.GetString(
                                 "entity-watchedattributes-spelleffects_rm", null)
