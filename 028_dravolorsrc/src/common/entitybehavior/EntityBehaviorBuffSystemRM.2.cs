@@ -520,7 +520,6 @@ namespace dravolor.src.common.entitybehavior
 					
 					if (DebuffCooldownForPetSpawning > 0)
 					{
-						DebuffCooldownForPetSpawning -= 1;
 						
 						if (!(DebuffCooldownForPetSpawning > 0))
 						{
@@ -536,7 +535,6 @@ namespace dravolor.src.common.entitybehavior
 					
 					if (DebuffSpellScrollExhaustionTimer > 0)
 					{
-						DebuffSpellScrollExhaustionTimer -= 1;
 						
 						if (!(DebuffSpellScrollExhaustionTimer > 0))
 						{
@@ -2783,14 +2781,15 @@ namespace dravolor.src.common.entitybehavior
 				// The HUD key is derived from the property name. For example, DebuffSilence
 				// becomes "silence" and DebuffLucentAgony becomes "lucentagony".
 				string debuffName = prop.Name.Substring("Debuff".Length).ToLowerInvariant();
+				string hudKey = debuffName == "cooldownforpetspawning" ? ESpellNames.globalcooldownforpetspawning.ToString() : (debuffName.EndsWith("timer") ? debuffName.Substring(0, debuffName.Length - "timer".Length) : debuffName);
 				
 				RMReferences.Logger($"Cleared debuff: {debuffName} | {prop.Name}");
 
-				if (HudPlayerBuffListRM.BuffList.ContainsKey(debuffName))
+				if (HudPlayerBuffListRM.BuffList.ContainsKey(hudKey))
 				{
-					if (HudPlayerBuffListRM.BuffList[debuffName].EffectedPlayerID.Equals((this.entity as EntityPlayer).PlayerUID))
+					if (HudPlayerBuffListRM.BuffList[hudKey].EffectedPlayerID.Equals((this.entity as EntityPlayer).PlayerUID))
 					{
-						HudPlayerBuffListRM.BuffList.Remove(debuffName);
+						HudPlayerBuffListRM.BuffList.Remove(hudKey);
 					}
 				}
 				
