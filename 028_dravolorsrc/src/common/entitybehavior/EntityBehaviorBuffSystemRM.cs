@@ -952,6 +952,9 @@ namespace dravolor.src.common.entitybehavior
             string bufflistStatus = "";
             string bufflistDuration = "";
 
+            serializedBuffListName.Clear();
+            serializedBuffListDuration.Clear();
+
             HudPlayerBuffListRM buffListInstance = HudPlayerBuffListRM.Current;
 
             List<string> keyList = playerIn.WatchedAttributes.Keys.ToList();
