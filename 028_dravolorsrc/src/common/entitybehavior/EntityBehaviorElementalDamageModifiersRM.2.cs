@@ -344,9 +344,9 @@ namespace dravolor.src.common.entitybehavior
                     }
                 }
 
-                // Same thresholds as above, applied when the direct source entity is a player; it
-                // uses the same roll as the cause check.
-                if (damageSourceForDeath.SourceEntity != null && damageSourceForDeath.SourceEntity is EntityPlayer)
+                // Same thresholds as above, applied when the direct source entity is a player and
+                // the cause is not; it uses the same roll as the cause check.
+                if (damageSourceForDeath.SourceEntity != null && damageSourceForDeath.SourceEntity is EntityPlayer && !(damageSourceForDeath.CauseEntity is EntityPlayer))
                 {
                     EntityPlayer player = ((EntityPlayer)damageSourceForDeath.SourceEntity);
                     if (player != null)
