@@ -241,6 +241,10 @@ public class EntityBehaviorElementalDamageModifiersRM : EntityBehavior
         }
 
         base.OnEntityDeath(damageSourceForDeath);
+        if (damageSourceForDeath == null)
+        {
+            return;
+        }
 
         Random randomDropChance1 = new Random();
         // Next(1, 100) excludes its upper bound, so both values fall in 1–99; only
@@ -354,7 +358,7 @@ public class EntityBehaviorElementalDamageModifiersRM : EntityBehavior
 
             // Evaluated separately from the CauseEntity block, using the same RandomDropChance2
             // and the same thresholds.
-            if (damageSourceForDeath.SourceEntity != null && damageSourceForDeath.SourceEntity is EntityPlayer)
+            if (damageSourceForDeath.SourceEntity != null && damageSourceForDeath.SourceEntity is EntityPlayer && damageSourceForDeath.SourceEntity != damageSourceForDeath.CauseEntity)
             {
                 EntityPlayer AppliedChosenEntityPlayer = damageSourceForDeath.SourceEntity as EntityPlayer;
                 if (AppliedChosenEntityPlayer != null)
