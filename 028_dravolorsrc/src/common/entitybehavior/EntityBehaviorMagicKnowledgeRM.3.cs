@@ -54,14 +54,15 @@ namespace dravolor.src.common.entitybehavior
                     // is deserialized. Non-object tokens such as arrays are skipped rather than
                     // failing the load.
                     var classes = entity.Api.Assets.GetMany<JToken>(entity.Api.Logger, "config/characterclasses", "dravolor");
+                    characterClasses.Clear();
                     foreach (var val in classes)
                     {
                         var loc = val.Key;
                         var jobj = val.Value;
                         if (jobj is not JObject) continue;
                         var charClass = JsonUtil.ToObject<CharacterClass>(jobj, loc.Domain);
-                        // Entries are appended without deduplication, so characterClasses grows
-                        // again each time this block reruns after a server-side early return.
+                        // The list is emptied before loading, so a rerun of this block after a
+                        // server-side early return rebuilds it rather than growing it.
                         characterClasses.Add(charClass);
                     }
 
@@ -339,7 +340,7 @@ namespace dravolor.src.common.entitybehavior
                     if (beess != null)
                     {
                         int min = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MIN;
-                        int max = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MAX;
+                        int max = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MAX + 1;
 
                         // The six slot blocks below are identical apart from the index, and each
                         // rolls its own independent damage value.
