@@ -85,7 +85,7 @@ namespace dravolor.src.common.entitybehavior
                     else
                     {
                         IServerPlayer serverPlayer = player.World.PlayerByUid(player.PlayerUID) as IServerPlayer;
-                        if (serverPlayer is not null and not { ConnectionState: EnumClientState.Playing })
+                        if (serverPlayer is not { ConnectionState: EnumClientState.Playing })
                         {
                             // Returning here leaves RunOnFirstLogin set, so the whole login setup
                             // is retried on a later tick once the player is playing.
@@ -349,12 +349,12 @@ namespace dravolor.src.common.entitybehavior
                     if (tileEntity is not null)
                     {
                         int minDurabilityDamage = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MIN;
-                        int maxDurabilityDamage = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MAX;
+                        int maxDurabilityDamage = DravoLor.config.ITEM_GRIMOIRE_DURABILITYLOSSONDEATH_MAX + 1;
 
                         if (!tileEntity.inv[0].Empty)
                         {
-                            // Next excludes the upper bound, so the damage ranges from min to max
-                            // minus 1. For example, min 5 and max 10 give 5 to 9.
+                            // Next excludes the upper bound, which is max plus 1, so the damage
+                            // ranges from min to max. For example, min 5 and max 10 give 5 to 10.
                             int randomAmount = player.World.Rand.Next(minDurabilityDamage, maxDurabilityDamage);
                             int slotID = 0;
                             ItemStack itemToBeDamaged = tileEntity.inv[slotID].Itemstack;
