@@ -341,8 +341,8 @@ namespace dravolor.src.common.entitybehavior
             EntitySelection currentEntitySelection = new EntitySelection();
             // Every block is accepted, so the first block along the ray stops it.
             BlockFilter bfilter = (BlockPos pos, Block block) => true;
-            // The entity filter returns true only for the source entity itself.
-            EntityFilter efilter = new EntityFilter((Entity entity) => entity.EntityId == sourceentityIn.EntityId);
+            // The entity filter returns true for every entity except the source entity itself.
+            EntityFilter efilter = new EntityFilter((Entity entity) => entity.EntityId != sourceentityIn.EntityId);
 
             sourceentityIn.World.RayTraceForSelection(from, sourceentityIn.Pos.Pitch, sourceentityIn.Pos.Yaw, maxDistance, ref currentBlockSelection, ref currentEntitySelection, bfilter, efilter);
 
