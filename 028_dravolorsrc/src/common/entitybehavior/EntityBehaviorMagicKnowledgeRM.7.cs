@@ -267,10 +267,10 @@ public partial class EntityBehaviorMagicKnowledgeRM : EntityBehavior
 
         if (entity.World.Side.IsServer())
         {
-            // The server publishes current mana as 0 even though CurrentMana was set to the full
-            // pool above. The watched value only reaches clients on the next sync, and only the
+            // The server publishes current mana as the full pool that CurrentMana was set to
+            // above. The watched value only reaches clients on the next sync, and only the
             // spell paths are marked dirty here.
-            entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", 0);
+            entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", (int)CurrentMana);
             entity.WatchedAttributes.SetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", ESpellNames.nospell.ToString());
             entity.WatchedAttributes.SetInt("entitybehavior-castingtool-currentlyselectedspell-manacost_rm", DravoLor.FullSpellDictionary[ESpellNames.nospell.ToString()].ManaCost);
             entity.WatchedAttributes.SetFloat("entitybehavior-castingtool-currentlyselectedspell-casttime_rm", DravoLor.FullSpellDictionary[ESpellNames.nospell.ToString()].CastTime);
