@@ -260,7 +260,7 @@ namespace dravolor.src.common.entitybehavior
                 proj1.Pos.Yaw = player.Pos.Yaw;
 
                 proj1.World = player.World;
-                proj1.Pos.SetFrom(proj1.Pos);
+                proj1.ServerPos.SetFrom(proj1.Pos);
                 // Resets fall tracking to the spawn point so the companion does not take fall
                 // damage from a stale height.
                 proj1.PositionBeforeFalling.Set(proj1.Pos.X, proj1.Pos.Y, proj1.Pos.Z);
