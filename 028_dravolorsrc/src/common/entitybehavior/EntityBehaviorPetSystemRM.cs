@@ -327,7 +327,7 @@ namespace dravolor.src.common.entitybehavior
 
                 obj.Pos.Yaw = player.Pos.Yaw;
                 obj.World = player.World;
-                obj.Pos.SetFrom(obj.Pos);
+                obj.ServerPos.SetFrom(obj.Pos);
                 obj.PositionBeforeFalling.Set(obj.Pos.X, obj.Pos.Y, obj.Pos.Z);
                 obj.Attributes.SetString("origin", "playerplaced");
                 // The guarded entity id and player uid link the new companion to this player.
