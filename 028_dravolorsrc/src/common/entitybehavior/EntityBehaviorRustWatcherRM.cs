@@ -707,7 +707,7 @@ namespace dravolor.src.common.entitybehavior
 
         /// <summary>
         /// Tries up to 20 random columns 25 to 40 blocks away, within 60 degrees either side of the
-        /// player's yaw. Each column is scanned top-down, from 20 above the player to 40 below and
+        /// player's view. Each column is scanned top-down, from 20 above the player to 40 below and
         /// never under Y 1. The first solid block with two non-colliding blocks above it is
         /// accepted, and the lower of those two is returned. Returns null when every attempt fails.
         /// </summary>
@@ -719,7 +719,8 @@ namespace dravolor.src.common.entitybehavior
             {
                 // Random offset from -60 to 60 degrees, converted to radians by the multiplier.
                 double angle = (entity.World.Rand.NextDouble() * 120.0 - 60.0) * 0.01745329238474369;
-                double directionIn = playerIn.Pos.Yaw + angle;
+                Vec3f playerView = playerIn.Pos.GetViewVector();
+                double directionIn = Math.Atan2(playerView.Z, playerView.X) + angle;
                 double distance = 25.0 + entity.World.Rand.NextDouble() * 15.0;
 
                 int x = (int)Math.Floor(playerIn.Pos.X + Math.Cos(directionIn) * distance);
