@@ -109,12 +109,15 @@ public class EntityBehaviorCompanionInventoryRM(Entity entity) : EntityBehaviorC
                 // The packet returned by Open tells the server to open the same inventory for this
                 // player.
                 capi.Network.SendPacketClient(CompanionInventory.Open(byPlayer));
-            }
 
-            dialog.OnClosed += () => {
+                dialog.OnClosed += () => {
+                    dialog.Dispose();
+                    dialog = null;
+                };
+            } else {
                 dialog.Dispose();
                 dialog = null;
-            };
+            }
         }
 
         // Marked handled so later behaviors skip this interaction.
