@@ -192,8 +192,8 @@ public class ItemPetRM : Item
             return false;
         }
 
-        // Returning false refuses cancellation, so the use continues until the step ends it.
-        return false;
+        // Returning true lets releasing the use stop it before five seconds.
+        return true;
     }
 
     public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
@@ -208,8 +208,8 @@ public class ItemPetRM : Item
             var petArray = player.WatchedAttributes.GetStringArray("player-watchedattributes-pet-unlockedpets_rm");
             var itemCodeStripped = slot.Itemstack.Collectible.LastCodePart(1) + "-" + slot.Itemstack.Collectible.LastCodePart();
 
-            // Releasing sneak before the stop grants nothing and keeps the token.
-            if (!player.Controls.Sneak)
+            // Releasing sneak before the stop, or stopping before five seconds, grants nothing and keeps the token.
+            if (!player.Controls.Sneak || secondsUsed < 5)
             {
                 return;
             }
