@@ -3,7 +3,7 @@
  * code, and the unlocked list is kept in a watched string-array attribute on the player entity.
  * Both the tooltip and the start of use check that list and refuse items already owned. Use must
  * begin while sneaking, shows client-side particles while held, and is cut off by moving, jumping
- * or releasing sneak. When the use stops while still sneaking, the name is added, or an item code
+ * or releasing sneak. When the use stops after five seconds while still sneaking, the name is added, or an item code
  * containing "-admin-" unlocks every known familiar, and one item is consumed.
  */
 using System.Linq;
@@ -199,7 +199,7 @@ namespace dravolor.src.common.item
         }
 
         /// <summary>
-        /// Returns false for every entity, whatever the cancel reason.
+        /// Returns true for every entity but null, so releasing the use stops it before five seconds.
         /// </summary>
         public override bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason)
         {
@@ -211,7 +211,7 @@ namespace dravolor.src.common.item
                 EntityPlayer byPlayer = (EntityPlayer)byEntity;
             }
 
-            return false;
+            return true;
         }
 
         public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
@@ -228,9 +228,9 @@ namespace dravolor.src.common.item
 
                 string petName = slot.Itemstack.Collectible.LastCodePart(1) + "-" + slot.Itemstack.Collectible.LastCodePart(0);
                 
-                // If sneak is no longer held when the use stops, nothing is unlocked and no item
-                // is consumed.
-                if (!byPlayer.Controls.Sneak)
+                // If sneak is no longer held when the use stops, or the use ended before five
+                // seconds, nothing is unlocked and no item is consumed.
+                if (!byPlayer.Controls.Sneak || secondsUsed < 5f)
                 {
                     return;
                 }
