@@ -460,7 +460,7 @@ namespace dravolor.src.common.item
             if (byEntity is EntityPlayer theentityplayer)
             {
                 // Check if a server-side player already handled the magic interaction
-                if (byEntity.Attributes.GetBool(RESONATORINTERACTIONHANDLED, false) == true)
+                if (byEntity.Attributes.GetBool(RESONATORINTERACTIONHANDLED, true) == true)
                 {
                     return;
                 }
@@ -559,7 +559,7 @@ namespace dravolor.src.common.item
                                     // NOTE => Handle tool mode actions!
                                     if (TryRunStationComponentConnection(theentityplayer, tempsavedblockentity!, tempselectedblockentity!) == true)
                                     {
-                                        RemoveSavedPosition(slot, theentityplayer);
+                                        RemoveSavedPosition(slot, theentityplayer, false);
                                         slot.Itemstack.Collectible.DamageItem(theentityplayer.World, theentityplayer, slot, 1);
                                         RMHelpers.RunBlockParticleSpawning(theentityplayer.World, tempsavedblockpos.X, tempsavedblockpos.Y, tempsavedblockpos.Z, EParticleSpellEffects.toolresonatorconnect.ToString(), 3.0f);
                                         RMHelpers.RunBlockParticleSpawning(theentityplayer.World, tempselectedblockpos.X, tempselectedblockpos.Y, tempselectedblockpos.Z, EParticleSpellEffects.toolresonatorconnect.ToString(), 3.0f);
