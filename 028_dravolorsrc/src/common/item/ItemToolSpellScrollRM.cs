@@ -71,30 +71,10 @@ public class ItemToolSpellScrollRM : Item
         SpellName = FirstCodePart(1);
 
         //cast time config
-        CastTime = DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIME;
         // If the spell is missing from the dictionary here, CastTime keeps the non-positive config
         // value. A zero or negative CastTime lets any hold length pass the "s < CastTime" checks
-        // in OnHeldInteractStop.
-        if (CastTime <= 0)
-        {
-            if (DravoLor.FullSpellDictionary.ContainsKey(SpellName))
-            {
-                CastTime = DravoLor.FullSpellDictionary[SpellName].CastTime;
-                // A tier other than 1, 2 or 3 keeps the unscaled spell cast time.
-                if (DravoLor.FullSpellDictionary[SpellName].Tier == 1)
-                {
-                    CastTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER1_MODIFIER; 
-                } 
-                else if (DravoLor.FullSpellDictionary[SpellName].Tier == 2)
-                {
-                    CastTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER2_MODIFIER;
-                } 
-                else if (DravoLor.FullSpellDictionary[SpellName].Tier == 3)
-                {
-                    CastTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER3_MODIFIER;
-                } 
-            } 
-        } 
+        // in OnHeldInteractStop. A tier other than 1, 2 or 3 keeps the unscaled spell cast time.
+        CastTime = GetBaseCastTime();
 
         //load spell particle systems (server and client)
         ParticlesRM = new ParticleSystemRM();
@@ -388,6 +368,14 @@ public class ItemToolSpellScrollRM : Item
                         {
                             dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-temperance", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, FirstCodePart(1), 1f, "+", "", "#.#")));
                         } 
+                        else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("whisperingvoid"))
+                        {
+                            dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-whisperingvoid"));
+                        }
+                        else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("sacrifice"))
+                        {
+                            dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-sacrifice", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, FirstCodePart(1), 1f, "+", "mp", "#")));
+                        }
                         else
                         {
                             dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, FirstCodePart(1), 100f, "+", "%", "#")));
@@ -674,7 +662,7 @@ public class ItemToolSpellScrollRM : Item
             }
 
             //calculate modified castime based on modifiers (only once per step event and both server and client use it)
-            CastTime = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(byEntityPlayer, DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIME);
+            CastTime = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(byEntityPlayer, GetBaseCastTime());
 
             //grab the seconds used
             float s = secondsUsed;
@@ -778,6 +766,14 @@ public class ItemToolSpellScrollRM : Item
             //cache the seconds used (mostly for readability)
             float s = secondsUsed;
 
+            //do not cast the spell if the step ended the cast (silenced, global cooldown or moving)
+            if (byEntityPlayer.WatchedAttributes.GetInt("entitybehavior-debuff-silence-timer_rm", 0) > 0
+                || byEntityPlayer.WatchedAttributes.HasAttribute(ESpellNames.globalcooldown.ToString())
+                || (!DravoLor.FullSpellDictionary[SpellName].MoveWhileCasting && (byEntityPlayer.Controls.TriesToMove || byEntityPlayer.Controls.Jump)))
+            {
+                return;
+            }
+
             //do not cast the spell if the cast time is not up yet (client and server)
             if (byEntity.World.Side.IsClient())
             {
@@ -860,6 +856,29 @@ public class ItemToolSpellScrollRM : Item
       } else {
         return 1;
       }
+    }
+
+    //base cast time: the config value, or the spell's tier-scaled cast time when the config value is not positive
+    private float GetBaseCastTime()
+    {
+        float castTime = DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIME;
+        if (castTime <= 0 && DravoLor.FullSpellDictionary.ContainsKey(SpellName))
+        {
+            castTime = DravoLor.FullSpellDictionary[SpellName].CastTime;
+            if (DravoLor.FullSpellDictionary[SpellName].Tier == 1)
+            {
+                castTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER1_MODIFIER;
+            }
+            else if (DravoLor.FullSpellDictionary[SpellName].Tier == 2)
+            {
+                castTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER2_MODIFIER;
+            }
+            else if (DravoLor.FullSpellDictionary[SpellName].Tier == 3)
+            {
+                castTime *= DravoLor.config.ITEMSPELLSCROLL_BASE_CASTTIMETIER3_MODIFIER;
+            }
+        }
+        return castTime;
     }
 
     //this is used for simple player message (but began to be used more than once, so extracted it)
