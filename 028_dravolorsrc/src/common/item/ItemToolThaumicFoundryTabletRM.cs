@@ -122,6 +122,11 @@ namespace dravolor.src.common.item
                                 dsc.AppendLine("• <a href=\"handbooksearch://small elemental crystal\">" + Lang.Get("dravolor:tooltip-block-thaumicfoundry-anysmallmagicalcrystal") + "</a> x" + amountIngredient.ToString());
                             }
 
+                            if (itemIngredient.ToString().Equals("dravolor:wildcard-elementalcrystalsmedium"))
+                            {
+                                dsc.AppendLine("• <a href=\"handbooksearch://medium elemental crystal\">" + Lang.Get("dravolor:tooltip-block-thaumicfoundry-anymediummagicalcrystal") + "</a> x" + amountIngredient.ToString());
+                            }
+
                             if (itemIngredient.ToString().Equals("dravolor:wildcard-elementalcrystalslarge"))
                             {
                                 dsc.AppendLine("• <a href=\"handbooksearch://large elemental crystal\">" + Lang.Get("dravolor:tooltip-block-thaumicfoundry-anylargemagicalcrystal") + "</a> x" + amountIngredient.ToString());
