@@ -300,17 +300,17 @@ public class ItemAnimusSoulRM : Item
     {
         if (byEntity == null)
         {
-            // Every path returns false, whatever the entity or cancel reason.
-            return false;
+            // Every path returns true, whatever the entity or cancel reason.
+            return true;
         }
 
         if (byEntity is EntityPlayer player)
         {
-            return false;
+            return true;
         }
 
         
-        return false;
+        return true;
     }
 
     public override void OnHeldInteractStop(
