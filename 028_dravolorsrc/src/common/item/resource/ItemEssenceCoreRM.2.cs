@@ -122,6 +122,11 @@ public class ItemEssenceCoreRM : Item
                 // attunement checks.
                 if (!entityplayer.Controls.Sneak)
                 {
+                    if (capi2 == null)
+                    {
+                        handHandling = EnumHandHandling.NotHandled;
+                        return;
+                    }
                     if (dlg?.IsOpened() != true)
                     {
                         dlg = new GuiDialogEssenceCoreRM(
@@ -262,8 +267,10 @@ public class ItemEssenceCoreRM : Item
                 {
                     // The school name is appended to the attunement core code. If no school is
                     // stored, evocation is used.
+                    string school = slot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm", ESpellSchool.evocation.ToString());
+                    if (string.IsNullOrEmpty(school)) school = ESpellSchool.evocation.ToString();
                     ItemStack newStack = new ItemStack(
-                        (entityplayer.World.GetItem(new AssetLocation("dravolor:attunementcore-basic-"+slot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm", ESpellSchool.evocation.ToString())))));
+                        (entityplayer.World.GetItem(new AssetLocation("dravolor:attunementcore-basic-"+school))));
                     
                     // The soulbound flag and owner id are copied only if present, so an unbound
                     // core stays unbound.
