@@ -148,11 +148,13 @@ namespace dravolor.src.common.item.resource
             string cat = slot.Itemstack.Collectible.FirstCodePart(0);
             string itm = slot.Itemstack.Collectible.FirstCodePart(1);
 
+            // The rift is spawned and broadcast by the server only.
+            if (playerIn.World.Side != EnumAppSide.Server) return;
+
             // Rift with size 3 that ends roughly 60 to 61 in-game hours after spawning.
             SpawnRiftAtLocation(playerIn, 3, 60);
 
-            // Chat messages can only be sent from the server; the spawn above runs on whichever
-            // side calls this.
+            // Chat messages can only be sent from the server.
             if (playerIn.World.Side == EnumAppSide.Server)
             {
                 if (playerIn.World.Side == EnumAppSide.Server && playerIn != null)
