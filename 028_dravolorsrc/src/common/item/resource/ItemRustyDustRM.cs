@@ -177,9 +177,9 @@ public class ItemRustyDustRM : Item
                     
                     else if (plrEntity.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly, false))
                     {
-                        // The mana checks here guard the conversions, but the amount actually
-                        // deducted later can differ: the fluxcore rod needs 5 and costs 5, while
-                        // the enchanted stone needs 1 but costs 2.
+                        // The mana checks here guard the conversions and match the amount
+                        // deducted later: the fluxcore rod needs 5 and costs 5, while
+                        // the enchanted stone needs 2 and costs 2.
                         int playerCurrentMana = plrEntity.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm");
                         // Only lit basic torches from the base game domain qualify.
                         if (block.Code.Domain.Equals(GlobalConstants.DefaultDomain) && block.Code.Path.Contains("torch-basic-lit-"))
@@ -196,7 +196,7 @@ public class ItemRustyDustRM : Item
                         }
                         else if (block.Code.Domain.Equals(GlobalConstants.DefaultDomain) && block.Code.Path.Contains("loosestones-") && block.Code.Path.Contains("-free"))
                         {
-                            if (playerCurrentMana >= 1)
+                            if (playerCurrentMana >= 2)
                                 RunTryCreateEnchantedStone(plrEntity, block, blockpos);
                             else
                             {
