@@ -182,9 +182,9 @@ namespace dravolor.src.common.item.tool
                 DummySlot dummySlot17 = new DummySlot();
                 dummySlot17.Itemstack = new ItemStack(BlockSkill17, 1);
 
-                // The cache key is the same in both branches, so the first chalk variant to load
-                // on a side builds the array. Every later variant on that side receives that same
-                // array, including its captured dummy slots.
+                // Each variant uses its own cache key, so the first chalk of a variant to load on
+                // a side builds the array. Every later chalk of that variant on that side receives
+                // that same array, including its captured dummy slots.
                 ToolModes = ObjectCacheUtil.GetOrCreate(api, "MagicChalkToolModes", () =>
                 {
                     SkillItem xSkill0 = new SkillItem
@@ -508,9 +508,9 @@ namespace dravolor.src.common.item.tool
                 DummySlot dummySlot17 = new DummySlot();
                 dummySlot17.Itemstack = new ItemStack(BlockSkill17, 1);
 
-                // Uses the same cache key as the normal branch. Whichever variant loads first
-                // decides the menu contents for both.
-                ToolModes = ObjectCacheUtil.GetOrCreate(api, "MagicChalkToolModes", () =>
+                // Uses its own cache key, separate from the normal branch, so each variant keeps
+                // its own menu contents.
+                ToolModes = ObjectCacheUtil.GetOrCreate(api, "MagicChalkToolModesTemporal", () =>
                 {
                     SkillItem xSkill0 = new SkillItem
                     {
@@ -1030,10 +1030,9 @@ namespace dravolor.src.common.item.tool
             #endregion
 
             Block BlockSkill = byEntity.World.GetBlock(new AssetLocation("dravolor:magicruneblock-normal"));
-            // Reads -1 when the stack has never had a mode set, so no branch below matches.
-            // BlockSkill then stays the normal rune block looked up on the line above. GetToolMode
-            // reads the same attribute with a default of 0 instead.
-            int toolMode = itemslot.Itemstack.Attributes.GetInt("toolMode", -1);
+            // Reads 0 when the stack has never had a mode set, the same default that GetToolMode
+            // uses, so the entry shown as selected is the one placed.
+            int toolMode = itemslot.Itemstack.Attributes.GetInt("toolMode", 0);
             // In the temporal chalk, mode 0 is looked up again by code rather than taken from
             // BlockSkill0. A menu built by the normal variant would otherwise place the normal
             // rune block.
@@ -1179,8 +1178,8 @@ namespace dravolor.src.common.item.tool
         }
 
         /// <summary>
-        /// Returns the array built in OnLoaded, which may be shared with other chalk variants
-        /// through the cache.
+        /// Returns the array built in OnLoaded, which is shared with other chalks of the same
+        /// variant through the cache.
         /// </summary>
         public override SkillItem[] GetToolModes(ItemSlot slot, IClientPlayer forPlayer, BlockSelection blockSel)
         {
