@@ -43,7 +43,8 @@ namespace dravolor.src.common.item.tool
         protected string IsMagicUnlockedTextOnly { get; } = "entitybehavior-player-ismagicunlocked_rm";
         /// <summary>
         /// The index into this array is the toolMode value. OnLoaded assigns it from the API object
-        /// cache, so every instance loaded against the same API receives the same array object, and
+        /// cache, so every instance taking the same OnLoaded branch against the same API receives
+        /// the same array object, and
         /// disposing it in OnUnloaded affects all of them.
         /// </summary>
         private SkillItem[] ToolModes;
@@ -687,7 +688,7 @@ namespace dravolor.src.common.item.tool
 
                     // This array has 18 entries, so GetToolMode caps any stored value above 17 at
                     // 17 while this array is the cached one.
-                    this.ToolModes = ObjectCacheUtil.GetOrCreate<SkillItem[]>(api, "MagicChalkToolModes", (CreateCachableObjectDelegate<SkillItem[]>)(() => new SkillItem[18] {
+                    this.ToolModes = ObjectCacheUtil.GetOrCreate<SkillItem[]>(api, "MagicChalkToolModesNonNormal", (CreateCachableObjectDelegate<SkillItem[]>)(() => new SkillItem[18] {
                     new SkillItem() {
                     Code = new AssetLocation(this.BlockSkill0.Code),
                     Description = "0 | TEST Description! <3",
