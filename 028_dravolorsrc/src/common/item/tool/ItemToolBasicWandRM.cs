@@ -385,9 +385,11 @@ namespace dravolor.src.common.item.tool.spellcasting
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
 
                 // Releasing before the cast time ends with the state cleared but no spell effect
-                // and no wear. Animations are not stopped on this path.
+                // and no wear. Animations are stopped and reach is restored on this path.
                 if (secondsUsed < num1)
                 {
+                    StopAllAnimation(byEntity);
+                    byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                     return;
                 }
 
