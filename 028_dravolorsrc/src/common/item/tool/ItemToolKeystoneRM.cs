@@ -236,14 +236,14 @@ namespace dravolor.src.common.item.tool
                     if (entityPlayer2.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm") 
                         && entityPlayer2.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false))
                     {
-                        // Null on the server side; it is passed to the dialog constructor as is.
+                        // Null on the server side, where no dialog is opened.
                         ICoreClientAPI capi = byEntity.World.Api as ICoreClientAPI;
 
                         if (entityPlayer2.Controls.Sneak)
                         {
                             // Opens a new dialog only when none is open; a sneak-use while one is
                             // open falls through to NotHandled.
-                            if (dlg?.IsOpened() != true)
+                            if (capi != null && dlg?.IsOpened() != true)
                             {
                                 dlg = new GuiDialogToolKeystoneRM(byEntity as EntityPlayer, slot.Itemstack, capi, 4, 4);
                                 dlg.TryOpen();
