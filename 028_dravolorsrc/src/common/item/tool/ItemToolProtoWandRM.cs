@@ -35,6 +35,8 @@ namespace dravolor.src.common.item.tool
         private bool TryToTriggerDebuffRecoil { get; set; }
         private float BaseCastTime { get; set; }
         private int RepairCost { get; set; }
+        private Dictionary<long, float> castTimeByEntity = new Dictionary<long, float>();
+        private HashSet<long> recoilArmedByEntity = new HashSet<long>();
 
         protected string IsMagicUnlockedTextOnly { get; } = "entitybehavior-player-ismagicunlocked_rm";
         protected string CurrentManaTextOnly { get; } = "entitybehavior-resource-currentmana_rm";
@@ -73,8 +75,8 @@ namespace dravolor.src.common.item.tool
             RepairCost = 50;
 
             BaseCastTime = 0;
-            // Cast state lives on the item type, not the stack or the player. BaseCastTime and the
-            // recoil flag are therefore shared by everyone using this wand type on the same side.
+            // Per-player cast time and recoil state are kept in maps keyed by entity id. These
+            // fields only hold the defaults.
             TryToTriggerDebuffRecoil = false;
 
             LeftHandSlotElement = EnumMagicElement.none.ToString();
@@ -372,14 +374,15 @@ namespace dravolor.src.common.item.tool
                         // This is kept for the step, cancel and stop handlers, which compare the
                         // elapsed time against it to judge an early release.
                         BaseCastTime = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(player)].CastTime;
+                        castTimeByEntity[player.EntityId] = BaseCastTime;
 
                         // An active recoil debuff arms a one-shot recoil that the step handler
                         // fires once the cast has run past one second.
                         if (player.WatchedAttributes.GetInt(DebuffRecoilTimerTextOnly, 0) > 0)
                         {
-                            if (TryToTriggerDebuffRecoil == false)
+                            if (!recoilArmedByEntity.Contains(player.EntityId))
                             {
-                                TryToTriggerDebuffRecoil = true;
+                                recoilArmedByEntity.Add(player.EntityId);
                             }
                         }
 
@@ -457,11 +460,11 @@ namespace dravolor.src.common.item.tool
 
             // Recoil fires only after one second held. The flag is cleared first, so the damage
             // applies once per armed cast.
-            if (TryToTriggerDebuffRecoil == true && secondsUsed > 1f)
+            if (recoilArmedByEntity.Contains(player.EntityId) && secondsUsed > 1f)
             {
                 EntityPos epos = player.Pos.AheadCopy(0.25);
 
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedByEntity.Remove(player.EntityId);
 
                 // A 0.25 hit that comes from below and just ahead of the player, with 1.5
                 // knockback.
@@ -533,7 +536,7 @@ namespace dravolor.src.common.item.tool
                 EntityPlayer player = (EntityPlayer)byEntity;
 
                 player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedByEntity.Remove(player.EntityId);
 
                 byEntity.StopAnimation("sneakidle");
                 byEntity.StopAnimation("petlarge");
@@ -543,7 +546,7 @@ namespace dravolor.src.common.item.tool
                 float tempTimer = player.WatchedAttributes.GetFloat(CurrentSpellCastTimerTextOnly, 0);
                 // The message appears only when the player let go before the full cast time. Other
                 // cancel reasons stay silent.
-                if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && tempTimer < BaseCastTime)
+                if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && tempTimer < GetBaseCastTime(player))
                 {
                     RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
                 }
@@ -573,8 +576,13 @@ namespace dravolor.src.common.item.tool
                 EntityPlayer player = (EntityPlayer)byEntity;
 
                 // guard for quick open close
-                if (secondsUsed < BaseCastTime)
+                if (secondsUsed < GetBaseCastTime(player))
                 {
+                    player.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
+                    player.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0);
+                    byEntity.StopAnimation("sneakidle");
+                    byEntity.StopAnimation("petlarge");
+                    player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                     return;
                 }
 
@@ -756,6 +764,12 @@ namespace dravolor.src.common.item.tool
             }
         }
         
+        private float GetBaseCastTime(EntityPlayer player)
+        {
+            float castTime;
+            return castTimeByEntity.TryGetValue(player.EntityId, out castTime) ? castTime : BaseCastTime;
+        }
+
         /// <summary>
         /// Wraps the mana test and also tells the player, on the server only, when mana is too low.
         /// </summary>
