@@ -149,10 +149,10 @@ namespace dravolor.src.common.item.tool
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-manacost", SpellcastingModifiersRM.GetModifiedManaCost(capi.World.Player.Entity, currentSelectedSpellName, 1, "", "", "#")));
                     }
                 } 
-                // The lifetap branch and the damage line below both test the item's last code
-                // part, not the selected spell. Lifetap shows Damage as a health cost instead of
+                // The lifetap branch and the damage line below both test the selected spell.
+                // Lifetap shows Damage as a health cost instead of
                 // as damage.
-                if(inSlot.Itemstack.Collectible.LastCodePart().Contains("lifetap"))
+                if(currentSelectedSpellName.Contains("lifetap"))
                 {
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-healthcost", Damage));
                 }
@@ -164,65 +164,65 @@ namespace dravolor.src.common.item.tool
                 {
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-duration", SpellcastingModifiersRM.GetModifiedDuration(capi.World.Player.Entity, currentSelectedSpellName)));
                 }
-                if (Damage > 0 && !inSlot.Itemstack.Collectible.LastCodePart().Contains("lifetap"))
+                if (Damage > 0 && !currentSelectedSpellName.Contains("lifetap"))
                 {
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-damage", SpellcastingModifiersRM.GetModifiedDamage(capi.World.Player.Entity, currentSelectedSpellName)));
                 }
                 if (Stats > 0)
                 {
-                    if(inSlot.Itemstack.Collectible.LastCodePart().Contains("intellect"))
+                    if(currentSelectedSpellName.Contains("intellect"))
                     {
                         // Stats is a fraction for these spells and is shown as a whole percent.
                         // For example, 0.15 shows as 15.
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-intellect", (int)(Stats * 100)));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("befriendanimal"))
+                    else if (currentSelectedSpellName.Contains("befriendanimal"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-befriendanimal", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("hydratefarmland"))
+                    else if (currentSelectedSpellName.Contains("hydratefarmland"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-hydratefarmland", (int)(Stats * 100)));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("fertilize"))
+                    else if (currentSelectedSpellName.Contains("fertilize"))
                     {
                         // Fertilize shows a "+" sign with a percent suffix. Nourishing aura uses a
                         // scale of 100 and a "-" sign.
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-fertilize", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, currentSelectedSpellName, 1, "+", "%", "#")));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("nourishingaura"))
+                    else if (currentSelectedSpellName.Contains("nourishingaura"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-nourishingaura", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, currentSelectedSpellName, 100, "-", "%", "#")));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("flashheal"))
+                    else if (currentSelectedSpellName.Contains("flashheal"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-flashheal", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, currentSelectedSpellName, 1, "+", "", "#.#")));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("ignite"))
+                    else if (currentSelectedSpellName.Contains("ignite"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-ignite", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("surfaceascent"))
+                    else if (currentSelectedSpellName.Contains("surfaceascent"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-surfaceascent", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("growth"))
+                    else if (currentSelectedSpellName.Contains("growth"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-growth", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("regeneration"))
+                    else if (currentSelectedSpellName.Contains("regeneration"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-regeneration", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("barrier"))
+                    else if (currentSelectedSpellName.Contains("barrier"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-barrier", (int)Stats));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("temperance"))
+                    else if (currentSelectedSpellName.Contains("temperance"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-temperance", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, currentSelectedSpellName, 1, "+", "", "#.#")));
                     }
-                    else if (inSlot.Itemstack.Collectible.LastCodePart().Contains("whisperingvoid"))
+                    else if (currentSelectedSpellName.Contains("whisperingvoid"))
                     {
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-whisperingvoid"));
                     }
@@ -242,7 +242,7 @@ namespace dravolor.src.common.item.tool
                     // from the spell.
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-effectsothercloseplayers", 2));
                 }
-                if(inSlot.Itemstack.Collectible.LastCodePart().Contains("intellect"))
+                if(currentSelectedSpellName.Contains("intellect"))
                 {
                     dsc.AppendLine(Lang.Get(" "));
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-effectsothercloseplayers-intellect"));
