@@ -19,6 +19,7 @@ using dravolor.src.system.enums.spells;
 using dravolor.src.system.modsystems;
 using dravolor.src.system.spells;
 using System;
+using System.Collections.Generic;
 using System.Text;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -143,6 +144,7 @@ namespace dravolor.src.common.item.tool
 
 	    //enum
 	    protected string ActiveChannelingRendererCode = EnumCustomMagicRenderers.none.ToString();
+	    private readonly Dictionary<long, string> ActiveChannelingRendererCodes = new Dictionary<long, string>();
 
         /// <summary>
         /// Runs once when the item type loads, on both sides. capi is filled only when the api is
@@ -797,8 +799,8 @@ namespace dravolor.src.common.item.tool
         /// <summary>
         /// Marks the player as casting with the timer at 0, starts two animations and, on the
         /// server, starts the ring renderer chosen for the selected spell. It is meant to be paired
-        /// with StopChannelingRing, which reads ActiveChannelingRendererCode to turn off the same
-        /// renderer.
+        /// with StopChannelingRing, which reads the renderer code stored for that player to turn off
+        /// the same renderer.
         /// </summary>
         protected void StartChannelingRing(EntityPlayer playerIn)
         {
@@ -816,15 +818,16 @@ namespace dravolor.src.common.item.tool
             playerIn.StartAnimation("petlarge");
 
             EnumCustomMagicRenderers attackingCustomMagicRenderer = GetChannelingRingRenderer(playerIn);
-            // When no ring fits, the method returns early and ActiveChannelingRendererCode keeps
-            // whatever value it had.
+            // When no ring fits, the method returns early and no renderer code is stored for the
+            // player.
             if (attackingCustomMagicRenderer == EnumCustomMagicRenderers.none)
             {
                 return;
             }
 
-            // Stored so that StopChannelingRing can turn off this exact renderer.
+            // Stored per player so that StopChannelingRing can turn off this exact renderer.
             ActiveChannelingRendererCode = attackingCustomMagicRenderer.ToString();
+            ActiveChannelingRendererCodes[playerIn.EntityId] = ActiveChannelingRendererCode;
 
             // The ring is given 3600 seconds, one hour; ending it earlier is left to
             // StopChannelingRing.
@@ -855,6 +858,8 @@ namespace dravolor.src.common.item.tool
         {
             if (playerIn == null || playerIn.World == null) return;
 
+            string activeRendererCode = ActiveChannelingRendererCodes.TryGetValue(playerIn.EntityId, out string storedRendererCode) ? storedRendererCode : EnumCustomMagicRenderers.none.ToString();
+
             // Zeroes the flag, timer and duration together.
             ClearCurrentCastState(playerIn);
 
@@ -879,7 +884,7 @@ namespace dravolor.src.common.item.tool
                     playerIn.EntityId,
                     false,
                     0f,
-                    ActiveChannelingRendererCode,
+                    activeRendererCode,
                     GetSelectedSpellForCasting(playerIn)
                 );
             }
@@ -891,13 +896,14 @@ namespace dravolor.src.common.item.tool
                 var modsystemespellcastingeffectsrm = api.ModLoader.GetModSystem<ModSystemSpellCastingEffectsRM>(true);
                 modsystemespellcastingeffectsrm?.StopEffect(
                     playerIn.EntityId,
-                    ActiveChannelingRendererCode,
+                    activeRendererCode,
                     GetSelectedSpellForCasting(playerIn)
                 );
             }
 
             // Reset only after both stop calls, so they still receive the active code.
             ActiveChannelingRendererCode = EnumCustomMagicRenderers.none.ToString();
+            ActiveChannelingRendererCodes.Remove(playerIn.EntityId);
         }
 
         /// <summary>
