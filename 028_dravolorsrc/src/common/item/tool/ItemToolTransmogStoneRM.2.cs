@@ -121,6 +121,11 @@ public class ItemToolTransmogStoneRM : Item
             // too.
             if (!player.Controls.Sneak)
             {
+                if (capi == null)
+                {
+                    handHandling = EnumHandHandling.NotHandled;
+                    return;
+                }
                 if (dlg?.IsOpened() != true)
                 {
                     dlg = new GuiDialogToolTransmogStoneRM(byEntity as EntityPlayer, slot.Itemstack, capi, 4, 4);
@@ -197,9 +202,9 @@ public class ItemToolTransmogStoneRM : Item
                     return false;
                 }  
                 // The off hand is checked again on every step because the player can swap items
-                // during the hold. An empty off hand is not guarded here.
-                if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item && player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM ||
-                    Code.Path.Contains("-magearmor") && player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item) { }
+                // during the hold. An empty off hand fails the check.
+                if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item && player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM ||
+                    Code.Path.Contains("-magearmor") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item) { }
                 else
                 {
                     SendServerToPlayerMessage(player, $"msg-world-{Code.Path}-holditeminoffhand");
@@ -235,8 +240,9 @@ public class ItemToolTransmogStoneRM : Item
         {
             if (player.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) && player.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly))
             {
-                if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item && player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM ||
-                    Code.Path.Contains("-magearmor") && player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item) { }
+                if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item && player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM ||
+                    Code.Path.Contains("-magearmor") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item &&
+                    (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs"))) { }
                 else
                 {
                     SendServerToPlayerMessage(player, $"msg-world-{Code.Path}-holditeminoffhand");
