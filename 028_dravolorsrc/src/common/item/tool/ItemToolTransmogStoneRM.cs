@@ -152,6 +152,7 @@ namespace dravolor.src.common.item.tool
 
                     if (!player.Controls.Sneak)
                     {
+                        if (capi == null) { handHandling = EnumHandHandling.NotHandled; return; }
                         // A non-sneaking use opens a dialog only when none is open. If one is
                         // already open, control falls through to the later checks and ends at the
                         // "sneak to use" message.
@@ -261,7 +262,7 @@ namespace dravolor.src.common.item.tool
                     // Stricter than the start check for staffs: the off-hand item must actually be
                     // an ItemToolSpellcastingRM, while for mage armour any item-class stack passes
                     // here.
-                    if (((Code.Path.Contains("-staff") &&
+                    if (player.LeftHandItemSlot.Itemstack != null && ((Code.Path.Contains("-staff") &&
                           player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item &&
                          (player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM)) ||
                          (Code.Path.Contains("-magearmor") &&
@@ -314,11 +315,12 @@ namespace dravolor.src.common.item.tool
                 if (player.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm") &&
                     player.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm"))
                 {
-                    if (((Code.Path.Contains("-staff") &&
+                    if (player.LeftHandItemSlot.Itemstack != null && ((Code.Path.Contains("-staff") &&
                            player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item &&
                          (player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM)) ||
                          (Code.Path.Contains("-magearmor") &&
-                          player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item))) { }
+                          player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item &&
+                          (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs"))))) { }
                     else
                     {
                         RMUtilities.ServerToPlayerSendMessage(player, $"msg-world-{Code.Path}-holditeminoffhand");
