@@ -56,9 +56,9 @@ namespace dravolor.src.common.item.tool
                     return;
                 }
             }
-            // The flag is checked again here: a missing attribute and a false value both fall back
-            // to the comprehension message.
-            if (capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm"))
+            // The flag is checked again here: a missing attribute, a false value and the server
+            // (no client API) all fall back to the comprehension message.
+            if (capi != null && capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm"))
             {
                 if (capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false))
                 {
