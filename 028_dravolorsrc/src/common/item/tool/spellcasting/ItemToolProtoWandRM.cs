@@ -6,8 +6,8 @@
  * OnHeldInteractStep rechecks the gates every tick and forwards to OnCastStep, and
  * OnHeldInteractCancel and OnHeldInteractStop clear that state. Only a hold that reaches the
  * stored duration gets OnCastStop, client-side particles at the aimed block and one point of wear.
- * The recoil flag is kept on this item object, not on the player or stack, so Start arms it and
- * Step or Stop consume it.
+ * The recoil flag is kept on this item object per player entity id, not on the stack, so Start
+ * arms it for that player and Step or Stop consume it.
  */
 using System;
 using System.Collections.Generic;
@@ -60,6 +60,8 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
     /// OnLoaded sets it to the none element.
     /// </summary>
     public string LeftHandSlotElement { get; set; }
+    // Entity ids of players whose recoil is armed for the current hold.
+    private readonly HashSet<long> recoilArmedPlayers = new();
     /// <summary>
     /// Static particle template shared by every instance of this class, so a change to its fields
     /// is seen by all wands. It starts as opaque light grey cubes with zero position and velocity
@@ -426,13 +428,13 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                         player.WatchedAttributes.MarkPathDirty(CastNaturallyCompletedTextOnly);
                     }
 
-                    // An active recoil effect arms the item's recoil flag. OnHeldInteractStep
+                    // An active recoil effect arms the recoil flag for this player. OnHeldInteractStep
                     // fires the recoil hit once the hold passes one second.
                     if (StatusEffects.IsEffectActive(player, ESpellNames.recoil.ToString()))
                     {
-                        if (TryToTriggerDebuffRecoil == false)
+                        if (!recoilArmedPlayers.Contains(player.EntityId))
                         {
-                            TryToTriggerDebuffRecoil = true;
+                            recoilArmedPlayers.Add(player.EntityId);
                         }
                     }
 
@@ -510,7 +512,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             // before the damage so that one arming gives one hit. The damage source sits a quarter
             // block ahead of and two blocks below the player, with knockback 1.5, and 0.25 damage
             // is dealt before the hold ends.
-            if (TryToTriggerDebuffRecoil == true && secondsUsed > 1f)
+            if (recoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1f)
             {
                 EntityPos aheadpos = player.Pos.AheadCopy(0.25f);
                 DamageSource recoilsource = new() {
@@ -519,7 +521,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                     SourcePos = aheadpos.XYZ.Add(0, -2, 0),
                     KnockbackStrength = 1.5f
                 };
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
                 player.ReceiveDamage(recoilsource, 0.25f);
                 StopChannelingRing(player);
                 return false;
@@ -580,7 +582,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                 // The picking range is reset to the game default on every ending path: here, in
                 // OnHeldInteractStop and in OnHeldAttackStart.
                 player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
                 // Start, step and stop pass false for the three flags, but cancel forwards the
                 // inherited IsInsideOfPrism values instead.
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(player)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
@@ -619,15 +621,16 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             // Releasing at 2.3 seconds completes it.
             if (spell.MoveWhileCasting == false && (checkCanPlayerMove))
             {
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
             }
             else if (secondsUsed < currentcastduration)
             {
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
                 return;
             }
             else
             {
+                recoilArmedPlayers.Remove(player.EntityId);
                 string spellSelectedName = GetSelectedSpellForCasting(player);
 
                 //Vars for affecting clients spell selection color/'element'
