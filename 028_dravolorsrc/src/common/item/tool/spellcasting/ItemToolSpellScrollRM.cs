@@ -4,10 +4,10 @@
  * item's fields and works out the scroll cast time. The tooltip re-reads those figures and shows
  * them, gated by the mages-only config switch. A right click runs OnHeldInteractStart, then
  * OnHeldInteractStep every tick, then OnHeldInteractStop or OnHeldInteractCancel; cast progress
- * lives in the player's watched attributes, while the recoil flag is held on the item. A finished
- * cast goes to the spell's OnCastStop and, on the server, wears the scroll down unless creative
- * mode or the Heart of Harmony armour piece exempts it, with maximum durability set per spell tier
- * from config.
+ * lives in the player's watched attributes, while the recoil flag is held on the item per player.
+ * A finished cast goes to the spell's OnCastStop and, on the server, wears the scroll down unless
+ * creative mode or the Heart of Harmony armour piece exempts it, with maximum durability set per
+ * spell tier from config.
  */
 namespace dravolor.src.common.item.tool.spellcasting;
 
@@ -55,6 +55,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
     /// </summary>
     public string SpellName { get; set; }
     public string LeftHandSlotElement { get; set; }
+    private readonly HashSet<long> recoilArmedPlayers = new HashSet<long>();
     /// <summary>
     /// Placeholder values that OnLoaded replaces from the spell dictionary; a scroll whose spell
     /// key is missing keeps these zeros and the none school.
@@ -714,14 +715,11 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
                     player.WatchedAttributes.MarkPathDirty(CastNaturallyCompletedTextOnly);
                 }
 
-                // An active recoil effect arms the recoil flag, which OnHeldInteractStep fires
-                // once more than a second has passed.
+                // An active recoil effect arms the recoil flag for this player, which
+                // OnHeldInteractStep fires once more than a second has passed.
                 if (StatusEffects.IsEffectActive(player, ESpellNames.recoil.ToString()))
                 {
-                    if (!TryToTriggerDebuffRecoil)
-                    {
-                        TryToTriggerDebuffRecoil = true;
-                    }
+                    recoilArmedPlayers.Add(player.EntityId);
                 }
 
                 StartChannelingRing(player);
@@ -810,10 +808,10 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // Recoil fires once, after more than one second of holding. The flag is cleared first,
             // then the player takes 0.25 injury damage with 1.5 knockback from a point a quarter
             // block ahead and two blocks down, and the cast ends.
-            if (TryToTriggerDebuffRecoil && secondsUsed > 1)
+            if (recoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1)
             {
                 EntityPos e_inFrontOf1M = player.Pos.AheadCopy(.25f);
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
                 player.ReceiveDamage(new DamageSource()
                 {
                     Source = EnumDamageSource.Block,
@@ -897,7 +895,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // not persist.
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-            TryToTriggerDebuffRecoil = false;
+            recoilArmedPlayers.Remove(player.EntityId);
 
             DravoLor.FullSpellDictionary[SpellName].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
         }
@@ -951,7 +949,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // same result as && here.
             if (!SPELL.MoveWhileCasting & cancelMovementTypeOthen)
             {
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
                 return;
             }
 
@@ -966,10 +964,11 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // with no spell effect and no wear.
             if (!PreventDamageUsageForSpell && secondsUsed < CALCULATED_CASTTIME)
             {
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(player.EntityId);
             }
             else
             {
+                recoilArmedPlayers.Remove(player.EntityId);
                 if (hasToolRenewalMode)
                 {
                     // The final argument is true only in creative mode; casting with the Heart of
