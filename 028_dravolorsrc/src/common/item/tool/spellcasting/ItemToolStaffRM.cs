@@ -5,8 +5,8 @@
  * It then writes the cast timer, duration and casting state to the player's watched attributes and
  * hands off to the selected spell object. Stop either lets the spell finish or, in creation mode,
  * inscribes a scroll on the workstation below, spending mana and granting experience. The prism
- * flags and the recoil flag are instance fields set at start and read by step, cancel and stop, so
- * those calls rely on coming in that order.
+ * flags are instance fields and the recoil flag is kept per player; both are set at start and read
+ * by step, cancel and stop, so those calls rely on coming in that order.
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
@@ -41,6 +41,9 @@ namespace dravolor.src.common.item.tool.spellcasting
         /// Hides the base class's NAME with this class's own identifier string.
         /// </summary>
         public static new string NAME { get; } = "ItemToolStaffRM";
+
+        // Entity ids of players whose current cast has recoil armed.
+        private readonly HashSet<long> recoilArmedPlayers = new HashSet<long>();
 
 
         public ItemToolStaffRM() : base()
@@ -171,7 +174,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 }
 
                 // Health Cost
-                if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("lifetap"))
+                if (spellSelector.Contains("lifetap"))
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-healthcost", Damage));
 
                 // Cast Time
@@ -183,43 +186,43 @@ namespace dravolor.src.common.item.tool.spellcasting
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-duration", SpellcastingModifiersRM.GetModifiedDuration(capi.World.Player.Entity, spellSelector)));
 
                 // Damage
-                if (Damage > 0 && !inSlot.Itemstack.Collectible.LastCodePart(0).Contains("lifetap"))
+                if (Damage > 0 && !spellSelector.Contains("lifetap"))
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-damage", SpellcastingModifiersRM.GetModifiedDamage(capi.World.Player.Entity, spellSelector)));
 
                 // Stats
                 if (Stats > 0)
                 {
-                    // Picks the stat line by testing the held item's last code part. The first
+                    // Picks the stat line by testing the selected spell name. The first
                     // substring match wins, so the order of these branches matters. Intellect and
                     // hydratefarmland multiply Stats by 100 and truncate, so 0.15 shows as 15.
                     // Befriendanimal, ignite, surfaceascent, growth, regeneration and barrier show
-                    // Stats truncated to an int. Any other code falls through to the generic
+                    // Stats truncated to an int. Any other name falls through to the generic
                     // modified-stats line.
-                    if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("intellect"))
+                    if (spellSelector.Contains("intellect"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-intellect", (int)(Stats * 100f)));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("befriendanimal"))
+                    else if (spellSelector.Contains("befriendanimal"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-befriendanimal", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("hydratefarmland"))
+                    else if (spellSelector.Contains("hydratefarmland"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-hydratefarmland", (int)(Stats * 100f)));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("fertilize"))
+                    else if (spellSelector.Contains("fertilize"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-fertilize", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, spellSelector, 1, "+", "%", "#")));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("nourishingaura"))
+                    else if (spellSelector.Contains("nourishingaura"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-nourishingaura", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, spellSelector, 100, "-", "%", "#")));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("flashheal"))
+                    else if (spellSelector.Contains("flashheal"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-flashheal", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, spellSelector, 1, "+", "", "#.#")));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("ignite"))
+                    else if (spellSelector.Contains("ignite"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-ignite", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("surfaceascent"))
+                    else if (spellSelector.Contains("surfaceascent"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-surfaceascent", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("growth"))
+                    else if (spellSelector.Contains("growth"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-growth", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("regeneration"))
+                    else if (spellSelector.Contains("regeneration"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-regeneration", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("barrier"))
+                    else if (spellSelector.Contains("barrier"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-barrier", (int)Stats));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("temperance"))
+                    else if (spellSelector.Contains("temperance"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-temperance", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, spellSelector, 1, "+", "", "#.#")));
-                    else if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("whisperingvoid"))
+                    else if (spellSelector.Contains("whisperingvoid"))
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats-whisperingvoid"));
                     else
                         dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-stats", SpellcastingModifiersRM.GetModifiedStats(capi.World.Player.Entity, spellSelector, 100, "+", "%", "#")));
@@ -233,9 +236,9 @@ namespace dravolor.src.common.item.tool.spellcasting
                 if (EffectsOtherClosePlayers)
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-effectsothercloseplayers", 2));
 
-                // Intellect staffs add a spacer and an extra note about nearby players under the
-                // spell block.
-                if (inSlot.Itemstack.Collectible.LastCodePart(0).Contains("intellect"))
+                // The intellect spells add a spacer and an extra note about nearby players under
+                // the spell block.
+                if (spellSelector.Contains("intellect"))
                 {
                     dsc.AppendLine(Lang.Get(" "));
                     dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-effectsothercloseplayers-intellect"));
@@ -534,9 +537,9 @@ namespace dravolor.src.common.item.tool.spellcasting
                     // button has been held for more than one second.
                     if (StatusEffects.IsEffectActive(eplr, ESpellNames.recoil.ToString()))
                     {
-                        if (!TryToTriggerDebuffRecoil)
+                        if (!recoilArmedPlayers.Contains(eplr.EntityId))
                         {
-                            TryToTriggerDebuffRecoil = true;
+                            recoilArmedPlayers.Add(eplr.EntityId);
                         }
                     }
 
@@ -649,10 +652,10 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // damage from a point 0.25 blocks ahead and two blocks lower, with 1.5 knockback,
                 // and ends the cast. The flag is cleared first, so recoil fires at most once per
                 // cast.
-                if (TryToTriggerDebuffRecoil && secondsUsed > 1.0f)
+                if (recoilArmedPlayers.Contains(eplr.EntityId) && secondsUsed > 1.0f)
                 {
                     EntityPos damagePos = eplr.Pos.AheadCopy(0.25);
-                    TryToTriggerDebuffRecoil = false;
+                    recoilArmedPlayers.Remove(eplr.EntityId);
                     eplr.ReceiveDamage(new DamageSource()
                     {
                         Source = EnumDamageSource.Block,
@@ -740,7 +743,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // Restores the default picking range and disarms recoil before the spell's own
                 // cancel logic runs.
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(eplr.EntityId);
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
             }
 
@@ -773,14 +776,14 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-                // The state is cleared before any early return, so every path below leaves the
-                // player out of casting mode.
+                // The state and the player's recoil flag are cleared before any early return, so
+                // every path below leaves the player out of casting mode and unarmed.
                 ClearCurrentCastState(eplr);
+                recoilArmedPlayers.Remove(eplr.EntityId);
                 // A cast ended by forbidden movement has no effect and, because it returns here,
                 // costs no mana or durability.
                 if (spellInstance.MoveWhileCasting == false && isMoving)
                 {
-                    TryToTriggerDebuffRecoil = false;
                     return;
                 }
 
@@ -788,7 +791,6 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // held against a 2-second duration does nothing.
                 if (secondsUsed < currentCastDuration)
                 {
-                    TryToTriggerDebuffRecoil = false;
                     return;
                 }
 
