@@ -15,6 +15,7 @@ using dravolor.src.system.enums.companions;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.spells;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using Vintagestory.API.Client;
@@ -56,6 +57,9 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
     private int SoulboundManaCostTier1 { get; set; }
     private int SoulboundManaCostTier2 { get; set; }
     private int SoulboundManaCostTier3 { get; set; }
+
+    // Entity ids of players whose recoil is armed for the current hold.
+    private readonly HashSet<long> recoilArmedPlayers = new();
 
     // Companion-staff text-only sync attributes.
     protected string CompanionStaffLockedSpellTextOnly { get; } = "companionstafflockedspell_rm";
@@ -681,12 +685,9 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 					//Check if the Player has the Recoil debuff
 					if (StatusEffects.IsEffectActive(byEntityPlayer1, ESpellNames.recoil.ToString()))
 					{
-						// Raising the flag here arms the recoil penalty that OnHeldInteractStep
-						// applies after one second of holding.
-						if (!TryToTriggerDebuffRecoil)
-						{
-							TryToTriggerDebuffRecoil = true;
-						}
+						// Raising the flag here arms, for this player, the recoil penalty that
+						// OnHeldInteractStep applies after one second of holding.
+						recoilArmedPlayers.Add(byEntityPlayer1.EntityId);
 					}
 					#endregion
                     
@@ -794,7 +795,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 				}
 
 				//if a recoil is triggered (meaning we tried casting while we had the recoil debuff status), the recoil damage gets applied and the cast stops
-				if (TryToTriggerDebuffRecoil)
+				if (recoilArmedPlayers.Contains(cp.EntityId))
 				{
 					//Only once more than 1 second has been used
 					if (secondsUsed > 1f)
@@ -804,7 +805,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 						
 						// Cleared before the damage so the penalty fires once per armed cast even
 						// if this callback runs again.
-						TryToTriggerDebuffRecoil = false;
+						recoilArmedPlayers.Remove(cp.EntityId);
 						// Deals 0.25 injury damage with knockback 1.5 from a point 0.25 blocks
 						// ahead of the caster and 2 blocks below, pushing the player back and
 						// upward, then ends the cast. Before secondsUsed passes 1 second the flag
@@ -850,7 +851,8 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 	/// <summary>
 	/// Decides whether the game may cancel the hold and cleans up when it does. Spells with
 	/// MoveWhileCasting refuse every cancel reason except releasing the mouse. A mouse release
-	/// clears the locked spell and allows the cancel; any other reason runs the full teardown:
+	/// allows the cancel, clearing the locked spell only when released before the cast duration;
+	/// any other reason runs the full teardown:
 	/// cancel packet from the client, ring stop, picking-range reset, recoil reset and the spell's
 	/// OnCastCancel.
 	/// </summary>
@@ -887,10 +889,14 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 
 				if (releasedIntentionally)
 				{
-					// A release clears the lock and returns true without the teardown below, so no
-					// cancel packet is sent and the spell's OnCastCancel is not called on this
-					// path.
-					ClearCompanionStaffLockedSpell(cp);
+					// An early release clears the lock here; a full-length release keeps it so
+					// OnHeldInteractStop resolves the same spell and clears it. Either way this
+					// returns true without the teardown below, so no cancel packet is sent and the
+					// spell's OnCastCancel is not called on this path.
+					if (secondsUsed < castDuration)
+					{
+						ClearCompanionStaffLockedSpell(cp);
+					}
 					return true;
 				}
 
@@ -910,7 +916,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 cp.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
                 //Always reset this regardless of whether or not a cast resolves or not
-                TryToTriggerDebuffRecoil = false;
+                recoilArmedPlayers.Remove(cp.EntityId);
 
                 // Forwards with the inherited prism flags, unlike start, step and stop, which pass
                 // false for all three.
@@ -931,10 +937,10 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 	}
 
 	/// <summary>
-	/// Final stage of a hold. Cleanup of the ring, picking range and cast-progress attributes
-	/// always runs first. The cast then resolves only if it was not broken by forbidden movement
-	/// and was held for at least the full duration; otherwise the recoil flag and locked spell are
-	/// cleared and the method returns. A resolved cast may spawn spell-specific particles, calls
+	/// Final stage of a hold. Cleanup of the ring, picking range, cast-progress attributes and
+	/// recoil flag always runs first. The cast then resolves only if it was not broken by forbidden
+	/// movement and was held for at least the full duration; otherwise the locked spell is cleared
+	/// and the method returns. A resolved cast may spawn spell-specific particles, calls
 	/// the spell's OnCastStop, clears the lock and, on the server outside Creative, damages the
 	/// staff.
 	/// </summary>
@@ -961,15 +967,14 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 // Reset player pick tile range to default after casting everything
                 cp.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                 
-                // Always clear shared cast-progress attributes on stop.
+                // Always clear shared cast-progress attributes and the caster's recoil on stop.
                 ClearCurrentCastState(cp);
+                recoilArmedPlayers.Remove(cp.EntityId);
 				
 				//Check and ensure we allow casting to stop as a result of moving, and we don't allow to move in our current spell
 				if (!SpellForCasting.MoveWhileCasting & isMoving)
 				{
-					// Both failure paths reset recoil and clear the lock, but skip OnCastStop and
-					// durability loss.
-					TryToTriggerDebuffRecoil = false;
+					// Both failure paths clear the lock, but skip OnCastStop and durability loss.
 					ClearCompanionStaffLockedSpell(cp);
 					return;
 				}
@@ -979,7 +984,6 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 				{
 					// Held time short of the duration, e.g. 1.5 s of a 2.0 s cast, discards the
 					// cast; holding 2.0 s or longer proceeds.
-					TryToTriggerDebuffRecoil = false;
 					ClearCompanionStaffLockedSpell(cp);
 					return;
 				}
@@ -2571,7 +2575,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 		/// <summary>
 		/// Removes the locked spell so the next interaction resolves its spell from context again.
 		/// Every refusal path in OnHeldInteractStart, both failure exits and the normal end of
-		/// OnHeldInteractStop, and the mouse-release path of OnHeldInteractCancel all call it.
+		/// OnHeldInteractStop, and the early mouse-release path of OnHeldInteractCancel all call it.
 		/// </summary>
 		private void ClearCompanionStaffLockedSpell(EntityPlayer byPlayer)
 		{
