@@ -1921,6 +1921,7 @@ namespace dravolor.src.common.particle
                     // The base sits at (+0.75, -0.75) and AddPos spans (-1.5, +1.5). Together they
                     // give an area from X + 0.75 down to X - 0.75 and from Z - 0.75 up to Z +
                     // 0.75, which is a 1.5-block square centred on the entity.
+                    particleSpellEffectWorldRustArea.UseOtherColor = false;
                     particleSpellEffectWorldRustArea.BasePos.Set(entitypos.X + 0.75f, entitypos.Y, entitypos.Z - 0.75f);
                     // Upward speed is the entity's vertical motion plus a random 0..1, so the
                     // particles rise faster while the entity climbs.
@@ -1928,6 +1929,7 @@ namespace dravolor.src.common.particle
                     particleSpellEffectWorldRustArea.AddPos.Set(-1.5f, 0, 1.5f);
                     particleSpellEffectWorldRustArea.QuantityMul = 0.25f;
 
+                    particleSpellEffectWorldRustBurst.UseOtherColor = false;
                     particleSpellEffectWorldRustBurst.BasePos.Set(entitypos.X, entitypos.Y, entitypos.Z);
                     // Horizontal motion is multiplied by 20, so the burst trails visibly behind a
                     // moving entity and has no sideways speed while it stands still.
@@ -1952,8 +1954,7 @@ namespace dravolor.src.common.particle
                     var entitypos = entityIn.Pos;
                     var rand = entityIn.Api.World.Rand;
                     // This branch turns UseOtherColor on for both shared rust emitters. The rust
-                    // branch never sets the flag, so it keeps whatever value was last written
-                    // here.
+                    // branch turns the flag off again before it spawns.
                     particleSpellEffectWorldRustArea.UseOtherColor = true;
                     particleSpellEffectWorldRustArea.BasePos.Set(entitypos.X + 0.75f, entitypos.Y, entitypos.Z - 0.75f);
                     particleSpellEffectWorldRustArea.AddVelocity.Set(0, (float)entitypos.Motion.Y + (float)rand.NextDouble(), 0);
