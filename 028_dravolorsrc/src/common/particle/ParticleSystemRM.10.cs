@@ -136,7 +136,7 @@ namespace dravolor.src.common.particle
             // one spell falls or rises at the same rate. Spells without a listed gravity float.
             AdvancedParticleProperties particleProperties = new()
             {
-                HsvaColor = this.GetProjectileParticleHsva(worldIn, spellNameIn, false),
+                HsvaColor = this.GetProjectileParticleHsva(worldIn, spellNameIn, true),
                 Quantity = NatFloat.createUniform(1, 0),
                 Velocity =
                     [
