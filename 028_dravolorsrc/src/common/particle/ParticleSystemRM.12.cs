@@ -131,8 +131,8 @@ namespace dravolor.src.common.particle
                     // are created each time this block runs and are not the world generator, so
                     // these offsets do not advance the world's random stream.
                     Random rand = new Random();
-                    Random rand2 = new Random();
-                    Random rand3 = new Random();
+                    Random rand2 = new Random(rand.Next());
+                    Random rand3 = new Random(rand.Next());
                     
                     // Every portal flag on the shared particleBotanicalMatrix2Area object is
                     // cleared before spawning, since the object keeps whatever flags earlier code
@@ -1806,8 +1806,8 @@ namespace dravolor.src.common.particle
             }
             
             // Rust world effect: a burst at the entity position and an area layer offset by +0.75
-            // on X and −0.75 on Z. This block never writes UseOtherColor, so both objects spawn
-            // with whatever value it last held, and the meditationinsight1 block sets it to true.
+            // on X and −0.75 on Z. This block sets UseOtherColor to false on both objects, and
+            // the meditationinsight1 block sets it to true.
             if(selectedspellIn.Equals(EParticleSpellEffects.rust.ToString()))
             {
                 
@@ -1816,6 +1816,8 @@ namespace dravolor.src.common.particle
                     var ripple4 = entityIn.Pos;
                     var ripple4b = entityIn.Api.World.Rand;
                     
+                    particleSpellEffectWorldRustArea.UseOtherColor = false;
+                    particleSpellEffectWorldRustBurst.UseOtherColor = false;
                     particleSpellEffectWorldRustArea.BasePos.Set(ripple4.X+0.75,ripple4.Y, ripple4.Z-0.75);
                     // Vertical velocity is the entity's own Motion.Y plus NextDouble in [0, 1).
                     // Example: Motion.Y −0.1 and a draw of 0.6 give 0.5.
@@ -1839,7 +1841,7 @@ namespace dravolor.src.common.particle
                 }
             }
             // Same layout and numbers as the rust block, but it first sets UseOtherColor to true
-            // on both shared objects, and nothing in this method sets it back to false.
+            // on both shared objects, and the rust block sets it back to false.
             if(selectedspellIn.Equals("meditationinsight1"))
             {
                 
