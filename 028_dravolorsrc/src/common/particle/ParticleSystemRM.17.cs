@@ -185,7 +185,7 @@ namespace dravolor.src.common.particle
                 // as most presets, so neighbouring particles differ visibly in tint.
                 particleIn.RedColor = 120 + worldIn.Rand.Next(55);
                 particleIn.GreenColor = 120 + worldIn.Rand.Next(55);
-                particleIn.BlueColor = 120 + worldIn.Rand.Next(155);
+                particleIn.BlueColor = 120 + worldIn.Rand.Next(135);
 
                 particleIn.AlphaColor = 220 + worldIn.Rand.Next(35);
 
@@ -196,7 +196,7 @@ namespace dravolor.src.common.particle
             {
                 particleIn.RedColor = 120 + worldIn.Rand.Next(55);
                 particleIn.GreenColor = 120 + worldIn.Rand.Next(55);
-                particleIn.BlueColor = 120 + worldIn.Rand.Next(155);
+                particleIn.BlueColor = 120 + worldIn.Rand.Next(135);
 
                 particleIn.AlphaColor = 110 + worldIn.Rand.Next(35);
 
@@ -207,7 +207,7 @@ namespace dravolor.src.common.particle
             {
                 particleIn.RedColor = 120 + worldIn.Rand.Next(55);
                 particleIn.GreenColor = 120 + worldIn.Rand.Next(55);
-                particleIn.BlueColor = 120 + worldIn.Rand.Next(155);
+                particleIn.BlueColor = 120 + worldIn.Rand.Next(135);
 
                 particleIn.AlphaColor = 20 + worldIn.Rand.Next(35);
 
