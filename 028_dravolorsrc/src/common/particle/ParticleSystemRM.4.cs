@@ -102,8 +102,6 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
 
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
-
                 // The random vector sets only direction and speed here, not the start point; if it
                 // has length 0.3, scaling by 4 gives a speed of 1.2, so (0, 0.3, 0) becomes an
                 // upward velocity of (0, 1.2, 0).
@@ -207,7 +205,6 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
 
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
                 // Here the random vector sets both the start offset and the velocity; multiplying
                 // by minRadius, which is 1, leaves the offset unchanged.
                 Vec3f vector3 = RandomPointOnSphere(worldIn.Rand, 0.5F);
@@ -314,7 +311,6 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
 
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
                 // radiusIn replaces the fixed 0.3 or 0.5 used above, so the caller controls how
                 // wide the motes spread, and minRadius of 1 again leaves the vector as it is.
                 Vec3f vector3 = RandomPointOnSphere(worldIn.Rand, radiusIn);
@@ -629,10 +625,10 @@ namespace dravolor.src.common.particle
                 // Velocity is zeroed on every call so that no velocity carries over on the shared
                 // ward object.
                 particleMagicWardArea.AddVelocity.Set(0.0F, 0.0F, 0.0F);
-                float factor = 1F;
+                float factor = 3F;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE == true)
                 {
-                    factor = 3F;
+                    factor = 1F;
                 }
                 particleMagicWardArea.QuantityMul = factor;
                 // Spawn hands the configured ward object to the manager the caller supplied, after
