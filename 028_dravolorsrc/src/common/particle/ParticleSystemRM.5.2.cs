@@ -32,11 +32,10 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            // Each call creates three new Random instances to jitter the spawn offset on each
-            // axis.
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            // The world's shared Random jitters the spawn offset on each axis.
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             // Non-final calls are dropped when the roll is 0.8 or below, so only about one in five
             // of them spawns. Final calls always spawn. The same gate appears in every spawn
@@ -126,9 +125,9 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -208,9 +207,9 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -289,9 +288,9 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -380,9 +379,9 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -508,9 +507,9 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            Random randomShiftX = new Random();
-            Random randomShiftY = new Random();
-            Random randomShiftZ = new Random();
+            Random randomShiftX = worldIn.Rand;
+            Random randomShiftY = worldIn.Rand;
+            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
