@@ -32,8 +32,8 @@ namespace dravolor.src.common.particle {
 
             // Create Three Randoms, one for X, Y, and Z axis, respectively
             Random rand1Block = new Random();
-            Random rand2Block = new Random();
-            Random rand3Block = new Random();
+            Random rand2Block = new Random(rand1Block.Next());
+            Random rand3Block = new Random(rand1Block.Next());
 
             // Spawn on the final call, otherwise by chance
             if(final || worldIn.Rand.NextDouble() > 0.8) {
@@ -114,8 +114,8 @@ namespace dravolor.src.common.particle {
 
                 // QuantityMul is written on every spawn, so a change to REDUCEDPARTICLES_MODE
                 // applies from the next call onward without rebuilding the shared object.
-                float mul = 1f;
-                if (DravoLor.config.REDUCEDPARTICLES_MODE) mul = 3f;
+                float mul = 3f;
+                if (DravoLor.config.REDUCEDPARTICLES_MODE) mul = 1f;
                 particleManastreamGeneratorArea.QuantityMul = mul;
 
                 // The same field object is passed on every call; this method never builds a new
