@@ -389,11 +389,6 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
 
-                // Whatever typeIn selected, the neutral-essence flag is forced on here. For "on"
-                // or another essence state this leaves two flags set together on the shared burst
-                // properties.
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
-
                 // The sphere point has radius 0.3. Scaling it by 4 on the next line gives an
                 // outward speed of about 1.2.
                 Vec3f vec3Random = RandomPointOnSphere(worldIn.Rand, 0.3f);
@@ -479,11 +474,6 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceDark = false;
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
-
-                // As in the retrieval burst, the neutral-essence flag is forced on after the
-                // status mapping. So the storage effect always carries it, alongside any flag set
-                // by typeIn.
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
 
                 // This is a point on a sphere of radius 0.5. rad = 1 leaves it unscaled, so the
                 // start points sit 0.5 from the centre, which is 0.9 above the block base.
@@ -576,19 +566,16 @@ namespace dravolor.src.common.particle
                     particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceAnything = true;
                 }
 
-                // The neutral-essence flag is forced on after the status mapping, as in the other
-                // vault effects. Only the flag chosen by typeIn can be set alongside it.
-                particleBotanicalMatrixBurst.IsPortalOnRequiresEssenceNeutral = true;
-
                 // The sphere radius comes straight from radiusIn. Zero puts every particle at the
                 // centre point.
                 Vec3f vec3Random = RandomPointOnSphere(worldIn.Rand, radiusIn);
 
                 float rad = 1f;
 
-                // AddVelocity is not set here, so the value left by the last burst user applies.
-                // That could be the outward, inward or random velocity of another method.
+                // AddVelocity is cleared here, so no velocity left by another burst user applies.
+                // The shell particles stay where they are placed on the sphere.
                 particleBotanicalMatrixBurst.BasePos.Set(posIn.X + 0.5f + (vec3Random.X * rad), posIn.Y + posYOffsetIn + (vec3Random.Y * rad), posIn.Z + 0.5f + (vec3Random.Z * rad));
+                particleBotanicalMatrixBurst.AddVelocity.Set(0f, 0f, 0f);
                 // Reduced mode lowers the count multiplier from 10.05 to 1.
                 rand = 10.05f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE == true) rand = 1f;
