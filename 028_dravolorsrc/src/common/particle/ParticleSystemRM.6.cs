@@ -604,10 +604,10 @@ namespace dravolor.src.common.particle
                 {
                     particleMagicBridgeArea.AddVelocity.Set(0f, -0.05f, 0f);
                 }
-                float num = 1f;
+                float num = 3f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 3f;
+                    num = 1f;
                 }
                 // Configuration is complete, so the multiplier and spawn call finish the same
                 // sequence used by every other method.
