@@ -186,9 +186,10 @@ namespace dravolor.src.common.particle
                 // radiusIn alone sets the distance from the centre, because radius below is 1.
                 Vec3f p = RandomPointOnSphere(worldIn.Rand, radiusIn);
                 float radius = 1.0f;
-                // AddVelocity is not set here. These particles reuse whatever velocity the last
-                // retrieval or storage call left on the shared burst object.
+                // AddVelocity is cleared here, so no velocity left by a retrieval or storage call
+                // applies and the particles stay where they are placed on the shell.
                 particleEssenceNexusBurst.BasePos.Set(posIn.X + 0.5f + p.X*radius,posIn.Y + posYOffsetIn + p.Y*radius,posIn.Z + 0.5f + p.Z*radius);
+                particleEssenceNexusBurst.AddVelocity.Set(0f, 0f, 0f);
                 // Reduced mode cuts this from about 10 to 1. The life length multiplier of 0.25 is
                 // longer than the 0.15 used by the other two nexus effects.
                 float quantity = 10.05f;
