@@ -321,7 +321,7 @@ namespace dravolor.src.common.blockentity
         }
         public override void OnBlockBroken(IPlayer byPlayer = null)
         {
-            base.OnBlockBroken(null);
+            base.OnBlockBroken(byPlayer);
 
         }
         public override void OnBlockUnloaded()

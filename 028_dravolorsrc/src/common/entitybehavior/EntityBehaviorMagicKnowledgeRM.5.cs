@@ -857,9 +857,9 @@ namespace dravolor.src.common.entitybehavior
             if (entity.World.Side == EnumAppSide.Server)
             {
 
-                // The watched current-mana value is set to 0, while CurrentMana was set to the
-                // full total above.
-                this.entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", 0);
+                // The watched current-mana value keeps the full total that CurrentMana was set to
+                // above.
+                this.entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", CurrentMana);
 
                 // The selected spell's name and stats are copied from the nospell entry into
                 // watched attributes. The MarkPathDirty calls that follow queue each path for

@@ -488,11 +488,12 @@ public class ItemToolAdminRM : Item
         // with sManacost 20, a low of 80 and a high of 120, Next(1600, 2400) might return 2037,
         // which gives 20. A low above the high makes Next throw.
         sFinalManacost = rngManacost.Next((int)((sManacost) * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_LOWRNG), (int)((sManacost) * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_HIGHRNG)) / 100;
-        // Cast time, duration and damage are floats, but they are cast to int before the roll, so
-        // fractional base values are truncated first. A base of 1.5 becomes 1 * LOWRNG.
-        sFinalCasttime = rngCasttime.Next((int)(sCasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(sCasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100;
-        sFinalDuration = rngDuration.Next((int)(sDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(sDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100;
-        sFinalDamage = rngDamage.Next((int)(sDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(sDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100;
+        // Cast time, duration and damage are floats: the scaled base is cast to int for the roll
+        // and divided by 100f, so fractions are kept. A base of 1.5 with 75 and 125 draws from
+        // 112 to 186, and a draw of 150 gives 1.5.
+        sFinalCasttime = rngCasttime.Next((int)(sCasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(sCasttime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100f;
+        sFinalDuration = rngDuration.Next((int)(sDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(sDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100f;
+        sFinalDamage = rngDamage.Next((int)(sDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(sDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100f;
         // Stats, effect and range are copied from the spell unchanged; only the four values above
         // are rolled.
         sFinalStats = sStats;

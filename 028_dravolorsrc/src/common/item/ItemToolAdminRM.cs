@@ -536,13 +536,14 @@ namespace dravolor.src.common.item
             Random _rand5 = worldIn.Rand;
 
             // Each rolled value is an integer drawn between base times the low config factor and
-            // base times the high factor (upper bound exclusive), then divided by 100 in integer
-            // arithmetic; for example base 20 with factors 80 and 120 draws from 1600 to 2399, and
-            // a draw of 2099 gives 20. The low bound must not exceed the high one, or Next throws.
+            // base times the high factor (upper bound exclusive), then divided by 100; for example
+            // base 20 with factors 80 and 120 draws from 1600 to 2399, and a draw of 2099 gives 20
+            // for the mana cost (integer arithmetic) and 20.99 for the float stats. The low bound
+            // must not exceed the high one, or Next throws.
             finalManaCost = _rand1.Next((int)(itemManaCost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_LOWRNG), (int)(itemManaCost * DravoLor.config.OCULUS_GRIMOIRE_CREATION_MANACOST_HIGHRNG)) / 100;
-            finalCastTime = _rand2.Next((int)(itemCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(itemCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100;
-            finalDuration = _rand3.Next((int)(itemDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(itemDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100;
-            finalDamage = _rand4.Next((int)(itemDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(itemDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100;
+            finalCastTime = _rand2.Next((int)(itemCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_LOWRNG), (int)(itemCastTime * DravoLor.config.OCULUS_GRIMOIRE_CREATION_CASTTIME_HIGHRNG)) / 100f;
+            finalDuration = _rand3.Next((int)(itemDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_LOWRNG), (int)(itemDuration * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DURATION_HIGHRNG)) / 100f;
+            finalDamage = _rand4.Next((int)(itemDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_LOWRNG), (int)(itemDamage * DravoLor.config.OCULUS_GRIMOIRE_CREATION_DAMAGE_HIGHRNG)) / 100f;
             // Stats, effect and range are copied unchanged from the spell definition without a
             // roll.
             finalStats = itemStats;

@@ -136,14 +136,14 @@ namespace dravolor.src.common.particle
                 particleIn.AlphaColor = 20 + entityIn.World.Rand.Next(35);
             }
 
-            // For the purple rainbow, blue uses a wider random span of 155 than red and green,
+            // For the purple rainbow, blue uses a wider random span of 135 than red and green,
             // which use 55. Because of that, blue varies the most from particle to particle and
             // tints the mix toward purple.
             if (colorIn.Equals(EParticleSpellColors.purplerainbow.ToString()))
             {
                 particleIn.RedColor = 120 + entityIn.World.Rand.Next(55);
                 particleIn.GreenColor = 120 + entityIn.World.Rand.Next(55);
-                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(155);
+                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(135);
                 particleIn.AlphaColor = 220 + entityIn.World.Rand.Next(35);
             }
 
@@ -151,7 +151,7 @@ namespace dravolor.src.common.particle
             {
                 particleIn.RedColor = 120 + entityIn.World.Rand.Next(55);
                 particleIn.GreenColor = 120 + entityIn.World.Rand.Next(55);
-                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(155);
+                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(135);
                 particleIn.AlphaColor = 110 + entityIn.World.Rand.Next(35);
             }
 
@@ -159,7 +159,7 @@ namespace dravolor.src.common.particle
             {
                 particleIn.RedColor = 120 + entityIn.World.Rand.Next(55);
                 particleIn.GreenColor = 120 + entityIn.World.Rand.Next(55);
-                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(155);
+                particleIn.BlueColor = 120 + entityIn.World.Rand.Next(135);
                 particleIn.AlphaColor = 20 + entityIn.World.Rand.Next(35);
             }
 

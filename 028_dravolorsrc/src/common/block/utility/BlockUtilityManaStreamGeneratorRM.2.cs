@@ -84,9 +84,9 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                     // flow upward. The down check runs afterwards, so a runestone below wins when
                     // both are present.
                     if (
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-moonstone") ||
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-bloodstone") ||
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)) is BlockRunestoneRM
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-moonstone") ||
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-bloodstone") ||
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)) is BlockRunestoneRM
                        )
                     {
                         UPORDOWN = true;
@@ -98,9 +98,9 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
 
                     BlockPos PositionTriDOWN = pos.AddCopy(0, -1, 0);
                     if (
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-moonstone") ||
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-bloodstone") ||
-                        this.api.World.BlockAccessor.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)) is BlockRunestoneRM
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-moonstone") ||
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-bloodstone") ||
+                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)) is BlockRunestoneRM
                        )
                     {
                         // A runestone below reverses the flow so that particles fall.

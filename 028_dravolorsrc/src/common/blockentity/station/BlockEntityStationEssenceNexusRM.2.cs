@@ -707,6 +707,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockRemoved()
         {
             base.OnBlockRemoved();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
             BlockAccess?.Dispose();
 
@@ -731,6 +732,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)

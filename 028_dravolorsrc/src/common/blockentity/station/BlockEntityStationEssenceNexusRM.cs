@@ -869,6 +869,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockRemoved()
         {
             base.OnBlockRemoved();
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
 
         public override void OnBlockBroken(IPlayer byPlayer = null)
@@ -879,7 +880,7 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
-
+            capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
         }
         /// <summary>
         /// Ignores every packet and does not call the base method.

@@ -205,9 +205,9 @@ public class BlockEntityStationGatewayCoreRM : BEMSEssenceConsumerRM
 				connectedSystemNumberDisplayInt++;
 			}
 
-			// The word for full is added only when exactly one station is connected. Two
-			// connections show just the number.
-			if (connectedSystemNumberDisplayInt == 1)
+			// The word for full is added only when both stations are connected. Zero or one
+			// connection shows just the number.
+			if (connectedSystemNumberDisplayInt == 2)
 			{
 				dsc.AppendLine(Lang.Get("dravolor:tooltip-block-essencegenerator-connectedmagicstations") + ' ' + connectedSystemNumberDisplayInt + ' ' + Lang.Get("dravolor:tooltip-block-essencegenerator-full"));
 			}

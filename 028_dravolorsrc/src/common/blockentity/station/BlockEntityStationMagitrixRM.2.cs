@@ -1192,7 +1192,7 @@ namespace dravolor.src.common.blockentity.station
             Vec3d position = new Vec3d(blockposIn.X + 0.5, blockposIn.Y, blockposIn.Z + 0.5);
 
             entity.Pos.SetPos(position);              
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
 
             entity.World = worldIn;
             (entity as EntityDummySpellEffectsRM).TimeToLive = timetoliveIn;
@@ -1408,7 +1408,7 @@ namespace dravolor.src.common.blockentity.station
             
             entity.Pos.SetPos(spawnPosition);
             entity.Pos.SetYaw((float)Api.World.Rand.NextDouble() * 2f * MathF.PI);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
 
             entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);
             // The origin attribute marks these creatures the same way as spawns from time

@@ -165,7 +165,7 @@ namespace dravolor.src.common.blockentity.utility
                     // Next(1, 101) returns 1 to 100, so a dead crop is restored with a two percent
                     // chance each time this runs.
                     int vint = Api.World.Rand.Next(1, 101);
-                    if (vint <= 2)
+                    if (vint <= 2 && bedc.Inventory[0].Itemstack != null)
                     {
                         // The dead crop is replaced by the block whose id matches the itemstack in
                         // its first inventory slot.

@@ -148,7 +148,7 @@ namespace dravolor.src.common.blockentity.utility
 			BlockAccess.WalkBlocks(firstNeighbourPos, secondNeighbourPos, (block, x, y, z) => {
 				// Rand.Next(1, 101) yields 1 to 100, so each dead crop visited has a 2 in 100
 				// chance per pass of being revived.
-				if (Api.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z, pos.dimension)) is BlockEntityDeadCrop entity && 2 >= Api.World.Rand.Next(1, 100 + 1))
+				if (Api.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z, pos.dimension)) is BlockEntityDeadCrop entity && 2 >= Api.World.Rand.Next(1, 100 + 1) && entity.Inventory[0].Itemstack != null)
 				{
 					// The dead crop is replaced by the block whose id matches the stack in its
 					// first inventory slot.

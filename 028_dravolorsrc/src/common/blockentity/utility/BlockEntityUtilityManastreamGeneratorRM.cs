@@ -173,9 +173,8 @@ namespace dravolor.src.common.blockentity.utility
     }
 
     /// <summary>
-    /// Fills downward through RunBlockAccessForBarrierBottom with a limit of 15 times the tier.
-    /// That loop stops one short of its limit, so tier 1 reaches at most 14 blocks below and tier 4
-    /// at most 59.
+    /// Fills downward through RunBlockAccessForBarrierBottom with a limit of 15 times the tier, so
+    /// tier 1 reaches at most 15 blocks below and tier 4 at most 60, matching the upward fill.
     /// </summary>
     public void RunBarrierBlockPlacementTop(int attachedrunestonetier, IWorldAccessor world, BlockPos pos)
     {
@@ -269,7 +268,7 @@ namespace dravolor.src.common.blockentity.utility
             });
         }
     /// <summary>
-    /// Reads blocks 1 to max-1 below pos through the world accessor and writes through BlockAccess,
+    /// Reads blocks 1 to max below pos through the world accessor and writes through BlockAccess,
     /// returning at the first non-air block. With max 30 and stone four blocks down, i = 1, 2 and 3
     /// are filled and i = 4 ends the loop, leaving three elevator blocks.
     /// </summary>
@@ -277,7 +276,7 @@ namespace dravolor.src.common.blockentity.utility
         {
             bool keepgoing = true;
 
-            for (int i = 1; i < max; i++)
+            for (int i = 1; i <= max; i++)
             {
                 if ((Api.World.BlockAccessor.GetBlock(pos.AddCopy(0, -i, 0)).Id == 0) & keepgoing)
                 {

@@ -38,8 +38,7 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
     private float minVertDist = 2.0f;
     private float minDist = 3.0f;
     /// <summary>
-    /// Search radius. The constructor overrides it, and ShouldExecute resets it to 15 while the
-    /// creature is in the aggressiveondamage state.
+    /// Search radius. The constructor overrides it from the task config.
     /// </summary>
     private float maxDist = 15f;
     /// <summary>
@@ -159,10 +158,10 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
             {
                 EntityPlayer ep = (EntityPlayer)targetEntity;
                 // In this emotion state the focus and magic checks are skipped entirely, and the
-                // search radius goes back to 15 regardless of config.
+                // configured search radius is kept.
                 if (this.IsInEmotionState("aggressiveondamage"))
                 {
-                    maxDist = 15f;
+                    range = maxDist;
                 }
                 else
                 {
@@ -225,8 +224,8 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
         accum = 0;
         didThrow = false;
 
-        // The 250/450 defaults apply only when the server attributes are null. If attributes exist
-        // without a pathfinder tree, the fields keep their previous values.
+        // The 250/450 defaults apply when the server attributes or their pathfinder tree are
+        // missing.
         if (entity?.Properties.Server?.Attributes != null)
         {
             ITreeAttribute pathfinderAttribute =
@@ -235,6 +234,11 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
             {
                 minTurnAnglePerSec = pathfinderAttribute.GetFloat("minTurnAnglePerSec", 250);
                 maxTurnAnglePerSec = pathfinderAttribute.GetFloat("maxTurnAnglePerSec", 450);
+            }
+            else
+            {
+                minTurnAnglePerSec = 250f;
+                maxTurnAnglePerSec = 450f;
             }
         }
         else

@@ -166,9 +166,13 @@ public class EntityPetRM : EntityAgent
 
     public override void OnInteract(EntityAgent byEntity, ItemSlot itemslot, Vec3d hitPosition, EnumInteractMode mode)
     {
-        // Only Interact mode counts, and sneaking interactions go to the else branch, which does
-        // nothing.
-        if (mode != EnumInteractMode.Interact) return;
+        // Only Interact mode is handled here; attacks go to the base handler. Sneaking
+        // interactions go to the else branch, which does nothing.
+        if (mode != EnumInteractMode.Interact)
+        {
+            base.OnInteract(byEntity, itemslot, hitPosition, mode);
+            return;
+        }
 
         if (byEntity is EntityPlayer entityPlayer)
         {

@@ -153,14 +153,14 @@ namespace dravolor.src.common.entity.projectile
             {
                 damagevalue = 4f;
 
-                if (ItemStackFullName.Contains("-ultimateweaponfire") == true) { weaponelement = EnumMagicElement.fire; }
-                if (ItemStackFullName.Contains("-ultimateweaponwater") == true) { weaponelement = EnumMagicElement.water; }
-                if (ItemStackFullName.Contains("-ultimateweaponwind") == true) { weaponelement = EnumMagicElement.wind; }
-                if (ItemStackFullName.Contains("-ultimateweaponearth") == true) { weaponelement = EnumMagicElement.earth; }
-                if (ItemStackFullName.Contains("-ultimateweaponlightning") == true) { weaponelement = EnumMagicElement.lightning; }
-                if (ItemStackFullName.Contains("-ultimateweaponfrost") == true) { weaponelement = EnumMagicElement.frost; }
-                if (ItemStackFullName.Contains("-ultimateweaponnature") == true) { weaponelement = EnumMagicElement.nature; }
-                if (ItemStackFullName.Contains("-ultimateweaponarcane") == true) { weaponelement = EnumMagicElement.arcane; }
+                if (ItemStackFullName.Contains("-elementalweaponfire") == true) { weaponelement = EnumMagicElement.fire; }
+                if (ItemStackFullName.Contains("-elementalweaponwater") == true) { weaponelement = EnumMagicElement.water; }
+                if (ItemStackFullName.Contains("-elementalweaponwind") == true) { weaponelement = EnumMagicElement.wind; }
+                if (ItemStackFullName.Contains("-elementalweaponearth") == true) { weaponelement = EnumMagicElement.earth; }
+                if (ItemStackFullName.Contains("-elementalweaponlightning") == true) { weaponelement = EnumMagicElement.lightning; }
+                if (ItemStackFullName.Contains("-elementalweaponfrost") == true) { weaponelement = EnumMagicElement.frost; }
+                if (ItemStackFullName.Contains("-elementalweaponnature") == true) { weaponelement = EnumMagicElement.nature; }
+                if (ItemStackFullName.Contains("-elementalweaponarcane") == true) { weaponelement = EnumMagicElement.arcane; }
             }
 
             // Checked after the elemental block, and "-elementalweapon" names that also contain

@@ -505,11 +505,12 @@ namespace dravolor.src.common.entity.projectile
 
                 // https://stackoverflow.com/questions/5837572/generate-a-random-point-within-a-circle-uniformly
                 // generate from center
-                int r = rIn + worldIn.Rand.Next(randomrIn);
+                int r = Math.Min(255, rIn + worldIn.Rand.Next(randomrIn));
                 // Random.Next(spread) yields 0 to spread−1, and a spread of 0 adds nothing. For
-                // example, cyclone red is 150 + 0..14, giving 150 to 164.
-                int g = gIn + worldIn.Rand.Next(randomgIn);
-                int b = bIn + worldIn.Rand.Next(randombIn);
+                // example, cyclone red is 150 + 0..14, giving 150 to 164. Red, green and blue are
+                // capped at 255, so inferno red 150 + 0..154 gives 150 to 255.
+                int g = Math.Min(255, gIn + worldIn.Rand.Next(randomgIn));
+                int b = Math.Min(255, bIn + worldIn.Rand.Next(randombIn));
                 int a = aIn + worldIn.Rand.Next(randomaIn);
 
                 // need hsv for vs

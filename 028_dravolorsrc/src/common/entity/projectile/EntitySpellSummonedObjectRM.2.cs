@@ -235,6 +235,7 @@ public class EntitySpellSummonedObjectRM : EntityAgent
                                                 float num3 = (float)Math.Pow((double)baseVel, 0.75);
                                                 advancedParticleProperties.Size = NatFloat.createUniform(0.35f * num3, 0.12f * num3);
                                                 advancedParticleProperties.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)baseVel, 0.15), 0.015f * num3);
+                                                this.Api.World.SpawnParticles(simpleParticleProperties, null);
                                                 this.Api.World.SpawnParticles(advancedParticleProperties, null);
 
                                                 this.Die();
@@ -290,6 +291,7 @@ public class EntitySpellSummonedObjectRM : EntityAgent
                                                 float num3 = (float)Math.Pow((double)baseVel, 0.75);
                                                 advancedParticleProperties.Size = NatFloat.createUniform(0.35f * num3, 0.12f * num3);
                                                 advancedParticleProperties.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)baseVel, 0.15), 0.015f * num3);
+                                                this.Api.World.SpawnParticles(simpleParticleProperties, null);
                                                 this.Api.World.SpawnParticles(advancedParticleProperties, null);
 
                                                 this.Die();

@@ -178,6 +178,7 @@ namespace dravolor.src.common.item.resource
                     // NotHandled keeps the press from becoming a held use.
                     if (e.Controls.Sneak == false)
                     {
+                        if (capi == null) { handHandling = EnumHandHandling.NotHandled; return; }
                         if (dlg?.IsOpened() != true)
                         {
                             // The dialog is given this slot's stack; the checks below read the
@@ -308,8 +309,10 @@ namespace dravolor.src.common.item.resource
                     {
                         // The new item code is "dravolor:attunementcore-basic-" plus the
                         // stored school, so a stored "x" gives "...-basic-x"; evocation is the
-                        // fallback when no string is read.
-                        Item item = e.World.GetItem(new AssetLocation("dravolor:attunementcore-basic-" + slot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm", ESpellSchool.evocation.ToString())));
+                        // fallback when no string or an empty one is read.
+                        string school = slot.Itemstack.Attributes.GetString("itementity-watchedattribute-transmogstone-changetype_rm", ESpellSchool.evocation.ToString());
+                        if (string.IsNullOrEmpty(school)) school = ESpellSchool.evocation.ToString();
+                        Item item = e.World.GetItem(new AssetLocation("dravolor:attunementcore-basic-" + school));
                         ItemStack createdItemStack = new ItemStack(item, 1);
 
                         

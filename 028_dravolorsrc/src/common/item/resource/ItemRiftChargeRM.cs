@@ -168,8 +168,9 @@ public class ItemRiftChargeRM : Item
     string nameFirst = slot.Itemstack.Collectible.FirstCodePart();
     string nameSecond = slot.Itemstack.Collectible.FirstCodePart(1);
 
-    // Spawns a rift of size 3 lasting about 60 in-game hours; this runs on whichever side calls
-    // it, while the chat message below is sent only from the server.
+    // Spawns a rift of size 3 lasting about 60 in-game hours; the server alone spawns and
+    // broadcasts it and sends the chat message below.
+    if (playerIn.World.Side != EnumAppSide.Server) return;
     this.SpawnRiftAtLocation(playerIn, 3f, 60);
     if (playerIn.World.Side == EnumAppSide.Server)
     {

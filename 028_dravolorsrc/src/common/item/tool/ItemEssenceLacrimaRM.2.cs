@@ -58,8 +58,8 @@ namespace dravolor.src.common.item.tool
       string tabletTypeCodePart1 = inSlot.Itemstack.Collectible.FirstCodePart(1);
 
       // The client player's watched attribute decides what shows. If the flag is missing or false,
-      // only the "beyond comprehension" line appears.
-      if (capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm")) {
+      // or on the server where capi is null, only the "beyond comprehension" line appears.
+      if (capi != null && capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm")) {
         if (capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false)) {
           dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + tabletTypeCodePart0 + "-" + tabletTypeCodePart1 + "-1"));
           dsc.AppendLine("");

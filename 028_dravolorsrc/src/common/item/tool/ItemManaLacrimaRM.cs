@@ -18,8 +18,8 @@ namespace dravolor.src.common.item.tool
         {
             base.OnLoaded(api);
 
-            // capi is null on the server, and GetHeldItemInfo reads capi.World.Player without a
-            // check, so the tooltip path assumes it runs on the client.
+            // capi is null on the server, where GetHeldItemInfo shows only the "beyond
+            // comprehension" line.
             capi = api as ICoreClientAPI;
             ParticlesRM = new ParticleSystemRM();
             ParticlesRM.InitEntityParticles();
@@ -34,7 +34,7 @@ namespace dravolor.src.common.item.tool
             string tier = inSlot.Itemstack.Collectible.FirstCodePart(1);
 
             // Check if xmagic is unlocked
-            if (capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm"))
+            if (capi != null && capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm"))
             {
                 // Check value of xmagic unlocked
                 bool isMagicUnlocked =
