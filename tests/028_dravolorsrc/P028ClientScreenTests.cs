@@ -141,6 +141,15 @@ namespace Tests.P028
             me.Controls.Sneak = true;
             keystone.OnHeldInteractStart(new DummySlot(new ItemStack(keystone)), me, null, null, true, ref handling);
             Opened<GuiDialogToolKeystoneRM>(host);
+
+            // The server runs the same uses too, where no window opens.
+            var server = host.Server.WorldImpl;
+            foreach (var item in new Item[] { server.AddItem(new ItemToolKeystoneRM { Code = keystone.Code }), server.AddItem(new ItemEssenceCoreRM { Code = core.Code }), sp.Entity.RightHandItemSlot.Itemstack.Item })
+            {
+                sp.Entity.Controls.Sneak = item is ItemToolKeystoneRM;
+                item.OnHeldInteractStart(new DummySlot(new ItemStack(item)), sp.Entity, null, null, true, ref handling);
+                Assert.Equal(EnumHandHandling.NotHandled, handling);
+            }
         }
 
         static BlockEntity Place(GameHost host, Block block, int x)

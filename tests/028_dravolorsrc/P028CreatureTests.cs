@@ -27,15 +27,26 @@ namespace Tests.P028
             P028StationTests.Station(host.Server, world, BlockStationDevouringVoidRM.NAME, "magicstationdevouringvoid-north", BlockEntityStationDevouringVoidRM.NAME, At);
             var type = world.GetEntityType(new AssetLocation("game:wolf-male")).Clone();
             type.Attributes = JsonObject.FromJson("{}");
-            var wolf = (EntityAgent)host.Server.ClassRegistry.CreateEntity(type);
-            wolf.SetSelectionBox(1, 1);
-            wolf.ServerPos.SetPos(At.X + 2.5, At.Y, At.Z + 0.5);
-            world.SpawnEntity(wolf);
+            EntityAgent Wolf(double x)
+            {
+                var w = (EntityAgent)host.Server.ClassRegistry.CreateEntity(type);
+                w.SetSelectionBox(1, 1);
+                w.ServerPos.SetPos(x, At.Y, At.Z + 0.5);
+                world.SpawnEntity(w);
+                return w;
+            }
+            // A wolf behind a wall, found first, is passed over for the one in sight.
+            world.BlockAccessor.SetBlock(world.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") }).BlockId, At.WestCopy());
+            Wolf(At.X - 1.5);
+            var wolf = Wolf(At.X + 2.5);
             host.Join("Mage");
 
             host.Tick(6000);
             var devouringVoid = (BlockEntityStationDevouringVoidRM)world.BlockAccessor.GetBlockEntity(At);
             Assert.Equal(wolf.EntityId, devouringVoid.DarkNexusSacrifice);
+            var saved = new TreeAttribute();
+            devouringVoid.ToTreeAttributes(saved);
+            Assert.Equal(wolf.EntityId, saved.GetLong("sacrifice"));
             Assert.True(devouringVoid.StoredEssenceCurrent > 0);
             Assert.True(wolf.GetBehavior<EntityBehaviorHealth>().Health < 12);
         }

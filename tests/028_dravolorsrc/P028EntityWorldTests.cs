@@ -171,6 +171,30 @@ namespace Tests.P028
             Assert.Equal(16, health.Health);
             Assert.Equal(0, drone.WatchedAttributes.GetFloat("entitybehavior-spell-healthbarrier_rm"));
         }
+
+        [Fact]
+        public void APlayersMeleeKillDropsOneMemoryCrystalAtMostAndADeathWithoutSourceDropsNone()
+        {
+            using var host = P028EntStart.Host();
+            var world = host.Server.WorldImpl;
+            world.AddItem(new Item { Code = new AssetLocation("dravolor:crystallizedmemories") });
+            var player = host.Join("Hunter").Entity;
+            int Crystals() => world.LoadedEntities.Values.OfType<EntityItem>().Count(e => e.Itemstack.Collectible.Code.Path == "crystallizedmemories");
+            // A double-headed drifter drops one for a player without magic at 40 in 99.
+            for (int i = 0; i < 30; i++)
+            {
+                var drifter = Creature(host);
+                drifter.Code = new AssetLocation("game:drifter-double-headed");
+                int before = Crystals();
+                drifter.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Player, Type = EnumDamageType.BluntAttack, SourceEntity = player, CauseEntity = player }, 100);
+                Assert.False(drifter.Alive);
+                Assert.InRange(Crystals() - before, 0, 1);
+            }
+            Assert.True(Crystals() > 0);
+            int all = Crystals();
+            Creature(host).Die();
+            Assert.Equal(all, Crystals());
+        }
     }
 
     public class P028MagicKnowledgeTests
@@ -205,6 +229,8 @@ namespace Tests.P028
             Assert.True(magic.IsMagicUnlocked);
             Assert.Equal(1, slot.StackSize);
             Assert.Equal(DravoLor.config.ENTITYBEHAVIOR_MAXMANA_STARTINGPLAYERMANA, magic.TotalMaxMana);
+            // The unlock fills the pool.
+            Assert.Equal(magic.TotalMaxMana, magic.CurrentMana);
         }
 
         [Fact]
@@ -502,6 +528,17 @@ namespace Tests.P028
             Assert.Equal(ECompanionMovementOrder.Stay, golem.MovementOrder);
             Assert.True(golem.ExecuteCommand(owner, ECompanionCommand.Follow));
             Assert.Equal(ECompanionMovementOrder.Follow, golem.MovementOrder);
+
+            // A newer body takes the link: the replaced one leaves without costing the Animus
+            // stability or the newer body's saved record.
+            var next = new EntityCompanionRockGolemWarriorRM { Code = golem.Code, Properties = golem.Properties };
+            next.AddBehavior(new EntityBehaviorHealth(next));
+            host.Server.WorldImpl.SpawnEntity(next);
+            next.InitializeCompanion(owner);
+            host.Tick(1100);
+            Assert.Equal(Vintagestory.API.Common.Entities.EnumEntityState.Despawned, golem.State);
+            Assert.Same(next, CompanionManagerRM.GetActiveCompanion(owner));
+            Assert.Equal(3, owner.Entity.WatchedAttributes.GetInt("savedcompanionsoulstabilitycurrent_rm"));
         }
     }
 

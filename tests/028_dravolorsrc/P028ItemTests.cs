@@ -86,6 +86,12 @@ namespace Tests.P028
             robe.OnHeldInteractStop(5.5f, slot, player.Entity, null, null);
             Assert.True(slot.Itemstack.Attributes.GetBool("item-attribute-soulbound_rm"));
             Assert.Equal(player.PlayerUID, slot.Itemstack.Attributes.GetString("item-attribute-soulbound-playerid_rm"));
+
+            // Gear bound to another player stays theirs after a full hold.
+            slot.Itemstack.Attributes.SetString("item-attribute-soulbound-playerid_rm", "another-player");
+            robe.OnHeldInteractStart(slot, player.Entity, null, null, true, ref handling);
+            robe.OnHeldInteractStop(5.5f, slot, player.Entity, null, null);
+            Assert.Equal("another-player", slot.Itemstack.Attributes.GetString("item-attribute-soulbound-playerid_rm"));
         }
 
         [Fact]

@@ -129,6 +129,20 @@ namespace Tests.P028
 
             Assert.Equal(85, caster.WatchedAttributes.GetInt(Mana));
             Assert.Equal(11, wolf.GetBehavior<EntityBehaviorHealth>().Health);
+
+            // A cast finished under the recoil debuff leaves no recoil armed once the debuff has ended.
+            var effects = new StatusEffectsRM();
+            effects.ApplyStatusEffect(caster, new System.Collections.Generic.Dictionary<string, float>(), "dravolor-recoil", 30f, ESpellNames.recoil.ToString());
+            host.Tick(1000);
+            caster.WatchedAttributes.SetInt(Mana, 100);
+            Cast(spell, caster);
+            effects.RemoveEffect(caster, ESpellNames.recoil.ToString());
+            host.Tick(1000);
+            caster.WatchedAttributes.SetInt(Mana, 100);
+            var slot = caster.RightHandItemSlot;
+            var handling = EnumHandHandling.NotHandled;
+            slot.Itemstack.Item.OnHeldInteractStart(slot, caster, null, null, true, ref handling);
+            Assert.True(slot.Itemstack.Item.OnHeldInteractStep(1.25f, slot, caster, null, null));
         }
 
         [Fact]

@@ -90,6 +90,14 @@ namespace Tests.P028
             Assert.Equal(FurnacePos.AsVec3i, Assert.Single(provider.ConnectedEssenceConsumerPositions));
             Assert.Equal("neutral", consumer.GetConnectedProviderEssenceType());
 
+            // A player without magic cannot cut the link with a resonator.
+            var novice = host.Join("Novice");
+            var noviceSlot = novice.InventoryManager.ActiveHotbarSlot;
+            noviceSlot.Itemstack = new ItemStack(resonator);
+            resonator.SetToolMode(noviceSlot, novice, null, 1);
+            Click(resonator, noviceSlot, novice, FurnacePos);
+            Assert.Equal(ObeliskPos.AsVec3i, consumer.ConnectedEssenceProviderPos);
+
             provider.StoredEssenceCurrent = 50;
             Assert.Equal(50, consumer.GetConnectedProviderAvailableEssence());
             Assert.True(consumer.TryConsumeEssenceFromConnectedProvider(30));
@@ -214,7 +222,16 @@ namespace Tests.P028
             furnace.Inventory[furnace.SlotInput].Itemstack = new ItemStack(granite, 2);
             host.Join("Mage");
 
-            host.Tick(17000);
+            // Reloaded mid-recipe as the host loads a chunk (saved tree first, then Initialize): progress stays.
+            host.Tick(8000);
+            var saved = new TreeAttribute();
+            furnace.ToTreeAttributes(saved);
+            world.BlockAccessor.RemoveBlockEntity(FurnacePos);
+            furnace = new BlockEntityStationArclightFurnaceRM { Block = world.BlockAccessor.GetBlock(FurnacePos) };
+            furnace.FromTreeAttributes(saved, world);
+            world.BlockAccessor.SpawnBlockEntity(furnace);
+            furnace.Initialize(host.Server);
+            host.Tick(9000);
 
             var output = furnace.Inventory[furnace.UsableOutputSlots[0]].Itemstack;
             Assert.NotNull(output);
@@ -222,6 +239,12 @@ namespace Tests.P028
             Assert.Equal(1, output.StackSize);
             Assert.Equal(1, furnace.Inventory[furnace.SlotInput].Itemstack.StackSize);
             Assert.Equal(97, provider.StoredEssenceCurrent);
+
+            // Crafting a furnace on the client earns the furnace's own achievement.
+            var achievements = world.AllOnlinePlayers[0].Entity.WatchedAttributes;
+            achievements.SetStringArray("entitybehavior-player-magicalachievements_rm", new[] { "achievementessenceandleylines" });
+            host.Client.WorldImpl.AddBlock(new BlockStationArclightFurnaceRM { Code = new AssetLocation("dravolor", "magicstationarclightfurnace-north") }).OnCreatedByCrafting(null, null, null);
+            Assert.Equal(new[] { "achievementessenceandleylines", "achievementcraftarclightfurnace" }, achievements.GetStringArray("entitybehavior-player-magicalachievements_rm"));
         }
             [Fact]
         public void ThaumicFoundrySynthesisesTheTabletsRecipeFromThePortalsIngredients()
@@ -308,6 +331,9 @@ namespace Tests.P028
             foreach (var (item, amount) in ingredients)
                 for (int i = 0; i < amount; i++) Drop(item);
             Assert.Equal("onrequiresessenceneutral", core.PowerStatus);
+            // With random attributes on, a fractional cast time keeps its fraction in the roll.
+            DravoLor.config.OCULUS_GRIMOIRE_CREATION_ENABLERANDOMATTRIBUTESFROMSYNTHESIS = true;
+            DravoLor.FullSpellDictionary[spell].CastTime = 1.5f;
             // The recipe is paid when the transmutation spell is cast at the linked pedestal.
             var transmutation = DravoLor.FullSpellDictionary["transmutation1"];
             transmutation.Range = 10;
@@ -316,6 +342,7 @@ namespace Tests.P028
 
             var made = world.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Alive).ToList();
             Assert.Same(grimoire, Assert.Single(made).Itemstack.Collectible);
+            Assert.InRange(made[0].Itemstack.Attributes.GetFloat("itemstack-attribute-grimoire-casttime_rm"), 1.12f, 1.87f);
             Assert.All(dropped, e => Assert.False(e.Alive));
             Assert.True(core.Inventory.Empty);
             Assert.Equal(5, provider.StoredEssenceCurrent);

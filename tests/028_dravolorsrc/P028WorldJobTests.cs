@@ -133,16 +133,19 @@ namespace Tests.P028
         }
 
         [Fact]
-        public void TalismanOfGraceHealsTheCreaturesAroundIt()
+        public void TalismanOfGraceHealsTheCreaturesAroundItAndAnUnstableOneRunsOut()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var player = host.Join("Mage");
             Put(host, BlockTalismanOfGraceRM.NAME, "talismanofgrace-permanent-north", player.Entity.ServerPos.AsBlockPos.EastCopy(), BlockEntityTalismanOfGraceRM.NAME);
+            Put(host, BlockTalismanOfGraceRM.NAME, "talismanofgrace-unstable2-north", At, BlockEntityTalismanOfGraceRM.NAME);
+            ((BlockEntityTalismanOfGraceRM)host.Server.WorldImpl.BlockAccessor.GetBlockEntity(At)).TimeLived = (int)DravoLor.config.BLOCK_TALISMANOFGRACE_DURATION;
             var health = player.Entity.GetBehavior<EntityBehaviorHealth>();
             health.Health = 5;
 
             host.Tick(3000);
             Assert.True(health.Health > 5.15f);
+            Assert.Equal(0, host.Server.WorldImpl.BlockAccessor.GetBlock(At).Id);
         }
 
         [Fact]
