@@ -155,14 +155,8 @@ namespace dravolor.src.common.item.resource
             SpawnRiftAtLocation(playerIn, 3, 60);
 
             // Chat messages can only be sent from the server.
-            if (playerIn.World.Side == EnumAppSide.Server)
-            {
-                if (playerIn.World.Side == EnumAppSide.Server && playerIn != null)
-                {
-                    IServerPlayer serverPlayer = playerIn.World.PlayerByUid(playerIn.PlayerUID) as IServerPlayer;
-                    serverPlayer.SendMessage(GlobalConstants.GeneralChatGroup, Lang.Get("dravolor:msg-" + cat + "-" + itm + "-riftspawned"), EnumChatType.Notification);
-                }                
-            }
+            IServerPlayer serverPlayer = playerIn.World.PlayerByUid(playerIn.PlayerUID) as IServerPlayer;
+            serverPlayer.SendMessage(GlobalConstants.GeneralChatGroup, Lang.Get("dravolor:msg-" + cat + "-" + itm + "-riftspawned"), EnumChatType.Notification);
         }
         public void SpawnRiftAtLocation(EntityPlayer playerIn, float sizeIn, double dieIn)
         {

@@ -172,16 +172,10 @@ public class ItemRiftChargeRM : Item
     // broadcasts it and sends the chat message below.
     if (playerIn.World.Side != EnumAppSide.Server) return;
     this.SpawnRiftAtLocation(playerIn, 3f, 60);
-    if (playerIn.World.Side == EnumAppSide.Server)
-    {
-      if (playerIn.World.Side == EnumAppSide.Server && playerIn is not null)
-      {
-        // Looks up the server player by UID to reach SendMessage; the key joins both code parts,
-        // so first part "x" and second part "rift" give msg-x-rift-riftspawned.
-        IServerPlayer serverplayerin = playerIn.World.PlayerByUid(playerIn.PlayerUID) as IServerPlayer;
-        serverplayerin.SendMessage(GlobalConstants.GeneralChatGroup, Lang.Get("dravolor:msg-" + nameFirst + "-" + nameSecond + "-riftspawned"), EnumChatType.Notification);
-      }
-    }
+    // Looks up the server player by UID to reach SendMessage; the key joins both code parts,
+    // so first part "x" and second part "rift" give msg-x-rift-riftspawned.
+    IServerPlayer serverplayerin = playerIn.World.PlayerByUid(playerIn.PlayerUID) as IServerPlayer;
+    serverplayerin.SendMessage(GlobalConstants.GeneralChatGroup, Lang.Get("dravolor:msg-" + nameFirst + "-" + nameSecond + "-riftspawned"), EnumChatType.Notification);
   }
 
   public void SpawnRiftAtLocation(EntityPlayer playerIn, float sizeIn, double dieIn)

@@ -32,7 +32,6 @@ namespace dravolor.src.common.item.tool
         private int SoulboundManaCostTier2 { get; set; }
         private int SoulboundManaCostTier3 { get; set; }
         public string LeftHandSlotElement { get; set; }
-        private bool TryToTriggerDebuffRecoil { get; set; }
         private float BaseCastTime { get; set; }
         private int RepairCost { get; set; }
         private Dictionary<long, float> castTimeByEntity = new Dictionary<long, float>();
@@ -74,10 +73,9 @@ namespace dravolor.src.common.item.tool
             // The amount of durability one repair craft restores, capped at the maximum.
             RepairCost = 50;
 
+            // Per-player cast time and recoil state are kept in maps keyed by entity id. This
+            // field only holds the default.
             BaseCastTime = 0;
-            // Per-player cast time and recoil state are kept in maps keyed by entity id. These
-            // fields only hold the defaults.
-            TryToTriggerDebuffRecoil = false;
 
             LeftHandSlotElement = EnumMagicElement.none.ToString();
 
@@ -380,10 +378,7 @@ namespace dravolor.src.common.item.tool
                         // fires once the cast has run past one second.
                         if (player.WatchedAttributes.GetInt(DebuffRecoilTimerTextOnly, 0) > 0)
                         {
-                            if (!recoilArmedByEntity.Contains(player.EntityId))
-                            {
-                                recoilArmedByEntity.Add(player.EntityId);
-                            }
+                            recoilArmedByEntity.Add(player.EntityId);
                         }
 
                         DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling, false, false, false, BaseCastTime, GetSelectedSpellForCasting(byEntity as EntityPlayer));

@@ -124,10 +124,6 @@ namespace dravolor.src.common.item.tool
 	    protected bool TriggerSpellScroll2 { get; set; }
 	    protected bool TriggerSpellScroll3 { get; set; }
 	    protected bool TriggerSpellScroll4 { get; set; }
-	    /// <summary>
-	    /// Starts false in OnLoaded.
-	    /// </summary>
-	    protected bool TryToTriggerDebuffRecoil { get; set; }
 
 	    //string
 	    protected string School { get; set; }
@@ -143,8 +139,11 @@ namespace dravolor.src.common.item.tool
 	    protected readonly StatusEffectsRM StatusEffects = new StatusEffectsRM();
 
 	    //enum
-	    protected string ActiveChannelingRendererCode = EnumCustomMagicRenderers.none.ToString();
 	    private readonly Dictionary<long, string> ActiveChannelingRendererCodes = new Dictionary<long, string>();
+	    /// <summary>
+	    /// Entity ids of players whose current cast has recoil armed, kept per player.
+	    /// </summary>
+	    protected readonly HashSet<long> RecoilArmedPlayers = new HashSet<long>();
 
         /// <summary>
         /// Runs once when the item type loads, on both sides. capi is filled only when the api is
@@ -167,8 +166,6 @@ namespace dravolor.src.common.item.tool
             TriggerSpellScroll2 = true;
             TriggerSpellScroll3 = true;
             TriggerSpellScroll4 = true;
-
-            TryToTriggerDebuffRecoil = false;
 
             RepairCost = 50;
 
@@ -826,8 +823,8 @@ namespace dravolor.src.common.item.tool
             }
 
             // Stored per player so that StopChannelingRing can turn off this exact renderer.
-            ActiveChannelingRendererCode = attackingCustomMagicRenderer.ToString();
-            ActiveChannelingRendererCodes[playerIn.EntityId] = ActiveChannelingRendererCode;
+            string activeChannelingRendererCode = attackingCustomMagicRenderer.ToString();
+            ActiveChannelingRendererCodes[playerIn.EntityId] = activeChannelingRendererCode;
 
             // The ring is given 3600 seconds, one hour; ending it earlier is left to
             // StopChannelingRing.
@@ -842,7 +839,7 @@ namespace dravolor.src.common.item.tool
                     playerIn.EntityId,
                     true,
                     channelingDurationSeconds,
-                    ActiveChannelingRendererCode,
+                    activeChannelingRendererCode,
                     GetSelectedSpellForCasting(playerIn)
                 );
             }
@@ -902,7 +899,6 @@ namespace dravolor.src.common.item.tool
             }
 
             // Reset only after both stop calls, so they still receive the active code.
-            ActiveChannelingRendererCode = EnumCustomMagicRenderers.none.ToString();
             ActiveChannelingRendererCodes.Remove(playerIn.EntityId);
         }
 

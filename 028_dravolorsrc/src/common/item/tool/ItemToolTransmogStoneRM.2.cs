@@ -162,8 +162,7 @@ public class ItemToolTransmogStoneRM : Item
             // A staff stone matches spell casting tools, and a mage armour stone matches head,
             // body or leg armour. Only then does sneaking start the hold, through PreventDefault.
             if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("toolspellcasting") || 
-                Code.Path.Contains("-magearmor") && (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") || 
-                    player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs")))
+                Code.Path.Contains("-magearmor") && IsMageArmorPiece(player.LeftHandItemSlot.Itemstack))
             {
                 if (player.Controls.Sneak)
                 {
@@ -242,7 +241,7 @@ public class ItemToolTransmogStoneRM : Item
             {
                 if (Code.Path.Contains("-staff") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item && player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM ||
                     Code.Path.Contains("-magearmor") && player.LeftHandItemSlot.Itemstack?.Class == EnumItemClass.Item &&
-                    (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs"))) { }
+                    IsMageArmorPiece(player.LeftHandItemSlot.Itemstack)) { }
                 else
                 {
                     SendServerToPlayerMessage(player, $"msg-world-{Code.Path}-holditeminoffhand");
@@ -339,5 +338,12 @@ public class ItemToolTransmogStoneRM : Item
         {
             _serverPlayer.SendMessage(GlobalConstants.GeneralChatGroup, Lang.Get($"dravolor:{messageIn}"), EnumChatType.Notification);
         }
+    }
+    /// <summary>
+    /// True when the stack's code path names a head, body or leg armour piece.
+    /// </summary>
+    private static bool IsMageArmorPiece(ItemStack stack)
+    {
+        return stack.Collectible.Code.Path.Contains("armorhead") || stack.Collectible.Code.Path.Contains("armorbody") || stack.Collectible.Code.Path.Contains("armorlegs");
     }
 }

@@ -202,9 +202,7 @@ namespace dravolor.src.common.item.tool
                     // hold-item message.
                     if (!((Code.Path.Contains("-staff") && (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("toolspellcasting") ||
                     player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("toolstaff"))) ||
-                    (Code.Path.Contains("-magearmor") && (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") ||
-                    player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") ||
-                    player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs")))))
+                    (Code.Path.Contains("-magearmor") && IsMageArmorPiece(player.LeftHandItemSlot.Itemstack))))
                     {
                         RMHelpers.SendPacketPlayerMessage(player.World, $"msg-world-{Code.Path}-holditeminoffhand");
                         handHandling = EnumHandHandling.NotHandled;
@@ -320,7 +318,7 @@ namespace dravolor.src.common.item.tool
                          (player.LeftHandItemSlot.Itemstack.Item is ItemToolSpellcastingRM)) ||
                          (Code.Path.Contains("-magearmor") &&
                           player.LeftHandItemSlot.Itemstack.Class == EnumItemClass.Item &&
-                          (player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorhead") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorbody") || player.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Contains("armorlegs"))))) { }
+                          IsMageArmorPiece(player.LeftHandItemSlot.Itemstack)))) { }
                     else
                     {
                         RMUtilities.ServerToPlayerSendMessage(player, $"msg-world-{Code.Path}-holditeminoffhand");
@@ -400,6 +398,14 @@ namespace dravolor.src.common.item.tool
                 }
                 else { }
             }
+        }
+
+        /// <summary>
+        /// True when the stack's code path names a head, body or leg armour piece.
+        /// </summary>
+        private static bool IsMageArmorPiece(ItemStack stack)
+        {
+            return stack.Collectible.Code.Path.Contains("armorhead") || stack.Collectible.Code.Path.Contains("armorbody") || stack.Collectible.Code.Path.Contains("armorlegs");
         }
     }
 }

@@ -60,8 +60,6 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
     /// OnLoaded sets it to the none element.
     /// </summary>
     public string LeftHandSlotElement { get; set; }
-    // Entity ids of players whose recoil is armed for the current hold.
-    private readonly HashSet<long> recoilArmedPlayers = new();
     /// <summary>
     /// Static particle template shared by every instance of this class, so a change to its fields
     /// is seen by all wands. It starts as opaque light grey cubes with zero position and velocity
@@ -89,8 +87,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
 
     /// <summary>
     /// Runs when the item is loaded on a side. base.OnLoaded is called first, so the inherited
-    /// setup exists before this class assigns its costs, repair amount, recoil flag and modifier
-    /// helper.
+    /// setup exists before this class assigns its costs, repair amount and modifier helper.
     /// </summary>
     public override void OnLoaded(ICoreAPI api)
     {
@@ -106,9 +103,6 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
         // Durability restored by one repair craft. OnCreatedByCrafting adds this amount and caps
         // the sum at the maximum durability.
         RepairCost = 50;
-        // Starts with the recoil flag cleared. OnHeldInteractStart arms it, and OnHeldInteractStep
-        // or the cancel and stop paths clear it again.
-        TryToTriggerDebuffRecoil = false;
         LeftHandSlotElement = EnumMagicElement.none.ToString();
 
         ParticleSystem.InitEntityParticles();
@@ -432,10 +426,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                     // fires the recoil hit once the hold passes one second.
                     if (StatusEffects.IsEffectActive(player, ESpellNames.recoil.ToString()))
                     {
-                        if (!recoilArmedPlayers.Contains(player.EntityId))
-                        {
-                            recoilArmedPlayers.Add(player.EntityId);
-                        }
+                        RecoilArmedPlayers.Add(player.EntityId);
                     }
 
                     StartChannelingRing(player);
@@ -512,7 +503,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             // before the damage so that one arming gives one hit. The damage source sits a quarter
             // block ahead of and two blocks below the player, with knockback 1.5, and 0.25 damage
             // is dealt before the hold ends.
-            if (recoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1f)
+            if (RecoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1f)
             {
                 EntityPos aheadpos = player.Pos.AheadCopy(0.25f);
                 DamageSource recoilsource = new() {
@@ -521,7 +512,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                     SourcePos = aheadpos.XYZ.Add(0, -2, 0),
                     KnockbackStrength = 1.5f
                 };
-                recoilArmedPlayers.Remove(player.EntityId);
+                RecoilArmedPlayers.Remove(player.EntityId);
                 player.ReceiveDamage(recoilsource, 0.25f);
                 StopChannelingRing(player);
                 return false;
@@ -582,7 +573,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                 // The picking range is reset to the game default on every ending path: here, in
                 // OnHeldInteractStop and in OnHeldAttackStart.
                 player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                recoilArmedPlayers.Remove(player.EntityId);
+                RecoilArmedPlayers.Remove(player.EntityId);
                 // Start, step and stop pass false for the three flags, but cancel forwards the
                 // inherited IsInsideOfPrism values instead.
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(player)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
@@ -592,10 +583,10 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
         return true;
     }
     /// <summary>
-    /// Ends a hold. Cleanup always runs first: ring, picking range and cast state. Then one of
-    /// three outcomes follows. A caster moving with a spell that forbids it only has the recoil
-    /// flag cleared. A release before the duration does the same and returns. Otherwise the spell
-    /// completes, with particles, OnCastStop and item wear.
+    /// Ends a hold. Cleanup always runs first: ring, picking range, cast state and recoil flag.
+    /// A caster moving with a spell that forbids it, or a release before the duration, then
+    /// returns with no cast. Otherwise the spell completes, with particles, OnCastStop and item
+    /// wear.
     /// </summary>
     public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
     {
@@ -615,22 +606,17 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             // The cast state is cleared before the outcome is chosen; the duration needed below
             // was read into a local first.
             ClearCurrentCastState(player);
+            RecoilArmedPlayers.Remove(player.EntityId);
 
             // For a 2.0 second duration: moving at release gives no cast for a spell that forbids
             // movement, and standing still while releasing at 1.4 seconds also gives no cast.
             // Releasing at 2.3 seconds completes it.
-            if (spell.MoveWhileCasting == false && (checkCanPlayerMove))
+            if ((spell.MoveWhileCasting == false && (checkCanPlayerMove)) || secondsUsed < currentcastduration)
             {
-                recoilArmedPlayers.Remove(player.EntityId);
-            }
-            else if (secondsUsed < currentcastduration)
-            {
-                recoilArmedPlayers.Remove(player.EntityId);
                 return;
             }
             else
             {
-                recoilArmedPlayers.Remove(player.EntityId);
                 string spellSelectedName = GetSelectedSpellForCasting(player);
 
                 //Vars for affecting clients spell selection color/'element'

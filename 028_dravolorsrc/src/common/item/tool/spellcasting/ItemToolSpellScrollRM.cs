@@ -55,7 +55,6 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
     /// </summary>
     public string SpellName { get; set; }
     public string LeftHandSlotElement { get; set; }
-    private readonly HashSet<long> recoilArmedPlayers = new HashSet<long>();
     /// <summary>
     /// Placeholder values that OnLoaded replaces from the spell dictionary; a scroll whose spell
     /// key is missing keeps these zeros and the none school.
@@ -719,7 +718,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
                 // OnHeldInteractStep fires once more than a second has passed.
                 if (StatusEffects.IsEffectActive(player, ESpellNames.recoil.ToString()))
                 {
-                    recoilArmedPlayers.Add(player.EntityId);
+                    RecoilArmedPlayers.Add(player.EntityId);
                 }
 
                 StartChannelingRing(player);
@@ -808,10 +807,10 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // Recoil fires once, after more than one second of holding. The flag is cleared first,
             // then the player takes 0.25 injury damage with 1.5 knockback from a point a quarter
             // block ahead and two blocks down, and the cast ends.
-            if (recoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1)
+            if (RecoilArmedPlayers.Contains(player.EntityId) && secondsUsed > 1)
             {
                 EntityPos e_inFrontOf1M = player.Pos.AheadCopy(.25f);
-                recoilArmedPlayers.Remove(player.EntityId);
+                RecoilArmedPlayers.Remove(player.EntityId);
                 player.ReceiveDamage(new DamageSource()
                 {
                     Source = EnumDamageSource.Block,
@@ -895,7 +894,7 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // not persist.
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-            recoilArmedPlayers.Remove(player.EntityId);
+            RecoilArmedPlayers.Remove(player.EntityId);
 
             DravoLor.FullSpellDictionary[SpellName].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
         }
@@ -903,8 +902,9 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
     }
 
     /// <summary>
-    /// Runs when the hold ends normally. The ring, picking range and watched cast state are always
-    /// cleaned up before any outcome is chosen, so every later exit leaves the player not casting.
+    /// Runs when the hold ends normally. The ring, picking range, watched cast state and recoil flag
+    /// are always cleaned up before any outcome is chosen, so every later exit leaves the player
+    /// not casting.
     /// </summary>
     public override void OnHeldInteractStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel)
     {
@@ -943,13 +943,13 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
             ClearCurrentCastState(player);
+            RecoilArmedPlayers.Remove(player.EntityId);
 
             // Movement input at release, for a spell that cannot move while casting, discards the
             // cast with no effect and no wear. The single & evaluates both sides and gives the
             // same result as && here.
             if (!SPELL.MoveWhileCasting & cancelMovementTypeOthen)
             {
-                recoilArmedPlayers.Remove(player.EntityId);
                 return;
             }
 
@@ -964,11 +964,10 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // with no spell effect and no wear.
             if (!PreventDamageUsageForSpell && secondsUsed < CALCULATED_CASTTIME)
             {
-                recoilArmedPlayers.Remove(player.EntityId);
+                return;
             }
             else
             {
-                recoilArmedPlayers.Remove(player.EntityId);
                 if (hasToolRenewalMode)
                 {
                     // The final argument is true only in creative mode; casting with the Heart of

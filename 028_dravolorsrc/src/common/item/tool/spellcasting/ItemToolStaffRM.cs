@@ -42,9 +42,6 @@ namespace dravolor.src.common.item.tool.spellcasting
         /// </summary>
         public static new string NAME { get; } = "ItemToolStaffRM";
 
-        // Entity ids of players whose current cast has recoil armed.
-        private readonly HashSet<long> recoilArmedPlayers = new HashSet<long>();
-
 
         public ItemToolStaffRM() : base()
         {
@@ -53,7 +50,7 @@ namespace dravolor.src.common.item.tool.spellcasting
 
         /// <summary>
         /// Sets per-staff defaults after the base has loaded. Nothing else in this class changes
-        /// these values except the recoil and scroll flags, which are reset at each cast start.
+        /// these values except the scroll flags, which are reset at each cast start.
         /// </summary>
         public override void OnLoaded(ICoreAPI api)
         {
@@ -75,9 +72,6 @@ namespace dravolor.src.common.item.tool.spellcasting
             this.TriggerSpellScroll2 = true;
             this.TriggerSpellScroll3 = true;
             this.TriggerSpellScroll4 = true;
-
-            // Recoil is unarmed until a cast starts while the recoil effect is active.
-            this.TryToTriggerDebuffRecoil = false;
 
             // Durability points restored by one repair craft in OnCreatedByCrafting. For example,
             // 100 of 200 becomes 150.
@@ -537,10 +531,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                     // button has been held for more than one second.
                     if (StatusEffects.IsEffectActive(eplr, ESpellNames.recoil.ToString()))
                     {
-                        if (!recoilArmedPlayers.Contains(eplr.EntityId))
-                        {
-                            recoilArmedPlayers.Add(eplr.EntityId);
-                        }
+                        RecoilArmedPlayers.Add(eplr.EntityId);
                     }
 
                     // Starts the channeling visual, which every interrupt, cancel and stop path
@@ -652,10 +643,10 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // damage from a point 0.25 blocks ahead and two blocks lower, with 1.5 knockback,
                 // and ends the cast. The flag is cleared first, so recoil fires at most once per
                 // cast.
-                if (recoilArmedPlayers.Contains(eplr.EntityId) && secondsUsed > 1.0f)
+                if (RecoilArmedPlayers.Contains(eplr.EntityId) && secondsUsed > 1.0f)
                 {
                     EntityPos damagePos = eplr.Pos.AheadCopy(0.25);
-                    recoilArmedPlayers.Remove(eplr.EntityId);
+                    RecoilArmedPlayers.Remove(eplr.EntityId);
                     eplr.ReceiveDamage(new DamageSource()
                     {
                         Source = EnumDamageSource.Block,
@@ -743,7 +734,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // Restores the default picking range and disarms recoil before the spell's own
                 // cancel logic runs.
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                recoilArmedPlayers.Remove(eplr.EntityId);
+                RecoilArmedPlayers.Remove(eplr.EntityId);
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
             }
 
@@ -779,7 +770,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 // The state and the player's recoil flag are cleared before any early return, so
                 // every path below leaves the player out of casting mode and unarmed.
                 ClearCurrentCastState(eplr);
-                recoilArmedPlayers.Remove(eplr.EntityId);
+                RecoilArmedPlayers.Remove(eplr.EntityId);
                 // A cast ended by forbidden movement has no effect and, because it returns here,
                 // costs no mana or durability.
                 if (spellInstance.MoveWhileCasting == false && isMoving)

@@ -58,9 +58,6 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
     private int SoulboundManaCostTier2 { get; set; }
     private int SoulboundManaCostTier3 { get; set; }
 
-    // Entity ids of players whose recoil is armed for the current hold.
-    private readonly HashSet<long> recoilArmedPlayers = new();
-
     // Companion-staff text-only sync attributes.
     protected string CompanionStaffLockedSpellTextOnly { get; } = "companionstafflockedspell_rm";
     /// <summary>
@@ -110,9 +107,6 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 		// Amount of durability that OnCreatedByCrafting adds back when a repair recipe outputs
 		// this staff.
 		this.RepairCost = 50;
-		// Recoil flag starts cleared; OnHeldInteractStart raises it when the caster has the recoil
-		// effect, and the step, cancel and stop paths lower it again.
-		this.TryToTriggerDebuffRecoil = false;
 		this.LeftHandSlotElement = EnumMagicElement.none.ToString();
 
 		// Sets up entity particle data through ParticleSystem before any cast can spawn effects.
@@ -687,7 +681,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 					{
 						// Raising the flag here arms, for this player, the recoil penalty that
 						// OnHeldInteractStep applies after one second of holding.
-						recoilArmedPlayers.Add(byEntityPlayer1.EntityId);
+						RecoilArmedPlayers.Add(byEntityPlayer1.EntityId);
 					}
 					#endregion
                     
@@ -795,7 +789,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 				}
 
 				//if a recoil is triggered (meaning we tried casting while we had the recoil debuff status), the recoil damage gets applied and the cast stops
-				if (recoilArmedPlayers.Contains(cp.EntityId))
+				if (RecoilArmedPlayers.Contains(cp.EntityId))
 				{
 					//Only once more than 1 second has been used
 					if (secondsUsed > 1f)
@@ -805,7 +799,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
 						
 						// Cleared before the damage so the penalty fires once per armed cast even
 						// if this callback runs again.
-						recoilArmedPlayers.Remove(cp.EntityId);
+						RecoilArmedPlayers.Remove(cp.EntityId);
 						// Deals 0.25 injury damage with knockback 1.5 from a point 0.25 blocks
 						// ahead of the caster and 2 blocks below, pushing the player back and
 						// upward, then ends the cast. Before secondsUsed passes 1 second the flag
@@ -916,7 +910,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 cp.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
                 //Always reset this regardless of whether or not a cast resolves or not
-                recoilArmedPlayers.Remove(cp.EntityId);
+                RecoilArmedPlayers.Remove(cp.EntityId);
 
                 // Forwards with the inherited prism flags, unlike start, step and stop, which pass
                 // false for all three.
@@ -969,7 +963,7 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 
                 // Always clear shared cast-progress attributes and the caster's recoil on stop.
                 ClearCurrentCastState(cp);
-                recoilArmedPlayers.Remove(cp.EntityId);
+                RecoilArmedPlayers.Remove(cp.EntityId);
 				
 				//Check and ensure we allow casting to stop as a result of moving, and we don't allow to move in our current spell
 				if (!SpellForCasting.MoveWhileCasting & isMoving)
