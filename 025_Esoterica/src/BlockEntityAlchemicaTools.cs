@@ -135,9 +135,7 @@ namespace Esoterica
             }
 
             // Check if output slot can accept it
-            if (output != null &&
-                (!new AssetLocation("esoterica", $"subsaesoterica-{resultType}").Equals(output.Collectible.Code) ||
-                 output.StackSize >= Math.Min(outputSlot.MaxSlotStackSize, output.Collectible.MaxStackSize)))
+            if (output != null && outputSlot.GetRemainingSlotSpace(output) == 0)
             {
                 return false;
             }

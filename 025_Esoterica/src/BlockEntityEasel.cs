@@ -111,7 +111,7 @@ public class BlockEntityEasel : BlockEntityOpenableContainer
         if (output != null)
         {
             // Output slot is full - don't paint!
-            if (output.StackSize >= Math.Min(output.Collectible.MaxStackSize, inventory[SLOT_OUTPUT].MaxSlotStackSize))
+            if (inventory[SLOT_OUTPUT].GetRemainingSlotSpace(output) == 0)
             {
                 return false;
             }

@@ -155,6 +155,7 @@ namespace Esoterica
                 // The cast truncates the litre ratio, for example 100.0 gives 100 items for one
                 // litre. Props that are missing fall back to the constant.
                 int itemsPerLitre = props != null ? (int)props.ItemsPerLitre : (int)FALLBACK_ITEMS_PER_LITRE;
+                int containerCapacity = itemsPerLitre * 10; // Bowls and buckets alike hold ten litres
                 int honeyAmount = itemsPerLitre;
 
                 // Try method 1: Use the game's proper liquid filling logic
@@ -205,6 +206,8 @@ namespace Esoterica
                                 continue;
                             }
 
+                            if (existingStack.StackSize > 1) continue;
+
                             Api.Logger.Debug($"Slot {i} has container item: {existingStack.Collectible.Code}");
 
                             // A missing attribute tree is created before reading, so the reads and
@@ -227,12 +230,6 @@ namespace Esoterica
                                 // Attribute doesn't exist, which is fine
                             }
 
-                            // Get container capacity - default to bucket size
-                            int containerCapacity = slotProps != null ? (int)(slotProps.ItemsPerLitre * 10) :
-                                                   (existingStack.Collectible.Code.Path.Contains("bucket") ? itemsPerLitre * 10 : itemsPerLitre * 10);
-
-                            if (existingStack.StackSize > 1) continue;
-                            
                             // An empty container gets exactly one litre, written as a serialized
                             // stack under "contents".
                             if (contents == null)
@@ -305,6 +302,8 @@ namespace Esoterica
                                 continue;
                             }
 
+                            if (existingStack.StackSize > 1) continue;
+
                             Api.Logger.Debug($"Found droppable container: {existingStack.Collectible.Code}");
 
                             if (existingStack.Attributes == null)
@@ -318,11 +317,6 @@ namespace Esoterica
                                 contents = GetContents(existingStack);
                             }
                             catch { }
-
-                            int containerCapacity = slotProps != null ? (int)(slotProps.ItemsPerLitre * 10) :
-                                                   (existingStack.Collectible.Code.Path.Contains("bucket") ? itemsPerLitre * 10 : itemsPerLitre * 10);
-
-                            if (existingStack.StackSize > 1) continue;
 
                             if (contents == null)
                             {

@@ -527,15 +527,17 @@ public class BlockEntityProporticant : BlockEntityOpenableContainer
     public override void OnBlockRemoved()
     {
         base.OnBlockRemoved();
-        var dlg = clientDialog;
-        clientDialog = null;
-        dlg?.TryClose();
-        dlg?.Dispose();
+        CloseClientDialog();
     }
 
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
+        CloseClientDialog();
+    }
+
+    private void CloseClientDialog()
+    {
         var dlg = clientDialog;
         clientDialog = null;
         dlg?.TryClose();

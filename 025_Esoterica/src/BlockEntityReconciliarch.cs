@@ -114,7 +114,7 @@ namespace Esoterica
             }
 
             // Output slot must have space
-            if (slot2Stack != null && slot2Stack.StackSize >= Math.Min(slot2Stack.Collectible.MaxStackSize, inventory[2].MaxSlotStackSize))
+            if (slot2Stack != null && inventory[2].GetRemainingSlotSpace(slot2Stack) == 0)
             {
                 return false;
             }

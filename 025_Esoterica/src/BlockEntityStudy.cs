@@ -102,7 +102,7 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
         if (loreStack == null || inkStack == null) return false;
 
         // Check if output slot is full (respecting max stack size)
-        if (outputStack != null && outputStack.StackSize >= Math.Min(outputStack.Collectible.MaxStackSize, inventory[2].MaxSlotStackSize)) return false;
+        if (outputStack != null && inventory[2].GetRemainingSlotSpace(outputStack) == 0) return false;
 
         // Check for a history lore book
         bool hasLore = IsHistoryLore(loreStack) || IsHistoryLore(inkStack);

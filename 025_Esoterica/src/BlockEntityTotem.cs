@@ -284,7 +284,7 @@ public class BlockEntityTotem : BlockEntityOpenableContainer
         {
             // CanProcess only checks that the slot is not already full, not that the whole batch
             // fits, so whatever exceeds the max stack size is dropped beside the totem.
-            int moved = Math.Min(stack.Collectible.MaxStackSize - inventory[slotId].Itemstack.StackSize, stack.StackSize);
+            int moved = Math.Min(inventory[slotId].GetRemainingSlotSpace(stack), stack.StackSize);
             inventory[slotId].Itemstack.StackSize += moved;
             stack.StackSize -= moved;
             if (stack.StackSize > 0)

@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using Vintagestory.API;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -24,7 +23,7 @@ namespace Esoterica
         
         // Movement prevention variables
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
-        private System.Timers.Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private bool locationChosen;
         
         /// <summary>
@@ -215,14 +214,8 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // Create timer to constantly reset player position
-                var timer = new System.Timers.Timer(100); // Check every 100ms
-                movementPreventionTimer = timer;
-                timer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer == timer) PreventPlayerMovement();
-                }, "mansusaraneonmovement");
-                timer.Start();
+                // Register a game-thread tick listener to constantly reset player position
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // Check every 100ms
             }
         }
         
@@ -232,13 +225,12 @@ namespace Esoterica
         /// </summary>
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Movement prevention timer stopped");
             }
         }
         

@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Common;
@@ -12,7 +11,7 @@ namespace Esoterica
         private string location;
         private AssetLocation chosenItem;
         private GuiElementImage bgImage;
-        private Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
 
         /// <summary>
@@ -48,19 +47,8 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
 
-                // Create timer to continuously reset position
-                movementPreventionTimer = new Timer(100); // Check every 100ms
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game's main
-                // thread, so this handler queues the position reset onto the main thread
-                // every 100 ms.
-                movementPreventionTimer.Elapsed += (sender, e) =>
-                {
-                    capi.Event.EnqueueMainThreadTask(() =>
-                    {
-                        if (movementPreventionTimer != null) PreventPlayerMovement();
-                    }, "araneonstorymovementlock");
-                };
-                movementPreventionTimer.Start();
+                // Register a game-thread tick listener to continuously reset position
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // Check every 100ms
             }
         }
 
@@ -68,14 +56,13 @@ namespace Esoterica
         {
             // The null check makes repeated calls harmless. It also covers a dialog that opened
             // with no player entity, where no timer was ever made.
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Araneon story dialog: Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
                 // Clearing the field is what makes a second call a no-op.
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Araneon story dialog: Movement prevention timer stopped and disposed");
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Araneon story dialog: Movement prevention timer stopped");
             }
         }
 
@@ -289,7 +276,7 @@ namespace Esoterica
             this.StopMovementPrevention();
             // Closing the dialog runs OnGuiClosed, which again calls ExitSleepState and
             // StopMovementPrevention. So clicking the button runs both twice. The second stop call
-            // does nothing, because the timer field is already null.
+            // does nothing, because the listener id field is already null.
             this.TryClose();
             capi.World.Logger.Debug("AWAKEN process completed (Araneon path)");
             // Returning true reports the click as handled.

@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Common.Entities;
@@ -16,7 +15,7 @@ namespace Esoterica
         private ICoreClientAPI capi;
         private GuiElementImage bgImage;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
-        private Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private bool locationChosen;
 
         /// <summary>
@@ -242,25 +241,19 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
 
-                // Start timed movement prevention
-                movementPreventionTimer = new Timer(100); // Check every 0.1 seconds
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer != null) PreventPlayerMovement();
-                }, "mansusheartpin");
-                movementPreventionTimer.Start();
+                // Start timed movement prevention on a game-thread tick listener
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // Check every 0.1 seconds
             }
         }
 
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Movement prevention timer stopped");
             }
             else
             {
@@ -271,7 +264,7 @@ namespace Esoterica
         /// <summary>
         /// Each call snaps the client-side position back to where the player stood when the dialog
         /// opened, about 10 times a second, and stops the movement animations. It catches all
-        /// exceptions because an exception on a timer thread would otherwise go unhandled.
+        /// exceptions so that none escapes into the game's tick loop.
         /// </summary>
         private void PreventPlayerMovement()
         {
@@ -309,7 +302,7 @@ namespace Esoterica
         }
 
         /// <summary>
-        /// Stopping the timer here releases the player. Once it is disposed and set to null, a
+        /// Stopping the timer here releases the player. Once it is unregistered and set to null, a
         /// second close only logs that it is already gone.
         /// </summary>
         public override void OnGuiClosed()

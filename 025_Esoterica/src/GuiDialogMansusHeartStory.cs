@@ -17,7 +17,7 @@ namespace Esoterica
         private string location;
         private AssetLocation chosenItem;
         private GuiElementImage bgImage;
-        private System.Timers.Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
 
         /// <summary>
@@ -44,8 +44,8 @@ namespace Esoterica
         }
 
         /// <summary>
-        /// Does nothing when the player entity is missing. The timer is then null, and closing the
-        /// dialog only logs that state.
+        /// Does nothing when the player entity is missing. The listener id is then null, and
+        /// closing the dialog only logs that state.
         /// </summary>
         private void StartMovementPrevention()
         {
@@ -56,14 +56,8 @@ namespace Esoterica
                 originalPlayerY = capi.World.Player.Entity.Pos.Y;
                 originalPlayerZ = capi.World.Player.Entity.Pos.Z;
 
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game thread,
-                // so each tick hands PreventPlayerMovement to the game thread to run there.
-                movementPreventionTimer = new System.Timers.Timer(100); // 10 times per second
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer != null) PreventPlayerMovement();
-                }, "mansusheartstory-preventmovement");
-                movementPreventionTimer.Start();
+                // A game tick listener runs PreventPlayerMovement on the game thread.
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // 10 times per second
             }
         }
 
@@ -73,13 +67,12 @@ namespace Esoterica
         /// </summary>
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Heart story dialog: Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Heart story dialog: Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Heart story dialog: Movement prevention timer stopped");
             }
             else
             {
@@ -89,8 +82,7 @@ namespace Esoterica
 
         /// <summary>
         /// Snaps the entity back to the stored coordinates on every tick. Anything thrown here is
-        /// logged rather than raised, because an exception escaping an Elapsed handler would be
-        /// lost on the timer thread.
+        /// logged rather than raised, so that no exception escapes into the game's tick loop.
         /// </summary>
         private void PreventPlayerMovement()
         {

@@ -16,7 +16,7 @@ namespace Esoterica
         private ICoreClientAPI capi;
         private GuiElementImage bgImage;
         private double originalPlayerX, originalPlayerY, originalPlayerZ;
-        private System.Timers.Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private bool locationChosen;
 
         public override string ToggleKeyCombinationCode => null;
@@ -181,27 +181,24 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                movementPreventionTimer = new System.Timers.Timer(100);
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(PreventPlayerMovement, "mansusmovementprevention");
-                movementPreventionTimer.Start();
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100);
             }
         }
 
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Movement prevention timer stopped");
             }
         }
 
         /// <summary>
-        /// Queued onto the game thread by the timer, so the position is written from the game
-        /// thread. Errors are logged so the timer keeps firing.
+        /// Run by a game tick listener, so the position is written from the game thread. Errors
+        /// are logged so the timer keeps firing.
         /// </summary>
         private void PreventPlayerMovement()
         {

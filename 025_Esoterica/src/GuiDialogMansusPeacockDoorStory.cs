@@ -15,7 +15,7 @@ namespace Esoterica
         private string location;
         private AssetLocation chosenItem;
         private GuiElementImage bgImage;
-        private System.Timers.Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private double originalPlayerX;
         private double originalPlayerY;
         private double originalPlayerZ;
@@ -52,47 +52,35 @@ namespace Esoterica
             // Store original player position
             var player = capi.World.Player;
             // With no player entity, no timer is created and the player can move freely; the stop
-            // routine tolerates the null timer.
+            // routine tolerates the null listener id.
             if (player?.Entity != null)
             {
                 originalPlayerX = player.Entity.Pos.X;
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // Start a timer to prevent movement
-                movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                var holdTimer = movementPreventionTimer;
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, so the position writes
-                // are queued onto the game thread and skipped once this timer is no longer current.
-                // Every 100 ms the player is snapped back, so any drift lasts at most about a
-                // tenth of a second.
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer == holdTimer) PreventPlayerMovement();
-                }, "mansusPeacockDoorHoldPosition");
-                movementPreventionTimer.Start();
+                // Start a game-thread tick listener to prevent movement. Every 100 ms the player is
+                // snapped back, so any drift lasts at most about a tenth of a second.
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // Check every 100ms
             }
         }
         
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
-                // The timer is set to null after disposal so a second call, from both Awaken and
-                // OnGuiClosed, does nothing.
+                // The listener id is set to null after unregistering so a second call, from both
+                // Awaken and OnGuiClosed, does nothing.
                 capi.World.Logger.Debug("Peacock Door story dialog: Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                // Clearing the reference also keeps a later elapsed callback from being mistaken
-                // for an active hold.
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Peacock Door story dialog: Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Peacock Door story dialog: Movement prevention timer stopped");
             }
         }
         
         /// <summary>
-        /// Any exception is logged and swallowed, because an exception escaping an Elapsed handler
-        /// on a timer thread would otherwise go unnoticed or stop the hold.
+        /// Any exception is logged and swallowed, so that none escapes into the game's tick loop
+        /// or stops the hold.
         /// </summary>
         private void PreventPlayerMovement()
         {

@@ -14,7 +14,7 @@ namespace Esoterica
     {
         private ICoreClientAPI capi;
         private GuiElementImage bgImage;
-        private System.Timers.Timer movementPreventionTimer;
+        private long? movementPreventionListenerId;
         private double originalPlayerX;
         private double originalPlayerY;
         private double originalPlayerZ;
@@ -213,25 +213,20 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // Start a timer to prevent movement
-                movementPreventionTimer = new System.Timers.Timer(100); // Check every 100ms
-                // Elapsed fires on a thread-pool thread, so the position reset is queued onto the
-                // game thread about every 100 ms.
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(PreventPlayerMovement, "mansusmovementprevention");
-                movementPreventionTimer.Start();
+                // Start a game-thread tick listener to prevent movement
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100); // Check every 100ms
             }
         }
 
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                // Nulling the reference keeps repeated stops harmless.
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                // Nulling the id keeps repeated stops harmless.
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Movement prevention timer stopped");
             }
         }
         

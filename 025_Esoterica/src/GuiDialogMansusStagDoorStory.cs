@@ -18,7 +18,7 @@ namespace Esoterica
         string location;
         AssetLocation chosenItem;
         GuiElementImage bgImage;
-        System.Timers.Timer movementPreventionTimer;
+        long? movementPreventionListenerId;
         double originalPlayerX, originalPlayerY, originalPlayerZ;
         /// <summary>
         /// With a null toggle code no hotkey opens or closes this dialog, so the AWAKEN button is
@@ -62,16 +62,9 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, not the game's main
-                // thread. Each tick therefore queues PreventPlayerMovement onto the main thread,
-                // where it runs only while this timer is still the active one.
-                var timer = new System.Timers.Timer(100);
-                movementPreventionTimer = timer;
-                timer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer == timer) PreventPlayerMovement();
-                }, "esotericaStagDoorMovementPrevention");
-                timer.Start();
+                // A game tick listener runs PreventPlayerMovement on the main thread until it is
+                // unregistered.
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100);
             }
         }
         
@@ -81,19 +74,18 @@ namespace Esoterica
         /// </summary>
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Stag Door story dialog: Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Stag Door story dialog: Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Stag Door story dialog: Movement prevention timer stopped");
             }
         }
         
         /// <summary>
-        /// Runs on every timer tick. Any exception is caught and logged, because an exception left
-        /// unhandled in a timer callback would escape on a background thread.
+        /// Runs on every timer tick. Any exception is caught and logged, so that none escapes into
+        /// the game's tick loop.
         /// </summary>
         private void PreventPlayerMovement()
         {

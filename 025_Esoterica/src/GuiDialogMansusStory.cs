@@ -18,7 +18,7 @@ namespace Esoterica
         string location;
         AssetLocation chosenItem;
         GuiElementImage bgImage;
-        System.Timers.Timer movementPreventionTimer;
+        long? movementPreventionListenerId;
         double originalPlayerX, originalPlayerY, originalPlayerZ;
         /// <summary>
         /// With a null toggle code no hotkey opens or closes this dialog, so AWAKEN is the intended
@@ -56,14 +56,9 @@ namespace Esoterica
                 originalPlayerY = player.Entity.Pos.Y;
                 originalPlayerZ = player.Entity.Pos.Z;
                 
-                // Elapsed fires on a thread-pool thread, so the reset is queued onto the main
-                // thread. The reset catches everything so that no exception escapes there.
-                movementPreventionTimer = new System.Timers.Timer(100);
-                movementPreventionTimer.Elapsed += (sender, e) => capi.Event.EnqueueMainThreadTask(() =>
-                {
-                    if (movementPreventionTimer != null) PreventPlayerMovement();
-                }, "mansusStoryPin");
-                movementPreventionTimer.Start();
+                // A game tick listener runs the reset on the main thread. The reset catches
+                // everything so that no exception escapes there.
+                movementPreventionListenerId = capi.Event.RegisterGameTickListener(_ => PreventPlayerMovement(), 100);
             }
         }
         
@@ -73,13 +68,12 @@ namespace Esoterica
         /// </summary>
         private void StopMovementPrevention()
         {
-            if (movementPreventionTimer != null)
+            if (movementPreventionListenerId != null)
             {
                 capi.World.Logger.Debug("Story dialog: Stopping movement prevention timer");
-                movementPreventionTimer.Stop();
-                movementPreventionTimer.Dispose();
-                movementPreventionTimer = null;
-                capi.World.Logger.Debug("Story dialog: Movement prevention timer stopped and disposed");
+                capi.Event.UnregisterGameTickListener(movementPreventionListenerId.Value);
+                movementPreventionListenerId = null;
+                capi.World.Logger.Debug("Story dialog: Movement prevention timer stopped");
             }
             else
             {

@@ -46,7 +46,7 @@ namespace Esoterica
                     // Needed after changing fixedWidth, otherwise the absolute bounds keep the old
                     // size.
                     progressElement.Bounds.CalcWorldBounds();
-                    this.SingleComposer.GetCustomDraw("progressfill").Redraw();
+                    (progressElement as GuiElementCustomDraw)?.Redraw();
                 }
             }
         }
