@@ -54,7 +54,7 @@ namespace dravolor.src.common.block
             MeditationInsightResearchTimerSpawnParticles = false;
             // Only non-admin variants get a discovery trait, named after the artifact kind plus
             // the last code part. An admin variant or an unmatched path leaves the field null, and
-            // OnBeingLookedAt would then throw for those blocks unless they are inert or unstable.
+            // OnBeingLookedAt then does nothing for those blocks.
             if (LastCodePart(0) != null) {
                 if(Code.Path.Contains("magicstationancientmonolith-") && !Code.Path.Contains("-admin")) {
                     MeditationInsightDiscovery = new MagicalTraitsRM("researchancientmonolith" + LastCodePart(0));
@@ -114,9 +114,9 @@ namespace dravolor.src.common.block
         }
         public override void OnBeingLookedAt(IPlayer byPlayer, BlockSelection blockSel, bool firstTick)
         {
-            // Inert and unstable artifacts can't be studied, so looking at them does nothing and
-            // leaves the timer alone.
-            if(Code.Path.Contains("-inert-") || Code.Path.Contains("-unstable-")) {
+            // Inert and unstable artifacts, and those without a discovery trait, can't be studied,
+            // so looking at them does nothing and leaves the timer alone.
+            if(MeditationInsightDiscovery == null || Code.Path.Contains("-inert-") || Code.Path.Contains("-unstable-")) {
                 return;
             }
             MeditationInsightResearchTimer = meditationTimersByPlayer.TryGetValue(byPlayer.PlayerUID, out double savedTimer) ? savedTimer : 0;
@@ -145,7 +145,7 @@ namespace dravolor.src.common.block
 
             // Once the player already knows this artifact's trait, nothing further happens: no
             // particles, no trait and no change of block.
-            if(MeditationInsightDiscovery != null && MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, MeditationInsightDiscovery.Trait) == false){
+            if(MeditationInsightDiscovery.CheckIfTraitIsKnownForWorkbenchRecipe(byPlayer, MeditationInsightDiscovery.Trait) == false){
                 // discovery
                 if (byPlayer.Entity.World.Side.IsClient() && blockSel != null && MeditationInsightResearchTimerSpawnParticles) {
                     MeditationInsightResearchTimerSpawnParticles = false;

@@ -128,40 +128,43 @@ namespace dravolor.src.common.block
             // below.
             if (Code.Path.Contains("-inert-") || Code.Path.Contains("-charged"))
             {
-                if (Code.Path.Contains("-inert-") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
+                if (byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
-                    // An inert block drops itself, looked up under the dravolor domain with
-                    // its own path.
-                    Block itemStackblock1 = world.GetBlock(new AssetLocation("dravolor:" + Code.Path));
-                    world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
-                // Each charged variant drops the inert block, found by replacing code part 1 with
-                // "inert", plus the item it was charged with: 1 gives a rift charge, 2 etherium, 3
-                // chimerite. Everything spawns at the block's centre. These are separate ifs, so a
-                // path matching more than one spawns each set.
-                if (Code.Path.Contains("-charged1") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
-                    world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    if (Code.Path.Contains("-inert-"))
+                    {
+                        // An inert block drops itself, looked up under the dravolor domain with
+                        // its own path.
+                        Block itemStackblock1 = world.GetBlock(new AssetLocation("dravolor:" + Code.Path));
+                        world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
+                    // Each charged variant drops the inert block, found by replacing code part 1 with
+                    // "inert", plus the item it was charged with: 1 gives a rift charge, 2 etherium, 3
+                    // chimerite. Everything spawns at the block's centre. These are separate ifs, so a
+                    // path matching more than one spawns each set.
+                    if (Code.Path.Contains("-charged1"))
+                    {
+                        Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
+                        world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
 
-                    Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:riftcharge"));
-                    world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
-                if (Code.Path.Contains("-charged2") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
-                    world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:riftcharge"));
+                        world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
+                    if (Code.Path.Contains("-charged2"))
+                    {
+                        Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
+                        world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
 
-                    Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:etherium-normal"));
-                    world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
-                if (Code.Path.Contains("-charged3") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
-                    world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:etherium-normal"));
+                        world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
+                    if (Code.Path.Contains("-charged3"))
+                    {
+                        Block itemStackblock1 = world.GetBlock(new AssetLocation((string)CodeWithPart("inert", 1)));
+                        world.SpawnItemEntity(new ItemStack(itemStackblock1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
 
-                    Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:chimerite-normal"));
-                    world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        Item itemStackitem1 = world.GetItem(new AssetLocation("dravolor:chimerite-normal"));
+                        world.SpawnItemEntity(new ItemStack(itemStackitem1, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
                 }
 
                 // Since GetDrops returns null, the base break adds nothing beyond the stacks

@@ -225,41 +225,44 @@ namespace dravolor.src.common.block
             // handling runs only for inert or charged variants.
             if (Code.Path.Contains("-inert-") || Code.Path.Contains("-charged"))
             {
-                if (Code.Path.Contains("-inert-") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
+                if (byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
                 {
-                    // An inert block drops a copy of itself, resolved by rebuilding its own code
-                    // path in the dravolor domain.
-                    Block blockbase_drop = world.GetBlock(new AssetLocation($"dravolor:{Code.Path}"));
-                    world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
+                    if (Code.Path.Contains("-inert-"))
+                    {
+                        // An inert block drops a copy of itself, resolved by rebuilding its own code
+                        // path in the dravolor domain.
+                        Block blockbase_drop = world.GetBlock(new AssetLocation($"dravolor:{Code.Path}"));
+                        world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
                 
-                // The interpolation yields -charged1, -charged2 and -charged3. Each drops the
-                // inert base variant, made by CodeWithPart("inert", 1) replacing the second code
-                // part, plus its material: 1 gives a rift charge, 2 an etherium shard, 3 a
-                // chimerite shard.
-                if (Code.Path.Contains($"-charged{1}") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
-                    world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    // The interpolation yields -charged1, -charged2 and -charged3. Each drops the
+                    // inert base variant, made by CodeWithPart("inert", 1) replacing the second code
+                    // part, plus its material: 1 gives a rift charge, 2 an etherium shard, 3 a
+                    // chimerite shard.
+                    if (Code.Path.Contains($"-charged{1}"))
+                    {
+                        Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
+                        world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
                     
-                    var item_riftcharge = world.GetItem(new AssetLocation("dravolor:riftcharge"));
-                    world.SpawnItemEntity(new ItemStack(item_riftcharge, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
-                if (Code.Path.Contains($"-charged{2}") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
-                    world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        var item_riftcharge = world.GetItem(new AssetLocation("dravolor:riftcharge"));
+                        world.SpawnItemEntity(new ItemStack(item_riftcharge, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
+                    if (Code.Path.Contains($"-charged{2}"))
+                    {
+                        Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
+                        world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
 
-                    var item_etheriumshard = world.GetItem(new AssetLocation("dravolor:etherium-normal"));
-                    world.SpawnItemEntity(new ItemStack(item_etheriumshard, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
-                }
-                if (Code.Path.Contains($"-charged{3}") && byPlayer?.WorldData.CurrentGameMode != EnumGameMode.Creative)
-                {
-                    Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
-                    world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        var item_etheriumshard = world.GetItem(new AssetLocation("dravolor:etherium-normal"));
+                        world.SpawnItemEntity(new ItemStack(item_etheriumshard, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
+                    if (Code.Path.Contains($"-charged{3}"))
+                    {
+                        Block blockbase_drop = world.GetBlock(new AssetLocation($"{CodeWithPart("inert", 1)}"));
+                        world.SpawnItemEntity(new ItemStack(blockbase_drop, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
 
-                    var item_chimeriteshard = world.GetItem(new AssetLocation("dravolor:chimerite-normal"));
-                    world.SpawnItemEntity(new ItemStack(item_chimeriteshard, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                        var item_chimeriteshard = world.GetItem(new AssetLocation("dravolor:chimerite-normal"));
+                        world.SpawnItemEntity(new ItemStack(item_chimeriteshard, 1), new Vec3d(pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5));
+                    }
                 }
                 // Runs after the manual drops; because GetDrops returns null, it adds no further
                 // items.

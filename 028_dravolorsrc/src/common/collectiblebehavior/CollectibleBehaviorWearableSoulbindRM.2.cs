@@ -112,7 +112,7 @@ namespace dravolor.src.common.collectiblebehavior {
                                     base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling, ref handling);
                                     return;
                                 } else {
-                                    if (slot.Empty == false && slot.Itemstack.Attributes.GetBool(this.AttributeIsSoulboundTextOnly) == true && slot.Itemstack.Attributes.HasAttribute(this.AttributeSoulboundPlayerIDTextOnly) == true) {
+                                    if (IsSoulboundToAnotherPlayer(slot, playerIn)) {
                                         handHandling = EnumHandHandling.NotHandled;
                                         return;
                                     } else if (playerIn.Controls.Sneak == true) {
@@ -138,7 +138,7 @@ namespace dravolor.src.common.collectiblebehavior {
                                             base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handHandling, ref handling);
                                             return;
                                         } else {
-                                            if (slot.Empty == false && slot.Itemstack.Attributes.GetBool(this.AttributeIsSoulboundTextOnly) == true && slot.Itemstack.Attributes.HasAttribute(this.AttributeSoulboundPlayerIDTextOnly) == true) {
+                                            if (IsSoulboundToAnotherPlayer(slot, playerIn)) {
                                                 handHandling = EnumHandHandling.NotHandled;
                                                 return;
                                             } else if (playerIn.Controls.Sneak == true) {
@@ -369,6 +369,15 @@ namespace dravolor.src.common.collectiblebehavior {
                 }
             }
             return false;
+        }
+        /// <summary>
+        /// True when the stack is bound and its stored UID belongs to a different player.
+        /// </summary>
+        private bool IsSoulboundToAnotherPlayer(ItemSlot slot, EntityPlayer playerIn) {
+            return slot.Empty == false &&
+                slot.Itemstack.Attributes.GetBool(this.AttributeIsSoulboundTextOnly) == true &&
+                slot.Itemstack.Attributes.HasAttribute(this.AttributeSoulboundPlayerIDTextOnly) == true &&
+                !playerIn.PlayerUID.Equals(slot.Itemstack.Attributes.GetString(this.AttributeSoulboundPlayerIDTextOnly));
         }
         /// <summary>
         /// Does nothing on the client, so callers running on both sides produce one chat message.

@@ -288,9 +288,9 @@ namespace dravolor.src.common.particle
                 }
                 if (spellnameIn.Equals(ESpellNames.wealdburst1.ToString()))
                 {
-                    // The third channel is 255 plus 0 to 24, capped at 255.
+                    // The third channel is always 255.
                     worldIn.SpawnParticles(particlequanity * 1,
-                    Vintagestory.API.MathTools.ColorUtil.ColorFromRgba(0 + worldIn.Rand.Next(0, 25), 210 + worldIn.Rand.Next(0, 25), Math.Min(255, 255 + worldIn.Rand.Next(0, 25)), 128),
+                    Vintagestory.API.MathTools.ColorUtil.ColorFromRgba(0 + worldIn.Rand.Next(0, 25), 210 + worldIn.Rand.Next(0, 25), 255, 128),
                     startPos,
                     endPos,
                     new Vintagestory.API.MathTools.Vec3f(-1.25f, -1.25f, -1.25f),

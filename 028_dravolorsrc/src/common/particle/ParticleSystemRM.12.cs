@@ -127,12 +127,10 @@ namespace dravolor.src.common.particle
                 // worldIn generator used by the debug branch.
                 if(final||entityIn.World.Rand.NextDouble()>0.8d)
                 {
-                    // Three local Random instances supply the X, Y and Z offsets separately. They
-                    // are created each time this block runs and are not the world generator, so
-                    // these offsets do not advance the world's random stream.
+                    // One local Random instance supplies the X, Y and Z offsets. It is created
+                    // each time this block runs and is not the world generator, so these offsets
+                    // do not advance the world's random stream.
                     Random rand = new Random();
-                    Random rand2 = new Random(rand.Next());
-                    Random rand3 = new Random(rand.Next());
                     
                     // Every portal flag on the shared particleBotanicalMatrix2Area object is
                     // cleared before spawning, since the object keeps whatever flags earlier code
@@ -152,7 +150,7 @@ namespace dravolor.src.common.particle
                     // Per axis, Next(0, 2) gives 0 or 1. Adding NextDouble() − 0.5 gives [−0.5,
                     // 1.5), and the final − 0.5 shifts that to [−1, 1). Example: Next returns 1
                     // and NextDouble returns 0.9, so 1 + 0.4 − 0.5 = 0.9.
-                    particleBotanicalMatrix2Area.AddPos.Set(rand.Next(0, minY) + ((float)rand.NextDouble() - 0.5f) - 0.5f, rand2.Next(0, spreadY) + ((float)rand2.NextDouble() - 0.5f) - 0.5f, rand3.Next(0, minY) + ((float)rand3.NextDouble() - 0.5f) - 0.5f);
+                    particleBotanicalMatrix2Area.AddPos.Set(rand.Next(0, minY) + ((float)rand.NextDouble() - 0.5f) - 0.5f, rand.Next(0, spreadY) + ((float)rand.NextDouble() - 0.5f) - 0.5f, rand.Next(0, minY) + ((float)rand.NextDouble() - 0.5f) - 0.5f);
                     // Velocity is set to zero every time, so velocity left on the shared object by
                     // another caller does not carry into this effect.
                     particleBotanicalMatrix2Area.AddVelocity.Set(0f, 0f, 0f);

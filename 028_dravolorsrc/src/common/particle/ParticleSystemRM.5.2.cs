@@ -32,11 +32,6 @@ namespace dravolor.src.common.particle {
                 return;
             }
 
-            // The world's shared Random jitters the spawn offset on each axis.
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
-
             // Non-final calls are dropped when the roll is 0.8 or below, so only about one in five
             // of them spawns. Final calls always spawn. The same gate appears in every spawn
             // method here.
@@ -98,7 +93,7 @@ namespace dravolor.src.common.particle {
             // BasePos is the block's centre, and AddPos adds up to half a block of jitter either
             // way on each axis. Particles therefore stay inside the block's own cube.
             particleOculusPortalArea.BasePos.Set(posIn.X + 0.5f, posIn.Y + 0.5f, posIn.Z + 0.5f);
-            particleOculusPortalArea.AddPos.Set((float)(randomShiftX.NextDouble() - 0.5), (float)(randomShiftY.NextDouble() - 0.5), (float)(randomShiftZ.NextDouble() - 0.5));
+            particleOculusPortalArea.AddPos.Set((float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5));
             // Velocity is reset on every call because the emitter is shared, so the particles hang
             // in place.
             particleOculusPortalArea.AddVelocity.Set(0.0f, 0.0f, 0.0f);
@@ -124,10 +119,6 @@ namespace dravolor.src.common.particle {
             if (worldIn.Side.IsServer()) {
                 return;
             }
-
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -182,7 +173,7 @@ namespace dravolor.src.common.particle {
             }
 
             particleStabilityStabilizerArea.BasePos.Set(posIn.X + 0.5f, posIn.Y + 0.5f, posIn.Z + 0.5f);
-            particleStabilityStabilizerArea.AddPos.Set((float)(randomShiftX.NextDouble() - 0.5), (float)(randomShiftY.NextDouble() - 0.5), (float)(randomShiftZ.NextDouble() - 0.5));
+            particleStabilityStabilizerArea.AddPos.Set((float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5));
             particleStabilityStabilizerArea.AddVelocity.Set(0.0f, 0.0f, 0.0f);
 
             float quantityMul = 0.05f;
@@ -206,10 +197,6 @@ namespace dravolor.src.common.particle {
             if (worldIn.Side.IsServer()) {
                 return;
             }
-
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -264,7 +251,7 @@ namespace dravolor.src.common.particle {
             }
 
             particleOculusPortalArea.BasePos.Set(posIn.X + 0.5f, posIn.Y + 0.5f, posIn.Z + 0.5f);
-            particleOculusPortalArea.AddPos.Set((float)(randomShiftX.NextDouble() - 0.5), (float)(randomShiftY.NextDouble() - 0.5), (float)(randomShiftZ.NextDouble() - 0.5));
+            particleOculusPortalArea.AddPos.Set((float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5));
             particleOculusPortalArea.AddVelocity.Set(0.0f, 0.0f, 0.0f);
 
             float quantityMul = 0.05f;
@@ -287,10 +274,6 @@ namespace dravolor.src.common.particle {
             if (worldIn.Side.IsServer()) {
                 return;
             }
-
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -348,7 +331,7 @@ namespace dravolor.src.common.particle {
             particleBotanicalMatrixBurst.BasePos.Set(posIn.X + 0.5f, posIn.Y + 0.8f, posIn.Z + 0.5f);
             // The burst's velocity on each axis ranges from -0.25 to 0.25, which is half of the
             // usual plus or minus 0.5.
-            particleBotanicalMatrixBurst.AddVelocity.Set((float)(randomShiftX.NextDouble() - 0.5) * 0.50f, (float)(randomShiftY.NextDouble() - 0.5) * 0.50f, (float)(randomShiftZ.NextDouble() - 0.5) * 0.50f);
+            particleBotanicalMatrixBurst.AddVelocity.Set((float)(worldIn.Rand.NextDouble() - 0.5) * 0.50f, (float)(worldIn.Rand.NextDouble() - 0.5) * 0.50f, (float)(worldIn.Rand.NextDouble() - 0.5) * 0.50f);
 
             // The burst keeps roughly full density even in reduced mode, dropping only from 1.05
             // to 1.0.
@@ -378,10 +361,6 @@ namespace dravolor.src.common.particle {
             if (worldIn.Side.IsServer()) {
                 return;
             }
-
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -483,7 +462,7 @@ namespace dravolor.src.common.particle {
             // set above, that spans the centre minus 6.5 to the centre plus 6.5. X's range is
             // reused for Z, so the field is square. An unmatched tier leaves every offset at 0,
             // and Next(0, 0) returns 0, so particles stay within half a block of the base.
-            particleBotanicalMatrix2Area.AddPos.Set(randomShiftX.Next(0, runestoneOffsetX) + (float)(randomShiftX.NextDouble() - 0.5), randomShiftY.Next(0, runestoneOffsetY) + (float)(randomShiftY.NextDouble() - 0.5), randomShiftZ.Next(0, runestoneOffsetX) + (float)(randomShiftZ.NextDouble() - 0.5));
+            particleBotanicalMatrix2Area.AddPos.Set(worldIn.Rand.Next(0, runestoneOffsetX) + (float)(worldIn.Rand.NextDouble() - 0.5), worldIn.Rand.Next(0, runestoneOffsetY) + (float)(worldIn.Rand.NextDouble() - 0.5), worldIn.Rand.Next(0, runestoneOffsetX) + (float)(worldIn.Rand.NextDouble() - 0.5));
             particleBotanicalMatrix2Area.AddVelocity.Set(0.0f, 0.0f, 0.0f);
 
             float quantityMul = 4.00f;
@@ -506,10 +485,6 @@ namespace dravolor.src.common.particle {
             if (worldIn.Side.IsServer()) {
                 return;
             }
-
-            Random randomShiftX = worldIn.Rand;
-            Random randomShiftY = worldIn.Rand;
-            Random randomShiftZ = worldIn.Rand;
 
             if (!final && worldIn.Rand.NextDouble() <= 0.8) {
                 return;
@@ -564,7 +539,7 @@ namespace dravolor.src.common.particle {
             }
 
             particleBotanicalMatrix1Area.BasePos.Set(posIn.X + 0.5f, posIn.Y + 0.5f, posIn.Z + 0.5f);
-            particleBotanicalMatrix1Area.AddPos.Set((float)(randomShiftX.NextDouble() - 0.5), (float)(randomShiftY.NextDouble() - 0.5), (float)(randomShiftZ.NextDouble() - 0.5));
+            particleBotanicalMatrix1Area.AddPos.Set((float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5), (float)(worldIn.Rand.NextDouble() - 0.5));
             particleBotanicalMatrix1Area.AddVelocity.Set(0.0f, 0.0f, 0.0f);
 
             float quantityMul = 0.05f;

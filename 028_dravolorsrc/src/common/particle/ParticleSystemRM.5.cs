@@ -30,10 +30,8 @@ namespace dravolor.src.common.particle {
             // Make sure to return early if the World Accessor is the server
             if(worldIn.Side.IsServer()) return;
 
-            // Create Three Randoms, one for X, Y, and Z axis, respectively
+            // Create one Random that supplies the X, Y, and Z axis offsets
             Random rand1Block = new Random();
-            Random rand2Block = new Random(rand1Block.Next());
-            Random rand3Block = new Random(rand1Block.Next());
 
             // Spawn on the final call, otherwise by chance
             if(final || worldIn.Rand.NextDouble() > 0.8) {
@@ -104,7 +102,7 @@ namespace dravolor.src.common.particle {
                 // NextDouble lies in [0, 1), so subtracting 0.5 puts each axis of the offset in
                 // [-0.5, 0.5) and keeps start points inside the block's own cube; a draw of 0.73
                 // gives 0.23.
-                particleManastreamGeneratorArea.AddPos.Set((float)rand1Block.NextDouble() - 0.5f, (float)rand2Block.NextDouble() - 0.5f, (float)rand3Block.NextDouble() - 0.5f);
+                particleManastreamGeneratorArea.AddPos.Set((float)rand1Block.NextDouble() - 0.5f, (float)rand1Block.NextDouble() - 0.5f, (float)rand1Block.NextDouble() - 0.5f);
 
                 // Only the sign of the vertical speed depends on the flag; its size is 3 in both
                 // directions, and X and Z stay zero.

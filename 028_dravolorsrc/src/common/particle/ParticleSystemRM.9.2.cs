@@ -106,8 +106,8 @@ namespace dravolor.src.common.particle
                     
                     if (spellnameIn.Equals(ESpellNames.wealdburst1.ToString()))
                     {
-                        // 255 plus up to 24 in this channel, capped at 255.
-                        worldIn.SpawnParticles((float)(particleQuantity*1f), ColorUtil.ColorFromRgba(0 + worldIn.Rand.Next(0, 25), 210 + worldIn.Rand.Next(0, 25), Math.Min(255, 255 + worldIn.Rand.Next(0, 25)), 128), particlePosMin, particlePosMax, new Vec3f(-1.25F, -1.25F, -1.25F), new Vec3f(1.25F, 1.25F, 1.25F), 0.25F, 0, (float)(0.0625F + worldIn.Rand.NextDouble() * 0.25D) / 2.0F);
+                        // This channel is always 255.
+                        worldIn.SpawnParticles((float)(particleQuantity*1f), ColorUtil.ColorFromRgba(0 + worldIn.Rand.Next(0, 25), 210 + worldIn.Rand.Next(0, 25), 255, 128), particlePosMin, particlePosMax, new Vec3f(-1.25F, -1.25F, -1.25F), new Vec3f(1.25F, 1.25F, 1.25F), 0.25F, 0, (float)(0.0625F + worldIn.Rand.NextDouble() * 0.25D) / 2.0F);
                         worldIn.SpawnParticles((float)(particleQuantity*1f), ColorUtil.ColorFromRgba(0 + worldIn.Rand.Next(0, 25), 210 + worldIn.Rand.Next(0, 25), 105 + worldIn.Rand.Next(0, 25), 128), particlePosMin, particlePosMax, new Vec3f(-1.25F, -1.25F, -1.25F), new Vec3f(1.25F, 1.25F, 1.25F), 0.25F, 0, (float)(0.0625F + worldIn.Rand.NextDouble() * 0.25D) / 2.0F);
                     }
 

@@ -65,28 +65,24 @@ namespace dravolor.src.common.block.crystal
         /// </summary>
         public override void OnBlockBroken(IWorldAccessor world, BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1)
         {
-            if (world.Side == EnumAppSide.Server)
+            // A null byPlayer (broken by the world rather than a player) still drops items;
+            // only creative players get nothing.
+            if (world.Side == EnumAppSide.Server && (byPlayer == null || byPlayer.WorldData.CurrentGameMode != EnumGameMode.Creative))
             {
-                // A null byPlayer (broken by the world rather than a player) still drops items;
-                // only creative players get nothing.
-                if (byPlayer == null || byPlayer.WorldData.CurrentGameMode != EnumGameMode.Creative)
+                BlockDropItemStack[] tmp = Drops;
+                for (int i = 0; i < tmp.Length; i++)
                 {
-                    BlockDropItemStack[] tmp = Drops;
-                    for (int i = 0; i < tmp.Length; i++)
+                    ItemStack stack = tmp[i].GetNextItemStack();
+                    if (stack != null)
                     {
-                        ItemStack stack = tmp[i].GetNextItemStack();
-                        if (stack != null)
-                        {
-                            // The 0.5 offsets spawn the item at the middle of the block rather
-                            // than its corner.
-                            world.SpawnItemEntity(stack, new Vec3d(pos.X + 0.5d, pos.Y + 0.5D, pos.Z + 0.5d));
-                        }
+                        // The 0.5 offsets spawn the item at the middle of the block rather
+                        // than its corner.
+                        world.SpawnItemEntity(stack, new Vec3d(pos.X + 0.5d, pos.Y + 0.5D, pos.Z + 0.5d));
                     }
-                    world.PlaySoundAt(Sounds.GetBreakSound(byPlayer).Location, pos.X, pos.Y, pos.Z, byPlayer);
                 }
+                world.PlaySoundAt(Sounds.GetBreakSound(byPlayer).Location, pos.X, pos.Y, pos.Z, byPlayer);
             }
-
-            if (world.Side != EnumAppSide.Server || byPlayer?.WorldData.CurrentGameMode == EnumGameMode.Creative) base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
+            else base.OnBlockBroken(world, pos, byPlayer, dropQuantityMultiplier);
             base.SpawnBlockBrokenParticles(pos);
 
             // Block id 0 clears the position after the base handler has run.

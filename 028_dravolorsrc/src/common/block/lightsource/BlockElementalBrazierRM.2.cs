@@ -22,8 +22,6 @@ namespace dravolor.src.common.block.lightsource
         public ICoreClientAPI capi;
         public ParticleSystemRM ParticlesRM;
 
-        private int particleCounter = 0;
-
         public BlockElementalBrazierRM() : base()
         {
         }

@@ -390,7 +390,8 @@ namespace dravolor.src.common.block.station
                 {
                     // The particle colour depends on the kind of linked provider; a provider of
                     // none of these three types spawns no particles.
-                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationObeliskRM)
+                    Block providerBlock = manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z));
+                    if (providerBlock is BlockStationObeliskRM)
                     {
                         // Colours vary per tick within a band of 25 (alpha 35) above the base;
                         // e.g. this branch gives red 230 to 254 and alpha 220 to 254, so no
@@ -406,7 +407,7 @@ namespace dravolor.src.common.block.station
                             ParticlesRM.SpawnParticleManaDistilleryProcessing(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         }
                     }
-                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationCelestialPrismRM)
+                    if (providerBlock is BlockStationCelestialPrismRM)
                     {
                         int colorB = 150 + particleRand.Next(25); ;
                         int colorG = 150 + particleRand.Next(25); ;
@@ -418,7 +419,7 @@ namespace dravolor.src.common.block.station
                             ParticlesRM.SpawnParticleManaDistilleryProcessing(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         }
                     }
-                    if (manager.BlockAccess.GetBlock(new BlockPos(bEStationManaDistilleryRM.ConnectedEssenceProviderPos.X, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Y, bEStationManaDistilleryRM.ConnectedEssenceProviderPos.Z)) is BlockStationDevouringVoidRM)
+                    if (providerBlock is BlockStationDevouringVoidRM)
                     {
                         int colorB = 150 + particleRand.Next(25);
                         int colorG = 0 + particleRand.Next(25);

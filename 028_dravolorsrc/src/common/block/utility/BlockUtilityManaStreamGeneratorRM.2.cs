@@ -83,10 +83,11 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                     // A match on "-moonstone", "-bloodstone" or a BlockRunestoneRM block keeps the
                     // flow upward. The down check runs afterwards, so a runestone below wins when
                     // both are present.
+                    Block blockAbove = manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0));
                     if (
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-moonstone") ||
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)).Code.Path.Contains("-bloodstone") ||
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriUP.X, PositionTriUP.Y, PositionTriUP.Z, 0)) is BlockRunestoneRM
+                        blockAbove.Code.Path.Contains("-moonstone") ||
+                        blockAbove.Code.Path.Contains("-bloodstone") ||
+                        blockAbove is BlockRunestoneRM
                        )
                     {
                         UPORDOWN = true;
@@ -97,10 +98,11 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                     }
 
                     BlockPos PositionTriDOWN = pos.AddCopy(0, -1, 0);
+                    Block blockBelow = manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0));
                     if (
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-moonstone") ||
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)).Code.Path.Contains("-bloodstone") ||
-                        manager.BlockAccess.GetBlock(new BlockPos(PositionTriDOWN.X, PositionTriDOWN.Y, PositionTriDOWN.Z, 0)) is BlockRunestoneRM
+                        blockBelow.Code.Path.Contains("-moonstone") ||
+                        blockBelow.Code.Path.Contains("-bloodstone") ||
+                        blockBelow is BlockRunestoneRM
                        )
                     {
                         // A runestone below reverses the flow so that particles fall.

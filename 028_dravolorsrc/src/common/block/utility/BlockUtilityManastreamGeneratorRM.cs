@@ -83,7 +83,8 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                 
                     // initialize the above block pos
                     // and check if it has a transcendent block stacked on top of it(Latest update check), if it has a transcendent block stacked on top of it, donm't force the particles upwards(Its an exception case)
-                    if ((manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension)) is BlockRunestoneRM)
+                    Block blockAbove = manager.BlockAccess.GetBlock(new BlockPos(particlePos.X, particlePos.Y, particlePos.Z, pos.dimension));
+                    if ((blockAbove.Code.Path.Contains("-moonstone") || blockAbove.Code.Path.Contains("-bloodstone")) || blockAbove is BlockRunestoneRM)
                     {
                         // A matching block above keeps the flag true and does not raise the count.
                         forceupwardsparticles = true;
@@ -95,7 +96,8 @@ public class BlockUtilityManastreamGeneratorRM : BlockUtilityGenericRM
                     }
                     // initialize the below block pos
                     // and check if it has a transcendent block stacked just below it(Latest update check), if it has a transcendent block stacked just below it, don't force the particles upwards(Its an exception case)
-                    if ((manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-moonstone") || manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)).Code.Path.Contains("-bloodstone")) || manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension)) is BlockRunestoneRM)
+                    Block blockBelow = manager.BlockAccess.GetBlock(new BlockPos(selfPos.X, selfPos.Y, selfPos.Z, pos.dimension));
+                    if ((blockBelow.Code.Path.Contains("-moonstone") || blockBelow.Code.Path.Contains("-bloodstone")) || blockBelow is BlockRunestoneRM)
                     {
                         // A matching block below clears the flag, and that flag is passed on as
                         // downwardparticles. So here the particles start just above the base and

@@ -54,7 +54,6 @@ namespace dravolor.src.common.collectiblebehavior.wipdisabled {
             if (outputSlot is DummySlot == true) {
                 return;
             } else {
-                List<GridRecipe> rblist = DravoLor.WorkbenchRecipes;
                 if (byRecipeIn is GridRecipe recipe) {
                     if (recipe.Name.Path.Contains("repair") == true) {
                         int currentDurability = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);

@@ -79,29 +79,26 @@ namespace dravolor.src.common.collectiblebehavior.wipdisabled
 
             // The durability step runs only when the recipe used is a registered workbench recipe
             // whose name path contains "repair".
-            foreach (var recipe in DravoLor.WorkbenchRecipes)
+            if (byRecipeIn is GridRecipe recipe && DravoLor.WorkbenchRecipes.Contains(recipe) && recipe.Name.Path.Contains("repair"))
             {
-                if (ReferenceEquals(recipe, byRecipeIn) && recipe.Name.Path.Contains("repair"))
-                {
-                    // Remaining durability is read through the collectible, while the maximum
-                    // comes from this behavior's collectible.
-                    int remainingDurability = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);
-                    int maxDurability = this.collObj.GetMaxDurability(outputSlot.Itemstack);
+                // Remaining durability is read through the collectible, while the maximum
+                // comes from this behavior's collectible.
+                int remainingDurability = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);
+                int maxDurability = this.collObj.GetMaxDurability(outputSlot.Itemstack);
 
-                    // A stack already at or above maximum is left unchanged.
-                    if (remainingDurability < maxDurability)
+                // A stack already at or above maximum is left unchanged.
+                if (remainingDurability < maxDurability)
+                {
+                    // Adds the full cost when it fits and otherwise caps; for example, with
+                    // max 1000 and remaining 500 the stored value grows by 300, while with
+                    // remaining 900 it is set to 1000.
+                    if (!((remainingDurability + RepairCost) > maxDurability))
                     {
-                        // Adds the full cost when it fits and otherwise caps; for example, with
-                        // max 1000 and remaining 500 the stored value grows by 300, while with
-                        // remaining 900 it is set to 1000.
-                        if (!((remainingDurability + RepairCost) > maxDurability))
-                        {
-                            outputSlot.Itemstack.Attributes.SetInt("durability", this.RepairCost + outputSlot.Itemstack.Attributes.GetInt("durability", 0));
-                        }
-                        else
-                        {
-                            outputSlot.Itemstack.Attributes.SetInt("durability", maxDurability);
-                        }
+                        outputSlot.Itemstack.Attributes.SetInt("durability", this.RepairCost + outputSlot.Itemstack.Attributes.GetInt("durability", 0));
+                    }
+                    else
+                    {
+                        outputSlot.Itemstack.Attributes.SetInt("durability", maxDurability);
                     }
                 }
             }

@@ -103,15 +103,7 @@ public class BlockStationGatewayPortalRM : Block {
                         // deducted; equal essence is enough and leaves the store at zero.
                         if(beob.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            // Messages are throttled to one per 5000 ms for each player, and the
-                            // timestamps are a field on the block type, so the throttle is shared
-                            // by every portal of this type.
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                            {
-                                SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
-
-                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                            }
+                            if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
 
                             return;
                         }
@@ -134,12 +126,7 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(becp.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                            {
-                                SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
-
-                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                            }
+                            if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
                             return;
                         }
 
@@ -156,12 +143,7 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(bedv.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                            {
-                                SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
-
-                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                            }
+                            if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
                             return;
                         }
 
@@ -179,12 +161,7 @@ public class BlockStationGatewayPortalRM : Block {
                     {
                         if(bene.StoredEssenceCurrent < fundscostpertrip)
                         {
-                            if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                            {
-                                SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
-
-                                lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                            }
+                            if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-notenoughessencefortrip");
                             return;
                         }
 
@@ -201,24 +178,14 @@ public class BlockStationGatewayPortalRM : Block {
                 {
                     // A destination exists but no generator is linked, so the player only gets the
                     // throttled notice.
-                    if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                    {
-                        SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnoessencegeneratorconnected");
-
-                        lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                    }	
+                    if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnoessencegeneratorconnected");
                 }
 
 
             }
             else
             {
-                if (api.World.ElapsedMilliseconds >= lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000)
-                {
-                    SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnodestination");
-
-                    lastSentMessageTotalMs[player.PlayerUID] = api.World.ElapsedMilliseconds;
-                }	
+                if (ShouldSendRefusalMessage(player)) SendServerToPlayerMessage(player, "msg-world-gateway-cannotteleportnodestination");
             }
         }
     }
@@ -378,6 +345,17 @@ public class BlockStationGatewayPortalRM : Block {
         entity.WatchedAttributes.SetString("entity-watchedattributes-spelleffects_rm", ESpellNames.summonportal1.ToString());
 
         player.World.SpawnEntity(entity);
+    }
+
+    // Messages are throttled to one per 5000 ms for each player (a player not yet seen counts
+    // from 0), and the timestamps are a field on the block type, so the throttle is shared by
+    // every portal of this type.
+    private bool ShouldSendRefusalMessage(EntityPlayer player)
+    {
+        long now = api.World.ElapsedMilliseconds;
+        if (now < lastSentMessageTotalMs.GetValueOrDefault(player.PlayerUID) + 5000) return false;
+        lastSentMessageTotalMs[player.PlayerUID] = now;
+        return true;
     }
 
     private void SendServerToPlayerMessage(EntityPlayer byEntityIn, string messageIn)

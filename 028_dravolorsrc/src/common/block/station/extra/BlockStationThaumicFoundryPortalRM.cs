@@ -478,7 +478,7 @@ namespace dravolor.src.common.block.station.extra
                     continue;
                 }
 
-                if (!slot.Itemstack.Collectible.Code.Equals(itemStack.Collectible.Code) || !slot.Itemstack.Equals(api.World, itemStack))
+                if (!slot.Itemstack.Equals(api.World, itemStack))
                 {
                     continue;
                 }
