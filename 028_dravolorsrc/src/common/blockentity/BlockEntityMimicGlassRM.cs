@@ -176,7 +176,9 @@ namespace dravolor.src.common.blockentity
             }
 
             Block renderBlock = mimicBlock;
-            if (capi.World.Player != null && capi.World.Player.PlayerUID == MimicOwnerUID && capi.World.Player.Entity.Controls.Sneak)
+            var player = capi.World.Player;
+            bool sneaking = player != null && player.PlayerUID == MimicOwnerUID && player.Entity.Controls.Sneak;
+            if (sneaking)
             {
                 // While sneaking, the owner sees the block actually stored at Pos (the glass
                 // itself) instead of the mimicked one.
@@ -185,8 +187,6 @@ namespace dravolor.src.common.blockentity
             // Cloning keeps the render-pass fill below from changing the shared default mesh.
             MimicMesh = capi.TesselatorManager.GetDefaultBlockMesh(renderBlock).Clone();
 
-            var player = capi.World.Player;
-            bool sneaking = player != null && player.PlayerUID == MimicOwnerUID && player.Entity.Controls.Sneak;
             if (sneaking)
             {
                 // While sneaking, every face gets pass value 3; otherwise each face takes the

@@ -1177,27 +1177,11 @@ public class BlockEntityStationArclightFurnaceRM : BEMSEssenceConsumerRM
         Dictionary<int, AssetLocation> oldBlockIdMapping, Dictionary<int, AssetLocation> oldItemIdMapping,
         EnumAxis? flipAxis)
     {
-        // Slots 2 and 3 are swapped in the ring order; with no steps each slot maps onto itself.
-        int[] rotationMapping = { 0, 1, 3, 2 };
         var inventoryTree = tree.GetTreeAttribute("inventory");
         inventory.FromTreeAttributes(inventoryTree);
 
-        var slots = new ItemSlot[4];
         // The input slot sits at the centre of the opening, so the slots keep their places under
-        // any rotation.
-        int rotationSteps = 0;
-
-        for (int i = 0; i < 4; i++)
-        {
-            slots[i] = inventory[i];
-        }
-
-        for (int i = 0; i < 4; i++)
-        {
-            int oldIndex = GameMath.Mod(i - rotationSteps, 4);
-            inventory[rotationMapping[i]] = slots[rotationMapping[oldIndex]];
-        }
-
+        // any rotation and are written back unchanged.
         inventory.ToTreeAttributes(inventoryTree);
         tree["inventory"] = inventoryTree;
     }

@@ -1546,29 +1546,12 @@ namespace dravolor.src.common.blockentity.station
         /// </summary>
         public void OnTransformed(IWorldAccessor worldAccessor, ITreeAttribute tree, int degreeRotation, Dictionary<int, AssetLocation> oldBlockIdMapping, Dictionary<int, AssetLocation> oldItemIdMapping, EnumAxis? flipAxis)
         {
-            int[] rotatedIndices = new int[] { 0, 1, 3, 2 };
-            float[] rotatedRotations = new float[4];
-
             ITreeAttribute invtree = tree.GetTreeAttribute("inventory");
             this.inventory.FromTreeAttributes(invtree);
-            ItemSlot[] beforeSlots = new ItemSlot[4];
 
-            // No quarter turns are applied: every slot is drawn at the centre (see
-            // genTransformationMatrices), so the ring below maps each slot onto itself.
-            int steps = 0;
-            for (int i = 0; i < 4; i++)
-            {
-                rotatedRotations[i] = tree.GetFloat("rotation" + i, 0);
-                beforeSlots[i] = this.Inventory[i];
-            }
-            for (int i = 0; i < 4; i++)
-            {
-                int fromIndex = GameMath.Mod(i - steps, 4);
-                // rotatedIndices {0, 1, 3, 2} walks the four places as a ring.
-                this.Inventory[rotatedIndices[i]] = beforeSlots[rotatedIndices[fromIndex]]; // use rotation array to reorder
-            }
-            // The reordered slots are written back into the same "inventory" subtree that was
-            // read, so the rotated schematic keeps them.
+            // No slot is reordered: every slot is drawn at the centre (see
+            // genTransformationMatrices). The slots are written back unchanged into the same
+            // "inventory" subtree that was read, so the rotated schematic keeps them.
             this.inventory.ToTreeAttributes(invtree);
             tree["inventory"] = invtree;
         }

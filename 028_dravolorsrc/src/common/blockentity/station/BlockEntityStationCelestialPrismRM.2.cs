@@ -497,9 +497,7 @@ namespace dravolor.src.common.blockentity.station
 
         public override void OnBlockRemoved()
         {
-            if (renderer != null) capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
-            renderer?.Dispose();
-            BlockAccess.Dispose();
+            DisposeRenderer();
             translocatingSound?.Dispose();
             base.OnBlockRemoved();
         }
@@ -522,9 +520,16 @@ namespace dravolor.src.common.blockentity.station
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
-            if (renderer != null) capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
-            renderer?.Dispose();
+            DisposeRenderer();
             translocatingSound?.Dispose();
+        }
+
+        private void DisposeRenderer()
+        {
+            if (renderer == null) return;
+            capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
+            renderer.Dispose();
+            renderer = null;
         }
 
         // Packet to close the inventory
@@ -944,13 +949,13 @@ namespace dravolor.src.common.blockentity.station
             // returns here.
             Entity[] entnormal = Api.World.GetEntitiesAround(worldPos, RustSicknessRange, RustSicknessRange, e => e is EntityPlayer && e.Alive);
 
-            if (entnormal.Length == 0 && !RunNexusUpgradeCheckRunes(Api.World, Pos))
+            bool runes = RunNexusUpgradeCheckRunes(Api.World, Pos);
+            if (entnormal.Length == 0 && !runes)
             {
                 return;
             }
 
             // Debuff reaches further with runes
-            RunNexusUpgradeCheckRunes(Api.World, Pos);
             if (CurrentUpgradeRunes)
             {
                 entnormal = Api.World.GetEntitiesAround(worldPos, RustSicknessRangeWithRunes, RustSicknessRangeWithRunes, e => e is EntityPlayer && e.Alive);

@@ -1204,12 +1204,11 @@ namespace dravolor.src.common.blockentity.station
                 (e) => e is EntityPlayer playerEntity && playerEntity.Alive
             );
 
-            if (nearbyEntities.Length == 0 && !this.RunNexusUpgradeCheckRunes(Api.World, Pos))
+            bool runes = this.RunNexusUpgradeCheckRunes(Api.World, Pos);
+            if (nearbyEntities.Length == 0 && !runes)
             {
                 return;
             }
-
-            this.RunNexusUpgradeCheckRunes(Api.World, Pos);
 
             // With the rune upgrade active, the player list is rebuilt using
             // RustSicknessRangeWithRunes in place of the first result.

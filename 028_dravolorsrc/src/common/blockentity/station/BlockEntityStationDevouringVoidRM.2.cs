@@ -490,14 +490,10 @@ namespace dravolor.src.common.blockentity.station
 
         public override void OnBlockRemoved()
         {
-            this.BlockAccess.Dispose();
-
             base.OnBlockRemoved();
 
             translocatingSound?.Dispose();
-            this.BlockAccess?.Dispose();
-            capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
-            renderer?.Dispose();
+            DisposeRenderer();
             if (this.LeylineBlockPosConnectedStation1 != null)
             {
                 if (this.Api.World.BlockAccessor.GetBlockEntity(new BlockPos(this.LeylineBlockPosConnectedStation1.X, this.LeylineBlockPosConnectedStation1.Y, this.LeylineBlockPosConnectedStation1.Z)) != null)
@@ -547,8 +543,15 @@ namespace dravolor.src.common.blockentity.station
             base.OnBlockUnloaded();
 
             translocatingSound?.Dispose();
+            DisposeRenderer();
+        }
+
+        private void DisposeRenderer()
+        {
+            if (renderer == null) return;
             capi?.Event.UnregisterRenderer(renderer, EnumRenderStage.AfterBlit);
-            renderer?.Dispose();
+            renderer.Dispose();
+            renderer = null;
         }
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
@@ -789,13 +792,13 @@ namespace dravolor.src.common.blockentity.station
 
                                                 if (listedentity is not EntityPlayer)
                                                 {
-                                                    bool hasIgnore = false;
+                                                    bool hasIgnore = IsIgnored(listedentity);
 
                                                     if (DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST.Count() > 0)
                                                     {
                                                         for (int index = 0; index < DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST.Count(); index++)
                                                         {
-                                                            if (listedentity.Code.Path.Contains(DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST[index]) || IsIgnored(listedentity))
+                                                            if (listedentity.Code.Path.Contains(DravoLor.config.BLOCK_DEVOURINGVOID_IGNOREENTITYLIST[index]))
                                                             {
                                                                 hasIgnore = true;
                                                             }
@@ -1175,9 +1178,9 @@ namespace dravolor.src.common.blockentity.station
             });
 
             //default no runes, so get those in the radius
-            if (array3.Length == 0 && !this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos)) { return; }
+            bool runes = this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos);
+            if (array3.Length == 0 && !runes) { return; }
 
-            this.RunNexusUpgradeCheckRunes(this.Api.World, this.Pos);
             //now extend the range if has runes so they run away more
             if (CurrentUpgradeRunes)
             {

@@ -1336,10 +1336,9 @@ namespace dravolor.src.common.blockentity.station
             Entity[] entitiesIn = Api.World.GetEntitiesAround(vec3d, RustSicknessRange, RustSicknessRange,
                     (e) => e is EntityPlayer && e.Alive);
 
-            if (entitiesIn.Length == 0 && !RunNexusUpgradeCheckRunes(Api.World, Pos))
+            bool runes = RunNexusUpgradeCheckRunes(Api.World, Pos);
+            if (entitiesIn.Length == 0 && !runes)
                 return;
-
-            RunNexusUpgradeCheckRunes(Api.World, Pos);
 
             // With rune rings complete, the search is repeated with the rune range.
             if (CurrentUpgradeRunes)

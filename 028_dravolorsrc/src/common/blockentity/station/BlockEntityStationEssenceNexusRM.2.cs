@@ -709,8 +709,6 @@ namespace dravolor.src.common.blockentity.station
             base.OnBlockRemoved();
             capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 
-            BlockAccess?.Dispose();
-
             if (LeylineBlockPosConnectedStation1 != null)
             {
                 if (Api.World.BlockAccessor.GetBlockEntity(new BlockPos(LeylineBlockPosConnectedStation1.X,

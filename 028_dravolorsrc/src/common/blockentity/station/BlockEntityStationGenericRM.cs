@@ -116,12 +116,16 @@ namespace dravolor.src.common.blockentity.station
             base.OnBlockRemoved();
             translocatingSound?.Dispose();
             invDialog?.TryClose();
+            BlockAccess?.Dispose();
+            BlockAccess = null;
         }
 
         public override void OnBlockUnloaded()
         {
             base.OnBlockUnloaded();
             translocatingSound?.Dispose();
+            BlockAccess?.Dispose();
+            BlockAccess = null;
         }
     }
 }

@@ -745,7 +745,6 @@ namespace dravolor.src.common.blockentity.station
 
         public override void OnBlockRemoved()
         {
-            BlockAccess?.Dispose();
             translocatingSound?.Dispose();
             capi?.Event.UnregisterEventBusListener(OnEventBusEvent);
 

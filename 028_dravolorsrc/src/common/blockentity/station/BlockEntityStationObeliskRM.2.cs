@@ -442,10 +442,8 @@ namespace dravolor.src.common.blockentity.station
         //================================
         public override void OnBlockRemoved()
         {
-            this.BlockAccess?.Dispose();
             base.OnBlockRemoved();
             this.translocatingSound?.Dispose();
-            this.BlockAccess?.Dispose();
             //closes gui dialog
             if (this.clientDialog != null)
             {

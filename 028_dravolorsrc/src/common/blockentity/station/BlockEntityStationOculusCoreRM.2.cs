@@ -441,11 +441,6 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
             string testarray2k = "";
             string testarray2v = "";
 
-            string intakeItem = inventory[0].Itemstack.Collectible.LastCodePart();
-            // The lookup leaves recipe null when the last code part of the intake item is not a
-            // recipe key.
-            DravoLor.OculusRecipes.TryGetValue(intakeItem, out OculusRecipes recipe);
-
             foreach (var dict in IngredientItems)
             {
                 testarray1k = testarray1k + dict.Key + ",";
@@ -591,7 +586,6 @@ public class BlockEntityStationOculusCoreRM : BlockEntityStationGenericRM
     public override void OnBlockUnloaded()
     {
         base.OnBlockUnloaded();
-        BlockAccess?.Dispose();
     }
 
     #endregion

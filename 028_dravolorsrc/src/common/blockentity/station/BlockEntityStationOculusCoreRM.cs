@@ -649,9 +649,6 @@ namespace dravolor.src.common.blockentity.station
 				string keystring2 = "";
 				string valuestring2 = "";
 
-				string lastcodepart = Inventory[0].Itemstack.Collectible.LastCodePart(0);
-				DravoLor.OculusRecipes.TryGetValue(lastcodepart, out OculusRecipes oculusrecipesIn);
-
 				foreach (KeyValuePair<string, AssetLocation> entry in IngredientItems)
 				{
 					keystring1 += entry.Key + ",";
@@ -830,10 +827,9 @@ namespace dravolor.src.common.blockentity.station
 		/// </summary>
 		public override void OnBlockUnloaded()
 		{
-			// Unloading also frees the client renderer and the caching block accessor. The null
-			// guard in DisposeRenderer makes a later OnBlockRemoved call harmless.
+			// Unloading also frees the client renderer; the base frees the caching block accessor.
+			// The null guard in DisposeRenderer makes a later DisposeRenderer call harmless.
 			DisposeRenderer();
-			BlockAccess?.Dispose();
 			//
 			base.OnBlockUnloaded();
 		}

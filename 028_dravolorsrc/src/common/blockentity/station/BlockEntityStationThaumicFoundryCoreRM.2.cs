@@ -782,12 +782,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
         this.RunRemoveThaumicFoundryPortal(this.Api.World, this.Pos);
         base.OnBlockRemoved();
         this.BlockAccess?.Dispose();
-        if ( this.renderer != null )
-        {
-            (this.Api as ICoreClientAPI)?.Event.UnregisterRenderer(this.renderer, EnumRenderStage.AfterBlit);
-            this.renderer.Dispose();
-            this.renderer = null;
-        }
+        this.DisposeRenderer();
     }
 
     //---Custom
@@ -804,6 +799,11 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
     {
         base.OnBlockUnloaded();
         this.BlockAccess?.Dispose();
+        this.DisposeRenderer();
+    }
+
+    private void DisposeRenderer()
+    {
         if ( this.renderer != null )
         {
             (this.Api as ICoreClientAPI)?.Event.UnregisterRenderer(this.renderer, EnumRenderStage.AfterBlit);

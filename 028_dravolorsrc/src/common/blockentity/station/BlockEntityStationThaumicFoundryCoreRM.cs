@@ -1224,14 +1224,10 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
                     continue;
                 }
 
-                ItemSlot targetSlot = Inventory[(int)ingredientSlot + 1];
-                if (!targetSlot.Empty && !targetSlot.Itemstack.Collectible.Code.Equals(portalSlot.Itemstack.Collectible.Code))
+                if (ProcessOneRecipeIngredient(betfp, portalSlot, ingredientSlot, recipeSlotKey))
                 {
-                    continue;
+                    return;
                 }
-
-                ProcessOneRecipeIngredient(betfp, portalSlot, ingredientSlot, recipeSlotKey);
-                return;
             }
         }
     }
@@ -1999,14 +1995,16 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
     /// Server only. Moves one item from the portal into the recipe slot's inventory slot, counts
     /// the ingredient down, plays a sizzle and syncs both block entities. It then crafts if the
     /// recipe is complete and always refreshes the next ingredient and the station status.
+    /// Returns false, with nothing changed, when the recipe slot refuses the item, so the caller
+    /// tries the next recipe slot; on the client it returns true without doing anything.
     /// </summary>
-    private void ProcessOneRecipeIngredient(
+    private bool ProcessOneRecipeIngredient(
         BlockEntityStationThaumicFoundryPortalRM betfp,
         ItemSlot portalSlot,
         ESynthesisRecipeSlot recipeslot,
         string recipeSlotKey)
     {
-        if (!Api.World.Side.IsServer()) return;
+        if (!Api.World.Side.IsServer()) return true;
 
         // The enum value plus one gives the inventory slot, e.g. value 2 maps to slot 3.
         int recipeSlotIndex = (int)recipeslot + 1;
@@ -2014,7 +2012,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
 
         if (!TryMoveOneItemToIngredientSlot(portalSlot, recipeInventorySlot, recipeSlotIndex))
         {
-            return;
+            return false;
         }
 
         ReduceRecipeIngredientAmount(recipeSlotKey);
@@ -2032,6 +2030,7 @@ public class BlockEntityStationThaumicFoundryCoreRM : BlockEntityDisplay, IRotat
         }
 
         ForceUpdateForNextIngredient(this);
+        return true;
     }
 
     /// <summary>

@@ -191,12 +191,9 @@ namespace dravolor.src.common.blockentity.utility
             )
             {
                 this.TimeLived = this.TimeLived + 1;
-            }
 
-            // check for destruction
-            if (Api.World.Side.IsServer())
-            {
-                if (this.Block.Code.Path.Contains("-unstable1-") || this.Block.Code.Path.Contains("-unstable2-") || this.Block.Code.Path.Contains("-unstable3-"))
+                // check for destruction
+                if (Api.World.Side.IsServer())
                 {
                     //implode after duration is ended
                     if (this.TimeLived > DravoLor.config.BLOCK_TALISMANOFGRACE_DURATION)

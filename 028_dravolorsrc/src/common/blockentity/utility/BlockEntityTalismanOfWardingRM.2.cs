@@ -189,14 +189,10 @@ namespace dravolor.src.common.blockentity.utility
             if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
             {
                 TimeLived++;
-            }
 
-            if (Api.World.Side.IsServer())
-            {
                 // Every unstable variant is removed once its counted time passes the duration.
-                if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
+                if (Api.World.Side.IsServer())
                 {
-
                     if (TimeLived > DravoLor.config.BLOCK_TALISMANOFWARDING_DURATION)
                     {
                         // Light is cleared before the block is set to air (id 0) and marked dirty,
@@ -265,6 +261,13 @@ namespace dravolor.src.common.blockentity.utility
                             {
                                 var tasknew = Tgt.GetBehavior<EntityBehaviorTaskAI>().TaskManager;
 
+                                // Checks the active slots for any fear task by type, so an
+                                // affected creature is not restarted every tick.
+                                if (tasknew.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM))
+                                {
+                                    return; //we are already running fear on this entity.
+                                }
+
                                 // A throwaway JSON config is needed only to construct the fear
                                 // task. The task is added so it can be found, then removed after
                                 // it starts.
@@ -272,14 +275,6 @@ namespace dravolor.src.common.blockentity.utility
                                 var _dummyJsonApi = new JsonObject(_dummyJsonCompApi);
                                 var _dummyTaskApi = new AiTaskSpellEffectFearRM(Tgt, _dummyJsonApi, _dummyJsonApi) { targetBlockPos = Pos, IsTalismanOfWarding = true, targetEntity = Tgt };
                                 tasknew.AddTask(_dummyTaskApi);
-
-                                // Checks the active slots for any fear task by type, so an
-                                // affected creature is not restarted every tick.
-                                if (tasknew.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM))
-                                {
-                                    tasknew.RemoveTask(_dummyTaskApi);
-                                    return; //we are already running fear on this entity.
-                                }
 
                                 if (tasknew.ActiveTasksBySlot.Length > 0)
                                 {

@@ -192,12 +192,9 @@ namespace dravolor.src.common.blockentity.utility
             if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
             {
                 TimeLived += 1;
-            }
-            // Removal runs on the server only, so the world change reaches clients through the
-            // normal block update.
-            if (Api.World.Side.IsServer())
-            {
-                if (Block.Code.Path.Contains("-unstable1-") || Block.Code.Path.Contains("-unstable2-") || Block.Code.Path.Contains("-unstable3-"))
+                // Removal runs on the server only, so the world change reaches clients through the
+                // normal block update.
+                if (Api.World.Side.IsServer())
                 {
                     // The comparison is strictly greater. With a duration of 300, the block stays
                     // through TimeLived 300 and is removed when the count reaches 301.
@@ -268,6 +265,10 @@ namespace dravolor.src.common.blockentity.utility
                             if (eaentity.World.Side.IsServer())
                             {
                                 AiTaskManager taskAi = eaentity.GetBehavior<EntityBehaviorTaskAI>().TaskManager;
+                                // If a fear task is already in an active slot, the method returns
+                                // without restarting anything.
+                                if (taskAi.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM)) { return; }
+
                                 // A minimal JSON config that lets the fear task be constructed;
                                 // the same object is passed for both config arguments.
                                 JsonObject jo_temp = new JsonObject(JToken.Parse("{\"code\":\"EntityDecoBehavior\"}"));
@@ -280,10 +281,6 @@ namespace dravolor.src.common.blockentity.utility
                                 // The new task is registered so that the manager can look it up
                                 // and run it below.
                                 taskAi.AddTask(aiTask);
-
-                                // If a fear task is already in an active slot, the temporary
-                                // registration is removed and the method returns without restarting anything.
-                                if (taskAi.ActiveTasksBySlot.Any(t => t is AiTaskSpellEffectFearRM)) { taskAi.RemoveTask(aiTask); return; }
 
                                 // Every task in the active slots is stopped by type, which frees
                                 // those slots before the fear task is started.
