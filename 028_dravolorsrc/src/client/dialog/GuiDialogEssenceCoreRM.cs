@@ -33,9 +33,6 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
         NameChanger = itemIn;
         Player = playerIn;
 
-        // Refreshes twice a second while open so the dialog closes once the core leaves the hand.
-        tickListenerId = capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
-
         // The item path suffix sets the school list; if none of the three match, codes and values
         // stay null.
         if (itemIn.Collectible.Code.Path.Contains("-neutral")) {
@@ -183,6 +180,7 @@ public class GuiDialogEssenceCoreRM : GuiDialogGeneric
 
     public override void OnGuiOpened() {
         base.OnGuiOpened();
+        // Refreshes twice a second while open so the dialog closes once the core leaves the hand.
         if (tickListenerId == null) tickListenerId = capi.Event.RegisterGameTickListener(UpdateMachineInfo, 500);
         // Order matters: ComposeGuisData reads the composer that ComposeGuis creates.
         ComposeGuis();

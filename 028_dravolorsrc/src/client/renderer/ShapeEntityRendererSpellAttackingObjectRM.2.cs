@@ -50,7 +50,6 @@ namespace dravolor.src.client.renderer {
 
             // Rest of API logics
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderVisual1;
         }
         public override void OnEntityLoaded() {
             base.OnEntityLoaded();
@@ -411,7 +410,6 @@ namespace dravolor.src.client.renderer {
             capi.Render.GLDepthMask(true);
         }
         public override void Dispose() {
-            capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

@@ -215,7 +215,7 @@ public class ShapeEntityRendererSpellAttackingObjectRM : EntityShapeRenderer, IR
         // These exits happen before the active shader is touched, so they need no restore.
         if (!capi.PlayerReadyFired) return;
         if (capi.IsGamePaused || capi.World.Player.Entity.AnimManager.HeadController == null) return;
-        EntityPos plrPos = capi.World.Player.Entity.Pos;
+        Vec3d plrPos = capi.World.Player.Entity.CameraPos;
         // The previously bound shader is stopped for the spell draw and bound again at the end, so
         // later renderers in the stage find it unchanged.
         var prevProg = capi.Render.CurrentActiveShader;
@@ -381,7 +381,7 @@ public class ShapeEntityRendererSpellAttackingObjectRM : EntityShapeRenderer, IR
 
     // Quad Render of the specific effect
     private void RenderEntitySpellVoidPulse1(float projectileSize, Vec3f rgbcolorVec, float deltaTime,
-        EntityPos plrPos,  bool rotation)
+        Vec3d plrPos,  bool rotation)
     {
         IShaderProgram prog = ShaderEntitySpellVoidPulse1;
         MeshRef meshRef = MeshRef;
@@ -439,10 +439,9 @@ public class ShapeEntityRendererSpellAttackingObjectRM : EntityShapeRenderer, IR
         matrixf.Identity();
 
         // rotate relative to entity pos
-        Vec3d camPos = capi.World.Player.Entity.CameraPos;
-        float dx = (float)(this.entity.Pos.X - camPos.X);
-        float dy = (float)(this.entity.Pos.Y - camPos.Y);
-        float dz = (float)(this.entity.Pos.Z - camPos.Z);
+        float dx = (float)(this.entity.Pos.X - plrPos.X);
+        float dy = (float)(this.entity.Pos.Y - plrPos.Y);
+        float dz = (float)(this.entity.Pos.Z - plrPos.Z);
         // Positions are relative to the player, so the matrix works near the camera origin rather
         // than with large world coordinates.
         matrixf.Translate((double)dx, dy + this.PosOffsetY, (double)dz);

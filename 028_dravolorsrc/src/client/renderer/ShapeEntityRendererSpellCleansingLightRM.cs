@@ -66,7 +66,6 @@ namespace dravolor.src.client.renderer
             LoadShaderRust();
 
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderRust;
         }
 
 		public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
@@ -151,7 +150,6 @@ namespace dravolor.src.client.renderer
 
             capi.Event.UnregisterRenderer(this, EnumRenderStage.OIT);
 
-            capi.Event.ReloadShader -= LoadShaderRust;
             capi.Event.ReloadShader -= LoadShaderRust;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
 

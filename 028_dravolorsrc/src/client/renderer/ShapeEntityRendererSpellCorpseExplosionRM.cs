@@ -61,13 +61,6 @@ namespace dravolor.src.client.renderer
             meshref = this.capi.Render.UploadMesh(quadMeshData);
             matrixf = new Matrixf();
 
-            // Each loader is subscribed to ReloadShader here and again below, so a reload runs
-            // most of them twice. The faded loader is subscribed only in the second block.
-            this.capi.Event.ReloadShader += new ActionBoolReturn(this.LoadShaderRust);
-            this.capi.Event.ReloadShader += new ActionBoolReturn(this.LoadShaderSmooth);
-            this.capi.Event.ReloadShader += new ActionBoolReturn(this.LoadShaderSmoothBubble);
-            this.capi.Event.ReloadShader += new ActionBoolReturn(this.LoadShaderSpike);
-            this.capi.Event.ReloadShader += new ActionBoolReturn(this.LoadShaderSpikeElectric);
             this.LoadShaderRust();
             this.LoadShaderSmooth();
             this.LoadShaderSmoothBubble();
@@ -222,15 +215,12 @@ namespace dravolor.src.client.renderer
             mesh.Dispose();
 
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
-            for (int k = 0; k < 2; k++)
-            {
-                capi.Event.ReloadShader -= this.LoadShaderRust;
-                capi.Event.ReloadShader -= this.LoadShaderSmooth;
-                capi.Event.ReloadShader -= this.LoadShaderSmoothBubble;
-                capi.Event.ReloadShader -= this.LoadShaderSpike;
-                capi.Event.ReloadShader -= this.LoadShaderSpikeElectric;
-            }
+            capi.Event.ReloadShader -= this.LoadShaderRust;
+            capi.Event.ReloadShader -= this.LoadShaderSmooth;
+            capi.Event.ReloadShader -= this.LoadShaderSmoothBubble;
             capi.Event.ReloadShader -= this.LoadShaderSmoothFaded;
+            capi.Event.ReloadShader -= this.LoadShaderSpike;
+            capi.Event.ReloadShader -= this.LoadShaderSpikeElectric;
 
             base.Dispose();
         }

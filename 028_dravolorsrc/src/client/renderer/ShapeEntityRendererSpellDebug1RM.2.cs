@@ -54,11 +54,9 @@ public partial class ShapeEntityRendererSpellDebug1RM : EntityShapeRenderer, IRe
 		MeshData quad = QuadMeshUtil.GetQuad();
 		meshref = capi.Render.UploadMesh(quad);
 		matrixf = new Matrixf();
-		// This handler is subscribed twice, here and below, so a shader reload runs it twice.
 		capi.Event.ReloadShader += LoadShaderVisual1;
 		LoadShaderVisual1();
 		api.Event.ReloadShapes += entity.MarkShapeModified;
-		api.Event.ReloadShader += LoadShaderVisual1;
 	}
 
 	public override void OnEntityLoaded()
@@ -244,7 +242,6 @@ public partial class ShapeEntityRendererSpellDebug1RM : EntityShapeRenderer, IRe
 
 	public override void Dispose()
 	{
-		capi.Event.ReloadShader -= LoadShaderVisual1;
 		capi.Event.ReloadShader -= LoadShaderVisual1;
 		capi.Event.ReloadShapes -= entity.MarkShapeModified;
 		// A null meshref also skips removing the renderer.

@@ -53,7 +53,6 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         LoadShaderVisual1();
 
         api.Event.ReloadShapes += entity.MarkShapeModified;
-        api.Event.ReloadShader += LoadShaderVisual1;
     }
 
     public override void OnEntityLoaded()
@@ -473,7 +472,6 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
     public override void Dispose()
     {
         base.Dispose();
-        capi.Event.ReloadShader -= LoadShaderVisual1;
         capi.Event.ReloadShader -= LoadShaderVisual1;
         capi.Event.ReloadShapes -= entity.MarkShapeModified;
         // Unregistering and disposing happen only while a quad mesh reference exists.

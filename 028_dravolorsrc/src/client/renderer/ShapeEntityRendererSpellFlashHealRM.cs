@@ -104,15 +104,6 @@ namespace dravolor.src.client.renderer
             meshref = capi.Render.UploadMesh(quadModel);
             matrixf = new Matrixf();
 
-            // Subscribing to ReloadShader rebuilds the programs when shaders are reloaded at
-            // runtime. Without it, the properties would keep holding the programs from before the
-            // reload.
-            capi.Event.ReloadShader += LoadShaderRust;
-            capi.Event.ReloadShader += LoadShaderSmooth;
-            capi.Event.ReloadShader += LoadShaderSmoothBubble;
-            capi.Event.ReloadShader += LoadShaderSpike;
-            capi.Event.ReloadShader += LoadShaderSpikeElectric;
-
             // Loads every program at once so the first frame can bind them. The helpers call Use
             // and Uniform on these properties without checking for null.
             LoadShaderRust();
@@ -125,6 +116,9 @@ namespace dravolor.src.client.renderer
             // it.
             api.Event.ReloadShapes += entity.MarkShapeModified;
 
+            // Subscribing to ReloadShader rebuilds the programs when shaders are reloaded at
+            // runtime. Without it, the properties would keep holding the programs from before the
+            // reload.
             api.Event.ReloadShader += LoadShaderRust;
             api.Event.ReloadShader += LoadShaderSmooth;
             api.Event.ReloadShader += LoadShaderSmoothBubble;
@@ -381,17 +375,11 @@ namespace dravolor.src.client.renderer
         /// </summary>
         public override void Dispose()
         {
-            // The constructor subscribes most loaders twice, so each is removed as often.
-            capi.Event.ReloadShader -= LoadShaderRust;
             capi.Event.ReloadShader -= LoadShaderRust;
             capi.Event.ReloadShader -= LoadShaderSmooth;
-            capi.Event.ReloadShader -= LoadShaderSmooth;
-            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
             capi.Event.ReloadShader -= LoadShaderSmoothBubble;
             capi.Event.ReloadShader -= LoadShaderSmoothFaded;
             capi.Event.ReloadShader -= LoadShaderSpike;
-            capi.Event.ReloadShader -= LoadShaderSpike;
-            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
             capi.Event.ReloadShader -= LoadShaderSpikeElectric;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
 

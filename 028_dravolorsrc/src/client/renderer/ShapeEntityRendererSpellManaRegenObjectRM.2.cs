@@ -60,7 +60,6 @@ namespace dravolor.src.client.renderer
             LoadShaderVisual1();
 
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderVisual1;
         }
 
         public override void OnEntityLoaded()
@@ -432,7 +431,6 @@ namespace dravolor.src.client.renderer
                 capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
                 meshref.Dispose();
             }
-            capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

@@ -44,7 +44,6 @@ namespace dravolor.src.client.renderer
 
             // Rebuild the entity shape whenever shapes are reloaded.
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderRust;
         }
 
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
@@ -148,7 +147,6 @@ namespace dravolor.src.client.renderer
 
         public override void Dispose()
         {
-            this.capi.Event.ReloadShader -= LoadShaderRust;
             this.capi.Event.ReloadShader -= LoadShaderRust;
             this.capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

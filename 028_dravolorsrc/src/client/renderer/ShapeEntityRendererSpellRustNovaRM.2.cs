@@ -192,11 +192,6 @@ public partial class ShapeEntityRendererSpellRustNovaRM : EntityShapeRenderer, I
 		MeshData quad = QuadMeshUtil.GetQuad();
 		meshref = capi.Render.UploadMesh(quad);
 		matrixf = new Matrixf();
-		capi.Event.ReloadShader += LoadShaderRust;
-		capi.Event.ReloadShader += LoadShaderSmooth;
-		capi.Event.ReloadShader += LoadShaderSmoothBubble;
-		capi.Event.ReloadShader += LoadShaderSpike;
-		capi.Event.ReloadShader += LoadShaderSpikeElectric;
 		// The shaders are loaded immediately so the first frame can use them. The ReloadShader
 		// subscriptions load them again whenever the engine reloads shaders.
 		LoadShaderRust();
@@ -420,11 +415,6 @@ public partial class ShapeEntityRendererSpellRustNovaRM : EntityShapeRenderer, I
 			capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
 			val.Dispose();
 		}
-		capi.Event.ReloadShader -= LoadShaderRust;
-		capi.Event.ReloadShader -= LoadShaderSmooth;
-		capi.Event.ReloadShader -= LoadShaderSmoothBubble;
-		capi.Event.ReloadShader -= LoadShaderSpike;
-		capi.Event.ReloadShader -= LoadShaderSpikeElectric;
 		capi.Event.ReloadShader -= LoadShaderRust;
 		capi.Event.ReloadShader -= LoadShaderSmooth;
 		capi.Event.ReloadShader -= LoadShaderSmoothBubble;

@@ -66,11 +66,6 @@ namespace dravolor.src.client.renderer
             MeshData quad = QuadMeshUtil.GetQuad(); // from vintagestory.api.client
             this.meshref = capi.Render.UploadMesh(quad);
             this.matrixf = new Matrixf();
-            capi.Event.ReloadShader += LoadShaderRust;
-            capi.Event.ReloadShader += LoadShaderSmooth;
-            capi.Event.ReloadShader += LoadShaderSmoothBubble;
-            capi.Event.ReloadShader += LoadShaderSpike;
-            capi.Event.ReloadShader += LoadShaderSpikeElectric;
             LoadShaderRust();
             LoadShaderSmooth();
             LoadShaderSmoothBubble();
@@ -357,15 +352,10 @@ namespace dravolor.src.client.renderer
         public override void Dispose()
         {
             capi.Event.ReloadShader -= LoadShaderRust;
-            capi.Event.ReloadShader -= LoadShaderRust;
             capi.Event.ReloadShader -= LoadShaderSmooth;
-            capi.Event.ReloadShader -= LoadShaderSmooth;
-            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
             capi.Event.ReloadShader -= LoadShaderSmoothBubble;
             capi.Event.ReloadShader -= LoadShaderSmoothFaded;
             capi.Event.ReloadShader -= LoadShaderSpike;
-            capi.Event.ReloadShader -= LoadShaderSpike;
-            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
             capi.Event.ReloadShader -= LoadShaderSpikeElectric;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

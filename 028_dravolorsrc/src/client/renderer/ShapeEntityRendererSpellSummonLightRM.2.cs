@@ -46,12 +46,6 @@ namespace dravolor.src.client.renderer
             MeshData quad = QuadMeshUtil.GetQuad();
             meshref = capi.Render.UploadMesh(quad);
             matrixf = new Matrixf();
-            capi.Event.ReloadShader += LoadShaderRust;
-            capi.Event.ReloadShader += LoadShaderSmooth;
-            capi.Event.ReloadShader += LoadShaderSmoothBubble;
-            capi.Event.ReloadShader += LoadShaderSpike;
-            capi.Event.ReloadShader += LoadShaderSpikeElectric;
-
             LoadShaderRust();
             LoadShaderSmooth();
             LoadShaderSmoothBubble();
@@ -155,15 +149,12 @@ namespace dravolor.src.client.renderer
             }
             this.capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterBlit);
             meshrefor.Dispose();
-            for (int n = 0; n < 2; n++)
-            {
-                capi.Event.ReloadShader -= LoadShaderRust;
-                capi.Event.ReloadShader -= LoadShaderSmooth;
-                capi.Event.ReloadShader -= LoadShaderSmoothBubble;
-                capi.Event.ReloadShader -= LoadShaderSmoothFaded;
-                capi.Event.ReloadShader -= LoadShaderSpike;
-                capi.Event.ReloadShader -= LoadShaderSpikeElectric;
-            }
+            capi.Event.ReloadShader -= LoadShaderRust;
+            capi.Event.ReloadShader -= LoadShaderSmooth;
+            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+            capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+            capi.Event.ReloadShader -= LoadShaderSpike;
+            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();
         }

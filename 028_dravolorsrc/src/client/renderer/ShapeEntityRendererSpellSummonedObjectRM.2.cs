@@ -62,7 +62,6 @@ namespace dravolor.src.client.renderer
             LoadShaderVisual1(); //First time shader loading
 
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderVisual1;
         }
 
         public override void OnEntityLoaded()
@@ -565,7 +564,6 @@ namespace dravolor.src.client.renderer
 
         public override void Dispose()
         {
-            capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

@@ -41,11 +41,6 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
         // matrix, so it must live until Dispose.
         meshref = capi.Render.UploadMesh(quad);
         matrixf = new Matrixf();
-        capi.Event.ReloadShader += LoadShaderRust;
-        capi.Event.ReloadShader += LoadShaderSmooth;
-        capi.Event.ReloadShader += LoadShaderSmoothBubble;
-        capi.Event.ReloadShader += LoadShaderSpike;
-        capi.Event.ReloadShader += LoadShaderSpikeElectric;
         LoadShaderRust();
         LoadShaderSmooth();
         LoadShaderSmoothBubble();
@@ -186,15 +181,12 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
     {
         base.Dispose();
         capi.Event.ReloadShapes -= entity.MarkShapeModified;
-        for (int i = 0; i < 2; i++)
-        {
-            capi.Event.ReloadShader -= LoadShaderRust;
-            capi.Event.ReloadShader -= LoadShaderSmooth;
-            capi.Event.ReloadShader -= LoadShaderSmoothBubble;
-            capi.Event.ReloadShader -= LoadShaderSmoothFaded;
-            capi.Event.ReloadShader -= LoadShaderSpike;
-            capi.Event.ReloadShader -= LoadShaderSpikeElectric;
-        }
+        capi.Event.ReloadShader -= LoadShaderRust;
+        capi.Event.ReloadShader -= LoadShaderSmooth;
+        capi.Event.ReloadShader -= LoadShaderSmoothBubble;
+        capi.Event.ReloadShader -= LoadShaderSmoothFaded;
+        capi.Event.ReloadShader -= LoadShaderSpike;
+        capi.Event.ReloadShader -= LoadShaderSpikeElectric;
         MeshRef val = meshref;
         if (val == null)
         {
@@ -460,9 +452,8 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
                 counter += 20f * (float)capi.World.Rand.NextDouble();
             }
             capi.Render.GLDepthMask(false);
-            // This program is loaded in the constructor but its reload handler is subscribed only
-            // once, while the others are subscribed twice. On a shader reload each of those others
-            // reloads twice and this one once.
+            // This program is loaded in the constructor and reloaded once on each shader reload,
+            // like the others.
             ShaderEnergyBallSmoothFaded.Use();
             int frameWidth = capi.Render.FrameWidth;
             int frameHeight = capi.Render.FrameHeight;

@@ -88,13 +88,12 @@ namespace dravolor.src.client.renderer
             meshref = capi.Render.UploadMesh(quad);
             matrixf = new Matrixf();
 
-            // LoadShaderVisual1 is hooked to ReloadShader here and again below, so a reload runs
-            // it twice. The direct call fills ShaderTestVisual1 before the first frame.
+            // LoadShaderVisual1 is hooked to ReloadShader here, so a reload runs it again. The
+            // direct call fills ShaderTestVisual1 before the first frame.
             capi.Event.ReloadShader += LoadShaderVisual1;
             LoadShaderVisual1();
 
             api.Event.ReloadShapes += entity.MarkShapeModified;
-            api.Event.ReloadShader += LoadShaderVisual1;
         }
 
         public override void OnEntityLoaded()
@@ -487,7 +486,6 @@ namespace dravolor.src.client.renderer
         }
         public override void Dispose()
         {
-            capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShader -= LoadShaderVisual1;
             capi.Event.ReloadShapes -= entity.MarkShapeModified;
             base.Dispose();

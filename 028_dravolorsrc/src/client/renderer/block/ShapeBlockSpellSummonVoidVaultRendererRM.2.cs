@@ -93,13 +93,6 @@ namespace dravolor.src.client.renderer.block
 
             if (be != null)
             {
-                // The shader active on entry is stopped so the vault shaders can bind their own
-                // program. It is resumed after the layers are drawn.
-                IShaderProgram currentShader = capi.Render.CurrentActiveShader;
-                if (currentShader != null)
-                {
-                    currentShader.Stop();
-                }
                 Vec3f rgbcolorVec = new Vec3f(255, 255, 255);
                 Vec3f rgbcolorVec0 = new Vec3f(0, 0, 0);
                 Vec3f rgbcolorVec0a = new Vec3f(3.92f, 3.93f, 3.94f);
@@ -152,7 +145,7 @@ namespace dravolor.src.client.renderer.block
 
                 EntityPos plrPos = capi.World.Player.Entity.Pos;
 
-                if (be.animUtil == null) { currentShader?.Use(); return; }
+                if (be.animUtil == null) { return; }
 
                     // While "open" plays, the size shrinks by 2.5% per frame. For example, 25
                     // becomes 24.375, then about 23.77. It approaches 0 but never reaches it.
@@ -181,7 +174,15 @@ namespace dravolor.src.client.renderer.block
                     if ((CurrentSize > 26.0f))
                     {
                         CurrentSize = 25f;
-                    } currentShader?.Use(); return;
+                    } return;
+                    }
+
+                    // The shader active on entry is stopped so the vault shaders can bind their own
+                    // program. It is resumed after the layers are drawn.
+                    IShaderProgram currentShader = capi.Render.CurrentActiveShader;
+                    if (currentShader != null)
+                    {
+                        currentShader.Stop();
                     }
 
                     // Layers are drawn smallest first, each offset from CurrentSize. Types 0 and 1

@@ -99,11 +99,6 @@ namespace dravolor.src.client.renderer.block
             var camPos = player.Entity.CameraPos;
             EntityPos plrPos = new EntityPos(camPos.X, camPos.Y, camPos.Z);
 
-            // The engine's active shader is stopped here and resumed at the end, so the custom
-            // shader programs can be bound in between.
-            IShaderProgram prog = capi.Render.CurrentActiveShader;
-            prog?.Stop();
-            
             int alpha = 250;
             int r = 200;
             int g = 200;
@@ -117,7 +112,7 @@ namespace dravolor.src.client.renderer.block
             Vec3f cccolor = new Vec3f();
             ColorUtil.ToRGBVec3f(ColorUtil.ToRgba(alpha,255,255,255), ref cccolor);
             
-            if (blockEntity.animUtil == null) { prog?.Use(); return; }
+            if (blockEntity.animUtil == null) { return; }
             // While open, the size loses 2.5% of itself each frame: 25, 24.375, about 23.77, and
             // about 5.5 after 60 frames. It approaches zero but stays above it, and the rate is
             // per frame, not scaled by deltaTime.
@@ -138,7 +133,6 @@ namespace dravolor.src.client.renderer.block
                 // While closed, the size grows by a quarter. From 25 that gives 31.25, which the
                 // next check resets to 25, so closing restores the full size within one frame.
                 // Nothing is drawn while closed.
-                prog?.Use();
                 if (CurrentSize < 26)
                 {
                     CurrentSize += CurrentSize * 0.25f;
@@ -152,6 +146,11 @@ namespace dravolor.src.client.renderer.block
                 return;
             }
             
+            // The engine's active shader is stopped here and resumed at the end, so the custom
+            // shader programs can be bound in between.
+            IShaderProgram prog = capi.Render.CurrentActiveShader;
+            prog?.Stop();
+
             // Five rings, from smallest to largest base size: three grey rings use the slow typeIn
             // 0 wave and two white rings use the faster typeIn 1 wave. All five spin in the same
             // direction.
