@@ -441,10 +441,8 @@ namespace dravolor.src.common.entity
             IServerPlayer owner = GetOwner();
             if (owner != null)
             {
-                long linkedEntityId = owner.Entity?.WatchedAttributes.GetLong("activecompanionentityid_rm", 0L) ?? 0L;
-                string linkedUID = owner.Entity?.WatchedAttributes.GetString("activecompanionuid_rm", string.Empty) ?? string.Empty;
-                bool linkedToOther = (linkedEntityId != 0L || !string.IsNullOrWhiteSpace(linkedUID)) &&
-                                     (linkedEntityId != EntityId || linkedUID != CompanionUID);
+                ReadOwnerLink(owner.Entity?.WatchedAttributes, out bool namesThis, out bool noLink);
+                bool linkedToOther = !noLink && !namesThis;
 
                 // Stability damage of 1 and clearing the saved body only happen when neither flag
                 // is set and the owner's link does not name another companion.
@@ -823,27 +821,12 @@ namespace dravolor.src.common.entity
                 return false;
             }
 
-            long activeCompanionEntityId =
-                owner.Entity.WatchedAttributes.GetLong(
-                    "activecompanionentityid_rm",
-                    0L);
-
-            string activeCompanionUID =
-                owner.Entity.WatchedAttributes.GetString(
-                    "activecompanionuid_rm",
-                    string.Empty);
+            ReadOwnerLink(owner.Entity.WatchedAttributes, out bool namesThis, out bool noLink);
 
             // The companion is accepted when the link names this exact entity and UID, or when the
             // player has no link at all. A link to any other companion means this one has been
             // replaced, so it is dismissed.
-            if (activeCompanionEntityId == EntityId &&
-                activeCompanionUID == CompanionUID)
-            {
-                return true;
-            }
-
-            if (activeCompanionEntityId == 0L &&
-                string.IsNullOrWhiteSpace(activeCompanionUID))
+            if (namesThis || noLink)
             {
                 return true;
             }
@@ -1167,23 +1150,28 @@ namespace dravolor.src.common.entity
         }
 
         /// <summary>
+        /// Reads the owner's active-companion link: namesThis when it holds this entity id and UID,
+        /// empty when it holds id 0 and a blank UID. A null tree (owner without an entity) reads as
+        /// id 0 and a null UID, so it counts as empty.
+        /// </summary>
+        private void ReadOwnerLink(ITreeAttribute ownerAttributes, out bool namesThis, out bool empty)
+        {
+            long linkedEntityId = ownerAttributes?.GetLong("activecompanionentityid_rm", 0L) ?? 0L;
+            string linkedUID = ownerAttributes?.GetString("activecompanionuid_rm", string.Empty);
+
+            namesThis = linkedEntityId == EntityId && linkedUID == CompanionUID;
+            empty = linkedEntityId == 0L && string.IsNullOrWhiteSpace(linkedUID);
+        }
+
+        /// <summary>
         /// Removes the link only when both values still name this companion, so a replaced
         /// companion dying does not erase its successor's link.
         /// </summary>
         private void UnlinkFromPlayer(IServerPlayer player)
         {
-            long activeCompanionEntityId =
-                player.Entity.WatchedAttributes.GetLong(
-                    "activecompanionentityid_rm",
-                    0L);
+            ReadOwnerLink(player.Entity.WatchedAttributes, out bool namesThis, out _);
 
-            string activeCompanionUID =
-                player.Entity.WatchedAttributes.GetString(
-                    "activecompanionuid_rm",
-                    string.Empty);
-
-            if (activeCompanionEntityId != EntityId ||
-                activeCompanionUID != CompanionUID)
+            if (!namesThis)
             {
                 return;
             }

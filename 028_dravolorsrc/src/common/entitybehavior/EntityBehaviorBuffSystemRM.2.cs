@@ -518,36 +518,6 @@ namespace dravolor.src.common.entitybehavior
 						}
 					}
 					
-					if (DebuffCooldownForPetSpawning > 0)
-					{
-						
-						if (!(DebuffCooldownForPetSpawning > 0))
-						{
-							if (HudPlayerBuffListRM.BuffList.ContainsKey(ESpellNames.globalcooldownforpetspawning.ToString()))
-							{
-								if (HudPlayerBuffListRM.BuffList[ESpellNames.globalcooldownforpetspawning.ToString()].EffectedPlayerID.Equals(playerIn.PlayerUID))
-								{
-									HudPlayerBuffListRM.BuffList.Remove(ESpellNames.globalcooldownforpetspawning.ToString());
-								}
-							}
-						}
-					}
-					
-					if (DebuffSpellScrollExhaustionTimer > 0)
-					{
-						
-						if (!(DebuffSpellScrollExhaustionTimer > 0))
-						{
-							if (HudPlayerBuffListRM.BuffList.ContainsKey(ESpellNames.spellscrollexhaustion.ToString()))
-							{
-								if (HudPlayerBuffListRM.BuffList[ESpellNames.spellscrollexhaustion.ToString()].EffectedPlayerID.Equals(playerIn.PlayerUID))
-								{
-									HudPlayerBuffListRM.BuffList.Remove(ESpellNames.spellscrollexhaustion.ToString());
-								}
-							}
-						}
-					}
-					
 					if (DebuffRustSickness > 0)
 					{
 						ApplyLogicDebuffRustSickness(playerIn);

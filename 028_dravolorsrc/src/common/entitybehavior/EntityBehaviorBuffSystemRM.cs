@@ -99,14 +99,6 @@ namespace dravolor.src.common.entitybehavior
         private bool RunOnFirstLogin = true;
 
         /// <summary>
-        /// Names and whole remaining seconds of the buffs that stasis captured, kept in matching
-        /// order so that index i of this list and of the duration list describes one buff; both are
-        /// joined with ';' into watched attributes.
-        /// </summary>
-        [ProtoMember(1)] public List<string> serializedBuffListName = new List<string>();
-
-        [ProtoMember(2)] public List<string> serializedBuffListDuration = new List<string>();
-        /// <summary>
         /// Counts one-second passes while soul division is active; when it reaches
         /// SoulDivisionTickTime it charges mana and starts again from zero.
         /// </summary>
@@ -952,8 +944,11 @@ namespace dravolor.src.common.entitybehavior
             string bufflistStatus = "";
             string bufflistDuration = "";
 
-            serializedBuffListName.Clear();
-            serializedBuffListDuration.Clear();
+            // Names and whole remaining seconds of the buffs captured, kept in matching order so
+            // that index i of both lists describes one buff; both are joined with ';' into watched
+            // attributes.
+            List<string> serializedBuffListName = new List<string>();
+            List<string> serializedBuffListDuration = new List<string>();
 
             HudPlayerBuffListRM buffListInstance = HudPlayerBuffListRM.Current;
 

@@ -857,10 +857,6 @@ namespace dravolor.src.common.entitybehavior
             if (entity.World.Side == EnumAppSide.Server)
             {
 
-                // The watched current-mana value keeps the full total that CurrentMana was set to
-                // above.
-                this.entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", CurrentMana);
-
                 // The selected spell's name and stats are copied from the nospell entry into
                 // watched attributes. The MarkPathDirty calls that follow queue each path for
                 // syncing to clients.

@@ -715,12 +715,14 @@ namespace dravolor.src.common.entitybehavior
         {
             if (playerIn == null) return null;
 
+            Vec3f playerView = playerIn.Pos.GetViewVector();
+            double viewDirection = Math.Atan2(playerView.Z, playerView.X);
+
             for (int attempt = 0; attempt < 20; attempt++)
             {
                 // Random offset from -60 to 60 degrees, converted to radians by the multiplier.
                 double angle = (entity.World.Rand.NextDouble() * 120.0 - 60.0) * 0.01745329238474369;
-                Vec3f playerView = playerIn.Pos.GetViewVector();
-                double directionIn = Math.Atan2(playerView.Z, playerView.X) + angle;
+                double directionIn = viewDirection + angle;
                 double distance = 25.0 + entity.World.Rand.NextDouble() * 15.0;
 
                 int x = (int)Math.Floor(playerIn.Pos.X + Math.Cos(directionIn) * distance);

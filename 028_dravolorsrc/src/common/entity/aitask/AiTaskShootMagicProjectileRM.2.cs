@@ -88,11 +88,7 @@ namespace dravolor.src.common.entity.aitask
 
                     // A provoked creature skips the focus and unlock checks below and may attack a
                     // player anywhere in range.
-                    if(IsInEmotionState("aggressiveondamage")) {
-
-                        range = maxDist;
-
-                    } else {
+                    if(!IsInEmotionState("aggressiveondamage")) {
 
                         if(!player.ActiveHandItemSlot.Empty && player.ActiveHandItemSlot.Itemstack.Class == EnumItemClass.Item 
                             && player.ActiveHandItemSlot.Itemstack.Item is dravolor.src.common.item.tool.ItemToolFocusRM) { //if the player has a focus in primary they will not shoot at the player if they are to far away
@@ -126,23 +122,9 @@ namespace dravolor.src.common.entity.aitask
             accum = 0;
             didThrow = false;
 
-            if (entity?.Properties.Server?.Attributes != null)
-            {
-                ITreeAttribute pathfinder = entity.Properties.Server.Attributes.GetTreeAttribute("pathfinder");
-                if (pathfinder != null)
-                {
-                    minTurnAnglePerSec = pathfinder.GetFloat("minTurnAnglePerSec", 250);
-                    maxTurnAnglePerSec = pathfinder.GetFloat("maxTurnAnglePerSec", 450);
-                } else
-                {
-                    minTurnAnglePerSec = 250;
-                    maxTurnAnglePerSec = 450;
-                }
-            } else
-            {
-                minTurnAnglePerSec = 250;
-                maxTurnAnglePerSec = 450;
-            }
+            var pf = entity?.Properties.Server?.Attributes?.GetTreeAttribute("pathfinder");
+            minTurnAnglePerSec = pf?.GetFloat("minTurnAnglePerSec", 250) ?? 250;
+            maxTurnAnglePerSec = pf?.GetFloat("maxTurnAnglePerSec", 450) ?? 450;
 
             // Turn speeds come in degrees per second. One is picked at random per run and turned
             // into radians: 250 to 450 deg/s gives about 4.36 to 7.85 rad/s.

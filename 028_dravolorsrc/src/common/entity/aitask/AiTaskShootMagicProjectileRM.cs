@@ -157,13 +157,8 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
             if (targetEntity is EntityPlayer) //extra check - this entity doesn't just agro if you are holding focus, it agro's if you are actually targeting it too
             {
                 EntityPlayer ep = (EntityPlayer)targetEntity;
-                // In this emotion state the focus and magic checks are skipped entirely, and the
-                // configured search radius is kept.
-                if (this.IsInEmotionState("aggressiveondamage"))
-                {
-                    range = maxDist;
-                }
-                else
+                // The focus and magic checks are skipped in this emotion state.
+                if (!this.IsInEmotionState("aggressiveondamage"))
                 {
                     // A concealing focus in the active hand keeps the creature passive while the
                     // player is beyond restrictedAggroRange. On the server, for non-creative
@@ -226,26 +221,9 @@ public class AiTaskShootMagicProjectileRM : AiTaskThrowAtEntity
 
         // The 250/450 defaults apply when the server attributes or their pathfinder tree are
         // missing.
-        if (entity?.Properties.Server?.Attributes != null)
-        {
-            ITreeAttribute pathfinderAttribute =
-                entity.Properties.Server.Attributes.GetTreeAttribute("pathfinder");
-            if (pathfinderAttribute != null)
-            {
-                minTurnAnglePerSec = pathfinderAttribute.GetFloat("minTurnAnglePerSec", 250);
-                maxTurnAnglePerSec = pathfinderAttribute.GetFloat("maxTurnAnglePerSec", 450);
-            }
-            else
-            {
-                minTurnAnglePerSec = 250f;
-                maxTurnAnglePerSec = 450f;
-            }
-        }
-        else
-        {
-            minTurnAnglePerSec = 250f;
-            maxTurnAnglePerSec = 450f;
-        }
+        var pf = entity?.Properties.Server?.Attributes?.GetTreeAttribute("pathfinder");
+        minTurnAnglePerSec = pf?.GetFloat("minTurnAnglePerSec", 250) ?? 250;
+        maxTurnAnglePerSec = pf?.GetFloat("maxTurnAnglePerSec", 450) ?? 450;
 
         // For example, a random 0.5 with the defaults gives 350°/s, about 6.11 rad/s after
         // conversion.

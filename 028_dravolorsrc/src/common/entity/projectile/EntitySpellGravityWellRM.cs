@@ -117,12 +117,7 @@ namespace dravolor.src.common.entity.projectile {
 				// Only agents pass the filters, since the pull works through ServerControls as
 				// well as motion.
 				foreach(Entity entity in nearbyEntities) {
-					if (entity == null || !entity.Alive || entity.EntityId == EntityId) continue;
-					if(entity is EntityPlayer) continue;
-					if (!(entity is EntityAgent)) continue;
-					if(entity is EntityCompanionRM) continue;
-					if (FiredBy != null && entity.EntityId == FiredBy.EntityId) continue;
-					if (!CanDamageTarget(FiredBy as EntityAgent, entity)) continue;
+					if (!IsPullTarget(entity)) continue;
 
 					// Reduce walk input and add a tuned pull vector toward gravity well
 					PullEntityTowardGravityWell(entity, dt);
@@ -399,6 +394,20 @@ namespace dravolor.src.common.entity.projectile {
 		}
 
 		/// <summary>
+		/// The filters shared by the per-tick pull and the final pull: living agents other than the
+		/// well itself, players, companions and the caster, that the caster may damage.
+		/// </summary>
+		private bool IsPullTarget(Entity entity)
+		{
+			if (entity == null || !entity.Alive || entity.EntityId == EntityId) return false;
+			if(entity is EntityPlayer) return false;
+			if (!(entity is EntityAgent)) return false;
+			if(entity is EntityCompanionRM) return false;
+			if (FiredBy != null && entity.EntityId == FiredBy.EntityId) return false;
+			return CanDamageTarget(FiredBy as EntityAgent, entity);
+		}
+
+		/// <summary>
 		/// One-off nudge on the last tick. It uses the well's raw position and the entity's feet
 		/// position, keeps some vertical pull, and adds a fixed force instead of steering walk
 		/// input.
@@ -407,12 +416,7 @@ namespace dravolor.src.common.entity.projectile {
 		{
 			Entity[] nearbyEntities = AOEGetAllEntities(Api.World, Pos.XYZ, GravityWellRadius);
 			foreach(Entity entity in nearbyEntities) {
-				if (entity == null || !entity.Alive || entity.EntityId == EntityId) continue;
-				if(entity is EntityPlayer) continue;
-				if (!(entity is EntityAgent)) continue;
-				if(entity is EntityCompanionRM) continue;
-				if (FiredBy != null && entity.EntityId == FiredBy.EntityId) continue;
-				if (!CanDamageTarget(FiredBy as EntityAgent, entity)) continue;
+				if (!IsPullTarget(entity)) continue;
 
 				// Final pull toward center before death
 				Vec3d gravityCenter = Pos.XYZ;

@@ -256,11 +256,7 @@ namespace dravolor.src.common.entity.aitask.companion
         /// </summary>
         public override void FinishExecute(bool cancelled)
         {
-            string chargeAnimationCode = entity.Properties?.Client?.Animations?.FirstOrDefault(
-                animation =>
-                    animation.Code == ChargeAnimation ||
-                    animation.Animation == ChargeAnimation
-            )?.Code ?? ChargeAnimation;
+            string chargeAnimationCode = FindChargeAnimation()?.Code ?? ChargeAnimation;
 
             entity.AnimManager.StopAnimation(chargeAnimationCode);
 
@@ -371,15 +367,24 @@ namespace dravolor.src.common.entity.aitask.companion
             );
         }
 
-        private void StartChargeAnimation()
+        /// <summary>
+        /// Looks up metadata by either code or animation name among the entity type's client
+        /// animations; null when none matches.
+        /// </summary>
+        private AnimationMetaData FindChargeAnimation()
         {
-            // Looks up metadata by either code or animation name among the entity type's client
-            // animations. If none matches, the charge goes ahead with no animation and a log line.
-            var animation = entity.Properties?.Client?.Animations?.FirstOrDefault(
+            return entity.Properties?.Client?.Animations?.FirstOrDefault(
                 animation =>
                     animation.Code == ChargeAnimation ||
                     animation.Animation == ChargeAnimation
             );
+        }
+
+        private void StartChargeAnimation()
+        {
+            // If no charge animation metadata is found, the charge goes ahead with no animation
+            // and a log line.
+            var animation = FindChargeAnimation();
 
             if (animation == null)
             {

@@ -26,12 +26,10 @@ namespace dravolor.src.common.entity.aitask.companion
         public static string NAME { get; } = "AiTaskCompanionCleaveRM";
 
         /// <summary>
-        /// Not readonly: GetEffectiveAttackAnimation resets it to the configured speed on each swing
-        /// and overwrites it for swords and for the fallback case.
+        /// The configured swing speed. GetEffectiveAttackAnimation starts each swing from it and
+        /// overrides it for swords and for the fallback case.
         /// </summary>
-        private float AttackAnimationSpeed;
-
-        private readonly float ConfiguredAttackAnimationSpeed;
+        private readonly float AttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -68,7 +66,6 @@ namespace dravolor.src.common.entity.aitask.companion
                 .AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1.0f);
-            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
 
             CleaveRadius = taskConfig["cleaveRadius"].AsFloat(2.5f);
             CleaveDamageMultiplier = taskConfig["cleaveDamageMultiplier"].AsFloat(0.5f);
@@ -279,9 +276,9 @@ namespace dravolor.src.common.entity.aitask.companion
             );
         }
 
-        private string GetEffectiveAttackAnimation()
+        private string GetEffectiveAttackAnimation(out float speed)
         {
-            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
+            speed = AttackAnimationSpeed;
 
             ItemSlot rightHandAccessorySlot =
                 GetRightHandAccessorySlot();
@@ -307,12 +304,12 @@ namespace dravolor.src.common.entity.aitask.companion
                 return BareHandAttackAnimation;
             }
 
-            // Only the sword and fallback branches assign AttackAnimationSpeed. Pickaxe, spear and
-            // axe keep the configured speed.
+            // Only the sword and fallback branches change the speed. Pickaxe, spear and axe keep
+            // the configured speed.
             switch (tool.Value)
             {
                 case EnumTool.Sword:
-                    AttackAnimationSpeed = 1.5f;
+                    speed = 1.5f;
                     return SwordAttackAnimation;
 
                 case EnumTool.Pickaxe:
@@ -325,7 +322,7 @@ namespace dravolor.src.common.entity.aitask.companion
                     return AxeAttackAnimation;
 
                 default:
-                    AttackAnimationSpeed = 1.0f;
+                    speed = 1.0f;
                     return BareHandAttackAnimation;
             }
         }
@@ -335,7 +332,7 @@ namespace dravolor.src.common.entity.aitask.companion
             // The chosen name is lowercased and matched case-insensitively against animation codes
             // only.
             string animationCode =
-                GetEffectiveAttackAnimation()?.ToLowerInvariant();
+                GetEffectiveAttackAnimation(out float speed)?.ToLowerInvariant();
 
             if (string.IsNullOrWhiteSpace(animationCode))
                 return;
@@ -359,7 +356,7 @@ namespace dravolor.src.common.entity.aitask.companion
                     animationMetadata.Clone();
 
                 animMeta.AnimationSpeed =
-                    AttackAnimationSpeed;
+                    speed;
             }
             else
             {
@@ -373,7 +370,7 @@ namespace dravolor.src.common.entity.aitask.companion
                         Animation =
                             animationCode,
                         AnimationSpeed =
-                            AttackAnimationSpeed
+                            speed
                     }.Init();
 
                 animMeta.EaseInSpeed = 1.0f;

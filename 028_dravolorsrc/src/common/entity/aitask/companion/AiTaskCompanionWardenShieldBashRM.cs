@@ -37,12 +37,10 @@ namespace dravolor.src.common.entity.aitask.companion
         private readonly int DazeDurationMilliseconds;
 
         /// <summary>
-        /// Not readonly because GetEffectiveAttackAnimation overwrites it: a sword sets 1.5 and an
-        /// unmatched tool sets 1, while bare hand, pickaxe, spear and axe use the configured value.
+        /// The configured swing speed. GetEffectiveAttackAnimation starts from it: a sword gets 1.5
+        /// and an unmatched tool 1, while bare hand, pickaxe, spear and axe use the configured value.
         /// </summary>
-        private float AttackAnimationSpeed;
-
-        private readonly float ConfiguredAttackAnimationSpeed;
+        private readonly float AttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -69,7 +67,6 @@ namespace dravolor.src.common.entity.aitask.companion
             AxeAttackAnimation = taskConfig["axeAnimation"].AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1f);
-            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
         }
 
         public override bool ShouldExecute()
@@ -329,9 +326,9 @@ namespace dravolor.src.common.entity.aitask.companion
             return accessories.Inventory[0];
         }
 
-        private string GetEffectiveAttackAnimation()
+        private string GetEffectiveAttackAnimation(out float speed)
         {
-            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
+            speed = AttackAnimationSpeed;
 
             ItemSlot rightHandSlot = GetRightHandAccessorySlot();
 
@@ -353,7 +350,7 @@ namespace dravolor.src.common.entity.aitask.companion
             switch (heldTool.Value)
             {
                 case EnumTool.Sword:
-                    AttackAnimationSpeed = 1.5f;
+                    speed = 1.5f;
                     return SwordAttackAnimation;
 
                 case EnumTool.Pickaxe:
@@ -366,14 +363,14 @@ namespace dravolor.src.common.entity.aitask.companion
                     return AxeAttackAnimation;
 
                 default:
-                    AttackAnimationSpeed = 1f;
+                    speed = 1f;
                     return BareHandAttackAnimation;
             }
         }
 
         private void SetEffectiveAttackAnimation()
         {
-            string animationCode = GetEffectiveAttackAnimation();
+            string animationCode = GetEffectiveAttackAnimation(out float speed);
 
             // A blank code leaves animMeta as it was.
             if (string.IsNullOrWhiteSpace(animationCode))
@@ -392,7 +389,7 @@ namespace dravolor.src.common.entity.aitask.companion
             if (vanillaAnimation != null)
             {
                 animMeta = vanillaAnimation.Clone();
-                animMeta.AnimationSpeed = AttackAnimationSpeed;
+                animMeta.AnimationSpeed = speed;
                 return;
             }
 
@@ -400,7 +397,7 @@ namespace dravolor.src.common.entity.aitask.companion
             {
                 Code = animationCode,
                 Animation = animationCode,
-                AnimationSpeed = AttackAnimationSpeed
+                AnimationSpeed = speed
             }.Init();
 
             animMeta.EaseInSpeed = 1f;

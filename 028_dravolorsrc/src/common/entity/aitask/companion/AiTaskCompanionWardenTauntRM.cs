@@ -30,12 +30,10 @@ namespace dravolor.src.common.entity.aitask.companion
         private readonly float TauntDamage;
         private readonly string TauntEmotionState;
         /// <summary>
-        /// Not readonly because GetEffectiveAttackAnimation overwrites it: a sword sets 1.5 and an
-        /// unlisted tool sets 1.0, while bare hands, pickaxe, spear and axe use the configured value.
+        /// The configured swing speed. GetEffectiveAttackAnimation starts from it: a sword gets 1.5
+        /// and an unlisted tool 1.0, while bare hands, pickaxe, spear and axe use the configured value.
         /// </summary>
-        private float AttackAnimationSpeed;
-
-        private readonly float ConfiguredAttackAnimationSpeed;
+        private readonly float AttackAnimationSpeed;
 
         private readonly string BareHandAttackAnimation;
         private readonly string SwordAttackAnimation;
@@ -69,7 +67,6 @@ namespace dravolor.src.common.entity.aitask.companion
             AxeAttackAnimation = taskConfig["axeAnimation"].AsString(BareHandAttackAnimation);
 
             AttackAnimationSpeed = taskConfig["animationSpeed"].AsFloat(1f);
-            ConfiguredAttackAnimationSpeed = AttackAnimationSpeed;
         }
 
         public override bool ShouldExecute()
@@ -227,10 +224,10 @@ namespace dravolor.src.common.entity.aitask.companion
             return accessoriesBehavior.Inventory[0];
         }
 
-        private string GetEffectiveAttackAnimation()
+        private string GetEffectiveAttackAnimation(out float speed)
         {
             ItemSlot rightHandSlot = GetRightHandAccessorySlot();
-            AttackAnimationSpeed = ConfiguredAttackAnimationSpeed;
+            speed = AttackAnimationSpeed;
 
             if (rightHandSlot == null || rightHandSlot.Empty || rightHandSlot.Itemstack?.Collectible == null)
             {
@@ -249,7 +246,7 @@ namespace dravolor.src.common.entity.aitask.companion
             switch (tool)
             {
                 case EnumTool.Sword:
-                    AttackAnimationSpeed = 1.5f;
+                    speed = 1.5f;
                     return SwordAttackAnimation;
 
                 case EnumTool.Pickaxe:
@@ -262,7 +259,7 @@ namespace dravolor.src.common.entity.aitask.companion
                     return AxeAttackAnimation;
 
                 default:
-                    AttackAnimationSpeed = 1.0f;
+                    speed = 1.0f;
                     return BareHandAttackAnimation;
             }
         }
@@ -271,7 +268,7 @@ namespace dravolor.src.common.entity.aitask.companion
         {
             // The code is lowercased and the lookup below also ignores case, so configured codes
             // in any case match the entity's animations. A blank code leaves animMeta as it was.
-            string animationCode = GetEffectiveAttackAnimation()?.ToLowerInvariant();
+            string animationCode = GetEffectiveAttackAnimation(out float speed)?.ToLowerInvariant();
 
             if (string.IsNullOrWhiteSpace(animationCode))
             {
@@ -289,7 +286,7 @@ namespace dravolor.src.common.entity.aitask.companion
                 // The entry is cloned before its speed is set, so the entity's shared animation
                 // definition is not changed.
                 animMeta = animation.Clone();
-                animMeta.AnimationSpeed = AttackAnimationSpeed;
+                animMeta.AnimationSpeed = speed;
             }
             else
             {
@@ -299,7 +296,7 @@ namespace dravolor.src.common.entity.aitask.companion
                 {
                     Code = animationCode,
                     Animation = animationCode,
-                    AnimationSpeed = AttackAnimationSpeed
+                    AnimationSpeed = speed
                 }.Init();
 
                 animMeta.EaseInSpeed = 1f;
