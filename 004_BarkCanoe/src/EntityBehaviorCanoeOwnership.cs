@@ -40,7 +40,6 @@ namespace BarkCanoe
         
         // Server attribute cache
         private string canoeOwnerUid = "";
-        private string canoeOwnerName = "";
         
         // Ownership assignment
         private long spawnTick = 0;
@@ -179,14 +178,12 @@ namespace BarkCanoe
             if (entity.WatchedAttributes != null)
             {
                 canoeOwnerUid = entity.WatchedAttributes.GetString("canoeOwnerUid", "");
-                canoeOwnerName = entity.WatchedAttributes.GetString("canoeOwnerName", "");
             }
         }
 
         private void SetOwner(string ownerUid, string ownerName)
         {
             canoeOwnerUid = ownerUid;
-            canoeOwnerName = ownerName;
 
             entity.WatchedAttributes.SetString("canoeOwnerUid", ownerUid);
             entity.WatchedAttributes.SetString("canoeOwnerName", ownerName);

@@ -93,14 +93,6 @@ namespace CharselItem
                 return;
             }
 
-            // The old owner must be handled first, because it reads "owner" before
-            // GiveRoleForNewOwner overwrites it.
-            bool canGive = serverApi.PlayerData.GetPlayerDataByUid(playerEntity.Player.PlayerUID) is ServerPlayerData
-                && serverApi.Server.Config.Roles.Any(role => role.Code == "vol");
-            if (canGive)
-            {
-                RevokeRoleFromOldOwner(serverApi, playerEntity.Player.PlayerName, slot);
-            }
             GiveRoleForNewOwner(serverApi, playerEntity.Player, slot);
         }
 
@@ -158,6 +150,9 @@ namespace CharselItem
                 return;
             }
 
+            // The old owner must be handled first, because it reads "owner" before it is
+            // overwritten below.
+            RevokeRoleFromOldOwner(sapi, player.PlayerName, slot);
             GiveRoleIfEqualLevelPrivilege(sapi, playerData, (PlayerRole)roleVol);
 
             // Ownership is recorded only after the role step, whether or not the role was actually

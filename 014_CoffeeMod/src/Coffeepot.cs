@@ -26,11 +26,6 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
 
     public override bool CanDrinkFrom => true;
 
-    /// <summary>
-    /// Not used for brewing. Each pot keeps its own last brew update timestamp, in the units Now
-    /// returns, in its stack attributes.
-    /// </summary>
-    private double? lastUpdate;
     public override void OnLoaded(ICoreAPI api)
     {
         base.OnLoaded(api);
@@ -832,11 +827,8 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
     private static bool TryGetContainedCoffeeTemperature(IWorldAccessor world, ItemStack containerStack, out float temperature)
     {
         temperature = 0f;
-        if (world == null || containerStack?.Collectible is not BlockLiquidContainerBase liquidContainer)
-            return false;
-
-        ItemStack content = liquidContainer.GetContent(containerStack);
-        if (!IsCoffeePortion(content))
+        ItemStack content = world == null ? null : GetContainedCoffee(containerStack);
+        if (content == null)
             return false;
 
         temperature = content.Collectible.GetTemperature(world, content);
@@ -922,11 +914,16 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
 
     private static int GetContainedCoffeeAmount(ItemStack containerStack)
     {
+        return GetContainedCoffee(containerStack)?.StackSize ?? 0;
+    }
+
+    private static ItemStack GetContainedCoffee(ItemStack containerStack)
+    {
         if (containerStack?.Collectible is not BlockLiquidContainerBase liquidContainer)
-            return 0;
+            return null;
 
         ItemStack content = liquidContainer.GetContent(containerStack);
-        return IsCoffeePortion(content) ? content.StackSize : 0;
+        return IsCoffeePortion(content) ? content : null;
     }
 
     private static float GetCoffeeTemperatureFromStack(IWorldAccessor world, ItemStack stack)

@@ -254,11 +254,9 @@ namespace DarkVision
             config.HeldLightUnadaptationTime = Math.Clamp(config.HeldLightUnadaptationTime, 0.1f, 10.0f);
             config.LightSourceAdaptationCap = Math.Clamp(config.LightSourceAdaptationCap, 0.0f, 1.0f);
 
-            float minUnadaptValid = Math.Max(config.MinBrightnessLevel + 0.1f, config.MinUnadaptationBrightnessLevel);
-            config.MinUnadaptationBrightnessLevel = Math.Clamp(minUnadaptValid, config.MinBrightnessLevel + 0.1f, Math.Max(config.MinBrightnessLevel + 0.1f, 32.0f));
+            config.MinUnadaptationBrightnessLevel = Math.Max(config.MinBrightnessLevel + 0.1f, Math.Min(config.MinUnadaptationBrightnessLevel, 32.0f));
 
-            float maxUnadaptValid = Math.Max(config.MinUnadaptationBrightnessLevel, config.MaxUnadaptationLightLevel);
-            config.MaxUnadaptationLightLevel = Math.Clamp(maxUnadaptValid, config.MinUnadaptationBrightnessLevel, Math.Max(config.MinUnadaptationBrightnessLevel, 32.0f));
+            config.MaxUnadaptationLightLevel = Math.Max(config.MinUnadaptationBrightnessLevel, Math.Min(config.MaxUnadaptationLightLevel, 32.0f));
 
             config.MaxUnadaptationMultiplier = Math.Clamp(config.MaxUnadaptationMultiplier, 1.0f, 50.0f);
             config.RampTargetPercent = Math.Clamp(config.RampTargetPercent, 0.0f, 100.0f);

@@ -363,16 +363,13 @@ namespace DarkVision
             
             // Minimum unadaptation brightness must sit at least 0.1 above the minimum brightness
             // level. For example, with min-brightness-level 5 and
-            // min-unadaptation-brightness-level 3, the result is 5.1. The upper bound is raised to
-            // the lower one when needed so the lower bound is never above the upper one, and Clamp
-            // throws when min is greater than max.
-            float minUnadaptationBrightnessLevel_ = Math.Max(config.MinBrightnessLevel + 0.1f, config.MinUnadaptationBrightnessLevel);
-            config.MinUnadaptationBrightnessLevel = Math.Clamp(minUnadaptationBrightnessLevel_, config.MinBrightnessLevel + 0.1f, Math.Max(32f, config.MinBrightnessLevel + 0.1f));
+            // min-unadaptation-brightness-level 3, the result is 5.1. That minimum wins over the
+            // cap of 32.
+            config.MinUnadaptationBrightnessLevel = Math.Max(config.MinBrightnessLevel + 0.1f, Math.Min(config.MinUnadaptationBrightnessLevel, 32f));
             // The max unadaptation light level is raised to at least the corrected minimum from
             // the line above, so this line must run after it. For example, a minimum of 5.1 and a
             // max of 4 gives 5.1.
-            float maxUnadaptationLightLevel_ = Math.Max(config.MinUnadaptationBrightnessLevel, config.MaxUnadaptationLightLevel);
-            config.MaxUnadaptationLightLevel = Math.Clamp(maxUnadaptationLightLevel_, config.MinUnadaptationBrightnessLevel, Math.Max(32f, config.MinUnadaptationBrightnessLevel));
+            config.MaxUnadaptationLightLevel = Math.Max(config.MinUnadaptationBrightnessLevel, Math.Min(config.MaxUnadaptationLightLevel, 32f));
             config.MaxUnadaptationMultiplier = Math.Clamp(config.MaxUnadaptationMultiplier, 1f, 50f);
             config.RampTargetPercent = Math.Clamp(config.RampTargetPercent, 0f, 100f);
             // The upper bound here is the already clamped AdaptationTime, so this must stay after

@@ -1101,6 +1101,16 @@ namespace DynamicClassesModSystem
             return true;
         }
         /// <summary>
+        /// Entries return to the list InitTraitsFromConfig placed them in, using TypeOrd from the
+        /// catalog.
+        /// </summary>
+        private void ReturnToAvailList(TraitEntry e, Dictionary<string, TraitInfo> traits)
+        {
+            if (e.Points < 0 || (traits.TryGetValue(e.Code, out var info) && info != null && info.TypeOrd > 0)) availPos.Add(e);
+            else availNeg.Add(e);
+        }
+
+        /// <summary>
         /// Returns the entry to the list it came from. Negative-point entries go to the positive
         /// list, as in InitTraitsFromConfig.
         /// </summary>
@@ -1110,11 +1120,7 @@ namespace DynamicClassesModSystem
             var entry = chosenTraits[selChosen];
             chosenTraits.RemoveAt(selChosen);
 
-            // Entries return to the list InitTraitsFromConfig placed them in, using TypeOrd from
-            // the catalog.
-            var traits = DynamicClassesModSystem.ReadTraitsClient(capi);
-            if (entry.Points < 0 || (traits.TryGetValue(entry.Code, out var info) && info != null && info.TypeOrd > 0)) availPos.Add(entry);
-            else availNeg.Add(entry);
+            ReturnToAvailList(entry, DynamicClassesModSystem.ReadTraitsClient(capi));
 
             selChosen = -1;
             RecalculateRemainingPoints();
@@ -2439,11 +2445,7 @@ namespace DynamicClassesModSystem
         private void ApplyLoadout(TraitLoadout entry)
         {
             var traits = DynamicClassesModSystem.ReadTraitsClient(capi);
-            foreach (var t in chosenTraits.ToList())
-            {
-                if (t.Points < 0 || (traits.TryGetValue(t.Code, out var info) && info != null && info.TypeOrd > 0)) availPos.Add(t);
-                else availNeg.Add(t);
-            }
+            foreach (var t in chosenTraits.ToList()) ReturnToAvailList(t, traits);
             chosenTraits.Clear();
             RecalculateRemainingPoints();
 

@@ -132,7 +132,9 @@ public partial class BlockHiveFrame : Block
             return false;
         }
 
-        var targetPos = GetPlacedPos(blockSel);
+        // The selection handed to placement is already the target cell: offset past the clicked
+        // face, or the clicked replaceable block itself.
+        var targetPos = blockSel.Position;
         if (targetPos == null)
         {
             failureCode = "requiresolidground";
@@ -157,7 +159,7 @@ public partial class BlockHiveFrame : Block
     {
         if (!base.DoPlaceBlock(world, byPlayer, blockSel, byItemStack)) return false;
 
-        var targetPos = GetPlacedPos(blockSel);
+        var targetPos = blockSel.Position;
         // The placement has already succeeded; only the stored angle is skipped.
         if (targetPos == null) return true;
 
@@ -169,13 +171,6 @@ public partial class BlockHiveFrame : Block
             be.MarkDirty(true);
         }
         return true;
-    }
-
-    private BlockPos GetPlacedPos(BlockSelection sel)
-    {
-        // The selection handed to placement is already the target cell: offset past the clicked
-        // face, or the clicked replaceable block itself.
-        return sel.Position;
     }
 
     private float SnapAngleFromPlayerYaw(IPlayer byPlayer)

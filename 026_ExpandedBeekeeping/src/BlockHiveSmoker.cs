@@ -145,7 +145,7 @@ public partial class BlockHiveSmoker : Block, IIgnitable
             return false;
         }
 
-        var targetPos = GetPlacedPos(blockSel);
+        var targetPos = blockSel.Position;
         if (targetPos == null)
         {
             failureCode = "requiresolidground";
@@ -187,7 +187,7 @@ public partial class BlockHiveSmoker : Block, IIgnitable
                 byItemStack.Attributes.SetInt(AttrRotY, YawTo90(byPlayer.Entity.Pos.Yaw));
         }
 
-        var targetPos = GetPlacedPos(blockSel);
+        var targetPos = blockSel.Position;
         if (targetPos == null) return false;
 
         // A smoker always starts in the empty state of its own metal, whatever state the placed
@@ -208,12 +208,6 @@ public partial class BlockHiveSmoker : Block, IIgnitable
 
         world.BlockAccessor.MarkBlockDirty(targetPos);
         return true;
-    }
-
-    private BlockPos GetPlacedPos(BlockSelection sel)
-    {
-        bool replaced = sel.DidOffset;
-        return replaced ? sel.Position : sel.Position.Copy();
     }
 
     private static int YawTo90(float yawRad)

@@ -598,9 +598,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
 
         if (bestCoord == null)
         {
-            sextantObjectInfoHud?.SetContent(null, null);
-            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedName");
-            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedCoords");
+            ClearSighting(hotbarSlot);
             return;
         }
 
@@ -641,10 +639,15 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
         }
         else
         {
-            sextantObjectInfoHud?.SetContent(null, null);
-            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedName");
-            hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedCoords");
+            ClearSighting(hotbarSlot);
         }
+    }
+
+    private void ClearSighting(ItemSlot hotbarSlot)
+    {
+        sextantObjectInfoHud?.SetContent(null, null);
+        hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedName");
+        hotbarSlot.Itemstack.Attributes.RemoveAttribute("sightedCoords");
     }
 
     /// <summary>

@@ -1082,7 +1082,6 @@ namespace AlteVik.Features.ChefsCounter
             bool allowedPrevious = true;
             bool allowedMixing = true;
             IEnumerable<string> mixingCodes = pieProperties.MixingCodes;
-            string[] mixingCodesArray = mixingCodes as string[] ?? mixingCodes.ToArray();
 
             // Walks the filling slots pairwise, checking whether each neighbour is the same item,
             // the same food category, and allows mixing, and narrowing the shared mixing codes.

@@ -45,7 +45,6 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
 
     private ICoreClientAPI capi;
     private MeshData staticBlockMesh;
-    private ITesselatorAPI staticMeshTesselator;
     private bool animationReady;
     private bool staticBlockMeshDirty = true;
     private byte lightMask;
@@ -157,9 +156,8 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
         // static mesh is left out to avoid drawing the doors twice.
         if (!HasDynamicDoorVisuals())
         {
-            staticMeshTesselator = tessThreadTesselator;
             if (staticBlockMeshDirty || staticBlockMesh == null)
-                RebuildStaticBlockMesh();
+                RebuildStaticBlockMesh(tessThreadTesselator);
             if (staticBlockMesh != null)
                 mesher.AddMeshData(staticBlockMesh, GetStaticBlockMeshMatrix(), 1);
         }
@@ -263,7 +261,7 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
             1f);
     }
 
-    private void RebuildStaticBlockMesh()
+    private void RebuildStaticBlockMesh(ITesselatorAPI tesselator)
     {
         if (capi == null || Block == null)
         {
@@ -288,7 +286,7 @@ public sealed class BlockEntityCollectiblesDisplay : BlockEntity
                 IgnoreElements = GetStaticMeshIgnoreElements(shape)
             };
 
-            (staticMeshTesselator ?? capi.Tesselator).TesselateShape(tessellationData, shape, out staticBlockMesh);
+            tesselator.TesselateShape(tessellationData, shape, out staticBlockMesh);
         }
         catch (Exception error)
         {

@@ -491,7 +491,7 @@ public sealed class BlockLargeBarrelSpout : BlockBucket, IMultiBlockColSelBoxes
         {
             BlockPos pos = controllerPos.AddCopy(offset);
             if (world.BlockAccessor.GetBlock(pos) is BlockMultiblock multiblock &&
-                pos.AddCopy(multiblock.OffsetInv).Equals(controllerPos))
+                multiblock.GetControlBlockPos(pos).Equals(controllerPos))
             {
                 world.BlockAccessor.SetBlock(0, pos);
             }
