@@ -160,8 +160,16 @@ public partial class ParticleSystemRM
                 // Ring1Type2: Set Vertex Flag
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type2.VertexFlagsModifier = 250;
 
+                // Ring1Type2: Set new particle spawn position, opposite Ring1Type1 on the orbit
+                ParticleSpellEffectRitualCustomRing_SolidRing1Type2.BasePos.Set(
+                    posVec.X + Math.Sin(SetAngleRing1Type1 + Math.PI) * SetAngleDiameter,
+                    posVec.Y,
+                    posVec.Z + Math.Cos(SetAngleRing1Type1 + Math.PI) * SetAngleDiameter
+                );
+
                 // Spawn Particles
                 worldIn.SpawnParticles(ParticleSpellEffectRitualCustomRing_SolidRing1Type1);
+                worldIn.SpawnParticles(ParticleSpellEffectRitualCustomRing_SolidRing1Type2);
             }
 
         }
