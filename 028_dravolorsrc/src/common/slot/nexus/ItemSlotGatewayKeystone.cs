@@ -30,6 +30,10 @@ public class ItemSlotGatewayKeystone : ItemSlot
         {
             return false;
         }
+        if (sourceSlot?.Itemstack == null)
+        {
+            return false;
+        }
         bool retval = false;
         // The same test runs in every branch, so an occupied inventory changes nothing here.
         ItemSlot topSlot = slotinventory.FirstNonEmptySlot;
