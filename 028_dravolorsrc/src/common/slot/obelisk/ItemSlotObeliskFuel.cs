@@ -23,6 +23,10 @@ public class ItemSlotObeliskFuel : ItemSlot
 
     public override bool CanHold(ItemSlot sourceSlot)
     {
+        if (sourceSlot?.Itemstack == null)
+        {
+            return false;
+        }
 
         // The filter can only veto a stack. setFilter(null) removes it.
         if (slotFilter != null && !slotFilter(sourceSlot))
