@@ -33,6 +33,7 @@ namespace dravolor.src.system
         public static IDictionary<string, ElementalModifierBase> ElementalWeaknessModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
         public static IDictionary<string, ElementalModifierBase> ElementalResistanceModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
         public static IDictionary<string, ElementalModifierBase> ElementalStrengthModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
+        private static readonly object DictionaryLock = new object();
 
         public ModSystemElementalDamageModifiers() { }
 
@@ -101,7 +102,7 @@ namespace dravolor.src.system
                         string path = assetLocation.Path;
                         // The held left-hand item counts as a mana shield only when its code path
                         // contains both "toolfocus-" and "-manashield".
-                        if (path != null && path.Contains("toolfocus-") && path.Contains("-manashield"))
+                        if (path != null && path.Contains("toolfocus-") && path.Contains("-manashield") && dmgSource.Type != EnumDamageType.Heal)
                         {
                             // This attribute key is assembled from parts. It must match the key
                             // used wherever mana is stored and read.
@@ -405,7 +406,7 @@ namespace dravolor.src.system
                         string path = assetLocation.Path;
                         // This mana shield branch takes the mana but does not damage the item or
                         // play the sizzle sound.
-                        if (path != null && path.Contains("toolfocus-") && path.Contains("-manashield"))
+                        if (path != null && path.Contains("toolfocus-") && path.Contains("-manashield") && dmgSource.Type != EnumDamageType.Heal)
                         {
                             int currentMana = playerIn.WatchedAttributes.GetInt("entitybehavior-resource-" + "currentmana" + "_rm", 0);
                             int cost = (int)System.Math.Ceiling(dmg);
@@ -760,13 +761,13 @@ namespace dravolor.src.system
             //so calculate indirect damage for poison, fire, heat, lightning
             if (dmgSource.Type.ToString().ToLower() == weaknessIn)
             {
-                // A Heal matching the weakness is turned into Injury and its sign is flipped
-                // before scaling. Because the type is now Injury, the barrier step below can see
+                // A Heal matching the weakness is turned into Injury and scaled, keeping its
+                // sign. Because the type is now Injury, the barrier step below can see
                 // it.
                 if (dmgSource.Type.Equals(EnumDamageType.Heal))
                 {
                     dmgSource.Type = EnumDamageType.Injury;
-                    dmg = -dmg * weaknessamountIn;
+                    dmg *= weaknessamountIn;
                 }
                 else
                 {
@@ -790,17 +791,15 @@ namespace dravolor.src.system
 
 
             // EnumDamageType.Electricity lower-cases to "electricity", which never equals the data
-            // name "lightning". These checks map the two by hand. Each one sets the type to Heal,
-            // so a later check in this group still sees Electricity only if an earlier one did not
-            // fire.
+            // name "lightning". These checks map the two by hand. Only the strength check sets the
+            // type to Heal; the weakness and resistance checks just scale the damage and keep
+            // Electricity.
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && weaknessIn.Equals(EnumMagicElement.lightning.ToString()))
             {
-                dmgSource.Type = EnumDamageType.Heal;
                 dmg *= weaknessamountIn;
             }
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && resistanceIn.Equals(EnumMagicElement.lightning.ToString()))
             {
-                dmgSource.Type = EnumDamageType.Heal;
                 dmg *= resistanceamountIn;
             }
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && strengthIn.Equals(EnumMagicElement.lightning.ToString()))
@@ -898,7 +897,7 @@ namespace dravolor.src.system
             //weakness
             if (dmgSource.ElementalType.ToString().ToLower() == weaknessIn)
             {
-                // Here a weak Heal becomes Injury but keeps its sign, unlike the non-elemental
+                // Here a weak Heal becomes Injury and keeps its sign, as in the non-elemental
                 // overload.
                 if (dmgSource.Type.Equals(EnumDamageType.Heal))
                 {
@@ -1041,6 +1040,7 @@ namespace dravolor.src.system
             // registered for a code path wins, and later spawns of the same kind change nothing.
             if (ElementalWeaknessModifierDictionary1 != null)
             {
+                lock (DictionaryLock)
                 if(!ElementalWeaknessModifierDictionary1.ContainsKey(entitynameIn))
                 {
                     ElementalWeaknessModifierDictionary1.Add(entitynameIn, elementIn);
@@ -1051,6 +1051,7 @@ namespace dravolor.src.system
         {
             if (ElementalResistanceModifierDictionary1 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalResistanceModifierDictionary1.ContainsKey(entitynameIn))
                 {
                     ElementalResistanceModifierDictionary1.Add(entitynameIn, elementIn);
@@ -1062,6 +1063,7 @@ namespace dravolor.src.system
         {
             if (ElementalStrengthModifierDictionary1 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalStrengthModifierDictionary1.ContainsKey(entitynameIn))
                 {
                     ElementalStrengthModifierDictionary1.Add(entitynameIn, elementIn);
@@ -1074,6 +1076,7 @@ namespace dravolor.src.system
         {
             if (ElementalWeaknessModifierDictionary2 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalWeaknessModifierDictionary2.ContainsKey(entitynameIn))
                 {
                     ElementalWeaknessModifierDictionary2.Add(entitynameIn, elementIn);
@@ -1084,6 +1087,7 @@ namespace dravolor.src.system
         {
             if (ElementalResistanceModifierDictionary2 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalResistanceModifierDictionary2.ContainsKey(entitynameIn))
                 {
                     ElementalResistanceModifierDictionary2.Add(entitynameIn, elementIn);
@@ -1095,6 +1099,7 @@ namespace dravolor.src.system
         {
             if (ElementalStrengthModifierDictionary2 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalStrengthModifierDictionary2.ContainsKey(entitynameIn))
                 {
                     ElementalStrengthModifierDictionary2.Add(entitynameIn, elementIn);
@@ -1106,6 +1111,7 @@ namespace dravolor.src.system
         {
             if (ElementalWeaknessModifierDictionary3 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalWeaknessModifierDictionary3.ContainsKey(entitynameIn))
                 {
                     ElementalWeaknessModifierDictionary3.Add(entitynameIn, elementIn);
@@ -1116,6 +1122,7 @@ namespace dravolor.src.system
         {
             if (ElementalResistanceModifierDictionary3 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalResistanceModifierDictionary3.ContainsKey(entitynameIn))
                 {
                     ElementalResistanceModifierDictionary3.Add(entitynameIn, elementIn);
@@ -1127,6 +1134,7 @@ namespace dravolor.src.system
         {
             if (ElementalStrengthModifierDictionary3 != null)
             {
+                lock (DictionaryLock)
                 if (!ElementalStrengthModifierDictionary3.ContainsKey(entitynameIn))
                 {
                     ElementalStrengthModifierDictionary3.Add(entitynameIn, elementIn);
