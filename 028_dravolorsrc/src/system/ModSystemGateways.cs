@@ -45,13 +45,15 @@ namespace dravolor.src.system
             // entry for a position is kept. Every inventory has one slot, and its id is built from
             // the position so that pedestals stay distinct.
             if (data != null) { Dictionary<BlockPos, byte[]> dictionary2 = SerializerUtil.Deserialize<Dictionary<BlockPos, byte[]>>(data); foreach (KeyValuePair<BlockPos, byte[]> keyValuePair in dictionary2) { TreeAttribute newInv = new TreeAttribute{ }; newInv.FromBytes(keyValuePair.Value); if (!dictionary.ContainsKey(keyValuePair.Key)) { InventoryGeneric inventory = new InventoryGeneric(1, "storedgatewaypedestal-" + keyValuePair.Key?.ToString(), this._sapi); dictionary.Add(keyValuePair.Key, inventory); inventory.FromTreeAttributes(newInv); } } DravoLor.FullGatewayDictionary = dictionary; } else DravoLor.FullGatewayDictionary = new Dictionary<BlockPos, InventoryGeneric>();
-            // Players get the raw bytes as read at load time, not the live dictionary, so changes
-            // made since loading reach them only after a save and reload.
+            // Players get the live dictionary, serialized in the same format as the save data,
+            // when they join.
             _sapi.Event.PlayerJoin += delegate (IServerPlayer player)
             {
                 if (DravoLor.FullGatewayDictionary != null)
                 {
-                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, data);
+                    Dictionary<BlockPos, byte[]> current = new Dictionary<BlockPos, byte[]>{ };
+                    foreach (KeyValuePair<BlockPos, InventoryGeneric> kv in DravoLor.FullGatewayDictionary) { TreeAttribute tree = new TreeAttribute{ }; kv.Value.ToTreeAttributes(tree); current.Add(kv.Key, tree.ToBytes()); }
+                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializerUtil.Serialize(current));
                 }
             };
             RMReferences.Logger("<<<================================>>>");
