@@ -310,10 +310,10 @@ namespace dravolor.src.system
                     }, true);
 
                     Random random = new Random();
-                    // This return leaves the whole handler, so a rift with no crystal anchors also
-                    // skips the later rifts this tick.
+                    // A rift with no crystal anchors is skipped, and the loop moves on to the
+                    // later rifts this tick.
                     if (candidates.Count <= 0)
-                        return;
+                        continue;
 
                     // Calculate base spawn count with smart caps
                     int baseSpawnCount = 0;
