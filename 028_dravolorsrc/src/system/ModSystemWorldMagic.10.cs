@@ -50,9 +50,9 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    // This counts every item entity in range, not only reagents, so the check can
-                    // pass with too few actual reagents.
-                    if (valuee2.Count() >= reagentamountIn)
+                    // This counts only single item entities in range whose code contains the
+                    // reagent, the ones the loop below can consume.
+                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -72,12 +72,8 @@ namespace dravolor.src.system
                         {
                             int reagentcounter = 0;
                             int batchcounter = 0;
-                            // The scan length is rounded down to a whole multiple of
-                            // reagentamountIn. For example, 11 entities with reagentamountIn 4
-                            // gives 11 % 4 = 3, so only the first 8 are walked. reagentamountIn
-                            // must not be zero, or the modulo throws.
-                            int valuee4 = (valuee2.Count()) % (int)reagentamountIn;
-                            int valuee6 = (valuee2.Count() - valuee4);
+                            // Every entity in range is walked, so no reagent is skipped.
+                            int valuee6 = valuee2.Count();
 
                             for (int z = 0; z < valuee6; z++)
                             {
@@ -87,8 +83,8 @@ namespace dravolor.src.system
                                     EntityItem val = (EntityItem)entity;
 
                                     // Only entities holding a stack of exactly one are counted or
-                                    // removed. Larger stacks are skipped but still count toward
-                                    // the total that set foundreagent and the scan length.
+                                    // removed, as in the check that set foundreagent. Larger
+                                    // stacks are skipped.
                                     if (val.Itemstack.StackSize == 1)
                                     {
                                         // Stop once batchamountIn full batches have been consumed.
@@ -131,7 +127,7 @@ namespace dravolor.src.system
                         RunSpellEffectBlockPos(worldIn, posIn, 2, EParticleSpellEffects.transmutation.ToString());
                         // Add(0, 0, 0) changes posIn in place, but adding zero leaves the position
                         // as it was.
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
                         Block block = worldIn.GetBlock(new AssetLocation(outputIn));
                         ItemStack val1 = new ItemStack(block, 1);
@@ -182,7 +178,7 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count() >= reagentamountIn)
+                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -200,11 +196,8 @@ namespace dravolor.src.system
                         {
                             int reagentcounter = 0;
                             int batchcounter = 0;
-                            // The scan length is rounded down to a multiple of reagentamountIn.
-                            // For example, 7 entities with reagentamountIn 3 walks the first 6.
-                            // Zero reagentamountIn throws.
-                            int valuee4 = (valuee2.Count()) % (int)reagentamountIn;
-                            int valuee6 = (valuee2.Count() - valuee4);
+                            // Every entity in range is walked, so no reagent is skipped.
+                            int valuee6 = valuee2.Count();
 
                             for (int z = 0; z < valuee6; z++)
                             {
@@ -245,19 +238,20 @@ namespace dravolor.src.system
 
                         //Run following statements after it ends changing it.
                         RunSpellEffectBlockPos(worldIn, posIn, 2, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
                         // The upgraded station is always placed facing north, whatever the facing
                         // of the old one.
                         Block block = worldIn.GetBlock(new AssetLocation("dravolor:magicstation" + blockadded + "-normal-north"));
                         // The old station becomes air, and its block entity and light are cleared
                         // before the new block is placed.
+                        Block oldblock = worldIn.BlockAccessor.GetBlock(posIn);
                         blockaccessorIn.SetBlock(0, posIn);
                         blockaccessorIn.MarkBlockDirty(posIn);
                         blockaccessorIn.RemoveBlockEntity(posIn);
-                        // The light removed is the new block's LightHsv, taken from the block
-                        // about to be placed.
-                        blockaccessorIn.RemoveBlockLight(block.LightHsv, posIn);
+                        // The light removed is the old station's LightHsv, taken before it is
+                        // cleared.
+                        blockaccessorIn.RemoveBlockLight(oldblock.LightHsv, posIn);
                         blockaccessorIn.MarkBlockModified(posIn);
                         blockaccessorIn.TriggerNeighbourBlockUpdate(posIn);
                         // The upgraded station goes one block above the original position, not in
@@ -311,7 +305,7 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count() >= reagentamountIn)
+                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -329,10 +323,8 @@ namespace dravolor.src.system
                         {
                             int reagentcounter = 0;
                             int batchcounter = 0;
-                            // The same rounding as above applies. For example, 10 entities with
-                            // reagentamountIn 4 walks the first 8.
-                            int valuee4 = (valuee2.Count()) % (int)reagentamountIn;
-                            int valuee6 = (valuee2.Count() - valuee4);
+                            // As above, every entity in range is walked.
+                            int valuee6 = valuee2.Count();
 
                             for (int z = 0; z < valuee6; z++)
                             {
@@ -373,16 +365,17 @@ namespace dravolor.src.system
 
                         //Run following statements after it ends changing it.
                         RunSpellEffectBlockPos(worldIn, posIn, 2, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
                         // The void station is always placed facing north.
                         Block block = worldIn.GetBlock(new AssetLocation("dravolor:magicstation" + blockadded + "-normal-north"));
                         // The old station is cleared to air, along with its block entity and
                         // light.
+                        Block oldblock = worldIn.BlockAccessor.GetBlock(posIn);
                         blockaccessorIn.SetBlock(0, posIn);
                         blockaccessorIn.MarkBlockDirty(posIn);
                         blockaccessorIn.RemoveBlockEntity(posIn);
-                        blockaccessorIn.RemoveBlockLight(block.LightHsv, posIn);
+                        blockaccessorIn.RemoveBlockLight(oldblock.LightHsv, posIn);
                         blockaccessorIn.MarkBlockModified(posIn);
                         blockaccessorIn.TriggerNeighbourBlockUpdate(posIn);
                         // The upgraded station goes one block above the original position.
@@ -424,7 +417,7 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count() >= reagentamountIn)
+                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -441,12 +434,11 @@ namespace dravolor.src.system
                         if (valuee2 != null)
                         {
                             counter4 = 0;
-                            // The scan length is rounded down to a multiple of reagentamountIn.
-                            // For example, 9 entities with reagentamountIn 2 walks the first 8.
-                            // Zero throws.
-                            int valuee4 = (valuee2.Count()) % (int)reagentamountIn;
-                            int valuee6 = (valuee2.Count() - valuee4);
+                            // Every entity in range is walked, so no reagent is skipped, and only
+                            // the full batches present are consumed.
+                            int valuee6 = valuee2.Count();
 
+                            int fullbatches = valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) / reagentamountIn;
                             for (int z = 0; z < valuee6; z++)
                             {
                                 Entity entity = (Entity)valuee2.GetValue(z);
@@ -459,8 +451,8 @@ namespace dravolor.src.system
                                     if (entitytoconsider.Itemstack.StackSize == 1)
                                     {
                                         // counter5 counts finished batches and caps them at
-                                        // batchamountIn.
-                                        if (counter5 >= batchamountIn)
+                                        // batchamountIn and at the full batches present.
+                                        if (counter5 >= batchamountIn || counter5 >= fullbatches)
                                         {
                                             break;
                                         }
@@ -491,11 +483,11 @@ namespace dravolor.src.system
 
                         //Run following statements after it ends changing it.
                         RunSpellEffectBlockPos(worldIn, posIn, 2, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0,0,0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0,0,0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);                        
                         // isblockIn chooses whether outputIn is looked up as a block or as an
                         // item. A wrong choice means the lookup finds nothing.
-                        if (isblockIn)
+                        if (isblockIn && counter5 > 0)
                         {
                             Block block = worldIn.GetBlock(new AssetLocation(outputIn));
                             // Output scales with the batches consumed. For example, 3 batches with
@@ -503,7 +495,7 @@ namespace dravolor.src.system
                             ItemStack val1 = new ItemStack(block, counter5 * outputamountIn);
                             worldIn.SpawnItemEntity(val1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
                         }
-                        else
+                        else if (counter5 > 0)
                         {
                             // This is the item lookup used when the output is not a block.
                             Item item = worldIn.GetItem(new AssetLocation(outputIn));
