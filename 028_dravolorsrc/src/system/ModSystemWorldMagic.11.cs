@@ -64,13 +64,9 @@ public partial class ModSystemWorldMagic : ModSystem
                     if (arounndentities != null)
                     {
                         countNE = 0;
-                        int remainderrepeat = 0;
                         int maxloop = 0;
-                        // The loop is trimmed to a whole multiple of the reagent amount. For
-                        // example, 11 entities with reagent amount 4 give remainder 3, so only the
-                        // first 8 entities are examined.
-                        remainderrepeat = arounndentities.Count() % maxconsumedentities;
-                        maxloop = arounndentities.Count() - remainderrepeat;
+                        // Every nearby entity is examined, so no matching reagent is skipped.
+                        maxloop = arounndentities.Count();
                         for (int i = 0; i < maxloop; i++)
                         {
                             Entity currenttarget = arounndentities[i];
@@ -117,15 +113,15 @@ public partial class ModSystemWorldMagic : ModSystem
                         ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn);
                     }
 
-                    // Effects, sound and the output drop all happen after consumption, even when
-                    // no full batch completed.
+                    // Effects and sound happen after consumption, even when no full batch
+                    // completed; the output drops only for completed batches.
                     RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                    RunSpellEffectBlockPos(playerIn.World, posIn.Add(0,0,0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                    RunSpellEffectBlockPos(worldIn, posIn.Add(0,0,0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                     // SPAWN IN THE SOUNDS
                     worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
 
-                    if (isblockIn)
+                    if (ritualrepeatcount > 0 && isblockIn)
                     {
                         // SPAWN BLOCK
                         ItemStack itemstackhell = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn)), ritualrepeatcount * outputamountIn);
@@ -134,7 +130,7 @@ public partial class ModSystemWorldMagic : ModSystem
                         // velocity, so it stays on the pattern.
                         worldIn.SpawnItemEntity(itemstackhell, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0));
                     }
-                    else
+                    else if (ritualrepeatcount > 0)
                     {
                         // SPAWN ITEM ENTITY
                         ItemStack itemstackshard = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn)), ritualrepeatcount * outputamountIn);
@@ -191,12 +187,10 @@ public partial class ModSystemWorldMagic : ModSystem
                     if (arounndentities != null)
                     {
                         countNE = 0;
-                        int remainderrepeat = 0;
                         int maxloop = 0;
-                        // The loop is trimmed to a multiple of the reagent amount here as well, so
-                        // the trailing entities are never examined for suffix or consumption.
-                        remainderrepeat = arounndentities.Count() % maxconsumedentities;
-                        maxloop = arounndentities.Count() - remainderrepeat;
+                        // Every nearby entity is examined here as well, for suffix and
+                        // consumption.
+                        maxloop = arounndentities.Count();
                         for (int i = 0; i < maxloop; i++)
                         {
                             Entity currenttarget = arounndentities[i];
@@ -480,20 +474,20 @@ public partial class ModSystemWorldMagic : ModSystem
                     }
 
                     RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                    RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                    RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                     // SPAWN IN THE SOUNDS
                     worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
 
                     // The block or item lookup uses the concatenated code, so outputIn must end
                     // where the suffix should attach, typically with a dash.
-                    if (isBlockFlag)
+                    if (ritualrepeatcount > 0 && isBlockFlag)
                     {
                         // SPAWN BLOCK
                         ItemStack itemstackhell = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn+ attireflowerpot)), ritualrepeatcount);
                         worldIn.SpawnItemEntity(itemstackhell, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0));
                     }
-                    else
+                    else if (ritualrepeatcount > 0)
                     {
                         // SPAWN ITEM ENTITY
                         ItemStack itemstackshard = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn + attireflowerpot)), ritualrepeatcount);
@@ -558,8 +552,9 @@ public partial class ModSystemWorldMagic : ModSystem
 
                 // CONSUME THE ENTITIES
                 Entity[] arounndentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (ActionConsumable<Entity>)(e => !(e is EntityPlayer)));
-                // This gate also counts every non-player entity in range, not just reagents.
-                if (arounndentities.Count() >= maxconsumedentities)
+                // This gate counts only the single reagent items in range, the ones consumed
+                // below.
+                if (arounndentities.Count(e => e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= maxconsumedentities)
                 {
                     ritalflagtwo = true;
                 }
@@ -594,12 +589,9 @@ public partial class ModSystemWorldMagic : ModSystem
                     if (arounndentities != null)
                     {
                         countNE = 0;
-                        int remainderrepeat = 0;
                         int maxloop = 0;
-                        // The entity loop is trimmed to a multiple of the reagent amount.
-                        // reagentamountIn must be non-zero.
-                        remainderrepeat = arounndentities.Count() % maxconsumedentities;
-                        maxloop = arounndentities.Count() - remainderrepeat;
+                        // Every nearby entity is examined.
+                        maxloop = arounndentities.Count();
                         for (int i = 0; i < maxloop; i++)
                         {
                             Entity currenttarget = arounndentities[i];
@@ -637,7 +629,7 @@ public partial class ModSystemWorldMagic : ModSystem
                     }
 
                     RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                    RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                    RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                     // SPAWN IN THE SOUNDS
                     worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
@@ -710,7 +702,7 @@ public partial class ModSystemWorldMagic : ModSystem
 
                 // CONSUME THE ENTITIES
                 Entity[] arounndentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (ActionConsumable<Entity>)(e => !(e is EntityPlayer)));
-                if (arounndentities.Count() >= maxconsumedentities)
+                if (arounndentities.Count(e => e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= maxconsumedentities)
                 {
                     ritalflagtwo = true;
                 }
@@ -742,12 +734,9 @@ public partial class ModSystemWorldMagic : ModSystem
                     if (arounndentities != null)
                     {
                         countNE = 0;
-                        int remainderrepeat = 0;
                         int maxloop = 0;
-                        // For example, 9 entities with reagent amount 4 give remainder 1, so 8
-                        // entities are examined.
-                        remainderrepeat = arounndentities.Count() % maxconsumedentities;
-                        maxloop = arounndentities.Count() - remainderrepeat;
+                        // Every nearby entity is examined.
+                        maxloop = arounndentities.Count();
                         for (int i = 0; i < maxloop; i++)
                         {
                             Entity currenttarget = arounndentities[i];
@@ -785,7 +774,7 @@ public partial class ModSystemWorldMagic : ModSystem
                     }
 
                     RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                    RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                    RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                     // SPAWN IN THE SOUNDS
                     worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
