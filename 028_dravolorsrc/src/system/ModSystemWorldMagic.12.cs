@@ -59,9 +59,9 @@ namespace dravolor.src.system
                     // Centered on the middle of the block with a 3.5 radius, so items resting on
                     // neighbouring blocks are also picked up.
                     Entity[] acceptableentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f,0.5f,0.5f).ToVec3d(), 3.5f, 3.5f, (e) => e is EntityItem);
-                    // The count covers every dropped item in range, not only reagents, so this
-                    // check can pass when there are too few matching reagents.
-                    if (acceptableentities.Count() >= toconsume)
+                    // The count covers only single dropped items in range that match the reagent.
+                    int reagentAvailable = acceptableentities.Count((e) => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn));
+                    if (reagentAvailable >= toconsume)
                     {
                         hasEnoughReagent = true;
                     }
@@ -84,11 +84,10 @@ namespace dravolor.src.system
                         {
                             reagentMetCount = 0;
                             int objectCount = 0;
-                            // Only whole batches are taken: 11 items with toconsume 5 leaves
-                            // remainder 1, so the loop looks at the first 10 entities. A toconsume
-                            // of zero would throw here on the modulo.
-                            int remainder = (acceptableentities.Count() % toconsume);
-                            objectCount = acceptableentities.Count() - remainder;
+                            // Every entity is examined; only whole batches are taken, limited by
+                            // the matching reagent count. A toconsume of zero would throw on the
+                            // division below.
+                            objectCount = acceptableentities.Count();
                             for (int i = 0; i < objectCount; i++)
                             {
                                 Entity entityinposition = (Entity)acceptableentities.GetValue(i);
@@ -98,7 +97,7 @@ namespace dravolor.src.system
                                     if (item_examined.Itemstack.StackSize == 1)
                                     {
                                         //Check counts against what we expect (batchamount in is that limiter value)
-                                        if (successCount < batchamountIn)
+                                        if (successCount < Math.Min(batchamountIn, reagentAvailable / toconsume))
                                         {
                                             // Only single-item stacks that match reagentIn count,
                                             // so a stacked drop of several reagents is never
@@ -133,17 +132,18 @@ namespace dravolor.src.system
                             ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn);
                         }
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        // Unlike the other calls this uses playerIn without a null check, so a
-                        // null player fails here. Add(0,0,0) changes posIn in place and leaves it
-                        // where it was.
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        // Add(0,0,0) changes posIn in place and leaves it where it was.
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"),posIn.X, posIn.Y, posIn.Z,null, EnumSoundType.Weather,1.0f,32.0f,0.5f);
                         Block resultBlockOut = worldIn.GetBlock(new AssetLocation(outputIn));
-                        // The result is always one block no matter how many batches were consumed.
-                        ItemStack resultStackOut = new ItemStack(resultBlockOut, 1);
+                        // The result is one block per completed batch.
+                        ItemStack resultStackOut = new ItemStack(resultBlockOut, successCount);
                         // Spawned slightly above the altar's centre with no velocity, so it stays
                         // on top of the altar.
-                        worldIn.SpawnItemEntity(resultStackOut, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
+                        if (successCount > 0)
+                        {
+                            worldIn.SpawnItemEntity(resultStackOut, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
+                        }
                     }
                 }
             }
