@@ -1124,10 +1124,9 @@ namespace dravolor.src.system
                                 if (entityaround is EntityItem)
                                 {
                                     EntityItem entityingredient = (EntityItem)entityaround;
-                                    // Only single-item stacks can be consumed. A stack of two or
-                                    // more matching ciphers is never removed, and it does not
-                                    // count towards the infusion.
-                                    if (entityingredient.Itemstack.StackSize == 1)
+                                    // Stacks of any size can be consumed. A stack of two or more
+                                    // matching ciphers gives up one cipher and keeps the rest.
+                                    if (entityingredient.Itemstack.StackSize >= 1)
                                     {
                                         // One infusion has already consumed its cipher, so any
                                         // further ciphers are left on the ground.
@@ -1135,19 +1134,26 @@ namespace dravolor.src.system
                                         {
                                             break;
                                         }
-                                        // A cipher qualifies by tier alone. Its code must contain
+                                        // A cipher qualifies only if it is the stack the recipe
+                                        // matched above. Its code must also contain
                                         // "spellcipher-", code part 1 must be a known spell, and
-                                        // that spell's Tier must equal castinglevelcap. This check
-                                        // is separate from the recipe match above.
-                                        bool matchingcipher = entityingredient.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(entityingredient.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[entityingredient.Itemstack.Collectible.FirstCodePart(1)].Tier == castinglevelcap;
+                                        // that spell's Tier must equal castinglevelcap.
+                                        bool matchingcipher = ReferenceEquals(entityingredient.Itemstack, outitemstack) && entityingredient.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(entityingredient.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[entityingredient.Itemstack.Collectible.FirstCodePart(1)].Tier == castinglevelcap;
                                         if (matchingcipher && mainingredientnumbercounter < mainingredientnumber)
                                         {
-                                            // Adds the stack size, which is always 1 here because
-                                            // of the stack size check above.
-                                            mainingredientnumbercounter += entityingredient.Itemstack.StackSize;
-                                            // The entity is despawned with reason Removed. The
-                                            // matched input cipher is used up this way.
-                                            entityingredient.Die(EnumDespawnReason.Removed);
+                                            // Exactly one cipher is taken from the stack.
+                                            mainingredientnumbercounter += 1;
+                                            // A larger stack loses one cipher. A single cipher's
+                                            // entity is despawned with reason Removed.
+                                            if (entityingredient.Itemstack.StackSize > 1)
+                                            {
+                                                entityingredient.Itemstack.StackSize--;
+                                                entityingredient.WatchedAttributes.MarkPathDirty("itemstack");
+                                            }
+                                            else
+                                            {
+                                                entityingredient.Die(EnumDespawnReason.Removed);
+                                            }
                                         }
                                         // Once enough ciphers are counted, one infusion is
                                         // recorded and the count resets. The check at the top of
@@ -1180,9 +1186,9 @@ namespace dravolor.src.system
 
                         //Spawn the infused spell cipher
                         ItemStack outItemStack = new ItemStack(worldIn.GetItem(new AssetLocation("dravolor:" + "spellcipher-" + spellresult.ToString())), 1);
-                        // Attributes are assigned by reference from the recipe-matched stack, so
-                        // the new cipher carries that stack's attribute tree.
-                        outItemStack.Attributes = outitemstack.Attributes; //Add Attributes
+                        // Attributes are copied from the recipe-matched stack, so the new cipher
+                        // carries a copy of that stack's attribute tree.
+                        outItemStack.Attributes = outitemstack.Attributes.Clone(); //Add Attributes
                         // The result spawns 0.75 blocks up at the block centre with zero velocity,
                         // so it stays on the ritual spot.
                         worldIn.SpawnItemEntity(outItemStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0)); //spawn item on ritual
