@@ -63,12 +63,8 @@ namespace dravolor.src.system
                         {
                             counter1 = 0;
                             int counter2 = 0;
-                            // Only whole batches of entities are visited. For example, 11 entities
-                            // with reagentamountIn 4 leave a remainder of 3, so the loop covers
-                            // the first 8. reagentamountIn must be nonzero, because the modulo
-                            // throws on zero.
-                            int only_import_full_batch_amount = entities100.Count() % (size1);
-                            counter2 = entities100.Count() - only_import_full_batch_amount;
+                            // Every item entity in range is visited, so no reagent is skipped.
+                            counter2 = entities100.Count();
 
                             for (int i = 0; i < counter2; i++)
                             {
@@ -109,6 +105,8 @@ namespace dravolor.src.system
                             }
                         }
 
+                        if (spellcastscounter == 0) { return; }
+
                         // Apply player exp gain
                         if (playerIn != null && playerIn is EntityPlayer) { ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn); }
 
@@ -116,7 +114,7 @@ namespace dravolor.src.system
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
                         // Adding zero leaves posIn in place, so the centre effect plays at the
                         // altar itself.
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                         //sound
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, Vintagestory.API.Common.EnumSoundType.Weather, 1f, 32f, 0.5f);
@@ -230,8 +228,7 @@ namespace dravolor.src.system
                         {
                             counter1 = 0;
                             int counter2 = 0;
-                            int only_import_full_batch_amount = entities100.Count() % (size1);
-                            counter2 = entities100.Count() - only_import_full_batch_amount;
+                            counter2 = entities100.Count();
 
                             for (int i = 0; i < counter2; i++)
                             {
@@ -257,12 +254,14 @@ namespace dravolor.src.system
                             }
                         }
 
+                        if (spellcastscounter == 0) { return; }
+
                         // Apply player exp gain
                         if (playerIn != null && playerIn is EntityPlayer) { ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn); }
 
                         //particles field
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         // play sound at player in world
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, Vintagestory.API.Common.EnumSoundType.Weather, 1f, 32f, 0.5f);
                         // change the world
@@ -348,8 +347,7 @@ namespace dravolor.src.system
                         {
                             counter1 = 0;
                             int counter2 = 0;
-                            int only_import_full_batch_amount = entities100.Count() % (size1);
-                            counter2 = entities100.Count() - only_import_full_batch_amount;
+                            counter2 = entities100.Count();
 
                             for (int i = 0; i < counter2; i++)
                             {
@@ -375,12 +373,14 @@ namespace dravolor.src.system
                             }
                         }
 
+                        if (spellcastscounter == 0) { return; }
+
                         // Apply player exp gain
                         if (playerIn != null && playerIn is EntityPlayer) { ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn); }
 
                         //particles field
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         // play sound at player in world
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, Vintagestory.API.Common.EnumSoundType.Weather, 1f, 32f, 0.5f);
                     }
@@ -422,8 +422,7 @@ namespace dravolor.src.system
                         {
                             counter1 = 0;
                             int counter2 = 0;
-                            int only_import_full_batch_amount = entities100.Count() % (size1);
-                            counter2 = entities100.Count() - only_import_full_batch_amount;
+                            counter2 = entities100.Count();
 
                             for (int i = 0; i < counter2; i++)
                             {
@@ -449,12 +448,14 @@ namespace dravolor.src.system
                             }
                         }
 
+                        if (spellcastscounter == 0) { return; }
+
                         // Apply player exp gain
                         if (playerIn != null && playerIn is EntityPlayer) { ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn); }
 
                         //particles field
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         // play sound at player in world
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, Vintagestory.API.Common.EnumSoundType.Weather, 1f, 32f, 0.5f);
                         // change the world
@@ -499,8 +500,7 @@ namespace dravolor.src.system
                         {
                             counter1 = 0;
                             int counter2 = 0;
-                            int only_import_full_batch_amount = entities100.Count() % (size1);
-                            counter2 = entities100.Count() - only_import_full_batch_amount;
+                            counter2 = entities100.Count();
 
                             for (int i = 0; i < counter2; i++)
                             {
@@ -526,12 +526,14 @@ namespace dravolor.src.system
                             }
                         }
 
+                        if (spellcastscounter == 0) { return; }
+
                         // Apply player exp gain
                         if (playerIn != null && playerIn is EntityPlayer) { ApplyPlayerMagicExpGain((EntityPlayer)playerIn, exptierIn); }
 
                         //particles field
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         // play sound at player in world
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, Vintagestory.API.Common.EnumSoundType.Weather, 1f, 32f, 0.5f);
                         // change the world
