@@ -30,9 +30,10 @@ namespace dravolor.src.system {
                     BlockPos start = posIn.AddCopy(-4, 0, -4);
                     BlockPos end = posIn.AddCopy(4, 0, 4);
 
-                    // Radius counts every dropped item, not just reagent, so the item gate at the
-                    // next check can pass with unrelated drops.
-                    var itemscv = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, x => x is EntityItem);
+                    // Radius counts only single dropped items whose code contains reagentIn, the
+                    // ones the loop below consumes, so the item gate at the next check needs
+                    // enough reagent.
+                    var itemscv = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, x => x is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn));
                     if (System.Linq.Enumerable.Count<Vintagestory.API.Common.Entities.Entity>((System.Collections.Generic.IEnumerable<Vintagestory.API.Common.Entities.Entity>)itemscv) >= amt) {
                         isvalidequation = true;
                     }
@@ -96,9 +97,8 @@ namespace dravolor.src.system {
                         }
 
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, dravolor.src.system.enums.EParticleSpellEffects.transmutation.ToString());
-                        // Unlike the other calls here, this dereferences playerIn without a null
-                        // check.
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        // Uses the ritual world, so no performer entity is needed.
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
 
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1, 32, 0.5f);
                         newoutputblock = worldIn.GetBlock(new AssetLocation(outputIn));
@@ -120,7 +120,7 @@ namespace dravolor.src.system {
             var entity = worldIn.ClassRegistry.CreateEntity(entitytype);
             var pos = new Vec3d(blockposIn.X + 0.5, blockposIn.Y, blockposIn.Z + 0.5);
             entity.Pos.SetPos(pos);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = worldIn;
             ((EntityDummySpellEffectsRM)entity).TimeToLive = timetoliveIn;
             ((TreeAttribute)entity.WatchedAttributes).SetString("entity-watchedattributes-spelleffects_rm", attributeIn);
