@@ -407,11 +407,10 @@ namespace dravolor.src.system
                                             Oculuscore.PowerStatus = enums.EOculusCorePowerStatus.on.ToString();
                                             Oculuscore.RunOculusPortalBlockPlacementRemove(Oculuscore.Api.World, Oculuscore.Pos);
                                             Oculuscore.RunOculusPortalBlockPlacement(Oculuscore.Api.World, Oculuscore.Pos, enums.EOculusCorePowerStatus.on.ToString());
-                                            // Unlike the obelisk branch, the nexus branches write
-                                            // the remainder into RequiredEssenceAmount. They leave
-                                            // RequireEssenceNeutralAmount unchanged, so the next
-                                            // call compares against the full neutral amount again.
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            // As in the obelisk branch, the nexus branches write
+                                            // the remainder back into the typed requirement, so the
+                                            // next call continues from what is left.
+                                            Oculuscore.RequireEssenceNeutralAmount = RequireAmount;
                                         }
                                         else
                                         {
@@ -420,13 +419,12 @@ namespace dravolor.src.system
                                             // RequireAmount 6, and stored is treated as fully
                                             // spent.
                                             RequireAmount = Oculuscore.RequireEssenceNeutralAmount - BEEssenceNexus.StoredEssenceCurrent;
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            Oculuscore.RequireEssenceNeutralAmount = RequireAmount;
                                         }
-                                        // The nexus is not given currentAmount. It is handed the
-                                        // full neutral requirement and left to adjust its own
-                                        // stored essence, so any clamping to what was actually
-                                        // available happens inside that method.
-                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(Oculuscore.RequireEssenceNeutralAmount);
+                                        // The nexus is charged the amount actually spent: the
+                                        // neutral requirement on a full payment, or everything
+                                        // it held on a shortfall.
+                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(BEEssenceNexus.StoredEssenceCurrent - currentAmount);
                                         this.RunSpellEffectBlockPos(worldIn, posIn, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, BEOculusPedestal.ConnectedOculusCorePos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, Oculuscore.ConnectedEssenceProviderPos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
@@ -477,7 +475,7 @@ namespace dravolor.src.system
                                         int currentAmount = 0;
                                         int RequireAmount = 0;
                                         // Light via the nexus: a full payment powers the core, and
-                                        // a shortfall carries over in RequiredEssenceAmount.
+                                        // a shortfall carries over in RequireEssenceLightAmount.
                                         if (BEEssenceNexus.StoredEssenceCurrent >= Oculuscore.RequireEssenceLightAmount)
                                         {
 
@@ -488,17 +486,17 @@ namespace dravolor.src.system
                                             Oculuscore.PowerStatus = enums.EOculusCorePowerStatus.on.ToString();
                                             Oculuscore.RunOculusPortalBlockPlacementRemove(Oculuscore.Api.World, Oculuscore.Pos);
                                             Oculuscore.RunOculusPortalBlockPlacement(Oculuscore.Api.World, Oculuscore.Pos, enums.EOculusCorePowerStatus.on.ToString());
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            Oculuscore.RequireEssenceLightAmount = RequireAmount;
                                         }
                                         else
                                         {
                                             currentAmount = 0;
                                             RequireAmount = Oculuscore.RequireEssenceLightAmount - BEEssenceNexus.StoredEssenceCurrent;
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            Oculuscore.RequireEssenceLightAmount = RequireAmount;
                                         }
-                                        // Same as the neutral case: the full light requirement is
-                                        // passed to the nexus, not the remaining stored amount.
-                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(Oculuscore.RequireEssenceLightAmount);
+                                        // Same as the neutral case: the nexus is charged the
+                                        // light essence actually spent.
+                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(BEEssenceNexus.StoredEssenceCurrent - currentAmount);
                                         this.RunSpellEffectBlockPos(worldIn, posIn, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, BEOculusPedestal.ConnectedOculusCorePos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, Oculuscore.ConnectedEssenceProviderPos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
@@ -548,7 +546,7 @@ namespace dravolor.src.system
                                         int currentAmount = 0;
                                         int RequireAmount = 0;
                                         // Dark via the nexus: a full payment powers the core, and
-                                        // a shortfall carries over in RequiredEssenceAmount.
+                                        // a shortfall carries over in RequireEssenceDarkAmount.
                                         if (BEEssenceNexus.StoredEssenceCurrent >= Oculuscore.RequireEssenceDarkAmount)
                                         {
 
@@ -559,17 +557,17 @@ namespace dravolor.src.system
                                             Oculuscore.PowerStatus = enums.EOculusCorePowerStatus.on.ToString();
                                             Oculuscore.RunOculusPortalBlockPlacementRemove(Oculuscore.Api.World, Oculuscore.Pos);
                                             Oculuscore.RunOculusPortalBlockPlacement(Oculuscore.Api.World, Oculuscore.Pos, enums.EOculusCorePowerStatus.on.ToString());
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            Oculuscore.RequireEssenceDarkAmount = RequireAmount;
                                         }
                                         else
                                         {
                                             currentAmount = 0;
                                             RequireAmount = Oculuscore.RequireEssenceDarkAmount - BEEssenceNexus.StoredEssenceCurrent;
-                                            Oculuscore.RequiredEssenceAmount = RequireAmount;
+                                            Oculuscore.RequireEssenceDarkAmount = RequireAmount;
                                         }
-                                        // Same as the neutral case: the full dark requirement is
-                                        // passed to the nexus, not the remaining stored amount.
-                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(Oculuscore.RequireEssenceDarkAmount);
+                                        // Same as the neutral case: the nexus is charged the
+                                        // dark essence actually spent.
+                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(BEEssenceNexus.StoredEssenceCurrent - currentAmount);
                                         this.RunSpellEffectBlockPos(worldIn, posIn, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, BEOculusPedestal.ConnectedOculusCorePos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, Oculuscore.ConnectedEssenceProviderPos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
@@ -639,11 +637,10 @@ namespace dravolor.src.system
                                             RequireAmount = Oculuscore.RequiredEssenceAmount - BEEssenceNexus.StoredEssenceCurrent;
                                             Oculuscore.RequiredEssenceAmount = RequireAmount;
                                         }
-                                        // Here, unlike the three typed nexus branches, the
-                                        // leftover stored amount is passed on. With 10 stored and
-                                        // 4 required that value is 6, and with a shortfall it is
-                                        // 0.
-                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(currentAmount);
+                                        // As in the three typed nexus branches, the amount spent
+                                        // is passed on. With 10 stored and 4 required that value
+                                        // is 4, and with a shortfall it is all that was stored.
+                                        BEEssenceNexus.UpdateStoredEssenceOnItemLacrima(BEEssenceNexus.StoredEssenceCurrent - currentAmount);
                                         this.RunSpellEffectBlockPos(worldIn, posIn, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, BEOculusPedestal.ConnectedOculusCorePos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
                                         this.RunSpellEffectBlockPos(worldIn, Oculuscore.ConnectedEssenceProviderPos.AsBlockPos, 3.0f, enums.EParticleSpellEffects.transmutation.ToString());
