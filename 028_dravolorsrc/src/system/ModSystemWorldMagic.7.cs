@@ -169,7 +169,7 @@ namespace dravolor.src.system
                     BlockPos blockposRune2 = posIn.AddCopy(4, 0, 3);
                     BlockPos blockposRune3 = posIn.AddCopy(4, 0, 2);
                     BlockPos blockposRune4 = posIn.AddCopy(3, 0, 4);
-                    BlockPos blockposRune5 = posIn.AddCopy(3, 0, 4);
+                    BlockPos blockposRune5 = posIn.AddCopy(2, 0, 4);
                     BlockPos blockposRune6 = posIn.AddCopy(2, 0, 2);
                     BlockPos blockposRune7 = posIn.AddCopy(2, 0, 1);
                     BlockPos blockposRune8 = posIn.AddCopy(1, 0, 2);
@@ -179,7 +179,7 @@ namespace dravolor.src.system
                     BlockPos blockposRune10 = posIn.AddCopy(4, 0, -3);
                     BlockPos blockposRune11 = posIn.AddCopy(4, 0, -2);
                     BlockPos blockposRune12 = posIn.AddCopy(3, 0, -4);
-                    BlockPos blockposRune13 = posIn.AddCopy(3, 0, -4);
+                    BlockPos blockposRune13 = posIn.AddCopy(2, 0, -4);
                     BlockPos blockposRune14 = posIn.AddCopy(2, 0, -2);
                     BlockPos blockposRune15 = posIn.AddCopy(2, 0, -1);
                     BlockPos blockposRune16 = posIn.AddCopy(1, 0, -2);
@@ -189,7 +189,7 @@ namespace dravolor.src.system
                     BlockPos blockposRune18 = posIn.AddCopy(-4, 0, 3);
                     BlockPos blockposRune19 = posIn.AddCopy(-4, 0, 2);
                     BlockPos blockposRune20 = posIn.AddCopy(-3, 0, 4);
-                    BlockPos blockposRune21 = posIn.AddCopy(-3, 0, 4);
+                    BlockPos blockposRune21 = posIn.AddCopy(-2, 0, 4);
                     BlockPos blockposRune22 = posIn.AddCopy(-2, 0, 2);
                     BlockPos blockposRune23 = posIn.AddCopy(-2, 0, 1);
                     BlockPos blockposRune24 = posIn.AddCopy(-1, 0, 2);
@@ -199,7 +199,7 @@ namespace dravolor.src.system
                     BlockPos blockposRune26 = posIn.AddCopy(-4, 0, -3);
                     BlockPos blockposRune27 = posIn.AddCopy(-4, 0, -2);
                     BlockPos blockposRune28 = posIn.AddCopy(-3, 0, -4);
-                    BlockPos blockposRune29 = posIn.AddCopy(-3, 0, -4);
+                    BlockPos blockposRune29 = posIn.AddCopy(-2, 0, -4);
                     BlockPos blockposRune30 = posIn.AddCopy(-2, 0, -2);
                     BlockPos blockposRune31 = posIn.AddCopy(-2, 0, -1);
                     BlockPos blockposRune32 = posIn.AddCopy(-1, 0, -2);
