@@ -336,8 +336,7 @@ namespace dravolor.src.system
                     }
                 }
             }
-            // The value returned does not depend on the three flags computed above.
-            return true;
+            return correctcrystals && correctrunes && correctcandles;
         }
 
         /// <summary>
@@ -364,12 +363,11 @@ namespace dravolor.src.system
                     BlockPos pos0 = posIn.AddCopy(-3, 0, -3);
                     BlockPos pos1 = posIn.AddCopy(3, 0, 3);
                     // The search is centred on the middle of the altar block with radius 3.5
-                    // horizontally and vertically. The filter excludes only the player, so any
-                    // other entity in range is counted, including non-items and the altar area's
-                    // mobs.
-                    Entity[] entities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, e => e != playerIn);
-                    // This is only a count gate. With reagentamountIn = 3, three nearby entities
-                    // of any kind let the ritual proceed, even if none is a reagent.
+                    // horizontally and vertically. The filter keeps only single dropped items
+                    // whose code matches the reagent, excluding the player.
+                    Entity[] entities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, e => e != playerIn && e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn));
+                    // This is only a count gate. With reagentamountIn = 3, three nearby single
+                    // reagent items let the ritual proceed.
                     if (entities.Count() >= reagentconvertedstacks)
                     {
                         correctreagents = true;
@@ -456,7 +454,7 @@ namespace dravolor.src.system
                         // Two particle effects play: transmutation at radius 2 and the
                         // block-centre effect at radius 3, both on the altar position.
                         RunSpellEffectBlockPos(worldIn, posIn, 2f, EParticleSpellEffects.transmutation.ToString());
-                        RunSpellEffectBlockPos(playerIn.World, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
+                        RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3f, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         // The thunder sound plays at the altar on the weather channel, audible up
                         // to 32 blocks.
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1, 32, 0.5f);
