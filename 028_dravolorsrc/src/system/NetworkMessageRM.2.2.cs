@@ -44,7 +44,7 @@ public class NetworkMessageRM
             entity.Pos.Y = fromPlayer.Entity.Pos.Y + 0.5;
             entity.Pos.Z = fromPlayer.Entity.Pos.Z;
             entity.Pos.Yaw = (float)fromPlayer.Entity.World.Rand.NextDouble() * 2f * 3.1415927f;
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);
             entity.Attributes.SetString("origin", "playerplaced");
             entity.Attributes.SetInt("generation", 2);
@@ -187,7 +187,7 @@ public class NetworkMessageRM
             }
 
             ItemSlot activehandslotitemstack  = fromPlayer.Entity.ActiveHandItemSlot;
-            if(!activehandslotitemstack.Empty)
+            if(!activehandslotitemstack.Empty && activehandslotitemstack != fromPlayer.Entity.RightHandItemSlot)
             {
                 activehandslotitemstack.TakeOut(1);
                 activehandslotitemstack.MarkDirty();   
@@ -234,7 +234,7 @@ public class NetworkMessageRM
         }
         
         //Set interaction with air block
-        if (networkMessage.inputStringBlockItem.Equals("replacewithair"))
+        if (networkMessage.inputStringBlockItem.Equals("replacewithair") && fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
         {
             fromPlayer.Entity.World.BlockAccessor.SetBlock(0, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0)); //Change Block				
             fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), null);
