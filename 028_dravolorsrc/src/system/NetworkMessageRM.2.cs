@@ -41,7 +41,7 @@ namespace dravolor.src.system
         public static void ServerPacketRiftbloomBlockChange(IPlayer fromPlayer, PCRiftbloomBlockChange networkMessage)
         {
             Block tempBlockMature = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
-            if (tempBlockMature == null)
+            if (tempBlockMature == null || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak))
             {
                 return;
             }
@@ -58,7 +58,7 @@ namespace dravolor.src.system
         {
             Block tempBlockMature = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
             Block tempBlockToBeReplaced = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
-            if (tempBlockMature == null)
+            if (tempBlockMature == null || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak))
 			{
                 return;
             }
@@ -100,6 +100,11 @@ namespace dravolor.src.system
         public static void ServerPacketRiftBlockChangeToFlower(IPlayer fromPlayer, PCRiftBlockChangeToFlower networkMessage)
         {
             Block tempBlockMature = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+            BlockPos targetPos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ);
+            if (!fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, targetPos, EnumBlockAccessFlags.BuildOrBreak))
+            {
+                return;
+            }
             if (networkMessage.inputStringBlockItem.Equals("replacewithair"))
             {
                 Block blockToBeReplaced = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
@@ -166,7 +171,7 @@ namespace dravolor.src.system
                 entity.Pos.Y = fromPlayer.Entity.Pos.Y + 0.5;
                 entity.Pos.Z = fromPlayer.Entity.Pos.Z;
                 entity.Pos.Yaw = (float) (fromPlayer.Entity.World).Rand.NextDouble() * 2f * 3.1415927f ;
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.PositionBeforeFalling.Set(entity.Pos.X, entity.Pos.Y, entity.Pos.Z);                
                 entity.Attributes.SetString("origin", "playerplaced");
                 entity.Attributes.SetInt("generation", 2);
@@ -276,7 +281,7 @@ namespace dravolor.src.system
                 }
             }
             ItemSlot tempItemSlot = fromPlayer.Entity.ActiveHandItemSlot;
-            if (!tempItemSlot.Empty)
+            if (!tempItemSlot.Empty && tempItemSlot != fromPlayer.Entity.RightHandItemSlot)
             {
                 tempItemSlot.TakeOut(1);
                 tempItemSlot.MarkDirty();
@@ -313,7 +318,7 @@ namespace dravolor.src.system
                     }
                 }
             }   
-            if (networkMessage.inputStringBlockItem.Equals("replacewithair"))
+            if (networkMessage.inputStringBlockItem.Equals("replacewithair") && fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak))
             {
                 fromPlayer.Entity.World.BlockAccessor.SetBlock(0, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
                 fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), null);
