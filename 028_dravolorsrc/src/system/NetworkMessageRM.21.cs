@@ -259,6 +259,10 @@ namespace dravolor.src.system
 		public static void ServerPacketRiftbloomBlockChange(IPlayer fromPlayer, PCRiftbloomBlockChange networkMessage)
 		{
 			Block block = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+			if (!fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
+			{
+				return;
+			}
 
             fromPlayer.Entity.World.BlockAccessor.ExchangeBlock(block.Id, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
 			fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
@@ -274,7 +278,7 @@ namespace dravolor.src.system
 		{
             Block riftBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
 			Block oldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
-			if(riftBlock == null)
+			if(riftBlock == null || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
 			{
 				return;
 			}
@@ -318,6 +322,10 @@ namespace dravolor.src.system
 		public static void ServerPacketRiftBlockChangeToFlower(IPlayer fromPlayer, PCRiftBlockChangeToFlower networkMessage)
 		{
 			Block riftBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+			if (!fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
+			{
+				return;
+			}
 			if (networkMessage.inputStringBlockItem.Equals("replacewithair"))
 			{
                 Block oldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
