@@ -269,6 +269,7 @@ namespace dravolor.src.system
 
         public static void ServerPacketPlayerManaConsumed(IPlayer fromPlayer, PCPlayerManaConsumed networkMessage)
         {
+            if (networkMessage.inputIntManaToConsume < 0 || networkMessage.inputIntManaToConsume > fromPlayer.Entity.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm", 0)) return;
             fromPlayer.Entity.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", fromPlayer.Entity.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm", 0) - networkMessage.inputIntManaToConsume);
             fromPlayer.Entity.WatchedAttributes.MarkPathDirty("entitybehavior-resource-currentmana_rm");
 
