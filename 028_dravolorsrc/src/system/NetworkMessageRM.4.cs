@@ -67,14 +67,31 @@ namespace dravolor.src.system
 
         public static void ServerPacketSpawnItemStackAndRemoveItemInHand(IPlayer fromPlayer, PCSpawnItemStackAndRemoveItemInHand networkMessage)
         {
+            //nothing to consume means nothing to spawn.
+            ItemSlot handSlot = ((EntityPlayer)fromPlayer.Entity).RightHandItemSlot;
+            if (handSlot == null || handSlot.Empty)
+            {
+                return;
+            }
+
             ItemStack stackToSpawn;
             if (networkMessage.inputBoolIsBlock)
             {
-                stackToSpawn = new ItemStack(fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)));
+                Block blockToSpawn = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+                if (blockToSpawn == null)
+                {
+                    return;
+                }
+                stackToSpawn = new ItemStack(blockToSpawn);
             }
             else
             {
-                stackToSpawn = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)));
+                Item itemToSpawn = fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+                if (itemToSpawn == null)
+                {
+                    return;
+                }
+                stackToSpawn = new ItemStack(itemToSpawn);
             }
 
             //bind the spawned stack to the player.
