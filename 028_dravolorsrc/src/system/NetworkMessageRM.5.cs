@@ -114,7 +114,9 @@ namespace dravolor.src.system // file path reference: src / system / NetworkMess
                 BlockEntityStationOculusPedestalRM blockEntityStationOculusPedestalRM = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntityStationOculusPedestalRM;
                 if (blockEntityStationOculusPedestalRM != null)
                 {
-                    ItemStack newCipher = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation("dravolor:synthesiscipher-" + networkMessage.inputStringCipherEnd)), 1);
+                    Item cipherItem = fromPlayer.Entity.World.GetItem(new AssetLocation("dravolor:synthesiscipher-" + networkMessage.inputStringCipherEnd));
+                    if (cipherItem == null || blockEntityStationOculusPedestalRM.Inventory[0].Empty) { return; }
+                    ItemStack newCipher = new ItemStack(cipherItem, 1);
                     fromPlayer.Entity.World.SpawnItemEntity(newCipher, new Vec3d(networkMessage.inputIntPosX + 0.5f, networkMessage.inputIntPosY + 1f, networkMessage.inputIntPosZ + 0.5f), new Vec3d(0, 0, 0));
                     blockEntityStationOculusPedestalRM.Inventory[0].TakeOut(1);
                     blockEntityStationOculusPedestalRM.Inventory[0].MarkDirty();
@@ -127,6 +129,7 @@ namespace dravolor.src.system // file path reference: src / system / NetworkMess
             BlockEntityStationSpellforgeRM blockEntityStationSpellForgeRM = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntityStationSpellforgeRM;
             if (blockEntityStationSpellForgeRM != null)
             {
+                if (networkMessage.inputBoolPoweredOn && (networkMessage.inputStringSpellToCreate == null || !blockEntityStationSpellForgeRM.SpellForgeRecipes.ContainsKey(networkMessage.inputStringSpellToCreate))) { return; }
                 blockEntityStationSpellForgeRM.BlockPoweredOn = networkMessage.inputBoolPoweredOn;
                 if(networkMessage.inputBoolPoweredOn)
                 {
@@ -177,13 +180,14 @@ namespace dravolor.src.system // file path reference: src / system / NetworkMess
                         itemStackManaLacrima.Attributes.SetInt("itemstack-attribute-manalacrima-storedmana_rm", (currentManaOnLacrima + fromPlayerCurrentMana));
                     }
                 }
-                blockEntityStationManaVaultRM.inventory.MarkSlotDirty(blockEntityStationManaVaultRM.SlotManaLacrimaInput);
+                blockEntityStationManaVaultRM.inventory.MarkSlotDirty(slotid);
                 blockEntityStationManaVaultRM.MarkDirty(true);
             }
         }
         public static void ClientPacketBlockManaVaultSiphonManaFromPlayerToManaLacrima(PCBlockManaVaultSiphonManaFromPlayerToManaLacrima networkMessage) { }
         public static void ServerPacketItemNameChange(IPlayer fromPlayer, NetworkMessageItemNameChange networkMessage)
         {
+            if (fromPlayer.Entity.RightHandItemSlot.Itemstack == null) { return; }
             fromPlayer.Entity.RightHandItemSlot.Itemstack.Attributes.SetString("player-watchedattribute-pet-storedname_rm", networkMessage.inputMessage);
         }
         public static void ClientPacketItemNameChange(NetworkMessageItemNameChange networkMessage) { }
