@@ -27,7 +27,7 @@ namespace dravolor.src.system
             if (networkCastedBlock is BlockStationSanctumRM)
             {
                 BlockEntityStationSanctumRM blockEntitySanctum = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntityStationSanctumRM;
-                if (blockEntitySanctum != null)
+                if (blockEntitySanctum != null && (!blockEntitySanctum.IsSoulbound || blockEntitySanctum.SoulboundPlayerID == fromPlayer.PlayerUID))
                 {
                     //Functionally reset the caster stats
                     fromPlayer.Entity.WatchedAttributes.SetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", "nospell");
