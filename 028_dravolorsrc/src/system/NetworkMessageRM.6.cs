@@ -15,6 +15,8 @@ namespace dravolor.src.system
     {
         public static void ServerPacketSpawnNewItemStack(IPlayer fromPlayer, PCSpawnNewItemStack networkMessage)
         {
+            CollectibleObject collectible = networkMessage.inputBoolIsABlock ? fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringObjectName)) : (CollectibleObject)fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringObjectName));
+            if (collectible == null || networkMessage.inputIntStackSize <= 0 || networkMessage.inputIntStackSize > collectible.MaxStackSize) return;
             if (networkMessage.inputBoolIsABlock)
             {
                 var blockObj = new ItemStack(fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringObjectName)), networkMessage.inputIntStackSize);
@@ -66,6 +68,11 @@ namespace dravolor.src.system
                     string spellname = bufflistNamearray[i];
                     string spellduration = bufflistDurationarray[i];
 
+                    if (!DravoLor.FullSpellDictionary.ContainsKey(spellname))
+                    {
+                        RMReferences.Logger("Unknown spell in buff list: " + spellname);
+                        continue;
+                    }
                     if (float.TryParse(spellduration, out float valueToastup))
                     {
                         RMReferences.Logger($"================================================ {fromPlayer.Entity.World.Side} Applying {spellname} with duration {valueToastup}");
