@@ -115,7 +115,12 @@ namespace dravolor.src.system
                 BlockEntityStationOculusPedestalRM beocp = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntityStationOculusPedestalRM;
                 if (beocp != null)
                 {
-                    ItemStack resultItemStack = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation("dravolor:" + "synthesiscipher" + "-" + networkMessage.inputStringCipherEnd)), 1);
+                    Item cipherItem = fromPlayer.Entity.World.GetItem(new AssetLocation("dravolor:" + "synthesiscipher" + "-" + networkMessage.inputStringCipherEnd));
+                    if (cipherItem == null || beocp.Inventory[0].Empty)
+                    {
+                        return;
+                    }
+                    ItemStack resultItemStack = new ItemStack(cipherItem, 1);
 
                     fromPlayer.Entity.World.SpawnItemEntity(resultItemStack, new Vec3d((double)networkMessage.inputIntPosX + 0.5f, (double)networkMessage.inputIntPosY + 1f, networkMessage.inputIntPosZ + 0.5f), new Vec3d());
 
@@ -132,6 +137,10 @@ namespace dravolor.src.system
             BlockEntityStationSpellforgeRM bespellforge = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntityStationSpellforgeRM;
             if (bespellforge != null)
             {
+                if (networkMessage.inputBoolPoweredOn && (networkMessage.inputStringSpellToCreate == null || !bespellforge.SpellForgeRecipes.ContainsKey(networkMessage.inputStringSpellToCreate)))
+                {
+                    return;
+                }
                 bespellforge.BlockPoweredOn = networkMessage.inputBoolPoweredOn;
                 if (networkMessage.inputBoolPoweredOn)
                 {
@@ -191,7 +200,7 @@ namespace dravolor.src.system
                     }
                 }
 
-                bmanavault.inventory.MarkSlotDirty(bmanavault.SlotManaLacrimaInput);
+                bmanavault.inventory.MarkSlotDirty(manalacrimaslotindex);
                 bmanavault.MarkDirty(redrawOnClient: true);
             }
         }
@@ -200,6 +209,10 @@ namespace dravolor.src.system
         }
         public static void ServerPacketItemNameChange(IPlayer fromPlayer, NetworkMessageItemNameChange networkMessage)
         {
+            if (fromPlayer.Entity.RightHandItemSlot.Itemstack == null)
+            {
+                return;
+            }
             fromPlayer.Entity.RightHandItemSlot.Itemstack.Attributes.SetString("player-watchedattribute-pet-storedname_rm", networkMessage.inputMessage);
         }
         public static void ClientPacketItemNameChange(NetworkMessageItemNameChange networkMessage)
