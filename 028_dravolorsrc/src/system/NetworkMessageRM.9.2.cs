@@ -69,6 +69,10 @@ namespace dravolor.src.system {
 					string eachSpellfromBuffList = buffListTransformed[i];
 					string eachSpellDurationFromBuffList = buffListDurationTransformed[i];
 					
+					if (!DravoLor.FullSpellDictionary.ContainsKey(eachSpellfromBuffList)) {
+						RMReferences.Logger($"Unknown spell in buff list: {eachSpellfromBuffList}");
+						continue;
+					}
 					if (float.TryParse(eachSpellDurationFromBuffList, out float duration)) {
 						DravoLor.FullSpellDictionary[eachSpellfromBuffList].OnCastStop(
 							secondsUsed: 0f,
