@@ -361,7 +361,7 @@ namespace dravolor.src.system
         {
             StatusEffectsRM statusEffectsMod = new StatusEffectsRM();
 
-            if (DravoLor.FullSpellDictionary.ContainsKey(networkMessage.inputStringSpellNameID)) { statusEffectsMod.RemoveEffect(fromPlayer.Entity, networkMessage.inputStringSpellNameID); }
+            if (DravoLor.FullSpellDictionary.TryGetValue(networkMessage.inputStringSpellNameID, out SpellBase spell) && spell != null && spell.BuffType == EnumBuffType.buff) { statusEffectsMod.RemoveEffect(fromPlayer.Entity, networkMessage.inputStringSpellNameID); }
         }
 
         public static void ClientPacketToPlayerBuffListRemoveFromEffectList(PCSendMessageToPlayerBuffListRemoveFromEffectList networkMessage)
