@@ -1,5 +1,6 @@
 namespace dravolor.src.system;
 
+using System.ComponentModel;
 using ProtoBuf;
 
 
@@ -159,10 +160,11 @@ public class PCSyncSpellConfigsAtLoginSettingsConjuration
     
     /// <summary>
     /// This is a public field, not a property, but AllPublic still puts it in the contract and
-    /// sorts it by name like the rest. protobuf-net leaves out zero values when it writes, and the
-    /// receiver builds a new instance, so this initializer runs first. If the server holds 0 here,
-    /// nothing is sent, and the client keeps 14 instead of 0.
+    /// sorts it by name like the rest. protobuf-net leaves out values equal to the declared default
+    /// when it writes, and the receiver builds a new instance, so this initializer runs first. The
+    /// declared default matches the initializer, so a server value of 0 is sent and the client takes it.
     /// </summary>
+    [DefaultValue(14)]
     public int SUMMONOBJECTFOOD1_BASE_MANACOST = 14;
     
     public float SUMMONOBJECTFOOD1_BASE_CASTTIME { get; set; }
@@ -182,9 +184,10 @@ public class PCSyncSpellConfigsAtLoginSettingsConjuration
     public bool SUMMONOBJECTHOE1_ENABLED { get; set; }
     
     /// <summary>
-    /// Same rule as the food cost above: a server value of 0 is not written. The client then keeps
-    /// this initializer, 10, instead of taking 0.
+    /// Same rule as the food cost above: only a server value equal to this initializer, 10, is not
+    /// written, so a server value of 0 still reaches the client.
     /// </summary>
+    [DefaultValue(10)]
     public int SUMMONOBJECTHOE1_BASE_MANACOST = 10;
     
     public float SUMMONOBJECTHOE1_BASE_CASTTIME { get; set; }
@@ -258,9 +261,10 @@ public class PCSyncSpellConfigsAtLoginSettingsConjuration
     public bool SUMMONOBJECTSHOVEL1_ENABLED { get; set; }
     
     /// <summary>
-    /// Same rule as the food cost: when the server holds 0, the client ends up with 14 rather than
-    /// 0.
+    /// Same rule as the food cost: when the server holds 0, the client ends up with 0 rather than
+    /// 14.
     /// </summary>
+    [DefaultValue(14)]
     public int SUMMONOBJECTSHOVEL1_BASE_MANACOST = 14;
     
     public float SUMMONOBJECTSHOVEL1_BASE_CASTTIME { get; set; }
