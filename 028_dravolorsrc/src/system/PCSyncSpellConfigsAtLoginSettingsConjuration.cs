@@ -8,6 +8,7 @@
  * explicit tags. A fresh instance holds false and zero everywhere except three mana-cost fields
  * that start at 14, 10 and 14.
  */
+using System.ComponentModel;
 using ProtoBuf;
 
 namespace dravolor.src.system
@@ -216,6 +217,7 @@ namespace dravolor.src.system
         /// start at 0. The value stays 14 until something assigns it. Because
         /// ImplicitFields.AllPublic covers public fields, it is still part of the message.
         /// </summary>
+        [DefaultValue(14)]
         public int SUMMONOBJECTFOOD1_BASE_MANACOST = 14;
 
 
@@ -242,6 +244,7 @@ namespace dravolor.src.system
         /// This field starts at 10 on a new instance and is serialized like the properties. If a
         /// sender assigns no other value, a receiver building its own instance also sees 10.
         /// </summary>
+        [DefaultValue(10)]
         public int SUMMONOBJECTHOE1_BASE_MANACOST = 10;
 
 
@@ -330,6 +333,7 @@ namespace dravolor.src.system
         /// Like the food field, this starts at 14 on every new instance and is sent as part of the
         /// message because it is public.
         /// </summary>
+        [DefaultValue(14)]
         public int SUMMONOBJECTSHOVEL1_BASE_MANACOST = 14;
 
         //SWEA1
