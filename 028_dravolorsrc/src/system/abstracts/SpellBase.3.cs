@@ -2,13 +2,13 @@
  * Changes blocks in a box around a target and draws particle spheres on the client for spells. A
  * transmutation pulse walks the box twice with one caching accessor. The first pass breaks blocks
  * whose transmutation mark the rituals mod system removes, then spawns their drops with oventemp
- * written as 1100. The second pass places the spell's chosen block wherever a transmutation mark
- * is removed at that point. A dig pulse turns positions whose alter mark is removed into charged
- * transmutation ore markers, and both pulses clear alter marks as they walk. The sphere helpers
- * build one particle property set and reuse and retint it for every particle they spawn, and
- * EnsureParticleDefaults fills null particle arrays and resets the colour and opacity curves.
+ * written as 1100. The second pass places the spell's chosen block wherever the first pass removed
+ * a transmutation mark from a block that is not a container. A dig pulse turns positions whose
+ * alter mark is removed into charged transmutation ore markers, and both pulses clear alter marks
+ * as they walk. The sphere helpers build one particle property set and reuse and retint it for
+ * every particle they spawn, and EnsureParticleDefaults fills null particle arrays and resets the
+ * colour and opacity curves.
  */
-using Newtonsoft.Json.Linq;
 using dravolor.src.system.enums;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.interfaces;
@@ -87,6 +87,7 @@ namespace dravolor.src.system.abstracts
                 // Begin is called once here, and both walks below share the same accessor
                 // afterwards.
                 BlockAccess.Begin();
+                HashSet<BlockPos> transmutedPositions = new HashSet<BlockPos>();
                 // First pass: breaks marked blocks and spawns their drops. The flag is captured by
                 // both lambdas and never reset, so once any BlockBasicInteraction is met, every
                 // later position in this pass and every position in the second pass skips
@@ -120,10 +121,11 @@ namespace dravolor.src.system.abstracts
                             // so this path expects to run on the server side.
                             var eventxd = (IServerPlayer)((Entity)player).Api.World.PlayerByUid(playerIn.PlayerUID);
                             SpellBase spell = ((Entity)player).Api.ModLoader.GetModSystem<ModSystemSpellEffectsRM>(true).GetSpell(spellname);
-                            // Container blocks are never broken, but their transmutation mark has
-                            // already been removed on the line above.
+                            // Container blocks are never broken nor replaced, but their
+                            // transmutation mark has already been removed on the line above.
                             if (blockprocess is not BlockContainer)
                             {
+                                transmutedPositions.Add(pos);
                                 // Drops are spawned only when BreakBlock reports success for this
                                 // position.
                                 if (world.BlockAccessor.BreakBlock(pos, eventxd))
@@ -136,17 +138,17 @@ namespace dravolor.src.system.abstracts
                                         // The tool tier comes from the player's mininglevel
                                         // watched attribute, which reads as 0 when the attribute
                                         // is missing.
-                                        foreach (var item in world.BlockAccessor.GetBlockDropsWithToolTier((IPlayer)player, ((Entity)player).WatchedAttributes.GetInt("mininglevel"), pos, 0))
+                                        foreach (var item in world.BlockAccessor.GetBlockDropsWithToolTier(eventxd, ((Entity)player).WatchedAttributes.GetInt("mininglevel"), pos, 0))
                                         {
                                             //Cook Items to start out at max cook-ness
                                             if (item.ItemAttributes != null)
                                             {
                                                 // Only stacks that carry item attributes are
                                                 // spawned. The oventemp of 1100 is written through
-                                                // the clone's ItemAttributes before it is dropped at
+                                                // the clone's own Attributes before it is dropped at
                                                 // the broken block's position.
                                                 ItemStack itemcopy = item.Clone();
-                                                itemcopy.ItemAttributes["oventemp"] = new JsonObject(JToken.Parse("1100"));
+                                                itemcopy.Attributes.SetInt("oventemp", 1100);
 
                                                 // Drop the modified copy
                                                 world.SpawnItemEntity(itemcopy, pos, null);
@@ -180,7 +182,7 @@ namespace dravolor.src.system.abstracts
                     var ExChargedAlter = WorldMagic.RemoveAlterChargedOrePos(pos);
                     if (triggeredbasicinteraction == false)
                     {
-                        var ExTransmute = WorldMagic.RemoveTransmutationChargedOrePos(pos);
+                        var ExTransmute = transmutedPositions.Contains(pos);
                         if (ExTransmute)
                         {
                             // The spell is looked up again for every marked position. spellname
@@ -189,8 +191,9 @@ namespace dravolor.src.system.abstracts
                             var spell = ((Entity)player).Api.ModLoader.GetModSystem<ModSystemSpellEffectsRM>(true).GetSpell(spellname);
                             // The block placed here is chosen by the spell for this exact
                             // position, so each spell subclass decides what a marked position
-                            // becomes.
-                            world.BlockAccessor.SetBlock(spell.SubParticleBlockIDInfo(pos).BlockId, pos);
+                            // becomes; one that names no block leaves the position as it is.
+                            var newblock = spell.SubParticleBlockIDInfo(pos);
+                            if (newblock != null) world.BlockAccessor.SetBlock(newblock.BlockId, pos);
                         }
                     }
                     else
