@@ -459,9 +459,9 @@ namespace dravolor.src.system.abstracts
             // Spawn the drop item for this pass
             var behavior = block.GetBehavior<BlockBehaviorHarvestable>();
 
-            // Each configured harvest stack produces one freshly rolled stack at droppos; a block
-            // without the harvestable behaviour or without stacks drops nothing.
-            behavior?.harvestedStacks?.Foreach(stack => world.SpawnItemEntity(stack.GetNextItemStack(), droppos));
+            // Each configured harvest stack is rolled afresh and dropped at droppos unless it rolls
+            // empty; a block without the harvestable behaviour or without stacks drops nothing.
+            behavior?.harvestedStacks?.Foreach(stack => { ItemStack next = stack.GetNextItemStack(); if (next != null) world.SpawnItemEntity(next, droppos); });
 
             // Play a sound at the block
             world.PlaySoundAt(behavior?.harvestingSound, Pos, 0, null, randomizePitch: true);
