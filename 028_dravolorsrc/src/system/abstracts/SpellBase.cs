@@ -211,7 +211,7 @@ namespace dravolor.src.system.abstracts
             float aoeradius = 4.5f;
             Entity[] entities = byEntityIn.World.GetEntitiesAround(byEntityIn.Pos.XYZ.AddCopy(0.5f, 0.5f, 0.5f), aoeradius, aoeradius, (e) =>
             {
-                return e.GetType().Name != null;
+                return e is EntityPlayer;
             });
             return entities;
         }
@@ -680,14 +680,14 @@ namespace dravolor.src.system.abstracts
         {
             float aoeradius = distance;
             // Three conditions must all hold: the runtime type name contains "EntityItem", the
-            // entity's own code matches the summoned-object list, and the synced item tree reports
-            // the class "item". The lambda parameter is typed Entity, so the call binds to the
-            // Entity overload of ItemMatchesRequiredStringsForAnimateObject.
+            // carried item's code matches the summoned-object list, and the synced item tree reports
+            // the class "item". The entity is cast to EntityItem, so the call binds to the
+            // EntityItem overload of ItemMatchesRequiredStringsForAnimateObject.
             Entity[] entities = entityIn.World.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f), aoeradius, aoeradius, (e) =>
             {
                 // A missing item or itemstack tree makes the null-conditional chain produce null,
                 // which is not equal to "item", so such entities are excluded.
-                return (e.GetType().Name.Contains("EntityItem") && ItemMatchesRequiredStringsForAnimateObject(e) && e.WatchedAttributes.GetTreeAttribute("item")?.GetTreeAttribute("itemstack")?.GetString("class") == "item");
+                return (e.GetType().Name.Contains("EntityItem") && ItemMatchesRequiredStringsForAnimateObject(e as EntityItem) && e.WatchedAttributes.GetTreeAttribute("item")?.GetTreeAttribute("itemstack")?.GetString("class") == "item");
             });
             return entities;
         }
