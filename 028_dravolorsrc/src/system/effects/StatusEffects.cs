@@ -1150,7 +1150,7 @@ namespace dravolor.src.system.effects
         /// <summary>
         /// Any key containing callbackCode or listenerCode is removed when its value is a nonzero
         /// long. A zero long is kept. A value that cannot be read as a long is removed through the
-        /// catch. No callback or listener is unregistered.
+        /// catch. Tick listeners under listenerCode keys are unregistered; callbacks are not.
         /// </summary>
         public void ResetAllAttrListeners(Entity entity, string callbackCode, string listenerCode)
         {
@@ -1189,6 +1189,7 @@ namespace dravolor.src.system.effects
                         if (effectIdLong != 0)
                         {
                             //Fun fact about callback listeners - they don't need to be unregistered UNLESS they have a listener register tied to them. The callback tick runs every dt directly until its timer is finished, hence why we leave bits like relatedCallBack out for now.
+                            entity.World.UnregisterGameTickListener(effectIdLong);
                             entity.WatchedAttributes.RemoveAttribute(keyForState);
                         }
                     }
