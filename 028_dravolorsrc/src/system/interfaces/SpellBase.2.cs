@@ -64,10 +64,8 @@ namespace dravolor.src.system.interfaces
             {
                 foreach (Entity entity in AOEGetAllEntities(playerIn, blockSelIn, radiusIn))
                 {
-                    // The cap counts every entity the loop visits, including players, which are
-                    // skipped, and entities seen on the client, which take no damage. With
-                    // maxamountIn 3 and the first two hits being players, only one non-player is
-                    // damaged.
+                    // The cap counts only non-player entities damaged on the server. Players are
+                    // skipped, and entities seen on the client take no damage.
                     if (entitycount < maxcount)
                     {
                         if (playerIn.World.Side.IsServer())// Server side
@@ -86,12 +84,12 @@ namespace dravolor.src.system.interfaces
                                 };
 
                                 entity2.ReceiveDamage(dmgSource, damageIn);
+                                entitycount++;
                             }
                         }
                         else {
 
                         }
-                        entitycount++;
                     }
                     else
                     {
@@ -209,11 +207,11 @@ namespace dravolor.src.system.interfaces
                     {
                         if (entitycount < maxcount)
                         {
-                            // When a nearby entity is under stasis, the loop stops there, so no
-                            // entity after it is buffed, even ones that are not under stasis.
+                            // A nearby entity under stasis is skipped; later entities are still
+                            // buffed.
                             if (ent.WatchedAttributes.GetInt("entitybehavior-debuff-stasis-timer_rm", 0) > 0)
                             {
-                                break;
+                                continue;
                             }
                             if (ent is EntityPlayer)
                             {
