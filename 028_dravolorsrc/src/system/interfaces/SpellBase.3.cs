@@ -188,6 +188,7 @@ namespace dravolor.src.system.interfaces
                         // charge, whatever the spell.
                         if (!SpellTransmutateEvents.IsLockedBlock(world, block, x, y, z))
                         {
+                            Block originalBlock = block;
                             switch (spell)
                             {
                                 // The branches are tested in order and the first match wins: rock,
@@ -298,6 +299,7 @@ namespace dravolor.src.system.interfaces
                                     triggeredbasicinteraction = true;
                                     break;
                             }
+                            if (block != null && block != originalBlock) world.BlockAccessor.SetBlock(block.BlockId, new BlockPos(x, y, z));
                         }
                     }
                 }, true);
@@ -359,7 +361,7 @@ namespace dravolor.src.system.interfaces
             var blockAccess = world.GetCachingBlockAccessor(synchronize: false, relight: false);
             ModSystemWorldMagic facetSys = playerIn.Api.ModLoader.GetModSystem<ModSystemWorldMagic>();
 
-            var player = (object)playerIn as Vintagestory.API.Common.IPlayer;
+            var player = playerIn.Player;
             BlockPos startpos = targetposIn.AddCopy(minoffset.X, minoffset.Y, minoffset.Z);
             BlockPos endpos = targetposIn.AddCopy(maxoffset.X, maxoffset.Y, maxoffset.Z);
             string spell = spellid;
