@@ -193,7 +193,7 @@ namespace dravolor.src.system.interfaces
             Vec3d blocktopCenter = initialpos.ToVec3d().Add(0.5, 1, 0.5);
             // The source block comes from slot "0" of the first backpack bag in watched
             // attributes. A player without that tree attribute gets no effect.
-            var blockInv = playerIn.Entity.WatchedAttributes.GetTreeAttribute("backpack").GetTreeAttribute("0") as TreeAttribute;
+            var blockInv = playerIn.Entity.WatchedAttributes.GetTreeAttribute("backpack")?.GetTreeAttribute("0") as TreeAttribute;
             if(blockInv == null)
             {
                 return;
@@ -203,7 +203,11 @@ namespace dravolor.src.system.interfaces
             {
                 var sslot = rawSlot.GetAttribute("0") as ItemstackAttribute;
 
-                var val = sslot.value;
+                var val = sslot?.value;
+                if (val == null)
+                {
+                    return;
+                }
                 var code = val.Collectible.Code.ToString();
                 var hotbarslot = playerIn.InventoryManager.ActiveHotbarSlot;
 
@@ -2003,22 +2007,22 @@ namespace dravolor.src.system.interfaces
 
                                     // The stored motion comes from the caster, not from the item,
                                     // so items inherit the caster's movement.
-                                    attributes.SetDouble("motionX", (entityIn as IPlayer).Entity.ServerPos.Motion.X);
-                                    attributes.SetDouble("motionY", (entityIn as IPlayer).Entity.ServerPos.Motion.Y);
-                                    attributes.SetDouble("motionZ", (entityIn as IPlayer).Entity.ServerPos.Motion.Z);
+                                    attributes.SetDouble("motionX", entityIn.ServerPos.Motion.X);
+                                    attributes.SetDouble("motionY", entityIn.ServerPos.Motion.Y);
+                                    attributes.SetDouble("motionZ", entityIn.ServerPos.Motion.Z);
                                     var blockacc = entity1.World.BlockAccessor;
                                     blockacc.MarkBlockEntityDirty(new BlockPos((int)(entity1 as EntityItem).ServerPos.X, (int)(entity1 as EntityItem).ServerPos.Y, (int)(entity1 as EntityItem).ServerPos.Z));
                                     blockacc.MarkBlockDirty(new BlockPos((int)(entity1 as EntityItem).ServerPos.X, (int)(entity1 as EntityItem).ServerPos.Y, (int)(entity1 as EntityItem).ServerPos.Z));
                                     Entity entity = worldIn.ClassRegistry.CreateEntity(attributes["classCode"].ToString());
                                     TreeAttribute tree = new TreeAttribute();
-                                    (entity as EntityItem).ToBytes(writer: new BinaryAttributeWriter("data", tree, worldIn, true, false), forClient: false);
+                                    (entity1 as EntityItem).ToBytes(writer: new BinaryAttributeWriter("data", tree, worldIn, true, false), forClient: false);
                                     tree.SetInt("resetflagged_rm", (int)1);
                                     // Declared motion is the caster's motion plus 2 horizontally,
                                     // and 0.2 times the vertical motion plus 1.5 upward. A still
                                     // caster gives (2, 1.5, 2).
-                                    tree.SetDouble("declaredHorizontalMotionX", (entityIn as IPlayer).Entity.ServerPos.Motion.X + 2);
-                                    tree.SetDouble("declaredHorizontalMotionZ", (entityIn as IPlayer).Entity.ServerPos.Motion.Z + 2);
-                                    tree.SetDouble("declaredVerticalMotionY", 0.20000000298023224 * (entityIn as IPlayer).Entity.ServerPos.Motion.Y + 1.5);
+                                    tree.SetDouble("declaredHorizontalMotionX", entityIn.ServerPos.Motion.X + 2);
+                                    tree.SetDouble("declaredHorizontalMotionZ", entityIn.ServerPos.Motion.Z + 2);
+                                    tree.SetDouble("declaredVerticalMotionY", 0.20000000298023224 * entityIn.ServerPos.Motion.Y + 1.5);
                                     (entity as EntityItem).FromBytes(new BinaryAttributeReader("data", tree, worldIn, 1), isSync: false);
                                     entity.Attributes.SetInt("resetflagged_rm", (int)1);
                                     blockacc.MarkBlockEntityDirty(new BlockPos((int)(entity1 as EntityItem).ServerPos.X, (int)(entity1 as EntityItem).ServerPos.Y, (int)(entity1 as EntityItem).ServerPos.Z));
@@ -2084,7 +2088,7 @@ namespace dravolor.src.system.interfaces
                         {
                             return false;
                         }
-                        if (customspell.IsAssignableFrom(typeof(IManaBattery)))
+                        if (typeof(IManaBattery).IsAssignableFrom(customspell))
                         {
                             var thresh = (slotIn.Itemstack.Collectible as IManaBattery).GetRemainingMana(slotIn.Itemstack);
                             var thresh2 = (slotIn.Itemstack.Collectible as IManaBattery).GetMaxMana(slotIn.Itemstack);
@@ -2105,7 +2109,7 @@ namespace dravolor.src.system.interfaces
                             TrySpawnTransmutationCompletedParticles(worldIn, entityIn.ServerPos.AsBlockPos, entityIn as IPlayer);
                             executed = true;
                         }
-                        if (customspell.IsAssignableFrom(typeof(IManaBlockEntity)))
+                        if (typeof(IManaBlockEntity).IsAssignableFrom(customspell))
                         {
                             var thresh = (slotIn.Itemstack.Collectible as IManaBlockEntity).GetManaStored(slotIn.Itemstack);
                             var thresh2 = (slotIn.Itemstack.Collectible as IManaBlockEntity).GetMaxManaCapacity(slotIn.Itemstack);
@@ -2124,7 +2128,7 @@ namespace dravolor.src.system.interfaces
                             TrySpawnTransmutationCompletedParticles(worldIn, entityIn.ServerPos.AsBlockPos, entityIn as IPlayer);
                             executed = true;
                         }
-                        if (customspell.IsAssignableFrom(typeof(ManaMonocle)))
+                        if (typeof(ManaMonocle).IsAssignableFrom(customspell))
                         {
                             var light = RMManaume.GetTotalStoredMana(entityIn.WatchedAttributes);
                             var strong = RMManaume.GetMaxUsableMana(entityIn.WatchedAttributes);
@@ -2144,7 +2148,7 @@ namespace dravolor.src.system.interfaces
                             TrySpawnTransmutationCompletedParticles(worldIn, entityIn.ServerPos.AsBlockPos, entityIn as IPlayer);
                             executed = true;
                         }
-                        if (customspell.IsAssignableFrom(typeof(ManaClock)))
+                        if (typeof(ManaClock).IsAssignableFrom(customspell))
                         {
                             // A clock counts as full only when its remaining mana equals exactly
                             // 1. The refill always writes 1.
@@ -2216,7 +2220,7 @@ namespace dravolor.src.system.interfaces
                             }
                             var executed = false;
 
-                            if (customspell.IsAssignableFrom(typeof(IManaBattery)))
+                            if (typeof(IManaBattery).IsAssignableFrom(customspell))
                             {
                                 var thresh = (item.Collectible as IManaBattery).GetRemainingMana(item);
                                 var thresh2 = (item.Collectible as IManaBattery).GetMaxMana(item);
@@ -2238,7 +2242,7 @@ namespace dravolor.src.system.interfaces
                                 TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
                                 executed = true;
                             }
-                            if (customspell.IsAssignableFrom(typeof(IManaBlockEntity)))
+                            if (typeof(IManaBlockEntity).IsAssignableFrom(customspell))
                             {
                                 var thresh = (item.Collectible as IManaBlockEntity).GetManaStored(item);
                                 var thresh2 = (item.Collectible as IManaBlockEntity).GetMaxManaCapacity(item);
@@ -2257,7 +2261,7 @@ namespace dravolor.src.system.interfaces
                                 TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
                                 executed = true;
                             }
-                            if (customspell.IsAssignableFrom(typeof(ManaMonocle)))
+                            if (typeof(ManaMonocle).IsAssignableFrom(customspell))
                             {
                                 var light = RMManaume.GetTotalStoredMana(entityIn.WatchedAttributes);
                                 var strong = RMManaume.GetMaxUsableMana(entityIn.WatchedAttributes);
@@ -2275,7 +2279,7 @@ namespace dravolor.src.system.interfaces
                                 TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
                                 executed = true;
                             }
-                            if (customspell.IsAssignableFrom(typeof(ManaClock)))
+                            if (typeof(ManaClock).IsAssignableFrom(customspell))
                             {
                                 var thresh = ((item.Collectible as ManaClock).GetRemainingMana(item)==1);
                                 if (thresh)
@@ -2295,104 +2299,9 @@ namespace dravolor.src.system.interfaces
                             }
                             return executed;
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
-
-                        }
-                        // A second attempt repeats the first one. If it fails too, the exception
-                        // is turned into false.
-                        try
-                        {
-                            var item = (tree.GetTreeAttribute("pickedstack") as TreeAttribute)?.GetItemstack("itemstack");
-                            if (item is null)
-                            {
-                                return false;
-                            }
-                            var customspell = item.Collectible.GetType();
-                            if (customspell.IsAssignableFrom(typeof(ISpell)))
-                            {
-                                return false;
-                            }
-                            var executed = false;
-
-                            if (customspell.IsAssignableFrom(typeof(IManaBattery)))
-                            {
-                                var thresh = (item.Collectible as IManaBattery).GetRemainingMana(item);
-                                var thresh2 = (item.Collectible as IManaBattery).GetMaxMana(item);
-                                if (thresh >= thresh2)
-                                {
-                                    return false;
-                                }
-                                RMHelpers.PlayTransmutationAudioAndParticles(worldIn, entityIn, targetblockPos);
-
-                                {
-                                    (item.Collectible as IManaBattery).SetMana(item, millimanain: (int)thresh + (int)customchargeamountIn * 5);
-                                    blockentity.MarkDirty();
-                                    TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                }
-
-                                TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                executed = true;
-                            }
-                            if (customspell.IsAssignableFrom(typeof(IManaBlockEntity)))
-                            {
-                                var thresh = (item.Collectible as IManaBlockEntity).GetManaStored(item);
-                                var thresh2 = (item.Collectible as IManaBlockEntity).GetMaxManaCapacity(item);
-                                if (thresh >= thresh2)
-                                {
-                                    return false;
-                                }
-                                RMHelpers.PlayTransmutationAudioAndParticles(worldIn, entityIn, targetblockPos);
-
-                                {
-                                    (item.Collectible as IManaBlockEntity).SetCurrentStoredMana(item, manain: (int)thresh + (int)customchargeamountIn * 5);
-                                    blockentity.MarkDirty();
-                                    TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                }
-
-                                TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                executed = true;
-                            }
-                            if (customspell.IsAssignableFrom(typeof(ManaMonocle)))
-                            {
-                                var light = RMManaume.GetTotalStoredMana(entityIn.WatchedAttributes);
-                                var strong = RMManaume.GetMaxUsableMana(entityIn.WatchedAttributes);
-                                if (light >= strong)
-                                {
-                                    return false;
-                                }
-                                RMHelpers.PlayTransmutationAudioAndParticles(worldIn, entityIn, targetblockPos);
-
-                                {
-                                    RMManaume.SetTotalStoredMana(entityIn.WatchedAttributes, strong);
-                                    TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                }
-
-                                TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                executed = true;
-                            }
-                            if (customspell.IsAssignableFrom(typeof(ManaClock)))
-                            {
-                                var thresh = ((item.Collectible as ManaClock).GetRemainingMana(item) == 1);
-                                if (thresh)
-                                {
-                                    return false;
-                                }
-                                RMHelpers.PlayTransmutationAudioAndParticles(worldIn, entityIn, targetblockPos);
-
-                                {
-                                    (item.Collectible as ManaClock).SetMana(item, 1);
-                                    blockentity.MarkDirty();
-                                    TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                }
-
-                                TrySpawnTransmutationCompletedParticles(worldIn, blockentity.Pos, entityIn as IPlayer);
-                                executed = true;
-                            }
-                            return executed;
-                        } catch (Exception)
-                        {
-
+                            worldIn.Api.Logger.Error("Charging the held stack failed: {0}", e);
                             return false;
                         }
                     }
@@ -2444,7 +2353,7 @@ namespace dravolor.src.system.interfaces
                     if (Utilities == null) return false;
                     // The hotbar is scanned for the recalibrated ingot. Finding it sets the flag
                     // and stops the scan.
-                    var slots = player.InventoryManager.Inventories["hotbar"];
+                    var slots = player.InventoryManager.GetOwnInventory(GlobalConstants.hotBarInvClassName);
                     if (slots != null)
                     {
                         foreach (var slot in slots)
@@ -2515,7 +2424,7 @@ namespace dravolor.src.system.interfaces
                     }
                     var Utilities = (entityIn.Api as ICoreServerAPI)?.ModLoader.GetModSystem<RMUtilities>();
                     if (Utilities == null) return false;
-                    var slots = player.InventoryManager.Inventories["hotbar"];
+                    var slots = player.InventoryManager.GetOwnInventory(GlobalConstants.hotBarInvClassName);
                     if (slots != null)
                     {
                         foreach (var slot in slots)
@@ -2581,7 +2490,7 @@ namespace dravolor.src.system.interfaces
                     }
                     var Utilities = (entityIn.Api as ICoreServerAPI)?.ModLoader.GetModSystem<RMUtilities>();
                     if (Utilities == null) return false;
-                    var slots = player.InventoryManager.Inventories["hotbar"];
+                    var slots = player.InventoryManager.GetOwnInventory(GlobalConstants.hotBarInvClassName);
                     if (slots != null)
                     {
                         foreach (var slot in slots)
