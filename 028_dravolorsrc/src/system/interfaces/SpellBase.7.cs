@@ -393,6 +393,7 @@ namespace dravolor.src.system.interfaces
                 return;
             }
 
+            int parentBlockId = 0;
             if (block is BlockCrop blockCrop)
             {
                 // Counts as failed when CropProps is null or the roll is above BreakDropChance.
@@ -403,8 +404,8 @@ namespace dravolor.src.system.interfaces
                 {
                     // On success the crop is replaced with its parent block: the crock content
                     // block when the soil variant is "kettle", otherwise the infertile crockless
-                    // block. The next steps still clear this position.
-                    world.BlockAccessor.SetBlock((ushort)(blockCrop.Variant["soil"].Equals("kettle") ? blockCrop.parentCrockContentBlock.Id : blockCrop.parentInfertileCrocklessBlock.Id), bs.Position);
+                    // block. It is placed after the break below, since the break clears this position.
+                    parentBlockId = (ushort)(blockCrop.Variant["soil"].Equals("kettle") ? blockCrop.parentCrockContentBlock.Id : blockCrop.parentInfertileCrocklessBlock.Id);
                 }
             }
 
@@ -412,15 +413,15 @@ namespace dravolor.src.system.interfaces
             // zero counts as fully broken.
             if (block.OnBlockBreaking(world, bs.Position, bs, player.Controls.CtrlKey ? 0.1f : 1f) <= 0f)
             {
-                world.BlockAccessor.SetBlock(0, bs.Position);
                 // The block entity's OnBlockBroken is called only when the block drops. It runs
-                // after SetBlock(0), so it gets whatever GetBlockEntity still returns at that
+                // before SetBlock(0), so the block entity is still present at that
                 // point.
                 if (block.DropBlocks)
                 {
                     BlockEntity blockEntity = world.BlockAccessor.GetBlockEntity(bs.Position);
                     blockEntity?.OnBlockBroken();
                 }
+                world.BlockAccessor.SetBlock(0, bs.Position);
                 block.OnBlockBroken(world, bs.Position, player.Player);
             }
             else
@@ -435,6 +436,11 @@ namespace dravolor.src.system.interfaces
                                                                    : false);
             }
 
+            if (parentBlockId != 0)
+            {
+                world.BlockAccessor.SetBlock(parentBlockId, bs.Position);
+            }
+
             // Drops a picked stack at initialPos only when it differs from the broken position, so
             // a pick at the same spot is not dropped twice.
             if (addinitialPosToDrops)
@@ -446,14 +452,14 @@ namespace dravolor.src.system.interfaces
             }
 
             // block.Drops is spawned at the block centre on both paths above, in addition to any
-            // drops those calls make themselves. A null entry passes a null stack to
-            // SpawnItemEntity.
+            // drops those calls make themselves. A null entry, or a roll that gives nothing, spawns
+            // nothing.
             var harvestedDrops = block.Drops;
             var droppos = new Vec3d(bs.Position.X + 0.5, bs.Position.Y + 0.5, bs.Position.Z + 0.5);
 
             if (harvestedDrops != null)
             {
-                harvestedDrops.Foreach(harvestedStack => world.SpawnItemEntity(harvestedStack?.GetNextItemStack(1f), droppos, null));
+                harvestedDrops.Foreach(harvestedStack => { ItemStack next = harvestedStack?.GetNextItemStack(1f); if (next != null) world.SpawnItemEntity(next, droppos, null); });
             }
         }
         #region Deprecated
