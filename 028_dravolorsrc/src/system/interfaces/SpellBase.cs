@@ -638,8 +638,8 @@ namespace dravolor.src.system.interfaces
         protected Entity[] AOEGetAllNonPlayerEntities(EntityAgent entityIn, Vec3d posIn, float distance)
         {
             float distancein = distance;
-            // The filter is true for every entity, so players are returned here as well.
-            Entity[] entities = entityIn.World.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f), distancein, distancein, (entity) => (entity as EntityPlayer == null || entity is EntityPlayer));
+            // The filter is true only for entities that are not players.
+            Entity[] entities = entityIn.World.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f), distancein, distancein, (entity) => (entity as EntityPlayer == null));
             return entities;
         }
 
