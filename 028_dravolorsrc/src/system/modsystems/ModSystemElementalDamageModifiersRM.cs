@@ -62,6 +62,7 @@ namespace dravolor.src.system.modsystems
         public static IDictionary<string, ElementalModifierBase> ElementalWeaknessModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
         public static IDictionary<string, ElementalModifierBase> ElementalResistanceModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
         public static IDictionary<string, ElementalModifierBase> ElementalStrengthModifierDictionary3 = new Dictionary<string, ElementalModifierBase>();
+        private static readonly object ModifierDictionaryLock = new object();
         #endregion
 
         #region Load Methods
@@ -183,7 +184,7 @@ namespace dravolor.src.system.modsystems
             #region Check If Magical Spell is Active
             // The mana shield is checked first, so a fully absorbed hit skips everything else,
             // including spike shield retaliation and barrier drain.
-            if (!playerIn.LeftHandItemSlot.Empty)
+            if (!playerIn.LeftHandItemSlot.Empty && !dmgSource.Type.Equals(EnumDamageType.Heal))
             {
                 ItemSlot offhandItemSlot = playerIn.LeftHandItemSlot;
                 ItemStack offhandItemStack = offhandItemSlot.Itemstack;
@@ -519,7 +520,7 @@ namespace dravolor.src.system.modsystems
             // resistances key on ElementalType and cover all eight elements. Stoneskin and the
             // barrier exclusion still read Type, so a fire spell carrying an Injury type is both
             // reduced by stoneskin and resisted as fire.
-            if (!playerIn.LeftHandItemSlot.Empty)
+            if (!playerIn.LeftHandItemSlot.Empty && !dmgSource.Type.Equals(EnumDamageType.Heal))
             {
                 ItemSlot offhandItemSlot = playerIn.LeftHandItemSlot;
                 ItemStack offhandItemStack = offhandItemSlot.Itemstack;
@@ -975,7 +976,7 @@ namespace dravolor.src.system.modsystems
                     // The type is changed on the shared source object, so every later check and
                     // the barrier test below see Injury instead of Heal.
                     dmgSource.Type = EnumDamageType.Injury;
-                    dmg = -dmg * weaknessamountIn;
+                    dmg = dmg * weaknessamountIn;
                 }
                 else
                 {
@@ -1000,12 +1001,10 @@ namespace dravolor.src.system.modsystems
             // element string, so these checks pair Electricity with lightning entries directly.
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && weaknessIn.Equals(EnumMagicElement.lightning.ToString()))
             {
-                dmgSource.Type = EnumDamageType.Heal;
                 dmg = dmg * weaknessamountIn;
             }
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && resistanceIn.Equals(EnumMagicElement.lightning.ToString()))
             {
-                dmgSource.Type = EnumDamageType.Heal;
                 dmg = dmg * resistanceamountIn;
             }
             if (dmgSource.Type.Equals(EnumDamageType.Electricity) && strengthIn.Equals(EnumMagicElement.lightning.ToString()))
@@ -1191,6 +1190,7 @@ namespace dravolor.src.system.modsystems
             // The null check guards the static field. An existing key is left as it is, so the
             // first creature of a code path to be processed fixes the stored modifier for the
             // session.
+            lock (ModifierDictionaryLock)
             if (ElementalWeaknessModifierDictionary1 != null)
             {
                 if (!ElementalWeaknessModifierDictionary1.ContainsKey(entitynameIn))
@@ -1209,6 +1209,7 @@ namespace dravolor.src.system.modsystems
         {
             // Resistances follow the same first-wins rule, keyed by the same code path as the
             // weakness table.
+            lock (ModifierDictionaryLock)
             if (ElementalResistanceModifierDictionary1 != null)
             {
                 if (!ElementalResistanceModifierDictionary1.ContainsKey(entitynameIn))
@@ -1226,6 +1227,7 @@ namespace dravolor.src.system.modsystems
         public void AddStrengthToDictionary1(string entitynameIn, ElementalModifierBase elementIn)
         {
             // A duplicate path is ignored silently rather than throwing, which Add alone would do.
+            lock (ModifierDictionaryLock)
             if (ElementalStrengthModifierDictionary1 != null)
             {
                 if (!ElementalStrengthModifierDictionary1.ContainsKey(entitynameIn))
@@ -1243,6 +1245,7 @@ namespace dravolor.src.system.modsystems
         public void AddWeaknessToDictionary2(string entitynameIn, ElementalModifierBase elementIn)
         {
             // Tier 2 tables are filled only when all six tier 2 keys exist on the creature.
+            lock (ModifierDictionaryLock)
             if (ElementalWeaknessModifierDictionary2 != null)
             {
                 if (!ElementalWeaknessModifierDictionary2.ContainsKey(entitynameIn))
@@ -1259,6 +1262,7 @@ namespace dravolor.src.system.modsystems
         /// <param name="elementIn"></param>
         public void AddResistanceToDictionary2(string entitynameIn, ElementalModifierBase elementIn)
         {
+            lock (ModifierDictionaryLock)
             if (ElementalResistanceModifierDictionary2 != null)
             {
                 if (!ElementalResistanceModifierDictionary2.ContainsKey(entitynameIn))
@@ -1275,6 +1279,7 @@ namespace dravolor.src.system.modsystems
         /// <param name="elementIn"></param>
         public void AddStrengthToDictionary2(string entitynameIn, ElementalModifierBase elementIn)
         {
+            lock (ModifierDictionaryLock)
             if (ElementalStrengthModifierDictionary2 != null)
             {
                 if (!ElementalStrengthModifierDictionary2.ContainsKey(entitynameIn))
@@ -1292,6 +1297,7 @@ namespace dravolor.src.system.modsystems
         public void AddWeaknessToDictionary3(string entitynameIn, ElementalModifierBase elementIn)
         {
             // Tier 3 mirrors the other tiers: first registration wins and duplicates are skipped.
+            lock (ModifierDictionaryLock)
             if (ElementalWeaknessModifierDictionary3 != null)
             {
                 if (!ElementalWeaknessModifierDictionary3.ContainsKey(entitynameIn))
@@ -1308,6 +1314,7 @@ namespace dravolor.src.system.modsystems
         /// <param name="elementIn"></param>
         public void AddResistanceToDictionary3(string entitynameIn, ElementalModifierBase elementIn)
         {
+            lock (ModifierDictionaryLock)
             if (ElementalResistanceModifierDictionary3 != null)
             {
                 if (!ElementalResistanceModifierDictionary3.ContainsKey(entitynameIn))
@@ -1324,6 +1331,7 @@ namespace dravolor.src.system.modsystems
         /// <param name="elementIn"></param>
         public void AddStrengthToDictionary3(string entitynameIn, ElementalModifierBase elementIn)
         {
+            lock (ModifierDictionaryLock)
             if (ElementalStrengthModifierDictionary3 != null)
             {
                 if (!ElementalStrengthModifierDictionary3.ContainsKey(entitynameIn))
