@@ -2,7 +2,7 @@
  * Keeps the gateway inventories in DravoLor.FullGatewayDictionary in step with the world
  * save, on the server only. When the save loads, the stored bytes are unpacked into one
  * single-slot InventoryGeneric per block position. A join handler is also attached that forwards
- * those loaded bytes to each player. On each world save the whole dictionary is packed back into
+ * the current gateway data to each player. On each world save the whole dictionary is packed back into
  * bytes, but only if MarkGatewayDataDirty has set the static flag since the last save.
  * TryToGetItemStackAttributes reads the stored stack's attributes for a position.
  */
@@ -77,12 +77,21 @@ namespace dravolor.src.system.modsystems
             }
             else DravoLor.FullGatewayDictionary = new Dictionary<BlockPos, InventoryGeneric>();
 
-            // The handler sends the bytes read above, not the dictionary's current contents, to
-            // each player once they are playing.
+            // The handler packs the dictionary's current contents and sends them to each player
+            // once they are playing.
             _sapi.Event.PlayerNowPlaying += (player =>
             {
                 if (DravoLor.FullGatewayDictionary != null)
-                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, data);
+                {
+                    Dictionary<BlockPos, byte[]> currentPosInventory = new Dictionary<BlockPos, byte[]>();
+                    foreach (var kvp in DravoLor.FullGatewayDictionary)
+                    {
+                        TreeAttribute tree = new TreeAttribute();
+                        kvp.Value.ToTreeAttributes(tree);
+                        currentPosInventory.Add(kvp.Key, tree.ToBytes());
+                    }
+                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializerUtil.Serialize(currentPosInventory));
+                }
             });
 
             RMReferences.Logger("<<<================================>>>");
