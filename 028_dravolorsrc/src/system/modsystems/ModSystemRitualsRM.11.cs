@@ -45,16 +45,16 @@ public partial class ModSystemRitualsRM : ModSystem {
         int ritquality = wplayersData[plr.PlayerUID].ritualOperations.RitualHashToResearch[ritualhash];
 		BlockPos posWithDimension = new BlockPos(pos.X, pos.Y, pos.Z, pos.dimension);
         // The counter starts at the quality-based value and the loop stops at ORE_AMOUNT. So a
-        // higher quality leaves fewer ores to take: with ORE_AMOUNT 5, quality 4 starts at 2 and
-        // takes 3 ores, and quality below 3 starts at 0 and takes 5.
+        // higher quality leaves more ores to take: with ORE_AMOUNT 5, quality 4 starts at -2 and
+        // takes 7 ores, and quality below 3 starts at 0 and takes 5.
         int maxamount = 0;
         IWorldAccessor worldIn = apis.worldIn;
         BlockPos posIn = posWithDimension;
         ICachingBlockAccessor blockaccessorIn = apis.blockaccessorIn;
 
-        if (ritquality == 3) { maxamount = 1; }
-        if (ritquality == 4) { maxamount = 2; }
-        if (ritquality >= 5) { maxamount = 3; }
+        if (ritquality == 3) { maxamount = -1; }
+        if (ritquality == 4) { maxamount = -2; }
+        if (ritquality >= 5) { maxamount = -3; }
 
         SendNotif("72f7b7", 10, "Extracting ore with magic!", ritualhash + "notif", plr, "plieainitiate");
 
