@@ -6,7 +6,7 @@
  * Trigger methods first count the dropped items near the site, then call the matching pattern
  * check. Only when both pass do they consume the sigil block, the layout blocks and the counted
  * items, and then grant experience, play effects, spawn the output and unlock an achievement.
- * Except for Stormsong, the checks return false on the client, and the triggers do nothing there.
+ * The checks return false on the client, and the triggers do nothing there.
  */
 using dravolor.src.common.block;
 using dravolor.src.common.block.crystal;
@@ -455,12 +455,12 @@ namespace dravolor.src.system.modsystems
                     }
                 }
             }
-            return true;
+            return RustCrystalsCheck && RustRunesCheck && RustLargeTorchesCheck;
         }
 
         /// <summary>
         /// Runs the Decay ritual at posIn. reagentamountIn is the number of dropped items required,
-        /// and reagentIn only names the reagent in the shortfall message. exptierIn is passed on to
+        /// and reagentIn is the text their item codes must contain. exptierIn is passed on to
         /// the experience gain, and outputIn is the item code of the reward. Nothing is consumed or
         /// produced unless both the reagent count and RunPatternCheckForRitualOfDecay pass.
         /// </summary>
@@ -471,24 +471,24 @@ namespace dravolor.src.system.modsystems
             {
                 if (posIn != null)
                 {
-                    // Reagents are all item entities within 3.5 blocks horizontally and 3.5
-                    // vertically of the block centre (posIn plus 0.5 on each axis). The array is
-                    // gathered once and reused for consumption below, so items dropped later in
-                    // the call are not taken.
+                    // Reagents are the item entities whose code contains reagentIn within 3.5
+                    // blocks horizontally and 3.5 vertically of the block centre (posIn plus 0.5
+                    // on each axis). The array is gathered once and reused for consumption below,
+                    // so items dropped later in the call are not taken.
                     bool EssencePatternCheck = false;
 
                     //EssencePattern Check
                     Entity[] reagentcheckentityarray = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (e) =>
                     {
-                        return e is EntityItem;
+                        return e is EntityItem && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn);
                     });
                     int reagentdropcount = 0;
                     foreach (Entity item in reagentcheckentityarray)
                     {
                         if (item is EntityItem checkingitem)
                         {
-                            // Stack sizes are summed over every item entity in range, whatever its
-                            // item. For example, stacks of 5 and 3 give a count of 8.
+                            // Stack sizes are summed over every reagent stack in range. For
+                            // example, stacks of 5 and 3 give a count of 8.
                             reagentdropcount += checkingitem.Itemstack.StackSize;
                         }
                     }
@@ -619,10 +619,11 @@ namespace dravolor.src.system.modsystems
                     //EssencePattern Check
                     Entity[] reagentcheckentityarray = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (e) =>
                     {
-                        return e is EntityItem;
+                        return e is EntityItem && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn);
                     });
                     // Reagents are counted exactly as in the Decay ritual: every item entity
-                    // within 3.5 blocks of the block centre, by stack size, whatever its item.
+                    // whose code contains reagentIn within 3.5 blocks of the block centre, by
+                    // stack size.
                     int reagentdropcount = 0;
                     foreach (Entity item in reagentcheckentityarray)
                     {
