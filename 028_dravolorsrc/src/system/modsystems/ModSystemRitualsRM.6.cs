@@ -4,8 +4,8 @@
  * size segment. Dropped item entities near the altar are then scanned for the first scroll whose
  * code names a base spell that this element and size can infuse. That match fixes the output spell
  * name and its tier. Without a match the player gets a reagent message. With one, and with the
- * separate pattern check passing, the pattern's blocks and one scroll of that tier are consumed,
- * experience is granted, effects and thunder play, and the infused scroll drops.
+ * separate pattern check passing, the pattern's blocks and one scroll of the matched stack are
+ * consumed, experience is granted, effects and thunder play, and the infused scroll drops.
  */
 using System;
 using System.Linq;
@@ -62,8 +62,8 @@ namespace dravolor.src.system.modsystems
             // complete.
             int checkamount = 0;
             // Despite its name, this counts completed removal batches, not a stack size. Once it
-            // reaches 1, the removal loop breaks at the next size-1 stack, so at most one batch of
-            // scrolls is ever despawned.
+            // reaches 1, the removal loop breaks at the next stack, so at most one batch of
+            // scrolls is ever taken.
             int originalstacksize = 0;
             // Sets the scrolls per batch in the removal pass and the modulus used to trim the
             // entity array there. With the value 1, count % 1 is always 0, so every scanned index
@@ -78,7 +78,7 @@ namespace dravolor.src.system.modsystems
             // empty, and that blocks every branch.
             string runephasecheck = "";
             // The matching branch sets the output spell's tier here: 1 for temporaltouch1, and 2
-            // or 3 for every other branch. The removal pass only despawns scrolls whose
+            // or 3 for every other branch. The removal pass only takes a scroll whose
             // FullSpellDictionary Tier equals this value.
             int itemtier = 1;
              
@@ -316,7 +316,7 @@ namespace dravolor.src.system.modsystems
                                             // Enables the reward path and suppresses the
                                             // missing-grimoire message.
                                             grimoirecheck = true;
-                                            // Tier 1 here means the removal pass will only despawn
+                                            // Tier 1 here means the removal pass will only take
                                             // a scroll whose dictionary Tier is 1.
                                             itemtier = 1;
                                             // This break exits the foreach over dropped items, not
@@ -1489,14 +1489,13 @@ namespace dravolor.src.system.modsystems
                                 {
                                     EntityItem item = (EntityItem)candy;
 
-                                    // Only single-item stacks are ever consumed. A scroll stack of
-                                    // size 2 or more is skipped entirely and never reduced.
-                                    if (item.Itemstack.StackSize == 1)
+                                    // Stacks of any size are considered. A scroll stack of size
+                                    // 2 or more is reduced by one instead of despawned.
+                                    if (item.Itemstack.StackSize >= 1)
                                     {
 
-                                        // Once one batch is complete, the next size-1 stack ends
-                                        // the loop. Stacks of other sizes never reach this test,
-                                        // so they never trigger the break either.
+                                        // Once one batch is complete, the next stack ends the
+                                        // loop.
                                         if (originalstacksize >= 1)
                                         {
                                             break;
@@ -1504,21 +1503,19 @@ namespace dravolor.src.system.modsystems
 
 
 
-                                        // Consumes a size-1 item if all of these hold: its full
-                                        // code contains "spellcipher-", its second code segment is
-                                        // a FullSpellDictionary key, its dictionary Tier equals
-                                        // itemtier, and the batch is still short of the cost. Any
-                                        // scroll meeting this is taken in array order, not
-                                        // necessarily the one the scan matched.
-                                        if (item.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(item.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[item.Itemstack.Collectible.FirstCodePart(1)].Tier == itemtier && checkamount < ritualperitemamounttiercost)
+                                        // Consumes one scroll of the stack the scan matched, if
+                                        // its code also contains "spellcipher-", code part 1 is
+                                        // a known spell whose Tier equals itemtier, and the
+                                        // batch is still short of the cost.
+                                        if (ReferenceEquals(item.Itemstack, storedspelltogive) && item.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(item.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[item.Itemstack.Collectible.FirstCodePart(1)].Tier == itemtier && checkamount < ritualperitemamounttiercost)
                                         {
-                                            // Adds the stack size, which is always 1 here because
-                                            // of the size test above.
-                                            checkamount += item.Itemstack.StackSize;
+                                            // Adds the single scroll consumed.
+                                            checkamount += 1;
 
-                                            // Despawns the item entity with the Removed reason.
-                                            // The next test then reads the same item again.
-                                            item.Die(EnumDespawnReason.Removed);
+                                            // Takes one scroll off the stack; a stack of one
+                                            // despawns with the Removed reason. The next test then
+                                            // reads the same item again.
+                                            ConsumeRitualEntityItem(item, 1);
                                         }
 
 
@@ -1526,14 +1523,14 @@ namespace dravolor.src.system.modsystems
                                         // Runs on the same item right after the consumption above.
                                         // With a cost of 1, checkamount has just become 1, so this
                                         // same item completes the batch.
-                                        if (item.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(item.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[item.Itemstack.Collectible.FirstCodePart(1)].Tier == itemtier && checkamount >= ritualperitemamounttiercost)
+                                        if (ReferenceEquals(item.Itemstack, storedspelltogive) && item.Itemstack.Collectible.Code.ToString().Contains("spellcipher-") && DravoLor.FullSpellDictionary.ContainsKey(item.Itemstack.Collectible.FirstCodePart(1)) && DravoLor.FullSpellDictionary[item.Itemstack.Collectible.FirstCodePart(1)].Tier == itemtier && checkamount >= ritualperitemamounttiercost)
                                         {
 
 
                                             // Trace: the first matching single scroll sets
                                             // checkamount to 1 and is despawned. This line then
                                             // raises originalstacksize to 1 and checkamount
-                                            // returns to 0. The next size-1 stack hits the break.
+                                            // returns to 0. The next stack hits the break.
                                             originalstacksize++;
                                             // Clearing the count lets a further batch start, but
                                             // the break above stops the loop before another one
@@ -1586,10 +1583,10 @@ namespace dravolor.src.system.modsystems
                         // "dravolor:spellcipher-firetouch1". Exactly one output item is
                         // always created, whatever the size of the consumed stack.
                         ItemStack item1 = new ItemStack(worldIn.GetItem(new AssetLocation("dravolor:spellcipher-" + storeditemiden)), 1);
-                        // The output takes the Attributes of the dropped scroll chosen by the
-                        // scan. Whatever that stack carried in its attribute tree moves onto the
-                        // infused scroll.
-                        item1.Attributes = storedspelltogive.Attributes;
+                        // The output takes a copy of the Attributes of the dropped scroll chosen
+                        // by the scan. Whatever that stack carried in its attribute tree is copied
+                        // onto the infused scroll.
+                        item1.Attributes = storedspelltogive.Attributes.Clone();
                         // The new scroll appears at the altar's X and Z center, 0.75 blocks above
                         // its base, with no initial velocity.
                         worldIn.SpawnItemEntity(item1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0));
