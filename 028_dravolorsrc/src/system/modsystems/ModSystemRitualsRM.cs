@@ -672,7 +672,7 @@ public partial class ModSystemRitualsRM : ModSystem
        
                   // Symbol Pattern
 
-                  new ( -2,  0,  2 ), new ( 2, 0, 2 ), new ( -2, 0, 4 ), new ( -3,  0, 5 ),
+                  new ( 3,  0,  3 ), new ( 2, 0, 2 ), new ( -2, 0, 4 ), new ( -3,  0, 5 ),
              }
         },
         ["darkmanatorches-northwest"] = new RitualPatternPartRM
