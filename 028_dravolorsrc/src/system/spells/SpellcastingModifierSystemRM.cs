@@ -195,9 +195,9 @@ namespace dravolor.src.system.spells
 
             float number = modifiedDamage;
 
-            // The custom "#.#" format keeps at most one decimal and no trailing zero, so 12.34
+            // The custom "0.#" format keeps at most one decimal and no trailing zero, so 12.34
             // prints as "12.3" and 12 as "12".
-            return colorcode + number.ToString("#.#") + "</font>";
+            return colorcode + number.ToString("0.#") + "</font>";
         }
 
         public string GetModifiedStats(EntityPlayer playerIn, string spellnameIn, float multiplierIn, string prefixsymbolIn, string suffixsymbolIn, string decimalpointsIn)
