@@ -2,7 +2,8 @@
  * Makes a tier-0 buff spell with no school that gives the player who cast it a timed effect. Cost,
  * cast time, duration, damage, stats and range are copied from the config when it is constructed.
  * OnCastStop is the only active hook. It clears the inherited dic, then applies StatusEffects to
- * the caster through ApplyChangesTypeBuffSingleTarget for the configured Duration.
+ * the caster through ApplyChangesTypeBuffSingleTarget for the configured Duration, or for the time
+ * left when the buff is restored after a logout.
  */
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
@@ -51,9 +52,9 @@ namespace dravolor.src.system.spells.@global.buff
                 // previous cast.
                 dic.Clear();
 
-                // Uses the configured Duration on every cast, so a new cast never reuses a
-                // remaining time.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // Uses the configured Duration on a new cast, and the remaining time when the buff
+                // is restored after a logout.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 
