@@ -341,9 +341,11 @@ namespace dravolor.src.system.spells.innate
                             }
 
 
-                            // Reached only for a dead, unharvested body with health. It is set
-                            // even when every roll above dropped nothing, so mana is still
+                            // Reached only for a dead, unharvested body with health. The body is
+                            // marked harvested so a later cast finds no target, and the flag is
+                            // set even when every roll above dropped nothing, so mana is still
                             // charged.
+                            targetagent.WatchedAttributes.SetBool("harvested", true);
                             if (!targetEntityFound) targetEntityFound = true;
                         } // end target not harvested already
 
