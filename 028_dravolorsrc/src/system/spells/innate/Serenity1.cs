@@ -102,7 +102,7 @@ namespace dravolor.src.system.spells.innate {
                 // Adding 0.5 on each axis puts the projectile at the centre of the hit block
                 // instead of its corner.
                 spawningentity.Pos.SetPos(spawnposition.AddCopy(0.5f,0.5f,0.5f));
-                spawningentity.Pos.SetFrom(spawningentity.Pos);
+                spawningentity.ServerPos.SetFrom(spawningentity.Pos);
 
                 spawningentity.World = byentityplayer.World;
 
