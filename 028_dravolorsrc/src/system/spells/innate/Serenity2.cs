@@ -94,7 +94,7 @@ namespace dravolor.src.system.spells.innate {
                 // The Y offset of 0.75 lifts the projectile above block centre, unlike the 0.5
                 // used at tier 1.
                 spawningentity.Pos.SetPos(spawnposition.AddCopy(0.5f,0.75f,0.5f));
-                spawningentity.Pos.SetFrom(spawningentity.Pos);
+                spawningentity.ServerPos.SetFrom(spawningentity.Pos);
 
                 spawningentity.World = byentityplayer.World;
 
