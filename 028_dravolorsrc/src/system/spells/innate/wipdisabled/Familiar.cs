@@ -68,8 +68,8 @@ namespace dravolor.src.system.spells.innate.wipdisabled {
 
                 string targetwoodtype = "oak";
 
-                // Next(0,18) returns 0 to 17, so the guard below and case 18 are never reached,
-                // and "larch" appears twice, which doubles its odds.
+                // Next(0,18) returns 0 to 17, so the guard below and case 18 are never reached;
+                // each of the 18 wood types in cases 0 to 17 has equal odds.
                 int randomwoodtypenumber = byEntity.World.Rand.Next(0,18);
                 if (randomwoodtypenumber >= 18) {randomwoodtypenumber = 0;}
                 switch(randomwoodtypenumber) {
@@ -86,7 +86,7 @@ namespace dravolor.src.system.spells.innate.wipdisabled {
                     case 9 : targetwoodtype="ebony"; break;
                     case 10 : targetwoodtype="walnut"; break;
                     case 11 : targetwoodtype="purpleheart"; break;
-                    case 12 : targetwoodtype="larch"; break;
+                    case 12 : targetwoodtype="greenspirecypress"; break;
                     case 13 : targetwoodtype="greenbamboo"; break;
                     case 14 : targetwoodtype="brownbamboo"; break;
                     case 15 : targetwoodtype="greenbambooshoots"; break;
