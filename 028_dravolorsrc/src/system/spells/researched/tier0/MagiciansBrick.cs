@@ -71,9 +71,9 @@ namespace dravolor.src.system.spells.researched.tier0
               
                 EntityPlayer epl = (EntityPlayer)byEntity;
 
-                // The projectile's damage is this fixed value of 1, set on the entity before
+                // The projectile's damage is the spell's configured damage, set on the entity before
                 // spawning.
-                float damage = 1;
+                float damage = (float)this.Damage;
 
                 slot.MarkDirty();
 
