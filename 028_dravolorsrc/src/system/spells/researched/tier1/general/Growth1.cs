@@ -123,6 +123,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                     if (!beh.BState.Growthstate.Equals(EnumFruitingBushGrowthState.Mature))
                                     {
                                         beh.BState.TransitionHoursLeft -= 24;
+                                        errormessage = false;
                                     }
                                     
                                     // An empty or dead bush is revived as a young bush with a
@@ -182,8 +183,8 @@ namespace dravolor.src.system.spells.researched.tier1.general
 
 
                                     // The bush branch always returns here, so a bush never reaches
-                                    // the crop and plant branches and never clears errormessage,
-                                    // so that message is shown and no mana is spent.
+                                    // the crop and plant branches; only a mature bush leaves
+                                    // errormessage set, so that message is shown and no mana is spent.
                                     bEntity.MarkDirty(true);
                                     return;
                                 }
@@ -277,10 +278,13 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                             blanket.MarkDirty(true);
                                         }
 
-                                        blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
-                                        blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
-                                        RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, this.Id);
-                                        errormessage = false;
+                                        if (tree.HasAttribute("totalHoursTillGrowth") || tree.HasAttribute("lastCheckAtTotalDays") || tree.HasAttribute("blossomAt"))
+                                        {
+                                            blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
+                                            blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                            RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, this.Id);
+                                            errormessage = false;
+                                        }
                                     }
                                     else
                                     {
@@ -309,8 +313,6 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                             blankingct.FromTreeAttributes(blankingb, (byEntity as EntityAgent).World);
                                             blankingct.MarkDirty(true);
                                         }
-                                        // Entities with none of these keys are still marked dirty
-                                        // and still count as a success.
                                         if (blankingb.HasAttribute("blossomAt"))
                                         {
                                             
@@ -320,10 +322,13 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                         }
                                         
                                        
-                                        blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
-                                        blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
-                                        RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, this.Id);
-                                        errormessage = false;
+                                        if (blankingb.HasAttribute("totalHoursTillGrowth") || blankingb.HasAttribute("blossomAt"))
+                                        {
+                                            blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
+                                            blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                            RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, this.Id);
+                                            errormessage = false;
+                                        }
                                     }
                                     else
                                     {
