@@ -194,6 +194,7 @@ public class Ignite1 : SpellBase
                     errormessage = false;
                 }
             }, false);
+            blockaccessor.Dispose();
             // The flag is still set only when the block was none of the four handled types, and
             // the message key here differs from the one used when there is no target.
             if (errormessage)
