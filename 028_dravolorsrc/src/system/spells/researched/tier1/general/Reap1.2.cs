@@ -293,7 +293,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                             {
                                 player.World.SpawnItemEntity(stack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5f, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
                             }
-                            blockaccessor.BreakBlock(new BlockPos(x, y, z, 0), player.Player, 1);
+                            blockaccessor.BreakBlock(new BlockPos(x, y, z, 0), player.Player, 0);
                             blockaccessor.MarkBlockDirty(new BlockPos(x, y, z, 0), null);
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(x, y, z, 0), 2f, Id);
@@ -360,7 +360,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
             // Centred on X and Z but kept at the block's floor height.
             Vec3d position = new Vec3d(blockposIn.X + 0.5, blockposIn.Y, blockposIn.Z + 0.5);
             entity.Pos.SetPos(position);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = worldIn;
             ((EntityDummySpellEffectsRM)entity).TimeToLive = timetoliveIn;
             entity.WatchedAttributes.SetString("entity-watchedattributes-spelleffects_rm", attributeIn);
