@@ -284,7 +284,8 @@ namespace dravolor.src.system.spells.researched.tier1.general
                     else if(block is BlockCrop)
                     {
                         // Crops: the block's drops are spawned above the target. The crop is then
-                        // broken through the caching accessor and its position marked dirty.
+                        // broken through the caching accessor, with no drops of its own, and its
+                        // position marked dirty.
                         if(byEntity.World.Side == EnumAppSide.Server && byEntity.World.Claims.TryAccess(player.Player, new BlockPos(X, Y, Z, player.Pos.Dimension), EnumBlockAccessFlags.BuildOrBreak))
                         {
                             var items = block.GetDrops(player.World, new BlockPos(X, Y, Z, player.Pos.Dimension), player.Player);
@@ -292,7 +293,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                             {
                                 player.World.SpawnItemEntity(item, new Vec3d(finalpos.X + .5f, finalpos.Y + 1.5f, finalpos.Z + .5f), new Vec3d(0, 0, 0));
                             }
-                            blockaccessor.BreakBlock(new BlockPos(X, Y, Z, player.Pos.Dimension), player.Player);
+                            blockaccessor.BreakBlock(new BlockPos(X, Y, Z, player.Pos.Dimension), player.Player, 0f);
                             blockaccessor.MarkBlockDirty(new BlockPos(X, Y, Z, player.Pos.Dimension));
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(X, Y, Z, player.Pos.Dimension), 2f, this.Id);
@@ -303,7 +304,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                         // used for grass and crops.
                         if(byEntity.World.Side == EnumAppSide.Server && byEntity.World.Claims.TryAccess(player.Player, new BlockPos(X, Y, Z, player.Pos.Dimension), EnumBlockAccessFlags.BuildOrBreak))
                         {
-                            ConsumeOnePortion(player.World, block, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5f, finalpos.Z + .5f), new BlockPos(X, Y, Z, 0), player);
+                            ConsumeOnePortion(player.World, block, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5f, finalpos.Z + .5f), new BlockPos(X, Y, Z, player.Pos.Dimension), player);
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(X, Y, Z, player.Pos.Dimension), 2f, this.Id);
                     }
