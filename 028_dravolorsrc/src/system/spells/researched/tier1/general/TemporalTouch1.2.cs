@@ -131,9 +131,9 @@ public class TemporalTouch1 : SpellBase
             PosOffset = new NatFloat[] { NatFloat.createUniform(0, 0), NatFloat.createUniform(0, 0), NatFloat.createUniform(0, 0) }
         };
 
-        // Yaw is in degrees here and converted to radians; the forward vector uses negated sine
+        // Yaw is already in radians; the forward vector uses negated sine
         // and cosine, the engine's facing convention.
-        float playerYaw = (float)(player.Pos.Yaw * GameMath.DEG2RAD);
+        float playerYaw = (float)player.Pos.Yaw;
         Vec3f playerForwardHorizontal = new(-GameMath.Sin(playerYaw), 0, -GameMath.Cos(playerYaw));
 
         // Adding 0.5 on each axis centres the spawn point in the block.
