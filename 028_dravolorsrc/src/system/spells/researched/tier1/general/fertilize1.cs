@@ -280,11 +280,11 @@ namespace dravolor.src.system.spells.researched.tier1.general
         public void AddNutrients(BlockEntitySoilNutrition besnIn, EnumSoilNutrient nutrientIn, float amountIn)
         {
             float currentnutrient = besnIn.Nutrients[(int)nutrientIn];
-            // The result is never below 0 and never above the soil's first original fertility
-            // value, so for a nutrient at 40 with a cap of 50, adding 20 sets it to 50.
-            if (Math.Max(0, currentnutrient + amountIn) > besnIn.OriginalFertility[0])
+            // The result is never below 0 and never above the soil's original fertility
+            // value for that nutrient, so for a nutrient at 40 with a cap of 50, adding 20 sets it to 50.
+            if (Math.Max(0, currentnutrient + amountIn) > besnIn.OriginalFertility[(int)nutrientIn])
             {
-                besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[0];
+                besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[(int)nutrientIn];
             }
 
             else
