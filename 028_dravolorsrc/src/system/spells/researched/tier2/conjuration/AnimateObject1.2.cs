@@ -215,6 +215,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     trail.Size = NatFloat.createUniform(0.35F * sizeMul, 0.12F * sizeMul);
                     trail.SecondaryParticles[0].Size = NatFloat.createUniform(0.15F * (float)Math.Pow(expfactor, 0.15), 0.015F * sizeMul);
                         
+                    playerEntity.World.SpawnParticles(particles);
                     playerEntity.World.SpawnParticles(trail);
 
                 }
@@ -256,7 +257,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     newentity.Pos.Yaw = byEntity.Pos.Yaw;
 
                     newentity.World = playerEntity.World;
-                    newentity.Pos.SetFrom(newentity.Pos);
+                    newentity.ServerPos.SetFrom(newentity.Pos);
 
                     // This sets the fall origin at the spawn point, so the first landing doesn't
                     // count a fall from the world origin.
