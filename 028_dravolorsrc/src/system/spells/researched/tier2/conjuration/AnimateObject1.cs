@@ -165,6 +165,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                                     particles.MinPos.Set(destination.X, destination.Y, destination.Z);
                                     particles.MinQuantity = 100f * scale;
                                     particles.AddQuantity = (int)(20 * Math.Pow(strength, 0.75));
+                                    player.World.SpawnParticles(particles);
 
                                     var hd = ExplosionParticles.ExplosionFireTrailCubicles;
                                     hd.Velocity = new NatFloat[]
@@ -219,7 +220,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                                     spawnobject.Pos.Motion.Z = byEntity.Pos.Motion.Z;
                                     spawnobject.Pos.Yaw = byEntity.Pos.Yaw;
                                     spawnobject.World = player.World;
-                                    spawnobject.Pos.SetFrom(spawnobject.Pos);
+                                    spawnobject.ServerPos.SetFrom(spawnobject.Pos);
                                     // PositionBeforeFalling starts at the spawn point, so the fall
                                     // is measured from the destination.
                                     spawnobject.PositionBeforeFalling.Set(spawnobject.Pos.X, spawnobject.Pos.Y, spawnobject.Pos.Z);
