@@ -132,7 +132,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 spell.Pos.Motion.Set(motion);
                 // Copies the position and motion into the server position so the orb does not lerp
                 // in from the origin.
-                spell.Pos.SetFrom(spell.Pos);
+                spell.ServerPos.SetFrom(spell.Pos);
                     
                 spell.World = entityplayer.World;
                     
