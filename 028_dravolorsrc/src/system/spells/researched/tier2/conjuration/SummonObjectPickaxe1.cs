@@ -136,7 +136,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 EntityProperties entityType = byPlayer.World.GetEntityType(new AssetLocation("dravolor:summonedobject-pickaxe1-unstable"));
                 EntitySpellSummonedObjectRM spellSummonedObjectRM = byPlayer.World.ClassRegistry.CreateEntity(entityType) as EntitySpellSummonedObjectRM;
                 spellSummonedObjectRM.Pos.SetPos(RayEnd);
-                spellSummonedObjectRM.Pos.SetFrom(spellSummonedObjectRM.Pos);
+                spellSummonedObjectRM.ServerPos.SetFrom(spellSummonedObjectRM.Pos);
                 spellSummonedObjectRM.World = byPlayer.World;
                 // The summoned object faces the same way as the caster.
                 spellSummonedObjectRM.Pos.Yaw = byPlayer.Pos.Yaw;
