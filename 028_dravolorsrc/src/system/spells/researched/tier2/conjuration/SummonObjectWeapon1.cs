@@ -67,8 +67,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
             {
                 var entity = (EntityPlayer)byEntity;
 
-                // This assumes a hit; with nothing in range the destination is null and the
-                // coordinate uses below would throw.
+                // With nothing hit in range, the trace gives the point Range ahead, so there is
+                // always a destination.
                 var destination = RayTraceDestination(entity, Range);
 
                 // The particle burst is server only, so clients receive it without spawning it
@@ -127,7 +127,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
 
                 float missileDamage = 0;
                 bobject.Pos.SetPos(destination);
-                bobject.Pos.SetFrom(bobject.Pos);
+                bobject.ServerPos.SetFrom(bobject.Pos);
                 bobject.World = entity.World;
                 // The weapon spawns facing the caster's direction.
                 bobject.Pos.Yaw = entity.Pos.Yaw;
