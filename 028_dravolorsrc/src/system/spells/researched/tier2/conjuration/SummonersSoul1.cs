@@ -200,7 +200,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 spell.Pos.SetPos(raytracedestination);
                 // Copies the new position into the entity's server position so it does not lerp in
                 // from the origin.
-                spell.Pos.SetFrom(spell.Pos);
+                spell.ServerPos.SetFrom(spell.Pos);
                 spell.World = entityplayer.World;
                 spell.Pos.Yaw = entityplayer.Pos.Yaw;
                 entityplayer.World.SpawnEntity(spell);
