@@ -157,7 +157,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 entitySpellSummonedObjectRM.Pos.SetPos(rtd);
                 // The entity type code must be registered, or the lookup and cast give nothing to
                 // spawn.
-                entitySpellSummonedObjectRM.Pos.SetFrom(entitySpellSummonedObjectRM.Pos);
+                entitySpellSummonedObjectRM.ServerPos.SetFrom(entitySpellSummonedObjectRM.Pos);
                 //Set the appropriate variable values for the Summoned Object:
                 //   - The world
                 entitySpellSummonedObjectRM.World = pla.World;
