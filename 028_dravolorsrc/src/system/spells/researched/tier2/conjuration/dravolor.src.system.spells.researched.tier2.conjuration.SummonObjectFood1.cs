@@ -146,7 +146,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 //Set the spawn position to the targeted position
                 entitySpellSummonedObjectRM.Pos.SetPos(rtd);
                 // The food entity type code must be registered for the cast to spawn anything.
-                entitySpellSummonedObjectRM.Pos.SetFrom(entitySpellSummonedObjectRM.Pos);
+                entitySpellSummonedObjectRM.ServerPos.SetFrom(entitySpellSummonedObjectRM.Pos);
                 //Set the appropriate variable values for the Summoned Object:
                 //   - The world
                 entitySpellSummonedObjectRM.World = pla.World;
