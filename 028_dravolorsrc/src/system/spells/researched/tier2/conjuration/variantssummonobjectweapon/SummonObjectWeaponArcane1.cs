@@ -126,6 +126,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     // 152, added on top.
                     fireSpreadParticles.MinQuantity = 100 * particleBlastScale;
                     fireSpreadParticles.AddQuantity = (int)(20 * Math.Pow(particleIntensity, 0.75));
+                    playerOriginEntity.World.SpawnParticles(fireSpreadParticles);
 
                     AdvancedParticleProperties fireSpreadParticles2 = ExplosionParticles.ExplosionFireTrailCubicles;
                     // Each axis is a uniform (average, variance) pair. X and Z are 0 ± 1.25; Y is
@@ -172,7 +173,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var vel = 0;
 
                 entity.Pos.SetPos(destinationDecimalVector);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = playerOriginEntity.World;
                 // The weapon faces the same way the caster does.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
