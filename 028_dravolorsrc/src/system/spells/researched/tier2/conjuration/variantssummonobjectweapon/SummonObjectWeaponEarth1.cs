@@ -147,6 +147,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     fireSpreadParticles2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(particleBlastScale, 0.15), 0.015f * scale);
 
 
+                    playerOriginEntity.World.SpawnParticles(fireSpreadParticles);
                     playerOriginEntity.World.SpawnParticles(fireSpreadParticles2);
                 }
 
@@ -169,7 +170,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var vel = 0;
 
                 entity.Pos.SetPos(destinationDecimalVector);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = playerOriginEntity.World;
                 // The spawned weapon copies the caster's yaw.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
