@@ -146,6 +146,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     fireSpreadParticles2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(particleBlastScale, 0.15), 0.015f * scale);
 
 
+                    playerOriginEntity.World.SpawnParticles(fireSpreadParticles);
                     playerOriginEntity.World.SpawnParticles(fireSpreadParticles2);
                 }
 
@@ -168,7 +169,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var vel = 0;
 
                 entity.Pos.SetPos(destinationDecimalVector);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = playerOriginEntity.World;
                 // The weapon is aligned with the caster's facing.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
