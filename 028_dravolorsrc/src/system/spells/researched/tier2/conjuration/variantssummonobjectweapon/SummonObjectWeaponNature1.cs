@@ -97,6 +97,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     // 15^0.75) = (int)152.4 = 152.
                     fireParticles.MinQuantity = 100f * blastScale;
                     fireParticles.AddQuantity = (int)(20d * Math.Pow(blastSize, 0.75));
+                    byPlayer.World.SpawnParticles(fireParticles, null);
 
                     AdvancedParticleProperties trailParticles = ExplosionParticles.ExplosionFireTrailCubicles;
                     // With blastScale 5, horizontal speed is 0 ± 1.25 and upward speed is 5.02 ±
@@ -138,7 +139,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 // as-cast yields null.
                 EntitySpellSummonedObjectRM summonedObject = byPlayer.World.ClassRegistry.CreateEntity(summonedType) as EntitySpellSummonedObjectRM;
                 summonedObject.Pos.SetPos(SpawnLocation);
-                summonedObject.Pos.SetFrom(summonedObject.Pos);
+                summonedObject.ServerPos.SetFrom(summonedObject.Pos);
                 summonedObject.World = byPlayer.World;
                 // The weapon faces the direction the caster is looking.
                 summonedObject.Pos.Yaw = byPlayer.Pos.Yaw;
