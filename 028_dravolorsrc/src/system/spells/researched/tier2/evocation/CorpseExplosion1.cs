@@ -122,9 +122,9 @@ namespace dravolor.src.system.spells.researched.tier2.evocation
                             // The projectile spawns 0.21 blocks behind the corpse and 0.25 blocks
                             // up, so it starts just above the body.
                             LeMole.Pos.SetPos(corpseEntity.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));
-                            // Copies the spawn position onto the projectile's own position, so
+                            // Copies the spawn position onto the projectile's server position, so
                             // both start at the same point.
-                            LeMole.Pos.SetFrom(LeMole.Pos);
+                            LeMole.ServerPos.SetFrom(LeMole.Pos);
                             LeMole.World = entityPlayer.World;
                             entityPlayer.World.SpawnEntity(LeMole);
 
