@@ -150,6 +150,7 @@ public class Fear1 : SpellBase
                             else
                             {
                                 PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targettoopowerful");
+                                return;
                             }
                         }
                         else
@@ -187,14 +188,15 @@ public class Fear1 : SpellBase
                     else
                     {
                         PlayerMessageSpellFailed(byEntity as EntityPlayer, "-notargetselected");
+                        return;
                     }
                 }
                 else
                 {
                     PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targettoofar");
+                    return;
                 }
-                // This still runs when the target is too far or has no task AI. In those cases the
-                // packet, sound and mana cost happen without the fear effect.
+                // This runs only when the fear effect was applied to the target.
                 RMHelpers.SendPacketSpellEffectEntityPos(entitySel.Entity.World, entitySel.Entity.Pos, entitySel.Entity.EntityId, 6.0f , Id, "");
                 if (byEntity is EntityPlayer)
                 {
@@ -212,7 +214,7 @@ public class Fear1 : SpellBase
             }
             else
             {
-                PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targetisdead");
+                PlayerMessageSpellFailed(byEntity as EntityPlayer, agentEntity == null ? "-notargetselected" : "-targetisdead");
             }
         }
         else
