@@ -189,9 +189,10 @@ namespace dravolor.src.system.spells.researched.tier2.evocation
                     else
                     {
                         PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targettoofar");
+                        return;
                     }
-                    // The effect packet and the mana cost apply to every living target past the
-                    // immunity check, including those refused for range, strength or missing AI.
+                    // The effect packet and the mana cost apply to every living target in range
+                    // past the immunity check, including those refused for strength or missing AI.
                     RMHelpers.SendPacketSpellEffectEntityPos(entitySel.Entity.World, entitySel.Entity.Pos, entitySel.Entity.EntityId, 6.0f, this.Id, "");
                     if (byEntity is EntityPlayer entityplayer)
                     {
