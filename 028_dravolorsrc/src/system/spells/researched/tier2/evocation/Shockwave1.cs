@@ -182,13 +182,13 @@ public class Shockwave1 : SpellBase
                             float strenght = 3;
 
                             //Add knockback attributes
-                            entity.WatchedAttributes.SetFloat("onHurtDir", (float)Math.Atan2(normalizedPos.X, normalizedPos.Z));
-                            // The knockback direction is stored scaled by strenght (3), e.g. (-3,
+                            entity.WatchedAttributes.SetFloat("onHurtDir", (float)Math.Atan2(-normalizedPos.X, -normalizedPos.Z));
+                            // The knockback direction is stored scaled by strenght (3), e.g. (3,
                             // 2.1, 0) for the entity east of the caster. onHurtDir above is the
-                            // heading from atan2 of the vector's X and Z.
-                            entity.WatchedAttributes.SetDouble("kbdirX", normalizedPos.X * strenght);
+                            // heading from atan2 of the vector's negated X and Z.
+                            entity.WatchedAttributes.SetDouble("kbdirX", -(normalizedPos.X * strenght));
                             entity.WatchedAttributes.SetDouble("kbdirY", normalizedPos.Y * strenght);
-                            entity.WatchedAttributes.SetDouble("kbdirZ", normalizedPos.Z * strenght);
+                            entity.WatchedAttributes.SetDouble("kbdirZ", -(normalizedPos.Z * strenght));
 
                             // X and Z are negated so the velocity points from the caster toward
                             // the entity, that is away from the caster; Y is scaled by 0.1. For
