@@ -74,7 +74,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // The nova is placed 0.21 behind the caster and 0.25 above their feet. No motion
                 // is set, so the burst stays where the caster stood.
                 entity.Pos.SetPos(entityplayer.Pos.BehindCopy(0.21).XYZ.Add(0.0, 0.25, 0.0));
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");
@@ -143,7 +143,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // Same spawn offset as the other novas: 0.21 behind and 0.25 up, with no motion,
                 // so it bursts around the caster.
                 entity.Pos.SetPos(entityplayer.Pos.BehindCopy(0.21).XYZ.Add(0.0, 0.25, 0.0));
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");
@@ -207,7 +207,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 entity.ProjectileStack = slot.Itemstack;
                 entity.Element = Element;
                 entity.Pos.SetPos(entityplayer.Pos.BehindCopy(0.21).XYZ.Add(0.0, 0.25, 0.0));
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");
@@ -269,7 +269,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 entity.ProjectileStack = slot.Itemstack;
                 entity.Element = Element;
                 entity.Pos.SetPos(entityplayer.Pos.BehindCopy(0.21).XYZ.Add(0.0, 0.25, 0.0));
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");
