@@ -94,7 +94,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // the Wealdburst1 orb, no motion is set here, so no aim or velocity comes from the
                 // caster's look direction.
                 entity.Pos.SetPos(player.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));       
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
 
                 entity.World = player.World;
                 player.World.SpawnEntity(entity);
