@@ -92,7 +92,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // The projectile is set 0.21 behind the caster and 0.25 up, with only position
                 // given; no motion vector is assigned.
                 entity.Pos.SetPos(player.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));       
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
 
                 entity.World = player.World;
                 // SpawnEntity runs after Pos, World and the damage fields are filled, so the
