@@ -91,7 +91,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // The projectile is placed 0.21 behind the caster along its facing and 0.25 above
                 // its position. No motion is set here.
                 entity.Pos.SetPos(player.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));       
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
 
                 entity.World = player.World;
                 // The entity is spawned only after its damage, element, position and world are
