@@ -91,7 +91,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 // Placed 0.21 behind the caster and 0.25 above its position; only the position is
                 // set, not a motion.
                 entity.Pos.SetPos(player.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));       
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
 
                 entity.World = player.World;
                 // The spawn happens after damage, element, stack, position and world are set on
