@@ -80,7 +80,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                     entityplayer.Pos.BehindCopy(0.21)
                     .XYZ.Add(0, 0.25, 0)
                 );
-                entityprojectilespell.Pos.SetFrom(entityprojectilespell.Pos);
+                entityprojectilespell.ServerPos.SetFrom(entityprojectilespell.Pos);
                 entityprojectilespell.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entityprojectilespell);
                 entityplayer.StartAnimation("throw");
