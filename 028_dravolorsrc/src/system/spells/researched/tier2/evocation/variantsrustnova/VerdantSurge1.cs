@@ -73,11 +73,11 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustnova
                 entityprojectilespell.ProjectileStack = slot.Itemstack;
                 entityprojectilespell.Element = this.Element;
                 // The projectile starts 0.21 blocks behind the caster's facing and 0.25 blocks up.
-                entityprojectilespell.Pos.SetPos(
+                entityprojectilespell.ServerPos.SetPos(
                     entityplayer.Pos.BehindCopy(0.21)
                     .XYZ.Add(0, 0.25, 0)
                 );
-                entityprojectilespell.Pos.SetFrom(entityprojectilespell.Pos);
+                entityprojectilespell.Pos.SetFrom(entityprojectilespell.ServerPos);
                 entityprojectilespell.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entityprojectilespell);
                 entityplayer.StartAnimation("throw");
