@@ -112,9 +112,9 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustorb
                 // less 0.05, the same height the aim origin uses.
                 Vec3d spawnPositionVec = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, byEntity.LocalEyePos.Y - 0.05, 0);
 
-                entity.Pos.SetPos(spawnPositionVec);
-                entity.Pos.Motion.Set(velocity);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetPos(spawnPositionVec);
+                entity.ServerPos.Motion.Set(velocity);
+                entity.Pos.SetFrom(entity.ServerPos);
 
                 entity.World = player.World;
                 player.World.SpawnEntity(entity);
