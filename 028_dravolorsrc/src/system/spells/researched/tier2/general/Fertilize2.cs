@@ -377,9 +377,9 @@ public class Fertilize2 : SpellBase
         float nutrientAmountNow = besnIn.Nutrients[(int)nutrientIn];
         
         // Clamp to Max
-        if (Math.Max(0, nutrientAmountNow + amountIn) > besnIn.OriginalFertility[0])
+        if (Math.Max(0, nutrientAmountNow + amountIn) > besnIn.OriginalFertility[(int)nutrientIn])
         {
-            besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[0];
+            besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[(int)nutrientIn];
         }
         else
         {
