@@ -66,8 +66,8 @@ namespace dravolor.src.system.spells.researched.tier2.general
             if (byEntity is EntityPlayer)
             {
                 var player = (EntityPlayer)byEntity;
-                // This stays true unless a crop, sapling or timed block entity is changed. It
-                // decides between the failure message and spending mana.
+                // This stays true unless a bush, crop, sapling or timed block entity is changed.
+                // It decides between the failure message and spending mana.
                 var errormessage = true;
                 var blockpos = RayTraceDestinationSelectedBlockPosition(player, Range);
 
@@ -112,6 +112,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
                                 if (!bh.BState.Growthstate.Equals(EnumFruitingBushGrowthState.Ripe))
                                 {
                                     bh.BState.TransitionHoursLeft = bh.BState.TransitionHoursLeft - 24;
+                                    errormessage = false;
                                 }
                                 // Seed and Young jump straight to Mature with a fresh timer. The
                                 // 24-hour cut made above is then overwritten.
@@ -252,12 +253,15 @@ namespace dravolor.src.system.spells.researched.tier2.general
                                             bentre.MarkDirty(true, null);
                                         }
 
-                                        blockaccessor.MarkBlockDirty(new BlockPos(x, y, z), null);
-                                        blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                        if (tree.HasAttribute("totalHoursTillGrowth") || tree.HasAttribute("lastCheckAtTotalDays") || tree.HasAttribute("blossomAt"))
+                                        {
+                                            blockaccessor.MarkBlockDirty(new BlockPos(x, y, z), null);
+                                            blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
 
-                                        RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3f, Id);
+                                            RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3f, Id);
 
-                                        errormessage = false;
+                                            errormessage = false;
+                                        }
                                     }
                                 }
                             }
@@ -283,12 +287,15 @@ namespace dravolor.src.system.spells.researched.tier2.general
                                     bentr.MarkDirty(true, null);
                                 }
 
-                                blockaccessor.MarkBlockDirty(new BlockPos(x, y, z), null);
-                                blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                if (tree.HasAttribute("totalHoursTillGrowth") || tree.HasAttribute("blossomAt"))
+                                {
+                                    blockaccessor.MarkBlockDirty(new BlockPos(x, y, z), null);
+                                    blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
 
-                                RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3f, Id);
+                                    RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3f, Id);
 
-                                errormessage = false;
+                                    errormessage = false;
+                                }
                             }
                         }
                     }, false);
