@@ -82,12 +82,13 @@ public class MendObject1: SpellBase
                         if (rule == EnumClutterDropRule.Reparable)
                         {
                             var behavior = player.BlockSelection.Block.GetBEBehavior<BEBehaviorShapeFromAttributes>(player.BlockSelection.Position);
-                            if (behavior != null)
+                            if (behavior != null && behavior.reparability > 1)
                             {
                                 // With dr fixed at 1, each cast adds 5 / (reparability - 1). For
                                 // reparability 3 that is 5 / 2 = 2.5; for reparability 6 it is 5 /
                                 // 5 = 1.
                                 behavior.repairState += dr * 5 / ((float)behavior.reparability - 1);
+                                behavior.Blockentity.MarkDirty(true);
                                 RMHelpers.SendPacketSpellEffectBlockPos(player.World, player.BlockSelection.Position.Add(0, 0, 0),
                                     4, Id);
                                 ConsumeManaForSpell(player, Id, isspellscrollIn);
