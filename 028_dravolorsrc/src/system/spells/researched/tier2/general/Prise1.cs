@@ -124,7 +124,7 @@ public class Prise1: SpellBase
             {
                 if (i < max)
                 {
-                    item.Pos.SetPos(playerIn.Pos.Add(0, playerIn.LocalEyePos.Y, 0));
+                    item.Pos.SetPos(playerIn.Pos.Copy().Add(0, playerIn.LocalEyePos.Y, 0));
                     i += 1;
                 }
                 else
