@@ -1,5 +1,5 @@
 // Stand-in for the host game's API.
 namespace Vintagestory.GameContent
 {
-    public enum EnumFoliageState { Flowering, Ripe, Dormant }
+    public enum EnumFoliageState { Flowering, Plain, Ripe, Dormant }
 }

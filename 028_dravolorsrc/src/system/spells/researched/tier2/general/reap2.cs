@@ -114,16 +114,16 @@ namespace dravolor.src.system.spells.researched.tier2.general
                             BlockEntityFruitTreePart blockentity = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z)) as BlockEntityFruitTreePart;
                             if (blockentity != null)
                             {
-                                // Only a dormant fruit tree part is harvested. The foliage state
+                                // Only a ripe fruit tree part is harvested. The foliage state
                                 // is rewritten through the tree attributes, so the part goes back
-                                // to flowering and is marked as harvested.
-                                if (blockentity.FoliageState == EnumFoliageState.Dormant)
+                                // to plain foliage and is marked as harvested.
+                                if (blockentity.FoliageState == EnumFoliageState.Ripe)
                                 {
                                     TreeAttribute tree = new TreeAttribute();
                                     blockentity.ToTreeAttributes(tree);
                                     if (tree.HasAttribute("foliageState"))
                                     {
-                                        tree.SetInt("foliageState", (int)EnumFoliageState.Flowering);
+                                        tree.SetInt("foliageState", (int)EnumFoliageState.Plain);
                                         tree.SetBool("harvested", true);
                                         blockentity.FromTreeAttributes(tree, byEntity.World);
                                         blockentity.MarkDirty(true);
@@ -186,7 +186,10 @@ namespace dravolor.src.system.spells.researched.tier2.general
                         // The reed keeps its other variants and only its "state" changes to
                         // "harvested".
                         Block newblock = player.Api.World.BlockAccessor.GetBlock(new AssetLocation(block.CodeWithVariant("state", "harvested")));
-                        RunSpellTransmuteAbilitySetBlockReedsToItemStackAndSendPacket(player.Api.World, new BlockPos(x, y, z), dropitemstack, newblock);
+                        if (byEntity.World.Side == EnumAppSide.Server && byEntity.World.Claims.TryAccess(player.Player, new BlockPos(x, y, z), EnumBlockAccessFlags.BuildOrBreak))
+                        {
+                            RunSpellTransmuteAbilitySetBlockReedsToItemStackAndSendPacket(player.Api.World, new BlockPos(x, y, z), dropitemstack, newblock);
+                        }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(x, y, z), 2.0f, Id);
                     }
                     else if (block is BlockPlant && block.HasBehavior<BlockBehaviorCuttableTallGrass>())
@@ -316,7 +319,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
                                 player.World.SpawnItemEntity(stack, new Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5, finalpos.Z + 0.5f), new Vec3d(0, 0, 0));
 
                             }
-                            blockaccessor.BreakBlock(new BlockPos(x, y, z), player.Player, 1f);
+                            blockaccessor.BreakBlock(new BlockPos(x, y, z), player.Player, 0f);
                             blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(x, y, z), 2.0f, Id);
@@ -382,7 +385,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
             Entity dummy = worldIn.ClassRegistry.CreateEntity(type);
             Vec3d pos = new(blockposIn.X + 0.5, blockposIn.Y, blockposIn.Z + 0.5);
             dummy.Pos.SetPos(pos);
-            dummy.Pos.SetFrom(dummy.Pos);
+            dummy.ServerPos.SetFrom(dummy.Pos);
             dummy.World = worldIn;
             ((EntityDummySpellEffectsRM)dummy).TimeToLive = timetoliveIn;
             dummy.WatchedAttributes.SetString("entity-watchedattributes-spelleffects_rm", attributeIn);
