@@ -90,8 +90,8 @@ namespace dravolor.src.system
 
         }
         /// <summary>
-        /// This overload broadcasts the same payload to every player in the array. It is server
-        /// only, like the single-player form.
+        /// This overload broadcasts the same payload to every player not in the array, so an empty
+        /// array reaches everyone. It is server only, like the single-player form.
         /// </summary>
         public static void SendPacketPlayerGatewayListSyncAtLogin(IWorldAccessor world, IServerPlayer[] playerIn, byte[] dataIn)
         {
@@ -117,8 +117,8 @@ namespace dravolor.src.system
         }
 
         /// <summary>
-        /// Server-only broadcast to the passed player array. The recipients are exactly that array,
-        /// so any player left out of it misses the removal.
+        /// Server-only broadcast to every player except those in the passed array, so a player
+        /// listed in it misses the removal.
         /// </summary>
         public static void SendPacketPlayerBuffListRemoveOnly(IWorldAccessor world, string playeruidIn, string effectidIn, IServerPlayer[] tempconnectedplayerIn)
         {
@@ -143,7 +143,7 @@ namespace dravolor.src.system
 
         }
         /// <summary>
-        /// This packet has no payload. It tells every listed client to clear its whole buff list.
+        /// This packet has no payload. It tells every client not listed to clear its whole buff list.
         /// </summary>
         public static void SendPacketPlayerBuffListClearWholeList(IWorldAccessor world, IServerPlayer[] tempconnectedplayerIn)
         {

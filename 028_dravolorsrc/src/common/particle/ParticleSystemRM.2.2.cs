@@ -9,9 +9,9 @@ namespace dravolor.src.common.particle
     public partial class ParticleSystemRM
     {
         /// <summary>
-        /// Moves the shared ring emitter one step around a circle centred on the block and spawns
-        /// it once. When final is false it fires on only about one call in five, because it needs
-        /// NextDouble() &gt; 0.8.
+        /// Moves the two shared ring emitters one step around a circle centred on the block, on
+        /// opposite sides, and spawns each once. When final is false it fires on only about one
+        /// call in five, because it needs NextDouble() &gt; 0.8.
         /// </summary>
         public void SpawnParticleRitualSpellCompletionEffects(IWorldAccessor worldIn, BlockPos posIn, string selectedspellIn, bool final, float distIn, bool reverseIn)
         {
@@ -43,7 +43,7 @@ namespace dravolor.src.common.particle
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type2.GreenColor = 130 + worldIn.Rand.Next(125);
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type2.BlueColor = 130 + worldIn.Rand.Next(125);
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type2.AlphaColor = 220 + worldIn.Rand.Next(35);
-                // Type2 is given colour, size and flags, but only Type1 is spawned below.
+                // Type2 gets its own colour, size and flags and is spawned opposite Type1 below.
                 SetSize_ParticleSpellEffectCustom(ParticleSpellEffectRitualCustomRing_SolidRing1Type1, __ParticleSpellEffectRitualCustomRing_SolidRing1Type1_SizeModifier);
                 SetVertexFlag_ParticleSpellEffect(ParticleSpellEffectRitualCustomRing_SolidRing1Type1, __ParticleSpellEffectRitualCustomRing_SolidRing1Type1_VertexFlagsModifier);
 
@@ -80,6 +80,7 @@ namespace dravolor.src.common.particle
                     // Sin feeds X and cos feeds Z, so at angle zero the spark sits on +Z from the
                     // block centre. Height stays at the block's floor level.
                     ParticleSpellEffectRitualCustomRing_SolidRing1Type1.BasePos.Set(__BasePos.X + Math.Sin(angle) * rNew, __BasePos.Y, __BasePos.Z + Math.Cos(angle) * rNew);
+                    ParticleSpellEffectRitualCustomRing_SolidRing1Type2.BasePos.Set(__BasePos.X + Math.Sin(angle + Math.PI) * rNew, __BasePos.Y, __BasePos.Z + Math.Cos(angle + Math.PI) * rNew);
                 }
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type1.QuantityModifier = __ParticleSpellEffectRitualCustomRing_SolidRing1Type1_QuantityModifier;
                 ParticleSpellEffectRitualCustomRing_SolidRing1Type1.LifeLengthModifier = __ParticleSpellEffectRitualCustomRing_SolidRing1Type1_LifeLengthModifier;
@@ -95,6 +96,7 @@ namespace dravolor.src.common.particle
                 worldIn.SpawnParticles(
                     ParticleSpellEffectRitualCustomRing_SolidRing1Type1
                 );
+                worldIn.SpawnParticles(ParticleSpellEffectRitualCustomRing_SolidRing1Type2);
             }
         }
         /// <summary>

@@ -558,11 +558,9 @@ namespace dravolor.src.system.abstracts
             {
                 foreach (Entity entity in AOEGetAllEntities(playerIn, blockSelIn, radiusIn))
                 {
-                    // Every returned entity counts toward the cap, including players, who are
-                    // never damaged, and entities looked at on the client. For example,
-                    // maxamountIn 3 with [player, wolf, drifter, bear] damages the wolf and
-                    // drifter, and the bear is never reached. A cap of 0 stops at the first
-                    // entity.
+                    // Only non-player entities damaged on the server count toward the cap. For
+                    // example, maxamountIn 3 with [player, wolf, drifter, bear] damages all three
+                    // creatures. A cap of 0 stops at the first entity.
                     if (beginning < ending)
                     {
                         if (playerIn.World.Side.IsServer())
@@ -586,9 +584,9 @@ namespace dravolor.src.system.abstracts
                                 mydmgsource.ElementalType = (EnumMagicElement)Enum.Parse(typeof(EnumMagicElement), elementIn);
                                 mydmgsource.KnockbackStrength = knockbackstrengthIn;
                                 hurtEntity.ReceiveDamage(mydmgsource, damageIn);
+                                beginning += 1;
                             }
                         }
-                        beginning += 1;
                     }
                     else
                     {

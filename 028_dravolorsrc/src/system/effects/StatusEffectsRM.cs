@@ -1386,11 +1386,12 @@ namespace dravolor.src.system.effects
                 return;
             }
 
+            // The helper broadcasts to every player but the listed ones.
             RMHelpers.SendPacketPlayerBuffListRemoveOnly(
                 effectedEntityIn.World,
                 serverPlayer.PlayerUID,
                 effectIdIn,
-                new IServerPlayer[] { serverPlayer }
+                effectedEntityIn.World.AllOnlinePlayers.OfType<IServerPlayer>().Where(p => p != serverPlayer).ToArray()
             );
         }
         
@@ -1466,16 +1467,15 @@ namespace dravolor.src.system.effects
                     serverPlayer.PlayerUID,
                     effectIdIn,
                     durationIn,
-                    new IServerPlayer[] { serverPlayer }
+                    effectedEntityIn.World.AllOnlinePlayers.OfType<IServerPlayer>().Where(p => p != serverPlayer).ToArray()
                 );
             }
         }
 
         public void AttemptBuffListClearWholeList(Entity effectedEntityIn)
         {
-            // Server only: sends a whole-list clear packet to the server's players, with the
-            // caster taken out of the recipients, so the caster's own HUD is not cleared by this
-            // call.
+            // Server only: sends a whole-list clear packet to the caster alone; the other players
+            // are the ones the broadcast leaves out.
             if (!(effectedEntityIn is EntityPlayer) || !effectedEntityIn.World.Side.IsServer())
             {
                 return;
@@ -1500,8 +1500,8 @@ namespace dravolor.src.system.effects
 
         public void RefreshBuffForOtherPlayers(Entity entityIn, string effectIdIn, float durationIn)
         {
-            // Server only: tells other players to replace their HUD entry for the caster's buff,
-            // keyed by the caster's uid.
+            // Server only: tells the caster to replace its HUD entry for the buff, keyed by the
+            // caster's uid; the other players are the ones the broadcast leaves out.
             if (!(entityIn is EntityPlayer caster))
             {
                 return;
@@ -1526,7 +1526,7 @@ namespace dravolor.src.system.effects
             // collection; this happens once any listed player is in the Playing state.
             List<IServerPlayer> otherList = serverAPI.Server.Players.ToList();
 
-            // Exclude the caster from the recipients.
+            // Leave the caster out of the players the broadcast skips.
             foreach (IServerPlayer otherPlayer in serverAPI.Server.Players)
             {
                 if (otherPlayer.ConnectionState == EnumClientState.Playing && otherList.Contains(casterPlayer))
@@ -1846,8 +1846,9 @@ namespace dravolor.src.system.effects
         {
             // Keys are matched by substring, and a key containing both codes takes the callback
             // branch. They are copied with ToList because attributes are removed during the loop.
-            // Nothing is unregistered: a nonzero long is simply deleted, a stored 0 is kept, and a
-            // value that is not a long is deleted through the InvalidCastException branch.
+            // A nonzero long is deleted (a listener id is unregistered first, a callback id is
+            // not), a stored 0 is kept, and a value that is not a long is deleted through the
+            // InvalidCastException branch.
             foreach (string key in entity.WatchedAttributes.Keys.ToList())
             {
                 if (key.Contains(callbackCode))
@@ -1874,6 +1875,7 @@ namespace dravolor.src.system.effects
 
                         if (listenerId != 0)
                         {
+                            entity.World.UnregisterGameTickListener(listenerId);
                             entity.WatchedAttributes.RemoveAttribute(key);
                         }
                     }

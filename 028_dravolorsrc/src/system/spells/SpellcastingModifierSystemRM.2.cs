@@ -218,9 +218,8 @@ namespace dravolor.src.system.spells
             {
                 finalstr = "<font color=\"#ff6a00\">";
             }
-            // "#.#" prints nothing for zero, and drops the leading zero for values below 1, so 0.5
-            // shows as ".5". The calculation never returns below 1 unless the base damage is 0.
-            return finalstr + vi1_damage.ToString("#.#") + "</font>";
+            // "0.#" keeps at most one decimal, so 0 prints as "0" and 0.5 as "0.5".
+            return finalstr + vi1_damage.ToString("0.#") + "</font>";
         }
             /// <summary>
             /// Returns the modified spell stats as text, coloured by whether they are higher or lower than the spell's base stats.

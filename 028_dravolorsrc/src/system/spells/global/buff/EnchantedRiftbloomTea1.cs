@@ -52,9 +52,9 @@ namespace dravolor.src.system.spells.@global.buff
                 // this call.
                 dic.Clear();
 
-                // Uses the configured Duration on every cast, unlike Stabilize, which can resume
-                // leftover time.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // Uses the configured Duration on a new cast and, like Stabilize, resumes the
+                // leftover time when restored after a logout.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 

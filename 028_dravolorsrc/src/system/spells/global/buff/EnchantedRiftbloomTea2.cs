@@ -2,8 +2,8 @@
  * Makes a tier-0, schoolless buff spell that puts a timed status buff on the player who cast it.
  * Mana cost, cast time, duration, damage, stats and range are all copied from the config in the
  * constructor. Only OnCastStop acts. It resets the inherited dic and then calls
- * ApplyChangesTypeBuffSingleTarget with the full configured Duration, StatusEffects and the
- * caster. Start, step and cancel are empty stubs that return fixed values.
+ * ApplyChangesTypeBuffSingleTarget with the configured Duration (the time left when restored
+ * after a logout), StatusEffects and the caster. Start, step and cancel are empty stubs that return fixed values.
  */
 using dravolor.src.system.abstracts;
 using dravolor.src.system.enums;
@@ -52,9 +52,9 @@ namespace dravolor.src.system.spells.@global.buff
                 // whatever a previous cast left behind.
                 dic.Clear();
 
-                // Passes Duration as it is, so every cast applies the buff at its full configured
-                // length.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // A new cast applies the buff at its full configured length; a restore after a
+                // logout applies the time left.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 

@@ -51,8 +51,8 @@ namespace dravolor.src.system.spells.@global.buff
                 // Reset first, so the dictionary passed below holds nothing from an earlier cast.
                 dic.Clear();
 
-                // The length is always the configured Duration; no leftover time is carried over.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // The configured Duration, or the leftover time when restored after a logout.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 

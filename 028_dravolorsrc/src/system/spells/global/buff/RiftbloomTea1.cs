@@ -51,8 +51,8 @@ namespace dravolor.src.system.spells.@global.buff
                 // Emptied first so nothing from a prior use carries into this call.
                 dic.Clear();
 
-                // Always the full configured Duration, whatever leftover time argument arrives.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // The configured Duration on a new cast, the time left when restored after a logout.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 

@@ -50,8 +50,9 @@ namespace dravolor.src.system.spells.@global.buff
                 // Cleared before each apply, so stale entries never reach the buff call.
                 dic.Clear();
 
-                // Every cast uses the configured Duration at full length.
-                ApplyChangesTypeBuffSingleTarget(Duration, StatusEffects, dic, player, isspellscrollIn, false);
+                // A new cast uses the configured Duration at full length; a restore after a logout
+                // uses the time left.
+                ApplyChangesTypeBuffSingleTarget(durationleftafterlogoutIn > 0 ? durationleftafterlogoutIn : Duration, StatusEffects, dic, player, isspellscrollIn, false);
             }
         }
 

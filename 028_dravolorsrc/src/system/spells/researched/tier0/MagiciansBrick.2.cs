@@ -48,9 +48,8 @@ namespace dravolor.src.system.spells.researched.tier0
             if (byEntity is EntityPlayer)
             {
                 EntityPlayer entityPlayer = (EntityPlayer)byEntity;
-                // The projectile gets this fixed damage of 1, not the configured Damage set in the
-                // constructor.
-                float dmg = 1;
+                // The projectile gets the configured Damage set in the constructor.
+                float dmg = Damage;
 
                 slot.MarkDirty();
 

@@ -203,9 +203,9 @@ public class TemporalTouch1 : SpellBase
         };
 
         //compute player look direction - from client view
-        float yawRad = (float)(player.Pos.Yaw * GameMath.DEG2RAD);
-        // This is the horizontal unit vector the player faces. A yaw of 0 gives (0, 0, -1), and a
-        // yaw of 90 degrees gives (-1, 0, 0).
+        float yawRad = (float)player.Pos.Yaw;
+        // This is the horizontal unit vector the player faces; yaw is already in radians. A yaw
+        // of 0 gives (0, 0, -1), and a yaw of 90 degrees gives (-1, 0, 0).
         Vec3f dirHorizontal = new(
             -GameMath.Sin(yawRad),
             0f,

@@ -67,8 +67,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
             {
                 var entity = (EntityPlayer)byEntity;
 
-                // Nothing below checks for null, unlike the casting step, so every later use
-                // assumes the trace found a spot.
+                // With nothing hit in range, the trace gives the point Range ahead, so there is
+                // always a destination.
                 var destination = RayTraceDestination(entity, Range);
 
                 // Particles are spawned only on the server, which sends them to clients, so they
@@ -128,8 +128,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
 
                 float missileDamage = 0;
                 bobject.Pos.SetPos(destination);
-                // SetFrom copies the position onto itself, so only SetPos changes anything.
-                bobject.Pos.SetFrom(bobject.Pos);
+                bobject.ServerPos.SetFrom(bobject.Pos);
                 bobject.World = entity.World;
                 // The object faces the same way as the caster.
                 bobject.Pos.Yaw = entity.Pos.Yaw;

@@ -65,8 +65,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
             {
                 var entity = (EntityPlayer)byEntity;
 
-                // A null destination is not handled here and would fail at the first use of its
-                // coordinates.
+                // With nothing hit in range, the trace gives the point Range ahead, so there is
+                // always a destination.
                 var destination = RayTraceDestination(entity, Range);
 
                 // Server only, so the burst is created once and sent to clients.
@@ -123,7 +123,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
 
                 float missileDamage = 0;
                 bobject.Pos.SetPos(destination);
-                bobject.Pos.SetFrom(bobject.Pos);
+                bobject.ServerPos.SetFrom(bobject.Pos);
                 bobject.World = entity.World;
                 // Copies the caster's yaw so the shovel faces the way the caster faces.
                 bobject.Pos.Yaw = entity.Pos.Yaw;

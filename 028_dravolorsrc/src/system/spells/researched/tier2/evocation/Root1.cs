@@ -104,9 +104,9 @@ public class Root1 : SpellBase
 
     /// <summary>
     /// Applies the root when the cast is released. A missing selection or a dead or non-agent
-    /// target only sends a message and costs nothing. The too-far, no-AI and too-powerful branches
-    /// send their message and then still fall through to the sound and mana step at the end. Only
-    /// the immunity branch returns early and skips both.
+    /// target only sends a message and costs nothing. The no-AI and too-powerful branches send
+    /// their message and then still fall through to the sound and mana step at the end. The
+    /// too-far and immunity branches return early and skip both.
     /// </summary>
     public override void OnCastStop(
         float secondsUsed,
@@ -310,6 +310,7 @@ public class Root1 : SpellBase
                 else
                 {
                     PlayerMessageSpellFailed(byEntity as EntityPlayer, "-targettoofar");
+                    return;
                 }
 
                 //Play sound
@@ -328,8 +329,9 @@ public class Root1 : SpellBase
                                                         0.5f);
                     }
 
-                    // Mana is charged for every live, non-immune target, whether or not the root
-                    // was applied. isspellscrollIn is passed through to ConsumeManaForSpell.
+                    // Mana is charged for every live, non-immune target in range, whether or not
+                    // the root was applied. isspellscrollIn is passed through to
+                    // ConsumeManaForSpell.
                     ConsumeManaForSpell(player, Id, isspellscrollIn);
                 }
 

@@ -75,18 +75,18 @@ namespace dravolor.src.system.spells.researched.tier2.evocation
                         {
                             if (entityTarget is not EntityPlayer)
                             {
-                                // The direction points from target to caster; the motion below
-                                // flips X and Z so targets are pushed away, while the stored kb
-                                // values keep the caster-facing sign.
+                                // The direction points from target to caster; the stored kb
+                                // values and the motion below flip X and Z so targets are pushed
+                                // away.
                                 Vec3d direction = (entityPlayer.Pos.XYZ - entityTarget.Pos.XYZ).Normalize();
                                 // Y is set after normalising, so the vector is not unit length;
                                 // for a target due east the push is (3, 0.21, 0).
                                 direction.Y = 0.7f;
                                 float force = 3f;
-                                entityTarget.WatchedAttributes.SetFloat("onHurtDir", (float)Math.Atan2(direction.X, direction.Z));
-                                entityTarget.WatchedAttributes.SetDouble("kbdirX", direction.X * force);
+                                entityTarget.WatchedAttributes.SetFloat("onHurtDir", (float)Math.Atan2(-direction.X, -direction.Z));
+                                entityTarget.WatchedAttributes.SetDouble("kbdirX", -(direction.X * force));
                                 entityTarget.WatchedAttributes.SetDouble("kbdirY", direction.Y * force);
-                                entityTarget.WatchedAttributes.SetDouble("kbdirZ", direction.Z * force);
+                                entityTarget.WatchedAttributes.SetDouble("kbdirZ", -(direction.Z * force));
                                 entityTarget.Pos.Motion.Set(
                                     -(direction.X * force),
                                     (direction.Y * force) * 0.1f,

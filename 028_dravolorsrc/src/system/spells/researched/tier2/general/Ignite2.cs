@@ -217,6 +217,7 @@ public class Ignite2: SpellBase
                             errormessage = false;
                         }
                     }, false);
+                blockaccessor.Dispose();
                 // errormessage stays true only when the block was none of the four handled types.
                 // An IIgnitable block of any other type still had its hooks run above, but it also
                 // produces this message.

@@ -134,12 +134,12 @@ namespace dravolor.src.system.spells.researched.tier2.general
 
                                 BEBehaviorShapeFromAttributes beh = player.BlockSelection.Block.GetBEBehavior<BEBehaviorShapeFromAttributes>(player.BlockSelection.Position);
 
-                                if (beh != null)
+                                if (beh != null && beh.reparability > 1)
                                 {
                                     // Each cast adds 5 / (reparability - 1): with reparability 6
-                                    // that is 1.0 per cast, with 11 it is 0.5. A reparability of 1
-                                    // divides by zero, giving infinity in float.
+                                    // that is 1.0 per cast, with 11 it is 0.5.
                                     beh.repairState += RepairState * 5.0f / (beh.reparability - 1);
+                                    beh.Blockentity.MarkDirty(true);
 
                                     // Position.Add changes the selection's own BlockPos in place;
                                     // with offsets 0, 0, 0 its value stays the same.

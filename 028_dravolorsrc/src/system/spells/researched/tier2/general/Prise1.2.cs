@@ -215,9 +215,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
 
                     if (currentItems < maxItems)
                     {
-                        // Pos.Add changes the caster's own position in place, so each moved item
-                        // raises the caster by eye height again and items stack upward.
-                        entity1.Pos.SetPos(playerIn.Pos.Add(0, playerIn.LocalEyePos.Y, 0));
+                        entity1.Pos.SetPos(playerIn.Pos.Copy().Add(0, playerIn.LocalEyePos.Y, 0));
                         currentItems++;
                     }
                     else

@@ -137,8 +137,6 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                             return;
                         }
 
-                        // Only the fire trail template is spawned; the fire particle quantities
-                        // set above are not spawned here.
                         if (byEntity.World.Side.IsServer())
                         {
                             //aoe explosion
@@ -168,6 +166,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                             float sizecalc = (float)Math.Pow(strength, 0.75);
                             explosionFireTrailCubicles.Size = NatFloat.createUniform(0.35f * sizecalc, 0.12f * sizecalc);
                             explosionFireTrailCubicles.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(strength, 0.15), 0.015f * sizecalc);
+                            caster.World.SpawnParticles(explosionFireParticles);
                             caster.World.SpawnParticles(explosionFireTrailCubicles);
                         }
                         IPlayer byPlayer = caster.World.PlayerByUid(caster.PlayerUID);

@@ -136,8 +136,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     explosionfireparticles.MinQuantity = 100 * explosionradiusffect;
                     explosionfireparticles.AddQuantity = (int)(20 * Math.Pow(explosionradius, 0.75));
 
-                    // The fire trail template is shared as well and gets overwritten here. Only
-                    // this trail is spawned below, not the fire particles set up above.
+                    // The fire trail template is shared as well and gets overwritten here.
                     AdvancedParticleProperties explosionfiretrailparticles = ExplosionParticles.ExplosionFireTrailCubicles;
                     explosionfiretrailparticles.Velocity = new NatFloat[]
                     {
@@ -159,6 +158,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     // Index 0 needs the template to have at least one secondary particle entry.
                     explosionfiretrailparticles.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(explosionradiusffect, 0.15), 0.015f * sizeffectexplosionfiretrail);
 
+                    playershadcastedthespell.World.SpawnParticles(explosionfireparticles);
                     playershadcastedthespell.World.SpawnParticles(explosionfiretrailparticles);
                 }//end if on sever
 

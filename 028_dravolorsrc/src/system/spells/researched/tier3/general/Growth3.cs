@@ -133,8 +133,8 @@ namespace dravolor.src.system.spells.researched.tier3.general
 
 
                             // Fruiting bushes are handled here and always return early, so they
-                            // never reach the crop, plant or generic branches below and never
-                            // clear the failure flag by themselves.
+                            // never reach the crop, plant or generic branches below; only an
+                            // Unripe bush leaves the failure flag set.
                             BEBehaviorFruitingBush beh = (BEBehaviorFruitingBush)be2.GetBehavior<BEBehaviorFruitingBush>();
 
                             if (beh != null)
@@ -144,6 +144,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                 if (!beh.BState.Growthstate.Equals(EnumFruitingBushGrowthState.Unripe))
                                 {
                                     beh.BState.TransitionHoursLeft = beh.BState.TransitionHoursLeft - 24d;
+                                    errormessage = false;
                                 }
 
                                 // Seed and Sapling jump straight to Growing with a fresh timer, so
@@ -304,11 +305,14 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                         beplant.MarkDirty(true, null);
                                     }
 
-                                    blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
-                                    blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                    if (bemodify.HasAttribute("totalHoursTillGrowth") || bemodify.HasAttribute("lastCheckAtTotalDays") || bemodify.HasAttribute("blossomAt"))
+                                    {
+                                        blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
+                                        blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
 
-                                    RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, Id);
-                                    errormessage = false;
+                                        RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, Id);
+                                        errormessage = false;
+                                    }
                                 }
                             }
                         }
@@ -336,11 +340,14 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                     be3.MarkDirty(true, null);
                                 }
 
-                                blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
-                                blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
+                                if (bemodify.HasAttribute("totalHoursTillGrowth") || bemodify.HasAttribute("blossomAt"))
+                                {
+                                    blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
+                                    blockaccessor.MarkBlockEntityDirty(new BlockPos(x, y, z));
 
-                                RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, Id);
-                                errormessage = false;
+                                    RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, Id);
+                                    errormessage = false;
+                                }
                             }
                         }
                     }, false);

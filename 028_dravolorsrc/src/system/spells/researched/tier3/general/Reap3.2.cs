@@ -285,7 +285,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                             {
                                 player.World.SpawnItemEntity(stack1, new Vintagestory.API.MathTools.Vec3d(finalpos.X + 0.5f, finalpos.Y + 1.5f, finalpos.Z + 0.5f), new Vintagestory.API.MathTools.Vec3d(0, 0, 0));
                             }
-                            blockaccessor.BreakBlock(new BlockPos(x, y, z), player.Player);
+                            blockaccessor.BreakBlock(new BlockPos(x, y, z), player.Player, 0f);
                             blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(player.World, new BlockPos(x, y, z), 2, Id);
@@ -350,7 +350,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
 
             Vintagestory.API.MathTools.Vec3d vec3d = new Vintagestory.API.MathTools.Vec3d(blockposIn.X + 0.5, blockposIn.Y, blockposIn.Z + 0.5);
             player.Pos.SetPos(vec3d);
-            player.Pos.SetFrom(player.Pos);
+            player.ServerPos.SetFrom(player.Pos);
 
             player.World = worldIn;
             ((EntityDummySpellEffectsRM)player).TimeToLive = timetoliveIn;

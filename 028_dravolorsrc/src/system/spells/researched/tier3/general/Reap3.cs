@@ -429,8 +429,8 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                 playerin.World.SpawnItemEntity(istack, new Vec3d(finalpos.X + 0.50f, finalpos.Y + 1.50f, finalpos.Z + 0.50f), new Vec3d(0, 0, 0));
                             }
                             // The crop is broken only after its drops have been spawned, using the
-                            // drops computed for the unbroken block.
-                            blockaccessor.BreakBlock(new BlockPos(x, y, z, playerin.Pos.Dimension), playerin.Player);
+                            // drops computed for the unbroken block; the break itself drops nothing.
+                            blockaccessor.BreakBlock(new BlockPos(x, y, z, playerin.Pos.Dimension), playerin.Player, 0f);
                             blockaccessor.MarkBlockDirty(new BlockPos(x, y, z, playerin.Pos.Dimension));
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(playerin.World, new BlockPos(x, y, z, playerin.Pos.Dimension), 2, Id);

@@ -240,15 +240,14 @@ namespace dravolor.src.system.spells.researched.tier3.general
             return 1f;
         }
         /// <summary>
-        /// Clamps the result to [0, OriginalFertility[0]]. The first original-fertility value is
-        /// the cap for every nutrient, not just the one being raised.
+        /// Clamps the result to [0, OriginalFertility] of the nutrient being raised.
         /// </summary>
         public void AddNutrients(BlockEntitySoilNutrition besnIn, EnumSoilNutrient nutrientIn, float amountIn)
         {
             float nutrientstemp = besnIn.Nutrients[(int)nutrientIn];
-            if (Math.Max(0f, nutrientstemp + amountIn) > besnIn.OriginalFertility[0])
+            if (Math.Max(0f, nutrientstemp + amountIn) > besnIn.OriginalFertility[(int)nutrientIn])
             {
-                besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[0];
+                besnIn.Nutrients[(int)nutrientIn] = besnIn.OriginalFertility[(int)nutrientIn];
             }
             else
             {

@@ -101,8 +101,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     RedFlames.Size = NatFloat.createUniform(0.35f * sizefactor, 0.12f * sizefactor);
                     RedFlames.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)parfactor, 0.15), 0.015f * sizefactor);
 
-                    // Only the trail preset is spawned. The explosion particle preset is
-                    // configured above but not passed to SpawnParticles here.
+                    playerCasting.World.SpawnParticles(particlePropBoom, null);
                     playerCasting.World.SpawnParticles(RedFlames, null);
                 }
 
@@ -121,10 +120,10 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 EntitySpellSummonedObjectRM entityspellsummonedobject = playerCasting.World.ClassRegistry.CreateEntity(entitytyped) as EntitySpellSummonedObjectRM;
 
                 // SetPos on the new entity's own position fixes the spawn point. The SetFrom call
-                // after it copies that position onto itself.
+                // after it copies that position to the server position.
                 entityspellsummonedobject.Pos.SetPos(rayTraceDestination);
 
-                entityspellsummonedobject.Pos.SetFrom(entityspellsummonedobject.Pos);
+                entityspellsummonedobject.ServerPos.SetFrom(entityspellsummonedobject.Pos);
                 entityspellsummonedobject.World = playerCasting.World;
                 entityspellsummonedobject.Pos.Yaw = playerCasting.Pos.Yaw;
                 // Spawning happens on whichever side runs this method. The entity is turned to the

@@ -99,7 +99,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     RedFlames.Size = NatFloat.createUniform(0.35f * sizefactor, 0.12f * sizefactor);
                     RedFlames.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)parfactor, 0.15), 0.015f * sizefactor);
 
-                    // Only the trail preset is spawned here.
+                    playerCasting.World.SpawnParticles(particlePropBoom, null);
                     playerCasting.World.SpawnParticles(RedFlames, null);
                 }
 
@@ -118,10 +118,10 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 EntitySpellSummonedObjectRM entityspellsummonedobject = playerCasting.World.ClassRegistry.CreateEntity(entitytyped) as EntitySpellSummonedObjectRM;
 
                 // The spawn point is fixed through SetPos. The SetFrom call that follows copies
-                // the position onto itself.
+                // the position to the server position.
                 entityspellsummonedobject.Pos.SetPos(rayTraceDestination);
 
-                entityspellsummonedobject.Pos.SetFrom(entityspellsummonedobject.Pos);
+                entityspellsummonedobject.ServerPos.SetFrom(entityspellsummonedobject.Pos);
                 entityspellsummonedobject.World = playerCasting.World;
                 entityspellsummonedobject.Pos.Yaw = playerCasting.Pos.Yaw;
                 playerCasting.World.SpawnEntity(entityspellsummonedobject);

@@ -85,7 +85,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustorb
                 Vec3d pos2 = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y - 0.125, 0.0);
                 entity.Pos.SetPos(pos2);
                 entity.Pos.Motion.Set(val);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");
