@@ -62,6 +62,12 @@ namespace Tests.P028
             Assert.Equal("dravolor:gatewaykeystone", loaded.Value[0].Itemstack.Collectible.Code.ToString());
             Assert.Equal("north tower", gateways.TryToGetItemStackAttributes(new BlockPos(10, 20, 30)).GetString("destination"));
             Assert.Null(gateways.TryToGetItemStackAttributes(new BlockPos(1, 2, 3)).GetString("destination"));
+
+            // A player coming back later is sent the gateways as they are now, not as loaded.
+            loaded.Value[0].Itemstack.Attributes.SetString("destination", "south gate");
+            host.Leave("Mage");
+            host.Join("Mage");
+            Assert.Equal("south gate", gateways.TryToGetItemStackAttributes(pos).GetString("destination"));
         }
     }
 
@@ -69,10 +75,10 @@ namespace Tests.P028
     {
         const string Elements = "{ weaknessElement1RM: 'fire', weaknessAmount1RM: 2, resistanceElement1RM: 'water', resistanceAmount1RM: 0.5, strengthElement1RM: 'nature', strengthAmount1RM: 1 }";
 
-        static Vintagestory.API.Common.EntityAgent Creature(GameHost host)
+        static Vintagestory.API.Common.EntityAgent Creature(GameHost host, string elements = Elements)
         {
             var e = new Vintagestory.API.Common.EntityAgent { Code = new AssetLocation("dravolor:elementaldrone-fire") };
-            e.Properties = new Vintagestory.API.Common.Entities.EntityProperties { Code = e.Code, Attributes = Vintagestory.API.Datastructures.JsonObject.FromJson(Elements) };
+            e.Properties = new Vintagestory.API.Common.Entities.EntityProperties { Code = e.Code, Attributes = Vintagestory.API.Datastructures.JsonObject.FromJson(elements) };
             e.AddBehavior(new Vintagestory.GameContent.EntityBehaviorHealth(e));
             host.Server.WorldImpl.SpawnEntity(e);
             return e;
@@ -101,6 +107,35 @@ namespace Tests.P028
             host.Tick(600);
             drone.ReceiveDamage(Hit(dravolor.src.system.enums.spells.EnumMagicElement.rust), 2);
             Assert.Equal(10, health.Health);
+
+            // A lightning strike on a creature weak to lightning and resisting it: 4 x 2 x 0.5.
+            var storm = Creature(host, "{ weaknessElement1RM: 'lightning', weaknessAmount1RM: 2, resistanceElement1RM: 'lightning', resistanceAmount1RM: 0.5, strengthElement1RM: 'none', strengthAmount1RM: 1 }");
+            var stormHealth = storm.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>();
+            stormHealth.Health = 15;
+            storm.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Weather, Type = EnumDamageType.Electricity }, 4);
+            Assert.Equal(11, stormHealth.Health);
+        }
+
+        [Fact]
+        public void AManaShieldFocusPaysForAHitWithManaButLetsHealsThrough()
+        {
+            using var host = P028EntStart.Host();
+            var mage = host.Join("Mage").Entity;
+            var focus = host.Server.WorldImpl.AddItem(new dravolor.src.common.item.tool.focus.ItemToolFocusManaShieldingRM { Code = new AssetLocation("dravolor:toolfocus-basic-manashield"), Durability = 100 });
+            mage.LeftHandItemSlot.Itemstack = new ItemStack(focus);
+            mage.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", 50);
+            var health = mage.GetBehavior<Vintagestory.GameContent.EntityBehaviorHealth>();
+            health.Health = 10;
+
+            mage.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Entity, Type = EnumDamageType.Injury }, 4);
+            Assert.Equal(10, health.Health);
+            Assert.Equal(46, mage.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm"));
+            host.Tick(600);
+            mage.ReceiveDamage(new DamageSource { Source = EnumDamageSource.Internal, Type = EnumDamageType.Heal }, 3);
+            host.Tick(600);
+            mage.ReceiveDamage(new dravolor.src.system.effects.ElementalDamageSource { Source = EnumDamageSource.Player, Type = EnumDamageType.Heal }, 2);
+            Assert.Equal(15, health.Health);
+            Assert.Equal(46, mage.WatchedAttributes.GetInt("entitybehavior-resource-currentmana_rm"));
         }
 
         [Fact]
@@ -341,6 +376,8 @@ namespace Tests.P028
             var effects = new StatusEffectsRM();
             effects.ApplyStatusEffect(player.Entity, new Dictionary<string, float>(), "dravolor-" + ESpellNames.weighted, 3f, ESpellNames.weighted.ToString());
             Assert.True(effects.IsEffectActive(player.Entity, ESpellNames.weighted.ToString()));
+            // The server tells the player's own buff list of it.
+            Assert.True(dravolor.src.client.HudPlayerBuffListRM.Current.BuffList.ContainsKey(ESpellNames.weighted.ToString()));
 
             host.Tick(1000);
             Assert.Equal(0.5f, player.WorldData.MoveSpeedMultiplier);
@@ -356,14 +393,19 @@ namespace Tests.P028
             using var host = P028EntStart.Host();
             var player = host.Join("Mage");
             // What the logout handler leaves on the player: buff names and their remaining seconds.
-            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "nosuchbuff;swiftness1");
-            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "20;20");
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "nosuchbuff;swiftness1;riftbloomtea3");
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "20;20;2");
+            DravoLor.FullSpellDictionary["riftbloomtea3"].Duration = 600;
             var effects = new StatusEffectsRM();
             Assert.False(effects.IsEffectActive(player.Entity, "swiftness1"));
 
             // An unknown name before it does not stop the restore of the buff after it.
             host.Tick(500);
             Assert.True(effects.IsEffectActive(player.Entity, "swiftness1"));
+            Assert.True(effects.IsEffectActive(player.Entity, "riftbloomtea3"));
+            // The tea comes back for the time it had left, not for its full length.
+            host.Tick(2500);
+            Assert.False(effects.IsEffectActive(player.Entity, "riftbloomtea3"));
             Assert.Empty(host.AllErrors);
         }
 }
@@ -435,6 +477,15 @@ namespace Tests.P028
             P028SpellTests.Cast(transmutation, caster);
         }
 
+        /// <summary>Places the ritual's sigil at the centre and its pattern's parts around it.</summary>
+        static void BuildRitual(WorldImpl world, ModSystemRitualsRM rituals, BlockPos center, string ritual, Dictionary<string, Block> parts)
+        {
+            var sigil = world.AddBlock(new BlockRitualSigilRM { Code = new AssetLocation("dravolor:ritualsigil-normal-" + ritual + "-north"), EntityClass = BlockEntityRitualSigilRM.NAME });
+            world.BlockAccessor.SetBlock(sigil.BlockId, center);
+            foreach (var (part, cells) in rituals.GetRitualPattern(ritual, "north"))
+                foreach (var p in cells.Positions) world.BlockAccessor.SetBlock(parts[part].BlockId, center.AddCopy(p.X, p.Y, p.Z));
+        }
+
         [Fact]
         public void TheMinorRitualOfCreationTurnsStoneIntoFlintOnlyOnACompletePattern()
         {
@@ -475,23 +526,45 @@ namespace Tests.P028
             var world = host.Server.WorldImpl;
             var rituals = host.Server.ModLoader.GetModSystem<ModSystemRitualsRM>();
             var center = new BlockPos(512000, 120, 512020);
-            var sigil = world.AddBlock(new BlockRitualSigilRM { Code = new AssetLocation("dravolor:ritualsigil-normal-ritualofdecay-north"), EntityClass = BlockEntityRitualSigilRM.NAME });
-            world.BlockAccessor.SetBlock(sigil.BlockId, center);
-            var parts = new Dictionary<string, Block>
+            BuildRitual(world, rituals, center, "ritualofdecay", new Dictionary<string, Block>
             {
                 ["runes"] = world.AddBlock(new dravolor.src.common.block.BlockMagicRuneRM { Code = new AssetLocation("dravolor:magicruneblock-evocation") }),
                 ["torches"] = world.AddBlock(new Block { Code = new AssetLocation("game:torch-basic-lit-up") }),
                 ["hayblocks"] = world.AddBlock(new Block { Code = new AssetLocation("game:hay-normal-ud") }),
-            };
-            foreach (var (part, cells) in rituals.GetRitualPattern("ritualofdecay", "north"))
-                foreach (var p in cells.Positions) world.BlockAccessor.SetBlock(parts[part].BlockId, center.AddCopy(p.X, p.Y, p.Z));
+            });
             var rot = world.AddItem(new Item { Code = new AssetLocation("game:rot") });
+            // A stick dropped first is no reagent: the ritual takes the fragment and leaves it.
+            var stick = world.SpawnItemEntity(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:stick") })), center.ToVec3d().Add(1.5, 0.5, 0.5));
             world.SpawnItemEntity(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("dravolor:primordialfragment") })), center.ToVec3d().Add(1.5, 0.5, 0.5));
 
             Transmute(caster, center);
 
             Assert.Equal(32, world.GetEntitiesAround(center.ToVec3d(), 5, 5, e => e is EntityItem ei && ei.Alive && ei.Itemstack.Collectible == rot).Sum(e => ((EntityItem)e).Itemstack.StackSize));
             Assert.Equal(0, world.BlockAccessor.GetBlock(center.AddCopy(2, 0, 2)).BlockId);
+            Assert.True(stick.Alive);
+        }
+
+        [Fact]
+        public void ElementalInfusionTakesOneCipherOfADroppedStack()
+        {
+            using var host = P028EntStart.Host();
+            var caster = host.Join("Mage").Entity;
+            var world = host.Server.WorldImpl;
+            var rituals = host.Server.ModLoader.GetModSystem<ModSystemRitualsRM>();
+            var center = new BlockPos(512000, 120, 512030);
+            BuildRitual(world, rituals, center, "ritualofelementalinfusion", new Dictionary<string, Block>
+            {
+                ["crystals"] = world.AddBlock(new dravolor.src.common.block.crystal.BlockElementalCrystalRM { Code = new AssetLocation("dravolor:elementalcrystals-fire-small-up") }),
+                ["runes"] = world.AddBlock(new dravolor.src.common.block.BlockMagicRuneRM { Code = new AssetLocation("dravolor:magicruneblock-evocation") }),
+                ["magecandles"] = world.AddBlock(new dravolor.src.common.block.lightsource.BlockMageCandleRM { Code = new AssetLocation("dravolor:magecandle-ritual-inert-up") }),
+            });
+            var firetouch = world.AddItem(new Item { Code = new AssetLocation("dravolor:spellcipher-firetouch1") });
+            var ciphers = (EntityItem)world.SpawnItemEntity(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("dravolor:spellcipher-temporaltouch1") }), 2), center.ToVec3d().Add(1.5, 0.5, 0.5));
+
+            Transmute(caster, center);
+
+            Assert.Equal(1, ciphers.Itemstack.StackSize);
+            Assert.Equal(1, world.GetEntitiesAround(center.ToVec3d(), 5, 5, e => e is EntityItem ei && ei.Alive && ei.Itemstack.Collectible == firetouch).Sum(e => ((EntityItem)e).Itemstack.StackSize));
         }
     }
 

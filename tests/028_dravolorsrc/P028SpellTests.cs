@@ -57,7 +57,9 @@ namespace Tests.P028
             var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc", h =>
             {
                 var config = RMModConfigSpells.Load(h.Server);
-                typeof(RMModConfigSpells).GetField(name.ToString().ToUpperInvariant() + "_ENABLED").SetValue(config, true);
+                // The brick's setting alone drops the digit of its name.
+                string setting = name == ESpellNames.magiciansbrick0 ? "MAGICIANSBRICK" : name.ToString().ToUpperInvariant();
+                typeof(RMModConfigSpells).GetField(setting + "_ENABLED").SetValue(config, true);
                 RMModConfigSpells.Save(h.Server, config);
             });
             var caster = host.Join("Caster").Entity;
@@ -226,6 +228,103 @@ namespace Tests.P028
             Assert.True(host.Client.WorldImpl.ParticleSpawnCount > shown);
             Assert.Empty(host.AllErrors);
         }
+        [Fact]
+        public void MagiciansBrickThrowsABrickWithTheSpellsDamage()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.magiciansbrick0, 3);
+            using var _ = host;
+            spell.Damage = 4;
+
+            Cast(spell, caster);
+
+            var brick = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityThrownMagiciansBrickRM>().Single();
+            Assert.Same(caster, brick.FiredBy);
+            Assert.Equal(4, brick.Damage);
+        }
+
+        [Fact]
+        public void ReapSpellHarvestsTheRipeCropInSightOnce()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.reap1, 5);
+            using var _ = host;
+            var world = host.Server.WorldImpl;
+            var carrot = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot") });
+            var crop = world.AddBlock(new BlockCrop { Code = new AssetLocation("game:crop-carrot-7"), Drops = new[] { new BlockDropItemStack { ResolvedItemstack = new ItemStack(carrot), Quantity = NatFloat.createUniform(3, 0) } } });
+            var target = caster.ServerPos.AsBlockPos.Add(0, 1, -3);
+            world.BlockAccessor.SetBlock(crop.BlockId, target);
+            // Beside it a ripe bush whose harvest rolls nothing this time: it is emptied and drops nothing.
+            var bush = world.AddBlock(new BlockPlant { Code = new AssetLocation("game:bush-ripe"), VariantStrict = { ["state"] = "ripe" } });
+            bush.BlockBehaviors = new BlockBehavior[] { new BlockBehaviorHarvestable(bush) { harvestedStacks = new[] { new BlockDropItemStack { ResolvedItemstack = new ItemStack(carrot), Quantity = NatFloat.createUniform(0, 0) } } } };
+            var emptied = world.AddBlock(new BlockPlant { Code = new AssetLocation("game:bush-empty"), VariantStrict = { ["state"] = "empty" } });
+            world.BlockAccessor.SetBlock(bush.BlockId, target.AddCopy(1, 0, 0));
+
+            Cast(spell, caster);
+
+            Assert.Equal(0, world.BlockAccessor.GetBlock(target).BlockId);
+            Assert.Equal(emptied.BlockId, world.BlockAccessor.GetBlock(target.AddCopy(1, 0, 0)).BlockId);
+            Assert.DoesNotContain(world.LoadedEntities.Values.OfType<EntityItem>(), e => e.Itemstack == null);
+            Assert.Equal(3, world.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Itemstack.Collectible == carrot).Sum(e => e.Itemstack.StackSize));
+        }
+
+        [Fact]
+        public void ReapSpellOfTheSecondTierPicksOnlyRipeFruitTreesAndHarvestsACropOnce()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.reap2, 5);
+            using var _ = host;
+            var world = host.Server.WorldImpl;
+            var carrot = world.AddItem(new Item { Code = new AssetLocation("game:vegetable-carrot") });
+            var crop = world.AddBlock(new BlockCrop { Code = new AssetLocation("game:crop-carrot-7"), Drops = new[] { new BlockDropItemStack { ResolvedItemstack = new ItemStack(carrot), Quantity = NatFloat.createUniform(3, 0) } } });
+            host.Server.RegisterBlockEntityClass("FruitTreePart", typeof(BlockEntityFruitTreePart));
+            world.AddBlock(new BlockFruitTreeBranch { Code = new AssetLocation("game:fruittree-branch"), TypeProps = { ["redapple"] = new BlockFruitTreeProperties() } });
+            var foliage = world.AddBlock(new BlockFruitTreePart { Code = new AssetLocation("game:fruittree-foliage"), EntityClass = "FruitTreePart", Attributes = new Vintagestory.API.Datastructures.JsonObject(Newtonsoft.Json.Linq.JToken.Parse("{ branchBlock: 'fruittree-branch' }")) });
+            var target = caster.ServerPos.AsBlockPos.Add(0, 1, -3);
+            world.BlockAccessor.SetBlock(crop.BlockId, target);
+            BlockEntityFruitTreePart Tree(int dx, EnumFoliageState state)
+            {
+                world.BlockAccessor.SetBlock(foliage.BlockId, target.AddCopy(dx, 0, 0));
+                var part = (BlockEntityFruitTreePart)world.BlockAccessor.GetBlockEntity(target.AddCopy(dx, 0, 0));
+                part.TreeType = "redapple";
+                part.FoliageState = state;
+                return part;
+            }
+            var ripe = Tree(1, EnumFoliageState.Ripe);
+            var dormant = Tree(-1, EnumFoliageState.Dormant);
+
+            Cast(spell, caster);
+
+            Assert.Equal(3, world.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Itemstack.Collectible == carrot).Sum(e => e.Itemstack.StackSize));
+            Assert.True(ripe.Harvested);
+            Assert.Equal(EnumFoliageState.Plain, ripe.FoliageState);
+            Assert.Equal(EnumFoliageState.Dormant, dormant.FoliageState);
+        }
+
+        public class PlainBlockEntity : BlockEntity { }
+
+        [Fact]
+        public void GrowthSpellOfTheSecondTierChargesForTheBushItGrowsAndNotForAFieldWithNothingToGrow()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.growth2, 10);
+            using var _ = host;
+            var world = host.Server.WorldImpl;
+            host.Server.RegisterBlockEntityClass("Farmland", typeof(BlockEntityFarmland));
+            host.Server.RegisterBlockEntityClass("Plain", typeof(PlainBlockEntity));
+            host.Server.RegisterBlockEntityBehaviorClass("FruitingBush", typeof(BEBehaviorFruitingBush));
+            var target = caster.ServerPos.AsBlockPos.Add(0, 1, -3);
+            world.BlockAccessor.SetBlock(world.AddBlock(new BlockFarmland { Code = new AssetLocation("game:farmland-dry-low"), EntityClass = "Farmland" }).BlockId, target);
+
+            Cast(spell, caster);
+            Assert.Equal(100, caster.WatchedAttributes.GetInt(Mana));
+
+            world.BlockAccessor.SetBlock(world.AddBlock(new Block { Code = new AssetLocation("game:bush"), EntityClass = "Plain", BlockEntityBehaviors = new[] { new BlockEntityBehaviorType { Name = "FruitingBush" } } }).BlockId, target);
+            var bush = world.BlockAccessor.GetBlockEntity(target).GetBehavior<BEBehaviorFruitingBush>();
+            bush.BState.Growthstate = EnumFruitingBushGrowthState.Young;
+            bush.BState.TransitionHoursLeft = 100;
+
+            Cast(spell, caster);
+            Assert.Equal(EnumFruitingBushGrowthState.Mature, bush.BState.Growthstate);
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+        }
+
         [Fact]
         public void SpellTableHoldsEveryBuiltSpellAndSortsThemByTierAndEssence()
         {

@@ -69,7 +69,10 @@ namespace Tests.P028
         {
             using var host = Start();
             host.Hub.Log.Clear();
+            // A mana cost of 0 set on the server reaches the client, which copies it into the shared config.
+            DravoLor.configSpell.SUMMONOBJECTHOE1_BASE_MANACOST = 0;
             var player = host.Join("Mage");
+            Assert.Equal(0, DravoLor.configSpell.SUMMONOBJECTHOE1_BASE_MANACOST);
 
             foreach (var entity in new EntityPlayer[] { player.Entity, host.Client.WorldImpl.Player.Entity })
             {
