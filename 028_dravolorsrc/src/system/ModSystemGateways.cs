@@ -51,9 +51,7 @@ namespace dravolor.src.system
             {
                 if (DravoLor.FullGatewayDictionary != null)
                 {
-                    Dictionary<BlockPos, byte[]> current = new Dictionary<BlockPos, byte[]>{ };
-                    foreach (KeyValuePair<BlockPos, InventoryGeneric> kv in DravoLor.FullGatewayDictionary) { TreeAttribute tree = new TreeAttribute{ }; kv.Value.ToTreeAttributes(tree); current.Add(kv.Key, tree.ToBytes()); }
-                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializerUtil.Serialize(current));
+                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializerUtil.Serialize(PackGateways()));
                 }
             };
             RMReferences.Logger("<<<================================>>>");
@@ -61,13 +59,20 @@ namespace dravolor.src.system
             RMReferences.Logger("<<<================================>>>");
         }
 
+        /// <summary>The position-to-bytes map of every gateway inventory, as the save stores it.</summary>
+        private static Dictionary<BlockPos, byte[]> PackGateways()
+        {
+            Dictionary<BlockPos, byte[]> dictionary = new Dictionary<BlockPos, byte[]>{ };
+            foreach (KeyValuePair<BlockPos, InventoryGeneric> keyValuePair in DravoLor.FullGatewayDictionary) { TreeAttribute treeAttribute = new TreeAttribute{ }; keyValuePair.Value.ToTreeAttributes(treeAttribute); dictionary.Add(keyValuePair.Key, treeAttribute.ToBytes()); }
+            return dictionary;
+        }
+
         private void OnSaveGameSaving()
         {
             this.Mod.Logger.Event("Gateway network saved!");
-            Dictionary<BlockPos, byte[]> dictionary = new Dictionary<BlockPos, byte[]>{ };
             // Rebuilds the whole position-to-bytes map on every world save. It assumes
             // FullGatewayDictionary was set during load, because a null value would throw here.
-            foreach (KeyValuePair<BlockPos, InventoryGeneric> keyValuePair in DravoLor.FullGatewayDictionary) { TreeAttribute treeAttribute = new TreeAttribute{ }; keyValuePair.Value.ToTreeAttributes(treeAttribute); dictionary.Add(keyValuePair.Key, treeAttribute.ToBytes()); }
+            Dictionary<BlockPos, byte[]> dictionary = PackGateways();
             {
                 byte[] bytes = SerializerUtil.Serialize(dictionary);
                 _sapi.WorldManager.SaveGame.StoreData("dravolor-gatewaydata", bytes);

@@ -14,6 +14,15 @@ namespace dravolor.src.system
 {
     public partial class ModSystemWorldMagic : ModSystem
     {
+        /// <summary>
+        /// True for a dropped single item whose code contains the reagent, the only kind the
+        /// rituals consume.
+        /// </summary>
+        private static bool IsSingleReagent(Entity entity, string reagentIn)
+        {
+            return entity is EntityItem item && item.Itemstack.StackSize == 1 && item.Itemstack.Collectible.Code.ToString().Contains(reagentIn);
+        }
+
         public void TriggerRitualOfWorldEssence(int exptierIn, Entity playerIn, IWorldAccessor worldIn, BlockPos posIn, ICachingBlockAccessor blockaccessorIn, string reagentIn, int reagentamountIn, string outputIn, int batchamountIn)
         {
             // Only the server removes items, grants experience and spawns output, so clients never
@@ -52,7 +61,7 @@ namespace dravolor.src.system
 
                     // This counts only single item entities in range whose code contains the
                     // reagent, the ones the loop below can consume.
-                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
+                    if (valuee2.Count(e => IsSingleReagent(e, reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -178,7 +187,7 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
+                    if (valuee2.Count(e => IsSingleReagent(e, reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -305,7 +314,7 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
+                    if (valuee2.Count(e => IsSingleReagent(e, reagentIn)) >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -417,7 +426,8 @@ namespace dravolor.src.system
                         entity => entity is EntityItem && entity != null && entity.Code != null
                  && entity.Code.ToString().Contains(((EntityItem)entity).Itemstack.Collectible.Code.ToString()));
 
-                    if (valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= reagentamountIn)
+                    int singlereagents = valuee2.Count(e => IsSingleReagent(e, reagentIn));
+                    if (singlereagents >= reagentamountIn)
                     {
                         foundreagent = true;
                     }
@@ -438,7 +448,7 @@ namespace dravolor.src.system
                             // the full batches present are consumed.
                             int valuee6 = valuee2.Count();
 
-                            int fullbatches = valuee2.Count(e => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn)) / reagentamountIn;
+                            int fullbatches = singlereagents / reagentamountIn;
                             for (int z = 0; z < valuee6; z++)
                             {
                                 Entity entity = (Entity)valuee2.GetValue(z);

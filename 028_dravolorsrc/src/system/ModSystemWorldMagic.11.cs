@@ -554,7 +554,7 @@ public partial class ModSystemWorldMagic : ModSystem
                 Entity[] arounndentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (ActionConsumable<Entity>)(e => !(e is EntityPlayer)));
                 // This gate counts only the single reagent items in range, the ones consumed
                 // below.
-                if (arounndentities.Count(e => e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= maxconsumedentities)
+                if (arounndentities.Count(e => IsSingleReagent(e, reagentIn)) >= maxconsumedentities)
                 {
                     ritalflagtwo = true;
                 }
@@ -702,7 +702,7 @@ public partial class ModSystemWorldMagic : ModSystem
 
                 // CONSUME THE ENTITIES
                 Entity[] arounndentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, (ActionConsumable<Entity>)(e => !(e is EntityPlayer)));
-                if (arounndentities.Count(e => e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn)) >= maxconsumedentities)
+                if (arounndentities.Count(e => IsSingleReagent(e, reagentIn)) >= maxconsumedentities)
                 {
                     ritalflagtwo = true;
                 }

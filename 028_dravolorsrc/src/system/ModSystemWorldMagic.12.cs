@@ -60,7 +60,7 @@ namespace dravolor.src.system
                     // neighbouring blocks are also picked up.
                     Entity[] acceptableentities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f,0.5f,0.5f).ToVec3d(), 3.5f, 3.5f, (e) => e is EntityItem);
                     // The count covers only single dropped items in range that match the reagent.
-                    int reagentAvailable = acceptableentities.Count((e) => ((EntityItem)e).Itemstack.StackSize == 1 && ((EntityItem)e).Itemstack.Collectible.Code.ToString().Contains(reagentIn));
+                    int reagentAvailable = acceptableentities.Count((e) => IsSingleReagent(e, reagentIn));
                     if (reagentAvailable >= toconsume)
                     {
                         hasEnoughReagent = true;

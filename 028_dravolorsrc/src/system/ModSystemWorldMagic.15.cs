@@ -33,7 +33,7 @@ namespace dravolor.src.system {
                     // Radius counts only single dropped items whose code contains reagentIn, the
                     // ones the loop below consumes, so the item gate at the next check needs
                     // enough reagent.
-                    var itemscv = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, x => x is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn));
+                    var itemscv = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, x => IsSingleReagent(x, reagentIn));
                     if (System.Linq.Enumerable.Count<Vintagestory.API.Common.Entities.Entity>((System.Collections.Generic.IEnumerable<Vintagestory.API.Common.Entities.Entity>)itemscv) >= amt) {
                         isvalidequation = true;
                     }

@@ -365,7 +365,7 @@ namespace dravolor.src.system
                     // The search is centred on the middle of the altar block with radius 3.5
                     // horizontally and vertically. The filter keeps only single dropped items
                     // whose code matches the reagent, excluding the player.
-                    Entity[] entities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, e => e != playerIn && e is EntityItem ei && ei.Itemstack.StackSize == 1 && ei.Itemstack.Collectible.Code.ToString().Contains(reagentIn));
+                    Entity[] entities = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, e => e != playerIn && IsSingleReagent(e, reagentIn));
                     // This is only a count gate. With reagentamountIn = 3, three nearby single
                     // reagent items let the ritual proceed.
                     if (entities.Count() >= reagentconvertedstacks)

@@ -19,12 +19,12 @@ namespace dravolor.src.system
             if (collectible == null || networkMessage.inputIntStackSize <= 0 || networkMessage.inputIntStackSize > collectible.MaxStackSize) return;
             if (networkMessage.inputBoolIsABlock)
             {
-                var blockObj = new ItemStack(fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringObjectName)), networkMessage.inputIntStackSize);
+                var blockObj = new ItemStack((Block)collectible, networkMessage.inputIntStackSize);
                 var result = fromPlayer.Entity.World.SpawnItemEntity(blockObj, new Vec3d(networkMessage.inputDoublePosX, networkMessage.inputDoublePosY, networkMessage.inputDoublePosZ));
             }
             else
             {
-                var itemObj = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringObjectName)), networkMessage.inputIntStackSize);
+                var itemObj = new ItemStack((Item)collectible, networkMessage.inputIntStackSize);
                 var result = fromPlayer.Entity.World.SpawnItemEntity(itemObj, new Vec3d(networkMessage.inputDoublePosX, networkMessage.inputDoublePosY, networkMessage.inputDoublePosZ));
             }
         }

@@ -82,16 +82,7 @@ namespace dravolor.src.system.modsystems
             _sapi.Event.PlayerNowPlaying += (player =>
             {
                 if (DravoLor.FullGatewayDictionary != null)
-                {
-                    Dictionary<BlockPos, byte[]> currentPosInventory = new Dictionary<BlockPos, byte[]>();
-                    foreach (var kvp in DravoLor.FullGatewayDictionary)
-                    {
-                        TreeAttribute tree = new TreeAttribute();
-                        kvp.Value.ToTreeAttributes(tree);
-                        currentPosInventory.Add(kvp.Key, tree.ToBytes());
-                    }
-                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializerUtil.Serialize(currentPosInventory));
-                }
+                    RMHelpers.SendPacketPlayerGatewayListSyncAtLogin(player.Entity.World, player, SerializeGateways());
             });
 
             RMReferences.Logger("<<<================================>>>");
@@ -107,6 +98,22 @@ namespace dravolor.src.system.modsystems
 
             Mod.Logger.Event("Gateway network saved!");
 
+            byte[] data = SerializeGateways();
+            
+            _sapi.WorldManager.SaveGame.StoreData("dravolor-gatewaydata", data);
+            GatewayDataDirty = false;
+
+            RMReferences.Logger("<<<================================>>>");
+            RMReferences.Logger("  Saved gateway data. (Valnetix Magic) ");
+            RMReferences.Logger("<<<================================>>>");
+        }
+
+        /// <summary>
+        /// Packs every gateway inventory into the bytes that the save stores and a joining player
+        /// receives.
+        /// </summary>
+        private static byte[] SerializeGateways()
+        {
             Dictionary<BlockPos, byte[]> dictionaryPosInventory =
                 new Dictionary<BlockPos, byte[]>();
 
@@ -116,14 +123,7 @@ namespace dravolor.src.system.modsystems
                 kvp.Value.ToTreeAttributes(tree);
                 dictionaryPosInventory.Add(kvp.Key, tree.ToBytes());
             }
-            byte[] data = SerializerUtil.Serialize(dictionaryPosInventory);
-            
-            _sapi.WorldManager.SaveGame.StoreData("dravolor-gatewaydata", data);
-            GatewayDataDirty = false;
-
-            RMReferences.Logger("<<<================================>>>");
-            RMReferences.Logger("  Saved gateway data. (Valnetix Magic) ");
-            RMReferences.Logger("<<<================================>>>");
+            return SerializerUtil.Serialize(dictionaryPosInventory);
         }
 
         public ITreeAttribute TryToGetItemStackAttributes(BlockPos posIn)
