@@ -36,7 +36,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
       this.ManaCost = DravoLor.configSpell.DISPEL1_BASE_MANACOST;
       this.CastTime = DravoLor.configSpell.DISPEL1_BASE_CASTTIME;
       this.Range = DravoLor.configSpell.DISPEL1_BASE_RANGE;
-      this.Stats = DravoLor.configSpell.DISPEL2_BASE_STATS;
+      this.Stats = DravoLor.configSpell.DISPEL1_BASE_STATS;
 
       this.RunParticlesCasting = EParticleSpellEffects.castinglightbuff.ToString();
 
