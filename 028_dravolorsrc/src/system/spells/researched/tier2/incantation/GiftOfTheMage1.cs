@@ -147,7 +147,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
 
         mcoo.Pos.SetPos(s);
 
-        _ = mcoo.Pos.SetFrom(mcoo.Pos);
+        _ = mcoo.ServerPos.SetFrom(mcoo.Pos);
         mcoo.World = byPlayer.World;
 
         // The object faces the same way as the caster when spawned.
