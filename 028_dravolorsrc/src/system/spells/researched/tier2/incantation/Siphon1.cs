@@ -100,10 +100,10 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                     {
                         // Damage and the stability gain are server only; the mana call below runs
                         // on both sides whenever the target is alive.
+                        //run client particle function
+                        TrySpawnParticlesEntityCompletionSphereJudgement(byEntityPlayer, 300, true, TargetEntityPos, r, g, b, a, 50, 0, 50, 35, 0.5f);
                         if (byEntityPlayer.Api.World.Side.IsServer()) //check for server
                         {
-                            //run server to client particle function
-                            TrySpawnParticlesEntityCompletionSphereJudgement(byEntityPlayer, 300, true, TargetEntityPos, r, g, b, a, 50, 0, 50, 35, 0.5f);
                             //run damage to entity logic
                             float DamageModified = Damage;
                             SpellBase spellbase = DravoLor.FullSpellDictionary[Id]; //got spell from here.
@@ -141,11 +141,11 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                             // and it is set to true.
                             if (byEntityPlayer.Api.World.Config.HasAttribute("temporalStability") && byEntityPlayer.Api.World.Config.GetBool("temporalStability", false))
                             {
-                                // The gain is applied only when stability is under 1, but the sum
-                                // is not capped, so 0.9 plus 0.3 stores 1.2.
+                                // The gain is applied only when stability is under 1, and the sum
+                                // is capped at 1.
                                 if (byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) < 1)
                                 {
-                                    byEntityPlayer.WatchedAttributes.SetDouble("temporalStability", byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) + StatsModified);
+                                    byEntityPlayer.WatchedAttributes.SetDouble("temporalStability", Math.Min(1.0, byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) + StatsModified));
                                 }
                             }
                         }
