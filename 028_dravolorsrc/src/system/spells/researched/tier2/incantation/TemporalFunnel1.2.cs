@@ -88,10 +88,10 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                         {
                             // Everything from the stability transfer to the mana cost happens only
                             // on the server.
+                            //run client particle function
+                            TrySpawnParticlesEntityCompletionSphereTemporalFunnel(byEntityPlayer, 300, true, TargetEntityPos, r, g, b, a, 50, 0, 50, 35, 0.5f);
                             if (byEntityPlayer.Api.World.Side.IsServer()) //check for server
                             {
-                                //run server to client particle function
-                                TrySpawnParticlesEntityCompletionSphereTemporalFunnel(byEntityPlayer, 300, true, TargetEntityPos, r, g, b, a, 50, 0, 50, 35, 0.5f);
 
                                 if (byEntityPlayer.Api.World.Config.HasAttribute("temporalStability") && byEntityPlayer.Api.World.Config.GetBool("temporalStability", false)) //is temporal storms active
                                 {
@@ -99,19 +99,20 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                                     // stability never goes below 0 from this spell.
                                     if (byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) >= (Stats)) //cast player temporal stab check
                                     {
-                                        // The caster pays the full Stats even if the target gets
-                                        // nothing because the target is already at 1 or above.
-                                        byEntityPlayer.WatchedAttributes.SetDouble("temporalStability", byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) - Stats);
+                                        // The caster pays only what the target gains.
+                                        double transferred = 0;
                                         //targeted player temporal stability +
                                         if (TargetEntity.Api.World.Config.HasAttribute("temporalStability") && TargetEntity.Api.World.Config.GetBool("temporalStability", false))
                                         {
                                             // The target gains only when under 1 and the sum is
-                                            // not capped, so 0.8 plus 0.5 stores 1.3.
+                                            // capped at 1.
                                             if (TargetEntity.WatchedAttributes.GetDouble("temporalStability", 0) < 1)
                                             {
-                                                TargetEntity.WatchedAttributes.SetDouble("temporalStability", TargetEntity.WatchedAttributes.GetDouble("temporalStability", 0) + Stats);
+                                                transferred = Math.Min((double)Stats, 1 - TargetEntity.WatchedAttributes.GetDouble("temporalStability", 0));
+                                                TargetEntity.WatchedAttributes.SetDouble("temporalStability", TargetEntity.WatchedAttributes.GetDouble("temporalStability", 0) + transferred);
                                             }
                                         }
+                                        byEntityPlayer.WatchedAttributes.SetDouble("temporalStability", byEntityPlayer.WatchedAttributes.GetDouble("temporalStability", 0) - transferred);
 
                                         //mana consumption
                                         ConsumeManaForSpell(byEntityPlayer, Id, isspellscrollIn);
@@ -152,8 +153,8 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
         //particle effects
         protected void TrySpawnParticlesEntityCompletionSphereTemporalFunnel(EntityPlayer player, int maxloopIn, bool finishedIn, Vec3d blockposIn, int rIn, int gIn, int bIn, int aIn, int randomrIn, int randomgIn, int randombIn, int randomaIn, float radiusIn)
         {
-            // Particles are spawned only on the client, so this call from the server branch
-            // produces nothing there.
+            // Particles are spawned only on the client, so a call on the server produces
+            // nothing there.
             if (player.World.Side.IsServer()) { return; }
             Vec3d offsetVectorVec3d = blockposIn.AddCopy(0, 4, 0);
             AdvancedParticleProperties advancedPartProps = new AdvancedParticleProperties()
