@@ -108,12 +108,12 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                     {
                         if (entity is EntityPlayer)
                         {
-                            // On the client a valid living player target leads to nothing here. On
-                            // the server, if the world config lacks temporalStability or it is
-                            // false, the method ends silently with no message and no mana spent.
+                            // On the client a valid living player target shows the completion
+                            // burst. On the server, if the world config lacks temporalStability or
+                            // it is false, the method ends silently with no message and no mana spent.
+                            this.TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player: owner, maxloopIn: 300, finishedIn: true, blockposIn: destination, rIn: r, gIn: g, bIn: b, aIn: a, randomrIn: 50, randomgIn: 0, randombIn: 50, randomaIn: 35, radiusIn: 0.5f);
                             if (owner.Api.World.Side.IsServer() == true)
                             {
-                                this.TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player: owner, maxloopIn: 300, finishedIn: true, blockposIn: destination, rIn: r, gIn: g, bIn: b, aIn: a, randomrIn: 50, randomgIn: 0, randombIn: 50, randomaIn: 35, radiusIn: 0.5f);
 
                                 //ok, so now we can take temporal stability being on into account for restoring it
                                 if (owner.Api.World.Config.HasAttribute("temporalStability") == true && owner.Api.World.Config.GetBool("temporalStability", false) == true)
@@ -121,24 +121,27 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
                                     //make sure they the caster have a non-zero one!
                                     if (owner.WatchedAttributes.GetDouble("temporalStability", 0) >= this.Stats)
                                     {
-                                        //drain my own stability
-                                        owner.WatchedAttributes.SetDouble("temporalStability", owner.WatchedAttributes.GetDouble("temporalStability", 0) - this.Stats);
+                                        double transferred = 0;
 
                                         //give back stability to the target
                                         if (entity.Api.World.Config.HasAttribute("temporalStability") == true && entity.Api.World.Config.GetBool("temporalStability", false) == true)
                                         {
                                             // The target only gains when its current stability is
-                                            // below 1, and no cap is applied afterwards. The
-                                            // caster's drain above happens either way. For
-                                            // example, with Stats 0.2 a caster at 0.8 drops to
-                                            // 0.6, a target at 0.5 rises to 0.7, and a target at
-                                            // 0.95 rises to 1.15.
+                                            // below 1, and is capped at 1. The caster loses only
+                                            // what the target gains. For example, with Stats 0.2
+                                            // a target at 0.5 rises to 0.7 and the caster loses
+                                            // 0.2, while a target at 0.95 rises to 1 and the
+                                            // caster loses 0.05.
                                             if (entity.WatchedAttributes.GetDouble("temporalStability", 0) < 1)
                                             {
-                                                entity.WatchedAttributes.SetDouble("temporalStability", entity.WatchedAttributes.GetDouble("temporalStability", 0) + this.Stats);
+                                                transferred = Math.Min((double)this.Stats, 1 - entity.WatchedAttributes.GetDouble("temporalStability", 0));
+                                                entity.WatchedAttributes.SetDouble("temporalStability", entity.WatchedAttributes.GetDouble("temporalStability", 0) + transferred);
                                             }
 
                                         }
+
+                                        //drain my own stability
+                                        owner.WatchedAttributes.SetDouble("temporalStability", owner.WatchedAttributes.GetDouble("temporalStability", 0) - transferred);
                                         // Mana is spent only after a successful drain. Every
                                         // failure branch leaves the caster's mana untouched.
                                         ConsumeManaForSpell(owner, this.Id, isspellscrollIn);
