@@ -105,7 +105,6 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
                             return;
                         }
 
-                        value = 30;
 
                         // A failed transform logs a line and returns before mana is charged.
                         if (!this.TryPolymorphEntity(player, selectedtarget, value))
@@ -176,9 +175,9 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
             // The new entity takes the caster's world and the target's position and facing before
             // it is spawned.
             entity.World = playerIn.World;
-            entity.Pos.SetPos(selectedentityIn.Pos);
-            entity.Pos.SetFrom(entity.Pos);
-            entity.Pos.Yaw = selectedentityIn.Pos.Yaw;
+            entity.ServerPos.SetPos(selectedentityIn.ServerPos);
+            entity.ServerPos.Yaw = selectedentityIn.ServerPos.Yaw;
+            entity.Pos.SetFrom(entity.ServerPos);
 
             // The original is handed over while it is still alive. If this fails, nothing has been
             // spawned and the original is left in place.
