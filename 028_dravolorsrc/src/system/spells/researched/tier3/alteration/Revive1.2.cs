@@ -73,9 +73,9 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
                 // living targets also fail here.
                 if (!entitySel.Entity.Alive && !entitySel.Entity.WatchedAttributes.HasAttribute("harvested"))
                 {
-                    // Alive is set before the death animations are cleared so that the entity is
+                    // The entity is revived before the death animations are cleared so that it is
                     // live again when its animation state is rebuilt.
-                    entitySel.Entity.Alive = true;
+                    entitySel.Entity.Revive();
 
                     // Both animation codes "death" and "die" are checked, because different entity
                     // types may use either one. Marking the animations dirty forces them to sync.
