@@ -81,8 +81,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
                         bool ConjurationCoreEquippedIn = PlayerHasConjurationCoreEquipped(caster);
 
-                        // With the default argument only slot 1 is checked, so a second animated
-                        // object fails with full slots even when slots 2 to 4 are empty.
+                        // With the default argument all four pet slots are checked.
                         int freepetSlot = GetFirstEmptySlot(bhpetsystem);
                         if (freepetSlot == -1)
                         {
@@ -196,7 +195,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                             entityAnimateObject.Pos.Motion.Z = byEntity.Pos.Motion.Z;
                             entityAnimateObject.Pos.Yaw = byEntity.Pos.Yaw;
                             entityAnimateObject.World = caster.World;
-                            entityAnimateObject.Pos.SetFrom(entityAnimateObject.Pos);
+                            entityAnimateObject.ServerPos.SetFrom(entityAnimateObject.Pos);
                             entityAnimateObject.PositionBeforeFalling.Set(entityAnimateObject.Pos.X, entityAnimateObject.Pos.Y, entityAnimateObject.Pos.Z);
                             entityAnimateObject.Attributes.SetString("origin", "playerplaced");
 
@@ -239,13 +238,12 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
         }
 
         /// <summary>
-        /// Returns a slot from 1 to 4, or -1 when no slot is free. With restricttoslot1In false
-        /// only slot 1 is checked, and with true all four slots are checked, which is the reverse
-        /// of what the name suggests.
+        /// Returns a slot from 1 to 4, or -1 when no slot is free. With restricttoslot1In true
+        /// only slot 1 is checked, and with false all four slots are checked.
         /// </summary>
         public int GetFirstEmptySlot(EntityBehaviorPetSystemRM petsystemIn, bool restricttoslot1In = false)
         {
-            if (!restricttoslot1In)
+            if (restricttoslot1In)
             {
                 if (petsystemIn.PetSlot1EntityID == 0)
                 {
