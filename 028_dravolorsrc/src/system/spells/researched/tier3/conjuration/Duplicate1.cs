@@ -85,7 +85,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                                 if (byEntity.World.ClassRegistry.CreateEntity(entityType) is Entity entity)
                                 {
                                     // Copy all entity attributes into the new entity
-                                    entity.Attributes = entitySel.Entity.Attributes;
+                                    entity.Attributes.FromBytes(entitySel.Entity.Attributes.ToBytes());
 
                                     entity.Pos.Yaw = entitySel.Entity.Pos.Yaw;
 
