@@ -105,10 +105,8 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
             //server-side
             if (byEntity is EntityPlayer playershadcastedthespell)
             {
-                // The target is traced with a fixed reach of 60 here and not with Range, so the
-                // rune can land past the spot shown while casting. This position is used below
-                // without a null check.
-                Vec3d selectedPos = RayTraceDestination(playershadcastedthespell, 60);
+                // The target is traced with Range, the same reach used while casting.
+                Vec3d selectedPos = RayTraceDestination(playershadcastedthespell, Range);
 
                 // Particles are spawned only on the server, so they are sent once to clients and
                 // not drawn twice.
@@ -202,13 +200,13 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 // was worked out at the moment it was cast.
                 summonedObject.ModifiedDamage = prevspelldamage;
                 summonedObject.Pos.SetPos(selectedPos);
-                // Copies the current position into the previous-position fields so the new entity
-                // does not lerp in from the origin.
-                summonedObject.Pos.SetFrom(summonedObject.Pos);
+                // Copies the new position into the entity's server position so it does not lerp in
+                // from the origin.
+                summonedObject.ServerPos.SetFrom(summonedObject.Pos);
                 summonedObject.World = playershadcastedthespell.World;
                 // The rune faces the same way as the caster.
                 summonedObject.Pos.Yaw = playershadcastedthespell.Pos.Yaw;
-                playershadcastedthespell.World.SpawnEntity(summonedObject);
+                if (playershadcastedthespell.World.Side.IsServer()) playershadcastedthespell.World.SpawnEntity(summonedObject);
 
                 //animation
                 playershadcastedthespell.StartAnimation("throw");
