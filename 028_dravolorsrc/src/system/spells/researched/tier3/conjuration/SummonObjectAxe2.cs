@@ -115,6 +115,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     // Secondary particle size is 0.15 * 5^0.15, about 0.19.
                     fire.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(mul, 0.15f), 0.015f * partsize);
 
+                    receivedbyEntity.World.SpawnParticles(smokeProps);
                     receivedbyEntity.World.SpawnParticles(fire);
                 }
 
@@ -137,7 +138,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 EntitySpellSummonedObjectRM summonedprojectile = receivedbyEntity.World.ClassRegistry.CreateEntity(summonedprojectileproperty) as EntitySpellSummonedObjectRM;
 
                 summonedprojectile.Pos.SetPos(aoeprojectiletargetpos);
-                summonedprojectile.Pos.SetFrom(summonedprojectile.Pos);
+                summonedprojectile.ServerPos.SetFrom(summonedprojectile.Pos);
                 summonedprojectile.World = receivedbyEntity.World;
 
                 // Copying the caster's yaw makes the summoned axe face the same way as the caster.
