@@ -112,6 +112,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     fire.Size = NatFloat.createUniform(0.35f * partsize, 0.12f * partsize);
                     fire.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(mul, 0.15f), 0.015f * partsize);
 
+                    receivedbyEntity.World.SpawnParticles(smokeProps);
                     receivedbyEntity.World.SpawnParticles(fire);
                 }
 
@@ -131,7 +132,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 EntitySpellSummonedObjectRM summonedprojectile = receivedbyEntity.World.ClassRegistry.CreateEntity(summonedprojectileproperty) as EntitySpellSummonedObjectRM;
 
                 summonedprojectile.Pos.SetPos(aoeprojectiletargetpos);
-                summonedprojectile.Pos.SetFrom(summonedprojectile.Pos);
+                summonedprojectile.ServerPos.SetFrom(summonedprojectile.Pos);
                 summonedprojectile.World = receivedbyEntity.World;
 
                 // The spawned food faces the caster's yaw.
