@@ -91,6 +91,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     smokeProps.MinQuantity = 100 * mul;
                     // 20 * 15^0.75 is about 152.4, which truncates to 152.
                     smokeProps.AddQuantity = (int)(20 * Math.Pow(scaleIn, 0.75));
+                    receivedbyEntity.World.SpawnParticles(smokeProps);
 
                     var fire = ExplosionParticles.ExplosionFireTrailCubicles;
                     fire.Velocity = new NatFloat[] {
@@ -130,7 +131,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 EntitySpellSummonedObjectRM summonedprojectile = receivedbyEntity.World.ClassRegistry.CreateEntity(summonedprojectileproperty) as EntitySpellSummonedObjectRM;
 
                 summonedprojectile.Pos.SetPos(aoeprojectiletargetpos);
-                summonedprojectile.Pos.SetFrom(summonedprojectile.Pos);
+                summonedprojectile.ServerPos.SetFrom(summonedprojectile.Pos);
                 summonedprojectile.World = receivedbyEntity.World;
 
                 // The hoe is oriented along the caster's facing.
