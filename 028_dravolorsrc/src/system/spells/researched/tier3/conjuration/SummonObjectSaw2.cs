@@ -80,6 +80,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     props.MinPos.Set(ray_destination.X, ray_destination.Y, ray_destination.Z);
                     props.MinQuantity = 100f * numMul;
                     props.AddQuantity = (int)(20 * Math.Pow(size, 0.75));
+                    plr.World.SpawnParticles(props);
 
                     AdvancedParticleProperties fireTrail = ExplosionParticles.ExplosionFireTrailCubicles;
                     // With numMul 5, horizontal velocity is 0 ± 1.25 and vertical velocity is 5.02
@@ -119,7 +120,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 var projectileInstance = plr.World.ClassRegistry.CreateEntity(projectileProperties) as EntitySpellSummonedObjectRM;
 
                 projectileInstance.Pos.SetPos(ray_destination);
-                projectileInstance.Pos.SetFrom(projectileInstance.Pos);
+                projectileInstance.ServerPos.SetFrom(projectileInstance.Pos);
                 projectileInstance.World = plr.World;
                 // Copying the caster's yaw makes the saw face the way the player looked.
                 projectileInstance.Pos.Yaw = plr.Pos.Yaw;
