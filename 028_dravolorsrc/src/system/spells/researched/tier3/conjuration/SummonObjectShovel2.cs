@@ -81,8 +81,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
             if (byEntity is EntityPlayer)
             {
                 var player = (EntityPlayer)byEntity;
-                // This result is used below without a null check, so a cast released with nothing
-                // in range reaches SetPos with no destination.
+                // This result is never null: with nothing in range it is the point Range ahead.
                 var destination = RayTraceDestination(player, Range);
 
                 // SERVER: World // Explosions & projectile effects.
@@ -100,6 +99,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     minParticles.MinPos.Set(min.X, min.Y, min.Z);
                     minParticles.MinQuantity = 100 * str;
                     minParticles.AddQuantity = (int)(20 * Math.Pow(strength, 0.75));
+                    byEntity.World.SpawnParticles(minParticles);
 
                     var cubs = ExplosionParticles.ExplosionFireTrailCubicles;
                     cubs.Velocity = new NatFloat[]
@@ -138,9 +138,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
                 var summonYaw = 0f;
                 entity.Pos.SetPos(destination);
-                // Setting the position from itself changes nothing, and the caster's yaw is copied
+                // The server position is copied from the position, and the caster's yaw is copied
                 // so the object faces the way the caster looks.
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = byEntity.World;
                 entity.Pos.Yaw = byEntity.Pos.Yaw;
 
