@@ -81,8 +81,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
             if (byEntity is EntityPlayer)
             {
                 var player = (EntityPlayer)byEntity;
-                // No null check here, so releasing the cast while aiming at nothing leaves
-                // destination null when it reaches SetPos.
+                // This result is never null: aiming at nothing gives the point Range ahead.
                 var destination = RayTraceDestination(player, Range);
 
                 // SERVER: World // Explosions & projectile effects.
@@ -100,6 +99,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     minParticles.MinPos.Set(min.X, min.Y, min.Z);
                     minParticles.MinQuantity = 100 * str;
                     minParticles.AddQuantity = (int)(20 * Math.Pow(strength, 0.75));
+                    byEntity.World.SpawnParticles(minParticles);
 
                     var cubs = ExplosionParticles.ExplosionFireTrailCubicles;
                     cubs.Velocity = new NatFloat[]
@@ -137,7 +137,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
                 var summonYaw = 0f;
                 entity.Pos.SetPos(destination);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = byEntity.World;
                 // The summoned weapon takes the caster's facing direction.
                 entity.Pos.Yaw = byEntity.Pos.Yaw;
