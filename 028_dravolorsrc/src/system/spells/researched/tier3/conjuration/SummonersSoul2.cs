@@ -101,8 +101,8 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
             //server-side
             if (byEntity is EntityPlayer playershadcastedthespell)
             {
-                // Here Range is used, unlike the rune spell's fixed reach. The result is used
-                // below with no null check.
+                // Here Range is used, unlike the rune spell's fixed reach. With nothing in range
+                // the result is the point Range ahead.
                 Vec3d selectedPos = RayTraceDestination(playershadcastedthespell, Range);
 
                 // The side is checked through byEntity, which is the same object as the pattern
@@ -120,8 +120,8 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     float explosionradius = 15;
                     float explosionradiusffect = explosionradius / 3f;
 
-                    // The shared fire template is changed in place, but only the trail below is
-                    // spawned.
+                    // The shared fire template is changed in place and spawned with the trail
+                    // below.
                     explosionfireparticles.MinPos.Set(selectedPos.X, selectedPos.Y, selectedPos.Z);
 
                     explosionfireparticles.MinQuantity = 100 * explosionradiusffect;
@@ -151,6 +151,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     explosionfiretrailparticles.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(explosionradiusffect, 0.15), 0.015f * sizeffectexplosionfiretrail);
 
                     // Spawned only on the server, so clients see it once.
+                    playershadcastedthespell.World.SpawnParticles(explosionfireparticles);
                     playershadcastedthespell.World.SpawnParticles(explosionfiretrailparticles);
                 }//end if on sever
 
@@ -179,9 +180,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 EntitySpellSummonedObjectRM summonedObjectBroken = playershadcastedthespell.World.ClassRegistry.CreateEntity(entityTypeBroken) as EntitySpellSummonedObjectRM;
 
                 summonedObjectBroken.Pos.SetPos(selectedPos);
-                // Sets the previous position equal to the current one so the entity does not slide
+                // Sets the server position equal to the current one so the entity does not slide
                 // in from the origin.
-                summonedObjectBroken.Pos.SetFrom(summonedObjectBroken.Pos);
+                summonedObjectBroken.ServerPos.SetFrom(summonedObjectBroken.Pos);
                 summonedObjectBroken.World = playershadcastedthespell.World;
                 summonedObjectBroken.Pos.Yaw = playershadcastedthespell.Pos.Yaw;
                 playershadcastedthespell.World.SpawnEntity(summonedObjectBroken);
