@@ -104,6 +104,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     // Secondary size is ≈ 0.19 ± 0.05. Index 0 must exist on the template.
                     particleExplodeVictim.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(heatLevel, 0.15), 0.015f * quantityFactor);
 
+                    player.World.SpawnParticles(preparticleExplodeVictim);
                     player.World.SpawnParticles(particleExplodeVictim);
                 }
 
@@ -128,7 +129,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // The entity is placed at the aimed point and given the caster's yaw before it is
                 // spawned.
                 entity.Pos.SetPos(pos);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = player.World;
                 entity.Pos.Yaw = player.Pos.Yaw;
                 player.World.SpawnEntity(entity);
