@@ -83,6 +83,7 @@ public class SummonObjectUltimateWeaponWind1 : SpellBase
                 particles.MinPos.Set(dest.X, dest.Y, dest.Z);
                 particles.MinQuantity = 100 * particleMultiplier;
                 particles.AddQuantity = (int)(20 * Math.Pow(strength, 0.75));
+                player.World.SpawnParticles(particles);
 
                 AdvancedParticleProperties advParticles = ExplosionParticles.ExplosionFireTrailCubicles;
                 // NatFloat.createUniform takes an average and a spread. Horizontal velocity is 0 ±
@@ -126,7 +127,7 @@ public class SummonObjectUltimateWeaponWind1 : SpellBase
             EntityProperties entityType = player.World.GetEntityType(new AssetLocation(DravoLor.MODID, $"summonedobject-ultimateweaponwind-unstable"));
             var entityToSpawn = player.World.ClassRegistry.CreateEntity(entityType) as EntitySpellSummonedObjectRM;
             entityToSpawn!.Pos.SetPos(dest);
-            entityToSpawn.Pos.SetFrom(entityToSpawn.Pos);
+            entityToSpawn.ServerPos.SetFrom(entityToSpawn.Pos);
             entityToSpawn.World = player.World;
             // The summoned object copies the caster's yaw, so it faces the way the caster looks.
             entityToSpawn.Pos.Yaw = player.Pos.Yaw;
