@@ -151,7 +151,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                 // facing, then raised 0.25 on Y, so a corpse at (10, 64, 10)
                                 // facing +Z starts near (10, 64.25, 9.79).
                                 projectileEntity.Pos.SetPos(targetAgent.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0));
-                                projectileEntity.Pos.SetFrom(projectileEntity.Pos);
+                                projectileEntity.ServerPos.SetFrom(projectileEntity.Pos);
                                 projectileEntity.World = player.World;
                                 player.World.SpawnEntity(projectileEntity);
                                 player.StartAnimation("throw");
