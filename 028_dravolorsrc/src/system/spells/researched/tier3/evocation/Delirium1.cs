@@ -96,11 +96,11 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                 {
                     if (currentTargets < maxTargets)
                     {
-                        // The first entity that is not an agent ends the whole loop with break,
-                        // not continue, so any agents after it in the list are skipped.
+                        // An entity that is not an agent is skipped with continue, so any agents
+                        // after it in the list are still processed.
                         if (!(entity is EntityAgent))
                         {
-                            break;
+                            continue;
                         }
                         else
                         {
@@ -109,6 +109,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                             {
                                 // A target must have direct contact with the caster within Range,
                                 // so creatures behind cover are not affected.
+                                bool affected = false;
                                 if (hasDirectContact(targetAgent, byEntity, Range, Range))
                                 {
                                     // add special status effect behavior if it doesn't have it
@@ -122,6 +123,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
 
                                     if (targetAgent.HasBehavior<EntityBehaviorTaskAI>())
                                     {
+                                        affected = true;
                                         // backup crowd control removal timer
                                         if (targetAgent.WatchedAttributes.GetInt("entity-watchedattribute-specialstatus-crowdcontrol-timer_rm") == 0)
                                         {
@@ -217,29 +219,32 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                         }
                                         else
                                         {
-                                            // The first immune creature ends the whole cast with
-                                            // break, so later targets are not processed.
+                                            // An immune creature is skipped with continue, so
+                                            // later targets are still processed.
                                             PlayerMessageSpellFailed(byEntity as EntityPlayer, "-yourtargetisimmune");
-                                            break;
+                                            continue;
                                         }
                                     }
                                 }
-                                // ### SPAWN PARTICLES ###
-                                RMHelpers.SendPacketSpellEffectEntityPos(targetAgent.World, targetAgent.Pos, targetAgent.EntityId, 6, Id, "");
-
-                                if (byEntity is EntityPlayer)
+                                if (affected)
                                 {
-                                    if (player.World.Side.IsServer())
-                                    {
-                                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
-                                    }
+                                    // ### SPAWN PARTICLES ###
+                                    RMHelpers.SendPacketSpellEffectEntityPos(targetAgent.World, targetAgent.Pos, targetAgent.EntityId, 6, Id, "");
 
-                                    // Consume mana
-                                    ConsumeManaForSpell(player, Id, isspellscrollIn);
+                                    if (byEntity is EntityPlayer)
+                                    {
+                                        if (player.World.Side.IsServer())
+                                        {
+                                            player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
+                                        }
+
+                                        // Consume mana
+                                        ConsumeManaForSpell(player, Id, isspellscrollIn);
+                                    }
                                 }
 
+                                currentTargets++;
                             }
-                            currentTargets++;
                         }
                     }
                     else
