@@ -96,11 +96,11 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                 {
                     if (currentTargets < maxTargets)
                     {
-                        // The first entity that is not an agent ends the loop with break, so any
-                        // agents listed after it are never rooted.
+                        // Entities that are not agents are skipped, and the agents listed after
+                        // them are still processed.
                         if (!(entity is EntityAgent))
                         {
-                            break;
+                            continue;
                         }
                         else
                         {
@@ -207,34 +207,34 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                         }
                                         else
                                         {
-                                            // The first immune creature stops the whole cast, and
-                                            // targets after it are left untouched.
+                                            // An immune creature is skipped, and the targets after
+                                            // it are still processed.
                                             PlayerMessageSpellFailed(byEntity as EntityPlayer, "-yourtargetisimmune");
-                                            break;
+                                            continue;
                                         }
                                     }
                                 }
                                 // ### SPAWN PARTICLES ###
                                 RMHelpers.SendPacketSpellEffectEntityPos(targetAgent.World, targetAgent.Pos, targetAgent.EntityId, 6, Id, "");
-
-                                if (byEntity is EntityPlayer)
-                                {
-                                    if (player.World.Side.IsServer())
-                                    {
-                                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
-                                    }
-
-                                    // Consume mana
-                                    ConsumeManaForSpell(player, Id, isspellscrollIn);
-                                }
+                                currentTargets++;
                             }
-                            currentTargets++;
                         }
                     }
                     else
                     {
                         break;
                     }
+                }
+
+                if (byEntity is EntityPlayer)
+                {
+                    if (player.World.Side.IsServer())
+                    {
+                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
+                    }
+
+                    // Consume mana
+                    ConsumeManaForSpell(player, Id, isspellscrollIn);
                 }
             }
         }
