@@ -84,9 +84,9 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                 // The projectile starts 0.21 blocks behind the caster and 0.25 above the feet, so
                 // it begins inside the caster rather than at range.
                 spawnDmg.Pos.SetPos(player.Pos.BehindCopy(0.21).XYZ.Add(0, (double)0.25, 0));
-                // This copies the position onto itself, keeping the stored positions the same
-                // before spawning.
-                spawnDmg.Pos.SetFrom(spawnDmg.Pos);
+                // This copies the position onto the server position, keeping the stored positions
+                // the same before spawning.
+                spawnDmg.ServerPos.SetFrom(spawnDmg.Pos);
                 spawnDmg.World = player.World;
                 player.World.SpawnEntity(spawnDmg);
                 player.StartAnimation("throw");
