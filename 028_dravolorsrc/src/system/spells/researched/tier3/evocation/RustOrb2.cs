@@ -88,7 +88,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                 // Speed is 0.42 per tick along the aim direction, because the direction vector has
                 // length 1.
                 spawnDmg.Pos.Motion.Set(pos * 0.42f);
-                spawnDmg.Pos.SetFrom(spawnDmg.Pos);
+                spawnDmg.ServerPos.SetFrom(spawnDmg.Pos);
                 spawnDmg.World = player.World;
                 (player as EntityPlayer).World.SpawnEntity(spawnDmg);
                 player.StartAnimation("throw");
