@@ -57,8 +57,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
 
         public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn)
         {
-            // anzmob counts every EntityAgent reached, whether alive or dead, so dead agents also
-            // use up one of the six slots.
+            // anzmob counts every living EntityAgent reached, up to the six slots.
             int anzmob = 0;
             int maxmob = 6;
             if (byEntity is EntityPlayer player)
@@ -69,7 +68,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                     {
                         if (item is not EntityAgent)
                         {
-                            break;
+                            continue;
                         }
                         EntityAgent entity = item as EntityAgent;
                         {
@@ -102,9 +101,10 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                         if (entity.WatchedAttributes.GetInt("entity-watchedattribute-specialstatus-crowdcontrol-counter_rm", 0) >= 4) // max 4 crowd control effects, then immune
                                         {
                                             PlayerMessageSpellFailed(byEntity as EntityPlayer, "-yourtargetisimmune");
-                                            // An immune target ends the whole loop. Later entities
-                                            // in the list are skipped for this cast.
-                                            break;
+                                            // An immune target is skipped. Later entities in the
+                                            // list are still processed for this cast.
+                                            anzmob++;
+                                            continue;
                                         }
                                         // The fear task is built from a minimal JSON config that
                                         // holds only a code.
@@ -185,7 +185,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                     }
                                 }
                                 // Particles are sent for every living agent processed, including
-                                // immune or out-of-contact ones, before the mana charge.
+                                // out-of-contact ones, before the mana charge.
                                 RMHelpers.SendPacketSpellEffectEntityPos(entity.World, entity.Pos, entity.EntityId, delay: 6, Id); //paket to play paritcles
                                 if (byEntity is EntityPlayer)
                                 {
@@ -197,8 +197,8 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                     // spent grows with the number of targets, up to six.
                                     ConsumeManaForSpell(player, Id, isspellscrollIn);
                                 }
+                                anzmob++;
                             }
-                            anzmob++;
                         }
                     }
                     else
