@@ -58,8 +58,8 @@ public class Terror1 : SpellBase
     }
     public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection? entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
     {
-        // affectedCount counts every agent the loop reaches, living or not, and is compared
-        // against the cap of 6 before each one.
+        // affectedCount counts every living agent the loop reaches, and is compared against the
+        // cap of 6 before each one.
         int affectedCount = 0;
         int affectedCountCap = 6;
 
@@ -72,7 +72,7 @@ public class Terror1 : SpellBase
                 if (affectedCount < affectedCountCap)
                 {
 
-                    if (entity is not EntityAgent entityAgent) break;
+                    if (entity is not EntityAgent entityAgent) continue;
 
                     if (entityAgent.Alive)
                     {
@@ -110,7 +110,9 @@ public class Terror1 : SpellBase
                                 {
                                     PlayerMessageSpellFailed(byEntity as EntityPlayer, "-yourtargetisimmune");
 
-                                    break;//eg. not a single target spell so this kills the spell
+                                    // An immune target is skipped; the others are still processed.
+                                    affectedCount++;
+                                    continue;
                                 }
 
                                 // One attribute object holding code EntityDecoBehavior is passed
@@ -213,8 +215,9 @@ public class Terror1 : SpellBase
 
                         }
 
-                        // This block runs for every living entity examined, whether or not it had
-                        // contact, so the sound plays and mana is consumed once per such entity.
+                        // This block runs for every living entity examined that is not immune, whether
+                        // or not it had contact, so the sound plays and mana is consumed once per such
+                        // entity.
                         if (byEntity is EntityPlayer)
                         {
 
@@ -226,11 +229,8 @@ public class Terror1 : SpellBase
                             ConsumeManaForSpell(player, Id, isspellscrollIn);
                         }
 
+                        affectedCount++;
                     }
-
-                    // The counter rises for dead entities too, so they also use up places within
-                    // the cap of six.
-                    affectedCount++;
                 }
                 else
                 {
