@@ -99,7 +99,7 @@ public class VoidPulse1 : SpellBase
             float yaw = 0;
 
             scanObject.Pos.SetPos(spellimpactposition);
-            scanObject.Pos.SetFrom(scanObject.Pos);
+            scanObject.ServerPos.SetFrom(scanObject.Pos);
             scanObject.World = player.World;
             // The object takes the caster's yaw, so it faces the way the caster was looking.
             scanObject.Pos.Yaw = player.Pos.Yaw;
