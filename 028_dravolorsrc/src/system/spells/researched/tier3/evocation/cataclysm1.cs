@@ -139,6 +139,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                     customfireTrailParticles.Size=NatFloat.createUniform(0.35f*powfloat,0.12f*powfloat);
                     customfireTrailParticles.SecondaryParticles[0].Size=NatFloat.createUniform(0.15f*(float)Math.Pow(diameterIntercal,0.15),0.015f*powfloat);
                     
+                    player.World.SpawnParticles(customfireParticles);
                     player.World.SpawnParticles(customfireTrailParticles);
                 }
 
