@@ -135,7 +135,7 @@ public class Torrent1 : SpellBase
             // The crystal must be placed and given its world before SpawnEntity, so it appears at
             // the destination in the right world.
             attackcrystal.Pos.SetPos(destination);
-            attackcrystal.Pos.SetFrom(attackcrystal.Pos);
+            attackcrystal.ServerPos.SetFrom(attackcrystal.Pos);
             attackcrystal.World = player.World;
             // Copying the caster's yaw makes the crystal face the way the player was looking.
             attackcrystal.Pos.Yaw = player.Pos.Yaw;
