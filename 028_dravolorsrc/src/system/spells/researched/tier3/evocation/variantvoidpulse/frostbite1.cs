@@ -84,12 +84,12 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 // Spawn the unstable attacking object at the target position
                 EntityProperties ep = player.World.GetEntityType(new AssetLocation("dravolor:spellattackingobject-" + Id + "-unstable"));
                 EntitySpellAttackingObjectRM sgset = player.World.ClassRegistry.CreateEntity(ep) as EntitySpellAttackingObjectRM;
-                // rayTraceResult is not null-checked here, unlike in OnCastStep, so releasing with
-                // no hit in range passes null into SetPos.
+                // RayTraceDestination gives the point Range ahead when nothing is hit, so this is
+                // never null.
                 sgset.Pos.SetPos(rayTraceResult);
-                // This copies the position onto itself, so the previous position equals the spawn
+                // This copies the position to the server position, so it equals the spawn
                 // point and no movement is interpolated from the origin.
-                sgset.Pos.SetFrom(sgset.Pos);
+                sgset.ServerPos.SetFrom(sgset.Pos);
                 sgset.World = player.World;
                 // Only yaw is copied, so the object faces the caster's horizontal direction and
                 // ignores pitch.
