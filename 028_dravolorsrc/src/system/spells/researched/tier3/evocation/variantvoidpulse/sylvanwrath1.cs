@@ -80,12 +80,12 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 // Spawn the unstable attacking object at the target position
                 EntityProperties ep = player.World.GetEntityType(new AssetLocation("dravolor:spellattackingobject-" + Id + "-unstable"));
                 EntitySpellAttackingObjectRM sgset = player.World.ClassRegistry.CreateEntity(ep) as EntitySpellAttackingObjectRM;
-                // This is not null-checked here, so a release with no hit in range passes null
-                // into SetPos.
+                // RayTraceDestination gives the point Range ahead when nothing is hit, so this is
+                // never null.
                 sgset.Pos.SetPos(rayTraceResult);
-                // Setting the previous position equal to the current one keeps the object from
+                // Setting the server position equal to the current one keeps the object from
                 // being interpolated in from the origin.
-                sgset.Pos.SetFrom(sgset.Pos);
+                sgset.ServerPos.SetFrom(sgset.Pos);
                 sgset.World = player.World;
                 // Only yaw is copied, so the object faces the caster's horizontal direction.
                 sgset.Pos.Yaw = player.Pos.Yaw;
