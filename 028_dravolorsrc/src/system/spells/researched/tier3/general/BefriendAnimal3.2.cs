@@ -120,11 +120,11 @@ namespace dravolor.src.system.spells.researched.tier3.general
                     somethingaffected = true;
 
                     // Generation is raised only below the configured maximum. The step is
-                    // (int)Stats, so it can go past the cap; for example, with a cap of 10 and a
-                    // step of 3, a creature at 9 ends at 12.
+                    // (int)Stats, clamped to the cap; for example, with a cap of 10 and a
+                    // step of 3, a creature at 9 ends at 10.
                     if(entity.WatchedAttributes.GetInt("generation") < DravoLor.configSpell.BEFRIENDANIMAL3_BASE_MAXGENERATION)
                     {
-                        entity.WatchedAttributes.SetInt("generation", entity.WatchedAttributes.GetInt("generation") + (int)Stats);
+                        entity.WatchedAttributes.SetInt("generation", System.Math.Min(entity.WatchedAttributes.GetInt("generation") + (int)Stats, DravoLor.configSpell.BEFRIENDANIMAL3_BASE_MAXGENERATION));
                         // Casting with as means a creature that is not an EntityAgent passes null
                         // here.
                         RunParticlesForSpellTypeBuff(entity as EntityAgent, EParticleSpellEffects.lightbuffeffect.ToString(), entityplayer.PlayerUID, Id.ToString());
