@@ -238,12 +238,14 @@ namespace dravolor.src.system.spells.researched.tier3.general
 
                      return;
                 }, false);
+                caverfar.Dispose();
 
 
                 // player Destination Error
                 if (errormessage)
                 {
                     PlayerMessageSpellFailed(byEntity as EntityPlayer, "-wrongblockselected");
+                    return;
                 }
 
                 // Play Sound
