@@ -99,6 +99,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
 
                     return;
                 }, false);
+                caverfar.Dispose();
 
 
 
