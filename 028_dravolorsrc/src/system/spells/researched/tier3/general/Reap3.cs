@@ -247,7 +247,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         // The replacement is this same block with its "state" variant set to
                         // "harvested".
                         Block bproduct = playerin.Api.World.BlockAccessor.GetBlock(new AssetLocation(block.CodeWithVariant("state", "harvested")));
-                        RunSpellTransmuteAbilitySetBlockReedsToItemStackAndSendPacket(playerin.Api.World, new BlockPos(x, y, z), istackreeds, bproduct);
+                        RunSpellTransmuteAbilitySetBlockReedsToItemStackAndSendPacket(playerin.Api.World, new BlockPos(x, y, z, playerin.Pos.Dimension), istackreeds, bproduct);
                         }
                         RMHelpers.SendPacketSpellEffectBlockPos(playerin.World, new BlockPos(x, y, z, playerin.Pos.Dimension), 2, Id);
                         return;
