@@ -118,10 +118,10 @@ namespace dravolor.src.system.spells.researched.tier3.general
                         if (RayMax != null)
                         {
                             // X and Z are kept exact here, while Y is floored to a block.
-                            // vecTarget adds 0.5 to X and Z, so the final SetPos below shifts the
-                            // player half a block from this teleport target.
+                            // vecTarget uses the same coordinates, so the final SetPos below keeps
+                            // the player at this teleport target.
                             player.TeleportToDouble(RayMax.dir.X, RayMax.dir.AsBlockPos.Y, RayMax.dir.Z);
-                            vecTarget = new Vec3d(RayMax.dir.X + 0.5, RayMax.dir.Y, RayMax.dir.Z + 0.5);
+                            vecTarget = new Vec3d(RayMax.dir.X, RayMax.dir.AsBlockPos.Y, RayMax.dir.Z);
                             // The fall start is set to the rain-map height, the highest blocking
                             // block in the column. Falling after an open-air blink is then
                             // measured from the ground surface, not from the height in the air.
