@@ -88,9 +88,9 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                         // and Z keep their fractional part.
                         byPlayer.TeleportToDouble(RayMax.dir.X, RayMax.dir.AsBlockPos.Y, RayMax.dir.Z);
 
-                        // Target is the ray end offset by half a block on X and Z. For example, an
-                        // end point of (10.2, 64.7, 3.9) becomes (10.7, 64.7, 4.4).
-                        targetpos = new Vec3d(RayMax.dir.X + 0.5, RayMax.dir.Y, RayMax.dir.Z + 0.5);
+                        // Target matches the teleport destination. For example, an end point of
+                        // (10.2, 64.7, 3.9) becomes (10.2, 64, 3.9).
+                        targetpos = new Vec3d(RayMax.dir.X, RayMax.dir.AsBlockPos.Y, RayMax.dir.Z);
                         // Resets the fall origin to the rain map height at the landing column. The
                         // fall damage measured after the jump then starts from the surface and not
                         // from the launch height.
