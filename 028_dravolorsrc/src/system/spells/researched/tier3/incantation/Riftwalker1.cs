@@ -104,9 +104,9 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                         // and Z keep their fractions. For example, an end point of (120.3, 70.8,
                         // 200.6) teleports to (120.3, 70, 200.6).
                         playerEntity.TeleportToDouble(RayMax.dir.X, RayMax.dir.AsBlockPos.Y, RayMax.dir.Z);
-                        // The final position adds 0.5 to X and Z but keeps the raw Y. The same
-                        // example gives (120.8, 70.8, 201.1).
-                        teleportpos = new Vec3d(RayMax.dir.X + 0.5, RayMax.dir.Y, RayMax.dir.Z + 0.5);
+                        // The final position centres X and Z on the end point's block but keeps
+                        // the raw Y. The same example gives (120.5, 70.8, 200.5).
+                        teleportpos = new Vec3d(RayMax.dir.AsBlockPos.X + 0.5, RayMax.dir.Y, RayMax.dir.AsBlockPos.Z + 0.5);
                         // Resets the fall reference to the current X and Z at the rain-map height
                         // of that column.
                         playerEntity.PositionBeforeFalling = new Vec3d(playerEntity.Pos.XYZ.X, playerEntity.World.BlockAccessor.GetRainMapHeightAt(playerEntity.Pos.AsBlockPos), playerEntity.Pos.XYZ.Z);
