@@ -49,6 +49,8 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
         {
             if (byEntity is EntityPlayer player)
             {
+                int rainmapheightatcast = player.World.BlockAccessor.GetRainMapHeightAt(player.Pos.AsBlockPos);
+                int playeryatcast = player.Pos.AsBlockPos.Y;
                 if (player.World.Side == EnumAppSide.Server)
                 {
                     float intialplayeryaw = player.Pos.Yaw;
@@ -87,11 +89,11 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                     // or failed.
                     player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 1);
                 }
-                // This check runs on both sides, after any teleport. It reads the position at that
-                // moment, so on the server the caster may already stand on the surface here.
-                if (player.World.BlockAccessor.GetRainMapHeightAt(player.Pos.AsBlockPos) > player.Pos.AsBlockPos.Y + 1)
+                // This check runs on both sides, after any teleport. It uses the position taken
+                // before any teleport, so it matches the result of the first check.
+                if (rainmapheightatcast > playeryatcast + 1)
                 {
-                    int heightbetweenplayeryandmap = player.World.BlockAccessor.GetRainMapHeightAt(player.Pos.AsBlockPos) - player.Pos.AsBlockPos.Y;
+                    int heightbetweenplayeryandmap = rainmapheightatcast - playeryatcast;
                     if (heightbetweenplayeryandmap <= Stats)
                     {
                         if (player is not null)
