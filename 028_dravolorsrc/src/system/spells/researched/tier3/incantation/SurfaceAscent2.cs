@@ -51,6 +51,7 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
             if (byEntity is EntityPlayer)
             {
                 EntityPlayer player = (EntityPlayer)byEntity;
+                BlockPos castpos = player.Pos.AsBlockPos;
 
                 if (player.World.Side == EnumAppSide.Server)
                 {
@@ -88,12 +89,12 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                     player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16f);
                 }
 
-                // This test reads the rain map and the caster's current position again. Mana is
-                // charged only when both the underground condition and the distance condition hold
-                // at this moment.
-                if (player.World.BlockAccessor.GetRainMapHeightAt(player.Pos.AsBlockPos) > (player.Pos.AsBlockPos.Y + 1))
+                // This test reads the rain map again at the caster's position from before any
+                // teleport. Mana is charged only when both the underground condition and the
+                // distance condition hold for that position.
+                if (player.World.BlockAccessor.GetRainMapHeightAt(castpos) > (castpos.Y + 1))
                 {
-                    int distancetotop = player.World.BlockAccessor.GetRainMapHeightAt(player.Pos.AsBlockPos) - player.Pos.AsBlockPos.Y;
+                    int distancetotop = player.World.BlockAccessor.GetRainMapHeightAt(castpos) - castpos.Y;
 
                     if (distancetotop <= Stats)                    
                         ConsumeManaForSpell(player, Id, isspellscrollIn);
