@@ -74,9 +74,9 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                 }
 
                 RunParticlesForSpellTypeBuff(player, EParticleSpellEffects.neutralbuffeffect.ToString(), player.PlayerUID, Id.ToString());
-                // A second particle effect is keyed to the featherfall1 spell name, layered on top
+                // A second particle effect is keyed to this spell's name, layered on top
                 // of the neutral buff effect.
-                RunParticlesForSpellTypeBuff(player, ESpellNames.featherfall1.ToString(), player.PlayerUID, Id);
+                RunParticlesForSpellTypeBuff(player, ESpellNames.tiderunner1.ToString(), player.PlayerUID, Id);
 
                 // A restored buff was already paid for, so mana is spent only on a fresh cast.
                 if (durationleftafterlogoutIn <= 0)
