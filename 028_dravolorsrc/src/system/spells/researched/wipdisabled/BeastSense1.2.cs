@@ -14,9 +14,9 @@ namespace dravolor.src.system.spells.researched.wipdisabled
     public class BeastSense1 : SpellBase
     {
         /// <summary>
-        /// The id passed here is the literal text inside the quotes, not the value of the enum.
+        /// The id passed here is the name of the enum value.
         /// </summary>
-        public BeastSense1() : base("ESpellNames.beastsense1.ToString()")
+        public BeastSense1() : base(ESpellNames.beastsense1.ToString())
         {
             Tier = 3;
             EssenceType = ESpellEssenceType.neutral.ToString();
