@@ -76,9 +76,8 @@ namespace dravolor.src.system.spells.researched.wipdisabled
                         entityspellproj.Damage = calcdmg;// damage from spell
                         entityspellproj.ProjectileStack = slot.Itemstack;
                         entityspellproj.Element = Element;
-                        // The homing target is the selected entity, not the ray-traced one, and
-                        // the two may differ.
-                        entityspellproj.targetEntity = entitySel.Entity;
+                        // The homing target is the ray-traced living entity.
+                        entityspellproj.targetEntity = targetEntity;
 
                         // With curvature 0 both aim offsets below are always zero, so the aim
                         // randomness has no effect.
@@ -102,9 +101,9 @@ namespace dravolor.src.system.spells.researched.wipdisabled
                         // The spawn point is 0.21 behind the caster at eye height less 0.125,
                         // while the velocity is taken from the unshifted position.
                         Vec3d plposition = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, (double)byEntity.LocalEyePos.Y - 0.125, 0.0);
-                        entityspellproj.Pos.SetPos(plposition);
-                        entityspellproj.Pos.Motion.Set(velocity);
-                        entityspellproj.Pos.SetFrom(entityspellproj.Pos);
+                        entityspellproj.ServerPos.SetPos(plposition);
+                        entityspellproj.ServerPos.Motion.Set(velocity);
+                        entityspellproj.Pos.SetFrom(entityspellproj.ServerPos);
                         entityspellproj.World = player.World;
                         player.World.SpawnEntity(entityspellproj);
 
