@@ -105,9 +105,9 @@ namespace dravolor.src.system.spells.researched.wipdisabled
             // The projectile spawns 0.21 behind the caster at the same eye-height offset, so it
             // starts just behind the aim origin.
             Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, byEntity.LocalEyePos.Y - 0.125, 0);
-            entityProjectileSpellMagicMissiles.Pos.SetPos(spawnPos);
-            entityProjectileSpellMagicMissiles.Pos.Motion.Set(motionYN);
-            entityProjectileSpellMagicMissiles.Pos.SetFrom(entityProjectileSpellMagicMissiles.Pos);
+            entityProjectileSpellMagicMissiles.ServerPos.SetPos(spawnPos);
+            entityProjectileSpellMagicMissiles.ServerPos.Motion.Set(motionYN);
+            entityProjectileSpellMagicMissiles.Pos.SetFrom(entityProjectileSpellMagicMissiles.ServerPos);
             // World is set on the projectile before SpawnEntity is called.
             entityProjectileSpellMagicMissiles.World = byPlayer.World;
             byPlayer.World.SpawnEntity(entityProjectileSpellMagicMissiles);
