@@ -45,8 +45,8 @@ namespace dravolor.src.system.spells.researched.wipdisabled
             dic.Clear();
             if (!dic.ContainsKey(EPlayerStats.walkspeed.ToString()))
             {
-                // The walk-speed value added is the spell's Stats field.
-                dic.Add(EPlayerStats.walkspeed.ToString(), Stats);
+                // The walk-speed value added is the spell's Stats field, scaled per caster.
+                dic.Add(EPlayerStats.walkspeed.ToString(), finalStats);
             }
 
             // The scroll and infinite flags are passed through unchanged; the buff holds both
