@@ -2,7 +2,7 @@
  * Moves the caster's companion to a spot they aim at, and lets them move while casting. Each step,
  * if RayTraceDestination finds a point within Range, two particle spheres are drawn there. On
  * stop, and only on the server, a recall position is chosen. It is the block beside the selected
- * face when a block is selected, and otherwise a point Range blocks along the view from the eye,
+ * face when a block is selected, and otherwise the point RayTraceDestination finds within Range,
  * snapped to a block centre. CompanionManagerRM.TryRecallCompanion does the move, and mana is
  * charged only when it returns true.
  */
@@ -108,11 +108,9 @@ namespace dravolor.src.system.spells.special.summons {
 
         recallPosition = new Vec3d(blockPos.X + 0.5, blockPos.Y, blockPos.Z + 0.5);
       } else {
-        // With no block selected, the ray starts at the eye, which is the entity position plus
-        // LocalEyePos. It ends exactly Range blocks along the view vector.
-        Vec3d rayOrigin = player.Pos.XYZ.AddCopy(player.LocalEyePos.X, player.LocalEyePos.Y, player.LocalEyePos.Z);
-        Vec3f rayDirection = player.Pos.GetViewVector();
-        Vec3d rayDestination = new Vec3d(rayOrigin.X + rayDirection.X * Range, rayOrigin.Y + rayDirection.Y * Range, rayOrigin.Z + rayDirection.Z * Range);
+        // With no block selected, the destination is the point RayTraceDestination finds within
+        // Range, the same point the casting particles mark.
+        Vec3d rayDestination = RayTraceDestination(player, Range);
 
         // Flooring X and Z and adding 0.5 centres the point in its block column, while Y is
         // floored to the block's bottom. A destination of (12.7, 70.3, -4.2) becomes (12.5, 70,
