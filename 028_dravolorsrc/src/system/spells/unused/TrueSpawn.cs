@@ -86,7 +86,7 @@ namespace dravolor.src.system.spells.unused {
       // name passed through.
       RMHelpers.SendPacketSpellEffectEntityPos(byEntity.World, byEntity.Pos, byEntity.EntityId, 6f, School, "");
 
-      if(byEntity.World.Side == EnumAppSide.Server) {
+      if(byEntity.World.Side == EnumAppSide.Server && !(byEntity is EntityPlayer)) {
         byEntity.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, byEntity.Pos.X, byEntity.Pos.Y, byEntity.Pos.Z, null, 1f, 16f, 1f);
       }
     }
