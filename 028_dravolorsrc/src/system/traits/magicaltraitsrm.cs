@@ -316,13 +316,12 @@ public class MagicalTraitsRM
     }
 
     /// <summary>
-    /// If the recipe list is null, the method returns before the research list is cleared, so
-    /// neither list is changed.
+    /// If the recipe list is null, it is treated as empty, and the research list is still cleared.
     /// </summary>
     public void RemoveAllMagicalTraits(EntityPlayer playerIn)
     {
         string[] extraTraitsStrInstanceServer = playerIn.WatchedAttributes.GetStringArray("extraTraits");
-        if (extraTraitsStrInstanceServer is null) return;
+        extraTraitsStrInstanceServer ??= [];
 
         List<string> extraTraitsLstrInstanceServer = extraTraitsStrInstanceServer.ToList<string>();
         // Each name from EMagicalTraits is removed at most once. Entries that are not enum names
