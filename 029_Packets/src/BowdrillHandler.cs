@@ -17,6 +17,7 @@ public class BowdrillHandler
     /// </summary>
     private System.Timers.Timer? holdTimer;
     private System.Timers.Timer? knifecutLoopTimer;
+    private readonly object animationLock = new object();
     private BlockSelection? currentBlockSelection;
     /// <summary>
     /// Guards against handling the same release twice; it is cleared on every press, including
@@ -104,9 +105,9 @@ public class BowdrillHandler
             return;
 
         isMouseUpHandled = true;
-        holdTimer?.Stop();
-        holdTimer?.Dispose();
-        holdTimer = null;
+        var releasedTimer = System.Threading.Interlocked.Exchange(ref holdTimer, null);
+        releasedTimer?.Stop();
+        releasedTimer?.Dispose();
 
         // This runs even when the press was rejected and no animation started, so StopAnimations
         // must tolerate having nothing to stop.
@@ -135,8 +136,9 @@ public class BowdrillHandler
         }
 
         // Clearing the timer lets the next press start a new attempt.
-        holdTimer?.Dispose();
-        holdTimer = null;
+        if (System.Threading.Interlocked.CompareExchange(ref holdTimer, null, sender as System.Timers.Timer) != sender)
+            return;
+        (sender as System.Timers.Timer)?.Dispose();
 
         StopAnimations(playerEntity);
     }
@@ -242,9 +244,13 @@ public class BowdrillHandler
         // StopAnimations disposes the timer.
         knifecutLoopTimer.Elapsed += (sender, e) =>
         {
-            capi?.World.SetCameraShake(0.05f);
-            firestarterClient.StartLocalAnimation(entity, "knifecut", 10.0f, 30.0f, 3.5f, FirestarterClient.AnimationConfigs["knifecut"].Item4);
-            firestarterClient.SendAnimationPacket(entity.PlayerUID, "knifecut", true);
+            lock (animationLock)
+            {
+                if (sender != knifecutLoopTimer) return;
+                capi?.World.SetCameraShake(0.05f);
+                firestarterClient.StartLocalAnimation(entity, "knifecut", 10.0f, 30.0f, 3.5f, FirestarterClient.AnimationConfigs["knifecut"].Item4);
+                firestarterClient.SendAnimationPacket(entity.PlayerUID, "knifecut", true);
+            }
         };
         knifecutLoopTimer.AutoReset = true;
         knifecutLoopTimer.Start();
@@ -257,9 +263,12 @@ public class BowdrillHandler
     private void StopAnimations(EntityPlayer? entity)
     {
         // Stop the looping timer
-        knifecutLoopTimer?.Stop();
-        knifecutLoopTimer?.Dispose();
-        knifecutLoopTimer = null;
+        lock (animationLock)
+        {
+            knifecutLoopTimer?.Stop();
+            knifecutLoopTimer?.Dispose();
+            knifecutLoopTimer = null;
+        }
 
         // Stop the animation locally and on the server
         firestarterClient.StopLocalAnimation(entity, "knifecut");
