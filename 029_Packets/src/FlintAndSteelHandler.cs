@@ -95,9 +95,9 @@ public class FlintAndSteelHandler
         LogDebug("Hold timer set to 2 seconds.");
         // Start animations tied to player
         StartAnimationsWithOverlap(capi?.World?.Player?.Entity);
-        // The break roll is not stored in scheduledCallbackIds, so a release before 400 ms does
-        // not cancel it and it can still break flint.
-        capi.Event.RegisterCallback((float dt) =>
+        // The break roll is stored in scheduledCallbackIds, so a release before 400 ms cancels it
+        // along with the sounds and sparks.
+        int breakCallback = (int)capi.Event.RegisterCallback((float dt) =>
         {
             if (config.BreakChanceEnabled)
             {
@@ -123,6 +123,7 @@ public class FlintAndSteelHandler
                 }
             }
         }, 400);
+        scheduledCallbackIds.Add(breakCallback);
         // Two strikes, at 400 ms and 1900 ms, each pairing a sound with a spark burst.
         int soundCallback = PlayFlintAndSteelSoundWithDelay(currentBlockSelection.Position, 400);
         scheduledCallbackIds.Add(soundCallback);
@@ -167,27 +168,32 @@ public class FlintAndSteelHandler
     /// </summary>
     private void OnHoldComplete(object sender, System.Timers.ElapsedEventArgs e)
     {
-        // Null when the mouse was released just as the timer elapsed; then only cleanup runs.
-        if (currentBlockSelection != null)
+        capi.Event.EnqueueMainThreadTask(() =>
         {
-            LogDebug($"Block selected at position {currentBlockSelection.Position}. Sending SetFirePacket.");
-            // Create and send the SetFirePacket
-            var packet = new Packets.SetFirePacket
+            // A release or a newer hold has already replaced this timer; nothing to do.
+            if (sender != holdTimer) return;
+            // Null when the mouse was released just as the timer elapsed; then only cleanup runs.
+            if (currentBlockSelection != null)
             {
-                PosX = currentBlockSelection.Position.X,
-                PosY = currentBlockSelection.Position.Y,
-                PosZ = currentBlockSelection.Position.Z,
-            };
-            capi.Network.GetChannel("firestarter").SendPacket(packet);
-        }
-        //Cleanup after hold complete
-        holdTimer?.Dispose();
-        holdTimer = null;
-        CancelSecondAnimation();
-        CancelScheduledCallbacks();
-        // Reset so the next release after a completed hold is not ignored.
-        isMouseUpHandled = false;
-        StopAnimations(capi.World.Player.Entity);
+                LogDebug($"Block selected at position {currentBlockSelection.Position}. Sending SetFirePacket.");
+                // Create and send the SetFirePacket
+                var packet = new Packets.SetFirePacket
+                {
+                    PosX = currentBlockSelection.Position.X,
+                    PosY = currentBlockSelection.Position.Y,
+                    PosZ = currentBlockSelection.Position.Z,
+                };
+                capi.Network.GetChannel("firestarter").SendPacket(packet);
+            }
+            //Cleanup after hold complete
+            holdTimer?.Dispose();
+            holdTimer = null;
+            CancelSecondAnimation();
+            CancelScheduledCallbacks();
+            // Reset so the next release after a completed hold is not ignored.
+            isMouseUpHandled = false;
+            StopAnimations(capi.World.Player.Entity);
+        }, "firestarter-holdcomplete");
     }
     /// <summary>
     /// Checks environmental conditions before allowing a fire to start.
