@@ -106,24 +106,28 @@ public class QuartzHandler
             capi.Logger.Debug("[QuartzHandler] OnHoldComplete triggered after cancellation. Ignoring.");
             return;
         }
-        if (currentBlockSelection != null)
+        capi.Event.EnqueueMainThreadTask(() =>
         {
-            BlockPos position = currentBlockSelection.Position;
-            capi.Logger.Debug($"[QuartzHandler] Sending quartz SetFirePacket for {position}.");
-
-            var packet = new Packets.SetFirePacket
+            if (cancellationRequested || holdTimer == null || holdTimer != sender) return;
+            if (currentBlockSelection != null)
             {
-                PosX = position.X,
-                PosY = position.Y,
-                PosZ = position.Z,
-                IsQuartz = true
-            };
-            capi.Network.GetChannel("firestarter").SendPacket(packet);
-        }
-        StopParticleEffects();
-        holdTimer?.Dispose();
-        holdTimer = null;
-        StopAnimation();
+                BlockPos position = currentBlockSelection.Position;
+                capi.Logger.Debug($"[QuartzHandler] Sending quartz SetFirePacket for {position}.");
+
+                var packet = new Packets.SetFirePacket
+                {
+                    PosX = position.X,
+                    PosY = position.Y,
+                    PosZ = position.Z,
+                    IsQuartz = true
+                };
+                capi.Network.GetChannel("firestarter").SendPacket(packet);
+            }
+            StopParticleEffects();
+            holdTimer?.Dispose();
+            holdTimer = null;
+            StopAnimation();
+        }, "QuartzHoldComplete");
     }
     private void StartAnimation()
     {
@@ -187,11 +191,13 @@ public class QuartzHandler
             // Interval shrinks as the hold progresses: at 1000 ms it is 875, at 6000 ms 250, and
             // never below 200.
             particleInterval = Math.Max(200, 1000 * (1 - (elapsedTime / holdDuration)));
-            if (particleTimer != null)
+            double nextInterval = particleInterval;
+            capi.Event.EnqueueMainThreadTask(() =>
             {
-                particleTimer.Interval = particleInterval;
+                if (cancellationRequested || particleTimer == null || particleTimer != sender) return;
+                particleTimer.Interval = nextInterval;
                 particleTimer.Start();
-            }
+            }, "QuartzRestartSmokeTimer");
         }
         else
         {
