@@ -68,9 +68,18 @@ public class SpyglassFirestarterConfig
         // If the config file exists, load it.
         if (File.Exists(path))
         {
-            // Reads with the game's JSON utility while Save writes with System.Text.Json, so
-            // property names must stay readable by both.
-            return JsonUtil.FromString<SpyglassFirestarterConfig>(File.ReadAllText(path));
+            try
+            {
+                // Reads with the game's JSON utility while Save writes with System.Text.Json, so
+                // property names must stay readable by both.
+                var loaded = JsonUtil.FromString<SpyglassFirestarterConfig>(File.ReadAllText(path));
+                if (loaded != null) return loaded;
+            }
+            catch (Exception ex)
+            {
+                api.World.Logger.Error($"Failed to load SpyglassFirestarterConfig: {ex.Message}");
+            }
+            return new SpyglassFirestarterConfig();
         }
 
         // If no config file exists, create one with default values and save it.
