@@ -21,6 +21,7 @@ public class SpyglassHandler
 
     private Timer? holdTimer;
     private Timer? particleTimer;
+    private readonly object particleLock = new object();
     private BlockSelection? currentBlockSelection;
 
     private double particleInterval = 1000; // Initial interval for particle emission
@@ -152,27 +153,30 @@ public class SpyglassHandler
             return; // Prevent firestarting if cancellation was requested
         }
 
-        if (currentBlockSelection != null)
+        capi.Event.EnqueueMainThreadTask(() =>
         {
-            LogDebug($"SpyglassHandler: Fire action triggered at {currentBlockSelection.Position}.");
-
-            // Now send the packet only if fire-starting wasn't canceled
-            var packet = new SetFirePacket
+            if (cancellationRequested || holdTimer != sender) return;
+            if (currentBlockSelection != null)
             {
-                PosX = currentBlockSelection.Position.X,
-                PosY = currentBlockSelection.Position.Y,
-                PosZ = currentBlockSelection.Position.Z
-            };
-            // Sent from the timer thread, not the main thread.
-            capi.Network.GetChannel("firestarter").SendPacket(packet);
-        }
+                LogDebug($"SpyglassHandler: Fire action triggered at {currentBlockSelection.Position}.");
 
-        // Stop effects after completion
-        StopParticleEffects();
+                // Now send the packet only if fire-starting wasn't canceled
+                var packet = new SetFirePacket
+                {
+                    PosX = currentBlockSelection.Position.X,
+                    PosY = currentBlockSelection.Position.Y,
+                    PosZ = currentBlockSelection.Position.Z
+                };
+                capi.Network.GetChannel("firestarter").SendPacket(packet);
+            }
 
-        // Dispose of the timer after completion
-        holdTimer?.Dispose();
-        holdTimer = null;
+            // Stop effects after completion
+            StopParticleEffects();
+
+            // Dispose of the timer after completion
+            holdTimer?.Dispose();
+            holdTimer = null;
+        }, "SpyglassHoldComplete");
     }
 
     // Starts timer that controls smoke particle emission
@@ -194,9 +198,12 @@ public class SpyglassHandler
     // Stops smoke particle emission by disposing the timer
     private void StopParticleEffects()
     {
-        particleTimer?.Stop();
-        particleTimer?.Dispose();
-        particleTimer = null;
+        lock (particleLock)
+        {
+            particleTimer?.Stop();
+            particleTimer?.Dispose();
+            particleTimer = null;
+        }
     }
 
     // Emits smoke particles at the block position being targeted
@@ -239,8 +246,13 @@ public class SpyglassHandler
             // 1750, giving 562.5, and then 2312.5, giving about 422.
             particleInterval = Math.Max(200, 1000 * (1.0 - elapsedTime / holdDuration));
             // AutoReset is false, so each tick must restart the timer with the new interval.
-            particleTimer!.Interval = particleInterval;
-            particleTimer.Start(); // Restart particle emission with updated interval
+            lock (particleLock)
+            {
+                // The chain may have been stopped or replaced while this tick ran.
+                if (particleTimer != sender) return;
+                particleTimer!.Interval = particleInterval;
+                particleTimer.Start(); // Restart particle emission with updated interval
+            }
         } 
         else
         {
