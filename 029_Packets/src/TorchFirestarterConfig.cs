@@ -5,8 +5,8 @@ using ProtoBuf;
 using Vintagestory.API.Common;
 
 /// <summary>
-/// Settings for torch ignition. Unlike the spyglass config, a read or parse failure falls back to
-/// defaults and overwrites the file.
+/// Settings for torch ignition. A read or parse failure falls back to defaults and leaves the
+/// file untouched.
 /// </summary>
 public class TorchFirestarterConfig
 {
@@ -49,8 +49,8 @@ public class TorchFirestarterConfig
     {
         string path = ConfigPath(api);
 
-        // A missing file, unreadable JSON, or a literal null all fall through to writing fresh
-        // defaults.
+        // A missing file or a literal null fall through to writing fresh defaults; unreadable
+        // JSON returns defaults without saving.
         if (File.Exists(path))
         {
             try
@@ -66,9 +66,10 @@ public class TorchFirestarterConfig
             }
             catch (Exception ex)
             {
-                // Only the message is logged. The defaults written afterwards replace the user's
-                // file.
+                // Only the message is logged. Defaults are used for this session and the user's
+                // file is kept.
                 api.World.Logger.Error($"Failed to load TorchFirestarterConfig. Error: {ex.Message}");
+                return new TorchFirestarterConfig();
             }
         }
 
