@@ -2274,6 +2274,7 @@ namespace FoodPreferences
             rootTree.RemoveAttribute(LegacyAcquiredTasteCountsTreeKey);
             rootTree.RemoveAttribute(AcquiredTasteWindowProgressTreeKey);
             rootTree.RemoveAttribute(AcquiredTasteWindowIndexTreeKey);
+            ClearCravingRewardEffects(player);
             rootTree.RemoveAttribute(CravingsTreeKey);
             CommitRootTreeUpdate(watchedAttributes, rootTree);
             EnsurePreferences(player, true, nextReset);
@@ -2484,6 +2485,7 @@ namespace FoodPreferences
             if (preferenceTree == null) return;
 
             var countsTree = rootTree.GetTreeAttribute(AcquiredTasteCountsTreeKey) as TreeAttribute
+                ?? rootTree.GetTreeAttribute(LegacyAcquiredTasteCountsTreeKey) as TreeAttribute
                 ?? new TreeAttribute();
             var windowProgressTree = rootTree.GetTreeAttribute(AcquiredTasteWindowProgressTreeKey) as TreeAttribute
                 ?? new TreeAttribute();
