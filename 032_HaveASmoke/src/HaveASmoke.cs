@@ -136,6 +136,7 @@ namespace HaveASmoke
             {
                 return;
             }
+            slot.Itemstack.TempAttributes.SetBool(DrawAppliedKey, true);
             ApplyCompletedDraw(slot, byEntity);
         }
 
@@ -212,7 +213,7 @@ namespace HaveASmoke
             // contain "fire", are not taken as heat sources.
             if (path.Contains("extinct") || path.Contains("burnedout") || path.Contains("cold") || path.Contains("construct")) return false;
             return path.Contains("firepit")
-                || path.Contains("fire")
+                || path == "fire"
                 || path.Contains("torch") && path.Contains("-lit")
                 || path.Contains("forge")
                 || path.Contains("bloomery")
@@ -252,6 +253,8 @@ namespace HaveASmoke
 
         private static bool IsDrawCoolingDown(ItemStack stack, EntityAgent byEntity)
         {
+            // The stored time is on the server clock, so only the server can compare against it.
+            if (byEntity.World.Side != EnumAppSide.Server) return false;
             long nextAllowed = byEntity.WatchedAttributes.GetLong(DrawCooldownKey);
             return byEntity.World.ElapsedMilliseconds < nextAllowed;
         }
