@@ -295,9 +295,15 @@ public class ApparatusReactionVesselEntity : BlockEntityOpenableContainer, IGasE
         }
         else if (slot.Itemstack.Collectible == stack.Collectible)
         {
-            // The total is clamped to MaxStackSize, so overflow is dropped. A stack of a different
-            // collectible already in the slot leaves the new stack unmerged and lost.
-            slot.Itemstack.StackSize = Math.Min(stack.Collectible.MaxStackSize, slot.Itemstack.StackSize + stack.StackSize);
+            // The total is clamped to MaxStackSize; overflow, like a stack that cannot merge with a
+            // different collectible already in the slot, is spilled into the world.
+            int total = slot.Itemstack.StackSize + stack.StackSize;
+            slot.Itemstack.StackSize = Math.Min(stack.Collectible.MaxStackSize, total);
+            stack.StackSize = total - slot.Itemstack.StackSize;
+        }
+        if (slot.Itemstack != stack && stack.StackSize > 0)
+        {
+            Api.World.SpawnItemEntity(stack, EmissionPos.ToVec3d().Add(0.5, 0.5, 0.5));
         }
         slot.MarkDirty();
     }
