@@ -209,7 +209,9 @@ public class ApparatusReceivingFlaskEntity : BlockEntityOpenableContainer, IGasC
 
         int byGas = gasUnits / gasPerBatch;
         int byWater = waterPerBatch > 0
-            ? WaterSlot.StackSize / waterPerBatch
+            ? (WaterSlot.Empty || WaterSlot.Itemstack.Collectible == recipe.endInput.ResolvedItemstack.Collectible
+                ? WaterSlot.StackSize / waterPerBatch
+                : 0)
             : byGas;
 
         int byProduct = byGas;
@@ -302,6 +304,12 @@ public class ApparatusReceivingFlaskEntity : BlockEntityOpenableContainer, IGasC
     public override void OnBlockRemoved()
     {
         base.OnBlockRemoved();
+        renderer?.Dispose();
+    }
+
+    public override void OnBlockUnloaded()
+    {
+        base.OnBlockUnloaded();
         renderer?.Dispose();
     }
 }
