@@ -47,7 +47,7 @@ public class BEMultiblockDummy : BlockEntity, IBellowsAirReceiver
         IOType = ioType;
         OriginalBlockId = originalBlockId;
         // Sends the values to clients so they can redraw with the original block's mesh.
-        MarkDirty(false);
+        MarkDirty(true);
     }
 
     public override void Initialize(ICoreAPI api)
