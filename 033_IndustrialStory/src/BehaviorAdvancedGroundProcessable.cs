@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
@@ -144,8 +145,8 @@ namespace IndustrialStory
             // start leaves an earlier run's state alone.
             if (GetCrushingProps(slot) != null)
             {
-                processedCount = 0;
-                strikesDone = 0;
+                processedCountByPlayer[byPlayer.PlayerUID] = 0;
+                strikesDoneByPlayer[byPlayer.PlayerUID] = 0;
                 return true;
             }
 
@@ -154,11 +155,11 @@ namespace IndustrialStory
 
         /// <summary>
         /// Progress state lives on the behavior, which is shared by every stack of this
-        /// collectible, not on the block entity.
+        /// collectible, so it is kept per player UID and overlapping interactions stay independent.
         /// </summary>
-        int processedCount;
         float secondsPerStrike;
-        int strikesDone;
+        readonly Dictionary<string, int> processedCountByPlayer = new Dictionary<string, int>();
+        readonly Dictionary<string, int> strikesDoneByPlayer = new Dictionary<string, int>();
 
         /// <summary>
         /// The start checks are repeated each tick so releasing shift, switching tools or breaking
@@ -208,9 +209,9 @@ namespace IndustrialStory
             // default of 0.727, at 1.1s this gives 1 + (int)(0.8 / 0.727) = 2 strikes.
             int numStrikesPerformed = secondsUsed < SwingImpactDelay ? 0 : 1 + (int)((secondsUsed - SwingImpactDelay) / secondsPerStrike);
             // Sound and particles fire once per new strike rather than on every tick.
-            if (numStrikesPerformed > strikesDone)
+            if (numStrikesPerformed > strikesDoneByPlayer.GetValueOrDefault(byPlayer.PlayerUID))
             {
-                strikesDone = numStrikesPerformed;
+                strikesDoneByPlayer[byPlayer.PlayerUID] = numStrikesPerformed;
 
                 be.Api.World.PlaySoundAt(processingSound, blockSel.Position, 0, byPlayer);
 
@@ -230,10 +231,10 @@ namespace IndustrialStory
 
             // Only the server spawns items and changes the stack; the client counter is never
             // advanced.
-            if (be.Api.World.Side == EnumAppSide.Server && newProcessedCount > processedCount)
+            if (be.Api.World.Side == EnumAppSide.Server && newProcessedCount > processedCountByPlayer.GetValueOrDefault(byPlayer.PlayerUID))
             {
                 ProcessBatch(be, slot, byPlayer, blockSel);
-                processedCount = newProcessedCount;
+                processedCountByPlayer[byPlayer.PlayerUID] = newProcessedCount;
             }
 
             ItemSlot activeSlot = tool.HasValue ? byPlayer.InventoryManager.ActiveHotbarSlot : null;
