@@ -56,7 +56,7 @@ namespace IndustrialStory
                 // When an igniting item is held and the furnace can be lit, returning false leaves
                 // the click to the item's own ignite handling instead of opening the furnace.
                 var st = OnTryIgniteBlock(byPlayer.Entity, blockSel.Position, 0);
-                if (st == EnumIgniteState.Ignitable
+                if ((st == EnumIgniteState.Ignitable || st == EnumIgniteState.IgniteNow)
                     && (held.Collectible.HasBehavior<BlockBehaviorCanIgnite>() || held.Collectible.Attributes?.IsTrue("flameable") == true))
                     return false;
             }
