@@ -95,7 +95,7 @@ namespace IndustrialStory
             // The inventory is created in the constructor without a position or API. Both are
             // supplied here before it is used.
             this.inventory.pos = this.Pos;
-            this.inventory.LateInitialize("brickfurnace-0", api);
+            this.inventory.LateInitialize("brickfurnace-" + Pos.X + "/" + Pos.Y + "/" + Pos.Z, api);
             this.inventory.SlotModified += this.OnSlotModified;
 
             RegisterGameTickListener(OnSmeltTick, 100, 0);
