@@ -517,7 +517,7 @@ namespace IndustrialStory
             var outputs = GetCastOutput();
             if (outputs != null && outputs.Length > 0)
             {
-                int unitsUsed = FillLevel;
+                int unitsUsed = BlockState == "doubleingot" ? outputs.Length * 100 : FillLevel;
                 foreach (var output in outputs)
                 {
                     if (!byPlayer.InventoryManager.TryGiveItemstack(output))
@@ -526,8 +526,8 @@ namespace IndustrialStory
                 
                 Api.World.PlaySoundAt(new AssetLocation("sounds/block/ingot"), Pos, -0.5, byPlayer, false);
                 
-                // unitsUsed is the whole FillLevel, so taking the contents always empties the
-                // mold, including a double ingot filled to 150 that yields one ingot.
+                // unitsUsed is 100 per ingot for a double ingot mold, so a double ingot filled to
+                // 150 yields one ingot and keeps 50 units. Other molds are emptied.
                 FillLevel -= unitsUsed;
                 if (FillLevel <= 0)
                 {
