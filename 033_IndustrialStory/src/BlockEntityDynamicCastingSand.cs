@@ -220,7 +220,7 @@ namespace IndustrialStory
             tesselator.TesselateShape(GetMeshKey()+"-mold", moldShape, out moldMesh, sandSource, origin);
             // An empty mesh would leave the bounds at float.MaxValue/MinValue, so it is rejected
             // before they are read.
-            if (moldMesh?.xyz == null || moldMesh.xyz.Length == 0) return null;
+            if (moldMesh?.xyz == null || moldMesh.VerticesCount == 0) return null;
 
             // Compute actual content bounds - vanilla molds don't fill [0,1] on X/Z
             // stardard molds use 0.0625 to 0.9375, custom molds may vary
@@ -228,7 +228,7 @@ namespace IndustrialStory
             float minX = float.MaxValue, maxX = float.MinValue;
             float minZ = float.MaxValue, maxZ = float.MinValue;
 
-            for (int i = 0; i < moldMesh.xyz.Length; i += 3)
+            for (int i = 0; i < moldMesh.VerticesCount * 3; i += 3)
             {
                 float vx = moldMesh.xyz[i], vy = moldMesh.xyz[i + 1], vz = moldMesh.xyz[i + 2];
                 if (vx < minX) minX = vx; if (vx > maxX) maxX = vx;
@@ -238,7 +238,7 @@ namespace IndustrialStory
 
             // Reposition so the mold top sits at Y=1, the top of the block
             float shiftY = 1f - maxY;
-            for (int i = 1; i < moldMesh.xyz.Length; i += 3)
+            for (int i = 1; i < moldMesh.VerticesCount * 3; i += 3)
                 moldMesh.xyz[i] += shiftY;
 
             // Height uses the bounds taken before the shift, so it is unaffected by moving the
