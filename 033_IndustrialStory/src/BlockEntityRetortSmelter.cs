@@ -224,6 +224,7 @@ namespace IndustrialStory
             if (Api.Side == EnumAppSide.Client)
             {
                 UpdateRenderer();
+                updateSoundState();
 
                 var tank = GetSmelterBelow();
                 if (tank?.IsBurning == true)
