@@ -402,11 +402,12 @@ namespace IndustrialStory
                 {
                     // Stacks from the tree only carry codes; they must be resolved against the
                     // world before their Collectible is read for roasting or rendering.
-                    stack.ResolveBlockOrItem(worldForResolving);
-                    roastables.Add(stack);
+                    if (stack.ResolveBlockOrItem(worldForResolving))
+                        roastables.Add(stack);
                 }
             }
 
+            if (worldForResolving?.Side == EnumAppSide.Client) dataReceived = true;
             if (Api?.Side == EnumAppSide.Client)
             {
                 dataReceived = true;
