@@ -297,13 +297,13 @@ namespace IndustrialStory
             // BoostedTempCap. Without fuel the furnace cools toward 20°C.
             float tempTarget = (IsBurning ? (BaseTempCap * (1f + extraOxygenRate)) : 20f);
             float changedTemp = ChangeTemperature(furnaceTemperature, tempTarget, dt);
-            // Changes of 0.5° or less are not stored. This avoids marking the block dirty and
-            // resyncing every tick once the temperature settles.
-            if (Math.Abs(furnaceTemperature - changedTemp) > 0.5f)
+            // Every step is stored, but the block is only marked dirty when the whole-degree value
+            // changes. This avoids resyncing every tick once the temperature settles.
+            if ((int)furnaceTemperature != (int)changedTemp)
             {
-                furnaceTemperature = changedTemp;
                 dirty = true;
             }
+            furnaceTemperature = changedTemp;
 
             // Progress only advances on the server, and only while ore and a mode are both
             // present.
