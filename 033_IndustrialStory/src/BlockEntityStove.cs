@@ -100,6 +100,9 @@ namespace IndustrialStory
         /// <summary>The shared cook temperature (°C) for all four stations.</summary>
         public float furnaceTemperature = 20;
 
+        // Temperature last sent to clients; used to limit resyncs to meaningful changes.
+        float syncedTemperature = 20;
+
         bool lastLitState;
 
         // ---- ambient fire sound ----
@@ -326,12 +329,13 @@ namespace IndustrialStory
             // is out, the stove cools toward the 20 °C ambient.
             float target = IsBurning ? Math.Min(maxFuelTemperature, MaxTemperature) : 20;
             float newTemp = ChangeTemperature(furnaceTemperature, target, realDtGT);
-            // A change of half a degree or less is not stored. This keeps the stove from marking
-            // itself dirty and resyncing on every 100 ms tick. The temperature still advances,
-            // because later ticks measure the gap from the last stored value.
-            if (Math.Abs(furnaceTemperature - newTemp) > 0.5f)
+            // A change of half a degree or less since the last sync is not sent. This keeps the
+            // stove from marking itself dirty and resyncing on every 100 ms tick. The temperature
+            // itself still advances on every tick.
+            furnaceTemperature = newTemp;
+            if (Math.Abs(syncedTemperature - newTemp) > 0.5f || (newTemp == target && syncedTemperature != newTemp))
             {
-                furnaceTemperature = newTemp;
+                syncedTemperature = newTemp;
                 partialDirty = true;
             }
 
