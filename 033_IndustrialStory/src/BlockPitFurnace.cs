@@ -32,7 +32,7 @@ public class BlockPitFurnace : Block, IIgnitable, ISmokeEmitter
 		handling = EnumHandling.PreventDefault;
 
 		BlockEntityPitFurnace be = byEntity.World.BlockAccessor.GetBlockEntity(pos) as BlockEntityPitFurnace;
-		be?.TryIgnite(byEntity as IPlayer);
+		be?.TryIgnite((byEntity as EntityPlayer)?.Player);
 	}
 
 	/// <summary>
