@@ -237,13 +237,12 @@ namespace IndustrialStory
                 return false;
 
             BlockPos abovePos = pos.UpCopy();
-            // The space above must accept replacement by this smelter block, not by the block
-            // being placed.
-            if (!world.BlockAccessor.GetBlock(abovePos).IsReplacableBy(this))
-                return false;
-
             Block stackBlock = world.GetBlock(heldStack.Collectible.Code);
             if (stackBlock == null) return false;
+
+            // The space above must accept replacement by the block being placed.
+            if (!world.BlockAccessor.GetBlock(abovePos).IsReplacableBy(stackBlock))
+                return false;
 
             world.BlockAccessor.SetBlock(stackBlock.BlockId, abovePos);
             world.PlaySoundAt(stackBlock.Sounds.Place, abovePos, 0.5, byPlayer);
