@@ -229,7 +229,8 @@ namespace IndustrialStory
                 {
                     // The average atlas colour of the metal's first texture feeds the temperature
                     // glow mode.
-                    prog.AverageColor = ColorUtil.ToRGBAVec4f(api.BlockTextureAtlas.GetAverageColor(tex.Baked.TextureSubId));
+                    ITextureAtlasAPI atlas = MetalStack.Item != null ? (ITextureAtlasAPI)api.ItemTextureAtlas : api.BlockTextureAtlas;
+                    prog.AverageColor = ColorUtil.ToRGBAVec4f(atlas.GetAverageColor(tex.Baked.TextureSubId));
                 }
                 prog.TempGlowMode = 1;
             }
