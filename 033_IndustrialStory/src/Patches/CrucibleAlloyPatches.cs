@@ -74,6 +74,9 @@ internal static class CrucibleAlloyPatches {
         // Slot 7 of a brick furnace with more than 7 slots takes the copper bits. The crucible
         // input slot is emptied there, or else it holds the bits.
         if (cookingSlotsProvider is BlockEntityBrickFurnace furnace && furnace.Inventory.Count > 7) {
+            var held = furnace.Inventory[7].Itemstack;
+            if (bitsStack == null) bitsStack = held;
+            else if (held != null && held.Collectible == bitsStack.Collectible) bitsStack.StackSize += held.StackSize;
             furnace.Inventory[7].Itemstack = bitsStack;
             furnace.Inventory[7].MarkDirty();
             inputSlot.Itemstack = null;
