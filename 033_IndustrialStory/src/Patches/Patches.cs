@@ -58,7 +58,7 @@ namespace IndustrialStory.Patches
                     return false;
                 }
 
-                OreCrushCycles[byPlayer.Entity.EntityId] = 0;
+                lock (OreCrushCycles) OreCrushCycles[byPlayer.Entity.EntityId] = 0;
                 __result = true;
                 return false;
             }
@@ -98,13 +98,14 @@ namespace IndustrialStory.Patches
                 // 0, at 2.0 s it is 1, at 4.0 s it is 2; index > lastIndex makes each step fire
                 // once however many ticks fall inside it.
                 int index = (int)(secondsUsed / 2f);
-                OreCrushCycles.TryGetValue(entityId, out var lastIndex);
+                int lastIndex;
+                lock (OreCrushCycles) OreCrushCycles.TryGetValue(entityId, out lastIndex);
 
                 // Only the server spawns nuggets, damages the hammer and shrinks the stack; the
                 // client only plays animation, sound and particles.
                 if (be.Api.World.Side == EnumAppSide.Server && index > lastIndex)
                 {
-                    OreCrushCycles[entityId] = index;
+                    lock (OreCrushCycles) OreCrushCycles[entityId] = index;
                     ProcessOneOre(__instance, be, slot, byPlayer, blockSel);
                 }
 
@@ -181,7 +182,7 @@ namespace IndustrialStory.Patches
             public static bool Prefix(ItemOre __instance, float secondsUsed, BlockEntityContainer be, ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel)
             {
                 byPlayer.Entity.StopAnimation("hammerhit-fp");
-                OreCrushCycles.Remove(byPlayer.Entity.EntityId);
+                lock (OreCrushCycles) OreCrushCycles.Remove(byPlayer.Entity.EntityId);
                 return false;
             }
         }
@@ -192,7 +193,7 @@ namespace IndustrialStory.Patches
             public static bool Prefix(ItemOre __instance, float secondsUsed, BlockEntityContainer be, ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel, EnumItemUseCancelReason cancelReason, ref bool __result)
             {
                 byPlayer.Entity.StopAnimation("hammerhit-fp");
-                OreCrushCycles.Remove(byPlayer.Entity.EntityId);
+                lock (OreCrushCycles) OreCrushCycles.Remove(byPlayer.Entity.EntityId);
                 __result = true;
                 return false;
             }
