@@ -106,7 +106,7 @@ namespace IndustrialStory
 
             // Cloning keeps the appended ".png" off the collectible's own texture location, and
             // "Once" stops a second ".png" being added.
-            textureBase = textureBase.Clone().WithPathAppendixOnce(".png");
+            textureBase = textureBase.Clone().WithPathPrefixOnce("textures/").WithPathAppendixOnce(".png");
 
             IRenderAPI rpi = capi.Render;
 
@@ -205,13 +205,24 @@ namespace IndustrialStory
             AssetLocation textureBase = fluidStack.Item?.FirstTexture?.Base ?? fluidStack.Block?.FirstTextureInventory?.Base;
             if (textureBase == null) return;
 
-            AssetLocation textureLoc = textureBase.Clone().WithPathAppendixOnce(".png");
+            AssetLocation textureLoc = textureBase.Clone().WithPathPrefixOnce("textures/").WithPathAppendixOnce(".png");
 
             IRenderAPI rpi = capi.Render;
 
             rpi.GlDisableCullFace();
             IStandardShaderProgram prog = rpi.StandardShader;
             prog.Use();
+            prog.RgbaAmbientIn = rpi.AmbientColor;
+            prog.RgbaFogIn = rpi.FogColor;
+            prog.FogMinIn = rpi.FogMin;
+            prog.FogDensityIn = rpi.FogDensity;
+            prog.RgbaTint = ColorUtil.WhiteArgbVec;
+            prog.DontWarpVertices = 0;
+            prog.ExtraGodray = 0;
+            prog.AddRenderFlags = 0;
+
+            prog.NormalShaded = 0;
+            prog.RgbaLightIn = capi.World.BlockAccessor.GetLightRGBs(pos.X, pos.Y, pos.Z);
 
             rpi.BindTexture2d(capi.Render.GetOrLoadTexture(textureLoc));
             prog.ModelMatrix = mat
