@@ -34,10 +34,14 @@ namespace InstantPickUp
                     if (cfg != null) return cfg;
                 }
             }
-            catch { }
+            catch (System.Exception e)
+            {
+                api.Logger.Error("InstantPickup: could not read config at {0}, using defaults without overwriting it: {1}", path, e.Message);
+                return new InstantPickupConfig();
+            }
 
-            // Reached on a missing, unreadable or malformed file; the defaults overwrite whatever
-            // was at the path.
+            // Reached on a missing file or one that deserializes to null; the defaults overwrite
+            // whatever was at the path.
             var fresh = new InstantPickupConfig();
             try
             {
