@@ -22,13 +22,13 @@ namespace InventoryTransfer
         {
             api.ChatCommands.Create("exportinv")
                 .WithDescription("Exports inventory, nearby containers (as furniture), decor, windmill/mechanical parts; excludes liquids (Radius 30). Add '--all' to also scan every placed crafted build block (walls/floors/doors/etc., skipping natural terrain).")
-                .RequiresPrivilege(Privilege.chat)
+                .RequiresPrivilege(Privilege.controlserver)
                 .WithArgs(api.ChatCommands.Parsers.OptionalWord("mode"))
                 .HandleWith(OnCmdExport);
 
             api.ChatCommands.Create("importinv")
                 .WithDescription("Imports inventory with Audit Report")
-                .RequiresPrivilege(Privilege.chat)
+                .RequiresPrivilege(Privilege.controlserver)
                 .HandleWith(OnCmdImport);
         }
 
@@ -487,6 +487,10 @@ namespace InventoryTransfer
                         {
                             if (player.InventoryManager.TryGiveItemstack(resolvedStack, false))
                             {
+                                if (resolvedStack.StackSize > 0)
+                                {
+                                    StoreInOverflowChest(api, resolvedStack, ref importChestPos);
+                                }
                                 totalAdded++;
                                 landed = true;
                             }
@@ -591,6 +595,11 @@ namespace InventoryTransfer
                 var container = be as IBlockEntityContainer;
                 if (container == null)
                 {
+                    if (api.World.BlockAccessor.GetBlock(pos).Id != 0)
+                    {
+                        pos.East();
+                        continue;
+                    }
                     // Prefer our own import chest block. Fall back to the game's chest if it is
                     // missing, and finally to the game's trunk as a last resort.
                     var importChest = api.World.GetBlock(new AssetLocation("inventorytransfer:importchest-east"));
@@ -613,7 +622,7 @@ namespace InventoryTransfer
                     {
                         if (stack.StackSize <= 0) break;
                         if (slot.Empty) continue;
-                        if (slot.Itemstack.Collectible.Code.Equals(stack.Collectible.Code))
+                        if (slot.Itemstack.Equals(api.World, stack))
                         {
                             int stackMax = slot.Itemstack.Collectible.MaxStackSize;
                             int room = stackMax - slot.Itemstack.StackSize;
