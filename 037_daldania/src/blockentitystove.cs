@@ -341,6 +341,8 @@ namespace daldania
                             }
 
                             slot.Itemstack = result;
+                            slot.MarkDirty();
+                            MarkDirty();
                         }
 
                         // Ingredients and progress are reset once time is reached, whether or not
@@ -814,10 +816,10 @@ namespace daldania
                     else if (isLiquid)
                     {
                         var existing = slotIngredients[selectedBox - 1][index];
-                        // Liquid portions grow by maxFirewood (10) units per click, and the same
-                        // amount is drawn from the held container.
-                        existing.StackSize += maxFirewood;
-                        sourceLiquRecipeIngBlock.TryTakeContent(slot.Itemstack, maxFirewood);
+                        // Liquid portions grow by the amount drawn from the held container, up
+                        // to maxFirewood (10) units per click.
+                        ItemStack taken = sourceLiquRecipeIngBlock.TryTakeContent(slot.Itemstack, maxFirewood);
+                        existing.StackSize += taken?.StackSize ?? 0;
                     }
                     
                     foundCompatibleStack = true;
@@ -846,6 +848,7 @@ namespace daldania
                 }
 
                 slot.MarkDirty();
+                MarkDirty();
                 return true;
             }
 
