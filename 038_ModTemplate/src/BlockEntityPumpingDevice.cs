@@ -96,6 +96,8 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
             WorkAnimation(1, false);
             WorkSound(false);
             soundMech?.Stop();
+            soundMech?.Dispose();
+            soundMech = null;
         }
         base.OnBlockUnloaded();
     }
@@ -311,11 +313,12 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
     // Сохранение состояния
     public override void ToTreeAttributes(ITreeAttribute tree)
     {
-        // These three values are persisted so the catch-up in Initialize still works after the
-        // chunk is saved and reloaded.
+        // The first three values are persisted so the catch-up in Initialize still works after the
+        // chunk is saved and reloaded; the production progress is kept with them.
         tree.SetDouble("lastUnloadHours", lastUnloadTotalHours);
         tree.SetFloat("lastMechPower", lastMechPower);
         tree.SetBool("wasActive", wasActive);
+        tree.SetFloat("flmasiv", flmasiv);
         base.ToTreeAttributes(tree);
     }
 
@@ -325,6 +328,7 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
         lastUnloadTotalHours = tree.GetDouble("lastUnloadHours", 0);
         lastMechPower = tree.GetFloat("lastMechPower", 0);
         wasActive = tree.GetBool("wasActive", false);
+        flmasiv = tree.GetFloat("flmasiv", 0);
         base.FromTreeAttributes(tree, worldForResolving);
     }
 }
