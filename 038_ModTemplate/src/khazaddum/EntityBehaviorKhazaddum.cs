@@ -214,10 +214,10 @@ namespace khazaddum
             if (attbufftime > 0)
             {
                 entity.WatchedAttributes.SetInt("kzkeltdebuff", attbufftime - 1);
-                if (attbufftime - 1 == 0)
+                if (attbufftime - 1 == 0 && tmptoxkepl <= 1)
                 {
-                    // When the debuff timer runs out, every stat under this mod's key is reset,
-                    // including the debuff values.
+                    // When the debuff timer runs out and no buff timer is still running, every
+                    // stat under this mod's key is reset, including the debuff values.
                     RemoveAllDebuffs();
                 }
             }
