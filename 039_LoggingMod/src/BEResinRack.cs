@@ -227,7 +227,10 @@ namespace LoggingMod
 
         public void FromItemStack(ItemStack rackStack)
         {
+            // The stack carries the coordinates of the rack it was taken from; keep this rack's own.
+            var currentPos = Pos;
             FromTreeAttributes(rackStack.Attributes, Api.World);
+            if (currentPos != null) Pos = currentPos;
         }
 
         public override void ToTreeAttributes(ITreeAttribute tree)
