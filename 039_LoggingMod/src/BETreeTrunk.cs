@@ -44,7 +44,7 @@ namespace LoggingMod
             }
             // Falls back to the raw wood code when no localized name exists.
             string wood = Inventory.WoodType ?? "unknown";
-            dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-wood", Lang.Get($"loggingmod:wood-{wood}", wood)));
+            dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-wood", Lang.GetIfExists($"loggingmod:wood-{wood}") ?? wood));
             dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-logs", Inventory.LogCount));
             if (BranchCount > 0)
                 dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-branches", BranchCount));
