@@ -96,21 +96,24 @@ public class BETrunkStorage : BlockEntity
     public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor world)
     {
         base.FromTreeAttributes(tree, world);
-        _trunks.Clear();
-        var count = tree.GetInt("trunkCount");
-        // Any slot that is missing or not a stack is skipped, so after loading the count can be
-        // lower than the stored trunkCount.
-        for (var i = 0; i < count; i++)
+        lock (_trunks)
         {
-            if (tree["trunk" + i] is ItemstackAttribute attr && attr.GetValue() is ItemStack stack)
+            _trunks.Clear();
+            var count = tree.GetInt("trunkCount");
+            // Any slot that is missing or not a stack is skipped, so after loading the count can be
+            // lower than the stored trunkCount.
+            for (var i = 0; i < count; i++)
             {
-                // Stacks come back unresolved from the tree, so Block and Item stay null until
-                // resolved here.
-                stack.ResolveBlockOrItem(world);
-                _trunks.Add(stack);
+                if (tree["trunk" + i] is ItemstackAttribute attr && attr.GetValue() is ItemStack stack)
+                {
+                    // Stacks come back unresolved from the tree, so Block and Item stay null until
+                    // resolved here.
+                    stack.ResolveBlockOrItem(world);
+                    _trunks.Add(stack);
+                }
             }
+            _mesh = null;
         }
-        _mesh = null;
     }
 
     // Writes trunk data into the given item stack
@@ -150,10 +153,13 @@ public class BETrunkStorage : BlockEntity
     {
         // The count is checked too, because a rebuild after loading may happen before the mesh is
         // cleared.
-        if (_mesh == null || _lastMeshedCount != _trunks.Count)
+        lock (_trunks)
         {
-            _mesh = BuildMesh(tess);
-            _lastMeshedCount = _trunks.Count;
+            if (_mesh == null || _lastMeshedCount != _trunks.Count)
+            {
+                _mesh = BuildMesh(tess);
+                _lastMeshedCount = _trunks.Count;
+            }
         }
 
         if (_mesh != null)
