@@ -75,7 +75,10 @@ namespace LoggingMod
                 return false;
 
             if (world.Side != EnumAppSide.Server)
+            {
+                (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemAttack);
                 return true;
+            }
 
             // The log is removed before the output spawns, so a failure after this point cannot
             // leave both the log and the output in the world.
