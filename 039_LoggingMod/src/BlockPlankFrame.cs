@@ -101,12 +101,18 @@ public class BlockPlankFrame : Block
                                    ?? world.GetBlock(new AssetLocation("loggingmod:storagerackframe-" + wood + "-north"));
                 if (storageFrame == null || storageFrame.Id == 0) return false;
 
+                // The forward filler position must be replaceable before anything is consumed;
+                // otherwise the conversion is refused and nothing changes.
+                var storageFillerPos = SawhorseFrameHelpers.GetFillerPosForward(blockSel.Position, storageFacing);
+                if (!world.BlockAccessor.GetBlock(storageFillerPos).IsReplacableBy(storageFrame))
+                {
+                    (byPlayer as IServerPlayer)?.SendIngameError("", "Not enough space here");
+                    return false;
+                }
+
                 byPlayer.InventoryManager.ActiveHotbarSlot.TakeOut(RequiredRods);
                 byPlayer.InventoryManager.ActiveHotbarSlot.MarkDirty();
 
-                // Unlike the sawhorse path, the forward filler position is cleared
-                // unconditionally, with no space check and no refund.
-                var storageFillerPos = SawhorseFrameHelpers.GetFillerPosForward(blockSel.Position, storageFacing);
                 world.BlockAccessor.SetBlock(0, storageFillerPos);
 
                 world.BlockAccessor.SetBlock(0, blockSel.Position);
