@@ -13,11 +13,11 @@ namespace LoggingMod;
 public class BlockResinRack : Block
 {
     /// <summary>
-    /// One progress bar and suppression timestamp are held on the block type, so every rack of this
-    /// type shares them.
+    /// One progress bar is held on the block type, so every rack of this type shares it; the
+    /// suppression timestamp is kept per player.
     /// </summary>
     private readonly HeldInteractionProgressBar _progress = new HeldInteractionProgressBar();
-    private long _suppressStartUntilMs;
+    private readonly System.Collections.Generic.Dictionary<string, long> _suppressStartUntilMs = new();
 
     public override bool DoPlaceBlock(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ItemStack byItemStack)
     {
@@ -42,7 +42,7 @@ public class BlockResinRack : Block
 
         // Blocks a new start for 300 ms after a completed scrape so a still-held button does not
         // begin another scrape immediately.
-        if (Environment.TickCount64 < _suppressStartUntilMs) return false;
+        if (_suppressStartUntilMs.TryGetValue(byPlayer.PlayerUID, out var suppressUntil) && Environment.TickCount64 < suppressUntil) return false;
 
         var slot = byPlayer.InventoryManager.ActiveHotbarSlot;
         var heldStack = slot?.Itemstack;
@@ -84,9 +84,9 @@ public class BlockResinRack : Block
                 // The hand is emptied only after the rack accepts the trunk, so a refused trunk
                 // stays in the slot.
                 if (!rack.TryStoreTrunk(heldStack, byPlayer)) return false;
-                // The whole stack is removed, so holding several trunks stores one and discards
-                // the rest of that stack.
-                slot.TakeOutWhole();
+                // One trunk is removed, so holding several trunks stores one and keeps the rest
+                // of that stack in the slot.
+                slot.TakeOut(1);
                 slot.MarkDirty();
                 world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0, byPlayer, true, 16, 0.75f);
             }
@@ -133,7 +133,7 @@ public class BlockResinRack : Block
         // A 1.9 s threshold against the 2 s duration tolerates tick timing, so a hold that just
         // reached the end still counts; shorter holds yield nothing.
         if (secondsUsed < 1.9f) return;
-        _suppressStartUntilMs = Environment.TickCount64 + 300;
+        _suppressStartUntilMs[byPlayer.PlayerUID] = Environment.TickCount64 + 300;
 
         // The suppression window is set on both sides, but extraction and rewards happen only on
         // the server.
@@ -149,7 +149,7 @@ public class BlockResinRack : Block
             if (resinItem != null)
             {
                 var stack = new ItemStack(resinItem, resin);
-                if (!byPlayer.InventoryManager.TryGiveItemstack(stack, false))
+                if (!byPlayer.InventoryManager.TryGiveItemstack(stack, false) || stack.StackSize > 0)
                 {
                     world.SpawnItemEntity(stack, blockSel.Position.ToVec3d().Add(0.5, 1, 0.5));
                 }
