@@ -62,7 +62,7 @@ namespace LoggingMod
             if (output == null) return false;
             // The client returns true without changing state so the interaction counts as handled;
             // the server does the removal, spawning and tool wear.
-            if (world.Side != EnumAppSide.Server) return true;
+            if (world.Side != EnumAppSide.Server) { (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemAttack); return true; }
 
             be.TakeOne();
             // MarkDirty(true) sends the smaller load to clients so the model redraws.
@@ -101,7 +101,7 @@ namespace LoggingMod
         protected static bool ProduceTwoConsumeTwo(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, BEWorkstation be, ItemSlot toolSlot, ItemStack output, string sound)
         {
             if (output == null) return false;
-            if (world.Side != EnumAppSide.Server) return true;
+            if (world.Side != EnumAppSide.Server) { (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemAttack); return true; }
 
             be.TakeOne();
             be.TakeOne();
