@@ -74,6 +74,7 @@ namespace LoggingMod
         private new static bool ProduceTwoConsumeTwo(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, BEWorkstation be, ItemSlot toolSlot, ItemStack output, string sound)
         {
             if (output == null) return false;
+            (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemAttack);
             if (world.Side != EnumAppSide.Server) return true;
 
             be.TakeOne();
