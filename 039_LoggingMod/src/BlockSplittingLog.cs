@@ -35,6 +35,8 @@ namespace LoggingMod
                         // ExchangeBlock swaps the block id in place, keeping the block entity and
                         // the loaded contents.
                         world.BlockAccessor.ExchangeBlock(stump.Id, blockSel.Position);
+                        var chiselSlot = byPlayer.InventoryManager.ActiveHotbarSlot;
+                        chiselSlot.Itemstack?.Collectible?.DamageItem(world, byPlayer.Entity, chiselSlot);
                         world.PlaySoundAt(new Vintagestory.API.Common.AssetLocation("sounds/tool/chisel1"), blockSel.Position, 0.0, byPlayer, true, 16f, 1f);
                     }
                 }
@@ -68,9 +70,13 @@ namespace LoggingMod
         private static bool ProduceOne(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, BEWorkstation be, ItemSlot toolSlot, ItemStack output, string sound)
         {
             if (output == null) return false;
-            // The client reports success without acting, so its interaction proceeds while the
-            // server applies the change.
-            if (world.Side != EnumAppSide.Server) return true;
+            // The client only plays the use animation and reports success, so its interaction
+            // proceeds while the server applies the change.
+            if (world.Side != EnumAppSide.Server)
+            {
+                (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemAttack);
+                return true;
+            }
 
             be.TakeOne();
             be.MarkDirty(true);
