@@ -174,7 +174,7 @@ namespace LoggingMod
                     placedBe.MarkDirty(true);
                 }
 
-                world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, byPlayer, true, 16, 0.75f);
+                world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, null, true, 16, 0.75f);
             }
 
             return true;
@@ -271,7 +271,7 @@ namespace LoggingMod
                     SpawnTowardPlayer(world, byPlayer, blockSel.Position, outputStack);
 
                     heldItem.Collectible.DamageItem(world, byPlayer.Entity, hotbarSlot!, 1);
-                    world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, byPlayer, true, 16, 0.75f);
+                    world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, null, true, 16, 0.75f);
                     be.MarkDirty(true);
                 }
                 (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemInteract);
@@ -298,7 +298,7 @@ namespace LoggingMod
                     SpawnTowardPlayer(world, byPlayer, blockSel.Position, outputStack);
 
                     heldItem.Collectible.DamageItem(world, byPlayer.Entity, hotbarSlot!, 1);
-                    world.PlaySoundAt(new AssetLocation("sounds/tool/saw"), blockSel.Position, 0.0, byPlayer, true, 16, 1f);
+                    world.PlaySoundAt(new AssetLocation("sounds/tool/saw"), blockSel.Position, 0.0, null, true, 16, 1f);
                     be.MarkDirty(true);
                 }
                 (byPlayer as IClientPlayer)?.TriggerFpAnimation(EnumHandInteract.HeldItemInteract);
@@ -341,7 +341,7 @@ namespace LoggingMod
                 // If the player's inventory is full, the trunk drops at the block centre instead.
                 if (!byPlayer.InventoryManager.TryGiveItemstack(drop))
                     world.SpawnItemEntity(drop, blockSel.Position.ToVec3d().Add(0.5, 0.5, 0.5));
-                world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, byPlayer, true, 16, 0.75f);
+                world.PlaySoundAt(new AssetLocation("sounds/block/wood"), blockSel.Position, 0.0, null, true, 16, 0.75f);
                 return true;
             }
 
@@ -433,7 +433,7 @@ namespace LoggingMod
 
                 // Knife wear equals the stick count. For example, 20 sticks cost 20 durability.
                 heldItem!.Collectible.DamageItem(world, byPlayer.Entity, hotbarSlot!, stickCount);
-                world.PlaySoundAt(new AssetLocation("sounds/block/leaves"), blockSel.Position, 0.0, byPlayer, true, 16, 1f);
+                world.PlaySoundAt(new AssetLocation("sounds/block/leaves"), blockSel.Position, 0.0, null, true, 16, 1f);
             }
             else // Shears
             {
@@ -447,6 +447,13 @@ namespace LoggingMod
                 // Each shears use turns exactly 12 branches into one sapling, plus one more if the
                 // hook rolls true. Any remainder stays on the trunk.
                 be.BranchCount -= SaplingBranchCost;
+                if (be.BranchCount <= 0)
+                {
+                    var sapBlockAtPos = world.BlockAccessor.GetBlock(blockSel.Position);
+                    var noBranchBlock = world.GetBlock(sapBlockAtPos.CodeWithVariant("branches", "no"));
+                    if (noBranchBlock != null && noBranchBlock.Id != 0 && noBranchBlock.Id != sapBlockAtPos.Id)
+                        world.BlockAccessor.ExchangeBlock(noBranchBlock.Id, blockSel.Position);
+                }
                 be.MarkDirty(true);
 
                 SpawnTowardPlayer(world, byPlayer, blockSel.Position, new ItemStack(saplingItem, 1));
@@ -456,7 +463,7 @@ namespace LoggingMod
                 }
 
                 heldItem!.Collectible.DamageItem(world, byPlayer.Entity, hotbarSlot!, 1);
-                world.PlaySoundAt(new AssetLocation("sounds/block/leaves"), blockSel.Position, 0.0, byPlayer, true, 16, 1f);
+                world.PlaySoundAt(new AssetLocation("sounds/block/leaves"), blockSel.Position, 0.0, null, true, 16, 1f);
             }
         }
 
