@@ -87,7 +87,7 @@ public class BlockTrunkStorage : Block
 
                 // If the player's inventory cannot take the trunk, it is dropped just above the
                 // rack so it is never lost.
-                if (!byPlayer.InventoryManager.TryGiveItemstack(trunk))
+                if (!byPlayer.InventoryManager.TryGiveItemstack(trunk) || trunk.StackSize > 0)
                 {
                     world.SpawnItemEntity(
                         trunk,
