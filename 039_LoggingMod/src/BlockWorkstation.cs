@@ -209,9 +209,8 @@ public abstract class BlockWorkstation : Block
                     be.Inventory.FromTreeAttributes(heldStack.Attributes);
                     be.InvalidateMesh();
                     be.MarkDirty();
-                    // The whole stack is taken even if it holds several trunks, while only one set
-                    // of attributes is loaded.
-                    heldSlot.TakeOutWhole();
+                    // One trunk is taken, matching the one set of attributes that is loaded.
+                    heldSlot.TakeOut(1);
                     heldSlot.MarkDirty();
 
                     world.PlaySoundAt(
@@ -386,7 +385,7 @@ public abstract class BlockWorkstation : Block
         if (!inv.Empty)
         {
             dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-wood",
-                                     Lang.Get($"loggingmod:wood-{inv.WoodType}", inv.WoodType)));
+                                     Lang.GetIfExists($"loggingmod:wood-{inv.WoodType}") ?? inv.WoodType));
             dsc.AppendLine(Lang.Get("loggingmod:treetrunk-info-logs", inv.LogCount));
         }
     }
