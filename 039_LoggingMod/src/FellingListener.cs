@@ -349,11 +349,11 @@ public class FellingListener
             // to each trunk's share of the logs, with the last trunk taking the
             // exact rest so nothing is lost to rounding across a split.
             var thisTrunkBranches = remainingLogs > 0
-                ? (int)Math.Round(branchCount * (thisTrunkLogs / (double)logCount))
+                ? Math.Min(remainingBranches, (int)Math.Round(branchCount * (thisTrunkLogs / (double)logCount)))
                 : remainingBranches;
             remainingBranches -= thisTrunkBranches;
             var thisTrunkLeakyLogs = remainingLogs > 0
-                ? (int)Math.Round(leakyLogCount * (thisTrunkLogs / (double)logCount))
+                ? Math.Min(remainingLeakyLogs, (int)Math.Round(leakyLogCount * (thisTrunkLogs / (double)logCount)))
                 : remainingLeakyLogs;
             remainingLeakyLogs -= thisTrunkLeakyLogs;
 
@@ -431,7 +431,7 @@ public class FellingListener
             speciesName,
             stumpPos);
 
-        _sapi.World.PlaySoundAt(new AssetLocation("sounds/block/wood"), origin.X, origin.Y, origin.Z, byPlayer, true, 32f);
+        _sapi.World.PlaySoundAt(new AssetLocation("sounds/block/wood"), origin.X, origin.Y, origin.Z, null, true, 32f);
     }
 
     /// <summary>
