@@ -36,6 +36,7 @@ namespace gates.src
         public static string MOD_ID = "medievalexpansion";
         public static string ASSET_DOMAIN = MOD_ID + ":";
         private ICoreServerAPI sapi;
+        private Harmony harmony;
 
         /// <summary>
         /// Runs on both client and server, so every class a block or item JSON refers to is
@@ -81,7 +82,11 @@ namespace gates.src
             api.World.Logger.Event("Medieval Expansion Mod Patch v1.4.1 loading");
 
             // --- Apply Harmony Patches ---
-            new Harmony("de.syvolor.medievalexpansion.patch").PatchAll();
+            if (!Harmony.HasAnyPatches("de.syvolor.medievalexpansion.patch"))
+            {
+                harmony = new Harmony("de.syvolor.medievalexpansion.patch");
+                harmony.PatchAll();
+            }
         }
 
         public override void StartClientSide(ICoreClientAPI api)
@@ -121,6 +126,13 @@ namespace gates.src
             FileManager.Dispose();
             WaterwheelHelper.Dispose();
             RoomRefridgePositionManager.Dispose();
+        }
+
+        public override void Dispose()
+        {
+            harmony?.UnpatchAll(harmony.Id);
+            harmony = null;
+            base.Dispose();
         }
     }
 }
