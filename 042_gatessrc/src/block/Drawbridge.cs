@@ -110,10 +110,10 @@ namespace gates.src.block
                 blockSelection.Position = blockPos;
 
                 // If the start search fails, blockPos is the spacer's own position. The block
-                // there is still a Drawbridge, which calls this again with the same position.
+                // there is still a Drawbridge, so the call is skipped for that same position.
                 var drawbridgeDoor = GetBlock<Drawbridge>(blockPos, world);
 
-                if (drawbridgeDoor != null)
+                if (drawbridgeDoor != null && !blockPos.Equals(blockSel.Position))
                 {
                     _ = drawbridgeDoor.OnBlockInteractStart(world, byPlayer, blockSelection);
                 }
