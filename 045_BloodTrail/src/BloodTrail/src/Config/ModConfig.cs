@@ -27,12 +27,12 @@ public static class ModConfig
                 GenerateConfig(api, jsonConfig, config);
             }
         }
-        catch
+        catch (Exception e)
         {
-            //Exeption was thrown Meaning the Config file is outdated Regenerate the File.
-            GenerateConfig<T>(api, jsonConfig);
-            // A file that fails to load is overwritten with defaults, losing its values.
-            config = LoadConfig<T>(api, jsonConfig);
+            //Exeption was thrown Meaning the Config file could not be read, use defaults for now.
+            api.Logger.Error("Could not load config {0}, using default values: {1}", jsonConfig, e);
+            // A file that fails to load is left untouched so its values can be corrected.
+            config = CloneConfig<T>(api);
         }
         return config;
     }
