@@ -61,7 +61,7 @@ namespace climbmountain
                 cfg.ClimbStaminaPerSecond = 0f;
             }
 
-            if (float.IsNaN(cfg.ClimbSpeedPerTick) || float.IsInfinity(cfg.ClimbSpeedPerTick) || cfg.ClimbSpeedPerTick < 0f)
+            if (float.IsNaN(cfg.ClimbSpeedPerTick) || float.IsInfinity(cfg.ClimbSpeedPerTick) || cfg.ClimbSpeedPerTick <= 0f)
             {
                 cfg.ClimbSpeedPerTick = 0.015f;
             }
