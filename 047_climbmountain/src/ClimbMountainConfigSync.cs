@@ -151,7 +151,8 @@ namespace climbmountain
         {
             if (msg == null) return;
             ApplyConfig(msg.JumpStaminaCost, msg.ClimbStaminaPerSecond, msg.ClimbSpeedPerTick);
-            ApplyMaterialConfig(msg.ClimbableMaterials);
+            // The server always sends its full set, and an empty array arrives as null on the wire.
+            ApplyMaterialConfig(msg.ClimbableMaterials ?? Array.Empty<string>());
         }
 
         static void SendConfigTo(IServerPlayer player)
