@@ -132,6 +132,7 @@ namespace climbmountain
                 {
                     // --- Active climbing block ---
                     long nowC = capi.World.ElapsedMilliseconds;
+                    havePrevY = false;
                     // Runs on the first active frame only, fixing the end of the start-of-climb
                     // jump lock.
                     if (!wasActive) { blockJumpUntilMs = nowC + JumpAfterStartBlockMs; wasActive = true; }
