@@ -256,7 +256,7 @@ namespace climbmountain
             if (centralClimbable) return true;
 
             // Lateral fallback: scan a 2×2 window to either side of the front column.
-            for (int depth = -1; depth <= 0; depth++)
+            for (int depth = -2; depth <= 1; depth += 3)
             {
                 bool allClimbable = true;
                 for (int j = 0; j < 2 && allClimbable; j++)
