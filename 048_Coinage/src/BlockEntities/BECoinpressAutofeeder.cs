@@ -32,8 +32,8 @@ internal class BECoinpressAutofeeder : BlockEntityContainer
     /// </summary>
     private long _tickListenerId;
     /// <summary>
-    /// Zero means no unscrew callback is pending; while it is nonzero the tick does nothing, so
-    /// only one unscrew is scheduled at a time.
+    /// Zero means no unscrew or feed callback is pending; while it is nonzero the tick does nothing, so
+    /// only one such callback is scheduled at a time.
     /// </summary>
     private long _stampCallbackId;
     /// <summary>
@@ -211,11 +211,12 @@ internal class BECoinpressAutofeeder : BlockEntityContainer
         }
         else
         {
-            // This callback id is not stored, so it cannot be cancelled on disconnect or unload.
-            Api.Event.RegisterCallback(_ =>
+            // This callback id is stored, so it can be cancelled on disconnect or unload.
+            _stampCallbackId = Api.Event.RegisterCallback(_ =>
             {
                 InsertPlanchetIntoPress();
                 StartOrUpdateCoinpress();
+                UnregisterStampCallback();
             }, Coinpress.CanScrew ? 1500 : 0);
         }
     }
