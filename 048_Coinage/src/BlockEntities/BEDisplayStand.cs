@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Coinage.Blocks;
@@ -27,6 +28,7 @@ internal class BEDisplayStand : BlockEntityDisplay
     private MeshData _mesh;
     private readonly InventoryGeneric _inv;
     private BEBehaviorShapeMaterialFromAttributes _smfaBehavior;
+    private readonly Dictionary<int, Action> _coinTypeUnsubscribers = new Dictionary<int, Action>();
 
     public override InventoryBase Inventory
     {
@@ -108,11 +110,6 @@ internal class BEDisplayStand : BlockEntityDisplay
             return;
         }
         
-        if (Api.Side == EnumAppSide.Client)
-        {
-            _mesh = block.GetOrCreateMesh(Type, Material);
-        }
-        
         if (!block.UsableSlotsByType.ContainsKey(Type))
         {
             // An unknown type is replaced by the first configured type, which assumes the
@@ -120,11 +117,16 @@ internal class BEDisplayStand : BlockEntityDisplay
             _smfaBehavior.Type = block.UsableSlotsByType.First().Key;
         }
         
+        if (Api.Side == EnumAppSide.Client)
+        {
+            _mesh = block.GetOrCreateMesh(Type, Material);
+        }
+        
         for (var i = 0; i < Inventory.Count; i++)
         {
-            // Uses a strict comparison, so with UsableSlots 3 slots 0 to 3 stay open and slots 4
-            // and 5 are capped at zero.
-            if (i > UsableSlots)
+            // Slots from UsableSlots upward are capped, so with UsableSlots 3 slots 0 to 2 stay
+            // open and slots 3 to 5 are capped at zero.
+            if (i >= UsableSlots)
             {
                 Inventory[i].MaxSlotStackSize = 0;
             }
@@ -149,6 +151,12 @@ internal class BEDisplayStand : BlockEntityDisplay
     {
         var result = base.getOrCreateMesh(stack, index);
         
+        if (_coinTypeUnsubscribers.TryGetValue(index, out var previousUnsubscribe))
+        {
+            previousUnsubscribe();
+            _coinTypeUnsubscribers.Remove(index);
+        }
+        
         // A coin whose type is not yet loaded renders without it; once that type arrives the
         // cached mesh is dropped, the stand redraws and the handler removes itself.
         if (stack.Collectible is ItemCoin && ItemCoin.GetCoinType(stack) == null)
@@ -165,10 +173,33 @@ internal class BEDisplayStand : BlockEntityDisplay
                     }
                 }
             }
+            var coinage = CoinageModSystem.StaticSelf;
             CoinageModSystem.StaticSelf.OnCoinTypeLoaded += OnCoinTypeLoaded;
+            _coinTypeUnsubscribers[index] = () => coinage.OnCoinTypeLoaded -= OnCoinTypeLoaded;
         }
 
         return result;
+    }
+
+    public override void OnBlockRemoved()
+    {
+        base.OnBlockRemoved();
+        UnsubscribeCoinTypeHandlers();
+    }
+
+    public override void OnBlockUnloaded()
+    {
+        base.OnBlockUnloaded();
+        UnsubscribeCoinTypeHandlers();
+    }
+
+    private void UnsubscribeCoinTypeHandlers()
+    {
+        foreach (var unsubscribe in _coinTypeUnsubscribers.Values)
+        {
+            unsubscribe();
+        }
+        _coinTypeUnsubscribers.Clear();
     }
 
     internal bool OnInteract(IPlayer byPlayer, BlockSelection blockSel)
@@ -214,7 +245,7 @@ internal class BEDisplayStand : BlockEntityDisplay
             return false;
         }
         
-        if (index > UsableSlots)
+        if (index >= UsableSlots)
         {
             return false;
         }
