@@ -66,8 +66,8 @@ namespace Coinage.Database
         public static int ExecuteCount(this DbConnection conn, string table)
         {
             if (conn.State == ConnectionState.Closed) { conn.Open(); }
-            // This command is not disposed, unlike the ones built through the parameter helper.
-            DbCommand cmd = conn.CreateCommand();
+            // This command is disposed, like the ones built through the parameter helper.
+            using DbCommand cmd = conn.CreateCommand();
             cmd.CommandType = CommandType.Text;
             cmd.CommandText = "SELECT COUNT(*) FROM " + table;
             using DbDataReader reader = cmd.ExecuteReader();
