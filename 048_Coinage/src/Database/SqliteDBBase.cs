@@ -42,7 +42,7 @@ namespace Coinage.Database
 
         /// <summary>
         /// Tries to add the column and swallows the SqliteException when it already exists. Any
-        /// other SQL error raised as a SqliteException is swallowed too.
+        /// other SQL error raised as a SqliteException is passed on to the caller.
         /// </summary>
         private void TryAddColumn(SqliteConnection conn, string column, string datatype)
         {
@@ -50,7 +50,7 @@ namespace Coinage.Database
             {
                 conn.ExecuteNonQuery($"ALTER TABLE {Table} ADD COLUMN {column} {datatype}");
             }
-            catch (SqliteException)
+            catch (SqliteException ex) when (ex.Message.Contains("duplicate column name", StringComparison.OrdinalIgnoreCase))
             {
             }
         }
