@@ -21,9 +21,9 @@ internal static class ConversionExtensions
                 return enumValue;
             }
 
-            // Any primitive source returns the first enum value tested, whatever its number; enums
+            // Primitive sources match on their numeric value; enums
             // match on their int value.
-            if (source.GetType().IsPrimitive || (source is Enum && (int)source == (int)enumValue))
+            if ((source.GetType().IsPrimitive && Convert.ToInt64(source) == Convert.ToInt64(enumValue)) || (source is Enum && (int)source == (int)enumValue))
             {
                 return enumValue;
             }
