@@ -91,9 +91,12 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
     public override void GetHeldItemInfo(ItemSlot inSlot, StringBuilder dsc, IWorldAccessor world, bool withDebugInfo)
     {
         var coinTypeId = GetCoinTypeId(inSlot.Itemstack);
-        // Untyped coins add nothing here, including the base item info, because this returns
-        // before the base call.
-        if (coinTypeId is null) return;
+        // Untyped coins add nothing of their own here and show only the base item info.
+        if (coinTypeId is null)
+        {
+            base.GetHeldItemInfo(inSlot, dsc, world, withDebugInfo);
+            return;
+        }
 
         var coinType = GetCoinType(coinTypeId.Value);
         if (!string.IsNullOrEmpty(coinType?.CreatedBy))
@@ -188,6 +191,12 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
 
     public override void OnUnloaded(ICoreAPI api)
     {
+        if (api.Side == EnumAppSide.Client)
+        {
+            foreach (var meshRef in Meshrefs.Values) meshRef?.Dispose();
+            ObjectCacheUtil.Delete(api, "coinmeshrefs");
+        }
+
         base.OnUnloaded(api);
     }
 
@@ -299,8 +308,8 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
             Uv = [0, 0, 1, 1],
             ReflectiveMode = EnumReflectiveMode.Strong
         };
-        // All six faces share one instance. Any UV written to face 4 later also changes the other
-        // five faces and every other element.
+        // Each element gets its own copies of these faces, so a UV written to face 4 stays with
+        // that element.
         var faceTemplates = new[] { coinFace, coinFace, coinFace, coinFace, coinFace, coinFace };
 
         var visited = new HashSet<(int x, int y)>();
@@ -321,7 +330,12 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
                 Name = $"{x}-{y}",
                 From = [x, 0, y],
                 To = [x + 1, height, y + 1],
-                FacesResolved = faceTemplates
+                FacesResolved = faceTemplates.Select(f => new ShapeElementFace
+                {
+                    Texture = f.Texture,
+                    Uv = (float[])f.Uv.Clone(),
+                    ReflectiveMode = f.ReflectiveMode
+                }).ToArray()
             };
             shapeElements.Add(shapeEl);
 
@@ -344,8 +358,8 @@ internal sealed class ItemCoin : Item, IContainedMeshSource
             var toZ = el.To[2];
             // Adapted from the approach taken in this mod:
             // https://mods.vintagestory.at/show/mod/3655
-            el.FacesResolved[4].Uv[0] = (float)Math.Clamp(fromX, 3, 13);
-            el.FacesResolved[4].Uv[1] = (float)Math.Clamp(fromZ, 3, 13);
+            el.FacesResolved[4].Uv[0] = (float)Math.Clamp(fromX, 3, 13) * 0.75f;
+            el.FacesResolved[4].Uv[1] = (float)Math.Clamp(fromZ, 3, 13) * 0.75f;
             el.FacesResolved[4].Uv[2] = (float)Math.Clamp(toX, 3, 13) * 0.75f;
             el.FacesResolved[4].Uv[3] = (float)Math.Clamp(toZ, 3, 13) * 0.75f;
 
