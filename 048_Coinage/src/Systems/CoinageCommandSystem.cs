@@ -92,9 +92,11 @@ internal class CoinageCommandSystem : ModSystem
         if (coinId is null)
             return new TextCommandResult { Status = EnumCommandStatus.Error };
 
-        // The null-forgiving lookup assumes every id found on a held stack still has a matching
-        // type, so a deleted type fails when coin.Id is read below.
-        var coin = modSys.GetCoinType(coinId.Value)!;
+        // A held stack can carry the id of a type that has since been deleted, so a missing type
+        // stops with a not-found error.
+        var coin = modSys.GetCoinType(coinId.Value);
+        if (coin is null)
+            return new TextCommandResult { Status = EnumCommandStatus.Error, StatusMessage = LangUtils.Get("cmd-fail-coinnotfound", coinId.Value) };
 
         var shape = coinItem.GenShape(activeSlot.Itemstack);
 
