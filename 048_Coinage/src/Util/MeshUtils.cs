@@ -407,8 +407,8 @@ namespace Coinage.Util {
 					const float areaX = 16;
 					const float areaY = 16;
 					// Clamp a new uv rect within the bounds of what we have been allocated + offset the start by 3 to ignore the rim
-					var uvFromX = Math.Clamp(fromX, 3, areaX - 3);
-					var uvFromY = Math.Clamp(fromY, 3, areaY - 3);
+					var uvFromX = Math.Clamp(fromX, 3, areaX - 3) * uvscaleFactor;
+					var uvFromY = Math.Clamp(fromY, 3, areaY - 3) * uvscaleFactor;
 					var uvToX = Math.Clamp(toXf, 3, areaX - 3) * uvscaleFactor;
 					var uvToY = Math.Clamp(toYf, 3, areaY - 3) * uvscaleFactor;
 
