@@ -112,6 +112,12 @@ namespace CraftableCompanion
                             (entity.World.Api as ICoreClientAPI).Network.SendPacketClient(inv.Open(player));
                         (entity.Api as ICoreClientAPI).Network.SendEntityPacket(entity.EntityId, (int)MyPackets.OpenInventory);
                         }
+                        else
+                        {
+                            dlg.Dispose();
+                            dlg = null;
+                            return;
+                        }
                         dlg.OnClosed += delegate ()
                         {
                             dlg.Dispose();
@@ -134,6 +140,8 @@ namespace CraftableCompanion
             }
             if (packetid == (int)MyPackets.WantInvetory)
             {
+                if (IsLockedToOwner && player.PlayerUID != entity.WatchedAttributes.GetString("guardedPlayerUid", null)) return;
+                if (player.Entity == null || player.Entity.Pos.SquareDistanceTo(entity.Pos) > 6.0f) return;
                 player.InventoryManager.OpenInventory(inv);
             }
             if (packetid == (int)MyPackets.OpenInventory)
