@@ -15,7 +15,16 @@ public class QuartzFirestarterConfig
         {
             // An existing file is returned as read and is never rewritten, so newly added
             // properties are not written back to it.
-            return JsonUtil.FromString<QuartzFirestarterConfig>(File.ReadAllText(configPath));
+            try
+            {
+                var loaded = JsonUtil.FromString<QuartzFirestarterConfig>(File.ReadAllText(configPath));
+                if (loaded != null) return loaded;
+            }
+            catch (Exception ex)
+            {
+                api.World.Logger.Error("Failed to load QuartzFirestarterConfig: {0}", ex.Message);
+            }
+            return new QuartzFirestarterConfig();
         }
         else
         {

@@ -5,8 +5,8 @@ using ProtoBuf;
 using Vintagestory.API.Common;
 
 /// <summary>
-/// Settings for the vanilla fire-starter checks. Load and save work as in the torch config: a bad
-/// or null file is replaced with defaults.
+/// Settings for the vanilla fire-starter checks. Load and save work as in the torch config: a null
+/// file is replaced with defaults, and a bad one is kept while defaults are used.
 /// </summary>
 public class VanillaFirestarterConfig
 {
@@ -49,7 +49,8 @@ public class VanillaFirestarterConfig
     public static VanillaFirestarterConfig LoadOrCreate(ICoreAPI api)
     {
         string path = ConfigPath(api);
-        // A missing file, a parse error, or a JSON null all end in new defaults being saved.
+        // A missing file or a JSON null end in new defaults being saved; a parse error returns
+        // defaults without saving.
         if (File.Exists(path))
         {
             try
@@ -65,12 +66,13 @@ public class VanillaFirestarterConfig
             }
             catch (Exception ex)
             {
-                // Logged before the file is overwritten with defaults.
+                // Logged; the user's file is kept and defaults are used for this session.
                 api.World.Logger.Error($"Failed to load VanillaFirestarterConfig. Error: {ex.Message}");
+                return new VanillaFirestarterConfig();
             }
         }
 
-        // If no file or parse error, create a new config with defaults
+        // If no file or a JSON null, create a new config with defaults
         var newCfg = new VanillaFirestarterConfig();
         newCfg.Save(api);
         return newCfg;

@@ -73,11 +73,11 @@ namespace IndustrialStory
             // contains the fragment gets placed.
             if (heldStack == null || !heldStack.Collectible.Code.Path.Contains(codeFragment)) return false;
             var postos = pos.UpCopy(1);
-            // The space above must be replaceable, such as air; a solid block there stops
-            // placement and leaves the item in hand.
-            if (!world.BlockAccessor.GetBlock(postos).IsReplacableBy(this)) return false;
             var block = world.GetBlock(heldStack.Collectible.Code);
             if (block == null) return false;
+            // The space above must be replaceable, such as air; a solid block there stops
+            // placement and leaves the item in hand.
+            if (!world.BlockAccessor.GetBlock(postos).IsReplacableBy(block)) return false;
             world.BlockAccessor.SetBlock(block.BlockId, postos);
             world.PlaySoundAt(block.Sounds.Place, postos, 0.5, byPlayer, 1f);
             // Creative players keep the item; all other players spend one from the active hotbar

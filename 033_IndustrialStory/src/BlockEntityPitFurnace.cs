@@ -143,13 +143,13 @@ namespace IndustrialStory
             // the 0.5 cap gives 1200.
             float targetTemp = IsBurning ? BaseTempCap * (1f + extraOxygenRate) : 20f;
             float newTemp = ChangeTemperature(furnaceTemperature, targetTemp, dt);
-            // Changes of 0.5 degrees or less are not stored, so a tiny drift does not mark the
-            // block dirty every tick.
-            if (Math.Abs(furnaceTemperature - newTemp) > 0.5f)
+            // Every step is stored, but the block is only marked dirty when the whole-degree value
+            // changes, so a tiny drift does not mark the block dirty every tick.
+            if ((int)furnaceTemperature != (int)newTemp)
             {
-                furnaceTemperature = newTemp;
                 dirty = true;
             }
+            furnaceTemperature = newTemp;
 
             // Progress only grows while the furnace is at or above the melting point. Cooling
             // below it pauses progress but keeps it.

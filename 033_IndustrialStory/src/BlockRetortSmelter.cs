@@ -157,11 +157,10 @@ public class BlockRetortSmelter : Block
         if (heldStack == null || !heldStack.Collectible.Code.Path.Contains(codeFragment)) return false;
 
         BlockPos abovePos = pos.UpCopy();
-        // Only a replaceable block above can be replaced by the chimney.
-        if (!world.BlockAccessor.GetBlock(abovePos).IsReplacableBy(this)) return false;
-
         Block chimney = world.GetBlock(heldStack.Collectible.Code);
         if (chimney == null) return false;
+        // Only a replaceable block above can be replaced by the chimney.
+        if (!world.BlockAccessor.GetBlock(abovePos).IsReplacableBy(chimney)) return false;
 
         world.BlockAccessor.SetBlock(chimney.BlockId, abovePos);
         world.PlaySoundAt(chimney.Sounds.Place, abovePos, 0.5, byPlayer);

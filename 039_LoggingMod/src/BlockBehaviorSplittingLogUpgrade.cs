@@ -43,6 +43,7 @@ namespace LoggingMod
                 // ExchangeBlock swaps the block in place without the removal and placement
                 // handling of SetBlock.
                 world.BlockAccessor.ExchangeBlock(debarkedLog.Id, blockSel.Position);
+                held.Itemstack.Collectible.DamageItem(world, byPlayer.Entity, held);
                 world.PlaySoundAt(new AssetLocation("sounds/tool/chisel1"), blockSel.Position, 0, byPlayer, true, 16f);
             }
 

@@ -78,7 +78,7 @@ namespace LoggingMod
                                 var drop = new ItemStack(stickItem, give);
                                 // Whatever does not fit in the inventory is dropped at the block
                                 // centre instead of being lost.
-                                if (!byPlayer.InventoryManager.TryGiveItemstack(drop, true))
+                                if (!byPlayer.InventoryManager.TryGiveItemstack(drop, true) || drop.StackSize > 0)
                                     world.SpawnItemEntity(drop, blockSel.Position.ToVec3d().Add(0.5, 0.5, 0.5), null);
                                 toGive -= give;
                             }

@@ -94,10 +94,10 @@ namespace dravolor.src.system.spells.unused
             }
             RMHelpers.SendPacketSpellEffectEntityPos(byEntity.World, byEntity.Pos, byEntity.EntityId, 6, School, "");
 
-            if (byEntity.World.Side == EnumAppSide.Server)
+            if (byEntity.World.Side == EnumAppSide.Server && !(byEntity is EntityPlayer))
             {
-                // The sound plays only on the server; a player caster hears it twice, once from
-                // the block above and once here.
+                // The sound plays only on the server, here for a caster that is not a player; a
+                // player caster hears it once, from the block above.
                 byEntity.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, byEntity.Pos.X, byEntity.Pos.Y, byEntity.Pos.Z, null, 1f, 16f, 1f);
             }
         }

@@ -51,8 +51,7 @@ namespace dravolor.src.system.spells.researched.wipdisabled
 
             var target = RayTraceDestinationSelectedEntityAgent(byPlayer, Range);
 
-            // Both a ray-traced entity and a non-null entitySel are required, because the
-            // projectile's target comes from entitySel.Entity, not from the ray-trace result.
+            // Both a ray-traced entity and a non-null entitySel are required.
             if (target == null || entitySel == null) { return; }
             // A dead target ends the cast with no sound, no projectile and no mana spent.
             if (!target.Alive) { return; }
@@ -83,8 +82,8 @@ namespace dravolor.src.system.spells.researched.wipdisabled
             entityProjectileSpellMagicMissiles.Damage = finalDamage;
             entityProjectileSpellMagicMissiles.ProjectileStack = slot.Itemstack;
             entityProjectileSpellMagicMissiles.Element = Element;
-            // The homing target is the entity from the entity selection.
-            entityProjectileSpellMagicMissiles.targetEntity = entitySel.Entity;
+            // The homing target is the ray-traced living entity.
+            entityProjectileSpellMagicMissiles.targetEntity = target;
 
             // inaccuraccyness is 0, so inaccuraccyModifier is 0 and the random pitch and yaw drop
             // out; the missile follows the caster's exact pitch and yaw.

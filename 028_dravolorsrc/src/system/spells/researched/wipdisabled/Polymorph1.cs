@@ -15,9 +15,9 @@ namespace dravolor.src.system.spells.researched.wipdisabled
     public class Polymorph1 : SpellBase
     {
         /// <summary>
-        /// The id is the literal text inside the quotes, not the value of the enum.
+        /// The id passed here is the name of the enum value.
         /// </summary>
-        public Polymorph1() : base("ESpellNames.polymorph1.ToString()")
+        public Polymorph1() : base(ESpellNames.polymorph1.ToString())
         {
             Tier = 3;
             EssenceType = ESpellEssenceType.dark.ToString();

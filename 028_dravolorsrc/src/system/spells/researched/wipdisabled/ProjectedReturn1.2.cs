@@ -15,9 +15,9 @@ namespace dravolor.src.system.spells.researched.wipdisabled
     public class ProjectedReturn1 : SpellBase
     {
         /// <summary>
-        /// The id is the literal text inside the quotes, not the value of the enum.
+        /// The id passed here is the name of the enum value.
         /// </summary>
-        public ProjectedReturn1() : base("ESpellNames.projectedreturn1.ToString()")
+        public ProjectedReturn1() : base(ESpellNames.projectedreturn1.ToString())
         {
             Tier = 3;
             EssenceType = ESpellEssenceType.neutral.ToString();

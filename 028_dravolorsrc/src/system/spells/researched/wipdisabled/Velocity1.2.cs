@@ -44,8 +44,8 @@ namespace dravolor.src.system.spells.researched.wipdisabled
                 
                 if (!dic.ContainsKey(EPlayerStats.walkspeed.ToString()))
                 {
-                    // The base Stats value is stored; calcstat from above is not used.
-                    dic.Add(EPlayerStats.walkspeed.ToString(), Stats);
+                    // The stored value is calcstat, the Stats value scaled per caster.
+                    dic.Add(EPlayerStats.walkspeed.ToString(), calcstat);
                 }
 
                 ApplyChangesTypeBuff(calcdur, statusEffects, dic, player, isspellscrollIn);

@@ -123,7 +123,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                         // The current value is read again and Stats is added with any fraction
                         // dropped by the int cast. For example, with Stats 1.5, generation 2
                         // becomes 3.
-                        targetEntity.WatchedAttributes.SetInt("generation", targetEntity.WatchedAttributes.GetInt("generation", 0) + (int)Stats);
+                        targetEntity.WatchedAttributes.SetInt("generation", System.Math.Min(targetEntity.WatchedAttributes.GetInt("generation", 0) + (int)Stats, DravoLor.configSpell.BEFRIENDANIMAL1_BASE_MAXGENERATION));
                         // The success message goes to the caster only after the attribute has
                         // changed.
                         PlayerMessageGeneric(playerWhoCasts, "msg-world-startspelleffect-befriendanimal1");

@@ -80,14 +80,13 @@ namespace dravolor.src.system.spells.researched.tier1.general
                     {
                         EntityAgent targetEntity = (EntityAgent)entitySel.Entity;
 
-                        // The check happens before adding, so a creature just under the ceiling
-                        // can still end above it by up to Stats minus one; for example, with a
-                        // ceiling of 3, generation 2 and Stats 2, it ends at 4.
+                        // The result is clamped to the ceiling; for example, with a ceiling of 3,
+                        // generation 2 and Stats 2, it ends at 3.
                         if (targetEntity.WatchedAttributes.GetInt("generation", 0) < DravoLor.configSpell.BEFRIENDANIMAL1_BASE_MAXGENERATION)
                         {
                             // Stats is a float truncated toward zero by the int cast, so a Stats
                             // of 1.9 adds only 1.
-                            targetEntity.WatchedAttributes.SetInt("generation", targetEntity.WatchedAttributes.GetInt("generation", 0) + ((int)Stats));
+                            targetEntity.WatchedAttributes.SetInt("generation", Math.Min(targetEntity.WatchedAttributes.GetInt("generation", 0) + ((int)Stats), DravoLor.configSpell.BEFRIENDANIMAL1_BASE_MAXGENERATION));
 
                             PlayerMessageGeneric(player, "msg-world-startspelleffect-befriendanimal1");
                             RunParticlesForSpellTypeBuff(targetEntity, EParticleSpellEffects.lightbuffeffect.ToString(), player.PlayerUID, Id.ToString());

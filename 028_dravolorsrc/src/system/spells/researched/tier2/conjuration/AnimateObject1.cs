@@ -96,8 +96,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     else
                     {
                         bool hasattunementcore_conjuration = PlayerHasConjurationCoreEquipped(player);
-                        // Passing false limits the search to slot 1, so with slot 1 occupied the
-                        // cast fails with "-petslotsarefull" even when slots 2 to 4 are free.
+                        // Passing false searches all four slots; "-petslotsarefull" comes only
+                        // when none is free.
                         int petslot = GetFirstEmptySlot(petitem, false);
 
 
@@ -253,14 +253,14 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
         }
 
         /// <summary>
-        /// A slot is free when its stored entity ID is 0L. With false, only slot 1 is checked: it
-        /// returns 1 or -1. With true, slots 1 to 4 are checked in order and the first free one is
-        /// returned. Example: with slot 1 holding ID 42 and slot 2 holding 0, true gives 2 and
-        /// false gives -1.
+        /// A slot is free when its stored entity ID is 0L. With true, only slot 1 is checked: it
+        /// returns 1 or -1. With false, slots 1 to 4 are checked in order and the first free one is
+        /// returned. Example: with slot 1 holding ID 42 and slot 2 holding 0, false gives 2 and
+        /// true gives -1.
         /// </summary>
         public int GetFirstEmptySlot(EntityBehaviorPetSystemRM petsystemIn, bool restricttoslot1In)
         {
-            if (!restricttoslot1In)
+            if (restricttoslot1In)
             {
                 return (petsystemIn.PetSlot1EntityID == 0L) ? 1 : -1;
             }

@@ -119,6 +119,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     // Secondary particles grow only as 5^0.15, about 1.27, giving a size near
                     // 0.19.
                     explosionfiretrail.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(strengthParticleMul, 0.15), 0.015f * strenghtSizeMul);
+                    byPlayer.World.SpawnParticles(explosionfireParticles);
                     byPlayer.World.SpawnParticles(explosionfiretrail);
 
                 }

@@ -130,6 +130,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     // Secondary size averages 0.15 * 5^0.15 ≈ 0.19 with variance about 0.05; this
                     // needs at least one secondary particle entry in the preset.
                     particle2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)System.Math.Pow(num, 0.15), 0.015f * val);
+                    pla.World.SpawnParticles(particle, null);
                     pla.World.SpawnParticles(particle2, null);
                 }
 

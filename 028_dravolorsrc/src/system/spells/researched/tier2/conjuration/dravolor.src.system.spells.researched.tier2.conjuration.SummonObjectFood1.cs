@@ -123,6 +123,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     // Secondary size averages about 0.19; this needs at least one secondary
                     // particle entry in the preset.
                     particle2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)System.Math.Pow(num, 0.15), 0.015f * val);
+                    pla.World.SpawnParticles(particle, null);
                     pla.World.SpawnParticles(particle2, null);
                 }
 

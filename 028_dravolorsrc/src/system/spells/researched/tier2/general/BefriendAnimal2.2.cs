@@ -93,12 +93,11 @@ namespace dravolor.src.system.spells.researched.tier2.general
                     // of them passed the generation check, so mana is still spent.
                     flag = true;
                     // Only entities below the configured maximum generation are raised. The
-                    // increment is Stats cast to int, so the result can go past the maximum. For
-                    // example, with a maximum of 2, Stats of 3 and a current value of 1, the new
-                    // value is 4.
+                    // increment is Stats cast to int, clamped to the maximum. For example, with a
+                    // maximum of 2, Stats of 3 and a current value of 1, the new value is 2.
                     if (entity.WatchedAttributes.GetInt("generation", 0) < DravoLor.configSpell.BEFRIENDANIMAL2_BASE_MAXGENERATION)
                     {
-                        entity.WatchedAttributes.SetInt("generation", entity.WatchedAttributes.GetInt("generation", 0) + (int)Stats);
+                        entity.WatchedAttributes.SetInt("generation", System.Math.Min(entity.WatchedAttributes.GetInt("generation", 0) + (int)Stats, DravoLor.configSpell.BEFRIENDANIMAL2_BASE_MAXGENERATION));
                         RunParticlesForSpellTypeBuff(entity as EntityAgent, EParticleSpellEffects.lightbuffeffect.ToString(), player.PlayerUID, Id.ToString());
                     }
                 }

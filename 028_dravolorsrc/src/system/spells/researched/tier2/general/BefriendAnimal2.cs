@@ -140,7 +140,7 @@ public class BefriendAnimal2 : SpellBase {
                 // Stats.
                 if (currentGeneration < DravoLor.configSpell.BEFRIENDANIMAL2_BASE_MAXGENERATION) {
                     //Stat used to increase/decrease list generation
-                    entity.WatchedAttributes.SetInt("generation", currentGeneration + (int)Stats);
+                    entity.WatchedAttributes.SetInt("generation", Math.Min(currentGeneration + (int)Stats, DravoLor.configSpell.BEFRIENDANIMAL2_BASE_MAXGENERATION));
                 }
             }
 

@@ -134,8 +134,7 @@ namespace dravolor.src.system.spells.researched.tier2.incantation
 
                 // Spawn Position (Start Position) //
                 entityProjectileSpawn.Pos.SetPos(rayTraceDestination);
-                // This copies the position onto itself.
-                entityProjectileSpawn.Pos.SetFrom(entityProjectileSpawn.Pos);
+                entityProjectileSpawn.ServerPos.SetFrom(entityProjectileSpawn.Pos);
                 entityProjectileSpawn.World = entityPlayerCaster.World;
                 entityProjectileSpawn.Pos.Yaw = entityPlayerCaster.Pos.Yaw;
                 entityProjectileSpawn.ManaCost = ManaCost;

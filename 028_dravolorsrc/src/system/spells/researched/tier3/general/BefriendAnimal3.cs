@@ -107,13 +107,13 @@ namespace dravolor.src.system.spells.researched.tier3.general
                     if (count >= limit) break;
                     count++;
                     somethingChanged = true;
-                    // The cap is checked before adding, so the result can pass it: with a cap of
-                    // 10, generation 9 and Stats 3, the entity ends at 12. An entity already at 10
-                    // or more is left alone, and a missing attribute counts as 0.
+                    // The result is clamped to the cap: with a cap of 10, generation 9 and Stats 3,
+                    // the entity ends at 10. An entity already at 10 or more is left alone, and a
+                    // missing attribute counts as 0.
                     if (entity.WatchedAttributes.GetInt("generation", 0) < DravoLor.configSpell.BEFRIENDANIMAL3_BASE_MAXGENERATION)
                     {
                         // Stats is truncated to an int, so a value of 2.7 adds 2.
-                        entity.WatchedAttributes.SetInt("generation", entity.WatchedAttributes.GetInt("generation", 0) + (int)Stats);
+                        entity.WatchedAttributes.SetInt("generation", Math.Min(entity.WatchedAttributes.GetInt("generation", 0) + (int)Stats, DravoLor.configSpell.BEFRIENDANIMAL3_BASE_MAXGENERATION));
                     }
 
                 }

@@ -248,10 +248,10 @@ namespace dravolor.src.system.spells.researched.tier3.general
                     if (errormessage)
                     {
                         this.PlayerMessageSpellFailed(byEntity as EntityPlayer, "-wrongblockselected");
+                        return;
                     }
 
-                    // The sound plays on the server at the traced position whenever a block was
-                    // hit, whether or not a branch matched.
+                    // The sound plays on the server at the traced position once a branch matched.
                     if ((byEntity.World.Side).IsServer())
                     {
                         byEntity.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, blockposrt.X, blockposrt.Y, blockposrt.Z, null, 1f, 16f, 1f);

@@ -117,6 +117,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                             errormessage = false;
                         }
                     }, false);
+                    blockAccessor.Dispose();
 
                     if (errormessage)
                     {

@@ -80,15 +80,13 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                     var b = 105;
                     var a = 220;
 
-                    // A dead target gets the -targetisdead message. The alive branch does all its
-                    // work on the server only, so on the client a living target produces nothing
-                    // here.
+                    // A dead target gets the -targetisdead message. For a living target the client
+                    // shows the completion burst and the server does the rest.
                     if (target.Alive)
                     {
+                        TrySpawnParticlesEntityCompletionSphereJudgement(p, 300, true, pos, r, g, b, a, 50, 0, 50, 35, 0.5f);
                         if (p.Api.World.Side.IsServer())
                         {
-                            TrySpawnParticlesEntityCompletionSphereJudgement(p, 300, true, pos, r, g, b, a, 50, 0, 50, 35, 0.5f);
-
                             // Base Damage is the fallback. When the dictionary entry for Id is a
                             // SpellBase, the modifier system recomputes it from the caster and
                             // spell id.
@@ -131,12 +129,11 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                                 if (p.Api.World.Config.HasAttribute("temporalStability") && p.Api.World.Config.GetBool("temporalStability"))
                                 {
                                     // Stability is raised only while below 1.0, and a missing
-                                    // value reads as 0. The addition is not clamped: 0.85 plus 0.3
-                                    // gives 1.15, and further casts add nothing until it drops
-                                    // below 1.0 again.
+                                    // value reads as 0. The sum is capped at 1: 0.85 plus 0.3
+                                    // gives 1.
                                     if (p.WatchedAttributes.GetDouble("temporalStability", 0) < 1.00)
                                     {
-                                        p.WatchedAttributes.SetDouble("temporalStability", p.WatchedAttributes.GetDouble("temporalStability", 0) + statsmodified);
+                                        p.WatchedAttributes.SetDouble("temporalStability", Math.Min(1.0, p.WatchedAttributes.GetDouble("temporalStability", 0) + statsmodified));
                                     }
                                 }
 

@@ -93,10 +93,9 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                     {
                         if (ent is EntityPlayer)
                         {
+                            TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player, 300, true, checkblockspawner, red, green, blue, alpha, 50, 0, 50, 35, 0.5f);
                             if (player.Api.World.Side.IsServer() == true)
                             {
-                                TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player, 300, true, checkblockspawner, red, green, blue, alpha, 50, 0, 50, 35, 0.5f);
-
                                 // This block runs only when the world config has temporalStability
                                 // present and set to true. Otherwise the cast ends with no
                                 // transfer, no mana charge and no message.
@@ -107,20 +106,23 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                                     // 0.15 gets the not-enough-stability message instead.
                                     if (player.WatchedAttributes.GetDouble("temporalStability") >= Stats)
                                     {
-                                        player.WatchedAttributes.SetDouble("temporalStability", player.WatchedAttributes.GetDouble("temporalStability") - Stats);
+                                        double transferred = 0;
 
                                         if (ent.Api.World.Config.HasAttribute("temporalStability") && ent.Api.World.Config.GetBool("temporalStability"))
                                         {
                                             // The target gains Stats only while its stability is
-                                            // below 1, so in the example a target at 0.5 rises to
-                                            // 0.7. A target at 1 or more gains nothing, while the
-                                            // caster's deduction above and the mana charge below
-                                            // still happen.
+                                            // below 1, and is capped at 1, so in the example a
+                                            // target at 0.5 rises to 0.7 and one at 0.95 to 1. The
+                                            // caster loses only what the target gains; the mana
+                                            // charge below still happens.
                                             if (ent.WatchedAttributes.GetDouble("temporalStability") < 1)
                                             {
-                                                ent.WatchedAttributes.SetDouble("temporalStability", ent.WatchedAttributes.GetDouble("temporalStability") + Stats);
+                                                transferred = Math.Min((double)Stats, 1 - ent.WatchedAttributes.GetDouble("temporalStability"));
+                                                ent.WatchedAttributes.SetDouble("temporalStability", ent.WatchedAttributes.GetDouble("temporalStability") + transferred);
                                             }
                                         }
+
+                                        player.WatchedAttributes.SetDouble("temporalStability", player.WatchedAttributes.GetDouble("temporalStability") - transferred);
 
                                         // Mana is charged only after stability has left the
                                         // caster, so a cast that fails any earlier check costs no

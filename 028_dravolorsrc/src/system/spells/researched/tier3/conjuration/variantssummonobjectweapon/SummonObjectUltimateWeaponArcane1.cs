@@ -123,8 +123,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     float sizeModifier = (float)Math.Pow((float)strength, 0.75);
                     terrainDust.Size = NatFloat.createUniform(0.35f * sizeModifier, 0.12f * sizeModifier);
                     terrainDust.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)strength, 0.15), 0.015f * sizeModifier);
-                    // Only the dust particles are spawned; the fire particle settings above are
-                    // set but not spawned here.
+                    eplayer.World.SpawnParticles(p);
                     eplayer.World.SpawnParticles(terrainDust);
                 }
 
@@ -152,9 +151,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // prepare it for arrival
 
                 summonedentityUnstable.Pos.SetPos(summonPosition);
-                // After SetPos, the position is copied onto itself and the yaw is then set from
-                // the caster so the weapon faces their way.
-                summonedentityUnstable.Pos.SetFrom(summonedentityUnstable.Pos);
+                // After SetPos, the position is copied into the server position and the yaw is
+                // then set from the caster so the weapon faces their way.
+                summonedentityUnstable.ServerPos.SetFrom(summonedentityUnstable.Pos);
                 summonedentityUnstable.World = eplayer.World;
                 summonedentityUnstable.Pos.Yaw = eplayer.Pos.Yaw;
 

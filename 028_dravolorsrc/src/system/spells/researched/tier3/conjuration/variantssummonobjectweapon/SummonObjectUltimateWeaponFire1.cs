@@ -109,6 +109,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     // template has at least one secondary particle type.
                     particleExplodeVictim.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(heatLevel, 0.15), 0.015f * quantityFactor);
 
+                    player.World.SpawnParticles(preparticleExplodeVictim);
                     player.World.SpawnParticles(particleExplodeVictim);
                 }
 
@@ -134,7 +135,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // The weapon appears exactly at the ray-traced spot and faces the same yaw as the
                 // caster.
                 entity.Pos.SetPos(pos);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = player.World;
                 entity.Pos.Yaw = player.Pos.Yaw;
                 player.World.SpawnEntity(entity);

@@ -103,6 +103,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     // type on the template.
                     particleExplodeVictim.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow(heatLevel, 0.15), 0.015f * quantityFactor);
 
+                    player.World.SpawnParticles(preparticleExplodeVictim);
                     player.World.SpawnParticles(particleExplodeVictim);
                 }
 
@@ -127,7 +128,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // The weapon is placed at the ray-traced spot and takes the caster's yaw before it
                 // is spawned.
                 entity.Pos.SetPos(pos);
-                entity.Pos.SetFrom(entity.Pos);
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = player.World;
                 entity.Pos.Yaw = player.Pos.Yaw;
                 player.World.SpawnEntity(entity);

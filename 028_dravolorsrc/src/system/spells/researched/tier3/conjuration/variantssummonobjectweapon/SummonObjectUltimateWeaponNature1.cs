@@ -99,6 +99,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     explosionFireParticles.MinQuantity = (float)(100.0 * (double)num);
                     // 20 * 15^0.75 ≈ 20 * 7.62 = 152 after truncation to int.
                     explosionFireParticles.AddQuantity = (int)(20.0 * Math.Pow((double)size, 0.75));
+                    player.World.SpawnParticles(explosionFireParticles);
 
                     AdvancedParticleProperties explosionFireTrailCubicles = ExplosionParticles.ExplosionFireTrailCubicles;
 
@@ -145,9 +146,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 EntityProperties props = player.World.GetEntityType(new AssetLocation("dravolor:summonedobject-ultimateweaponnature-unstable"));
                 dravolor.src.common.entity.projectile.EntitySpellSummonedObjectRM spell = player.World.ClassRegistry.CreateEntity(props) as dravolor.src.common.entity.projectile.EntitySpellSummonedObjectRM;
                 spell.Pos.SetPos(position);
-                // Copies the position just set into the previous-position fields, so the entity
-                // starts with no apparent movement.
-                spell.Pos.SetFrom(spell.Pos);
+                // Copies the position just set into the server position, so the entity
+                // starts where it was placed.
+                spell.ServerPos.SetFrom(spell.Pos);
                 spell.World = player.World;
                 // The weapon faces the same way as the caster.
                 spell.Pos.Yaw = player.Pos.Yaw;

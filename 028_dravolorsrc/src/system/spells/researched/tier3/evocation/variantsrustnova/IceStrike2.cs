@@ -122,7 +122,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustnova
             Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, 0.25, 0);
             entity.Pos.SetPos(spawnPos);
 
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = byPlayer.World;
             byPlayer.World.SpawnEntity(entity);
 

@@ -81,9 +81,9 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustnova
                 entity.Element = Element;
                 // Spawns 0.21 blocks behind the caster's position and 0.25 blocks higher.
                 entity.Pos.SetPos(entityplayer.Pos.BehindCopy(0.21).XYZ.Add(0.0, 0.25, 0.0));
-                // Copies the position into itself after SetPos, making both fields hold the same
-                // spawn point.
-                entity.Pos.SetFrom(entity.Pos);
+                // Copies the position into the server position after SetPos, making both fields
+                // hold the same spawn point.
+                entity.ServerPos.SetFrom(entity.Pos);
                 entity.World = entityplayer.World;
                 entityplayer.World.SpawnEntity(entity);
                 entityplayer.StartAnimation("throw");

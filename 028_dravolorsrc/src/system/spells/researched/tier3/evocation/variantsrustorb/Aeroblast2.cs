@@ -116,7 +116,7 @@ public class Aeroblast2 : SpellBase
             projectileentity.Pos.Motion.Set(dir);
             // Position and motion are set before SpawnEntity, so the orb starts at spawnPos
             // already moving.
-            projectileentity.Pos.SetFrom(projectileentity.Pos);
+            projectileentity.ServerPos.SetFrom(projectileentity.Pos);
             projectileentity.World = player.World;
             player.World.SpawnEntity(projectileentity);
             player.StartAnimation("throw");

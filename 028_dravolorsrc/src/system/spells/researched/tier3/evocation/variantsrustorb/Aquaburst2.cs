@@ -105,7 +105,7 @@ public class Aquaburst2 : SpellBase
             projectileentity.Pos.SetPos(spawnPos);
             projectileentity.Pos.Motion.Set(dir);
             // Position and motion must be set before SpawnEntity so the orb starts in flight.
-            projectileentity.Pos.SetFrom(projectileentity.Pos);
+            projectileentity.ServerPos.SetFrom(projectileentity.Pos);
             projectileentity.World = player.World;
             player.World.SpawnEntity(projectileentity);
             player.StartAnimation("throw");

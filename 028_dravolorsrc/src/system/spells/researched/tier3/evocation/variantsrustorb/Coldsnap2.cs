@@ -106,7 +106,7 @@ public class Coldsnap2 : SpellBase
             projectileentity.Pos.SetPos(spawnPos);
             projectileentity.Pos.Motion.Set(dir);
             // Position and motion are set before spawning so the orb starts already moving.
-            projectileentity.Pos.SetFrom(projectileentity.Pos);
+            projectileentity.ServerPos.SetFrom(projectileentity.Pos);
             projectileentity.World = player.World;
             player.World.SpawnEntity(projectileentity);
             player.StartAnimation("throw");

@@ -122,7 +122,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
 
             bgh.Pos.SetPos(pos);
             bgh.Pos.Motion.Set(vec33);
-            bgh.Pos.SetFrom(bgh.Pos);
+            bgh.ServerPos.SetFrom(bgh.Pos);
             bgh.World = playerEligible.World;
 
             // The entity is spawned only after its position, motion and World are set.

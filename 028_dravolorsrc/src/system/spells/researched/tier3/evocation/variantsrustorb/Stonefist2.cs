@@ -121,7 +121,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
 
             bgh.Pos.SetPos(pos);
             bgh.Pos.Motion.Set(vec33);
-            bgh.Pos.SetFrom(bgh.Pos);
+            bgh.ServerPos.SetFrom(bgh.Pos);
             bgh.World = playerEligible.World;
 
             // The orb is spawned before the throw animation starts and before mana is spent.

@@ -111,7 +111,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
 
             bgh.Pos.SetPos(pos);
             bgh.Pos.Motion.Set(vec33);
-            bgh.Pos.SetFrom(bgh.Pos);
+            bgh.ServerPos.SetFrom(bgh.Pos);
             bgh.World = playerEligible.World;
 
             // The orb is spawned once fully configured, and mana is spent afterwards.

@@ -149,7 +149,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
             entity.Pos.SetPos(spawnPos);
             entity.Pos.Motion.Set(velocity);
 
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.World = byPlayer.World;
             byPlayer.World.SpawnEntity(entity);
 

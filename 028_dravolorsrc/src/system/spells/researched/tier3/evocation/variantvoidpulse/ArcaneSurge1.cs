@@ -97,7 +97,7 @@ public class ArcaneSurge1 : SpellBase
             scanObject.FiredBy = player;
 
             scanObject.Pos.SetPos(spellimpactposition);
-            scanObject.Pos.SetFrom(scanObject.Pos);
+            scanObject.ServerPos.SetFrom(scanObject.Pos);
             scanObject.World = player.World;
             // Copying the caster's yaw orients the spawned object along the caster's facing.
             scanObject.Pos.Yaw = player.Pos.Yaw;

@@ -75,7 +75,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantvoidpulse
                 var spellentity = entityPlayer.World.ClassRegistry.CreateEntity(entityType) as EntitySpellAttackingObjectRM;
 
                 spellentity.Pos.SetPos(position);
-                spellentity.Pos.SetFrom(spellentity.Pos);
+                spellentity.ServerPos.SetFrom(spellentity.Pos);
                 spellentity.World = entityPlayer.World;
                 spellentity.Pos.Yaw = entityPlayer.Pos.Yaw;
                 entityPlayer.World.SpawnEntity(spellentity);
