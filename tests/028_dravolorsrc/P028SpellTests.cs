@@ -119,6 +119,30 @@ namespace Tests.P028
             Assert.False(new StatusEffectsRM().IsEffectActive(wolf, "slow1"));
         }
 
+        [Theory]
+        [InlineData(ESpellNames.terror1)]
+        [InlineData(ESpellNames.delirium1)]
+        [InlineData(ESpellNames.immobilize1)]
+        public void AreaCrowdControlSpellPassesOverADroppedItemAndAnImmuneCreature(ESpellNames name)
+        {
+            const string Counter = "entity-watchedattribute-specialstatus-crowdcontrol-counter_rm";
+            var (host, caster, spell) = Setup(name, 10);
+            using var _ = host;
+            // Listed before the wolf: a dropped item, then a creature already struck three times in the window.
+            var world = host.Server.WorldImpl;
+            world.SpawnItemEntity(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:flint") })), caster.ServerPos.XYZ.Add(1, 0, -1));
+            var immune = CreatureAhead(host, caster, 20);
+            immune.WatchedAttributes.SetInt(Counter, 3);
+            var wolf = CreatureAhead(host, caster, 20);
+            foreach (var creature in new[] { immune, wolf })
+                if (!creature.HasBehavior<EntityBehaviorTaskAI>()) creature.AddBehavior(new EntityBehaviorTaskAI(creature));
+
+            Cast(spell, caster);
+
+            Assert.Equal(1, wolf.WatchedAttributes.GetInt(Counter));
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+        }
+
         [Fact]
         public void HealSpellRestoresTheHealthOfTheCreatureInSight()
         {
@@ -159,6 +183,56 @@ namespace Tests.P028
             Assert.Equal(80, caster.WatchedAttributes.GetInt(Mana));
             Assert.Equal(caster.ServerPos.Z - 10, knife.ServerPos.Z, 3);
             Assert.Equal(caster.ServerPos.X, knife.ServerPos.X, 3);
+        }
+
+        [Fact]
+        public void RuneOfExplosionWithNothingInSightLandsAtTheSpellsRange()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.runeofexplosion2, 20);
+            using var _ = host;
+
+            Cast(spell, caster);
+
+            var rune = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntitySpellSummonedObjectRM>().Single();
+            Assert.Equal(caster.ServerPos.Z - 10, rune.ServerPos.Z, 3);
+        }
+
+        [Fact]
+        public void SiphonFillsTheCastersTemporalStabilityNoHigherThanFull()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.siphon1, 10);
+            using var _ = host;
+            spell.Stats = 0.3f;
+            host.Server.WorldImpl.Config.SetBool("temporalStability", true);
+            caster.WatchedAttributes.SetDouble("temporalStability", 0.9);
+            CreatureAhead(host, caster, 20);
+
+            Cast(spell, caster);
+
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Equal(1.0, caster.WatchedAttributes.GetDouble("temporalStability"), 3);
+        }
+
+        [Fact]
+        public void TemporalFunnelFillsANearlyFullPlayerToFullAndTakesOnlyThatFromTheCaster()
+        {
+            var (host, caster, _) = Setup(ESpellNames.temporalfunnel1, 10);
+            using var _ = host;
+            host.Server.WorldImpl.Config.SetBool("temporalStability", true);
+            caster.WatchedAttributes.SetDouble("temporalStability", 0.8);
+            var target = host.Join("Target").Entity;
+            target.ServerPos.SetPos(caster.ServerPos.X, caster.ServerPos.Y, caster.ServerPos.Z - 3);
+            target.Pos.SetFrom(target.ServerPos);
+            target.WatchedAttributes.SetDouble("temporalStability", 0.95);
+            // A join sends the spell settings again, which builds the spell table anew.
+            var spell = DravoLor.FullSpellDictionary["temporalfunnel1"];
+            (spell.ManaCost, spell.CastTime, spell.Range, spell.Stats) = (10, 1f, 10, 0.2f);
+
+            Cast(spell, caster);
+
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Equal(1.0, target.WatchedAttributes.GetDouble("temporalStability"), 3);
+            Assert.Equal(0.75, caster.WatchedAttributes.GetDouble("temporalStability"), 3);
         }
 
         [Fact]
@@ -322,6 +396,68 @@ namespace Tests.P028
 
             Cast(spell, caster);
             Assert.Equal(EnumFruitingBushGrowthState.Mature, bush.BState.Growthstate);
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+        }
+
+        [Fact]
+        public void SurfaceAscentLiftsAnUndergroundCasterOntoTheRoofAndChargesForIt()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.surfaceascent2, 10);
+            using var _ = host;
+            spell.Stats = 20;
+            var roof = caster.ServerPos.AsBlockPos.Add(0, 10, 0);
+            host.Server.World.BlockAccessor.SetBlock(host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("game:rock-granite") }).BlockId, roof);
+
+            Cast(spell, caster);
+
+            Assert.Equal(roof.Y + 1, caster.ServerPos.Y, 3);
+            Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+        }
+
+        [Fact]
+        public void RiftwalkerMovesTheCasterToTheMiddleOfTheBlockItsJumpEndsIn()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.riftwalker1, 10);
+            using var _ = host;
+            host.Tick(50);
+            var client = host.Client.WorldImpl.Player.Entity;
+            Aim(client, new BlockPos(100, 80, 200), fromAbove: false);
+
+            Cast(spell, client);
+
+            // The jump ends 10 blocks north of the eyes, at (100.5, 80.5, 193.5), in block (100, 80, 193).
+            Assert.Equal(100.5, client.Pos.X, 3);
+            Assert.Equal(193.5, client.Pos.Z, 3);
+        }
+
+        [Fact]
+        public void BlinkWithNothingInRangeLeavesTheCasterWhereItsTeleportPutHim()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.blink1, 10);
+            using var _ = host;
+            Aim(caster, new BlockPos(100, 80, 200), fromAbove: false);
+
+            Cast(spell, caster);
+
+            // The view ends 10 blocks north of the eyes, at (100.5, 80.5, 193.5); the teleport floors only its height.
+            Assert.Equal(100.5, caster.Pos.X, 3);
+            Assert.Equal(80, caster.Pos.Y, 3);
+            Assert.Equal(193.5, caster.Pos.Z, 3);
+        }
+
+        [Fact]
+        public void BefriendAnimalSpellRaisesTheGenerationOfTheCreatureInSightNoFurtherThanTheCap()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.befriendanimal3, 10);
+            using var _ = host;
+            spell.Stats = 3;
+            DravoLor.configSpell.BEFRIENDANIMAL3_BASE_MAXGENERATION = 10;
+            var wolf = CreatureAhead(host, caster, 20);
+            wolf.WatchedAttributes.SetInt("generation", 9);
+
+            Cast(spell, caster);
+
+            Assert.Equal(10, wolf.WatchedAttributes.GetInt("generation"));
             Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
         }
 

@@ -187,7 +187,7 @@ namespace Tests.P028
         }
 
         [Fact]
-        public void PolymorphTurnsTheCreatureInSightIntoAHareThatTurnsBackAfterThirtySeconds()
+        public void PolymorphTurnsTheCreatureInSightIntoAHareThatTurnsBackAfterTheSpellsDuration()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc", h =>
             {
@@ -199,7 +199,7 @@ namespace Tests.P028
             var caster = host.Join("Caster").Entity;
             caster.WatchedAttributes.SetInt("entitybehavior-resource-currentmana_rm", 100);
             var spell = DravoLor.FullSpellDictionary["polymorph1"];
-            (spell.ManaCost, spell.CastTime, spell.Range) = (10, 1f, 10);
+            (spell.ManaCost, spell.CastTime, spell.Range, spell.Duration) = (10, 1f, 10, 12);
             var wolf = (EntityAgent)host.Server.ClassRegistry.CreateEntity(world.GetEntityType(new AssetLocation("game:wolf-male")));
             wolf.SetCollisionBox(1, 2);
             wolf.ServerPos.SetPos(caster.ServerPos.X, caster.ServerPos.Y, caster.ServerPos.Z - 3);
@@ -209,7 +209,7 @@ namespace Tests.P028
             Assert.False(wolf.Alive);
             var hare = Assert.Single(world.LoadedEntities.Values.OfType<EntityPolymorphedRM>());
 
-            host.Tick(31000);
+            host.Tick(13000);
             Assert.False(hare.Alive);
             Assert.Contains(world.LoadedEntities.Values, e => e.Alive && e.Code.Equals(wolf.Code));
         }

@@ -71,7 +71,8 @@ namespace Tests.P029
             return e;
         }
 
-        /// <summary>Stands in for the 2 s System.Timers hold timer: it is stopped and its Elapsed handler run now.</summary>
+        /// <summary>Stands in for the 2 s System.Timers hold timer: it is stopped and its Elapsed handler run now, with
+        /// the timer as sender; the next client frame runs what the handler queued for the main thread.</summary>
         static void FinishHold(GameHost host, object handler)
         {
             var timerField = handler.GetType().GetField("holdTimer", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -80,7 +81,8 @@ namespace Tests.P029
             timer.Stop();
             var complete = handler.GetType().GetMethod("OnHoldComplete", BindingFlags.NonPublic | BindingFlags.Instance);
             // The bow drill's hold also names the player entity.
-            complete.Invoke(handler, complete.GetParameters().Length == 2 ? new object[] { null, null } : new object[] { null, null, host.Client.WorldImpl.Player.Entity });
+            complete.Invoke(handler, complete.GetParameters().Length == 2 ? new object[] { timer, null } : new object[] { timer, null, host.Client.WorldImpl.Player.Entity });
+            host.Tick(1);
         }
 
         static object Handler(GameHost host, string field)
@@ -168,6 +170,22 @@ namespace Tests.P029
             foreach (var file in new[] { "FirestartersModConfig.json", "FlintAndSteelConfig.json", "BowDrillConfig.json", "QuartzFirestarterConfig.json", "SpyglassFirestarterConfig.json", "TorchFirestarterConfig.json", "VanillaFirestarterConfig.json", "MiscellaneousConfig.json" })
                 Assert.True(File.Exists(Path.Combine(dir, file)), file);
             Assert.NotNull(typeof(FirestarterClient).GetField("config", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Client.ModLoaderImpl.GetModSystem<FirestarterClient>()));
+        }
+
+        [Fact]
+        public void P029ABadlyEditedConfigFileIsKeptAndTheClientStillStarts()
+        {
+            const string slip = "{ \"CheckRain\": false, }}";
+            string dir = null;
+            using var host = Start(h =>
+            {
+                dir = Directory.CreateDirectory(Path.Combine(h.DataPath, "ModConfig", "Firestarter")).FullName;
+                foreach (var file in new[] { "TorchFirestarterConfig.json", "VanillaFirestarterConfig.json", "QuartzFirestarterConfig.json", "SpyglassFirestarterConfig.json" })
+                    File.WriteAllText(Path.Combine(dir, file), slip);
+            });
+            Assert.Equal(slip, File.ReadAllText(Path.Combine(dir, "TorchFirestarterConfig.json")));
+            Assert.Equal(slip, File.ReadAllText(Path.Combine(dir, "VanillaFirestarterConfig.json")));
+            Assert.NotNull(Handler(host, "spyglassHandler"));
         }
 
         [Fact]

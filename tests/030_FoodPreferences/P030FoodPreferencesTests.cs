@@ -194,11 +194,15 @@ namespace Tests.P030
         {
             using var w = new P030World();
             w.Eat(0);
+            w.Service.ApplyFoodCravingReward((Vintagestory.API.Server.IServerPlayer)w.Player, FoodCravingRewardType.ToolSpeed);
+            Assert.NotEqual(1f, w.Player.Entity.Stats.GetBlended("miningSpeedMul"));
             var result = w.Host.RunServerLine("/foodprefs reset", (ServerPlayer)w.Player);
             Assert.Contains("reset", result);
             Assert.Equal(1, w.Player.Entity.WatchedAttributes.GetTreeAttribute("foodpreferences").GetInt("resetVersion"));
             Assert.False(w.Service.IsDiscovered(w.Player, "food0"));
             Assert.Equal(12, w.Service.GetPreferences(w.Player).Count);
+            // The reset drops the active reward, and its bonus with it.
+            Assert.Equal(1f, w.Player.Entity.Stats.GetBlended("miningSpeedMul"));
         }
 
         [Fact]

@@ -353,6 +353,32 @@ namespace Tests.P033
         }
 
         [Fact]
+        public void ReactionVesselSpillsAProductItsSlotCannotTakeAndTheFlaskTakesNoOtherLiquidForWater()
+        {
+            using var host = Start(AddApparatusContent);
+            var w = host.Server.World;
+            var vessel = host.Server.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north"), EntityClass = "ApparatusReactionVesselEntity" });
+            vessel.VariantStrict["facing"] = "north";
+            var flask = host.Server.WorldImpl.AddBlock(new ApparatusReceivingFlask { Code = new AssetLocation("industrialstory:receivingflask"), EntityClass = "ApparatusReceivingFlaskEntity" });
+            w.BlockAccessor.SetBlock(vessel.BlockId, At);
+            w.BlockAccessor.SetBlock(flask.BlockId, At.NorthCopy());
+            var ve = (ApparatusReactionVesselEntity)w.BlockAccessor.GetBlockEntity(At);
+            var fe = (ApparatusReceivingFlaskEntity)w.BlockAccessor.GetBlockEntity(At.NorthCopy());
+            var acid = w.GetItem(new AssetLocation("industrialstory:sulfurousacidportion"));
+            fe.WaterSlot.Itemstack = new ItemStack(acid, 300);
+            ve.Inventory[0].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-sulfur")), 2);
+            ve.Inventory[4].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-salt")), 1);
+
+            host.Tick(500);
+
+            Assert.True(ve.Inventory[0].Empty);
+            Assert.Equal("industrialstory:powder-salt", ve.Inventory[4].Itemstack.Collectible.Code.ToString());
+            Assert.Equal(2, host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>().Where(e => e.Itemstack?.Collectible.Code.ToString() == "industrialstory:ash").Sum(e => e.Itemstack.StackSize));
+            Assert.Equal(300, fe.WaterSlot.StackSize);
+            Assert.True(fe.ProductSlot.Empty);
+        }
+
+        [Fact]
         public void ApparatusRecipesReachTheClientOnJoinAndAddTheHandbookSections()
         {
             using var host = Start(AddApparatusContent);
@@ -395,6 +421,27 @@ namespace Tests.P033
             Assert.Equal("copper", be.moltenMetalType);
             Assert.Equal(100, be.moltenMetalUnits);
             Assert.False(be.IsBurning);
+        }
+
+        [Fact]
+        public void SmallSmelterFireHeatsAllTheWayToItsCap()
+        {
+            using var host = Start();
+            var w = host.Server.World;
+            var coal = Add(host, new Item { Code = new AssetLocation("game:charcoal"), CombustibleProps = new CombustibleProperties { BurnTemperature = 1300, BurnDuration = 40 } });
+            var smelter = host.Server.WorldImpl.AddBlock(new BlockSmallSmelter { Code = new AssetLocation("industrialstory:smallsmelter-north"), EntityClass = "SmallSmelter" });
+            var chimney = host.Server.WorldImpl.AddBlock(new Block { Code = new AssetLocation("industrialstory:brickfurnacechimney") });
+            w.BlockAccessor.SetBlock(smelter.BlockId, At);
+            w.BlockAccessor.SetBlock(chimney.BlockId, At.UpCopy());
+            var be = (BlockEntitySmallSmelter)w.BlockAccessor.GetBlockEntity(At);
+            be.OreSlot.Itemstack = new ItemStack(Add(host, new Item { Code = new AssetLocation("game:nugget-malachite") }), 20);
+            be.FuelSlot.Itemstack = new ItemStack(coal, 1);
+            Assert.True(be.TryIgnite());
+
+            host.Tick(150000);
+
+            Assert.True(be.IsBurning);
+            Assert.Equal(BlockEntitySmallSmelter.BaseTempCap, be.furnaceTemperature);
         }
         [Fact]
         public void SmelterDrawsItsChargeAsHighAsItsFillLevel()
@@ -766,6 +813,33 @@ namespace Tests.P033
         }
 
         [Fact]
+        public void DoubleIngotMoldGivesAnIngotPerHundredUnitsAndKeepsTheRest()
+        {
+            using var host = Start();
+            var w = host.Server.World;
+            var sand = host.Server.WorldImpl.AddBlock(new BlockCastingSand { Code = new AssetLocation("industrialstory:castingsand"), EntityClass = "CastingSand" });
+            var ingot = Add(host, new Item { Code = new AssetLocation("game:ingot-copper") });
+            var bit = Add(host, new Item { Code = new AssetLocation("game:metalbit-copper"), CombustibleProps = new CombustibleProperties { MeltingPoint = 1084 } });
+            w.BlockAccessor.SetBlock(sand.BlockId, At);
+            var mold = (BlockEntityCastingSand)w.BlockAccessor.GetBlockEntity(At);
+            var player = host.Join("P033");
+            var hand = player.InventoryManager.ActiveHotbarSlot;
+            hand.Itemstack = new ItemStack(ingot);
+            Assert.True(sand.OnBlockInteractStart(w, player, new BlockSelection { Position = At.Copy(), Face = BlockFacing.UP }));
+            Assert.Equal("doubleingot", mold.BlockState);
+
+            int amount = 150;
+            mold.ReceiveLiquidMetal(new ItemStack(bit), ref amount, 1200);
+            mold.OnPourOver();
+            mold.CoolNow(40, null);
+            hand.Itemstack = null;
+            Assert.True(mold.OnPlayerInteract(player, new BlockSelection { Position = At.Copy() }));
+
+            Assert.Equal(1, player.InventoryManager.GetHotbarInventory().Where(s => s.Itemstack?.Collectible == ingot).Sum(s => s.StackSize));
+            Assert.Equal(50, mold.FillLevel);
+        }
+
+        [Fact]
         public void CastExportCommandWritesTheNearestStampedMoldsShape()
         {
             using var host = Start(h =>
@@ -853,6 +927,11 @@ namespace Tests.P033
             leadStack.Attributes.SetDouble("silverGrade", 0.05);
             be.Inventory[3].Itemstack = leadStack;
 
+            // A click with an igniter on the cold, fuelled furnace is left to the igniter instead of opening it.
+            var torch = Add(host, new Item { Code = new AssetLocation("game:torch-basic-lit-up"), Attributes = Json(@"{ ""flameable"": true }") });
+            var player = host.Join("P033");
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(torch);
+            Assert.False(furnace.OnBlockInteractStart(w, player, new BlockSelection { Position = At.Copy(), Face = BlockFacing.NORTH }));
             Assert.True(be.TryIgnite());
             for (int i = 0; i < 40 && !be.Inventory[3].Empty && be.Inventory[1].Itemstack.Collectible == cupel; i++)
             {

@@ -91,5 +91,13 @@ namespace Tests.P035
             host.Tick(100);
             Assert.False(player.WatchedAttributes.GetBool("instantpickup:on"));
         }
+
+        [Fact]
+        public void AConfigFileWithASyntaxSlipIsKeptAsTheUserWroteIt()
+        {
+            const string slip = "{\"AutoDisableSeconds\": 2,}";
+            using var host = StartWithItem("Fay", slip, out _, out _);
+            Assert.Equal(slip, File.ReadAllText(Path.Combine(host.Server.GetOrCreateDataPath("ModConfig"), "InstantPickup.json")));
+        }
     }
 }

@@ -49,7 +49,7 @@ namespace Tests.P036
         public void ExportWritesPlayerContainerAndDecorItemsAndFiltersRawBlocks()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             var flint = AddItem(host, "game:flint");
             var stick = AddItem(host, "game:stick");
             var granite = AddBlock(host, "game:rock-granite", EnumBlockMaterial.Stone);
@@ -86,7 +86,7 @@ namespace Tests.P036
         public void ExportAllAddsCraftedBuildBlocksButNotLogsOrRock()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             var at = player.Entity.Pos.AsBlockPos;
             var acc = host.Server.World.BlockAccessor;
             acc.SetBlock(AddBlock(host, "game:planks-oak", EnumBlockMaterial.Wood).Id, at.AddCopy(1, 0, 0));
@@ -106,7 +106,7 @@ namespace Tests.P036
         public void ImportGivesExportedStacksBackWithAttributes()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             var hotbar = player.InventoryManager.GetOwnInventory("hotbar");
             hotbar[0].Itemstack = new ItemStack(AddItem(host, "game:flint"), 5);
             hotbar[0].Itemstack.Attributes.SetString("note", "kept");
@@ -119,26 +119,35 @@ namespace Tests.P036
             Assert.Contains("Result: 100% PERFECT TRANSFER.", result);
             Assert.Equal(5, hotbar[0].StackSize);
             Assert.Equal("kept", hotbar[0].Itemstack.Attributes.GetString("note"));
+
+            // The commands are the server keeper's: a plain player gets nothing from the manifest.
+            var other = host.Join("Other");
+            host.RunServerLine("/importinv", other);
+            Assert.True(other.InventoryManager.GetOwnInventory("hotbar")[0].Empty);
         }
 
         [Fact]
         public void ImportOverflowFillsImportChestsSteppingEast()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             FillBagsWithFlint(host, player);
             var data = new SavedInventoryData();
             data.Items.Add(new TransferableItem { ItemCode = "game:stick", ItemType = "Item", Quantity = 17 * 64, Source = "container" });
             host.Server.StoreModConfig(data, Manifest);
+            var acc = host.Server.World.BlockAccessor;
+            var at = player.Entity.Pos.AsBlockPos;
+            // A wall east of the player is stepped over, not replaced.
+            var wall = AddBlock(host, "game:planks-oak", EnumBlockMaterial.Wood);
+            acc.SetBlock(wall.Id, at.EastCopy());
 
             var result = host.RunServerLine("/importinv", player);
 
             Assert.Contains(" - In Chests: 1", result);
-            var acc = host.Server.World.BlockAccessor;
-            var at = player.Entity.Pos.AsBlockPos;
             var first = Assert.IsType<BlockEntityImportChest>(acc.GetBlockEntity(at));
             Assert.All(first.Inventory, s => Assert.Equal(64, s.StackSize));
-            var second = Assert.IsType<BlockEntityImportChest>(acc.GetBlockEntity(at.EastCopy()));
+            Assert.Same(wall, acc.GetBlock(at.EastCopy()));
+            var second = Assert.IsType<BlockEntityImportChest>(acc.GetBlockEntity(at.EastCopy(2)));
             Assert.Equal(64, second.Inventory.Sum(s => s.StackSize));
         }
 
@@ -146,7 +155,7 @@ namespace Tests.P036
         public void ImportListsWhatNoChestCouldTakeAsMissing()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             var flint = FillBagsWithFlint(host, player);
             // Full chests fill the whole row the import may step along, so no chest can be placed.
             var acc = host.Server.World.BlockAccessor;
@@ -173,7 +182,7 @@ namespace Tests.P036
         public void ImportEmptiesVesselsSwapsMealBowlsAndReportsUnknownCodes()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             AddItem(host, "game:bucket-wood");
             AddItem(host, "game:bowl-meal");
             AddItem(host, "game:bowl-empty");
@@ -201,7 +210,7 @@ namespace Tests.P036
         public void CreativeModeRefusesBothCommands()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             player.WorldData.CurrentGameMode = EnumGameMode.Creative;
 
             Assert.Contains("Export aborted", host.RunServerLine("/exportinv", player));
@@ -213,7 +222,7 @@ namespace Tests.P036
         public void ExportPullsTheContentsOutOfHeldBagsAndBagsWithinThem()
         {
             using var host = Start();
-            var player = host.Join("P036");
+            var player = host.Join("P036", "admin");
             var pouch = host.Server.WorldImpl.AddItem(new P036Pouch { Code = new AssetLocation("game:pouch") });
             var flint = AddItem(host, "game:flint");
             var stick = AddItem(host, "game:stick");

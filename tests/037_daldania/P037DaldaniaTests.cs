@@ -158,6 +158,15 @@ namespace Tests.P037
             tree = new TreeAttribute();
             stove.ToTreeAttributes(tree);
             Assert.Null(tree.GetItemstack("recipe_item_0_0"));
+
+            // A bucket with less than ten left gives the pot only what it holds.
+            var rest = new ItemStack(bucket);
+            bucket.SetContents(rest, new[] { new ItemStack(water, 15) });
+            Assert.True(Use(host, player, 1, rest));
+            Assert.True(Use(host, player, 1));
+            tree = new TreeAttribute();
+            stove.ToTreeAttributes(tree);
+            Assert.Equal(15, tree.GetItemstack("recipe_item_0_0").StackSize);
         }
 
         [Fact]

@@ -125,7 +125,7 @@ namespace Tests.P038
             var tree = new TreeAttribute();
             be.ToTreeAttributes(tree);
 
-            // 10 hours at time speed 60 are 120 cycles at power 2: essence on the 44th and 87th.
+            // 10 hours at time speed 60 are 120 cycles at power 2; with the 4 made before the unload, essence on the 43rd and 86th.
             host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 10;
             var reloaded = (BlockEntityPumpingDevice)host.Server.ClassRegistry.CreateBlockEntity("khazaddum.BlockEntityPumpingDevice");
             reloaded.Block = be.Block;
@@ -133,6 +133,18 @@ namespace Tests.P038
             reloaded.FromTreeAttributes(tree, host.Server.World);
             reloaded.Initialize(host.Server);
             Assert.Equal(2, reloaded.Inventory[0].StackSize);
+
+            // The progress toward the next essence is kept as well: the cycles left 140 of 170, so one hour more makes the third.
+            reloaded.OnBlockUnloaded();
+            tree = new TreeAttribute();
+            reloaded.ToTreeAttributes(tree);
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 1;
+            var again = (BlockEntityPumpingDevice)host.Server.ClassRegistry.CreateBlockEntity("khazaddum.BlockEntityPumpingDevice");
+            again.Block = be.Block;
+            again.Behaviors.Add(new BEBehaviorAnimatable(again));
+            again.FromTreeAttributes(tree, host.Server.World);
+            again.Initialize(host.Server);
+            Assert.Equal(3, again.Inventory[0].StackSize);
         }
 
         static (ServerPlayer player, EntityBehaviorKhazaddum dose, ItemSlot slot) Drinker(GameHost host, string container)
@@ -170,6 +182,13 @@ namespace Tests.P038
             Assert.Equal(0, entity.WatchedAttributes.GetInt("kzkelt"));
             Assert.True(entity.WatchedAttributes.GetInt("kzkeltdebuff") > 0);
             Assert.True(entity.Alive);
+
+            // A sip within the 2 s debuff buffs again, and the end of the old debuff leaves the new buff be.
+            entity.ReceiveSaturation(100);
+            host.Tick(2500);
+            Assert.Equal(0, entity.WatchedAttributes.GetInt("kzkeltdebuff"));
+            Assert.True(entity.WatchedAttributes.GetInt("kzkelttm") > 0);
+            Assert.Equal(0.2f, entity.Stats.Values["walkspeed"]["khazaddum"]);
         }
 
         [Fact]

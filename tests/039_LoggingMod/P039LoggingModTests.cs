@@ -143,6 +143,15 @@ namespace Tests.P039
             Assert.Equal("loggingmod:treetrunk-pine-sm-yes-north", trunk.Collectible.Code.ToString());
             Assert.Equal(2, trunk.Attributes.GetInt("resinLogCount"));
             Assert.Equal(2, trunk.Attributes.GetInt("branchCount"));
+
+            // Spread over many trunks, the rounded shares of the branches add up to the tree's own.
+            LoggingConfig.Current.MaxLogsPerTrunk = 2;
+            PlantPine(host, 7);
+            ba.SetBlock(Get<Block>(host, "game:leavesbranchy-grown-pine").BlockId, Stump.UpCopy(7));
+            Fell(host, player);
+            var trunks = Dropped(host).Skip(1).ToArray();
+            Assert.Equal(4, trunks.Length);
+            Assert.Equal(2, trunks.Sum(t => t.Attributes.GetInt("branchCount")));
         }
 
         [Fact]
@@ -328,6 +337,16 @@ namespace Tests.P039
 
             ClearRestartLockouts(host);
             Assert.False(placed.OnBlockInteractStart(world, player, sel));
+
+            // Exactly twelve branches are used up whole, and the trunk then shows none.
+            var at12 = Stump.UpCopy(6);
+            stack.Attributes.SetInt("branchCount", 12);
+            Assert.True(stack.Block.TryPlaceBlock(world, player, stack, new BlockSelection { Position = at12, Face = BlockFacing.UP }, ref failure));
+            var sel12 = new BlockSelection { Position = at12 };
+            Assert.True(world.BlockAccessor.GetBlock(at12).OnBlockInteractStart(world, player, sel12));
+            world.BlockAccessor.GetBlock(at12).OnBlockInteractStop(2f, world, player, sel12);
+            Assert.Equal(0, ((BETreeTrunk)world.BlockAccessor.GetBlockEntity(at12)).BranchCount);
+            Assert.Equal("treetrunk-pine-xs-no-west", world.BlockAccessor.GetBlock(at12).Code.Path);
         }
 
         [Fact]
@@ -501,6 +520,13 @@ namespace Tests.P039
 
             var rodsFrame = Place("loggingmod:plankframe-pine-north", 1);
             hand.Itemstack = new ItemStack(Get<Item>(host, "game:rod-iron"), 4);
+            // A block in front of the frame leaves no room for the rack: it stays, and so do the rods.
+            var inFront = rodsFrame.AddCopy(0, 0, 1);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "game:log-placed-pine-ud").BlockId, inFront);
+            Assert.False(Use(rodsFrame));
+            Assert.Equal("log-placed-pine-ud", world.BlockAccessor.GetBlock(inFront).Code.Path);
+            Assert.Equal(4, hand.StackSize);
+            world.BlockAccessor.SetBlock(0, inFront);
             Assert.True(Use(rodsFrame));
             Assert.Equal("loggingmod:storagerackframe-pine-north", world.BlockAccessor.GetBlock(rodsFrame).Code.ToString());
             Assert.True(hand.Empty);
@@ -622,6 +648,13 @@ namespace Tests.P039
             var player = host.Join("P039");
             var rack = RackOverFire(host, player, 300);
             Assert.True(rack.IsActivelyDraining);
+
+            // A copy picked up and placed away from the fire reads the heat where it now stands.
+            var world = host.Server.World;
+            var rackBlock = Get<Block>(host, "loggingmod:resinrack-north");
+            var away = Stump.UpCopy(8);
+            Assert.True(rackBlock.DoPlaceBlock(world, player, new BlockSelection { Position = away, Face = BlockFacing.UP }, rackBlock.OnPickBlock(world, rack.Pos)));
+            Assert.False(((BEResinRack)world.BlockAccessor.GetBlockEntity(away)).IsActivelyDraining);
 
             host.Tick(200_000);
             Assert.False(rack.IsActivelyDraining);

@@ -88,6 +88,11 @@ namespace Tests.P042
             world.BlockAccessor.GetBlock(removed).OnBlockRemoved(world, removed);
             foreach (var pos in new[] { At, At.EastCopy(), At.UpCopy(), At.UpCopy().EastCopy(), At.NorthCopy() })
                 Assert.Equal(0, world.BlockAccessor.GetBlock(pos).Id);
+
+            // A spacer left without its model leads nowhere, and the click ends there.
+            var lone = world.BlockAccessor.GetBlock(new AssetLocation("medievalexpansion:drawbridge-hspacer-closed-north"));
+            world.BlockAccessor.SetBlock(lone.BlockId, removed);
+            Assert.True(lone.OnBlockInteractStart(world, player, new BlockSelection { Position = removed, Face = BlockFacing.UP }));
         }
 
         [Fact]

@@ -125,7 +125,7 @@ namespace Tests.P045
         }
 
         [Fact]
-        public void ConfigFileKeepsItsValuesAndABrokenOneIsRewrittenWithDefaults()
+        public void ConfigFileKeepsItsValuesAndABrokenOneIsLeftAsItIsWhileDefaultsApply()
         {
             using (var host = Start("{ \"BleedingDuration\": 20, \"BleedingChance\": 250 }"))
             {
@@ -134,9 +134,10 @@ namespace Tests.P045
                 // The rewrite adds the settings the file lacked.
                 Assert.Contains("BleedDamageTick", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", BloodTrail.Core.ConfigServerName)));
             }
-            using (Start("{ \"BleedingDuration\": \"not a number\" "))
+            using (var host = Start("{ \"BleedingDuration\": \"not a number\" "))
             {
                 Assert.Equal(13, BloodTrail.Core.ConfigServer.BleedingDuration);
+                Assert.Equal("{ \"BleedingDuration\": \"not a number\" ", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", BloodTrail.Core.ConfigServerName)));
             }
         }
 

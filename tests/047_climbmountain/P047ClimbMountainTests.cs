@@ -101,6 +101,37 @@ namespace Tests.P047
             Assert.Equal(120 + 10 * 0.015, me.Pos.Y, 3);
         }
 
+        [Fact]
+        public void AnEmptyServerMaterialListLeavesNothingClimbableOnTheClient()
+        {
+            // protobuf-net sends an empty array as no field, so the client reads null.
+            using var host = Start("{ \"ClimbableMaterials\": [] }");
+            var (_, me) = Setup(host);
+            Key(host, GlKeys.Space, true);
+            host.Tick(600);
+            Assert.False(me.WatchedAttributes.GetBool(ClimbingKey));
+        }
+
+        [Fact]
+        public void ClingingHoldsWhereTheBlockAheadIsGoneButTheWallGoesOnBesideIt()
+        {
+            using var host = Start();
+            var (_, me) = Setup(host);
+            var world = host.Client.WorldImpl;
+            int rock = world.BlockAccessor.GetBlock(Wall).BlockId;
+            for (int dz = -2; dz <= 2; dz++)
+                for (int dy = -4; dy <= 3; dy++) world.BlockAccessor.SetBlock(rock, Wall.AddCopy(0, dy, dz));
+            Key(host, GlKeys.Space, true);
+            host.Tick(500);
+            Key(host, GlKeys.Space, false);
+            Assert.True(me.WatchedAttributes.GetBool(ClimbingKey));
+
+            world.BlockAccessor.SetBlock(0, Wall);
+            world.BlockAccessor.SetBlock(0, Wall.UpCopy());
+            host.Tick(200);
+            Assert.True(me.WatchedAttributes.GetBool(ClimbingKey));
+        }
+
         /// <summary>With the stamina plug-in (the Vigor stand-in) loaded as well.</summary>
         static GameHost StartWithVigor(string serverConfig = "{}") => TestHost.Start(typeof(ClimbMountainModSystem), "047_climbmountain", h =>
         {

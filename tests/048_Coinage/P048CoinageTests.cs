@@ -301,6 +301,12 @@ namespace Tests.P048
             Assert.Equal(new double[] { 0, 0, 1 * 0.375 }, voxels[1].From);
             Assert.Equal(new double[] { 1 * 0.375, 1, 3 * 0.375 }, voxels[1].To);
             Assert.Equal(0.9f, (float)((ShapeElement[])T("Items.ItemCoin").GetMethod("GetDesignVoxels").Invoke(null, new object[] { stack, "sm" }))[0].To[1], 3);
+
+            // Each box keeps its own top-face UVs, start and end both scaled by 3/4: columns 8..11 of row 8, columns 4..5 of row 10.
+            stack.Attributes.SetLong("coinType", CreateCoin(host, "Bars", 0, 0, 0, 0, 0, 0, 0, 0, 0x00F0, 0, 0x0C00));
+            voxels = (ShapeElement[])T("Items.ItemCoin").GetMethod("GetDesignVoxels").Invoke(null, new object[] { stack, null });
+            Assert.Equal(new[] { 6f, 6f, 9f, 6.75f }, voxels[0].FacesResolved[4].Uv);
+            Assert.Equal(new[] { 3f, 7.5f, 4.5f, 8.25f }, voxels[1].FacesResolved[4].Uv);
         }
 
         [Fact]
@@ -381,6 +387,24 @@ namespace Tests.P048
         }
 
         [Fact]
+        public void AutofeederCutOffFromItsNetworkBeforeTheStrikeStrikesNothing()
+        {
+            using var host = Start();
+            var api = host.Server;
+            var press = Place<BlockEntity>(host, api, "coinage:coinpress", At);
+            ((ItemSlot)Get(press, "TrussellSlot")).Itemstack = Stack(api, "coinage:trussell", 1, CreateCoin(host, "Crown", 0x8000));
+            ((ItemSlot)Get(press, "PlanchetSlot")).Itemstack = Stack(api, "coinage:planchet-copper-circle-md", 1);
+            var consumer = Place<BlockEntity>(host, api, "coinage:pressautofeed-east", At.EastCopy()).GetBehavior<BEBehaviorMPConsumer>();
+            consumer.JoinNetwork(new MechanicalNetwork { Speed = 1 });
+            // The tick at one second sets the strike for 1.5 s later; the network is gone before then.
+            host.Tick(1100);
+            consumer.JoinNetwork(null);
+            host.Tick(2000);
+            Assert.False((bool)Get(press, "IsScrewed"));
+            Assert.Empty(api.WorldImpl.LoadedEntities.Values.OfType<EntityItem>());
+        }
+
+        [Fact]
         public void PressByHandStrikesOnceUntilUnscrewedAndWaitsForTheNetworkWhenDriven()
         {
             using var host = Start();
@@ -434,6 +458,10 @@ namespace Tests.P048
             Assert.True(block.OnBlockInteractStart(api.World, bob, new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 2 }));
             Assert.True(stand.Inventory[1].Empty);
             Assert.Equal(3L, hand.Itemstack.Attributes.TryGetLong("coinType"));
+
+            // The round type has two usable slots, so slot 2's box takes no coin.
+            Assert.False(block.OnBlockInteractStart(api.World, bob, new BlockSelection { Position = At.Copy(), SelectionBoxIndex = 3 }));
+            Assert.True(stand.Inventory[2].Empty);
         }
 
         [Fact]
