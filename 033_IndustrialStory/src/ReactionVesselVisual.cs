@@ -112,19 +112,7 @@ namespace IndustrialStory
 
             rpi.GlDisableCullFace();
 
-            IStandardShaderProgram prog = rpi.StandardShader;
-            prog.Use();
-            prog.RgbaAmbientIn = rpi.AmbientColor;
-            prog.RgbaFogIn = rpi.FogColor;
-            prog.FogMinIn = rpi.FogMin;
-            prog.FogDensityIn = rpi.FogDensity;
-            prog.RgbaTint = ColorUtil.WhiteArgbVec;
-            prog.DontWarpVertices = 0;
-            prog.ExtraGodray = 0;
-            prog.AddRenderFlags = 0;
-
-            prog.NormalShaded = 0;
-            prog.RgbaLightIn = capi.World.BlockAccessor.GetLightRGBs(pos.X, pos.Y, pos.Z);
+            IStandardShaderProgram prog = UseFillShader(capi, pos);
 
             rpi.BindTexture2d(capi.Render.GetOrLoadTexture(textureBase));
             prog.ModelMatrix = mat
@@ -210,19 +198,7 @@ namespace IndustrialStory
             IRenderAPI rpi = capi.Render;
 
             rpi.GlDisableCullFace();
-            IStandardShaderProgram prog = rpi.StandardShader;
-            prog.Use();
-            prog.RgbaAmbientIn = rpi.AmbientColor;
-            prog.RgbaFogIn = rpi.FogColor;
-            prog.FogMinIn = rpi.FogMin;
-            prog.FogDensityIn = rpi.FogDensity;
-            prog.RgbaTint = ColorUtil.WhiteArgbVec;
-            prog.DontWarpVertices = 0;
-            prog.ExtraGodray = 0;
-            prog.AddRenderFlags = 0;
-
-            prog.NormalShaded = 0;
-            prog.RgbaLightIn = capi.World.BlockAccessor.GetLightRGBs(pos.X, pos.Y, pos.Z);
+            IStandardShaderProgram prog = UseFillShader(capi, pos);
 
             rpi.BindTexture2d(capi.Render.GetOrLoadTexture(textureLoc));
             prog.ModelMatrix = mat
@@ -270,6 +246,29 @@ namespace IndustrialStory
             mesh.VerticesCount = vertices;
             mesh.IndicesCount = indices;
             return mesh;
+        }
+
+        /// <summary>
+        /// Puts the standard shader to use, unshaded and white-tinted, with the world's ambient and fog
+        /// and the light at pos.
+        /// </summary>
+        private static IStandardShaderProgram UseFillShader(ICoreClientAPI capi, BlockPos pos)
+        {
+            IRenderAPI rpi = capi.Render;
+            IStandardShaderProgram prog = rpi.StandardShader;
+            prog.Use();
+            prog.RgbaAmbientIn = rpi.AmbientColor;
+            prog.RgbaFogIn = rpi.FogColor;
+            prog.FogMinIn = rpi.FogMin;
+            prog.FogDensityIn = rpi.FogDensity;
+            prog.RgbaTint = ColorUtil.WhiteArgbVec;
+            prog.DontWarpVertices = 0;
+            prog.ExtraGodray = 0;
+            prog.AddRenderFlags = 0;
+
+            prog.NormalShaded = 0;
+            prog.RgbaLightIn = capi.World.BlockAccessor.GetLightRGBs(pos.X, pos.Y, pos.Z);
+            return prog;
         }
 
         /// <summary>
