@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -31,7 +32,7 @@ namespace IndustrialStory.Patches
         /// Crush progress per player entity: the last whole two-second step already processed.
         /// Start resets it to 0, Stop and Cancel remove it, so a new hold always begins from zero.
         /// </summary>
-        private static readonly Dictionary<long, int> OreCrushCycles = new Dictionary<long, int>();
+        private static readonly ConcurrentDictionary<long, int> OreCrushCycles = new ConcurrentDictionary<long, int>();
 
         [HarmonyLib.HarmonyPatch(typeof(ItemOre), "OnContainedInteractStart")]
         public static class ItemOreInteractStartPatch
@@ -58,7 +59,7 @@ namespace IndustrialStory.Patches
                     return false;
                 }
 
-                lock (OreCrushCycles) OreCrushCycles[byPlayer.Entity.EntityId] = 0;
+                OreCrushCycles[byPlayer.Entity.EntityId] = 0;
                 __result = true;
                 return false;
             }
@@ -98,14 +99,13 @@ namespace IndustrialStory.Patches
                 // 0, at 2.0 s it is 1, at 4.0 s it is 2; index > lastIndex makes each step fire
                 // once however many ticks fall inside it.
                 int index = (int)(secondsUsed / 2f);
-                int lastIndex;
-                lock (OreCrushCycles) OreCrushCycles.TryGetValue(entityId, out lastIndex);
+                OreCrushCycles.TryGetValue(entityId, out var lastIndex);
 
                 // Only the server spawns nuggets, damages the hammer and shrinks the stack; the
                 // client only plays animation, sound and particles.
                 if (be.Api.World.Side == EnumAppSide.Server && index > lastIndex)
                 {
-                    lock (OreCrushCycles) OreCrushCycles[entityId] = index;
+                    OreCrushCycles[entityId] = index;
                     ProcessOneOre(__instance, be, slot, byPlayer, blockSel);
                 }
 
@@ -182,7 +182,7 @@ namespace IndustrialStory.Patches
             public static bool Prefix(ItemOre __instance, float secondsUsed, BlockEntityContainer be, ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel)
             {
                 byPlayer.Entity.StopAnimation("hammerhit-fp");
-                lock (OreCrushCycles) OreCrushCycles.Remove(byPlayer.Entity.EntityId);
+                OreCrushCycles.TryRemove(byPlayer.Entity.EntityId, out _);
                 return false;
             }
         }
@@ -193,7 +193,7 @@ namespace IndustrialStory.Patches
             public static bool Prefix(ItemOre __instance, float secondsUsed, BlockEntityContainer be, ItemSlot slot, IPlayer byPlayer, BlockSelection blockSel, EnumItemUseCancelReason cancelReason, ref bool __result)
             {
                 byPlayer.Entity.StopAnimation("hammerhit-fp");
-                lock (OreCrushCycles) OreCrushCycles.Remove(byPlayer.Entity.EntityId);
+                OreCrushCycles.TryRemove(byPlayer.Entity.EntityId, out _);
                 __result = true;
                 return false;
             }
