@@ -174,7 +174,7 @@ internal class BEDisplayStand : BlockEntityDisplay
                 }
             }
             var coinage = CoinageModSystem.StaticSelf;
-            CoinageModSystem.StaticSelf.OnCoinTypeLoaded += OnCoinTypeLoaded;
+            coinage.OnCoinTypeLoaded += OnCoinTypeLoaded;
             _coinTypeUnsubscribers[index] = () => coinage.OnCoinTypeLoaded -= OnCoinTypeLoaded;
         }
 
