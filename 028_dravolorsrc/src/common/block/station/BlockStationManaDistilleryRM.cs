@@ -376,9 +376,6 @@ namespace dravolor.src.common.block.station
             return true;
         }
 
-        // Used only from the particle thread, so it is never shared with the main thread.
-        private readonly Random particleRand = new Random();
-
         //allows appending particles to be rendered by the game engine
         public override void OnAsyncClientParticleTick(IAsyncParticleManager manager, BlockPos pos, float windAffectednessAtPos, float secondsTicking)
         {
@@ -396,10 +393,10 @@ namespace dravolor.src.common.block.station
                         // Colours vary per tick within a band of 25 (alpha 35) above the base;
                         // e.g. this branch gives red 230 to 254 and alpha 220 to 254, so no
                         // channel passes 255.
-                        int colorB = 30 + particleRand.Next(25);
-                        int colorG = 120 + particleRand.Next(25); ;
-                        int colorR = 230 + particleRand.Next(25); ;
-                        int colorA = 220 + particleRand.Next(35); ;
+                        int colorB = 30 + Random.Shared.Next(25);
+                        int colorG = 120 + Random.Shared.Next(25); ;
+                        int colorR = 230 + Random.Shared.Next(25); ;
+                        int colorA = 220 + Random.Shared.Next(35); ;
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         // Extra processing particles appear only while essence is being processed.
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
@@ -409,10 +406,10 @@ namespace dravolor.src.common.block.station
                     }
                     if (providerBlock is BlockStationCelestialPrismRM)
                     {
-                        int colorB = 150 + particleRand.Next(25); ;
-                        int colorG = 150 + particleRand.Next(25); ;
-                        int colorR = 150 + particleRand.Next(25); ;
-                        int colorA = 220 + particleRand.Next(35); ;
+                        int colorB = 150 + Random.Shared.Next(25); ;
+                        int colorG = 150 + Random.Shared.Next(25); ;
+                        int colorR = 150 + Random.Shared.Next(25); ;
+                        int colorA = 220 + Random.Shared.Next(35); ;
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
                         {
@@ -421,10 +418,10 @@ namespace dravolor.src.common.block.station
                     }
                     if (providerBlock is BlockStationDevouringVoidRM)
                     {
-                        int colorB = 150 + particleRand.Next(25);
-                        int colorG = 0 + particleRand.Next(25);
-                        int colorR = 120 + particleRand.Next(25);
-                        int colorA = 220 + particleRand.Next(35);
+                        int colorB = 150 + Random.Shared.Next(25);
+                        int colorG = 0 + Random.Shared.Next(25);
+                        int colorR = 120 + Random.Shared.Next(25);
+                        int colorA = 220 + Random.Shared.Next(35);
                         ParticlesRM.SpawnParticleManaDistilleryIdle(manager, api.World, pos, colorB, colorG, colorR, colorA);              //RGB-A Colors
                         if (bEStationManaDistilleryRM.EssenceProcessingTimeCurrent > 0.0f)
                         {
