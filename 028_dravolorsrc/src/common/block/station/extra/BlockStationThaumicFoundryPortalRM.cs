@@ -272,8 +272,9 @@ namespace dravolor.src.common.block.station.extra
             StringBuilder stringBuilder = new StringBuilder();
             // The shown name comes from the block one step below, called with that block's own
             // position. TrimEnd strips any trailing whitespace that name carries.
-            Block nblock = world.BlockAccessor.GetBlock(pos.AddCopy(0, -1, 0));
-            stringBuilder.Append(nblock.GetPlacedBlockName(world, pos.AddCopy(0, -1, 0)));
+            BlockPos belowPos = pos.AddCopy(0, -1, 0);
+            Block nblock = world.BlockAccessor.GetBlock(belowPos);
+            stringBuilder.Append(nblock.GetPlacedBlockName(world, belowPos));
             return stringBuilder.ToString().TrimEnd();
         }
 
