@@ -1505,18 +1505,5 @@ namespace dravolor.src.common.blockentity.station
                 dsc.AppendLine(" <font color=\"#99c9f9\">• " + Lang.Get("dravolor:item-grimoire-" + entry.Value.Id) + "</font>");
             };
         }
-
-        /// <summary>
-        /// Unlike GetSpellNameAvailableForResearch, this lists every researchable spell in the
-        /// dictionary and does not use schoolIn.
-        /// </summary>
-        protected void GetSpellNameAvailableForResearchAllSpellsInTier(StringBuilder dsc, IDictionary<string, SpellBase> dictionaryIn, string schoolIn)
-        {
-            foreach (KeyValuePair<string, SpellBase> entry in dictionaryIn)
-            {
-                if (!entry.Value.ResearchableBySpellforge) continue;
-                dsc.AppendLine(" <font color=\"#99c9f9\">• " + Lang.Get("dravolor:item-grimoire-" + entry.Value.Id) + "</font>");
-            };
-        }
     }
 }
