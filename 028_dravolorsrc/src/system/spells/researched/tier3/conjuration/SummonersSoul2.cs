@@ -101,8 +101,8 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
             //server-side
             if (byEntity is EntityPlayer playershadcastedthespell)
             {
-                // Here Range is used, unlike the rune spell's fixed reach. With nothing in range
-                // the result is the point Range ahead.
+                // Here Range is used, as in the rune spell. With nothing in range the result is
+                // the point Range ahead.
                 Vec3d selectedPos = RayTraceDestination(playershadcastedthespell, Range);
 
                 // The side is checked through byEntity, which is the same object as the pattern
