@@ -80,7 +80,8 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
         public override void OnCastStop(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool isspellscrollIn, bool inprismofmagnificationIn, bool inprismofduplicationIn, float durationleftafterlogoutIn, bool applyAsInfiniteIn = false)
         {
             // currentTargets counts every living agent that is reached, even ones with no line of
-            // contact or no AI, so blocked creatures still use up some of the six slots.
+            // contact or no AI, so blocked creatures still use up some of the six slots. Immune
+            // creatures are skipped before the count and use up none.
             int currentTargets = 0;
             int maxTargets = 6;
 
