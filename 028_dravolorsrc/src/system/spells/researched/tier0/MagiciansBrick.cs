@@ -73,7 +73,7 @@ namespace dravolor.src.system.spells.researched.tier0
 
                 // The projectile's damage is the spell's configured damage, set on the entity before
                 // spawning.
-                float damage = (float)this.Damage;
+                float damage = this.Damage;
 
                 slot.MarkDirty();
 
