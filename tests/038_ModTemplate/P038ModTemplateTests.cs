@@ -121,29 +121,27 @@ namespace Tests.P038
             using var host = Start();
             var be = PlacePump(host);
             host.Tick(5000);
-            be.OnBlockUnloaded();
-            var tree = new TreeAttribute();
-            be.ToTreeAttributes(tree);
+            // Unloaded and saved, the given hours pass, then a new pump is loaded from the saved tree.
+            BlockEntityPumpingDevice Reload(BlockEntityPumpingDevice unloaded, double hours)
+            {
+                unloaded.OnBlockUnloaded();
+                var tree = new TreeAttribute();
+                unloaded.ToTreeAttributes(tree);
+                host.Server.WorldImpl.CalendarImpl.TotalHoursValue += hours;
+                var loaded = (BlockEntityPumpingDevice)host.Server.ClassRegistry.CreateBlockEntity("khazaddum.BlockEntityPumpingDevice");
+                loaded.Block = be.Block;
+                loaded.Behaviors.Add(new BEBehaviorAnimatable(loaded));
+                loaded.FromTreeAttributes(tree, host.Server.World);
+                loaded.Initialize(host.Server);
+                return loaded;
+            }
 
             // 10 hours at time speed 60 are 120 cycles at power 2; with the 4 made before the unload, essence on the 43rd and 86th.
-            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 10;
-            var reloaded = (BlockEntityPumpingDevice)host.Server.ClassRegistry.CreateBlockEntity("khazaddum.BlockEntityPumpingDevice");
-            reloaded.Block = be.Block;
-            reloaded.Behaviors.Add(new BEBehaviorAnimatable(reloaded));
-            reloaded.FromTreeAttributes(tree, host.Server.World);
-            reloaded.Initialize(host.Server);
+            var reloaded = Reload(be, 10);
             Assert.Equal(2, reloaded.Inventory[0].StackSize);
 
             // The progress toward the next essence is kept as well: the cycles left 140 of 170, so one hour more makes the third.
-            reloaded.OnBlockUnloaded();
-            tree = new TreeAttribute();
-            reloaded.ToTreeAttributes(tree);
-            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 1;
-            var again = (BlockEntityPumpingDevice)host.Server.ClassRegistry.CreateBlockEntity("khazaddum.BlockEntityPumpingDevice");
-            again.Block = be.Block;
-            again.Behaviors.Add(new BEBehaviorAnimatable(again));
-            again.FromTreeAttributes(tree, host.Server.World);
-            again.Initialize(host.Server);
+            var again = Reload(reloaded, 1);
             Assert.Equal(3, again.Inventory[0].StackSize);
         }
 
