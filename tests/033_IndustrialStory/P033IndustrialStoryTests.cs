@@ -323,18 +323,24 @@ namespace Tests.P033
             }
         }
 
-        [Fact]
-        public void ReactionVesselRunsItsRecipeAndTheReceivingFlaskTakesUpTheGas()
+        /// <summary>A reaction vessel facing north at At, with a receiving flask north of it.</summary>
+        static (ApparatusReactionVesselEntity vessel, ApparatusReceivingFlaskEntity flask) PlaceApparatus(GameHost host)
         {
-            using var host = Start(AddApparatusContent);
             var w = host.Server.World;
             var vessel = host.Server.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north"), EntityClass = "ApparatusReactionVesselEntity" });
             vessel.VariantStrict["facing"] = "north";
             var flask = host.Server.WorldImpl.AddBlock(new ApparatusReceivingFlask { Code = new AssetLocation("industrialstory:receivingflask"), EntityClass = "ApparatusReceivingFlaskEntity" });
             w.BlockAccessor.SetBlock(vessel.BlockId, At);
             w.BlockAccessor.SetBlock(flask.BlockId, At.NorthCopy());
-            var ve = (ApparatusReactionVesselEntity)w.BlockAccessor.GetBlockEntity(At);
-            var fe = (ApparatusReceivingFlaskEntity)w.BlockAccessor.GetBlockEntity(At.NorthCopy());
+            return ((ApparatusReactionVesselEntity)w.BlockAccessor.GetBlockEntity(At), (ApparatusReceivingFlaskEntity)w.BlockAccessor.GetBlockEntity(At.NorthCopy()));
+        }
+
+        [Fact]
+        public void ReactionVesselRunsItsRecipeAndTheReceivingFlaskTakesUpTheGas()
+        {
+            using var host = Start(AddApparatusContent);
+            var w = host.Server.World;
+            var (ve, fe) = PlaceApparatus(host);
             fe.WaterSlot.Itemstack = new ItemStack(w.GetItem(new AssetLocation("game:waterportion")), 300);
             ve.Inventory[0].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-sulfur")), 2);
             // A joining client resolves the recipes in its own world; the server's stay its own.
@@ -357,13 +363,7 @@ namespace Tests.P033
         {
             using var host = Start(AddApparatusContent);
             var w = host.Server.World;
-            var vessel = host.Server.WorldImpl.AddBlock(new ApparatusReactionVessel { Code = new AssetLocation("industrialstory:reactionvessel-north"), EntityClass = "ApparatusReactionVesselEntity" });
-            vessel.VariantStrict["facing"] = "north";
-            var flask = host.Server.WorldImpl.AddBlock(new ApparatusReceivingFlask { Code = new AssetLocation("industrialstory:receivingflask"), EntityClass = "ApparatusReceivingFlaskEntity" });
-            w.BlockAccessor.SetBlock(vessel.BlockId, At);
-            w.BlockAccessor.SetBlock(flask.BlockId, At.NorthCopy());
-            var ve = (ApparatusReactionVesselEntity)w.BlockAccessor.GetBlockEntity(At);
-            var fe = (ApparatusReceivingFlaskEntity)w.BlockAccessor.GetBlockEntity(At.NorthCopy());
+            var (ve, fe) = PlaceApparatus(host);
             var acid = w.GetItem(new AssetLocation("industrialstory:sulfurousacidportion"));
             fe.WaterSlot.Itemstack = new ItemStack(acid, 300);
             ve.Inventory[0].Itemstack = new ItemStack(w.GetItem(new AssetLocation("industrialstory:powder-sulfur")), 2);
