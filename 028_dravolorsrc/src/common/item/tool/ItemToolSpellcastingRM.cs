@@ -142,6 +142,7 @@ namespace dravolor.src.common.item.tool
 	    private readonly Dictionary<long, string> ActiveChannelingRendererCodes = new Dictionary<long, string>();
 	    /// <summary>
 	    /// Entity ids of players whose current cast has recoil armed, kept per player.
+	    /// StopChannelingRing disarms it.
 	    /// </summary>
 	    protected readonly HashSet<long> RecoilArmedPlayers = new HashSet<long>();
 
@@ -849,7 +850,7 @@ namespace dravolor.src.common.item.tool
         /// Undoes StartChannelingRing. It clears the casting flag, timer and duration, resets the
         /// picking range and stops the animations. It then turns off the renderer on the server and
         /// stops the spellcasting effect on the client, and finally resets the stored renderer
-        /// code.
+        /// code and disarms the player's recoil.
         /// </summary>
         protected void StopChannelingRing(EntityPlayer playerIn)
         {
@@ -900,6 +901,7 @@ namespace dravolor.src.common.item.tool
 
             // Reset only after both stop calls, so they still receive the active code.
             ActiveChannelingRendererCodes.Remove(playerIn.EntityId);
+            RecoilArmedPlayers.Remove(playerIn.EntityId);
         }
 
         /// <summary>

@@ -573,7 +573,6 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                 // The picking range is reset to the game default on every ending path: here, in
                 // OnHeldInteractStop and in OnHeldAttackStart.
                 player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                RecoilArmedPlayers.Remove(player.EntityId);
                 // Start, step and stop pass false for the three flags, but cancel forwards the
                 // inherited IsInsideOfPrism values instead.
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(player)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
@@ -606,7 +605,6 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             // The cast state is cleared before the outcome is chosen; the duration needed below
             // was read into a local first.
             ClearCurrentCastState(player);
-            RecoilArmedPlayers.Remove(player.EntityId);
 
             // For a 2.0 second duration: moving at release gives no cast for a spell that forbids
             // movement, and standing still while releasing at 1.4 seconds also gives no cast.

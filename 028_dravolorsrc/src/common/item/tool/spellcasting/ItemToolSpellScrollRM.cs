@@ -894,8 +894,6 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             // not persist.
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-            RecoilArmedPlayers.Remove(player.EntityId);
-
             DravoLor.FullSpellDictionary[SpellName].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
         }
         return true;
@@ -943,7 +941,6 @@ public class ItemToolSpellScrollRM : ItemToolSpellcastingRM
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
             ClearCurrentCastState(player);
-            RecoilArmedPlayers.Remove(player.EntityId);
 
             // Movement input at release, for a spell that cannot move while casting, discards the
             // cast with no effect and no wear. The single & evaluates both sides and gives the

@@ -731,10 +731,8 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 StopChannelingRing(eplr);
 
-                // Restores the default picking range and disarms recoil before the spell's own
-                // cancel logic runs.
+                // Restores the default picking range before the spell's own cancel logic runs.
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                RecoilArmedPlayers.Remove(eplr.EntityId);
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
             }
 
@@ -767,10 +765,9 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-                // The state and the player's recoil flag are cleared before any early return, so
-                // every path below leaves the player out of casting mode and unarmed.
+                // The state is cleared before any early return, so every path below leaves the
+                // player out of casting mode.
                 ClearCurrentCastState(eplr);
-                RecoilArmedPlayers.Remove(eplr.EntityId);
                 // A cast ended by forbidden movement has no effect and, because it returns here,
                 // costs no mana or durability.
                 if (spellInstance.MoveWhileCasting == false && isMoving)

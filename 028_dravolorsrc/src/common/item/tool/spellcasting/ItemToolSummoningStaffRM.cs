@@ -909,9 +909,6 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 // Reset player pick tile range to default upon process cancellation in any phase 
                 cp.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
 
-                //Always reset this regardless of whether or not a cast resolves or not
-                RecoilArmedPlayers.Remove(cp.EntityId);
-
                 // Forwards with the inherited prism flags, unlike start, step and stop, which pass
                 // false for all three.
                 DravoLor.FullSpellDictionary[selectedSpellName].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
@@ -961,9 +958,8 @@ public class ItemToolSummoningStaffRM : ItemToolSpellcastingRM
                 // Reset player pick tile range to default after casting everything
                 cp.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                 
-                // Always clear shared cast-progress attributes and the caster's recoil on stop.
+                // Always clear shared cast-progress attributes on stop.
                 ClearCurrentCastState(cp);
-                RecoilArmedPlayers.Remove(cp.EntityId);
 				
 				//Check and ensure we allow casting to stop as a result of moving, and we don't allow to move in our current spell
 				if (!SpellForCasting.MoveWhileCasting & isMoving)
