@@ -15,7 +15,6 @@ using dravolor.src.system.enums.companions;
 using dravolor.src.system.enums.spells;
 using dravolor.src.system.spells;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using Vintagestory.API.Client;
