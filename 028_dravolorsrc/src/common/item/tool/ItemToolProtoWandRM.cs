@@ -74,7 +74,8 @@ namespace dravolor.src.common.item.tool
             RepairCost = 50;
 
             // Per-player cast time and recoil state are kept in maps keyed by entity id. This
-            // field only holds the default.
+            // field starts at 0 and then holds the last cast time started, which a player without
+            // an entry of their own falls back on.
             BaseCastTime = 0;
 
             LeftHandSlotElement = EnumMagicElement.none.ToString();
