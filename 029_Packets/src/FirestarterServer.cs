@@ -57,8 +57,7 @@ public class FirestarterServer : ModSystem
         var blockAccessor = sapi.World.BlockAccessor;
         BlockPos pos = new BlockPos(packet.PosX, packet.PosY, packet.PosZ, byPlayer.Entity.Pos?.Dimension ?? 0);
         Vec3d eye = byPlayer.Entity.Pos.XYZ.Add(byPlayer.Entity.LocalEyePos);
-        Vec3d near = new Vec3d(GameMath.Clamp(eye.X, pos.X, pos.X + 1), GameMath.Clamp(eye.Y, pos.Y, pos.Y + 1), GameMath.Clamp(eye.Z, pos.Z, pos.Z + 1));
-        if (eye.DistanceTo(near) > byPlayer.WorldData.PickingRange || !sapi.World.Claims.TryAccess(byPlayer, pos, EnumBlockAccessFlags.Use))
+        if (new Cuboidd(pos.X, pos.Y, pos.Z, pos.X + 1, pos.Y + 1, pos.Z + 1).ShortestDistanceFrom(eye) > byPlayer.WorldData.PickingRange || !sapi.World.Claims.TryAccess(byPlayer, pos, EnumBlockAccessFlags.Use))
             return;
         Block block = blockAccessor.GetBlock(pos);
 
