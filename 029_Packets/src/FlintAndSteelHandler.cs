@@ -172,7 +172,6 @@ public class FlintAndSteelHandler
         {
             // A release or a newer hold has already replaced this timer; nothing to do.
             if (sender != holdTimer) return;
-            // Null when the mouse was released just as the timer elapsed; then only cleanup runs.
             if (currentBlockSelection != null)
             {
                 LogDebug($"Block selected at position {currentBlockSelection.Position}. Sending SetFirePacket.");
