@@ -108,7 +108,7 @@ public class QuartzHandler
         }
         capi.Event.EnqueueMainThreadTask(() =>
         {
-            if (cancellationRequested || holdTimer == null || holdTimer != sender) return;
+            if (cancellationRequested || holdTimer != sender) return;
             if (currentBlockSelection != null)
             {
                 BlockPos position = currentBlockSelection.Position;
@@ -194,7 +194,7 @@ public class QuartzHandler
             double nextInterval = particleInterval;
             capi.Event.EnqueueMainThreadTask(() =>
             {
-                if (cancellationRequested || particleTimer == null || particleTimer != sender) return;
+                if (cancellationRequested || particleTimer != sender) return;
                 particleTimer.Interval = nextInterval;
                 particleTimer.Start();
             }, "QuartzRestartSmokeTimer");
