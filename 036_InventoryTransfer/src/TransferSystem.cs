@@ -487,10 +487,8 @@ namespace InventoryTransfer
                         {
                             if (player.InventoryManager.TryGiveItemstack(resolvedStack, false))
                             {
-                                if (resolvedStack.StackSize > 0)
-                                {
-                                    StoreInOverflowChest(api, resolvedStack, ref importChestPos);
-                                }
+                                // Whatever did not fit goes on to the chests.
+                                StoreInOverflowChest(api, resolvedStack, ref importChestPos);
                                 totalAdded++;
                                 landed = true;
                             }
