@@ -318,19 +318,31 @@ namespace EternalStew
 
             if (availableStacks.Length == 0) return;
 
-            // The cooking slots are emptied only after their stacks have been cloned into
-            // availableStacks.
+            var configuredMax = (int)(EsConfig.Current?.MaxIngredientItems ?? 64);
+            var maxServings = Math.Max(1, (int)Math.Floor(configuredMax / 2f));
+            var currentServings = GameMath.Clamp(Math.Max(0, data.ServingsRemaining), 0, maxServings);
+            var roomUnits = currentServings >= maxServings ? 0 : Math.Max(0, configuredMax - currentServings * 2);
+            var acceptedStacks = new List<ItemStack>();
+
+            // Only as many items as the pot has room for are taken from the cooking slots; the
+            // rest stay in their slots.
             foreach (var slot in cookingSlotsProvider.Slots)
             {
-                if (slot?.Itemstack == null)
+                if (slot?.Itemstack == null || roomUnits <= 0)
                 {
                     continue;
                 }
-                slot.Itemstack = null;
+                var take = Math.Min(slot.Itemstack.StackSize, roomUnits);
+                var taken = slot.Itemstack.Clone();
+                taken.StackSize = take;
+                acceptedStacks.Add(taken);
+                roomUnits -= take;
+                slot.TakeOut(take);
                 slot.MarkDirty();
             }
 
-            CompleteCookIntoData(world, data, availableStacks);
+            if (acceptedStacks.Count == 0) return;
+            CompleteCookIntoData(world, data, acceptedStacks.ToArray());
             SaveStewData(stack, data);
             inputSlot.MarkDirty();
         }
