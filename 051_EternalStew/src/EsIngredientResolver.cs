@@ -85,7 +85,7 @@ public sealed class EsIngredientResolver
 
             if (HasTagsAll)
             {
-                if (stackTags.IsEmpty || !TagsAllSet.IsFullyContainedIn(stackTags)) return false;
+                if (stackTags.IsEmpty || TagsAllSet.IsEmpty || !TagsAllSet.IsFullyContainedIn(stackTags)) return false;
                 // TagsAll = ["a", "bcd"] adds 8000 + 3 = 8003.
                 score += 8000 + GetStringSpecificity(TagsAll);
             }
