@@ -233,9 +233,9 @@ public class EsStewData
 
         var brothCost = Math.Max(0f, brothCostPerServingLitres) * sv;
         var brothAfter = BaseLiquidLitres - brothCost;
-        // Broth is floored at BrothFloorLitres, e.g. 0.6 litres minus 0.15625 for one serving
-        // gives 0.5, not 0.44375.
-        BaseLiquidLitres = Math.Max(EsStewBalance.BrothFloorLitres, Math.Max(0f, brothAfter));
+        // Broth is floored at BrothFloorLitres, or at its current level when already below it, e.g.
+        // 0.6 litres minus 0.15625 for one serving gives 0.5, not 0.44375.
+        BaseLiquidLitres = Math.Max(Math.Min(BaseLiquidLitres, EsStewBalance.BrothFloorLitres), Math.Max(0f, brothAfter));
 
         // Fractional servings accumulate; 0.5 then 0.5 removes one whole serving on the second
         // bowl.
