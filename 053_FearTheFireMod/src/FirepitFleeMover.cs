@@ -114,7 +114,7 @@ namespace FearTheFireMod
             }
 
             // keep locomotion anim pinned
-            if (!entity.AnimManager.IsAnimationActive(moveAnimCode))
+            if (!entity.AnimManager.IsAnimationActive(moveAnimCode) && !entity.AnimManager.IsAnimationActive("walk"))
                 StartMoveAnim();
             return true;
         }
@@ -215,6 +215,8 @@ namespace FearTheFireMod
         {
             if (entity.AnimManager.IsAnimationActive(moveAnimCode))
                 entity.AnimManager.StopAnimation(moveAnimCode);
+            if (entity.AnimManager.IsAnimationActive("walk"))
+                entity.AnimManager.StopAnimation("walk");
         }
     }
 }
