@@ -167,7 +167,7 @@ namespace FearTheFireMod
             }
 
             // Safety keep animation if something else tried to override
-            if (!entity.AnimManager.IsAnimationActive(moveAnimCode))
+            if (!entity.AnimManager.IsAnimationActive(moveAnimCode) && !entity.AnimManager.IsAnimationActive("walk"))
             {
                 StartMoveAnim();
             }
@@ -353,6 +353,10 @@ namespace FearTheFireMod
             if (entity.AnimManager.IsAnimationActive(moveAnimCode))
             {
                 entity.AnimManager.StopAnimation(moveAnimCode);
+            }
+            if (entity.AnimManager.IsAnimationActive("walk"))
+            {
+                entity.AnimManager.StopAnimation("walk");
             }
         }
     }
