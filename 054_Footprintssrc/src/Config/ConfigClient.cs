@@ -83,7 +83,7 @@ namespace Footprints.src.Config {
 
     /// <summary>
     /// Copies an existing config when one is given, otherwise the defaults are kept.
-    /// MinimalStepDistance is never copied, so it always falls back to 0.5.
+    /// MinimalStepDistance is copied along with the other settings.
     /// </summary>
     public ConfigClient(ICoreAPI api, ConfigClient? previousConfig = null) {
       if (previousConfig == null) return;
@@ -106,6 +106,7 @@ namespace Footprints.src.Config {
       this.ToggleAnimals = previousConfig.ToggleAnimals;
       this.ToggleDomesticated = previousConfig.ToggleDomesticated;
       this.AnimalFootprintLifespan = previousConfig.AnimalFootprintLifespan;
+      this.MinimalStepDistance = previousConfig.MinimalStepDistance;
 
       // An empty list keeps the defaults instead of disabling every surface. The list is assigned
       // by reference, not copied.
