@@ -47,7 +47,7 @@ public class PlayerFootprintTracker {
                     TryAttachToPlayer(player.Entity);
                 }
                 lodManager.StartFootprintProcessing(capi.World.Player?.Entity, renderer);
-                capi.Event.RegisterGameTickListener((float dt) => {
+                tickListenerId = capi.Event.RegisterGameTickListener((float dt) => {
                     lodManager.statsLogger.TryLog();
                 }, 1010);
 
@@ -72,17 +72,15 @@ public class PlayerFootprintTracker {
         Vintagestory.API.Common.Entities.Entity entity,
         EntityDespawnData reasonData)
     {
-        // Only disconnects detach; other despawn reasons leave the handlers and the UID entry in
-        // place.
-        if (reasonData.Reason == EnumDespawnReason.Disconnect)
-        {
-            if (entity is EntityPlayer ep)
-                TryDetachFromPlayer(ep);
-        }
+        // Every despawn reason detaches, so the entity is attached again when it spawns or loads anew.
+        if (entity is EntityPlayer ep)
+            TryDetachFromPlayer(ep);
     }
 
     // Keeps track of which UIDs you’ve already attached to
     private readonly HashSet<string> attachedPlayers = new();
+    private readonly Dictionary<string, (EntityPlayer Entity, Action Step, Action<double> Impact)> attachedHandlers = new();
+    private long tickListenerId;
     private readonly LODManager lodManager = new LODManager();
     private void TryAttachToPlayer(EntityPlayer ep)
     {
@@ -90,11 +88,15 @@ public class PlayerFootprintTracker {
         // HashSet.Add returns false if it was already there
         if (!attachedPlayers.Add(ep.PlayerUID)) return;
 
+        Action step = () => OnFootStep(ep);
+        Action<double> impact = (velocity) => _OnImpact(velocity, ep);
+        attachedHandlers[ep.PlayerUID] = (ep, step, impact);
+
         // 1) footstep handler
-        ep.OnFootStep += () => OnFootStep(ep);
+        ep.OnFootStep += step;
 
         // 2) impact handler
-        ep.OnImpact += (velocity) => _OnImpact(velocity, ep);
+        ep.OnImpact += impact;
     }
 
     private void TryDetachFromPlayer(EntityPlayer ep)
@@ -103,10 +105,10 @@ public class PlayerFootprintTracker {
         // HashSet.Remove returns false if wasn’t tracked
         if (!attachedPlayers.Remove(ep.PlayerUID)) return;
 
-        // Each lambda here is a new delegate instance, so these removals do not match the ones
-        // added in TryAttachToPlayer.
-        ep.OnFootStep -= () => OnFootStep(ep);
-        ep.OnImpact   -= (velocity) => _OnImpact(velocity, ep);
+        // The delegates stored in TryAttachToPlayer are removed from the entity they were added to.
+        if (!attachedHandlers.Remove(ep.PlayerUID, out var handlers)) return;
+        handlers.Entity.OnFootStep -= handlers.Step;
+        handlers.Entity.OnImpact   -= handlers.Impact;
     }
 
 
@@ -173,7 +175,7 @@ public class PlayerFootprintTracker {
                     Vec3d offsetPosition = currentPosition.Clone();
                     offsetPosition.X += stepOffset2 * (float)Math.Sin(angle);
                     offsetPosition.Z += stepOffset2 * (float)Math.Cos(angle);
-                    currPos = components.Footprints.Footprint.GetGroundedPos(currentPosition, yaw, stepOffset, leftNext, texture, textureVariationIndex);
+                    currPos = components.Footprints.Footprint.GetGroundedPos(offsetPosition, yaw, stepOffset, leftNext, texture, textureVariationIndex);
                 }
                 last = renderer.AddFootprint(player, currPos, yawDeg, true, currStepLeft, 1f, texture, textureVariationIndex);
             }
@@ -198,10 +200,10 @@ public class PlayerFootprintTracker {
             {
                 // Exceptions for one UID are swallowed so the rest of the loop and
                 // StopFootprintProcessing still run.
-                if (capi.World.PlayerByUid(uid) is EntityPlayer player)
+                if (attachedHandlers.TryGetValue(uid, out var handlers))
                 {
-                    player.OnFootStep -= () => OnFootStep(player);
-                    player.OnImpact   -= (velocity) => _OnImpact(velocity, player);
+                    handlers.Entity.OnFootStep -= handlers.Step;
+                    handlers.Entity.OnImpact   -= handlers.Impact;
                 }
             }
             catch (Exception)
@@ -209,6 +211,10 @@ public class PlayerFootprintTracker {
                 // Ignore exceptions during dispose
             }
         }
+        capi.Event.OnEntitySpawn   -= OnEntitySpawn;
+        capi.Event.OnEntityLoaded  -= OnEntityLoaded;
+        capi.Event.OnEntityDespawn -= OnEntityDespawn;
+        if (tickListenerId != 0) capi.Event.UnregisterGameTickListener(tickListenerId);
         lodManager.StopFootprintProcessing();
     }
 }
