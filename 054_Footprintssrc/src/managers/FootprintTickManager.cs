@@ -93,11 +93,13 @@ namespace Footprints.src.managers
 
             if (tickListenerId != -1)
             {
+                var listenerId = tickListenerId;
+                tickListenerId = -1;
                 // The listener is removed through a main-thread task, so Dispose can be called
                 // from any thread.
                 Core.Api.Event.EnqueueMainThreadTask(() =>
                 {
-                    Core.Api.Event.UnregisterGameTickListener(tickListenerId);
+                    Core.Api.Event.UnregisterGameTickListener(listenerId);
                 }, "FootprintDisposeTickManager");
             }
 
