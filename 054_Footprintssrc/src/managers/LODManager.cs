@@ -42,7 +42,8 @@ namespace Footprints.src.managers
             // changing visibility at once.
             footprintCheckCts?.Cancel();
             footprintCheckCts = new CancellationTokenSource();
-            footprintCheckTask = Task.Run(() => FootprintProcessorLoop(footprintCheckCts.Token));
+            var token = footprintCheckCts.Token;
+            footprintCheckTask = Task.Run(() => FootprintProcessorLoop(token));
         }
 
         /// <summary>
