@@ -39,9 +39,8 @@ namespace Footprints.src.managers
             processedPrints += processed;
             invalidCount += invalid;
 
-            // Adds the slice count given with each sample rather than counting samples, so the sum
-            // grows by FrameSlices for every slice.
-            frameSlices += slices;
+            // Counts one slice per sample, so the sum matches the number of processed slices.
+            frameSlices++;
             totalSliceTimeMs += sliceTimeMs;
         }
 
