@@ -101,15 +101,14 @@ namespace Footprints.src.managers.rendering
             foreach (var texture in Textures_Dictionary_low)
             {
                 var texId = capi.Render.GetOrLoadTexture(new AssetLocation("footprints", texture.Value));
-                // TryAdd keeps an id that already exists for a key. After a reload the old id
-                // stays unless Dispose cleared the dictionaries.
-                Textures_ID_Dictionary_low.TryAdd(texture.Key, texId);
+                // The indexer replaces an id that already exists for a key, so a reload stores the new id.
+                Textures_ID_Dictionary_low[texture.Key] = texId;
             }
 
             foreach (var texture in Textures_Dictionary_high)
             {
                 var texId = capi.Render.GetOrLoadTexture(new AssetLocation("footprints", texture.Value));
-                Textures_ID_Dictionary_high.TryAdd(texture.Key, texId);
+                Textures_ID_Dictionary_high[texture.Key] = texId;
             }
 
             atlasLoaded = true;
@@ -147,8 +146,8 @@ namespace Footprints.src.managers.rendering
                 case EPrintTexture.playerCustom:
                     int LowResId = Textures_ID_Dictionary_low["default"];
                     int HighResId = Textures_ID_Dictionary_high["default"];
-                    Textures_ID_Dictionary_low.TryGetValue("custom", out LowResId);
-                    Textures_ID_Dictionary_high.TryGetValue("custom", out HighResId);
+                    if (Textures_ID_Dictionary_low.TryGetValue("custom", out int customLowId)) LowResId = customLowId;
+                    if (Textures_ID_Dictionary_high.TryGetValue("custom", out int customHighId)) HighResId = customHighId;
                     return isLowRes ? LowResId : HighResId;
 
                 // overrides
