@@ -145,11 +145,10 @@ namespace HazmatSuit
                 var mainHeldLight = mainHand?.Collectible?.GetLightHsv(__instance?.World?.BlockAccessor, null, mainHand);
                 var offHeldLight = offHand?.Collectible?.GetLightHsv(__instance?.World?.BlockAccessor, null, offHand);
                 
-                // The visor light wins when nothing held emits light, or when either held light is
-                // dimmer than 18, even if the other hand is brighter.
-                if ((mainHeldLight == null && offHeldLight == null) ||
-                    (mainHeldLight != null && mainHeldLight[2] < hsvAdd[2]) ||
-                    (offHeldLight != null && offHeldLight[2] < hsvAdd[2]))
+                // The visor light wins when nothing held emits light, or when every held light is
+                // dimmer than 18.
+                if ((mainHeldLight == null || mainHeldLight[2] < hsvAdd[2]) &&
+                    (offHeldLight == null || offHeldLight[2] < hsvAdd[2]))
                 {
                     // Replace the result
                     __result = hsvAdd;
