@@ -191,8 +191,8 @@ namespace syvafen.src.legacy
     }
 
     /// <summary>
-    /// Legacy standing holder with a torch; removal requires a lit basic torch in hand, which is
-    /// then also taken.
+    /// Legacy standing holder with a torch; removal requires a lit basic torch in hand, and the
+    /// inserted torch is given back.
     /// </summary>
     public class LegacyWoodenHolderFilled : Block
     {
@@ -212,8 +212,10 @@ namespace syvafen.src.legacy
                     Block blockTo = world.GetBlock(new AssetLocation("syvafen:woodentorchholderempty-" + woodtype));
                     world.BlockAccessor.SetBlock(blockTo.BlockId, pos);
 
-                    // The torch in hand is taken and the inserted one is not returned here.
-                    activeHotbarSlot.TakeOut(1);
+                    // The torch in hand stays; the inserted one is given back or dropped.
+                    var torch = new ItemStack(world.GetBlock(new AssetLocation("torch-basic-lit-up")), 1);
+                    if (!byPlayer.InventoryManager.TryGiveItemstack(torch))
+                        world.SpawnItemEntity(torch, pos.ToVec3d());
 
                     return true;
                 }
