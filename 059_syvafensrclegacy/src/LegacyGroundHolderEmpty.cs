@@ -24,6 +24,7 @@ namespace syvafen.src.legacy
 
                     // Remove the lit torch from the player's hand
                     heldSlot.TakeOut(1);
+                    heldSlot.MarkDirty();
 
                     // Play a sound
                     AssetLocation sound = new AssetLocation("syvafen:sounds/planks");
