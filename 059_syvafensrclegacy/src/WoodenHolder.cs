@@ -82,6 +82,12 @@ namespace syvafen.src.legacy
                 return;
             }
 
+            IPlayer byPlayer = (byEntity as EntityPlayer)?.Player;
+            if (byPlayer != null && !byEntity.World.Claims.TryAccess(byPlayer, pos, EnumBlockAccessFlags.BuildOrBreak))
+            {
+                return;
+            }
+
             // Only places into air (id 0); an occupied spot leaves the item and handling
             // unchanged.
             if (byEntity.World.BlockAccessor.GetBlock(pos).BlockId == 0)
