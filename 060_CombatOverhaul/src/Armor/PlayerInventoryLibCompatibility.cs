@@ -332,7 +332,7 @@ internal static class PlayerInventoryLibCompatibility
 
             resists = modularArmor.GetResists(slot, armorType);
         }
-        else if (slot.Itemstack.Collectible is IArmor armor)
+        else if ((slot.Itemstack.Collectible as IArmor ?? slot.Itemstack.Collectible.GetCollectibleBehavior<ArmorBehavior>(true)) is IArmor armor)
         {
             resists = armor.Resists;
         }
