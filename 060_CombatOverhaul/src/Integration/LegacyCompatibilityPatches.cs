@@ -161,7 +161,7 @@ internal static class LegacyModIdAliasPatches
         {
             if (!TryCreateCompatibilityAsset(origin, category, shouldLoad, assets, origin.Domain, compatibilityPath, filePath, out Asset alias)) continue;
 
-            string relativePath = GetRelativeAssetPath(compatibilityPath, filePath);
+            string relativePath = Path.GetRelativePath(compatibilityPath, filePath).Replace(Path.DirectorySeparatorChar, '/');
             // The stored path is relative to the origin with forward slashes, matching how this
             // origin addresses files.
             alias.FilePath = $"compatibility/{legacyModId}/{category.Code}/{relativePath}";
