@@ -19,8 +19,8 @@ public sealed class ProjectileTrailRenderer : IRenderer
     private static bool _enabled = true;
     private static ProjectileTrailRenderer? _instance;
     /// <summary>
-    /// Static and keyed by projectile id, and never pruned per projectile; entries go only when
-    /// trails are disabled.
+    /// Static and keyed by projectile id, and never pruned per projectile; entries go when trails
+    /// are disabled, when all live segments have expired, or when the renderer is disposed.
     /// </summary>
     private static readonly Dictionary<Guid, Vector3d> _lastProjectilePositions = new();
 
@@ -132,11 +132,15 @@ public sealed class ProjectileTrailRenderer : IRenderer
 
         // Restores the default width so other line rendering is unaffected.
         _api.Render.LineWidth = 1f;
+
+        if (_segments.Count == 0) _lastProjectilePositions.Clear();
     }
 
     public void Dispose()
     {
         _segments.Clear();
+        _lastProjectilePositions.Clear();
+        if (_instance == this) _instance = null;
     }
 
     private static void EnsureRegistered(ICoreClientAPI api)
