@@ -542,6 +542,7 @@ namespace PanningMachine
             if (Api != null)
             {
                 Inventory.AfterBlocksLoaded(Api.World);
+                InternalInventory.AfterBlocksLoaded(Api.World);
             }
 
             // Older saves without the key keep the current count instead of resetting it.
