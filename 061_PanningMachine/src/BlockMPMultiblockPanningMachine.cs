@@ -17,7 +17,7 @@ internal class BlockMPMultiblockPanningMachine : Block
         IWorldAccessor world = player?.Entity?.World ?? api.World;
 
         var be = world.BlockAccessor.GetBlockEntity(blockSel.Position) as BEMPMultiblock;
-        if(be == null || be.Principal == null) return 1;
+        if(be == null || be.Principal == null) return 0;
 
         var block = world.BlockAccessor.GetBlock(be.Principal);
         var clonedBlockSel = blockSel.Clone();
@@ -61,7 +61,7 @@ internal class BlockMPMultiblockPanningMachine : Block
     public override bool OnBlockInteractStart(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
     {
         BEMPMultiblock be = world.BlockAccessor.GetBlockEntity(blockSel.Position) as BEMPMultiblock;
-        if(be != null) {
+        if(be != null && be.Principal != null) {
             var beg = world.BlockAccessor.GetBlockEntity(be.Principal) as BEPanningMachine;
             if(beg != null) {
                 return beg.OnInteract(byPlayer, blockSel);
