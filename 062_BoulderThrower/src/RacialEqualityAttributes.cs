@@ -223,7 +223,7 @@ public class RacialEqualityAttributes : EntityBehavior
             entity.Stats.Set("miningSpeedMul", "beerwithdrawal", -0.4f, true);
             entity.Stats.Set("armorWalkSpeedAffectedness", "beerwithdrawal", 0.55f, true);
             // The hunger modifier is stored under the "woodbreaking" key that WoodBreaking also
-            // writes, so whichever runs last wins; the middle tiers leave it unchanged.
+            // writes, so whichever runs last wins; the middle tiers reset it to 0.
             entity.Stats.Set("hungerrate", "woodbreaking", 0.2f, true);
         }
         else if (lasttime >= 360)
@@ -231,12 +231,14 @@ public class RacialEqualityAttributes : EntityBehavior
             entity.Stats.Set("walkspeed", "beerwithdrawal", -0.05f, true);
             entity.Stats.Set("miningSpeedMul", "beerwithdrawal", -0.2f, true);
             entity.Stats.Set("armorWalkSpeedAffectedness", "beerwithdrawal", 0.55f, true);
+            entity.Stats.Set("hungerrate", "woodbreaking", 0f, true);
         }
         else if (lasttime >= 30)
         {
             entity.Stats.Set("walkspeed", "beerwithdrawal", 0f, true);
             entity.Stats.Set("miningSpeedMul", "beerwithdrawal", 0f, true);
             entity.Stats.Set("armorWalkSpeedAffectedness", "beerwithdrawal", 0f, true);
+            entity.Stats.Set("hungerrate", "woodbreaking", 0f, true);
         }
         else
         {
