@@ -226,6 +226,7 @@ namespace RepairableLocust
                         {
                             // Extra debug in case code doesn't match what this mod thinks it should be
                             Api.World.Logger.Warning($"[REpairableLocust] Missing base entity code: {baseCode}");
+                            return;
                         }
 
                         Entity baseLocust = Api.World.ClassRegistry.CreateEntity(baseType);
