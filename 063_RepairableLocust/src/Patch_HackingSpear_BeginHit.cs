@@ -184,9 +184,9 @@ public static class Patch_HackingSpear_BeginHit
                         locust, null, true
                     );
                 }
-                // Stops after the first companion, so stopping tasks below also runs only for that
-                // one when clearing.
-                break;
+                // Moves on to the next companion, so stopping tasks below does not run when
+                // clearing.
+                continue;
             }
             else if (target.EntityId != locust.EntityId) // On
             {
