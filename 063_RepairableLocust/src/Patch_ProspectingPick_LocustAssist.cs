@@ -66,14 +66,14 @@ public static class Patch_ProspectingPick_LocustAssist
             return true;
         }
 
+        // If any companion's drill is worn out, the whole probe is cancelled with no result
+        // and no message, even when others are still usable.
+        if (nearby.Any(e => e.WatchedAttributes.GetInt("locustdrilldurability", 0) <= 0))
+            return false;
+
         foreach (var e in nearby)
         {
             if (e is not EntityRepairableLocust locust) continue;
-
-            // If any companion's drill is worn out, the whole probe is cancelled with no result
-            // and no message, even when others are still usable.
-            if (locust.WatchedAttributes.GetInt("locustdrilldurability", 0) <= 0)
-                return false;
 
             var tm = locust.GetBehavior<EntityBehaviorTaskAI>()?.TaskManager;
             if (tm == null) continue;
