@@ -73,5 +73,12 @@ namespace RepairableLocust
 
             sapi.Logger.Notification($"[RepairableLocustConfig] Config loaded: DisableProspectAssist={Config.DisableProspectAssist}, DamageCap={Config.DamageCap}");
         }
+
+        public override void Dispose()
+        {
+            harmony?.UnpatchAll(harmony.Id);
+            harmony = null;
+            base.Dispose();
+        }
     }
 }
