@@ -114,10 +114,11 @@ namespace TemporalCall
             // The type is kept so that each frame can pick the Imminent or Approaching strength
             // values.
             effectType = pkt.Type;
-            // Only the flag is set here. The render thread then flips the effect on, so a warning
-            // that arrives mid-effect queues a fresh start once the current one ends.
+            // Only the flags are set here. The render thread then flips the effect on, so a warning
+            // that arrives mid-effect restarts the effect on the next frame, keeping the music hold.
             awaitingVisualStart = true;
             remainingSeconds = 0f;
+            effectActive = false;
 
             IMusicTrack track = capi?.CurrentMusicTrack;
             // The duck is reset on every warning. Nothing here turns it back on, so the ramp in
@@ -131,10 +132,10 @@ namespace TemporalCall
             // And then, holds the level music element until the effects end.
             if (track is MusicTrack mt)
             {
-                heldTrack = mt;
                 // Saved so the priority can be restored later. A saved value of zero or less is
                 // restored as 1.
-                heldTrackOldPriority = mt.Priority;
+                if (!musicHeld || heldTrack != mt) heldTrackOldPriority = mt.Priority;
+                heldTrack = mt;
                 // Since we're bypassing the music engine's normal rules with the line right above vvvv,
                 // we'll manually handle stopping and pausing music ourselves.
                 mt.ForceActive = true;
