@@ -13,6 +13,8 @@ namespace TemporalCall
     {
         private readonly ICoreClientAPI capi;
         private bool bassRecurring = false;
+        // Incremented on each warning so callbacks from an earlier warning do nothing.
+        private int warningGeneration = 0;
 
         // The bass's timing is based fundamentally on the first bass/snare cycle ending
         // 1sec before the visual effects start.
@@ -40,6 +42,7 @@ namespace TemporalCall
             // If a second warning happens mid-effect, kill off anything
             // from the first one first.
             StopLoopingBass();
+            int generation = ++warningGeneration;
 
             // Only Imminent warnings schedule the boss spawn and the bass. Approaching plays just
             // the warning sound.
@@ -49,10 +52,10 @@ namespace TemporalCall
                 bassRecurring = true;
 
                 // Fifteen seconds in, forcibly spawns in a Thunderlord...
-                capi.Event.RegisterCallback((dt) => ThunderlordPatch.ForceThunderlordAppear(1f), 15000);
+                capi.Event.RegisterCallback((dt) => { if (generation == warningGeneration) ThunderlordPatch.ForceThunderlordAppear(1f); }, 15000);
 
                 // Stops the bass shortly before the sequence ends.
-                capi.Event.RegisterCallback(_ => StopLoopingBass(), VisualDurationMs - BassEarlyStopMs);
+                capi.Event.RegisterCallback(_ => { if (generation == warningGeneration) StopLoopingBass(); }, VisualDurationMs - BassEarlyStopMs);
 
                 // Stop before the cut-off...
                 int stopAt = VisualDurationMs - BassEarlyStopMs;
@@ -60,7 +63,7 @@ namespace TemporalCall
                 // StopLoopingBass mutes them through the flag but does not unregister them.
                 for (int t = BassStartDelayMs; t < stopAt; t += BassIntervalMs)
                 {
-                    capi.Event.RegisterCallback(_ => PlayBassOnce(), t);
+                    capi.Event.RegisterCallback(_ => { if (generation == warningGeneration) PlayBassOnce(); }, t);
                 }
             }
 
