@@ -111,8 +111,8 @@ namespace TemporalCall.Config
         public static bool ThunderlordRoarAffectedByAudioDistortion { get; private set; } = true;
         public static bool TempQuakesAffectedByAudioDistortion { get; private set; } = false;
         public static bool TempIntenseAffectedByAudioDistortion { get; private set; } = false;
-        public static bool HideHotbarGear { get; private set; } = true;
-        public static bool HideMachineGearRenderer { get; private set; } = true;
+        public static bool HideHotbarGear { get; private set; } = false;
+        public static bool HideMachineGearRenderer { get; private set; } = false;
 
         /// <summary>
         /// Reads ModConfig/TemporalSymphonyConfig.json, creating it from ConfigData defaults if
