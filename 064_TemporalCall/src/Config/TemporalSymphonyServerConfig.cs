@@ -129,7 +129,7 @@ namespace TemporalCall.Config
             ThunderlordRoarStrikes            = ClampInt(cfg.ThunderlordRoarStrikes, 1, 200, 16);
             // Used as a probability, so it is kept within 0.0 to 1.0 inclusive. NaN or any value
             // outside that range is replaced with the literal fallback passed here.
-            PreImminentTempQuakeHourlyChance  = ClampDouble(cfg.PreImminentTempQuakeHourlyChance, 0.0, 1.0, 0.10);
+            PreImminentTempQuakeHourlyChance  = ClampDouble(cfg.PreImminentTempQuakeHourlyChance, 0.0, 1.0, 0.20);
 
             // Base delays may be 0, which means no wait before the first strike, and may go up to
             // 600000 ms (10 minutes).
