@@ -121,9 +121,13 @@ namespace TemporalCall
             }
 
             // Notification is suppressed while the world runs and restored to 99 just before
-            // saving.
+            // saving, then suppressed again once the save has finished.
             api.Event.SaveGameLoaded += () => stab.StormData.stormDayNotify = -1;
-            api.Event.GameWorldSave += () => stab.StormData.stormDayNotify = 99;
+            api.Event.GameWorldSave += () =>
+            {
+                stab.StormData.stormDayNotify = 99;
+                api.Event.RegisterCallback(dt => stab.StormData.stormDayNotify = -1, 0);
+            };
 
             // A value of 255 means no phase, so the first tick inside a window always fires its
             // warning.
