@@ -83,6 +83,7 @@ namespace TemporalCall
 
         public static void InitClient(ICoreClientAPI capi)
         {
+            var previousApi = capiRef;
             capiRef = capi;
             TemporalCallConfig.LoadOrCreate(capi);
             clientChannel = capi.Network
@@ -94,9 +95,9 @@ namespace TemporalCall
                 .SetMessageHandler<BrownLightningPacket>(OnBrownLightningPacketReceived)
                 .SetMessageHandler<BrownLightningVortexPacket>(OnBrownLightningVortexPacketReceived);
 
-            // The renderer is created only once per process, so a second InitClient call does not
-            // register a second renderer.
-            if (renderer == null)
+            // The renderer is created once per client API, so a second InitClient call with the
+            // same API does not register a second renderer.
+            if (renderer == null || previousApi != capi)
             {
                 renderer = new ApocalypticEffectRenderer(capi);
                 // Render stage: before, so the ambient and shader values are set for the frame
@@ -1200,8 +1201,8 @@ namespace TemporalCall
                 mesh.CustomFloats = new CustomMeshDataPartFloat
                 {
                     Instanced = true,
-                    InterleaveOffsets = new[] { 0, 12 },
-                    InterleaveSizes = new[] { 3, 3 },
+                    InterleaveOffsets = new[] { 0 },
+                    InterleaveSizes = new[] { 3 },
                     InterleaveStride = 12,
                     StaticDraw = false,
                     Values = arr,
