@@ -285,8 +285,8 @@ namespace TemporalCall
         }
 
         /// <summary>
-        /// Walk neither enables forcing nor freezes the orbit. It only takes effect if forcing is
-        /// still active on a later frame.
+        /// Walk neither enables forcing nor freezes the orbit. It takes effect on a later frame,
+        /// whether or not forcing is still active.
         /// </summary>
         public static void TriggerThunderlordWalk()
         {
@@ -441,8 +441,8 @@ namespace TemporalCall
 
             /// <summary>
             /// Returning false skips the game's own updateSuperMechState, and RunForcedUpdate
-            /// replaces it entirely. While not forcing, the patch only observes the renderer and
-            /// returns true so the game runs normally.
+            /// replaces it entirely. While not forcing, the patch observes the renderer, applies a
+            /// queued walk, and returns true so the game runs normally.
             /// </summary>
             private static bool Prefix(GearRenderer __instance, float deltaTime, EnumRenderStage stage)
             {
@@ -473,6 +473,12 @@ namespace TemporalCall
                             currentTripodPos.Z = tripodPos.Z;
                             hasTripodPos = true;
                         }
+                    }
+
+                    // A walk queued at storm end is applied here once forcing has stopped.
+                    if (animRequestPending && requestedAnimCode == "walk" && thunderlordAnimUtilInstance != null)
+                    {
+                        ApplyAnimationRequest(thunderlordAnimUtilInstance);
                     }
 
                     return true;
@@ -1112,13 +1118,13 @@ namespace TemporalCall
                     hasPreStormTarget = false;
                     preStormQuakeTriggeredForCurrentStorm = false;
                     preStormRoarTriggeredForCurrentStorm = false;
-                    // The walk is requested before the force is cleared. ClearThunderlordForce
-                    // drops pending requests, so the walk survives only as queued state for later
-                    // frames.
+                    ArmPreStormRoar(data.nextStormTotalDays);
+                    // The walk is requested after the force is cleared, because ClearThunderlordForce
+                    // drops pending requests. The walk is then applied on the next unforced frame.
                     if (forceActive)
                     {
-                        TriggerThunderlordWalk();
                         ClearThunderlordForce();
+                        TriggerThunderlordWalk();
                     }
                 }
                 lastTempStormActive = active;
