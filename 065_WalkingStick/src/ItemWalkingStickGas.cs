@@ -151,11 +151,15 @@ public class ItemWalkingStickGas : Item
         staticCapi.Render.AddPointLight(light);
         otherPlayerLights[packet.EntityId] = light;
 
-        // The follow listener is never unregistered; after the light is removed it just returns
-        // early. Each start adds one more listener.
-        staticCapi.Event.RegisterGameTickListener((dt) =>
+        // The follow listener unregisters itself once its light is removed or replaced.
+        long followListenerId = 0;
+        followListenerId = staticCapi.Event.RegisterGameTickListener((dt) =>
         {
-            if (!otherPlayerLights.ContainsKey(packet.EntityId)) return;
+            if (!otherPlayerLights.TryGetValue(packet.EntityId, out var current) || current != light)
+            {
+                staticCapi.Event.UnregisterGameTickListener(followListenerId);
+                return;
+            }
             var e = staticCapi.World.GetEntityById(packet.EntityId);
             if (e == null)
             {
@@ -190,8 +194,9 @@ public class ItemWalkingStickGas : Item
         var channel = WalkingStick.GasServerChannel;
         if (channel == null) return;
 
-        // Every packet goes only to other players within lightBroadcastRange (64 blocks) of the
-        // user; the user is skipped, since their own light is handled locally.
+        // Start packets go only to other players within lightBroadcastRange (64 blocks) of the
+        // user, stop packets go to all of them; the user is skipped, since their own light is
+        // handled locally.
         var sender = (byEntity as EntityPlayer)?.Player as IServerPlayer;
         foreach (var p in sapi.World.AllOnlinePlayers)
         {
@@ -200,7 +205,7 @@ public class ItemWalkingStickGas : Item
             if (sender != null && sp.PlayerUID == sender.PlayerUID) continue;
             if (sp.Entity == null) continue;
             double dist = sp.Entity.Pos.DistanceTo(byEntity.Pos.XYZ);
-            if (dist > lightBroadcastRange) continue;
+            if (packet is GasLightStartPacket && dist > lightBroadcastRange) continue;
             channel.SendPacket(packet, sp);
         }
     }
@@ -375,13 +380,12 @@ public class ItemWalkingStickGas : Item
         if (player == null) return;
 
         bool inEitherHand = IsInEitherHand(player.Entity);
-        // Putting the stick away removes the light, ends the boost and clears the cooldown flag,
-        // but it keeps the current charge.
+        // Putting the stick away removes the light and ends the boost, but it keeps the current
+        // charge and the cooldown flag.
         if (!inEitherHand)
         {
             RemoveLight();
             if (isAmplified) DeactivateAmplified(player.Entity);
-            isRecharging = false;
             currentShapeTier = -1;
         }
         else if (!IsInRightHand(player.Entity) && isAmplified)
