@@ -419,7 +419,7 @@ public static void SpawnMuzzleParticlesServer(EntityAgent byEntity)
             var activeSlot = fromPlayer.Entity?.RightHandItemSlot;
             if (activeSlot == null) return;
             var item = activeSlot.Itemstack?.Collectible as ItemWalkingStickGun;
-            if (item == null)
+            if (item == null || activeSlot.Itemstack?.Collectible?.Code?.Path == CodeSheath)
             {
                 // Hotbar index 11 is used as the off hand here and in GetOffhandSlot.
                 var offhand = fromPlayer.InventoryManager.GetOwnInventory("hotbar")?[11];
@@ -561,8 +561,8 @@ byEntity.World.SpawnParticles(sideParticles);
         if (sheathedItem == null) return;
         var currentStack    = activeSlot.Itemstack;
         var currentDurability = currentStack.Attributes.GetInt("durability", 0);
-        // A missing or zero "durability" is stored as full durability.
-        if (currentDurability <= 0)
+        // A missing "durability" is stored as full durability.
+        if (!currentStack.Attributes.HasAttribute("durability"))
             currentDurability = currentStack.Collectible.GetMaxDurability(currentStack);
         var currentIsLoaded = activeSlot.Itemstack?.Attributes?.GetInt(AttrIsLoaded, 0) ?? 0;
         var newStack = new ItemStack(sheathedItem);
