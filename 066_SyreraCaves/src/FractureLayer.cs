@@ -122,8 +122,8 @@ namespace SyreraCaves
                     }
                     // -------------------------------------------------
 
-                    // Carve outside the cluster, or inside it on a shell erode pass
-                    if (!withinCluster || shellErodePass)
+                    // Carve outside the cluster, or in its shell on a shell erode pass
+                    if (!withinCluster || (shellErodePass && distanceNorm >= SHELL_START))
                     {
                         // Primary Layer: Lowest, extremely winding, dangerous tunnels deep in the core
                         double primaryNoise = Math.Pow(1.0 - Math.Abs(floorNoise.Noise(globalX * 0.015 * noiseScale, globalZ * 0.015 * noiseScale)), 5) * 60;
