@@ -14,6 +14,8 @@ namespace SyreraCaves
         private IWorldGenBlockAccessor chunkGenBlockAccessor;
         private SyreraCavesConfig config;
         private MultiLayerFractureCaveGenerator multiLayerFractureCaveGen;
+        // The vanilla cave density as seen at the first server start in this process.
+        private static double? vanillaCavesPerChunkColumn;
 
         // -- Server-Side Hooks -- //
         public override void StartServerSide(ICoreServerAPI api)
@@ -69,9 +71,11 @@ namespace SyreraCaves
             // Scale vanilla cave density
             try
             {
+                vanillaCavesPerChunkColumn ??= TerraGenConfig.CavesPerChunkColumn;
+                TerraGenConfig.CavesPerChunkColumn = vanillaCavesPerChunkColumn.Value;
                 double originalCaves = TerraGenConfig.CavesPerChunkColumn;
-                // This changes a static global and multiplies it on every server start within one
-                // process, so a repeated start compounds the scaling.
+                // This changes a static global; it is reset to the value from the first server start
+                // within one process, so a repeated start does not compound the scaling.
                 TerraGenConfig.CavesPerChunkColumn *= config.VanillaCaveScaling;
                 api.Logger.Notification("SyreraCaves: Scaled vanilla cave density from {0} to {1} ({2:P0} rate).", originalCaves, TerraGenConfig.CavesPerChunkColumn, config.VanillaCaveScaling);
             }
