@@ -132,7 +132,7 @@ namespace ObteLix
             // Within 5 degrees of ambient the block reads as Cold, matching the threshold used for
             // heating.
             if (CurrentTemperature <= ambient)
-                dsc.AppendLine(Lang.Get("Temperature: {0}°C", Lang.Get("Cold")));
+                dsc.AppendLine(Lang.Get("Temperature: {0}", Lang.Get("Cold")));
             else
                 dsc.AppendLine(Lang.Get("Temperature: {0}°C", CurrentTemperature));
 
