@@ -18,7 +18,7 @@ public static class XSkillsBridge
     private static bool _available;
     private static ICoreAPI? _api;
     /// <summary>
-    /// Once set, Initialize returns immediately for the rest of the process, even with a new api.
+    /// Once set, Initialize returns immediately until it is called with a different api.
     /// </summary>
     private static bool _xskillsNotInstalled;  // hard-disable flag: mod not installed
     private static object? _xlevelingSystem;
@@ -47,9 +47,20 @@ public static class XSkillsBridge
 
     public static void Initialize(ICoreAPI api)
     {
+        if (!ReferenceEquals(_api, api))
+        {
+            _xskillsNotInstalled = false;
+            _initialized         = false;
+            _available           = false;
+            _xlevelingSystem     = null;
+            _xlevelingApi        = null;
+            _getPlayerSkillSet   = null;
+            _cookingSkill        = null;
+            _applyAbilities      = null;
+        }
         _api = api;
 
-        // If XSkills definitively isn't installed, never probe again.
+        // If XSkills definitively isn't installed for this api, never probe again.
         if (_xskillsNotInstalled) return;
         // XSkills was found — already resolved; nothing to do.
         if (_initialized && _available) return;
