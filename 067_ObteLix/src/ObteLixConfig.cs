@@ -23,10 +23,10 @@ namespace ObteLix
             // gets the JSON value.
             if (blockCode.EndsWith("copper"))
                 return CopperCookSpeed;
+            if (blockCode.EndsWith("meteoric") || blockCode.EndsWith("meteoriciron"))
+                return MeteoricIronCookSpeed;
             if (blockCode.EndsWith("iron"))
                 return IronCookSpeed;
-            if (blockCode.EndsWith("meteoric"))
-                return MeteoricIronCookSpeed;
             if (blockCode.EndsWith("steel"))
                 return SteelCookSpeed;
 
