@@ -226,7 +226,13 @@ public class PingsRenderer : IRenderer, IDisposable
             var renderPos = ping.Position;
             float distance = (float)capi.World.Player.Entity.Pos.XYZ.DistanceTo(ping.Position);
             if(distance > maxRenderDistance)
+            {
+                if (ping.CreationTime + 10000 < capi.World.ElapsedMilliseconds)
+                {
+                    activePings.Remove(ping.PlayerUID);
+                }
                 return;
+            }
             // Grows with distance so the marker keeps a readable size: 1 at 5 m or closer, 10 at
             // 100 m or farther.
             float remapedScale = Math.Clamp(ExtensionMethods.Remap(distance, 5f, 100f, 1.0f, 10f), 1f, 10f);
