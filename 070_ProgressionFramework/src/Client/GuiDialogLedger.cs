@@ -73,6 +73,12 @@ namespace ProgressionFramework.Client
         /// </summary>
         private void ComposeDialog()
         {
+            float previousScroll = 0;
+            if (currentTab == LedgerTab.QuestLog && SingleComposer?.GetScrollbar("questlog-scrollbar") is GuiElementScrollbar oldScrollBar)
+            {
+                previousScroll = oldScrollBar.CurrentYPosition;
+            }
+
             barValues.Clear();
             ApplyDefaultCollapseState();
 
@@ -136,16 +142,18 @@ namespace ProgressionFramework.Client
                 }
             }
 
-            // Each rebuild resets the scroll to the top and reapplies the offset, because the new
-            // content bounds start unscrolled.
+            // Each rebuild restores the previous scroll position, limited to the new content, and
+            // reapplies the offset, because the new content bounds start unscrolled.
             if (currentTab == LedgerTab.QuestLog)
             {
                 var scrollBar = SingleComposer.GetScrollbar("questlog-scrollbar");
                 if (scrollBar != null)
                 {
                     scrollBar.SetHeights((float)QuestLogViewportHeight, (float)questLogContentHeight);
-                    scrollBar.CurrentYPosition = 0;
-                    OnQuestLogScroll(0);
+                    float maxScroll = Math.Max(0f, (float)(questLogContentHeight - QuestLogViewportHeight));
+                    float scrollY = Math.Min(previousScroll, maxScroll);
+                    scrollBar.CurrentYPosition = scrollY;
+                    OnQuestLogScroll(scrollY);
                 }
             }
         }
