@@ -124,8 +124,9 @@ namespace ProgressionFramework.Trading
             };
 
             var patches = GetStoredPatches();
-            // The duplicate check matches on op and code only, ignoring case, so repeating an add
-            // trigger with a different price or stock is dropped rather than updating the entry.
+            // The duplicate check matches on op and code only, ignoring case, unless a later remove
+            // of that code followed, so repeating an add trigger with a different price or stock is
+            // dropped rather than updating the entry.
             if (TradePatch.HasDuplicate(patches, patch))
             {
                 Api.Logger.Debug("[EvolvingTrader] Duplicate patch skipped: {0} {1}", op, patch.ItemData?.Code);
@@ -513,9 +514,11 @@ namespace ProgressionFramework.Trading
             // A patch without a code never counts as a duplicate.
             if (newPatch.ItemData?.Code == null) return false;
             string? newCode = newPatch.ItemData.Code.ToString();
-            return patches.Any(p =>
-                p.Op == newPatch.Op &&
+            string removeOp = newPatch.Op.Replace("add", "remove");
+            var last = patches.LastOrDefault(p =>
+                (p.Op == newPatch.Op || p.Op == removeOp) &&
                 (p.ItemData?.Code?.ToString()?.Equals(newCode, StringComparison.OrdinalIgnoreCase) ?? false));
+            return last != null && last.Op == newPatch.Op;
         }
     }
 }
