@@ -68,7 +68,7 @@ public class ItemTrainingBook : ItemBook
             slot.MarkDirty();
         }
 
-        byEntity.World.PlaySoundAt(new AssetLocation("sounds/effect/writing"), byEntity, serverPlayer, true, 32f, 1f);
+        byEntity.World.PlaySoundAt(new AssetLocation("sounds/effect/writing"), byEntity, null, true, 32f, 1f);
 
         handling = EnumHandHandling.PreventDefault;
     }
