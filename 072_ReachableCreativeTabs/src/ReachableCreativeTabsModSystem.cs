@@ -93,7 +93,7 @@ internal static class CreativeTabPaging
 		int dataInt = tabs[index].DataInt;
 		if (dataInt != PreviousPageDataInt && dataInt != NextPageDataInt)
 		{
-			return true;
+			return triggerHandler || !TabElementStates.TryGetValue(__instance, out _) || TryMapSilentSelection(__instance, ref index, triggerHandler);
 		}
 
 		// Silent selection of a navigation slot must not turn the page.
