@@ -156,7 +156,7 @@ namespace rustandrailroads2
                 System.Numerics.Vector3 base_pos = start + dir * (i * step);
                 for (int j = -halfWidth; j <= halfWidth; j++)
                 {
-                    for (int k = 1; k <= (halfHeight); k++)    // 1 -> because it started at the ground
+                    for (int k = 1; k <= (int)Math.Ceiling(height / step); k++)    // 1 -> because it started at the ground
                     {
                         System.Numerics.Vector3 offset = right * (j * step) + up * (k * step);
                         BlockPos point = Vector3ToBlockPos(base_pos + offset);
@@ -252,11 +252,11 @@ namespace rustandrailroads2
                 return false;
             }
             if (!OkayToLink(destinationPos, gauge)) { return false; }
+            if (ConnectedNodes.Contains(destinationPos)) { return true; }
             if (ConnectedNodes != null && ConnectedNodes.Count >= MaxConnections)
             {
                 return false;
             }
-            if (ConnectedNodes.Contains(destinationPos)) { return true; }
             ITrackNode? destinationEntity = Api.World.BlockAccessor.GetBlockEntity(destinationPos) as ITrackNode;
             if (destinationEntity == null || destinationEntity == this) { destinationEntity = null; return false; }
             if (!destinationEntity.OkayToLink(Pos, gauge))
@@ -268,7 +268,11 @@ namespace rustandrailroads2
                 ConnectedNodes.Add(destinationPos);
             }
 
-            destinationEntity.AddLink(Pos);
+            if (!destinationEntity.AddLink(Pos))
+            {
+                ConnectedNodes.Remove(destinationPos);
+                return false;
+            }
             MarkDirty(true);
             genMesh();
             return true;
@@ -283,7 +287,7 @@ namespace rustandrailroads2
 
         public override bool OnTesselation(ITerrainMeshPool mesher, ITesselatorAPI tessThreadTesselator)
         {
-            if (ConnectedNodes.Count > 1)
+            if (ConnectedNodes != null)
             {
                 genMesh();
             }
@@ -606,8 +610,9 @@ namespace rustandrailroads2
             (inv)[0].Itemstack = destItemstack;
             ItemSlot? gotoslot = downflowblock.Inventory?.GetAutoPushIntoSlot(BlockFacing.UP, (inv)[0]);
             if (gotoslot == null) return false;
-            int remaining = (inv)[0].TryPutInto(Api.World, gotoslot);
-            if (remaining == 0)
+            int moved = (inv)[0].TryPutInto(Api.World, gotoslot);
+            if (moved == 0) return false;
+            if ((inv)[0].StackSize <= 0)
             {
                 (inv)[0].Itemstack = null;
             }
