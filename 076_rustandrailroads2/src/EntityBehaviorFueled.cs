@@ -100,7 +100,7 @@ namespace rustandrailroads2
 
         public override void OnInteract(EntityAgent byEntity, ItemSlot itemslot, Vec3d hitPosition, EnumInteractMode mode, ref EnumHandling handled)
         {
-            if (itemslot?.Itemstack?.Item != null && currentfuel < maxfuel && fuelindex != null && itemslot.StackSize > 0)
+            if (mode == EnumInteractMode.Interact && itemslot?.Itemstack?.Item != null && currentfuel < maxfuel && fuelindex != null && itemslot.StackSize > 0)
             {
                 if (fuelindex.ContainsKey(itemslot.Itemstack.Item.Code.ToString()))
                 {
