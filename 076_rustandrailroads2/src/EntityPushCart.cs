@@ -1028,7 +1028,7 @@ namespace rustandrailroads2
             }
             double slopefactor = (endNodePos.Y - startNodePos.Y) / startNodePos.DistanceTo((BlockPos)endNodePos);
 
-            if (slopefactor != 0 && throttle != 0 && LinkFront != null)
+            if (slopefactor != 0 && throttle != 0 && LinkFront == null)
             {
                 railspeed -= slopefactor;
             }
@@ -1042,7 +1042,7 @@ namespace rustandrailroads2
                 railspeed = 0;
             }
 
-            double slowestnaturalspeed = speed - slopefactor;
+            double slowestnaturalspeed = Math.Max(0, speed - slopefactor);
 
 
             //max speed should also factor in the gravity taking us downhill
@@ -1564,14 +1564,14 @@ namespace rustandrailroads2
                     }
                     else
                     {
-                        if (foruser.LinkBack == null || foruser.LinkBack.StartNodePos == null || foruser.LinkBack.EndNodePos == null)
+                        if (foruser.StartNodePos == null || foruser.EndNodePos == null)
                         {
                             return (null, null, -1);
                         }
-                        startnode = Api.World.BlockAccessor.GetBlockEntity((BlockPos)foruser.LinkBack.StartNodePos) as ITrackNode;
+                        startnode = Api.World.BlockAccessor.GetBlockEntity((BlockPos)foruser.StartNodePos) as ITrackNode;
                         if (startnode == null)
                             return (null, null, -1);
-                        dist = startnode.GetDistanceTo((BlockPos)foruser.LinkBack.EndNodePos);
+                        dist = startnode.GetDistanceTo((BlockPos)foruser.EndNodePos);
                         if (dist == -1) return (null,null,-1);
                         newtrackpos = 1 - offsetlength / dist;
                         return (foruser.StartNodePos, foruser.EndNodePos, newtrackpos);
@@ -1998,6 +1998,10 @@ namespace rustandrailroads2
             else if (State == EnumEntityState.Active)
             {
                 capi?.Event.RegisterRenderer(this, EnumRenderStage.Opaque);
+                if (capi != null && defaultMeshRef == null && defaultMeshData != null)
+                {
+                    defaultMeshRef = capi.Render.UploadMesh(defaultMeshData);
+                }
             }
         }
 
@@ -2030,8 +2034,11 @@ namespace rustandrailroads2
             }
 
             meshRef?.Dispose();
+            meshRef = null;
             wheelmeshRef?.Dispose();
+            wheelmeshRef = null;
             defaultMeshRef?.Dispose();
+            defaultMeshRef = null;
             extramesh = null;
             capi?.Event.UnregisterRenderer(this, EnumRenderStage.Opaque);
         }
