@@ -143,10 +143,9 @@ namespace rustandrailroads2 {
 
         private void ChangeName() {
             var titlebar = SingleComposer.GetTitleBar("element-2");
-            // The title is set from node.Name before ChangeName runs, so it may still show the old
-            // name.
+            // The title is set from the entered name, so it shows the new name straight away.
             if (titlebar != null)
-                titlebar.Text = node.Name + " Rail Node Setup";
+                titlebar.Text = newname + " Rail Node Setup";
             node?.ChangeName(newname);
             SingleComposer.ReCompose();
         }
