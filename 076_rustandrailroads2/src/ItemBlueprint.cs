@@ -16,17 +16,17 @@ namespace rustandrailroads2{
         public static string railtoollocationKey = "storedlocation";
 
         /// <summary>
-        /// The non-block paths forward to the base attack handler, not the base interact handler.
+        /// The non-block paths forward to the base interact handler.
         /// </summary>
         public override void OnHeldInteractStart(ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, bool firstEvent, ref EnumHandHandling handling) {
             if (blockSel == null) { 
-                base.OnHeldAttackStart(slot, byEntity, blockSel, entitySel, ref handling); 
+                base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handling); 
                 return; 
             }
 
             Block clickedupon = byEntity.Api.World.BlockAccessor.GetBlock(blockSel.Position);
             if (clickedupon == null) { 
-                base.OnHeldAttackStart(slot, byEntity, blockSel, entitySel, ref handling); 
+                base.OnHeldInteractStart(slot, byEntity, blockSel, entitySel, firstEvent, ref handling); 
                 return; 
             }
 
