@@ -33,7 +33,7 @@ namespace rustandrailroads2
 
         /// <summary>
         /// This builds a plain shape from a chiselled block, with one element per voxel cuboid and
-        /// one texture entry per material block, keyed by its short code.
+        /// one texture entry per material block face, keyed by its short code and face code.
         /// </summary>
         public static Shape GenShapeFromMicroBlockEntity(ICoreAPI Api, Vintagestory.GameContent.BlockEntityMicroBlock fromblock)
         {
@@ -67,14 +67,15 @@ namespace rustandrailroads2
                 el.Faces = new Dictionary<string, ShapeElementFace>();
                 foreach (BlockFacing face in BlockFacing.ALLFACES)
                 {
-                    string textureCode = block.Code.ToShortString();
+                    string textureCode = block.Code.ToShortString() + "-" + face.Code;
 
                     // If the block has no texture for this face, the "all" texture is used
-                    // instead. When neither exists, tex stays null and reading tex.Base throws.
+                    // instead. When neither exists, the face is left out.
                     if (!block.Textures.TryGetValue(face.Code, out CompositeTexture tex))
                     {
                         block.Textures.TryGetValue("all", out tex);
                     }
+                    if (tex == null) continue;
 
                     // A "*" in the path is a variant wildcard; swapping it for "1" gives one
                     // concrete texture path.
