@@ -27,6 +27,9 @@ namespace SprintMomentum
         private ICoreClientAPI capi;
         private ICoreServerAPI sapi;
 
+        // Shared by client and server instances, which run in one process in single-player.
+        private static readonly object TableLock = new object();
+
         public override void Start(ICoreAPI api)
         {
             // Same id is used by Dispose to unpatch, so the two must stay equal.
@@ -99,10 +102,13 @@ namespace SprintMomentum
         {
             // Material keys go out as ints because the packet maps int keys; the client casts them
             // back.
-            var pkt = new ConfigSyncPacket { Default = SurfaceTausDto.From(MaterialMomentumConfig.Default), Materials = new Dictionary<int, SurfaceTausDto>() };
-            foreach (var kv in MaterialMomentumConfig.ExportMap())
-                pkt.Materials[(int)kv.Key] = SurfaceTausDto.From(kv.Value);
-            return pkt;
+            lock (TableLock)
+            {
+                var pkt = new ConfigSyncPacket { Default = SurfaceTausDto.From(MaterialMomentumConfig.Default), Materials = new Dictionary<int, SurfaceTausDto>() };
+                foreach (var kv in MaterialMomentumConfig.ExportMap())
+                    pkt.Materials[(int)kv.Key] = SurfaceTausDto.From(kv.Value);
+                return pkt;
+            }
         }
 
         private void OnConfigSyncClient(ConfigSyncPacket pkt)
@@ -120,8 +126,11 @@ namespace SprintMomentum
 
                 // Default is set before Apply so lookups of unmapped materials use the server
                 // value.
-                MaterialMomentumConfig.Default = pkt.Default.ToStruct();
-                MaterialMomentumConfig.Apply(map);
+                lock (TableLock)
+                {
+                    MaterialMomentumConfig.Default = pkt.Default.ToStruct();
+                    MaterialMomentumConfig.Apply(map);
+                }
             }
             catch (Exception ex)
             {
