@@ -16,8 +16,8 @@ public sealed class ToolbeltClientConfig
     public bool FollowPlayerSlots { get; set; } = true;
 
     /// <summary>
-    /// Reads the settings file, falling back to defaults when it is missing or unreadable, then
-    /// writes it back so the file always exists with every current field.
+    /// Reads the settings file, falling back to defaults when it is missing or unreadable. A readable
+    /// or missing file is written back so it always exists with every current field; an unreadable one is left untouched.
     /// </summary>
     public static ToolbeltClientConfig LoadOrCreate(ICoreClientAPI capi)
     {
@@ -26,9 +26,10 @@ public sealed class ToolbeltClientConfig
         {
             loaded = capi.LoadModConfig<ToolbeltClientConfig>(ConfigFileName);
         }
-        catch
+        catch (System.Exception e)
         {
-            loaded = null;
+            capi.Logger.Error("Failed to read {0}, using defaults without overwriting the file: {1}", ConfigFileName, e);
+            return new ToolbeltClientConfig();
         }
 
         if (loaded == null)
