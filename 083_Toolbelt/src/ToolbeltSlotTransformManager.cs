@@ -117,15 +117,16 @@ public sealed class ToolbeltSlotTransformManager
             this.configFilename = configFilename;
 
         ToolbeltSlotTransformConfig? cfg = null;
-        // An unreadable or malformed file is treated like a missing one, which means it is
-        // overwritten below with the current values.
+        // An unreadable or malformed file is logged and left untouched on disk; the in-memory
+        // defaults are kept for this session.
         try
         {
             cfg = capiPersistence.LoadModConfig<ToolbeltSlotTransformConfig>(this.configFilename);
         }
-        catch
+        catch (Exception e)
         {
-            cfg = null;
+            capiPersistence.Logger.Error("Could not read {0}, keeping the file unchanged: {1}", this.configFilename, e);
+            return;
         }
 
         // With no usable file on disk, the in-memory defaults stay as they are and are written out
@@ -266,8 +267,7 @@ public sealed class ToolbeltSlotTransformManager
         for (int i = 0; i < toolOverrides.Length; i++) toolOverrides[i] = null;
         // Tool overrides were cleared just above even when this list is missing, so a file with no
         // tool overrides ends up with none, including no factory ones. Item overrides below are
-        // not cleared first, so defaults and earlier values survive unless a file entry replaces
-        // them.
+        // cleared the same way.
         if (cfg.ToolOverrides != null && cfg.ToolOverrides.Count > 0)
         {
             foreach (var e in cfg.ToolOverrides)
@@ -286,6 +286,7 @@ public sealed class ToolbeltSlotTransformManager
             }
         }
 
+        for (int i = 0; i < itemOverrides.Length; i++) itemOverrides[i] = null;
         if (cfg.ItemOverrides != null && cfg.ItemOverrides.Count > 0)
         {
             foreach (var e in cfg.ItemOverrides)
