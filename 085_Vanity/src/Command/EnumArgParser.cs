@@ -41,7 +41,7 @@ class EnumArgParser<T> : ArgumentParserBase where T : struct, Enum
 
         // Enum.TryParse also accepts numeric text, so "3" resolves to the fourth member;
         // ignoreCase makes "head" and "HEAD" match Head.
-        if (!Enum.TryParse(word, true, out T result))
+        if (!Enum.TryParse(word, true, out T result) || !Enum.IsDefined(result))
         {
             // Reset on failure so GetValue returns null rather than the previous good value.
             value = null;
