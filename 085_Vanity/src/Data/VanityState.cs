@@ -22,14 +22,14 @@ public sealed class VanityState : VanitySlotMap
     {
     }
 
-    public bool IsSlotVisible(EquipmentSlot slot) => this.slotVisibility[slot];
+    public bool IsSlotVisible(EquipmentSlot slot) => !this.slotVisibility.TryGetValue(slot, out var visible) || visible;
 
     /// <summary>
     /// Returns false when nothing changed, letting callers skip saving or sending.
     /// </summary>
     public bool SetSlotVisible(EquipmentSlot slot, bool visible)
     {
-        if (this.slotVisibility[slot] == visible) return false;
+        if (this.IsSlotVisible(slot) == visible) return false;
 
         this.slotVisibility[slot] = visible;
         return true;
