@@ -29,8 +29,8 @@ namespace VisoredHelmets
         private ICoreServerAPI serverApi;
        
         /// <summary>
-        /// Loads or creates the config before other systems start; a read failure falls back to the
-        /// defaults and writes them back out.
+        /// Loads or creates the config before other systems start; a read failure is logged and falls
+        /// back to the defaults without touching the file.
         /// </summary>
         public override void StartPre(ICoreAPI api)
         {
@@ -49,11 +49,11 @@ namespace VisoredHelmets
                     ModConfig.Loaded = modConfig;
                 }
             }
-            catch
+            catch (Exception e)
             {
                 modConfig = ModConfig.Loaded ?? new ModConfig();
                 ModConfig.Loaded = modConfig;
-                api.StoreModConfig(modConfig, cfgFileName);
+                api.Logger.Error("Failed to load {0}, using defaults: {1}", cfgFileName, e);
             }
 
             // The patch that handles the overhaul's extra helmet slots is only applied when that
@@ -108,7 +108,8 @@ namespace VisoredHelmets
             clientApi = api;
             clientApi.Logger.Event("started 'VisoredHelmets' mod");
 
-            modConfig = api.LoadModConfig<ModConfig>(cfgFileName);
+            // An unreadable file was logged in StartPre, whose defaults are kept.
+            try { modConfig = api.LoadModConfig<ModConfig>(cfgFileName); } catch { }
             if (modConfig == null)
             {
                 modConfig = new ModConfig();
@@ -233,6 +234,7 @@ namespace VisoredHelmets
                     }
                     else
                     {
+                        renderer.PercentZoomed = 0;
                         if (variantStrict.Get("construction") == "plate")
                         {
                             renderer.PercentZoomed = 1;
