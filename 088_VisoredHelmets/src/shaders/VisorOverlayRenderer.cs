@@ -39,6 +39,9 @@ namespace VisoredHelmets.shaders
 
         public void Dispose()
         {
+            capi.Event.UnregisterRenderer(this, EnumRenderStage.Ortho);
+            capi.Event.ReloadShader -= LoadShader;
+            overlayShaderProg?.Dispose();
             capi.Render.DeleteMesh(quadRef);
         }
         public void OnRenderFrame(float deltaTime, EnumRenderStage stage)
