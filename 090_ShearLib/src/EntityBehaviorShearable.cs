@@ -286,7 +286,7 @@ namespace ShearLib
             // behavior.
             if (shearTree == null) shearTree = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("shearable");
             if (shearTree == null) return;
-            TryShear(byEntity, itemslot);
+            if (mode == EnumInteractMode.Interact) TryShear(byEntity, itemslot);
             base.OnInteract(byEntity, itemslot, hitPosition, mode, ref handled);
         }
 
@@ -321,13 +321,13 @@ namespace ShearLib
             if (shearTree == null) return;
             if (DropQuantity == 0)
             {
-                // This is the total time for a fresh shear, not the time remaining. With 22 hours
-                // per unit and 4 units it shows 88.
-                int hoursLeft = minQuantity * (int)HoursPerUnit;
+                // This is the time remaining, rounded up to whole hours. With 22 hours per unit,
+                // 4 units and 8 hours grown it shows 80.
+                int hoursLeft = (int)System.Math.Ceiling(minQuantity * HoursPerUnit - Growth);
                 AppendInfoText(infotext, "shearlib:daysuntilshearable", "shearlib:hoursuntilshearable", hoursLeft, 0);
 
 
-                int hoursLeftMax = (int)(MaxQuantity * HoursPerUnit);
+                int hoursLeftMax = (int)System.Math.Ceiling(MaxQuantity * HoursPerUnit - Growth);
                 AppendInfoText(infotext, "shearlib:daysmaxwool", "shearlib:hoursmaxwool", hoursLeftMax, MaxQuantity);
             }
             else
