@@ -99,7 +99,7 @@ namespace VSRoofing
             // overlapping beams from neighbouring blocks do not z-fight while staying stable
             // across rebuilds. For example, a hash result of 250 gives a shift of 0.0005.
             float shiftX = GameMath.MurmurHash3Mod(-Pos.X * 100, (Pos.Y + offsetY) * 100, Pos.Z * 100, 500) / 500000f;
-            float shiftY = GameMath.MurmurHash3Mod((Pos.Y - offsetY) * 100, -Pos.Y * 100, Pos.Z * 100, 500) / 500000f;
+            float shiftY = GameMath.MurmurHash3Mod(Pos.X * 100, -(Pos.Y + offsetY) * 100, Pos.Z * 100, 500) / 500000f;
             float shiftZ = GameMath.MurmurHash3Mod(Pos.X * 100, (Pos.Y + offsetY) * 100, -Pos.Z * 100, 500) / 500000f;
             beamMesh.Translate(shiftX, shiftY, shiftZ);
 
