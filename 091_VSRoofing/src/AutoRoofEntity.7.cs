@@ -340,10 +340,9 @@ namespace VSRoofing
 
                         if (Info.Slope <= 3)
                         {
-                            // columns / halfRows is integer division done before the float
-                            // conversion, so the fraction is lost. Example: 8 columns and 3 half
-                            // rows give split 2, not 2.67.
-                            float split = columns / halfRows;
+                            // columns / halfRows is done in floating point, so the fraction is
+                            // kept. Example: 8 columns and 3 half rows give split 2.67.
+                            float split = (float)columns / halfRows;
 
                             for (int i = 0; i < halfRows; i++)
                             {
