@@ -187,7 +187,7 @@ namespace VSRoofing
                 }
                 else
                 {
-                    (Api as ICoreClientAPI)?.TriggerIngameError(this, "invalid-frame", Lang.Get("invalid-frame"));
+                    (Api as ICoreClientAPI)?.TriggerIngameError(this, "invalid-frame", Lang.Get("vsroofing:invalid-frame"));
                     return false;
                 }
             }
