@@ -283,6 +283,7 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
         RoofMesh?.Dispose();
         FenceConnectMesh?.Dispose();
         Mesh?.Dispose();
+        PlantMesh?.Dispose();
     }
 
     public override void HistoryStateRestore()
