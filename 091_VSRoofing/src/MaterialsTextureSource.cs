@@ -110,13 +110,15 @@ public partial class MaterialsTextureSource(
                             // The filled clone is shared across all instances through the static
                             // cache, keyed by the filled path, so each material variant is cloned
                             // and baked once.
-                            if (wildCardTextures.TryGetValue(assetLocationPath, out cTexture)) {
-                                break;
-                            }
+                            lock (wildCardTextures) {
+                                if (wildCardTextures.TryGetValue(assetLocationPath, out cTexture)) {
+                                    break;
+                                }
 
-                            cTexture = texturePath.Clone();
-                            cTexture.FillPlaceholder("{" + match.Groups[1].Value + "}", variation);
-                            wildCardTextures.Add(assetLocationPath, cTexture);
+                                cTexture = texturePath.Clone();
+                                cTexture.FillPlaceholder("{" + match.Groups[1].Value + "}", variation);
+                                wildCardTextures.Add(assetLocationPath, cTexture);
+                            }
 
                             break;
                         }
@@ -157,6 +159,7 @@ public partial class MaterialsTextureSource(
                     // This CompositeTexture is not cached on the main thread yet, so enqueue into the main thread just to be sure
                     if (mainthread) {
                         capi.BlockTextureAtlas.GetOrInsertTexture(cTexture, out _, out texturePosition);
+                        return texturePosition ?? capi.BlockTextureAtlas.UnknownTexturePosition;
                     }
                     else {
                         capi.Event.EnqueueMainThreadTask(() => {
@@ -255,13 +258,15 @@ public partial class FrameTextureSource(
                             var variation = collectible!.Variant[match.Groups[1].Value];
                             var assetLocationPath = new AssetLocation(texturePath.Base.Path.Replace("{" + match.Groups[1].Value + "}", variation));
 
-                            if (wildCardTextures.TryGetValue(assetLocationPath, out cTexture)) {
-                                break;
-                            }
+                            lock (wildCardTextures) {
+                                if (wildCardTextures.TryGetValue(assetLocationPath, out cTexture)) {
+                                    break;
+                                }
 
-                            cTexture = texturePath.Clone();
-                            cTexture.FillPlaceholder("{" + match.Groups[1].Value + "}", variation);
-                            wildCardTextures.Add(assetLocationPath, cTexture);
+                                cTexture = texturePath.Clone();
+                                cTexture.FillPlaceholder("{" + match.Groups[1].Value + "}", variation);
+                                wildCardTextures.Add(assetLocationPath, cTexture);
+                            }
 
                             break;
                         }
