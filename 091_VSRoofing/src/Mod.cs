@@ -71,9 +71,9 @@ namespace VSRoofing
         {
             int radius = (int)args.Parsers[0].GetValue();
             BlockPos playerPos = args.Caller.Player.Entity.Pos.AsBlockPos;
-            for (int x = -radius; x < radius; x++)
-                for (int y = -radius; y < radius; y++)
-                    for (int z = -radius; z < radius; z++)
+            for (int x = -radius; x <= radius; x++)
+                for (int y = -radius; y <= radius; y++)
+                    for (int z = -radius; z <= radius; z++)
                     {
                         BlockPos pos = playerPos.AddCopy(x, y, z);
                         if (serverApi.World.BlockAccessor.GetBlockEntity(pos) is AutoRoofEntity autoRoofEntity)
