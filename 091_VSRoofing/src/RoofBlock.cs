@@ -982,7 +982,7 @@ namespace VSRoofing
 
 			// Materials are dropped only on the server and only in survival mode, so creative
 			// players and the client spawn nothing.
-			if (world.Side == EnumAppSide.Server && byPlayer.WorldData.CurrentGameMode == EnumGameMode.Survival && roofVariant.ReturnMaterials)
+			if (world.Side == EnumAppSide.Server && (byPlayer == null || byPlayer.WorldData.CurrentGameMode == EnumGameMode.Survival) && roofVariant.ReturnMaterials)
 			{
 				world.SpawnItemEntity(materialCollection.Primary, pos.ToVec3d());
 				if (materialCollection.Additional != null)
