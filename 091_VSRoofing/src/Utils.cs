@@ -283,8 +283,8 @@ internal static class Utils {
             }
 
             var intSlice0 = (boundingBox[i] - point[i]) / perpVec[i];
-            // Epsilon pulls the far face slightly inward so the exit point stays inside the box.
-            var intSlice1 = (boundingBox[i + 3] - float.Epsilon - point[i]) / perpVec[i]; // far side
+            // Stepping the far face down by one float pulls it slightly inward so the exit point stays inside the box.
+            var intSlice1 = (MathF.BitDecrement(boundingBox[i + 3]) - point[i]) / perpVec[i]; // far side
             var across0 = Math.Min(intSlice0, intSlice1);
             var across1 = Math.Max(intSlice0, intSlice1);
             t0 = Math.Max(across0, t0);
