@@ -61,6 +61,8 @@ internal class WallKick
             {
                 float offset = WallKicksWillWorkModSystem.config.wallCheckOffset;
 
+                wallNormal = new Vec3d();
+
                 // A probe runs on each axis side unless lastNormal points the other way. For
                 // example, after a kick off a wall with normal X = -1, the +X probe still runs but
                 // the -X probe is skipped.
@@ -334,9 +336,8 @@ internal class WallKick
     }
 
     /// <summary>
-    /// Whether an angle is inside is tested against the 180-degree arc that starts at min; max only
-    /// picks the nearer edge. Callers pass ranges that are exactly 180 wide, or a 90-wide corner
-    /// range that this test treats as 180.
+    /// Whether an angle is inside is tested against the arc that runs from min to max; outside it,
+    /// the nearer edge is returned. Callers pass ranges that are 180 wide, or 90 wide at a corner.
     /// </summary>
     public static double ClampAngle(double angle, double minAngle, double maxAngle)
     {
@@ -347,10 +348,10 @@ internal class WallKick
         double range = Normalize360(max - min);
         bool inside;
 
-        if (min + 180 < 360)
-            inside = a >= min && a <= min + 180;
+        if (min + range < 360)
+            inside = a >= min && a <= min + range;
         else
-            inside = a >= min || a <= min + 180 - 360;
+            inside = a >= min || a <= min + range - 360;
 
         if (inside)
             return a;
