@@ -156,9 +156,9 @@ public class BlockEntityWellPulley : BlockEntity, ITexPositionSource
                     break;
 
                 case WellPulleyAnimState.InWater:
-                    // Reached water: Snap to bottom
-                    currentBucketDepthFactor = 1.0f;
-                    animationTargetHeight = 1.0f;
+                    // Reached water: Snap to the server's position (bottom, or top when depth is zero)
+                    currentBucketDepthFactor = packet.CurrentBucketHeight;
+                    animationTargetHeight = packet.CurrentBucketHeight;
                     break;
 
                 case WellPulleyAnimState.Raising:
@@ -426,10 +426,16 @@ public class BlockEntityWellPulley : BlockEntity, ITexPositionSource
         }
         else
         {
-            // This branch runs only when no beam meshes are returned. It clones the existing rope
-            // mesh and stretches it along Y between the pulley and the bucket, while narrowing it
-            // in X and Z to ROPE_WIDTH.
-            bucketRopeMesh = bucketRopeMesh.Clone();
+            // This branch runs only when no beam meshes are returned. It clones the rope block's
+            // default mesh and stretches it along Y between the pulley and the bucket, while
+            // narrowing it in X and Z to ROPE_WIDTH.
+            MeshData? baseRopeMesh = ropeBlock != null ? capi.TesselatorManager.GetDefaultBlockMesh(ropeBlock) : null;
+            if (baseRopeMesh == null)
+            {
+                bucketRopeMesh = null;
+                return;
+            }
+            bucketRopeMesh = baseRopeMesh.Clone();
 
             float fromY = ROPE_PULLEY_Y_OFFSET;
             float baseOffset = -0.3f;
@@ -1029,6 +1035,13 @@ public class BlockEntityWellPulley : BlockEntity, ITexPositionSource
             Api.World.BlockAccessor.MarkBlockEntityDirty(Pos);
             Api.World.BlockAccessor.MarkBlockDirty(Pos);
         }
+    }
+
+    public override void OnBlockUnloaded()
+    {
+        base.OnBlockUnloaded();
+
+        StopRopeMonitoring();
     }
 
     public override void OnBlockRemoved()
