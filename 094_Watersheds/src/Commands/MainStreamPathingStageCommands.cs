@@ -104,7 +104,7 @@ namespace Watersheds.Commands
                 {
                     returnstring += $"Chunk X:{chunkCoordinate.X},Z:{chunkCoordinate.Z} is a watershed drain that starts a stream {streamSystem.MainStreamChunkCoordinatesContainer.Count} chunks long which" +
                                 $" ends at the chunk X:{topOfStreamChunk.X},Z:{topOfStreamChunk.Z}.\n" +
-                                $"The lowest sampled point on this chunk is {chunkInQuestion.SlopeSampleData.LowestSampledPointOnChunk}.";
+                                $"The lowest sampled point on this chunk is {chunkInQuestion.SlopeSampleData.LowestSampledPointOnChunk}.\n";
 
                     continue;
                 }
