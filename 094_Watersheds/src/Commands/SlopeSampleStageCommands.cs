@@ -48,16 +48,24 @@ public class SlopeSampleStageCommands
         // at the same position draw the same image.
         var debugMap = new MapLayerDebugSmallChunkSlopes(watershedsMod.api.World.Seed, watershedsMod.serverAPI, watershedsMod.terrainSampler);
 
-        // Sets a static flag on NoiseBase before drawing. It is never reset here, so it stays on
-        // for any later noise use in the process.
+        // Sets a static flag on NoiseBase while drawing. Its previous value is restored afterwards,
+        // so later noise use in the process is not affected.
+        var previousNoiseDebug = NoiseBase.Debug;
         NoiseBase.Debug = true;
-        debugMap.DebugDrawBitmap(
-            DebugDrawMode.RGB,
-            playerWorldX,
-            playerWorldZ,
-            WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS,
-            "slopemap"
-        );
+        try
+        {
+            debugMap.DebugDrawBitmap(
+                DebugDrawMode.RGB,
+                playerWorldX,
+                playerWorldZ,
+                WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS,
+                "slopemap"
+            );
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
+        }
 
         return TextCommandResult.Success("");
     }
