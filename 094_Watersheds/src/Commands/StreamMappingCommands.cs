@@ -61,17 +61,17 @@ namespace Watersheds.Commands
             // from the same transformer, so the rendered map lines up with the transformer's grid.
             StreamChunkSection<SmallChunkMapCoordinate>[] MainStreamChunkPoints =
             {
-                new(new SmallChunkMapCoordinate(16000,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16000, 16000))),
-                new(new SmallChunkMapCoordinate(16001,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16001, 16000))),
-                new(new SmallChunkMapCoordinate(16002,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002, 16000))),
-                new(new SmallChunkMapCoordinate(16003,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003, 16000))),
-                new(new SmallChunkMapCoordinate(16003,16001),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003, 16001))),
-                new(new SmallChunkMapCoordinate(16004,16001),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004, 16001))),
-                new(new SmallChunkMapCoordinate(16004,16002),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004, 16002))),
-                new(new SmallChunkMapCoordinate(16004,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004, 16003))),
-                new(new SmallChunkMapCoordinate(16003,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003, 16003))),
-                new(new SmallChunkMapCoordinate(16002,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002, 16003))),
-                new(new SmallChunkMapCoordinate(16002,16004),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002, 16004)))
+                new(new SmallChunkMapCoordinate(16000,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16000 * 32, 16000 * 32))),
+                new(new SmallChunkMapCoordinate(16001,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16001 * 32, 16000 * 32))),
+                new(new SmallChunkMapCoordinate(16002,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002 * 32, 16000 * 32))),
+                new(new SmallChunkMapCoordinate(16003,16000),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003 * 32, 16000 * 32))),
+                new(new SmallChunkMapCoordinate(16003,16001),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003 * 32, 16001 * 32))),
+                new(new SmallChunkMapCoordinate(16004,16001),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004 * 32, 16001 * 32))),
+                new(new SmallChunkMapCoordinate(16004,16002),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004 * 32, 16002 * 32))),
+                new(new SmallChunkMapCoordinate(16004,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16004 * 32, 16003 * 32))),
+                new(new SmallChunkMapCoordinate(16003,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16003 * 32, 16003 * 32))),
+                new(new SmallChunkMapCoordinate(16002,16003),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002 * 32, 16003 * 32))),
+                new(new SmallChunkMapCoordinate(16002,16004),0f,0.0, Transformer.WorldToPixelCoordinate(new WorldMapCoordinate(16002 * 32, 16004 * 32)))
             };
 
             // Stored as a set, so duplicate sections would collapse into one. Order is not
@@ -134,7 +134,7 @@ namespace Watersheds.Commands
 
             // Saved with a relative path, so the file lands in the process working directory and
             // is overwritten on each call.
-            StreamMap.RenderToImage().Save("example_stream_map.png", ImageFormat.Png);
+            using (var image = StreamMap.RenderToImage()) image.Save("example_stream_map.png", ImageFormat.Png);
 
             return TextCommandResult.Success("Example StreamMap image created in game directory.");
         }
@@ -182,7 +182,7 @@ namespace Watersheds.Commands
                     // File names restart at 1 on every call, so images from an earlier run in the
                     // game directory are overwritten. Null maps are skipped without taking a
                     // number.
-                    streamMap.RenderToImage().Save($"stream_map_{imageNumber}.png", ImageFormat.Png);
+                    using (var image = streamMap.RenderToImage()) image.Save($"stream_map_{imageNumber}.png", ImageFormat.Png);
                     imageNumber++;
                 }
             }
@@ -498,7 +498,7 @@ namespace Watersheds.Commands
                 LargeStreamMap? streamMap = watershedsMod.watershedGeneration.chunkStorage.GetCachedLargeStreamMapAsync((streamCoordinate.X, streamCoordinate.Z)).Result;
                 if (streamMap != null)
                 {
-                    streamMap.RenderToImage().Save($"large_stream_map_{imageNumber}.png", ImageFormat.Png);
+                    using (var image = streamMap.RenderToImage()) image.Save($"large_stream_map_{imageNumber}.png", ImageFormat.Png);
                     imageNumber++;
                 }
             }
