@@ -282,7 +282,7 @@ namespace Watersheds.DebugMaps
                         // or right edge, because only the flat index is checked below.
                         int index = (y + j) * sizeX + x + i;
 
-                        if (index >= upper_bound || index <= lower_bound)
+                        if (index > upper_bound || index < lower_bound)
                         {
                             continue;
                         }
