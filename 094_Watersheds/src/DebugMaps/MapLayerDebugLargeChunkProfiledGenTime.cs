@@ -58,10 +58,9 @@ namespace Watersheds.DebugMaps
 
                     #region Draw Profiling Data
                     double profiledTime = mapChunk.Profile.GetTotalTime();
-                    // Times are capped at 2000 and then scaled against 0..100, so any value of 100
-                    // or more gives a hue of 90 or higher. A time of 50 gives hue 45; 2000 gives
-                    // 1800, which is outside the 0..90 range.
-                    double maxProfile = Math.Min(profiledTime, 2000);
+                    // Times are capped at 100 and then scaled against 0..100, so any value of 100
+                    // or more gives a hue of 90. A time of 50 gives hue 45.
+                    double maxProfile = Math.Min(profiledTime, 100);
                     int color = (int)Normalize(maxProfile, scaleMax: 90, scaleMin: 0, valueMin: 0, valueMax: 100);
 
                     int colorRgb = HsvToRgb(color, 255, 255);
@@ -112,7 +111,7 @@ namespace Watersheds.DebugMaps
                     {
                         int index = (y + j) * sizeX + x + i;
 
-                        if (index >= upper_bound || index <= lower_bound)
+                        if (index > upper_bound || index < lower_bound)
                         {
                             continue;
                         }
