@@ -317,11 +317,11 @@ namespace Watersheds.DebugMaps
                 {
                     for (int j = -lineSize; j <= lineSize; j++)
                     {
-                        // A stamp near a side edge can wrap into the next row, since only the flat
-                        // index is bounds-checked.
+                        // A stamp near a side edge is clipped per column, so it cannot wrap into
+                        // the next row.
                         int index = (y + j) * sizeX + x + i;
 
-                        if (index >= upper_bound || index <= lower_bound)
+                        if (x + i < 0 || x + i >= sizeX || index > upper_bound || index < lower_bound)
                         {
                             continue;
                         }
