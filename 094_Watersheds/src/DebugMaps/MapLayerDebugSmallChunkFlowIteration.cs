@@ -261,11 +261,15 @@ namespace Watersheds.DebugMaps
                 {
                     for (int i = -strokeSize; i <= strokeSize; i++)
                     {
+                        if (x0 + i < 0 || x0 + i >= sizeX)
+                        {
+                            continue;
+                        }
+
                         for (int j = -strokeSize; j <= strokeSize; j++)
                         {
-                            // Stroke pixels that fall off the left or right edge wrap onto the
-                            // next or previous row. The index check below only keeps writes inside
-                            // the array.
+                            // Stroke pixels past the left or right edge are skipped above. The
+                            // index check below only keeps writes inside the array.
                             var index = (y0 + j) * sizeX + x0 + i;
 
                             // The strict comparisons also skip the first and last element of the
