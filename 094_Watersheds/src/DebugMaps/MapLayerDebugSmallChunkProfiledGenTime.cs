@@ -93,11 +93,11 @@ namespace Watersheds.DebugMaps
                             }
 
                             var profileTime = resultChunk.Profile.GetTotalTime();
-                            // Times are capped at 800 before scaling, but the scale below treats
-                            // 100 as its top.
-                            var limitTime = Math.Min(profileTime, 800);
-                            // Maps a time of 0 to hue 0 and a time of 100 to hue 90. A capped time
-                            // of 800 gives hue 720, which goes beyond the 0..90 span.
+                            // Times are capped at 100 before scaling, matching the top of the
+                            // scale below.
+                            var limitTime = Math.Min(profileTime, 100);
+                            // Maps a time of 0 to hue 90 and a time of 100 to hue 0, so every
+                            // capped time stays within the 0..90 span.
                             var normalizedVal = (int)Normalize(limitTime, 90, 0, 0, 100);
                             var colorRGB = ColorUtil.HsvToRgb(normalizedVal, 255, 255);
 
@@ -149,11 +149,11 @@ namespace Watersheds.DebugMaps
                     {
                         for (int j = -strokeSize; j <= strokeSize; j++)
                         {
-                            // Stroke pixels past the left or right edge wrap onto a neighbouring
-                            // row. The index check only keeps writes inside the array.
+                            // Stroke pixels past the left or right edge are skipped. The index
+                            // check only keeps writes inside the array.
                             var index = (y0 + j) * sizeX + x0 + i;
 
-                            if (index < upperBound && index > lowerBound)
+                            if (x0 + i >= 0 && x0 + i < sizeX && index <= upperBound && index >= lowerBound)
                             {
                                 if (drawOverExistingPixel)
                                 {
