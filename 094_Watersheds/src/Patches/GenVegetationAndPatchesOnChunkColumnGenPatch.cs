@@ -113,11 +113,11 @@ public class GenVegetationAndPatchesOnChunkColumnGenPatch
             var currentForest3 = forestMap.Data[corner3Index];
             var currentForest4 = forestMap.Data[corner4Index];
             
-            // Apply bank boost as fraction of max forest density (0-255)
-            forestMap.Data[corner1Index] = (int)Math.Clamp(currentForest1 + corner1Boost * 255, 0, 255);
-            forestMap.Data[corner2Index] = (int)Math.Clamp(currentForest2 + corner2Boost * 255, 0, 255);
-            forestMap.Data[corner3Index] = (int)Math.Clamp(currentForest3 + corner3Boost * 255, 0, 255);
-            forestMap.Data[corner4Index] = (int)Math.Clamp(currentForest4 + corner4Boost * 255, 0, 255);
+            // Raise each corner to at least the bank boost as fraction of max forest density (0-255)
+            forestMap.Data[corner1Index] = (int)Math.Clamp(Math.Max(currentForest1, corner1Boost * 255), 0, 255);
+            forestMap.Data[corner2Index] = (int)Math.Clamp(Math.Max(currentForest2, corner2Boost * 255), 0, 255);
+            forestMap.Data[corner3Index] = (int)Math.Clamp(Math.Max(currentForest3, corner3Boost * 255), 0, 255);
+            forestMap.Data[corner4Index] = (int)Math.Clamp(Math.Max(currentForest4, corner4Boost * 255), 0, 255);
         }
     }
 
