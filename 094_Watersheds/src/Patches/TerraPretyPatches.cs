@@ -24,6 +24,13 @@ namespace Watersheds.Patches
         [ThreadStatic]
         public static object? ThreadLocalNoiseLandforms;
 
+        // Generation in which this thread registered its noise landforms instance
+        [ThreadStatic]
+        public static int ThreadLocalGeneration;
+
+        // Advanced on every reset so instances registered for an earlier world are ignored
+        public static int Generation;
+
         // Thread-local reusable arrays to prevent allocation during map gen and chunk creation
         [ThreadStatic]
         public static double[]? WeightTemp;
@@ -74,7 +81,7 @@ namespace Watersheds.Patches
             }
             // Prefer the instance this thread built; fall back to the first one any thread
             // registered.
-            object? landforms = ThreadLocalNoiseLandforms ?? SharedNoiseLandforms;
+            object? landforms = (ThreadLocalGeneration == System.Threading.Volatile.Read(ref Generation) ? ThreadLocalNoiseLandforms : null) ?? SharedNoiseLandforms;
             if (landforms == null)
             {
                 return 1f;
@@ -89,6 +96,7 @@ namespace Watersheds.Patches
         {
             // Thread-static fields are cleared only on the calling thread; other workers keep
             // their own values until they overwrite them.
+            System.Threading.Interlocked.Increment(ref Generation);
             WeightTemp = null;
             HeightMapValues = null;
             XPos = 0;
@@ -333,8 +341,8 @@ namespace Watersheds.Patches
         }
 
         /// <summary>
-        /// The lock is taken here and released only in the postfix, so a constructor that throws
-        /// before the postfix runs keeps it held.
+        /// The lock is taken here and released in the postfix, or in the finalizer when the
+        /// constructor throws.
         /// </summary>
         private static void Prefix()
         {
@@ -351,6 +359,16 @@ namespace Watersheds.Patches
             _savedConstructorStack.Push(savedStatic);
         }
 
+        private static void Finalizer(Exception __exception)
+        {
+            if (__exception != null && System.Threading.Monitor.IsEntered(_constructorLock))
+            {
+                if (_savedConstructorStack != null && _savedConstructorStack.Count > 0)
+                    _savedConstructorStack.Pop();
+                System.Threading.Monitor.Exit(_constructorLock);
+            }
+        }
+
         private static void Postfix()
         {
             try
@@ -365,6 +383,7 @@ namespace Watersheds.Patches
                 if (mutatedStatic != null && mutatedStatic != savedStatic)
                 {
                     TerraPretyThreadSafeState.ThreadLocalNoiseLandforms = mutatedStatic;
+                    TerraPretyThreadSafeState.ThreadLocalGeneration = System.Threading.Volatile.Read(ref TerraPretyThreadSafeState.Generation);
                     if (TerraPretyThreadSafeState.SharedNoiseLandforms == null)
                     {
                         TerraPretyThreadSafeState.SharedNoiseLandforms = mutatedStatic;
@@ -489,7 +508,7 @@ namespace Watersheds.Patches
             ref int __result)
         {
             // 1) Resolve thread-local noise instance, falling back to the patched instance
-            object landforms = TerraPretyThreadSafeState.ThreadLocalNoiseLandforms ?? __instance;
+            object landforms = (TerraPretyThreadSafeState.ThreadLocalGeneration == System.Threading.Volatile.Read(ref TerraPretyThreadSafeState.Generation) ? TerraPretyThreadSafeState.ThreadLocalNoiseLandforms : null) ?? __instance;
 
             // 2) Seed thread-local RNG to prevent cross-thread RandomSource locking/corruption
             long mapGenSeed = (long)_mapGenSeedField!.GetValue(landforms)!;
@@ -678,7 +697,7 @@ namespace Watersheds.Patches
 
             if (mutations != null && mutations.Length > 0)
             {
-                object landforms = TerraPretyThreadSafeState.ThreadLocalNoiseLandforms ?? __instance;
+                object landforms = (TerraPretyThreadSafeState.ThreadLocalGeneration == System.Threading.Volatile.Read(ref TerraPretyThreadSafeState.Generation) ? TerraPretyThreadSafeState.ThreadLocalNoiseLandforms : null) ?? __instance;
 
                 long mapGenSeed = (long)_mapGenSeedField!.GetValue(landforms)!;
                 // Halving the coordinates lets 2x2 blocks of points share one mutation roll.
