@@ -833,8 +833,8 @@ namespace Watersheds.WorldGen.DecorationPlacement
                         }
                         else if (i == patchSize - 1 && patchSize > 1)
                         {
-                            // Last log: use mid variant
-                            blockIndex = blockIds[Math.Min(1, count - 1)];
+                            // Last log: use east variant
+                            blockIndex = blockIds[0];
                         }
                         else
                         {
