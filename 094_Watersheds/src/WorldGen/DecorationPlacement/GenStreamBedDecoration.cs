@@ -605,6 +605,7 @@ namespace Watersheds.WorldGen.DecorationPlacement
                 // Each surrounding position uses its own terrain height. The rock type and water
                 // height, however, are taken from the center column.
                 int terrainY = currentChunk.MapChunk.WorldGenTerrainHeightMap[blockZ * GlobalConstants.ChunkSize + blockX];
+                if (placedDecorations.Contains(new BlockPos(worldX, terrainY, worldZ))) continue;
                 
                 // Check height constraint for surrounding decorations
                 if (waterHeight != int.MaxValue)
@@ -690,6 +691,7 @@ namespace Watersheds.WorldGen.DecorationPlacement
         /// </summary>
         private bool TryPlaceDecoration(int x, int y, int z, int decorationBlockId)
         {
+            if (decorationBlockId == 0) return false;
             var block = blockAccessor.GetBlock(new BlockPos(x, y, z));
             var blockUp = blockAccessor.GetBlock(new BlockPos(x, y + 1, z));
             
