@@ -322,6 +322,7 @@ namespace Watersheds.WorldGen.DecorationPlacement
                         // Get the appropriate chunk
                         IServerChunk? targetChunk = (blockChunkY == chunkY) ? chunk : api.WorldManager.GetChunk(chunkX, blockChunkY, chunkZ);
                         if (targetChunk == null || worldY <= 0) continue;
+                        targetChunk.Unpack();
 
                         // Calculate block index
                         int idx3D = (localChunkY * GlobalConstants.chunksize * GlobalConstants.chunksize) + (worldZ * GlobalConstants.chunksize) + worldX;
