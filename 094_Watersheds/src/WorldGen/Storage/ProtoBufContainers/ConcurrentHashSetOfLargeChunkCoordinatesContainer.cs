@@ -106,9 +106,10 @@ public class ConcurrentHashSetOfLargeChunkCoordinatesContainer : LockAble<Concur
     }
 
     public void ClearData() {
-        WithLock(_valueLock, () => _value.Clear());
-        // The list is cleared outside _valueLock, so only the set is protected from concurrent
-        // callers here.
-        this._concurrentHashSetOfLargeChunkCoordinates.Clear();
+        // The set and the list are both cleared under _valueLock.
+        WithLock(_valueLock, () => {
+            _value.Clear();
+            this._concurrentHashSetOfLargeChunkCoordinates.Clear();
+        });
     }
 }
