@@ -100,13 +100,16 @@ namespace Watersheds.WorldGen.Storage.ProtoBufContainers
         }
 
         /// <summary>
-        /// Clears both the live data and the pending snapshot. Only the live set is cleared under
+        /// Clears both the live data and the pending snapshot. Both are cleared under
         /// the lock.
         /// </summary>
         public void ClearData()
         {
-            WithLock(_valueLock, _value.Clear);
-            _concurrentHashSetOfStreamDrainCoordinates.Clear();
+            WithLock(_valueLock, () =>
+            {
+                _value.Clear();
+                _concurrentHashSetOfStreamDrainCoordinates.Clear();
+            });
         }
     }
 }
