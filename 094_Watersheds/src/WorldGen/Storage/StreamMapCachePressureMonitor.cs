@@ -105,7 +105,7 @@ public sealed class StreamMapCachePressureMonitor : IDisposable
                 return true;
             }
             // For example, a load of 0.9 falls in the medium band and compacts 50%.
-            heapLoad = info.MemoryLoadBytes / (double)limit;
+            heapLoad = info.HeapSizeBytes / (double)limit;
         }
         catch
         {
