@@ -243,12 +243,13 @@ public class WatershedChunkDatabase : IDisposable
   /// <param name="chunkCoordinate">The coordinate of the chunk to delete.</param>
   public void DeleteChunkData(ValueTuple<int, int> chunkCoordinate)
   {
-    // Matches on X and Z only, so both the small and the large row at this coordinate are removed.
+    // Matches the small row at this coordinate only; the large row is left in place.
     ExecuteWithRetry(connection =>
       {
         using var cmd = new SqliteCommand(
               @"DELETE FROM ChunkData
-              WHERE X = @X AND Z = @Z", connection);
+              WHERE ChunkScale = @ChunkScale AND X = @X AND Z = @Z", connection);
+        cmd.Parameters.AddWithValue("@ChunkScale", "small");
         cmd.Parameters.AddWithValue("@X", chunkCoordinate.Item1);
         cmd.Parameters.AddWithValue("@Z", chunkCoordinate.Item2);
         cmd.ExecuteNonQuery();
