@@ -263,6 +263,11 @@ namespace Watersheds.WorldGen.StreamSystems.StreamMapping
                 // Calculate the upstream width factor accumulation
                 // revenue = 1 - (distance to end at connection / distance to end at last curve point)
                 float revenue = 1f - (CurvePointDistancesToEnd[tributary.NearestCurvePointIndex] / CurvePointDistancesToEnd[^1]);
+                // A join at the source end leaves no upstream accumulation to widen, so it adds no effect
+                if (!(revenue > 0f))
+                {
+                    continue;
+                }
                 // Worked example: distance 30 at the join and 100 at the last point gives revenue
                 // 0.7. With a width factor of 0.3, the diagonal is sqrt(0.49 + 0.09) ≈ 0.762, so
                 // the peak multiple is about 1.088.
