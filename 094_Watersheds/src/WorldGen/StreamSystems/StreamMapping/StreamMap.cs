@@ -296,10 +296,10 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
                         }
 
                         // Each blended channel stores a 0..1 float scaled into the full ushort
-                        // range, so 1.0 becomes 65535 and 0.5 becomes 32767. Values above 1, such
-                        // as a tributary bed alpha boosted by the multiplier, are not clamped
+                        // range, so 1.0 becomes 65535 and 0.5 becomes 32767. Bed alpha above 1,
+                        // such as a tributary bed alpha boosted by the multiplier, is clamped to 1
                         // before the cast.
-                        blendedBedAlpha[index] = (ushort)(maxBedAlpha * 65535);
+                        blendedBedAlpha[index] = (ushort)(Math.Min(maxBedAlpha, 1f) * 65535);
                         blendedBedPosition[index] = (ushort)(maxBedPosition * 65535);
                         blendedBankAlpha[index] = (ushort)(maxBankAlpha * 65535);
                         blendedBankPosition[index] = (ushort)(maxBankPosition * 65535);
@@ -795,8 +795,7 @@ public class StreamMap<TCoordinate> : IDisposable where TCoordinate : IChunkCoor
         float valleyAlpha = valley.Alpha.SamplePointBilinear(streamMapPixelCoordinate.X, streamMapPixelCoordinate.Z);
 
         // Blended alphas come from ushort channels and should fall within 0..1. A tributary bed
-        // alpha above 1 after the multiplier would wrap during the ushort cast rather than reach
-        // this check.
+        // alpha above 1 after the multiplier is clamped to 1 before the ushort cast.
         if (bedAlpha < 0f || bedAlpha > 1f || bankAlpha < 0f || bankAlpha > 1f || valleyAlpha < 0f || valleyAlpha > 1f)
         {
             throw new ArgumentException($"Opacity values must be between 0 and 1. Got bed: {bedAlpha}, bank: {bankAlpha}, valley: {valleyAlpha}");
