@@ -1,6 +1,7 @@
 using ProtoBuf;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using Watersheds.Config;
@@ -102,7 +103,7 @@ namespace Watersheds.WorldGen.StreamSystems {
         /// Persisted counter used to detect artificially deep chains of stronger streams.
         /// Stores depth - 1.
         /// </summary>
-        [ProtoMember(8)]
+        [ProtoMember(8), DefaultValue(-1)]
         private int _strongerStreamChainDepth = -1;
         private readonly object _strongerStreamChainDepthLock = new object();
         /// <summary>
@@ -238,7 +239,7 @@ namespace Watersheds.WorldGen.StreamSystems {
                 ByLargeScaleStream,
             }
             private readonly object _statusLock = new object();
-            [ProtoMember(2)]
+            [ProtoMember(2, IsRequired = true)]
             private OverrideType _status = OverrideType.NotYetDetermined;
             public OverrideType Status {
                 get => WithLock(_statusLock, () => _status);
