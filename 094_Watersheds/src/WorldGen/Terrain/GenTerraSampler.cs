@@ -483,6 +483,7 @@ public class GenTerraSampler
         int offset = random.Next(0, WatershedsConstants.ChunkSize - 1);
 
         var queue = new Queue<(int x, int z)>();
+        var queued = new HashSet<(int x, int z)>();
         for (int i = 1 + offset; i <= samplesPerChunkSlope + offset; ++i)
         {
             // The cast truncates toward zero. Every term is non-negative, so the modulo below
@@ -492,11 +493,14 @@ public class GenTerraSampler
             int sampleZ = (int)(WatershedsConstants.ChunkSize / 2 + rStep2 * i);
 
             // Two values of i can wrap to the same cell. The caller adds these into a dictionary
-            // with Add, so a repeated cell would throw.
+            // with Add, so a repeated cell is queued only once.
             sampleX %= WatershedsConstants.ChunkSize;
             sampleZ %= WatershedsConstants.ChunkSize;
 
-            queue.Enqueue((sampleX, sampleZ));
+            if (queued.Add((sampleX, sampleZ)))
+            {
+                queue.Enqueue((sampleX, sampleZ));
+            }
         }
 
         return queue;
