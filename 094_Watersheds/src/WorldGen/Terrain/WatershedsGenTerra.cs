@@ -1169,7 +1169,7 @@ namespace Watersheds.WorldGen.Terrain;
                         {
                             // If is solid, meaning land in this position, set the rock block
                             terrainHeightMap[columnIndexTerrainHeight] = (ushort)y;
-                            rainHeightMap[columnIndexTerrainHeight] = (ushort)y;
+                            rainHeightMap[columnIndexTerrainHeight] = Math.Max(rainHeightMap[columnIndexTerrainHeight], (ushort)y);
                             chunkData[columnArrayPlacement] = defaultRockQuantity;
                         }
                         else if (y < WatershedsMod.SeaLevel)
