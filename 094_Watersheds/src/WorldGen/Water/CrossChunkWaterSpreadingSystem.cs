@@ -23,13 +23,11 @@ public class CrossChunkWaterSpreadingSystem
     public void AddPendingSpread(int targetChunkX, int targetChunkZ, WaterSpreadPosition spreadPosition)
     {
         Vec2i chunkKey = new Vec2i(targetChunkX, targetChunkZ);
-        // A new key starts with a one-element list. An existing list is locked because other
-        // generation threads may be appending to it at the same time.
+        // A new key starts with a one-element list. An existing list is copied together with the
+        // new entry, so a list that has been stored is never changed by other generation threads.
         pendingCrossChunkSpreads.AddOrUpdate(chunkKey, [spreadPosition], (key, list) =>
         {
-            lock (list)
-                list.Add(spreadPosition);
-            return list;
+            return new List<WaterSpreadPosition>(list) { spreadPosition };
         });
     }
 
@@ -112,7 +110,11 @@ public class CrossChunkWaterSpreadingSystem
         {
             BlockPos neighborPos = neighbors[i];
 
-            if (processedPositions.Contains(neighborPos)) continue;
+            // A processed position is taken again only to raise water that a longer path left lower.
+            if (processedPositions.Contains(neighborPos) &&
+                !(blockAccessor.GetBlock(neighborPos, BlockLayersAccess.Fluid) is Block existingFluid &&
+                  existingFluid.IsLiquid() && existingFluid.LiquidLevel < nextLevel))
+                continue;
 
             string flowDirection = flowDirections[i];
             // A shift by 5 gives the chunk index for 32-block chunks and rounds down for negative
