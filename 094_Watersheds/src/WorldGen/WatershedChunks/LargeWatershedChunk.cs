@@ -84,7 +84,7 @@ public class LargeWatershedChunk : WatershedChunk
             // Contained small coordinates are ordered by quadrant
             SmallChunkMapCoordinate[] containedSmallCoordinates = Coordinate.GetContainedSmallChunks();
 
-            _containedSmallChunks = new SmallWatershedChunk[4];
+            SmallWatershedChunk[] chunks = new SmallWatershedChunk[4];
 
             for (int quadIndex = 0; quadIndex < 4; quadIndex++)
             {
@@ -92,8 +92,10 @@ public class LargeWatershedChunk : WatershedChunk
                 SmallWatershedChunk chunk = watershedGeneration.EnsureSmallChunkAtStage(containedCoordinate.X, containedCoordinate.Z, GenerationStage.SmallSlopeSample) ??
                     throw new Exception($"Failed to load small chunk {containedCoordinate} for large chunk {Coordinate}. Chunk is null (out of bounds).");
 
-                _containedSmallChunks[quadIndex] = chunk;
+                chunks[quadIndex] = chunk;
             }
+
+            _containedSmallChunks = chunks;
         }
 
         return _containedSmallChunks;
