@@ -44,7 +44,7 @@ public abstract class WatershedChunk : LockAble<WatershedChunk>
     /// -1 means no work unit has completed. The value is serialized, so a reloaded chunk resumes at
     /// its last published unit.
     /// </summary>
-    [ProtoMember(13)]
+    [ProtoMember(13, IsRequired = true)]
     private int _completedWorkUnitInt = -1;
 
     /// <summary>
