@@ -44,9 +44,6 @@ public class WatershedGeneration : IDisposable
         this.CrossChunkWaterSpreading = new CrossChunkWaterSpreadingSystem(api);
         this.ViabilityGate = new WavefrontViabilityGate(this);
 
-        // Hook server suspend/resume events to pause/resume generation
-        this.api.Event.ServerSuspend += OnServerSuspend;
-        this.api.Event.ServerResume += OnServerResume;
         // The stored work unit config is checked before any generation, so a world is never
         // extended with settings that differ from those it was generated with.
         var validationResult = watershedChunkDatabase.ValidateOrStoreWorkUnitConfig();
@@ -57,10 +54,14 @@ public class WatershedGeneration : IDisposable
             {
                 this.api.Logger.Error("[Watersheds]   " + line);
             }
-            // Throwing here aborts construction after the suspend and resume handlers are already
+            // Throwing here aborts construction before the suspend and resume handlers are
             // hooked.
             throw new WatershedConfigMismatchException(validationResult.MismatchDetails);
         }
+
+        // Hook server suspend/resume events to pause/resume generation
+        this.api.Event.ServerSuspend += OnServerSuspend;
+        this.api.Event.ServerResume += OnServerResume;
     }
     public void AddWatershedChunkEvent(IChunkColumnGenerateRequest request)
     {
@@ -269,8 +270,8 @@ public class WatershedGeneration : IDisposable
     private EnumSuspendState OnServerSuspend()
     {
         shouldSuspend = true;
-        // Wait tells the server this handler has not yet settled into the suspended state.
-        return EnumSuspendState.Wait;
+        // Ready tells the server this handler has settled into the suspended state.
+        return EnumSuspendState.Ready;
     }
 
     private void OnServerResume()
