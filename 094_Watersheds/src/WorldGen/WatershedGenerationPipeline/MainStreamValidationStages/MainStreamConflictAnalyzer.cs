@@ -174,7 +174,7 @@ public abstract class MainStreamConflictAnalyzer<TCoordinate, TChunk, TStreamSys
         var strongerConflicting = new List<TStreamSystem>();
         foreach (var (conflictingStream, _) in conflicts)
         {
-            if (!EqualityComparer<TStreamSystem>.Default.Equals(conflictingStream, stream) && IsStreamStrongerThanConflict(stream, conflictingStream))
+            if (!EqualityComparer<TStreamSystem>.Default.Equals(conflictingStream, stream) && IsStreamStrongerThanConflict(conflictingStream, stream))
             {
                 strongerConflicting.Add(conflictingStream);
             }
