@@ -88,7 +88,7 @@ public abstract class MainStreamConflictResolver<TCoordinate, TStreamSystem, TSt
         if (conflictingStreamValidateResult == TryCompleteStageResult.OutOfBounds)
         {
             // Can't validate it - not stronger from our perspective
-            return false;
+            return true;
         }
 
         var conflictingStreamStatus = GetValidationStatus(conflictingStream);
@@ -127,7 +127,7 @@ public abstract class MainStreamConflictResolver<TCoordinate, TStreamSystem, TSt
         };
 
         // truncationIndex is the last valid index, so length is truncationIndex + 1
-        if (truncationIndex >= minStreamLength)
+        if (truncationIndex + 1 >= minStreamLength)
         {
             RecalculateStreamAfterTruncation(weakerStreamToValidate, truncationIndex, strongerConflictingStream, conflictCoordinate);
             // Clears the cached conflicts so the shortened path is scanned again on restart.
