@@ -779,15 +779,23 @@ public abstract class MainStreamPathingStage<
         int z,
         int iteration)
     {
-        var currentProcessedIteration = processedCoordinatesIterations.AddOrUpdate(
-            (x, z),
-            iteration,
-            (_, oldValue) => Math.Max(oldValue, iteration));
+        while (true)
+        {
+            if (!processedCoordinatesIterations.TryGetValue((x, z), out var oldValue))
+            {
+                if (processedCoordinatesIterations.TryAdd((x, z), iteration))
+                    return true;
+                continue;
+            }
 
-        // AddOrUpdate keeps the higher of the stored and the new iteration. The item is processed
-        // only if its own iteration is the stored value, so a lower-iteration item for an already
-        // claimed coordinate is dropped.
-        return currentProcessedIteration == iteration;
+            // The item is processed only if it raises the stored iteration, so an item for an
+            // already claimed coordinate at the same or a lower iteration is dropped.
+            if (oldValue >= iteration)
+                return false;
+
+            if (processedCoordinatesIterations.TryUpdate((x, z), iteration, oldValue))
+                return true;
+        }
     }
 
     private bool TryLoadChunk(TCoordinate chunkCoordinate, out TChunk chunk)
