@@ -106,9 +106,9 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.Large
             // Load neighboring chunks
             var neighbors = WaterFlowCommon.LoadLargeNeighbors(chunkCoordinate, watershedGeneration.chunkStorage);
 
-            // Unlike the small path, neighbours are read at the same index being built, so a
-            // neighbour that is not yet there contributes whatever that stage holds at this point.
-            var cardinalInflow = WaterFlowCalculator.CalculateCardinalInflow(neighbors, flowStageIndex);
+            // As in the small path, neighbours are read at the previous index, not at the index
+            // being built.
+            var cardinalInflow = WaterFlowCalculator.CalculateCardinalInflow(neighbors, flowStageIndex - 1);
 
             // Create new flow stage
             return WaterFlowCalculator.CreateNewFlowStage(previousFlowStage, flowStageIndex, cardinalInflow);
