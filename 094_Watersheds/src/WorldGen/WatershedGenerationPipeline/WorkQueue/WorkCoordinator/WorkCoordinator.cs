@@ -1474,7 +1474,7 @@ public partial class WorkCoordinator : IWorkCoordinatorContext, IDisposable
             {
                 foreach (WorkItemKey blocker in blockers)
                 {
-                    if (visited.Contains(blocker))
+                    if (WorkUnitDefinitions.IsLargeScaleWorkUnit(blocker.TargetWorkUnit) != isLarge)
                     {
                         continue;
                     }
@@ -1489,6 +1489,11 @@ public partial class WorkCoordinator : IWorkCoordinatorContext, IDisposable
 
                         itemsInCurrentPath.Remove(item);
                         return 1;
+                    }
+
+                    if (visited.Contains(blocker))
+                    {
+                        continue;
                     }
 
                     int recovered = TraceDependencyChain(blocker, waitingDependencies, waitingByChunk, visited, itemsInCurrentPath);
