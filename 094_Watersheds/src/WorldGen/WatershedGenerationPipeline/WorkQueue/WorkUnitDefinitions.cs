@@ -53,9 +53,9 @@ public static class WorkUnitDefinitions
         ValidationRestarts = WatershedsConfigAccess.STREAM_CONFLICT_CHAIN_DEPTH;
 
         DrainSearchRadius = WatershedsConfigAccess.PRESSURE_TOWARDS_DRAIN_RADIUS_IN_CHUNKS;
-        // Abs keeps the radius non-negative whichever of the two settings is larger.
-        FinalPrepRadius = Math.Abs(WatershedsConfigAccess.STREAM_GENERATION_BUFFER_BETWEEN_STREAMS -
-                                   WatershedsConfigAccess.STREAM_TERRAIN_INFLUENCE_RADIUS);
+        // The radius covers both the buffer between streams and the terrain influence radius.
+        FinalPrepRadius = WatershedsConfigAccess.STREAM_GENERATION_BUFFER_BETWEEN_STREAMS +
+                          WatershedsConfigAccess.STREAM_TERRAIN_INFLUENCE_RADIUS;
 
         // The validation delay is the resolved stream's earliest possible conflict: a cell
         // with no unresolved stream flow within more than this radius cannot be touched by
