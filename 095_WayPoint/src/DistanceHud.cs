@@ -33,6 +33,7 @@ namespace WayPoint
             public LabelCache(LoadedTexture t) { Tex = t; }
         }
         private readonly Dictionary<string, LabelCache> labels = new Dictionary<string, LabelCache>();
+        private readonly HashSet<string> liveKeys = new HashSet<string>();
 
         public WaypointHudRenderer(ICoreClientAPI capi)
         {
@@ -61,7 +62,7 @@ namespace WayPoint
 
             // Use own waypoints if present, else all (client mirrors its own list)
             var list = (wpLayer.ownWaypoints?.Count > 0) ? wpLayer.ownWaypoints : (wpLayer.Waypoints ?? Empty);
-            if (list.Count == 0) return;
+            if (list.Count == 0) { ClearLabels(); return; }
 
             var eye = player.CameraPos;
             int w = rapi.FrameWidth, h = rapi.FrameHeight;
@@ -74,6 +75,7 @@ namespace WayPoint
 
             int drawn = 0;
             const int maxDraws = int.MaxValue;
+            liveKeys.Clear();
 
             // Sort: pinned first, then nearest by horizontal distance squared
             foreach (var wp in list.OrderByDescending(w => w.Pinned)
@@ -84,6 +86,12 @@ namespace WayPoint
                                    }))
             {
                 if (wp == null) continue;
+
+                string title = wp.Title ?? "";
+                // Waypoints without a Guid are keyed by title and position to one decimal. Two
+                // such markers with equal title and position share one label texture.
+                string key = wp.Guid ?? $"{title}@{wp.Position.X:F1},{wp.Position.Y:F1},{wp.Position.Z:F1}";
+                liveKeys.Add(key);
 
                 // Hide only if user said hidden
                 if (!WaypointFilterState.IsShown(wp)) continue;
@@ -201,12 +209,8 @@ namespace WayPoint
                 }
 
                 // Label text above icon (Title + meters)
-                string title = wp.Title ?? "";
                 string text = (title.Length > 0) ? $"{title} ({distMeters}m)" : $"({distMeters}m)";
 
-                // Waypoints without a Guid are keyed by title and position to one decimal. Two
-                // such markers with equal title and position share one label texture.
-                string key = wp.Guid ?? $"{title}@{wp.Position.X:F1},{wp.Position.Y:F1},{wp.Position.Z:F1}";
                 if (!labels.TryGetValue(key, out var cache))
                 {
                     cache = new LabelCache(new LoadedTexture(capi));
@@ -234,6 +238,13 @@ namespace WayPoint
                 }
 
                 if (++drawn >= maxDraws) break;
+            }
+
+            // Labels whose waypoint no longer exists in the list are disposed.
+            foreach (var k in labels.Keys.Where(k => !liveKeys.Contains(k)).ToList())
+            {
+                labels[k].Tex?.Dispose();
+                labels.Remove(k);
             }
         }
 
