@@ -570,10 +570,10 @@ namespace WayPoint
 
                     // Cuts are how far the field sticks out past each edge of the viewport.
                     // Negative overhangs are clamped to 0.
-                    double cutLeft   = Math.Max(0, clip.renderX - Bounds.renderX);
-                    double cutRight  = Math.Max(0, (Bounds.renderX + Bounds.OuterWidth) - (clip.renderX + clip.OuterWidth));
-                    double cutTop    = Math.Max(0, clip.renderY - Bounds.renderY);
-                    double cutBottom = Math.Max(0, (Bounds.renderY + Bounds.OuterHeight) - (clip.renderY + clip.OuterHeight));
+                    double cutLeft   = Math.Max(0, clip.renderX - Bounds.renderX) / scaled(1);
+                    double cutRight  = Math.Max(0, (Bounds.renderX + Bounds.OuterWidth) - (clip.renderX + clip.OuterWidth)) / scaled(1);
+                    double cutTop    = Math.Max(0, clip.renderY - Bounds.renderY) / scaled(1);
+                    double cutBottom = Math.Max(0, (Bounds.renderY + Bounds.OuterHeight) - (clip.renderY + clip.OuterHeight)) / scaled(1);
 
                     double newW = Bounds.fixedWidth  - cutLeft - cutRight;
                     double newH = Bounds.fixedHeight - cutTop  - cutBottom;
