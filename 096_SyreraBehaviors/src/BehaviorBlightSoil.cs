@@ -166,8 +166,10 @@ namespace SyreraBehaviors
 
         public override void OnGameTick(float deltaTime)
         {
+            if (entity.World.Side != EnumAppSide.Server) return;
+
             double nowHours = entity.World.Calendar.TotalHours;
-            // The interval check also runs on the client, and each side keeps its own
+            // The interval check runs on the server only, which keeps its own
             // lastTickHours.
             if (nowHours - lastTickHours < intervalGameHours) return;
 
