@@ -79,7 +79,7 @@ namespace SyreraBehaviors
             spawnMobs = ResolveAssetList(attributes, "spawnMobs", "spawnMobsByType", variant);
 
             // start tick
-            tickListenerId = entity.Api.Event.RegisterGameTickListener(OnTick, spawnIntervalMs);
+            if (sapi != null) tickListenerId = entity.Api.Event.RegisterGameTickListener(OnTick, spawnIntervalMs);
         }
 
         private int ResolveInt(JsonObject attributes, string baseKey, string byTypeKey, string variantKey)
@@ -168,7 +168,7 @@ namespace SyreraBehaviors
 
             Entity spawned = sapi.World.ClassRegistry.CreateEntity(type);
             spawned.Pos.SetPos(pos);
-            spawned.Pos.SetFrom(spawned.Pos);
+            spawned.ServerPos.SetFrom(spawned.Pos);
 
             sapi.World.SpawnEntity(spawned);
             gang.Add(spawned); // Track spawned mob
