@@ -69,7 +69,7 @@ namespace SyreraBehaviors
                 Color = ColorUtil.ToRgba(
                     (int)(40 + 20 * particleStrength),
                     (int)(100 + 30 * particleStrength),
-                    (int)(170 + 40 * particleStrength),
+                    (int)Math.Min(255f, 170 + 40 * particleStrength),
                     200
                 ),
 
@@ -90,6 +90,12 @@ namespace SyreraBehaviors
                 capi.Event.UnregisterRenderer(this, EnumRenderStage.Before);
                 capi = null;
             }
+        }
+
+        public override void OnEntityDespawn(EntityDespawnData despawn)
+        {
+            base.OnEntityDespawn(despawn);
+            Dispose();
         }
 
         public override string PropertyName() => "riftParticles";
