@@ -113,8 +113,8 @@ namespace SyreraBehaviors
             }
             else
             {
-                // Fade-out runs on its own timer starting at full, so the fog always clears over
-                // the whole duration, whatever level it had reached.
+                // Fade-out runs on its own timer starting at the level the fog had reached, so it
+                // clears from there down to nothing.
                 fadeOutTimer -= deltaTime;
                 fogTimer = GameMath.Clamp(fadeOutTimer, 0F, fogFadeDuration);
             }
@@ -124,7 +124,8 @@ namespace SyreraBehaviors
             // the renderer is dropped only once a despawn fade-out has ended.
             if (fade <= 0.001F)
             {
-                capi.Ambient.CurrentModifiers.Remove(FogKey);
+                if (capi.Ambient.CurrentModifiers.TryGetValue(FogKey, out var current) && current == instabilityAmbient)
+                    capi.Ambient.CurrentModifiers.Remove(FogKey);
                 if (isFadingOut)
                 {
                     capi.Event.UnregisterRenderer(this, EnumRenderStage.Before);
@@ -191,12 +192,12 @@ namespace SyreraBehaviors
 
         private void StartFadeOut()
         {
-            // Guard makes repeat calls harmless; without it a second call would restart the
-            // fade-out from full.
+            // Guard makes repeat calls harmless; without it a second call would reset the
+            // fade-out timer.
             if (!isFadingOut)
             {
                 isFadingOut = true;
-                fadeOutTimer = fogFadeDuration;
+                fadeOutTimer = fogTimer;
             }
         }
     }
