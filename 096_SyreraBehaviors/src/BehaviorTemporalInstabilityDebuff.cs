@@ -82,6 +82,7 @@ namespace SyreraBehaviors
                 // Without a stability behaviour the debuff turns off for good; it does not retry
                 // on a later tick.
                 isActive = false;
+                entity.WatchedAttributes.SetBool("temporalDebuffActive", false);
                 return;
             }
 
