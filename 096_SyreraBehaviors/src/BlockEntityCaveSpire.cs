@@ -266,7 +266,7 @@ namespace SyreraBehaviors
             var entity = Api.World.ClassRegistry.CreateEntity(type);
             entity.Pos.SetPosWithDimension(p);
             entity.Pos.SetYaw((float)Api.World.Rand.NextDouble() * GameMath.TWOPI);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.PositionBeforeFalling.Set(p);
             entity.Attributes.SetString("origin", "cavespire");
             Api.World.SpawnEntity(entity);
@@ -311,8 +311,8 @@ namespace SyreraBehaviors
                 {
                     // The spire is replaced with its marker block when broken, instead of being
                     // left as air.
-                    Api.World.BlockAccessor.SetBlock(markerBlock.BlockId, Pos);
-                    Api.World.BlockAccessor.MarkBlockDirty(Pos);
+                    var pos = Pos.Copy(); var api = Api;
+                    api.Event.RegisterCallback(_ => { api.World.BlockAccessor.SetBlock(markerBlock.BlockId, pos); api.World.BlockAccessor.MarkBlockDirty(pos); }, 0);
                 }
             }
         }
