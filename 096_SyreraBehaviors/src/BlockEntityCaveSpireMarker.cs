@@ -34,7 +34,7 @@ namespace SyreraBehaviors
             // Built only on the server; a code without a domain resolves to "game".
             // FromTreeAttributes rebuilds it from the saved code.
             respawnBlockLoc = AssetLocation.Create(respawnBlockCode, "game");
-            listenerId = Api.Event.RegisterGameTickListener(OnServerTick, 2000);
+            listenerId = RegisterGameTickListener(OnServerTick, 2000);
         }
 
         private void LoadConfig()
