@@ -401,7 +401,7 @@ namespace SyreraBehaviors
 
         private void ApplyInstability(Vec3d center, float dt)
         {
-            var nearbyPlayers = Api.World.GetPlayersAround(center, InstabilityRadius, InstabilityRadius);
+            var nearbyPlayers = Api.World.GetPlayersAround(center, InstabilityRadius, Math.Max(InstabilityRadius, Math.Max(InstabilityVerticalMin, InstabilityRadius * InstabilityVerticalFactor)));
             foreach (var plr in nearbyPlayers)
             {
                 var ePlayer = plr.Entity;
@@ -482,7 +482,7 @@ namespace SyreraBehaviors
                 }
                 if (!ba.IsValidPos(blockPos)) continue;
 
-                Block below = ba.GetBlock(blockPos);
+                Block below = ba.GetBlock(blockPos.DownCopy());
                 if (below == null || below.LiquidLevel > 0) continue;
 
                 // Grown by 0.1 on all sides except down so the mob cannot spawn touching a wall or
