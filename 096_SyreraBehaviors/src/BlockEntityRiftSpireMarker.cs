@@ -34,7 +34,7 @@ public class BlockEntityRiftSpireMarker : BlockEntity
         respawnBlockLoc = AssetLocation.Create(respawnBlockCode, "game");
 
         // Polls every 2 seconds of real time; the deadline itself is measured in calendar hours.
-        listenerId = Api.Event.RegisterGameTickListener(OnServerTick, 2000);
+        listenerId = RegisterGameTickListener(OnServerTick, 2000);
     }
 
     private void LoadConfig()
@@ -73,7 +73,7 @@ public class BlockEntityRiftSpireMarker : BlockEntity
         {
             sapi.Logger.Warning("[RiftSpireMarker] Respawn block '" + respawnBlockCode + "' missing. Retrying in 30 minutes.");
             // 0.5 in-game hours, so the retry waits half an hour of world time, not real time.
-            respawnTimestamp += 0.5;
+            respawnTimestamp = sapi.World.Calendar.TotalHours + 0.5;
             MarkDirty(true);
             return;
         }
@@ -124,7 +124,7 @@ public class BlockEntityRiftSpireMarker : BlockEntity
         }
 
         // No location found - retry later
-        respawnTimestamp += 0.5;
+        respawnTimestamp = sapi.World.Calendar.TotalHours + 0.5;
         // All 30 tries failed; push the deadline half an in-game hour and persist it.
         MarkDirty(true);
     }
