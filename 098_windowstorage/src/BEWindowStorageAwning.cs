@@ -93,7 +93,11 @@ public class BEWindowStorageAwning : BlockEntityMoldRack
                 };
                 animUtil.StartAnimation(animData);
             }
-            if (isOpen && IsWindy(Pos))
+            if (rainSound != null && !rainSound.IsDisposed)
+            {
+                StartRainSound();
+            }
+            if (isOpen && WindowStorageConfig.Current.EnableWindSound && IsWindy(Pos))
             {
                 // Starts wind right away when opened in wind, rather than waiting for the next
                 // client tick.
