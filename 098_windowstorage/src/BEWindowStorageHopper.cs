@@ -209,8 +209,23 @@ namespace windowstorage
 
             // isOpen is read before base.FromTreeAttributes so the state is set before the base
             // class loads the inventory from the same tree.
+            bool wasOpen = isOpen;
             isOpen = tree.GetBool("isOpen", false);
             base.FromTreeAttributes(tree, world);
+
+            if (wasOpen != isOpen && animUtil != null && Api?.Side == EnumAppSide.Client)
+            {
+                animUtil.StopAnimation("open");
+                animUtil.StopAnimation("closed");
+                animUtil.StartAnimation(new AnimationMetaData
+                {
+                    Animation = isOpen ? "open" : "closed",
+                    Code = isOpen ? "open" : "closed",
+                    AnimationSpeed = WindowStorageConfig.Current.AnimationSpeed,
+                    EaseInSpeed = WindowStorageConfig.Current.AnimationSpeed,
+                    EaseOutSpeed = WindowStorageConfig.Current.AnimationSpeed,
+                });
+            }
 
             // Removing the handler before adding it keeps repeated loads from subscribing
             // OnSlotModified more than once.
