@@ -216,8 +216,14 @@ public class BEWindowStorageSliding : BlockEntityMoldRack
 
         // The open state is read before the base restores the slots, so the first transition speed
         // lookup for the restored items already uses the correct open or closed rate.
+        bool wasOpen = isOpen;
         isOpen = tree.GetBool("isOpen");
         base.FromTreeAttributes(tree, world);
+        if (Api?.Side == EnumAppSide.Client && animUtil != null && wasOpen != isOpen)
+        {
+            isOpen = wasOpen;
+            ToggleOpen();
+        }
         // The handler is removed before it is added because this method runs again on every sync,
         // and without the removal each call would add another subscription.
         inv.SlotModified -= OnSlotModified;
@@ -255,7 +261,8 @@ public class BEWindowStorageSliding : BlockEntityMoldRack
         // multiplier of 0 fully silences a closed window.
         if (sheltered && (isOpen || closedRainSoundMultiplier > 0))
         {
-            if (rainSound == null || rainSound.IsDisposed || !rainSound.IsPlaying)
+            float expectedRange = isOpen ? WindowStorageConfig.Current.RainSoundRange : WindowStorageConfig.Current.RainSoundRange * closedRainSoundMultiplier;
+            if (rainSound == null || rainSound.IsDisposed || !rainSound.IsPlaying || rainSound.Params.Range != expectedRange)
             {
                 StartRainSound();
             }
