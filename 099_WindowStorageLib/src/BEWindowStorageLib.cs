@@ -989,7 +989,10 @@ namespace WindowStorageLib
                 if (blockMesh != null && MeshAngleRad != 0)
                     blockMesh = blockMesh.Rotate(new Vec3f(0.5f, 0f, 0.5f), 0f, MeshAngleRad, 0f);
                 if (blockMesh != null)
+                {
                     blockMeshRef = capi.Render.UploadMesh(blockMesh);
+                    capi.World.BlockAccessor.MarkBlockDirty(Pos);
+                }
             }, "windowstoragelib-uploadmesh");
         }
 
