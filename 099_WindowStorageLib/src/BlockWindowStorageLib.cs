@@ -57,6 +57,7 @@ public class BlockWindowStorageLib : Block, IMultiblockOffset
       if (itemstack?.Attributes != null) {
         placeStack.Attributes.MergeTree(itemstack.Attributes);
       }
+      return blockToBePlaced.TryPlaceBlock(world, byPlayer, placeStack, blockSel, ref failureCode);
     }
 
     // Normal placement
@@ -502,7 +503,14 @@ public class BlockWindowStorageLib : Block, IMultiblockOffset
 
   // Not really needed, but useful to have for support of other mods.
   public BlockPos GetControlBlockPos(BlockPos pos) {
-    if (Attributes?["pairedWith"].AsString(null) == "below") return pos.DownCopy(1);
+    if (Attributes?["pairedWith"].AsString(null) == "below") {
+      BlockPos ctrlPos = pos.DownCopy(1);
+      while (api?.World?.BlockAccessor.GetBlock(ctrlPos) is BlockWindowStorageLib lowerBlock &&
+               lowerBlock.Attributes?["pairedWith"].AsString(null) == "below") {
+        ctrlPos = ctrlPos.DownCopy(1);
+      }
+      return ctrlPos;
+    }
     return pos;
   }
 }
