@@ -11,6 +11,7 @@ public class ExtendedSelectionSystem
 {
     private static readonly Dictionary<BlockPos, ExtendedEntry> _extendedBoxes = new Dictionary<BlockPos, ExtendedEntry>();
     private ICoreClientAPI _capi;
+    private bool _rightWasDown;
 
     public void Initialize(ICoreClientAPI capi)
     {
@@ -87,6 +88,10 @@ public class ExtendedSelectionSystem
 
     private void OnClientTick(float dt)
     {
+        bool rightDown = _capi.Input.MouseButton.Right;
+        bool rightPressed = rightDown && !_rightWasDown;
+        _rightWasDown = rightDown;
+
         // Only run when no block is targeted
         if (_capi.World.Player.CurrentBlockSelection != null) return;
 
@@ -133,7 +138,7 @@ public class ExtendedSelectionSystem
         if (bestPos == null) return;
 
         // Simulate right-click to open GUI
-        if (_capi.Input.MouseButton.Right)
+        if (rightPressed)
         {
             BEWindowStorageLib be = _capi.World.BlockAccessor.GetBlockEntity(bestPos) as BEWindowStorageLib;
             if (be == null) return;
@@ -146,7 +151,7 @@ public class ExtendedSelectionSystem
                 SelectionBoxIndex = 0
             };
 
-            // This fires on every tick the right button stays down while a box is hit.
+            // This fires once, on the tick the right button goes down while a box is hit.
             _capi.Network.SendHandInteraction(1, bs, null, EnumHandInteract.None, 0, true, EnumItemUseCancelReason.ReleasedMouse);
         }
     }
