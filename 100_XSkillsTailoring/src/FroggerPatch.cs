@@ -1,5 +1,6 @@
 using HarmonyLib;
 using Vintagestory.API.Common;
+using Vintagestory.API.Util;
 using Vintagestory.API.Common.Entities;
 using XLib.XLeveling;
 
@@ -85,17 +86,20 @@ public static class FroggerPatch
     private static GridRecipe? FindSourceRecipe(IWorldAccessor world, ItemStack output)
     {
         var outCode = output.Collectible.Code?.ToString() ?? "";
+        GridRecipe? wildcardHit = null;
         foreach (var rec in world.GridRecipes)
         {
             if (rec?.Output == null) continue;
             var recCode = rec.Output.Code?.ToString() ?? "";
-            // A prefix match with wildcards removed: a recipe output "game:cloth-*" matches
-            // "game:cloth-red". An output code of just "*" becomes empty, which matches anything,
-            // and the first hit in the list wins.
-            if (recCode == outCode || outCode.StartsWith(recCode.Replace("*", "")))
+            // An exact match wins at once. Otherwise a wildcard match: a recipe output "game:cloth-*"
+            // matches "game:cloth-red". An output code of just "*" is not taken, and the first
+            // wildcard hit in the list is used only when no exact match exists.
+            if (recCode == outCode)
                 return rec;
+            if (wildcardHit == null && rec.Output.Code?.Path != "*" && recCode.Contains('*') && WildcardUtil.Match(recCode, outCode))
+                wildcardHit = rec;
         }
 
-        return null;
+        return wildcardHit;
     }
 }
