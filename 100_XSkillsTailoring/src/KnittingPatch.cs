@@ -65,10 +65,11 @@ public static class KnittingPatch
         var tailoring = XSkillsTailoringModSystem.Tailoring;
         if (tailoring == null) return;
 
-        // The left-hand slot is read as the twine source; any non-empty item there can be
+        // The left-hand slot is read as the twine source; only a twine item there can be
         // refunded.
         var twineStack = byEntity.LeftHandItemSlot;
-        if (twineStack is not null && !twineStack.Empty)
+        if (twineStack is not null && !twineStack.Empty
+            && twineStack.Itemstack.Collectible?.Code?.Path?.Contains("twine") == true)
         {
             var swiftFingers = playerSkill[tailoring.SwiftFingersId];
             if (swiftFingers is not null && swiftFingers.Tier > 0)
