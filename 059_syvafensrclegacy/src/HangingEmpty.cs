@@ -32,6 +32,7 @@ namespace syvafen.src.legacy
 
                     // Take lit torch from player
                     heldSlot.TakeOut(1);
+                    heldSlot.MarkDirty();
 
                     // Play sound
                     AssetLocation sound = new AssetLocation("syvafen:sounds/planks");

@@ -82,6 +82,13 @@ namespace syvafen.src.legacy
             byEntity.Api.Logger.Notification($"PribeTec: Target position: {targetHolderPosition.X}, {targetHolderPosition.Y}, {targetHolderPosition.Z}");
             byEntity.Api.Logger.Notification("PribeTec: Holder Selection: " + targetHolderBlockCode);
 
+            IPlayer byPlayer = (byEntity as EntityPlayer)?.Player;
+            if (byPlayer != null && !byEntity.World.Claims.TryAccess(byPlayer, targetHolderPosition, EnumBlockAccessFlags.BuildOrBreak))
+            {
+                handling = EnumHandHandling.PreventDefault;
+                return;
+            }
+
             // Only places into air (block ID 0), so it never overwrites an existing block.
             if (byEntity.World.BlockAccessor.GetBlock(targetHolderPosition).BlockId == 0)
             {
@@ -97,7 +104,6 @@ namespace syvafen.src.legacy
 
 
                     AssetLocation sound = new AssetLocation("syvafen:sounds/planks");
-                    IPlayer byPlayer = (byEntity as EntityPlayer)?.Player;
                     if (byPlayer != null)
                     {
                         byEntity.World.PlaySoundFor(sound, byPlayer, false);

@@ -30,6 +30,7 @@ namespace syvafen.src.legacy
                     // The torch is consumed only after the block swap, so one torch fills one
                     // holder.
                     activeHotbarSlot.TakeOut(1);
+                    activeHotbarSlot.MarkDirty();
 
                     var craftSound = new AssetLocation("syvafen:sounds/planks");
                     world.PlaySoundAt(craftSound, pos.X, pos.Y, pos.Z, byPlayer, false, 16, 1);
@@ -162,6 +163,7 @@ namespace syvafen.src.legacy
                     world.BlockAccessor.SetBlock(blockTo.BlockId, pos);
 
                     activeHotbarSlot.TakeOut(1);
+                    activeHotbarSlot.MarkDirty();
 
                     return true;
                 }

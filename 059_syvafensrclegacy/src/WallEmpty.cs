@@ -39,6 +39,7 @@ namespace syvafen.src.legacy
                     {
                         world.BlockAccessor.SetBlock(blockTo.BlockId, pos);
                         activeHotbarSlot.TakeOut(1);
+                        activeHotbarSlot.MarkDirty();
 
                         var craftSound = new AssetLocation("syvafen:sounds/planks");
                         world.PlaySoundAt(craftSound, pos.X, pos.Y, pos.Z, byPlayer, false, 16, 1);

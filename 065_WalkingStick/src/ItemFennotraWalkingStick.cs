@@ -196,8 +196,8 @@ namespace WalkingStick
         }
 
         /// <summary>
-        /// Server only. Sends to every online player within soundBroadcastRange (32 blocks) except
-        /// the user, who already plays the sounds locally.
+        /// Server only. Sends to every online player within soundBroadcastRange (32 blocks), and a
+        /// stop to every online player, except the user, who already plays the sounds locally.
         /// </summary>
         private void BroadcastToOtherPlayers<T>(EntityAgent byEntity, T packet)
         {
@@ -224,7 +224,7 @@ namespace WalkingStick
                 // Distance is measured from each receiver's entity to the user's position at the
                 // time of sending.
                 double distance = serverPlayer.Entity.Pos.DistanceTo(byEntity.Pos.XYZ);
-                if (distance > soundBroadcastRange) continue;
+                if (!(packet is FlameStopPacket) && distance > soundBroadcastRange) continue;
                 
                 channel.SendPacket(packet, serverPlayer);
             }

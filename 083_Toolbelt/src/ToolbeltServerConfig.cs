@@ -65,13 +65,14 @@ namespace Toolbelt
 
             try
             {
-                // An unreadable or malformed file is treated the same as a missing one and
-                // replaced with the defaults.
+                // An unreadable or malformed file is logged and left untouched on disk; the
+                // defaults are used for this session.
                 cfg = sapi.LoadModConfig<ToolbeltServerConfig>(ConfigFileName);
             }
-            catch
+            catch (Exception e)
             {
-                cfg = null;
+                sapi.Logger.Error("Could not read {0}, keeping the file unchanged: {1}", ConfigFileName, e);
+                return CreateDefault(maxSlots);
             }
 
             if (cfg == null)

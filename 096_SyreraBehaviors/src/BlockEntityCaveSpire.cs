@@ -190,7 +190,7 @@ namespace SyreraBehaviors
 
         private void ApplyInstability(Vec3d center, float dt)
         {
-            foreach (var player in Api.World.GetPlayersAround(center, InstabilityRadius, InstabilityRadius))
+            foreach (var player in Api.World.GetPlayersAround(center, InstabilityRadius, Math.Max(InstabilityRadius, Math.Max(InstabilityVerticalMin, InstabilityRadius * InstabilityVerticalFactor))))
             {
                 var ePlayer = player.Entity;
                 if (ePlayer == null || !ePlayer.Alive) continue;
@@ -251,7 +251,7 @@ namespace SyreraBehaviors
                 // aligned.
                 while (blockPos.Y > 0 && acc.GetBlock(blockPos.DownCopy()).Id == 0) { blockPos.Y--; pos.Y--; }
                 if (!acc.IsValidPos(blockPos)) continue;
-                var block = acc.GetBlock(blockPos);
+                var block = acc.GetBlock(blockPos.DownCopy());
                 if (block == null || block.LiquidLevel > 0) continue;
                 var collider = type.SpawnCollisionBox.OmniNotDownGrowBy(0.1f);
                 // Hitbox grown by 0.1 on every side except below, so creatures are not placed

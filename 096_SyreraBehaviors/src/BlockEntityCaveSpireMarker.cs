@@ -77,7 +77,7 @@ namespace SyreraBehaviors
                 serverApi.Logger.Warning($"[CaveSpireMarker] Respawn block '{respawnBlockCode}' missing. Retrying in 30 minutes.");
                 // 0.5 game hours; the deadline keeps moving forward until the block code resolves,
                 // so a missing block retries forever.
-                respawnTimestamp += 0.5; // retry in ~30m
+                respawnTimestamp = serverApi.World.Calendar.TotalHours + 0.5; // retry in ~30m
                 MarkDirty(true);
                 return;
             }
@@ -118,7 +118,7 @@ namespace SyreraBehaviors
             }
 
             // Couldn't place, retry in a bit
-            respawnTimestamp += 0.5;
+            respawnTimestamp = serverApi.World.Calendar.TotalHours + 0.5;
             MarkDirty(true);
         }
 

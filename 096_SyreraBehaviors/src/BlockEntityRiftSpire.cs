@@ -500,7 +500,7 @@ namespace SyreraBehaviors
             Entity entity = Api.World.ClassRegistry.CreateEntity(type);
             entity.Pos.SetPosWithDimension(p);
             entity.Pos.SetYaw((float)Api.World.Rand.NextDouble() * GameMath.TWOPI);
-            entity.Pos.SetFrom(entity.Pos);
+            entity.ServerPos.SetFrom(entity.Pos);
             entity.PositionBeforeFalling.Set(p);
             entity.Attributes.SetString("origin", "riftspire");
 
@@ -551,8 +551,8 @@ namespace SyreraBehaviors
                 var marker = Api.World.GetBlock(markerLoc);
                 if (marker != null)
                 {
-                    Api.World.BlockAccessor.SetBlock(marker.BlockId, Pos);
-                    Api.World.BlockAccessor.MarkBlockDirty(Pos);
+                    var pos = Pos.Copy(); var api = Api;
+                    api.Event.RegisterCallback(_ => { api.World.BlockAccessor.SetBlock(marker.BlockId, pos); api.World.BlockAccessor.MarkBlockDirty(pos); }, 0);
                 }
             }
         }

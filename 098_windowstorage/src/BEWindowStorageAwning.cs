@@ -218,9 +218,15 @@ public class BEWindowStorageAwning : BlockEntityMoldRack
         
         // isOpen is read before base.FromTreeAttributes, so the perish speed handler already sees
         // the stored state when the inventory loads.
+        bool wasOpen = isOpen;
         isOpen = tree.GetBool("isOpen");
         
         base.FromTreeAttributes(tree, world);
+        if (Api?.Side == EnumAppSide.Client && animUtil != null && wasOpen != isOpen)
+        {
+            isOpen = wasOpen;
+            ToggleOpen();
+        }
         
         // The same unsubscribe-then-subscribe pattern keeps exactly one SlotModified handler,
         // however many times the tree is reloaded.

@@ -83,7 +83,7 @@ namespace windowstorage
 
                 // The wind sound is started right away on opening rather than waiting for the next
                 // client tick.
-                if (isOpen && IsWindy(Pos))
+                if (isOpen && WindowStorageConfig.Current.EnableWindSound && IsWindy(Pos))
                 {
                     if (windSound == null || windSound.IsDisposed || !windSound.IsPlaying)
                     {
@@ -261,7 +261,8 @@ namespace windowstorage
             // zero; a multiplier of 0 mutes it fully when shut.
             if (rainSoundCondition && (isOpen || closedRainVolumeModifier > 0))
             {
-                if (rainSound == null || rainSound.IsDisposed || !rainSound.IsPlaying)
+                float expectedRange = isOpen ? WindowStorageConfig.Current.RainSoundRange : WindowStorageConfig.Current.RainSoundRange * closedRainVolumeModifier;
+                if (rainSound == null || rainSound.IsDisposed || !rainSound.IsPlaying || rainSound.Params.Range != expectedRange)
                 {
                     StartRainSound();
                 }

@@ -86,7 +86,7 @@ public class BEWindowStorageSliding : BlockEntityMoldRack
 
             // The wind sound is started at once when the window opens, instead of waiting up to
             // one 50 ms tick for HandleWindSound to start it.
-            if (isOpen && IsWindy(Pos))
+            if (isOpen && WindowStorageConfig.Current.EnableWindSound && IsWindy(Pos))
             {
                 if (windSound == null || windSound.IsDisposed || !windSound.IsPlaying)
                 {

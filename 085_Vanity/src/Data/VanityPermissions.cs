@@ -27,10 +27,10 @@ public sealed class VanityPermissions : VanitySlotMap
     }
 
     /// <summary>
-    /// Throws if the loaded dictionary lacks a slot, for example a config file that leaves a slot
-    /// out.
+    /// A slot the loaded dictionary lacks, for example one a config file leaves out, is allowed as
+    /// in the defaults.
     /// </summary>
-    public bool CanSetSlotVisibility(EquipmentSlot slot) => this.slotVisibility[slot];
+    public bool CanSetSlotVisibility(EquipmentSlot slot) => !this.slotVisibility.TryGetValue(slot, out var allowed) || allowed;
 
     public static VanityPermissions FromFile(ICoreAPI api, string fileName)
     {

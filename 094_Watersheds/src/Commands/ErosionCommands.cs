@@ -169,16 +169,23 @@ public class ErosionCommands(WatershedsMod watershedsMod)
             watershedsMod.serverAPI,
             watershedsMod.terrainSampler,
             mode);
-        // This is a global static flag on NoiseBase that is set before drawing. It is never reset
-        // here, so it stays on for later noise use in the session.
+        // This is a global static flag on NoiseBase that is set while drawing. Its previous value
+        // is restored afterwards, so later noise use in the session is not affected.
+        var previousNoiseDebug = NoiseBase.Debug;
         NoiseBase.Debug = true;
-
-        debugMapLayer.DebugDrawBitmap(
-            DebugDrawMode.RGB,
-            centerWorldPos.X,
-            centerWorldPos.Z,
-            96,
-            filename);
+        try
+        {
+            debugMapLayer.DebugDrawBitmap(
+                DebugDrawMode.RGB,
+                centerWorldPos.X,
+                centerWorldPos.Z,
+                96,
+                filename);
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
+        }
 
         return TextCommandResult.Success($"Erosion map ({mode}) saved to game root folder as '{filename}.png'.");
     }

@@ -192,6 +192,7 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
         int playerX = (int)playerPos.X;
         int playerZ = (int)playerPos.Z;
 
+        var previousNoiseDebug = NoiseBase.Debug;
         try
         {
             // Generate debug maps for each flow iteration
@@ -220,6 +221,10 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
                 "WatershedsMod: Not enough large chunks generated around the player for the waterflow iteration debug maps to be created. " +
                 "Move around to generate enough chunks in the area for the maps.", "");
         }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
+        }
 
         return TextCommandResult.Success("Large-scale flow iteration maps generated.");
     }
@@ -236,6 +241,7 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
         int playerX = (int)playerPos.X;
         int playerZ = (int)playerPos.Z;
 
+        var previousNoiseDebug = NoiseBase.Debug;
         try
         {
             // Generate debug maps for each stream path iteration
@@ -263,6 +269,10 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
                 "WatershedsMod: Not enough large chunks generated around the player for the stream pathing iteration debug maps to be created. " +
                 "Move around to generate enough chunks in the area for the maps.", "");
         }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
+        }
 
         return TextCommandResult.Success("Large-scale stream pathing iteration maps generated.");
     }
@@ -279,6 +289,7 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
         int playerX = (int)playerPos.X;
         int playerZ = (int)playerPos.Z;
 
+        var previousNoiseDebug = NoiseBase.Debug;
         try
         {
             // Generate final stream path map (iteration index 0, final stream path shown)
@@ -302,6 +313,10 @@ public class LargeScaleCommands(WatershedsMod watershedsMod)
             return TextCommandResult.Error(
                 "WatershedsMod: Not enough large chunks generated around the player for the final stream path debug map to be created. " +
                 "Move around to generate enough chunks in the area for the map.", "");
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
         }
 
         return TextCommandResult.Success("Large-scale final stream path map generated.");

@@ -136,14 +136,14 @@ namespace Watersheds.Commands
             int x = (int)playerPos.X;
             int z = (int)playerPos.Z;
 
+            var previousNoiseDebug = NoiseBase.Debug;
             try
             {
                 var debug_map = new MapLayerDebugSmallChunkStreamPathingIteration
                     (ko.api.World.Seed, ko.serverAPI, ko.watershedGeneration, 0, true);
 
                 // The debug flag is set after the layer is built and before drawing, so the bitmap
-                // draw sees it on. It is a static on NoiseBase, so it stays on for everything else
-                // that reads it afterwards.
+                // draw sees it on. It is a static on NoiseBase, so it is restored afterwards.
                 NoiseBase.Debug = true;
 
                 // Drawing runs inside the try so an ArgumentOutOfRangeException, raised when too
@@ -157,6 +157,10 @@ namespace Watersheds.Commands
                 return TextCommandResult.Error($"WatershedsMod: " +
                     $"Not enough chunks generated around the player for the stream pathing debug map to be created. Move around to generate " +
                     $"enough chunks in the area for the map.");
+            }
+            finally
+            {
+                NoiseBase.Debug = previousNoiseDebug;
             }
 
             // The success message is empty. The result of the command is the bitmap written by the
@@ -182,6 +186,7 @@ namespace Watersheds.Commands
             int x = (int)playerPos.X;
             int z = (int)playerPos.Z;
 
+            var previousNoiseDebug = NoiseBase.Debug;
             try
             {
                 // Each pass builds its own layer for iteration i and writes a file named with that
@@ -204,6 +209,10 @@ namespace Watersheds.Commands
                 return TextCommandResult.Error($"WatershedsMod: " +
                     $"Not enough chunks generated around the player for the stream pathing debug maps to be created. Move around to generate " +
                     $"enough chunks in the area for the maps.");
+            }
+            finally
+            {
+                NoiseBase.Debug = previousNoiseDebug;
             }
 
             return TextCommandResult.Success("");

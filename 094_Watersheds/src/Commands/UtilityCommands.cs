@@ -117,6 +117,7 @@ public class UtilityCommands
         int worldX = (int)playerPos.X;
         int worldZ = (int)playerPos.Z;
 
+        var previousNoiseDebug = NoiseBase.Debug;
         // The map needs chunks on all sides of the player. Sampling past the generated area throws
         // ArgumentOutOfRangeException, which is reported as "not enough chunks" instead of failing
         // the command.
@@ -124,14 +125,17 @@ public class UtilityCommands
         {
             // Create debug layer and pass player position directly
             var debuglayer = new MapLayerDebugSmallChunkProfiledGenTime(kp.api.World.Seed, kp.serverAPI, kp.watershedGeneration);
-            // This is a static flag. It is set before drawing and this method never resets it, so
-            // it stays on after the command.
+            // This is a static flag. It is set before drawing and restored after it.
             NoiseBase.Debug = true;
             debuglayer.DebugDrawBitmap(DebugDrawMode.RGB, worldX, worldZ, WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS, "GenerationPerformanceMap");
         }
         catch (ArgumentOutOfRangeException e)
         {
             return TextCommandResult.Error($"WatershedsMod: Not enough chunks generated around the player for the debug map to be created. Move around to generate enough chunks in the area for the map.");
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
         }
 
         return TextCommandResult.Success("");
@@ -153,6 +157,7 @@ public class UtilityCommands
         int worldX = (int)playerPos.X;
         int worldZ = (int)playerPos.Z;
 
+        var previousNoiseDebug = NoiseBase.Debug;
         try
         {
             // Create debug layer and pass player position directly
@@ -163,6 +168,10 @@ public class UtilityCommands
         catch (ArgumentOutOfRangeException e)
         {
             return TextCommandResult.Error($"WatershedsMod: Not enough large chunks generated around the player for the debug map to be created. Move around to generate enough chunks in the area for the map.");
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
         }
 
         return TextCommandResult.Success("");
@@ -187,9 +196,17 @@ public class UtilityCommands
 
         // Create debug layer and pass player position directly
         var debuglayer = new MapLayerDebugSmallChunkIterationNumbers(kp.api.World.Seed, kp.serverAPI, kp.watershedGeneration);
+        var previousNoiseDebug = NoiseBase.Debug;
         NoiseBase.Debug = true;
-        // Drawn at five times the configured debug resolution.
-        debuglayer.DebugDrawBitmap(DebugDrawMode.RGB, worldX, worldZ, WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS * 5, "iteration_number_map");
+        try
+        {
+            // Drawn at five times the configured debug resolution.
+            debuglayer.DebugDrawBitmap(DebugDrawMode.RGB, worldX, worldZ, WatershedsConfigAccess.DEBUG_MAP_RESOLUTION_IN_PIXELS * 5, "iteration_number_map");
+        }
+        finally
+        {
+            NoiseBase.Debug = previousNoiseDebug;
+        }
 
         return TextCommandResult.Success("");
     }

@@ -39,6 +39,7 @@ namespace Watersheds.Commands
             int playerX = (int)playerPosition.X;
             int playerZ = (int)playerPosition.Z;
 
+            var previousNoiseDebug = NoiseBase.Debug;
             try
             {
                 // The bound is inclusive, so the final stage gets a map too.
@@ -59,6 +60,10 @@ namespace Watersheds.Commands
                 // An out-of-range index while drawing is treated as too few generated chunks
                 // around the player; maps already written for earlier stages stay on disk.
                 return TextCommandResult.Error("WatershedsMod: Not enough chunks generated around the player for the waterflow iteration debug maps to be created. Move around to generate enough chunks in the area for the maps.");
+            }
+            finally
+            {
+                NoiseBase.Debug = previousNoiseDebug;
             }
 
             return TextCommandResult.Success();

@@ -278,11 +278,11 @@ namespace Watersheds.DebugMaps
                 {
                     for (int j = -lineSize; j <= lineSize; j++)
                     {
-                        // Stamp offsets can wrap into the next or previous row when near the left
-                        // or right edge, because only the flat index is checked below.
+                        // A stamp near a side edge is clipped per column, so it cannot wrap into
+                        // the next row.
                         int index = (y + j) * sizeX + x + i;
 
-                        if (index > upper_bound || index < lower_bound)
+                        if (x + i < 0 || x + i >= sizeX || index > upper_bound || index < lower_bound)
                         {
                             continue;
                         }

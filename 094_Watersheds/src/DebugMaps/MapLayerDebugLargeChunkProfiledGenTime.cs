@@ -111,7 +111,7 @@ namespace Watersheds.DebugMaps
                     {
                         int index = (y + j) * sizeX + x + i;
 
-                        if (index > upper_bound || index < lower_bound)
+                        if (x + i < 0 || x + i >= sizeX || index > upper_bound || index < lower_bound)
                         {
                             continue;
                         }

@@ -272,9 +272,7 @@ namespace Watersheds.DebugMaps
                             // index check below only keeps writes inside the array.
                             var index = (y0 + j) * sizeX + x0 + i;
 
-                            // The strict comparisons also skip the first and last element of the
-                            // array.
-                            if (index < upperBound && index > lowerBound)
+                            if (index <= upperBound && index >= lowerBound)
                             {
                                 if (drawOverExistingPixel)
                                 {

@@ -366,9 +366,9 @@ namespace Watersheds.DebugMaps
                         for (int k = -strokeSize; k <= strokeSize; k++)
                         {
                             var index = (((y0 + k) * sizeX) + (x0 + j));
-                            // Only the flat index is checked, so pixels of a stroke beyond the
-                            // left or right edge wrap onto the next or previous row.
-                            if (index <= limit && index >= minimum)
+                            // Pixels of a stroke beyond the left or right edge are skipped, so
+                            // they cannot wrap onto the next or previous row.
+                            if (x0 + j >= 0 && x0 + j < sizeX && index <= limit && index >= minimum)
                             {
                                 // Without overwrite only pixels still 0 are coloured, so the first
                                 // colour drawn there stays.

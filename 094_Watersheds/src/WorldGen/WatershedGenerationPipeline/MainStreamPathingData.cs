@@ -14,7 +14,7 @@ public class MainStreamPathingData<TCoordinate> where TCoordinate : struct, IChu
     [ProtoMember(1)] public int Version { get; set; }
     
     // MUTABLE: Used internally during iterative pathing, incremented N times
-    [ProtoMember(2)] internal int PathingIterationRef = -1;
+    [ProtoMember(2, IsRequired = true)] internal int PathingIterationRef = -1;
     
     // MUTABLE: Each iteration N outputs a set of potentials (K) that are exactly 1 distance closer to drain
     // No overlap between iterations, guaranteeing chronological order by coordinate value

@@ -16,7 +16,7 @@ public class TributaryStreamStageData
     [ProtoMember(1)] public int Version { get; set; }
     [ProtoMember(2)] public int LastUsedSideInt { get; set; }
     [ProtoMember(3)] public int ConsecutiveFailures { get; set; }
-    [ProtoMember(4)] public bool UseFreeSideSelection { get; set; } = true; // Default: true = try free sides
+    [ProtoMember(4, IsRequired = true)] public bool UseFreeSideSelection { get; set; } = true; // Default: true = try free sides
     
     /// <summary>
     /// Initializers and this body run before protobuf-net fills members, so a new instance has

@@ -131,13 +131,15 @@ namespace Watersheds.WorldGen.Storage.ProtoBufContainers
         }
 
         /// <summary>
-        /// Clears both the live data and the pending snapshot. Only the live clear happens under
-        /// the lock.
+        /// Clears both the live data and the pending snapshot. Both are cleared under the lock.
         /// </summary>
         public void ClearData()
         {
-            WithLock(_valueLock, _value.Clear);
-            _serializedPotentialStreamsByStage.Clear();
+            WithLock(_valueLock, () =>
+            {
+                _value.Clear();
+                _serializedPotentialStreamsByStage.Clear();
+            });
         }
 
         /// <summary>
