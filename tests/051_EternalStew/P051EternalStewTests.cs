@@ -170,6 +170,41 @@ namespace Tests.P051
         }
 
         [Fact]
+        public void AFirepitCookTakesOnlyWhatThePotHasRoomForAndLeavesTheRestInItsSlots()
+        {
+            using var host = Start();
+            var w = new World(host);
+            var player = host.Join("Cook");
+            w.PlaceStove(withPot: true);
+            var placed = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Water, 10);
+            for (int i = 0; i < 10; i++) w.Use(w.Pot, player, At.UpCopy());
+            host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
+            var pit = host.Server.WorldImpl.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit"), EntityClass = "Firepit" });
+            host.Server.World.BlockAccessor.SetBlock(pit.BlockId, At.EastCopy(3));
+            var firepit = (BlockEntityFirepit)host.Server.World.BlockAccessor.GetBlockEntity(At.EastCopy(3));
+            new DummySlot(placed.CreatePickupStack()).TryPutInto(host.Server.World, firepit.inputSlot);
+            // 80 meat, 16 more than the 64 items (32 servings) the pot holds.
+            new DummySlot(new ItemStack(w.Meat, 40)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[0], 40);
+            new DummySlot(new ItemStack(w.Meat, 40)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[1], 40);
+            w.Firewood.CombustibleProps.BurnDuration = 100;
+            firepit.igniteWithFuel(new ItemStack(w.Firewood));
+            host.Tick(15000);
+
+            Assert.Equal(32, EsStewData.FromItem(firepit.inputSlot.Itemstack, host.Server).ServingsRemaining);
+            Assert.Equal(16, firepit.Inventory.CookingSlots.Sum(s => s.StackSize));
+        }
+
+        [Fact]
+        public void SpoilingAServingAddsNoBrothAndEmptiesAPotWithout()
+        {
+            var data = new EsStewData { ServingsRemaining = 1, TotalSatietyMass = 100, BaseLiquidLitres = 0f, State = EsStewState.Cooling };
+            Assert.True(data.ApplyPerishedServings(1));
+            Assert.Equal(0f, data.BaseLiquidLitres);
+            Assert.Equal(EsStewState.Empty, data.State);
+        }
+
+        [Fact]
         public void AStewLeftToCoolSpoilsAServingPerPerishSpanAndIsNotServed()
         {
             using var host = Start();

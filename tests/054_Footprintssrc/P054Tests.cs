@@ -8,6 +8,7 @@ using Footprints.src.managers.rendering;
 using Footprints.src.utils;
 using ImGuiNET;
 using Vintagestory.API.Common;
+using Vintagestory.API.Common.Entities;
 using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 using Vintagestory.Common;
@@ -93,6 +94,32 @@ namespace Tests.P054
             Me(host).Pos.Motion.Set(0.01, -0.12, 0.01);
             Me(host).TriggerImpact(-0.12);
             Assert.Equal(3, Core.renderer.footprints.Count);
+        }
+
+        [Fact]
+        public void APlayerWhoLeavesAndComesBackIntoRangeLeavesPrintsAgain()
+        {
+            using var host = Start();
+            host.Tick(2100);
+            var left = Me(host);
+            host.Client.WorldImpl.DespawnEntity(left, new EntityDespawnData { Reason = EnumDespawnReason.OutOfRange });
+            left.TriggerFootStep();
+            Assert.Empty(Core.renderer.footprints);
+
+            var back = new EntityPlayer { PlayerUID = left.PlayerUID, Code = left.Code };
+            back.Pos.SetPos(512000.5, 121, 512000.5);
+            back.OnGround = true;
+            host.Client.WorldImpl.SpawnEntity(back);
+            back.TriggerFootStep();
+            Assert.Single(Core.renderer.footprints);
+        }
+
+        [Fact]
+        public void StartKeepsTheStoredMinimalStepDistance()
+        {
+            using var host = Start("{\"MinimalStepDistance\": 1.5}");
+            var file = Path.Combine(host.DataPath, "ModConfig", "Footprints-Client.json");
+            Assert.Equal(1.5f, (float)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file))["MinimalStepDistance"]);
         }
 
         [Fact]

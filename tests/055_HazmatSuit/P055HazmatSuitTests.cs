@@ -122,6 +122,20 @@ namespace Tests.P055
         }
 
         [Fact]
+        public void ABrighterHeldLightWinsOverTheVisorWhateverTheOtherHandHolds()
+        {
+            using var host = Start();
+            var entity = Player(host).Entity;
+            Wear(host, "armor-head-hazmat", 0, 1);
+            var lantern = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:lantern"), LightHsv = new byte[] { 7, 4, 20 } });
+            var ember = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:ember"), LightHsv = new byte[] { 4, 4, 5 } });
+            Player(host).InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(lantern);
+            entity.LeftHandItemSlot = new DummySlot(new ItemStack(ember));
+
+            Assert.Null(entity.LightHsv);
+        }
+
+        [Fact]
         public void UnpoweredPiecesSlowAndWeakenThePlayer()
         {
             using var host = Start();

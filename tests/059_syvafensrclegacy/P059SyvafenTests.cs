@@ -102,6 +102,27 @@ namespace Tests.P059
         }
 
         [Fact]
+        public void NoHolderIsPlacedInAnotherPlayersClaim()
+        {
+            using var host = Start();
+            var (player, _, _) = Setup(host);
+            var acc = host.Server.World.BlockAccessor;
+            host.Server.WorldImpl.ClaimsImpl.Areas.Add((Wall.AddCopy(-2, -2, -2), Wall.AddCopy(2, 2, 2), "uid-other"));
+            var holder = AddItem(host, "WoodenHolder", "syvafen:woodenholder-oak", "plank", "oak");
+            AddBlock(host, "WallEmpty", "syvafen:wallempty-north-oak", "side", "north", "plank", "oak");
+            var legacy = AddItem(host, "LegacyBaseWoodenHolder", "syvafen:legacywoodenholder");
+            AddBlock(host, "LegacyGroundHolderEmpty", "syvafen:groundholderempty");
+
+            foreach (var (item, face) in new[] { (holder, BlockFacing.NORTH), (legacy, BlockFacing.UP) })
+            {
+                player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(item);
+                UseHeld(player, Wall, face);
+                Assert.Equal(0, acc.GetBlock(Wall.AddCopy(face)).BlockId);
+                Assert.Equal(1, player.InventoryManager.ActiveHotbarSlot.StackSize);
+            }
+        }
+
+        [Fact]
         public void LitTorchFillsAnEmptyHolderAndIsUsedUp()
         {
             using var host = Start();
@@ -123,7 +144,7 @@ namespace Tests.P059
         }
 
         [Fact]
-        public void TakingTheTorchOutGivesItBackExceptForTheOldWallHolder()
+        public void TakingTheTorchOutGivesItBackAndTheOldWallHolderWantsATorchInHand()
         {
             using var host = Start();
             var (player, torch, _) = Setup(host);
@@ -136,7 +157,7 @@ namespace Tests.P059
             Assert.Equal("wallempty-west-oak", acc.GetBlock(Wall).Code.Path);
             Assert.Equal(torch, player.InventoryManager.GetHotbarInventory()[0].Itemstack.Block);
 
-            // The legacy wall holder wants a torch in hand and takes it instead of giving one back.
+            // The legacy wall holder wants a torch in hand, which stays there, and gives the inserted one back.
             var oldFilled = AddBlock(host, "LegacyWoodenHolderFilled", "syvafen:woodentorchholderfilled-east");
             AddBlock(host, "LegacyWoodenHolderEmpty", "syvafen:woodentorchholderempty-east");
             var old = Wall.AddCopy(0, 3, 0);
@@ -146,7 +167,7 @@ namespace Tests.P059
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(torch, 1);
             Assert.True(Interact(host, player, old));
             Assert.Equal("woodentorchholderempty-east", acc.GetBlock(old).Code.Path);
-            Assert.True(player.InventoryManager.ActiveHotbarSlot.Empty);
+            Assert.Equal(2, player.InventoryManager.GetHotbarInventory().Sum(s => s.StackSize));
         }
 
         [Fact]

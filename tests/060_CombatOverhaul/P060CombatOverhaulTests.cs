@@ -139,7 +139,7 @@ namespace Tests.P060
             var knight = Knight(host);
             var inv = PlayerInventoryLibInventory(knight.Player);
             var vest = host.Server.WorldImpl.AddItem(new P060ArmorItem { Code = new AssetLocation("game:vest"), ArmorType = new ArmorType(ArmorLayers.Outer, DamageZone.Torso), Resists = new DamageResistData(new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 0.2f }, new Dictionary<EnumDamageType, float> { [EnumDamageType.PiercingAttack] = 2 }) });
-            var coat = Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'] }");
+            var coat = Armor(host, "game:coat", "{ layers: ['Outer'], zones: ['Torso', 'Arms'], resists: { PiercingAttack: 0.4 } }");
             var shirt = Armor(host, "game:shirt", "{ layers: ['Skin'], zones: ['Torso'] }");
 
             knight.Hotbar(0).Itemstack = new ItemStack(vest);
@@ -159,6 +159,8 @@ namespace Tests.P060
             Call<bool>(Compat, "TryEquipArmor", knight.Hotbar(0), knight.Entity, knight.Player, new ArmorType(ArmorLayers.Outer, DamageZone.Torso | DamageZone.Arms));
             Assert.Equal("game:coat", worn.Itemstack.Collectible.Code.ToString());
             Assert.Equal("game:vest", knight.Hotbar(0).Itemstack?.Collectible.Code.ToString() ?? knight.Hotbar(1).Itemstack.Collectible.Code.ToString());
+            // The coat's protection comes from its armour behaviour.
+            Assert.Equal(0.4f, Call<DamageResistData>(Compat, "GetResists", worn, DamageZone.Torso).Resists[EnumDamageType.PiercingAttack], 4);
         }
 
         [Fact]
@@ -223,6 +225,10 @@ namespace Tests.P060
             var spear = (Asset)pathAssets.Single(a => a.Location.Path.EndsWith("spear.json"));
             Assert.Equal("compatibility/overhaullib/shapes/item/spear.json", spear.FilePath);
             Assert.Null(spear.Data);
+            // The stored path keeps the file name's case, so the file is found on disk.
+            Write("combatoverhaul/compatibility/overhaullib/textures/item/Axe.png");
+            var axe = (Asset)new PathOrigin("combatoverhaul", Path.Combine(root, "combatoverhaul")).GetAssets(new AssetCategory("textures"), false).Single();
+            Assert.Equal("compatibility/overhaullib/textures/item/Axe.png", axe.FilePath);
         }
 
         [Fact]

@@ -161,6 +161,11 @@ namespace Tests.P061
             string failure = null;
             Assert.False(BlockOf(host, "panningmachine:panningmachine-north").TryPlaceBlock(host.Server.World, Miner(host), null, new BlockSelection { Position = At.Copy() }, ref failure));
             Assert.Equal("notreplaceable", failure);
+
+            // A top with no machine under it breaks at once.
+            var lone = At.EastCopy(3);
+            Set(host, "panningmachine:panningmachinetop", lone);
+            Assert.Equal(0f, access.GetBlock(lone).OnGettingBroken(Miner(host), new BlockSelection { Position = lone }, null, 1f, 0.1f, 0));
         }
 
         [Fact]

@@ -116,6 +116,20 @@ namespace Tests.P062
         }
 
         [Fact]
+        public void HungerPenaltyOfTheLongSoberTierGoesWithTheNextDrink()
+        {
+            using var host = Start();
+            var addict = Character(host, "drunkard", 1440);
+            host.Tick(10050);
+            Assert.Equal(0.2f, addict.Stats.Values["hungerrate"]["woodbreaking"]);
+
+            addict.WatchedAttributes.SetFloat("intoxication", 0.5f);
+            host.Tick(10050);
+            Assert.Equal(1341, addict.WatchedAttributes.GetInt("lastAlcoholTime"));
+            Assert.Equal(0f, addict.Stats.Values["hungerrate"]["woodbreaking"]);
+        }
+
+        [Fact]
         public void SaturationCapFollowsMaxSaturationStat()
         {
             using var host = Start();

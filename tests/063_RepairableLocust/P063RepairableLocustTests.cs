@@ -16,7 +16,7 @@ namespace Tests.P063
         static readonly AssetLocation LocustCode = new AssetLocation("game:locust-hacked");
         static readonly Vec3d Home = new Vec3d(512000.5, 120, 512000.5);
 
-        // The part never unpatches, so each test takes its patches off again.
+        // Each test takes the part's patches off again, also where its host stays up.
         public void Dispose() => new Harmony("allarix.repairablelocust").UnpatchAll("allarix.repairablelocust");
 
         static GameHost Start()
@@ -100,6 +100,28 @@ namespace Tests.P063
             tom.Controls.Sneak = true;
             Hit(host, Spear(host, 4));
             Assert.Empty(near.ExcavationQueue);
+        }
+
+        [Fact]
+        public void ACallbackSwingAtNothingClearsEveryCompanionsDirectedTarget()
+        {
+            using var host = Start();
+            var first = Locust(host);
+            var second = Locust(host, -2);
+            first.WatchedAttributes.SetLong("directTargetEntityId", second.EntityId);
+            second.WatchedAttributes.SetLong("directTargetEntityId", first.EntityId);
+            Tom(host).AnimManager.StartAnimation("hackingspear-callback");
+
+            Hit(host, Spear(host, 3));
+            Assert.False(first.WatchedAttributes.HasAttribute("directTargetEntityId"));
+            Assert.False(second.WatchedAttributes.HasAttribute("directTargetEntityId"));
+        }
+
+        [Fact]
+        public void StoppingTheGameTakesThePatchesOff()
+        {
+            Start().Dispose();
+            Assert.False(Harmony.HasAnyPatches("allarix.repairablelocust"));
         }
 
         [Fact]
@@ -308,6 +330,17 @@ namespace Tests.P063
         }
 
         [Fact]
+        public void UnownedLocustWithNoWildTypeStaysWithoutError()
+        {
+            using var host = Start();
+            var locust = Locust(host, 5, 0, owned: false);
+
+            host.Tick(50);
+            Assert.True(locust.Alive);
+            Assert.Empty(host.Errors);
+        }
+
+        [Fact]
         public void ExcavationAiDigsTheQueueAlongTheVeinUntilItsDecayRunsOut()
         {
             using var host = Start();
@@ -395,6 +428,26 @@ namespace Tests.P063
             Assert.Equal(rock.BlockId, host.Server.World.BlockAccessor.GetBlock(new BlockPos(512001, 119, 512001)).BlockId);
             host.Tick(3600);
             Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void AWornDrillLaterInTheListStopsTheProbeBeforeAnyCompanionStarts()
+        {
+            using var host = Start();
+            var rock = AddBlock(host, "game:rock-granite", EnumBlockMaterial.Stone, "{ \"propickable\": true }");
+            Set(host, rock, 512001, 119, 512000);
+            var working = Locust(host);
+            working.drilldurability = 5;
+            AddTask<AiTaskProspectingAssist>(working, "{}");
+            Locust(host, -2);
+            var pick = host.Server.WorldImpl.AddItem(new ItemProspectingPick { Code = new AssetLocation("game:prospectingpick-copper") });
+            var slot = Tom(host).Player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(pick);
+
+            pick.OnBlockBrokenWith(host.Server.World, Tom(host), slot, new BlockSelection(new BlockPos(512001, 119, 512000), BlockFacing.UP, null));
+            Assert.Equal(rock.BlockId, host.Server.World.BlockAccessor.GetBlock(new BlockPos(512001, 119, 512000)).BlockId);
+            Assert.False(working.WatchedAttributes.GetBool("AllowedToProspectAssist"));
+            Assert.Null(working.GetBehavior<EntityBehaviorTaskAI>().TaskManager.ActiveTasksBySlot[0]);
         }
     }
 }

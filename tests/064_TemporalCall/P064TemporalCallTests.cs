@@ -225,6 +225,52 @@ namespace Tests.P064
         }
 
         [Fact]
+        public void SecondImminentWarningMidEffectRestartsItWithOneBassLineAndKeepsTheMusicHeld()
+        {
+            using var host = Start();
+            host.RunLine("/tempsym imminent");
+            host.Tick(3000);
+            host.RunLine("/tempsym imminent");
+            host.Tick(2500);
+            var held = (MusicTrack)host.Client.CurrentMusicTrack;
+            Assert.Equal(9999f, held.Priority);
+            // The second warning comes at 8 s: the effect restarts and the music stays held, blocked from changing.
+            host.Tick(4000);
+            Assert.Same(held, host.Client.CurrentMusicTrack);
+            host.Tick(32000);
+            // Only the second warning's four bass cycles play; its end gives the track back its own priority.
+            Assert.Equal(4, host.Client.WorldImpl.LoadedSounds.Count(s => s.Params.Location.Path == "sounds/bass1.ogg"));
+            Assert.Equal(1f, held.Priority);
+            Assert.False(held.ForceActive);
+        }
+
+        [Fact]
+        public void ApocalypticEffectShowsInASecondWorldOfTheSameSession()
+        {
+            Start().Dispose();
+            Dispose();
+            using var host = Start();
+            host.RunLine("/tempsym apocalyptic");
+            host.Tick(3000);
+            Assert.True(host.Client.Ambient.CurrentModifiers.ContainsKey("temporalsymphony-riftapoc"));
+        }
+
+        [Fact]
+        public void ForcedThunderlordWalksOffWhenTheStormEnds()
+        {
+            using var host = Start();
+            host.RunLine("/tempsym thunderlord show");
+            StartStorm(host);
+            host.RunLine("/tempsym thunderlord idle");
+            host.Tick(1000);
+            Stability(host.Server).StormData.stormActiveTotalDays = host.Server.World.Calendar.TotalDays;
+            host.Tick(2500);
+            var animator = Tripod().animator;
+            Assert.True(animator.GetAnimationState("walk")?.Running == true);
+            Assert.False(animator.GetAnimationState("idle").Running);
+        }
+
+        [Fact]
         public void VanillaStormChatIsSilenced()
         {
             using var host = Start();

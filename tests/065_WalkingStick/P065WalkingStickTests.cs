@@ -277,16 +277,53 @@ namespace Tests.P065
             var slot = Hotbar(user, 0);
             slot.Itemstack = new ItemStack(gas);
             var lights = host.Client.RenderImpl.PointLights;
+            int listeners = host.Client.EventImpl.ListenerCount;
 
             var handling = EnumHandHandling.NotHandled;
             gas.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
             Assert.Single(lights);
             gas.OnHeldInteractStop(1f, slot, user.Entity, null, null);
             Assert.Empty(lights);
+            // The light's follow listener goes with it.
+            host.Tick(100);
+            Assert.Equal(listeners, host.Client.EventImpl.ListenerCount);
 
+            // A stop reaches the watcher after the user has walked out of range.
+            gas.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
             user.Entity.TeleportTo(new Vec3d(512100, 120, 512000));
+            gas.OnHeldInteractStop(1f, slot, user.Entity, null, null);
+            Assert.Empty(lights);
+
             gas.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
             Assert.Empty(lights);
+        }
+
+        [Fact]
+        public void SheatheKeyPutsTheGunAwayWithItsWearFromEitherHand()
+        {
+            using var host = Start();
+            var player = host.Join("Gunner");
+            var (gun, clientGun) = AddBoth(host, "walkingstick:hidden-gun", "ItemWalkingStickGun");
+            var (sheath, clientSheath) = AddBoth(host, "walkingstick:walkingstick-gun-sheath", "ItemWalkingStickGun");
+            Add(host.Server, "walkingstick:walkingstick-gun-sheathed", "ItemWalkingStickGun");
+            gun.Durability = 50;
+            var worn = new ItemStack(gun);
+            worn.Attributes.SetInt("durability", 0);
+            Hotbar(player, 0).Itemstack = worn;
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(clientGun);
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(sheath);
+
+            host.Client.InputImpl.Press("walkingstick-drawsheathe");
+            Assert.Equal("walkingstick-gun-sheathed", Hotbar(player, 0).Itemstack.Collectible.Code.Path);
+            Assert.Equal(0, Hotbar(player, 0).Itemstack.Attributes.GetInt("hiddenGunDurability", -1));
+
+            // The sheath in the hand and the gun in the off hand.
+            Hotbar(player, 0).Itemstack = new ItemStack(sheath);
+            Hotbar(ClientPlayer(host), 0).Itemstack = new ItemStack(clientSheath);
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(gun);
+            host.Client.InputImpl.Press("walkingstick-drawsheathe");
+            Assert.Equal("walkingstick-gun-sheathed", Hotbar(player, 0).Itemstack.Collectible.Code.Path);
+            Assert.True(player.Entity.LeftHandItemSlot.Empty);
         }
 
         [Fact]

@@ -62,18 +62,20 @@ namespace Tests.P066
         [Fact]
         public void StoredConfigScalesVanillaCavesAndNoLayersCarveNothing()
         {
-            double before = 0;
-            using var host = Start(h =>
+            double vanilla;
+            using (Start(h => h.Server.StoreModConfig(new SyreraCavesConfig { VanillaCaveScaling = 1 }, "SyreraCaves.json")))
+                vanilla = TerraGenConfig.CavesPerChunkColumn;
+            // A later start in the same process scales the vanilla density again, not the scaled one.
+            for (int i = 0; i < 2; i++)
             {
-                h.Server.StoreModConfig(new SyreraCavesConfig { VanillaCaveScaling = 0.5 }, "SyreraCaves.json");
-                before = TerraGenConfig.CavesPerChunkColumn;
-            });
-            var column = Column(1, 1, 180);
+                using var host = Start(h => h.Server.StoreModConfig(new SyreraCavesConfig { VanillaCaveScaling = 0.5 }, "SyreraCaves.json"));
+                var column = Column(1, 1, 180);
 
-            Generate(host, column);
+                Generate(host, column);
 
-            Assert.Equal(before * 0.5, TerraGenConfig.CavesPerChunkColumn);
-            Assert.DoesNotContain(0, Blocks(column));
+                Assert.Equal(vanilla * 0.5, TerraGenConfig.CavesPerChunkColumn);
+                Assert.DoesNotContain(0, Blocks(column));
+            }
         }
 
         [Fact]

@@ -239,6 +239,8 @@ namespace Tests.P067
             ResetBridge();
             try
             {
+                // A world without XSkills loaded earlier in the process does not keep the bridge off.
+                using (Start()) Assert.False(XSkillsBridge.IsAvailable);
                 using var host = TestHost.Start(typeof(ObteLixSystem), "067_ObteLix", h =>
                 {
                     h.AddMod(typeof(XLeveling).Assembly, Path.Combine(TestHost.RepoRoot, "stubs", "XLib"));
@@ -273,6 +275,7 @@ namespace Tests.P067
             Assert.True(File.Exists(Path.Combine(host.DataPath, "ModConfig", "obtelix.json")));
             var config = ObteLixSystem.Config;
             Assert.Equal(1.3f, config.GetCookSpeed("stovetop-steel", 2f));
+            Assert.Equal(1.2f, config.GetCookSpeed("stovetop-meteoriciron", 2f));
             Assert.Equal(1.0f, config.GetCookSpeed("stovetop-copper", 2f));
             Assert.Equal(2f, config.GetCookSpeed("stovetop-gold", 2f));
             Assert.Equal(2f, config.GetCookSpeed(null, 2f));

@@ -104,6 +104,17 @@ namespace Tests.P069
             host.Client.RenderImpl.Drawn.Clear();
             host.Tick(50);
             Assert.DoesNotContain("mesh", host.Client.RenderImpl.Drawn);
+
+            // A ping that expires while out of render distance is gone when the player comes back.
+            host.Client.InputImpl.Press("ping");
+            host.Tick(50);
+            var me = host.Client.WorldImpl.Player.Entity;
+            me.Pos.SetPos(100, 50, 20100);
+            host.Tick(10100);
+            me.Pos.SetPos(100, 50, 100);
+            host.Client.RenderImpl.Drawn.Clear();
+            host.Tick(50);
+            Assert.DoesNotContain("mesh", host.Client.RenderImpl.Drawn);
         }
     }
 }

@@ -153,6 +153,10 @@ namespace Tests.P070
 
             Trigger(host, trader, player, "removeSellingItem", "{code:'game:gear-rusty'}");
             Assert.Single(trader.TradeProps.Selling.List);
+
+            // Adding it again after the remove brings it back.
+            Trigger(host, trader, player, "addSellingItem", "{type:'item', code:'game:gear-rusty', stacksize:1, price:{avg:3,var:0}, stock:{avg:2,var:0}}");
+            Assert.Equal(2, trader.TradeProps.Selling.List.Length);
         }
 
         [Fact]

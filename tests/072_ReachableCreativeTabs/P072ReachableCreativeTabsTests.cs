@@ -52,6 +52,12 @@ namespace Tests.P072
 
             RightColumn(dialog).SetValue(8);
             Assert.Equal("tab16", Names(RightColumn(dialog))[0]);
+
+            // The current tab of the first page is highlighted nowhere on the next page.
+            RightColumn(dialog).SetValue(1);
+            RightColumn(dialog).SetValue(16);
+            Assert.Equal("tab17", dialog.CurrentTab);
+            Assert.DoesNotContain(RightColumn(dialog).Tabs, t => t.Active);
         }
 
         [Fact]

@@ -77,6 +77,16 @@ namespace Tests.P076
             Assert.False(a.AddLink(A.AddCopy(500, 0, 0)));
             Assert.False(a.OkayToLink(B, "narrow"));
             Assert.Empty(a.ConnectedNodes);
+
+            // A node that already holds its most links refuses the way back, so no one-way link stays.
+            var b = Place(host, B);
+            for (int i = 1; i <= BEPlatform.MaxConnections; i++)
+            {
+                Place(host, B.AddCopy(0, 0, i));
+                Assert.True(b.AddLink(B.AddCopy(0, 0, i)));
+            }
+            Assert.False(a.AddLink(B));
+            Assert.Empty(a.ConnectedNodes);
         }
 
         [Fact]
@@ -316,6 +326,33 @@ namespace Tests.P076
             nodes[0].AddLink(nodes[2].Pos);
             nodes[0].OnTesselation(pool, host.Client.Tesselator);
             Assert.Equal(1, pool.Meshes);
+
+            // An update from the server that takes a node's last link away takes its rail mesh too.
+            var tree = new TreeAttribute();
+            nodes[1].ToTreeAttributes(tree);
+            tree.SetBlockPos(BEPlatform.ConnectionKey + "0", new BlockPos(0, 0, 0));
+            nodes[1].FromTreeAttributes(tree, host.Client.World);
+            nodes[1].OnTesselation(pool, host.Client.Tesselator);
+            Assert.Equal(1, pool.Meshes);
+        }
+
+        [Fact]
+        public void SlowCartDrivenAtASteepRiseHoldsAtItsFoot()
+        {
+            using var host = Start();
+            var ba = host.Server.World.BlockAccessor;
+            var platform = host.Server.World.Collectibles.OfType<BlockPlatform>().First();
+            var top = A.AddCopy(8, 1, 0);
+            ba.SetBlock(platform.BlockId, A);
+            ba.SetBlock(platform.BlockId, top);
+            Assert.True(((BEPlatform)ba.GetBlockEntity(A)).AddLink(top));
+            var cart = Cart(host, new Vec3d(A.X + 0.5, A.Y + 1, A.Z + 0.5), ", speed:0.1");
+            Drive(host, cart);
+
+            host.Tick(1000);
+
+            Assert.Empty(host.Errors);
+            Assert.Equal(A.X + 0.5, cart.ServerPos.X, 3);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Toolbelt;
 using Vintagestory.API.Client;
@@ -129,6 +130,29 @@ namespace Tests.P083
             Assert.Contains(host.Client.GuiImpl.OpenedGuis, d => d is ToolbeltSlotTransformDialog);
             host.RunLine(".toolbelt slottransforms save");
             Assert.NotNull(host.Client.LoadModConfig("ToolbeltSlotTransforms.json"));
+        }
+
+        [Fact]
+        public void P083_UnreadableConfigFilesAreLeftUntouched()
+        {
+            string[] files = { "ToolbeltClientConfig.json", "ToolbeltSlotTransforms.json", "ToolbeltConfig.json" };
+            using var host = TestHost.Start(typeof(ToolbeltModSystem), Part, h =>
+            {
+                foreach (var f in files) File.WriteAllText(Path.Combine(h.Client.GetOrCreateDataPath("ModConfig"), f), "{ not json");
+            });
+            host.Join("Ann");
+            foreach (var f in files) Assert.Equal("{ not json", File.ReadAllText(Path.Combine(host.DataPath, "ModConfig", f)));
+        }
+
+        [Fact]
+        public void P083_ClearedFactoryItemOverrideStaysClearedAfterReload()
+        {
+            using var host = Start();
+            var manager = host.Client.EventImpl.Renderers.Select(r => r.renderer).OfType<ToolbeltBodyRenderer>().Single().SlotTransformManager;
+            Assert.True(manager.HasItemOverride(0, "lantern"));
+            manager.ClearItemOverride(0, "lantern");
+            manager.SaveClientConfig();
+            Assert.False(new ToolbeltBodyRenderer(host.Client).SlotTransformManager.HasItemOverride(0, "lantern"));
         }
 
         [Fact]

@@ -69,6 +69,30 @@ namespace Tests.P085
         }
 
         [Fact]
+        public void NumericSlotOutsideTheEnumIsRejected()
+        {
+            using var host = Start();
+            host.Join("P085");
+            Assert.Contains("Invalid word", host.RunLine(".vanity hide 99"));
+            Assert.Equal("vanity:command-hidden", host.RunLine(".vanity hide 3"));
+        }
+
+        [Fact]
+        public void SlotsMissingFromTheConfigFilesAreVisibleAndAllowed()
+        {
+            using var host = TestHost.Start(typeof(VanitySystem), "085_Vanity", h =>
+            {
+                h.Client.StoreModConfig(new Dictionary<EquipmentSlot, bool> { [EquipmentSlot.ArmorHead] = false }, "Vanity.json");
+                h.Server.StoreModConfig(new Dictionary<EquipmentSlot, bool> { [EquipmentSlot.Head] = false }, "Vanity-Server.json");
+            });
+            host.Join("P085");
+            Assert.True(host.Client.InputImpl.Press("vanity:options"));
+            Assert.True(VanitySystem.Client.IsSlotVisible(EquipmentSlot.Back));
+            Assert.Equal("vanity:command-hidden", host.RunLine(".vanity hide back"));
+            Assert.Equal("Error: vanity:command-denied", host.RunLine(".vanity hide head"));
+        }
+
+        [Fact]
         public void HiddenGearIsLeftOutOfShapeSkinAndClothing()
         {
             using var host = Start();

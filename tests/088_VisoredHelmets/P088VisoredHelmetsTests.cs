@@ -88,6 +88,14 @@ namespace Tests.P088
         }
 
         [Fact]
+        public void SwappingAClosedVisorForAPlainHelmetClearsTheVignette()
+        {
+            using var host = Start();
+            Assert.Equal(1f, VignetteFor(host, Helmet(host.Client.WorldImpl, "plate", "iron", "closed")));
+            Assert.Equal(0f, VignetteFor(host, Helmet(host.Client.WorldImpl, "leather", "brown", null)));
+        }
+
+        [Fact]
         public void ConfigLibSettingTurnsTheVignetteOff()
         {
             using var host = Start();

@@ -73,6 +73,19 @@ namespace Tests.P090
         }
 
         [Fact]
+        public void AttackingAReadyAnimalWithShearsDoesNotShearIt()
+        {
+            using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
+            AddItem(host.Server, "game:wool");
+            var (player, slot) = Shepherd(host, 0.99, "game:shears", EnumTool.Shears);
+            var sheep = Animal(host.Server, "{ drop: 'game:wool' }", 1, 100);
+
+            sheep.OnInteract(player, slot, new Vec3d(), EnumInteractMode.Attack);
+
+            Assert.Equal(0, Count(player, "game:wool"));
+        }
+
+        [Fact]
         public void ScratchKeepsAThirdOfEachDropAndHurtsTheAnimal()
         {
             using var host = TestHost.Start(typeof(ShearLib.Core), "090_ShearLib");
@@ -129,10 +142,10 @@ namespace Tests.P090
                 Animal(host.Server, "{}", 5, 100).GetBehavior<EntityBehaviorShearable>().GetInfoText(text);
                 Assert.Equal(new[] { "shearable 4", "shearsbonus 4", "dayswaitmaxwool 14 20", "" }, text.ToString().Split(Environment.NewLine));
 
-                // Not ready: one unit of 24 hours shows in hours, the full 20 units (480 hours) in days.
+                // Not ready: the 13.5 hours left of one 23.5-hour unit show in hours, the 460 left of the full 20 units in days.
                 text.Clear();
                 Animal(host.Server, "{ minQuantity: 1 }", 2, 10).GetBehavior<EntityBehaviorShearable>().GetInfoText(text);
-                Assert.Equal(new[] { "hoursuntilshearable 23 0", "daysmaxwool 19 20", "" }, text.ToString().Split(Environment.NewLine));
+                Assert.Equal(new[] { "hoursuntilshearable 14 0", "daysmaxwool 19 20", "" }, text.ToString().Split(Environment.NewLine));
             }
             finally { foreach (var k in keys) Lang.Translations.Remove(k); }
         }

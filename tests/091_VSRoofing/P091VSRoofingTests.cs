@@ -204,6 +204,23 @@ namespace Tests.P091
             Assert.Equal((2, AutoSlopePlacement.Lower), (be.Info.Slope, be.Info.Placement));
         }
 
+        [Fact]
+        public void ReconfigureReachesRoofsAtTheFullRadius()
+        {
+            var w = Start();
+            using var host = w.Host;
+            var south = w.W.GetBlock(new AssetLocation("vsroofing:roof-south"));
+            w.Acc.SetBlock(south.BlockId, At, new ItemStack(w.Stick));
+            w.Acc.SetBlock(south.BlockId, At.SouthCopy(), new ItemStack(w.Stick));
+            var be = w.At(At);
+            be.FromTreeAttributes(Tree(be, t => t.SetBytes("Info", Vintagestory.API.Util.SerializerUtil.Serialize(new AutoSlopeInfo { Slope = 4, Placement = AutoSlopePlacement.Lower }))), w.W);
+            Assert.Equal(4, be.Info.Slope);
+
+            // The player stands 3 blocks north of At.
+            host.RunServerLine("/vsroofing reconfigure 3", w.Player);
+            Assert.Equal((2, AutoSlopePlacement.Lower), (be.Info.Slope, be.Info.Placement));
+        }
+
         static TreeAttribute Tree(BlockEntity be, Action<TreeAttribute> change = null)
         {
             var tree = new TreeAttribute();
@@ -234,6 +251,19 @@ namespace Tests.P091
             w.Acc.BreakBlock(At, w.Player);
             Assert.Equal(0, w.Acc.GetBlock(At).BlockId);
             Assert.Equal(2, Dropped(w, w.Stick));
+        }
+
+        [Fact]
+        public void BreakingWithNoPlayerTakesOffTheLayerAndDropsItsMaterial()
+        {
+            var w = Start();
+            using var host = w.Host;
+            w.PlaceFrame(At);
+            Assert.True(w.Use(At, new ItemStack(w.Grass, 4), shift: true));
+
+            w.Acc.BreakBlock(At, null);
+
+            Assert.Equal(("None", 4), (w.At(At).RoofVariant, Dropped(w, w.Grass)));
         }
 
         [Fact]

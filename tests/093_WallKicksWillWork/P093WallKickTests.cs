@@ -65,6 +65,24 @@ namespace Tests.P093
         }
 
         [Fact]
+        public void AWallOnTheOtherAxisAfterLeavingTheFirstIsNoCorner()
+        {
+            using var host = StartBesideWall(out var player);
+            var rock = host.Client.World.GetBlock(new AssetLocation("game:rock"));
+            host.Client.World.BlockAccessor.SetBlock(rock.BlockId, new BlockPos(1000, 121, 1002));
+            // Away from the wall on +X, 0.05 from one on +Z, facing and moving into it.
+            player.Pos.SetPos(1000.5, 121, 1001.65);
+            player.Pos.Yaw = 0;
+            player.Pos.Motion.Set(0, 0, 0.2);
+            Step(player);
+
+            Jump(host, player);
+
+            // A single wall: no corner boost.
+            Assert.Equal(0.2 * 1.5, player.Pos.Motion.Y, 9);
+        }
+
+        [Fact]
         public void FallingTooFastLosesTheKicks()
         {
             using var host = StartBesideWall(out var player);

@@ -48,6 +48,27 @@ namespace Tests.P095
         }
 
         [Fact]
+        public void DeletedWaypointsLoseTheirLabelTextures()
+        {
+            var (host, layer) = Start(Ahead("g1"), Ahead("g2"));
+            using (host)
+            {
+                host.Client.InputImpl.Press("waypoint.toggle");
+                Frame(host);
+                var hud = host.Client.EventImpl.Renderers.Select(r => r.renderer).OfType<WaypointHudRenderer>().Single();
+                var labels = (System.Collections.IDictionary)typeof(WaypointHudRenderer).GetField("labels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hud);
+                Assert.Equal(2, labels.Count);
+
+                layer.ownWaypoints.RemoveAll(w => w.Guid == "g2");
+                Frame(host);
+                Assert.Equal(new[] { "g1" }, labels.Keys.Cast<string>().ToArray());
+                layer.ownWaypoints.Clear();
+                Frame(host);
+                Assert.Empty(labels);
+            }
+        }
+
+        [Fact]
         public void PinnedWaypointBehindTheCameraSitsOnTheScreenEdgeUnpinnedIsSkipped()
         {
             var (host, _) = Start(new Waypoint { Guid = "p", Pinned = true, Position = new Vec3d(0, -1, -3) },

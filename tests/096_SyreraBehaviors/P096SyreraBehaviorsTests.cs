@@ -133,19 +133,43 @@ namespace Tests.P096
             Assert.StartsWith("devastatedsoil", host.Server.World.BlockAccessor.GetBlock(growth.DownCopy()).Code.Path);
         }
 
-        [Fact]
-        public void BrokenSpireLeavesItsMarker()
+        [Theory]
+        [InlineData("riftspire", "BlockEntityRiftSpire", "BlockEntityRiftSpireMarker")]
+        [InlineData("cavespire", "BlockEntityCaveSpire", "BlockEntityCaveSpireMarker")]
+        public void BrokenSpireLeavesItsMarker(string code, string entityClass, string markerClass)
         {
             using var host = Start();
-            var marker = AddBlock(host.Server, "syrerabehaviors:riftspiremarker", "BlockEntityRiftSpireMarker");
-            var spire = AddBlock(host.Server, "syrerabehaviors:riftspire", "BlockEntityRiftSpire");
+            var marker = AddBlock(host.Server, "syrerabehaviors:" + code + "marker", markerClass);
+            var spire = AddBlock(host.Server, "syrerabehaviors:" + code, entityClass);
             var pos = new BlockPos(X, Y, Z);
             var ba = host.Server.World.BlockAccessor;
             ba.SetBlock(spire.BlockId, pos);
-            ba.GetBlockEntity(pos).OnBlockBroken();
+            spire.OnBlockBroken(host.Server.World, pos, null);
+            host.Tick(50);
 
             Assert.Equal(marker, ba.GetBlock(pos));
-            Assert.IsType<BlockEntityRiftSpireMarker>(ba.GetBlockEntity(pos));
+            Assert.Equal(markerClass, ba.GetBlockEntity(pos)?.GetType().Name);
+        }
+
+        [Theory]
+        [InlineData("BlockEntityRiftSpire")]
+        [InlineData("BlockEntityCaveSpire")]
+        public void SpireReachesItsVerticalMinimumAndSpawnsNoMobOnWater(string entityClass)
+        {
+            using var host = Start();
+            var above = Stability(host, "Above", dy: 5);
+            host.Server.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game:drifter"), Class = "EntityAgent" });
+            var water = AddBlock(host.Server, "game:water-still-7", material: EnumBlockMaterial.Liquid);
+            water.LiquidLevel = 7;
+            Floor(host.Server, water, Y - 1, 5);
+            var spire = AddBlock(host.Server, "syrerabehaviors:spire", entityClass, "{ instability: { radius: 2 }, spawning: { entities: ['game:drifter'], chancePerTick: 1, maxActive: 2, radius: 3 } }");
+            host.Server.World.BlockAccessor.SetBlock(spire.BlockId, new BlockPos(X, Y, Z));
+            host.Server.World.BlockAccessor.SetBlock(water.BlockId, new BlockPos(X, Y + 1, Z));
+            host.Tick(1000);
+
+            // 4 blocks above the centre: beyond the radius of 2, within the vertical minimum of 5.
+            Assert.True(above.OwnStability < 1);
+            Assert.DoesNotContain(host.Server.WorldImpl.LoadedEntities.Values, e => e.Code?.Path == "drifter");
         }
 
         [Theory]
@@ -168,6 +192,22 @@ namespace Tests.P096
             Assert.Equal(Y, placed.Y);
             Assert.InRange(placed.X, X - 1, X + 1);
             Assert.InRange(placed.Z, Z - 1, Z + 1);
+        }
+
+        [Theory]
+        [InlineData("BlockEntityRiftSpireMarker", "riftRespawn")]
+        [InlineData("BlockEntityCaveSpireMarker", "caveSpireRespawn")]
+        public void MarkerRetriesAMissingBlockHalfAnHourFromNowAfterALongPause(string entityClass, string key)
+        {
+            using var host = Start();
+            var marker = AddBlock(host.Server, "syrerabehaviors:marker", entityClass, "{ " + key + ": { hours: 0.01, blockCode: 'unknownspire' } }");
+            host.Server.World.BlockAccessor.SetBlock(marker.BlockId, new BlockPos(X, Y, Z));
+            host.Tick(4000);
+            var log = host.Server.LoggerImpl.Lines;
+            int before = log.Count(l => l.Contains("unknownspire"));
+            host.Server.WorldImpl.CalendarImpl.Add(10);
+            host.Tick(10000);
+            Assert.Equal(before + 1, log.Count(l => l.Contains("unknownspire")));
         }
 
         [Fact]
@@ -289,6 +329,37 @@ namespace Tests.P096
         }
 
         [Fact]
+        public void AFarFogEntityNeitherClearsTheNearOnesFogNorFlashesOnDespawn()
+        {
+            using var host = Start();
+            host.Join("P");
+            var near = Spawn(host.Client, "temporalfogvisuals", "{ radius: 5 }", dy: 2);
+            var far = Spawn(host.Client, "temporalfogvisuals", "{ radius: 5 }", dy: 50);
+            host.Tick(1000);
+            Assert.True(host.Client.Ambient.CurrentModifiers.ContainsKey("temporalfogvisuals"));
+
+            host.Client.WorldImpl.DespawnEntity(near, new EntityDespawnData { Reason = EnumDespawnReason.Death });
+            host.Tick(8000);
+            host.Client.WorldImpl.DespawnEntity(far, new EntityDespawnData { Reason = EnumDespawnReason.Death });
+            host.Tick(100);
+            Assert.False(host.Client.Ambient.CurrentModifiers.ContainsKey("temporalfogvisuals"));
+        }
+
+        [Fact]
+        public void DebuffOnAPlayerWithoutStabilityClearsItsSyncedFlag()
+        {
+            using var host = Start();
+            var player = host.Join("P").Entity;
+            player.Behaviors.Remove(player.GetBehavior<EntityBehaviorTemporalStabilityAffected>());
+            var debuff = (BehaviorTemporalInstabilityDebuff)host.Server.ClassRegistry.CreateEntityBehavior(player, "temporalInstabilityDebuff");
+            debuff.Initialize(player.Properties, JsonObject.FromJson("{}"));
+            player.AddBehavior(debuff);
+            debuff.ApplyDebuff(0.4f, 2f);
+            host.Tick(500);
+            Assert.False(player.WatchedAttributes.GetBool("temporalDebuffActive"));
+        }
+
+        [Fact]
         public void BlightConvertsOneSoilBlockAnIntervalToItsByTypeTargets()
         {
             using var host = Start();
@@ -304,6 +375,18 @@ namespace Tests.P096
         }
 
         [Fact]
+        public void BlightLeavesTheClientsBlocksAlone()
+        {
+            using var host = Start();
+            var soil = AddBlock(host.Client, "game:soil-low-normal", material: EnumBlockMaterial.Soil);
+            AddBlock(host.Client, "game:blight-a");
+            for (int dy = -1; dy <= 1; dy++) host.Client.World.BlockAccessor.SetBlock(soil.BlockId, new BlockPos(X, Y + dy, Z));
+            Spawn(host.Client, "blightsoil", "{ radius: 0, chance: 1, intervalGameHours: 0.01, convertTo: 'game:blight-a' }");
+            host.Tick(1500);
+            Assert.Equal(3, Count(host.Client, "soil-low-normal"));
+        }
+
+        [Fact]
         public void MobSpawningKeepsItsGangAtMaxMobs()
         {
             using var host = Start();
@@ -314,6 +397,16 @@ namespace Tests.P096
             host.Tick(5000);
 
             Assert.Equal(2, host.Server.WorldImpl.LoadedEntities.Values.Count(e => e.Code?.Path == "locust"));
+        }
+
+        [Fact]
+        public void MobSpawningStaysIdleOnTheClient()
+        {
+            using var host = Start();
+            host.Client.WorldImpl.EntityTypes.Add(new EntityProperties { Code = new AssetLocation("game:locust"), Class = "EntityAgent" });
+            Spawn(host.Client, "mobspawning", "{ spawnRange: 1, spawnInterval: 500, maxMobs: 2, spawnMobs: ['game:locust'] }");
+            host.Tick(2000);
+            Assert.DoesNotContain(host.Client.WorldImpl.LoadedEntities.Values, e => e.Code?.Path == "locust");
         }
 
         [Fact]
@@ -331,6 +424,15 @@ namespace Tests.P096
             host.Tick(500);
             Assert.Contains(host.Client.EventImpl.Renderers, r => r.name == "riftparticles");
             e.GetBehavior<BehaviorRiftParticles>().Dispose();
+            Assert.DoesNotContain(host.Client.EventImpl.Renderers, r => r.name == "riftparticles");
+        }
+
+        [Fact]
+        public void RiftParticlesStopWhenTheEntityDespawns()
+        {
+            using var host = Start();
+            var e = Spawn(host.Client, "riftParticles", "{}");
+            host.Client.WorldImpl.DespawnEntity(e, new EntityDespawnData { Reason = EnumDespawnReason.Unload });
             Assert.DoesNotContain(host.Client.EventImpl.Renderers, r => r.name == "riftparticles");
         }
     }

@@ -124,6 +124,46 @@ namespace Tests.P098
             Assert.DoesNotContain(host.Client.WorldImpl.LoadedSounds, s => s.Params.Location.ToString() == "game:sounds/environment/rainwindow" && s.IsPlaying);
         }
 
+        [Theory]
+        [InlineData("sliding")]
+        [InlineData("hopper")]
+        [InlineData("awning")]
+        public void P098OpeningInRainWidensTheRainRangeAndADisabledWindStaysSilent(string kind)
+        {
+            using var host = Start("{ \"EnableWindSound\": false }");
+            var accessor = host.Client.WorldImpl.BlockAccessorImpl;
+            accessor.Climate.Rainfall = 0.5f;
+            accessor.Climate.Temperature = 10;
+            accessor.WindSpeed = new Vec3d(0.1, 0, 0);
+            host.Join("Player");
+            Place(host.Client.WorldImpl, kind);
+            host.Tick(100);
+            Assert.True(Interact(host.Client.World, host.Client.WorldImpl.Player, 0, sneak: true));
+            host.Tick(100);
+
+            var sounds = host.Client.WorldImpl.LoadedSounds;
+            Assert.Equal(WindowStorageConfig.Current.RainSoundRange, sounds.Last(s => s.Params.Location.ToString() == "game:sounds/environment/rainwindow" && s.IsPlaying).Params.Range);
+            Assert.DoesNotContain(sounds, s => s.Params.Location.ToString() == "windowstorage:sounds/wind-window");
+        }
+
+        [Theory]
+        [InlineData("sliding", "slideopen")]
+        [InlineData("hopper", "open")]
+        [InlineData("awning", "swingopen")]
+        public void P098AnOpenStateSyncedFromTheServerAnimatesTheClient(string kind, string openAnimation)
+        {
+            using var host = Start();
+            var cbe = Place(host.Client.WorldImpl, kind);
+            var tree = new Vintagestory.API.Datastructures.TreeAttribute();
+            cbe.ToTreeAttributes(tree);
+            tree.SetBool("isOpen", true);
+            cbe.FromTreeAttributes(tree, host.Client.World);
+
+            Assert.True(IsOpen(cbe));
+            var anim = (BlockEntityAnimationUtil)cbe.GetType().GetField("animUtil", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cbe);
+            Assert.Equal(new[] { openAnimation }, anim.activeAnimationsByAnimCode.Keys);
+        }
+
         [Fact]
         public void P098ConfigIsClampedAndTheInfoShowsStateAndRate()
         {

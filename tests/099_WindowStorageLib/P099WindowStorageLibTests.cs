@@ -171,6 +171,24 @@ namespace Tests.P099
         }
 
         [Fact]
+        public void AnOpenThreeHighFrameIsPlacedClosedAndItsTopPointsAtTheBottom()
+        {
+            using var host = Start();
+            var world = host.Server.WorldImpl;
+            AddFrame(world, "tri-top", "pairedWith:'below'");
+            AddFrame(world, "tri-mid", "pairedWith:'below', placeWith:'windowstoragelib:tri-top-closed'");
+            AddFrame(world, "tri", Frame + ", placeWith:'windowstoragelib:tri-mid-closed'");
+            var open = world.GetBlock(new AssetLocation("windowstoragelib", "tri-open"));
+            string failure = null;
+            Assert.True(open.TryPlaceBlock(world, host.Join("P099"), new ItemStack(open), new BlockSelection { Position = At.Copy(), HitPosition = new Vec3d(0.5, 0.5, 0.5), Face = BlockFacing.NORTH }, ref failure));
+
+            Assert.Equal("tri-closed", world.BlockAccessor.GetBlock(At).Code.Path);
+            var top = (BlockWindowStorageLib)world.BlockAccessor.GetBlock(At.UpCopy(2));
+            Assert.Equal("tri-top-closed", top.Code.Path);
+            Assert.Equal(At, top.GetControlBlockPos(At.UpCopy(2)));
+        }
+
+        [Fact]
         public void BoxesListSlotsThenPanesAndFollowThePaneState()
         {
             using var host = Start();

@@ -207,6 +207,22 @@ namespace Tests.P100
         }
 
         [Fact]
+        public void FroggerTakesTheGarmentsOwnRecipeOverAShorterPrefix()
+        {
+            using var host = Start();
+            var (player, skill) = Tailor(host);
+            var cloth = Add(host, new Item(), "game:cloth-plain");
+            var rag = Add(host, new Item(), "game:rag");
+            var shirt = Add(host, new ItemWearable(), "game:clothes-shirt");
+            host.Server.WorldImpl.GridRecipes.Add(Recipe(Add(host, new Item(), "game:clothes"), Ing(rag, 2)));
+            host.Server.WorldImpl.GridRecipes.Add(Recipe(shirt, Ing(cloth, 4)));
+            skill[T.FroggerId].Tier = 1;
+            rag.OnCreatedByCrafting(Grid(player, new ItemStack(shirt)), new DummySlot(new ItemStack(rag)), Recipe(rag, Ing(shirt, 1)));
+            Assert.Equal(4, Count(player, cloth));
+            Assert.Equal(0, Count(player, rag));
+        }
+
+        [Fact]
         public void AwlAwareReducesWearButNeverBelowOne()
         {
             using var host = Start();
@@ -295,6 +311,21 @@ namespace Tests.P100
             Assert.Equal(0.4f, skill.Experience, 3);
             needles.DamageItem(host.Server.World, player.Entity, slot, 10);
             Assert.Equal(94, needles.GetRemainingDurability(slot.Itemstack));
+        }
+
+        [Fact]
+        public void SwiftFingersOnKnittingRefundsNoNonTwineOffHandItem()
+        {
+            using var host = Start(true);
+            var (player, skill) = Tailor(host);
+            var stick = Add(host, new Item(), "game:stick");
+            var needles = Add(host, new ItemKnittingNeedles { Durability = 100 }, "knitting:needles-bone");
+            skill[T.SwiftFingersId].Tier = 1;
+            player.Entity.LeftHandItemSlot.Itemstack = new ItemStack(stick, 3);
+            needles.OnHeldInteractStop(5f, new DummySlot(new ItemStack(needles)), player.Entity, null, null);
+            // One stick knitted away from the off hand, none handed back.
+            Assert.Equal(2, Count(player, stick));
+            Assert.Empty(host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>());
         }
 
         [Fact]
