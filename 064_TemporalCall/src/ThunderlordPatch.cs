@@ -1065,7 +1065,7 @@ namespace TemporalCall
         /// <summary>
         /// Tracks storm state from each server temporal-storm packet. The pre-storm quake and roar
         /// are armed while idle, a roar fires on the idle-to-active edge, and on the active-to-idle
-        /// edge a forced creature walks off before the force is released.
+        /// edge the force is released and a forced creature then walks off.
         /// </summary>
         [HarmonyPatch(typeof(SystemTemporalStability), "onServerData")]
         static class SystemTemporalStability_onServerData_Patch
