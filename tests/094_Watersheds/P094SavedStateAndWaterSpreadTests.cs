@@ -64,9 +64,11 @@ namespace Tests.P094
                 for (int z = 96; z < 128; z++)
                     accessor.SetBlock(full.BlockId, new BlockPos(x, 99, z), BlockLayersAccess.Fluid);
 
-            // Water deferred by the chunk to the west arrives on this chunk's west edge at level 6.
+            // Water deferred by the chunk to the west arrives on this chunk's west edge at level 2 by a
+            // detour, then at level 6.
             var spreading = new CrossChunkWaterSpreadingSystem(host.Server);
             var source = new BlockPos(96, 100, 110);
+            spreading.AddPendingSpread(3, 3, new WaterSpreadPosition(source, 2, 3));
             spreading.AddPendingSpread(3, 3, new WaterSpreadPosition(source, 6, 3));
             spreading.ProcessPendingSpreads(3, 3, accessor);
 

@@ -44,8 +44,12 @@ public class CrossChunkWaterSpreadingSystem
 
         foreach (WaterSpreadPosition spreadPos in pendingPositions)
         {
-            // Check if already processed
-            if (processedPositions.Contains(spreadPos.Position)) continue;
+            // A processed position is taken again only to raise water that an earlier, lower entry
+            // placed there.
+            if (processedPositions.Contains(spreadPos.Position) &&
+                !(blockAccessor.GetBlock(spreadPos.Position, BlockLayersAccess.Fluid) is Block existingFluid &&
+                  existingFluid.IsLiquid() && existingFluid.LiquidLevel < spreadPos.WaterLevel))
+                continue;
 
             // The key is a copy so that later changes to the incoming position cannot change the
             // set entry.
