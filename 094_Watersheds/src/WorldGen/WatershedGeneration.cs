@@ -40,9 +40,6 @@ public class WatershedGeneration : IDisposable
         this.genTerra = genTerra;
         this.startupTimer = startupTimer;
         this.terrainSampler = terrainSampler;
-        this.chunkStorage = new WatershedChunkStorage(watershedChunkDatabase, this);
-        this.CrossChunkWaterSpreading = new CrossChunkWaterSpreadingSystem(api);
-        this.ViabilityGate = new WavefrontViabilityGate(this);
 
         // The stored work unit config is checked before any generation, so a world is never
         // extended with settings that differ from those it was generated with.
@@ -54,10 +51,14 @@ public class WatershedGeneration : IDisposable
             {
                 this.api.Logger.Error("[Watersheds]   " + line);
             }
-            // Throwing here aborts construction before the suspend and resume handlers are
-            // hooked.
+            // Throwing here aborts construction before the chunk storage registers its handlers and
+            // before the suspend and resume handlers are hooked.
             throw new WatershedConfigMismatchException(validationResult.MismatchDetails);
         }
+
+        this.chunkStorage = new WatershedChunkStorage(watershedChunkDatabase, this);
+        this.CrossChunkWaterSpreading = new CrossChunkWaterSpreadingSystem(api);
+        this.ViabilityGate = new WavefrontViabilityGate(this);
 
         // Hook server suspend/resume events to pause/resume generation
         this.api.Event.ServerSuspend += OnServerSuspend;
