@@ -215,16 +215,8 @@ namespace windowstorage
 
             if (wasOpen != isOpen && animUtil != null && Api?.Side == EnumAppSide.Client)
             {
-                animUtil.StopAnimation("open");
-                animUtil.StopAnimation("closed");
-                animUtil.StartAnimation(new AnimationMetaData
-                {
-                    Animation = isOpen ? "open" : "closed",
-                    Code = isOpen ? "open" : "closed",
-                    AnimationSpeed = WindowStorageConfig.Current.AnimationSpeed,
-                    EaseInSpeed = WindowStorageConfig.Current.AnimationSpeed,
-                    EaseOutSpeed = WindowStorageConfig.Current.AnimationSpeed,
-                });
+                isOpen = wasOpen;
+                ToggleOpen();
             }
 
             // Removing the handler before adding it keeps repeated loads from subscribing
