@@ -116,6 +116,19 @@ namespace Tests.P051
             return pot;
         }
 
+        /// <summary>Ten litres of broth poured into the pot on a cold stove, picked up as a stack, and a firepit three blocks east.</summary>
+        static (BlockEntityFirepit firepit, ItemStack pot) BrothPotAndFirepit(World w, IServerPlayer player)
+        {
+            w.PlaceStove(withPot: true);
+            var placed = (BlockEntityEternalStewPot)w.Host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Water, 10);
+            for (int i = 0; i < 10; i++) w.Use(w.Pot, player, At.UpCopy());
+            w.Host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
+            var pit = w.Host.Server.WorldImpl.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit"), EntityClass = "Firepit" });
+            w.Host.Server.World.BlockAccessor.SetBlock(pit.BlockId, At.EastCopy(3));
+            return ((BlockEntityFirepit)w.Host.Server.World.BlockAccessor.GetBlockEntity(At.EastCopy(3)), placed.CreatePickupStack());
+        }
+
         static void TickUntil(GameHost host, Func<bool> done)
         {
             for (int s = 0; s < 1000 && !done(); s++) host.Tick(1000);
@@ -144,20 +157,11 @@ namespace Tests.P051
         {
             using var host = Start();
             var w = new World(host);
-            var player = host.Join("Cook");
-            w.PlaceStove(withPot: true);
-            var placed = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
-            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Water, 10);
-            for (int i = 0; i < 10; i++) w.Use(w.Pot, player, At.UpCopy());
-            host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
-            var pit = host.Server.WorldImpl.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit"), EntityClass = "Firepit" });
-            var pitPos = At.EastCopy(3);
-            host.Server.World.BlockAccessor.SetBlock(pit.BlockId, pitPos);
-            var firepit = (BlockEntityFirepit)host.Server.World.BlockAccessor.GetBlockEntity(pitPos);
+            var (firepit, pot) = BrothPotAndFirepit(w, host.Join("Cook"));
 
             // No pot, no cooking slots.
             Assert.Empty(firepit.Inventory.CookingSlots);
-            new DummySlot(placed.CreatePickupStack()).TryPutInto(host.Server.World, firepit.inputSlot);
+            new DummySlot(pot).TryPutInto(host.Server.World, firepit.inputSlot);
             new DummySlot(new ItemStack(w.Meat, 4)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[0], 4);
             w.Firewood.CombustibleProps.BurnDuration = 100;
             firepit.igniteWithFuel(new ItemStack(w.Firewood));
@@ -174,16 +178,8 @@ namespace Tests.P051
         {
             using var host = Start();
             var w = new World(host);
-            var player = host.Join("Cook");
-            w.PlaceStove(withPot: true);
-            var placed = (BlockEntityEternalStewPot)host.Server.World.BlockAccessor.GetBlockEntity(At.UpCopy());
-            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(w.Water, 10);
-            for (int i = 0; i < 10; i++) w.Use(w.Pot, player, At.UpCopy());
-            host.Server.RegisterBlockEntityClass("Firepit", typeof(BlockEntityFirepit));
-            var pit = host.Server.WorldImpl.AddBlock(new BlockFirepit { Code = new AssetLocation("game:firepit"), EntityClass = "Firepit" });
-            host.Server.World.BlockAccessor.SetBlock(pit.BlockId, At.EastCopy(3));
-            var firepit = (BlockEntityFirepit)host.Server.World.BlockAccessor.GetBlockEntity(At.EastCopy(3));
-            new DummySlot(placed.CreatePickupStack()).TryPutInto(host.Server.World, firepit.inputSlot);
+            var (firepit, pot) = BrothPotAndFirepit(w, host.Join("Cook"));
+            new DummySlot(pot).TryPutInto(host.Server.World, firepit.inputSlot);
             // 80 meat, 16 more than the 64 items (32 servings) the pot holds.
             new DummySlot(new ItemStack(w.Meat, 40)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[0], 40);
             new DummySlot(new ItemStack(w.Meat, 40)).TryPutInto(host.Server.World, firepit.Inventory.CookingSlots[1], 40);

@@ -66,13 +66,7 @@ namespace Tests.P085
             using var host = Start();
             host.Join("P085");
             Assert.Contains("Invalid word", host.RunLine(".vanity hide nose"));
-        }
-
-        [Fact]
-        public void NumericSlotOutsideTheEnumIsRejected()
-        {
-            using var host = Start();
-            host.Join("P085");
+            // A number names a slot only when the slot exists.
             Assert.Contains("Invalid word", host.RunLine(".vanity hide 99"));
             Assert.Equal("vanity:command-hidden", host.RunLine(".vanity hide 3"));
         }

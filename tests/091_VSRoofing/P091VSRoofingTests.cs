@@ -202,21 +202,10 @@ namespace Tests.P091
             Assert.False(be.HardLocked);
             host.RunServerLine("/vsroofing reconfigure 6", w.Player);
             Assert.Equal((2, AutoSlopePlacement.Lower), (be.Info.Slope, be.Info.Placement));
-        }
 
-        [Fact]
-        public void ReconfigureReachesRoofsAtTheFullRadius()
-        {
-            var w = Start();
-            using var host = w.Host;
-            var south = w.W.GetBlock(new AssetLocation("vsroofing:roof-south"));
-            w.Acc.SetBlock(south.BlockId, At, new ItemStack(w.Stick));
-            w.Acc.SetBlock(south.BlockId, At.SouthCopy(), new ItemStack(w.Stick));
-            var be = w.At(At);
+            // The player stands 3 blocks north of At: a radius of 3 still reaches it.
             be.FromTreeAttributes(Tree(be, t => t.SetBytes("Info", Vintagestory.API.Util.SerializerUtil.Serialize(new AutoSlopeInfo { Slope = 4, Placement = AutoSlopePlacement.Lower }))), w.W);
             Assert.Equal(4, be.Info.Slope);
-
-            // The player stands 3 blocks north of At.
             host.RunServerLine("/vsroofing reconfigure 3", w.Player);
             Assert.Equal((2, AutoSlopePlacement.Lower), (be.Info.Slope, be.Info.Placement));
         }
