@@ -275,7 +275,7 @@ public class UtilityCommands
         IServerChunk? chunk = kp.serverAPI.WorldManager.GetChunk(smallChunkCoord.X, 0, smallChunkCoord.Z);
         if (chunk != null)
         {
-            byte[]? serializedData = chunk.GetModdata("watershedGroundwater") as byte[];
+            byte[]? serializedData = chunk.GetModdata("watershedGroundwater");
             if (serializedData != null)
             {
                 try

@@ -290,10 +290,10 @@ namespace Watersheds.DebugMaps
             var stepCountPartial = mapSizeX / (Config.WatershedsConfigAccess.DEBUG_MAP_VECTOR_GRID_SIZE - 1);
 
             // figure out if we are overfull on X or Z - chunkvectormap is SQUARE, map is NOT square, so this is/was necessary
-            var stepMin = (int)(stepCountPartial / 2);
+            var stepMin = stepCountPartial / 2;
             // Spacing between cells; stepMin is half a spacing, so the grid leaves half a cell of
             // margin on both sides.
-            var stepMax = (int)((mapSizeX - (stepMin * 2)) / (Config.WatershedsConfigAccess.DEBUG_MAP_VECTOR_GRID_SIZE - 1));
+            var stepMax = (mapSizeX - (stepMin * 2)) / (Config.WatershedsConfigAccess.DEBUG_MAP_VECTOR_GRID_SIZE - 1);
 
             var requestedRangeChunkCoordinate = new SmallChunkMapCoordinate(xCoord, zCoord);  
 

@@ -38,7 +38,7 @@ public class StreamChunkSection<TCoordinate>
     /// ignored.
     /// </summary>
     public virtual bool Equals(StreamChunkSection<TCoordinate>? other)
-        => other != null && worldChunkCoordinate.Equals((object)other.worldChunkCoordinate);
+        => other != null && worldChunkCoordinate.Equals(other.worldChunkCoordinate);
 
     /// <summary>
     /// Hashes only the coordinate so the hash agrees with Equals.

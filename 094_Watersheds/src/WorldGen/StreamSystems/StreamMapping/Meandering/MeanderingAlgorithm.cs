@@ -245,7 +245,7 @@ public static class MeanderingAlgorithm {
 
 			// Linear interpolation taper: width starts at streambedWidthAtAnchor at STREAM_SCALING_ANCHOR_LENGTH from source, tapers to minimum at source.
 			// The minimum depends on stream type (main vs tributary).
-			float linearInterpolationRatio = (float)arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
+			float linearInterpolationRatio = arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
 			float minimumBedWidth = isTributary ? minimumTributaryBedWidth : minimumMainStreamBedWidth;
 			float interpolatedWidth = minimumBedWidth + linearInterpolationRatio * (streambedWidthAtAnchor - minimumBedWidth);
 
@@ -519,7 +519,7 @@ public static class MeanderingAlgorithm {
 		float arcLengthRatio = totalArcLength > 0.0001f ? arcLength / totalArcLength : 0f;
 		float arcLengthDistanceFromMouth = arcLengthRatio * (float)chunkPointCount;
 		float arcLengthDistanceFromSource = (float)chunkPointCount - arcLengthDistanceFromMouth;
-		float linearInterpolationRatio = (float)arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
+		float linearInterpolationRatio = arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
 
 		float wavelengthScalingPower = isBraided ? WatershedsConfigAccess.BRAIDED_WAVELENGTH_SCALING_POWER : WatershedsConfigAccess.MEANDERING_WAVELENGTH_SCALING_POWER;
 		float wavelengthMulAtSource = isBraided ? WatershedsConfigAccess.BRAIDED_WAVELENGTH_MULTIPLIER_AT_SOURCE : WatershedsConfigAccess.MEANDERING_WAVELENGTH_MULTIPLIER_AT_SOURCE;
@@ -534,7 +534,7 @@ public static class MeanderingAlgorithm {
 		float arcLengthRatio = totalArcLength > 0.0001f ? arcLength / totalArcLength : 0f;
 		float arcLengthDistanceFromMouth = arcLengthRatio * (float)chunkPointCount;
 		float arcLengthDistanceFromSource = (float)chunkPointCount - arcLengthDistanceFromMouth;
-		float linearInterpolationRatio = (float)arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
+		float linearInterpolationRatio = arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
 
 		float sinuosityScalingPower = isBraided ? WatershedsConfigAccess.BRAIDED_SINUOSITY_SCALING_POWER : WatershedsConfigAccess.MEANDERING_SINUOSITY_SCALING_POWER;
 		float sinuosityAtSource = isBraided ? WatershedsConfigAccess.BRAIDED_SINUOSITY_AT_SOURCE : WatershedsConfigAccess.MEANDERING_SINUOSITY_AT_SOURCE;
@@ -561,7 +561,7 @@ public static class MeanderingAlgorithm {
 		// This is the same taper as stage 1: the width is the minimum at the source and reaches
 		// the anchor width at the anchor length from the source.
 		float arcLengthDistanceFromSource = (1f - arcLengthRatio) * (float)chunkPointCount;
-		float linearInterpolationRatio = (float)arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
+		float linearInterpolationRatio = arcLengthDistanceFromSource / (float)WatershedsConfigAccess.STREAM_SCALING_ANCHOR_LENGTH;
 		
 		float minimumBedWidth = isTributary ? minimumTributaryBedWidth : minimumMainStreamBedWidth;
 		return minimumBedWidth + linearInterpolationRatio * (streambedWidthAtAnchor - minimumBedWidth);
