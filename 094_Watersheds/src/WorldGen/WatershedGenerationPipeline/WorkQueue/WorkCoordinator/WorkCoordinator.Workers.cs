@@ -624,9 +624,9 @@ public partial class WorkCoordinator
         pushedDependencies = null;
         processThisLater = false;
 
-        Stopwatch sw4 = ThreadStaticStopwatches.GetStarted(4);
+        Stopwatch getChunkStopwatch = ThreadStaticStopwatches.GetStarted(4);
         chunk = GetChunk(item.ChunkX, item.ChunkZ, item.IsLargeScale);
-        sw4.Stop();
+        getChunkStopwatch.Stop();
 
         // A missing chunk can only be created by slope sampling. Any other target first depends on
         // that unit.
@@ -638,9 +638,9 @@ public partial class WorkCoordinator
 
             if (isSlopeSampleTask)
             {
-                Stopwatch sw5 = ThreadStaticStopwatches.GetStarted(5);
+                Stopwatch createChunkStopwatch = ThreadStaticStopwatches.GetStarted(5);
                 chunk = TryCreateSlopeSampledWatershedChunk(item, out List<WorkItem> extDeps);
-                sw5.Stop();
+                createChunkStopwatch.Stop();
                 if (chunk == null)
                 {
                     processThisLater = true;
@@ -667,7 +667,7 @@ public partial class WorkCoordinator
 
         // Small chunks unlock their own next unit; large chunks unlock only when
         // all four constituent small chunks reach SMALL_FINAL_PREPARATION.
-        Stopwatch sw7 = ThreadStaticStopwatches.GetStarted(5);
+        Stopwatch nextWorkUnitStopwatch = ThreadStaticStopwatches.GetStarted(5);
 
         int nextWorkUnit;
         bool nextIsLarge;
@@ -721,30 +721,30 @@ public partial class WorkCoordinator
                 sequentialDeps.Add(new WorkItem(item.ChunkX, item.ChunkZ, nextWorkUnit));
             }
 
-            sw7.Stop();
+            nextWorkUnitStopwatch.Stop();
         }
         else if (chunk == null || nextWorkUnit == item.TargetWorkUnit)
         {
-            sw7.Stop();
+            nextWorkUnitStopwatch.Stop();
 
-            Stopwatch sw8 = ThreadStaticStopwatches.GetStarted(6);
-            foreach (WorkItem item1 in GetMissingNeighborDependencies(item))
+            Stopwatch neighborDepsStopwatch = ThreadStaticStopwatches.GetStarted(6);
+            foreach (WorkItem dependency in GetMissingNeighborDependencies(item))
             {
-                sequentialDeps.Add(item1);
+                sequentialDeps.Add(dependency);
             }
-            sw8.Stop();
+            neighborDepsStopwatch.Stop();
 
-            Stopwatch sw9 = ThreadStaticStopwatches.GetStarted(7);
-            foreach (WorkItem item1 in GetMissingExtendedDependencies(item))
+            Stopwatch extendedDepsStopwatch = ThreadStaticStopwatches.GetStarted(7);
+            foreach (WorkItem dependency in GetMissingExtendedDependencies(item))
             {
-                sequentialDeps.Add(item1);
+                sequentialDeps.Add(dependency);
             }
 
-            sw9.Stop();
+            extendedDepsStopwatch.Stop();
         }
         else
         {
-            sw7.Stop();
+            nextWorkUnitStopwatch.Stop();
         }
 
         if (chunk is not null && chunk.CompletedWorkUnit >= item.TargetWorkUnit)

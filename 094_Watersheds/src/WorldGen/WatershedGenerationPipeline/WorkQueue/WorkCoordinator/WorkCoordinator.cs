@@ -376,7 +376,7 @@ public partial class WorkCoordinator : IWorkCoordinatorContext, IDisposable
 
         waiterRegion.RegisterWaitingItem(waiter, dependencies.Count);
 
-        var sw1 = ThreadStaticStopwatches.GetStarted(6);
+        var registerWaitersStopwatch = ThreadStaticStopwatches.GetStarted(6);
 
         int registeredCount = 0;
 
@@ -390,10 +390,10 @@ public partial class WorkCoordinator : IWorkCoordinatorContext, IDisposable
             registeredCount++;
         }
 
-        sw1.Stop();
+        registerWaitersStopwatch.Stop();
 
 
-        var sw2 = ThreadStaticStopwatches.GetStarted(7);
+        var checkCompletedStopwatch = ThreadStaticStopwatches.GetStarted(7);
 
         int alreadyCompletedCount = 0;
 
@@ -440,7 +440,7 @@ public partial class WorkCoordinator : IWorkCoordinatorContext, IDisposable
             }
         }
 
-        sw2.Stop();
+        checkCompletedStopwatch.Stop();
 
         // Final check: if still waiting (some deps were already complete), re-check
         // This catches any race conditions
