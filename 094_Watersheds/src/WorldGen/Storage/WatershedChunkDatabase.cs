@@ -67,7 +67,7 @@ public class WatershedChunkDatabase : IDisposable
       syncCmd.ExecuteNonQuery();
 
       // Create the ChunkData table with composite primary key
-      using var cmd2 = new SqliteCommand(
+      using var createChunkDataTableCmd = new SqliteCommand(
         @"CREATE TABLE IF NOT EXISTS ChunkData (
                     ChunkScale TEXT NOT NULL DEFAULT 'small',
                     X INTEGER,
@@ -75,15 +75,15 @@ public class WatershedChunkDatabase : IDisposable
                     ChunkData BLOB,
                     PRIMARY KEY (ChunkScale, X, Z)
                 )", connection);
-      cmd2.ExecuteNonQuery();
+      createChunkDataTableCmd.ExecuteNonQuery();
 
       // Create the WorldConfig table for storing configuration
-      using var cmd3 = new SqliteCommand(
+      using var createWorldConfigTableCmd = new SqliteCommand(
         @"CREATE TABLE IF NOT EXISTS WorldConfig (
                     Key TEXT PRIMARY KEY,
                     Value BLOB
                 )", connection);
-      cmd3.ExecuteNonQuery();
+      createWorldConfigTableCmd.ExecuteNonQuery();
     }
     catch (Exception ex)
     {

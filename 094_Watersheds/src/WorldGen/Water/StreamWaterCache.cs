@@ -80,10 +80,10 @@ public class StreamWaterCache : ModSystem
     {
         using (_serverLock.EnterScope())
         {
-            if (_serverSideCache.TryGetValue((x, y, z), out (Vec3d, float) val))
+            if (_serverSideCache.TryGetValue((x, y, z), out (Vec3d, float) cached))
             {
-                push = val.Item1;
-                streamWidth = val.Item2;
+                push = cached.Item1;
+                streamWidth = cached.Item2;
                 return true;
             }
         }
@@ -117,10 +117,10 @@ public class StreamWaterCache : ModSystem
             column = _clientSideCache.GetOrAdd((chunkX, chunkZ), loaded);
         }
 
-        if (column.TryGetValue((x, y, z), out (Vec3d, float) val))
+        if (column.TryGetValue((x, y, z), out (Vec3d, float) cached))
         {
-            push = val.Item1;
-            streamWidth = val.Item2;
+            push = cached.Item1;
+            streamWidth = cached.Item2;
             return true;
         }
 

@@ -327,8 +327,8 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             // loop begins at 2.
             int nextPathPosition = 1;
 
-            (FindOrGenerateChunkResult result2, TChunk chunk2) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), startingChunk, null);
-            if (result2 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
+            (FindOrGenerateChunkResult startingResult, TChunk startingWatershedChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), startingChunk, null);
+            if (startingResult is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                 throw new InvalidOperationException("Could not find a watershed chunk that is part of a tributary stream's pathing.");
 
             TCoordinate mainStreamDrainCoord = GetDrainCoordinate(mainStream);
@@ -340,7 +340,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             }
 
             // Add starting chunk to tributary
-            TStreamSection startingSection = CreateStreamSection(startingChunk, chunk2.SlopeSampleData.HeightRange, chunk2.WaterFlowData.CurrentLastFlowStage!.Magnitude);
+            TStreamSection startingSection = CreateStreamSection(startingChunk, startingWatershedChunk.SlopeSampleData.HeightRange, startingWatershedChunk.WaterFlowData.CurrentLastFlowStage!.Magnitude);
             AddChunkToTributaryPath(tributaryStream, startingSection);
             visitedChunks.Add(currentChunk);
             nextPathPosition += 1;
@@ -396,13 +396,13 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
                 }
 
                 // Add the selected next chunk to tributary
-                (FindOrGenerateChunkResult result3, TChunk chunk3) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), nextChunk, null);
+                (FindOrGenerateChunkResult nextResult, TChunk nextWatershedChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), nextChunk, null);
                 // The chosen neighbour was already loaded while it was being validated. A failure
                 // here means chunk availability changed between the two calls.
-                if (result3 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
+                if (nextResult is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                     throw new InvalidOperationException("Could not find a watershed chunk that is part of a tributary stream's pathing.");
 
-                TStreamSection nextSection = CreateStreamSection(nextChunk, chunk3.SlopeSampleData.HeightRange, chunk3.WaterFlowData.CurrentLastFlowStage!.Magnitude);
+                TStreamSection nextSection = CreateStreamSection(nextChunk, nextWatershedChunk.SlopeSampleData.HeightRange, nextWatershedChunk.WaterFlowData.CurrentLastFlowStage!.Magnitude);
                 AddChunkToTributaryPath(tributaryStream, nextSection);
                 visitedChunks.Add(nextChunk);
 
@@ -459,9 +459,9 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             {
                 if (visitedChunks.Contains(neighborCoord)) continue;
 
-                (FindOrGenerateChunkResult result2, TChunk neighborChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), neighborCoord, null);
+                (FindOrGenerateChunkResult neighborResult, TChunk neighborChunk) = FindOrGenerateChunk(watershedGeneration, GetWaterFlowStage(), neighborCoord, null);
 
-                if (result2 is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
+                if (neighborResult is not FindOrGenerateChunkResult.Found and not FindOrGenerateChunkResult.Generated)
                     continue;
 
                 // Inflow is checked before position validity, so the blocked flag is only raised
