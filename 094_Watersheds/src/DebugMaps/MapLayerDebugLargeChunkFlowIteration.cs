@@ -245,8 +245,7 @@ namespace Watersheds.DebugMaps
             double valueRange = valueMax - valueMin;
             double scaleRange = scaleMax - scaleMin;
 
-            double result = ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
-            return result;
+            return ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
         }
 
         /// <summary>

@@ -81,8 +81,7 @@ namespace Watersheds.DebugMaps
             double valueRange = valueMax - valueMin;
             double scaleRange = scaleMax - scaleMin;
 
-            double result = ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
-            return result;
+            return ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
         }
 
         private static void PlotLine(int[] map, int sizeX, int x0, int y0, int x1, int y1, int slopeColorRBG, int strokeSize, bool drawOverExistingPixel)

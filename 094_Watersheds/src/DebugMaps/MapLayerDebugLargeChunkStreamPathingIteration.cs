@@ -124,13 +124,12 @@ namespace Watersheds.DebugMaps
                             if (drawFinalStreamPathInstead && mapChunk.LargeStreamsInfluencingThisChunk.Value != null && isInMainStream)
                             {
                                 // Drawing the final path
-                                int color2 = streamPathingColor;
 
                                 // An outer square of half-step radius in the shared pathing
                                 // colour, with a smaller one-eighth-step square in the system's
                                 // own colour on top, queued in that order so the inner square
                                 // paints last.
-                                plotLines.Enqueue(new() { Map = map, SizeX = mapSizeX, X0 = x, Y0 = z, X1 = x + 1, Y1 = z + 1, SlopeColorRGB = color2, StrokeSize = displayStep / 2, DrawOverExistingPixel = true });
+                                plotLines.Enqueue(new() { Map = map, SizeX = mapSizeX, X0 = x, Y0 = z, X1 = x + 1, Y1 = z + 1, SlopeColorRGB = streamPathingColor, StrokeSize = displayStep / 2, DrawOverExistingPixel = true });
 
                                 // Each stream is semi-procedurally generated based on the final stream coordinate
                                 int colorRgb = GenerateColor(drainCoordinateFound.Value.X, drainCoordinateFound.Value.Z);
@@ -285,8 +284,7 @@ namespace Watersheds.DebugMaps
             double valueRange = valueMax - valueMin;
             double scaleRange = scaleMax - scaleMin;
 
-            double result = ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
-            return result;
+            return ((scaleRange * (value - valueMin)) / valueRange) + scaleMin;
         }
 
         /// <summary>

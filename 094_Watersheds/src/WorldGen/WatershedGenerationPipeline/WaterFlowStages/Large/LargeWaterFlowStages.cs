@@ -45,8 +45,7 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.WaterFlowStages.Large
             if (WaterFlowCommon.HasIterationCompleted(watershedChunk, flowStageIndexGoal))
                 return WaterFlowCommon.IterateFlowResult.FlowIterated;
 
-            var result = ProcessFlowIteration(flowStageIndexGoal, watershedChunk);
-            return result;
+            return ProcessFlowIteration(flowStageIndexGoal, watershedChunk);
         }
 
         /// <summary>
