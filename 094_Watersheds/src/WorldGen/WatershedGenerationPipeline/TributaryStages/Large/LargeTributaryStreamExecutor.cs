@@ -18,18 +18,17 @@ public class LargeTributaryStreamExecutor : IWorkUnitExecutor
 
     public void Execute(WatershedChunk chunk, int workUnit, IWorkCoordinatorContext coordinator)
     {
-        // The cast assumes the scheduler only passes large chunks here; the variable holds a large
-        // coordinate despite its name.
-        var smallCoord = ((LargeWatershedChunk)chunk).Coordinate;
+        // The cast assumes the scheduler only passes large chunks here.
+        var largeCoord = ((LargeWatershedChunk)chunk).Coordinate;
         var gen = coordinator.GetWatershedGeneration();
 
         // OutOfBounds counts as success here; only Failed is turned into an exception.
-        TryCompleteStageResult result = stage.TryCompleteStage(smallCoord, gen);
+        TryCompleteStageResult result = stage.TryCompleteStage(largeCoord, gen);
 
         if (result == TryCompleteStageResult.Failed)
         {
             throw new System.InvalidOperationException(
-                $"LargeTributaryStream failed for chunk at {smallCoord.X}, {smallCoord.Z}");
+                $"LargeTributaryStream failed for chunk at {largeCoord.X}, {largeCoord.Z}");
         }
     }
 
