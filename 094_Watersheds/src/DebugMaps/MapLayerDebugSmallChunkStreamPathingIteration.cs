@@ -283,8 +283,8 @@ namespace Watersheds.DebugMaps
 
             // World size in blocks divided by 32 gives the largest chunk coordinate, used as the
             // border check above.
-            int oceanChunkBoardSizeX = _api.WorldManager.MapSizeX / 32;
-            int oceanChunkBoardSizeZ = _api.WorldManager.MapSizeZ / 32;
+            int mapChunkBorderX = _api.WorldManager.MapSizeX / 32;
+            int mapChunkBorderZ = _api.WorldManager.MapSizeZ / 32;
 
             // potential values (divide by max dist)
             var stepCountPartial = mapSizeX / (Config.WatershedsConfigAccess.DEBUG_MAP_VECTOR_GRID_SIZE - 1);
@@ -308,7 +308,7 @@ namespace Watersheds.DebugMaps
 
             //now we can generate our map chunks were using this border area to do that work we've already done
 
-            int[] streamPathingIterationVectorMap = GenerateStreamPathingIterationVectorMap(mapSizeX, mapSizeZ, oceanChunkBoardSizeX, oceanChunkBoardSizeZ, stepMin, stepMax, originChunkCoordinate);
+            int[] streamPathingIterationVectorMap = GenerateStreamPathingIterationVectorMap(mapSizeX, mapSizeZ, mapChunkBorderX, mapChunkBorderZ, stepMin, stepMax, originChunkCoordinate);
 
             return streamPathingIterationVectorMap;
         }
