@@ -119,12 +119,12 @@ namespace Watersheds.WorldGen.DecorationPlacement
 
                 // Region size in chunks, assuming 32-block chunks. A 512-block region gives 16, so
                 // chunk X 37 sits at offset 37 % 16 = 5.
-                int WholeChunkScale = api.WorldManager.RegionSize / 32;
+                int regionChunkSize = api.WorldManager.RegionSize / 32;
                 // Map cells per chunk, used to pick the four corner samples around this chunk.
                 // Coast values are read once per column because they do not depend on Y.
-                coastBilinearRatio = (float)oceanDepthCorner.InnerSize / WholeChunkScale;
-                int chunkInRegionCoordX = requestChunkX % WholeChunkScale;
-                int chunkInRegionCoordZ = requestChunkZ % WholeChunkScale;
+                coastBilinearRatio = (float)oceanDepthCorner.InnerSize / regionChunkSize;
+                int chunkInRegionCoordX = requestChunkX % regionChunkSize;
+                int chunkInRegionCoordZ = requestChunkZ % regionChunkSize;
                 coastCornerTopLeftY = oceanDepthCorner.GetUnpaddedInt((int)(chunkInRegionCoordX * coastBilinearRatio), (int)(chunkInRegionCoordZ * coastBilinearRatio));
                 coastCornerTopRightY = oceanDepthCorner.GetUnpaddedInt((int)(chunkInRegionCoordX * coastBilinearRatio + coastBilinearRatio), (int)(chunkInRegionCoordZ * coastBilinearRatio));
                 coastCornerBottomLeftY = oceanDepthCorner.GetUnpaddedInt((int)(chunkInRegionCoordX * coastBilinearRatio), (int)(chunkInRegionCoordZ * coastBilinearRatio + coastBilinearRatio));
