@@ -433,9 +433,9 @@ public class SpatialRegion
                 // Copied into a list so each yielded waiter collection is a snapshot taken at this
                 // moment, not a live view of the concurrent set.
                 var waiters = new List<(WorkItemKey, int, int)>();
-                foreach (var kvp2 in kvp.Value)
+                foreach (var waiterEntry in kvp.Value)
                 {
-                    waiters.Add((kvp2.Key, kvp2.Value.RegionX, kvp2.Value.RegionZ));
+                    waiters.Add((waiterEntry.Key, waiterEntry.Value.RegionX, waiterEntry.Value.RegionZ));
                 }
 
                 if (waiters.Count > 0)
