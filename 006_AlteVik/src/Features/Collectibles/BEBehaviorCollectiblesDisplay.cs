@@ -52,12 +52,11 @@ namespace AlteVik.Features.Collectibles
                 string name;
                 ItemSlot itemSlot;
                 keyValuePair.Deconstruct(out name, out itemSlot);
-                string key = name;
 
                 // Only non-empty slots whose collectible has a code and which have a transform
                 // matrix under the same slot id are drawn.
                 if (!itemSlot.Empty && !(itemSlot.Itemstack?.Collectible?.Code == null)
-                    && TfMatrices.TryGetValue(key, out float[] array) && array != null)
+                    && TfMatrices.TryGetValue(name, out float[] array) && array != null)
                 {
                     mesher.AddMeshData(getCachedMesh(itemSlot), array, 1);
                 }

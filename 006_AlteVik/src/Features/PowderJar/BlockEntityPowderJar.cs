@@ -814,8 +814,7 @@ namespace AlteVik.Features.PowderJar
             }
 
             CompositeTexture texture2 = stack.Item?.FirstTexture ?? stack.Block?.FirstTextureInventory;
-            TextureAtlasPosition resolved = TryResolveTexturePosition(capi, texture2);
-            return resolved;
+            return TryResolveTexturePosition(capi, texture2);
         }
 
         private static TextureAtlasPosition TryResolveFillTexturePositionByType(ICoreClientAPI capi, ItemStack stack)
