@@ -418,7 +418,7 @@ namespace AlteVik.Features.IngotDisplay
                 // (π/2) about X, shrunk to a third and moved down.
                 if (stack.Item.Shape == null || stack.Item.Shape.VoxelizeTexture)
                 {
-                    mesh.Rotate(1.5707964f, 0f, 0f);
+                    mesh.Rotate(GameMath.PIHALF, 0f, 0f);
                     mesh.Scale(0.33f, 0.33f, 0.33f);
                     mesh.Translate(0f, -0.46875f, 0f);
                 }

@@ -1298,7 +1298,7 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
         // X, scaled to 0.33, and lowered by 0.46875, so they rest like the 3D produce.
         if (stack.Class == EnumItemClass.Item && (stack.Item.Shape == null || stack.Item.Shape.VoxelizeTexture))
         {
-            mesh.Rotate(1.5707964f, 0f, 0f);
+            mesh.Rotate(GameMath.PIHALF, 0f, 0f);
             mesh.Scale(0.33f, 0.33f, 0.33f);
             mesh.Translate(0f, -0.46875f, 0f);
         }
