@@ -620,9 +620,9 @@ namespace AlteVik.Features.ChefsCounter
         {
             base.FromTreeAttributes(tree, worldForResolving);
 
-            if (tree["chefaux"] is ITreeAttribute tree2)
+            if (tree["chefaux"] is ITreeAttribute auxiliaryTree)
             {
-                this.auxiliaryInventory.FromTreeAttributes(tree2);
+                this.auxiliaryInventory.FromTreeAttributes(auxiliaryTree);
             }
 
             if (this.Api != null)
@@ -660,9 +660,9 @@ namespace AlteVik.Features.ChefsCounter
         {
             base.ToTreeAttributes(tree);
 
-            var tree2 = new TreeAttribute();
-            this.auxiliaryInventory.ToTreeAttributes(tree2);
-            tree["chefaux"] = tree2;
+            var auxiliaryTree = new TreeAttribute();
+            this.auxiliaryInventory.ToTreeAttributes(auxiliaryTree);
+            tree["chefaux"] = auxiliaryTree;
 
             tree.SetFloat("chefFurnaceTemperature", this.furnaceTemperature);
             tree.SetInt("chefMaxTemperature", this.maxTemperature);

@@ -113,9 +113,9 @@ internal sealed class ChefsCounterBurnerRenderer : IRenderer
 
 		// The lid is drawn separately so it can wobble while the pot heats. If the stack is not
 		// itself a cooked container, the "cooked" variant of its code is looked up instead.
-		var emptyContainerStack = (stack.Block as BlockCookedContainer)
+		var cookedContainerBlock = (stack.Block as BlockCookedContainer)
 			?? capi.World.GetBlock(stack.Collectible.CodeWithVariant("type", "cooked")) as BlockCookedContainer;
-		if (emptyContainerStack == null)
+		if (cookedContainerBlock == null)
 		{
 			return;
 		}
@@ -127,8 +127,8 @@ internal sealed class ChefsCounterBurnerRenderer : IRenderer
 			return;
 		}
 
-		capi.Tesselator.TesselateShape(emptyContainerStack, bodyShape, out var potMesh);
-		capi.Tesselator.TesselateShape(emptyContainerStack, lidShape, out var vanillaLidMesh);
+		capi.Tesselator.TesselateShape(cookedContainerBlock, bodyShape, out var potMesh);
+		capi.Tesselator.TesselateShape(cookedContainerBlock, lidShape, out var vanillaLidMesh);
 		potRef = capi.Render.UploadMultiTextureMesh(potMesh);
 		lidRef = capi.Render.UploadMultiTextureMesh(vanillaLidMesh);
 	}

@@ -56,9 +56,9 @@ namespace AlteVik.Features.Collectibles
                 // Only non-empty slots whose collectible has a code and which have a transform
                 // matrix under the same slot id are drawn.
                 if (!itemSlot.Empty && !(itemSlot.Itemstack?.Collectible?.Code == null)
-                    && TfMatrices.TryGetValue(name, out float[] array) && array != null)
+                    && TfMatrices.TryGetValue(name, out float[] tfMatrix) && tfMatrix != null)
                 {
-                    mesher.AddMeshData(getCachedMesh(itemSlot), array, 1);
+                    mesher.AddMeshData(getCachedMesh(itemSlot), tfMatrix, 1);
                 }
             }
 

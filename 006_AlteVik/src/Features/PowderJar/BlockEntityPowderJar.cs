@@ -813,8 +813,8 @@ namespace AlteVik.Features.PowderJar
                 return byType;
             }
 
-            CompositeTexture texture2 = stack.Item?.FirstTexture ?? stack.Block?.FirstTextureInventory;
-            return TryResolveTexturePosition(capi, texture2);
+            CompositeTexture firstTexture = stack.Item?.FirstTexture ?? stack.Block?.FirstTextureInventory;
+            return TryResolveTexturePosition(capi, firstTexture);
         }
 
         private static TextureAtlasPosition TryResolveFillTexturePositionByType(ICoreClientAPI capi, ItemStack stack)

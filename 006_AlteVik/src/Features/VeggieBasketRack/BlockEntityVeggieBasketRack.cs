@@ -1098,8 +1098,8 @@ public sealed class BlockEntityVeggieBasketRack : BlockEntityDisplay
                 continue;
             }
 
-            var obj = new JsonObject(property.Value);
-            var value = obj[attributeKey];
+            var typeAttributes = new JsonObject(property.Value);
+            var value = typeAttributes[attributeKey];
             if (HasJsonAttribute(value))
             {
                 matched = value;

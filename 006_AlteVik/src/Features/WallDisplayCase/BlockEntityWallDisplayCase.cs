@@ -37,8 +37,8 @@ public sealed class BlockEntityWallDisplayCase : BlockEntityDisplay, IRotatable
             return TryTake(byPlayer, blockSel);
         }
 
-        CollectibleObject obj = slot.Itemstack?.Collectible;
-        bool canDisplay = obj?.Attributes != null && obj.Attributes["displaycaseable"].AsBool(false);
+        CollectibleObject collectible = slot.Itemstack?.Collectible;
+        bool canDisplay = collectible?.Attributes != null && collectible.Attributes["displaycaseable"].AsBool(false);
 
         AssetLocation placeSound = slot.Itemstack?.Block?.Sounds?.Place ?? GlobalConstants.DefaultBuildSound;
         if (canDisplay && TryPut(slot, blockSel, byPlayer))

@@ -542,9 +542,9 @@ namespace AlteVik.Shared.Util
                         continue;
                     }
 
-                    if (prop.Value is Newtonsoft.Json.Linq.JObject obj)
+                    if (prop.Value is Newtonsoft.Json.Linq.JObject profile)
                     {
-                        match = new JsonObject(obj);
+                        match = new JsonObject(profile);
                     }
                 }
 
