@@ -164,7 +164,7 @@ internal static class CarryOnCompatSystem {
             return true;
         }
 
-        return ((CollectibleObject)block).CollectibleBehaviors?.Any(behaviorType.IsInstanceOfType) == true;
+        return block.CollectibleBehaviors?.Any(behaviorType.IsInstanceOfType) == true;
     }
 
     private static bool TryAddBehavior(Block block, Type behaviorType, string propertiesJson, ICoreAPI api) {
@@ -183,7 +183,7 @@ internal static class CarryOnCompatSystem {
             // The same instance goes into both lists so block and collectible hooks share one
             // configured behaviour.
             block.BlockBehaviors = (block.BlockBehaviors ?? Array.Empty<BlockBehavior>()).Append(behavior).ToArray();
-            ((CollectibleObject)block).CollectibleBehaviors = (((CollectibleObject)block).CollectibleBehaviors ?? Array.Empty<CollectibleBehavior>()).Append(behavior).ToArray();
+            block.CollectibleBehaviors = (block.CollectibleBehaviors ?? Array.Empty<CollectibleBehavior>()).Append(behavior).ToArray();
             return true;
         } catch (Exception ex) {
             api.Logger.Warning("[AlteVik.Code] CarryOn compatibility skipped for {0}: {1}", block.Code, ex.Message);

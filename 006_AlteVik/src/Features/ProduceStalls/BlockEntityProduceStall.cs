@@ -1070,13 +1070,13 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
         int pigmentTintedLabelColor = ColorUtil.ColorOverlay(storedLabelColor, ColorUtil.WhiteArgb, LabelPigmentWhiteBlend);
         capi.Render.RenderItemStackToAtlas(
             labelStack,
-            (ITextureAtlasAPI)capi.BlockTextureAtlas,
+            capi.BlockTextureAtlas,
             LabelTextureSize,
             texSubId =>
             {
                 if (requestId != slotLabelMeshRequestIds[slotIndex])
                 {
-                    ((ITextureAtlasAPI)capi.BlockTextureAtlas).FreeTextureSpace(texSubId);
+                    capi.BlockTextureAtlas.FreeTextureSpace(texSubId);
                     return;
                 }
 
@@ -1086,7 +1086,7 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
                 if (currentStack == null || slotLabelColors[slotIndex] != storedLabelColor || !currentStack.Equals(capi.World, requestedStack, GlobalConstants.IgnoredStackAttributes))
                 {
                     slotLabelMeshRequested[slotIndex] = false;
-                    ((ITextureAtlasAPI)capi.BlockTextureAtlas).FreeTextureSpace(texSubId);
+                    capi.BlockTextureAtlas.FreeTextureSpace(texSubId);
                     return;
                 }
 
@@ -1115,8 +1115,8 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
                 return null;
             }
 
-            TextureAtlasPosition labelAtlasPosition = ((ITextureAtlasAPI)capi.BlockTextureAtlas).Positions[textureSubId];
-            ITexPositionSource textureSource = new FixedTextureSource(((ITextureAtlasAPI)capi.BlockTextureAtlas).Size, labelAtlasPosition);
+            TextureAtlasPosition labelAtlasPosition = capi.BlockTextureAtlas.Positions[textureSubId];
+            ITexPositionSource textureSource = new FixedTextureSource(capi.BlockTextureAtlas.Size, labelAtlasPosition);
             capi.Tesselator.TesselateShape("producestall-label", labelShape, out MeshData labelMesh, textureSource);
             if (labelMesh.RenderPassesAndExtraBits != null)
             {
@@ -1243,7 +1243,7 @@ public sealed class BlockEntityProduceStall : BlockEntityDisplay
             return;
         }
 
-        ((ITextureAtlasAPI)capi.BlockTextureAtlas).FreeTextureSpace(textureSubId);
+        capi.BlockTextureAtlas.FreeTextureSpace(textureSubId);
         slotLabelTextureSubIds[slotIndex] = 0;
     }
 

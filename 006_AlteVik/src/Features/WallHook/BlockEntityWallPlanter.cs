@@ -130,7 +130,7 @@ public sealed class BlockEntityWallPlanter : BlockEntityPlantContainer
             return false;
         }
 
-        var shape = (CompositeShape)baseProps.Shape.Clone();
+        var shape = baseProps.Shape.Clone();
         shape.Base = remapped;
         props = new PlantContainerProps
         {
