@@ -214,10 +214,10 @@ public sealed class BlockEntityMetalToolDisplay : BlockEntityDisplay
     {
         // Matrix i places the item in slot i, so the index must line up with the inventory slot
         // and the hit boxes.
-        float[][] tfMatrices = new float[9][];
+        float[][] tfMatrices = new float[SlotCount][];
         float yFacingDeg = this.GetToolDisplayFacingYRotationDeg();
 
-        for (int slotIndex = 0; slotIndex < 9; slotIndex++)
+        for (int slotIndex = 0; slotIndex < SlotCount; slotIndex++)
         {
             MetalToolDisplaySlotTransform slotTransform = BnbMetalToolDisplayRulesRegistry.GetSlotTransform(slotIndex);
             

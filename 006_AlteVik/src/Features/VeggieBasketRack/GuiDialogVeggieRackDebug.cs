@@ -459,8 +459,8 @@ namespace AlteVik.Features.VeggieBasketRack
             ConfigureSlider(PileSliderKey, selectedPileIndex + 1, 1, currentProfile.MaxDebugPiles, value => $"Pile {value}");
             // With no target the sliders show neutral values (1x), which editing cannot change
             // because the handlers need a target.
-            ConfigureSlider(ScaleSliderKey, ToPercent(HasTarget() ? ClutterDebugState.GetExtraScaleMultiplier(currentProfile, targetCode) : 1f), 10, 1200, value => $"{value / 100f:0.00}x");
-            ConfigureSlider(SeparationSliderKey, ToPercent(HasTarget() ? ClutterDebugState.GetExtraSeparationMultiplier(currentProfile, targetCode) : 1f), ExtraSeparationSliderMin, 1200, value => $"{value / 100f:0.00}x");
+            ConfigureSlider(ScaleSliderKey, ToPercent(HasTarget() ? ClutterDebugState.GetExtraScaleMultiplier(currentProfile, targetCode) : 1f), ExtraScaleSliderMin, ExtraScaleSliderMax, value => $"{value / 100f:0.00}x");
+            ConfigureSlider(SeparationSliderKey, ToPercent(HasTarget() ? ClutterDebugState.GetExtraSeparationMultiplier(currentProfile, targetCode) : 1f), ExtraSeparationSliderMin, ExtraSeparationSliderMax, value => $"{value / 100f:0.00}x");
             // Slope is an integer slider from -45 to 45 degrees. Without a target it shows the
             // profile's own value, or "n/a" when the profile has no slope getter.
             ConfigureSlider(SurfacePitchSliderKey, (int)System.Math.Round(HasTarget() ? ClutterDebugState.GetSurfacePitchDeg(currentProfile, targetCode) : (currentProfile.GetSurfacePitchDeg?.Invoke() ?? 0f)), -45, 45, value => currentProfile.GetSurfacePitchDeg == null && !HasTarget() ? "n/a" : $"{value} deg");

@@ -1428,9 +1428,9 @@ public sealed class BlockWorkbench : BlockGeneric, IMultiBlockColSelBoxes, IMult
     /// </summary>
     private static Cuboidf GetToolHitBox(int toolIndex)
     {
-        return toolIndex < 4
+        return toolIndex < ToolSlotCount
             ? NorthToolHitBoxes[toolIndex]
-            : NorthRightToolHitBoxes[toolIndex - 4];
+            : NorthRightToolHitBoxes[toolIndex - ToolSlotCount];
     }
 
     internal static bool IsFirewoodSlotIndex(int slotIndex) => slotIndex == FirewoodSlotOffset;
