@@ -2367,14 +2367,14 @@ namespace AlteVik.Features.ChefsCounter
 
             // The small epsilon keeps float rounding from cutting a whole item off: 25 litres at
             // 100 items per litre should give 2500, not 2499.
-            float rem = 0.00001f;
+            float epsilon = 0.00001f;
 
-            int desiredItems = (int)((props.ItemsPerLitre * desiredLitres) + rem);
+            int desiredItems = (int)((props.ItemsPerLitre * desiredLitres) + epsilon);
             int availableItems = liquidStack.StackSize;
             int currentItems = liquidStorageSlot.Empty ? 0 : liquidStorageSlot.StackSize;
             // Capacity is counted in items of this liquid, so liquids with different
             // items-per-litre hold the same 25 litres.
-            int capacityItems = (int)((LiquidCapacityLitres * props.ItemsPerLitre) + rem) - currentItems;
+            int capacityItems = (int)((LiquidCapacityLitres * props.ItemsPerLitre) + epsilon) - currentItems;
 
             if (desiredItems <= 0 || capacityItems <= 0 || availableItems <= 0)
             {
