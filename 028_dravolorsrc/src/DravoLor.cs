@@ -1,7 +1,7 @@
 /*
  * Holds the mod's shared state as static fields that any code can read through the class: config
  * objects, the workbench recipe list, API handles and renderers; the spell, recipe, research,
- * pet-name and gateway tables stand beside them in DravoLor.11.cs. StartPre then swaps the empty
+ * pet-name and gateway tables stand beside them in DravoLor.Tables.cs. StartPre then swaps the empty
  * workbench list for the list owned by a newly registered recipe registry, so code should read
  * WorkbenchRecipes only after StartPre has run.
  */
