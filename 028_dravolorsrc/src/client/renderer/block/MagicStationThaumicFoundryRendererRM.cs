@@ -1,6 +1,6 @@
 /*
  * The fields of a renderer tied to one block position; its constructor (AfterBlit registration,
- * quad mesh, shaders), drawing and Dispose are in MagicStationThaumicFoundryRendererRM.2.cs.
+ * quad mesh, shaders), drawing and Dispose are in MagicStationThaumicFoundryRendererRM.Rendering.cs.
  * CurrentSize starts at 20.
  */
 using Vintagestory.API.Client;
