@@ -1,5 +1,5 @@
 /*
- * The types that the transmutation and dig pulses of SpellBase (SpellBase.3.cs) name: the block
+ * The types that the transmutation and dig pulses of SpellBase (SpellBase.Pulses.cs) name: the block
  * codes they place (EBlocks, resolved in the dravolor domain), the block class that stops a
  * transmutation pulse, and the mod system that hands out a spell by its name from the spell table.
  */
