@@ -83,7 +83,7 @@ public partial class ModSystemRitualsRM : ModSystem
     /// </summary>
     private readonly ParticleSystemRM ParticleSystem = new ParticleSystemRM();
 
-    // These larger layouts stay out of the build (see the README): the ones built are ModSystemRitualsRM.10.cs's.
+    // These larger layouts stay out of the build (see the README): the ones built are ModSystemRitualsRM.Layouts.cs's.
 #if RITUALSRM_LARGE_LAYOUTS
     /// <summary>
     /// Layout for RunPatternCheckForRitualOfDecay. Runes must fill the runes offsets, lit basic
