@@ -82,7 +82,7 @@ namespace dravolor.src.system.abstracts
             if (BlockAccess != null)
             {
                 //Chunks are being processed
-                walk = new cl { chargedThaumicFoundries = new HashSet<BlockPos>(), adp = new ck { playerIn = player, worldIn = world, spellidIn = spellid, WorldMagic = WorldMagic, BlockAccess = BlockAccess, adn = this } };
+                walk = new WalkState { chargedThaumicFoundries = new HashSet<BlockPos>(), context = new WalkContext { playerIn = player, worldIn = world, spellidIn = spellid, WorldMagic = WorldMagic, BlockAccess = BlockAccess, spell = this } };
 
                 // Begin is called once here, and both walks below share the same accessor
                 // afterwards.
@@ -97,7 +97,7 @@ namespace dravolor.src.system.abstracts
                     BlockPos pos = new BlockPos(x, y, z);
                     // Each block first meets the pedestals and sigils it may trigger, then the
                     // transmutation of its own kind (which charges a thaumic foundry once).
-                    walk.adp.ado(block, x, y, z);
+                    walk.context.TriggerPedestalOrSigil(block, x, y, z);
                     RunSpellTransmuteAbility(block, x, y, z, player, spellid, customchargeamount, walk.chargedThaumicFoundries);
                     // The flag is set before the check below, so the position holding the
                     // BlockBasicInteraction is itself skipped as well.

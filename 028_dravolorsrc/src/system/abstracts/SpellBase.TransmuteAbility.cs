@@ -34,10 +34,10 @@ public abstract partial class SpellBase : ISpell
     /// The block walk the transmutation pulse runs now; the names below read its state, and the
     /// flag is written back to it.
     /// </summary>
-    private cl walk;
-    private IWorldAccessor worldIn => walk.adp.worldIn;
-    private dravolor.src.system.modsystems.ModSystemRitualsRM WorldMagic => walk.adp.WorldMagic;
-    private ICachingBlockAccessor BlockAccess => walk.adp.BlockAccess;
+    private WalkState walk;
+    private IWorldAccessor worldIn => walk.context.worldIn;
+    private dravolor.src.system.modsystems.ModSystemRitualsRM WorldMagic => walk.context.WorldMagic;
+    private ICachingBlockAccessor BlockAccess => walk.context.BlockAccess;
     private bool triggeredbasicinteraction { get => walk.triggeredbasicinteraction; set => walk.triggeredbasicinteraction = value; }
 
     /// <summary>

@@ -1,11 +1,11 @@
 /*
- * For each block a spell touches, ado turns the block's type into an effect. Air is skipped. An
+ * For each block a spell touches, TriggerPedestalOrSigil turns the block's type into an effect. Air is skipped. An
  * oculus pedestal linked to a core makes that core consume recipe essence and spawn completion
  * particles. A ritual sigil is routed by the third part of its code to one WorldMagic trigger,
  * which gets the sigil position, a reagent code, a configured amount and a target code. Rituals
  * with several recipes try them in a fixed order and stop at the first trigger that returns true.
  * Every call reads the caster, world, spell id, WorldMagic and block accessor held as state on the
- * enclosing ck instance, and cl keeps a flag, a set of positions and a link back to a ck.
+ * enclosing WalkContext instance, and WalkState keeps a flag, a set of positions and a link back to a WalkContext.
  */
 using dravolor.src.common.block.sigil;
 using dravolor.src.common.blockentity.sigil;
@@ -29,22 +29,22 @@ namespace dravolor.src.system.abstracts
 {
     public abstract partial class SpellBase : ISpell
     {
-        private sealed partial class ck
+        private sealed partial class WalkContext
         {
-            /// <summary>The state ado reads: the caster, its world, the spell id, the rituals mod system, the caching block accessor and the spell itself.</summary>
+            /// <summary>The state TriggerPedestalOrSigil reads: the caster, its world, the spell id, the rituals mod system, the caching block accessor and the spell itself.</summary>
             public EntityPlayer playerIn;
             public IWorldAccessor worldIn;
             public string spellidIn;
             public ModSystemRitualsRM WorldMagic;
             public ICachingBlockAccessor BlockAccess;
-            public SpellBase adn;
+            public SpellBase spell;
 
             /// <summary>
             /// Runs once per touched block. Most branches end with a return, so each call ends in
             /// at most one ritual. The pedestal branch is the exception: it has no return, so the
             /// sigil type test below still runs for the same block.
             /// </summary>
-            internal void ado(Block block, int x, int y, int z)
+            internal void TriggerPedestalOrSigil(Block block, int x, int y, int z)
             {
                 // In Vintage Story, block id 0 is air, so empty space does nothing and the method
                 // just returns.
@@ -89,7 +89,7 @@ namespace dravolor.src.system.abstracts
                                     // The particles spawn at the pedestal's position, not the
                                     // core's, and carry the spell id so they can be tied to the
                                     // spell that touched the pedestal.
-                                    this.adn.TrySpawnTransmutationCompletedParticles(this.worldIn, blockPos, this.playerIn, this.spellidIn);
+                                    this.spell.TrySpawnTransmutationCompletedParticles(this.worldIn, blockPos, this.playerIn, this.spellidIn);
                                 }
                             }
                         }
@@ -466,7 +466,7 @@ namespace dravolor.src.system.abstracts
             }
         }
 
-        private sealed partial class cl
+        private sealed partial class WalkState
         {
             /// <summary>
             /// The field has no initializer and the constructor leaves it alone, so it starts as
@@ -481,15 +481,15 @@ namespace dravolor.src.system.abstracts
             public HashSet<BlockPos> chargedThaumicFoundries;
 
             /// <summary>
-            /// A reference to a ck instance. The constructor does not set it, so it stays null
+            /// A reference to a WalkContext instance. The constructor does not set it, so it stays null
             /// until assigned.
             /// </summary>
-            public SpellBase.ck adp;
+            public SpellBase.WalkContext context;
 
             /// <summary>
             /// The body is empty, so all three fields keep their default values of false and null.
             /// </summary>
-            public cl()
+            public WalkState()
             {
             }
         }
