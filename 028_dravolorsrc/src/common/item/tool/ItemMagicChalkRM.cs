@@ -239,19 +239,12 @@ namespace dravolor.src.common.item.tool
                             // Casting this.api to the client API holds because the mode picker
                             // only renders on the client, where the API is a client API.
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
                             // The temporal branch names these three flags showStackSize, rotate
                             // and showEffectively. Entry 0 passes false for all three, while every
                             // other entry passes true for the first.
-                            bool flag1 = false;
-                            bool flag2 = false;
-                            bool flag3 = false;
                             // Depth 50 and color -1 are passed here. A value of -1 has every ARGB
                             // bit set, so the icon is drawn without a tint.
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot0, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot0, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, false, false, false);
                         })
                     },
                     new SkillItem()
@@ -266,14 +259,7 @@ namespace dravolor.src.common.item.tool
                             // as the first flag, which requests the stack size display.
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot1, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot1, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -286,14 +272,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot2, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot2, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -306,14 +285,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot3, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot3, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -326,14 +298,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot4, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot4, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -346,14 +311,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot5, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot5, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -366,14 +324,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot6, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot6, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -386,14 +337,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot7, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot7, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -406,14 +350,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot8, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot8, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -426,14 +363,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot9, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot9, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -446,14 +376,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot10, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot10, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -466,14 +389,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot11, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot11, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -486,14 +402,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot12, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot12, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -506,14 +415,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot13, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot13, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -526,14 +428,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot14, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot14, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -546,14 +441,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot15, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot15, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -566,14 +454,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot16, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot16, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -586,14 +467,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot17, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot17, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -609,14 +483,7 @@ namespace dravolor.src.common.item.tool
                             // cache.
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot18, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot18, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     }
                     }));
@@ -698,17 +565,13 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
                             // Named locals show the order of RenderItemstackToGui's trailing
                             // flags: showStackSize, rotate, then showEffectively. Entry 0 passes
                             // false for all three.
                             bool showStackSize = false;
                             bool rotate = false;
                             bool showEffectively = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot0, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, showStackSize, rotate, showEffectively);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot0, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, showStackSize, rotate, showEffectively);
                         })
                     },
                     new SkillItem()
@@ -723,14 +586,7 @@ namespace dravolor.src.common.item.tool
                             // the true first flag.
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot1, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot1, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -743,14 +599,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot2, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot2, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -763,14 +612,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot3, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot3, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -783,14 +625,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot4, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot4, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -803,14 +638,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot5, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot5, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -823,14 +651,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot6, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot6, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -843,14 +664,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot7, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot7, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -863,14 +677,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot8, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot8, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -883,14 +690,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot9, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot9, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -903,14 +703,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot10, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot10, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -923,14 +716,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot11, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot11, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -943,14 +729,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot12, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot12, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -963,14 +742,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot13, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot13, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -983,14 +755,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot14, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot14, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -1003,14 +768,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot15, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot15, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -1023,14 +781,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot16, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot16, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     },
                     new SkillItem()
@@ -1043,14 +794,7 @@ namespace dravolor.src.common.item.tool
                         {
                             float scaledSlotsize = (float) GuiElement.scaled(GuiElementPassiveItemSlot.unscaledSlotSize);
                             ICoreClientAPI coreClientApi = (ICoreClientAPI) this.api;
-                            double num1 = (double) atPosX;
-                            double num2 = (double) scaledSlotsize / 2.0;
-                            double num3 = (double) atPosY;
-                            double num4 = (double) scaledSlotsize / 2.0;
-                            bool flag1 = true;
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            coreClientApi.Render.RenderItemstackToGui(dummySlot17, num1 + num2, num3 + num4, 50.0, (float) (scaledSlotsize / 2.0), -1, flag1, flag2, flag3);
+                            coreClientApi.Render.RenderItemstackToGui(dummySlot17, atPosX + scaledSlotsize / 2.0, atPosY + scaledSlotsize / 2.0, 50.0, (float) (scaledSlotsize / 2.0), -1, true, false, false);
                         })
                     }
                     }));
