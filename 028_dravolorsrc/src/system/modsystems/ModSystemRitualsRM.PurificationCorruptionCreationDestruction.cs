@@ -37,10 +37,10 @@ public partial class ModSystemRitualsRM : ModSystem
         // compares against.
         var reagentIn1 = reagentIn;
         string compType = "celestialprism";
-        // flag1 records that the obelisk is present and flag2 that enough reagent is present; both
+        // obeliskPresent records that the obelisk is present and enoughReagent that enough reagent is present; both
         // must be true, together with the pattern check, before anything is consumed.
-        bool flag1 = false;
-        bool flag2 = false;
+        bool obeliskPresent = false;
+        bool enoughReagent = false;
         // Returns at once on the client, so world edits, item consumption and experience gain
         // happen only on the server.
         if (worldIn.Api.Side != EnumAppSide.Server)
@@ -65,29 +65,29 @@ public partial class ModSystemRitualsRM : ModSystem
             // A substring match on the path, so any obelisk variant whose path contains this
             // prefix counts, whatever its trailing facing.
             if (obeliskblock.Code.Path.Contains("magicstationobelisk-normal-"))
-                flag1 = true;
+                obeliskPresent = true;
             // Collects item entities within 3.5 blocks horizontally and vertically of the block
             // centre whose reagent-name variant equals the requested reagent. An item without that
             // variant fails the match and is not counted.
             var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
-            // b sums stack sizes over all matching entities, so reagent split across several
+            // reagentCount sums stack sizes over all matching entities, so reagent split across several
             // dropped stacks still counts toward one total.
-            int b = 0;
+            int reagentCount = 0;
             foreach (Entity entity in entityArray1)
             {
                 if (entity is EntityItem entityItem)
-                    b += entityItem.Itemstack.StackSize;
+                    reagentCount += entityItem.Itemstack.StackSize;
             }
             // If the reagent is short, the player gets an error naming the missing count. For
             // example, 1 on the ground against 3 needed reports 2. The error is sent whether or
             // not the pattern and obelisk checks later pass.
-            if (b >= reagentamountIn)
-                flag2 = true;
+            if (reagentCount >= reagentamountIn)
+                enoughReagent = true;
             else if (playerIn is EntityPlayer player2)
-                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - b);
+                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - reagentCount);
             // Uses the non-short-circuit &, so the pattern check always runs even when reagent or
             // obelisk is missing. The ritual body runs only when all three are true.
-            if (RunPatternCheckForRitualOfPurification(worldIn, posIn) & flag2 & flag1)
+            if (RunPatternCheckForRitualOfPurification(worldIn, posIn) & enoughReagent & obeliskPresent)
             {
                 Block sigilBlock = worldIn.BlockAccessor.GetBlock(posIn);
                 // The sigil at posIn is consumed first, and the pattern blocks follow. Each offset
@@ -171,9 +171,9 @@ public partial class ModSystemRitualsRM : ModSystem
     {
         var reagentIn1 = reagentIn;
         string compType = "devouringvoid";
-        bool flag1 = false;
-        bool flag2 = false;
-        int num2 = 0;
+        bool obeliskPresent = false;
+        bool enoughReagent = false;
+        int batchCount = 0;
         if (worldIn.Api.Side != EnumAppSide.Server)
             return;
         if (posIn != null)
@@ -190,23 +190,23 @@ public partial class ModSystemRitualsRM : ModSystem
                 blockPos = posIn.AddCopy(-2, 0, 0);
             Block obeliskblock = worldIn.BlockAccessor.GetBlock(blockPos);
             if (obeliskblock.Code.Path.Contains("magicstationobelisk-normal-"))
-                flag1 = true;
+                obeliskPresent = true;
             var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
-            int b = 0;
+            int reagentCount = 0;
             foreach (Entity entity in entityArray1)
             {
                 if (entity is EntityItem entityItem)
-                    b += entityItem.Itemstack.StackSize;
+                    reagentCount += entityItem.Itemstack.StackSize;
             }
             // The number of full batches the ground reagent covers, capped at batchamountIn, and 0
             // when reagentamountIn is not positive. For example, 7 on the ground at 3 per batch
             // with a cap of 5 gives min(2, 5) = 2 batches.
-            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(b / reagentamountIn, batchamountIn) : 0;
+            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(reagentCount / reagentamountIn, batchamountIn) : 0;
             if (TotalBatchSizeForItemCount > 0)
-                flag2 = true;
+                enoughReagent = true;
             else if (playerIn is EntityPlayer player2)
-                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - b);
-            if (RunPatternCheckForRitualOfCorruption(worldIn, posIn) & flag2 & flag1)
+                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - reagentCount);
+            if (RunPatternCheckForRitualOfCorruption(worldIn, posIn) & enoughReagent & obeliskPresent)
             {
                 Block sigilBlock = worldIn.BlockAccessor.GetBlock(posIn);
                 RunBlockConsumptionRitualSigil(playerIn, blockaccessorIn, sigilBlock, posIn);
@@ -243,10 +243,10 @@ public partial class ModSystemRitualsRM : ModSystem
                     AttemptBlockConsumption(playerIn, blockaccessorIn, block, posIn5);
                 }
                 RunBlockConsumptionEraseBasedOnPos(playerIn, blockaccessorIn, obeliskblock, blockPos);
-                num2 = TotalBatchSizeForItemCount;
+                batchCount = TotalBatchSizeForItemCount;
                 // Consumes reagent for every batch counted, not just one. With 2 batches at 3
                 // each, 6 items are taken from the ground stacks in order.
-                int valueOrDefault = reagentamountIn * num2;
+                int valueOrDefault = reagentamountIn * batchCount;
                 foreach (Entity entity in entityArray1)
                 {
                     if (entity is EntityItem entityItem)
@@ -290,8 +290,8 @@ public partial class ModSystemRitualsRM : ModSystem
     public bool TriggerRitualOfCreation1(int exptierIn, Entity playerIn, IWorldAccessor worldIn, BlockPos posIn, ICachingBlockAccessor blockaccessorIn, string reagentIn, int reagentamountIn, string outputIn, int outputamountIn, int batchamountIn, bool isblockIn)
     {
         var reagentIn1 = reagentIn;
-        bool flag1 = false;
-        int num2 = 0;
+        bool enoughReagent = false;
+        int batchCount = 0;
         if (worldIn.Api.Side != EnumAppSide.Server)
             return false;
         if (posIn != null)
@@ -299,22 +299,22 @@ public partial class ModSystemRitualsRM : ModSystem
             // Item entities within 3.5 blocks of the station centre whose reagent-name variant
             // matches are the reagent pool counted and consumed below.
             var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
-            int b = 0;
+            int reagentCount = 0;
             foreach (Entity entity in entityArray1)
             {
                 if (entity is EntityItem entityItem)
-                    b += entityItem.Itemstack.StackSize;
+                    reagentCount += entityItem.Itemstack.StackSize;
             }
             // Batches are limited both by available reagent and by batchamountIn. For example, 10
             // on the ground at 4 per batch with a cap of 1 gives 1 batch, consuming 4.
-            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(b / reagentamountIn, batchamountIn) : 0;
+            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(reagentCount / reagentamountIn, batchamountIn) : 0;
             if (TotalBatchSizeForItemCount > 0)
-                flag1 = true;
+                enoughReagent = true;
             else if (playerIn is EntityPlayer player2)
-                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - b);
+                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - reagentCount);
             // Uses the non-short-circuit &, so the pattern check always runs. Consumption happens
             // only when at least one batch is available and the pattern matches.
-            if (RunPatternCheckForRitualOfCreation1(worldIn, posIn) & flag1)
+            if (RunPatternCheckForRitualOfCreation1(worldIn, posIn) & enoughReagent)
             {
                 Block sigilBlock = worldIn.BlockAccessor.GetBlock(posIn);
                 RunBlockConsumptionRitualSigil(playerIn, blockaccessorIn, sigilBlock, posIn);
@@ -332,10 +332,10 @@ public partial class ModSystemRitualsRM : ModSystem
                     var block = worldIn.BlockAccessor.GetBlock(posIn3);
                     AttemptBlockConsumption(playerIn, blockaccessorIn, block, posIn3);
                 }
-                num2 = TotalBatchSizeForItemCount;
+                batchCount = TotalBatchSizeForItemCount;
                 // The total to remove is reagentamountIn times the batch count, taken stack by
                 // stack until nothing remains owed.
-                int valueOrDefault = reagentamountIn * num2;
+                int valueOrDefault = reagentamountIn * batchCount;
                 foreach (Entity entity in entityArray1)
                 {
                     if (entity is EntityItem entityItem)
@@ -357,14 +357,14 @@ public partial class ModSystemRitualsRM : ModSystem
                 // spawn one stack of 6.
                 if (isblockIn)
                 {
-                    ItemStack itemStack = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn)), num2 * outputamountIn);
+                    ItemStack itemStack = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn)), batchCount * outputamountIn);
                     // The output spawns with zero velocity just above the centre of the station
                     // block.
                     worldIn.SpawnItemEntity(itemStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d());
                 }
                 else
                 {
-                    ItemStack itemStack = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn)), num2 * outputamountIn);
+                    ItemStack itemStack = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn)), batchCount * outputamountIn);
                     worldIn.SpawnItemEntity(itemStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d());
                 }
                 return true;
@@ -383,29 +383,29 @@ public partial class ModSystemRitualsRM : ModSystem
     public bool TriggerRitualOfDestruction1(int exptierIn, Entity playerIn, IWorldAccessor worldIn, BlockPos posIn, ICachingBlockAccessor blockaccessorIn, string reagentIn, int reagentamountIn, string outputIn, int outputamountIn, int batchamountIn, bool isblockIn)
     {
         var reagentIn1 = reagentIn;
-        bool flag1 = false;
-        int num2 = 0;
+        bool enoughReagent = false;
+        int batchCount = 0;
         if (worldIn.Api.Side != EnumAppSide.Server)
             return false;
         if (posIn != null)
         {
             var entityArray1 = worldIn.GetEntitiesAround(posIn.AddCopy(0.5f, 0.5f, 0.5f).ToVec3d(), 3.5f, 3.5f, entityIn => entityIn is EntityItem && ((EntityItem)entityIn).Itemstack.Collectible.Code.ToString().Contains(reagentIn1));
-            int b = 0;
+            int reagentCount = 0;
             foreach (Entity entity in entityArray1)
             {
                 if (entity is EntityItem entityItem)
-                    b += entityItem.Itemstack.StackSize;
+                    reagentCount += entityItem.Itemstack.StackSize;
             }
             // The batch count is the whole number of reagent amounts on the ground, capped at
             // batchamountIn; a non-positive reagentamountIn gives 0 and the ritual fails.
-            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(b / reagentamountIn, batchamountIn) : 0;
+            int TotalBatchSizeForItemCount = reagentamountIn > 0 ? Math.Min(reagentCount / reagentamountIn, batchamountIn) : 0;
             if (TotalBatchSizeForItemCount > 0)
-                flag1 = true;
+                enoughReagent = true;
             else if (playerIn is EntityPlayer player2)
-                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - b);
+                SendMissingRitualReagentError(worldIn, player2, reagentIn1, reagentamountIn - reagentCount);
             // The pattern check and the reagent flag are both required, and the pattern check runs
             // even when reagent is short.
-            if (RunPatternCheckForRitualOfDestruction1(worldIn, posIn) & flag1)
+            if (RunPatternCheckForRitualOfDestruction1(worldIn, posIn) & enoughReagent)
             {
                 Block sigilBlock = worldIn.BlockAccessor.GetBlock(posIn);
                 RunBlockConsumptionRitualSigil(playerIn, blockaccessorIn, sigilBlock, posIn);
@@ -421,10 +421,10 @@ public partial class ModSystemRitualsRM : ModSystem
                     var block = worldIn.BlockAccessor.GetBlock(posIn3);
                     AttemptBlockConsumption(playerIn, blockaccessorIn, block, posIn3);
                 }
-                num2 = TotalBatchSizeForItemCount;
+                batchCount = TotalBatchSizeForItemCount;
                 // Stacks are drained in the order GetEntitiesAround returned them until batches
                 // times reagentamountIn items are removed.
-                int valueOrDefault = reagentamountIn * num2;
+                int valueOrDefault = reagentamountIn * batchCount;
                 foreach (Entity entity in entityArray1)
                 {
                     if (entity is EntityItem entityItem)
@@ -445,12 +445,12 @@ public partial class ModSystemRitualsRM : ModSystem
                 // outputamountIn, at the same point above the station as in creation.
                 if (isblockIn)
                 {
-                    ItemStack itemStack = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn)), num2 * outputamountIn);
+                    ItemStack itemStack = new ItemStack(worldIn.GetBlock(new AssetLocation(outputIn)), batchCount * outputamountIn);
                     worldIn.SpawnItemEntity(itemStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d());
                 }
                 else
                 {
-                    ItemStack itemStack = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn)), num2 * outputamountIn);
+                    ItemStack itemStack = new ItemStack(worldIn.GetItem(new AssetLocation(outputIn)), batchCount * outputamountIn);
                     worldIn.SpawnItemEntity(itemStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d());
                 }
                 // True only after the output stack has been spawned.
