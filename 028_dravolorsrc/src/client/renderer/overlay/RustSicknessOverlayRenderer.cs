@@ -170,34 +170,34 @@ public class RustSicknessOverlayRenderer : IRenderer
         shader.Uniform("counter", counter);
         // Slow oscillation: ms/24000 gives a sine period of about 150.8 seconds, so the value
         // swings between -800 and 1200, and equals 200 at 0 ms.
-        float num = 200f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 24000.0) * 1000f;
-        shader.Uniform("counterSmooth", num);
+        float counterSmooth = 200f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 24000.0) * 1000f;
+        shader.Uniform("counterSmooth", counterSmooth);
         // The reciprocal frame size lets the shader turn pixel steps into texture coordinates; a
         // width of 1920 gives about 0.00052.
         shader.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
 
-        int num2 = 0;
+        int riftIndex = 0;
 
         Random rand = new();
 
         float x = 0f;
         float x3 = 0f;
-        float num3 = 1.5f;
+        float baseZ = 1.5f;
         float z = 0f;
         // Because x, x3 and z are all zero, x2 is always 0 and z2 always 1.5, so the atan2 term
-        // adds nothing to the yaw and the distance num4 is 1.5.
+        // adds nothing to the yaw and the distance is 1.5.
         float x2 = x + (float)rand.NextDouble() * x3;
-        float z2 = num3 + (float)rand.NextDouble() * z;
+        float z2 = baseZ + (float)rand.NextDouble() * z;
         double ySize = capi.World.Player.CameraYaw + Math.Atan2(x2, z2);
-        double num4 = Math.Sqrt(x2 * x2 + z2 * z2);
+        double distance = Math.Sqrt(x2 * x2 + z2 * z2);
 
         matrixf.Identity();
         // Puts the quad 1.5 units from the eye along the camera yaw in the horizontal plane: yaw 0
         // gives +1.5 on Z, and yaw π/2 gives +1.5 on X.
-        float num5 = (float)(capi.World.Player.Entity.LocalEyePos.X + Math.Sin(ySize) * num4);
-        float num6 = (float)(capi.World.Player.Entity.LocalEyePos.Y + eyeoffsetIn);
-        float num7 = (float)(capi.World.Player.Entity.LocalEyePos.Z + Math.Cos(ySize) * num4);
-        matrixf.Translate(num5, num6, num7);
+        float posX = (float)(capi.World.Player.Entity.LocalEyePos.X + Math.Sin(ySize) * distance);
+        float posY = (float)(capi.World.Player.Entity.LocalEyePos.Y + eyeoffsetIn);
+        float posZ = (float)(capi.World.Player.Entity.LocalEyePos.Z + Math.Cos(ySize) * distance);
+        matrixf.Translate(posX, posY, posZ);
         // The camera matrix times the translation gives the model-view; the writes below replace
         // its upper-left 3x3 rotation with identity, so the quad always faces the screen.
         matrixf.ReverseMul(capi.Render.CameraMatrixOriginf);
@@ -210,14 +210,14 @@ public class RustSicknessOverlayRenderer : IRenderer
         matrixf.Values[8] = 0f;
         matrixf.Values[9] = 0f;
         matrixf.Values[10] = 1f;
-        float num8 = sizeIn;
+        float scale = sizeIn;
         // Scaling after the rotation is cleared keeps the quad's on-screen size independent of the
         // camera's orientation.
-        matrixf.Scale(num8, num8, num8);
+        matrixf.Scale(scale, scale, scale);
 
         shader.UniformMatrix("modelViewMatrix", matrixf.Values);
-        shader.Uniform("worldPos", new Vec4f(num5, num6, num7, 1f));
-        shader.Uniform("riftIndex", num2);
+        shader.Uniform("worldPos", new Vec4f(posX, posY, posZ, 1f));
+        shader.Uniform("riftIndex", riftIndex);
         capi.Render.RenderMesh(mesh);
         // Stopped here so that OnRenderFrame can reactivate the earlier shader afterwards.
         shader.Stop();
@@ -257,28 +257,28 @@ public class RustSicknessOverlayRenderer : IRenderer
         int frameWidth = capi.Render.FrameWidth;
         int frameHeight = capi.Render.FrameHeight;
         shader.Uniform("counter", counter);
-        float num = 200f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 24000.0) * 1000f;
-        shader.Uniform("counterSmooth", num);
+        float counterSmooth = 200f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 24000.0) * 1000f;
+        shader.Uniform("counterSmooth", counterSmooth);
         shader.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
 
-        int num2 = 0;
+        int riftIndex = 0;
 
         Random rand = new();
 
         float x = 0f;
         float x3 = 0f;
-        float num3 = 1.5f;
+        float baseZ = 1.5f;
         float z = 0f;
         float x2 = x + (float)rand.NextDouble() * x3;
-        float z2 = num3 + (float)rand.NextDouble() * z;
+        float z2 = baseZ + (float)rand.NextDouble() * z;
         double ySize = capi.World.Player.CameraYaw + Math.Atan2(x2, z2);
-        double num4 = Math.Sqrt(x2 * x2 + z2 * z2);
+        double distance = Math.Sqrt(x2 * x2 + z2 * z2);
 
         matrixf.Identity();
-        float num5 = (float)(capi.World.Player.Entity.LocalEyePos.X + Math.Sin(ySize) * num4);
-        float num6 = (float)(capi.World.Player.Entity.LocalEyePos.Y + eyeoffsetIn);
-        float num7 = (float)(capi.World.Player.Entity.LocalEyePos.Z + Math.Cos(ySize) * num4);
-        matrixf.Translate(num5, num6, num7);
+        float posX = (float)(capi.World.Player.Entity.LocalEyePos.X + Math.Sin(ySize) * distance);
+        float posY = (float)(capi.World.Player.Entity.LocalEyePos.Y + eyeoffsetIn);
+        float posZ = (float)(capi.World.Player.Entity.LocalEyePos.Z + Math.Cos(ySize) * distance);
+        matrixf.Translate(posX, posY, posZ);
         matrixf.ReverseMul(capi.Render.CameraMatrixOriginf);
         matrixf.Values[0] = 1f;
         matrixf.Values[1] = 0f;
@@ -289,12 +289,12 @@ public class RustSicknessOverlayRenderer : IRenderer
         matrixf.Values[8] = 0f;
         matrixf.Values[9] = 0f;
         matrixf.Values[10] = 1f;
-        float num8 = sizeIn;
-        matrixf.Scale(num8, num8, num8);
+        float scale = sizeIn;
+        matrixf.Scale(scale, scale, scale);
 
         shader.UniformMatrix("modelViewMatrix", matrixf.Values);
-        shader.Uniform("worldPos", new Vec4f(num5, num6, num7, 1f));
-        shader.Uniform("riftIndex", num2);
+        shader.Uniform("worldPos", new Vec4f(posX, posY, posZ, 1f));
+        shader.Uniform("riftIndex", riftIndex);
         capi.Render.RenderMesh(mesh);
         shader.Stop();
         capi.Render.GLDepthMask(true);
