@@ -1036,14 +1036,14 @@ namespace dravolor.src.common.blockentity.station
             ItemSlot itemslot = byPlayer.InventoryManager.ActiveHotbarSlot;
             // Box index minus 3: box 3 gives 0 (SlotInput), while box 1 gives -2 and takes the
             // dialog path.
-            int num = blockSel.SelectionBoxIndex - 3;
+            int slotId = blockSel.SelectionBoxIndex - 3;
 
-            if (num < 0)
+            if (slotId < 0)
             {
                 return TryOpenOutputInventoryGui(byPlayer, blockSel);
             }
 
-            if (num == this.SlotInput)
+            if (slotId == this.SlotInput)
             {
                 if (itemslot.Empty)
                 {
@@ -1061,22 +1061,21 @@ namespace dravolor.src.common.blockentity.station
         /// </summary>
         private bool TryPutInput(ItemSlot slot, BlockSelection blockSel, IPlayer player)
         {
-            int num = blockSel.SelectionBoxIndex - 3;
+            int slotId = blockSel.SelectionBoxIndex - 3;
 
-            if (num != this.SlotInput)
+            if (slotId != this.SlotInput)
             {
                 return false;
             }
-            if (!this.UsableSlots.Contains(num))
+            if (!this.UsableSlots.Contains(slotId))
             {
                 return false;
             }
-            // Each pass looks at slot num, so the outcome depends only on whether that one slot is
+            // Each pass looks at slot slotId, so the outcome depends only on whether that one slot is
             // empty.
             for (int i = 0; i < this.Inventory.Count; i++)
             {
-                int num2 = num;
-                if (this.Inventory[num2].Empty)
+                if (this.Inventory[slotId].Empty)
                 {
                     if (!player.Entity.RightHandItemSlot.Empty
                     && player.Entity.RightHandItemSlot.Itemstack.Item is ItemToolThaumicFoundryTabletRM)
@@ -1085,7 +1084,7 @@ namespace dravolor.src.common.blockentity.station
                     }
                     // TryPutInto is asked for at most one item and returns how many actually
                     // moved.
-                    int stored = slot.TryPutInto(this.Api.World, this.Inventory[num2], 1);
+                    int stored = slot.TryPutInto(this.Api.World, this.Inventory[slotId], 1);
 
                     MarkDirty(true);
 
@@ -1097,7 +1096,7 @@ namespace dravolor.src.common.blockentity.station
 
         private bool TryPutUpgrade1(ItemSlot slot, BlockSelection blockSel, IPlayer player)
         {
-            int num = blockSel.SelectionBoxIndex - 3;
+            int slotId = blockSel.SelectionBoxIndex - 3;
             return false;
         }
 
@@ -1108,14 +1107,14 @@ namespace dravolor.src.common.blockentity.station
         /// </summary>
         private bool TryTake(IPlayer byPlayer, BlockSelection blockSel)
         {
-            int num = blockSel.SelectionBoxIndex - 3;
-            if (num != this.SlotInput)
+            int slotId = blockSel.SelectionBoxIndex - 3;
+            if (slotId != this.SlotInput)
             {
                 return false;
             }
-            if (!this.Inventory[num].Empty)
+            if (!this.Inventory[slotId].Empty)
             {
-                ItemStack itemStack = this.Inventory[num].TakeOutWhole();
+                ItemStack itemStack = this.Inventory[slotId].TakeOutWhole();
                 if (byPlayer.InventoryManager.TryGiveItemstack(itemStack, false))
                 {
                     // Uses the block's place sound when the stack is a block that has one,
@@ -1147,9 +1146,9 @@ namespace dravolor.src.common.blockentity.station
         /// </summary>
         private bool TryOpenOutputInventoryGui(IPlayer byPlayer, BlockSelection blockSel)
         {
-            int num = blockSel.SelectionBoxIndex - 3;
+            int slotId = blockSel.SelectionBoxIndex - 3;
 
-            if (num == this.SlotInput)
+            if (slotId == this.SlotInput)
             {
                 return false;
             }
