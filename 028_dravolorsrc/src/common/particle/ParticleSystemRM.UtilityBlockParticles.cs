@@ -169,12 +169,12 @@ namespace dravolor.src.common.particle
                 particleBotanicalMatrix2Area.AddVelocity.Set(0f, 0f, 0f);
                 // This effect uses the largest multiplier here, 4, because it covers many blocks.
                 // Reduced-particles mode lowers it to 1, a quarter of the normal amount.
-                float num = 4f;
+                float quantityMul = 4f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 1f;
+                    quantityMul = 1f;
                 }
-                particleBotanicalMatrix2Area.QuantityMul = num;
+                particleBotanicalMatrix2Area.QuantityMul = quantityMul;
                 // The shared object is handed over only after flags, positions, velocity and
                 // quantity are all set, so every spawn sees one consistent configuration.
                 manager.Spawn(particleBotanicalMatrix2Area);
@@ -258,12 +258,12 @@ namespace dravolor.src.common.particle
                 particleBotanicalMatrix1Area.AddVelocity.Set(0f, 0f, 0f);
                 // Reduced mode divides the multiplier by ten, from 0.05 to 0.005. It stays far
                 // below the outer area's 4 because this area is a single block.
-                float num = 0.05f;
+                float quantityMul = 0.05f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 0.005f;
+                    quantityMul = 0.005f;
                 }
-                particleBotanicalMatrix1Area.QuantityMul = num;
+                particleBotanicalMatrix1Area.QuantityMul = quantityMul;
                 // Spawns immediately after configuration, in the same call that set the flags.
                 manager.Spawn(particleBotanicalMatrix1Area);
             }
@@ -345,12 +345,12 @@ namespace dravolor.src.common.particle
                 particleStabilityStabilizerArea.AddVelocity.Set(0f, 0f, 0f);
                 // 0.05 normally and 0.005 in reduced mode, the same tenfold cut used by the other
                 // single-block effects.
-                float num = 0.05f;
+                float quantityMul = 0.05f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 0.005f;
+                    quantityMul = 0.005f;
                 }
-                particleStabilityStabilizerArea.QuantityMul = num;
+                particleStabilityStabilizerArea.QuantityMul = quantityMul;
                 manager.Spawn(particleStabilityStabilizerArea);
             }
         }
@@ -428,12 +428,12 @@ namespace dravolor.src.common.particle
                 particleStabilityStabilizerArea.AddPos.Set((double)xRandom.NextDouble() - 0.5f, (double)yRandom.NextDouble() - 0.5f, (double)zRandom.NextDouble() - 0.5f);
                 particleStabilityStabilizerArea.AddVelocity.Set(0f, 0f, 0f);
                 // Tenfold reduction in reduced mode, from 0.05 to 0.005.
-                float num = 0.05f;
+                float quantityMul = 0.05f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 0.005f;
+                    quantityMul = 0.005f;
                 }
-                particleStabilityStabilizerArea.QuantityMul = num;
+                particleStabilityStabilizerArea.QuantityMul = quantityMul;
                 manager.Spawn(particleStabilityStabilizerArea);
             }
         }
@@ -511,12 +511,12 @@ namespace dravolor.src.common.particle
                 particleStabilityStabilizerArea.AddPos.Set((double)xRandom.NextDouble() - 0.5f, (double)yRandom.NextDouble() - 0.5f, (double)zRandom.NextDouble() - 0.5f);
                 particleStabilityStabilizerArea.AddVelocity.Set(0f, 0f, 0f);
                 // 0.05 normally, 0.005 in reduced mode.
-                float num = 0.05f;
+                float quantityMul = 0.05f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 0.005f;
+                    quantityMul = 0.005f;
                 }
-                particleStabilityStabilizerArea.QuantityMul = num;
+                particleStabilityStabilizerArea.QuantityMul = quantityMul;
                 manager.Spawn(particleStabilityStabilizerArea);
             }
         }
@@ -604,14 +604,14 @@ namespace dravolor.src.common.particle
                 {
                     particleMagicBridgeArea.AddVelocity.Set(0f, -0.05f, 0f);
                 }
-                float num = 3f;
+                float quantityMul = 3f;
                 if (DravoLor.config.REDUCEDPARTICLES_MODE)
                 {
-                    num = 1f;
+                    quantityMul = 1f;
                 }
                 // Configuration is complete, so the multiplier and spawn call finish the same
                 // sequence used by every other method.
-                particleMagicBridgeArea.QuantityMul = num;
+                particleMagicBridgeArea.QuantityMul = quantityMul;
                 manager.Spawn(particleMagicBridgeArea);
             }
         }
