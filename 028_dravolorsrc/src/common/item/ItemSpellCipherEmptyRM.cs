@@ -21,46 +21,46 @@ namespace dravolor.src.common.item
             // The third code part is read as the essence type and the fourth as the school. A code
             // with fewer parts gives values that match none of the checks below, so the defaults
             // are kept.
-            string text3 = inSlot.Itemstack.Collectible.FirstCodePart(2);
-            string text4 = inSlot.Itemstack.Collectible.FirstCodePart(3);
+            string essenceType = inSlot.Itemstack.Collectible.FirstCodePart(2);
+            string school = inSlot.Itemstack.Collectible.FirstCodePart(3);
 
             // Anything other than neutral or dark shows as 'Light'.
-            string text5 = "'Light'";
-            if (text3.Equals(ESpellEssenceType.light.ToString()))
+            string essenceName = "'Light'";
+            if (essenceType.Equals(ESpellEssenceType.light.ToString()))
             {
-                text5 = "'Light'";
+                essenceName = "'Light'";
             }
-            if (text3.Equals(ESpellEssenceType.neutral.ToString()))
+            if (essenceType.Equals(ESpellEssenceType.neutral.ToString()))
             {
-                text5 = "'Neutral'";
+                essenceName = "'Neutral'";
             }
-            if (text3.Equals(ESpellEssenceType.dark.ToString()))
+            if (essenceType.Equals(ESpellEssenceType.dark.ToString()))
             {
-                text5 = "'Dark'";
+                essenceName = "'Dark'";
             }
 
             // A school not listed below, or a missing one, shows as 'General'.
-            string text6 = "'General'";
-            if (text4.Equals(ESpellSchool.evocation.ToString()))
+            string schoolName = "'General'";
+            if (school.Equals(ESpellSchool.evocation.ToString()))
             {
-                text6 = "'Evocation'";
+                schoolName = "'Evocation'";
             }
-            if (text4.Equals(ESpellSchool.alteration.ToString()))
+            if (school.Equals(ESpellSchool.alteration.ToString()))
             {
-                text6 = "'Alteration'";
+                schoolName = "'Alteration'";
             }
-            if (text4.Equals(ESpellSchool.incantation.ToString()))
+            if (school.Equals(ESpellSchool.incantation.ToString()))
             {
-                text6 = "'Incantation'";
+                schoolName = "'Incantation'";
             }
-            if (text4.Equals(ESpellSchool.conjuration.ToString()))
+            if (school.Equals(ESpellSchool.conjuration.ToString()))
             {
-                text6 = "'Conjuration'";
+                schoolName = "'Conjuration'";
             }
 
             // The localized key is built from the first code part. Each cipher code family
             // therefore needs its own "-1" entry, taking the essence and school as arguments.
-            dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + code + "-1", text5, text6));
+            dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + code + "-1", essenceName, schoolName));
 
             dsc.AppendLine(Lang.Get(" "));
 
