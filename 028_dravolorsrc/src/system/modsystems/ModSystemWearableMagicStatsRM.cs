@@ -226,8 +226,8 @@ namespace dravolor.src.system.modsystems
 							// Zero remaining durability counts as broken. For slots outside 12 to
 							// 38, items with a max durability of 2 or less never count as broken.
 							bool isBroken = itemSlot.Itemstack.Collectible.GetRemainingDurability(itemSlot.Itemstack) == 0;
-							int num = inv.GetSlotId(itemSlot);
-							if (num >= 12 && num <= 38)
+							int slotId = inv.GetSlotId(itemSlot);
+							if (slotId >= 12 && slotId <= 38)
 							{
 								isBroken = (itemSlot.Itemstack.Collectible.GetRemainingDurability(itemSlot.Itemstack) == 0);
 							}
@@ -570,8 +570,8 @@ namespace dravolor.src.system.modsystems
 			{
 				// This always evaluates to 2.5, and RoundRandom turns it into 2 or 3 at random
 				// with an expected value of 2.5.
-				float num = 0.5f + (float)1 * Math.Max(0.5f, 2f);
-				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, num);
+				float durabilityLoss = 0.5f + (float)1 * Math.Max(0.5f, 2f);
+				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, durabilityLoss);
 				if (tempSlot != null && tempSlot.Itemstack != null)
 				{
 					tempSlot.Itemstack.Collectible.DamageItem(this.api.World, player.Entity, tempSlot, storedDurability, true);
@@ -594,8 +594,8 @@ namespace dravolor.src.system.modsystems
 			// after the reduction below.
 			if (slotid.Equals(12) || slotid.Equals(13) || slotid.Equals(14))
 			{
-				float num = 0.5f + (float)1 * Math.Max(0.5f, 2f);
-				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, num);
+				float durabilityLoss = 0.5f + (float)1 * Math.Max(0.5f, 2f);
+				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, durabilityLoss);
 				if (tempSlot != null && tempSlot.Itemstack != null)
 				{
 					tempSlot.Itemstack.Collectible.DamageItem(this.api.World, player.Entity, tempSlot, storedDurability, true);
@@ -681,8 +681,8 @@ namespace dravolor.src.system.modsystems
 			// Wear uses the damage before reduction: for 10 damage at tier 3 against armor tier 2
 			// this is 0.5 + 10 × 3 = 30.5, rounded at random to 30 or 31. When the damage tier is
 			// at or below the armor tier, the multiplier floors at 0.5.
-			float num2 = 0.5f + damage * Math.Max(0.5f, (float)((dmgSource.DamageTier - armorProtectionTier) * 3));
-			int durabilityToPutOnArmor = GameMath.RoundRandom(api.World.Rand, num2);
+			float armorDurabilityLoss = 0.5f + damage * Math.Max(0.5f, (float)((dmgSource.DamageTier - armorProtectionTier) * 3));
+			int durabilityToPutOnArmor = GameMath.RoundRandom(api.World.Rand, armorDurabilityLoss);
 			// Flat reduction comes first, then relative, and a negative relative value counts as
 			// zero. In the example, 10 becomes 9.21, then 9.21 × 0.676 ≈ 6.23. A flat value driven
 			// below zero by the tier loop adds to the damage.
@@ -707,7 +707,7 @@ namespace dravolor.src.system.modsystems
 		private float applyShieldProtection(IPlayer player, float damage, DamageSource dmgSource)
 		{
 			// Yaw tolerance in radians used when the attack is judged horizontally.
-			double num = 1.0471975803375244;
+			double maxYawDistance = 1.0471975803375244;
 			float damage2 = damage;
 			ItemSlot[] slots = new ItemSlot[]
 			{
@@ -750,17 +750,16 @@ namespace dravolor.src.system.modsystems
 						// A source without an entity, or whose entity type has no attributes,
 						// counts as not a magic projectile.
 						JsonObject attributes = sourceEntity.Properties.Attributes;
-						bool? flag;
+						bool? isMagicProjectileAttribute;
 						if (attributes == null)
 						{
-							flag = null;
+							isMagicProjectileAttribute = null;
 						}
 						else
 						{
-							flag = new bool?(attributes["isMagicProjectile"].AsBool(false));
+							isMagicProjectileAttribute = new bool?(attributes["isMagicProjectile"].AsBool(false));
 						}
-						bool? flag2 = flag;
-						isMagicProjectile = flag2.GetValueOrDefault();
+						isMagicProjectile = isMagicProjectileAttribute.GetValueOrDefault();
 					}
 					// Sneaking while the "aiming" attribute is not 1 counts as an active block;
 					// anything else is passive.
@@ -781,19 +780,19 @@ namespace dravolor.src.system.modsystems
 						damageAbsorbed = shieldMagicSource["damageAbsorption"].AsFloat(2f);
 					}
 					double radians;
-					double num2;
+					double attackPitch;
 					// If the attack angle cannot be computed, the loop ends, so the other hand is
 					// not checked either.
-					if (!dmgSource.GetAttackAngle(player.Entity.Pos.XYZ, out radians, out num2))
+					if (!dmgSource.GetAttackAngle(player.Entity.Pos.XYZ, out radians, out attackPitch))
 					{
 						break;
 					}
-					double num3 = Math.Abs(num2);
+					double absAttackPitch = Math.Abs(attackPitch);
 					double yaw = (double)player.Entity.Pos.Yaw;
 					double pitch = (double)player.Entity.Pos.Pitch;
 					// Attacks whose pitch magnitude exceeds this threshold are judged against the
 					// player's pitch instead of yaw.
-					bool flipAngle = num3 > 1.1344640254974365;
+					bool flipAngle = absAttackPitch > 1.1344640254974365;
 					// For magic projectiles the choice depends on motion instead: the pitch test
 					// is used when vertical speed exceeds horizontal speed.
 					if (isMagicProjectile)
@@ -807,11 +806,11 @@ namespace dravolor.src.system.modsystems
 					// The pitch test uses a tighter tolerance than the yaw test.
 					if (flipAngle)
 					{
-						blocksAttack = (Math.Abs(GameMath.AngleRadDistance((float)pitch, (float)num2)) < 0.5235987901687622);
+						blocksAttack = (Math.Abs(GameMath.AngleRadDistance((float)pitch, (float)attackPitch)) < 0.5235987901687622);
 					}
 					else
 					{
-						blocksAttack = (Math.Abs(GameMath.AngleRadDistance((float)yaw, (float)radians)) < num);
+						blocksAttack = (Math.Abs(GameMath.AngleRadDistance((float)yaw, (float)radians)) < maxYawDistance);
 					}
 					if (blocksAttack)
 					{
