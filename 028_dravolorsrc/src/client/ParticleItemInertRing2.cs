@@ -99,46 +99,46 @@ public class ParticleItemInertRing2 : ParticlesProviderBase
     /// </summary>
     public override int GetRgbaColor(ICoreClientAPI capi)
     {
-        int a = 0;
-        int b = 0;
-        int e = 0;
-        int g = 0;
-        a = 130 + rand1.Next(125);
-        b = 130 + rand2.Next(125);
-        e = 130 + rand3.Next(125);
-        g = 220 + rand4.Next(35);
+        int red = 0;
+        int green = 0;
+        int blue = 0;
+        int alpha = 0;
+        red = 130 + rand1.Next(125);
+        green = 130 + rand2.Next(125);
+        blue = 130 + rand3.Next(125);
+        alpha = 220 + rand4.Next(35);
         if (IsAuraTier1){
-            a = 130 + rand.Next(125);
-            b = 130 + rand.Next(125);
-            e = 130 + rand.Next(125);
-            g = 220 + rand4.Next(35);
+            red = 130 + rand.Next(125);
+            green = 130 + rand.Next(125);
+            blue = 130 + rand.Next(125);
+            alpha = 220 + rand4.Next(35);
         }
         if (IsAuraTier2){
-            a = rand1.Next(10);
-            b = 130 + rand1.Next(125);
-            e = rand1.Next(10);
-            g = 220 + rand4.Next(35);
+            red = rand1.Next(10);
+            green = 130 + rand1.Next(125);
+            blue = rand1.Next(10);
+            alpha = 220 + rand4.Next(35);
         }
         if (IsAuraTier3){
-            a = rand1.Next(125);
-            b = 130 + rand2.Next(125);
-            e = 130 + rand3.Next(125);
-            g = 220 + rand4.Next(35);
+            red = rand1.Next(125);
+            green = 130 + rand2.Next(125);
+            blue = 130 + rand3.Next(125);
+            alpha = 220 + rand4.Next(35);
         }
         if (IsAuraTier4){
-            a = 130 + rand1.Next(125);
+            red = 130 + rand1.Next(125);
             // Next(0) always returns 0, so this channel is fixed at 100.
-            b = 100 + rand2.Next(0);
-            e = 130 + rand3.Next(125);
-            g = 220 + rand4.Next(35);
+            green = 100 + rand2.Next(0);
+            blue = 130 + rand3.Next(125);
+            alpha = 220 + rand4.Next(35);
         }
         if (IsAuraFailure){
-            a = 130 + rand1.Next(125);
-            b = 10 + rand2.Next(25);
-            e = 10 + rand3.Next(25);
-            g = 220 + rand4.Next(35);
+            red = 130 + rand1.Next(125);
+            green = 10 + rand2.Next(25);
+            blue = 10 + rand3.Next(25);
+            alpha = 220 + rand4.Next(35);
         }
-        return ColorUtil.ToRgba(g, a, b, e);
+        return ColorUtil.ToRgba(alpha, red, green, blue);
     }
     public bool IsAuraTier1;
     public bool IsAuraTier2;

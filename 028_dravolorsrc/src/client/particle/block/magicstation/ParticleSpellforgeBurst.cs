@@ -68,44 +68,43 @@ public class ParticleSpellforgeBurst : ParticlesProviderBase
 
   public override int GetRgbaColor(ICoreClientAPI capi)
   {
-    int a = 0;
-    int b = 0;
-    int e = 0;
-    int g = 0;
+    int blue = 0;
+    int green = 0;
+    int red = 0;
+    int alpha = 0;
     // Shared value for the first argument of every element branch, from 80 to 227.
-    int num = capi.World.Rand.Next(80, 228);
+    int sharedAlpha = capi.World.Rand.Next(80, 228);
     if (this.IsElementLight)
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 130 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = num;
+      blue = 130 + capi.World.Rand.Next(125);
+      green = 130 + capi.World.Rand.Next(125);
+      red = 130 + capi.World.Rand.Next(125);
+      alpha = sharedAlpha;
     }
     if (this.IsElementNeutral)
     {
-      a = 200 + this.rand.Next(55);
-      b = 150 + capi.World.Rand.Next(55);
-      e = 10 + this.rand.Next(55);
-      g = num;
+      blue = 200 + this.rand.Next(55);
+      green = 150 + capi.World.Rand.Next(55);
+      red = 10 + this.rand.Next(55);
+      alpha = sharedAlpha;
     }
     if (this.IsElementDark)
     {
-      a = 140 + this.rand.Next(55);
-      b = capi.World.Rand.Next(25);
-      e = 140 + this.rand.Next(55);
-      g = num;
+      blue = 140 + this.rand.Next(55);
+      green = capi.World.Rand.Next(25);
+      red = 140 + this.rand.Next(55);
+      alpha = sharedAlpha;
     }
     // Checked last, so it overrides any other element flag that is also true.
     if (this.IsElementAnything)
     {
-      a = 10;
-      b = 35;
-      e = 58;
-      g = num;
+      blue = 10;
+      green = 35;
+      red = 58;
+      alpha = sharedAlpha;
     }
-    // Argument order is g, e, b, a; the branch variables fill ToRgba positions in that order, not
-    // by their letters.
-    return ColorUtil.ToRgba(g, e, b, a);
+    // Argument order is alpha, red, green, blue.
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

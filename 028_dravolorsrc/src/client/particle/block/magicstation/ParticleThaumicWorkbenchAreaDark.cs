@@ -65,13 +65,13 @@ public class ParticleThaumicWorkbenchAreaDark : ParticlesProviderBase
     int b = 0;
     int e = 0;
     int g = 0;
-    // near3 (220 to 254) goes first to ToRgba, then num, near1 and near2, so the argument order
+    // alpha (220 to 254) goes first to ToRgba, then red, green and blue, so the argument order
     // differs from the order of declaration.
-    int num = 140 + this.rand.Next(55);
-    int near1 = capi.World.Rand.Next(25);
-    int near2 = 140 + this.rand.Next(55);
-    int near3 = 220 + capi.World.Rand.Next(35);
-    return ColorUtil.ToRgba(near3, num, near1, near2);
+    int red = 140 + this.rand.Next(55);
+    int green = capi.World.Rand.Next(25);
+    int blue = 140 + this.rand.Next(55);
+    int alpha = 220 + capi.World.Rand.Next(35);
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

@@ -64,13 +64,13 @@ public class ParticleThaumicWorkbenchAreaLight : ParticlesProviderBase
     int b = 0;
     int e = 0;
     int g = 0;
-    // Three channels each range from 130 to 254, which keeps the colour pale, and near4 (220 to
+    // Three channels each range from 130 to 254, which keeps the colour pale, and alpha (220 to
     // 254) is passed first.
-    int near1 = 130 + capi.World.Rand.Next(125);
-    int near2 = 130 + capi.World.Rand.Next(125);
-    int near3 = 130 + capi.World.Rand.Next(125);
-    int near4 = 220 + capi.World.Rand.Next(35);
-    return ColorUtil.ToRgba(near4, near1, near2, near3);
+    int red = 130 + capi.World.Rand.Next(125);
+    int green = 130 + capi.World.Rand.Next(125);
+    int blue = 130 + capi.World.Rand.Next(125);
+    int alpha = 220 + capi.World.Rand.Next(35);
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

@@ -63,13 +63,13 @@ public class ParticleThaumicWorkbenchAreaNeutral : ParticlesProviderBase
     int b = 0;
     int e = 0;
     int g = 0;
-    // near1 may fall anywhere from 0 to 124, while near2 and near3 stay between 200 and 254; near4
+    // red may fall anywhere from 0 to 124, while green and blue stay between 200 and 254; alpha
     // is passed first.
-    int near1 = this.rand.Next(125);
-    int near2 = 200 + capi.World.Rand.Next(55);
-    int near3 = 200 + this.rand.Next(55);
-    int near4 = 220 + capi.World.Rand.Next(35);
-    return ColorUtil.ToRgba(near4, near1, near2, near3);
+    int red = this.rand.Next(125);
+    int green = 200 + capi.World.Rand.Next(55);
+    int blue = 200 + this.rand.Next(55);
+    int alpha = 220 + capi.World.Rand.Next(35);
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

@@ -75,40 +75,40 @@ public class ParticleEssenceNexusBurst : ParticlesProviderBase
 
   public override int GetRgbaColor(ICoreClientAPI capi)
   {
-    int a = 0;
-    int b = 0;
-    int e = 0;
-    int g = 0;
+    int red = 0;
+    int green = 0;
+    int blue = 0;
+    int alpha = 0;
     if (this.IsPortalOnRequiresEssenceNeutral)
     {
-      a = capi.World.Rand.Next(5);
-      b = 200 + capi.World.Rand.Next(50);
-      e = 200 + capi.World.Rand.Next(50);
-      g = 220 + capi.World.Rand.Next(35);
+      red = capi.World.Rand.Next(5);
+      green = 200 + capi.World.Rand.Next(50);
+      blue = 200 + capi.World.Rand.Next(50);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceLight)
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 130 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 130 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceDark)
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 30 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 30 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 130 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 130 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
-    // Order is g, a, b, e, so g (220 to 254) always fills the first argument.
-    return ColorUtil.ToRgba(g, a, b, e);
+    // Order is alpha, red, green, blue, so alpha (220 to 254) always fills the first argument.
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

@@ -71,56 +71,56 @@ public class ParticleNexusOnArea : ParticlesProviderBase
 
   public override int GetRgbaColor(ICoreClientAPI capi)
   {
-    int a = 0;
-    int b = 0;
-    int e = 0;
-    int g = 0;
+    int red = 0;
+    int green = 0;
+    int blue = 0;
+    int alpha = 0;
     if (this.IsPortalOn)
     {
-      a = capi.World.Rand.Next(25);
+      red = capi.World.Rand.Next(25);
       // The sum here ranges up to 354, so it is capped at 255, the usual channel range, before
       // being passed to ToRgba.
-      b = Math.Min(255, 230 + capi.World.Rand.Next(125));
-      e = capi.World.Rand.Next(25);
-      g = 220 + capi.World.Rand.Next(35);
+      green = Math.Min(255, 230 + capi.World.Rand.Next(125));
+      blue = capi.World.Rand.Next(25);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceNeutral)
     {
-      a = this.rand.Next(125);
-      b = 200 + capi.World.Rand.Next(55);
-      e = 200 + this.rand.Next(55);
-      g = 220 + capi.World.Rand.Next(35);
+      red = this.rand.Next(125);
+      green = 200 + capi.World.Rand.Next(55);
+      blue = 200 + this.rand.Next(55);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceLight)
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 130 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 130 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceDark)
     {
-      a = 140 + this.rand.Next(55);
-      b = capi.World.Rand.Next(25);
-      e = 140 + this.rand.Next(55);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 140 + this.rand.Next(55);
+      green = capi.World.Rand.Next(25);
+      blue = 140 + this.rand.Next(55);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else if (this.IsPortalOnRequiresEssenceAnything)
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 30 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 30 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     else
     {
-      a = 130 + capi.World.Rand.Next(125);
-      b = 130 + capi.World.Rand.Next(125);
-      e = 130 + capi.World.Rand.Next(125);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 130 + capi.World.Rand.Next(125);
+      green = 130 + capi.World.Rand.Next(125);
+      blue = 130 + capi.World.Rand.Next(125);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
-    // Order g, a, b, e; g ranges from 220 to 254 in every branch.
-    return ColorUtil.ToRgba(g, a, b, e);
+    // Order alpha, red, green, blue; alpha ranges from 220 to 254 in every branch.
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   public override Vec3f GetVelocity(Vec3d pos)

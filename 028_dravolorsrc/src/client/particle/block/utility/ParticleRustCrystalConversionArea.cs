@@ -66,33 +66,33 @@ public class ParticleRustCrystalConversionArea : ParticlesProviderBase
 
   public override int GetRgbaColor(ICoreClientAPI capi)
   {
-    int a = 0;
-    int b = 0;
-    int e = 0;
-    int g = 0;
+    int red = 0;
+    int green = 0;
+    int blue = 0;
+    int alpha = 0;
     if (this.IsPortalOnRequiresEssenceLight)
     {
-      a = 120 + capi.World.Rand.Next(25);
-      b = 70 + capi.World.Rand.Next(5);
-      e = capi.World.Rand.Next(5);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 120 + capi.World.Rand.Next(25);
+      green = 70 + capi.World.Rand.Next(5);
+      blue = capi.World.Rand.Next(5);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     if (this.IsPortalOnRequiresEssenceNeutral)
     {
-      a = 120 + capi.World.Rand.Next(25);
-      b = 70 + capi.World.Rand.Next(5);
-      e = capi.World.Rand.Next(5);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 120 + capi.World.Rand.Next(25);
+      green = 70 + capi.World.Rand.Next(5);
+      blue = capi.World.Rand.Next(5);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
     if (this.IsPortalOnRequiresEssenceDark)
     {
-      a = 120 + capi.World.Rand.Next(25);
-      b = 70 + capi.World.Rand.Next(5);
-      e = capi.World.Rand.Next(5);
-      g = 220 + capi.World.Rand.Next(35);
+      red = 120 + capi.World.Rand.Next(25);
+      green = 70 + capi.World.Rand.Next(5);
+      blue = capi.World.Rand.Next(5);
+      alpha = 220 + capi.World.Rand.Next(35);
     }
-    // Order g, a, b, e; it is the same as the nexus providers.
-    return ColorUtil.ToRgba(g, a, b, e);
+    // Order alpha, red, green, blue; it is the same as the nexus providers.
+    return ColorUtil.ToRgba(alpha, red, green, blue);
   }
 
   /// <summary>

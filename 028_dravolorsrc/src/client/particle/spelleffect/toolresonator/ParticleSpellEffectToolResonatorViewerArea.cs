@@ -48,15 +48,15 @@ namespace dravolor.src.client.particle.spelleffect.toolresonator
         /// </summary>
         public override int GetRgbaColor(ICoreClientAPI capi)
         {
-            int num1 = 0;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            num1 = (230 + capi.World.Rand.Next(25));
-            num2 = (190 + capi.World.Rand.Next(25));
-            num3 = (0 + capi.World.Rand.Next(25));
-            num4 = (220 + capi.World.Rand.Next(35));
-            return ColorUtil.ToRgba(num4, num1, num2, num3);
+            int red = 0;
+            int green = 0;
+            int blue = 0;
+            int alpha = 0;
+            red = (230 + capi.World.Rand.Next(25));
+            green = (190 + capi.World.Rand.Next(25));
+            blue = (0 + capi.World.Rand.Next(25));
+            alpha = (220 + capi.World.Rand.Next(35));
+            return ColorUtil.ToRgba(alpha, red, green, blue);
         }
 
         /// <summary>

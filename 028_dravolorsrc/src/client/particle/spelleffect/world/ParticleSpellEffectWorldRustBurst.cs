@@ -47,27 +47,27 @@ namespace dravolor.src.client.particle.spelleffect.world
         /// </summary>
         public override int GetRgbaColor(ICoreClientAPI capi)
         {
-            int num1 = 0;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            num1 = (58 + rand1.Next(1));
-            num2 = (35 + rand2.Next(1));
-            num3 = (10 + rand3.Next(1));
-            num4 = (128 + rand4.Next(25));
+            int red = 0;
+            int green = 0;
+            int blue = 0;
+            int alpha = 0;
+            red = (58 + rand1.Next(1));
+            green = (35 + rand2.Next(1));
+            blue = (10 + rand3.Next(1));
+            alpha = (128 + rand4.Next(25));
 
             // The alternate tone sets red to 0 and green and blue each to 210 to 239, with the
             // same alpha range.
             if (UseOtherColor)
             {
-                num1 = rand1.Next(1);
-                num2 = (210 + rand2.Next(30));
-                num3 = (210 + rand3.Next(30));
-                num4 = (128 + rand4.Next(25));
+                red = rand1.Next(1);
+                green = (210 + rand2.Next(30));
+                blue = (210 + rand3.Next(30));
+                alpha = (128 + rand4.Next(25));
             }
 
             // Arguments go in the order alpha, red, green, blue.
-            return ColorUtil.ToRgba(num4, num1, num2, num3);
+            return ColorUtil.ToRgba(alpha, red, green, blue);
         }
         /// <summary>
         /// Y is 0.5 to 0.6 plus AddVelocity.Y. X and Z span -0.5 to 0.5 plus AddVelocity; for
