@@ -38,20 +38,18 @@ namespace dravolor.src.common.slot.station
         {
             // A filter that returns false rejects the stack outright; with no filter set this is
             // false, and the item test decides.
-            bool flag = slotFilter != null && !slotFilter(sourceSlot);
-            bool flag2 = false;
-            if (flag)
+            bool canHold = false;
+            if (slotFilter != null && !slotFilter(sourceSlot))
             {
-                flag2 = false;
+                canHold = false;
             }
             else
             {
 
                 // All three branches below end in the same path test, so the contents of the first
                 // non-empty slot do not change the result.
-                ItemSlot b = slotinventory.FirstNonEmptySlot;
-                bool flag4 = b == null;
-                if (flag4)
+                ItemSlot firstSlot = slotinventory.FirstNonEmptySlot;
+                if (firstSlot == null)
                 {
 
                     // Path equality is exact and case-sensitive, and only the path is compared,
@@ -59,34 +57,33 @@ namespace dravolor.src.common.slot.station
                     // The stack must be non-null because it is dereferenced directly.
                     if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-dark"))
                     {
-                        flag2 = true;
+                        canHold = true;
                     }
 
                 }
                 else
                 {
-                    bool flag5 = b.Itemstack == null;
-                    if (flag5)
+                    if (firstSlot.Itemstack == null)
                     {
                         if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-dark"))
                         {
-                            flag2 = true;
+                            canHold = true;
                         }
 
                     }
                     else
                     {
-                        bool flag7 = b.Itemstack.Satisfies(sourceSlot.Itemstack);         
+                        bool stacksMatch = firstSlot.Itemstack.Satisfies(sourceSlot.Itemstack);         
                       
                         if (sourceSlot.Itemstack.Collectible.Code.Path.Equals("toolessencelacrima-dark"))
                         {
-                            flag2 = true;
+                            canHold = true;
                         }
                     }
                 }
             }
 
-            return flag2;
+            return canHold;
         }
 
         public override bool CanTakeFrom(ItemSlot sourceSlot, EnumMergePriority priority = EnumMergePriority.AutoMerge)

@@ -40,20 +40,18 @@ namespace dravolor.src.common.slot.thaumicworkbench
         public override bool CanHold(ItemSlot sourceSlot)
         {
             // A set filter that returns false rejects the stack before any item test.
-            bool flag = slotFilter != null && !slotFilter(sourceSlot);
-            bool flag2 = false;
-            if (flag)
+            bool canHold = false;
+            if (slotFilter != null && !slotFilter(sourceSlot))
             {
-                flag2 = false;
+                canHold = false;
             }
             else
             {
 
                 // Each of the three branches below ends in the same item test, so the result does
                 // not depend on what the first non-empty slot holds.
-                ItemSlot b = slotinventory.FirstNonEmptySlot;
-                bool flag4 = b == null;
-                if (flag4)
+                ItemSlot firstSlot = slotinventory.FirstNonEmptySlot;
+                if (firstSlot == null)
                 {
 
                     // sourceSlot must hold a stack, because Itemstack is dereferenced without a
@@ -61,35 +59,34 @@ namespace dravolor.src.common.slot.thaumicworkbench
                     // substring on the collectible, so it also matches blocks.
                     if (sourceSlot.Itemstack.Item is ItemRusticCompoundRM || sourceSlot.Itemstack.Collectible.Code.Path.Contains("manatorch-rustic-") || sourceSlot.Itemstack.Item is ItemRunicScrollRM || sourceSlot.Itemstack.Item is ItemEssenceCoreRM)
                     {
-                        flag2 = true;
+                        canHold = true;
                     }
 
                 }
                 else
                 {
-                    bool flag5 = b.Itemstack == null;
-                    if (flag5)
+                    if (firstSlot.Itemstack == null)
                     {
                         if (sourceSlot.Itemstack.Item is ItemRusticCompoundRM || sourceSlot.Itemstack.Collectible.Code.Path.Contains("manatorch-rustic-") || sourceSlot.Itemstack.Item is ItemRunicScrollRM || sourceSlot.Itemstack.Item is ItemEssenceCoreRM)
                         {
-                            flag2 = true;
+                            canHold = true;
                         }
 
                     }
                     else
                     {
-                        bool flag7 = b.Itemstack.Satisfies(sourceSlot.Itemstack);
+                        bool stacksMatch = firstSlot.Itemstack.Satisfies(sourceSlot.Itemstack);
 
                         if (sourceSlot.Itemstack.Item is ItemRusticCompoundRM || sourceSlot.Itemstack.Collectible.Code.Path.Contains("manatorch-rustic-") || sourceSlot.Itemstack.Item is ItemRunicScrollRM || sourceSlot.Itemstack.Item is ItemEssenceCoreRM)
                         {
-                            flag2 = true;
+                            canHold = true;
                         }
 
                     }
                 }
             }
 
-            return flag2;
+            return canHold;
         }
 
         public override bool CanTakeFrom(ItemSlot sourceSlot, EnumMergePriority priority = EnumMergePriority.AutoMerge)
