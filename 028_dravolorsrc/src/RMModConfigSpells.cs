@@ -47,22 +47,20 @@ namespace dravolor.src
             List<string> list = new List<string>();
             // With an empty or null mod id the file goes straight into the config folder; an id of
             // abc gives abc/rbmspellconfig.json on a system using '/'.
-            bool flag = !string.IsNullOrEmpty(RMReferences.modid);
-            if (flag)
+            if (!string.IsNullOrEmpty(RMReferences.modid))
             {
                 list.Add(RMReferences.modid);
             }
             list.Add(filename);
-            string filename2 = Path.Combine(list.ToArray());
+            string configPath = Path.Combine(list.ToArray());
             // A null result is treated below as a missing file.
-            RMModConfigSpells rmModConfig = api.LoadModConfig<RMModConfigSpells>(filename2);
+            RMModConfigSpells rmModConfig = api.LoadModConfig<RMModConfigSpells>(configPath);
 
             //
             // Check mod config.
             //
 
-            bool flag2 = rmModConfig == null;
-            if (flag2)
+            if (rmModConfig == null)
             {
                 rmModConfig = new RMModConfigSpells();
                 // Defaults are written at once so the next load finds a file stamped with the
@@ -103,16 +101,15 @@ namespace dravolor.src
         public static void Save(ICoreAPI api, RMModConfigSpells config)
         {
             List<string> list = new List<string>();
-            bool flag = !string.IsNullOrEmpty(RMReferences.modid);
-            if (flag)
+            if (!string.IsNullOrEmpty(RMReferences.modid))
             {
                 list.Add(RMReferences.modid);
             }
             list.Add(filename);
-            string filename2 = Path.Combine(list.ToArray());
+            string configPath = Path.Combine(list.ToArray());
             // This must stay in step with Load's path building, or saved settings would not be
             // read back.
-            api.StoreModConfig(config, filename2);
+            api.StoreModConfig(config, configPath);
         }
         //
         //  Apply configs.
