@@ -140,15 +140,15 @@ namespace dravolor.src.common.block.plant
                     // opposing components can cancel. For example, motion (0.2, 0, -0.15) gives
                     // 0.05, which causes no damage, while (0.2, 0, 0.1) gives 0.3, which deals 0.6
                     // damage. Only the server applies it.
-                    float num = (float)Math.Abs(entity.Pos.Motion.X + entity.Pos.Motion.Y + entity.Pos.Motion.Z);
-                    if (num > 0.1f)
+                    float motionSum = (float)Math.Abs(entity.Pos.Motion.X + entity.Pos.Motion.Y + entity.Pos.Motion.Z);
+                    if (motionSum > 0.1f)
                     {
                         entity.ReceiveDamage(new DamageSource
                         {
                             Source = EnumDamageSource.Block,
                             Type = EnumDamageType.Injury,
                             SourcePos = pos.ToVec3d(),
-                        }, 2f * num);
+                        }, 2f * motionSum);
                     }
                 }
             }
@@ -416,7 +416,7 @@ namespace dravolor.src.common.block.plant
         {
             // The base call is made only to fill isWindAffected, which is then overridden.
             // Particle ticks are always on and never wind-driven.
-            bool flag = base.ShouldReceiveClientParticleTicks(world, player, pos, out isWindAffected);
+            base.ShouldReceiveClientParticleTicks(world, player, pos, out isWindAffected);
             isWindAffected = false;
             return true;
         }

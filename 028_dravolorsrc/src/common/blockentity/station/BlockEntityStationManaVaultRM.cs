@@ -1141,8 +1141,7 @@ namespace dravolor.src.common.blockentity.station
             TextureAtlasPosition texpos = capi.BlockTextureAtlas[texturePath];
             if (texpos == null)
             {
-                bool num = capi.BlockTextureAtlas.GetOrInsertTexture(texturePath, out _, out texpos);
-                if (!num)
+                if (!capi.BlockTextureAtlas.GetOrInsertTexture(texturePath, out _, out texpos))
                 {
                     capi.World.Logger.Warning("For render in block " + Block.Code + ", item {0} defined texture {1}, no such texture found.", nowTesselatingObj.Code, texturePath);
                     return capi.BlockTextureAtlas.UnknownTexturePosition;

@@ -203,8 +203,7 @@ public class ItemRiftChargeRM : Item
   {
     // Always spawns when final; otherwise only when NextDouble exceeds 0.8, about one call in
     // five.
-    bool flag = final || world.Rand.NextDouble() > 0.8;
-    if (!flag)
+    if (!(final || world.Rand.NextDouble() > 0.8))
       return;
     int num1 = 110 + world.Rand.Next(15);
     int num2 = 100 + world.Rand.Next(50);
