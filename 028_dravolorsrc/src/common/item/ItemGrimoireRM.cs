@@ -173,10 +173,10 @@ namespace dravolor.src.common.item
 
                     // This capitalises the first letter for display, for example "dark" becomes
                     // "Dark". An empty EssenceType or School would throw here.
-                    string text2 = char.ToUpper(EssenceType[0]) + EssenceType.Substring(1);
-                    dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-essencetype", text2));
-                    string text3 = char.ToUpper(School[0]) + School.Substring(1);
-                    dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-spellschool", text3));
+                    string essenceTypeName = char.ToUpper(EssenceType[0]) + EssenceType.Substring(1);
+                    dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-essencetype", essenceTypeName));
+                    string schoolName = char.ToUpper(School[0]) + School.Substring(1);
+                    dsc.AppendLine(Lang.Get("dravolor:tooltip-item-grimoire-spellschool", schoolName));
 
                     dsc.AppendLine(Lang.Get(" "));
 
@@ -373,14 +373,14 @@ namespace dravolor.src.common.item
             // Durability counts up toward max here, so a book below max gains RepairCost points
             // per repair craft, capped at max. Example: 97 of 100 with RepairCost 4 gives 100, not
             // 101.
-            int num = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);
+            int durability = outputSlot.Itemstack.Collectible.GetRemainingDurability(outputSlot.Itemstack);
             int max = GetMaxDurability(outputSlot.Itemstack);
-            if (num < max)
+            if (durability < max)
             {
-                int num2 = num + RepairCost;
-                if (num2 <= max)
+                int repairedDurability = durability + RepairCost;
+                if (repairedDurability <= max)
                 {
-                    // This adds to the stored "durability" attribute rather than to num. The two
+                    // This adds to the stored "durability" attribute rather than to the local durability. The two
                     // agree only while the attribute holds the remaining durability.
                     outputSlot.Itemstack.Attributes.SetInt("durability", RepairCost + outputSlot.Itemstack.Attributes.GetInt("durability"));
                 }
