@@ -132,10 +132,10 @@ public class GuiDialogStationArclightFurnaceRM : GuiDialogBlockEntity
         
         // Fill height is 185 at zero progress and 0 at full; e.g. current 30 of max 120 gives 185
         // - 185*0.25 = 138.75. A missing max reads as 1 so the division stays finite.
-        double num = 185.0f - 185.0f * (Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly) / Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeMaxTextOnly, 1.0f));
+        double fillTop = 185.0f - 185.0f * (Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly) / Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeMaxTextOnly, 1.0f));
         // The clip runs from the fill line down to 186 in the flame's scaled space, so the
         // gradient flame only shows over the finished share.
-        ctx.Rectangle(0.0, num, 200.0, 186.0 - num);
+        ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
         ctx.Clip();
 
         LinearGradient linearGradient = new LinearGradient(0.0, GuiElement.scaled(250.0), 0.0, 0.0);
@@ -168,8 +168,8 @@ public class GuiDialogStationArclightFurnaceRM : GuiDialogBlockEntity
         string result;
         // Seconds left is max minus current, cut to a whole number; e.g. 125.7 left gives 125,
         // shown as "02m:05s".
-        int num = (int)(Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeMaxTextOnly) - Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly));
-        TimeSpan timeSpan = TimeSpan.FromSeconds(num);
+        int secondsLeft = (int)(Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeMaxTextOnly) - Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly));
+        TimeSpan timeSpan = TimeSpan.FromSeconds(secondsLeft);
         result =
             timeSpan.Hours > 0
                 ?
@@ -192,9 +192,9 @@ public class GuiDialogStationArclightFurnaceRM : GuiDialogBlockEntity
         string result;
         // No fallback for max here: a max of 0 gives infinity or NaN before rounding, unlike the
         // flame fill.
-        double num = Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly) /
+        double percent = Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeCurrentTextOnly) /
                      Attributes.GetFloat(GuiDialogTCEssenceProcessingTimeMaxTextOnly) * 100f;
-        result = Math.Round(num) + "";
+        result = Math.Round(percent) + "";
         return result;
     }
 }

@@ -212,8 +212,8 @@ public class GuiDialogStationCelestialPrismRM : GuiDialogBlockEntity
         
         // No default for max, so a max of 0 makes the fill line NaN or infinite; current over max
         // sets the share of the flame that is lit.
-        double num = 185.0f - 185.0f * (Attributes.GetFloat(CelestialPrismInputItemProcessCounterTextOnly) / Attributes.GetFloat(CelestialPrismInputItemProcessingTimeMaxTextOnly));
-        ctx.Rectangle(0.0, num, 200.0, 186.0 - num);
+        double fillTop = 185.0f - 185.0f * (Attributes.GetFloat(CelestialPrismInputItemProcessCounterTextOnly) / Attributes.GetFloat(CelestialPrismInputItemProcessingTimeMaxTextOnly));
+        ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
         ctx.Clip();
 
 
@@ -240,8 +240,8 @@ public class GuiDialogStationCelestialPrismRM : GuiDialogBlockEntity
         capi.Gui.Icons.DrawFlame(ctx, 3.0);
         
         // Same fill rule as OnBgDraw, but driven by the crafting counter and crafting max.
-        double num = 185.0f - 185.0f * (Attributes.GetFloat(CelestialPrismInputItemCraftingProcessCounterTextOnly) / Attributes.GetFloat(CelestialPrismInputItemCraftingProcessingTimeMaxTextOnly));
-        ctx.Rectangle(0.0, num, 200.0, 186.0 - num);
+        double fillTop = 185.0f - 185.0f * (Attributes.GetFloat(CelestialPrismInputItemCraftingProcessCounterTextOnly) / Attributes.GetFloat(CelestialPrismInputItemCraftingProcessingTimeMaxTextOnly));
+        ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
         ctx.Clip();
         LinearGradient linearGradient = new LinearGradient(0.0, GuiElement.scaled(250.0), 0.0, 0.0);
         linearGradient.AddColorStop(0.0, new Cairo.Color(1.0, 0.5, 1.0));

@@ -73,7 +73,7 @@ namespace dravolor.src.client.dialog.stations
 
             // Other Backgrounds
             ElementBounds BgDialog = ElementBounds.Fixed(0.0, 30.0, 192.0, 128.0);
-            ElementBounds text1 = ElementBounds.Fixed(0.0, 30.0, 192.0, 112.0);
+            ElementBounds lacrimaBgBounds = ElementBounds.Fixed(0.0, 30.0, 192.0, 112.0);
             ElementBounds IconBounds = ElementBounds.Fixed(36, 66, 56, 56);
             ElementBounds UpperShapePlasteBounds = ElementBounds.Fixed(106.0, 16.0, 80.0, 100.0);
             ElementBounds InputItemProcessingBounds = ElementBounds.Fixed(101.0, 42.0, 100.0, 100.0);
@@ -89,8 +89,8 @@ namespace dravolor.src.client.dialog.stations
             .BeginChildElements(current1)
 
                 // -> Backgrounds
-                .AddStaticImage(new AssetLocation("dravolor:dialogs/stations/lacrima-dark-bg.png"), text1, Operator.Over)
-                .AddStaticImage(new AssetLocation("dravolor:dialogs/stations/lacrima-bg.png"), text1, Operator.Over)                
+                .AddStaticImage(new AssetLocation("dravolor:dialogs/stations/lacrima-dark-bg.png"), lacrimaBgBounds, Operator.Over)
+                .AddStaticImage(new AssetLocation("dravolor:dialogs/stations/lacrima-bg.png"), lacrimaBgBounds, Operator.Over)                
                 .AddIf(DevouringVoid.IsInLacrimaStorageMode == false)
                 .AddStaticImage(new AssetLocation("dravolor:dialogs/essencegenerators/lacrimaleft-off.png"), MiddleeftLacrima, Operator.Over)
                 .AddStaticImage(new AssetLocation("dravolor:dialogs/essencegenerators/lacrimaright-on.png"), MiddleRightLacrima, Operator.Over)
@@ -193,10 +193,10 @@ namespace dravolor.src.client.dialog.stations
             // means full. For example, a counter of 5 against a maximum of 10 gives num = 185 -
             // 92.5 = 92.5, so the clip below covers the lower half and the gradient flame shows
             // half filled.
-            double num = 185f - 185f * (Attributes.GetFloat(DevouringVoidInputItemProcessCounterTextOnly, 0f) / Attributes.GetFloat(DevouringVoidInputItemProcessingTimeMaxTextOnly, 0f));
+            double fillTop = 185f - 185f * (Attributes.GetFloat(DevouringVoidInputItemProcessCounterTextOnly, 0f) / Attributes.GetFloat(DevouringVoidInputItemProcessingTimeMaxTextOnly, 0f));
             // Clip to the band from num down to the flame base so that the coloured flame drawn
             // next shows only the progressed part over the outline drawn before it.
-            ctx.Rectangle(0.0, num, 200.0, 186.0 - num);
+            ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
             ctx.Clip();
             LinearGradient linearGradient = new LinearGradient(0.0, GuiElement.scaled(250.0), 0.0, 0.0);
             linearGradient.AddColorStop(0.0, new Color(1.0, 0.5, 1.0, 1.0));
@@ -216,8 +216,8 @@ namespace dravolor.src.client.dialog.stations
             this.capi.Gui.Icons.DrawFlame(ctx, 3.0, true, true);
             // This uses the same fill rule as OnBgDraw, but it reads the crafting counter and
             // crafting maximum instead of the processing ones.
-            double num = 185f - 185f * (Attributes.GetFloat(DevouringVoidInputItemCraftingProcessCounterTextOnly, 0f) / Attributes.GetFloat(DevouringVoidInputItemCraftingProcessingTimeMaxTextOnly, 0f));
-            ctx.Rectangle(0.0, num, 200.0, 186.0 - num);
+            double fillTop = 185f - 185f * (Attributes.GetFloat(DevouringVoidInputItemCraftingProcessCounterTextOnly, 0f) / Attributes.GetFloat(DevouringVoidInputItemCraftingProcessingTimeMaxTextOnly, 0f));
+            ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
             ctx.Clip();
             LinearGradient linearGradient = new LinearGradient(0.0, GuiElement.scaled(250.0), 0.0, 0.0);
             linearGradient.AddColorStop(0.0, new Color(1.0, 0.5, 1.0, 1.0));
