@@ -501,14 +501,14 @@ namespace dravolor.src.system.abstracts
         /// </summary>
         protected bool IsRestoringExistingBuff(float durationleftafterlogoutIn)
         {
-            bool flag4 = true;
+            bool restoring = true;
             // The comparison is exact floating-point equality, so a tiny leftover such as 0.0001
             // still counts as restoring.
             if (durationleftafterlogoutIn == 0f)
             {
                 return false;
             }
-            return flag4;
+            return restoring;
         }
 
         /// <summary>
