@@ -95,34 +95,34 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                     WeatherSystemServer mod = (pla.Api as ICoreServerAPI).ModLoader.GetModSystem<WeatherSystemServer>(true);
                     SimpleParticleProperties particle = ExplosionParticles.ExplosionFireParticles;
                     int size = 15;
-                    // Size 15 gives num = 5.
-                    float num = (float)size / 3f;
+                    // Size 15 gives radiusScale = 5.
+                    float radiusScale = (float)size / 3f;
                     particle.MinPos.Set(rtd.X, rtd.Y, rtd.Z);
                     // 100 * 5 = 500 minimum particles.
-                    particle.MinQuantity = 100f * num;
+                    particle.MinQuantity = 100f * radiusScale;
                     // 20 * 15^0.75 ≈ 152 after truncation to int.
                     particle.AddQuantity = (int)(20.0 * System.Math.Pow(size, 0.75));
                     // The shared preset is assigned, not copied, so these settings persist on it.
                     AdvancedParticleProperties particle2 = ExplosionParticles.ExplosionFireTrailCubicles;
                     particle2.Velocity = new NatFloat[]
                     {
-            NatFloat.createUniform(0f, 1f + num * 0.05f),
-            NatFloat.createUniform(0.02f + num, 0.2f + num * 0.05f),
-            NatFloat.createUniform(0f, 1f + num * 0.05f)
+            NatFloat.createUniform(0f, 1f + radiusScale * 0.05f),
+            NatFloat.createUniform(0.02f + radiusScale, 0.2f + radiusScale * 0.05f),
+            NatFloat.createUniform(0f, 1f + radiusScale * 0.05f)
                     };
                     // Velocity entries are (average, variance); upward speed averages 5.02 with
                     // variance 0.45.
                     particle2.basePos.Set(rtd.X, rtd.Y, rtd.Z);
                     particle2.GravityEffect = NatFloat.createUniform(0.5f, 0f);
-                    particle2.LifeLength = NatFloat.createUniform(1.5f * num, 0.5f);
+                    particle2.LifeLength = NatFloat.createUniform(1.5f * radiusScale, 0.5f);
                     // Lifetime averages 7.5, quantity averages 25 with variance 10.
-                    particle2.Quantity = NatFloat.createUniform(5f * num, 10f);
-                    float val = (float)System.Math.Pow(num, 0.75);
-                    // val ≈ 3.34, so size averages about 1.17 with variance about 0.40.
-                    particle2.Size = NatFloat.createUniform(0.35f * val, 0.12f * val);
+                    particle2.Quantity = NatFloat.createUniform(5f * radiusScale, 10f);
+                    float sizeScale = (float)System.Math.Pow(radiusScale, 0.75);
+                    // sizeScale ≈ 3.34, so size averages about 1.17 with variance about 0.40.
+                    particle2.Size = NatFloat.createUniform(0.35f * sizeScale, 0.12f * sizeScale);
                     // Secondary size averages about 0.19; this needs at least one secondary
                     // particle entry in the preset.
-                    particle2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)System.Math.Pow(num, 0.15), 0.015f * val);
+                    particle2.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)System.Math.Pow(radiusScale, 0.15), 0.015f * sizeScale);
                     pla.World.SpawnParticles(particle2, null);
                 }
 

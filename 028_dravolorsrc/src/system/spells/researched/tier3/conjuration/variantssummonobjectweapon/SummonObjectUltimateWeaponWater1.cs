@@ -91,12 +91,12 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     SimpleParticleProperties explosionFireParticles = ExplosionParticles.ExplosionFireParticles;
 
                     int size = 15;
-                    // With size 15, num = 5. Every figure below scales from it.
-                    float num = (float)size / 3f;
+                    // With size 15, radiusScale = 5. Every figure below scales from it.
+                    float radiusScale = (float)size / 3f;
 
                     explosionFireParticles.MinPos.Set(position.X, position.Y, position.Z);
                     // 100 * 5 = 500 base particles.
-                    explosionFireParticles.MinQuantity = (float)(100.0 * (double)num);
+                    explosionFireParticles.MinQuantity = (float)(100.0 * (double)radiusScale);
                     // 20 * 15^0.75 ≈ 20 * 7.62 = 152 after truncation to int.
                     explosionFireParticles.AddQuantity = (int)(20.0 * Math.Pow((double)size, 0.75));
                     player.World.SpawnParticles(explosionFireParticles);
@@ -107,25 +107,25 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     // so the trails are thrown mostly upward.
                     explosionFireTrailCubicles.Velocity = new NatFloat[3]
                     {
-                        NatFloat.createUniform(0f, 1f + num * 0.05f),
-                        NatFloat.createUniform(0.02f + num, 0.2f + num * 0.05f),
-                        NatFloat.createUniform(0f, 1f + num * 0.05f),
+                        NatFloat.createUniform(0f, 1f + radiusScale * 0.05f),
+                        NatFloat.createUniform(0.02f + radiusScale, 0.2f + radiusScale * 0.05f),
+                        NatFloat.createUniform(0f, 1f + radiusScale * 0.05f),
                     };
 
                     explosionFireTrailCubicles.basePos.Set(position.X, position.Y, position.Z);
                     explosionFireTrailCubicles.GravityEffect = NatFloat.createUniform(0.5f, 0f);
                     // 1.5 * 5 = 7.5 ± 0.5 seconds of life.
-                    explosionFireTrailCubicles.LifeLength = NatFloat.createUniform(1.5f * num, 0.5f);
+                    explosionFireTrailCubicles.LifeLength = NatFloat.createUniform(1.5f * radiusScale, 0.5f);
                     // 25 ± 10 trail particles.
-                    explosionFireTrailCubicles.Quantity = NatFloat.createUniform((float)(5.0 * (double)num), 10f);
+                    explosionFireTrailCubicles.Quantity = NatFloat.createUniform((float)(5.0 * (double)radiusScale), 10f);
 
-                    // 5^0.75 ≈ 3.34. Size grows slower than num, so larger explosions do not
+                    // 5^0.75 ≈ 3.34. Size grows slower than radiusScale, so larger explosions do not
                     // produce huge particles.
-                    float num2 = (float)Math.Pow(num, 0.75);
+                    float sizeScale = (float)Math.Pow(radiusScale, 0.75);
                     // 0.35 * 3.34 ≈ 1.17 ± 0.40.
-                    explosionFireTrailCubicles.Size = NatFloat.createUniform(0.35f * num2, 0.12f * num2);
+                    explosionFireTrailCubicles.Size = NatFloat.createUniform(0.35f * sizeScale, 0.12f * sizeScale);
                     // 0.15 * 5^0.15 ≈ 0.19 ± 0.05 for the trail's secondary particles.
-                    explosionFireTrailCubicles.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)num, 0.15), 0.015f * num2);
+                    explosionFireTrailCubicles.SecondaryParticles[0].Size = NatFloat.createUniform(0.15f * (float)Math.Pow((double)radiusScale, 0.15), 0.015f * sizeScale);
                     player.World.SpawnParticles(explosionFireTrailCubicles);
                 }
 
