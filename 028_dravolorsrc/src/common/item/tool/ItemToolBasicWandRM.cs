@@ -205,7 +205,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                         byEntity.StartAnimation("petlarge");
                         // Every spell lookup below indexes FullSpellDictionary directly. The
                         // selected name must be a key there, or the lookup throws.
-                        float num1 = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
+                        float castTime = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
                         string MagicElement = "";
                         string _spell = GetSelectedSpellForCasting(byPlayer);
                         // Empty, none, unknown and rust elements all leave MagicElement empty. Any
@@ -225,11 +225,11 @@ namespace dravolor.src.common.item.tool.spellcasting
                                 // The effect duration is 1.5 times the cast time. Example: a 2 s
                                 // cast sends a 3 s effect. AOE or generic packets are chosen by
                                 // EffectsOtherClosePlayers.
-                                RMHelpers.SendPacketSpellEffectEntityPosCastingAOESpell(byPlayer.World, byPlayer.Pos, byPlayer.EntityId, num1 * 1.5f, DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].RunParticlesCasting, true, "", DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].EssenceType);
+                                RMHelpers.SendPacketSpellEffectEntityPosCastingAOESpell(byPlayer.World, byPlayer.Pos, byPlayer.EntityId, castTime * 1.5f, DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].RunParticlesCasting, true, "", DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].EssenceType);
                             }
                             else
                             {
-                                RMHelpers.SendPacketSpellEffectEntityPosCastingGenericSpell(byPlayer.World, byPlayer.Pos, byPlayer.EntityId, num1 * 1.5f, DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].RunParticlesCasting, true, "", DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].EssenceType);
+                                RMHelpers.SendPacketSpellEffectEntityPosCastingGenericSpell(byPlayer.World, byPlayer.Pos, byPlayer.EntityId, castTime * 1.5f, DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].RunParticlesCasting, true, "", DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].EssenceType);
                             }
                         }
                         if (byEntity.World.Side.IsClient())
@@ -320,7 +320,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, secondsUsed);
 
                 DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStep(secondsUsed, slot, byEntity, blockSel, entitySel, false, false, false);
-                float num1 = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
+                float castTime = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
 
                 return true;
             }
@@ -345,11 +345,11 @@ namespace dravolor.src.common.item.tool.spellcasting
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
                 StopAllAnimation(byEntity);
 
-                float num1 = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
+                float castTime = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
 
                 // The "stopped" notice appears only when the mouse was released before the full
                 // cast time. Other cancel reasons pass silently.
-                if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && secondsUsed < num1)
+                if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && secondsUsed < castTime)
                 {
                     RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
                 }
@@ -379,14 +379,14 @@ namespace dravolor.src.common.item.tool.spellcasting
                     return;
                 }
 
-                float num1 = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
+                float castTime = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].CastTime;
 
                 byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
 
                 // Releasing before the cast time ends with the state cleared but no spell effect
                 // and no wear. Animations are stopped and reach is restored on this path.
-                if (secondsUsed < num1)
+                if (secondsUsed < castTime)
                 {
                     StopAllAnimation(byEntity);
                     byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
