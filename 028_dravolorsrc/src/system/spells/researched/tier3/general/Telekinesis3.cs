@@ -71,8 +71,8 @@ namespace dravolor.src.system.spells.researched.tier3.general
             bool inprismofduplicationIn)
         {
 
-            // flag is never changed, so OnCastStep always returns false.
-            bool flag = false;
+            // keepCasting is never changed, so OnCastStep always returns false.
+            bool keepCasting = false;
             // Cast is good to go
             if (byEntity as EntityPlayer is EntityPlayer playerin)
             {
@@ -126,7 +126,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
 
 
             // return false to not proceed
-            return flag;
+            return keepCasting;
         }
 
         public override void OnCastStop(
