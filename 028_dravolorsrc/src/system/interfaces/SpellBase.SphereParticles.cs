@@ -91,10 +91,10 @@ public abstract partial class SpellBase : ISpell
             // This gives a random direction of unit length, so every particle starts exactly
             // radiusIn from the centre.
             Vec3f vec3f = new Vec3f((float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5)).Normalize();
-            float num = radiusIn;
+            float pointSurface = radiusIn;
             // This is a point on the sphere surface. For example, with radiusIn 1.5 and direction
             // (0,1,0), the particle starts 1.5 blocks above the block centre.
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * num), (double)(vec3f.Y * num), (double)(vec3f.Z * num));
+            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
             // One properties object is reused for every pass. Each spawn uses whatever position,
             // colour and velocity were set just before it.
             MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
@@ -106,8 +106,8 @@ public abstract partial class SpellBase : ISpell
             if (finishedIn == true)
             {
                 // The inward speed is random, from 0 up to 250, so particles arrive unevenly.
-                float num2 = 250f * (float)player.Api.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * num2;
+                float speedMultiplier = 250f * (float)player.Api.World.Rand.NextDouble();
+                Vec3f vec3f3 = vec3f2 * speedMultiplier;
                 MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
                 MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
                 MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
@@ -187,15 +187,15 @@ public abstract partial class SpellBase : ISpell
             };
             Vec3d vec3d = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
             Vec3f vec3f = new Vec3f((float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5)).Normalize();
-            float num = radiusIn;
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * num), (double)(vec3f.Y * num), (double)(vec3f.Z * num));
+            float pointSurface = radiusIn;
+            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
             MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
             Vec3f vec3f2 = new Vec3f((float)(vec3d.X - vec3d2.X), (float)(vec3d.Y - vec3d2.Y), (float)(vec3d.Z - vec3d2.Z)).Normalize();
             if (finishedIn == true)
             {
                 // The inward speed is random, from 0 up to 250.
-                float num2 = 250f * (float)player.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * num2;
+                float speedMultiplier = 250f * (float)player.World.Rand.NextDouble();
+                Vec3f vec3f3 = vec3f2 * speedMultiplier;
                 MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
                 MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
                 MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
@@ -273,19 +273,19 @@ public abstract partial class SpellBase : ISpell
             Vec3f vec3f = new Vec3f((float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5)).Normalize();
             // While aiming, the radius is always 0.75. radiusIn applies only once the spell is
             // finished.
-            float num = 0.75f;
+            float pointSurface = 0.75f;
             if (finishedIn == true)
             {
-                num = radiusIn;
+                pointSurface = radiusIn;
             }
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * num), (double)(vec3f.Y * num), (double)(vec3f.Z * num));
+            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
             MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
             Vec3f vec3f2 = new Vec3f((float)(vec3d.X - vec3d2.X), (float)(vec3d.Y - vec3d2.Y), (float)(vec3d.Z - vec3d2.Z)).Normalize();
             if (finishedIn == true)
             {
                 // The inward speed here is random, from 0 up to 100.
-                float num2 = 100f * (float)entityIn.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * num2;
+                float speedMultiplier = 100f * (float)entityIn.World.Rand.NextDouble();
+                Vec3f vec3f3 = vec3f2 * speedMultiplier;
                 MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
                 MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
                 MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
