@@ -78,12 +78,12 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustorb
                 projectile.Element = this.Element;
 
                 // With strength fixed at 0, the aim scatter is always zero. For example,
-                // aimingAccuracy 0.7 gives num 0.3, and dx = aimingRandPitch × 0.3 × 0.75 × 0 = 0,
-                // so the orb follows the view exactly. num is floored at 0.001.
+                // aimingAccuracy 0.7 gives inaccuracy 0.3, and dx = aimingRandPitch × 0.3 × 0.75 × 0 = 0,
+                // so the orb follows the view exactly. inaccuracy is floored at 0.001.
                 float strength = 0f;
-                float num = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
-                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * (double)(0.75f * strength);
-                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * (double)(0.75f * strength);
+                float inaccuracy = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
+                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
+                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
 
                 // Subtracting the eye point from a point 1 block ahead along pitch and yaw leaves
                 // a unit direction. Halving it gives a motion vector of length 0.5.

@@ -78,12 +78,12 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustorb
                 projectile.Element = this.Element;
 
                 // Because strength is 0, dx and dy are always 0 whatever the accuracy. For
-                // example, aimingAccuracy 0.2 gives num 0.8, yet 0.8 × 0.75 × 0 is still 0. num
+                // example, aimingAccuracy 0.2 gives inaccuracy 0.8, yet 0.8 × 0.75 × 0 is still 0. inaccuracy
                 // never drops below 0.001.
                 float strength = 0f;
-                float num = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
-                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * (double)(0.75f * strength);
-                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * (double)(0.75f * strength);
+                float inaccuracy = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
+                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
+                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
 
                 // The difference between a point 1 block ahead at the caster's pitch and yaw and
                 // the eye point is a unit vector. Scaling it by 0.5 sets the orb's speed.

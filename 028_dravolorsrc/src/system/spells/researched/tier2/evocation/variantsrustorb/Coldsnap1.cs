@@ -78,12 +78,12 @@ namespace dravolor.src.system.spells.researched.tier2.evocation.variantsrustorb
                 projectile.Element = this.Element;
 
                 // strength is 0, so the pitch and yaw offsets always come out as 0. With
-                // aimingAccuracy 0.5, num is 0.5, and 1.0 × 0.5 × 0.75 × 0 = 0. The Math.Max keeps
-                // num at least 0.001.
+                // aimingAccuracy 0.5, inaccuracy is 0.5, and 1.0 × 0.5 × 0.75 × 0 = 0. The Math.Max keeps
+                // inaccuracy at least 0.001.
                 float strength = 0f;
-                float num = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
-                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * (double)(0.75f * strength);
-                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * (double)(0.75f * strength);
+                float inaccuracy = (float)Math.Max(0.001, 1.0 - (double)byEntity.Attributes.GetFloat("aimingAccuracy", 0.0f));
+                double dx = byPlayer.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
+                double dy = byPlayer.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)inaccuracy * (double)(0.75f * strength);
 
                 // The vector from the eye point to a point 1 block ahead along pitch and yaw has
                 // length 1. Halving it gives the orb a starting motion of length 0.5.

@@ -94,23 +94,23 @@ namespace dravolor.src.system.spells.researched.tier3.evocation.variantsrustorb
             float projectileSpeed = 0f;
 
             // Inaccuracy is 1 minus aimingAccuracy, with a lower bound of 0.001.
-            float num = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
+            float inaccuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
             // projectileSpeed is 0, so the spread is always 0.
-            double num2 = (playerEligible.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)num * ((double)0.75f * projectileSpeed));
-            double num3 = (playerEligible.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)num * ((double)0.75f * projectileSpeed));
+            double pitchOffset = (playerEligible.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * ((double)0.75f * projectileSpeed));
+            double yawOffset = (playerEligible.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * (double)inaccuracy * ((double)0.75f * projectileSpeed));
 
-            Vec3d pos3 = playerEligible.Pos.XYZ.Add(0, playerEligible.LocalEyePos.Y - 0.125, 0);
+            Vec3d aimOrigin = playerEligible.Pos.XYZ.Add(0, playerEligible.LocalEyePos.Y - 0.125, 0);
 
-            Vec3d aheadPos = pos3.AheadCopy(1, playerEligible.Pos.Pitch + num2, playerEligible.Pos.Yaw + num3);
+            Vec3d aheadPos = aimOrigin.AheadCopy(1, playerEligible.Pos.Pitch + pitchOffset, playerEligible.Pos.Yaw + yawOffset);
 
             // The orb's speed is 0.42 along the exact look direction.
-            Vec3d vec33 = (aheadPos - pos3) * 0.42f;
+            Vec3d velocity = (aheadPos - aimOrigin) * 0.42f;
 
             // The spawn point is 0.21 behind the caster, at eye height minus 0.125.
             Vec3d pos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0, byEntity.LocalEyePos.Y - 0.125, 0);
 
             bgh.Pos.SetPos(pos);
-            bgh.Pos.Motion.Set(vec33);
+            bgh.Pos.Motion.Set(velocity);
             bgh.ServerPos.SetFrom(bgh.Pos);
             bgh.World = playerEligible.World;
 
