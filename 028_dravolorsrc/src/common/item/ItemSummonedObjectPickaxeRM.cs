@@ -48,19 +48,19 @@ namespace dravolor.src.common.item
       if (!inSlot.Empty && inSlot.Itemstack.Collectible.Code.Path.Contains("-permanent") == false) 
       {
         TransitionableProperties transitionableProperties = state.Props;
-        float num1 = this.GetTransitionRateMul(world, inSlot, transitionableProperties.Type);
+        float transitionRateMul = this.GetTransitionRateMul(world, inSlot, transitionableProperties.Type);
         // Creative tab stacks use a rate of 1 so the shown time does not depend on the tab's
         // storage.
         if (inSlot.Inventory is CreativeInventoryTab)
-          num1 = 1f;
+          transitionRateMul = 1f;
         float transitionLevel = state.TransitionLevel;
-        float num2 = state.FreshHoursLeft / num1;
+        float freshHoursLeft = state.FreshHoursLeft / transitionRateMul;
         switch (transitionableProperties.Type)
         {
           case EnumTransitionType.Perish:
             // Shows time only once perishing has begun or fresh time is used up; shown times are
             // raw hours, not divided by the rate.
-            if (!nowSpoiling && ((double) transitionLevel > 0.0 || (double) num2 <= 0.0))
+            if (!nowSpoiling && ((double) transitionLevel > 0.0 || (double) freshHoursLeft <= 0.0))
             {
               dsc.AppendLine(Lang.Get("dravolor:tooltip-item-summoneditemtotaltime", state.TransitionHours));
               // Example: 24 total and 6.25 elapsed show "17.8" remaining.
