@@ -89,12 +89,12 @@ namespace dravolor.src.system
                                 Entity entity = (Entity)valuee2.GetValue(z);
                                 if (entity is EntityItem)
                                 {
-                                    EntityItem val = (EntityItem)entity;
+                                    EntityItem droppedItem = (EntityItem)entity;
 
                                     // Only entities holding a stack of exactly one are counted or
                                     // removed, as in the check that set foundreagent. Larger
                                     // stacks are skipped.
-                                    if (val.Itemstack.StackSize == 1)
+                                    if (droppedItem.Itemstack.StackSize == 1)
                                     {
                                         // Stop once batchamountIn full batches have been consumed.
                                         // Any items past that point stay in the world.
@@ -105,16 +105,16 @@ namespace dravolor.src.system
                                         // An item is removed only while the current batch is still
                                         // short. Matching uses a substring test, so any code
                                         // containing reagentIn qualifies.
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
                                         {
-                                            reagentcounter += val.Itemstack.StackSize;
-                                            val.Die(EnumDespawnReason.Removed);
+                                            reagentcounter += droppedItem.Itemstack.StackSize;
+                                            droppedItem.Die(EnumDespawnReason.Removed);
                                         }
                                         // When a batch reaches reagentamountIn, one batch is
                                         // recorded and the count restarts. For example, with
                                         // reagentamountIn 3 the third single reagent closes batch
                                         // 1.
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
                                         {
                                             batchcounter += 1;
                                             reagentcounter = 0;
@@ -139,10 +139,10 @@ namespace dravolor.src.system
                         RunSpellEffectBlockPos(worldIn, posIn.Add(0, 0, 0), 3, EParticleSpellEffects.worldmagicblockeffectcenter.ToString());
                         worldIn.PlaySoundAt(new AssetLocation("sounds/weather/lightning-verynear.ogg"), posIn.X, posIn.Y, posIn.Z, null, EnumSoundType.Weather, 1f, 32f, 0.5f);
                         Block block = worldIn.GetBlock(new AssetLocation(outputIn));
-                        ItemStack val1 = new ItemStack(block, 1);
+                        ItemStack outputStack = new ItemStack(block, 1);
                         // Essence always yields a single block, however many batches were
                         // consumed.
-                        worldIn.SpawnItemEntity(val1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
+                        worldIn.SpawnItemEntity(outputStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
 
 
                         RMHelpers.SendFromServerPlayerMagicalAchievementUnlock(
@@ -213,10 +213,10 @@ namespace dravolor.src.system
                                 Entity entity = (Entity)valuee2.GetValue(z);
                                 if (entity is EntityItem)
                                 {
-                                    EntityItem val = (EntityItem)entity;
+                                    EntityItem droppedItem = (EntityItem)entity;
 
                                     // Only single item stacks take part in consumption.
-                                    if (val.Itemstack.StackSize == 1)
+                                    if (droppedItem.Itemstack.StackSize == 1)
                                     {
                                         if (batchcounter >= batchamountIn)
                                         {
@@ -224,12 +224,12 @@ namespace dravolor.src.system
                                         }
                                         // The reagent is matched by substring on its code and
                                         // removed only while the batch is incomplete.
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
                                         {
-                                            reagentcounter += val.Itemstack.StackSize;
-                                            val.Die(EnumDespawnReason.Removed);
+                                            reagentcounter += droppedItem.Itemstack.StackSize;
+                                            droppedItem.Die(EnumDespawnReason.Removed);
                                         }
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
                                         {
                                             batchcounter += 1;
                                             reagentcounter = 0;
@@ -340,10 +340,10 @@ namespace dravolor.src.system
                                 Entity entity = (Entity)valuee2.GetValue(z);
                                 if (entity is EntityItem)
                                 {
-                                    EntityItem val = (EntityItem)entity;
+                                    EntityItem droppedItem = (EntityItem)entity;
 
                                     // Only single item stacks take part in consumption.
-                                    if (val.Itemstack.StackSize == 1)
+                                    if (droppedItem.Itemstack.StackSize == 1)
                                     {
                                         if (batchcounter >= batchamountIn)
                                         {
@@ -351,12 +351,12 @@ namespace dravolor.src.system
                                         }
                                         // The reagent is matched by substring on its code and
                                         // removed only while the batch is incomplete.
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter < reagentamountIn)
                                         {
-                                            reagentcounter += val.Itemstack.StackSize;
-                                            val.Die(EnumDespawnReason.Removed);
+                                            reagentcounter += droppedItem.Itemstack.StackSize;
+                                            droppedItem.Die(EnumDespawnReason.Removed);
                                         }
-                                        if (((val.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
+                                        if (((droppedItem.Itemstack.Collectible.Code)).ToString().Contains(reagentIn) && reagentcounter >= reagentamountIn)
                                         {
                                             batchcounter += 1;
                                             reagentcounter = 0;
@@ -502,15 +502,15 @@ namespace dravolor.src.system
                             Block block = worldIn.GetBlock(new AssetLocation(outputIn));
                             // Output scales with the batches consumed. For example, 3 batches with
                             // outputamountIn 2 yields a stack of 6.
-                            ItemStack val1 = new ItemStack(block, counter5 * outputamountIn);
-                            worldIn.SpawnItemEntity(val1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
+                            ItemStack outputStack = new ItemStack(block, counter5 * outputamountIn);
+                            worldIn.SpawnItemEntity(outputStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
                         }
                         else if (counter5 > 0)
                         {
                             // This is the item lookup used when the output is not a block.
                             Item item = worldIn.GetItem(new AssetLocation(outputIn));
-                            ItemStack val1 = new ItemStack(item, counter5 * outputamountIn);
-                            worldIn.SpawnItemEntity(val1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
+                            ItemStack outputStack = new ItemStack(item, counter5 * outputamountIn);
+                            worldIn.SpawnItemEntity(outputStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0.0, 0.0, 0.0));
                         }                        
                     }
                     //Logic ends.
