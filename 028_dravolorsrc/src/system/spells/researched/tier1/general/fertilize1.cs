@@ -131,21 +131,21 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                         EnumFruitingBushHealthState state = beFruitBush.GetHealthState();
                                         // Each nutrient gets the bush's own use for its current
                                         // health state, keyed by the state name in lower case.
-                                        NpkNutrients val = bushBh.nutrientUseByHealthState[state.ToString().ToLowerInvariant()].Clone();
+                                        NpkNutrients nutrientUse = bushBh.nutrientUseByHealthState[state.ToString().ToLowerInvariant()].Clone();
 
                                         // Root length mul - weak rooted bushes need more nutrients
-                                        val *= getNutrientUseMul(beFruitBush.BState);
+                                        nutrientUse *= getNutrientUseMul(beFruitBush.BState);
                                         float age = (float)(player.World.Calendar.TotalDays - beFruitBush.BState.MatureTotalDays);
                                         float fullYears = age / player.World.Calendar.DaysPerYear;
                                         // Each full year past maturity multiplies the amount by
                                         // 0.85, so a bush two years past maturity gets about 0.72
                                         // of the amount; before maturity the age is negative and
                                         // the factor is above 1.
-                                        val *= (float)Math.Pow(0.85000002384185791, fullYears);
+                                        nutrientUse *= (float)Math.Pow(0.85000002384185791, fullYears);
 
-                                        AddNutrients(beSoil, EnumSoilNutrient.N, val.N);
-                                        AddNutrients(beSoil, EnumSoilNutrient.P, val.P);
-                                        AddNutrients(beSoil, EnumSoilNutrient.K, val.K);
+                                        AddNutrients(beSoil, EnumSoilNutrient.N, nutrientUse.N);
+                                        AddNutrients(beSoil, EnumSoilNutrient.P, nutrientUse.P);
+                                        AddNutrients(beSoil, EnumSoilNutrient.K, nutrientUse.K);
 
                                         beSoil.MarkDirty();
 

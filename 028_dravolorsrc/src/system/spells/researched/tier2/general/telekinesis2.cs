@@ -151,13 +151,13 @@ namespace dravolor.src.system.spells.researched.tier2.general
 
         protected Entity[] AOEGetAllEntityItems(EntityAgent entityIn, Vec3d posIn)
         {
-            float num = DravoLor.configSpell.TELEKINESIS2_BASE_MAXREACH;
+            float maxReach = DravoLor.configSpell.TELEKINESIS2_BASE_MAXREACH;
             // The search box uses the same reach horizontally and vertically. The filter accepts
             // items and any entity that is not a player, so non-item entities are also returned
             // and can be moved.
-            Entity[] array = (from e in entityIn.World.GetEntitiesAround(posIn , num, num, (Entity e) => e is EntityItem || e is EntityPlayer == false)
+            Entity[] entities = (from e in entityIn.World.GetEntitiesAround(posIn , maxReach, maxReach, (Entity e) => e is EntityItem || e is EntityPlayer == false)
                               select e).ToArray<Entity>();
-            return array;
+            return entities;
         }
     }
 }

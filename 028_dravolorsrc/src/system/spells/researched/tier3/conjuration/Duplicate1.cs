@@ -105,14 +105,14 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                                         byEntity.World.SpawnEntity(entity);
 
                                         // apply buff after spawned
-                                        Entity entity1 = byEntity.World.GetEntityById(entity.EntityId);
+                                        Entity loadedEntity = byEntity.World.GetEntityById(entity.EntityId);
                                         //add special status behavior
-                                        if (entity1 != null && !entity1.HasBehavior<EntityBehaviorSpecialStatusEffectRM>())
+                                        if (loadedEntity != null && !loadedEntity.HasBehavior<EntityBehaviorSpecialStatusEffectRM>())
                                         {
                                             // The behavior is built with the local entity
                                             // reference, which is the same object the lookup
                                             // returned on the server.
-                                            entity1.AddBehavior(new EntityBehaviorSpecialStatusEffectRM(entity));
+                                            loadedEntity.AddBehavior(new EntityBehaviorSpecialStatusEffectRM(entity));
                                         }
                                     }
                                 }

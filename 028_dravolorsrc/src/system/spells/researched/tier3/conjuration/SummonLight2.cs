@@ -110,9 +110,9 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
                 // The lowest value is 0.001, so full aiming accuracy does not give a factor of
                 // zero.
-                float num2 = Math.Max(0.001f, 1 - byEntity.Attributes.GetFloat("aimingAccuracy"));
-                double pitch = byEntity.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * num2 * (0.75 * (double)spread);
-                double yaw = byEntity.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * num2 * (0.75 * (double)spread);
+                float inaccuracy = Math.Max(0.001f, 1 - byEntity.Attributes.GetFloat("aimingAccuracy"));
+                double pitch = byEntity.WatchedAttributes.GetDouble("aimingRandPitch", 1.0) * inaccuracy * (0.75 * (double)spread);
+                double yaw = byEntity.WatchedAttributes.GetDouble("aimingRandYaw", 1.0) * inaccuracy * (0.75 * (double)spread);
                 // This is a point 1 block ahead of a spot 0.125 below eye height, along the look
                 // direction.
                 Vec3d aheadPos = playershadcastedthespell.Pos.XYZ.Add(0.0, playershadcastedthespell.LocalEyePos.Y - 0.125, 0.0).AheadCopy(1.0, playershadcastedthespell.Pos.Pitch + pitch, playershadcastedthespell.Pos.Yaw + yaw);

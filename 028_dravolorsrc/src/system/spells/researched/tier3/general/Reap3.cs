@@ -172,13 +172,13 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                     // block entity, overwrite "foliageState" with 1 and set
                                     // "harvested", then load the values back. The write is skipped
                                     // if the serialized data has no "foliageState" key.
-                                    TreeAttribute val = new TreeAttribute();
-                                    bfruittreepart.ToTreeAttributes(val);
-                                    if (val.HasAttribute("foliageState"))
+                                    TreeAttribute partTree = new TreeAttribute();
+                                    bfruittreepart.ToTreeAttributes(partTree);
+                                    if (partTree.HasAttribute("foliageState"))
                                     {
-                                        val.SetInt("foliageState", 1);
-                                        val.SetBool("harvested", true);
-                                        bfruittreepart.FromTreeAttributes(val, byEntity.World);
+                                        partTree.SetInt("foliageState", 1);
+                                        partTree.SetBool("harvested", true);
+                                        bfruittreepart.FromTreeAttributes(partTree, byEntity.World);
                                         bfruittreepart.MarkDirty(true);
                                     }
                                     // The fruit list lives on the branch block named by this
