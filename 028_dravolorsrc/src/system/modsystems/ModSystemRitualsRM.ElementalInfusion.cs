@@ -1582,14 +1582,14 @@ namespace dravolor.src.system.modsystems
                         // Example: a small fire ring with temporaltouch1 gives
                         // "dravolor:spellcipher-firetouch1". Exactly one output item is
                         // always created, whatever the size of the consumed stack.
-                        ItemStack item1 = new ItemStack(worldIn.GetItem(new AssetLocation("dravolor:spellcipher-" + storeditemiden)), 1);
+                        ItemStack cipherStack = new ItemStack(worldIn.GetItem(new AssetLocation("dravolor:spellcipher-" + storeditemiden)), 1);
                         // The output takes a copy of the Attributes of the dropped scroll chosen
                         // by the scan. Whatever that stack carried in its attribute tree is copied
                         // onto the infused scroll.
-                        item1.Attributes = storedspelltogive.Attributes.Clone();
+                        cipherStack.Attributes = storedspelltogive.Attributes.Clone();
                         // The new scroll appears at the altar's X and Z center, 0.75 blocks above
                         // its base, with no initial velocity.
-                        worldIn.SpawnItemEntity(item1, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0));
+                        worldIn.SpawnItemEntity(cipherStack, posIn.AddCopy(0.5f, 0.75f, 0.5f).ToVec3d(), new Vec3d(0, 0, 0));
 
                     }
 
