@@ -306,40 +306,40 @@ namespace dravolor.src.common.entitybehavior
             // item code written to 'primaryobject'.
             EntityProperties entityType = player.World.GetEntityType(new AssetLocation("dravolor:spellanimateobject-meleeweapon-tier1-normal"));
 
-            EntitySpellAnimateObjectRM obj = player.World.ClassRegistry.CreateEntity(entityType) as EntitySpellAnimateObjectRM;
+            EntitySpellAnimateObjectRM animatedObject = player.World.ClassRegistry.CreateEntity(entityType) as EntitySpellAnimateObjectRM;
 
             // If the created entity is not an EntitySpellAnimateObjectRM, the cast gives null and
             // nothing is spawned.
-            if (obj != null)
+            if (animatedObject != null)
             {
-                obj.WatchedAttributes.SetString("primaryobject", itemcode);
+                animatedObject.WatchedAttributes.SetString("primaryobject", itemcode);
 
                 // SpawnPosition is purposely at player pos so that it is at player the position when the projectile is fired
-                obj.Pos.X = player.Pos.X;
-                obj.Pos.Y = player.Pos.Y;
-                obj.Pos.Z = player.Pos.Z;
+                animatedObject.Pos.X = player.Pos.X;
+                animatedObject.Pos.Y = player.Pos.Y;
+                animatedObject.Pos.Z = player.Pos.Z;
                 // The player's motion is copied as well, so the companion starts out moving with
                 // the player.
-                obj.Pos.Motion.X = player.Pos.Motion.X;
-                obj.Pos.Motion.Y = player.Pos.Motion.Y;
-                obj.Pos.Motion.Z = player.Pos.Motion.Z;
+                animatedObject.Pos.Motion.X = player.Pos.Motion.X;
+                animatedObject.Pos.Motion.Y = player.Pos.Motion.Y;
+                animatedObject.Pos.Motion.Z = player.Pos.Motion.Z;
 
 
-                obj.Pos.Yaw = player.Pos.Yaw;
-                obj.World = player.World;
-                obj.ServerPos.SetFrom(obj.Pos);
-                obj.PositionBeforeFalling.Set(obj.Pos.X, obj.Pos.Y, obj.Pos.Z);
-                obj.Attributes.SetString("origin", "playerplaced");
+                animatedObject.Pos.Yaw = player.Pos.Yaw;
+                animatedObject.World = player.World;
+                animatedObject.ServerPos.SetFrom(animatedObject.Pos);
+                animatedObject.PositionBeforeFalling.Set(animatedObject.Pos.X, animatedObject.Pos.Y, animatedObject.Pos.Z);
+                animatedObject.Attributes.SetString("origin", "playerplaced");
                 // The guarded entity id and player uid link the new companion to this player.
-                obj.WatchedAttributes.SetLong("guardedEntityId", player.EntityId);
+                animatedObject.WatchedAttributes.SetLong("guardedEntityId", player.EntityId);
 
                 if (player != null)
                 {
                     string OwnerUid = player.PlayerUID;
-                    obj.WatchedAttributes.SetString("guardedPlayerUid", OwnerUid);
+                    animatedObject.WatchedAttributes.SetString("guardedPlayerUid", OwnerUid);
                 }
 
-                player.World.SpawnEntity(obj);
+                player.World.SpawnEntity(animatedObject);
             }
         }
 

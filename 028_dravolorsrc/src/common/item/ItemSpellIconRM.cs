@@ -30,8 +30,8 @@ namespace dravolor.src.common.item
       // check every icon would show a cost of 0.
       if (attributes != null && attributes["manacost"].Exists)
       {
-        int num = attributes["manacost"].AsInt(0);
-        dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + collectiblecode + "-manacost", num));
+        int manaCost = attributes["manacost"].AsInt(0);
+        dsc.AppendLine(Lang.Get("dravolor:tooltip-item-" + collectiblecode + "-manacost", manaCost));
       }
       // Blank line separates this text from what the base class appends after it.
       dsc.AppendLine(Lang.Get(" "));

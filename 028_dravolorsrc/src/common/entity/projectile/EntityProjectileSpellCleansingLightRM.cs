@@ -166,9 +166,9 @@ public class EntityProjectileSpellCleansingLightRM : Entity
                     int stackSize = 1;
 
                     // success chance roll
-                    var num = World.Rand.Next(1, 101); // min can be included, but max is ignored by the random number generator
+                    var roll = World.Rand.Next(1, 101); // min can be included, but max is ignored by the random number generator
                     var condition = false;
-                    if (num <= SuccessPercentChance)
+                    if (roll <= SuccessPercentChance)
                     {
                         condition = true;
                     }
