@@ -72,7 +72,6 @@ namespace dravolor.src.system.interfaces
                         {
                             if (!(entity is EntityPlayer))
                             {
-                                Entity entity2 = entity;
                                 ElementalDamageSource dmgSource = new ElementalDamageSource
                                 {
                                     Source = EnumDamageSource.Player,
@@ -83,7 +82,7 @@ namespace dravolor.src.system.interfaces
                                     KnockbackStrength = knockbackstrengthIn
                                 };
 
-                                entity2.ReceiveDamage(dmgSource, damageIn);
+                                entity.ReceiveDamage(dmgSource, damageIn);
                                 entitycount++;
                             }
                         }

@@ -572,7 +572,7 @@ public class BlockStationOculusPortalRM : Block
     public override bool
         ShouldReceiveClientParticleTicks(IWorldAccessor world, IPlayer player, BlockPos pos, out bool isWindAffected)
     {
-        var        flag       = base.ShouldReceiveClientParticleTicks(world, player, pos, out var wind);
+        base.ShouldReceiveClientParticleTicks(world, player, pos, out var wind);
         // Reports no wind influence for this block's particles.
         isWindAffected = false;
         // Returns true regardless of the base result, so the client always ticks particles for
