@@ -61,8 +61,8 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_SolidRing2Type1.LifeLengthModifier = lifelengthIn;
 
         // Spawns on every call. The rotating variants below spawn only on every second call.
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SolidRing1Type1);
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SolidRing2Type1);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_SolidRing1Type1);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_SolidRing2Type1);
 
     }
 
@@ -103,8 +103,8 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_SolidRing2Type2.QuantityModifier = quantityIn;
         ParticleSpellEffect_SolidRing2Type2.LifeLengthModifier = lifelengthIn;
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SolidRing1Type2);
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SolidRing2Type2);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_SolidRing1Type2);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_SolidRing2Type2);
 
     }
 
@@ -145,7 +145,7 @@ public partial class ParticleSystemRM
         // in the same tick advances the same count.
         if(++oneSecAccum > 1.0F) {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SingleRotatingRing1Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_SingleRotatingRing1Type1);
         }
     }
 
@@ -181,7 +181,7 @@ public partial class ParticleSystemRM
         if (++oneSecAccum > 1.0F)
         {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_SingleRotatingRing1Type2);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_SingleRotatingRing1Type2);
         }
 
     }
@@ -223,7 +223,7 @@ public partial class ParticleSystemRM
         if (++oneSecAccum > 1.0F)
         {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_ReverseRotatingRing1Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_ReverseRotatingRing1Type1);
         }
     }
 
@@ -259,7 +259,7 @@ public partial class ParticleSystemRM
         if (++oneSecAccum > 1.0F)
         {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_ReverseRotatingRing1Type2);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_ReverseRotatingRing1Type2);
         }
     }
 
@@ -307,8 +307,8 @@ public partial class ParticleSystemRM
         if (++oneSecAccum > 1.0F)
         {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RotatingRing1Type1);
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RotatingRing2Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RotatingRing1Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RotatingRing2Type1);
         }
     }
 
@@ -352,8 +352,8 @@ public partial class ParticleSystemRM
         if (++oneSecAccum > 1.0F)
         {
             oneSecAccum = 0;
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RotatingRing1Type2);
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RotatingRing2Type2);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RotatingRing1Type2);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RotatingRing2Type2);
         }
     }
 
@@ -401,8 +401,8 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_RisingRotatingRing2Type1.LifeLengthModifier = lifelengthIn;
 
         
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RisingRotatingRing1Type1);
-            entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RisingRotatingRing2Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RisingRotatingRing1Type1);
+            entityIn.World.SpawnParticles(ParticleSpellEffect_RisingRotatingRing2Type1);
         
     }
 
@@ -444,8 +444,8 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_RisingRotatingRing2Type2.LifeLengthModifier = lifelengthIn;
 
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RisingRotatingRing1Type2);
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_RisingRotatingRing2Type2);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_RisingRotatingRing1Type2);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_RisingRotatingRing2Type2);
 
     }
 
@@ -471,7 +471,7 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_AreaOfEffect1Type1.QuantityModifier = quantityIn;
         ParticleSpellEffect_AreaOfEffect1Type1.LifeLengthModifier = lifelengthIn;
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_AreaOfEffect1Type1);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_AreaOfEffect1Type1);
 
     }
 
@@ -493,7 +493,7 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_AreaOfEffect1Type2.QuantityModifier = quantityIn;
         ParticleSpellEffect_AreaOfEffect1Type2.LifeLengthModifier = lifelengthIn;
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_AreaOfEffect1Type2);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_AreaOfEffect1Type2);
 
     }
 
@@ -515,7 +515,7 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_AreaOfEffect1Type3.QuantityModifier = quantityIn;
         ParticleSpellEffect_AreaOfEffect1Type3.LifeLengthModifier = lifelengthIn;
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_AreaOfEffect1Type3);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_AreaOfEffect1Type3);
 
     }
 
@@ -538,7 +538,7 @@ public partial class ParticleSystemRM
         ParticleSpellEffect_AreaOfEffectDown1Type1.QuantityModifier = quantityIn;
         ParticleSpellEffect_AreaOfEffectDown1Type1.LifeLengthModifier = lifelengthIn;
 
-        entityIn.World.SpawnParticles((IParticlePropertiesProvider)ParticleSpellEffect_AreaOfEffectDown1Type1);
+        entityIn.World.SpawnParticles(ParticleSpellEffect_AreaOfEffectDown1Type1);
 
     }
 }

@@ -147,7 +147,7 @@ public partial class ParticleSystemRM
             // One AdvancedParticleProperties object is passed on every iteration, with basePos
             // changed in between. A null player argument sends the particles to no particular
             // player.
-            worldIn.SpawnParticles((IParticlePropertiesProvider)radiance, null);
+            worldIn.SpawnParticles(radiance, null);
         }
 
     }
@@ -247,7 +247,7 @@ public partial class ParticleSystemRM
                 radiance.LifeLength = NatFloat.createUniform(0.3f, 0.1f);
                 radiance.TerrainCollision = false;
             }
-            worldIn.SpawnParticles((IParticlePropertiesProvider)radiance, null);
+            worldIn.SpawnParticles(radiance, null);
         }
 
     }
@@ -298,7 +298,7 @@ public partial class ParticleSystemRM
                 quantityMul = 2.0f;
             }
             particleBotanicalMatrix2Area.QuantityMul = quantityMul;
-            manager.Spawn((IParticlePropertiesProvider)particleBotanicalMatrix2Area);
+            manager.Spawn(particleBotanicalMatrix2Area);
         }
     }
 
@@ -339,7 +339,7 @@ public partial class ParticleSystemRM
                 quantityMul = 2.0f;
             }
             particleBotanicalMatrix2Area.QuantityMul = quantityMul;
-            worldIn.SpawnParticles((IParticlePropertiesProvider)particleBotanicalMatrix2Area, null);
+            worldIn.SpawnParticles(particleBotanicalMatrix2Area, null);
         }
     }
     /// <summary>
@@ -428,7 +428,7 @@ public partial class ParticleSystemRM
             // Terrain collision is off, so particles that start inside blocks next to the player
             // are neither stopped nor removed.
             radiance.TerrainCollision = false;
-          manager.Spawn((IParticlePropertiesProvider)radiance);
+          manager.Spawn(radiance);
         }
     }
     /// <summary>
@@ -525,7 +525,7 @@ public partial class ParticleSystemRM
             radiance.Velocity[1].avg = velocity.Y;
             radiance.Velocity[2].avg = velocity.Z;
             radiance.TerrainCollision = false;
-            manager.Spawn((IParticlePropertiesProvider)radiance);
+            manager.Spawn(radiance);
         }
     }
     
@@ -619,7 +619,7 @@ public partial class ParticleSystemRM
             radiance.Velocity[1].avg = velocity.Y;
             radiance.Velocity[2].avg = velocity.Z;
             radiance.TerrainCollision = false;
-            manager.Spawn((IParticlePropertiesProvider)radiance);
+            manager.Spawn(radiance);
         }
     }
 }

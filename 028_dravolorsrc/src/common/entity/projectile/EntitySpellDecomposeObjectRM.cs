@@ -370,7 +370,7 @@ public class EntitySpellDecomposeObjectRM : EntityAgent
                     particleProperties.TerrainCollision = false;
                 }
 
-                worldIn.SpawnParticles((IParticlePropertiesProvider)particleProperties);
+                worldIn.SpawnParticles(particleProperties);
             }
         }
 
@@ -452,7 +452,7 @@ public class EntitySpellDecomposeObjectRM : EntityAgent
                     particleProperties.TerrainCollision = false;
                 }
 
-                worldIn.SpawnParticles((IParticlePropertiesProvider)particleProperties);
+                worldIn.SpawnParticles(particleProperties);
             }
         }
     }

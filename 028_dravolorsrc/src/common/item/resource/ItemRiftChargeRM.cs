@@ -214,6 +214,6 @@ public class ItemRiftChargeRM : Item
     this.particlesHeld.ParticleModel = EnumParticleModel.Quad;
     this.particlesHeld.OpacityEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, -150f);
     this.particlesHeld.Color = ColorUtil.ToRgba(150, 53, 20, 4);
-    world.SpawnParticles((IParticlePropertiesProvider) this.particlesHeld);
+    world.SpawnParticles(this.particlesHeld);
   }
 }
