@@ -77,7 +77,7 @@ public class Fireball1 : SpellBase
 		float spread = 0f;
 		// A missing aimingAccuracy reads as 0, which gives 1; the 0.001 floor keeps the result
 		// above zero, so accuracy 0.8 gives 0.2 and accuracy 1 gives 0.001.
-		float inaccuracy = Math.Max(0.001f, 1f - ((Entity)byEntity).Attributes.GetFloat("aimingAccuracy", 0f));
+		float inaccuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
 		// With spread at 0 this offset and randYaw are both 0 whatever the attributes hold, so the
 		// orb follows the view direction exactly.
 		double randPitch = ((TreeAttribute)((Entity)entityPlayer).WatchedAttributes).GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (0.75 * (double)spread);
@@ -88,7 +88,7 @@ public class Fireball1 : SpellBase
 		Vec3d velocity = (eyePos.AheadCopy(1.0, ((Entity)entityPlayer).Pos.Pitch + randPitch, ((Entity)entityPlayer).Pos.Yaw + randYaw) - eyePos) * 0.5f;
 		// The orb starts 0.21 behind the caster's position, at the same lowered eye height, not at
 		// eyePos.
-		Vec3d spawnPos = ((Entity)byEntity).Pos.BehindCopy(0.21).XYZ.Add(0.0, (double)((Entity)byEntity).LocalEyePos.Y - 0.05, 0.0);
+		Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y - 0.05, 0.0);
 		entityProjectileSpellRustOrbRM.Pos.SetPos(spawnPos);
 		entityProjectileSpellRustOrbRM.Pos.Motion.Set(velocity);
 		entityProjectileSpellRustOrbRM.Pos.SetFrom(entityProjectileSpellRustOrbRM.Pos);

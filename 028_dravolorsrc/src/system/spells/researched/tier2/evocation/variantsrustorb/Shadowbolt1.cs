@@ -74,7 +74,7 @@ public class Shadowbolt1 : SpellBase
 		float spread = 0f;
 		// The accuracy loss is 1 minus aimingAccuracy, clamped to at least 0.001; with no
 		// attribute it is 1, and at 0.6 it is 0.4.
-		float inaccuracy = Math.Max(0.001f, 1f - ((Entity)byEntity).Attributes.GetFloat("aimingAccuracy", 0f));
+		float inaccuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
 		// spread is 0, so this product and randYaw are 0, and the aim stays on the caster's pitch
 		// and yaw.
 		double randPitch = ((TreeAttribute)((Entity)entityPlayer).WatchedAttributes).GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (0.75 * (double)spread);
@@ -84,7 +84,7 @@ public class Shadowbolt1 : SpellBase
 		// sets the launch motion to length 0.5.
 		Vec3d velocity = (eyePos.AheadCopy(1.0, ((Entity)entityPlayer).Pos.Pitch + randPitch, ((Entity)entityPlayer).Pos.Yaw + randYaw) - eyePos) * 0.5f;
 		// The spawn point is 0.21 behind the caster, raised to eye height less 0.05.
-		Vec3d spawnPos = ((Entity)byEntity).Pos.BehindCopy(0.21).XYZ.Add(0.0, (double)((Entity)byEntity).LocalEyePos.Y - 0.05, 0.0);
+		Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y - 0.05, 0.0);
 		entityProjectileSpellRustOrbRM.Pos.SetPos(spawnPos);
 		entityProjectileSpellRustOrbRM.Pos.Motion.Set(velocity);
 		entityProjectileSpellRustOrbRM.Pos.SetFrom(entityProjectileSpellRustOrbRM.Pos);

@@ -77,7 +77,7 @@ public class Stonefist1 : SpellBase
 		float spread = 0f;
 		// If aimingAccuracy is absent it counts as 0 and inaccuracy is 1; at 0.9 it is 0.1, and
 		// the minimum is 0.001.
-		float inaccuracy = Math.Max(0.001f, 1f - ((Entity)byEntity).Attributes.GetFloat("aimingAccuracy", 0f));
+		float inaccuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
 		// Multiplying by a spread of 0 makes both random offsets 0 for any attribute values.
 		double randPitch = ((TreeAttribute)((Entity)entityPlayer).WatchedAttributes).GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (0.75 * (double)spread);
 		double randYaw = ((TreeAttribute)((Entity)entityPlayer).WatchedAttributes).GetDouble("aimingRandYaw", 1.0) * (double)inaccuracy * (0.75 * (double)spread);
@@ -87,7 +87,7 @@ public class Stonefist1 : SpellBase
 		Vec3d velocity = (eyePos.AheadCopy(1.0, ((Entity)entityPlayer).Pos.Pitch + randPitch, ((Entity)entityPlayer).Pos.Yaw + randYaw) - eyePos) * 0.5f;
 		// The spawn point lies 0.21 behind the caster, at eye height less 0.05, while the aim
 		// vector starts from the eye point.
-		Vec3d spawnPos = ((Entity)byEntity).Pos.BehindCopy(0.21).XYZ.Add(0.0, (double)((Entity)byEntity).LocalEyePos.Y - 0.05, 0.0);
+		Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y - 0.05, 0.0);
 		entityProjectileSpellRustOrbRM.Pos.SetPos(spawnPos);
 		entityProjectileSpellRustOrbRM.Pos.Motion.Set(velocity);
 		entityProjectileSpellRustOrbRM.Pos.SetFrom(entityProjectileSpellRustOrbRM.Pos);

@@ -76,7 +76,7 @@ public class Thunderbolt1 : SpellBase
 		float spread = 0f;
 		// Missing aimingAccuracy gives 1; accuracy 0.5 gives 0.5; full accuracy is clamped to
 		// 0.001.
-		float inaccuracy = Math.Max(0.001f, 1f - ((Entity)byEntity).Attributes.GetFloat("aimingAccuracy", 0f));
+		float inaccuracy = Math.Max(0.001f, 1f - byEntity.Attributes.GetFloat("aimingAccuracy", 0f));
 		// Since spread is 0, the pitch and yaw offsets are 0 and the aim is the caster's exact
 		// view.
 		double randPitch = ((TreeAttribute)((Entity)entityPlayer).WatchedAttributes).GetDouble("aimingRandPitch", 1.0) * (double)inaccuracy * (0.75 * (double)spread);
@@ -86,7 +86,7 @@ public class Thunderbolt1 : SpellBase
 		// motion.
 		Vec3d velocity = (eyePos.AheadCopy(1.0, ((Entity)entityPlayer).Pos.Pitch + randPitch, ((Entity)entityPlayer).Pos.Yaw + randYaw) - eyePos) * 0.5f;
 		// The start point is 0.21 behind the caster and 0.05 under eye height.
-		Vec3d spawnPos = ((Entity)byEntity).Pos.BehindCopy(0.21).XYZ.Add(0.0, (double)((Entity)byEntity).LocalEyePos.Y - 0.05, 0.0);
+		Vec3d spawnPos = byEntity.Pos.BehindCopy(0.21).XYZ.Add(0.0, byEntity.LocalEyePos.Y - 0.05, 0.0);
 		entityProjectileSpellRustOrbRM.Pos.SetPos(spawnPos);
 		entityProjectileSpellRustOrbRM.Pos.Motion.Set(velocity);
 		entityProjectileSpellRustOrbRM.Pos.SetFrom(entityProjectileSpellRustOrbRM.Pos);
