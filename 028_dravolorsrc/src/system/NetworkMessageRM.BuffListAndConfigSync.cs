@@ -37,7 +37,7 @@ namespace dravolor.src.system
         public static void ServerPacketSpellSummonLightChangeColor(IPlayer fromPlayer, PCSpellSummonLightChangeColor networkMessage)
         {
             var blockEntity = fromPlayer.Entity.World.BlockAccessor.GetBlockEntity(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) as BlockEntitySpellSummonLightRM;
-            if ((object)blockEntity != null)
+            if (blockEntity != null)
             {
                 blockEntity.ColorOfLight = networkMessage.inputStringColor;
                 fromPlayer.Entity.World.BlockAccessor.ExchangeBlock(fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)).Id, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
