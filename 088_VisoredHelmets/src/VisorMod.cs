@@ -290,18 +290,18 @@ namespace VisoredHelmets
             }
 
             // fetch Itemstack variant dictionary
-            Vintagestory.API.Datastructures.OrderedDictionary<string, string> test = slot.Itemstack.Collectible.VariantStrict;
+            Vintagestory.API.Datastructures.OrderedDictionary<string, string> variants = slot.Itemstack.Collectible.VariantStrict;
             // if slot state is closed, change it to open and save state
-            if (test.Get("visor") == "closed")
+            if (variants.Get("visor") == "closed")
             {
                 // Copies exactly the first three variant entries, so the helmet's variant set is
                 // assumed to have at least three keys including visor; fewer would throw.
-                Dictionary<string, string> test2 = new Dictionary<string, string> { { test.GetKeyAtIndex(0), test.GetValueAtIndex(0) }, { test.GetKeyAtIndex(1), test.GetValueAtIndex(1) }, { test.GetKeyAtIndex(2), test.GetValueAtIndex(2) } };
-                test2.Remove("visor");
-                test2.Add("visor", "opened");
+                Dictionary<string, string> sliceVariants = new Dictionary<string, string> { { variants.GetKeyAtIndex(0), variants.GetValueAtIndex(0) }, { variants.GetKeyAtIndex(1), variants.GetValueAtIndex(1) }, { variants.GetKeyAtIndex(2), variants.GetValueAtIndex(2) } };
+                sliceVariants.Remove("visor");
+                sliceVariants.Add("visor", "opened");
                 // The new item comes from the same code with only the visor variant changed; if no
                 // such item is registered, GetItem yields nothing to build the stack from.
-                ItemStack itemStack = new ItemStack(serverApi.World.GetItem(slot.Itemstack.Collectible.CodeWithVariants(test2)), 1);
+                ItemStack itemStack = new ItemStack(serverApi.World.GetItem(slot.Itemstack.Collectible.CodeWithVariants(sliceVariants)), 1);
                 // Attributes are kept aside before SetFrom and put back after, so durability and
                 // other per stack data survive the swap.
                 ITreeAttribute attribs = slot.Itemstack.Attributes;
@@ -314,12 +314,12 @@ namespace VisoredHelmets
             }
 
             // if slot state is opened, change it to closed and save state
-            else if (test.Get("visor") == "opened")
+            else if (variants.Get("visor") == "opened")
             {
-                Dictionary<string, string> test2 = new Dictionary<string, string> { { test.GetKeyAtIndex(0), test.GetValueAtIndex(0) }, { test.GetKeyAtIndex(1), test.GetValueAtIndex(1) }, { test.GetKeyAtIndex(2), test.GetValueAtIndex(2) } };
-                test2.Remove("visor");
-                test2.Add("visor", "closed");
-                ItemStack itemStack = new ItemStack(serverApi.World.GetItem(slot.Itemstack.Collectible.CodeWithVariants(test2)), 1);
+                Dictionary<string, string> sliceVariants = new Dictionary<string, string> { { variants.GetKeyAtIndex(0), variants.GetValueAtIndex(0) }, { variants.GetKeyAtIndex(1), variants.GetValueAtIndex(1) }, { variants.GetKeyAtIndex(2), variants.GetValueAtIndex(2) } };
+                sliceVariants.Remove("visor");
+                sliceVariants.Add("visor", "closed");
+                ItemStack itemStack = new ItemStack(serverApi.World.GetItem(slot.Itemstack.Collectible.CodeWithVariants(sliceVariants)), 1);
                 ITreeAttribute attribs = slot.Itemstack.Attributes;
                 slot.Itemstack.SetFrom(itemStack);
                 slot.Itemstack.Attributes = attribs;
