@@ -131,13 +131,13 @@ namespace CraftableCompanion
         {
             if (byEntity.Controls.Sneak && byEntity.Controls.RightMouseDown && !byEntity.Controls.Sprint)
             {
-                var player123 = (byEntity as EntityPlayer)?.Player; // To apply cooldown to interaction
-                if (player123 == null) return;
+                var byPlayer = (byEntity as EntityPlayer)?.Player; // To apply cooldown to interaction
+                if (byPlayer == null) return;
                 // Uses the same shared cooldown, so a recent light toggle or revive also blocks
                 // this command.
-                if (CooldownHelper.IsOnCooldown(player123, 1500)) return;
+                if (CooldownHelper.IsOnCooldown(byPlayer, 1500)) return;
 
-                if (player123.PlayerUID != entity.WatchedAttributes.GetString("guardedPlayerUid", null))
+                if (byPlayer.PlayerUID != entity.WatchedAttributes.GetString("guardedPlayerUid", null))
                 {
                     (byEntity.World.Api as ICoreClientAPI)?.TriggerIngameError(this, "notownersit", Lang.Get("craftablecompanion:notownersit"));
                     // A non-owner's click is still marked handled, so the entity's own interaction

@@ -201,10 +201,10 @@ namespace CraftableCompanion
                     // Only an exact "metal-parts" path counts; the item's domain is not checked.
                     if (!itemslot.Empty && itemslot.Itemstack != null && itemslot.Itemstack.Collectible.Code.Path == "metal-parts")
                     {
-                        var player123 = (byEntity as EntityPlayer)?.Player;
-                        if (player123 == null) return;
+                        var byPlayer = (byEntity as EntityPlayer)?.Player;
+                        if (byPlayer == null) return;
                         // A 250 ms cooldown keeps one double click from spending two parts.
-                        if (CooldownHelper.IsOnCooldown(player123, 250)) return;
+                        if (CooldownHelper.IsOnCooldown(byPlayer, 250)) return;
 
                         // Consume 1 metal part
                         itemslot.TakeOut(1);
@@ -262,10 +262,10 @@ namespace CraftableCompanion
                 // Toggle light emitting (by right clicking with controls.sprint)
                 else if (byEntity.Controls.Sprint && byEntity.Controls.RightMouseDown && !byEntity.Controls.Sneak) // Account for there being only two sprint controls (sprint + sneak)
                 {
-                    var player123 = (byEntity as EntityPlayer)?.Player; // To apply cooldown to interaction
-                    if (player123 == null) return;
+                    var byPlayer = (byEntity as EntityPlayer)?.Player; // To apply cooldown to interaction
+                    if (byPlayer == null) return;
                     // A 1500 ms cooldown keeps one click from toggling the light several times.
-                    if (CooldownHelper.IsOnCooldown(player123, 1500)) return;
+                    if (CooldownHelper.IsOnCooldown(byPlayer, 1500)) return;
 
                     lightEmitting = !lightEmitting;
                     World.PlaySoundAt(new AssetLocation("craftablecompanion:sounds/lighttoggle"), this, null, true, 32, 1);
