@@ -49,7 +49,7 @@ namespace CraftableCompanion
             base.OnReceivedServerPacket(packetid, data);
 
             // If it's our door packet, handle it
-            if (packetid == 9000)
+            if (packetid == (int)MyPackets.StorageConnected)
             {
                 // Only the first byte is read: 1 means open, any other value means closed.
                 bool newState = data[0] == 1;
