@@ -114,14 +114,14 @@ namespace Coinage.BlockEntities
 
         public override void OnReceivedClientPacket(IPlayer player, int packetid, byte[] data)
         {
-            // Ids under 1000 are inventory packets; 1001 closes the inventory.
+            // Ids under 1000 are inventory packets; the close packet closes the inventory.
             if (packetid < 1000)
             {
                 _inventory.InvNetworkUtil.HandleClientPacket(player, packetid, data);
                 // The chunk is marked modified so the inventory change is saved.
                 Api.World.BlockAccessor.GetChunkAtBlockPos(new BlockPos(Pos.X, Pos.Y, Pos.Z, 0)).MarkModified();
             }
-            else if (packetid == 1001 && player.InventoryManager is not null)
+            else if (packetid == (int)EnumBlockEntityPacketId.Close && player.InventoryManager is not null)
             {
                 player.InventoryManager.CloseInventory(this.Inventory);
             }
@@ -129,9 +129,9 @@ namespace Coinage.BlockEntities
 
         public override void OnReceivedServerPacket(int packetid, byte[] data)
         {
-            // The server sends 1000 to open the dialog; a second copy is not opened while one is
+            // The server sends the open packet to open the dialog; a second copy is not opened while one is
             // showing.
-            if (packetid == 1000)
+            if (packetid == (int)EnumBlockEntityPacketId.Open)
             {
                 if (_dialog is null || !_dialog.IsOpened())
                 {
@@ -144,7 +144,7 @@ namespace Coinage.BlockEntities
                 }
             }
 
-            if (packetid == 1001)
+            if (packetid == (int)EnumBlockEntityPacketId.Close)
             {
                 ((IClientWorldAccessor)Api.World).Player.InventoryManager.CloseInventory(_inventory);
             }
@@ -157,7 +157,7 @@ namespace Coinage.BlockEntities
 
             if (Api.IsServerSide())
             {
-                ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos, 1000, null);
+                ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos, (int)EnumBlockEntityPacketId.Open, null);
                 byPlayer.InventoryManager.OpenInventory(_inventory);
             }
 

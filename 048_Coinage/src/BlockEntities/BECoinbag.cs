@@ -30,7 +30,7 @@ internal class BECoinbag : BlockEntityOpenableContainer
         if (Api.IsServerSide())
         {
             byPlayer.InventoryManager.OpenInventory(Inventory);
-            ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos, 1000, null);
+            ((ICoreServerAPI)Api).Network.SendBlockEntityPacket((IServerPlayer)byPlayer, Pos, (int)EnumBlockEntityPacketId.Open, null);
         }
 
         return true;
@@ -38,7 +38,7 @@ internal class BECoinbag : BlockEntityOpenableContainer
 
     public override void OnReceivedServerPacket(int packetid, byte[] data)
     {
-        if (packetid == 1000 && (_dialog == null || !_dialog.IsOpened()))
+        if (packetid == (int)EnumBlockEntityPacketId.Open && (_dialog == null || !_dialog.IsOpened()))
         {
             _dialog = new GuiDialogBlockEntity(Block.GetPlacedBlockName(Api.World, Pos), Inventory, Pos, (ICoreClientAPI)Api);
             _dialog.TryOpen();
