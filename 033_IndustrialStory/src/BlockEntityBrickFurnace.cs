@@ -482,9 +482,9 @@ namespace IndustrialStory
         {
             base.OnReceivedClientPacket(player, packetid, data);
 
-            // Packet id 1001 from the client means the dialog was closed. The server then switches
+            // The close packet from the client means the dialog was closed. The server then switches
             // back to the closed look, and the change reaches clients on sync.
-            if (packetid == 1001 && Api.Side == EnumAppSide.Server)
+            if (packetid == (int)EnumBlockEntityPacketId.Close && Api.Side == EnumAppSide.Server)
             {
                 isDeviceOpen = false;
                 MarkDirty();
