@@ -755,8 +755,8 @@ namespace IndustrialStory
                 // Cooking progress runs faster the hotter the input is relative to its melting
                 // point. The ratio is truncated to an int and clamped to 1..30, so 1.9x melting
                 // point still counts as 1x, and 2x counts as 2.
-                float num4 = prevOreTemperature / meltingpoint;
-                this.inputStackCookingTime += GameMath.Clamp((int)num4, 1, 30) * dt;
+                float meltRatio = prevOreTemperature / meltingpoint;
+                this.inputStackCookingTime += GameMath.Clamp((int)meltRatio, 1, 30) * dt;
             }
             else if (inputStackCookingTime > 0)
             {
@@ -795,11 +795,11 @@ namespace IndustrialStory
                 float temp = 0;
                 for (int i = 0; i < inventory.CookingSlots.Length; i++)
                 {
-                    var stack2 = inventory.CookingSlots[i].Itemstack;
-                    if (stack2 != null)
+                    var cookingStack = inventory.CookingSlots[i].Itemstack;
+                    if (cookingStack != null)
                     {
-                        float temp2 = stack2.Collectible.GetTemperature(Api.World, stack2);
-                        temp = found ? Math.Min(temp, temp2) : temp2;
+                        float cookingTemp = cookingStack.Collectible.GetTemperature(Api.World, cookingStack);
+                        temp = found ? Math.Min(temp, cookingTemp) : cookingTemp;
                         found = true;
                     }
                 }
