@@ -40,12 +40,12 @@ public class BlockEntityCrateWithSpoilage : BlockEntityBehavior
         if (stackStats.Count == 1)
         {
             var singleStats = stackStats.First().Key;
-            var c1 = singleStats[1];
+            var firstLetter = singleStats[1];
             // Skips the first two characters and upper-cases the second, so a single state prints
             // capitalised without a count.
             singleStats = singleStats[2..^0];
-            var c2 = char.ToUpper(c1);
-            singleStats = $"{c2}"+singleStats;
+            var upperFirstLetter = char.ToUpper(firstLetter);
+            singleStats = $"{upperFirstLetter}"+singleStats;
             dsc.AppendLine(singleStats);
             
         }
