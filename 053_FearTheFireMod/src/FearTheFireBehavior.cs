@@ -325,9 +325,9 @@ namespace FearTheFireMod
                                     // burning when no boolean flag is found.
                                     if (!burning)
                                     {
-                                        foreach (var tn2 in new[] { "FuelBurnTime", "fuelBurnTime", "BurnTime", "burnTime", "FuelBurnTimeRemaining", "burnTimeRemaining" })
+                                        foreach (var burnTimeName in new[] { "FuelBurnTime", "fuelBurnTime", "BurnTime", "burnTime", "FuelBurnTimeRemaining", "burnTimeRemaining" })
                                         {
-                                            var pi = t.GetProperty(tn2, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                                            var pi = t.GetProperty(burnTimeName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                                             if (pi != null)
                                             {
                                                 var val = pi.GetValue(be);
