@@ -63,9 +63,9 @@ namespace Butchering.src.common.blockentity
             base.GetBlockInfo(forPlayer, dsc);
             // Hours left before switch-off, e.g. turnOffAt 500 at TotalHours 487.6 gives 12.4,
             // shown as 12. A box never fed keeps turnOffAt 0, so it reads as out of power.
-            var incube = (turnOffAt - Api.World.Calendar.TotalHours);
-            var hoursLeft = (int)incube;
-            if (incube >= 0)
+            var hoursRemaining = (turnOffAt - Api.World.Calendar.TotalHours);
+            var hoursLeft = (int)hoursRemaining;
+            if (hoursRemaining >= 0)
             {
                 dsc.AppendLine(Lang.Get("butchering:temporalbutcherbox-hours-left", hoursLeft));
             }
@@ -238,7 +238,7 @@ namespace Butchering.src.common.blockentity
         private GuiDialogTemporalButcherBox clientDialog;
 
         
-        private void PowerDrain(float obj)
+        private void PowerDrain(float dt)
         {
             double TotalHours = Api.World.Calendar.TotalHours;
             // Strictly past the deadline; at exactly turnOffAt the box stays on.
