@@ -191,7 +191,7 @@ namespace Butchering.src.common.blockentity
                     return clientDialog;
                 });
                 Api.World.PlaySoundAt(new AssetLocation("sounds/block/metaldoor"),
-                    (double)Pos.X, (double)Pos.Y, (double)Pos.Z, null, true, 16, 0.6f);
+                    Pos.X, Pos.Y, Pos.Z, null, true, 16, 0.6f);
             }
 
             // Always handled, so no other right-click behaviour runs on this block.
