@@ -149,7 +149,7 @@ namespace CraftableCompanion
                 EntityCraftableCompanion? behav = this.entity as EntityCraftableCompanion;
                 if (behav == null) return;
                 behav.isStorageOpenServer = true;
-                (entity.Api as ICoreServerAPI).Network.SendEntityPacket(player, entity.EntityId, (int)MyPackets.StorageConnected, new byte[] { (byte)(1) });
+                (entity.Api as ICoreServerAPI).Network.SendEntityPacket(player, entity.EntityId, (int)MyPackets.StorageConnected, new byte[] { 1 });
                 handled = EnumHandling.PreventDefault;
             }
             if (packetid == (int)MyPackets.CloseInventory)
@@ -157,7 +157,7 @@ namespace CraftableCompanion
                 EntityCraftableCompanion? behav = this.entity as EntityCraftableCompanion;
                 if (behav == null) return;
                 behav.isStorageOpenServer = false;
-                (entity.Api as ICoreServerAPI).Network.SendEntityPacket(player, entity.EntityId, (int)MyPackets.StorageConnected, new byte[1] {(byte)0});
+                (entity.Api as ICoreServerAPI).Network.SendEntityPacket(player, entity.EntityId, (int)MyPackets.StorageConnected, new byte[1] {0});
                 handled = EnumHandling.PreventDefault;
             }            
         }
