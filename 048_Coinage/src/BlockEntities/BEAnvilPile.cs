@@ -268,7 +268,7 @@ namespace Coinage.BlockEntities
                     // a present anvil.
                     if (!HadAnvil)
                     {
-                        Api.World.PlaySoundAt(new AssetLocation("sounds/block/planks"), (double)Pos.X, (double)Pos.Y, (double)Pos.Z, null, true, 32f, 1f);
+                        Api.World.PlaySoundAt(new AssetLocation("sounds/block/planks"), Pos.X, Pos.Y, Pos.Z, null, true, 32f, 1f);
                     }
                     MarkDirty();
                     HadAnvil = true;
