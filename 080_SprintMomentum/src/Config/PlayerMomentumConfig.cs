@@ -110,14 +110,14 @@ namespace SprintMomentum.Config
         private static SurfaceTaus Clamp(SurfaceTaus v)
         {
             return new SurfaceTaus (
-                c(v.WalkUp),   c(v.WalkDown),   c(v.SprintUp),   c(v.SprintDown), c(v.NoInputDown), c(v.TurnStrength)
+                ClampValue(v.WalkUp),   ClampValue(v.WalkDown),   ClampValue(v.SprintUp),   ClampValue(v.SprintDown), ClampValue(v.NoInputDown), ClampValue(v.TurnStrength)
             );
         }
 
         /// <summary>
         /// Keeps each value within 0.01 to 120, e.g. 0 becomes 0.01 and 500 becomes 120.
         /// </summary>
-        internal static double c(double x) => x < 0.01 ? 0.01 : (x > 120 ? 120 : x);
+        internal static double ClampValue(double x) => x < 0.01 ? 0.01 : (x > 120 ? 120 : x);
 
     }
 }
