@@ -39,7 +39,7 @@ namespace CaveSymphony.Client
             this.api = api;
             api.Logger.Notification("[CaveSymphony] CaveSymphonyClient.StartClientSide entered");
 
-            // ─── STEP 2: register the "cavesymphony-quake" channel up‐front ────
+            // ─── register the "cavesymphony-quake" channel up‐front ────
             var quakeChannel = api.Network
                                  .RegisterChannel("cavesymphony-quake")
                                  .RegisterMessageType<QuakeEventPacket>()               
@@ -57,7 +57,7 @@ namespace CaveSymphony.Client
             QuakeChannel.GetOrCreate(api);
             api.Logger.Notification("[CaveSymphony] CaveSymphonyClient: QuakeChannel GetOrCreate called");
 
-            // ─── STEP 3: Immediately verify “cavesymphony-quake” channel becomes visible ───
+            // ─── Immediately verify “cavesymphony-quake” channel becomes visible ───
             var chCheck = api.Network.GetChannel("cavesymphony-quake");
             if (chCheck == null)
             {
