@@ -503,8 +503,7 @@ namespace CatchingLedge
                             double wishVZ = 0;
 
                             // Pressing both left and right, or neither, cancels sideways movement.
-                            bool xor = leftKey ^ rightKey;
-                            if (xor)
+                            if (leftKey ^ rightKey)
                             {
                                 // Left = +1 along the lateral axis, Right = -1.
                                 int dirSign = leftKey ? +1 : -1;
