@@ -348,7 +348,7 @@ namespace CatchingLedge
                             if (!HandsAreFree(player))
                             {
                                 capi.TriggerIngameError(
-                                    (object)(owner?.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible) ?? (object)owner ?? (object)capi.World.Player,
+                                    (object)(owner?.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible) ?? (object)owner ?? capi.World.Player,
                                     "hang-handsfull",
                                     "hands must be empty"
                                 );
@@ -474,7 +474,7 @@ namespace CatchingLedge
                                     if (!climbSpaceOk)
                                     {
                                         capi.TriggerIngameError(
-                                            (object)owner ?? (object)player,
+                                            (object)owner ?? player,
                                             "climb-nospace",
                                             "no space to climb"
                                         );
@@ -961,7 +961,7 @@ namespace CatchingLedge
             {
                 lastBlockWarnMs = now;
                 capiRef.TriggerIngameError(
-                    (object)(owner?.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible) ?? (object)owner ?? (object)capiRef.World.Player,
+                    (object)(owner?.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible) ?? (object)owner ?? capiRef.World.Player,
                     "hang-nointeract",
                     "can't interact while hanging"
                 );
