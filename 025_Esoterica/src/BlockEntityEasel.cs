@@ -355,8 +355,7 @@ private string GetLoreType(ItemStack stack)
         
         // This produces one block per painting, which matches the output slot limit set in the
         // constructor.
-        ItemStack result = new ItemStack(masterpieceBlock, 1);
-        return result;
+        return new ItemStack(masterpieceBlock, 1);
     }
     catch (Exception ex)
     {
