@@ -1492,25 +1492,25 @@ namespace DynamicClassesModSystem
             var ltT = typeof(LoadedTexture);
             var ltByRef = ltT.MakeByRefType();
 
-            var m = t.GetMethod("LoadTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltByRef }, null)
+            var loadByRef = t.GetMethod("LoadTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltByRef }, null)
                  ?? t.GetMethod("LoadOrUpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltByRef }, null);
-            if (m != null)
+            if (loadByRef != null)
             {
                 var args = new object[] { bmp, tex };
-                m.Invoke(target, args);
+                loadByRef.Invoke(target, args);
                 if (args[1] is LoadedTexture outTex) tex = outTex;
                 return tex.TextureId != 0;
             }
 
-            var m2 = t.GetMethod("LoadTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltT }, null)
+            var loadByValue = t.GetMethod("LoadTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltT }, null)
                   ?? t.GetMethod("LoadOrUpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public, null, new Type[] { bmpT, ltT }, null);
-            if (m2 != null)
+            if (loadByValue != null)
             {
-                m2.Invoke(target, new object[] { bmp, tex });
+                loadByValue.Invoke(target, new object[] { bmp, tex });
                 return tex.TextureId != 0;
             }
 
-            var m3 = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            var anyLoad = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(mi => {
                     if (!mi.Name.Contains("Texture", StringComparison.OrdinalIgnoreCase)) return false;
                     var ps = mi.GetParameters();
@@ -1519,55 +1519,55 @@ namespace DynamicClassesModSystem
                     bool hasTex = ps.Any(p => p.ParameterType == ltT || p.ParameterType == ltByRef);
                     return mi.Name.IndexOf("Load", StringComparison.OrdinalIgnoreCase) >= 0 && hasBmp && hasTex;
                 });
-            if (m3 != null)
+            if (anyLoad != null)
             {
                 // For a by-ref parameter the updated texture comes back only through args[1].
-                bool byRef = m3.GetParameters()[1].ParameterType.IsByRef;
+                bool byRef = anyLoad.GetParameters()[1].ParameterType.IsByRef;
                 object[] args = byRef ? new object[] { bmp, null } : new object[] { bmp, tex };
                 args[1] = tex;
-                m3.Invoke(target, args);
+                anyLoad.Invoke(target, args);
                 if (byRef && args[1] is LoadedTexture outTex) tex = outTex;
                 if (tex.TextureId != 0) return true;
             }
 
-            var m4 = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            var createTexture = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(mi =>
                     (mi.Name.IndexOf("CreateTexture", StringComparison.OrdinalIgnoreCase) >= 0 ||
                      mi.Name.IndexOf("CreateTexture2D", StringComparison.OrdinalIgnoreCase) >= 0 ||
                      mi.Name.IndexOf("GenTexture", StringComparison.OrdinalIgnoreCase) >= 0) &&
                     (mi.ReturnType == typeof(int) || mi.ReturnType == typeof(void)));
 
-            var uMethod2 = t.GetMethod("UpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { bmpT, typeof(int).MakeByRefType() }, null);
-            var uMethod1 = t.GetMethod("UpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { bmpT, typeof(int) }, null);
+            var updateByRef = t.GetMethod("UpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { bmpT, typeof(int).MakeByRefType() }, null);
+            var updateByValue = t.GetMethod("UpdateTextureFromBitmap", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { bmpT, typeof(int) }, null);
 
             try
             {
                 // The create-texture step runs only when no id exists yet. An existing id is
                 // updated in place.
                 int id = tex.TextureId;
-                if (id == 0 && m4 != null)
+                if (id == 0 && createTexture != null)
                 {
-                    var ps = m4.GetParameters();
+                    var ps = createTexture.GetParameters();
                     object ret;
                     // Width and height are passed for two- or four-parameter creators. Other
                     // shapes get their default values, or 0.
-                    if (ps.Length == 2) ret = m4.Invoke(target, new object[] { bmp.Width, bmp.Height });
-                    else if (ps.Length == 4) ret = m4.Invoke(target, new object[] { bmp.Width, bmp.Height, 0, 0 });
-                    else ret = m4.Invoke(target, ps.Select(p => p.HasDefaultValue ? p.DefaultValue : 0).ToArray());
+                    if (ps.Length == 2) ret = createTexture.Invoke(target, new object[] { bmp.Width, bmp.Height });
+                    else if (ps.Length == 4) ret = createTexture.Invoke(target, new object[] { bmp.Width, bmp.Height, 0, 0 });
+                    else ret = createTexture.Invoke(target, ps.Select(p => p.HasDefaultValue ? p.DefaultValue : 0).ToArray());
                     if (ret is int rid) id = rid;
                 }
 
                 if (id != 0)
                 {
-                    if (uMethod2 != null)
+                    if (updateByRef != null)
                     {
                         var args = new object[] { bmp, id };
-                        uMethod2.Invoke(target, args);
+                        updateByRef.Invoke(target, args);
                         id = (int)args[1];
                     }
-                    else if (uMethod1 != null)
+                    else if (updateByValue != null)
                     {
-                        uMethod1.Invoke(target, new object[] { bmp, id });
+                        updateByValue.Invoke(target, new object[] { bmp, id });
                     }
 
                     tex.TextureId = id;
