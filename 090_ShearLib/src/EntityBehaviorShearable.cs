@@ -84,7 +84,7 @@ namespace ShearLib
         /// unit gives 4.16, which is floored to 4 once clamped to 4..MaxQuantity.
         /// </summary>
         internal int DropQuantity => Growth / HoursPerUnit >= minQuantity ? (int)GameMath.Clamp(Growth / HoursPerUnit, minQuantity, MaxQuantity) : 0;
-        internal int Generation => ((TreeAttribute)entity.WatchedAttributes).GetInt("generation", 0);
+        internal int Generation => entity.WatchedAttributes.GetInt("generation", 0);
         /// <summary>
         /// Shears add their bonus only when there is something to shear, so an unready animal still
         /// yields zero.
@@ -123,7 +123,7 @@ namespace ShearLib
             // The client does not create the tree. It reads the synced one later in TryShear,
             // OnInteract and GetInfoText.
             if (entity.World.Side == EnumAppSide.Client) return;
-            shearTree = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("shearable");
+            shearTree = entity.WatchedAttributes.GetTreeAttribute("shearable");
             if (shearTree == null) entity.WatchedAttributes.SetAttribute("shearable", shearTree = new TreeAttribute());
         }
 
@@ -151,7 +151,7 @@ namespace ShearLib
         public bool TryShear(EntityAgent byEntity, ItemSlot itemslot)
         {
             // The tree may sync after Initialize on the client, so it is fetched lazily.
-            if (shearTree == null) shearTree = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("shearable");
+            if (shearTree == null) shearTree = entity.WatchedAttributes.GetTreeAttribute("shearable");
             if (shearTree == null) return false;
             bool bonused;
             if (CanShear(itemslot, out bonused))
@@ -189,7 +189,7 @@ namespace ShearLib
                 {
                     case EnumTool.Knife:
                     case EnumTool.Shears:
-                        float stressLevel = ((TreeAttribute)entity.WatchedAttributes).GetFloat("stressLevel", 0f);
+                        float stressLevel = entity.WatchedAttributes.GetFloat("stressLevel", 0f);
 
                         if (Generation < minGen)
                         {
@@ -226,8 +226,8 @@ namespace ShearLib
             if (wouldBeDamaged)
             {
                 // A scratch keeps a third of each part, rounded down: 9 becomes 3 and 2 becomes 0.
-                int reducedQuantity = (int)((float)qunatity / 3f);
-                int reducedQuantitySecond = (int)((float)quantitySecond / 3f);
+                int reducedQuantity = (int)(qunatity / 3f);
+                int reducedQuantitySecond = (int)(quantitySecond / 3f);
                 qunatity = reducedQuantity;
                 quantitySecond = reducedQuantitySecond;
             }
@@ -284,7 +284,7 @@ namespace ShearLib
         {
             // Without the tree no growth is known, so the interaction is left unhandled by this
             // behavior.
-            if (shearTree == null) shearTree = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("shearable");
+            if (shearTree == null) shearTree = entity.WatchedAttributes.GetTreeAttribute("shearable");
             if (shearTree == null) return;
             if (mode == EnumInteractMode.Interact) TryShear(byEntity, itemslot);
             base.OnInteract(byEntity, itemslot, hitPosition, mode, ref handled);
@@ -317,7 +317,7 @@ namespace ShearLib
                 return;
             }
             // Re-read on each call because the client gets the tree only through sync.
-            shearTree = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("shearable");
+            shearTree = entity.WatchedAttributes.GetTreeAttribute("shearable");
             if (shearTree == null) return;
             if (DropQuantity == 0)
             {
