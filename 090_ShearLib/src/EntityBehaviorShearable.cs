@@ -214,24 +214,24 @@ namespace ShearLib
         {
             // Quantity is computed once here because DropQuantity depends on LastShearTime, which
             // is reset below.
-            int qunatity = bonused ? DropQuantityBonus : DropQuantity;
+            int quantity = bonused ? DropQuantityBonus : DropQuantity;
             int quantitySecond = 0;
             if (dropSecondPercentage > 0 && dropSecond != null)
             {
                 // With 12 units and 0.25, the second drop gets 3 and the first keeps 9.
-                quantitySecond = (int)GameMath.Clamp(qunatity * dropSecondPercentage, 0, qunatity);
-                qunatity -= quantitySecond;
+                quantitySecond = (int)GameMath.Clamp(quantity * dropSecondPercentage, 0, quantity);
+                quantity -= quantitySecond;
             }
             bool wouldBeDamaged = EntityWouldBeDamaged(1);
             if (wouldBeDamaged)
             {
                 // A scratch keeps a third of each part, rounded down: 9 becomes 3 and 2 becomes 0.
-                int reducedQuantity = (int)(qunatity / 3f);
+                int reducedQuantity = (int)(quantity / 3f);
                 int reducedQuantitySecond = (int)(quantitySecond / 3f);
-                qunatity = reducedQuantity;
+                quantity = reducedQuantity;
                 quantitySecond = reducedQuantitySecond;
             }
-            if (qunatity > 0)
+            if (quantity > 0)
             {
                 Item woolItem = entity.World.GetItem(drop);
                 if (woolItem == null)
@@ -240,7 +240,7 @@ namespace ShearLib
                 }
                 else
                 {
-                    ItemStack woolStack = new ItemStack(woolItem, qunatity);
+                    ItemStack woolStack = new ItemStack(woolItem, quantity);
                     if (!byEntity.TryGiveItemStack(woolStack))
                     {
                         // Items that do not fit in the inventory are spawned half a block above
