@@ -409,7 +409,7 @@ namespace Esoterica
 
             // 1001 is the close-dialog packet. The player's inventory stays open on the server
             // until it arrives.
-            if (packetId == 1001)
+            if (packetId == (int)EnumBlockEntityPacketId.Close)
             {
                 if (player.InventoryManager != null)
                 {

@@ -669,7 +669,7 @@ private string GetLoreType(ItemStack stack)
         }
 
         // 1001 is the close request, which removes the player from the inventory on the server.
-        if (packetId == 1001)
+        if (packetId == (int)EnumBlockEntityPacketId.Close)
         {
             if (player.InventoryManager != null)
             {

@@ -491,7 +491,7 @@ public class BlockEntityProporticant : BlockEntityOpenableContainer
             Api.World.BlockAccessor.GetChunkAtBlockPos(Pos).MarkModified();
             return;
         }
-        if (packetId == 1001)
+        if (packetId == (int)EnumBlockEntityPacketId.Close)
         {
             player.InventoryManager?.CloseInventory(Inventory);
         }

@@ -527,7 +527,7 @@ namespace Esoterica
             }
 
             // 1001 is the dialog's close request.
-            if (packetId == 1001)
+            if (packetId == (int)EnumBlockEntityPacketId.Close)
             {
                 player.InventoryManager?.CloseInventory(Inventory);
             }

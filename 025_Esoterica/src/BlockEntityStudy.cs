@@ -384,7 +384,7 @@ public class BlockEntityStudy : BlockEntityOpenableContainer
             return;
         }
 
-        if (packetId == 1001)
+        if (packetId == (int)EnumBlockEntityPacketId.Close)
         {
             if (player.InventoryManager != null)
             {

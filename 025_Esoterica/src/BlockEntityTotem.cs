@@ -521,7 +521,7 @@ public class BlockEntityTotem : BlockEntityOpenableContainer
             return;
         }
 
-        if (packetId == 1001)
+        if (packetId == (int)EnumBlockEntityPacketId.Close)
         {
             if (player.InventoryManager != null)
             {
