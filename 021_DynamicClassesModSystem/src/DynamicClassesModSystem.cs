@@ -19,7 +19,7 @@ namespace DynamicClassesModSystem
 {
     public class DynamicClassesModSystem : ModSystem
     {
-        private const string Ch = "dynamictraits";
+        private const string ChannelName = "dynamictraits";
 
         private Harmony harmony;
         private static ICoreClientAPI capiStatic;
@@ -2151,7 +2151,7 @@ namespace DynamicClassesModSystem
             {
                 Log(api, $"Start enter, side={api.Side}");
 
-                var ch = api.Network.RegisterChannel(Ch)
+                var ch = api.Network.RegisterChannel(ChannelName)
                       .RegisterMessageType<TraitsSelectPacket>()
                       .RegisterMessageType<TraitsCatalogPacket>()
                       .RegisterMessageType<RequestTraitsCatalogPacket>()
@@ -2750,7 +2750,7 @@ namespace DynamicClassesModSystem
             try
             {
                 Log(capi, "RequestTraitsCatalog: sending RequestTraitsCatalogPacket");
-                capi.Network.GetChannel(Ch).SendPacket(new RequestTraitsCatalogPacket());
+                capi.Network.GetChannel(ChannelName).SendPacket(new RequestTraitsCatalogPacket());
             }
             catch (Exception ex)
             {
@@ -2779,7 +2779,7 @@ namespace DynamicClassesModSystem
             };
             try
             {
-                capi.Network.GetChannel(Ch).SendPacket(pkt);
+                capi.Network.GetChannel(ChannelName).SendPacket(pkt);
                 Log(capi, $"ClientSendSkinOnly: sent skin-only packet parts={skin.Count}");
             }
             catch (Exception ex)
@@ -2848,7 +2848,7 @@ namespace DynamicClassesModSystem
 
             try
             {
-                capi.Network.GetChannel(Ch).SendPacket(pkt);
+                capi.Network.GetChannel(ChannelName).SendPacket(pkt);
                 Log(capi, $"ClientSendSelection: packet sent traits={pkt.Traits.Length} skin={pkt.Skin.Count}");
 
                 capi.Network.SendPlayerNowReady();

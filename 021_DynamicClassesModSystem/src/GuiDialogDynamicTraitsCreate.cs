@@ -150,7 +150,7 @@ namespace DynamicClassesModSystem
         /// Reads an instance field or property by name, public or not. Fields win over properties.
         /// Gives null when the object or member is missing.
         /// </summary>
-        private static object FP(object o, string name)
+        private static object GetFieldOrProperty(object o, string name)
         {
             if (o == null) return null;
             var t = o.GetType();
@@ -160,7 +160,7 @@ namespace DynamicClassesModSystem
             if (p != null) return p.GetValue(o);
             return null;
         }
-        private static void SetFP(object obj, string name, object value)
+        private static void SetFieldOrProperty(object obj, string name, object value)
         {
             if (obj == null) return;
             var t = obj.GetType();
@@ -199,7 +199,7 @@ namespace DynamicClassesModSystem
         private void SetHideClothing(bool hide, bool refreshClass = false)
         {
             var pinv = FindBehavior("Vintagestory.GameContent.EntityBehaviorPlayerInventory");
-            if (pinv != null) SetFP(pinv, "hideClothing", hide);
+            if (pinv != null) SetFieldOrProperty(pinv, "hideClothing", hide);
 
             if (refreshClass && modSys != null)
             {
@@ -208,9 +208,9 @@ namespace DynamicClassesModSystem
                     string cc = capi.World.Player.Entity?.WatchedAttributes?.GetString("characterClass", null);
                     if (string.IsNullOrEmpty(cc))
                     {
-                        var classesObj = FP(modSys, "characterClasses");
+                        var classesObj = GetFieldOrProperty(modSys, "characterClasses");
                         var first = (classesObj as System.Collections.IEnumerable)?.Cast<object>()?.FirstOrDefault();
-                        cc = (FP(first, "Code") as string) ?? "noclass";
+                        cc = (GetFieldOrProperty(first, "Code") as string) ?? "noclass";
                     }
                     var set = modSys.GetType().GetMethod("setCharacterClass",
                         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -252,7 +252,7 @@ namespace DynamicClassesModSystem
         {
             var player = capi.World.Player.Entity;
             var pinv = FindBehavior("Vintagestory.GameContent.EntityBehaviorPlayerInventory");
-            if (pinv != null) SetFP(pinv, "doReloadShapeAndSkin", false);
+            if (pinv != null) SetFieldOrProperty(pinv, "doReloadShapeAndSkin", false);
 
             if (modSys != null && player != null)
             {
@@ -285,7 +285,7 @@ namespace DynamicClassesModSystem
                 }
             }
 
-            if (pinv != null) SetFP(pinv, "doReloadShapeAndSkin", true);
+            if (pinv != null) SetFieldOrProperty(pinv, "doReloadShapeAndSkin", true);
             ReTesselate();
             return true;
         }
@@ -361,8 +361,8 @@ namespace DynamicClassesModSystem
                 {
                     if (string.IsNullOrEmpty(cc))
                     {
-                        var classesObj = FP(modSys, "characterClasses") as System.Collections.IEnumerable;
-                        cc = (FP(classesObj?.Cast<object>()?.FirstOrDefault(), "Code") as string) ?? "noclass";
+                        var classesObj = GetFieldOrProperty(modSys, "characterClasses") as System.Collections.IEnumerable;
+                        cc = (GetFieldOrProperty(classesObj?.Cast<object>()?.FirstOrDefault(), "Code") as string) ?? "noclass";
                     }
                     set.Invoke(modSys, new object[] { capi.World.Player.Entity, cc, true });
 
@@ -393,7 +393,7 @@ namespace DynamicClassesModSystem
                 rightSlots?.OnGuiClosed(capi);
             }
             var pinv = FindBehavior("Vintagestory.GameContent.EntityBehaviorPlayerInventory");
-            if (pinv != null) SetFP(pinv, "hideClothing", false);
+            if (pinv != null) SetFieldOrProperty(pinv, "hideClothing", false);
             ReTesselate();
         }
         private float charZoom = 1f;
@@ -568,7 +568,7 @@ namespace DynamicClassesModSystem
                 var skinnable = player?.GetBehavior<EntityBehaviorExtraSkinnable>();
 
                 var pinv = FindBehavior("Vintagestory.GameContent.EntityBehaviorPlayerInventory");
-                if (pinv != null) SetFP(pinv, "hideClothing", charNaked);
+                if (pinv != null) SetFieldOrProperty(pinv, "hideClothing", charNaked);
                 ReTesselate();
 
                 int pickerScale = TraitUI.Si(TraitUI.ColorIconSize);
