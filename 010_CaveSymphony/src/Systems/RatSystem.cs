@@ -100,7 +100,7 @@ namespace CaveSymphony.Systems
             var candidates = new List<BlockPos>();
             // Sphere of radius 20 scans up to 41³ ≈ 69k positions, each with up to six neighbour
             // reads, on the calling tick.
-            int r = 20;
+            int r = SearchRadius;
             int rSq = r * r;
             for (int dx = -r; dx <= r; dx++)
             for (int dy = -r; dy <= r; dy++)
