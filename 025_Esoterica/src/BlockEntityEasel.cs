@@ -44,7 +44,7 @@ public class BlockEntityEasel : BlockEntityOpenableContainer
         // slot index.
         inventory = new InventoryGeneric(5, null, null, null); // 5 slots: 0-3 inputs, 4 output
         inventory.SlotModified += OnSlotModified;
-        inventory[4].MaxSlotStackSize = 1; // Output slot holds a single item
+        inventory[SLOT_OUTPUT].MaxSlotStackSize = 1; // Output slot holds a single item
     }
 
     public override void Initialize(ICoreAPI api)
