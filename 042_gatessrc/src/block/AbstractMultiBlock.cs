@@ -380,17 +380,17 @@ namespace gates.src.block
         /// </summary>
         /// <remarks>This method is typically used to programmatically arrange blocks in a grid pattern.
         /// The exact placement is determined by the values of <paramref name="addField"/> and
-        /// <paramref name="addRrow"/> relative to the specified <paramref name="facing"/>.</remarks>
+        /// <paramref name="addRow"/> relative to the specified <paramref name="facing"/>.</remarks>
         /// <param name="block">The block to place in the world.</param>
         /// <param name="addField">The number of positions to add along the horizontal field axis from the starting block position.</param>
-        /// <param name="addRrow">The number of positions to add along the horizontal row axis from the starting block position.</param>
+        /// <param name="addRow">The number of positions to add along the horizontal row axis from the starting block position.</param>
         /// <param name="facing">The direction used to orient the field and row axes when calculating the target block position.</param>
         /// <param name="blockPos">The starting block position from which offsets are applied.</param>
         /// <param name="world">The world accessor used to set the block in the specified position.</param>
-        protected void PlaceBlockHorizontal(Block block, int addField, int addRrow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
+        protected void PlaceBlockHorizontal(Block block, int addField, int addRow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
         {
             // block must not be null. Spacer lists built with NONE carry no block.
-            var newBlockPos = BlockPosCalculator.GetLeftToRightPositionHorizontal(addField, addRrow, facing, blockPos);
+            var newBlockPos = BlockPosCalculator.GetLeftToRightPositionHorizontal(addField, addRow, facing, blockPos);
             world.BlockAccessor.SetBlock(block.Id, newBlockPos);
         }
 
@@ -403,13 +403,13 @@ namespace gates.src.block
         /// relative to the starting block position and the chosen facing direction.</remarks>
         /// <param name="block">The block to be placed at the calculated position.</param>
         /// <param name="addField">The number of blocks to offset along the field axis from the specified block position.</param>
-        /// <param name="addRrow">The number of blocks to offset along the row axis from the specified block position.</param>
+        /// <param name="addRow">The number of blocks to offset along the row axis from the specified block position.</param>
         /// <param name="facing">The direction in which to arrange the rows and fields relative to the block position.</param>
         /// <param name="blockPos">The starting block position from which offsets are applied.</param>
         /// <param name="world">The world accessor used to place the block at the calculated position.</param>
-        protected void PlaceBlockVertical(Block block, int addField, int addRrow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
+        protected void PlaceBlockVertical(Block block, int addField, int addRow, BlockFacing facing, BlockPos blockPos, IWorldAccessor world)
         {
-            var newBlockPos = BlockPosCalculator.GetLeftToRightPositionVertical(addField, addRrow, facing, blockPos);
+            var newBlockPos = BlockPosCalculator.GetLeftToRightPositionVertical(addField, addRow, facing, blockPos);
             world.BlockAccessor.SetBlock(block.Id, newBlockPos);
         }
 
