@@ -235,9 +235,9 @@ public class PingsRenderer : IRenderer, IDisposable
             }
             // Grows with distance so the marker keeps a readable size: 1 at 5 m or closer, 10 at
             // 100 m or farther.
-            float remapedScale = Math.Clamp(ExtensionMethods.Remap(distance, 5f, 100f, 1.0f, 10f), 1f, 10f);
+            float remappedScale = Math.Clamp(ExtensionMethods.Remap(distance, 5f, 100f, 1.0f, 10f), 1f, 10f);
             // Pulses by plus or minus 0.2 around the base scale, about every 2.1 seconds.
-            float scaleFactor = remapedScale + 0.2f*MathF.Sin(gameTime*3);
+            float scaleFactor = remappedScale + 0.2f*MathF.Sin(gameTime*3);
             pingModelMatrix = pingModelMatrix.Identity()
                 .Translate(renderPos.X - camPos.X, renderPos.Y - camPos.Y, renderPos.Z - camPos.Z)
                 .Scale(scaleFactor, scaleFactor, scaleFactor);
