@@ -177,10 +177,10 @@ static class HarmonyPatches
 
         if (gearslot.Inventory is not ArmorInventory) return true;
 
-        IPlayer? player2 = (__instance.entity as EntityPlayer)?.Player;
-        if (player2 is null) return true;
+        IPlayer? wearer = (__instance.entity as EntityPlayer)?.Player;
+        if (wearer is null) return true;
 
-        VanityInventory? vanityInventory = player2.GetVanityInventory();
+        VanityInventory? vanityInventory = wearer.GetVanityInventory();
         if (vanityInventory is null) return true;
 
         int slotId = gearslot.Inventory.GetSlotId(gearslot);
