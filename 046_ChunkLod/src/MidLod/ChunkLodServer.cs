@@ -225,18 +225,18 @@ public class ChunkLodServer : IDisposable {
         var climate = sapi.World.BlockAccessor.GetClimateAt(climatePos, EnumGetClimateMode.WorldGenValues);
         if (climate != null) {
             float temp = Math.Clamp(climate.Temperature, 0f, 1f);
-            float rain2 = Math.Clamp(climate.Rainfall, 0f, 1f);
+            float rainfall = Math.Clamp(climate.Rainfall, 0f, 1f);
             float fdens = Math.Clamp(climate.ForestDensity, 0f, 1f);
             var dry = (lush: (0.53f, 0.58f, 0.44f), ground: (0.19f, 0.42f, 0.23f));
             var wet = (lush: (0.57f, 0.60f, 0.24f), ground: (0.15f, 0.54f, 0.19f));
             // Bilinear mix: rainfall picks between the lush and ground colours within each of the
             // dry and wet pairs, then temperature mixes the two results.
-            float vr = Lerp(Lerp(dry.lush.Item1, dry.ground.Item1, rain2),
-                            Lerp(wet.lush.Item1, wet.ground.Item1, rain2), temp);
-            float vg = Lerp(Lerp(dry.lush.Item2, dry.ground.Item2, rain2),
-                            Lerp(wet.lush.Item2, wet.ground.Item2, rain2), temp);
-            float vb = Lerp(Lerp(dry.lush.Item3, dry.ground.Item3, rain2),
-                            Lerp(wet.lush.Item3, wet.ground.Item3, rain2), temp);
+            float vr = Lerp(Lerp(dry.lush.Item1, dry.ground.Item1, rainfall),
+                            Lerp(wet.lush.Item1, wet.ground.Item1, rainfall), temp);
+            float vg = Lerp(Lerp(dry.lush.Item2, dry.ground.Item2, rainfall),
+                            Lerp(wet.lush.Item2, wet.ground.Item2, rainfall), temp);
+            float vb = Lerp(Lerp(dry.lush.Item3, dry.ground.Item3, rainfall),
+                            Lerp(wet.lush.Item3, wet.ground.Item3, rainfall), temp);
             // Vegetation tint fades out as the average terrain rises high above sea level.
             float veg = Math.Clamp(1f - (avgSurfaceY - 60) / 70f, 0f, 1f);
             // The blend is capped at 0.8 so at least a fifth of the block colour always survives;
