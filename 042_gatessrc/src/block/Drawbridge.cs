@@ -139,9 +139,9 @@ namespace gates.src.block
                 // The model is searched from the removed spacer's position using the spacer
                 // offsets. If found, the model's OnBlockRemoved clears the whole structure, since
                 // that block's code matches its model.
-                var blockPos2 = DefineStartPosition(blockPos, blocks, ModelBlock());
+                var modelPos = DefineStartPosition(blockPos, blocks, ModelBlock());
 
-                GetBlock<Drawbridge>(blockPos2, world)?.OnBlockRemoved(world, blockPos2);
+                GetBlock<Drawbridge>(modelPos, world)?.OnBlockRemoved(world, modelPos);
             }
         }
     }
