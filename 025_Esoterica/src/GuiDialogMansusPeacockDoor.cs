@@ -50,9 +50,9 @@ namespace Esoterica
             ElementBounds bgBounds = ElementBounds.Fixed(0, 0, dialogWidth, dialogHeight);
             
             // Button positions over the background image
-            ElementBounds imageBounds = ElementBounds.Fixed(512 , 304, 200, 40); // For peacock door button
-            ElementBounds imageBounds2 = ElementBounds.Fixed(300, 380, 200, 40); // For worm museum button
-            ElementBounds imageBounds3 = ElementBounds.Fixed(609, 524, 200, 40); // For red church button
+            ElementBounds peacockDoorButtonBounds = ElementBounds.Fixed(512 , 304, 200, 40); // For peacock door button
+            ElementBounds wormMuseumButtonBounds = ElementBounds.Fixed(300, 380, 200, 40); // For worm museum button
+            ElementBounds redChurchButtonBounds = ElementBounds.Fixed(609, 524, 200, 40); // For red church button
             ElementBounds fillImageBounds = ElementBounds.Fill;
             
             // Create background image element
@@ -63,9 +63,9 @@ namespace Esoterica
                 .BeginChildElements(bgBounds)
                     .AddStaticElement(bgImage)
                 .EndChildElements()
-                .AddSmallButton("THE PEACOCK DOOR", OnPeacockDoorClicked, imageBounds, key: "peacockDoorButton")
-                .AddSmallButton("THE WORM MUSEUM", OnWormMuseumClicked, imageBounds2, key: "wormMuseumButton")
-                .AddSmallButton("THE RED CHURCH", OnRedChurchClicked, imageBounds3, key: "redChurchButton")
+                .AddSmallButton("THE PEACOCK DOOR", OnPeacockDoorClicked, peacockDoorButtonBounds, key: "peacockDoorButton")
+                .AddSmallButton("THE WORM MUSEUM", OnWormMuseumClicked, wormMuseumButtonBounds, key: "wormMuseumButton")
+                .AddSmallButton("THE RED CHURCH", OnRedChurchClicked, redChurchButtonBounds, key: "redChurchButton")
                 .Compose();
         }
 
