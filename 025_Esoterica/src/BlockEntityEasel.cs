@@ -374,7 +374,7 @@ private string GetLoreType(ItemStack stack)
         int color = GetColorForType(loreType);
         
         // Spawn color droplets on left face
-        var properties1 = new SimpleParticleProperties
+        var colorDroplets = new SimpleParticleProperties
         {
             MinPos = new Vec3d(Pos.X + 0.3, Pos.Y + 0.5, Pos.Z + 0.3),
             AddPos = new Vec3d(0.4, 0.3, 0.4),
@@ -393,10 +393,10 @@ private string GetLoreType(ItemStack stack)
             OpacityEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, -0.5f),
         };
         
-        Api.World.SpawnParticles(properties1, null);
+        Api.World.SpawnParticles(colorDroplets, null);
         
         // Spawn splash on canvas (top area)
-        var properties2 = new SimpleParticleProperties
+        var canvasSplash = new SimpleParticleProperties
         {
             MinPos = new Vec3d(Pos.X + 0.35, Pos.Y + 1.4, Pos.Z + 0.1),
             AddPos = new Vec3d(0.5, 0.4, 0.15),
@@ -416,10 +416,10 @@ private string GetLoreType(ItemStack stack)
             SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, -0.2f)
         };
         
-        Api.World.SpawnParticles(properties2, null);
+        Api.World.SpawnParticles(canvasSplash, null);
         
         // Spawn splash on other side of canvas
-        var properties3 = new SimpleParticleProperties
+        var otherSideSplash = new SimpleParticleProperties
         {
             MinPos = new Vec3d(Pos.X + 0.35, Pos.Y + 1.4, Pos.Z + 0.75),
             AddPos = new Vec3d(0.5, 0.4, 0.15),
@@ -439,12 +439,12 @@ private string GetLoreType(ItemStack stack)
             SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, -0.2f)
         };
         
-        Api.World.SpawnParticles(properties3, null);
+        Api.World.SpawnParticles(otherSideSplash, null);
         
         // Occasional drips on sides
         if (Api.World.Rand.NextDouble() < 0.15)
         {
-            var properties4 = new SimpleParticleProperties
+            var northDrips = new SimpleParticleProperties
             {
                 MinPos = new Vec3d(Pos.X + 0.3, Pos.Y + 1.5, Pos.Z + 0.08),
                 AddPos = new Vec3d(0.1, 0.3, 0.05),
@@ -464,9 +464,9 @@ private string GetLoreType(ItemStack stack)
                 SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.1f)
             };
             
-            Api.World.SpawnParticles(properties4, null);
+            Api.World.SpawnParticles(northDrips, null);
             
-            var properties5 = new SimpleParticleProperties
+            var southDrips = new SimpleParticleProperties
             {
                 MinPos = new Vec3d(Pos.X + 0.3, Pos.Y + 1.5, Pos.Z + 0.87),
                 AddPos = new Vec3d(0.1, 0.3, 0.05),
@@ -486,12 +486,12 @@ private string GetLoreType(ItemStack stack)
                 SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.1f)
             };
             
-            Api.World.SpawnParticles(properties5, null);
+            Api.World.SpawnParticles(southDrips, null);
         }
         
         if (Api.World.Rand.NextDouble() < 0.15)
         {
-            var properties6 = new SimpleParticleProperties
+            var westDrips = new SimpleParticleProperties
             {
                 MinPos = new Vec3d(Pos.X + 0.08, Pos.Y + 1.5, Pos.Z + 0.3),
                 AddPos = new Vec3d(0.05, 0.3, 0.1),
@@ -511,9 +511,9 @@ private string GetLoreType(ItemStack stack)
                 SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.1f)
             };
             
-            Api.World.SpawnParticles(properties6, null);
+            Api.World.SpawnParticles(westDrips, null);
 
-            var properties7 = new SimpleParticleProperties
+            var eastDrips = new SimpleParticleProperties
             {
                 MinPos = new Vec3d(Pos.X + 0.87, Pos.Y + 1.5, Pos.Z + 0.3),
                 AddPos = new Vec3d(0.05, 0.3, 0.1),
@@ -533,7 +533,7 @@ private string GetLoreType(ItemStack stack)
                 SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.1f)
             };
             
-            Api.World.SpawnParticles(properties7, null);
+            Api.World.SpawnParticles(eastDrips, null);
         }
     }
 
@@ -544,7 +544,7 @@ private string GetLoreType(ItemStack stack)
         int color = GetColorForType(loreType);
         
         // Big burst of color
-        var properties = new SimpleParticleProperties
+        var colorBurst = new SimpleParticleProperties
         {
             MinPos = new Vec3d(Pos.X + 0.2, Pos.Y + 0.6, Pos.Z + 0.2),
             AddPos = new Vec3d(0.6, 0.4, 0.6),
@@ -564,10 +564,10 @@ private string GetLoreType(ItemStack stack)
             SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.5f)
         };
         
-        Api.World.SpawnParticles(properties, null);
+        Api.World.SpawnParticles(colorBurst, null);
         
         // White burst
-        var properties2 = new SimpleParticleProperties
+        var whiteBurst = new SimpleParticleProperties
         {
             MinPos = new Vec3d(Pos.X + 0.3, Pos.Y + 0.7, Pos.Z + 0.3),
             AddPos = new Vec3d(0.4, 0.3, 0.4),
@@ -587,7 +587,7 @@ private string GetLoreType(ItemStack stack)
             SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, 0.3f)
         };
         
-        Api.World.SpawnParticles(properties2, null);
+        Api.World.SpawnParticles(whiteBurst, null);
     }
 
     private int GetColorForType(string type)
