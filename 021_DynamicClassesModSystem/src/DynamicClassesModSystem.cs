@@ -2905,22 +2905,22 @@ namespace DynamicClassesModSystem
 
                 try
                 {
-                    var c = t.Field("capi").GetValue<ICoreClientAPI>();
-                    if (c != null)
+                    var fromCapiField = t.Field("capi").GetValue<ICoreClientAPI>();
+                    if (fromCapiField != null)
                     {
-                        Log(c, "GetCapi: found via field 'capi'");
-                        return c;
+                        Log(fromCapiField, "GetCapi: found via field 'capi'");
+                        return fromCapiField;
                     }
                 }
                 catch { }
 
                 try
                 {
-                    var c2 = t.Field("api").GetValue<ICoreClientAPI>();
-                    if (c2 != null)
+                    var fromApiField = t.Field("api").GetValue<ICoreClientAPI>();
+                    if (fromApiField != null)
                     {
-                        Log(c2, "GetCapi: found via field 'api'");
-                        return c2;
+                        Log(fromApiField, "GetCapi: found via field 'api'");
+                        return fromApiField;
                     }
                 }
                 catch { }
@@ -2929,11 +2929,11 @@ namespace DynamicClassesModSystem
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 if (p != null)
                 {
-                    var c3 = p.GetValue(__instance) as ICoreClientAPI;
-                    if (c3 != null)
+                    var fromProperty = p.GetValue(__instance) as ICoreClientAPI;
+                    if (fromProperty != null)
                     {
-                        Log(c3, "GetCapi: found via property 'CoreClientAPI'");
-                        return c3;
+                        Log(fromProperty, "GetCapi: found via property 'CoreClientAPI'");
+                        return fromProperty;
                     }
                 }
             }
