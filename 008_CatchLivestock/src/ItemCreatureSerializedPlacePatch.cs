@@ -173,7 +173,7 @@ namespace CatchLivestock
                             }
                             else
                             {
-                                current[kv.Key] = (IAttribute)incomingTree.Clone();
+                                current[kv.Key] = incomingTree.Clone();
                             }
                         }
                     }
