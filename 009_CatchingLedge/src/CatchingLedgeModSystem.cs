@@ -89,7 +89,7 @@ namespace CatchingLedge
         // Server handlers
         private static void OnAnimCmdServer(IServerPlayer fromPlayer, AnimCmd msg)
         {
-            var p = fromPlayer?.Entity as EntityPlayer;
+            var p = fromPlayer?.Entity;
             var mgr = p?.AnimManager;
             if (mgr == null) return;
 

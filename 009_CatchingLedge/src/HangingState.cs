@@ -861,7 +861,7 @@ namespace CatchingLedge
             else
             {
                 // With no ledge found, the player's own yaw supplies the frame.
-                face = BlockFacing.HorizontalFromYaw((float)ply.SidedPos.Yaw);
+                face = BlockFacing.HorizontalFromYaw(ply.SidedPos.Yaw);
             }
 
             // Map facing to your axes: fwd = normal, lat = normal rotated +90° (Y axis), lx=fz, lz=-fx

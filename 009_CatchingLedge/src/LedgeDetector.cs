@@ -26,7 +26,7 @@ namespace CatchingLedge
 
             // This method returns LedgeHits; caller will validate direction and lock.
             var basePos = player.Entity.Pos.AsBlockPos.Copy();
-            var dir = BlockFacing.HorizontalFromYaw((float)player.Entity.SidedPos.Yaw);
+            var dir = BlockFacing.HorizontalFromYaw(player.Entity.SidedPos.Yaw);
             int dx = dir.Normali.X, dz = dir.Normali.Z;
 
             // Lateral vector (perpendicular to forward)
