@@ -142,7 +142,7 @@ namespace CaveSymphony.Network {
             windowTimer += dt;
 
             if (windowTimer >= QuakeWindowSeconds) {
-                sapi.Event.UnregisterGameTickListener((long)caveinListenerId);
+                sapi.Event.UnregisterGameTickListener(caveinListenerId);
                 caveinListenerId = -1;
                 sapi.Logger.Notification("[CaveSymphony] QuakeChannel: cave-in window ended at t={0:0.00}s", windowTimer);
                 return;
