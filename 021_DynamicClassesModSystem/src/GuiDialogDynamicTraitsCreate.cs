@@ -764,7 +764,7 @@ namespace DynamicClassesModSystem
                 var negSB = ElementBounds.Fixed((int)(negPanel.fixedX + negPanel.fixedWidth + 7), (int)negPanel.fixedY, TraitUI.ListScrollbarWidth, (int)negPanel.fixedHeight);
 
                 int chosenPanelTop = (int)Math.Max(posPanel.fixedY + posPanel.fixedHeight, negPanel.fixedY + negPanel.fixedHeight) + TraitUI.ChosenPanelTopGap;
-                double chosenHeaderY = (int)(chosenPanelTop + TraitUI.ChosenHeaderYAdjust - 3);
+                double chosenHeaderY = chosenPanelTop + TraitUI.ChosenHeaderYAdjust - 3;
                 double chosenPanelX = TraitUI.ChosenPanelX;
 
                 composer.AddRichtext("Loadout:", CairoFont.WhiteSmallText(),
