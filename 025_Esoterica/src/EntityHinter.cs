@@ -132,7 +132,7 @@ namespace Esoterica
                         // copy of the attributes.
                         clientAccessor.Api.Event.EnqueueMainThreadTask(() => {
                             WatchedAttributes.SetBool("being_watched", true);
-                            EntityAgent? entity = this as EntityAgent;
+                            EntityAgent? entity = this;
                             if (entity != null)
                             {
                                 entity.GetBehavior<EntityBehaviorHealth>()?.MarkDirty();
