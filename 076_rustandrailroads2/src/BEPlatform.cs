@@ -340,9 +340,9 @@ namespace rustandrailroads2
                     }
 
                 }
-                for (int j = 0; j < ((1 + lastjump) + (int)(distint / 2)); j++)
+                for (int j = 0; j < ((1 + lastjump) + distint / 2); j++)
                 {
-                    float lerpValue = (float)j / (float)distint;
+                    float lerpValue = j / (float)distint;
                     Vec3d p2 = Vec3d.Lerp(Vec3d.Zero, traveldist.ToVec3d(), lerpValue);
                     MeshData tempdisplaytrack = TrackMesh.Clone();
                     float curHeading = Heading(Pos, dest);

@@ -158,7 +158,7 @@ namespace rustandrailroads2
             BlockPos? fromblockpos = slot.Itemstack.Attributes.GetBlockPos(BEPlatform.LinkToKey);
             // This uses the local player's current selection, because OnHeldIdle receives no
             // selection.
-            BlockSelection? blockSel = ((IPlayer)(capi?.World.Player)).CurrentBlockSelection;
+            BlockSelection? blockSel = (capi?.World.Player).CurrentBlockSelection;
             if (fromblockpos != null && blockSel != null)
             {
                 var fromtracknode = byEntity.World.BlockAccessor.GetBlockEntity(fromblockpos) as ITrackNode;

@@ -133,7 +133,7 @@ namespace rustandrailroads2
 			// block. For example, blocksize.X = 2 with offset (0,0,0) gives X = -0.5 + 1 - 0 = 0.5
 			// and Y = 1.
 			mvmat.RotateY(GameMath.PI + entity.SidedPos.Yaw );
-			mvmat.Translate(-.5 + pushCart.blocksize.X/2 - offset.X, offset.Y + 1, pushCart.blocksize.Z / 2 - (float)offset.Z - 1 + (pushCart.blocksize.Z % 2 == 0 ? 0 : 0.5 ));
+			mvmat.Translate(-.5 + pushCart.blocksize.X/2 - offset.X, offset.Y + 1, pushCart.blocksize.Z / 2 - offset.Z - 1 + (pushCart.blocksize.Z % 2 == 0 ? 0 : 0.5 ));
 
 		}
 		public virtual int GetHitIndex(Entity forentity)

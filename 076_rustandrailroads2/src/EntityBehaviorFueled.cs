@@ -42,7 +42,7 @@ namespace rustandrailroads2
             {
                 currentfuel -= (int)(fuelpertick * mult);
                 currentfuel = Math.Max(currentfuel, 0); //Just in case
-                ((TreeAttribute)this.entity.WatchedAttributes).SetInt("currentfuel", currentfuel);
+                this.entity.WatchedAttributes.SetInt("currentfuel", currentfuel);
                 return true;
             }
             return false;
@@ -53,7 +53,7 @@ namespace rustandrailroads2
             currentfuel += qty;
             // Negative qty can drain fuel; the clamp keeps it within 0..maxfuel either way.
             currentfuel = Math.Clamp(currentfuel, 0, maxfuel);
-            ((TreeAttribute)this.entity.WatchedAttributes).SetInt("currentfuel", currentfuel);
+            this.entity.WatchedAttributes.SetInt("currentfuel", currentfuel);
         }
 
         public override void Initialize(EntityProperties properties, JsonObject attributes)
@@ -91,7 +91,7 @@ namespace rustandrailroads2
 
         public void UpdateFuel()
         {
-            currentfuel = ((TreeAttribute)entity.WatchedAttributes).GetInt("currentfuel", 0);
+            currentfuel = entity.WatchedAttributes.GetInt("currentfuel", 0);
         }
 
         public EntityBehaviorFueled(Entity entity) : base(entity)
@@ -125,7 +125,7 @@ namespace rustandrailroads2
                         }
                         itemslot.MarkDirty();
                     }
-                    ((TreeAttribute)entity.WatchedAttributes).SetInt("currentfuel", currentfuel);
+                    entity.WatchedAttributes.SetInt("currentfuel", currentfuel);
                     handled = EnumHandling.Handled;
                 }
             }
@@ -138,7 +138,7 @@ namespace rustandrailroads2
         {
             base.OnEntityLoaded();
             // Entities saved without fuel load as empty.
-            currentfuel = ((TreeAttribute)entity.WatchedAttributes).GetInt("currentfuel", 0);
+            currentfuel = entity.WatchedAttributes.GetInt("currentfuel", 0);
         }
 
         public override string PropertyName()

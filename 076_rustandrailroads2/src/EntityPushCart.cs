@@ -585,12 +585,12 @@ namespace rustandrailroads2
 
         public void UpdateStartNode()
         {
-            startNodePos = (BlockPos)WatchedAttributes.GetBlockPos("startnode");
+            startNodePos = WatchedAttributes.GetBlockPos("startnode");
         }
 
         public void UpdateEndNode()
         {
-            endNodePos = (BlockPos)WatchedAttributes.GetBlockPos("endnode");
+            endNodePos = WatchedAttributes.GetBlockPos("endnode");
         }
 
         public void UpdateProgress()
@@ -797,7 +797,7 @@ namespace rustandrailroads2
                     }
                     Vec3d oldnodepos = ServerPos.XYZ;
 
-                    Vec3d newnodepos = startnode.GetPosition(progress, (BlockPos)endNodePos);
+                    Vec3d newnodepos = startnode.GetPosition(progress, endNodePos);
                     newnodepos += Offset;
                     newnodepos.Y += 1;
 
@@ -815,7 +815,7 @@ namespace rustandrailroads2
                         trainflip = 0;
                     }
 
-                    if (oldnodepos.X != newnodepos.X || oldnodepos.Z != newnodepos.Z) ServerPos.Yaw = (float)(trainflip + MathF.Atan2((float)(newnodepos.X - oldnodepos.X), (float)(newnodepos.Z - oldnodepos.Z)));
+                    if (oldnodepos.X != newnodepos.X || oldnodepos.Z != newnodepos.Z) ServerPos.Yaw = trainflip + MathF.Atan2((float)(newnodepos.X - oldnodepos.X), (float)(newnodepos.Z - oldnodepos.Z));
                 }
                 // We are the head car, we will calculate speed and move up our tracks.  Then we will tell the cars behind us where to go
                 else
@@ -1026,7 +1026,7 @@ namespace rustandrailroads2
             {
                 railspeed += throttle;
             }
-            double slopefactor = (endNodePos.Y - startNodePos.Y) / startNodePos.DistanceTo((BlockPos)endNodePos);
+            double slopefactor = (endNodePos.Y - startNodePos.Y) / startNodePos.DistanceTo(endNodePos);
 
             if (slopefactor != 0 && throttle != 0 && LinkFront == null)
             {
@@ -1077,7 +1077,7 @@ namespace rustandrailroads2
             newprogress = Math.Clamp(newprogress, 0, 1);
             Vec3d oldpos = new Vec3d(ServerPos.X, ServerPos.Y, ServerPos.Z);
 
-            Vec3d newpos = node.GetPosition(newprogress, (BlockPos)endNodePos);
+            Vec3d newpos = node.GetPosition(newprogress, endNodePos);
             newpos.Y += 1;
             newpos += Offset;
 
@@ -1102,11 +1102,11 @@ namespace rustandrailroads2
 
             if (railspeed > 0)
             {
-                ServerPos.Yaw = (float)MathF.Atan2((float)(newpos.X - oldpos.X), (float)(newpos.Z - oldpos.Z));
+                ServerPos.Yaw = MathF.Atan2((float)(newpos.X - oldpos.X), (float)(newpos.Z - oldpos.Z));
             }
             else if (railspeed < 0)
             {
-                ServerPos.Yaw = (float)MathF.Atan2((float)(oldpos.X - newpos.X), (float)(oldpos.Z - newpos.Z));
+                ServerPos.Yaw = MathF.Atan2((float)(oldpos.X - newpos.X), (float)(oldpos.Z - newpos.Z));
             }
 
         }
@@ -1119,7 +1119,7 @@ namespace rustandrailroads2
 
             int targetamt = fuelsystem.MaxFuel / 10;
 
-            ITrackNode node = Api.World.BlockAccessor.GetBlockEntity((BlockPos)endNodePos) as ITrackNode;
+            ITrackNode node = Api.World.BlockAccessor.GetBlockEntity(endNodePos) as ITrackNode;
             if (node == null) return false;
 
             int given = node.RequestFuel(targetamt);
@@ -1158,7 +1158,7 @@ namespace rustandrailroads2
                 ResetNodes();
                 return false;
             }
-            float entrydegree = BEPlatform.Heading((BlockPos)startNodePos, node.NodePos);
+            float entrydegree = BEPlatform.Heading(startNodePos, node.NodePos);
 
             List<BlockPos> possiblenext = new List<BlockPos>();
 
@@ -1224,14 +1224,14 @@ namespace rustandrailroads2
 
 
 
-            ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity((BlockPos)endNodePos) as ITrackNode;
+            ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity(endNodePos) as ITrackNode;
             if(oldend != null)
             {
                 oldend.ExitingNode(this);
                 nodehistory.Add(oldend.NodePos);
             }
 
-            ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity((BlockPos)startNodePos) as ITrackNode;
+            ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity(startNodePos) as ITrackNode;
             if(oldstart != null)
             {
                 oldstart.ExitingNode(this);
@@ -1266,7 +1266,7 @@ namespace rustandrailroads2
         {
             if (startNodePos != null)
             {
-                ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity((BlockPos)startNodePos) as ITrackNode;
+                ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity(startNodePos) as ITrackNode;
                 if(oldstart == null)
                 {
 
@@ -1279,7 +1279,7 @@ namespace rustandrailroads2
 
             if(endNodePos != null)
             {
-                ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity((BlockPos)endNodePos) as ITrackNode;
+                ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity(endNodePos) as ITrackNode;
                 if(oldend == null)
                 {
 
@@ -1311,7 +1311,7 @@ namespace rustandrailroads2
                 ResetNodes();
                 return false;
             }
-            float entrydegree = BEPlatform.Heading((BlockPos)endNodePos, (BlockPos)startNodePos);
+            float entrydegree = BEPlatform.Heading(endNodePos, startNodePos);
 
             List<BlockPos> possiblenext = new List<BlockPos>();
 
@@ -1376,7 +1376,7 @@ namespace rustandrailroads2
 
 
 
-            ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity((BlockPos)endNodePos) as ITrackNode;
+            ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity(endNodePos) as ITrackNode;
             if (oldend == null)
             {
 
@@ -1385,7 +1385,7 @@ namespace rustandrailroads2
                 oldend.ExitingNode(this);
             }
 
-            ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity((BlockPos)startNodePos) as ITrackNode;
+            ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity(startNodePos) as ITrackNode;
             if (oldstart == null)
             {
 
@@ -1420,10 +1420,10 @@ namespace rustandrailroads2
 
         protected virtual void WriteNodeData()
         {
-            if (startNodePos != null) WatchedAttributes.SetBlockPos("startnode", (BlockPos)startNodePos);
+            if (startNodePos != null) WatchedAttributes.SetBlockPos("startnode", startNodePos);
             else if (this.WatchedAttributes.HasAttribute("startnode")) WatchedAttributes.RemoveAttribute("startnode");
 
-            if (endNodePos != null) WatchedAttributes.SetBlockPos("endnode", (BlockPos)endNodePos);
+            if (endNodePos != null) WatchedAttributes.SetBlockPos("endnode", endNodePos);
             else if (this.WatchedAttributes.HasAttribute("endnode")) WatchedAttributes.RemoveAttribute("endnode");
 
             WatchedAttributes.SetDouble("progress", progress);
@@ -1487,9 +1487,9 @@ namespace rustandrailroads2
 
 
             if (startNodePos == null || endNodePos == null) return (null, null, -1);
-            ITrackNode startnode = Api.World.BlockAccessor.GetBlockEntity((BlockPos)startNodePos) as ITrackNode;
+            ITrackNode startnode = Api.World.BlockAccessor.GetBlockEntity(startNodePos) as ITrackNode;
             if (startnode == null) return (null, null, -1);
-            double dist = startnode.GetDistanceTo((BlockPos)endNodePos);
+            double dist = startnode.GetDistanceTo(endNodePos);
 
             if (dist == -1) return (null, null, -1);
 
@@ -1516,10 +1516,10 @@ namespace rustandrailroads2
                     {
                         return (null, null, -1);
                     }
-                    startnode = Api.World.BlockAccessor.GetBlockEntity((BlockPos)foruser.StartNodePos) as ITrackNode;
+                    startnode = Api.World.BlockAccessor.GetBlockEntity(foruser.StartNodePos) as ITrackNode;
                     if (startnode == null)
                         return (null, null, -1);
-                    dist = startnode.GetDistanceTo((BlockPos)foruser.EndNodePos);
+                    dist = startnode.GetDistanceTo(foruser.EndNodePos);
                     if (dist == -1) return (null, null, -1);
                     newtrackpos = 1 - offsetlength / dist;
                     return (foruser.StartNodePos, foruser.EndNodePos, newtrackpos);
@@ -1534,25 +1534,25 @@ namespace rustandrailroads2
                         {
                             return (null, null, -1);
                         }
-                        var myfinalpos = Api.World.BlockAccessor.GetBlockEntity((BlockPos)foruser.StartNodePos) as ITrackNode;
+                        var myfinalpos = Api.World.BlockAccessor.GetBlockEntity(foruser.StartNodePos) as ITrackNode;
 
                         if(StartNodePos == foruser.StartNodePos) //situation where we are between nodes, and the user is on our exact startnode/endNode.  Choose a new connected node to the startnode and use that
                         {
-                            BlockPos furthestpos = myfinalpos.ConnectedNodes.FirstOrDefault(x => x != (BlockPos)EndNodePos);
+                            BlockPos furthestpos = myfinalpos.ConnectedNodes.FirstOrDefault(x => x != EndNodePos);
                             if (furthestpos == null)
                                 return (null, null, -1);
                             ITrackNode furthest = Api.World.BlockAccessor.GetBlockEntity(furthestpos) as ITrackNode;
                             if (furthest == null) return (null, null, -1);
-                            dist = furthest.GetDistanceTo((BlockPos)StartNodePos);
+                            dist = furthest.GetDistanceTo(StartNodePos);
                             if (dist == -1) return (furthestpos, null, -1);
                             newtrackpos = 1 - offsetlength / dist;
-                            return (furthestpos, (BlockPos)StartNodePos, newtrackpos);
+                            return (furthestpos, StartNodePos, newtrackpos);
                         }
                         else
                         {
                             if (myfinalpos != null)
                             {
-                                dist = myfinalpos.GetDistanceTo((BlockPos)foruser.EndNodePos);
+                                dist = myfinalpos.GetDistanceTo(foruser.EndNodePos);
                                 if (dist == -1) return (foruser.StartNodePos, null, -1);
                                 newtrackpos = 1 - offsetlength / dist;
                                 return (foruser.StartNodePos, foruser.EndNodePos, newtrackpos);
@@ -1568,10 +1568,10 @@ namespace rustandrailroads2
                         {
                             return (null, null, -1);
                         }
-                        startnode = Api.World.BlockAccessor.GetBlockEntity((BlockPos)foruser.StartNodePos) as ITrackNode;
+                        startnode = Api.World.BlockAccessor.GetBlockEntity(foruser.StartNodePos) as ITrackNode;
                         if (startnode == null)
                             return (null, null, -1);
-                        dist = startnode.GetDistanceTo((BlockPos)foruser.EndNodePos);
+                        dist = startnode.GetDistanceTo(foruser.EndNodePos);
                         if (dist == -1) return (null,null,-1);
                         newtrackpos = 1 - offsetlength / dist;
                         return (foruser.StartNodePos, foruser.EndNodePos, newtrackpos);
@@ -2009,7 +2009,7 @@ namespace rustandrailroads2
         {
             if (endNodePos != null && State == EnumEntityState.Despawned)
             {
-                ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity((BlockPos)endNodePos) as ITrackNode;
+                ITrackNode oldend = Api.World.BlockAccessor.GetBlockEntity(endNodePos) as ITrackNode;
                 if (oldend == null)
                 {
 
@@ -2022,7 +2022,7 @@ namespace rustandrailroads2
 
             if (startNodePos != null && State == EnumEntityState.Despawned)
             {
-                ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity((BlockPos)startNodePos) as ITrackNode;
+                ITrackNode oldstart = Api.World.BlockAccessor.GetBlockEntity(startNodePos) as ITrackNode;
                 if (oldstart == null)
                 {
 

@@ -49,10 +49,10 @@ namespace rustandrailroads2
                 // Unless the selection was already offset, the cart goes into the neighbouring
                 // block on the clicked face, centred by the 0.5 on X and Z. For example, clicking
                 // the top of block (10,64,10) places it at (10.5,65,10.5).
-                entity.ServerPos.X = (double)((float)blockSel.Position.X + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.X) + 0.5f);
-                entity.ServerPos.Y = (double)((float)blockSel.Position.Y + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.Y));
-                entity.ServerPos.Z = (double)((float)blockSel.Position.Z + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.Z) + 0.5f);
-                entity.ServerPos.Yaw = (float)byEntity.ServerPos.Yaw;
+                entity.ServerPos.X = (float)blockSel.Position.X + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.X) + 0.5f;
+                entity.ServerPos.Y = (float)blockSel.Position.Y + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.Y);
+                entity.ServerPos.Z = (float)blockSel.Position.Z + (blockSel.DidOffset ? 0 : blockSel.Face.Normali.Z) + 0.5f;
+                entity.ServerPos.Yaw = byEntity.ServerPos.Yaw;
 
                 // The client-side position starts as a copy of the server position so the cart
                 // does not appear to jump on its first update.

@@ -35,7 +35,7 @@ namespace rustandrailroads2
         {
             // This cast assumes the seat always belongs to an EntityPushCart. On any other entity
             // it returns null, and indexing "forwards" then fails.
-            get { return ((this.Entity as EntityPushCart).MountAnimations as Dictionary<string, string>); }
+            get { return (this.Entity as EntityPushCart).MountAnimations; }
         }
 
         public override AnimationMetaData SuggestedAnimation
@@ -116,7 +116,7 @@ namespace rustandrailroads2
                 this.myloadAttachPointTransform();
                 Vec4f vec4f = this.modelmat.TransformVector(new Vec4f(0f, 0f, 0f, 1f));
                 this.seatPos.Yaw = this.Entity.Pos.Yaw;
-                return this.seatPos.SetFrom(this.mountedEntity.Position).Add((double)vec4f.X, (double)vec4f.Y, (double)vec4f.Z);
+                return this.seatPos.SetFrom(this.mountedEntity.Position).Add(vec4f.X, vec4f.Y, vec4f.Z);
             }
         }
 
