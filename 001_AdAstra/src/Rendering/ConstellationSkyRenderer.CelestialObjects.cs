@@ -131,7 +131,7 @@ var placementDistance = Math.Max(1f, ResolvePlacementDistanceForLayer(layer) * M
 var cx = playerX + worldX * placementDistance;
 // Sinks the sprite slightly as the player climbs above sea level: 10,000 blocks up lowers it by
 // one block, so the offset stays far below the placement distance at any reachable height.
-var seaLevelHeightOffset = (playerY - ((IWorldAccessor)capi.World).SeaLevel) / 10_000.0;
+var seaLevelHeightOffset = (playerY - capi.World.SeaLevel) / 10_000.0;
 var cy = playerY + worldY * placementDistance - seaLevelHeightOffset;
 var cz = playerZ + worldZ * placementDistance;
 return ProjectWorldToScreen(cx, cy, cz, viewMat, projMat, capi.Render.FrameWidth, capi.Render.FrameHeight, out pixelX, out pixelY);

@@ -97,8 +97,8 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
             for (int rah = 0; rah < 360; rah += 5)
             {
                 RenderDebugGridPoint(
-                    rah * (float)GameMath.DEG2RAD,
-                    declinationDegrees * (float)GameMath.DEG2RAD,
+                    rah * GameMath.DEG2RAD,
+                    declinationDegrees * GameMath.DEG2RAD,
                     skyFrame,
                     localSiderealRad,
                     playerX,
@@ -114,7 +114,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
             // One larger labelled marker per ring, placed at right ascension 0.
             RenderDebugGridPoint(
                 0.0,
-                declinationDegrees * (float)GameMath.DEG2RAD,
+                declinationDegrees * GameMath.DEG2RAD,
                 skyFrame,
                 localSiderealRad,
                 playerX,
@@ -135,8 +135,8 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
             for (int decDeg = -75; decDeg <= 75; decDeg += 5)
             {
                 RenderDebugGridPoint(
-                    rah * (float)GameMath.DEG2RAD,
-                    decDeg * (float)GameMath.DEG2RAD,
+                    rah * GameMath.DEG2RAD,
+                    decDeg * GameMath.DEG2RAD,
                     skyFrame,
                     localSiderealRad,
                     playerX,
@@ -151,7 +151,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
 
             // One larger labelled marker per meridian, placed on the equator.
             RenderDebugGridPoint(
-                rah * (float)GameMath.DEG2RAD,
+                rah * GameMath.DEG2RAD,
                 0.0,
                 skyFrame,
                 localSiderealRad,

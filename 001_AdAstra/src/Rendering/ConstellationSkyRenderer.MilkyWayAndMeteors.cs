@@ -279,7 +279,7 @@ public partial class ConstellationSkyRenderer
                 float layerOpacity = ConfigLoader.Config.MilkyWayBlobOpacity * nightVis;
                 foreach (MilkyWayBlob blob in milkyWayBlobs)
                 {
-                    EquatorialToWorldDirection(NormalizeRadians(localSiderealRad - blob.RaRad), (double)blob.DecRad, skyFrame, out double dirX, out double dirY, out double dirZ);
+                    EquatorialToWorldDirection(NormalizeRadians(localSiderealRad - blob.RaRad), blob.DecRad, skyFrame, out double dirX, out double dirY, out double dirZ);
                     // Blobs a little below the horizon are still drawn, so large quads straddling
                     // it do not vanish abruptly.
                     if (dirY < -0.15) continue;
@@ -335,7 +335,7 @@ public partial class ConstellationSkyRenderer
 
                 foreach (MilkyWayBlob blob in patchBlobs)
                 {
-                    EquatorialToWorldDirection(NormalizeRadians(localSiderealRad - blob.RaRad), (double)blob.DecRad, skyFrame, out double dirX, out double dirY, out double dirZ);
+                    EquatorialToWorldDirection(NormalizeRadians(localSiderealRad - blob.RaRad), blob.DecRad, skyFrame, out double dirX, out double dirY, out double dirZ);
                     if (dirY < -0.15) continue;
 
                     float blobAlpha = blob.BrightnessScale * patchOpacity;

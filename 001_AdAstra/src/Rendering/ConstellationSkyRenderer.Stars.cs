@@ -402,7 +402,7 @@ namespace AdAstra.Rendering
                         if (visibilityModifier <= 0f) continue;
 
                         // Apply per-star scintillation
-                        brightness *= StarTwinkle(worldTimeSeconds, (float)randomSeed, geometryScale);
+                        brightness *= StarTwinkle(worldTimeSeconds, randomSeed, geometryScale);
                         brightness *= ConfigLoader.Internal.ConstellationStarBrightnessMultiplier;
                         brightness *= atlasScale;
 

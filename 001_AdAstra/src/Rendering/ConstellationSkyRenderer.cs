@@ -724,7 +724,7 @@ public partial class ConstellationSkyRenderer : IRenderer, IDisposable
             }
             else
             {
-                capi.Render.RenderRectangle(screenX - size * 0.5f, screenY - size * 0.5f, 0f, size, size, unchecked((int)ColorToArgb(color)));
+                capi.Render.RenderRectangle(screenX - size * 0.5f, screenY - size * 0.5f, 0f, size, size, ColorToArgb(color));
             }
 
             renderCount++;
