@@ -593,14 +593,14 @@ namespace BarkCanoe
                 if (controls.Forward && !controls.Backward)
                 {
                     hasValidInput = true;
-                    paddleForward.X = -(float)GameMath.Sin(player.Entity.Pos.Yaw);
-                    paddleForward.Z = (float)GameMath.Cos(player.Entity.Pos.Yaw);
+                    paddleForward.X = -GameMath.Sin(player.Entity.Pos.Yaw);
+                    paddleForward.Z = GameMath.Cos(player.Entity.Pos.Yaw);
                 }
                 else if (controls.Backward && !controls.Forward)
                 {
                     hasValidInput = true;
-                    paddleForward.X = (float)GameMath.Sin(player.Entity.Pos.Yaw);
-                    paddleForward.Z = -(float)GameMath.Cos(player.Entity.Pos.Yaw);
+                    paddleForward.X = GameMath.Sin(player.Entity.Pos.Yaw);
+                    paddleForward.Z = -GameMath.Cos(player.Entity.Pos.Yaw);
                 }
                 else
                 {
@@ -616,14 +616,14 @@ namespace BarkCanoe
                     if (leftArrow && !rightArrow)
                     {
                         hasValidInput = true;
-                        paddleForward.X = -(float)GameMath.Sin(player.Entity.Pos.Yaw);
-                        paddleForward.Z = (float)GameMath.Cos(player.Entity.Pos.Yaw);
+                        paddleForward.X = -GameMath.Sin(player.Entity.Pos.Yaw);
+                        paddleForward.Z = GameMath.Cos(player.Entity.Pos.Yaw);
                     }
                     else if (rightArrow && !leftArrow)
                     {
                         hasValidInput = true;
-                        paddleForward.X = (float)GameMath.Sin(player.Entity.Pos.Yaw);
-                        paddleForward.Z = -(float)GameMath.Cos(player.Entity.Pos.Yaw);
+                        paddleForward.X = GameMath.Sin(player.Entity.Pos.Yaw);
+                        paddleForward.Z = -GameMath.Cos(player.Entity.Pos.Yaw);
                     }
                 }
 
