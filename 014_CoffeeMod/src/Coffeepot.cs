@@ -490,7 +490,7 @@ internal class Coffeepot : BlockLiquidContainerTopOpened
             return;
         }
 
-        IWorldAccessor world = ((ItemStackMoveOperation)op).World ?? api?.World;
+        IWorldAccessor world = op.World ?? api?.World;
         bool hadSource = TryGetContainedCoffeeTemperature(world, op.SourceSlot?.Itemstack, out float sourceTemp);
         bool hadSink = TryGetContainedCoffeeTemperature(world, op.SinkSlot?.Itemstack, out float sinkTemp);
 
