@@ -97,7 +97,7 @@ namespace LoggingMod
 
         private static void PlayMoveSound(IWorldAccessor world, IPlayer byPlayer, BlockPos pos)
         {
-            world.PlaySoundAt(new AssetLocation("sounds/block/planks"), pos, 0.0, (IPlayer)null, true, 16f, 0.6f);
+            world.PlaySoundAt(new AssetLocation("sounds/block/planks"), pos, 0.0, null, true, 16f, 0.6f);
         }
 
         /// <summary>
