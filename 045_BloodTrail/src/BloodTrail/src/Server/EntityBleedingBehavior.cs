@@ -73,7 +73,7 @@ public class EntityBleedingBehavior : EntityBehavior
         if (bleedDamageAccumulator >= Core.ConfigServer.BleedDamageTick)
         {
             bleedDamageAccumulator -= Core.ConfigServer.BleedDamageTick;
-            var health = ((TreeAttribute)entity.WatchedAttributes).GetTreeAttribute("health");
+            var health = entity.WatchedAttributes.GetTreeAttribute("health");
             if (health == null) return;
             
             float hp = health.GetFloat("currenthealth");
@@ -114,7 +114,7 @@ public class EntityBleedingBehavior : EntityBehavior
         if (!isBleeding)
         {
             isBleeding = true;
-            ((TreeAttribute)entity.WatchedAttributes).SetBool(WA_isBleeding, true);
+            entity.WatchedAttributes.SetBool(WA_isBleeding, true);
             entity.WatchedAttributes.MarkPathDirty(WA_isBleeding);
             OnStartBleeding?.Invoke(this, new BleedingEventArgs(entity, bleedingStartTime.Value));
         }
@@ -147,7 +147,7 @@ public class EntityBleedingBehavior : EntityBehavior
                     BloodTrailTickManager.Unregister(this);
                     timerID = null;
                 }
-                ((TreeAttribute)entity.WatchedAttributes).SetBool(WA_isBleeding, false);
+                entity.WatchedAttributes.SetBool(WA_isBleeding, false);
                 entity.WatchedAttributes.MarkPathDirty(WA_isBleeding);
                 OnStopBleeding?.Invoke(this, new BleedingEventArgs(entity, bleedingStartTime ?? 0, stopTime));
             }
