@@ -312,7 +312,7 @@ meshLoaded   = BuildMesh(capi, "tool/walkingsticks/hidden-gun-loaded");        }
 public static void SpawnMuzzleParticlesServer(EntityAgent byEntity)
 {
     var basePos = byEntity.Pos.XYZ.Add(0, byEntity.LocalEyePos.Y, 0);
-    var forward = new Vec3f((float)byEntity.Pos.GetViewVector().X, (float)byEntity.Pos.GetViewVector().Y, (float)byEntity.Pos.GetViewVector().Z);
+    var forward = new Vec3f(byEntity.Pos.GetViewVector().X, byEntity.Pos.GetViewVector().Y, byEntity.Pos.GetViewVector().Z);
     var up = new Vec3f(0f, 1f, 0f);
     // right = forward × world up, and localUp is rebuilt from it, giving a camera frame. The
     // muzzle then sits 0.25 to the right and 0.3 below the eye line.
@@ -455,9 +455,9 @@ public static void SpawnMuzzleParticlesServer(EntityAgent byEntity)
         {
             var basePos = byEntity.Pos.XYZ.Add(0, byEntity.LocalEyePos.Y, 0);
             var forward = new Vec3f(
-                (float)byEntity.Pos.GetViewVector().X,
-                (float)byEntity.Pos.GetViewVector().Y,
-                (float)byEntity.Pos.GetViewVector().Z);
+                byEntity.Pos.GetViewVector().X,
+                byEntity.Pos.GetViewVector().Y,
+                byEntity.Pos.GetViewVector().Z);
             var up = new Vec3f(0f, 1f, 0f);
             var right = forward.Cross(up).Normalize();
             var localUp = right.Cross(forward).Normalize();

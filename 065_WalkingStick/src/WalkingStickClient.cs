@@ -145,7 +145,7 @@ namespace WalkingStick
                 tickListenerId = 0;
             }
 
-            var player = capi.World?.Player?.Entity as EntityPlayer;
+            var player = capi.World?.Player?.Entity;
 
             if (player != null && activeAnim != null)
             {

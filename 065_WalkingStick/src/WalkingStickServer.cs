@@ -474,7 +474,7 @@ namespace WalkingStick
                 {
                     var phys = ep.GetBehavior<EntityBehaviorControlledPhysics>();
                     if (phys != null && h.SavedStepHeight.HasValue)
-                        phys.StepHeight = (float)h.SavedStepHeight.Value;
+                        phys.StepHeight = h.SavedStepHeight.Value;
                     h.SavedStepHeight = null;
                     h.LastAutoStep = false;
                 }
