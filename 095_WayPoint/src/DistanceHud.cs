@@ -510,7 +510,7 @@ namespace WayPoint
             {
                 // A cached 0 means unbounded and is returned as null, just like a missing entry.
                 if (limitCache.TryGetValue(guid, out int cached))
-                    return cached > 0 ? cached : (int?)null;
+                    return cached > 0 ? cached : null;
 
                 // Seed from persisted (one table for all waypoints)
                 var val = capi?.Settings?.Int.Get(DistKey(guid), -1);
@@ -519,7 +519,7 @@ namespace WayPoint
                 // on every call until a value is set.
                 if (persisted < 0) { return null; }
                 limitCache[guid] = persisted;
-                return persisted > 0 ? persisted : (int?)null;
+                return persisted > 0 ? persisted : null;
             }
         }
 

@@ -467,13 +467,13 @@ namespace WayPoint
 
             public override void RenderInteractiveElements(float deltaTime)
             {
-                api.Render.Render2DLoadedTexture(frameTex, (float)(int)Bounds.renderX, (float)(int)Bounds.renderY, 50);
+                api.Render.Render2DLoadedTexture(frameTex, (int)Bounds.renderX, (int)Bounds.renderY, 50);
                 if (on)
                 {
                     double p = scaled(unscaledPadding);
                     api.Render.Render2DLoadedTexture(onTex,
-                        (float)(int)(Bounds.renderX + p),
-                        (float)(int)(Bounds.renderY + p), 50);
+                        (int)(Bounds.renderX + p),
+                        (int)(Bounds.renderY + p), 50);
                 }
             }
 
@@ -551,8 +551,8 @@ namespace WayPoint
             public override void RenderInteractiveElements(float deltaTime)
             {
                 api.Render.Render2DLoadedTexture(frameTex,
-                    (float)(int)Bounds.renderX,
-                    (float)(int)Bounds.renderY,
+                    (int)Bounds.renderX,
+                    (int)Bounds.renderY,
                     50);
                     
                 var clip = InsideClipBounds;
