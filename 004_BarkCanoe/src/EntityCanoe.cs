@@ -130,8 +130,8 @@ namespace BarkCanoe
 		public override string GetInfoText()
 		{
 			string basetext = base.GetInfoText();
-			string text1 = "NA"; // Health bar line, shown for deconstructible canoes
-            string text2 = "Invulnerable"; // Text for in-world inspection
+			string healthBar = "NA"; // Health bar line, shown for deconstructible canoes
+            string stateText = "Invulnerable"; // Text for in-world inspection
             
             // Only show health info for deconstructible canoes
             if (configDeconstructible)
@@ -140,8 +140,8 @@ namespace BarkCanoe
                 float maxHealth = WatchedAttributes.GetFloat("maxhealth", 100);
                 string damageState = WatchedAttributes.GetString("damageState", "intact");
                 
-                text1 = GetHealthBar(health, maxHealth);
-                text2 = GetStateText(damageState, health, maxHealth);
+                healthBar = GetHealthBar(health, maxHealth);
+                stateText = GetStateText(damageState, health, maxHealth);
             }
             
             // Add deep water speed indicator if active
@@ -153,12 +153,12 @@ namespace BarkCanoe
                 if (deepWaterMult != 1.0f)
                 {
                     string outriggerInfo = HasOutriggerEquipped() ? " <font color=\"#90EE90\">[OUTRIGGER]</font>" : "";
-                    text2 += $"\n<font color=\"orange\">⚠</font><font color=\"lightblue\"> DEEP WATER SPEED {deepWaterMult*100:F0}%{outriggerInfo}</font><font color=\"orange\">⚠</font>\n";
+                    stateText += $"\n<font color=\"orange\">⚠</font><font color=\"lightblue\"> DEEP WATER SPEED {deepWaterMult*100:F0}%{outriggerInfo}</font><font color=\"orange\">⚠</font>\n";
                 }
             }
             
             bool isMounted = WatchedAttributes.GetBool("CanoeMounted", false);
-            return $"{text1}\n{text2}\n{basetext}\n";
+            return $"{healthBar}\n{stateText}\n{basetext}\n";
         }
         
         private string GetHealthBar(float health, float maxHealth)
