@@ -589,9 +589,9 @@ namespace rustandrailroads2
             if (IClothAttribute == null) return false;
 
             ITreeAttribute cloth_Slots = IClothAttribute.GetTreeAttribute("slots");
-            foreach (KeyValuePair<string, IAttribute> val in cloth_Slots.SortedCopy())
+            foreach (KeyValuePair<string, IAttribute> slotEntry in cloth_Slots.SortedCopy())
             {
-                ItemStack stack = (ItemStack)val.Value?.GetValue();
+                ItemStack stack = (ItemStack)slotEntry.Value?.GetValue();
                 if (stack != null)
                 {
                     stack.ResolveBlockOrItem(Api.World);
@@ -823,8 +823,8 @@ namespace rustandrailroads2
         {
             if (packetid == (int)enPackets.NAME)
             {
-                string val = SerializerUtil.Deserialize<string>(data);
-                ChangeName(val);
+                string newName = SerializerUtil.Deserialize<string>(data);
+                ChangeName(newName);
                 return;
             }
             else if (packetid == (int)enPackets.CLEARSIGNALS)
@@ -833,8 +833,8 @@ namespace rustandrailroads2
             }
             else if (packetid == (int)enPackets.SETMUTE)
             {
-                bool val = SerializerUtil.Deserialize<bool>(data);
-                ChangeMute(val);
+                bool mute = SerializerUtil.Deserialize<bool>(data);
+                ChangeMute(mute);
             }
             base.OnReceivedClientPacket(fromPlayer, packetid, data);
         }
@@ -864,8 +864,8 @@ namespace rustandrailroads2
             if (capi is not null)
             {
                 muteTrains = mute;
-                byte[] val = SerializerUtil.Serialize(mute);
-                capi.Network.SendBlockEntityPacket(Pos, (int)enPackets.SETMUTE, val);
+                byte[] muteData = SerializerUtil.Serialize(mute);
+                capi.Network.SendBlockEntityPacket(Pos, (int)enPackets.SETMUTE, muteData);
             }
             else
             {

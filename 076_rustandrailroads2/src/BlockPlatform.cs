@@ -209,23 +209,23 @@ namespace rustandrailroads2
         {
             BlockPos? fromblockpos = inSlot.Itemstack.Attributes.GetBlockPos(BEPlatform.LinkToKey);
             List<WorldInteraction> wil = new List<WorldInteraction>();
-            WorldInteraction wi = new WorldInteraction();
-            wi.MouseButton = EnumMouseButton.Left;
-            wi.ActionLangCode = "rustandrailroads2:blockplatformleftclear";
-            wil.Add(wi);
+            WorldInteraction clearHelp = new WorldInteraction();
+            clearHelp.MouseButton = EnumMouseButton.Left;
+            clearHelp.ActionLangCode = "rustandrailroads2:blockplatformleftclear";
+            wil.Add(clearHelp);
             if (fromblockpos == null)
             {
-                WorldInteraction wi3 = new WorldInteraction();
-                wi3.MouseButton = EnumMouseButton.Right;
-                wi3.ActionLangCode = "rustandrailroads2:blockplatformrightnothing";
-                wil.Add(wi3);
+                WorldInteraction noLinkHelp = new WorldInteraction();
+                noLinkHelp.MouseButton = EnumMouseButton.Right;
+                noLinkHelp.ActionLangCode = "rustandrailroads2:blockplatformrightnothing";
+                wil.Add(noLinkHelp);
             }
             else
             {
-                WorldInteraction wi2 = new WorldInteraction();
-                wi2.MouseButton = EnumMouseButton.Right;
-                wi2.ActionLangCode = "rustandrailroads2:blockplatformrightnode";
-                wil.Add(wi2);
+                WorldInteraction linkedHelp = new WorldInteraction();
+                linkedHelp.MouseButton = EnumMouseButton.Right;
+                linkedHelp.ActionLangCode = "rustandrailroads2:blockplatformrightnode";
+                wil.Add(linkedHelp);
             }
             return wil.ToArray();
         }

@@ -98,8 +98,8 @@ namespace rustandrailroads2 {
             SingleComposer.Compose();
         }
 
-        private void OnToggleMute(bool obj){
-            node?.ChangeMute(obj);
+        private void OnToggleMute(bool muted){
+            node?.ChangeMute(muted);
         }
 
         private bool ClearName(){

@@ -81,28 +81,28 @@ namespace rustandrailroads2{
             if (start == null)
                 return true;
 
-            List<ITrackNode> txt = new List<ITrackNode>();
+            List<ITrackNode> linkedNodes = new List<ITrackNode>();
 
-            BEPlatform.FindLinkedNodes(capi, ref txt, start);
+            BEPlatform.FindLinkedNodes(capi, ref linkedNodes, start);
 
             // A schedule needs at least two stops, checked once before and once after dropping
             // unnamed nodes.
-            if (txt?.Count < 2)
+            if (linkedNodes?.Count < 2)
                 return true;
 
             // Only nodes with an empty name are dropped here; a null name would pass this filter.
-            txt = txt.Where(x => x.Name != "").ToList();
+            linkedNodes = linkedNodes.Where(x => x.Name != "").ToList();
 
-            if (txt?.Count < 2)
+            if (linkedNodes?.Count < 2)
                 return true;
 
             RailSchedule schedule  = new RailSchedule();
             schedule.assignedEntity = train.EntityId;
             // Stops follow the order FindLinkedNodes returned, with no sorting.
-            for (int i = 0; i < txt.Count; i++) {
+            for (int i = 0; i < linkedNodes.Count; i++) {
                 ScheduledEntry newentry = new ScheduledEntry();
-                newentry.stopPos = txt[i].NodePos;
-                newentry.name = txt[i].Name;
+                newentry.stopPos = linkedNodes[i].NodePos;
+                newentry.name = linkedNodes[i].Name;
                 schedule.AddItem(newentry);
             }
             train.SetScheduleFromUI(schedule);
