@@ -456,10 +456,10 @@ namespace WayPoint
             if (showCache.TryGetValue(wp.Guid, out var v)) return v;
 
             // Per-player persistence; everything lives in one table
-            var val = capi?.Settings?.Int.Get(ShowKey(wp.Guid), -1);
+            var storedShow = capi?.Settings?.Int.Get(ShowKey(wp.Guid), -1);
             // -1 marks an unset entry and means shown. Only a stored 0 hides a waypoint; any other
             // value shows it.
-            bool isShown = (val ?? -1) < 0 || val != 0; // default true
+            bool isShown = (storedShow ?? -1) < 0 || storedShow != 0; // default true
             showCache[wp.Guid] = isShown;
             return isShown;
         }
@@ -513,8 +513,8 @@ namespace WayPoint
                     return cached > 0 ? cached : null;
 
                 // Seed from persisted (one table for all waypoints)
-                var val = capi?.Settings?.Int.Get(DistKey(guid), -1);
-                int persisted = val ?? -1;
+                var storedLimit = capi?.Settings?.Int.Get(DistKey(guid), -1);
+                int persisted = storedLimit ?? -1;
                 // When nothing is stored, the result is not cached, so the settings are read again
                 // on every call until a value is set.
                 if (persisted < 0) { return null; }
