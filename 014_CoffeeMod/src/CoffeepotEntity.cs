@@ -58,7 +58,7 @@ namespace CoffeeMod
             // handles it in OnReceivedClientPacket.
             if (Api.Side == EnumAppSide.Client)
             {
-                (Api as ICoreClientAPI)?.Network.SendBlockEntityPacket(Pos, 1000);
+                (Api as ICoreClientAPI)?.Network.SendBlockEntityPacket(Pos, (int)EnumBlockEntityPacketId.Open);
 
                 return;
             }
@@ -148,7 +148,7 @@ namespace CoffeeMod
 
             // Ids below 1000 are standard inventory packets; 1000 opens and 1001 closes the
             // dialog.
-            if (packetid < 1000)
+            if (packetid < (int)EnumBlockEntityPacketId.Open)
             {
                 Inventory.InvNetworkUtil.HandleClientPacket(player, packetid, data);
                 // Marks the chunk so inventory changes made through the dialog get saved.
@@ -156,13 +156,13 @@ namespace CoffeeMod
                 return;
             }
 
-            if (packetid == 1000)
+            if (packetid == (int)EnumBlockEntityPacketId.Open)
             {
                 if (player == null) return;
                 player.InventoryManager?.OpenInventory(Inventory);
             }
 
-            if (packetid == 1001)
+            if (packetid == (int)EnumBlockEntityPacketId.Close)
             {
                 if (player == null) return;
                 player.InventoryManager?.CloseInventory(Inventory);
@@ -173,7 +173,7 @@ namespace CoffeeMod
         {
             base.OnReceivedServerPacket(packetid, data);
 
-            if (packetid == 1001)
+            if (packetid == (int)EnumBlockEntityPacketId.Close)
             {
                 if (Api.World is IClientWorldAccessor clientWorld)
                 {
