@@ -21,22 +21,22 @@ namespace WalkingStick
             Type invType = AccessTools.TypeByName("Vintagestory.Common.InventoryPlayerHotbar");
             if (invType != null)
             {
-                MethodInfo m = AccessTools.Method(invType, "updateSlotStatMods", new[] { typeof(List<string>), typeof(Vintagestory.API.Common.ItemSlot), typeof(string) });
-                if (m != null)
+                MethodInfo threeArgMethod = AccessTools.Method(invType, "updateSlotStatMods", new[] { typeof(List<string>), typeof(Vintagestory.API.Common.ItemSlot), typeof(string) });
+                if (threeArgMethod != null)
                 {
                     harmony.Patch(
-                        original: m,
+                        original: threeArgMethod,
                         postfix: new HarmonyMethod(typeof(WalkingStickInventoryHotbarPatch).GetMethod(nameof(WalkingStickInventoryHotbarPatch.UpdateSlotStatMods_3Arg_Postfix)))
                     );
                 }
 
                 // Both the three-argument and one-argument overloads are patched so stat updates
                 // from either path get the postfix.
-                MethodInfo m2 = AccessTools.Method(invType, "updateSlotStatMods", new[] { typeof(Vintagestory.API.Common.ItemSlot) });
-                if (m2 != null)
+                MethodInfo oneArgMethod = AccessTools.Method(invType, "updateSlotStatMods", new[] { typeof(Vintagestory.API.Common.ItemSlot) });
+                if (oneArgMethod != null)
                 {
                     harmony.Patch(
-                        original: m2,
+                        original: oneArgMethod,
                         postfix: new HarmonyMethod(typeof(WalkingStickInventoryHotbarPatch).GetMethod(nameof(WalkingStickInventoryHotbarPatch.UpdateSlotStatMods_1Arg_Postfix)))
                     );
                 }
