@@ -343,7 +343,7 @@ namespace rustandrailroads2
                 for (int j = 0; j < ((1 + lastjump) + distint / 2); j++)
                 {
                     float lerpValue = j / (float)distint;
-                    Vec3d p2 = Vec3d.Lerp(Vec3d.Zero, traveldist.ToVec3d(), lerpValue);
+                    Vec3d trackOffset = Vec3d.Lerp(Vec3d.Zero, traveldist.ToVec3d(), lerpValue);
                     MeshData tempdisplaytrack = TrackMesh.Clone();
                     float curHeading = Heading(Pos, dest);
                     float pitch = (float)GetVerticalAngle(Pos, dest);
@@ -351,7 +351,7 @@ namespace rustandrailroads2
                     var (headingX, headingY, headingZ) = CalculateYawPitchRoll(Pos.ToVec3d(), dest.ToVec3d());
                     tempdisplaytrack.Rotate(origin, headingY * 0.017453292f, 0, 0);
                     tempdisplaytrack.Rotate(origin, 0, headingX * 0.017453292f, 0);
-                    tempdisplaytrack.Translate((float)p2.X, (float)p2.Y + yoff, (float)p2.Z);
+                    tempdisplaytrack.Translate((float)trackOffset.X, (float)trackOffset.Y + yoff, (float)trackOffset.Z);
 
                     if (displaytrack == null)
                     {

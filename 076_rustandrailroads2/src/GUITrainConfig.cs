@@ -51,14 +51,14 @@ namespace rustandrailroads2{
                 .AddTextInput(nameentryfield.BelowCopy(), EnteringName, null, "nameentry");
 
             // Two rows below the label, which skips the row used by the text input.
-            var button1pos = nameentryfield.BelowCopy().BelowCopy();
-            button1pos.fixedHeight = 30;
-            SingleComposer.AddButton("RESET SHAPES", OnClickResetShapes, button1pos);
+            var resetButtonBounds = nameentryfield.BelowCopy().BelowCopy();
+            resetButtonBounds.fixedHeight = 30;
+            SingleComposer.AddButton("RESET SHAPES", OnClickResetShapes, resetButtonBounds);
 
-            var button2pos = button1pos.BelowCopy();
-            SingleComposer.AddButton("DECOUPLE BOGEY", OnClickDecouple, button2pos);
+            var decoupleButtonBounds = resetButtonBounds.BelowCopy();
+            SingleComposer.AddButton("DECOUPLE BOGEY", OnClickDecouple, decoupleButtonBounds);
 
-            ElementBounds scheduleBounds = button2pos.BelowCopy();
+            ElementBounds scheduleBounds = decoupleButtonBounds.BelowCopy();
             // Schedule buttons only appear when the train has a start node; their bounds are still
             // reserved so the layout keeps the same size.
             if (train?.StartNodePos != null) {
