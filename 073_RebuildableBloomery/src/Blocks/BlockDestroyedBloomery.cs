@@ -25,14 +25,13 @@ namespace RebuildableBloomery.Blocks
 				return;
 			}
 
-			ICoreAPI api2 = api;
 			// Cached under a fixed key, so the list is built once and shared by all blocks of this
 			// class.
 			this.interactions = ObjectCacheUtil.GetOrCreate(api, "rebuildablebloomery:destroyedBloomeryBlockInteractions", delegate
 			{
 				ItemStack[] array = new ItemStack[]
 				{
-					new ItemStack(api2.World.GetItem(new AssetLocation("game:burnedbrick-fire")), 1)
+					new ItemStack(api.World.GetItem(new AssetLocation("game:burnedbrick-fire")), 1)
 				};
 
 				return new WorldInteraction[]
@@ -64,10 +63,9 @@ namespace RebuildableBloomery.Blocks
 
 			if (bloomery != null && bloomery.Stage != 0)
             {
-				ItemStack[] drops = [
+				return [
 					new ItemStack(world.GetItem(new AssetLocation("game:burnedbrick-fire")), bloomery.Stage)
 				];
-				return drops;
             }
 
             return null;
