@@ -40,7 +40,7 @@ namespace RebuildableBloomery
             {
                 var destroyedBloomeryBlockAsset = new AssetLocation($"{Mod.Info.ModID}:blocktypes/destroyed_bloomery.json");
 
-                var block = api.Assets.TryGet(destroyedBloomeryBlockAsset);
+                var destroyedBloomeryAsset = api.Assets.TryGet(destroyedBloomeryBlockAsset);
 
                 // AssetsLoaded may run before StartServerSide, so the config is loaded here on
                 // first need.
@@ -51,13 +51,13 @@ namespace RebuildableBloomery
 
                 // Swaps the placeholder text in the block JSON for the configured amount, e.g. a
                 // setting of 1 turns it into "1_brick_per_action_bloomery".
-                var destroyedBloomeryJson = block.ToText()
+                var destroyedBloomeryJson = destroyedBloomeryAsset.ToText()
                     .Replace("2_brick_per_action_bloomery", $"{config.BricksPerBricks}_brick_per_action_bloomery");
-                block.Data = Encoding.UTF8.GetBytes(destroyedBloomeryJson);
+                destroyedBloomeryAsset.Data = Encoding.UTF8.GetBytes(destroyedBloomeryJson);
 
                 // Re-adds the edited asset under the same location so it replaces the original
                 // text.
-                api.Assets.Add(destroyedBloomeryBlockAsset, block);
+                api.Assets.Add(destroyedBloomeryBlockAsset, destroyedBloomeryAsset);
             }
         }
 

@@ -29,7 +29,7 @@ namespace RebuildableBloomery.Blocks
 			// class.
 			this.interactions = ObjectCacheUtil.GetOrCreate(api, "rebuildablebloomery:destroyedBloomeryBlockInteractions", delegate
 			{
-				ItemStack[] array = new ItemStack[]
+				ItemStack[] fireBrickStacks = new ItemStack[]
 				{
 					new ItemStack(api.World.GetItem(new AssetLocation("game:burnedbrick-fire")), 1)
 				};
@@ -41,14 +41,14 @@ namespace RebuildableBloomery.Blocks
 						ActionLangCode = "rebuildablebloomery:blockhelp-destroyedbloomery-brick",
 						HotKeyCode = null,
 						MouseButton = EnumMouseButton.Right,
-						Itemstacks = array
+						Itemstacks = fireBrickStacks
 					},
 					new WorldInteraction
 					{
 						ActionLangCode = "rebuildablebloomery:blockhelp-bloomery-brickx5",
 						HotKeyCode = "ctrl",
 						MouseButton = EnumMouseButton.Right,
-						Itemstacks = array
+						Itemstacks = fireBrickStacks
 					},
 				};
 			});
