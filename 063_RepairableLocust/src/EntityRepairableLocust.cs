@@ -131,9 +131,7 @@ namespace RepairableLocust
                 {
                     // Start and Stop are only called on a change of state, so the looping drill
                     // sound is never restarted every tick.
-                    bool flag = this != null && Alive && IsExcavating;
-
-                    if (flag)
+                    if (this != null && Alive && IsExcavating)
                     {
                         if (!ambientSound.IsPlaying)
                         {
