@@ -16,8 +16,8 @@ namespace RepairableLocust
 {
     public class EntityRepairableLocust : EntityGlowingAgent
     {
-        private double mul1;
-        private double mul2;
+        private double belowBlockSpeedMultiplier;
+        private double feetBlockSpeedMultiplier;
         private int cnt;
         public bool lightEmitting
         {
@@ -58,14 +58,14 @@ namespace RepairableLocust
             // Sneak and sprint multiply together, and liquid divides by 2.5. Sprinting in water
             // with both ground factors at 1 gives SprintSpeedMultiplier / 2.5 times the blended
             // walkspeed.
-            double num = (servercontrols.Sneak ? GlobalConstants.SneakSpeedMultiplier : 1.0) * (servercontrols.Sprint ? GlobalConstants.SprintSpeedMultiplier : 1.0);
+            double speedMultiplier = (servercontrols.Sneak ? GlobalConstants.SneakSpeedMultiplier : 1.0) * (servercontrols.Sprint ? GlobalConstants.SprintSpeedMultiplier : 1.0);
             if (FeetInLiquid)
             {
-                num /= 2.5;
+                speedMultiplier /= 2.5;
             }
-            num *= mul1 * mul2;
+            speedMultiplier *= belowBlockSpeedMultiplier * feetBlockSpeedMultiplier;
             // A negative walkspeed stat is clamped to 0, so it can never reverse movement.
-            return num * GameMath.Clamp(Stats.GetBlended("walkspeed"), 0f, 999f);
+            return speedMultiplier * GameMath.Clamp(Stats.GetBlended("walkspeed"), 0f, 999f);
         }
 
         public override void OnEntityDespawn(EntityDespawnData despawn)
@@ -159,12 +159,12 @@ namespace RepairableLocust
                 EntityPos entityPos = base.Pos;
                 // This samples the block just below the feet and the block the feet stand in. Both
                 // speed factors follow from these two blocks.
-                Block block = World.BlockAccessor.GetBlock((int)entityPos.X, (int)(entityPos.Y - 0.05000000074505806), (int)entityPos.Z);
-                Block block2 = World.BlockAccessor.GetBlock((int)entityPos.X, (int)(entityPos.Y + 0.009999999776482582), (int)entityPos.Z);
+                Block belowBlock = World.BlockAccessor.GetBlock((int)entityPos.X, (int)(entityPos.Y - 0.05000000074505806), (int)entityPos.Z);
+                Block feetBlock = World.BlockAccessor.GetBlock((int)entityPos.X, (int)(entityPos.Y + 0.009999999776482582), (int)entityPos.Z);
                 // A metalspike block, or a missing block or code, counts as 1 and leaves speed
                 // unchanged. Otherwise the block's own walk multiplier is used.
-                mul1 = ((((block != null) ? block.Code : null) != null && !block.Code.Path.Contains("metalspike")) ? block.WalkSpeedMultiplier : 1f);
-                mul2 = ((((block2 != null) ? block2.Code : null) != null && !block2.Code.Path.Contains("metalspike")) ? block2.WalkSpeedMultiplier : 1f);
+                belowBlockSpeedMultiplier = ((((belowBlock != null) ? belowBlock.Code : null) != null && !belowBlock.Code.Path.Contains("metalspike")) ? belowBlock.WalkSpeedMultiplier : 1f);
+                feetBlockSpeedMultiplier = ((((feetBlock != null) ? feetBlock.Code : null) != null && !feetBlock.Code.Path.Contains("metalspike")) ? feetBlock.WalkSpeedMultiplier : 1f);
             }
 
             ICoreServerAPI server = Api as ICoreServerAPI;
