@@ -86,11 +86,11 @@ namespace ObteLix
         {
             List<ItemStack> list = new List<ItemStack>();
             // The null-conditional skips empty registry entries.
-            foreach (Item obj in world.Items)
+            foreach (Item item in world.Items)
             {
-                if (obj?.Attributes?["bakingProperties"] != null)
+                if (item?.Attributes?["bakingProperties"] != null)
                 {
-                    list.Add(new ItemStack(obj));
+                    list.Add(new ItemStack(item));
                 }
             }
             foreach (Block block in world.Blocks)
