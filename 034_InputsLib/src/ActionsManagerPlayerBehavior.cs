@@ -123,9 +123,9 @@ namespace InputsLib
             // for a newly held item.
             CheckIfItemsInHandsChanged();
 
-            if (_player.RightHandItemSlot.Itemstack?.Item is IOnGameTick item)
+            if (_player.RightHandItemSlot.Itemstack?.Item is IOnGameTick rightHandItem)
             {
-                item.OnGameTick(_player.RightHandItemSlot, _player, true);
+                rightHandItem.OnGameTick(_player.RightHandItemSlot, _player, true);
             }
 
             if (_player.RightHandItemSlot.Itemstack?.Item is not null)
@@ -136,9 +136,9 @@ namespace InputsLib
                 }
             }
 
-            if (_player.LeftHandItemSlot.Itemstack?.Item is IOnGameTick item2)
+            if (_player.LeftHandItemSlot.Itemstack?.Item is IOnGameTick leftHandItem)
             {
-                item2.OnGameTick(_player.LeftHandItemSlot, _player, false);
+                leftHandItem.OnGameTick(_player.LeftHandItemSlot, _player, false);
             }
 
             if (_player.LeftHandItemSlot.Itemstack?.Item is not null)
