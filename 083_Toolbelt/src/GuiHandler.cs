@@ -255,9 +255,9 @@ namespace Toolbelt
                 {
                     for (int i = 0; i < arr.Length; i++)
                     {
-                        var obj = arr[i];
-                        if (obj == null) continue;
-                        capi.Network.SendPacketClient(obj);
+                        var packet = arr[i];
+                        if (packet == null) continue;
+                        capi.Network.SendPacketClient(packet);
                     }
                 }
                 else
