@@ -542,7 +542,7 @@ namespace VSRoofing
 		{
 			// The fill-based colour below is used only when holding a chisel or in forced
 			// detailing mode.
-			if (((IPlayer)capi.World.Player).InventoryManager.ActiveHotbarSlot?.Itemstack?.Item is not ItemChisel && !BlockEntityChisel.ForceDetailingMode)
+			if (capi.World.Player.InventoryManager.ActiveHotbarSlot?.Itemstack?.Item is not ItemChisel && !BlockEntityChisel.ForceDetailingMode)
 			{
 				return GetSelectionColorRoof(capi, pos);
 			}
