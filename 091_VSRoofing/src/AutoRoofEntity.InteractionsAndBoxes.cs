@@ -141,10 +141,10 @@ namespace VSRoofing
                         byPlayer.InventoryManager.ActiveHotbarSlot?.TakeOut(materialCollection.Primary.StackSize);
                         byPlayer.InventoryManager.ActiveHotbarSlot?.MarkDirty();
 
-                        foreach (var i in slots)
+                        foreach (var slotAndQuantity in slots)
                         {
-                            var slot = i.slot;
-                            var qty = i.quantity;
+                            var slot = slotAndQuantity.slot;
+                            var qty = slotAndQuantity.quantity;
 
                             slot.TakeOut(qty);
                             slot.MarkDirty();
@@ -373,19 +373,19 @@ namespace VSRoofing
                     max = Math.Max(max, info.Value.Slope);
                     min = Math.Min(min, info.Value.Slope);
                 }
-                foreach (var i in RidgeConnectInfo)
+                foreach (var connectInfos in RidgeConnectInfo)
                 {
-                    if(i.i1 == null && i.i2 == null) continue;
+                    if(connectInfos.i1 == null && connectInfos.i2 == null) continue;
 
-                    if(i.i1 != null)
+                    if(connectInfos.i1 != null)
                     {
-                        AutoSlopeInfo info = i.i1.Value;
+                        AutoSlopeInfo info = connectInfos.i1.Value;
                         max = Math.Max(max, info.Slope);
                         min = Math.Min(min, info.Slope);
                     }
-                    if(i.i2 != null)
+                    if(connectInfos.i2 != null)
                     {
-                        AutoSlopeInfo info = i.i2.Value;
+                        AutoSlopeInfo info = connectInfos.i2.Value;
                         max = Math.Max(max, info.Slope);
                         min = Math.Min(min, info.Slope);
                     }
@@ -682,12 +682,12 @@ namespace VSRoofing
 
                             // A side with no direct slope uses the first connected roof's slope
                             // and placement.
-                            var a = connectInfos.i1 ?? connectInfos.i2;
-                            var rSlope = slope ?? (a == null ? null :
+                            var connectInfo = connectInfos.i1 ?? connectInfos.i2;
+                            var rSlope = slope ?? (connectInfo == null ? null :
                                 new AutoSlopeInfo()
                                 {
-                                    Slope = a.Value.Slope,
-                                    Placement = a.Value.Placement
+                                    Slope = connectInfo.Value.Slope,
+                                    Placement = connectInfo.Value.Placement
                                 });
                             if(rSlope != null)
                             {
@@ -858,9 +858,9 @@ namespace VSRoofing
         bool EmptyRidge() 
         {
             bool isEmpty = true;
-            foreach(var i in RidgeInfo) 
+            foreach(var info in RidgeInfo) 
             {
-                if(i != null)
+                if(info != null)
                 {
                     isEmpty = false;
                     break;
@@ -869,9 +869,9 @@ namespace VSRoofing
 
             if(isEmpty)
             {
-                foreach(var i in RidgeConnectInfo)
+                foreach(var connectInfos in RidgeConnectInfo)
                 {
-                    if(i.i1 != null || i.i2 != null)
+                    if(connectInfos.i1 != null || connectInfos.i2 != null)
                     {
                         isEmpty = false;
                         break;
@@ -952,18 +952,18 @@ namespace VSRoofing
 
                             max1 = Math.Max(max1, info.Value.Slope);
                         }
-                        foreach (var i in RidgeConnectInfo)
+                        foreach (var connectInfos in RidgeConnectInfo)
                         {
-                            if(i.i1 == null && i.i2 == null) continue;
+                            if(connectInfos.i1 == null && connectInfos.i2 == null) continue;
 
-                            if(i.i1 != null)
+                            if(connectInfos.i1 != null)
                             {
-                                AutoSlopeInfo info = i.i1.Value;
+                                AutoSlopeInfo info = connectInfos.i1.Value;
                                 max1 = Math.Max(max1, info.Slope);
                             }
-                            if(i.i2 != null)
+                            if(connectInfos.i2 != null)
                             {
-                                AutoSlopeInfo info = i.i2.Value;
+                                AutoSlopeInfo info = connectInfos.i2.Value;
                                 max1 = Math.Max(max1, info.Slope);
                             }
                         }

@@ -198,38 +198,38 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
                 if (cornerMatch == CornerMatch.All)
                 {
                     // CornerInfo cannot be null here because its Direction matched above.
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.Outer) == CornerMatch.Outer && entity.RoofCornerType == AutoSlopeCornerType.Outer)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.Inner) == CornerMatch.Inner && entity.RoofCornerType == AutoSlopeCornerType.Inner)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.InnerRidge) == CornerMatch.InnerRidge && entity.RoofCornerType == AutoSlopeCornerType.InnerRidge)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
             }
@@ -268,38 +268,38 @@ public partial class AutoRoofEntity : BlockEntityChisel, IRotatable
             {
                 if (cornerMatch == CornerMatch.All)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.Outer) == CornerMatch.Outer && entity.RoofCornerType == AutoSlopeCornerType.Outer)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.Inner) == CornerMatch.Inner && entity.RoofCornerType == AutoSlopeCornerType.Inner)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
                 else if ((cornerMatch & CornerMatch.InnerRidge) == CornerMatch.InnerRidge && entity.RoofCornerType == AutoSlopeCornerType.InnerRidge)
                 {
-                    AutoSlopeCornerInfo val = entity.CornerInfo ?? default!;
+                    AutoSlopeCornerInfo cornerInfo = entity.CornerInfo ?? default!;
                     return new AutoSlopeInfo()
                     {
-                        Slope = val.Slope,
-                        Placement = val.Placement
+                        Slope = cornerInfo.Slope,
+                        Placement = cornerInfo.Placement
                     };
                 }
             }

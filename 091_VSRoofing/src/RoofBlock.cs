@@ -49,9 +49,9 @@ namespace VSRoofing
 			{
 				LoadFences();
 
-				foreach (var val in AutoRoofVariants.Values)
+				foreach (var variant in AutoRoofVariants.Values)
 				{
-					foreach (var comptex in val.Textures.Values)
+					foreach (var comptex in variant.Textures.Values)
 					{
 						// Each composite texture is baked before it is inserted into the block
 						// atlas, so later texture lookups find it already placed.
@@ -68,16 +68,16 @@ namespace VSRoofing
 
 			// Cached meshes are disposed before the dictionaries are cleared, so no cached mesh is
 			// left undisposed once its key is gone.
-			foreach (var val in BeamMeshData.Values)
+			foreach (var meshes in BeamMeshData.Values)
 			{
-				foreach (var meshData in val)
+				foreach (var meshData in meshes)
 				{
 					meshData?.Dispose();
 				}
 			}
-			foreach (var val in FenceMeshData.Values)
+			foreach (var meshes in FenceMeshData.Values)
 			{
-				foreach (var meshData in val)
+				foreach (var meshData in meshes)
 				{
 					meshData?.Dispose();
 				}

@@ -33,13 +33,13 @@ namespace VSRoofing
         public List<AutoRoofMaterialInfo> Additional = new();
         public override string ToString()
         {
-            var derp = $"Main: {Primary} ";
-            foreach(var i in Additional)
+            var description = $"Main: {Primary} ";
+            foreach(var material in Additional)
             {
-                derp += $"{i}, ";
+                description += $"{material}, ";
             }
 
-            return derp;
+            return description;
         }
     }
 
