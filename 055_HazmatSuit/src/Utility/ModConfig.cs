@@ -22,71 +22,71 @@ namespace HazmatSuit.Utility
 
             // Durabilities are whole numbers; rounding before publishing keeps every side reading
             // the same value.
-            float tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitheadDurability, 0);
+            float tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitheadDurability, 0);
             api.World.Config.SetFloat("HazmatSuitheadDurability", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitbodyDurability, 0);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitbodyDurability, 0);
             api.World.Config.SetFloat("HazmatSuitbodyDurability", tempVarRounding);
 
-            tempVarRounding= (float)Math.Round((double)updatedConfig.HazmatSuitlegsDurability, 0);
+            tempVarRounding= (float)Math.Round(updatedConfig.HazmatSuitlegsDurability, 0);
             api.World.Config.SetFloat("HazmatSuitlegsDurability", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitheadDurability, 0);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitheadDurability, 0);
             api.World.Config.SetFloat("EnhancedSuitheadDurability", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitbodyDurability, 0);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitbodyDurability, 0);
             api.World.Config.SetFloat("EnhancedSuitbodyDurability", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitlegsDurability, 0);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitlegsDurability, 0);
             api.World.Config.SetFloat("EnhancedSuitlegsDurability", tempVarRounding);
 
 
             // Protection, reduction and multiplier values keep two decimals, e.g. 0.456 is
             // published as 0.46.
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitRelativeProtection, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitRelativeProtection, 2);
             api.World.Config.SetFloat("HazmatSuitRelativeProtection", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitFlatDamageReduction, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitFlatDamageReduction, 2);
             api.World.Config.SetFloat("HazmatSuitFlatDamageReduction", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitHEADRelativeProtection, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitHEADRelativeProtection, 2);
             api.World.Config.SetFloat("HazmatSuitHEADRelativeProtection", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitHEADFlatDamageReduction, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitHEADFlatDamageReduction, 2);
             api.World.Config.SetFloat("HazmatSuitHEADFlatDamageReduction", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitRelativeProtection, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitRelativeProtection, 2);
             api.World.Config.SetFloat("EnhancedSuitRelativeProtection", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitFlatDamageReduction, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitFlatDamageReduction, 2);
             api.World.Config.SetFloat("EnhancedSuitFlatDamageReduction", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitHEADRelativeProtection, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitHEADRelativeProtection, 2);
             api.World.Config.SetFloat("EnhancedSuitHEADRelativeProtection", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.EnhancedSuitHEADFlatDamageReduction, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.EnhancedSuitHEADFlatDamageReduction, 2);
             api.World.Config.SetFloat("EnhancedSuitHEADFlatDamageReduction", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatRangedWeaponAccuracy, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatRangedWeaponAccuracy, 2);
             api.World.Config.SetFloat("HazmatRangedWeaponAccuracy", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitRangedWeaponSpeed, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitRangedWeaponSpeed, 2);
             api.World.Config.SetFloat("HazmatSuitRangedWeaponSpeed", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitWalkSpeed, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitWalkSpeed, 2);
             api.World.Config.SetFloat("HazmatSuitWalkSpeed", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitHealingEffectivness, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitHealingEffectivness, 2);
             api.World.Config.SetFloat("HazmatSuitHealingEffectivness", tempVarRounding);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitHungerRate, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitHungerRate, 2);
             api.World.Config.SetFloat("HazmatSuitHungerRate", tempVarRounding);
 
             // Charge capacities and light values are integers and are stored without rounding.
             api.World.Config.SetInt("HazmatSuitSetChargeCapacity", updatedConfig.HazmatSuitSetChargeCapacity);
             api.World.Config.SetInt("EnhancedSuitSetChargeCapacity", updatedConfig.EnhancedSuitSetChargeCapacity);
 
-            tempVarRounding = (float)Math.Round((double)updatedConfig.HazmatSuitShortoutChance, 2);
+            tempVarRounding = (float)Math.Round(updatedConfig.HazmatSuitShortoutChance, 2);
             api.World.Config.SetFloat("HazmatSuitShortoutChance", tempVarRounding);
 
             api.World.Config.SetInt("HazmatSuitLightHsvHue", updatedConfig.HazmatSuitLightHsvHue);
@@ -103,26 +103,26 @@ namespace HazmatSuit.Utility
             Config.HazmatSuitConfig config;
             config = new Config.HazmatSuitConfig(previousConfig);
             // Rounded before clamping, e.g. 699.6 becomes 700 and stays; 1200 is cut to 1000.
-            config.HazmatSuitheadDurability = (float)Math.Clamp(Math.Round((double)config.HazmatSuitheadDurability, 0), 700, 1000);
-            config.HazmatSuitbodyDurability = (float)Math.Clamp(Math.Round((double)config.HazmatSuitbodyDurability, 0), 2400, 3000);
-            config.HazmatSuitlegsDurability = (float)Math.Clamp(Math.Round((double)config.HazmatSuitlegsDurability, 0), 1500, 2000);
-            config.EnhancedSuitheadDurability = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitheadDurability, 0), 900, 1500);
-            config.EnhancedSuitbodyDurability = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitbodyDurability, 0), 2600, 3500);
-            config.EnhancedSuitlegsDurability = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitlegsDurability, 0), 1700, 2500);
-            config.HazmatSuitRelativeProtection = (float)Math.Clamp(Math.Round((double)config.HazmatSuitRelativeProtection, 2), 0.01, 0.99);
-            config.HazmatSuitFlatDamageReduction = (float)Math.Clamp(Math.Round((double)config.HazmatSuitFlatDamageReduction, 2), 0.01, 2);
-            config.HazmatSuitHEADRelativeProtection = (float)Math.Clamp(Math.Round((double)config.HazmatSuitHEADRelativeProtection, 2), 0.01, 0.99);
-            config.HazmatSuitHEADFlatDamageReduction= (float)Math.Clamp(Math.Round((double)config.HazmatSuitHEADFlatDamageReduction, 2), 0.01, 2);
-            config.EnhancedSuitRelativeProtection = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitRelativeProtection, 2), 0.01, 0.99);
-            config.EnhancedSuitFlatDamageReduction = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitFlatDamageReduction, 2), 0.01, 2);
-            config.EnhancedSuitHEADRelativeProtection = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitHEADRelativeProtection, 2), 0.01, 0.99);
-            config.EnhancedSuitHEADFlatDamageReduction = (float)Math.Clamp(Math.Round((double)config.EnhancedSuitHEADFlatDamageReduction, 2), 0.01, 2);
-            config.HazmatRangedWeaponAccuracy = (float)Math.Clamp(Math.Round((double)config.HazmatRangedWeaponAccuracy, 2), -0.99, 0.99);
-            config.HazmatSuitRangedWeaponSpeed = (float)Math.Clamp(Math.Round((double)config.HazmatSuitRangedWeaponSpeed, 2), -0.99, 0.99);
-            config.HazmatSuitWalkSpeed = (float)Math.Clamp(Math.Round((double)config.HazmatSuitWalkSpeed, 2), -0.99, 0.99);
-            config.HazmatSuitHealingEffectivness = (float)Math.Clamp(Math.Round((double)config.HazmatSuitHealingEffectivness, 2), -0.99, 0.99);
-            config.HazmatSuitHungerRate = (float)Math.Clamp(Math.Round((double)config.HazmatSuitHungerRate, 2), -0.99, 0.99);
-            config.HazmatSuitShortoutChance = (float)Math.Clamp(Math.Round((double)config.HazmatSuitShortoutChance, 2), 0.01, 0.99);
+            config.HazmatSuitheadDurability = (float)Math.Clamp(Math.Round(config.HazmatSuitheadDurability, 0), 700, 1000);
+            config.HazmatSuitbodyDurability = (float)Math.Clamp(Math.Round(config.HazmatSuitbodyDurability, 0), 2400, 3000);
+            config.HazmatSuitlegsDurability = (float)Math.Clamp(Math.Round(config.HazmatSuitlegsDurability, 0), 1500, 2000);
+            config.EnhancedSuitheadDurability = (float)Math.Clamp(Math.Round(config.EnhancedSuitheadDurability, 0), 900, 1500);
+            config.EnhancedSuitbodyDurability = (float)Math.Clamp(Math.Round(config.EnhancedSuitbodyDurability, 0), 2600, 3500);
+            config.EnhancedSuitlegsDurability = (float)Math.Clamp(Math.Round(config.EnhancedSuitlegsDurability, 0), 1700, 2500);
+            config.HazmatSuitRelativeProtection = (float)Math.Clamp(Math.Round(config.HazmatSuitRelativeProtection, 2), 0.01, 0.99);
+            config.HazmatSuitFlatDamageReduction = (float)Math.Clamp(Math.Round(config.HazmatSuitFlatDamageReduction, 2), 0.01, 2);
+            config.HazmatSuitHEADRelativeProtection = (float)Math.Clamp(Math.Round(config.HazmatSuitHEADRelativeProtection, 2), 0.01, 0.99);
+            config.HazmatSuitHEADFlatDamageReduction= (float)Math.Clamp(Math.Round(config.HazmatSuitHEADFlatDamageReduction, 2), 0.01, 2);
+            config.EnhancedSuitRelativeProtection = (float)Math.Clamp(Math.Round(config.EnhancedSuitRelativeProtection, 2), 0.01, 0.99);
+            config.EnhancedSuitFlatDamageReduction = (float)Math.Clamp(Math.Round(config.EnhancedSuitFlatDamageReduction, 2), 0.01, 2);
+            config.EnhancedSuitHEADRelativeProtection = (float)Math.Clamp(Math.Round(config.EnhancedSuitHEADRelativeProtection, 2), 0.01, 0.99);
+            config.EnhancedSuitHEADFlatDamageReduction = (float)Math.Clamp(Math.Round(config.EnhancedSuitHEADFlatDamageReduction, 2), 0.01, 2);
+            config.HazmatRangedWeaponAccuracy = (float)Math.Clamp(Math.Round(config.HazmatRangedWeaponAccuracy, 2), -0.99, 0.99);
+            config.HazmatSuitRangedWeaponSpeed = (float)Math.Clamp(Math.Round(config.HazmatSuitRangedWeaponSpeed, 2), -0.99, 0.99);
+            config.HazmatSuitWalkSpeed = (float)Math.Clamp(Math.Round(config.HazmatSuitWalkSpeed, 2), -0.99, 0.99);
+            config.HazmatSuitHealingEffectivness = (float)Math.Clamp(Math.Round(config.HazmatSuitHealingEffectivness, 2), -0.99, 0.99);
+            config.HazmatSuitHungerRate = (float)Math.Clamp(Math.Round(config.HazmatSuitHungerRate, 2), -0.99, 0.99);
+            config.HazmatSuitShortoutChance = (float)Math.Clamp(Math.Round(config.HazmatSuitShortoutChance, 2), 0.01, 0.99);
             // Hue is limited to 0 through 54 and saturation to 2 through 7 before being cast to
             // bytes for the light.
             config.HazmatSuitLightHsvHue = Math.Clamp(config.HazmatSuitLightHsvHue, 0, 54);
