@@ -479,7 +479,7 @@ namespace RepairableLocust
             if (damage >= cap && damageSource.Type != EnumDamageType.Heal && damage < 99f)
             {
                 World.PlaySoundAt(new AssetLocation("repairablelocust:sounds/block"), this, null, true, 32, 1f);
-                return base.ReceiveDamage(damageSource, (float)cap);
+                return base.ReceiveDamage(damageSource, cap);
             }
             else
             {
