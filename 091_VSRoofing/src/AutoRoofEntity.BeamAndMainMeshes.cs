@@ -21,7 +21,7 @@ namespace VSRoofing
                 case AutoRoofType.Standard:
                     // Near-offset weight shrinks as the slope rises. Slope 1 gives 1/3 and slope 2
                     // gives 1/2, while slope 3 and above gives 0 so no near offset is added.
-                    float offsetWeightsNear = Info.Slope < 3 ? 1f / (4 - (int)Info.Slope) : 0;
+                    float offsetWeightsNear = Info.Slope < 3 ? 1f / (4 - Info.Slope) : 0;
                     // Slope is used as a 1-based row index here and in the next line, so a slope
                     // of 0 would index out of range.
                     float offsetHeightNear = (Info.Slope < 3) ? HEIGHT_DEPTH_OFFSET[Info.Slope - 1, (int)Info.Placement] : 0;
