@@ -35,7 +35,7 @@ public class Core : ModSystem
     {
         var forestry = _forestry!;
         var skill = byPlayer.Entity.GetBehavior<XLib.XLeveling.PlayerSkillSet>()?[forestry.Id];
-        var lumberjack = (XLib.XLeveling.PlayerAbility?)skill?[forestry.LumberjackId];
+        var lumberjack = skill?[forestry.LumberjackId];
         if (lumberjack == null || lumberjack.Tier <= 0) return baseLogCount;
         // Ability values are percentages; with three or more values per tier the
         // skill-level-scaled value is used instead of the flat tier value. Example: 20 gives 10
@@ -48,8 +48,8 @@ public class Core : ModSystem
     {
         var forestry = _forestry!;
         var skill = byPlayer.Entity.GetBehavior<XLib.XLeveling.PlayerSkillSet>()?[forestry.Id];
-        var resinFarmer = (XLib.XLeveling.PlayerAbility?)skill?[forestry.ResinFarmerId];
-        var resinExtractor = (XLib.XLeveling.PlayerAbility?)skill?[forestry.ResinExtractor];
+        var resinFarmer = skill?[forestry.ResinFarmerId];
+        var resinExtractor = skill?[forestry.ResinExtractor];
         float pctFarmer = resinFarmer != null && resinFarmer.Tier > 0 ? resinFarmer.Value(0, 0) * 0.01f : 0f;
 
         // Pine and acacia keep their own base capacity scaled only by Resin Farmer; Resin
@@ -69,7 +69,7 @@ public class Core : ModSystem
     {
         var forestry = _forestry!;
         var skill = byPlayer.Entity.GetBehavior<XLib.XLeveling.PlayerSkillSet>()?[forestry.Id];
-        var moreLadders = (XLib.XLeveling.PlayerAbility?)skill?[forestry.MoreLaddersId];
+        var moreLadders = skill?[forestry.MoreLaddersId];
         if (moreLadders == null || moreLadders.Tier <= 0) return baseStickCount;
         // Unlike the log bonus, this value is already a fraction, not a percentage.
         float bonusFraction = moreLadders.SkillDependentFValue(0);
@@ -80,7 +80,7 @@ public class Core : ModSystem
     {
         var forestry = _forestry!;
         var skill = byPlayer.Entity.GetBehavior<XLib.XLeveling.PlayerSkillSet>()?[forestry.Id];
-        var afforestation = (XLib.XLeveling.PlayerAbility?)skill?[forestry.AfforestationId];
+        var afforestation = skill?[forestry.AfforestationId];
         if (afforestation == null || afforestation.Tier <= 0) return false;
         // FValue(0) is the chance per felled tree; a value of 1 or more always grants a sapling.
         return _sapi!.World.Rand.NextDouble() < afforestation.FValue(0);
