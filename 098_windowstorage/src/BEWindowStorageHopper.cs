@@ -379,8 +379,7 @@ namespace windowstorage
 
             // The block counts as exposed when nothing above it blocks rain, or when rain falls
             // within 2 blocks of it.
-            bool result = capi.World.BlockAccessor.GetRainMapHeightAt(pos) <= pos.Y || capi.World.BlockAccessor.GetDistanceToRainFall(pos, 3, 1) <= 2;
-            return result;
+            return capi.World.BlockAccessor.GetRainMapHeightAt(pos) <= pos.Y || capi.World.BlockAccessor.GetDistanceToRainFall(pos, 3, 1) <= 2;
         }
 
         private bool IsWindy(BlockPos pos)
@@ -392,8 +391,7 @@ namespace windowstorage
             // for rain.
             if (windSpeed <= 0.02f) return false;
 
-            bool result = capi.World.BlockAccessor.GetRainMapHeightAt(pos) <= pos.Y || capi.World.BlockAccessor.GetDistanceToRainFall(pos, 3, 1) <= 2;
-            return result;
+            return capi.World.BlockAccessor.GetRainMapHeightAt(pos) <= pos.Y || capi.World.BlockAccessor.GetDistanceToRainFall(pos, 3, 1) <= 2;
         }
 
         public override void OnBlockRemoved()
