@@ -420,8 +420,7 @@ internal static class ToolbeltTransformCodec
         try
         {
             // Invalid UTF-8 becomes replacement characters rather than throwing by default.
-            string s = Encoding.UTF8.GetString(bytes);
-            return s;
+            return Encoding.UTF8.GetString(bytes);
         }
         catch
         {
