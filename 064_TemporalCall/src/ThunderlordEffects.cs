@@ -268,9 +268,7 @@ namespace TemporalCall
                 return null;
             }
 
-            object value = ThunderlordAnimUtilField.GetValue(null);
-            AnimationUtil animUtil = value as AnimationUtil;
-            return animUtil;
+            return ThunderlordAnimUtilField.GetValue(null) as AnimationUtil;
         }
 
         private static bool IsThunderlordVisible(AnimationUtil animUtil)
