@@ -17,7 +17,7 @@ namespace HazmatSuit
     public class ItemWearableHazmatSuit : Item
     {
         // Config-driven max power (hours)
-        public static double ConfigMaxPowerHours = 48.0;
+        public static double ConfigMaxPowerHours = DefaultMaxPowerHours;
         private const double DefaultMaxPowerHours = 48.0;
 
         /// <summary>JSON attribute "ChargeCapacity" on this item (hours). -1 = not set; use config.</summary>
