@@ -609,8 +609,8 @@ namespace Toolbelt
             double t = extraCount <= 1 ? 0.5 : (double)extraIndex / (double)(extraCount - 1);
             double deg = backLeftDeg + (backRightDeg - backLeftDeg) * t;
             double rad = deg * GameMath.DEG2RAD;
-            ox = (float)(Math.Sin(rad) * 0.15f);
-            oz = (float)(Math.Cos(rad) * 0.15f);
+            ox = (float)(Math.Sin(rad) * BeltRadius);
+            oz = (float)(Math.Cos(rad) * BeltRadius);
         }
 
         private static bool IsWearingBelt(Vintagestory.API.Common.IPlayer player)
