@@ -135,7 +135,7 @@ namespace ObteLix
                     "cookingpot")
                 .AddItemSlotGrid(inventory, SendPacket, 2,
                     new[] { 3, 4, 5, 6 },
-                    ElementStdBounds.SlotGrid(EnumDialogArea.None, centerX, 35, GridCols, GridRows),
+                    ElementStdBounds.SlotGrid(EnumDialogArea.None, centerX, ContentY, GridCols, GridRows),
                     "cooking")
                 .AddItemSlotGrid(inventory, SendPacket, 1,
                     new[] { 2 },
