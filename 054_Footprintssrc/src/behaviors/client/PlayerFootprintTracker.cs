@@ -146,7 +146,7 @@ public class PlayerFootprintTracker {
         // picks the side passed in.
         const float stepOffset = StepOffset;
         Vec3d currentPosition = player.Pos.XYZ.Clone();
-        float yaw = (float)player.Pos.Yaw;
+        float yaw = player.Pos.Yaw;
         float yawDeg = yaw * GameMath.RAD2DEG;
         Vec3f last = null;
 
