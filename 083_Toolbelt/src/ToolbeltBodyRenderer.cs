@@ -343,7 +343,7 @@ namespace Toolbelt
             // The yaw step is capped at 8 rad/s, with dt limited to 0.05 s. One frame can turn the
             // body by at most 0.4 rad, so a long frame doesn't snap it.
             float dtCap = Math.Min(0.05f, dt);
-            float tmp = (playerEntity as EntityAgent)?.BodyYaw ?? (float)playerEntity.Pos.Yaw;
+            float tmp = (playerEntity as EntityAgent)?.BodyYaw ?? playerEntity.Pos.Yaw;
             float dx = GameMath.AngleRadDistance(bodyYawLerped, tmp);
             bodyYawLerped += GameMath.Clamp(dx, -dtCap * 8f, dtCap * 8f);
 
