@@ -21,7 +21,7 @@ namespace cooperativecombatrework
             // Clearing shared immunity lets other players' hits land; the per-player key then
             // holds this attacker off for 500 ms.
             __instance.SetActivityRunning("invulnerable", -1);
-            __instance.SetActivityRunning(attackingId, 500);
+            __instance.SetActivityRunning(attackingId, CooperativeCombatSystem.InvulTime);
         }
         
     }
