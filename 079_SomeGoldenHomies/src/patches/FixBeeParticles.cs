@@ -29,7 +29,7 @@ public static class FixBeeParticles
 
     private static Type _FGCServerConfigType = AccessTools.TypeByName("FromGoldenCombs.Util.Config.FGCServerConfig");
     private static MethodInfo _FGCServerConfigCurrent = AccessTools.PropertyGetter(_FGCServerConfigType, "Current");
-    private static FieldInfo _FGCServerConfigLangstrothGarbageIDontCareAnymoreWhatever = AccessTools.Field(_FGCServerConfigType, "LangstrothDaysToHarvestIn30DayMonths");
+    private static FieldInfo _FGCServerConfigLangstrothDaysToHarvest = AccessTools.Field(_FGCServerConfigType, "LangstrothDaysToHarvestIn30DayMonths");
 
 
 
@@ -148,10 +148,10 @@ public static class FixBeeParticles
         // Runs on every call even when no bees spawn, so the harvest time keeps tracking the
         // current server settings.
         var currentConfig = _FGCServerConfigCurrent.Invoke(null, null);
-        var broodCombVerticalBonus = (float)_FGCServerConfigLangstrothGarbageIDontCareAnymoreWhatever.GetValue(currentConfig);
+        var langstrothDaysToHarvest = (float)_FGCServerConfigLangstrothDaysToHarvest.GetValue(currentConfig);
         // Config days are in 30-day months; with 9-day months and 24-hour days, 10 days becomes 10
         // * 0.3 * 24 = 72 hours.
-        ___harvestBase = broodCombVerticalBonus * (___Api.World.Calendar.DaysPerMonth / 30f) * ___Api.World.Calendar.HoursPerDay;
+        ___harvestBase = langstrothDaysToHarvest * (___Api.World.Calendar.DaysPerMonth / 30f) * ___Api.World.Calendar.HoursPerDay;
 
         return false;
     }
