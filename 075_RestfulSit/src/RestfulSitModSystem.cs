@@ -63,8 +63,7 @@ namespace RestfulSit
         public static void UpdateSitHungerRate(EntityBehaviorHunger __instance, float deltaTime)
         {
             //Are we a player entity at all
-            var player = __instance.entity as EntityPlayer;
-            if(player is not EntityPlayer)
+            if(__instance.entity is not EntityPlayer)
             {
                 return;
             }
