@@ -229,7 +229,7 @@ public class ManualQuenching : ModSystem
         if (blockSelection == null) return false;
 
         var blockAtPos = sapi.World.BlockAccessor.GetBlock(blockSelection.Position);
-        var fluidBlock = sapi.World.BlockAccessor.GetBlock(blockSelection.Position, 3);
+        var fluidBlock = sapi.World.BlockAccessor.GetBlock(blockSelection.Position, BlockLayersAccess.FluidOrSolid);
         if (IsWaterBlock(blockAtPos) || IsWaterBlock(fluidBlock))
         {
             return true;
@@ -240,7 +240,7 @@ public class ManualQuenching : ModSystem
             // surface, by looking one block out along that face.
             var offsetPos = blockSelection.Position.AddCopy(blockSelection.Face);
             var offsetBlock = sapi.World.BlockAccessor.GetBlock(offsetPos);
-            var offsetFluid = sapi.World.BlockAccessor.GetBlock(offsetPos, 3);
+            var offsetFluid = sapi.World.BlockAccessor.GetBlock(offsetPos, BlockLayersAccess.FluidOrSolid);
             if (IsWaterBlock(offsetBlock) || IsWaterBlock(offsetFluid))
             {
                 return true;
