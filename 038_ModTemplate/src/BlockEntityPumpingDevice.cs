@@ -125,8 +125,8 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
         }
 
         // Проверяем базовые условия
-        BlockPos pos1 = this.Pos.DownCopy(1);
-        Block checkBlock = Api.World.BlockAccessor.GetBlock(pos1);
+        BlockPos belowPos = this.Pos.DownCopy(1);
+        Block checkBlock = Api.World.BlockAccessor.GetBlock(belowPos);
         
         // This is the same kingstone-below rule as OnBlockTick. Without the stone, no time is made
         // up at all.
@@ -292,7 +292,7 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
     {
         if (isact)
         {
-            AnimationMetaData val = new AnimationMetaData
+            AnimationMetaData workAnimation = new AnimationMetaData
             {
                 Animation = "work",
                 Code = "work",
@@ -302,7 +302,7 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
                 Weight = 1f,
                 BlendMode = EnumAnimationBlendMode.Average
             };
-            animUtil.StartAnimation(val);
+            animUtil.StartAnimation(workAnimation);
         }
         else
         {

@@ -95,16 +95,16 @@ namespace khazaddum
             if (tree == null) return new ItemStack[0];
 
             ItemStack[] contents = new ItemStack[tree.Count];
-            foreach (var val in tree)
+            foreach (var entry in tree)
             {
-                ItemStack itemStack = (val.Value as ItemstackAttribute)?.value;
+                ItemStack itemStack = (entry.Value as ItemstackAttribute)?.value;
                 if (itemStack != null)
                 {
                     itemStack.ResolveBlockOrItem(world);
                 }
-                if (int.TryParse(val.Key, out int num) && num < contents.Length)
+                if (int.TryParse(entry.Key, out int slotIndex) && slotIndex < contents.Length)
                 {
-                    contents[num] = itemStack;
+                    contents[slotIndex] = itemStack;
                 }
             }
             return contents;

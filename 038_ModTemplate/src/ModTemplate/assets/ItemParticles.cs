@@ -65,15 +65,15 @@ namespace ModTemplate.assets
                 Random random = new Random();
                 // The damage is uniform in [0, 120), since NextDouble returns a value in [0, 1).
                 double randomNumber = random.NextDouble() * 120;
-                float randomD = (float)randomNumber;
+                float damage = (float)randomNumber;
                 DamageSource damageSource = new DamageSource
                 {
                     Type = EnumDamageType.PiercingAttack,
                     SourceEntity = byEntity,
                     KnockbackStrength = 0f
                 };
-                api.Logger.Error($"покет: {randomD}");
-                attackedEntity.ReceiveDamage(damageSource, randomD);
+                api.Logger.Error($"покет: {damage}");
+                attackedEntity.ReceiveDamage(damageSource, damage);
                 SpawnConselFogParticles(activeEntity);
             }
         
