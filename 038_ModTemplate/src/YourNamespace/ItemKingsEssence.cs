@@ -21,7 +21,7 @@ namespace YourNamespace
                 var props = BlockLiquidContainerBase.GetContainableProps(entityItem.Itemstack);
                 // The particle count is twice the litres, truncated: 200 items at 100 per litre
                 // give 2 litres and 4 particles, while 0.4 litres gives 0.
-                float litres = (float)entityItem.Itemstack.StackSize / props.ItemsPerLitre;
+                float litres = entityItem.Itemstack.StackSize / props.ItemsPerLitre;
 
                 entityItem.World.SpawnCubeParticles(
                     entityItem.SidedPos.XYZ,
