@@ -297,10 +297,10 @@ namespace daldania
                                 {
                                     Api.World.Logger.Debug("[Stove] passed first if contentsTree not null");
                                     // Iterate over the internal attributes of the contentsTree (which is the serialized cooking result)
-                                    foreach (var val in contentsTree)
+                                    foreach (var entry in contentsTree)
                                     {
-                                        Api.World.Logger.Debug("val: " + val.ToString()); 
-                                        ItemstackAttribute itemstackAttribute = val.Value as ItemstackAttribute;
+                                        Api.World.Logger.Debug("val: " + entry.ToString()); 
+                                        ItemstackAttribute itemstackAttribute = entry.Value as ItemstackAttribute;
                                         if (itemstackAttribute != null)
                                         {
                                             
