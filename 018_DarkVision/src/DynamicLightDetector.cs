@@ -96,7 +96,7 @@ public class DynamicLightDetector
         {
             lightSources = lightSources
                 .OrderByDescending(s => s.Priority)
-                .Take((int)config.DynamicLightsMaxSources)
+                .Take(config.DynamicLightsMaxSources)
                 .ToList();
         }
         else
