@@ -58,8 +58,8 @@ namespace ExpandedBeekeeping
 
                 AssetLocation loc = AssetLocation.Create(code, collObj.Code.Domain);
                 // Items are looked up before blocks, so when a code names both, the item wins.
-                CollectibleObject obj = (CollectibleObject)(capi.World.GetItem(loc)
-                                                           ?? (CollectibleObject)capi.World.GetBlock(loc));
+                CollectibleObject obj = capi.World.GetItem(loc)
+                                                           ?? (CollectibleObject)capi.World.GetBlock(loc);
                 if (obj != null) list.Add(new ItemStack(obj, 1));
             }
             return list;
