@@ -111,7 +111,7 @@ namespace InstantPickUp
                 {
                     if (ap != null && ap.PlayerUID == playerUid)
                     {
-                        var ep = ap.Entity as EntityPlayer;
+                        var ep = ap.Entity;
                         if (ep != null)
                         {
                             // mirror the state to the clients so they can show the right message
