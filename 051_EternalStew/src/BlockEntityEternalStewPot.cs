@@ -468,7 +468,7 @@ namespace EternalStew
                 int maxItems = EsConfig.Current?.MaxIngredientItems ?? 64;
                 int pendingUnits = pendingIngredients.Sum(s => s?.StackSize ?? 0);
                 // Reserve room for the servings already in the pot.
-                float currentServings = Math.Max(0f, (float)(Stew?.ServingsRemaining ?? 0));
+                float currentServings = Math.Max(0f, Stew?.ServingsRemaining ?? 0);
                 int servingsUnitsReserved = (int)Math.Ceiling(currentServings * 2f);
                 int remainingSpace = Math.Max(0, maxItems - servingsUnitsReserved - pendingUnits);
                 int incomingUnits = stack.StackSize;

@@ -318,7 +318,7 @@ namespace EternalStew
 
             if (availableStacks.Length == 0) return;
 
-            var configuredMax = (int)(EsConfig.Current?.MaxIngredientItems ?? 64);
+            var configuredMax = EsConfig.Current?.MaxIngredientItems ?? 64;
             var maxServings = Math.Max(1, (int)Math.Floor(configuredMax / 2f));
             var currentServings = GameMath.Clamp(Math.Max(0, data.ServingsRemaining), 0, maxServings);
             var roomUnits = currentServings >= maxServings ? 0 : Math.Max(0, configuredMax - currentServings * 2);

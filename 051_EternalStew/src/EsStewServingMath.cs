@@ -189,7 +189,7 @@ public static class EsStewServingMath
 
             var clone = s.Clone();
             StripSpoilageMetadata(clone);
-            float portion = (float)s.StackSize / (float)servingsCount;
+            float portion = (float)s.StackSize / servingsCount;
             if (portion <= 0f) continue;
 
             clone.StackSize = Math.Max(1, (int)Math.Round(portion));

@@ -90,7 +90,7 @@ namespace EternalStew
         {
             if (convertRotten && MealMeshCache.ContentsRotten(contents)) return BuildDescriptor(contents, true, isRotten: true);
             var stacks = fallbackContents ? contents : contents?.Where(stack => !MealMeshCache.ContentsRotten(new[] { stack })).ToArray();
-            return BuildDescriptor((IEnumerable<ItemStack>)stacks, true);
+            return BuildDescriptor(stacks, true);
         }
 
         private static EsMealVisualLayout ChooseLayout(EsVisualIngredient[] ingredients, bool hasBroth)
