@@ -53,7 +53,7 @@ public class BlockWindowStorageLib : Block, IMultiblockOffset
     Block blockToBePlaced = world.GetBlock(CodeWithVariant("state", "closed"));
     ItemStack placeStack = itemstack;
     if (blockToBePlaced != null && blockToBePlaced != this) {
-      placeStack = new ItemStack(blockToBePlaced, (int)1);
+      placeStack = new ItemStack(blockToBePlaced, 1);
       if (itemstack?.Attributes != null) {
         placeStack.Attributes.MergeTree(itemstack.Attributes);
       }
@@ -158,7 +158,7 @@ public class BlockWindowStorageLib : Block, IMultiblockOffset
       // "placeWith" is null, which is the top of the chain. Upper blocks here are removed with no
       // drops.
       while (world.BlockAccessor.GetBlock(checkPos) is BlockWindowStorageLib upperBlock) {
-        string upperPlaceWith = (upperBlock as BlockWindowStorageLib)?.Attributes?["placeWith"].AsString(null);
+        string upperPlaceWith = upperBlock?.Attributes?["placeWith"].AsString(null);
         world.BlockAccessor.SetBlock(0, checkPos);
         world.BlockAccessor.RemoveBlockEntity(checkPos);
         world.BlockAccessor.TriggerNeighbourBlockUpdate(checkPos);
@@ -178,7 +178,7 @@ public class BlockWindowStorageLib : Block, IMultiblockOffset
       // before it is removed.
       while (world.BlockAccessor.GetBlock(checkPos) is BlockWindowStorageLib lowerBlock) {
         
-        string lowerPairWith = (lowerBlock as BlockWindowStorageLib)?.Attributes?["pairedWith"].AsString(null);
+        string lowerPairWith = lowerBlock?.Attributes?["pairedWith"].AsString(null);
 
         bool stop = lowerPairWith == null;
 
