@@ -307,7 +307,7 @@ namespace EternalStew
             }
             else
             {
-                dsc.AppendLine($"Age bonuses: none yet (warm at {3f:0.#} months, hunger at {6f:0.#} months).");
+                dsc.AppendLine($"Age bonuses: none yet (warm at {BlockEternalStewPot.WarmBonusAgeMonths:0.#} months, hunger at {BlockEternalStewPot.HungerRateBonusAgeMonths:0.#} months).");
             }
         }
 
@@ -330,7 +330,7 @@ namespace EternalStew
             // Only one of the first three hints is shown, in priority order: broth needed, then
             // stove, then fire or heat.
             bool outOfServings = Stew.ServingsRemaining <= 0 && Stew.TotalSatietyMass <= 0.0001f;
-            bool lowBroth = Stew.BaseLiquidLitres > 0.0001f && Stew.BaseLiquidLitres < 5.001f;
+            bool lowBroth = Stew.BaseLiquidLitres > EsStewData.LiquidEpsilon && Stew.BaseLiquidLitres < 5.001f;
             bool needsCooking = Stew.State == EsStewState.Raw || Stew.State == EsStewState.Simmering;
             bool needsStove = stove == null && (needsCooking || HasPendingIngredients);
 
@@ -353,7 +353,7 @@ namespace EternalStew
                 }
                 else if (tempTooLow)
                 {
-                    dsc.AppendLine($"Water is warming ({95f:0.#}°C needed)");
+                    dsc.AppendLine($"Water is warming ({BlockEternalStewPot.SimmerTempC:0.#}°C needed)");
                 }
             }
 
@@ -657,7 +657,7 @@ namespace EternalStew
             float desiredTemp = DetermineDesiredTempC(stove);
             // Warming always moves at 1.4 per second; cooling toward the 60-degree keep-warm
             // target on a burning stove eases at 0.5, otherwise at 0.85.
-            float lerpRate = Stew.CurrentTempF < desiredTemp ? 1.4f : (stove.IsBurning && desiredTemp == 60f ? 0.5f : 0.85f);
+            float lerpRate = Stew.CurrentTempF < desiredTemp ? BlockEternalStewPot.HeatUpRateCPerSec : (stove.IsBurning && desiredTemp == BlockEternalStewPot.KeptWarmTempC ? BlockEternalStewPot.WarmCoolRateCPerSec : BlockEternalStewPot.CoolDownRateCPerSec);
             if (Math.Abs(Stew.CurrentTempF - desiredTemp) > 0.01f)
             {
                 // The step is rate times dt and is capped at the target, so a 250 ms tick at 1.4
@@ -712,8 +712,8 @@ namespace EternalStew
 
             // Without a stove the fire state is kept from the last tick; OnTick clears IsLit
             // before calling here, so this normally cools toward 20.
-            float desiredTemp = Stew.IsLit ? 95f : 20f;
-            float lerpRate = Stew.CurrentTempF < desiredTemp ? 1.4f : 0.85f;
+            float desiredTemp = Stew.IsLit ? BlockEternalStewPot.SimmerTempC : BlockEternalStewPot.AmbientTempC;
+            float lerpRate = Stew.CurrentTempF < desiredTemp ? BlockEternalStewPot.HeatUpRateCPerSec : BlockEternalStewPot.CoolDownRateCPerSec;
             if (Math.Abs(Stew.CurrentTempF - desiredTemp) > 0.01f)
             {
                 float delta = lerpRate * dt;
@@ -758,20 +758,20 @@ namespace EternalStew
         /// </summary>
         private float DetermineDesiredTempC(BlockEntityEternalStewStove stove)
         {
-            float currentTemp = stove?.CurrentTemperatureC ?? 20f;
-            currentTemp = Math.Max(20f, currentTemp);
+            float currentTemp = stove?.CurrentTemperatureC ?? BlockEternalStewPot.AmbientTempC;
+            currentTemp = Math.Max(BlockEternalStewPot.AmbientTempC, currentTemp);
 
             if (IsSimmeringStage())
             {
-                return Math.Min(95f, currentTemp);
+                return Math.Min(BlockEternalStewPot.SimmerTempC, currentTemp);
             }
 
             if (stove?.IsBurning == true && stove.HasFuel && Stew.ServingsRemaining > 0)
             {
-                return 60f;
+                return BlockEternalStewPot.KeptWarmTempC;
             }
 
-            return Math.Max(20f, Math.Min(95f, currentTemp));
+            return Math.Max(BlockEternalStewPot.AmbientTempC, Math.Min(BlockEternalStewPot.SimmerTempC, currentTemp));
         }
 
         /// <summary>
@@ -933,7 +933,7 @@ namespace EternalStew
                 return FinalizeStewMesh(brothMesh);
             }
 
-            if (Stew != null && Stew.BaseLiquidLitres > 0.0001f)
+            if (Stew != null && Stew.BaseLiquidLitres > EsStewData.LiquidEpsilon)
             {
                 if (EsDebugFlags.LogDebug)
                 {
@@ -944,7 +944,7 @@ namespace EternalStew
             }
 
             var stacks = BuildVisualStacks();
-            EsVisualDescriptor descriptor = EsVisualSelector.BuildDescriptor(stacks, Stew.BaseLiquidLitres > 0.0001f, Stew.IsRotten);
+            EsVisualDescriptor descriptor = EsVisualSelector.BuildDescriptor(stacks, Stew.BaseLiquidLitres > EsStewData.LiquidEpsilon, Stew.IsRotten);
 
             if (!descriptor.HasRenderableContents)
             {
@@ -1008,14 +1008,14 @@ namespace EternalStew
             if (Stew == null) return false;
             if (Stew.IsRotten) return true;
             if (Stew.ServingsRemaining > 0) return true;
-            return Stew.BaseLiquidLitres > 0.0001f;
+            return Stew.BaseLiquidLitres > EsStewData.LiquidEpsilon;
         }
 
         private bool IsBrothOnly()
         {
             if (Stew == null) return false;
             if (Stew.IsRotten) return false; // rotten stew is rendered as contents
-            bool hasLiquid = Stew.BaseLiquidLitres > 0.0001f;
+            bool hasLiquid = Stew.BaseLiquidLitres > EsStewData.LiquidEpsilon;
             bool hasSatiety = Stew.TotalSatietyMass > 0.0001f;
             bool hasServings = Stew.ServingsRemaining > 0;
             if (hasLiquid && hasServings && !hasSatiety)
@@ -1064,7 +1064,7 @@ namespace EternalStew
                 }
             }
 
-            if (Stew == null || Stew.BaseLiquidLitres <= 0.0001f)
+            if (Stew == null || Stew.BaseLiquidLitres <= EsStewData.LiquidEpsilon)
             {
                 if (EsDebugFlags.LogDebug)
                 {
@@ -1089,7 +1089,7 @@ namespace EternalStew
         public EsVisualDescriptor GetVisualDescriptorForExport()
         {
             var stacks = BuildVisualStacks();
-            return EsVisualSelector.BuildDescriptor(stacks, Stew?.BaseLiquidLitres > 0.0001f, Stew?.IsRotten ?? false);
+            return EsVisualSelector.BuildDescriptor(stacks, Stew?.BaseLiquidLitres > EsStewData.LiquidEpsilon, Stew?.IsRotten ?? false);
         }
 
         /// <summary>
@@ -1101,7 +1101,7 @@ namespace EternalStew
             const float CONTENTS_CAPACITY_LITRES = 10f;
             float total = Math.Max(0.0001f, CONTENTS_CAPACITY_LITRES);
             float liquidRatio = Math.Max(0f, Stew.BaseLiquidLitres) / total;
-            float servingsRatio = Stew.ServingsRemaining * 0.15625f / total;
+            float servingsRatio = Stew.ServingsRemaining * EsStewBalance.BrothCostPerServingLitres / total;
             float ratio = Math.Max(liquidRatio, servingsRatio);
             // A pot with contents but a zero ratio still shows a thin layer at 0.08.
             if (ratio <= 0f && (Stew.ServingsRemaining > 0 || Stew.HasBaseLiquid))

@@ -495,7 +495,7 @@ namespace EternalStew
             // including servings left over from earlier batches.
             data.ResetPerishAccumulator();
 
-            data.HasBaseLiquid = data.BaseLiquidLitres > 0.0001f || data.ServingsRemaining > 0;
+            data.HasBaseLiquid = data.BaseLiquidLitres > EsStewData.LiquidEpsilon || data.ServingsRemaining > 0;
             // The stew always finishes at simmer temperature. Only the target differs: 60°C when
             // the stew is kept warm afterwards, 95°C otherwise.
             data.CurrentTempF = SimmerTempC;
@@ -936,7 +936,7 @@ namespace EternalStew
 
                 portionLitres = Math.Min(portionLitres, remainingCapacity);
                 data.BaseLiquidLitres = GameMath.Clamp(currentLiquid + portionLitres, 0f, capacityLitres);
-                data.HasBaseLiquid = data.BaseLiquidLitres > 0.0001f || data.ServingsRemaining > 0;
+                data.HasBaseLiquid = data.BaseLiquidLitres > EsStewData.LiquidEpsilon || data.ServingsRemaining > 0;
 
                 // Adding water to a cooling stew with servings left keeps it Cooling and keeps its
                 // cooling age. A cooling stew with no servings, or an empty pot, restarts as Raw
@@ -1085,7 +1085,7 @@ namespace EternalStew
 
             portionLitres = Math.Min(portionLitres, remainingCapacity);
             data.BaseLiquidLitres = GameMath.Clamp(currentLiquid + portionLitres, 0f, capacityLitres);
-            data.HasBaseLiquid = data.BaseLiquidLitres > 0.0001f || data.ServingsRemaining > 0;
+            data.HasBaseLiquid = data.BaseLiquidLitres > EsStewData.LiquidEpsilon || data.ServingsRemaining > 0;
             // Unlike a placed pot, the firepit path always resets Cooling to Raw and always clears
             // the cooling hours.
             if (data.State == EsStewState.Empty || data.State == EsStewState.Cooling)

@@ -372,7 +372,7 @@ public class BlockEternalStewStove : Block, IIgnitable
 
         // Steam needs something in the pot; the small thresholds ignore float remnants near zero.
         bool hasFood = pot.HasPendingIngredients
-            || stew.BaseLiquidLitres > 0.0001f
+            || stew.BaseLiquidLitres > EsStewData.LiquidEpsilon
             || stew.TotalSatietyMass > 0.0001f
             || stew.ServingsRemaining > 0;
 
