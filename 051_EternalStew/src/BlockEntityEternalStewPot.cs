@@ -405,7 +405,7 @@ namespace EternalStew
             return GameMath.Clamp(
                 Math.Min(total, withSlack),
                 Math.Min(300f, total),
-                Math.Min(1200f, total)
+                Math.Min(ConfiguredMaxPerBowl, total)
             );
         }
 
