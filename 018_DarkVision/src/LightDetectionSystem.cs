@@ -668,7 +668,7 @@ namespace DarkVision
                 }
 
                 // Slot 12 of the character inventory is read as the head slot.
-                ItemSlot headSlot = characterInventory[12];
+                ItemSlot headSlot = characterInventory[(int)EnumCharacterDressType.ArmorHead];
                 if (headSlot?.Itemstack == null)
                 {
                     return false;
