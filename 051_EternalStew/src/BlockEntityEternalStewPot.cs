@@ -155,7 +155,7 @@ namespace EternalStew
         private static Vec3i GetChunkCoord(BlockPos pos)
         {
             if (pos == null) return new Vec3i();
-            const int chunkSize = 32;
+            const int chunkSize = Vintagestory.API.Config.GlobalConstants.ChunkSize;
             return new Vec3i((int)Math.Floor(pos.X / (double)chunkSize), (int)Math.Floor(pos.Y / (double)chunkSize), (int)Math.Floor(pos.Z / (double)chunkSize));
         }
 
