@@ -1461,11 +1461,11 @@ namespace EternalStew
                     return false;
                 }
 
-                float q = 0f;
+                float servings = 0f;
                 var hasContent = false;
                 try
                 {
-                    q = mealCont.GetQuantityServings(api?.World, stack);
+                    servings = mealCont.GetQuantityServings(api?.World, stack);
                     var contents = mealCont.GetNonEmptyContents(api?.World, stack);
                     hasContent = contents != null && contents.Length > 0;
                 }
@@ -1476,7 +1476,7 @@ namespace EternalStew
 
                 // A stew bowl can only be topped up while it holds something and is below a full
                 // serving. The 0.999 threshold absorbs float error on full bowls.
-                return hasContent && q > 0.0001f && q < FullBowlServingThreshold;
+                return hasContent && servings > 0.0001f && servings < FullBowlServingThreshold;
             }
 
             return IsEmptyBowl(stack);
