@@ -2801,7 +2801,7 @@ namespace FoodPreferences
         /// </summary>
         private double GetCurrentInGameHours()
         {
-            var hours = Convert.ToDouble(api.World?.Calendar?.TotalHours ?? 0);
+            var hours = api.World?.Calendar?.TotalHours ?? 0;
             return double.IsNaN(hours) || double.IsInfinity(hours) || hours < 0 ? 0 : hours;
         }
 

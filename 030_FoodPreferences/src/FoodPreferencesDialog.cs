@@ -83,7 +83,7 @@ public sealed class FoodPreferencesDialog : GuiDialog
         if (IsOpened() && IsCravingsTabActive())
         {
             // A missing calendar counts as hour 0.
-            var currentHours = Convert.ToDouble(clientApi.World?.Calendar?.TotalHours ?? 0);
+            var currentHours = clientApi.World?.Calendar?.TotalHours ?? 0;
             // -1 forces a refresh on the first frame. After that the cravings tab recomposes every
             // 0.25 in-game hours, so the remaining times keep counting down while the window stays
             // open.
@@ -133,7 +133,7 @@ public sealed class FoodPreferencesDialog : GuiDialog
 
         // Tier tabs have no countdown, so -1 turns the timer off. The cravings tab's next redraw
         // is due a quarter in-game hour after this compose.
-        nextCravingsRefreshTotalHours = selectedTab.Tier.HasValue ? -1 : (Convert.ToDouble(clientApi.World?.Calendar?.TotalHours ?? 0) + 0.25);
+        nextCravingsRefreshTotalHours = selectedTab.Tier.HasValue ? -1 : ((clientApi.World?.Calendar?.TotalHours ?? 0) + 0.25);
 
         SingleComposer = clientApi.Gui
             .CreateCompo("foodpreferences.dialog", dialogBounds)
@@ -276,9 +276,9 @@ public sealed class FoodPreferencesDialog : GuiDialog
             };
         }
 
-        var currentHours = Convert.ToDouble(clientApi.World?.Calendar?.TotalHours ?? 0);
+        var currentHours = clientApi.World?.Calendar?.TotalHours ?? 0;
         // If the calendar is missing, 24 hours per day is assumed.
-        var hpd = (float)(clientApi.World?.Calendar?.HoursPerDay ?? 24f);
+        var hpd = clientApi.World?.Calendar?.HoursPerDay ?? 24f;
         var components = new List<RichTextComponentBase>(cravings.Count * 2);
         foreach (var craving in cravings)
         {

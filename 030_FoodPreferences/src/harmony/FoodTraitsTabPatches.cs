@@ -39,7 +39,7 @@ namespace FoodPreferences.harmony
             string rewardText = GetRewardText(reward.Type);
             // Clamped at zero so an expired reward that is still returned shows no negative time.
             // A missing calendar counts the current time as 0.
-            double hoursRemaining = Math.Max(0d, reward.ExpiresTotalHours - Convert.ToDouble(world.Calendar?.TotalHours ?? 0d));
+            double hoursRemaining = Math.Max(0d, reward.ExpiresTotalHours - (world.Calendar?.TotalHours ?? 0d));
             // Falls back to a 24-hour day when no calendar is available.
             float hoursPerDay = world.Calendar?.HoursPerDay ?? 24f;
             string durationText = FoodPreferenceFormatting.FormatInGameDuration((float)hoursRemaining, hoursPerDay);
