@@ -152,11 +152,11 @@ public class DynamicLightDetector
                 continue;
             
             var entityPos = entity.Pos.XYZ;
-            // Despite the name this is the full 3D distance from the feet position, so a source
+            // This is the full 3D distance from the feet position, so a source
             // far above the player can fail here even when it is close on the ground.
-            float distance2d = (float)playerPos.DistanceTo(entityPos);
+            float distanceToEntity = (float)playerPos.DistanceTo(entityPos);
             
-            if (distance2d > config.DynamicLightsScanHorizontalRadius)
+            if (distanceToEntity > config.DynamicLightsScanHorizontalRadius)
                 continue;
             
             float verticalDiff = Math.Abs((float)(entityPos.Y - playerPos.Y));
@@ -167,7 +167,7 @@ public class DynamicLightDetector
             // ones must fall inside the view cone.
             bool headingVectorIsWithinViewDistance = true;
             
-            if (distance2d > config.DynamicLightsFullFovDistance)
+            if (distanceToEntity > config.DynamicLightsFullFovDistance)
             {
                 // Reused buffer; it is only valid until the next candidate overwrites it, so it is
                 // never stored in a LightSource.
@@ -215,7 +215,7 @@ public class DynamicLightDetector
             // Brightness falls off linearly with distance. Distances under 1 count as 1, so nearby
             // sources do not divide by near zero. Example: intensity 14 at 7 blocks gives priority
             // 2.
-            float priority = intensity / Math.Max(1, distance2d);
+            float priority = intensity / Math.Max(1, distanceToEntity);
             
             // Names are only built while debug is on, to avoid string formatting on every scan.
             string debugName = debugSystem.IsDebugEnabled 
@@ -226,7 +226,7 @@ public class DynamicLightDetector
             {
                 Position = entityPos,
                 Intensity = intensity,
-                Distance = distance2d,
+                Distance = distanceToEntity,
                 Priority = priority,
                 DebugName = debugName
             });
