@@ -160,7 +160,7 @@ public class DynamicLightDetector
                 continue;
             
             float verticalDiff = Math.Abs((float)(entityPos.Y - playerPos.Y));
-            if (verticalDiff > (float)config.DynamicLightsScanVerticalRadius)
+            if (verticalDiff > config.DynamicLightsScanVerticalRadius)
                 continue;
             
             // Sources within DynamicLightsFullFovDistance are kept in any direction. Only farther
