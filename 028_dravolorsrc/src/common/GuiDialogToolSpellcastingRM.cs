@@ -567,9 +567,9 @@ namespace dravolor.src.common
         /// <summary>
         /// Sends the slot 1 selection to the server, then writes the same values to the local
         /// watched attributes so the panels redraw at once instead of waiting for the server sync.
-        /// The num argument from the grid is not used; the slot number is fixed per handler.
+        /// The gridSlotIndex argument from the grid is not used; the slot number is fixed per handler.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized1(int num)
+        private void OnSlotClickSelectSpellMemorized1(int gridSlotIndex)
         {
             var NameForSelection = "nospell";
             var sanctumnumberSlot1 = 0;
@@ -636,7 +636,7 @@ namespace dravolor.src.common
         /// <summary>
         /// Same flow as slot 1, reading the slot 2 attributes and sending slot number 2.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized2(int num)
+        private void OnSlotClickSelectSpellMemorized2(int gridSlotIndex)
         {
             var nameforselection = "nospell";
             var sanctumnumberslot2 = 0;
@@ -695,7 +695,7 @@ namespace dravolor.src.common
         /// <summary>
         /// Same flow as slot 1 for slot 3, which is only visible on magician and archmage staffs.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized3(int num)
+        private void OnSlotClickSelectSpellMemorized3(int gridSlotIndex)
         {
             var nameforselection = "nospell";
             var sanctumnumberslot3 = 0;
@@ -755,7 +755,7 @@ namespace dravolor.src.common
         /// <summary>
         /// Same flow as slot 1 for slot 4, which is only visible on magician and archmage staffs.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized4(int num)
+        private void OnSlotClickSelectSpellMemorized4(int gridSlotIndex)
         {
             var NameForSelection = "nospell";
             var sanctumnumberSlot4 = 0;
@@ -815,7 +815,7 @@ namespace dravolor.src.common
         /// <summary>
         /// Same flow as slot 1 for slot 5, which is only visible on archmage staffs.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized5(int num)
+        private void OnSlotClickSelectSpellMemorized5(int gridSlotIndex)
         {
             var nameforselection = "nospell";
             var sanctumnumberSlot5 = 0;
@@ -875,7 +875,7 @@ namespace dravolor.src.common
         /// <summary>
         /// Same flow as slot 1 for slot 6, which is only visible on archmage staffs.
         /// </summary>
-        private void OnSlotClickSelectSpellMemorized6(int num)
+        private void OnSlotClickSelectSpellMemorized6(int gridSlotIndex)
         {
             var nameforselection = "nospell";
             var sanctumnumberSlot6 = 0;
@@ -937,7 +937,7 @@ namespace dravolor.src.common
         /// the other selected-spell attributes keep their old values until the server syncs them. A
         /// staff matching no tier sends nothing and only rebuilds the panels.
         /// </summary>
-        private void OnInnateSlot1SelectSpellClick(int num)
+        private void OnInnateSlot1SelectSpellClick(int gridSlotIndex)
         {
             if (Staff.Code.Path.Contains("-apprentice-"))
             {

@@ -124,12 +124,12 @@ namespace dravolor.src.client.renderer
             // so the two orbs turn in opposite directions.
             RenderProjectileEnergyBallRust(Size * 0.75f, core1, deltaTime, plrPos, false);
             RenderProjectileEnergyBallRust(Size, core2, deltaTime, plrPos, true);
-            float distanceSq = (float)(this.entity.Pos.XYZ.X + 0.5f - plrPos.X);
-            float num = (float)(this.entity.Pos.XYZ.Y + 0.5f - plrPos.Y);
-            float distanceSq2 = (float)(this.entity.Pos.XYZ.Z + 0.5f - plrPos.Z);
+            float dx = (float)(this.entity.Pos.XYZ.X + 0.5f - plrPos.X);
+            float dy = (float)(this.entity.Pos.XYZ.Y + 0.5f - plrPos.Y);
+            float dz = (float)(this.entity.Pos.XYZ.Z + 0.5f - plrPos.Z);
             // 1600 is 40 squared, so particles spawn only while the player is within 40 blocks of
             // the point offset by 0.5 on each axis from the entity position.
-            if (distanceSq * distanceSq + num * num + distanceSq2 * distanceSq2 < 1600f)
+            if (dx * dx + dy * dy + dz * dz < 1600f)
             {
                 int opaque = this.capi.World.Rand.Next(80, 128);
                 Vec3d posX = new Vec3d(this.entity.Pos.XYZ.X, this.entity.Pos.XYZ.Y, this.entity.Pos.XYZ.Z);
