@@ -323,7 +323,7 @@ namespace dravolor.src.client.dialog
                                )
 
                        .AddStaticText(Lang.Get("dravolor:gui-toolkeystone-gateway-password"),
-                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed((double)66 + (double)pad1 + 5, 278 + pad1, 100, 25)
+                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed(66 + (double)pad1 + 5, 278 + pad1, 100, 25)
                                 ).AddIf(IsPasswordLocked)
 
                 .AddStaticImage(new AssetLocation("dravolor:dialogs/toolkeystone/toolkeystone-buttonred.png"), PasswordEnableElement, Operator.Over)
@@ -405,7 +405,7 @@ namespace dravolor.src.client.dialog
                                                  Lang.Get("dravolor:gui-keystone-enable"),
                                                  OnTogglePasswordEnable, PasswordEnableElement, CairoFont.WhiteDetailText().WithFontSize(16).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3).WithOrientation(EnumTextOrientation.Center), EnumButtonStyle.None).EndIf().AddIf(IsPasswordLocked && IsLockedToPlayerUID)
                        .AddStaticText(Lang.Get("dravolor:gui-toolkeystone-gateway-private"),
-                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed((double)66 + (double)pad1 + 50 + 130, 278 + pad1, 100, 25)
+                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed(66 + (double)pad1 + 50 + 130, 278 + pad1, 100, 25)
                                 ).AddStaticImage(new AssetLocation("dravolor:dialogs/toolkeystone/toolkeystone-buttonred.png"), PasswordDisableElement, Operator.Over)
 
                     .AddButton(
@@ -413,7 +413,7 @@ namespace dravolor.src.client.dialog
                                      OnTogglePrivateDisable, PasswordDisableElement, CairoFont.WhiteDetailText().WithFontSize(16).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3).WithOrientation(EnumTextOrientation.Center), EnumButtonStyle.None).EndIf()
                     .AddIf(IsPasswordLocked && !IsLockedToPlayerUID)
                         .AddStaticText(Lang.Get("dravolor:gui-toolkeystone-gateway-private"),
-                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed((double)66 + (double)pad1 + 50 + 130, 278 + pad1, 100, 25)
+                                        CairoFont.WhiteDetailText().WithFontSize(20).WithWeight(FontWeight.Bold).WithColor(ColorUtil.WhiteArgbDouble).WithStroke(ColorUtil.BlackArgbDouble, 3), ElementBounds.Fixed(66 + (double)pad1 + 50 + 130, 278 + pad1, 100, 25)
                                 ).AddStaticImage(new AssetLocation("dravolor:dialogs/toolkeystone/toolkeystone-buttongreen.png"), PasswordDisableElement, Operator.Over)
 
                     .AddButton(

@@ -340,7 +340,7 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         // frame. It wraps into the range 0 to 400π, which keeps the float from growing without
         // bound and is a whole number of turns at 0.075.
         counter2 = GameMath.Mod(counter2 + (deltaTime) * 4, 2 * GameMath.PI * 200);
-        System.Random rng = (this.capi.World as IClientWorldAccessor).Rand;
+        System.Random rng = this.capi.World.Rand;
         Vec3d rotationVec = new Vec3d(0, 0, 0 + counter2 * 0.075f);
         if (rotation == true)
         {
@@ -440,7 +440,7 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         this.matrixf.Values[10] = 1;
 
         counter2 = GameMath.Mod(counter2 + (deltaTime) * 4, 2 * GameMath.PI * 100);
-        System.Random rng = (this.capi.World as IClientWorldAccessor).Rand;
+        System.Random rng = this.capi.World.Rand;
         Vec3d rotationVec = new Vec3d(0, 0, 0 + counter2 * 0.1f);
         if (rotation == true)
         {

@@ -3571,7 +3571,7 @@ namespace dravolor.src.client.renderer
 
         private float convertRGBToFloat(int rgbValue, float maxValue)
         {
-            return (float)((float)rgbValue / 255f * maxValue);
+            return (float)(rgbValue / 255f * maxValue);
         }
 
         #region ShaderVariables

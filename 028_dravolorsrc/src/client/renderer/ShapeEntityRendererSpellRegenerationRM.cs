@@ -206,7 +206,7 @@ namespace dravolor.src.client.renderer
             // a smooth counter.
             float sinusoidal = (float)(200f + GameMath.Sin(this.capi.InWorldEllapsedMilliseconds / 2400.0) * 1000.0);
             this.ShaderEnergyBallRust.Uniform("counterSmooth", sinusoidal);
-            this.ShaderEnergyBallRust.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            this.ShaderEnergyBallRust.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
 
             int riftIndex = 0;
             // Cycles 0, 1, 2 on every call.

@@ -252,7 +252,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
             // part of each cycle.
             float counterSmooth = 2f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 240.0) * 10f;
             ShaderEnergyBallSpike.Uniform("counterSmooth", counterSmooth);
-            ShaderEnergyBallSpike.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            ShaderEnergyBallSpike.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
             int riftIndex = 0;
             // cnt cycles 0,1,2 but is never read here; riftIndex stays 0, so every layer uses the
             // same noise seed row.
@@ -338,7 +338,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
             // time, between 190 and 210. The result feeds the spike noise in the shader.
             float counterSmooth = 200.0f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / (240.0*100)) * 10.0f;
             ShaderEnergyBallSmooth.Uniform("counterSmooth", counterSmooth);
-            ShaderEnergyBallSmooth.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            ShaderEnergyBallSmooth.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
             int riftIndex = 0;
             cnt = (cnt + 1) % 3;
             matrixf.Identity();
@@ -404,7 +404,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
             ShaderEnergyBallSpike.Uniform("counter", counter);
             float counterSmooth = 200.0f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / (240.0*100)) * 100.0f;
             ShaderEnergyBallSpike.Uniform("counterSmooth", counterSmooth);
-            ShaderEnergyBallSpike.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            ShaderEnergyBallSpike.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
             int riftIndex = 0;
             cnt = (cnt + 1) % 3;
             matrixf.Identity();
@@ -471,7 +471,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
             ShaderEnergyBallSmoothFaded.Uniform("counter", counter);
             float counterSmooth = 200.0f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / (240.0*100)) * 10.0f;
             ShaderEnergyBallSmoothFaded.Uniform("counterSmooth", counterSmooth);
-            ShaderEnergyBallSmoothFaded.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            ShaderEnergyBallSmoothFaded.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
             int riftIndex = 0;
             cnt = (cnt + 1) % 3;
             matrixf.Identity();
@@ -540,7 +540,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
             // varies at a high spatial frequency.
             float counterSmooth = 20000f + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / (240.0*100)) * 100.0f;
             ShaderEnergyBallSpikeElectric.Uniform("counterSmooth", counterSmooth);
-            ShaderEnergyBallSpikeElectric.Uniform("invFrameSize", new Vec2f(1f / (float)frameWidth, 1f / (float)frameHeight));
+            ShaderEnergyBallSpikeElectric.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
             int riftIndex = 0;
             cnt = (cnt + 1) % 3;
             matrixf.Identity();

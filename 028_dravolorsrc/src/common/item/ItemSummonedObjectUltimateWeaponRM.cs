@@ -31,7 +31,7 @@ namespace dravolor.src.common.item
             {
                 api.World.Logger.Warning("Spear {0} uses ItemSpear class, but lacks required AnimationAuthoritative behavior. I'll take the freedom to add this behavior, but please fix json item type.", new object[1] { Code });
                 bh = new CollectibleBehaviorAnimationAuthoritative(this);
-                ((CollectibleBehavior)bh).OnLoaded(api);
+                bh.OnLoaded(api);
                 CollectibleBehaviors = CollectibleBehaviors.Append(bh);
             }
 

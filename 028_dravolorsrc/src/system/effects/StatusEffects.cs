@@ -821,7 +821,7 @@ namespace dravolor.src.system.effects
 
             if (effectedEntity is EntityPlayer && effectId.Contains("swiftness") )
             {
-                (((effectedEntity as EntityPlayer)) as Entity).Stats.Set("walkspeed", effectCode, 0, false);
+                (effectedEntity as EntityPlayer).Stats.Set("walkspeed", effectCode, 0, false);
                 (effectedEntity as EntityPlayer).walkSpeed = effectedEntity.Stats.GetBlended("walkspeed");
             }
 
@@ -1073,7 +1073,7 @@ namespace dravolor.src.system.effects
 
             if (entityIn is EntityPlayer && effectIdIn.Contains("swiftness"))
             {
-                (((entityIn as EntityPlayer)) as Entity).Stats.Set("walkspeed", "dravolor", 0, false);
+                (entityIn as EntityPlayer).Stats.Set("walkspeed", "dravolor", 0, false);
                 (entityIn as EntityPlayer).walkSpeed = entityIn.Stats.GetBlended("walkspeed");
             }
 
@@ -1156,7 +1156,7 @@ namespace dravolor.src.system.effects
         {
             // This relies on WatchedAttributes being a TreeAttribute, because the cast throws for
             // any other type.
-            foreach (string keyForState in ((TreeAttribute)entity.WatchedAttributes).Keys)
+            foreach (string keyForState in entity.WatchedAttributes.Keys)
             {
                 // Keys containing callbackCode are checked first, so a key that also contains
                 // listenerCode is handled here.
@@ -1208,7 +1208,7 @@ namespace dravolor.src.system.effects
         public void ResetAllAttrListenersBuffs(Entity entity, string callbackCode)
         {
             // This relies on WatchedAttributes being a TreeAttribute.
-            foreach (string keyForState in ((TreeAttribute)entity.WatchedAttributes).Keys)
+            foreach (string keyForState in entity.WatchedAttributes.Keys)
             {
                 if (keyForState.Contains(callbackCode))
                 {
@@ -1238,7 +1238,7 @@ namespace dravolor.src.system.effects
         public void ResetAllAttrListenersBuffsApplied(Entity entity, string callbackCode)
         {
             // This relies on WatchedAttributes being a TreeAttribute.
-            foreach (string keyForState in ((TreeAttribute)entity.WatchedAttributes).Keys)
+            foreach (string keyForState in entity.WatchedAttributes.Keys)
             {
                 if (keyForState.Contains(callbackCode))
                 {
@@ -1270,7 +1270,7 @@ namespace dravolor.src.system.effects
             bool isThereAnythingToRemove = false;
 
             // This relies on WatchedAttributes being a TreeAttribute.
-            foreach (string keyForState in ((TreeAttribute)entity.WatchedAttributes).Keys)
+            foreach (string keyForState in entity.WatchedAttributes.Keys)
             {
                 // Keys containing callbackCode are treated as callbacks, even if they also contain
                 // listenerCode.

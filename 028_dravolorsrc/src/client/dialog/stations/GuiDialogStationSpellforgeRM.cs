@@ -457,15 +457,15 @@ namespace dravolor.src.client.dialog.stations
       {
         // Shows hours only when at least one hour is left. For example, 3725 s becomes
         // "01h:02m:05s" and 125 s becomes "02m:05s".
-        zr = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", (int)ts.Hours, (int)ts.Minutes, (int)ts.Seconds);
+        zr = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", ts.Hours, ts.Minutes, ts.Seconds);
       }
       else if (ts.Minutes > 0)
       {
-        zr = string.Format("{0:D2}m:{1:D2}s", (int)ts.Minutes, (int)ts.Seconds);
+        zr = string.Format("{0:D2}m:{1:D2}s", ts.Minutes, ts.Seconds);
       }
       else
       {
-        zr = string.Format("{0:D2}s", (int)ts.Seconds);
+        zr = string.Format("{0:D2}s", ts.Seconds);
       }
       // Zero remaining time (including under one second, after truncation) shows "---" instead of
       // "00s".

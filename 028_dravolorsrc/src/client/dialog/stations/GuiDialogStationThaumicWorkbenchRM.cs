@@ -151,14 +151,14 @@ namespace dravolor.src.client.dialog.stations
             TimeSpan ts = TimeSpan.FromSeconds(fuelTime);
             if (ts.Hours > 0)
             {
-                zr = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", (int)ts.Hours, (int)ts.Minutes, (int)ts.Seconds);
+                zr = string.Format("{0:D2}h:{1:D2}m:{2:D2}s", ts.Hours, ts.Minutes, ts.Seconds);
             }
             else if (ts.Minutes > 0)
             {
-                zr = string.Format("{0:D2}m:{1:D2}s", (int)ts.Minutes, (int)ts.Seconds);
+                zr = string.Format("{0:D2}m:{1:D2}s", ts.Minutes, ts.Seconds);
             }
             else {
-                zr = string.Format("{0:D2}s", (int)ts.Seconds);
+                zr = string.Format("{0:D2}s", ts.Seconds);
             }
             if (zr == "00s")
             {

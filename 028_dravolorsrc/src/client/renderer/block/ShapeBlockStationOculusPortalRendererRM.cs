@@ -296,7 +296,7 @@ namespace dravolor.src.client.renderer.block
             actBlockShader.Uniform("counterSmooth", counterSmmoth);
 
             // Reciprocal of the frame size; for example, a 1920x1080 frame gives (1/1920, 1/1080).
-            actBlockShader.Uniform("invFrameSize", new Vec2f(1.0f / (float)cwidth, 1.0f / (float)cheight));
+            actBlockShader.Uniform("invFrameSize", new Vec2f(1.0f / cwidth, 1.0f / cheight));
 
             // Model-View matrix setup
             matrixf.Identity();

@@ -151,7 +151,7 @@ namespace dravolor.src.common.block.station
             string code = inSlot.Itemstack.Collectible.FirstCodePart(0);
             // Both the presence check and the bool must pass. A player without the attribute sees
             // the "beyond your comprehension" text.
-            if (((TreeAttribute)capi.World.Player.Entity.WatchedAttributes).HasAttribute("entitybehavior-player-ismagicunlocked_rm") && ((TreeAttribute)capi.World.Player.Entity.WatchedAttributes).GetBool("entitybehavior-player-ismagicunlocked_rm", false) == true) {
+            if (capi.World.Player.Entity.WatchedAttributes.HasAttribute("entitybehavior-player-ismagicunlocked_rm") && capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false) == true) {
                 dsc.AppendLine(Lang.Get($"dravolor:tooltip-block-" + code + "-1"));
             }
             else {
@@ -218,7 +218,7 @@ namespace dravolor.src.common.block.station
             MeditationInsightResearchTimerSpawnParticles = meditationParticlesByPlayer.TryGetValue(byPlayer.PlayerUID, out bool savedParticles) && savedParticles;
             // Looking at the block without meditating resets the timer, so progress only builds up
             // while meditation stays active.
-            if (((TreeAttribute)byPlayer.Entity.WatchedAttributes).GetBool("entitybehavior-meditation-active_rm") == false) {
+            if (byPlayer.Entity.WatchedAttributes.GetBool("entitybehavior-meditation-active_rm") == false) {
                 MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
             }
@@ -301,7 +301,7 @@ namespace dravolor.src.common.block.station
             // This checks for "-normal-" with a trailing dash, which is stricter than the
             // "-normal" check in GetSelectionColor. Other variants show no help.
             if (Code.Path.Contains("-normal-")) {
-                if (((TreeAttribute)capi.World.Player.Entity.WatchedAttributes).GetBool("entitybehavior-player-ismagicunlocked_rm", false) == true) {
+                if (capi.World.Player.Entity.WatchedAttributes.GetBool("entitybehavior-player-ismagicunlocked_rm", false) == true) {
                     if (world.BlockAccessor.GetBlockEntity(blockSel.Position) is BlockEntityStationEssenceNexusRM besmelteryrm) {
                         int selectionIndex = blockSel.SelectionBoxIndex;
                         if (blockSel.SelectionBoxIndex == besmelteryrm.SlotManaTransfer) {

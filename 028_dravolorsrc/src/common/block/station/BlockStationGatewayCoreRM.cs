@@ -38,7 +38,7 @@ namespace dravolor.src.common.block.station
             string codepart2 = inSlot.Itemstack.Collectible.FirstCodePart(2);
             // The unlocked check uses the IsMagicUnlockedTextOnly attribute from the base class,
             // not the player magic flag used by the nexus.
-            if (((TreeAttribute)capi.World.Player.Entity.WatchedAttributes).HasAttribute(IsMagicUnlockedTextOnly) && ((TreeAttribute)capi.World.Player.Entity.WatchedAttributes).GetBool(IsMagicUnlockedTextOnly, false) == true) {
+            if (capi.World.Player.Entity.WatchedAttributes.HasAttribute(IsMagicUnlockedTextOnly) && capi.World.Player.Entity.WatchedAttributes.GetBool(IsMagicUnlockedTextOnly, false) == true) {
                 if (codepart2.Equals("core")) {
                     dsc.AppendLine(Lang.Get($"dravolor:tooltip-block-" + firstcodepart + "-" + codepart2 + "-1"));
                 }

@@ -270,7 +270,7 @@ namespace dravolor.src.common.block.station
                 {
                     // Boxes are rotated about the block centre by the stored mesh angle, converted
                     // to degrees, so the hitboxes match the placed orientation.
-                    boxes[index] = boxes[index].RotatedCopy(0, (blockEntityStationManaDistilleryRM?.MeshAngleRad ?? 0) * (float)GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5));
+                    boxes[index] = boxes[index].RotatedCopy(0, (blockEntityStationManaDistilleryRM?.MeshAngleRad ?? 0) * GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5));
                 }
 
                 return boxes.ToArray();
@@ -278,7 +278,7 @@ namespace dravolor.src.common.block.station
 
             // Fallback box covers half the block depth and is rotated the same way; with no block
             // entity the angle is 0.
-            return new Cuboidf[] { new Cuboidf(0, 0, 0, 1, 1f, 0.5f).RotatedCopy(0, (blockEntityStationManaDistilleryRM?.MeshAngleRad ?? 0) * (float)GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5)) };
+            return new Cuboidf[] { new Cuboidf(0, 0, 0, 1, 1f, 0.5f).RotatedCopy(0, (blockEntityStationManaDistilleryRM?.MeshAngleRad ?? 0) * GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5)) };
 
         }
         #endregion

@@ -90,7 +90,7 @@ public class BlockStationSanctumRM : BlockStationGenericRM
                 double dz = (float)byPlayer.Entity.Pos.Z - (largerBlockPos.Z + blockSel.HitPosition.Z);
                 double angleHor = (float)Math.Atan2(dx, dz);
 
-                float roundRad = (float)GameMath.PI / 2;
+                float roundRad = GameMath.PI / 2;
                 // Snaps the yaw to the nearest quarter turn (PI/2 steps), so the station always
                 // faces one of four directions. Example: an angle of 1.0 rad divided by 1.5708
                 // rounds to 1, giving PI/2.
@@ -138,7 +138,7 @@ public class BlockStationSanctumRM : BlockStationGenericRM
                         // 1, which gives dx = 4/16 + 0.06875 + 0.06 = 0.37875 and dy = 7.5/16 +
                         // 0.46 = 0.92875.
                         float dx = ((i % 7) * 2f) / 16f + 0.06875f + GetModelOffsetX;
-                        float dy = ((int)(i / 7) * 7.5f) / 16f + GetModelOffsetY;
+                        float dy = (i / 7 * 7.5f) / 16f + GetModelOffsetY;
                         float dz = 0.40625f + GetModelOffsetZ;
 
                         Cuboidf coreSlot = new Cuboidf(dx, dy + 0.0625f, 0.5425f,

@@ -129,7 +129,7 @@ namespace dravolor.src.common.block.station
                     // 1.107 rad.
                     double angleHor = (float)Math.Atan2(dx, dz);
 
-                    float roundRad = (float)GameMath.PI / 2;
+                    float roundRad = GameMath.PI / 2;
                     // Snaps the facing to a multiple of 90°. 1.107 / 1.5708 ≈ 0.705 rounds to 1,
                     // giving 1.5708 rad. Math.Round rounds halves to even, so an exact 0.5 goes to
                     // 0.

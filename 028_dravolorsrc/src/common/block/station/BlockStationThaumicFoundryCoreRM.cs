@@ -42,7 +42,7 @@ namespace dravolor.src.common.block.station
         {
             base.OnLoaded(api);
 
-            MeditationInsightResearchTimer = (double)0;
+            MeditationInsightResearchTimer = 0;
             MeditationInsightResearchTimerSpawnParticles = false;
             MeditationInsightDiscovery = new MagicalTraitsRM(EMagicalTraits.researchthaumicfoundry.ToString());
 
@@ -178,7 +178,7 @@ namespace dravolor.src.common.block.station
             }
             else
             {
-                MeditationInsightResearchTimer = (double)0;
+                MeditationInsightResearchTimer = 0;
                 MeditationInsightResearchTimerSpawnParticles = false;
             }
             meditationTimersByPlayer[byPlayer.PlayerUID] = MeditationInsightResearchTimer;

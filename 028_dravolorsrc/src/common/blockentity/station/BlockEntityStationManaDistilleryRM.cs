@@ -797,7 +797,7 @@ namespace dravolor.src.common.blockentity.station
             // Packet 1001 tells the client to close this inventory and dispose of its dialog.
             if (packetid == 1001)
             {
-                ((Api.World as IClientWorldAccessor).Player as IPlayer).InventoryManager.CloseInventory(Inventory);
+                (Api.World as IClientWorldAccessor).Player.InventoryManager.CloseInventory(Inventory);
                 invDialog?.TryClose();
                 invDialog?.Dispose();
                 invDialog = null;

@@ -1341,14 +1341,14 @@ namespace dravolor.src.common.blockentity.station
         public void OnTransformed(ITreeAttribute tree, int degreeRotation, EnumAxis? flipAxis)
         {
             MeshAngleRad = tree.GetFloat("meshAngleRad", 0);
-            MeshAngleRad -= (float)degreeRotation * ((float)Math.PI / 180f);
+            MeshAngleRad -= degreeRotation * ((float)Math.PI / 180f);
             tree.SetFloat("meshAngleRad", MeshAngleRad);
         }
 
         public void OnTransformed(IWorldAccessor worldAccessor, ITreeAttribute tree, int degreeRotation, Dictionary<int, AssetLocation> oldBlockIdMapping, Dictionary<int, AssetLocation> oldItemIdMapping, EnumAxis? flipAxis)
         {
             MeshAngleRad = tree.GetFloat("meshAngleRad", 0);
-            MeshAngleRad -= (float)degreeRotation * ((float)Math.PI / 180f);
+            MeshAngleRad -= degreeRotation * ((float)Math.PI / 180f);
             tree.SetFloat("meshAngleRad", MeshAngleRad);
         }
 

@@ -299,7 +299,7 @@ namespace dravolor.src.common.entity.aitask
                     // Each hit lowers body temperature by 1 degree while it stays above zero.
                     if ( currenttemp > 0 )
                     {
-                        player.GetBehavior<EntityBehaviorBodyTemperature>().CurBodyTemperature = currenttemp - (float)(1);
+                        player.GetBehavior<EntityBehaviorBodyTemperature>().CurBodyTemperature = currenttemp - 1;
                     }
                 }
 

@@ -401,11 +401,11 @@ namespace dravolor.src.common.entity.projectile
                 int visualred = (int)(size);
                 int visualgreen = (int)(size);
                 int visualblue = (int)(size);
-                int visualalpha = (int)(120);
-                int randomred = (int)(50);
-                int randomgreen = (int)(50);
-                int randomblue = (int)(50);
-                int randomalpha = (int)(135);
+                int visualalpha = 120;
+                int randomred = 50;
+                int randomgreen = 50;
+                int randomblue = 50;
+                int randomalpha = 135;
 
                 oneSecAccumParticles += dt;
                 // This spawns one glow particle about every quarter second, for every path

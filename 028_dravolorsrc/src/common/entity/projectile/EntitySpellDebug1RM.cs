@@ -36,7 +36,7 @@ public class EntitySpellDebug1RM : EntityAgent
         if (byEntity is EntityPlayer entityPlayer) {
             // Only an empty right hand gets the weapon, so a held stack is never overwritten.
             if (entityPlayer.RightHandItemSlot.Empty == true) {
-                var weaponItem = (Item)entityPlayer.World.GetItem(new AssetLocation("dravolor:summonedweapon-lightning"));
+                var weaponItem = entityPlayer.World.GetItem(new AssetLocation("dravolor:summonedweapon-lightning"));
                 entityPlayer.RightHandItemSlot.Itemstack = new ItemStack(weaponItem, 1);
                 entityPlayer.RightHandItemSlot.MarkDirty();
                 // The spell object is consumed once the weapon has been handed over.

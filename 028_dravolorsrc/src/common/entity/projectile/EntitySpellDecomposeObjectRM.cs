@@ -77,10 +77,10 @@ public class EntitySpellDecomposeObjectRM : EntityAgent
         base.ToBytes(writer, forClient);
         // The write order here must match the read order in FromBytes, or client and server values
         // shift into the wrong fields.
-        writer.Write((int)ManaCost);
+        writer.Write(ManaCost);
         writer.Write((float)ModifiedTimeToLive);
-        writer.Write((int)TimeLived);
-        writer.Write((int)SecondsAlive);
+        writer.Write(TimeLived);
+        writer.Write(SecondsAlive);
     }
 
     // Call base.FromBytes when overriding
@@ -165,7 +165,7 @@ public class EntitySpellDecomposeObjectRM : EntityAgent
                                     // maximum health still gets marked for despawn but drops no
                                     // rot.
                                     if (health > 0) {
-                                        var item = (Item)entityagent.World.GetItem(new AssetLocation($"game:rot"));
+                                        var item = entityagent.World.GetItem(new AssetLocation($"game:rot"));
                                         // The item appears half a block above the corpse's
                                         // position on each axis.
                                         entityagent.World.SpawnItemEntity(new ItemStack(item, 1), new Vec3d(entityPos.X + 0.5, entityPos.Y + 0.5, entityPos.Z + 0.5));

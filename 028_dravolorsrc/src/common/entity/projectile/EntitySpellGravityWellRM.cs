@@ -198,10 +198,10 @@ namespace dravolor.src.common.entity.projectile {
 					int a = aIn + worldIn.Rand.Next(randomaIn);
 					int[] convertedhsv = ColorUtil.RgbToHsvInts(r, g, b);
 					particle.HsvaColor = new NatFloat[] {
-						NatFloat.createUniform((float)convertedhsv[0], 0),
-						NatFloat.createUniform((float)convertedhsv[1], 0),
-						NatFloat.createUniform((float)convertedhsv[2], 0),
-						NatFloat.createUniform((float)a, 0)
+						NatFloat.createUniform(convertedhsv[0], 0),
+						NatFloat.createUniform(convertedhsv[1], 0),
+						NatFloat.createUniform(convertedhsv[2], 0),
+						NatFloat.createUniform(a, 0)
 					};
 					
 					Vec3d ObjectCenteredV = blockposition.AddCopy(0, 0.5f, 0);

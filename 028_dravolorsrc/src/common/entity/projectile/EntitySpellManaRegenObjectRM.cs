@@ -370,7 +370,7 @@ namespace dravolor.src.common.entity.projectile
                 DieInAir = false
             };
 
-            advancedParticleProperties.Quantity.avg = (float)(1.2f);
+            advancedParticleProperties.Quantity.avg = 1.2f;
             advancedParticleProperties.Velocity[0].avg = (float)(worldIn.Rand.NextDouble() - 0.5f) / 4;
             advancedParticleProperties.Velocity[1].avg = (float)(0.3 + 0.3 * worldIn.Rand.NextDouble()) * 2;
             advancedParticleProperties.Velocity[2].avg = (float)(worldIn.Rand.NextDouble() - 0.5f) / 4;
@@ -489,7 +489,7 @@ namespace dravolor.src.common.entity.projectile
             };
 
 
-            advancedParticleProperties.Quantity.avg = (float)(1.2f);
+            advancedParticleProperties.Quantity.avg = 1.2f;
 
             advancedParticleProperties.Velocity = new NatFloat[]
                 {

@@ -68,9 +68,9 @@ namespace dravolor.src.common.item.resource
                 // X and Z get +0.5 to centre the creature in the block column; when the selection
                 // was not already offset, the face normal moves it one block out of the clicked
                 // face, so clicking the top of a block at Y=10 spawns at Y=11.
-                entity.Pos.X = (double)blockSel.Position.X + (double)((float)(!blockSel.DidOffset ? blockSel.Face.Normali.X : 0) + 0.5f);
-                entity.Pos.Y = (double)blockSel.Position.Y + (double)(!blockSel.DidOffset ? blockSel.Face.Normali.Y : 0);
-                entity.Pos.Z = (double)blockSel.Position.Z + (double)((float)(!blockSel.DidOffset ? blockSel.Face.Normali.Z : 0) + 0.5f);
+                entity.Pos.X = blockSel.Position.X + (double)((!blockSel.DidOffset ? blockSel.Face.Normali.X : 0) + 0.5f);
+                entity.Pos.Y = blockSel.Position.Y + (double)(!blockSel.DidOffset ? blockSel.Face.Normali.Y : 0);
+                entity.Pos.Z = blockSel.Position.Z + (double)((!blockSel.DidOffset ? blockSel.Face.Normali.Z : 0) + 0.5f);
                 entity.Pos.Yaw = (float)byEntity.World.Rand.NextDouble() * ((float)Math.PI * 2f);
                 // Copies the position onto itself and changes nothing.
                 entity.Pos.SetFrom(entity.Pos);
@@ -93,7 +93,7 @@ namespace dravolor.src.common.item.resource
                 // Drone Summoner Look for JSON property to determine if should setting summoner for bond
                 if (Attributes?.IsTrue("setGuardedEntityAttribute") == true)
                 {
-                    (entity as Entity).WatchedAttributes.SetLong("guardedEntityId", (long)((byEntity).EntityId));
+                    entity.WatchedAttributes.SetLong("guardedEntityId", (byEntity).EntityId);
                     // The entity id is stored for any user; the player UID is only added when the
                     // user is a player, so non-player users leave no UID.
                     if (byEntity is EntityPlayer guardedPlayer)
@@ -267,7 +267,7 @@ namespace dravolor.src.common.item.resource
             int alpha = 220;
             // Base gray cube particles at color 130/130/130 and alpha 220; the velocity range is
             // ±0.1 on each axis.
-            this.particlesHeld = new SimpleParticleProperties(1f, 1f, ColorUtil.ToRgba((int)alpha, rColor, gColor, bColor), new Vec3d(), new Vec3d(), new Vec3f(-0.1f, -0.1f, -0.1f), new Vec3f(0.1f, 0.1f, 0.1f), 1.5f, 0.0f, 0.5f, 0.75f, eModel = EnumParticleModel.Cube);
+            this.particlesHeld = new SimpleParticleProperties(1f, 1f, ColorUtil.ToRgba(alpha, rColor, gColor, bColor), new Vec3d(), new Vec3d(), new Vec3f(-0.1f, -0.1f, -0.1f), new Vec3f(0.1f, 0.1f, 0.1f), 1.5f, 0.0f, 0.5f, 0.75f, eModel = EnumParticleModel.Cube);
             this.particlesHeld.SizeEvolve = EvolvingNatFloat.create(EnumTransformFunction.QUADRATIC, -0.6f);
             this.particlesHeld.AddPos.Set(0.10000000149011612, 0.10000000149011612, 0.10000000149011612);
             this.particlesHeld.addLifeLength = 0.5f;
@@ -486,7 +486,7 @@ namespace dravolor.src.common.item.resource
             particlesHeld.OpacityEvolve = EvolvingNatFloat.create(EnumTransformFunction.LINEAR, -150f);
             // The color channels are each 130–254 and the alpha is 30–79; the bytes are reversed
             // to fit the particle color layout.
-            particlesHeld.Color = ColorUtil.ReverseColorBytes(ColorUtil.ToRgba((int)alpha, rColor, gColor, bColor));
+            particlesHeld.Color = ColorUtil.ReverseColorBytes(ColorUtil.ToRgba(alpha, rColor, gColor, bColor));
             world.SpawnParticles(particlesHeld);
         }
         private void SendServerToPlayerMessage(EntityPlayer byEntityIn, string messageIn)

@@ -199,8 +199,8 @@ namespace dravolor.src.common.item.tool.spellcasting
                             }
                         }
 
-                        ((TreeAttribute)byPlayer.WatchedAttributes).SetBool(IsCastingSpellTextOnly, true);
-                        ((TreeAttribute)byPlayer.WatchedAttributes).SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
+                        byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, true);
+                        byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
                         byEntity.StartAnimation("sneakidle");
                         byEntity.StartAnimation("petlarge");
                         // Every spell lookup below indexes FullSpellDictionary directly. The
@@ -418,8 +418,8 @@ namespace dravolor.src.common.item.tool.spellcasting
             {
                 EntityPlayer byPlayer = (EntityPlayer)byEntity;
 
-                ((TreeAttribute)byPlayer.WatchedAttributes).SetBool(IsCastingSpellTextOnly, false);
-                ((TreeAttribute)byPlayer.WatchedAttributes).SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
+                byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
+                byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0.0f);
                 StopAllAnimation(byEntity);
 
                 byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
@@ -656,8 +656,8 @@ namespace dravolor.src.common.item.tool.spellcasting
             byEntity.StopAnimation("throw");
             byEntity.StopAnimation("aim");
 
-            ((TreeAttribute)byEntity.Attributes).SetInt("aiming", 0);
-            ((TreeAttribute)byEntity.Attributes).SetInt("aimingCancel", 1);
+            byEntity.Attributes.SetInt("aiming", 0);
+            byEntity.Attributes.SetInt("aimingCancel", 1);
         }
     }
 }

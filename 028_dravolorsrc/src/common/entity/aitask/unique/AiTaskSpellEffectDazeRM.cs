@@ -432,7 +432,7 @@ public class AiTaskSpellEffectDazeRM : AiTaskBaseTargetable
         var j = 5;
         while (j-- > 0)
         {
-            if (world.BlockAccessor.IsSideSolid((int)xIn, (int)yIn, zIn, BlockFacing.UP))
+            if (world.BlockAccessor.IsSideSolid(xIn, (int)yIn, zIn, BlockFacing.UP))
             {
                 return yIn + 1;
             }

@@ -58,7 +58,7 @@ namespace dravolor.src.common.item.tool.focus
                 int max = GetMaxDurability(outputSlot.Itemstack);
                 // Rounding up means any non-zero percentage restores at least one point; for
                 // example, max 400 and RepairCost 25 give ceil(400 * 0.25) = 100.
-                int extra = (int)Math.Ceiling((float)max * ((float)RepairCost / 100));
+                int extra = (int)Math.Ceiling(max * ((float)RepairCost / 100));
                 if(current < max)
                 {
                     // Capped at max: with max 400 and extra 100, a current value of 350 would

@@ -599,7 +599,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
             float currentcastduration = GetCurrentCastDuration(player);
             // Movement input sampled at release time, used below to deny completion to spells that
             // forbid movement.
-            bool checkCanPlayerMove = ((EntityAgent)player).Controls.TriesToMove || ((EntityAgent)player).Controls.Jump;
+            bool checkCanPlayerMove = player.Controls.TriesToMove || player.Controls.Jump;
             StopChannelingRing(player);
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
             // The cast state is cleared before the outcome is chosen; the duration needed below
@@ -718,7 +718,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
                 {
                     if (player.Player.WorldData.CurrentGameMode != EnumGameMode.Creative)
                     {
-                        slot.Itemstack.Collectible.DamageItem(((EntityAgent)byEntity).World, ((EntityAgent)byEntity), slot, 1, true);
+                        slot.Itemstack.Collectible.DamageItem(byEntity.World, byEntity, slot, 1, true);
                         slot.MarkDirty();
                     }
                 }
@@ -739,8 +739,8 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
         {
             EntityPlayer player = (EntityPlayer)byEntity;
 
-            ((EntityAgent)byEntity).StopAnimation("sneakidle");
-            ((EntityAgent)byEntity).StopAnimation("petlarge");
+            byEntity.StopAnimation("sneakidle");
+            byEntity.StopAnimation("petlarge");
             player.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
         }
         handling = EnumHandHandling.PreventDefault;
@@ -971,7 +971,7 @@ public class ItemToolProtoWandRM : ItemToolSpellcastingRM
         }
         else
         {
-            finalhit = view.AheadCopy(maxDist, (double)sourceentityIn.Pos.Pitch, (double)sourceentityIn.Pos.Yaw);
+            finalhit = view.AheadCopy(maxDist, sourceentityIn.Pos.Pitch, (double)sourceentityIn.Pos.Yaw);
         }
         // The particle helpers centre their shells on this block by adding 0.5 on each axis.
         return finalhit.AsBlockPos;

@@ -107,7 +107,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                             
                             // Block entities are read through the world's own accessor, not the
                             // caching one, so writes made within the same walk are visible.
-                            BlockEntity bEntity = (byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
+                            BlockEntity bEntity = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
                                 
                             if (bEntity != null)
                             {
@@ -150,7 +150,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                             beh.BState.Growthstate = EnumFruitingBushGrowthState.Mature;
 
                                             //  copied this soil nutrition removal mechanic from vanilla - base game version  1.21.6
-                                            BlockEntitySoilNutrition behs = (BlockEntitySoilNutrition)((byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z).DownCopy()) as BlockEntitySoilNutrition);
+                                            BlockEntitySoilNutrition behs = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z).DownCopy()) as BlockEntitySoilNutrition;
 
                                             if (behs != null)
                                             {
@@ -199,11 +199,11 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                 // exist, then places the "-4" variant.
                                 int nextcropstage = CurrentStage(block) + (int)this.Stats;
 
-                                if (((byEntity as EntityAgent).World.GetBlock(block.CodeWithParts(nextcropstage.ToString())) != null))
+                                if ((byEntity.World.GetBlock(block.CodeWithParts(nextcropstage.ToString())) != null))
                                 {
-                                    Block stageblock = this.GetNextGrowthStageBlock((byEntity as EntityAgent).World, block);
+                                    Block stageblock = this.GetNextGrowthStageBlock(byEntity.World, block);
 
-                                    (byEntity as EntityAgent).World.BlockAccessor.SetBlock(stageblock.Id, new BlockPos(x, y, z));
+                                    byEntity.World.BlockAccessor.SetBlock(stageblock.Id, new BlockPos(x, y, z));
                                     blockaccessor.MarkBlockDirty(new BlockPos(x, y, z));
                                     RMHelpers.SendPacketSpellEffectVec3f(player.World, particlepos.ToVec3f(), 3, this.Id);
 
@@ -221,7 +221,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                 // A BlockPlant without a sapling entity falls through to the
                                 // generic timer fields below; without any block entity it counts
                                 // as a failed cast.
-                                BlockEntitySapling saplingbType = (byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z)) as BlockEntitySapling;
+                                BlockEntitySapling saplingbType = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z)) as BlockEntitySapling;
 
                                 if (saplingbType != null)
                                 {
@@ -235,7 +235,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                         // subtract, then load back with FromTreeAttributes.
                                         // Example: Stats 2 removes 48 hours.
                                         tree.SetDouble("totalHoursTillGrowth", tree.GetDouble("totalHoursTillGrowth", 0) - (24 * this.Stats));
-                                        saplingbType.FromTreeAttributes(tree, (byEntity as EntityAgent).World);
+                                        saplingbType.FromTreeAttributes(tree, byEntity.World);
                                         saplingbType.MarkDirty(true);
                                     }
 
@@ -246,12 +246,12 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                 }
                                 else
                                 {
-                                    var be = (byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
+                                    var be = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
 
                                     // leaves a returning empty handed message for plants that can't be grown
                                     if (saplingbType == null && be != null)
                                     {
-                                        BlockEntity blanket = (byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
+                                        BlockEntity blanket = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
                                         TreeAttribute tree = new TreeAttribute();
                                         blanket.ToTreeAttributes(tree);  
 
@@ -260,7 +260,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                         if (tree.HasAttribute("totalHoursTillGrowth"))
                                         {
                                             tree.SetDouble("totalHoursTillGrowth", tree.GetDouble("totalHoursTillGrowth", 0) - (24 * this.Stats));
-                                            blanket.FromTreeAttributes(tree, (byEntity as EntityAgent).World);
+                                            blanket.FromTreeAttributes(tree, byEntity.World);
                                             blanket.MarkDirty(true);
                                         }
                                         if (tree.HasAttribute("lastCheckAtTotalDays"))
@@ -268,13 +268,13 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                             // lastCheckAtTotalDays is counted in days, so this one
                                             // moves back by Stats days instead of 24 times Stats.
                                             tree.SetDouble("lastCheckAtTotalDays", tree.GetDouble("lastCheckAtTotalDays", 0) - (1 * this.Stats));
-                                            blanket.FromTreeAttributes(tree, (byEntity as EntityAgent).World);
+                                            blanket.FromTreeAttributes(tree, byEntity.World);
                                             blanket.MarkDirty(true);
                                         }
                                         if (tree.HasAttribute("blossomAt"))
                                         {
                                             tree.SetDouble("blossomAt", tree.GetDouble("blossomAt", 0) - (24 * this.Stats));
-                                            blanket.FromTreeAttributes(tree, (byEntity as EntityAgent).World);
+                                            blanket.FromTreeAttributes(tree, byEntity.World);
                                             blanket.MarkDirty(true);
                                         }
 
@@ -298,7 +298,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                 //block air check as other plants don't have block entities
                                 if (block.Id != 0)
                                 {
-                                    BlockEntity blankingct = (byEntity as EntityAgent).World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
+                                    BlockEntity blankingct = byEntity.World.BlockAccessor.GetBlockEntity(new BlockPos(x, y, z));
 
                                     if (blankingct != null)
                                     {
@@ -310,14 +310,14 @@ namespace dravolor.src.system.spells.researched.tier1.general
                                         {
                                            
                                             blankingb.SetDouble("totalHoursTillGrowth", blankingb.GetDouble("totalHoursTillGrowth", 0) - (24 * this.Stats));
-                                            blankingct.FromTreeAttributes(blankingb, (byEntity as EntityAgent).World);
+                                            blankingct.FromTreeAttributes(blankingb, byEntity.World);
                                             blankingct.MarkDirty(true);
                                         }
                                         if (blankingb.HasAttribute("blossomAt"))
                                         {
                                             
                                             blankingb.SetDouble("blossomAt", blankingb.GetDouble("blossomAt", 0) - (24 * this.Stats));
-                                            blankingct.FromTreeAttributes(blankingb, (byEntity as EntityAgent).World);
+                                            blankingct.FromTreeAttributes(blankingb, byEntity.World);
                                             blankingct.MarkDirty(true);
                                         }
                                         
@@ -352,9 +352,9 @@ namespace dravolor.src.system.spells.researched.tier1.general
 
                     
                     // The sound plays only on the server, and it plays even when the cast failed.
-                    if(EnumAppSideExtensions.IsServer((byEntity as EntityAgent).World.Side))  
+                    if(EnumAppSideExtensions.IsServer(byEntity.World.Side))  
                     {
-                        (byEntity as EntityAgent).World.PlaySoundAt(this.SoundAssetLocationSpellCastingSuccessful, blockpos.X, blockpos.Y, blockpos.Z, null, 1f, 16, 1f);
+                        byEntity.World.PlaySoundAt(this.SoundAssetLocationSpellCastingSuccessful, blockpos.X, blockpos.Y, blockpos.Z, null, 1f, 16, 1f);
                     }
 
                 }

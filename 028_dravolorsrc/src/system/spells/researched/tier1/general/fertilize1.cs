@@ -243,7 +243,7 @@ namespace dravolor.src.system.spells.researched.tier1.general
                         PlayerMessageSpellFailed(byEntity as EntityPlayer, "-wrongblockselected");
                     }
                     // The sound plays at the aimed block even when the cast failed.
-                    if (byEntity.World.Side.IsServer()) player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, (double)pos.X, (double)pos.Y, (double)pos.Z, null, 1.0f, 16.0f, 1.0f); //play sound, attenuation set for fairly long range heard, The number is the avg block range of sound obstruction and the last number is how much the sound obstuction will reduce the sound traveling, lower=better at travelling
+                    if (byEntity.World.Side.IsServer()) player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, pos.X, pos.Y, pos.Z, null, 1.0f, 16.0f, 1.0f); //play sound, attenuation set for fairly long range heard, The number is the avg block range of sound obstruction and the last number is how much the sound obstuction will reduce the sound traveling, lower=better at travelling
 
                     if (!errormessage)
                     {

@@ -113,7 +113,7 @@ namespace dravolor.src.system.spells.researched.tier2.evocation
                             // the 'as' cast yields null.
                             EntityProperties entity = entityPlayer.World.GetEntityType(new AssetLocation(DravoLor.MODID + ":spellprojectilecorpseexplosion-tier1"));
                             EntityProjectileSpellCorpseExplosionRM LeMole = entityPlayer.World.ClassRegistry.CreateEntity(entity) as EntityProjectileSpellCorpseExplosionRM;
-                            LeMole.FiredBy = entityPlayer as EntityAgent;
+                            LeMole.FiredBy = entityPlayer;
                             LeMole.Damage = damage;
                             // The projectile carries the caster's held stack, the computed damage
                             // and a reference to the corpse, for the explosion to use.

@@ -46,16 +46,16 @@ namespace dravolor.src.system.spells.researched.tier2.general
         {
             if (byEntity is EntityPlayer player)
             {
-                if (RayTraceDestinationSelectedBlockPosition((EntityPlayer)player, Range) != null)
+                if (RayTraceDestinationSelectedBlockPosition(player, Range) != null)
                 {
-                    var blockPos = RayTraceDestinationSelectedBlockPosition((EntityPlayer)player, Range).ToVec3d();
+                    var blockPos = RayTraceDestinationSelectedBlockPosition(player, Range).ToVec3d();
                     int minR = 120;
                     int maxR = 200;
                     int minG = 120;
                     int maxG = 220;
                     // Red and green ranges are wider than blue, so the particles come out in light
                     // green tones.
-                    TrySpawnParticlesBlockPosSelectionSphere((EntityPlayer)player, 30, false, blockPos.AsBlockPos, minR, maxR, minG, maxG, 25, 115, 25, 35, 1.75f);
+                    TrySpawnParticlesBlockPosSelectionSphere(player, 30, false, blockPos.AsBlockPos, minR, maxR, minG, maxG, 25, 115, 25, 35, 1.75f);
                 }
             }
             return false;
@@ -306,7 +306,7 @@ namespace dravolor.src.system.spells.researched.tier2.general
                     }
                     else
                     {
-                        ConsumeManaForSpell((EntityPlayer)player, Id, isspellscrollIn);
+                        ConsumeManaForSpell(player, Id, isspellscrollIn);
                     }
 
                     // The sound plays only on the server, for success and failure alike, whenever

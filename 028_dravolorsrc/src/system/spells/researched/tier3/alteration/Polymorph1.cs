@@ -202,7 +202,7 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
 
             // The effect is sent at the removed entity's position and dimension, with white for
             // both colours.
-            RMHelpers.SendPacketShaderWorldEffect(selectedentityIn.World, (Vec3d)selectedentityIn.Pos.XYZ, selectedentityIn.Pos.Dimension, EShaderWorldEffectType.SpellPolymorph, rgbaColor, rgbaColor2, 3000f, 1f, 64f);
+            RMHelpers.SendPacketShaderWorldEffect(selectedentityIn.World, selectedentityIn.Pos.XYZ, selectedentityIn.Pos.Dimension, EShaderWorldEffectType.SpellPolymorph, rgbaColor, rgbaColor2, 3000f, 1f, 64f);
 
             return true;
         }

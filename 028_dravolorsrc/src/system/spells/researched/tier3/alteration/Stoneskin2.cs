@@ -58,10 +58,10 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
                 {
                     // These are the alpha, red, green and blue components, shared by both bursts
                     // below so the two have the same color.
-                    var blockAlpha = (int)85;
-                    var blockRed = (int)50;
-                    var blockGreen = (int)22;
-                    var blockBlue = (int)220;
+                    var blockAlpha = 85;
+                    var blockRed = 50;
+                    var blockGreen = 22;
+                    var blockBlue = 220;
 
                     TrySpawnParticlesEntitySelectionSphere(byPlayer, 1, true, 25f, blockPos, blockAlpha, blockRed, blockGreen, blockBlue, 20, 20, 10, 35, 0.25f, 0.14f, 0.12f, 0.25f, 0.05f, -0.20f);
 

@@ -113,7 +113,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 if (playershadcastedthespell.World.Side.IsServer())
                 {
                     // The weather system is fetched but never used in this method.
-                    WeatherSystemServer weatherSystem = ((ICoreAPI)(playershadcastedthespell.Api as ICoreServerAPI)).ModLoader.GetModSystem<WeatherSystemServer>(true);
+                    WeatherSystemServer weatherSystem = (playershadcastedthespell.Api as ICoreServerAPI).ModLoader.GetModSystem<WeatherSystemServer>(true);
 
                     //portabke fire effect on explosion
 

@@ -52,7 +52,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
 
                     int minalpha = 150, maxalpha = 150, minred = 150, maxred = 120;
                     // The destination is cast to Vec3d for the particle helper.
-                    TrySpawnParticlesEntitySelectionSphere(plr, 2, true, 50f, (Vec3d)ray_destination, minalpha, maxalpha, minred, maxred, 0, 0, 0, 135, 0.25f);
+                    TrySpawnParticlesEntitySelectionSphere(plr, 2, true, 50f, ray_destination, minalpha, maxalpha, minred, maxred, 0, 0, 0, 135, 0.25f);
                 }
             }
             return false;

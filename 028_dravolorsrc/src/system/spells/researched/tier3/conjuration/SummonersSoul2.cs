@@ -110,7 +110,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                 if (byEntity.World.Side.IsServer())
                 {
                     // The weather system is fetched but not used.
-                    WeatherSystemServer weatherSystem = ((ICoreAPI)(playershadcastedthespell.Api as ICoreServerAPI)).ModLoader.GetModSystem<WeatherSystemServer>(true);
+                    WeatherSystemServer weatherSystem = (playershadcastedthespell.Api as ICoreServerAPI).ModLoader.GetModSystem<WeatherSystemServer>(true);
 
 
                     //portabke fire effect on explosion

@@ -104,7 +104,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                             // This is an as-cast, so it yields null when the corpse is not an
                             // EntityAgent. The later uses of targetAgent rely on it being an
                             // agent.
-                            EntityAgent targetAgent = (EntityAgent)(entitySel.Entity as EntityAgent);
+                            EntityAgent targetAgent = entitySel.Entity as EntityAgent;
 
                             if (targetAgent is EntityPlayer)
                             {

@@ -105,7 +105,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                         }
                         else
                         {
-                            EntityAgent targetAgent = (EntityAgent)(entity as EntityAgent);
+                            EntityAgent targetAgent = entity as EntityAgent;
                             if (targetAgent.Alive)
                             {
                                 // A target must have direct contact with the caster within Range,

@@ -105,7 +105,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                         }
                         else
                         {
-                            EntityAgent targetAgent = (EntityAgent)(entity as EntityAgent);
+                            EntityAgent targetAgent = entity as EntityAgent;
                             if (targetAgent.Alive)
                             {
                                 // Only creatures with direct contact within Range are rooted.

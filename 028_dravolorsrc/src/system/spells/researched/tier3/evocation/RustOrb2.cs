@@ -90,7 +90,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                 spawnDmg.Pos.Motion.Set(pos * 0.42f);
                 spawnDmg.ServerPos.SetFrom(spawnDmg.Pos);
                 spawnDmg.World = player.World;
-                (player as EntityPlayer).World.SpawnEntity(spawnDmg);
+                player.World.SpawnEntity(spawnDmg);
                 player.StartAnimation("throw");
                 // Mana is taken only after the projectile has spawned.
                 ConsumeManaForSpell(player, Id, isspellscrollIn);

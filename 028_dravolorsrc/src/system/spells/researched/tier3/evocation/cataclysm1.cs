@@ -110,11 +110,11 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                     int diameterExplosion=15;
                     // Example: diameter 15 divided by 3 gives 5, and that 5 scales every fire
                     // value below.
-                    float diameterIntercal=(float)diameterExplosion/3f;
+                    float diameterIntercal=diameterExplosion/3f;
                     customfireParticles.MinPos.Set(blockPos.X,blockPos.Y,blockPos.Z);
                     // With an interval of 5, MinQuantity is 500. AddQuantity is 20 times 15^0.75,
                     // about 7.62, which comes to 152.
-                    customfireParticles.MinQuantity=(float)(100f*diameterIntercal);
+                    customfireParticles.MinQuantity= 100f * diameterIntercal;
                     customfireParticles.AddQuantity=(int)(20f*Math.Pow(diameterExplosion,0.75));
                     
                     AdvancedParticleProperties customfireTrailParticles=ExplosionParticles.ExplosionFireTrailCubicles;

@@ -75,7 +75,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                 // the server only.
                 if (byEntity.World.Side == EnumAppSide.Client)
                 {
-                    byEntity.World.PlaySoundAt(new AssetLocation("sounds/effect/portal.ogg"), (Entity)byEntity, null, false, 32f, 1f);
+                    byEntity.World.PlaySoundAt(new AssetLocation("sounds/effect/portal.ogg"), byEntity, null, false, 32f, 1f);
 
                     particlesHeld.MinSize = 0.25f;
                     particlesHeld.MaxSize = 0.5f;

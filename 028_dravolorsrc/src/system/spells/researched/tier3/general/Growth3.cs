@@ -135,7 +135,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                             // Fruiting bushes are handled here and always return early, so they
                             // never reach the crop, plant or generic branches below; only an
                             // Unripe bush leaves the failure flag set.
-                            BEBehaviorFruitingBush beh = (BEBehaviorFruitingBush)be2.GetBehavior<BEBehaviorFruitingBush>();
+                            BEBehaviorFruitingBush beh = be2.GetBehavior<BEBehaviorFruitingBush>();
 
                             if (beh != null)
                             {

@@ -98,7 +98,7 @@ namespace dravolor.src.system.spells.researched.tier3.general
                                     // 15%; for example, after 2 years the factor is 0.85^2 ≈ 0.72.
                                     // If not yet mature the value is negative, so the factor is
                                     // above 1.
-                                    double overmatureDeltaDays = (double)((float)(player.World.Calendar.TotalDays - (double)bebfruitbush.BState.MatureTotalDays) / player.World.Calendar.DaysPerYear);
+                                    double overmatureDeltaDays = (double)((float)(player.World.Calendar.TotalDays - bebfruitbush.BState.MatureTotalDays) / player.World.Calendar.DaysPerYear);
                                     nutrientsCost *= (float)Math.Pow(0.85000002384185791, overmatureDeltaDays);
                                     AddNutrients(besn, EnumSoilNutrient.N, nutrientsCost.N);
                                     AddNutrients(besn, EnumSoilNutrient.P, nutrientsCost.P);

@@ -156,8 +156,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var eplr = playerOriginEntity.World.PlayerByUid(playerOriginEntity.PlayerUID);
                 // Passing the caster as the dual-call player keeps the server from resending these
                 // sounds to the client that already played them.
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), (Entity)playerOriginEntity, eplr, false, 16, .1f);
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), (Entity)playerOriginEntity, eplr, false, 16, 1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), playerOriginEntity, eplr, false, 16, .1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), playerOriginEntity, eplr, false, 16, 1f);
 
                 if (playerOriginEntity.World.Side.IsServer())
                 {
@@ -178,7 +178,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 // The weapon faces the same way the caster does.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
 
-                playerOriginEntity.World.SpawnEntity((Entity)entity);
+                playerOriginEntity.World.SpawnEntity(entity);
                 playerOriginEntity.StartAnimation("throw");
 
                 // Mana is taken only after the weapon has been spawned; the scroll flag is passed

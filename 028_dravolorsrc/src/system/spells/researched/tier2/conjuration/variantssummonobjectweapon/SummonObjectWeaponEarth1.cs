@@ -155,8 +155,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var eplr = playerOriginEntity.World.PlayerByUid(playerOriginEntity.PlayerUID);
                 // The caster is passed as the dual-call player so the server does not resend these
                 // sounds to that client.
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), (Entity)playerOriginEntity, eplr, false, 16, .1f);
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), (Entity)playerOriginEntity, eplr, false, 16, 1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), playerOriginEntity, eplr, false, 16, .1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), playerOriginEntity, eplr, false, 16, 1f);
 
                 if (playerOriginEntity.World.Side.IsServer())
                 {
@@ -175,7 +175,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 // The spawned weapon copies the caster's yaw.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
 
-                playerOriginEntity.World.SpawnEntity((Entity)entity);
+                playerOriginEntity.World.SpawnEntity(entity);
                 playerOriginEntity.StartAnimation("throw");
 
                 // Mana is charged after the spawn; the scroll flag is forwarded.

@@ -154,8 +154,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 var eplr = playerOriginEntity.World.PlayerByUid(playerOriginEntity.PlayerUID);
                 // The dual-call player stops the server from sending these sounds back to the
                 // caster's own client.
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), (Entity)playerOriginEntity, eplr, false, 16, .1f);
-                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), (Entity)playerOriginEntity, eplr, false, 16, 1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/smallexplosion"), playerOriginEntity, eplr, false, 16, .1f);
+                playerOriginEntity.World.PlaySoundAt(new AssetLocation("game:sounds/block/heavymetal-hit"), playerOriginEntity, eplr, false, 16, 1f);
 
                 if (playerOriginEntity.World.Side.IsServer())
                 {
@@ -174,7 +174,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                 // The weapon is aligned with the caster's facing.
                 entity.Pos.Yaw = playerOriginEntity.Pos.Yaw;
 
-                playerOriginEntity.World.SpawnEntity((Entity)entity);
+                playerOriginEntity.World.SpawnEntity(entity);
                 playerOriginEntity.StartAnimation("throw");
 
                 // Mana is consumed last, after the weapon has been spawned.

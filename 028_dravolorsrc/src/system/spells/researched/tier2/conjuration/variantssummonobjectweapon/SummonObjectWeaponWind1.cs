@@ -80,7 +80,7 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration.variantssummon
                     float parfactor = (float)strength / 3;
                     particlePropBoom.MinPos.Set(rayTraceDestination.X, rayTraceDestination.Y, rayTraceDestination.Z);
                     particlePropBoom.MinQuantity = 100 * parfactor;
-                    particlePropBoom.AddQuantity = (int)(20.0 * Math.Pow((double)strength, 0.75));
+                    particlePropBoom.AddQuantity = (int)(20.0 * Math.Pow(strength, 0.75));
 
                     AdvancedParticleProperties RedFlames = ExplosionParticles.ExplosionFireTrailCubicles;
                     RedFlames.Velocity = new NatFloat[]

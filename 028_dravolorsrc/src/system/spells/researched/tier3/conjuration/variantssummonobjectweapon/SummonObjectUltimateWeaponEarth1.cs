@@ -98,7 +98,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                     int radius = 15;
                     // With radius 15, strength is 15 / 3 = 5, which sets particle amounts, speed,
                     // life and size below.
-                    double strength= (float)radius/(float)3;
+                    double strength= radius/(float)3;
                     p.MinPos.Set(pos.X, pos.Y, pos.Z);
                     // With strength 5 this gives 500 base particles, and AddQuantity is 20 *
                     // 15^0.75, about 152.

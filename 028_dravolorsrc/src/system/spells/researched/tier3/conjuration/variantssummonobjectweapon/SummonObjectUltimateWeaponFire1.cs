@@ -79,7 +79,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // this on both sides would draw the burst twice.
                 if (player.World.Side.IsServer())
                 {
-                    WeatherSystemServer wsys = (WeatherSystemServer)player.Api.ModLoader.GetModSystem<WeatherSystemServer>();
+                    WeatherSystemServer wsys = player.Api.ModLoader.GetModSystem<WeatherSystemServer>();
                     SimpleParticleProperties preparticleExplodeVictim = ExplosionParticles.ExplosionFireParticles;
                     AdvancedParticleProperties particleExplodeVictim = ExplosionParticles.ExplosionFireTrailCubicles;
                     int magmaticHeatLevel = 15;

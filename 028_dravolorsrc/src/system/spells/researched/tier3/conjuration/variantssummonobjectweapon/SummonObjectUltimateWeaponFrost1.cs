@@ -77,7 +77,7 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration.variantssummon
                 // both sides would double it.
                 if (player.World.Side.IsServer())
                 {
-                    WeatherSystemServer wsys = (WeatherSystemServer)player.Api.ModLoader.GetModSystem<WeatherSystemServer>();
+                    WeatherSystemServer wsys = player.Api.ModLoader.GetModSystem<WeatherSystemServer>();
                     SimpleParticleProperties preparticleExplodeVictim = ExplosionParticles.ExplosionFireParticles;
                     AdvancedParticleProperties particleExplodeVictim = ExplosionParticles.ExplosionFireTrailCubicles;
                     int magmaticHeatLevel = 15;
