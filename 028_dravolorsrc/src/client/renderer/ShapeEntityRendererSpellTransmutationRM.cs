@@ -187,8 +187,8 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
         capi.Event.ReloadShader -= LoadShaderSmoothFaded;
         capi.Event.ReloadShader -= LoadShaderSpike;
         capi.Event.ReloadShader -= LoadShaderSpikeElectric;
-        MeshRef val = meshref;
-        if (val == null)
+        MeshRef mesh = meshref;
+        if (mesh == null)
         {
             return;
         }
@@ -196,7 +196,7 @@ public partial class ShapeEntityRendererSpellTransmutationRM : EntityShapeRender
         // Unregister before disposing the mesh, so no frame can call RenderMesh on a freed mesh
         // ref.
         capi.Event.UnregisterRenderer(this, EnumRenderStage.AfterOIT);
-        val.Dispose();
+        mesh.Dispose();
     }
     
     public override void DoRender3DOpaque(float dt, bool isShadowPass)

@@ -31,16 +31,16 @@ namespace dravolor.src.common.block.lightsource
 
             // Attachment areas come from the block attributes; when none are given, the field
             // stays null.
-            Dictionary<string, RotatableCube> attatchmentAreas = Attributes?["attachmentAreas"].AsObject<Dictionary<string, RotatableCube>>(null);
-            if (attatchmentAreas != null)
+            Dictionary<string, RotatableCube> rotatableAreas = Attributes?["attachmentAreas"].AsObject<Dictionary<string, RotatableCube>>(null);
+            if (rotatableAreas != null)
             {
                 attachmentAreas = new Dictionary<string, Cuboidi>();
-                foreach (KeyValuePair<string, RotatableCube> val in attatchmentAreas)
+                foreach (KeyValuePair<string, RotatableCube> area in rotatableAreas)
                 {
                     // Rotation pivots on the block centre, at 8 of 16 units, so each area turns in
                     // place rather than around a corner.
-                    val.Value.Origin.Set(8.0, 8.0, 8.0);
-                    attachmentAreas[val.Key] = val.Value.RotatedCopy().ConvertToCuboidi();
+                    area.Value.Origin.Set(8.0, 8.0, 8.0);
+                    attachmentAreas[area.Key] = area.Value.RotatedCopy().ConvertToCuboidi();
                 }
             }
         }

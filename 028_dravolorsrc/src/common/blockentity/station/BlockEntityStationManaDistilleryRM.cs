@@ -273,9 +273,9 @@ namespace dravolor.src.common.blockentity.station
 
             var slot = byPlayer.InventoryManager.ActiveHotbarSlot;
             ItemStack itemstack = slot.Itemstack;
-            CollectibleObject obj = itemstack?.Collectible;
-            bool isShelveable = obj?.Attributes != null && obj.Attributes["tabletshelveable"].AsBool(false);
-            bool isUpgrade1Shelveable = obj?.Attributes != null && obj.Attributes["thaumicfoundryupgradeshelveable1"].AsBool(false);
+            CollectibleObject collectible = itemstack?.Collectible;
+            bool isShelveable = collectible?.Attributes != null && collectible.Attributes["tabletshelveable"].AsBool(false);
+            bool isUpgrade1Shelveable = collectible?.Attributes != null && collectible.Attributes["thaumicfoundryupgradeshelveable1"].AsBool(false);
 
             // Selection boxes 0 to 2 never map to a slot. Box 3 maps to slot 0, box 4 to slot 1,
             // and so on. Any index below 3 is rejected just below.
@@ -989,10 +989,10 @@ namespace dravolor.src.common.blockentity.station
             get
             {
                 CollectibleObject coobj = nowTesselatingObj;
-                Vintagestory.API.Common.Item obj = coobj as Vintagestory.API.Common.Item;
+                Vintagestory.API.Common.Item item = coobj as Vintagestory.API.Common.Item;
                 // Texture lookup order: the exact code, then "all", then the item shape's own
                 // textures, then the code taken as a path.
-                IDictionary<string, CompositeTexture> dict = obj != null ? obj.Textures : (coobj as Vintagestory.API.Common.Block).Textures;
+                IDictionary<string, CompositeTexture> dict = item != null ? item.Textures : (coobj as Vintagestory.API.Common.Block).Textures;
                 AssetLocation texturePath = null;
 
                 if (dict.TryGetValue(textureCode, out CompositeTexture tex))

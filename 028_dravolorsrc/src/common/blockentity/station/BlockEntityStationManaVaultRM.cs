@@ -254,9 +254,9 @@ namespace dravolor.src.common.blockentity.station
                 // by matching the block code.
                 if (Block.Attributes["multiblockStructuresAlteration"].Exists)
                 {
-                    foreach (JsonObject obj in Block.Attributes["multiblockStructuresAlteration"].AsArray())
+                    foreach (JsonObject structureJson in Block.Attributes["multiblockStructuresAlteration"].AsArray())
                     {
-                        MultiblockStructure ireq = obj.AsObject<MultiblockStructure>(null);
+                        MultiblockStructure ireq = structureJson.AsObject<MultiblockStructure>(null);
                         ireq.InitForUse(0.0f);
                         msPossibleListAlteration.Add(ireq);
                     }
@@ -264,9 +264,9 @@ namespace dravolor.src.common.blockentity.station
 
                 if (Block.Attributes["multiblockStructuresInvocation"].Exists)
                 {
-                    foreach (JsonObject obj in Block.Attributes["multiblockStructuresInvocation"].AsArray())
+                    foreach (JsonObject structureJson in Block.Attributes["multiblockStructuresInvocation"].AsArray())
                     {
-                        MultiblockStructure ireq = obj.AsObject<MultiblockStructure>(null);
+                        MultiblockStructure ireq = structureJson.AsObject<MultiblockStructure>(null);
                         ireq.InitForUse(0.0f);
                         msPossibleListInvocation.Add(ireq);
                     }
@@ -274,9 +274,9 @@ namespace dravolor.src.common.blockentity.station
 
                 if (Block.Attributes["multiblockStructuresEnchantment"].Exists)
                 {
-                    foreach (JsonObject obj in Block.Attributes["multiblockStructuresEnchantment"].AsArray())
+                    foreach (JsonObject structureJson in Block.Attributes["multiblockStructuresEnchantment"].AsArray())
                     {
-                        MultiblockStructure ireq = obj.AsObject<MultiblockStructure>(null);
+                        MultiblockStructure ireq = structureJson.AsObject<MultiblockStructure>(null);
                         ireq.InitForUse(0.0f);
                         msPossibleListEnchantment.Add(ireq);
                     }
@@ -284,9 +284,9 @@ namespace dravolor.src.common.blockentity.station
 
                 if (Block.Attributes["multiblockStructuresConjuration"].Exists)
                 {
-                    foreach (JsonObject obj in Block.Attributes["multiblockStructuresConjuration"].AsArray())
+                    foreach (JsonObject structureJson in Block.Attributes["multiblockStructuresConjuration"].AsArray())
                     {
-                        MultiblockStructure ireq = obj.AsObject<MultiblockStructure>(null);
+                        MultiblockStructure ireq = structureJson.AsObject<MultiblockStructure>(null);
                         ireq.InitForUse(0.0f);
                         msPossibleListConjuration.Add(ireq);
                     }
@@ -1012,18 +1012,18 @@ namespace dravolor.src.common.blockentity.station
         {
             Dictionary<AssetLocation, AssetLocation> replacedBlocks = new Dictionary<AssetLocation, AssetLocation>();
 
-            foreach (var val in ms.BlockNumbers)
+            foreach (var entry in ms.BlockNumbers)
             {
-                var newLoc = WildcardUtil.WildCardReplace(val.Key, search, replace);
+                var newLoc = WildcardUtil.WildCardReplace(entry.Key, search, replace);
                 if (newLoc != null)
                 {
-                    replacedBlocks.Add(val.Key, newLoc);
+                    replacedBlocks.Add(entry.Key, newLoc);
                 }
             }
 
-            foreach (var val in replacedBlocks)
+            foreach (var entry in replacedBlocks)
             {
-                this.ChangeKeyInDict(ms.BlockNumbers, val.Key, val.Value);
+                this.ChangeKeyInDict(ms.BlockNumbers, entry.Key, entry.Value);
             }
         }
 
