@@ -35,7 +35,7 @@ namespace Tests.P039
                         world.AddBlock(trunk);
                     }
             world.AddBlock(new Block { Code = new AssetLocation("game:groundstorage"), EntityClass = "GroundStorage" });
-            foreach (var (code, cls, be) in new[] { ("stickstorageframe", typeof(BlockStickStorageFrame), (string)null), ("stickstorage", typeof(BlockStickStorage), "StickStorage") })
+            foreach (var (code, cls, be) in new[] { ("stickstorageframe", typeof(BlockStickStorageFrame), null), ("stickstorage", typeof(BlockStickStorage), "StickStorage") })
             {
                 var b = (Block)Activator.CreateInstance(cls);
                 b.Code = new AssetLocation("loggingmod", code);
