@@ -122,7 +122,7 @@ namespace Tests.P076
 
             Assert.Equal("North Station", a.Name);
             Assert.True(b.IsSignalClear());
-            Assert.Contains("2 nodes' signals reset", ((ServerPlayer)player).Messages);
+            Assert.Contains("2 nodes' signals reset", player.Messages);
         }
 
         [Fact]
@@ -371,7 +371,7 @@ namespace Tests.P076
             wrench.OnHeldInteractStart(slot, me.Entity, new BlockSelection { Position = A }, null, true, ref handling);
             var nodeDialog = host.Client.GuiImpl.OpenedGuis.OfType<GUINodeConfig>().Single();
             nodeDialog.SingleComposer.Elements.OfType<Vintagestory.API.Client.GuiElementTextButton>().Single(b => b.Text == "RESET SIGNALS").Click();
-            Assert.Contains("2 nodes' signals reset", ((ServerPlayer)player).Messages);
+            Assert.Contains("2 nodes' signals reset", player.Messages);
 
             var front = Cart(host.Client, new Vec3d(A.X + 0.5, A.Y + 1, A.Z + 0.5), ", linkable:true");
             var back = Cart(host.Client, new Vec3d(A.X + 2.5, A.Y + 1, A.Z + 0.5), ", linkable:true");
