@@ -277,8 +277,8 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
 
         this.ShaderTestVisual1.Use();
 
-        int i = capi.Render.FrameWidth;
-        int i1 = capi.Render.FrameHeight;
+        int frameWidth = capi.Render.FrameWidth;
+        int frameHeight = capi.Render.FrameHeight;
 
         this.ShaderTestVisual1.Uniform("projectileSize", projectileSize);
         this.ShaderTestVisual1.Uniform("projectilePrimaryColor", rgbcolorVec);
@@ -304,7 +304,7 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         this.ShaderTestVisual1.Uniform("counterSmooth", counterSmooth);
         // The reciprocal frame size lets the shader turn fragment coordinates into 0..1 texture
         // coordinates for primaryFb and depthTex.
-        this.ShaderTestVisual1.Uniform("invFrameSize", new Vec2f(1f / i, 1f / i1));
+        this.ShaderTestVisual1.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
 
         int riftIndex = 0;
         cnt = (cnt + 1) % 3;
@@ -393,8 +393,8 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
 
         this.ShaderTestVisual1.Use();
 
-        int i = capi.Render.FrameWidth;
-        int i1 = capi.Render.FrameHeight;
+        int frameWidth = capi.Render.FrameWidth;
+        int frameHeight = capi.Render.FrameHeight;
 
         this.ShaderTestVisual1.Uniform("projectileSize", projectileSize);
         this.ShaderTestVisual1.Uniform("projectilePrimaryColor", rgbcolorVec);
@@ -414,7 +414,7 @@ public partial class ShapeEntityRendererSpellDecomposeObjectRM : EntityShapeRend
         this.ShaderTestVisual1.Uniform("counter", counter);
         float counterSmooth = 20 + (float)GameMath.Sin(capi.InWorldEllapsedMilliseconds / 2400.0) * 10f;
         this.ShaderTestVisual1.Uniform("counterSmooth", counterSmooth);
-        this.ShaderTestVisual1.Uniform("invFrameSize", new Vec2f(1f / i, 1f / i1));
+        this.ShaderTestVisual1.Uniform("invFrameSize", new Vec2f(1f / frameWidth, 1f / frameHeight));
 
         int riftIndex = 0;
         cnt = (cnt + 1) % 3;

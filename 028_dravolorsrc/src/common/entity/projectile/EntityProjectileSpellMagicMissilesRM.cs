@@ -153,11 +153,11 @@ namespace dravolor.src.common.entity.projectile
                 World.SpawnParticles(particles);
             }
 
-            EntityPos pos2 = Pos;
+            EntityPos entityPos = Pos;
 
             // Once "stuck" is set in the watched attributes it stays true, so a projectile that
             // has touched a block is treated as stuck until it despawns.
-            stuck = Collided || collTester.IsColliding(World.BlockAccessor, collisionTestBox, pos2.XYZ) || WatchedAttributes.GetBool("stuck", false);
+            stuck = Collided || collTester.IsColliding(World.BlockAccessor, collisionTestBox, entityPos.XYZ) || WatchedAttributes.GetBool("stuck", false);
             if (Api.Side == EnumAppSide.Server)
             {
                 WatchedAttributes.SetBool("stuck", stuck);

@@ -149,8 +149,8 @@ namespace dravolor.src.common.entity.projectile
             // A brightness of 0 turns the entity off entirely, including its base tick.
             if (tierBrightness == 0) { return; }
             base.OnGameTick(dt);
-            EntityPos pos2 = Pos;
-            stuck = Collided || collTester.IsColliding(World.BlockAccessor, collisionTestBox, pos2.XYZ) || WatchedAttributes.GetBool("stuck", false);
+            EntityPos entityPos = Pos;
+            stuck = Collided || collTester.IsColliding(World.BlockAccessor, collisionTestBox, entityPos.XYZ) || WatchedAttributes.GetBool("stuck", false);
             if (Api.Side == Vintagestory.API.Common.EnumAppSide.Server) WatchedAttributes.SetBool("stuck", stuck);
             if (Api.Side == Vintagestory.API.Common.EnumAppSide.Server) WatchedAttributes.MarkPathDirty("stuck");
             if (!stuck)
