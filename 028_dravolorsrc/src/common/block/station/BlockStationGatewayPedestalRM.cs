@@ -194,24 +194,24 @@ namespace dravolor.src.common.block.station
             // single half block box is used.
             if (block?.UsableSlots != null)
             {
-                List<Cuboidf> list = new List<Cuboidf>();
+                List<Cuboidf> boxes = new List<Cuboidf>();
 
                 //add new pieces
-                list.Add(new Cuboidf(0.2f, 0.835f, 0.0f, 0.8f, 1f, 0.5f));//outer
-                list.Add(new Cuboidf(0.2f, 0.35f, 0.5f, 0.8f, 0.835f, 1f));//outer
-                list.Add(new Cuboidf(0.061f, 0.1f, 0.0f, 0.94f, 0.835f, 0.5f));//inner
-                list.Add(new Cuboidf(0, 0, 0, 1, 0.1f, 1));//bottom
+                boxes.Add(new Cuboidf(0.2f, 0.835f, 0.0f, 0.8f, 1f, 0.5f));//outer
+                boxes.Add(new Cuboidf(0.2f, 0.35f, 0.5f, 0.8f, 0.835f, 1f));//outer
+                boxes.Add(new Cuboidf(0.061f, 0.1f, 0.0f, 0.94f, 0.835f, 0.5f));//inner
+                boxes.Add(new Cuboidf(0, 0, 0, 1, 0.1f, 1));//bottom
 
 
                 //rotate using the angle
-                for (int i=0; i < list.Count; i++)
+                for (int i=0; i < boxes.Count; i++)
                 {
                     // Each box turns by the stored facing around the block centre so the hit area
                     // follows the placed mesh.
-                    list[i] = list[i].RotatedCopy(0, (block?.MeshAngleRad ?? 0) * GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5));
+                    boxes[i] = boxes[i].RotatedCopy(0, (block?.MeshAngleRad ?? 0) * GameMath.RAD2DEG, 0, new Vec3d(0.5, 0.5, 0.5));
                 }
 
-                return list.ToArray();
+                return boxes.ToArray();
             }
             else
             {

@@ -178,12 +178,12 @@ namespace dravolor.src.common.blockentity.station
         {
             get
             {
-                int[] array = new int[64];
+                int[] slotIds = new int[64];
                 for (int i = 0; i < 64; i++)
                 {
-                    array[i] = i;
+                    slotIds[i] = i;
                 }
-                return array;
+                return slotIds;
             }
         }
         /// <summary>
@@ -193,12 +193,12 @@ namespace dravolor.src.common.blockentity.station
         {
             get
             {
-                int[] array = new int[8];
+                int[] slotIds = new int[8];
                 for (int i = 0; i < 8; i++)
                 {
-                    array[i] = 11 + i;
+                    slotIds[i] = 11 + i;
                 }
-                return array;
+                return slotIds;
             }
         }
 
@@ -923,12 +923,12 @@ namespace dravolor.src.common.blockentity.station
                 #region iterate through ms array and find smallest mismatch count
                 // Strict less-than keeps the earliest candidate on ties. For missing counts [3, 1,
                 // 1] the result is index 1.
-                int temp = int.MaxValue;
+                int fewestMissing = int.MaxValue;
                 for (int x = 0; x < msIdPossibleList.Count; x++)
                 {
-                    if (inCompleteBlocks[x] < temp)
+                    if (inCompleteBlocks[x] < fewestMissing)
                     {
-                        temp = inCompleteBlocks[x];
+                        fewestMissing = inCompleteBlocks[x];
                         indexMatched = x;
                     }
                 }

@@ -67,12 +67,12 @@ namespace dravolor.src.common.blockentity.station
         {
             get
             {
-                int[] list = new int[32];
+                int[] slotIds = new int[32];
                 for (int i = 0; i < 32; i++)
                 {
-                    list[i] = i;
+                    slotIds[i] = i;
                 }
-                return list;
+                return slotIds;
             }
         }
 

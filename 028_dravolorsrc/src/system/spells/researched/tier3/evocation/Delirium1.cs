@@ -91,9 +91,9 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
 
                 // Candidates are the non-player entities within Range of the caster. The order of
                 // this list decides which six are processed.
-                List<Entity> list = new List<Entity>(AOEGetAllNonPlayerEntities(player, player.Pos.XYZ, Range));
+                List<Entity> candidates = new List<Entity>(AOEGetAllNonPlayerEntities(player, player.Pos.XYZ, Range));
 
-                foreach (Entity entity in list)
+                foreach (Entity entity in candidates)
                 {
                     if (currentTargets < maxTargets)
                     {
