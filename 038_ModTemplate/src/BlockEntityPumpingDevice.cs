@@ -205,21 +205,21 @@ public class BlockEntityPumpingDevice : BlockEntityLiquidContainer
     private void OnBlockTick(float dt)
     {
         BlockPos pos = this.Pos.DownCopy(1);
-        Block block1 = Api.World.BlockAccessor.GetBlock(pos);
+        Block belowBlock = Api.World.BlockAccessor.GetBlock(pos);
         BlockFacing direction = BlockFacing.NORTH;
         // Only the north side is polled, which fixes the pump's working orientation regardless of
         // its shape rotation.
-        float MechPowerPathss = CheckForPowerSource(direction);
+        float mechPower = CheckForPowerSource(direction);
 
         // Сохраняем текущие значения
-        lastMechPower = MechPowerPathss;
+        lastMechPower = mechPower;
 
-        if (MechPowerPathss > 0 && block1 != null && block1.Code.Path.Contains("kingstone"))
+        if (mechPower > 0 && belowBlock != null && belowBlock.Code.Path.Contains("kingstone"))
         {
             // Серверная логика: производство флмс прогресса, выдача предметов
             if (Api.Side == EnumAppSide.Server)
             {
-                ProcessEssenceProduction(MechPowerPathss);
+                ProcessEssenceProduction(mechPower);
             }
             
             // Клиентская логика: анимации и звуки
