@@ -127,12 +127,12 @@ public class FlintAndSteelHandler
         // Two strikes, at 400 ms and 1900 ms, each pairing a sound with a spark burst.
         int soundCallback = PlayFlintAndSteelSoundWithDelay(currentBlockSelection.Position, 400);
         scheduledCallbackIds.Add(soundCallback);
-        int callback = EmitSparkParticlesWithDelay(400);
-        scheduledCallbackIds.Add(callback);
+        int sparkCallback = EmitSparkParticlesWithDelay(400);
+        scheduledCallbackIds.Add(sparkCallback);
         int soundCallback2 = PlayFlintAndSteelSoundWithDelay(currentBlockSelection.Position, 1900);
         scheduledCallbackIds.Add(soundCallback2);
-        int callback2 = EmitSparkParticlesWithDelay(1900);
-        scheduledCallbackIds.Add(callback2);
+        int sparkCallback2 = EmitSparkParticlesWithDelay(1900);
+        scheduledCallbackIds.Add(sparkCallback2);
         // Start the hold timer
         holdTimer = new System.Timers.Timer(holdDuration);
         holdTimer.Elapsed += OnHoldComplete;
