@@ -118,7 +118,7 @@ public class ManualQuenching : ModSystem
         if (sapi == null) return;
 
         // If we're no longer actively quenching, stop.
-        if (!isQuenchingMap.TryGetValue(uid, out bool q) || q == false || !activeQuenchers.Contains(uid))
+        if (!isQuenchingMap.TryGetValue(uid, out bool quenching) || quenching == false || !activeQuenchers.Contains(uid))
             return;
 
         // If current slot no longer matches, reset.
@@ -168,11 +168,11 @@ public class ManualQuenching : ModSystem
                     // These checks run again when the callback fires 200 ms later. Releasing
                     // right-click or switching items in the meantime stops the chain before
                     // another step.
-                    if (!isQuenchingMap.TryGetValue(uid, out bool q2) || q2 == false || !activeQuenchers.Contains(uid))
+                    if (!isQuenchingMap.TryGetValue(uid, out bool stillQuenching) || stillQuenching == false || !activeQuenchers.Contains(uid))
                         return;
 
-                    var slot2 = player.InventoryManager?.ActiveHotbarSlot;
-                    if (slot2 == null || slot2.Itemstack == null || slot2 != slot || slot2.Itemstack != stack)
+                    var slotNow = player.InventoryManager?.ActiveHotbarSlot;
+                    if (slotNow == null || slotNow.Itemstack == null || slotNow != slot || slotNow.Itemstack != stack)
                     {
                         ResetPlayer(uid);
                         return;
