@@ -27,13 +27,13 @@ public partial class BlockHiveFrame : Block
     private ItemStack[] CollectKnifeStacks(ICoreClientAPI capi, int max = 8)
     {
         var outList = new List<ItemStack>(max);
-        foreach (var obj in capi.World.Collectibles)
+        foreach (var collectible in capi.World.Collectibles)
         {
-            if (obj == null) continue;
+            if (collectible == null) continue;
 
-            if (obj.Tool != EnumTool.Knife) continue;
+            if (collectible.Tool != EnumTool.Knife) continue;
 
-            var st = new ItemStack(obj, 1);
+            var st = new ItemStack(collectible, 1);
 
             outList.Add(st);
             if (outList.Count >= max) break;

@@ -58,9 +58,9 @@ namespace ExpandedBeekeeping
 
                 AssetLocation loc = AssetLocation.Create(code, collObj.Code.Domain);
                 // Items are looked up before blocks, so when a code names both, the item wins.
-                CollectibleObject obj = capi.World.GetItem(loc)
+                CollectibleObject collectible = capi.World.GetItem(loc)
                                                            ?? (CollectibleObject)capi.World.GetBlock(loc);
-                if (obj != null) list.Add(new ItemStack(obj, 1));
+                if (collectible != null) list.Add(new ItemStack(collectible, 1));
             }
             return list;
         }
