@@ -570,7 +570,7 @@ namespace dravolor.src.system.modsystems
 			{
 				// This always evaluates to 2.5, and RoundRandom turns it into 2 or 3 at random
 				// with an expected value of 2.5.
-				float durabilityLoss = 0.5f + (float)1 * Math.Max(0.5f, 2f);
+				float durabilityLoss = 0.5f + 1 * Math.Max(0.5f, 2f);
 				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, durabilityLoss);
 				if (tempSlot != null && tempSlot.Itemstack != null)
 				{
@@ -594,7 +594,7 @@ namespace dravolor.src.system.modsystems
 			// after the reduction below.
 			if (slotid.Equals(12) || slotid.Equals(13) || slotid.Equals(14))
 			{
-				float durabilityLoss = 0.5f + (float)1 * Math.Max(0.5f, 2f);
+				float durabilityLoss = 0.5f + 1 * Math.Max(0.5f, 2f);
 				int storedDurability = GameMath.RoundRandom(this.api.World.Rand, durabilityLoss);
 				if (tempSlot != null && tempSlot.Itemstack != null)
 				{

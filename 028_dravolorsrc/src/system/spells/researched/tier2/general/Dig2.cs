@@ -73,7 +73,7 @@ public class Dig2 : SpellBase {
                 int b = 50;
                 int a = 220;
 
-                TrySpawnParticlesBlockPosSelectionSphere(entplayer, (int)10, false, blockpos.AsBlockPos, r, g, b, a, 15, 15, 15, 35, 0.75f);
+                TrySpawnParticlesBlockPosSelectionSphere(entplayer, 10, false, blockpos.AsBlockPos, r, g, b, a, 15, 15, 15, 35, 0.75f);
             }
         }
         return false;
@@ -112,7 +112,7 @@ public class Dig2 : SpellBase {
 
                 // This uses the same colour values as the cast-step effect, with 300 and 2.75 in
                 // place of 10 and 0.75.
-                TrySpawnParticlesBlockPosCompletionSphere(entplayer, (int)300, false, blockpos2, r, g, b, a, 15, 15, 15, 35, 2.75f);
+                TrySpawnParticlesBlockPosCompletionSphere(entplayer, 300, false, blockpos2, r, g, b, a, 15, 15, 15, 35, 2.75f);
             }
 
             // The pulse runs last, after the sound, mana and particles, and receives the spell Id
