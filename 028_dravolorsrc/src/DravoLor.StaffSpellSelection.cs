@@ -50,13 +50,13 @@ public partial class DravoLor : ModSystem
         protected static string CastingToolCurrentlySelectedSpellRangeTextOnly { get; } = "entitybehavior-castingtool-currentlyselectedspell-range_rm"; //range
 
         /// <summary>
-        /// Takes num as a 0-based index into the six memorised sanctum slots. It reads that slot's
+        /// Takes slotIndex as a 0-based index into the six memorised sanctum slots. It reads that slot's
         /// name and stats from the player's WatchedAttributes, sends them to the server in one
-        /// packet and then redraws the cast bar. The packet is sent even when num matches no slot.
+        /// packet and then redraws the cast bar. The packet is sent even when slotIndex matches no slot.
         /// </summary>
-        private static void ChangeToSelectSpell(ICoreClientAPI capi, EntityPlayer playerIn, int num)
+        private static void ChangeToSelectSpell(ICoreClientAPI capi, EntityPlayer playerIn, int slotIndex)
         {
-            // These defaults are what gets sent when num is outside 0..5: the name "nospell" and
+            // These defaults are what gets sent when slotIndex is outside 0..5: the name "nospell" and
             // every number zero. Keys that are missing inside a matched branch also read as zero
             // or null through GetInt and GetFloat.
             string spellname = "nospell";
@@ -69,14 +69,14 @@ public partial class DravoLor : ModSystem
             float iEffect = 0;
             float iRange = 0;
 
-            // Each branch reads the keys of slot num+1. For example, num 3 reads every "slot4"
-            // key. The branches are separate ifs, but the values of num cannot overlap, so at most
+            // Each branch reads the keys of slot slotIndex+1. For example, slotIndex 3 reads every "slot4"
+            // key. The branches are separate ifs, but the values of slotIndex cannot overlap, so at most
             // one of them runs.
-            if(num == 0)
+            if(slotIndex == 0)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot1-name_rm");
                 // This reads the shared selected-slot key and not a per-slot key. The one-argument
-                // GetInt falls back to 0, so in every branch the fallback equals num whenever
+                // GetInt falls back to 0, so in every branch the fallback equals slotIndex whenever
                 // nothing is stored yet.
                 sanctumslot = playerIn.WatchedAttributes.GetInt("entitybehavior-castingtool-currentlyselectedspell-sanctumslot_rm");
                 iManaCost = playerIn.WatchedAttributes.GetInt("entitybehavior-memorizedspellfromsanctum-slot1-manacost_rm");
@@ -88,7 +88,7 @@ public partial class DravoLor : ModSystem
                 iRange = playerIn.WatchedAttributes.GetFloat("entitybehavior-memorizedspellfromsanctum-slot1-range_rm");
             }
             
-            if(num == 1)
+            if(slotIndex == 1)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot2-name_rm");
                 // The stored selection wins when it exists. Only an absent key yields this
@@ -103,7 +103,7 @@ public partial class DravoLor : ModSystem
                 iRange = playerIn.WatchedAttributes.GetFloat("entitybehavior-memorizedspellfromsanctum-slot2-range_rm");
             }
 
-            if (num == 2)
+            if (slotIndex == 2)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot3-name_rm");
                 sanctumslot = playerIn.WatchedAttributes.GetInt("entitybehavior-castingtool-currentlyselectedspell-sanctumslot_rm", 2);
@@ -116,7 +116,7 @@ public partial class DravoLor : ModSystem
                 iRange = playerIn.WatchedAttributes.GetFloat("entitybehavior-memorizedspellfromsanctum-slot3-range_rm");
             }
 
-            if (num == 3)
+            if (slotIndex == 3)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot4-name_rm");
                 sanctumslot = playerIn.WatchedAttributes.GetInt("entitybehavior-castingtool-currentlyselectedspell-sanctumslot_rm", 3);
@@ -129,7 +129,7 @@ public partial class DravoLor : ModSystem
                 iRange = playerIn.WatchedAttributes.GetFloat("entitybehavior-memorizedspellfromsanctum-slot4-range_rm");
             }
 
-            if (num == 4)
+            if (slotIndex == 4)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot5-name_rm");
                 sanctumslot = playerIn.WatchedAttributes.GetInt("entitybehavior-castingtool-currentlyselectedspell-sanctumslot_rm", 4);
@@ -142,7 +142,7 @@ public partial class DravoLor : ModSystem
                 iRange = playerIn.WatchedAttributes.GetFloat("entitybehavior-memorizedspellfromsanctum-slot5-range_rm");
             }
 
-            if (num == 5)
+            if (slotIndex == 5)
             {
                 spellname = playerIn.WatchedAttributes.GetString("entitybehavior-memorizedspellfromsanctum-slot6-name_rm");
                 sanctumslot = playerIn.WatchedAttributes.GetInt("entitybehavior-castingtool-currentlyselectedspell-sanctumslot_rm", 5);

@@ -64,9 +64,9 @@ namespace dravolor.src
             /// <summary>
             /// new passive set of code for change to select spell tier 1 input key numbers [entitybehavior-castingtoolwandtier1-currentlyselectedspell-name_rm]
             /// </summary>
-            private static void ChangeToSelectSpellTier1(ICoreClientAPI capi, EntityPlayer playerIn, int num)
+            private static void ChangeToSelectSpellTier1(ICoreClientAPI capi, EntityPlayer playerIn, int slotIndex)
             {
-                // These defaults are what the packet carries when num is not 0, 1 or 2: the name
+                // These defaults are what the packet carries when slotIndex is not 0, 1 or 2: the name
                 // "nospell", slot 0 and every number zero. So an out-of-range key still sends a
                 // packet and still redraws the cast bar.
                 string stringName = "nospell";
@@ -79,9 +79,9 @@ namespace dravolor.src
                 float floatEffect = 0;
                 float floatRange = 0;
 
-                // The three checks are separate ifs rather than else-ifs, but num can match at
+                // The three checks are separate ifs rather than else-ifs, but slotIndex can match at
                 // most one of them, so exactly one block or none overwrites the defaults.
-                if (num == 0)
+                if (slotIndex == 0)
                 {
                     // Each field is a fresh dictionary lookup keyed by the enum member's
                     // ToString() name. If FullSpellDictionary has no entry under that name, the
@@ -99,7 +99,7 @@ namespace dravolor.src
                 }
                 // Slot 1 reads the same transmutation1 entry as slot 0. Only intSlot changes, so
                 // the server receives slot number 1 with the same spell values.
-                if (num == 1)
+                if (slotIndex == 1)
                 {
 
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation1.ToString()].Id;
@@ -113,7 +113,7 @@ namespace dravolor.src
                     floatRange = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation1.ToString()].Range;
                 }
                 // Slot 2 also reads the transmutation1 entry, with intSlot set to 2.
-                if (num == 2)
+                if (slotIndex == 2)
                 {
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation1.ToString()].Id;
                     intSlot = 2;
@@ -164,10 +164,10 @@ namespace dravolor.src
             /// <summary>
             /// new passive set of code for change to select spell tier 2 input key numbers
             /// </summary>
-            private static void ChangeToSelectSpellTier2(ICoreClientAPI capi, EntityPlayer playerIn, int num)
+            private static void ChangeToSelectSpellTier2(ICoreClientAPI capi, EntityPlayer playerIn, int slotIndex)
             {
-                // Unlike tier 1, the defaults are transmutation2's values with slot 0. So a num
-                // outside 0–2 sends exactly what num 0 sends, rather than a "nospell" packet.
+                // Unlike tier 1, the defaults are transmutation2's values with slot 0. So a slotIndex
+                // outside 0–2 sends exactly what slotIndex 0 sends, rather than a "nospell" packet.
                 // These lookups can throw KeyNotFoundException just like the ones below.
                 string stringName = FullSpellDictionary[system.enums.spells.ESpellNames.transmutation2.ToString()].Id;
                 int intSlot = 0;
@@ -181,7 +181,7 @@ namespace dravolor.src
 
                 // Slot 0 reassigns the same transmutation2 values the defaults already hold, with
                 // intSlot 0.
-                if (num == 0)
+                if (slotIndex == 0)
                 {
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation2.ToString()].Id;
                     intSlot = 0;
@@ -193,9 +193,9 @@ namespace dravolor.src
                     floatEffect = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation2.ToString()].Effect;
                     floatRange = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation2.ToString()].Range;
                 }
-                // Example: num 1 sends serenity1's id, mana cost, cast time, duration, damage,
+                // Example: slotIndex 1 sends serenity1's id, mana cost, cast time, duration, damage,
                 // stats, effect and range with inputIntSanctumSlot 1 in a tier 2 packet.
-                if (num == 1)
+                if (slotIndex == 1)
                 {
 
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.serenity1.ToString()].Id;
@@ -209,7 +209,7 @@ namespace dravolor.src
                     floatRange = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.serenity1.ToString()].Range;
                 }
                 // Slot 2 on this tier reads the transmutation1 entry and sends it with intSlot 2.
-                if (num == 2)
+                if (slotIndex == 2)
                 {
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation1.ToString()].Id;
                     intSlot = 2;
@@ -257,10 +257,10 @@ namespace dravolor.src
             /// <summary>
             /// new passive set of code for change to select spell tier 3 input key numbers
             /// </summary>
-            private static void ChangeToSelectSpellTier3(ICoreClientAPI capi, EntityPlayer playerIn, int num)
+            private static void ChangeToSelectSpellTier3(ICoreClientAPI capi, EntityPlayer playerIn, int slotIndex)
             {
-                // The defaults hold transmutation3's values at slot 0, so any num outside 0–2
-                // behaves like num 0. A missing dictionary entry makes these lookups throw before
+                // The defaults hold transmutation3's values at slot 0, so any slotIndex outside 0–2
+                // behaves like slotIndex 0. A missing dictionary entry makes these lookups throw before
                 // a packet is built.
                 string stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation3.ToString()].Id;
                 int intSlot = 0;
@@ -273,7 +273,7 @@ namespace dravolor.src
                 float floatRange = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation3.ToString()].Range;
 
                 // Slot 0 writes the same transmutation3 values back, with intSlot 0.
-                if (num == 0)
+                if (slotIndex == 0)
                 {
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation3.ToString()].Id;
                     intSlot = 0;
@@ -285,8 +285,8 @@ namespace dravolor.src
                     floatEffect = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation3.ToString()].Effect;
                     floatRange = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.transmutation3.ToString()].Range;
                 }
-                // Example: num 1 fills every field from serenity2 and sets intSlot to 1.
-                if (num == 1)
+                // Example: slotIndex 1 fills every field from serenity2 and sets intSlot to 1.
+                if (slotIndex == 1)
                 {
 
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.serenity2.ToString()].Id;
@@ -301,7 +301,7 @@ namespace dravolor.src
                 }
                 // Slot 2 fills every field from entropy1 and sets intSlot to 2. On this tier, each
                 // of the three slots reads a different dictionary entry.
-                if (num == 2)
+                if (slotIndex == 2)
                 {
                     stringName = DravoLor.FullSpellDictionary[system.enums.spells.ESpellNames.entropy1.ToString()].Id;
                     intSlot = 2;
