@@ -1255,8 +1255,8 @@ namespace dravolor.src.common.blockentity.station
             ItemStack itemstack = this.Inventory[index].Itemstack;
             if (itemstack != null)
             {
-                CollectibleObject obj = itemstack.Collectible;
-                if (obj?.Code != null)
+                CollectibleObject collectible = itemstack.Collectible;
+                if (collectible?.Code != null)
                 {
                     MeshData mesh = getOrCreateMesh(Inventory[index], index);
                 }
@@ -1273,17 +1273,17 @@ namespace dravolor.src.common.blockentity.station
         {
             string emptyKey = "dravolor:rot";
 
-            CollectibleObject obj = slot?.Itemstack?.Collectible;
-            var modelSource = obj?.GetCollectibleInterface<IContainedMeshSource>();
+            CollectibleObject collectible = slot?.Itemstack?.Collectible;
+            var modelSource = collectible?.GetCollectibleInterface<IContainedMeshSource>();
 
             if (modelSource != null)
             {
                 var key = modelSource.GetMeshCacheKey(slot);
                 return key;
             }
-            if (obj == null) { return emptyKey; }
+            if (collectible == null) { return emptyKey; }
 
-            return obj.Code.ToString();
+            return collectible.Code.ToString();
         }
         /// <summary>
         /// Reads the stored angle, subtracts the rotation converted to radians and writes it back
