@@ -55,22 +55,22 @@ namespace dravolor.src.common.particle
             float rdy = miny + (float)random.NextDouble() * addy;
 
             // The post-increment uses the counter's old value for the angle and stores the new one
-            // for the next call. Example: counter 10 gives b = 1.0 radian and leaves the counter
+            // for the next call. Example: counter 10 gives angle1 = 1.0 radian and leaves the counter
             // at 11.
-            double b = this.counter_RotatingRing1Type1++ * 0.1f;
-            double b2 = this.counter_RotatingRing2Type1++ * 0.1f;
+            double angle1 = this.counter_RotatingRing1Type1++ * 0.1f;
+            double angle2 = this.counter_RotatingRing2Type1++ * 0.1f;
             // Worked value: sqrt(0.7 * 0.7 + 0 * 0) = 0.7 blocks from the creature's centre.
             double distance = Math.Sqrt(rdx * rdx + rdy * rdy);
             // Sine drives X and cosine drives Z, which traces a circle in the horizontal plane. At
-            // b = 1.0 the offset is about (+0.589, 0, +0.378). Y stays at the creature's feet.
-            this.ParticleSpellEffect_RotatingRing1Type1.BasePos.Set((pos.X + Math.Sin(b) * distance), pos.Y, pos.Z + Math.Cos(b) * distance);
+            // angle1 = 1.0 the offset is about (+0.589, 0, +0.378). Y stays at the creature's feet.
+            this.ParticleSpellEffect_RotatingRing1Type1.BasePos.Set((pos.X + Math.Sin(angle1) * distance), pos.Y, pos.Z + Math.Cos(angle1) * distance);
             this.ParticleSpellEffect_RotatingRing1Type1.QuantityModifier = quantityIn;
             this.ParticleSpellEffect_RotatingRing1Type1.LifeLengthModifier = lifelengthIn;
 
             // Subtracting the same offsets puts the second ring point-mirrored through the
-            // creature whenever both counters hold equal values. Example at b2 = 1.0: offset about
+            // creature whenever both counters hold equal values. Example at angle2 = 1.0: offset about
             // (-0.589, 0, -0.378).
-            this.ParticleSpellEffect_RotatingRing2Type1.BasePos.Set((pos.X - Math.Sin(b2) * distance), pos.Y, pos.Z - Math.Cos(b2) * distance);
+            this.ParticleSpellEffect_RotatingRing2Type1.BasePos.Set((pos.X - Math.Sin(angle2) * distance), pos.Y, pos.Z - Math.Cos(angle2) * distance);
             this.ParticleSpellEffect_RotatingRing2Type1.QuantityModifier = quantityIn;
             this.ParticleSpellEffect_RotatingRing2Type1.LifeLengthModifier = lifelengthIn;
 
@@ -116,14 +116,14 @@ namespace dravolor.src.common.particle
 
             // These counters are separate from the Type1 ring counters, so the two ring styles
             // keep independent angles even though they share oneSecAccum.
-            double b = this.counter_RotatingRing1Type2++ * 0.1f;
-            double b2 = this.counter_RotatingRing2Type2++ * 0.1f;
+            double angle1 = this.counter_RotatingRing1Type2++ * 0.1f;
+            double angle2 = this.counter_RotatingRing2Type2++ * 0.1f;
             double distance = Math.Sqrt(rdx * rdx + rdy * rdy);
-            this.ParticleSpellEffect_RotatingRing1Type2.BasePos.Set((pos.X + Math.Sin(b) * distance), pos.Y, pos.Z + Math.Cos(b) * distance);
+            this.ParticleSpellEffect_RotatingRing1Type2.BasePos.Set((pos.X + Math.Sin(angle1) * distance), pos.Y, pos.Z + Math.Cos(angle1) * distance);
             this.ParticleSpellEffect_RotatingRing1Type2.QuantityModifier = quantityIn;
             this.ParticleSpellEffect_RotatingRing1Type2.LifeLengthModifier = lifelengthIn;
 
-            this.ParticleSpellEffect_RotatingRing2Type2.BasePos.Set((pos.X - Math.Sin(b2) * distance), pos.Y, pos.Z - Math.Cos(b2) * distance);
+            this.ParticleSpellEffect_RotatingRing2Type2.BasePos.Set((pos.X - Math.Sin(angle2) * distance), pos.Y, pos.Z - Math.Cos(angle2) * distance);
             this.ParticleSpellEffect_RotatingRing2Type2.QuantityModifier = quantityIn;
             this.ParticleSpellEffect_RotatingRing2Type2.LifeLengthModifier = lifelengthIn;
 
