@@ -87,30 +87,30 @@ public abstract partial class SpellBase : ISpell
                     NatFloat.createUniform((float)alpha, 0f)
             };
             // The sphere is centred on the middle of the block, not its corner.
-            Vec3d vec3d = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
+            Vec3d particleCenter = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
             // This gives a random direction of unit length, so every particle starts exactly
             // radiusIn from the centre.
-            Vec3f vec3f = new Vec3f((float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5)).Normalize();
+            Vec3f direction = new Vec3f((float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5), (float)(player.Api.World.Rand.NextDouble() - 0.5)).Normalize();
             float pointSurface = radiusIn;
             // This is a point on the sphere surface. For example, with radiusIn 1.5 and direction
             // (0,1,0), the particle starts 1.5 blocks above the block centre.
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
+            Vec3d pointA = particleCenter.AddCopy((double)(direction.X * pointSurface), (double)(direction.Y * pointSurface), (double)(direction.Z * pointSurface));
             // One properties object is reused for every pass. Each spawn uses whatever position,
             // colour and velocity were set just before it.
-            MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
+            MeditatingselectparticleOuterShellStationary.basePos.Set(pointA.X, pointA.Y, pointA.Z);
             // This is the unit vector from the surface point back toward the centre, used only
             // when the sphere is finished.
-            Vec3f vec3f2 = new Vec3f((float)(vec3d.X - vec3d2.X), (float)(vec3d.Y - vec3d2.Y), (float)(vec3d.Z - vec3d2.Z)).Normalize();
+            Vec3f directionDelta = new Vec3f((float)(particleCenter.X - pointA.X), (float)(particleCenter.Y - pointA.Y), (float)(particleCenter.Z - pointA.Z)).Normalize();
             // When the spell is finished, particles shoot inward with a short life instead of
             // drifting. The sphere appears to collapse onto the block.
             if (finishedIn == true)
             {
                 // The inward speed is random, from 0 up to 250, so particles arrive unevenly.
                 float speedMultiplier = 250f * (float)player.Api.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * speedMultiplier;
-                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
-                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
-                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
+                Vec3f finalVelocity = directionDelta * speedMultiplier;
+                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = finalVelocity.X;
+                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = finalVelocity.Y;
+                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = finalVelocity.Z;
                 MeditatingselectparticleOuterShellStationary.LifeLength = NatFloat.createUniform(0.25f, 0.05f);
                 // Terrain collision is off so fast inward particles pass through the target block
                 // instead of stopping at its faces.
@@ -185,20 +185,20 @@ public abstract partial class SpellBase : ISpell
                 NatFloat.createUniform((float)array[2], 0f),
                 NatFloat.createUniform((float)alpha, 0f)
             };
-            Vec3d vec3d = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
-            Vec3f vec3f = new Vec3f((float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5)).Normalize();
+            Vec3d particleCenter = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
+            Vec3f direction = new Vec3f((float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5), (float)(player.World.Rand.NextDouble() - 0.5)).Normalize();
             float pointSurface = radiusIn;
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
-            MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
-            Vec3f vec3f2 = new Vec3f((float)(vec3d.X - vec3d2.X), (float)(vec3d.Y - vec3d2.Y), (float)(vec3d.Z - vec3d2.Z)).Normalize();
+            Vec3d pointA = particleCenter.AddCopy((double)(direction.X * pointSurface), (double)(direction.Y * pointSurface), (double)(direction.Z * pointSurface));
+            MeditatingselectparticleOuterShellStationary.basePos.Set(pointA.X, pointA.Y, pointA.Z);
+            Vec3f directionDelta = new Vec3f((float)(particleCenter.X - pointA.X), (float)(particleCenter.Y - pointA.Y), (float)(particleCenter.Z - pointA.Z)).Normalize();
             if (finishedIn == true)
             {
                 // The inward speed is random, from 0 up to 250.
                 float speedMultiplier = 250f * (float)player.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * speedMultiplier;
-                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
-                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
-                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
+                Vec3f finalVelocity = directionDelta * speedMultiplier;
+                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = finalVelocity.X;
+                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = finalVelocity.Y;
+                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = finalVelocity.Z;
                 MeditatingselectparticleOuterShellStationary.LifeLength = NatFloat.createUniform(0.25f, 0.05f);
                 MeditatingselectparticleOuterShellStationary.TerrainCollision = false;
             }
@@ -269,8 +269,8 @@ public abstract partial class SpellBase : ISpell
         MeditatingselectparticleOuterShellStationary.PosOffset[2].var = 0f;
         for (int i = 0; i < maxloopIn; i++)
         {
-            Vec3d vec3d = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
-            Vec3f vec3f = new Vec3f((float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5)).Normalize();
+            Vec3d particleCenter = blockPos.ToVec3d().Add(0.5, 0.5, 0.5);
+            Vec3f direction = new Vec3f((float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5), (float)(entityIn.World.Rand.NextDouble() - 0.5)).Normalize();
             // While aiming, the radius is always 0.75. radiusIn applies only once the spell is
             // finished.
             float pointSurface = 0.75f;
@@ -278,17 +278,17 @@ public abstract partial class SpellBase : ISpell
             {
                 pointSurface = radiusIn;
             }
-            Vec3d vec3d2 = vec3d.AddCopy((double)(vec3f.X * pointSurface), (double)(vec3f.Y * pointSurface), (double)(vec3f.Z * pointSurface));
-            MeditatingselectparticleOuterShellStationary.basePos.Set(vec3d2.X, vec3d2.Y, vec3d2.Z);
-            Vec3f vec3f2 = new Vec3f((float)(vec3d.X - vec3d2.X), (float)(vec3d.Y - vec3d2.Y), (float)(vec3d.Z - vec3d2.Z)).Normalize();
+            Vec3d pointA = particleCenter.AddCopy((double)(direction.X * pointSurface), (double)(direction.Y * pointSurface), (double)(direction.Z * pointSurface));
+            MeditatingselectparticleOuterShellStationary.basePos.Set(pointA.X, pointA.Y, pointA.Z);
+            Vec3f directionDelta = new Vec3f((float)(particleCenter.X - pointA.X), (float)(particleCenter.Y - pointA.Y), (float)(particleCenter.Z - pointA.Z)).Normalize();
             if (finishedIn == true)
             {
                 // The inward speed here is random, from 0 up to 100.
                 float speedMultiplier = 100f * (float)entityIn.World.Rand.NextDouble();
-                Vec3f vec3f3 = vec3f2 * speedMultiplier;
-                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = vec3f3.X;
-                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = vec3f3.Y;
-                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = vec3f3.Z;
+                Vec3f finalVelocity = directionDelta * speedMultiplier;
+                MeditatingselectparticleOuterShellStationary.Velocity[0].avg = finalVelocity.X;
+                MeditatingselectparticleOuterShellStationary.Velocity[1].avg = finalVelocity.Y;
+                MeditatingselectparticleOuterShellStationary.Velocity[2].avg = finalVelocity.Z;
                 MeditatingselectparticleOuterShellStationary.LifeLength = NatFloat.createUniform(0.25f, 0.05f);
                 MeditatingselectparticleOuterShellStationary.TerrainCollision = false;
             }
