@@ -315,7 +315,7 @@ namespace ObteLix
         {
             // Uses the nominal interval rather than dt, so server lag slows real-time baking
             // instead of making up for it.
-            float tickSecs = (float)TICK_INTERVAL_MS / 1000f;   // ← fixed tick duration
+            float tickSecs = TICK_INTERVAL_MS / 1000f;   // ← fixed tick duration
 
             for (int i = 0; i < SLOT_COUNT; i++)
             {
