@@ -582,7 +582,7 @@ namespace Toolbelt
                                     if (total <= 1)
                                         u = 0.0;
                                     else
-                                        u = ((double)i / (double)(total - 1)) * 2.0 - 1.0; // -1..+1
+                                        u = ((double)i / (total - 1)) * 2.0 - 1.0; // -1..+1
 
                                     double mag = Math.Abs(u);      // 0..1
                                     double sign = (u < 0 ? -1.0 : u > 0 ? 1.0 : 0.0);

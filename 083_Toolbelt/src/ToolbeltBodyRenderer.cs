@@ -606,7 +606,7 @@ namespace Toolbelt
             int extraCount = Math.Max(1, total - DefaultSlotCount);
             double backLeftDeg = 210.0;
             double backRightDeg = 330.0;
-            double t = extraCount <= 1 ? 0.5 : (double)extraIndex / (double)(extraCount - 1);
+            double t = extraCount <= 1 ? 0.5 : (double)extraIndex / (extraCount - 1);
             double deg = backLeftDeg + (backRightDeg - backLeftDeg) * t;
             double rad = deg * GameMath.DEG2RAD;
             ox = (float)(Math.Sin(rad) * BeltRadius);
