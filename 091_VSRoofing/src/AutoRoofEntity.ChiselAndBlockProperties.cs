@@ -97,9 +97,9 @@ namespace VSRoofing
                 }
                 // Sound position is the voxel's corner in world space; InternalY is used for Y to
                 // match the world's internal coordinates.
-                double dx = (double)Pos.X + (double)voxelPos.X / 16f;
-                double dy = (double)Pos.InternalY + (double)voxelPos.Y / 16f;
-                double dz = (double)Pos.Z + (double)voxelPos.Z / 16f;
+                double dx = Pos.X + (double)voxelPos.X / 16f;
+                double dy = Pos.InternalY + (double)voxelPos.Y / 16f;
+                double dz = Pos.Z + (double)voxelPos.Z / 16f;
                 Api.World.PlaySoundAt(new AssetLocation("game:sounds/player/knap" + ((Api.World.Rand.Next(2) > 0) ? 1 : 2)), dx, dy, dz, byPlayer, true, 12f, 1f);
                 
                 // Outside creative the tool takes 1 durability on about one edit in three.
@@ -653,7 +653,7 @@ namespace VSRoofing
         {
             if (Api is null)
                 return false;
-            Block block = (Api as ICoreAPI)?.World.BlockAccessor.GetBlockBelow(Pos, 1);
+            Block block = Api?.World.BlockAccessor.GetBlockBelow(Pos, 1);
             if (block is BlockFence)
             {
                 // Bamboo fences count only when unconnected. Wattle counts when unconnected or
@@ -677,7 +677,7 @@ namespace VSRoofing
         {
             if (Api is null)
                 return null;
-            Block block = (Api as ICoreAPI)?.World.BlockAccessor.GetBlockBelow(Pos, 1);
+            Block block = Api?.World.BlockAccessor.GetBlockBelow(Pos, 1);
             if (block is BlockFence)
             {
                 return block;

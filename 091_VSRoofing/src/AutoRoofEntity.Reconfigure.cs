@@ -77,8 +77,8 @@ namespace VSRoofing
                 {
                     // Direction is carried over from the scanned entry, and a missing
                     // SideEaveVariant falls back to Outer.
-                    if (RidgeConnectInfo[i].Item1 != null) RidgeConnectInfo[i].Item1 = new AutoSlopeCornerInfo() { Slope = Info.Slope, Placement = Info.Slope == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Lower, Direction = RidgeConnectInfo[i].Item1?.Direction, SideEaveVariant = (EaveVariant?)RidgeConnectInfo[i].Item1?.SideEaveVariant ?? EaveVariant.Outer };
-                    if (RidgeConnectInfo[i].Item2 != null) RidgeConnectInfo[i].Item2 = new AutoSlopeCornerInfo() { Slope = Info.Slope, Placement = Info.Slope == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Lower, Direction = RidgeConnectInfo[i].Item2?.Direction, SideEaveVariant = (EaveVariant?)RidgeConnectInfo[i].Item2?.SideEaveVariant ?? EaveVariant.Outer };
+                    if (RidgeConnectInfo[i].Item1 != null) RidgeConnectInfo[i].Item1 = new AutoSlopeCornerInfo() { Slope = Info.Slope, Placement = Info.Slope == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Lower, Direction = RidgeConnectInfo[i].Item1?.Direction, SideEaveVariant = RidgeConnectInfo[i].Item1?.SideEaveVariant ?? EaveVariant.Outer };
+                    if (RidgeConnectInfo[i].Item2 != null) RidgeConnectInfo[i].Item2 = new AutoSlopeCornerInfo() { Slope = Info.Slope, Placement = Info.Slope == 3 ? AutoSlopePlacement.Middle : AutoSlopePlacement.Lower, Direction = RidgeConnectInfo[i].Item2?.Direction, SideEaveVariant = RidgeConnectInfo[i].Item2?.SideEaveVariant ?? EaveVariant.Outer };
                 }
             }
 

@@ -343,8 +343,8 @@ public class CollectibleBehaviorPlaceFrame : CollectibleBehavior
                     // Standard menu rows hold four entries each, so dividing by four gives the
                     // roof type and the remainder gives the eave variant, e.g. mode 5 is type 1
                     // with variant 1 and mode 8 is type 2 with variant 0.
-                    AutoRoofType roofType = (AutoRoofType)(int)(roofMode / 4);
-                    EaveVariant variant = (EaveVariant)(int)(roofMode % 4);
+                    AutoRoofType roofType = (AutoRoofType)(roofMode / 4);
+                    EaveVariant variant = (EaveVariant)(roofMode % 4);
 
                     slot.Itemstack.Attributes.SetInt("vsroofing.roofType", (int)roofType);
                     slot.Itemstack.Attributes.SetInt("vsroofing.eaveVariant", (int)variant);
@@ -393,7 +393,7 @@ public class CollectibleBehaviorPlaceFrame : CollectibleBehavior
 
                     // The advanced page is laid out as rows of three per slope, so mode 7 gives
                     // slope 3 with placement 1, and mode 12 gives slope 5 with placement 0.
-                    int slope = (int)(roofMode / 3) + 1;
+                    int slope = roofMode / 3 + 1;
                     AutoSlopePlacement placement = (AutoSlopePlacement)(roofMode % 3);
 
                     slot.Itemstack.Attributes.SetInt("vsroofing.slope", slope);
@@ -450,7 +450,7 @@ public class CollectibleBehaviorPlaceFrame : CollectibleBehavior
                 break;
             case ToolModePage.AdvancedSlopes:
                 // A roof type with no advanced slope list leaves modes null, so no menu is shown.
-                AutoRoofType type = (AutoRoofType)(int)slot.Itemstack.Attributes.GetInt("vsroofing.roofType", 0);
+                AutoRoofType type = (AutoRoofType)slot.Itemstack.Attributes.GetInt("vsroofing.roofType", 0);
                 switch (type)
                 {
                     case AutoRoofType.Eave:
@@ -469,7 +469,7 @@ public class CollectibleBehaviorPlaceFrame : CollectibleBehavior
         {
             int roofMode = slot.Itemstack.Attributes.GetInt("vsroofing.roofMode", 0);
             int orientation = slot.Itemstack.Attributes.GetInt("vsroofing.orientation", -1);
-            AutoRoofType type = (AutoRoofType)(int)(roofMode / 4);
+            AutoRoofType type = (AutoRoofType)(roofMode / 4);
 
             // Only the three direct choices in each of the first two rows change icon; the
             // configure entries at 3 and 7 keep theirs.
