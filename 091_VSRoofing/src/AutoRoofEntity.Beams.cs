@@ -309,7 +309,7 @@ namespace VSRoofing
                                             beams.Add(beamt);
                                         }
                                     }
-                                    else if ((Info.Placement == AutoSlopePlacement.Upper) || (Info.Placement == AutoSlopePlacement.Middle && ((int)corner.Placement) == 0))
+                                    else if ((Info.Placement == AutoSlopePlacement.Upper) || (Info.Placement == AutoSlopePlacement.Middle && (corner.Placement == AutoSlopePlacement.Lower)))
                                     {
                                         var beamt = new Beam();
 

@@ -103,8 +103,8 @@ namespace VSRoofing
             float step = other.Slope switch
             {
                 1 => (int)other.Placement * columns,
-                2 => (int)other.Placement == 0 ? 0 : columns,
-                4 => (int)other.Placement == 0 ? 0 : -columns / 2f,
+                2 => other.Placement == AutoSlopePlacement.Lower ? 0 : columns,
+                4 => other.Placement == AutoSlopePlacement.Lower ? 0 : -columns / 2f,
                 5 => -(int)other.Placement * columns / 3f,
                 _ => 0
             };

@@ -169,8 +169,8 @@ namespace VSRoofing
                         float step = cornerInfo.Slope switch
                         {
                             1 => (int)cornerInfo.Placement * columns,
-                            2 => (int)cornerInfo.Placement == 0 ? 0 : columns,
-                            4 => (int)cornerInfo.Placement == 0 ? 0 : -columns / 2f,
+                            2 => cornerInfo.Placement == AutoSlopePlacement.Lower ? 0 : columns,
+                            4 => cornerInfo.Placement == AutoSlopePlacement.Lower ? 0 : -columns / 2f,
                             5 => -(int)cornerInfo.Placement * columns / 3f,
                             _ => 0
                         };
@@ -239,8 +239,8 @@ namespace VSRoofing
                                 float step = value.Slope switch
                                 {
                                     1 => (int)value.Placement * columns,
-                                    2 => (int)value.Placement == 0 ? 0 : columns,
-                                    4 => (int)value.Placement == 0 ? 0 : -columns / 2f,
+                                    2 => value.Placement == AutoSlopePlacement.Lower ? 0 : columns,
+                                    4 => value.Placement == AutoSlopePlacement.Lower ? 0 : -columns / 2f,
                                     5 => -(int)value.Placement * columns / 3f,
                                     _ => 0
                                 };
@@ -424,8 +424,8 @@ namespace VSRoofing
                         float step = cornerInfo.Slope switch
                         {
                             1 => (int)cornerInfo.Placement * columns,
-                            2 => (int)cornerInfo.Placement == 0 ? 0 : columns,
-                            4 => (int)cornerInfo.Placement == 0 ? 0 : -columns / 2f,
+                            2 => cornerInfo.Placement == AutoSlopePlacement.Lower ? 0 : columns,
+                            4 => cornerInfo.Placement == AutoSlopePlacement.Lower ? 0 : -columns / 2f,
                             5 => -(int)cornerInfo.Placement * columns / 3f,
                             _ => 0
                         };
@@ -590,8 +590,8 @@ namespace VSRoofing
                 float step = Info.Slope switch
                 {
                     1 => (int)Info.Placement * columns,
-                    2 => (int)Info.Placement == 0 ? 0 : columns,
-                    4 => (int)Info.Placement == 0 ? 0 : -columns / 2f,
+                    2 => Info.Placement == AutoSlopePlacement.Lower ? 0 : columns,
+                    4 => Info.Placement == AutoSlopePlacement.Lower ? 0 : -columns / 2f,
                     5 => -(int)Info.Placement * columns / 3f,
                     _ => 0
                 };
