@@ -44,7 +44,7 @@ namespace windowstorage
         private void PlaySlideSound()
         {
             if (capi == null) return;
-            capi.World.PlaySoundAt(new AssetLocation("game", "sounds/effect/swoosh.ogg"), (double)(Pos.X + 0.5f), (double)(Pos.Y + 0.5f), (double)(Pos.Z + 0.5f), (IPlayer)null, true, 16f, 0.8f);
+            capi.World.PlaySoundAt(new AssetLocation("game", "sounds/effect/swoosh.ogg"), (double)(Pos.X + 0.5f), (double)(Pos.Y + 0.5f), (double)(Pos.Z + 0.5f), null, true, 16f, 0.8f);
         }
 
         public void ToggleOpen()
