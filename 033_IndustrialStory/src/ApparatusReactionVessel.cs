@@ -70,7 +70,7 @@ namespace IndustrialStory
             {
                 // Played only when the entity reports the ignition succeeded.
                 byEntity.World.PlaySoundAt(new AssetLocation("game:sounds/effect/extinguish"),
-                    (double)pos.X + 0.5, (double)pos.Y + 0.5, (double)pos.Z + 0.5, null, true, 16f, 0.4f);
+                    pos.X + 0.5, pos.Y + 0.5, pos.Z + 0.5, null, true, 16f, 0.4f);
             }
         }
 

@@ -559,7 +559,7 @@ namespace IndustrialStory
             // Resolve output as an item first, then as a block
             AssetLocation outLoc = outputCode.Contains(':') ? new AssetLocation(outputCode) : new AssetLocation("game", outputCode);
             // Items are tried first, then blocks, because the anvil output resolves to a block.
-            var stackCollectible = (CollectibleObject)Api.World.GetItem(outLoc) ?? (CollectibleObject)Api.World.GetBlock(outLoc);
+            var stackCollectible = (CollectibleObject)Api.World.GetItem(outLoc) ?? Api.World.GetBlock(outLoc);
             if (stackCollectible == null) return null;
 
             // Double ingot yields one ingot per 100 units

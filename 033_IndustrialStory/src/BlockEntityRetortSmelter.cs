@@ -392,7 +392,7 @@ namespace IndustrialStory
 
                 // The transfer is limited to both the requested quantity and the space left below
                 // the capacity.
-                int maxCanMove = Math.Min(quantity, CatalystCapacity - (int)CatalystSlot.StackSize);
+                int maxCanMove = Math.Min(quantity, CatalystCapacity - CatalystSlot.StackSize);
                 if (heldSlot.TryPutInto(Api.World, CatalystSlot, maxCanMove) > 0)
                 {
                     MarkDirty();
@@ -408,7 +408,7 @@ namespace IndustrialStory
                 if (OreSlot.StackSize >= OreCapacity) return false; // Full
                 if (!OreSlot.Empty && !OreStack.Equals(Api.World, heldSlot.Itemstack, GlobalConstants.IgnoredStackAttributes)) return false; // Mismatch items
 
-                int maxCanMove = Math.Min(quantity, OreCapacity - (int)OreSlot.StackSize);
+                int maxCanMove = Math.Min(quantity, OreCapacity - OreSlot.StackSize);
                 if (heldSlot.TryPutInto(Api.World, OreSlot, maxCanMove) > 0)
                 {
                     MarkDirty();
@@ -618,7 +618,7 @@ namespace IndustrialStory
             {
                 // The smoke starts from a 0.25-block square centred over the block, 1.625 blocks
                 // above the base position.
-                smoke.MinPos.Set(this.Pos.X + 0.5 - 0.125, (float)(this.Pos.Y + 1) + 0.625f, this.Pos.Z + 0.5 - 0.125);
+                smoke.MinPos.Set(this.Pos.X + 0.5 - 0.125, (this.Pos.Y + 1) + 0.625f, this.Pos.Z + 0.5 - 0.125);
                 smoke.AddPos.Set(0.25, 0.0, 0.25);
                 Api.World.SpawnParticles(smoke);
             }

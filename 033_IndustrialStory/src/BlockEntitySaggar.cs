@@ -180,7 +180,7 @@ namespace IndustrialStory
                 return false;
             }
             int current = fill?.StackSize ?? 0;
-            var ctrl = ((EntityAgent)byPlayer.Entity).Controls;
+            var ctrl = byPlayer.Entity.Controls;
             // Ctrl moves five per click, otherwise one, never more than the hand holds or than
             // fits under the cap. Example: 13 loaded, Ctrl held, 9 in hand gives min(5, min(9, 3))
             // = 3.

@@ -209,13 +209,13 @@ namespace IndustrialStory
             if (HasMoltenMetal)
             {
                 // With molten metal inside, the fill level is 2 plus the fuel count, capped at 14.
-                fillLevel = Math.Min(14f, 2f + (float)FuelSlot.StackSize);
+                fillLevel = Math.Min(14f, 2f + FuelSlot.StackSize);
             }
             else
             {
                 // Ore adds up to 8 levels in proportion to capacity. For example, 120 of 240
                 // smelter ore adds 4.
-                fillLevel = Math.Min(14f, (float)FuelSlot.StackSize + (float)(8 * TotalOreCount) / (float)ActiveOreCapacity + (float)BloomOutputSlot.StackSize);
+                fillLevel = Math.Min(14f, FuelSlot.StackSize + (float)(8 * TotalOreCount) / (float)ActiveOreCapacity + BloomOutputSlot.StackSize);
             }
             renderer.SetFillLevel(fillLevel);
             // The glow is a quarter of the temperature, capped at 250. For example, 900°C gives a
@@ -1054,7 +1054,7 @@ namespace IndustrialStory
             if (furnaceTemperature > 800f && Api.World.Rand.Next(3) == 0)
             {
                 Vec3f facingNormal = ownFacing.Normalf;
-                smallMetalSparks.MinPos.Set(Pos.X + 0.5 - (double)facingNormal.X * 0.3, Pos.Y + 0.3, Pos.Z + 0.5 - (double)facingNormal.Z * 0.3);
+                smallMetalSparks.MinPos.Set(Pos.X + 0.5 - facingNormal.X * 0.3, Pos.Y + 0.3, Pos.Z + 0.5 - facingNormal.Z * 0.3);
                 Api.World.SpawnParticles(smallMetalSparks);
             }
         }

@@ -229,7 +229,7 @@ namespace IndustrialStory
                 {
                     // The average atlas colour of the metal's first texture feeds the temperature
                     // glow mode.
-                    ITextureAtlasAPI atlas = MetalStack.Item != null ? (ITextureAtlasAPI)api.ItemTextureAtlas : api.BlockTextureAtlas;
+                    ITextureAtlasAPI atlas = MetalStack.Item != null ? api.ItemTextureAtlas : api.BlockTextureAtlas;
                     prog.AverageColor = ColorUtil.ToRGBAVec4f(atlas.GetAverageColor(tex.Baked.TextureSubId));
                 }
                 prog.TempGlowMode = 1;

@@ -252,7 +252,7 @@ public class ReactionRecipeTextComponent : ItemstackComponentBase
                 {
                     float labelY = (float)(cy + (size - cell.gasName.Height) * 0.5);
                     capi.Render.Render2DTexturePremultipliedAlpha(cell.gasName.TextureId,
-                        (float)(cx + size + nameGap), labelY, (float)cell.gasName.Width, (float)cell.gasName.Height, 50);
+                        (float)(cx + size + nameGap), labelY, cell.gasName.Width, cell.gasName.Height, 50);
                 }
                 if (cell.gasUnits != null)
                 {
@@ -275,7 +275,7 @@ public class ReactionRecipeTextComponent : ItemstackComponentBase
             {
                 capi.Render.RenderItemstackToGui(cell.slot,
                     cx + size * 0.5, cy + size * 0.5, GuiElement.scaled(100),
-                    (double)itemRenderSize, -1, true, false, true);
+                    itemRenderSize, -1, true, false, true);
             }
         }
 

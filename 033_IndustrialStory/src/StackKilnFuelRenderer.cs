@@ -97,7 +97,7 @@ namespace IndustrialStory
 
             var rapi = api.Render;
 
-            var curPos = ((IClientPlayer)api.World.Player).Entity.CameraPos;
+            var curPos = api.World.Player.Entity.CameraPos;
 
             rapi.BindTexture2d(burning ? emberTextureId : charcoalTextureId); //If burning bind the ember texture else bind the normal one
 
