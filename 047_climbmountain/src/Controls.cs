@@ -204,7 +204,7 @@ namespace climbmountain
 
                     // Right is derived by rotating the facing normal: facing north (0,-1) gives
                     // right (-1,0).
-                    var dir = BlockFacing.HorizontalFromYaw((float)entP.SidedPos.Yaw);
+                    var dir = BlockFacing.HorizontalFromYaw(entP.SidedPos.Yaw);
                     int fx = dir.Normali.X;
                     int fz = dir.Normali.Z;
                     int rx = fz;

@@ -128,7 +128,7 @@ namespace climbmountain
             if (!MountainClimbing.IsActive || (!MountainClimbing.IsSliding && !manualDownNow)) return;
 
             var player = c.World.Player;
-            var ep = player?.Entity as EntityPlayer;
+            var ep = player?.Entity;
             if (ep == null) return;
 
             long now = c.World.ElapsedMilliseconds;
@@ -137,7 +137,7 @@ namespace climbmountain
             lastSpawnMs = now;
 
             // facing (horizontal)
-            BlockFacing dir = BlockFacing.HorizontalFromYaw((float)ep.SidedPos.Yaw);
+            BlockFacing dir = BlockFacing.HorizontalFromYaw(ep.SidedPos.Yaw);
             int fx = dir.Normali.X, fz = dir.Normali.Z;
             // Right is derived by rotating the facing normal, same as in Controls.
             int lx = fz, lz = -fx;
@@ -269,10 +269,10 @@ namespace climbmountain
                 // position near the player’s hand / sliding effect,
                 // so distance attenuation & L/R panning track correctly.
                 MountainClimbing.GetAnchor(out double ax, out double ay, out double az);
-                var ep = c.World.Player?.Entity as EntityPlayer;
+                var ep = c.World.Player?.Entity;
                 if (ep != null)
                 {
-                    BlockFacing dir = BlockFacing.HorizontalFromYaw((float)ep.SidedPos.Yaw);
+                    BlockFacing dir = BlockFacing.HorizontalFromYaw(ep.SidedPos.Yaw);
                     int fx = dir.Normali.X, fz = dir.Normali.Z;
 
                     float px = (float)(ax + (fx * ForwardOffset));
@@ -295,11 +295,11 @@ namespace climbmountain
               if (s == null || s.IsDisposed) return;
 
               // keep it planted at the square under the hand
-              var ep = c.World.Player?.Entity as EntityPlayer;
+              var ep = c.World.Player?.Entity;
               MountainClimbing.GetAnchor(out double ax, out double ay, out double az);
               if (ep != null)
               {
-                BlockFacing dir = BlockFacing.HorizontalFromYaw((float)ep.SidedPos.Yaw);
+                BlockFacing dir = BlockFacing.HorizontalFromYaw(ep.SidedPos.Yaw);
                 int fx = dir.Normali.X, fz = dir.Normali.Z;
 
                 float px = (float)(ax + (fx * ForwardOffset));

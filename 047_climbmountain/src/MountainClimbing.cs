@@ -217,7 +217,7 @@ namespace climbmountain
 
             // Yaw is snapped to one of the four horizontal facings, so exactly one of dx and dz is
             // nonzero (±1).
-            BlockFacing facing = BlockFacing.HorizontalFromYaw((float)ent.SidedPos.Yaw);
+            BlockFacing facing = BlockFacing.HorizontalFromYaw(ent.SidedPos.Yaw);
             int dx = facing.Normali.X;
             int dz = facing.Normali.Z;
 

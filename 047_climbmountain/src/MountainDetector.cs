@@ -20,7 +20,7 @@ namespace climbmountain
             EntityPlayer ent = player.Entity;
             if (ent == null) return false;
 
-            BlockFacing facing = BlockFacing.HorizontalFromYaw((float)ent.SidedPos.Yaw);
+            BlockFacing facing = BlockFacing.HorizontalFromYaw(ent.SidedPos.Yaw);
             int dx = facing.Normali.X;
             int dz = facing.Normali.Z;
 
