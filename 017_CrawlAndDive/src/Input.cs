@@ -186,7 +186,7 @@ internal sealed class Input {
     public void Dispose() {
         if (registered) {
             if (capi != null) {
-                capi.Input.SetHotKeyHandler("cad-crawl", (ActionConsumable<KeyCombination>?)null);
+                capi.Input.SetHotKeyHandler("cad-crawl", null);
                 capi.Input.InWorldAction -= OnInWorldAction;
                 suppressSneakUntilUp = false;
             }
