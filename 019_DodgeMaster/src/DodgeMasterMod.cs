@@ -305,7 +305,7 @@ public class DodgeMasterMod : ModSystem
     /// Добавляет "walkspeed %"
     private void CalcDodgeDirection()
     {
-        var plr = (capi!.World.Player!.Entity as EntityPlayer)!;
+        var plr = capi!.World.Player!.Entity!;
         dodgeDir.Set(0, 0, 0);
 
         double walkValue = plr.Stats.GetBlended("walkspeed");
