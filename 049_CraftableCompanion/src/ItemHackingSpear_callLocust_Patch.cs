@@ -33,7 +33,7 @@ public static class ItemHackingSpear_callLocust_Patch
                     (Entity e) =>
                         e is EntityCraftableCompanion entity
                         && entity.Alive
-                        && entity.WatchedAttributes.GetString("guardedPlayerUid", (string?)null)
+                        && entity.WatchedAttributes.GetString("guardedPlayerUid", null)
                             == uid
                 )
                 as EntityCraftableCompanion;
