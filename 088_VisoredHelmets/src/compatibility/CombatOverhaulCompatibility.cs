@@ -25,7 +25,7 @@ namespace VisoredHelmets.compatibility
                 return true;
 
             // CO has made the helmets available in all helmet slots, so choose the first visored helmet found rather than assuming a slot index.
-            if (!CombatOverhaulGearSlots.TryGetHelmetSlots(GetGearInventory((Entity)fromPlayer.Entity), out ItemSlot[] slots))
+            if (!CombatOverhaulGearSlots.TryGetHelmetSlots(GetGearInventory(fromPlayer.Entity), out ItemSlot[] slots))
                 return true;
 
             ItemSlot visoredSlot = null;
