@@ -188,7 +188,7 @@ namespace VisoredHelmets
                 return;
             // Slot 12 is read as the head slot of the character inventory, the same index the
             // server toggles.
-            ItemSlot slot = bh.Inventory[12];
+            ItemSlot slot = bh.Inventory[(int)EnumCharacterDressType.ArmorHead];
 
             if (modConfig.vignetteShaderEnabled == false)
             {
@@ -280,7 +280,7 @@ namespace VisoredHelmets
         /// </summary>
         void OnClientRequest(IPlayer fromPlayer, VisorRequest networkRequest)
         {
-            ItemSlot slot = fromPlayer.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[12];
+            ItemSlot slot = fromPlayer.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[(int)EnumCharacterDressType.ArmorHead];
 
             if (slot.Empty)
             {
