@@ -148,7 +148,7 @@ namespace CoffeeMod
 
             // Ids below 1000 are standard inventory packets; 1000 opens and 1001 closes the
             // dialog.
-            if (packetid < (int)EnumBlockEntityPacketId.Open)
+            if (packetid < 1000)
             {
                 Inventory.InvNetworkUtil.HandleClientPacket(player, packetid, data);
                 // Marks the chunk so inventory changes made through the dialog get saved.
