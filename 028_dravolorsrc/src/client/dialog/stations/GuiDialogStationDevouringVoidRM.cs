@@ -190,11 +190,11 @@ namespace dravolor.src.client.dialog.stations
             ctx.Matrix = matrix;
             this.capi.Gui.Icons.DrawFlame(ctx, 3.0, true, true);
             // This finds the top edge of the filled part of the flame, where 185 means empty and 0
-            // means full. For example, a counter of 5 against a maximum of 10 gives num = 185 -
+            // means full. For example, a counter of 5 against a maximum of 10 gives fillTop = 185 -
             // 92.5 = 92.5, so the clip below covers the lower half and the gradient flame shows
             // half filled.
             double fillTop = 185f - 185f * (Attributes.GetFloat(DevouringVoidInputItemProcessCounterTextOnly, 0f) / Attributes.GetFloat(DevouringVoidInputItemProcessingTimeMaxTextOnly, 0f));
-            // Clip to the band from num down to the flame base so that the coloured flame drawn
+            // Clip to the band from fillTop down to the flame base so that the coloured flame drawn
             // next shows only the progressed part over the outline drawn before it.
             ctx.Rectangle(0.0, fillTop, 200.0, 186.0 - fillTop);
             ctx.Clip();
