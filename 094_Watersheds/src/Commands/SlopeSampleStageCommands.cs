@@ -429,7 +429,7 @@ public class SlopeSampleStageCommands
             {
                 var idx = landformLerpMap[i].Index;
                 var landform = terra.landforms.LandFormsByIndex[idx];
-                var landformCode = landform.Code.Path;
+                var landformCode = ((WorldPropertyVariant)landform).Code.Path;
                 result.AppendLine($"  {landformCode}: {weight:F4} (index {idx})");
             }
         }
