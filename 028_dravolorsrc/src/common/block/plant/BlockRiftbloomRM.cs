@@ -379,13 +379,13 @@ namespace dravolor.src.common.block.plant
                     if (world.BlockAccessor.GetBlock(pos.DownCopy(1)).Id == 0 && this.disappearOnSoilRemoved)
                     {
                         world.BlockAccessor.SetBlock(0, pos);
-                        world.BlockAccessor.MarkBlockDirty(pos, null);
+                        world.BlockAccessor.MarkBlockDirty(pos, (IPlayer)null);
                         world.BlockAccessor.RemoveBlockEntity(pos);
                     }
                     else//smash and destroy
                     {
                         world.BlockAccessor.BreakBlock(pos, null, 1f);
-                        world.BlockAccessor.MarkBlockDirty(pos, null);
+                        world.BlockAccessor.MarkBlockDirty(pos, (IPlayer)null);
                         world.BlockAccessor.RemoveBlockEntity(pos);
                     }
                 }
