@@ -1154,8 +1154,7 @@ namespace dravolor.src.system.effects
         /// </summary>
         public void ResetAllAttrListeners(Entity entity, string callbackCode, string listenerCode)
         {
-            // This relies on WatchedAttributes being a TreeAttribute, because the cast throws for
-            // any other type.
+            // This relies on WatchedAttributes being a TreeAttribute.
             foreach (string keyForState in entity.WatchedAttributes.Keys)
             {
                 // Keys containing callbackCode are checked first, so a key that also contains

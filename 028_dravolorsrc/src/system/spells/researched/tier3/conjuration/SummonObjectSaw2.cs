@@ -51,7 +51,6 @@ namespace dravolor.src.system.spells.researched.tier3.conjuration
                     var ray_destination = RayTraceDestination(plr, Range);
 
                     int minalpha = 150, maxalpha = 150, minred = 150, maxred = 120;
-                    // The destination is cast to Vec3d for the particle helper.
                     TrySpawnParticlesEntitySelectionSphere(plr, 2, true, 50f, ray_destination, minalpha, maxalpha, minred, maxred, 0, 0, 0, 135, 0.25f);
                 }
             }
