@@ -462,6 +462,24 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void ARuneSavedAndLoadedAgainKeepsTheDamageItDeals()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.runeofexplosion2, 20);
+            using var _ = host;
+            spell.Damage = 6;
+            Cast(spell, caster);
+            var rune = host.Server.WorldImpl.LoadedEntities.Values.OfType<EntitySpellSummonedObjectRM>().Single();
+            Assert.True(rune.ModifiedDamage > 0);
+
+            var saved = new System.IO.MemoryStream();
+            using (var writer = new System.IO.BinaryWriter(saved)) rune.ToBytes(writer, false);
+            var loaded = (EntitySpellSummonedObjectRM)host.Server.WorldImpl.ClassRegistry.CreateEntity(rune.Properties);
+            using (var reader = new System.IO.BinaryReader(new System.IO.MemoryStream(saved.ToArray()))) loaded.FromBytes(reader, false);
+
+            Assert.Equal(rune.ModifiedDamage, loaded.ModifiedDamage);
+        }
+
+        [Fact]
         public void SpellTableHoldsEveryBuiltSpellAndSortsThemByTierAndEssence()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

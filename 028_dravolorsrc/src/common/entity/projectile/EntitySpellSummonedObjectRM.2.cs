@@ -47,7 +47,11 @@ public class EntitySpellSummonedObjectRM : EntityAgent
         get { return true;}
     }
     private long TotalTimeToLiveCollided { get; set; }
-    public float ModifiedDamage { get; set; }
+    public float ModifiedDamage
+    {
+        get { return Attributes.GetFloat("modifiedDamage"); }
+        set { Attributes.SetFloat("modifiedDamage", value); }
+    }
 
 
     public override void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)

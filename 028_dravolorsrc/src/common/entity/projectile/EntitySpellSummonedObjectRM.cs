@@ -36,9 +36,10 @@ namespace dravolor.src.common.entity.projectile {
 		public override bool ApplyGravity { get { return true; } }
 		private long TotalTimeToLiveCollided { get; set; }
 		/// <summary>
-		/// Damage each target takes from a rune detonation.
+		/// Damage each target takes from a rune detonation. Kept in Attributes, so it is saved and
+		/// loaded with the entity.
 		/// </summary>
-		public float ModifiedDamage { get; set; }
+		public float ModifiedDamage { get { return Attributes.GetFloat("modifiedDamage"); } set { Attributes.SetFloat("modifiedDamage", value); } }
 
 		private float oneSecAccum = 0;
 		/// <summary>
