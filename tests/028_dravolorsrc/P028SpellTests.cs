@@ -480,6 +480,20 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void AnAnimatedObjectAsTheClientLoadsItShowsTheDamageOfTheObjectItCarries()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            host.Join("Owner");
+            var world = host.Client.WorldImpl;
+            var animated = (EntitySpellAnimateObjectRM)world.ClassRegistry.CreateEntity(world.GetEntityType(new AssetLocation("dravolor:spellanimateobject-meleeweapon-tier1-normal")));
+            animated.WatchedAttributes.SetString("primaryobject", "game:knife-summonedobject-knife1-unstable");
+            world.SpawnEntity(animated);
+
+            // A knife hits for 2, halved at tier 1.
+            Assert.Contains("Damage : 1 (Rust)", animated.GetInfoText());
+        }
+
+        [Fact]
         public void SpellTableHoldsEveryBuiltSpellAndSortsThemByTierAndEssence()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

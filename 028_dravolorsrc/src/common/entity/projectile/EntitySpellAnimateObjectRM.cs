@@ -64,14 +64,16 @@ namespace dravolor.src.common.entity.projectile
             // This fixes the lifetime at 300 seconds on every Initialize. Only SecondsAlive is
             // written in ToBytes, so the limit is not carried across saves.
             MaxSecondsToBeAlive = 300;
+            // Read on every Initialize, so a reloaded entity whose slot 0 is already filled still
+            // knows its object. A missing "primaryobject" attribute falls back to the compound item.
+            ItemStackFullName = WatchedAttributes.GetString("primaryobject", "dravolor:rusticcompound");
             if (this.HasBehavior<EntityBehaviorPetInventoryRM>() == true)
             {
                 EntityBehaviorPetInventoryRM behavior = this.GetBehavior<EntityBehaviorPetInventoryRM>();
                 // The primary slot is filled only when it is empty, so an item already in slot 0
-                // is kept. A missing "primaryobject" attribute falls back to the compound item.
+                // is kept.
                 if (behavior.petInv[ItemSlotPrimary].Empty == true)
                 {
-                    ItemStackFullName = WatchedAttributes.GetString("primaryobject", "dravolor:rusticcompound");
                     // The code tries an item first. When no item has that code, it is treated as a
                     // block. If neither exists, the block lookup gets null, which is passed into
                     // the stack.
