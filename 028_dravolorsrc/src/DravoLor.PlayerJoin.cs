@@ -2052,9 +2052,9 @@ namespace dravolor.src
         configSpell.WRAITHWALK1_BASE_RANGE
     );
 
-    // Sends the conjuration group, where widths vary most. Barrier, corpse swap, summon corpse,
-    // duplicate and animate object tier 1 take seven slots. Rune of explosion, the summoned tools
-    // and weapons, summoner's soul and animate object tier 2 add TIMETOLIVECOLLIDED for eight.
+    // Sends the conjuration group, where widths vary most. Barrier, corpse swap, summon corpse
+    // and duplicate take seven slots. Rune of explosion, the summoned tools and weapons,
+    // summoner's soul and both animate object tiers add TIMETOLIVECOLLIDED for eight.
     // Summon light adds BRIGHTNESS plus collided and uncollided time-to-live for ten, and each
     // ultimate weapon adds BRIGHTNESS and collided time-to-live for nine. Summon portal and summon
     // void vault add a plain TIMETOLIVE for eight. Example: SUMMONLIGHT1 fills ten consecutive
