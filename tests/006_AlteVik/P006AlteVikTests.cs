@@ -190,6 +190,20 @@ namespace Tests.P006
             Assert.True(block.OnBlockInteractStart(world, player, sel));
             Assert.Equal(10, player.InventoryManager.Inventories.Values.SelectMany(i => i).Where(s => s.Itemstack?.Collectible == ingot).Sum(s => s.StackSize));
             Assert.Equal(0, be.Inventory.Sum(s => s.StackSize));
+
+            // Shift and ctrl with an empty hand lock the rack to its owner, and a second time
+            // unlock it; a client's copy follows each synced state.
+            var client = new BlockEntityIngotDisplay { Pos = Pos.Copy(), Block = block };
+            void Sync() { var tree = new TreeAttribute(); be.ToTreeAttributes(tree); client.FromTreeAttributes(tree, world); }
+            var other = host.Join("Ann");
+            hand.Itemstack = null;
+            controls.ShiftKey = true;
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Sync();
+            Assert.False(client.CanPlayerAccess(other));
+            Assert.True(block.OnBlockInteractStart(world, player, sel));
+            Sync();
+            Assert.True(client.CanPlayerAccess(other));
         }
 
         [Fact]

@@ -84,11 +84,15 @@ namespace AlteVik.Features.IngotDisplay
             base.FromTreeAttributes(tree, worldAccessForResolve);
 
             var lockedBy = tree.GetString("lockedBy", null);
-            // A missing or empty "lockedBy" leaves the current lock unchanged, so loading data
-            // without the key does not clear a lock that is already set.
+            // A missing or empty "lockedBy" means unlocked, as ToTreeAttributes leaves the key out
+            // then, so a synced unlock clears the lock here too.
             if (lockedBy != null && !string.IsNullOrEmpty(lockedBy))
             {
                 lockedByPlayerUid = lockedBy;
+            }
+            else
+            {
+                lockedByPlayerUid = null;
             }
 
             RedrawAfterReceivingTreeAttributes(worldAccessForResolve);
