@@ -66,7 +66,7 @@ namespace AlteVik.Shared.Config
             ["game:mushroom-whiteoyster-normal-north"] = 1.5f,
             ["game:vegetable-carrot"] = 1.5f,
             ["game:vegetable-cookedcattailroot"] = 1.2f,
-            ["game:vegetable-fennel"] = 25f,
+            ["game:vegetable-fennel"] = 2.5f,
             ["game:vegetable-onion"] = 2.0f,
             ["game:vegetable-parsnip"] = 1.5f,
             ["game:fruit-pinkapple"] = 2.0f
