@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Reflection;
 using dravolor.src;
+using dravolor.src.common.item.tool;
 using dravolor.src.system;
 using ProtoBuf;
+using Vintagestory.API.Common;
 using Vintagestory.API.Config;
 using Vintagestory.GameContent;
 using Xunit;
@@ -72,6 +74,31 @@ namespace Tests.P028
             server.Code = "high";
             RMHelpers.ServerSideTriggerRiftWeatherChange(host.Server);
             Assert.Equal("high", server.Code);
+        }
+    }
+
+    /// <summary>What the player's own client sends about its keystone, checked against the server's state.</summary>
+    public class P028PlayerStatePacketTests
+    {
+        [Fact]
+        public void KeystoneSettingsBindItToTheSenderAndLeaveAnothersKeystoneAlone()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            var keystone = host.Server.WorldImpl.AddItem(new ItemToolKeystoneRM { Code = new AssetLocation("dravolor", "toolkeystone-gateway") });
+            player.Entity.RightHandItemSlot.Itemstack = new ItemStack(keystone);
+            var attributes = player.Entity.RightHandItemSlot.Itemstack.Attributes;
+            void Send(string name, string uid) => RMHelpers.SendPacketItemToolKeystoneSync(host.Client.World, name, true, 1, 2, 3, 4, true, uid, uid, "Other");
+
+            Send("Home", "uid-Other");
+            Assert.Equal("Home", attributes.GetString("item-attribute-toolkeystonegateway-name_rm"));
+            Assert.Equal("uid-Mage", attributes.GetString("item-attribute-toolkeystonegateway-playeruid_rm"));
+            Assert.Equal("uid-Mage", attributes.GetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm"));
+            Assert.Equal("Mage", attributes.GetString("item-attribute-toolkeystonegateway-creatorsplayername_rm"));
+
+            attributes.SetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm", "uid-Other");
+            Send("Mine", "uid-Mage");
+            Assert.Equal("Home", attributes.GetString("item-attribute-toolkeystonegateway-name_rm"));
         }
     }
 }

@@ -220,7 +220,15 @@ namespace dravolor.src.system
         }
         public static void ServerPacketItemToolKeystoneSync(IPlayer fromPlayer, PCItemToolKeystoneSync networkMessage)
         {
+            if (!(fromPlayer.Entity.RightHandItemSlot.Itemstack?.Collectible is ItemToolKeystoneRM))
+            {
+                return;
+            }
             ITreeAttribute itemattributes = fromPlayer.Entity.RightHandItemSlot.Itemstack.Attributes;
+            if (itemattributes.HasAttribute("item-attribute-toolkeystonegateway-creatorsplayeruid_rm") && itemattributes.GetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm") != fromPlayer.PlayerUID)
+            {
+                return;
+            }
             itemattributes.SetString("item-attribute-toolkeystonegateway-name_rm", networkMessage.inputStringName);
             itemattributes.SetBool("item-attribute-toolkeystonegateway-ispasswordlocked_rm", networkMessage.inputBoolIsPasswordLocked);
             itemattributes.SetInt("item-attribute-toolkeystonegateway-passworddigit1_rm", networkMessage.inputIntPasswordDigit1);
@@ -228,9 +236,9 @@ namespace dravolor.src.system
             itemattributes.SetInt("item-attribute-toolkeystonegateway-passworddigit3_rm", networkMessage.inputIntPasswordDigit3);
             itemattributes.SetInt("item-attribute-toolkeystonegateway-passworddigit4_rm", networkMessage.inputIntPasswordDigit4);
             itemattributes.SetBool("item-attribute-toolkeystonegateway-islockedtoplayeruid_rm", networkMessage.inputBoolIsLockedToPlayerUID);
-            itemattributes.SetString("item-attribute-toolkeystonegateway-playeruid_rm", networkMessage.inputStringPlayerUID);
-            itemattributes.SetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm", networkMessage.inputStringCreatorsPlayerUID);
-            itemattributes.SetString("item-attribute-toolkeystonegateway-creatorsplayername_rm", networkMessage.inputStringCreatorsPlayerName);
+            itemattributes.SetString("item-attribute-toolkeystonegateway-playeruid_rm", networkMessage.inputBoolIsLockedToPlayerUID ? fromPlayer.PlayerUID : networkMessage.inputStringPlayerUID);
+            itemattributes.SetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm", fromPlayer.PlayerUID);
+            itemattributes.SetString("item-attribute-toolkeystonegateway-creatorsplayername_rm", fromPlayer.PlayerName);
 
             fromPlayer.Entity.RightHandItemSlot.MarkDirty();
         }

@@ -194,7 +194,9 @@ namespace dravolor.src.system // file path reference: src / system / NetworkMess
 
         public static void ServerPacketItemToolKeystoneSync(IPlayer fromPlayer, PCItemToolKeystoneSync networkMessage)
         {
+            if (fromPlayer.Entity.RightHandItemSlot.Itemstack?.Collectible is not ItemToolKeystoneRM) { return; }
             ITreeAttribute syncAttributes = fromPlayer.Entity.RightHandItemSlot.Itemstack.Attributes;
+            if (syncAttributes.HasAttribute("item-attribute-toolkeystonegateway-creatorsplayeruid_rm") && syncAttributes.GetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm") != fromPlayer.PlayerUID) { return; }
             syncAttributes.SetString("item-attribute-toolkeystonegateway-name_rm", networkMessage.inputStringName);
             syncAttributes.SetBool("item-attribute-toolkeystonegateway-ispasswordlocked_rm", networkMessage.inputBoolIsPasswordLocked);
             syncAttributes.SetInt("item-attribute-toolkeystonegateway-passworddigit1_rm", networkMessage.inputIntPasswordDigit1);
@@ -202,9 +204,9 @@ namespace dravolor.src.system // file path reference: src / system / NetworkMess
             syncAttributes.SetInt("item-attribute-toolkeystonegateway-passworddigit3_rm", networkMessage.inputIntPasswordDigit3);
             syncAttributes.SetInt("item-attribute-toolkeystonegateway-passworddigit4_rm", networkMessage.inputIntPasswordDigit4);
             syncAttributes.SetBool("item-attribute-toolkeystonegateway-islockedtoplayeruid_rm", networkMessage.inputBoolIsLockedToPlayerUID);
-            syncAttributes.SetString("item-attribute-toolkeystonegateway-playeruid_rm", networkMessage.inputStringPlayerUID);
-            syncAttributes.SetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm", networkMessage.inputStringCreatorsPlayerUID);
-            syncAttributes.SetString("item-attribute-toolkeystonegateway-creatorsplayername_rm", networkMessage.inputStringCreatorsPlayerName);
+            syncAttributes.SetString("item-attribute-toolkeystonegateway-playeruid_rm", networkMessage.inputBoolIsLockedToPlayerUID ? fromPlayer.PlayerUID : networkMessage.inputStringPlayerUID);
+            syncAttributes.SetString("item-attribute-toolkeystonegateway-creatorsplayeruid_rm", fromPlayer.PlayerUID);
+            syncAttributes.SetString("item-attribute-toolkeystonegateway-creatorsplayername_rm", fromPlayer.PlayerName);
             fromPlayer.Entity.RightHandItemSlot.MarkDirty();
         }
         public static void ClientPacketItemToolKeystoneSync(PCItemToolKeystoneSync networkMessage) { }
