@@ -116,7 +116,7 @@ namespace dravolor.src
         /// Runs on the server only. For example, spell A is endless, spell B is timed with 12.5 s
         /// left and spell C has expired. The result is names "A;B" and durations "-1;12.5".
         /// </summary>
-        private void SaveActiveBuffs(EntityPlayer player)
+        internal void SaveActiveBuffs(EntityPlayer player)
         {
 
 

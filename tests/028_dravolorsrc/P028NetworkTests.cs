@@ -3,6 +3,7 @@ using System.Reflection;
 using dravolor.src;
 using dravolor.src.common.item.tool;
 using dravolor.src.system;
+using dravolor.src.system.effects;
 using ProtoBuf;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
@@ -77,9 +78,27 @@ namespace Tests.P028
         }
     }
 
-    /// <summary>What the player's own client sends about its keystone, checked against the server's state.</summary>
+    /// <summary>What the player's own client sends about its buffs and keystone, checked against the server's state.</summary>
     public class P028PlayerStatePacketTests
     {
+        [Fact]
+        public void LoginAndLogoutBuffPacketsGoByTheBuffsTheServerHolds()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            var me = host.Client.WorldImpl.Player.Entity;
+            var effects = new StatusEffectsRM();
+            // A buff the player doesn't have is neither saved at logout nor given back at login.
+            RMHelpers.SendPacketToServerSyncBuffListOnLogout(me, "swiftness1", "600");
+            RMHelpers.SendPacketToServerApplyAllBuffsForLogin("swiftness1", "600", me);
+            Assert.False(effects.IsEffectActive(player.Entity, "swiftness1"));
+
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "swiftness1");
+            player.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "20");
+            RMHelpers.SendPacketToServerApplyAllBuffsForLogin("swiftness1", "20", me);
+            Assert.True(effects.IsEffectActive(player.Entity, "swiftness1"));
+        }
+
         [Fact]
         public void KeystoneSettingsBindItToTheSenderAndLeaveAnothersKeystoneAlone()
         {

@@ -72,6 +72,8 @@ namespace Tests.P028
             Assert.Null(WalkSpeedBonus(mage, "swiftness1"));
 
             // Back from a logout with 1.5 s of the buff left, the client asks for it again: the server applies it for that time only, for free.
+            mage.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "swiftness1");
+            mage.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "1.5");
             dravolor.src.system.RMHelpers.SendPacketToServerApplyAllBuffsForLogin("swiftness1", "1.5", host.Client.WorldImpl.Player.Entity);
             Assert.Equal(100, mage.WatchedAttributes.GetInt(Mana));
             Assert.Equal(0.2f, WalkSpeedBonus(mage, "swiftness1"));

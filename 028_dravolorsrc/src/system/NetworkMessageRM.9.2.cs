@@ -60,8 +60,8 @@ namespace dravolor.src.system {
 			//Restore spell buff list from lastLogout
 			if ( networkMessage.inputStringConvertedBuffListName.Length > 0 ) {
 				//Transforming Buff List
-				string[] buffListTransformed = networkMessage.inputStringConvertedBuffListName.Split(';');
-				string[] buffListDurationTransformed = networkMessage.inputStringConvertedBuffListDuration.Split(';');
+				string[] buffListTransformed = fromPlayer.Entity.WatchedAttributes.GetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "").Split(';');
+				string[] buffListDurationTransformed = fromPlayer.Entity.WatchedAttributes.GetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "").Split(';');
 				
 				//Verification
 				if ( buffListTransformed.Length == 0 ) return;
@@ -123,11 +123,8 @@ namespace dravolor.src.system {
         public static void ClientPacketSyncBuffListOnFirstLogin( PCSyncBuffListOnFirstLogin networkMessage ) {}
 
         public static void ServerPacketSyncBuffListOnLogout( IPlayer fromPlayer, PCSyncBuffListOnLogout networkMessage ) {
-			//server saves the buff list from previous login|logout
-			fromPlayer.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", networkMessage.inputStringConvertedBuffListName);
-			fromPlayer.Entity.WatchedAttributes.MarkPathDirty("player-watchedattributes-bufflistname-fromlastlogout_rm");
-			fromPlayer.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", networkMessage.inputStringConvertedBuffListDuration);
-			fromPlayer.Entity.WatchedAttributes.MarkPathDirty("player-watchedattributes-bufflistduration-fromlastlogout_rm");
+			//server saves its own buff list from previous login|logout
+			fromPlayer.Entity.Api.ModLoader.GetModSystem<DravoLor>().SaveActiveBuffs(fromPlayer.Entity);
         }
 
         public static void ClientPacketSyncBuffListOnLogout( PCSyncBuffListOnLogout networkMessage ) {}

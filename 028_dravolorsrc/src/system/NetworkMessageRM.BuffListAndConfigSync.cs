@@ -54,9 +54,9 @@ namespace dravolor.src.system
         {
             if (networkMessage.inputStringConvertedBuffListName.Length > 0)
             {
-                // split the names and durations
-                string[] bufflistNamearray = networkMessage.inputStringConvertedBuffListName.Split(';');
-                string[] bufflistDurationarray = networkMessage.inputStringConvertedBuffListDuration.Split(';');
+                // split the names and durations the server saved at the last logout
+                string[] bufflistNamearray = fromPlayer.Entity.WatchedAttributes.GetString("player-watchedattributes-bufflistname-fromlastlogout_rm", "").Split(';');
+                string[] bufflistDurationarray = fromPlayer.Entity.WatchedAttributes.GetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", "").Split(';');
 
                 if (bufflistNamearray.Length == 0)
                 {
@@ -111,10 +111,7 @@ namespace dravolor.src.system
 
         public static void ServerPacketSyncBuffListOnLogout(IPlayer fromPlayer, PCSyncBuffListOnLogout networkMessage)
         {
-            fromPlayer.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistname-fromlastlogout_rm", networkMessage.inputStringConvertedBuffListName);
-            fromPlayer.Entity.WatchedAttributes.MarkPathDirty("player-watchedattributes-bufflistname-fromlastlogout_rm");
-            fromPlayer.Entity.WatchedAttributes.SetString("player-watchedattributes-bufflistduration-fromlastlogout_rm", networkMessage.inputStringConvertedBuffListDuration);
-            fromPlayer.Entity.WatchedAttributes.MarkPathDirty("player-watchedattributes-bufflistduration-fromlastlogout_rm");
+            fromPlayer.Entity.Api.ModLoader.GetModSystem<DravoLor>().SaveActiveBuffs(fromPlayer.Entity);
         }
 
         public static void ClientPacketSyncBuffListOnLogout(PCSyncBuffListOnLogout networkMessage)

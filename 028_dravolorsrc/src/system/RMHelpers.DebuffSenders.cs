@@ -305,8 +305,9 @@ namespace dravolor.src.system
         }
 
         /// <summary>
-        /// Runs on the client only. The buff names and durations travel as two strings that the
-        /// server must pair up entry by entry. On the server this does nothing.
+        /// Runs on the client only. The buff names and durations travel as two strings; a non-empty
+        /// name string makes the server restore the list it saved at the last logout, an empty one
+        /// clears the buffs. On the server this does nothing.
         /// </summary>
         public static void SendPacketToServerApplyAllBuffsForLogin(string bufflistnameIn, string bufflistdurationIn, EntityPlayer playerIn)
         {
@@ -321,7 +322,8 @@ namespace dravolor.src.system
         }
 
         /// <summary>
-        /// Client only. It sends the buff list as it stands at logout so the server can store it.
+        /// Client only. It asks the server to store the buff list as it stands at logout; the server
+        /// saves the buffs it holds, not the strings sent.
         /// </summary>
         public static void SendPacketToServerSyncBuffListOnLogout(EntityPlayer playerIn, string bufflistnameIn, string bufflistdurationIn)
         {
