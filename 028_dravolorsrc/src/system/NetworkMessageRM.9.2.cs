@@ -11,6 +11,8 @@ namespace dravolor.src.system {
 		//Apply to Player
 
         public static void ServerPacketSpawnNewItemStack( IPlayer fromPlayer, PCSpawnNewItemStack networkMessage ) {
+			CollectibleObject collectible = networkMessage.inputBoolIsABlock ? fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringObjectName)) : (CollectibleObject)fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringObjectName));
+			if ( collectible == null || networkMessage.inputIntStackSize <= 0 || networkMessage.inputIntStackSize > collectible.MaxStackSize ) return;
 			if ( networkMessage.inputBoolIsABlock == true ) {
 				ItemStack itemStackStorage = new ItemStack(
                     fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringObjectName)),
