@@ -165,6 +165,29 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void CrystalConversionSentByTheClientChangesOnlyAnElementalCrystalThePlayerMayChange()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            host.Join("Mage");
+            Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-rust-small-up", At);
+            var fire = Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-fire-small-up", At.EastCopy());
+            Rock(host, At.WestCopy());
+            var granite = world.BlockAccessor.GetBlock(At.WestCopy());
+            world.ClaimsImpl.Areas.Add((At.EastCopy(), At.EastCopy(), "uid-someone"));
+
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "elementalcrystals-fire-small-up", At.X, At.Y, At.Z);
+            Assert.Same(fire, world.BlockAccessor.GetBlock(At));
+
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "elementalcrystals-fire-small-up", At.X - 1, At.Y, At.Z);
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "game:", "rock-granite", At.X, At.Y, At.Z);
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "replacewithair", At.X + 1, At.Y, At.Z);
+            Assert.Same(granite, world.BlockAccessor.GetBlock(At.WestCopy()));
+            Assert.Same(fire, world.BlockAccessor.GetBlock(At));
+            Assert.Same(fire, world.BlockAccessor.GetBlock(At.EastCopy()));
+        }
+
+        [Fact]
         public void ElementalBrazierTakesALargeCrystalAndGivesItBack()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

@@ -12,6 +12,7 @@ using Vintagestory.GameContent;
 using dravolor.src.common.blockentity;
 using dravolor.src.common.item;
 using dravolor.src.common.block;
+using dravolor.src.common.block.crystal;
 using dravolor.src.common.entity;
 using dravolor.src.system;
 using dravolor.src.system.enums;
@@ -255,6 +256,12 @@ public class NetworkMessageRM
     )
     {
         Block var_NewBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)); //new Block to be place
+        BlockPos var_Pos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
+        if (!(fromPlayer.Entity.World.BlockAccessor.GetBlock(var_Pos) is BlockElementalCrystalRM) || (var_NewBlock != null && !(var_NewBlock is BlockElementalCrystalRM)) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, var_Pos, EnumBlockAccessFlags.BuildOrBreak))
+        {
+            return; //only an elemental crystal the player may change turns into another elemental crystal (or air)
+        }
+
         if (var_NewBlock != null && var_NewBlock.Id != null)
         {
             Block var_OldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));

@@ -1,3 +1,4 @@
+using dravolor.src.common.block.crystal;
 using dravolor.src.system.enums;
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,13 @@ namespace dravolor.src.system
         public static void ServerPacketSpellTransmutationBlockChange(IPlayer fromPlayer, PCSpellTransmutationBlockChange networkMessage)
         {
             Block transmutationBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
+            BlockPos transmutationPos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
+
+            //Only an elemental crystal the player may change turns into another elemental crystal (or air)...
+            if (!(fromPlayer.Entity.World.BlockAccessor.GetBlock(transmutationPos) is BlockElementalCrystalRM) || (transmutationBlock != null && !(transmutationBlock is BlockElementalCrystalRM)) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, transmutationPos, EnumBlockAccessFlags.BuildOrBreak))
+            {
+                return;
+            }
 
             //KEEP THIS                
             if (transmutationBlock != null)
@@ -63,6 +71,7 @@ namespace dravolor.src.system
         public static void ServerPacketSpellTransmutationDropItemStack(IPlayer fromPlayer, PCSpellTransmutationDropItemStack networkMessage)
         {
             Block oldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
+
             ItemStack dropItemStack = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)), networkMessage.inputIntStackAmount);
             fromPlayer.Entity.World.SpawnItemEntity(dropItemStack, new Vec3d(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
 
