@@ -188,6 +188,30 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void BlockTransmutedIntoItemsGivesOnlyWhatTheBlockDrops()
+        {
+            using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
+            var world = host.Server.WorldImpl;
+            host.Join("Mage");
+            var nugget = world.AddItem(new Item { Code = new AssetLocation("game:nugget-copper") });
+            world.AddItem(new Item { Code = new AssetLocation("game:gear-temporal") });
+            var ore = world.AddBlock(new Block { Code = new AssetLocation("game:ore-copper"), Drops = new[] { new BlockDropItemStack { ResolvedItemstack = new ItemStack(nugget), Quantity = NatFloat.createUniform(2, 0) } } });
+            world.BlockAccessor.SetBlock(ore.BlockId, At);
+            world.BlockAccessor.SetBlock(ore.BlockId, At.EastCopy());
+            void Transmute(string item, int amount, BlockPos pos) => dravolor.src.system.NetworkHandlerRM.clientChannel.SendPacket(new dravolor.src.system.PCSpellTransmutationDropItemStack
+            { inputStringModID = "game:", inputStringBlockItem = item, inputIntStackAmount = amount, inputIntPosX = pos.X, inputIntPosY = pos.Y, inputIntPosZ = pos.Z });
+
+            Transmute("gear-temporal", 64, At.EastCopy());
+            Transmute("nugget-copper", 2, At);
+
+            Assert.Same(ore, world.BlockAccessor.GetBlock(At.EastCopy()));
+            Assert.Equal(0, world.BlockAccessor.GetBlock(At).BlockId);
+            var spawned = world.LoadedEntities.Values.OfType<EntityItem>().Single();
+            Assert.Same(nugget, spawned.Itemstack.Collectible);
+            Assert.Equal(2, spawned.Itemstack.StackSize);
+        }
+
+        [Fact]
         public void ElementalBrazierTakesALargeCrystalAndGivesItBack()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");

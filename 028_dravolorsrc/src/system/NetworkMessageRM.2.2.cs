@@ -306,6 +306,11 @@ public class NetworkMessageRM
     )
     {
         Block var_OldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
+        ItemStack[] var_OldBlockDrops = var_OldBlock?.GetDrops(fromPlayer.Entity.World, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), fromPlayer);
+        if (var_OldBlockDrops == null || !Array.Exists(var_OldBlockDrops, drop => drop?.Collectible is Item && drop.Collectible.Code == new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem) && drop.StackSize >= networkMessage.inputIntStackAmount) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
+        {
+            return; //only an item the block itself drops, in no more than that amount, where the player may break it
+        }
             
         ItemStack itemstackdruation = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)), networkMessage.inputIntStackAmount);
         fromPlayer.Entity.World.SpawnItemEntity(itemstackdruation, new Vec3d(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), null);         

@@ -72,6 +72,13 @@ namespace dravolor.src.system
         {
             Block oldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
 
+            //Only an item the block itself drops, in no more than that amount, where the player may break it...
+            ItemStack[] oldBlockDrops = oldBlock?.GetDrops(fromPlayer.Entity.World, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), fromPlayer);
+            if (oldBlockDrops == null || !Array.Exists(oldBlockDrops, drop => drop?.Collectible is Item && drop.Collectible.Code == new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem) && drop.StackSize >= networkMessage.inputIntStackAmount) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak))
+            {
+                return;
+            }
+
             ItemStack dropItemStack = new ItemStack(fromPlayer.Entity.World.GetItem(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)), networkMessage.inputIntStackAmount);
             fromPlayer.Entity.World.SpawnItemEntity(dropItemStack, new Vec3d(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
 
