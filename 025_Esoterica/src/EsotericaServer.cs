@@ -100,6 +100,11 @@ namespace Esoterica
                         fallbackSlot.MarkDirty();
                         sapi.World.Logger.Debug($"Server: Consumed temporal gear from fallback search for player {player.PlayerName}");
                     }
+                    else
+                    {
+                        // No gear anywhere, so nothing is given for it.
+                        return;
+                    }
                 }
             }
             

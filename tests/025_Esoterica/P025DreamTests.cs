@@ -91,5 +91,15 @@ namespace Tests.P025
             Assert.Equal(0, host.Server.WorldImpl.BlockAccessor.GetBlock(pos).BlockId);
             Assert.Equal("lore-gray", player.InventoryManager.GetHotbarInventory().First(s => !s.Empty).Itemstack.Collectible.Code.Path);
         }
+
+        [Fact]
+        public void AraneonGearOfferGivesNothingWhenThePlayerHasNoGear()
+        {
+            using var host = P025WorkstationTests.Start();
+            var player = host.Join("Dreamer");
+            P025WorkstationTests.Item(host, "game:gear-temporal");
+            host.Client.NetworkImpl.GetChannel("mansusinteract").SendPacket(new MansusInteractPacket("araneon-active", new AssetLocation("game:gear-temporal")));
+            Assert.All(player.InventoryManager.GetHotbarInventory(), s => Assert.True(s.Empty));
+        }
     }
 }
