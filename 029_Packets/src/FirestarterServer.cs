@@ -73,7 +73,7 @@ public class FirestarterServer : ModSystem
         string offCode  = byPlayer.Entity.LeftHandItemSlot?.Itemstack?.Collectible?.Code?.Path ?? "";
         bool isFlint      = (mainCode == "flint"   && offCode == "ingot-steel");
         bool isBowdrill   = (mainCode == "bow-crude" && offCode == "firestarter");
-        bool isQuartz     = packet.IsQuartz;
+        bool isQuartz     = packet.IsQuartz && mainCode == "clearquartz";
         bool isSpyglass   = mainCode.StartsWith("spyglass-");
 
         

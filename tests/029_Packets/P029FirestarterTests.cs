@@ -192,6 +192,10 @@ namespace Tests.P029
         public void P029QuartzFocusesSunOnlyInItsHours()
         {
             using var host = Start();
+            // A quartz packet from a hand that holds no quartz lights nothing.
+            host.Client.NetworkImpl.GetChannel("firestarter").SendPacket(new SetFirePacket { PosX = Log.X, PosY = Log.Y, PosZ = Log.Z, IsQuartz = true });
+            Assert.NotEqual("fire", host.Server.World.BlockAccessor.GetBlock(Log.AddCopy(BlockFacing.NORTH)).Code?.Path);
+
             Hold(host, "clearquartz", null);
             AtHour(host, 22);
             Assert.False(RightClick(host).Handled);
