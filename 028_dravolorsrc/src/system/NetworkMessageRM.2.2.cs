@@ -131,7 +131,10 @@ public class NetworkMessageRM
     )
     {
         Block var_PortalBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
-        if (var_PortalBlock != null && var_PortalBlock.Id != null)
+        //Only the spell's own portal block, within the caster's reach and where the caster may build
+        if (var_PortalBlock != null && var_PortalBlock.Id != null && var_PortalBlock.Code.ToString() == "dravolor:spellsummonportal-unstable"
+            && fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak)
+            && new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) <= fromPlayer.WorldData.PickingRange)
         {
             fromPlayer.Entity.World.BlockAccessor.SetBlock(var_PortalBlock.Id, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0)); //Change Block				
             fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), null);

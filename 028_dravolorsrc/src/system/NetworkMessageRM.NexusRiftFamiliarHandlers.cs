@@ -233,7 +233,10 @@ namespace dravolor.src.system
         public static void ServerPacketSpellSummonPortalBlockChange(IPlayer fromPlayer, PCSpellSummonPortalBlockChange networkMessage)
         {
             Block tempBlockPortal = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
-            if (tempBlockPortal == null)
+            //Only the spell's own portal block, within the caster's reach and where the caster may build
+            if (tempBlockPortal == null || tempBlockPortal.Code.ToString() != "dravolor:spellsummonportal-unstable"
+                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak)
+                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
 			{
                 return;
             }
