@@ -258,6 +258,14 @@ namespace dravolor.src.system
                 return;
             }
             Block tempBlockToBeReplaced = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
+            //Only the lit form of the mana torch standing there, within reach and where the player may build
+            if (tempBlockToBeReplaced?.FirstCodePart() != "manatorch" || tempBlockToBeReplaced.Code.Path.Contains("-lantern-")
+                || tempBlockExchange.Code.ToString() != $"dravolor:manatorch-{tempBlockToBeReplaced.LastCodePart(2)}-lit-{tempBlockToBeReplaced.LastCodePart()}"
+                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak)
+                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+            {
+                return;
+            }
             fromPlayer.Entity.World.BlockAccessor.SetBlock(tempBlockExchange.Id, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
             fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), null);
             fromPlayer.Entity.World.BlockAccessor.MarkBlockEntityDirty(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
