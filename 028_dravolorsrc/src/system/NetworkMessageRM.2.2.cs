@@ -355,6 +355,16 @@ public class NetworkMessageRM
         BlockPos var_blockPosition = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
 
         Block var_oldblock = fromPlayer.Entity.World.BlockAccessor.GetBlock(var_blockPosition);
+
+        //Only held rusty dust turns a lit basic torch or free loose stones into air, within reach and where the player may build
+        if (!(fromPlayer.Entity.ActiveHandItemSlot.Itemstack?.Collectible is dravolor.src.common.item.resource.ItemRustyDustRM) || var_oldblock.Code?.Domain != GlobalConstants.DefaultDomain
+            || !(var_oldblock.Code.Path.Contains("torch-basic-lit-") || var_oldblock.Code.Path.Contains("loosestones-") && var_oldblock.Code.Path.Contains("-free"))
+            || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, var_blockPosition, EnumBlockAccessFlags.BuildOrBreak)
+            || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+        {
+            return;
+        }
+
         fromPlayer.Entity.World.BlockAccessor.SetBlock(0, var_blockPosition); //remove block
         fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(var_blockPosition, null);
         fromPlayer.Entity.World.BlockAccessor.RemoveBlockLight(var_oldblock.LightHsv, var_blockPosition);

@@ -107,6 +107,15 @@ namespace dravolor.src.system
             BlockPos brickBlockPos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
             Block brickBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(brickBlockPos);
 
+            //Only held rusty dust turns a lit basic torch or free loose stones into air, within reach and where the player may build...
+            if (!(fromPlayer.Entity.ActiveHandItemSlot.Itemstack?.Collectible is common.item.resource.ItemRustyDustRM) || brickBlock.Code?.Domain != "game"
+                || !(brickBlock.Code.Path.Contains("torch-basic-lit-") || brickBlock.Code.Path.Contains("loosestones-") && brickBlock.Code.Path.Contains("-free"))
+                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, brickBlockPos, EnumBlockAccessFlags.BuildOrBreak)
+                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+            {
+                return;
+            }
+
             //Replace the block with air...
             fromPlayer.Entity.World.BlockAccessor.SetBlock(0, brickBlockPos);
             fromPlayer.Entity.World.BlockAccessor.MarkBlockDirty(brickBlockPos);
