@@ -418,7 +418,12 @@ public class NetworkMessageRM
             {
                 string namesingular = "" + networkMessage.inputStringModID + ":" + networkMessage.inputStringBlockItem;
                 AssetLocation assetloc_Itemtospawn = new AssetLocation(namesingular);
-                ItemStack itemstack_itemtospawn = new ItemStack(fromPlayer.Entity.World.GetItem(assetloc_Itemtospawn), 1);
+                Item item_itemtospawn = fromPlayer.Entity.World.GetItem(assetloc_Itemtospawn);
+                if(item_itemtospawn?.Variant["school"] == null || !entityGroundStorage.Inventory[networkMessage.inputIntInventorySlot].Itemstack.Collectible.CodeWithVariant("school", item_itemtospawn.Variant["school"]).Equals(item_itemtospawn.Code))
+                {
+                    return; //only the stored item itself, with another school
+                }
+                ItemStack itemstack_itemtospawn = new ItemStack(item_itemtospawn, 1);
                 fromPlayer.Entity.World.SpawnItemEntity(itemstack_itemtospawn, new Vec3d(networkMessage.inputIntPosX + 0.5f, networkMessage.inputIntPosY + 0.25f, networkMessage.inputIntPosZ + 0.5f), new Vec3d(0,0,0));
 
 

@@ -164,7 +164,14 @@ namespace dravolor.src.system
                 if (!groundStorage.Inventory[networkMessage.inputIntInventorySlot].Empty)
                 {
                     AssetLocation swapItemLocation = new AssetLocation(networkMessage.inputStringModID + ":" + networkMessage.inputStringBlockItem);
-                    ItemStack swapItemStack = new ItemStack(fromPlayer.Entity.World.GetItem(swapItemLocation), 1);
+                    Item swapItem = fromPlayer.Entity.World.GetItem(swapItemLocation);
+
+                    //Only the stored item itself, with another school, may come out
+                    if (swapItem?.Variant["school"] == null || !groundStorage.Inventory[networkMessage.inputIntInventorySlot].Itemstack.Collectible.CodeWithVariant("school", swapItem.Variant["school"]).Equals(swapItem.Code))
+                    {
+                        return;
+                    }
+                    ItemStack swapItemStack = new ItemStack(swapItem, 1);
                     fromPlayer.Entity.World.SpawnItemEntity(swapItemStack, new Vec3d(networkMessage.inputIntPosX + 0.5f, networkMessage.inputIntPosY + 0.25f, networkMessage.inputIntPosZ + 0.5f), new Vec3d(0, 0, 0));
 
                     //Replace the block with air...
