@@ -7,6 +7,7 @@ using dravolor.src.system.effects;
 using ProtoBuf;
 using Vintagestory.API.Common;
 using Vintagestory.API.Config;
+using Vintagestory.API.MathTools;
 using Vintagestory.GameContent;
 using Xunit;
 
@@ -75,6 +76,80 @@ namespace Tests.P028
             server.Code = "high";
             RMHelpers.ServerSideTriggerRiftWeatherChange(host.Server);
             Assert.Equal("high", server.Code);
+        }
+
+        static readonly BlockPos Far = new BlockPos(512040, 120, 512000);
+
+        [Fact]
+        public void BlockChangeRequestsMakeOnlyTheBlockOfTheirUseWithinReach()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            var world = host.Server.WorldImpl;
+            var accessor = host.Server.World.BlockAccessor;
+            Block Add(string code) => world.AddBlock(new Block { Code = new AssetLocation(code) });
+            var granite = Add("game:rock-granite");
+            var portal = Add("dravolor:spellsummonportal-unstable");
+            var unlit = Add("dravolor:manatorch-copper-unlit-oak");
+            var lit = Add("dravolor:manatorch-copper-lit-oak");
+            var torch = Add("game:torch-basic-lit-up");
+            BlockPos near = new BlockPos(512001, 120, 512000), torchPos = near.EastCopy(), stone = near.SouthCopy(), basic = near.NorthCopy();
+
+            RMHelpers.SendPacketSpellSummonPortalBlockChange(host.Client.World, "game:", "rock-granite", near.X, near.Y, near.Z);
+            RMHelpers.SendPacketSpellSummonPortalBlockChange(host.Client.World, "dravolor:", "spellsummonportal-unstable", Far.X, Far.Y, Far.Z);
+            Assert.Equal(0, accessor.GetBlock(near).BlockId);
+            Assert.Equal(0, accessor.GetBlock(Far).BlockId);
+            RMHelpers.SendPacketSpellSummonPortalBlockChange(host.Client.World, "dravolor:", "spellsummonportal-unstable", near.X, near.Y, near.Z);
+            Assert.Same(portal, accessor.GetBlock(near));
+
+            accessor.SetBlock(unlit.BlockId, torchPos);
+            accessor.SetBlock(unlit.BlockId, Far);
+            RMHelpers.SendPacketRefreshblockTransientState(host.Client.World, "game:", "rock-granite", torchPos.X, torchPos.Y, torchPos.Z, 48);
+            RMHelpers.SendPacketRefreshblockTransientState(host.Client.World, "dravolor:", "manatorch-copper-lit-oak", Far.X, Far.Y, Far.Z, 48);
+            Assert.Same(unlit, accessor.GetBlock(torchPos));
+            Assert.Same(unlit, accessor.GetBlock(Far));
+            RMHelpers.SendPacketRefreshblockTransientState(host.Client.World, "dravolor:", "manatorch-copper-lit-oak", torchPos.X, torchPos.Y, torchPos.Z, 48);
+            Assert.Same(lit, accessor.GetBlock(torchPos));
+
+            // Rusty dust held in hand turns a lit basic torch into air, and nothing else.
+            var dust = world.AddItem(new dravolor.src.common.item.resource.ItemRustyDustRM { Code = new AssetLocation("dravolor:rustydust") });
+            accessor.SetBlock(granite.BlockId, stone);
+            accessor.SetBlock(torch.BlockId, basic);
+            accessor.SetBlock(torch.BlockId, Far);
+            RMHelpers.SendPacketItemUseBlockChangeAndItemstackSpawn(host.Client.World, "game", "air", basic.X, basic.Y, basic.Z);
+            Assert.Same(torch, accessor.GetBlock(basic));
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(dust, 5);
+            RMHelpers.SendPacketItemUseBlockChangeAndItemstackSpawn(host.Client.World, "game", "air", stone.X, stone.Y, stone.Z);
+            RMHelpers.SendPacketItemUseBlockChangeAndItemstackSpawn(host.Client.World, "game", "air", Far.X, Far.Y, Far.Z);
+            Assert.Same(granite, accessor.GetBlock(stone));
+            Assert.Same(torch, accessor.GetBlock(Far));
+            RMHelpers.SendPacketItemUseBlockChangeAndItemstackSpawn(host.Client.World, "game", "air", basic.X, basic.Y, basic.Z);
+            Assert.Equal(0, accessor.GetBlock(basic).BlockId);
+            Assert.Equal(4, player.InventoryManager.ActiveHotbarSlot.StackSize);
+        }
+
+        [Fact]
+        public void GroundStorageSwapDropsTheStoredCipherWithTheNewSchool()
+        {
+            using var host = TestHost.Start(typeof(NetworkHandlerRM), "028_dravolorsrc");
+            var player = host.Join("Mage");
+            var world = host.Server.WorldImpl;
+            host.Server.RegisterBlockEntityClass("GroundStorage", typeof(BlockEntityGroundStorage));
+            var pile = world.AddBlock(new Block { Code = new AssetLocation("game:groundstorage"), EntityClass = "GroundStorage" });
+            Item Cipher(string school) => world.AddItem(new Item { Code = new AssetLocation("dravolor:spellcipherempty-tier2-" + school), VariantStrict = { ["tier"] = "tier2", ["school"] = school } });
+            var blank = Cipher("none");
+            var evocation = Cipher("evocation");
+            world.AddItem(new Item { Code = new AssetLocation("dravolor:primordialfragment") });
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(world.AddItem(new Item { Code = new AssetLocation("dravolor:magicchalk"), Durability = 10 }));
+            var at = new BlockPos(512001, 120, 512000);
+            host.Server.World.BlockAccessor.SetBlock(pile.BlockId, at);
+            ((BlockEntityGroundStorage)host.Server.World.BlockAccessor.GetBlockEntity(at)).Inventory[0].Itemstack = new ItemStack(blank);
+
+            RMHelpers.SendPacketSwapInventoryInGroundStorageBlockEntity(host.Client.World, "dravolor", "primordialfragment", 0, at.X, at.Y, at.Z);
+            Assert.Same(pile, host.Server.World.BlockAccessor.GetBlock(at));
+            RMHelpers.SendPacketSwapInventoryInGroundStorageBlockEntity(host.Client.World, "dravolor", "spellcipherempty-tier2-evocation", 0, at.X, at.Y, at.Z);
+            Assert.Equal(0, host.Server.World.BlockAccessor.GetBlock(at).BlockId);
+            Assert.Equal(new CollectibleObject[] { evocation }, world.LoadedEntities.Values.OfType<EntityItem>().Select(e => e.Itemstack.Collectible));
         }
     }
 
