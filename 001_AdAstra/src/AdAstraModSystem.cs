@@ -9,11 +9,14 @@ using AdAstra.Items;
 using AdAstra.Compat;
 using Vintagestory.API.Common;
 using Vintagestory.API.Client;
+using Vintagestory.API.Server;
 using AdAstra.Config;
 using HarmonyLib;
 
 public class AdAstraModSystem : ModSystem
 {
+    public const string ChannelName = "adastra";
+
     public IReadOnlyCollection<ConstellationDefinition> Constellations => constellationService?.Definitions ?? Array.Empty<ConstellationDefinition>();
     public IReadOnlyCollection<CelestialObjectDefinition> CelestialObjects => celestialObjectService?.AuthoredDefinitions ?? Array.Empty<CelestialObjectDefinition>();
 
@@ -36,6 +39,31 @@ public class AdAstraModSystem : ModSystem
         api.RegisterItemClass("ItemClayAtlas", typeof(ItemClayAtlas));
         api.RegisterItemClass("ItemPaperAtlas", typeof(ItemPaperAtlas));
         api.RegisterItemClass("ItemAtlas", typeof(ItemAtlas));
+        api.Network.RegisterChannel(ChannelName).RegisterMessageType<AtlasSavePacket>();
+    }
+
+    public override void StartServerSide(ICoreServerAPI api)
+    {
+        api.Network.GetChannel(ChannelName).SetMessageHandler<AtlasSavePacket>(OnAtlasSaved);
+    }
+
+    /// <summary>
+    /// The server's copy of the stack is the one that is kept and synced, so an atlas the client has saved is
+    /// written into it here. The entries go through the tier's own limits again, and a tier that cannot remove
+    /// entries keeps the ones it has.
+    /// </summary>
+    private static void OnAtlasSaved(IServerPlayer fromPlayer, AtlasSavePacket packet)
+    {
+        ItemSlot? slot = packet.LeftHand ? fromPlayer.Entity?.LeftHandItemSlot : fromPlayer.InventoryManager?.ActiveHotbarSlot;
+        if (slot?.Itemstack?.Collectible is not ItemAtlasBase atlas) return;
+        ItemStack sent = slot.Itemstack.Clone();
+        sent.Attributes.SetString("atlasData", packet.AtlasJson);
+        AtlasData saved = atlas.GetAtlasData(sent), kept = atlas.GetAtlasData(slot.Itemstack);
+        if (kept.CanRemove) kept.Entries.Clear();
+        foreach (AtlasEntry entry in saved.Entries) kept.TryAdd(entry);
+        kept.Note = saved.Note;
+        kept.Save(slot.Itemstack);
+        slot.MarkDirty();
     }
 
     public override void AssetsLoaded(ICoreAPI api)

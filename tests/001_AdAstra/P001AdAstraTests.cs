@@ -321,6 +321,37 @@ namespace Tests.P001
             Assert.Equal(new[] { "[AdAstra] Stars aren't visible during the day.", "[AdAstra] Recorded in atlas.", "[AdAstra] Atlas is full or already recorded.", "[AdAstra] Atlas is full or already recorded." }, Notes(host));
         }
 
+        /// <summary>The server's copy of the client player's atlas in the hand: a stack of the same tier in the same slot.</summary>
+        static ItemStack ServerCopy<T>(GameHost host, bool leftHand, string code) where T : Item, new()
+        {
+            var player = host.Server.WorldImpl.PlayerByUid(host.Client.WorldImpl.Player.PlayerUID);
+            var slot = leftHand ? player.Entity.LeftHandItemSlot : player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(host.Server.WorldImpl.AddItem(new T { Code = new AssetLocation("adastra", code) }));
+            return slot.Itemstack;
+        }
+
+        [Fact]
+        public void ARecordedEntryIsWrittenIntoTheServersCopyOfTheAtlasInThatHand()
+        {
+            using var host = Start(null, ("config/celestialobjects/beacon.json", Beacon));
+            SetHour(host, 0);
+            var me = LookUp(host);
+            var slot = Give<ItemPaperAtlas>(host, Hand(host), "atlas-paper");
+            var atlas = (ItemPaperAtlas)slot.Itemstack.Item;
+            var inHand = ServerCopy<ItemPaperAtlas>(host, false, "atlas-paper");
+            var offHand = ServerCopy<ItemAtlas>(host, true, "atlas");
+            Give<ItemAtlas>(host, me.LeftHandItemSlot, "atlas");
+
+            me.Controls.Sneak = true;
+            Use(atlas, slot, me);
+            var sextant = Give<ItemAstronomicalSextant>(host, Hand(host), "sextant");
+            ((ItemAstronomicalSextant)sextant.Itemstack.Item).SetToolMode(sextant, host.Client.WorldImpl.Player, null, 1);
+            sextant.Itemstack.Item.OnHeldInteractStop(1, sextant, me, null, null);
+
+            Assert.Equal("beacon-north", Assert.Single(((ItemPaperAtlas)inHand.Item).GetAtlasData(inHand).Entries).Code);
+            Assert.Equal("beacon-north", Assert.Single(((ItemAtlas)offHand.Item).GetAtlasData(offHand).Entries).Code);
+        }
+
         [Fact]
         public void AChangedConfigFileIsTakenUpWithinASecond()
         {

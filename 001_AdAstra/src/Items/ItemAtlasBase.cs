@@ -45,6 +45,17 @@ public abstract class ItemAtlasBase : Item
     private static bool IsDaytime(ICoreClientAPI capi, EntityAgent byEntity) =>
         capi.World.Calendar.GetSunPosition(byEntity.Pos.XYZ, capi.World.Calendar.TotalDays).Y > 0f;
 
+    /// <summary>
+    /// An atlas is written on the client, whose copy of the stack the server does not take up, so the saved atlas
+    /// is sent to the server to be written into its copy in the same hand.
+    /// </summary>
+    private static void SendSave(ICoreClientAPI capi, EntityAgent byEntity, ItemSlot atlasSlot) =>
+        capi.Network.GetChannel(AdAstraModSystem.ChannelName).SendPacket(new AtlasSavePacket
+        {
+            LeftHand = atlasSlot == byEntity.LeftHandItemSlot,
+            AtlasJson = atlasSlot.Itemstack!.Attributes.GetString("atlasData", string.Empty)
+        });
+
     /// <summary>Records the target in the given direction without needing an original click event.</summary>
     public static bool TryRecordTarget(AdAstraModSystem sys, ICoreClientAPI capi, EntityAgent byEntity, ItemSlot atlasSlot)
     {
@@ -97,6 +108,7 @@ public abstract class ItemAtlasBase : Item
             // Save before MarkDirty so the synced stack already carries the new entry.
             data.Save(atlasSlot.Itemstack!);
             atlasSlot.MarkDirty();
+            SendSave(capi, byEntity, atlasSlot);
             capi.World.Player.ShowChatNotification("[AdAstra] Recorded in atlas.");
         }
         else
@@ -174,6 +186,7 @@ public abstract class ItemAtlasBase : Item
         {
             atlasData.Save(slot.Itemstack);
             slot.MarkDirty();
+            SendSave(capi, byEntity, slot);
             capi.World.Player.ShowChatNotification("[AdAstra] Recorded in atlas.");
         }
         else
