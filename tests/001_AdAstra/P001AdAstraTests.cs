@@ -353,6 +353,26 @@ namespace Tests.P001
         }
 
         [Fact]
+        public void RemovingAnEntryInTheAtlasDialogRemovesItFromTheServersCopy()
+        {
+            using var host = Start(null, ("config/celestialobjects/beacon.json", Beacon));
+            SetHour(host, 0);
+            var me = LookUp(host);
+            var slot = Give<ItemPaperAtlas>(host, Hand(host), "atlas-paper");
+            var inHand = ServerCopy<ItemPaperAtlas>(host, false, "atlas-paper");
+            me.Controls.Sneak = true;
+            Use(slot.Itemstack.Item, slot, me);
+            Assert.Single(((ItemPaperAtlas)inHand.Item).GetAtlasData(inHand).Entries);
+
+            me.Controls.Sneak = false;
+            Use(slot.Itemstack.Item, slot, me);
+            host.Client.GuiImpl.OpenedGuis.OfType<AtlasGuiDialog>().Single().SingleComposer.FindButton("×").Click();
+
+            Assert.Empty(((ItemPaperAtlas)slot.Itemstack.Item).GetAtlasData(slot.Itemstack).Entries);
+            Assert.Empty(((ItemPaperAtlas)inHand.Item).GetAtlasData(inHand).Entries);
+        }
+
+        [Fact]
         public void AChangedConfigFileIsTakenUpWithinASecond()
         {
             using var host = Start();

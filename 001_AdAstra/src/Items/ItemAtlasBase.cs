@@ -137,7 +137,7 @@ public abstract class ItemAtlasBase : Item
             {
                 var data = GetAtlasData(slot.Itemstack);
                 new AtlasGuiDialog(capi, data, slot.Itemstack.GetName(),
-                    () => { data.Save(slot.Itemstack); slot.MarkDirty(); }).TryOpen();
+                    () => { data.Save(slot.Itemstack); slot.MarkDirty(); SendSave(capi, byEntity, slot); }).TryOpen();
             }
             // Plain right-click never records, even when the tier has no list dialog.
             return;
