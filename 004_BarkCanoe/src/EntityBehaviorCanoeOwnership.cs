@@ -54,6 +54,8 @@ namespace BarkCanoe
         // Server-side: track paddling state changes
         private int lastPaddlingCount = 0;
         private float currentSpeedRatio = 1.0f;
+        // Server-side: the multiplier the canoe's motion already carries from ApplySpeedModification
+        private float appliedSpeedMultiplier = 1.0f;
         
         // Server-side: track per-passenger paddling directions (playerId -> direction)
         private Dictionary<long, string> passengerPaddlingStates = new Dictionary<long, string>();
@@ -323,9 +325,11 @@ namespace BarkCanoe
             // The threshold skips scaling near-zero motion, so a canoe at rest is left untouched.
             if (horizontalSpeed < 0.0001) return; // No motion, nothing to override
 
-            // Apply our speed multiplier to horizontal motion
-            pos.Motion.X *= speedMultiplier;
-            pos.Motion.Z *= speedMultiplier;
+            // Apply only the change of our speed multiplier to horizontal motion, as the motion
+            // carries it over from tick to tick; a steady multiplier scales it once, not again every tick.
+            pos.Motion.X *= speedMultiplier / appliedSpeedMultiplier;
+            pos.Motion.Z *= speedMultiplier / appliedSpeedMultiplier;
+            appliedSpeedMultiplier = speedMultiplier;
         }
         
         /// <summary>
@@ -340,11 +344,10 @@ namespace BarkCanoe
             
             // Speed = base + passengers * multiplier
             float baseSpeed = baseSpeedMultiplier;
-            // This recomputes the same base plus effect sum as ApplySpeedBoost, but without the
-            // 30% floor. It runs every tick, so motion is multiplied again each tick rather than
-            // once.
+            // This recomputes the same base plus effect sum as ApplySpeedBoost, with the same 30%
+            // floor, so hindering passengers slow the canoe but never stop or reverse it.
             float passengerBoost = netPassengerEffect * passengerEffectMultiplier;
-            float finalSpeed = baseSpeed + passengerBoost;
+            float finalSpeed = Math.Max(baseSpeed + passengerBoost, baseSpeed * 0.3f);
 
             return finalSpeed;
         }
