@@ -54,7 +54,9 @@ public class AdAstraModSystem : ModSystem
     /// </summary>
     private static void OnAtlasSaved(IServerPlayer fromPlayer, AtlasSavePacket packet)
     {
-        ItemSlot? slot = packet.LeftHand ? fromPlayer.Entity?.LeftHandItemSlot : fromPlayer.InventoryManager?.ActiveHotbarSlot;
+        IInventory? hotbar = fromPlayer.InventoryManager?.GetHotbarInventory();
+        ItemSlot? slot = packet.LeftHand ? fromPlayer.Entity?.LeftHandItemSlot
+            : packet.HotbarSlot >= 0 && packet.HotbarSlot < hotbar?.Count ? hotbar[packet.HotbarSlot] : null;
         if (slot?.Itemstack?.Collectible is not ItemAtlasBase atlas) return;
         ItemStack sent = slot.Itemstack.Clone();
         sent.Attributes.SetString("atlasData", packet.AtlasJson);

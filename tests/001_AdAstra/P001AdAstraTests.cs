@@ -363,13 +363,18 @@ namespace Tests.P001
             me.Controls.Sneak = true;
             Use(slot.Itemstack.Item, slot, me);
             Assert.Single(((ItemPaperAtlas)inHand.Item).GetAtlasData(inHand).Entries);
+            var server = host.Server.WorldImpl.PlayerByUid(host.Client.WorldImpl.Player.PlayerUID).InventoryManager;
+            var other = server.GetHotbarInventory()[1].Itemstack = inHand.Clone();
 
             me.Controls.Sneak = false;
             Use(slot.Itemstack.Item, slot, me);
+            // The player picks another hotbar slot, holding another atlas, while the dialog is open.
+            host.Client.WorldImpl.Player.InventoryManager.ActiveHotbarSlotNumber = server.ActiveHotbarSlotNumber = 1;
             host.Client.GuiImpl.OpenedGuis.OfType<AtlasGuiDialog>().Single().SingleComposer.FindButton("×").Click();
 
             Assert.Empty(((ItemPaperAtlas)slot.Itemstack.Item).GetAtlasData(slot.Itemstack).Entries);
             Assert.Empty(((ItemPaperAtlas)inHand.Item).GetAtlasData(inHand).Entries);
+            Assert.Single(((ItemPaperAtlas)other.Item).GetAtlasData(other).Entries);
         }
 
         [Fact]

@@ -47,12 +47,14 @@ public abstract class ItemAtlasBase : Item
 
     /// <summary>
     /// An atlas is written on the client, whose copy of the stack the server does not take up, so the saved atlas
-    /// is sent to the server to be written into its copy in the same hand.
+    /// is sent to the server to be written into its copy in the same hand or hotbar slot; the player may pick
+    /// another hotbar slot while the contents dialog is open.
     /// </summary>
     private static void SendSave(ICoreClientAPI capi, EntityAgent byEntity, ItemSlot atlasSlot) =>
         capi.Network.GetChannel(AdAstraModSystem.ChannelName).SendPacket(new AtlasSavePacket
         {
             LeftHand = atlasSlot == byEntity.LeftHandItemSlot,
+            HotbarSlot = capi.World.Player.InventoryManager.GetHotbarInventory().GetSlotId(atlasSlot),
             AtlasJson = atlasSlot.Itemstack!.Attributes.GetString("atlasData", string.Empty)
         });
 
