@@ -54,8 +54,6 @@ namespace BarkCanoe
         // Server-side: track paddling state changes
         private int lastPaddlingCount = 0;
         private float currentSpeedRatio = 1.0f;
-        // Server-side: the multiplier the canoe's motion already carries from ApplySpeedModification
-        private float appliedSpeedMultiplier = 1.0f;
         
         // Server-side: track per-passenger paddling directions (playerId -> direction)
         private Dictionary<long, string> passengerPaddlingStates = new Dictionary<long, string>();
@@ -325,11 +323,9 @@ namespace BarkCanoe
             // The threshold skips scaling near-zero motion, so a canoe at rest is left untouched.
             if (horizontalSpeed < 0.0001) return; // No motion, nothing to override
 
-            // Apply only the change of our speed multiplier to horizontal motion, as the motion
-            // carries it over from tick to tick; a steady multiplier scales it once, not again every tick.
-            pos.Motion.X *= speedMultiplier / appliedSpeedMultiplier;
-            pos.Motion.Z *= speedMultiplier / appliedSpeedMultiplier;
-            appliedSpeedMultiplier = speedMultiplier;
+            // Apply our speed multiplier to horizontal motion
+            pos.Motion.X *= speedMultiplier;
+            pos.Motion.Z *= speedMultiplier;
         }
         
         /// <summary>
