@@ -165,13 +165,16 @@ namespace Tests.P028
         }
 
         [Fact]
-        public void CrystalConversionSentByTheClientChangesOnlyAnElementalCrystalThePlayerMayChange()
+        public void CrystalConversionSentByTheClientChangesOnlyTheElementOfARustCrystalThePlayerMayChange()
         {
             using var host = TestHost.Start(typeof(DravoLor), "028_dravolorsrc");
             var world = host.Server.WorldImpl;
             host.Join("Mage");
-            Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-rust-small-up", At);
-            var fire = Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-fire-small-up", At.EastCopy());
+            var fire = Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-fire-small-up", At.UpCopy());
+            Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-fire-large-up", At.UpCopy());
+            var rust = Put(host, BlockElementalCrystalRM.NAME, "elementalcrystals-rust-small-up", At.UpCopy());
+            world.BlockAccessor.SetBlock(rust.BlockId, At);
+            world.BlockAccessor.SetBlock(rust.BlockId, At.EastCopy());
             Rock(host, At.WestCopy());
             var granite = world.BlockAccessor.GetBlock(At.WestCopy());
             world.ClaimsImpl.Areas.Add((At.EastCopy(), At.EastCopy(), "uid-someone"));
@@ -180,11 +183,12 @@ namespace Tests.P028
             Assert.Same(fire, world.BlockAccessor.GetBlock(At));
 
             dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "elementalcrystals-fire-small-up", At.X - 1, At.Y, At.Z);
-            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "game:", "rock-granite", At.X, At.Y, At.Z);
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "game:", "rock-granite", At.X, At.Y + 1, At.Z);
+            dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "elementalcrystals-fire-large-up", At.X, At.Y + 1, At.Z);
             dravolor.src.system.RMHelpers.SendPacketSpellTransmutationBlockChange(host.Client.World, "dravolor:", "replacewithair", At.X + 1, At.Y, At.Z);
             Assert.Same(granite, world.BlockAccessor.GetBlock(At.WestCopy()));
-            Assert.Same(fire, world.BlockAccessor.GetBlock(At));
-            Assert.Same(fire, world.BlockAccessor.GetBlock(At.EastCopy()));
+            Assert.Same(rust, world.BlockAccessor.GetBlock(At.UpCopy()));
+            Assert.Same(rust, world.BlockAccessor.GetBlock(At.EastCopy()));
         }
 
         [Fact]

@@ -269,9 +269,10 @@ public class NetworkMessageRM
     {
         Block var_NewBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem)); //new Block to be place
         BlockPos var_Pos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
-        if (!(fromPlayer.Entity.World.BlockAccessor.GetBlock(var_Pos) is BlockElementalCrystalRM) || (var_NewBlock != null && !(var_NewBlock is BlockElementalCrystalRM)) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, var_Pos, EnumBlockAccessFlags.BuildOrBreak))
+        Block var_CrystalBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(var_Pos);
+        if (!(var_CrystalBlock is BlockElementalCrystalRM) || !var_CrystalBlock.Code.Path.Contains("-rust-") || var_CrystalBlock.Code.Path.Contains("-unstable-") || (var_NewBlock != null && !(var_NewBlock is BlockElementalCrystalRM && var_NewBlock.Code == var_CrystalBlock.CodeWithPart(var_NewBlock.FirstCodePart(1), 1))) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, var_Pos, EnumBlockAccessFlags.BuildOrBreak))
         {
-            return; //only an elemental crystal the player may change turns into another elemental crystal (or air)
+            return; //only a stable rust crystal the player may change turns into the same crystal of another element (or air)
         }
 
         if (var_NewBlock != null && var_NewBlock.Id != null)

@@ -20,8 +20,10 @@ namespace dravolor.src.system
             Block transmutationBlock = fromPlayer.Entity.World.GetBlock(new AssetLocation(networkMessage.inputStringModID + networkMessage.inputStringBlockItem));
             BlockPos transmutationPos = new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0);
 
-            //Only an elemental crystal the player may change turns into another elemental crystal (or air)...
-            if (!(fromPlayer.Entity.World.BlockAccessor.GetBlock(transmutationPos) is BlockElementalCrystalRM) || (transmutationBlock != null && !(transmutationBlock is BlockElementalCrystalRM)) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, transmutationPos, EnumBlockAccessFlags.BuildOrBreak))
+            Block crystalBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(transmutationPos);
+
+            //Only a stable rust crystal the player may change turns into the same crystal of another element (or air)...
+            if (!(crystalBlock is BlockElementalCrystalRM) || !crystalBlock.Code.Path.Contains("-rust-") || crystalBlock.Code.Path.Contains("-unstable-") || (transmutationBlock != null && !(transmutationBlock is BlockElementalCrystalRM && transmutationBlock.Code == crystalBlock.CodeWithPart(transmutationBlock.FirstCodePart(1), 1))) || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, transmutationPos, EnumBlockAccessFlags.BuildOrBreak))
             {
                 return;
             }
