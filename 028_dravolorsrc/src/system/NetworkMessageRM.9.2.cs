@@ -75,7 +75,7 @@ namespace dravolor.src.system {
 						RMReferences.Logger($"Unknown spell in buff list: {eachSpellfromBuffList}");
 						continue;
 					}
-					if (float.TryParse(eachSpellDurationFromBuffList, out float duration)) {
+					if (float.TryParse(eachSpellDurationFromBuffList, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float duration)) {
 						DravoLor.FullSpellDictionary[eachSpellfromBuffList].OnCastStop(
 							secondsUsed: 0f,
 							itemslot: fromPlayer.Entity.RightHandItemSlot,

@@ -73,7 +73,7 @@ namespace dravolor.src.system
                         RMReferences.Logger("Unknown spell in buff list: " + spellname);
                         continue;
                     }
-                    if (float.TryParse(spellduration, out float valueToastup))
+                    if (float.TryParse(spellduration, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float valueToastup))
                     {
                         RMReferences.Logger($"================================================ {fromPlayer.Entity.World.Side} Applying {spellname} with duration {valueToastup}");
                         DravoLor.FullSpellDictionary[spellname].OnCastStop(0f, fromPlayer.Entity.RightHandItemSlot, fromPlayer.Entity, null, null, true, false, false, valueToastup, false);
