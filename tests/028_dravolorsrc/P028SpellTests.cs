@@ -487,10 +487,36 @@ namespace Tests.P028
             var world = host.Client.WorldImpl;
             var animated = (EntitySpellAnimateObjectRM)world.ClassRegistry.CreateEntity(world.GetEntityType(new AssetLocation("dravolor:spellanimateobject-meleeweapon-tier1-normal")));
             animated.WatchedAttributes.SetString("primaryobject", "game:knife-summonedobject-knife1-unstable");
+            // The server has already put the knife in its first slot and sent the inventory along.
+            var carried = new InventoryGeneric(4, "petslot-0", host.Client);
+            carried[0].Itemstack = new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:knife-summonedobject-knife1-unstable") }));
+            var tree = new Vintagestory.API.Datastructures.TreeAttribute();
+            carried.ToTreeAttributes(tree);
+            animated.WatchedAttributes["petInv"] = tree;
             world.SpawnEntity(animated);
 
             // A knife hits for 2, halved at tier 1.
             Assert.Contains("Damage : 1 (Rust)", animated.GetInfoText());
+        }
+
+        [Fact]
+        public void AnAnimatedObjectDispelledByItsOwnerDropsTheObjectItWasMadeFrom()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.animateobject1, 10);
+            using var _ = host;
+            var world = host.Server.WorldImpl;
+            var knife = world.AddItem(new Item { Code = new AssetLocation("game:knife-summonedobject-knife1-unstable") });
+            // A summoned knife lies where the view ends, 10 blocks north of the eyes; the host marks a dropped item's stack as an item.
+            var lying = (EntityItem)world.SpawnItemEntity(new ItemStack(knife), caster.Pos.XYZ.Add(caster.LocalEyePos).Add(0, 0, -10));
+            lying.WatchedAttributes.GetOrAddTreeAttribute("item").GetOrAddTreeAttribute("itemstack").SetString("class", "item");
+
+            Cast(spell, caster);
+            var animated = world.LoadedEntities.Values.OfType<EntitySpellAnimateObjectRM>().Single();
+            Assert.False(lying.Alive);
+            caster.Controls.Sneak = true;
+            animated.OnInteract(caster, caster.RightHandItemSlot, animated.Pos.XYZ, Vintagestory.API.Common.Entities.EnumInteractMode.Interact);
+
+            Assert.Single(world.LoadedEntities.Values.OfType<EntityItem>(), e => e.Alive && e.Itemstack?.Collectible == knife);
         }
 
         [Fact]
