@@ -506,9 +506,8 @@ namespace Tests.P028
             using var _ = host;
             var world = host.Server.WorldImpl;
             var knife = world.AddItem(new Item { Code = new AssetLocation("game:knife-summonedobject-knife1-unstable") });
-            // A summoned knife lies where the view ends, 10 blocks north of the eyes; the host marks a dropped item's stack as an item.
+            // A summoned knife lies where the view ends, 10 blocks north of the eyes.
             var lying = (EntityItem)world.SpawnItemEntity(new ItemStack(knife), caster.Pos.XYZ.Add(caster.LocalEyePos).Add(0, 0, -10));
-            lying.WatchedAttributes.GetOrAddTreeAttribute("item").GetOrAddTreeAttribute("itemstack").SetString("class", "item");
 
             Cast(spell, caster);
             var animated = world.LoadedEntities.Values.OfType<EntitySpellAnimateObjectRM>().Single();

@@ -12,7 +12,16 @@ namespace Vintagestory.API.Common
 
         public EntityItem() { Slot = new EntityItemSlot(null); }
 
-        public ItemStack Itemstack { get => Slot.Itemstack; set => Slot.Itemstack = value; }
+        /// <summary>The stack lies in the slot; its class is also kept in the synced "item/itemstack" tree that callers read.</summary>
+        public ItemStack Itemstack
+        {
+            get => Slot.Itemstack;
+            set
+            {
+                Slot.Itemstack = value;
+                if (value != null) WatchedAttributes.GetOrAddTreeAttribute("item").GetOrAddTreeAttribute("itemstack").SetString("class", value.Class.ToString().ToLowerInvariant());
+            }
+        }
 
         public override void Initialize(EntityProperties properties, ICoreAPI api, long InChunkIndex3d)
         {
