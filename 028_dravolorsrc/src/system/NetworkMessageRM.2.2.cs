@@ -159,10 +159,10 @@ public class NetworkMessageRM
         {
             Block var_OldBlock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0));
 
-            //Only the lit form of the mana torch standing there, within reach and where the player may build
+            //Only the lit form of the mana torch standing there, within reach and where the player may use it
             if (var_OldBlock?.FirstCodePart() != "manatorch" || var_OldBlock.Code.Path.Contains("-lantern-")
                 || var_NewBlock.Code.ToString() != $"dravolor:manatorch-{var_OldBlock.LastCodePart(2)}-lit-{var_OldBlock.LastCodePart()}"
-                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.BuildOrBreak)
+                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, 0), EnumBlockAccessFlags.Use)
                 || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
             {
                 return;

@@ -258,10 +258,10 @@ namespace dravolor.src.system
                 return;
             }
             Block tempBlockToBeReplaced = fromPlayer.Entity.World.BlockAccessor.GetBlock(new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ));
-            //Only the lit form of the mana torch standing there, within reach and where the player may build
+            //Only the lit form of the mana torch standing there, within reach and where the player may use it
             if (tempBlockToBeReplaced?.FirstCodePart() != "manatorch" || tempBlockToBeReplaced.Code.Path.Contains("-lantern-")
                 || tempBlockExchange.Code.ToString() != $"dravolor:manatorch-{tempBlockToBeReplaced.LastCodePart(2)}-lit-{tempBlockToBeReplaced.LastCodePart()}"
-                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak)
+                || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.Use)
                 || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
             {
                 return;
