@@ -236,7 +236,7 @@ namespace dravolor.src.system
             //Only the spell's own portal block, within the caster's reach and where the caster may build
             if (tempBlockPortal == null || tempBlockPortal.Code.ToString() != "dravolor:spellsummonportal-unstable"
                 || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.BuildOrBreak)
-                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+                || !IsWithinPickingRange(fromPlayer, networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ))
 			{
                 return;
             }
@@ -262,7 +262,7 @@ namespace dravolor.src.system
             if (tempBlockToBeReplaced?.FirstCodePart() != "manatorch" || tempBlockToBeReplaced.Code.Path.Contains("-lantern-")
                 || tempBlockExchange.Code.ToString() != $"dravolor:manatorch-{tempBlockToBeReplaced.LastCodePart(2)}-lit-{tempBlockToBeReplaced.LastCodePart()}"
                 || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, new BlockPos(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ), EnumBlockAccessFlags.Use)
-                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+                || !IsWithinPickingRange(fromPlayer, networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ))
             {
                 return;
             }

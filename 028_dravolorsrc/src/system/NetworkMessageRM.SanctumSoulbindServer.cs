@@ -20,7 +20,7 @@ public partial class NetworkMessageRM
             if (interactedblockEntity != null)
             {
                 if (interactedblockEntity.IsSoulbound && interactedblockEntity.SoulboundPlayerID != fromPlayer.PlayerUID) return;
-                if (new Vintagestory.API.MathTools.Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange) return;
+                if (!IsWithinPickingRange(fromPlayer, networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ)) return;
                 Block targeinteractedblock = fromPlayer.Entity.World.BlockAccessor.GetBlock(new Vintagestory.API.MathTools.BlockPos(fromPlayer.Entity.WatchedAttributes.GetInt("entityplayer-watchedattributes-sanctumbound-posx_rm", 0), fromPlayer.Entity.WatchedAttributes.GetInt("entityplayer-watchedattributes-sanctumbound-posy_rm", 0), fromPlayer.Entity.WatchedAttributes.GetInt("entityplayer-watchedattributes-sanctumbound-posz_rm", 0), 0));
                 if (targeinteractedblock is BlockStationSanctumRM)
                 {

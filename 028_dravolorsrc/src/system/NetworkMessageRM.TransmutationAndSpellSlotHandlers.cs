@@ -113,7 +113,7 @@ namespace dravolor.src.system
             if (!(fromPlayer.Entity.ActiveHandItemSlot.Itemstack?.Collectible is common.item.resource.ItemRustyDustRM) || brickBlock.Code?.Domain != "game"
                 || !(brickBlock.Code.Path.Contains("torch-basic-lit-") || brickBlock.Code.Path.Contains("loosestones-") && brickBlock.Code.Path.Contains("-free"))
                 || !fromPlayer.Entity.World.Claims.TryAccess(fromPlayer, brickBlockPos, EnumBlockAccessFlags.BuildOrBreak)
-                || new Cuboidd(networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ, networkMessage.inputIntPosX + 1, networkMessage.inputIntPosY + 1, networkMessage.inputIntPosZ + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) > fromPlayer.WorldData.PickingRange)
+                || !IsWithinPickingRange(fromPlayer, networkMessage.inputIntPosX, networkMessage.inputIntPosY, networkMessage.inputIntPosZ))
             {
                 return;
             }

@@ -34,6 +34,15 @@ namespace dravolor.src.system
 {
     public partial class NetworkMessageRM
     {
+        /// <summary>
+        /// True when the block at x, y, z lies within the player's picking range, measured from the eyes to the
+        /// nearest point of the block, as the server sees the player.
+        /// </summary>
+        private static bool IsWithinPickingRange(IPlayer fromPlayer, int x, int y, int z)
+        {
+            return new Cuboidd(x, y, z, x + 1, y + 1, z + 1).ShortestDistanceFrom(fromPlayer.Entity.ServerPos.XYZ.Add(fromPlayer.Entity.LocalEyePos)) <= fromPlayer.WorldData.PickingRange;
+        }
+
         public static void ServerPacketCompanionRename(IPlayer fromPlayer, PCCompanionRenameRM networkMessage)
         {
             if (fromPlayer is not IServerPlayer serverPlayer || serverPlayer.Entity == null)
