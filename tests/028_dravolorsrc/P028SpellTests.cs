@@ -134,12 +134,15 @@ namespace Tests.P028
             var immune = CreatureAhead(host, caster, 20);
             immune.WatchedAttributes.SetInt(Counter, 3);
             var wolf = CreatureAhead(host, caster, 20);
-            foreach (var creature in new[] { immune, wolf })
+            var second = CreatureAhead(host, caster, 20);
+            foreach (var creature in new[] { immune, wolf, second })
                 if (!creature.HasBehavior<EntityBehaviorTaskAI>()) creature.AddBehavior(new EntityBehaviorTaskAI(creature));
 
             Cast(spell, caster);
 
             Assert.Equal(1, wolf.WatchedAttributes.GetInt(Counter));
+            Assert.Equal(1, second.WatchedAttributes.GetInt(Counter));
+            // One cast costs its mana once, however many creatures it strikes.
             Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
         }
 

@@ -238,9 +238,6 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                         {
                                             player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
                                         }
-
-                                        // Consume mana
-                                        ConsumeManaForSpell(player, Id, isspellscrollIn);
                                     }
                                 }
 
@@ -253,6 +250,9 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                         break;
                     }
                 }
+
+                // Consume mana once per cast
+                ConsumeManaForSpell(player, Id, isspellscrollIn);
             }
         }
 

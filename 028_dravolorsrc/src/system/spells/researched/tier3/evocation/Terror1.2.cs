@@ -75,8 +75,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                             if (entity.Alive)
                             {
                                 // Only targets with direct contact within Range in both axes are
-                                // affected. Others still get particles and a mana charge further
-                                // down.
+                                // affected. Others still get particles further down.
                                 if (hasDirectContact(entity, byEntity, Range, Range))
                                 {
                                     // The status behaviour is added on demand so the crowd-control
@@ -185,7 +184,7 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                     }
                                 }
                                 // Particles are sent for every living agent processed, including
-                                // out-of-contact ones, before the mana charge.
+                                // out-of-contact ones.
                                 RMHelpers.SendPacketSpellEffectEntityPos(entity.World, entity.Pos, entity.EntityId, delay: 6, Id); //paket to play paritcles
                                 if (byEntity is EntityPlayer)
                                 {
@@ -193,9 +192,6 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                     {
                                         player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, pitch: 1, range: 16, volume: 0.5f);
                                     }
-                                    // This runs once for each living entity processed, so the mana
-                                    // spent grows with the number of targets, up to six.
-                                    ConsumeManaForSpell(player, Id, isspellscrollIn);
                                 }
                                 anzmob++;
                             }
@@ -206,6 +202,8 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                         break;
                     }
                 }
+                // Mana is consumed once per cast, whatever the number of targets.
+                ConsumeManaForSpell(player, Id, isspellscrollIn);
             }
         }
 

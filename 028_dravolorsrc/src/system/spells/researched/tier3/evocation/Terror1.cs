@@ -216,8 +216,7 @@ public class Terror1 : SpellBase
                         }
 
                         // This block runs for every living entity examined that is not immune, whether
-                        // or not it had contact, so the sound plays and mana is consumed once per such
-                        // entity.
+                        // or not it had contact, so the sound plays once per such entity.
                         if (byEntity is EntityPlayer)
                         {
 
@@ -225,8 +224,6 @@ public class Terror1 : SpellBase
                             {
                                 player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1f, 16f, 0.5f);
                             }
-
-                            ConsumeManaForSpell(player, Id, isspellscrollIn);
                         }
 
                         affectedCount++;
@@ -238,6 +235,8 @@ public class Terror1 : SpellBase
                 }
             }
 
+            // Mana is consumed once per cast.
+            ConsumeManaForSpell(player, Id, isspellscrollIn);
         }
 
     }
