@@ -146,6 +146,29 @@ namespace Tests.P028
             Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
         }
 
+        [Theory]
+        [InlineData(ESpellNames.judgement1)]
+        [InlineData(ESpellNames.judgement2)]
+        [InlineData(ESpellNames.siphon2)]
+        public void StrikeOnACreatureInSightShowsItsFallingBurstOnTheClient(ESpellNames name)
+        {
+            var (host, caster, spell) = Setup(name, 10);
+            using var _ = host;
+            var wolf = CreatureAhead(host, caster, 20);
+            var seen = new EntityAgent { Code = wolf.Code };
+            seen.SetCollisionBox(1, 2);
+            seen.Pos.SetPos(wolf.ServerPos);
+            host.Client.WorldImpl.SpawnEntity(seen);
+            host.Tick(50);
+            var world = host.Client.WorldImpl;
+            int shown = world.ParticleSpawnCount;
+
+            Cast(spell, world.Player.Entity);
+
+            // The burst spawns 300 times, on top of the few selection particles of the held cast.
+            Assert.True(world.ParticleSpawnCount - shown >= 300, $"{world.ParticleSpawnCount - shown} spawns");
+        }
+
         [Fact]
         public void HealSpellRestoresTheHealthOfTheCreatureInSight()
         {

@@ -75,11 +75,11 @@ namespace dravolor.src.system.spells.researched.tier2.alteration
                     // A dead target fails the cast and costs no mana.
                     if (targetEntity.Alive)
                     {
-                        // Damage and the completion particles run only on the server, but mana is
-                        // consumed on both sides.
+                        // The client shows the completion particles and damage runs only on the
+                        // server, but mana is consumed on both sides.
+                        TrySpawnParticlesEntityCompletionSphereJudgement(playerOwner, 300, true, position, r1, g1, b1, a1, 25, 50, 5, 35, 0.5f);
                         if (playerOwner.Api.World.Side.IsServer())
                         {
-                            TrySpawnParticlesEntityCompletionSphereJudgement(playerOwner, 300, true, position, r1, g1, b1, a1, 25, 50, 5, 35, 0.5f);
                             float damage = this.Damage;
                             // If the spell is registered, the modifier system's damage replaces
                             // the base Damage; otherwise the configured base is used.

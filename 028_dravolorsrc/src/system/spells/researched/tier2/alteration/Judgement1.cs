@@ -131,30 +131,28 @@ namespace dravolor.src.system.spells.researched.tier2.alteration
                     int bValueDesired = 100;
                     int aValueDesired = 220;
 
-                    // A dead target fails with a message on either side. A living target is
-                    // handled only on the server, so on the client this branch does nothing
-                    // further.
+                    // A dead target fails with a message on either side. For a living target
+                    // the client shows the completion burst and the server does the rest.
                     if (entity.Alive)
                     {
+                        this.TrySpawnParticlesEntityCompletionSphereJudgement(
+                            player, 
+                            300, 
+                            true, 
+                            pos,
+
+                            rValueDesired,
+                            gValueDesired,
+                            bValueDesired,
+                            aValueDesired,
+                            25,
+                            50,
+                            5, 
+                            35,
+
+                            0.5f);
                         if (player.Api.World.Side.IsServer())
                         {
-                            this.TrySpawnParticlesEntityCompletionSphereJudgement(
-                                player, 
-                                300, 
-                                true, 
-                                pos,
-
-                                rValueDesired,
-                                gValueDesired,
-                                bValueDesired,
-                                aValueDesired,
-                                25,
-                                50,
-                                5, 
-                                35,
-
-                                0.5f);
-
                             // Starts from the base Damage. When the spell's entry in
                             // FullSpellDictionary is a SpellBase, that value is replaced by the
                             // caster's modified damage, and a new SpellcastingModifierSystemRM is

@@ -103,14 +103,11 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
                     if (entity.Alive)
                     {
 
-                        // Damage and the completion effect are started only on the server; the
-                        // client never applies the hit.
+                        // The client shows the completion effect; damage is started only on the
+                        // server, so the client never applies the hit.
+                        TrySpawnParticlesEntityCompletionSphereJudgement(player, 300, true, originalPos, r, g, b, a, 25, 50, 5, 35, 0.5f);
                         if (player.Api.World.Side.IsServer())//side server
                         {
-
-                            // The helper returns at once on the server, so this call draws nothing
-                            // from inside the server-only branch.
-                            TrySpawnParticlesEntityCompletionSphereJudgement(player, 300, true, originalPos, r, g, b, a, 25, 50, 5, 35, 0.5f);
 
                             //server do your thing
 

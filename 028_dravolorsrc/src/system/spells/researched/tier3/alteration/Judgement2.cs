@@ -107,12 +107,11 @@ namespace dravolor.src.system.spells.researched.tier3.alteration
                     // A dead target ends the cast with a message and no mana spent.
                     if (selectedentity.Alive)
                     {
-                        // Damage and the mana charge run on the server only, so a client-side call
-                        // stops after the alive check.
+                        // The client shows the completion burst; damage and the mana charge run
+                        // on the server only.
+                        this.TrySpawnParticlesEntityCompletionSphereJudgement(player, 300, true, pos, r, g, b, a, 25, 50, 5, 35, 0.5f);
                         if (player.Api.World.Side.IsServer())
                         {
-                            this.TrySpawnParticlesEntityCompletionSphereJudgement(player, 300, true, pos, r, g, b, a, 25, 50, 5, 35, 0.5f);
-
                             // Damage Modifier Calculation
                             float damage = this.Damage;
 
