@@ -80,18 +80,17 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                     if (entitytarget.Alive)
                     {
 
-                        // Damage and the stability change only happen on the server. The particle
-                        // call inside this block returns at once on the server.
+                        // The client shows the particles; damage and the stability change only
+                        // happen on the server.
+                        int r = 55;
+                        int g = 105;
+                        int b = 105;
+                        int a = 220;
+                        int maxloop = 300;
+
+                        TrySpawnParticlesEntityCompletionSphereJudgement(byPlayer, maxloop, true, pos, r, g, b, a, 50, 0, 50, 35, 0.5f);
                         if (byPlayer.Api.World.Side.IsServer())
                         {
-                            int r = 55;
-                            int g = 105;
-                            int b = 105;
-                            int a = 220;
-                            int maxloop = 300;
-
-                            TrySpawnParticlesEntityCompletionSphereJudgement(byPlayer, maxloop, true, pos, r, g, b, a, 50, 0, 50, 35, 0.5f);
-
                             float damage = Damage;
                             // The dictionary indexer throws on a missing Id instead of returning
                             // null. The null check only protects against stored null entries.

@@ -84,10 +84,9 @@ namespace dravolor.src.system.spells.researched.tier3.incantation
                         if (blockselected is EntityPlayer playerselected)
                         {
                             //No lingering particle effect
+                            TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player, 300, true, blockposoffset, startrgb_a_r, startrgb_a_g, startrgb_a_b, startrgb_a_a, 50, 0, 50, 35, 0.50f);
                             if (player.Api.World.Side.IsServer())
                             {
-                                TrySpawnParticlesEntityCompletionSphereTemporalFunnel(player, 300, true, blockposoffset, startrgb_a_r, startrgb_a_g, startrgb_a_b, startrgb_a_a, 50, 0, 50, 35, 0.50f);
-
                                 // Nothing happens when the world config has no temporalStability
                                 // setting or has it turned off: stability is not moved, no mana is
                                 // spent and no message is sent.
