@@ -50,18 +50,16 @@ namespace dravolor.src.system.abstracts
 
                 // Only Position is filled in; the selection serves as the source of the drop
                 // position below.
-                blockSel1.Position.Set(voxelPos);
+                blockSel1.Position = voxelPos.AsBlockPos;
 
                 // The as cast yields null when the player is not a server player, and that value
                 // is passed as the breaking player to every BreakBlock call.
                 var byPlay = playerIn.Player as IServerPlayer;
 
-                // All handling below, including every break branch, sits inside the non-null
-                // check, so a block without the harvestable behavior is left untouched and drops
-                // nothing.
+                // Only a block with the harvestable behavior drops its yield; every break branch
+                // below runs for any block, with or without it.
                 var handler = block.GetBehavior<BlockBehaviorHarvestable>();
 
-                if (handler != null)
                 {
                     var droppos = blockSel1.FullPosition.Clone();
 
@@ -76,7 +74,7 @@ namespace dravolor.src.system.abstracts
                     // droppos. The drops happen before and regardless of the type checks below, so
                     // a harvestable block that matches no branch still yields its drops and stays
                     // in place.
-                    handler.OnBlockBroken(null, voxelPos.AsBlockPos, 1f, delegate (BlockDropItemStack harvestedStack)
+                    handler?.OnBlockBroken(null, voxelPos.AsBlockPos, 1f, delegate (BlockDropItemStack harvestedStack)
                     {
                         world.SpawnItemEntity(harvestedStack != null ? harvestedStack.GetNextItemStack() : null, droppos);
                     });
