@@ -117,6 +117,28 @@ namespace Tests.P028
         }
 
         [Fact]
+        public void WornArmorLosesFlatAndRelativeMagicProtectionFromTheirOwnPerTierArrays()
+        {
+            using var host = P028EntStart.Host();
+            var mage = host.Join("Mage").Entity;
+            // Flat 1 and relative 0.5 protection; a tier above the armor's loses half the relative value and nothing of the flat one.
+            var armor = host.Server.WorldImpl.AddItem(new ItemWearable
+            {
+                Code = new AssetLocation("dravolor:magicarmor-test"),
+                Durability = 1000,
+                Attributes = JsonObject.FromJson("{ magicStatModifiers: { flatMagicDamageReduction: 1, relativeMagicProtection: 0.5, magicProtectionTier: 0, perTierRelativeMagicProtectionLoss: [0.5, 0.5], perTierFlatMagicDamageReductionLoss: [0, 0] } }")
+            });
+            var character = mage.Player.InventoryManager.GetOwnInventory("character");
+            foreach (int slot in new[] { 12, 13, 14 }) character[slot].Itemstack = new ItemStack(armor);
+            var health = mage.GetBehavior<EntityBehaviorHealth>();
+            health.Health = 20;
+
+            // (10 - 1) x (1 - 0.25)
+            mage.ReceiveDamage(new ElementalDamageSource { Source = EnumDamageSource.Entity, Type = EnumDamageType.Injury, ElementalType = EnumMagicElement.rust, DamageTier = 1 }, 10);
+            Assert.Equal(13.25f, health.Health, 3);
+        }
+
+        [Fact]
         public void AManaShieldFocusPaysForAHitWithManaButLetsHealsThrough()
         {
             using var host = P028EntStart.Host();

@@ -665,15 +665,17 @@ namespace dravolor.src.system.modsystems
 				}
 			}
 
-			// Each damage tier weakens the protection. With flat 1.0, relative 0.5, armor tier 2,
-			// damage tier 3 and the default arrays: tiers 1 and 2 take 0.03 and multiply by 0.9,
-			// and tier 3 takes 0.15 and multiplies by 0.8, leaving flat 0.79 and relative 0.324. A
-			// damage tier of 0 skips the loop.
+			// Each damage tier weakens the protection: the flat loss array (read into
+			// spellDamageReductionModifierLossPerTier) lowers the flat value and the relative one
+			// (spellDamageReductionLossPerTier) scales the relative value. With flat 1.0, relative
+			// 0.5, armor tier 2, damage tier 3 and the default arrays: tiers 1 and 2 take 0.1 and
+			// multiply by 0.97, and tier 3 takes 0.2 and multiplies by 0.85, leaving flat 0.6 and
+			// relative 0.4. A damage tier of 0 skips the loop.
 			for (int tier = 1; tier <= dmgSource.DamageTier; tier++)
 			{
 				bool hasLowerTierDamage = tier > armorProtectionTier;
-				float flatReduction = hasLowerTierDamage ? spellDamageReductionLossPerTier[1] : spellDamageReductionLossPerTier[0];
-				float relativeReductionPercentage = hasLowerTierDamage ? spellDamageReductionModifierLossPerTier[1] : spellDamageReductionModifierLossPerTier[0];
+				float flatReduction = hasLowerTierDamage ? spellDamageReductionModifierLossPerTier[1] : spellDamageReductionModifierLossPerTier[0];
+				float relativeReductionPercentage = hasLowerTierDamage ? spellDamageReductionLossPerTier[1] : spellDamageReductionLossPerTier[0];
 				flatSpellDamageReduction -= flatReduction;
 				relativeSpellDamageReduction *= 1f - relativeReductionPercentage;
 			}
@@ -684,7 +686,7 @@ namespace dravolor.src.system.modsystems
 			float armorDurabilityLoss = 0.5f + damage * Math.Max(0.5f, (float)((dmgSource.DamageTier - armorProtectionTier) * 3));
 			int durabilityToPutOnArmor = GameMath.RoundRandom(api.World.Rand, armorDurabilityLoss);
 			// Flat reduction comes first, then relative, and a negative relative value counts as
-			// zero. In the example, 10 becomes 9.21, then 9.21 × 0.676 ≈ 6.23. A flat value driven
+			// zero. In the example, 10 becomes 9.4, then 9.4 × 0.6 ≈ 5.64. A flat value driven
 			// below zero by the tier loop adds to the damage.
 			damage = Math.Max(0f, damage - flatSpellDamageReduction);
 			damage *= 1f - Math.Max(0f, relativeSpellDamageReduction);
