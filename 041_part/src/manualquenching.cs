@@ -309,14 +309,14 @@ public class ManualQuenching : ModSystem
 
     private bool IsHoldingBucketWithWater(IServerPlayer player)
     {
-        // This also requires sneaking. The held item here is the bucket itself, and it is also the
-        // stack that must be hot to be quenched.
+        // This also requires sneaking. The bucket is held in the off hand, so the hot stack in the
+        // active slot is the one quenched.
         if (sapi == null || !player.Entity.Controls.Sneak)
         {
             return false;
         }
 
-        return player.InventoryManager?.ActiveHotbarSlot?.Itemstack?.Collectible?.Code?.Path?.Contains("bucket-water", StringComparison.OrdinalIgnoreCase) == true;
+        return player.InventoryManager?.OffhandHotbarSlot?.Itemstack?.Collectible?.Code?.Path?.Contains("bucket-water", StringComparison.OrdinalIgnoreCase) == true;
     }
 
     private Vec3d GetParticlePosition(IServerPlayer player, bool atBarrel, bool hasBucket)

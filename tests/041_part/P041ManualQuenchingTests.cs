@@ -142,10 +142,12 @@ namespace Tests.P041
         }
 
         [Fact]
-        public void HoldingWaterBucket_QuenchesOnlyWhileSneaking()
+        public void WaterBucketInOffHand_QuenchesHeldItemOnlyWhileSneaking()
         {
             using var host = Start(out var player);
-            var stack = Hold(host, player, "bucket-water", 420);
+            var bucket = host.Server.WorldImpl.AddItem(new Item { Code = new AssetLocation("game:bucket-water") });
+            player.InventoryManager.OffhandHotbarSlot.Itemstack = new ItemStack(bucket);
+            var stack = Hold(host, player, "ingot-iron", 420);
             host.Tick(400);
             Assert.Equal(420, Temp(host, stack));
 
