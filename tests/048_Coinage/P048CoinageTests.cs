@@ -249,6 +249,32 @@ namespace Tests.P048
         }
 
         [Fact]
+        public void AnvilPileReloadedWithItsAnvilPlaysNoPlacementSoundWhenTheDieWears()
+        {
+            using var host = Start("{ HammerCooldownMilliseconds: 0 }");
+            var api = host.Server;
+            var bob = Bob(api);
+            api.World.GetItem(new AssetLocation("coinage:anvildie")).Durability = 100;
+            var pile = Place<BlockEntity>(host, api, "coinage:pile", At);
+            ((ItemSlot)Get(pile, "AnvilSlot")).Itemstack = Stack(api, "coinage:anvildie");
+            ((ItemSlot)Get(pile, "PlanchetSlot")).Itemstack = Stack(api, "coinage:planchet-copper-circle-md", 4);
+            var tree = new TreeAttribute();
+            pile.ToTreeAttributes(tree);
+            var loaded = api.ClassRegistry.CreateBlockEntity("bepile");
+            loaded.Pos = At.Copy();
+            loaded.FromTreeAttributes(tree, api.World);
+            api.WorldImpl.BlockAccessorImpl.SpawnBlockEntity(loaded);
+            loaded.Initialize(api);
+            bob.InventoryManager.ActiveHotbarSlot.Itemstack = Stack(api, "game:hammer-iron");
+            bob.Entity.LeftHandItemSlot.Itemstack = Stack(api, "coinage:trussell", 1, 7);
+
+            api.World.BlockAccessor.GetBlock(At).OnBlockInteractStep(0.1f, api.World, bob, new BlockSelection { Position = At.Copy() });
+
+            Assert.Equal(99, ((ItemSlot)Get(loaded, "AnvilSlot")).Itemstack.Attributes.GetInt("durability"));
+            Assert.DoesNotContain(api.WorldImpl.Sounds, s => s.Contains("planks"));
+        }
+
+        [Fact]
         public void AWeakHammerOrAnUnboundTrussellStrikesNothing()
         {
             using var host = Start("{ HammerCooldownMilliseconds: 0, RequiredHammerToolTier: 4 }");

@@ -88,9 +88,10 @@ namespace Coinage.BlockEntities
                         _meshWithAnvil = _meshWithAnvil.Rotate(new Vec3f(0.5f, 0.5f, 0.5f), 0.0f, 1.57079637f, 0.0f);
                     }
                 }
-                // The client seeds HadAnvil from the loaded inventory.
-                HadAnvil = HasAnvil;
             }
+            // Both sides seed HadAnvil from the loaded inventory, so the server marks a removal
+            // of a loaded anvil dirty.
+            HadAnvil = HasAnvil;
         }
         public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
         {
