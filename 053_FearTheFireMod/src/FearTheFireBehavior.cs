@@ -761,7 +761,7 @@ namespace FearTheFireMod
             // the running tasks are left alone.
             if (!fearActive && lastMode != FearMode.None)
             {
-                ApplyOverride(lastMode, trackedPlayer ?? plr, "Fire source re-appeared during timer [" + Remaining() + "]");
+                SwitchMode(lastMode, trackedPlayer ?? plr, "Fire source re-appeared during timer [" + Remaining() + "]");
                 Persist();
             }
 

@@ -107,6 +107,27 @@ namespace Tests.P053
         }
 
         [Fact]
+        public void TorchRaisedAgainWhileTheTimerRunsBringsBackTheWatch()
+        {
+            using var host = Start(config: "{\"BearProbIdleWatch\": 1, \"BearProbAttackAnyway\": 0, \"BearProbFlee\": 0}");
+            var tom = PlayerWithTorch(host);
+            var bear = Animal(host, "game:bear-male-brown", 5);
+            host.Tick(300);
+            var slot = tom.Player.InventoryManager.ActiveHotbarSlot;
+            var torch = slot.Itemstack;
+
+            slot.Itemstack = null;
+            host.Tick(300);
+            Assert.Equal(0, Mode(bear));
+            slot.Itemstack = torch;
+            host.Tick(300);
+
+            Assert.Equal(1, Mode(bear)); // IdleWatch
+            Assert.IsType<AiTaskIdle>(Tasks(bear).ActiveTasksBySlot[7]);
+            Assert.True(Tasks(bear).ShouldExecuteTask(Tasks(bear).ActiveTasksBySlot[7]));
+        }
+
+        [Fact]
         public void WolfOrbitsThePlayerOrFleesByItsTable()
         {
             using var host = Start(config: "{\"WolfProbStayClose\": 1, \"WolfProbFlee\": 0}");
