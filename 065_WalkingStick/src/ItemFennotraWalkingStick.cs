@@ -33,11 +33,12 @@ namespace WalkingStick
         private float soundStartTime = 0f;
         private bool isLoopPlaying = false;
         
-        // Server-side tracking for other players
-        private double serverFireStartTime = 0f;
-        private bool serverLoopStarted = false;
+        // Server-side timing of each user's current use. One item instance serves every player,
+        // so it is kept under these keys in the user's entity attributes.
+        private const string ServerFireStartTimeKey = "fennotraFireStartTime";
+        private const string ServerLoopStartedKey = "fennotraLoopStarted";
         private float soundBroadcastRange = 32f;
-        private double lastUsedTime = 0d;
+        private const string LastUsedTimeKey = "fennotraLastUsedTime";
         
         private static ICoreClientAPI staticCapi;
 
@@ -389,8 +390,8 @@ namespace WalkingStick
                     if (api.Side == EnumAppSide.Server)
                     {
                         BroadcastToOtherPlayers(byEntity, new FlameStartPacket { EntityId = byEntity.EntityId });
-                        serverFireStartTime = 0;
-                        serverLoopStarted = false;
+                        byEntity.Attributes.SetDouble(ServerFireStartTimeKey, 0);
+                        byEntity.Attributes.SetBool(ServerLoopStartedKey, false);
                     }
                     
                     // Setting this is what lets the held-interact steps run. On an empty tank it
@@ -483,6 +484,7 @@ namespace WalkingStick
                 // previous server step, so one fuel unit is one game second rather than one real
                 // second.
                 double currentTime = byEntity.World.Calendar.TotalHours * 3600;
+                double lastUsedTime = byEntity.Attributes.GetDouble(LastUsedTimeKey);
                 double fuelDrained = currentTime - lastUsedTime;
                 
                 // A zero lastUsedTime marks the first server step of a use, since
@@ -500,20 +502,20 @@ namespace WalkingStick
                     slot.MarkDirty();
                     // Only advanced when fuel is actually drained, so the next step measures from
                     // the last charged moment.
-                    lastUsedTime = currentTime;
+                    byEntity.Attributes.SetDouble(LastUsedTimeKey, currentTime);
                 }
                 
                 // Check for loop sound timing (after 14 seconds of continuous use)
-                if (serverFireStartTime == 0)
+                if (byEntity.Attributes.GetDouble(ServerFireStartTimeKey) == 0)
                 {
-                    serverFireStartTime = currentTime;
+                    byEntity.Attributes.SetDouble(ServerFireStartTimeKey, currentTime);
                 }
-                double elapsedTime = currentTime - serverFireStartTime;
+                double elapsedTime = currentTime - byEntity.Attributes.GetDouble(ServerFireStartTimeKey);
                 // The loop packet goes out once per use, 14 game seconds after the first server
                 // step, matching the client's 14-second threshold for its own loop sound.
-                if (elapsedTime >= 14.0 && !serverLoopStarted)
+                if (elapsedTime >= 14.0 && !byEntity.Attributes.GetBool(ServerLoopStartedKey))
                 {
-                    serverLoopStarted = true;
+                    byEntity.Attributes.SetBool(ServerLoopStartedKey, true);
                     BroadcastToOtherPlayers(byEntity, new FlameLoopPacket { EntityId = byEntity.EntityId });
                 }
 
@@ -554,13 +556,13 @@ namespace WalkingStick
             if (api.Side == EnumAppSide.Server)
             {
                 BroadcastToOtherPlayers(byEntity, new FlameStopPacket { EntityId = byEntity.EntityId });
-                serverFireStartTime = 0;
-                serverLoopStarted = false;
+                byEntity.Attributes.SetDouble(ServerFireStartTimeKey, 0);
+                byEntity.Attributes.SetBool(ServerLoopStartedKey, false);
             }
 
             // Reset on both sides, so the next server step is treated as the first and charges
             // only the 0.05 minimum.
-            lastUsedTime = 0;
+            byEntity.Attributes.SetDouble(LastUsedTimeKey, 0);
         }
 
         private void SpawnFlameParticles(EntityAgent byEntity, float secondsUsed)

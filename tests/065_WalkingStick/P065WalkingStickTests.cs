@@ -267,6 +267,29 @@ namespace Tests.P065
         }
 
         [Fact]
+        public void TwoFlameSticksInUseEachChargeTheirOwnUsersTime()
+        {
+            using var host = Start();
+            var stick = (ItemFennotraWalkingStick)Add(host.Server, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
+            var first = host.Join("Burner");
+            var second = host.Join("Torcher");
+            foreach (var p in new[] { first, second })
+            {
+                Hotbar(p, 0).Itemstack = new ItemStack(stick);
+                stick.SetFuelSeconds(Hotbar(p, 0).Itemstack, 100);
+            }
+
+            stick.OnHeldInteractStep(1f, Hotbar(first, 0), first.Entity, null, null);
+            host.Server.WorldImpl.CalendarImpl.TotalHoursValue += 10 / 3600.0;
+            stick.OnHeldInteractStep(1f, Hotbar(second, 0), second.Entity, null, null);
+            stick.OnHeldInteractStep(11f, Hotbar(first, 0), first.Entity, null, null);
+
+            // Each first step costs the 0.05 minimum; the first user's second step its 10 game seconds.
+            Assert.Equal(99.95, stick.GetFuelSeconds(Hotbar(second, 0).Itemstack), 3);
+            Assert.Equal(89.95, stick.GetFuelSeconds(Hotbar(first, 0).Itemstack), 3);
+        }
+
+        [Fact]
         public void GasStickLightReachesNearbyPlayersOnly()
         {
             typeof(ItemWalkingStickGas).GetField("clientHandlersRegistered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
