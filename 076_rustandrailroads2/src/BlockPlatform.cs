@@ -53,9 +53,9 @@ namespace rustandrailroads2
                         if (api is ICoreClientAPI)
                         {
                             (api as ICoreClientAPI).ShowChatMessage($"{Lang.Get("rustandrailroads2:wronggauge")} {gauge} to {bentrack.Gauge}");
-                            handling = EnumHandHandling.PreventDefault;
-                            return;
                         }
+                        handling = EnumHandHandling.PreventDefault;
+                        return;
                     }
                     slot.Itemstack.Attributes.SetBlockPos(BEPlatform.LinkToKey, blockSel.Position);
                 }

@@ -78,6 +78,15 @@ namespace Tests.P076
             Assert.False(a.OkayToLink(B, "narrow"));
             Assert.Empty(a.ConnectedNodes);
 
+            // A held platform of another gauge stores no node to link from.
+            var narrow = host.Server.WorldImpl.AddBlock(new BlockPlatform { Code = new AssetLocation("rustandrailroads2:platform-narrow"), EntityClass = "BEPlatform", Attributes = new JsonObject(JObject.Parse("{gauge:'narrow'}")) });
+            var player = host.Join("P076");
+            var slot = player.InventoryManager.ActiveHotbarSlot;
+            slot.Itemstack = new ItemStack(narrow);
+            var handling = EnumHandHandling.NotHandled;
+            narrow.OnHeldAttackStart(slot, player.Entity, new BlockSelection { Position = A }, null, ref handling);
+            Assert.Null(slot.Itemstack.Attributes.GetBlockPos(BEPlatform.LinkToKey));
+
             // A node that already holds its most links refuses the way back, so no one-way link stays.
             var b = Place(host, B);
             for (int i = 1; i <= BEPlatform.MaxConnections; i++)
