@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using HarmonyLib;
 using Vintagestory.API.Common.Entities;
@@ -20,7 +21,7 @@ namespace VS_ImmersiveBodyTemperature.Patches
         /// </summary>
         record Key(long EntityId, EnumAppSide Side);
 
-        private static readonly Dictionary<Key, BodyTemperatureManager> _bodyTemperatureManagers = new();
+        private static readonly ConcurrentDictionary<Key, BodyTemperatureManager> _bodyTemperatureManagers = new();
 
         [HarmonyPrefix]
         [HarmonyPatch("OnGameTick")]
@@ -56,7 +57,7 @@ namespace VS_ImmersiveBodyTemperature.Patches
             // OnEntityDespawn removes it.
             if (!_bodyTemperatureManagers.ContainsKey(key))
             {
-                _bodyTemperatureManagers.Add(key, new BodyTemperatureManager(
+                _bodyTemperatureManagers.TryAdd(key, new BodyTemperatureManager(
                     _entity,
                     ___blockAccess,
                     __instance.NormalBodyTemperature
@@ -141,7 +142,7 @@ namespace VS_ImmersiveBodyTemperature.Patches
         [HarmonyPatch("OnEntityDespawn")]
         public static bool OnEntityDespawnPrefix(EntityBehaviorBodyTemperature __instance)
         {
-            _bodyTemperatureManagers.Remove(new Key(__instance.entity.EntityId, __instance.entity.Api.Side));
+            _bodyTemperatureManagers.TryRemove(new Key(__instance.entity.EntityId, __instance.entity.Api.Side), out _);
             // Returning true lets vanilla despawn handling still run after the manager is dropped.
             return true;
         }
