@@ -67,15 +67,15 @@ namespace LoggingMod
                     slot.MarkDirty();
 
                     // The second part of the frame sits one block from the centre along the side.
-                    // "north" maps to +Z and "south" to -Z, and any other code is treated as
+                    // "north" maps to -Z and "south" to +Z, and any other code is treated as
                     // north.
                     var topPos = side.Code switch
                     {
-                        "north" => centerPos.AddCopy(0, 0, 1),
-                        "south" => centerPos.AddCopy(0, 0, -1),
+                        "north" => centerPos.AddCopy(0, 0, -1),
+                        "south" => centerPos.AddCopy(0, 0, 1),
                         "east" => centerPos.AddCopy(1, 0, 0),
                         "west" => centerPos.AddCopy(-1, 0, 0),
-                        _ => centerPos.AddCopy(0, 0, 1),
+                        _ => centerPos.AddCopy(0, 0, -1),
                     };
 
                     // Both frame cells are cleared before the new block is placed at the centre,
@@ -186,11 +186,11 @@ namespace LoggingMod
 
             var topPos = side.Code switch
             {
-                "north" => pos.AddCopy(0, 0, 1),
-                "south" => pos.AddCopy(0, 0, -1),
+                "north" => pos.AddCopy(0, 0, -1),
+                "south" => pos.AddCopy(0, 0, 1),
                 "east" => pos.AddCopy(1, 0, 0),
                 "west" => pos.AddCopy(-1, 0, 0),
-                _ => pos.AddCopy(0, 0, 1),
+                _ => pos.AddCopy(0, 0, -1),
             };
 
             world.BlockAccessor.SetBlock(0, topPos);

@@ -273,11 +273,11 @@ switch (face.Code)
 {
     // These offsets must match the partner offset the frame block uses for each facing, or the
     // space check would test a different cell than the one the frame occupies.
-    case "north": fillerPos = blockSel.Position.AddCopy(0, 0, 1); break; // no rotation -> z+1
-    case "south": fillerPos = blockSel.Position.AddCopy(0, 0, -1); break; // 180 rotation -> z-1
+    case "north": fillerPos = blockSel.Position.AddCopy(0, 0, -1); break; // no rotation -> z-1
+    case "south": fillerPos = blockSel.Position.AddCopy(0, 0, 1); break; // 180 rotation -> z+1
     case "east":  fillerPos = blockSel.Position.AddCopy(1, 0, 0); break;  // 270 rotation -> x+1
     case "west":  fillerPos = blockSel.Position.AddCopy(-1, 0, 0); break; // 90 rotation -> x-1
-    default:      fillerPos = blockSel.Position.AddCopy(0, 0, 1); break;
+    default:      fillerPos = blockSel.Position.AddCopy(0, 0, -1); break;
 }
             // Nothing has been consumed yet at this point, so refusing here leaves the sticks
             // where they were.

@@ -52,11 +52,11 @@ public static class SawhorseFrameHelpers
         // Any unrecognised facing is treated as north.
         return facing.Code switch
         {
-            "north" => controllerPos.AddCopy(0, 0, 1),
-            "south" => controllerPos.AddCopy(0, 0, -1),
+            "north" => controllerPos.AddCopy(0, 0, -1),
+            "south" => controllerPos.AddCopy(0, 0, 1),
             "east" => controllerPos.AddCopy(1, 0, 0),
             "west" => controllerPos.AddCopy(-1, 0, 0),
-            _ => controllerPos.AddCopy(0, 0, 1)
+            _ => controllerPos.AddCopy(0, 0, -1)
         };
     }
 
@@ -68,11 +68,11 @@ public static class SawhorseFrameHelpers
     {
         return facing.Code switch
         {
-            "north" => controllerPos.AddCopy(0, 0, -1),
-            "south" => controllerPos.AddCopy(0, 0, 1),
+            "north" => controllerPos.AddCopy(0, 0, 1),
+            "south" => controllerPos.AddCopy(0, 0, -1),
             "east" => controllerPos.AddCopy(-1, 0, 0),
             "west" => controllerPos.AddCopy(1, 0, 0),
-            _ => controllerPos.AddCopy(0, 0, -1)
+            _ => controllerPos.AddCopy(0, 0, 1)
         };
     }
 

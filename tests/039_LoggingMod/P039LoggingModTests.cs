@@ -225,6 +225,8 @@ namespace Tests.P039
             });
             var player = host.Join("P039");
             var world = host.Server.World;
+            // Looking south, the player builds frames that face north, back at them.
+            player.Entity.Pos.Yaw = 3 * GameMath.PIHALF;
             BlockPos Frame(int n)
             {
                 var at = Stump.UpCopy(3).AddCopy(0, 0, 3 * n);
@@ -236,13 +238,26 @@ namespace Tests.P039
                 return at;
             }
 
+            // A block in front of the pile, to the north, leaves no room for the frame: the sticks stay.
+            var log = Get<Block>(host, "game:log-placed-pine-ud");
+            var pile = Stump.UpCopy(3).AddCopy(0, 0, -3);
+            world.BlockAccessor.SetBlock(Get<Block>(host, "game:groundstorage").BlockId, pile);
+            ((BlockEntityGroundStorage)world.BlockAccessor.GetBlockEntity(pile)).Inventory[0].Itemstack = new ItemStack(Get<Item>(host, "game:stick"), 18);
+            world.BlockAccessor.SetBlock(log.BlockId, pile.NorthCopy());
+            player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:knife-flint"));
+            Assert.True(host.Server.EventImpl.TriggerCanUseBlock(player, new BlockSelection { Position = pile }));
+            Assert.Equal(18, ((BlockEntityGroundStorage)world.BlockAccessor.GetBlockEntity(pile)).Inventory[0].StackSize);
+
             var a = Frame(0);
             var sel = new BlockSelection { Position = a };
+            // Binding clears the frame's cells alone, so a block behind it stays.
+            world.BlockAccessor.SetBlock(log.BlockId, a.SouthCopy());
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Item>(host, "game:rope"), 5);
             Assert.True(world.BlockAccessor.GetBlock(a).OnBlockInteractStart(world, player, sel));
             world.BlockAccessor.GetBlock(a).OnBlockInteractStop(3f, world, player, sel);
             Assert.Equal("loggingmod:sawhorse-north", world.BlockAccessor.GetBlock(a).Code.ToString());
             Assert.Equal(1, player.InventoryManager.ActiveHotbarSlot.StackSize);
+            Assert.Same(log, world.BlockAccessor.GetBlock(a.SouthCopy()));
 
             var b = Frame(1);
             player.InventoryManager.ActiveHotbarSlot.Itemstack = new ItemStack(Get<Block>(host, "game:bowl-fire-fired"));
@@ -521,7 +536,7 @@ namespace Tests.P039
             var rodsFrame = Place("loggingmod:plankframe-pine-north", 1);
             hand.Itemstack = new ItemStack(Get<Item>(host, "game:rod-iron"), 4);
             // A block in front of the frame leaves no room for the rack: it stays, and so do the rods.
-            var inFront = rodsFrame.AddCopy(0, 0, 1);
+            var inFront = rodsFrame.NorthCopy();
             world.BlockAccessor.SetBlock(Get<Block>(host, "game:log-placed-pine-ud").BlockId, inFront);
             Assert.False(Use(rodsFrame));
             Assert.Equal("log-placed-pine-ud", world.BlockAccessor.GetBlock(inFront).Code.Path);
