@@ -501,6 +501,15 @@ namespace Tests.P033
             Assert.True(be.CanIgnite());
             be.TryIgnite(player);
 
+            // Two blows hold a target of 1120 degrees, and the last small steps toward it count too, so the furnace gets
+            // past copper's melting point (the calendar stands still, so the air does not fade).
+            host.Server.WorldImpl.CalendarImpl.CalendarSpeedMul = 0;
+            Use(blowpipe, 1);
+            host.Tick(2000);
+            Use(blowpipe, 1);
+            host.Tick(150_000);
+            Assert.True(be.furnaceTemperature >= BlockEntityPitFurnace.CopperMeltingPoint, $"T={be.furnaceTemperature}");
+
             // Blown with the blowpipe, the furnace gets past copper's melting point and fires for two game hours.
             host.Server.WorldImpl.CalendarImpl.CalendarSpeedMul = 1;
             for (int i = 0; i < 150 && be.OreSlot.StackSize > 0; i++)
