@@ -23,20 +23,27 @@ namespace Tests.P028
         /// attunement core of its school worn, the use held a quarter second a step until the cast time has passed, then let go.</summary>
         internal static void Cast(SpellBase spell, EntityPlayer caster)
         {
-            var world = (WorldImpl)caster.World;
-            T Item<T>(T item) where T : Item => world.GetItem(item.Code) as T ?? world.AddItem(item);
-            var staff = Item(new ItemToolStaffRM { Code = new AssetLocation("dravolor", "toolspellcasting-crude-plain"), Durability = 100 });
-            var core = Item(new Item { Code = new AssetLocation("dravolor", "attunementcore-basic-" + spell.School) });
-            caster.Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[7].Itemstack = new ItemStack(core);
+            var staff = Equip(spell, caster);
             var slot = caster.RightHandItemSlot;
-            slot.Itemstack = new ItemStack(staff);
-            caster.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
-            caster.WatchedAttributes.SetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", spell.Id);
             var handling = EnumHandHandling.NotHandled;
             staff.OnHeldInteractStart(slot, caster, null, null, true, ref handling);
             float secondsUsed = 0;
             while (secondsUsed < spell.CastTime && staff.OnHeldInteractStep(secondsUsed += 0.25f, slot, caster, null, null)) { }
             staff.OnHeldInteractStop(secondsUsed, slot, caster, null, null);
+        }
+
+        /// <summary>Gives the caster the casting staff in the right hand, the spell selected and the attunement core of its school worn.</summary>
+        static ItemToolStaffRM Equip(SpellBase spell, EntityPlayer caster)
+        {
+            var world = (WorldImpl)caster.World;
+            T Item<T>(T item) where T : Item => world.GetItem(item.Code) as T ?? world.AddItem(item);
+            var staff = Item(new ItemToolStaffRM { Code = new AssetLocation("dravolor", "toolspellcasting-crude-plain"), Durability = 100 });
+            var core = Item(new Item { Code = new AssetLocation("dravolor", "attunementcore-basic-" + spell.School) });
+            caster.Player.InventoryManager.GetOwnInventory(GlobalConstants.characterInvClassName)[7].Itemstack = new ItemStack(core);
+            caster.RightHandItemSlot.Itemstack = new ItemStack(staff);
+            caster.WatchedAttributes.SetBool("entitybehavior-player-ismagicunlocked_rm", true);
+            caster.WatchedAttributes.SetString("entitybehavior-castingtool-currentlyselectedspell-name_rm", spell.Id);
+            return staff;
         }
 
         /// <summary>Puts the caster's eyes three blocks above the block, looking straight down at it, or, from the side, level with it three blocks south looking north.</summary>
@@ -101,6 +108,31 @@ namespace Tests.P028
             Assert.True(new StatusEffectsRM().IsEffectActive(wolf, "slow1"));
             Assert.True(wolf.Stats.GetBlended("walkspeed") < 1);
             Assert.False(caster.Stats.Values.TryGetValue("walkspeed", out var own) && own.ContainsKey("dravolor-slow1"));
+        }
+
+        [Fact]
+        public void AScribeOnADuplicationArrayKeepsItsModeWhileAnotherMageCasts()
+        {
+            var (host, caster, spell) = Setup(ESpellNames.slow1, 10);
+            using var _ = host;
+            var world = host.Server.WorldImpl;
+            var scroll = world.AddItem(new Item { Code = new AssetLocation("dravolor", "toolspellscroll-slow1") });
+            // A second mage stands ten blocks east on a duplication array with a scroll of binding in the off hand.
+            var scribe = host.Join("Scribe").Entity;
+            foreach (var pos in new[] { scribe.Pos, scribe.ServerPos })
+                pos.SetPos(caster.ServerPos.X + 10, caster.ServerPos.Y, caster.ServerPos.Z);
+            world.BlockAccessor.SetBlock(world.AddBlock(new Block { Code = new AssetLocation("dravolor:duplicationarray-normal") }).BlockId, scribe.Pos.AsBlockPos);
+            scribe.LeftHandItemSlot.Itemstack = new ItemStack(world.AddItem(new Item { Code = new AssetLocation("dravolor", "toolscrollofbinding") }));
+            scribe.WatchedAttributes.SetInt(Mana, 100);
+            var staff = Equip(spell, scribe);
+            var handling = EnumHandHandling.NotHandled;
+            staff.OnHeldInteractStart(scribe.RightHandItemSlot, scribe, null, null, true, ref handling);
+
+            // The caster's whole cast with the same staff type runs while the scribe holds on; the scribe lets go at the creation time.
+            Cast(spell, caster);
+            staff.OnHeldInteractStop(DravoLor.config.ITEMSPELLSCROLL_COST_CREATIONCASTTIME, scribe.RightHandItemSlot, scribe, null, null);
+
+            Assert.Same(scroll, scribe.LeftHandItemSlot.Itemstack.Collectible);
         }
 
         [Fact]

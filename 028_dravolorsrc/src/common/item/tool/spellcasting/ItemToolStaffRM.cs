@@ -4,9 +4,9 @@
  * checks magic unlock, cooldown, silence, school attunement, spell slot, disabled spells and mana.
  * It then writes the cast timer, duration and casting state to the player's watched attributes and
  * hands off to the selected spell object. Stop either lets the spell finish or, in creation mode,
- * inscribes a scroll on the workstation below, spending mana and granting experience. The prism
- * flags are instance fields and the recoil flag is kept per player; both are set at start and read
- * by step, cancel and stop, so those calls rely on coming in that order.
+ * inscribes a scroll on the workstation below, spending mana and granting experience. The
+ * duplication flag and the recoil flag are kept per player; both are set at start and read by
+ * step, cancel and stop, so those calls rely on coming in that order.
  */
 using dravolor.src.common.blockentity.station;
 using dravolor.src.system;
@@ -33,7 +33,7 @@ namespace dravolor.src.common.item.tool.spellcasting
     /// Staff item whose cast flow reads the selected spell from DravoLor.FullSpellDictionary
     /// and passes each cast phase to that spell object. The game uses one item object for every
     /// stack of this staff type, so the instance fields written here are shared by all holders on
-    /// the same side.
+    /// the same side, and a cast's creation mode is kept per player instead.
     /// </summary>
     public class ItemToolStaffRM : ItemToolSpellcastingRM
     {
@@ -41,6 +41,11 @@ namespace dravolor.src.common.item.tool.spellcasting
         /// Hides the base class's NAME with this class's own identifier string.
         /// </summary>
         public static new string NAME { get; } = "ItemToolStaffRM";
+
+        /// <summary>
+        /// Entity ids of players whose current cast is in duplication creation mode.
+        /// </summary>
+        private readonly HashSet<long> DuplicationCastPlayers = new HashSet<long>();
 
 
         public ItemToolStaffRM() : base()
@@ -414,7 +419,7 @@ namespace dravolor.src.common.item.tool.spellcasting
             // over.
             IsInsideOfPrismOfEmanation = false;
             IsInsideOfPrismOfMagnification = false;
-            IsInsideOfPrismOfDuplication = false;
+            DuplicationCastPlayers.Remove(eplr.EntityId);
 
             // Duplication mode needs the block at the player's own position to have a path with
             // both duplicationarray and -normal. The left hand must also hold an item whose path
@@ -424,13 +429,13 @@ namespace dravolor.src.common.item.tool.spellcasting
                 if (api.World.BlockAccessor.GetBlock(eplr.Pos.AsBlockPos).Code.Path.Contains("duplicationarray") && api.World.BlockAccessor.GetBlock(eplr.Pos.AsBlockPos).Code.Path.Contains("-normal"))
                 {
                     if (eplr.LeftHandItemSlot.Empty == false && eplr.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Equals("toolscrollofbinding"))
-                        IsInsideOfPrismOfDuplication = true;
+                        DuplicationCastPlayers.Add(eplr.EntityId);
                 }
             }
 
             // To negate duplication call above if its a non-augmentable spell.
             if (
-                    IsInsideOfPrismOfDuplication &&
+                    DuplicationCastPlayers.Contains(eplr.EntityId) &&
                      (eplr.WatchedAttributes.GetString(CastingToolCurrentlySelectedSpellNameTextOnly).Equals(ESpellNames.transmutation1.ToString()) ||
                       eplr.WatchedAttributes.GetString(CastingToolCurrentlySelectedSpellNameTextOnly).Equals(ESpellNames.transmutation2.ToString()) ||
                       eplr.WatchedAttributes.GetString(CastingToolCurrentlySelectedSpellNameTextOnly).Equals(ESpellNames.transmutation3.ToString()) ||
@@ -442,7 +447,7 @@ namespace dravolor.src.common.item.tool.spellcasting
             {
                 // The spells listed above cannot be duplicated, so the cast goes ahead as an
                 // ordinary one. The list is checked against the raw selected-name attribute.
-                IsInsideOfPrismOfDuplication = false;
+                DuplicationCastPlayers.Remove(eplr.EntityId);
             }
 
             // Reached only by unlocked players, because of the earlier check. If the flag were
@@ -502,7 +507,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                     // with the configured scroll creation time.
                     float currentCastDurationTmp = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(eplr, GetSelectedSpellForCasting(eplr));
 
-                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(eplr.EntityId))
                         currentCastDurationTmp = DravoLor.config.ITEMSPELLSCROLL_COST_CREATIONCASTTIME;
 
                     // Clamps to zero, so negative modifier results become an instant cast. Step
@@ -543,7 +548,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                     DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling,
                                                                                                       IsInsideOfPrismOfEmanation,
                                                                                                       IsInsideOfPrismOfMagnification,
-                                                                                                      IsInsideOfPrismOfDuplication,
+                                                                                                      DuplicationCastPlayers.Contains(eplr.EntityId),
                                                                                                       currentCastDurationTmp,
                                                                                                       GetSelectedSpellForCasting(byEntity as EntityPlayer));
 
@@ -620,7 +625,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 }
 
                 // Creation spells
-                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(eplr.EntityId))
                 {
                     // Creation casts break on movement even for spells that allow moving, so the
                     // player must stay on the array.
@@ -665,19 +670,19 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 // The spell gets its step call only after every interrupt check has passed this
                 // tick.
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(eplr)].OnCastStep(secondsUsed, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(eplr)].OnCastStep(secondsUsed, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(eplr.EntityId));
 
                 // Re-runs the duplication test mid-cast, so stepping onto a normal array with a
                 // binding scroll in hand switches the cast into creation mode. Later ticks then
                 // apply the stricter movement rule.
-                if (IsInsideOfPrismOfDuplication == false)
+                if (!DuplicationCastPlayers.Contains(eplr.EntityId))
                 {
                     if (api.World.BlockAccessor.GetBlock(eplr.Pos.AsBlockPos) != null)
                     {
                         if (api.World.BlockAccessor.GetBlock(eplr.Pos.AsBlockPos).Code.Path.Contains("duplicationarray") && api.World.BlockAccessor.GetBlock(eplr.Pos.AsBlockPos).Code.Path.Contains("-normal"))
                         {
                             if (eplr.LeftHandItemSlot.Empty == false && eplr.LeftHandItemSlot.Itemstack.Collectible.Code.Path.Equals("toolscrollofbinding"))
-                                IsInsideOfPrismOfDuplication = true;
+                                DuplicationCastPlayers.Add(eplr.EntityId);
                         }
                     }
                 }
@@ -733,7 +738,7 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 // Restores the default picking range before the spell's own cancel logic runs.
                 eplr.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byEntity as EntityPlayer)].OnCastCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(eplr.EntityId));
             }
 
             // Non-player entities are always allowed to cancel.
@@ -784,7 +789,7 @@ namespace dravolor.src.common.item.tool.spellcasting
 
                 // Creation mode inscribes a scroll instead of casting. Everything in this branch
                 // runs only on the server.
-                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(eplr.EntityId))
                 {
                     if (eplr.World.Side.IsServer())
                     {
@@ -900,7 +905,7 @@ namespace dravolor.src.common.item.tool.spellcasting
                 {
                     // Ordinary casts hand completion to the spell; this method deducts no mana
                     // itself on this path.
-                    DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(eplr)].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication, 0f, false);
+                    DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(eplr)].OnCastStop(secondsUsed, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(eplr.EntityId), 0f, false);
                 }
 
                 // Every completed cast, ordinary or creation, wears the staff on the server unless
