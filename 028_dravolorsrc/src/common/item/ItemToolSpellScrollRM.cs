@@ -18,7 +18,8 @@ namespace dravolor.src.common.item;
 /// <summary>
 /// Spell scroll item. One instance is shared by every stack of this item type, so the fields below
 /// (SpellName, CastTime, Stats and the rest) are per item type, not per stack. A casting or tooltip
-/// call overwrites them, and later calls see the new values.
+/// call overwrites them, and later calls see the new values; the modified cast time that cancel and
+/// stop compare against is also kept per player.
 /// </summary>
 public class ItemToolSpellScrollRM : Item
 {
@@ -663,6 +664,7 @@ public class ItemToolSpellScrollRM : Item
 
             //calculate modified castime based on modifiers (only once per step event and both server and client use it)
             CastTime = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(byEntityPlayer, GetBaseCastTime());
+            CastTimes[byEntityPlayer.EntityId] = CastTime;
 
             //grab the seconds used
             float s = secondsUsed;
@@ -710,7 +712,7 @@ public class ItemToolSpellScrollRM : Item
 
             // The message is sent only when the player releases early. Other cancel reasons, and
             // releases after CastTime, are silent.
-            if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && s < CastTime)
+            if (cancelReason == EnumItemUseCancelReason.ReleasedMouse && s < CastTimes.GetValueOrDefault(byEntityPlayer.EntityId, CastTime))
             {
                 RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
             } 
@@ -777,14 +779,14 @@ public class ItemToolSpellScrollRM : Item
             //do not cast the spell if the cast time is not up yet (client and server)
             if (byEntity.World.Side.IsClient())
             {
-                if (s < CastTime)
+                if (s < CastTimes.GetValueOrDefault(byEntityPlayer.EntityId, CastTime))
                 {
                     return;
                 } 
             }
             else
             {
-                if (secondsUsed < CastTime)
+                if (secondsUsed < CastTimes.GetValueOrDefault(byEntityPlayer.EntityId, CastTime))
                 {
                     return;
                 } 
@@ -904,6 +906,8 @@ public class ItemToolSpellScrollRM : Item
     public int ManaCost { get; set; } 
     //cast time of spell
     public float CastTime { get; set; } 
+    //modified cast time of each player's current cast, by entity id
+    private readonly Dictionary<long, float> CastTimes = new Dictionary<long, float>();
     //duration of item
     public float Duration { get; set; } 
     //damage of item

@@ -28,8 +28,8 @@ namespace dravolor.src.common.item.tool
     /// <summary>
     /// A soulbound staff that casts the player's selected spell, checking unlock state, silence,
     /// school attunement, cooldown, sanctum slot and mana. On a duplication array with a scroll of
-    /// binding it inscribes a spell scroll instead. State such as the array flags and cast time
-    /// lives on the shared item instance and is reset at each cast start.
+    /// binding it inscribes a spell scroll instead. The item instance is shared, so the
+    /// duplication flag, cast time and recoil flag of a cast are kept per player.
     /// </summary>
     public class ItemToolSpellcastingRM : ItemSoulboundRM
     {
@@ -62,13 +62,14 @@ namespace dravolor.src.common.item.tool
 
         private bool IsInsideOfPrismOfEmanation { get; set; }
         private bool IsInsideOfPrismOfMagnification { get; set; }
-        private bool IsInsideOfPrismOfDuplication { get; set; }
+        private readonly HashSet<long> DuplicationCastPlayers = new HashSet<long>();
+        private readonly Dictionary<long, float> BaseCastTimes = new Dictionary<long, float>();
 
         private bool TriggerSpellScroll1 { get; set; }
         private bool TriggerSpellScroll2 { get; set; }
         private bool TriggerSpellScroll3 { get; set; }
         private bool TriggerSpellScroll4 { get; set; }
-        private bool TryToTriggerDebuffRecoil { get; set; }
+        private readonly HashSet<long> RecoilArmedPlayers = new HashSet<long>();
         private int RepairCost { get; set; }
         public ItemToolSpellcastingRM()
         {
@@ -89,7 +90,6 @@ namespace dravolor.src.common.item.tool
             TriggerSpellScroll2 = true;
             TriggerSpellScroll3 = true;
             TriggerSpellScroll4 = true;
-            TryToTriggerDebuffRecoil = false;
 
             RepairCost = 50;
 
@@ -408,11 +408,11 @@ namespace dravolor.src.common.item.tool
                     return;
                 }
 
-                // All three array flags are cleared per cast because this item instance is shared.
+                // All three array flags are cleared per cast, the duplication flag for this player.
                 // Only the duplication flag is ever set to true anywhere here.
                 IsInsideOfPrismOfEmanation = false;
                 IsInsideOfPrismOfMagnification = false;
-                IsInsideOfPrismOfDuplication = false;
+                DuplicationCastPlayers.Remove(byPlayer.EntityId);
 
                 //Evaluating if player's position will return a non-empty block, such that it is the standard duplication array
                 if (api.World.BlockAccessor.GetBlock(byPlayer.Pos.AsBlockPos) != null)
@@ -423,13 +423,13 @@ namespace dravolor.src.common.item.tool
                     {
                         if (!(byEntity as EntityAgent).LeftHandItemSlot.Empty && (byEntity as EntityAgent).LeftHandItemSlot.Itemstack.Collectible.Code.Path.Equals("toolscrollofbinding"))
                         {
-                            IsInsideOfPrismOfDuplication = true;
+                            DuplicationCastPlayers.Add(byPlayer.EntityId);
                         }
                     }
                 }
 
                 //Preventing spell scrolls and grimoires from interfering with eachother
-                if(IsInsideOfPrismOfDuplication)
+                if(DuplicationCastPlayers.Contains(byPlayer.EntityId))
                 {
                     // Transmutation and lifetap are never inscribed, even on an array with a
                     // scroll of binding. They cast normally instead.
@@ -438,7 +438,7 @@ namespace dravolor.src.common.item.tool
                         byPlayer.WatchedAttributes.GetString(CastingToolCurrentlySelectedSpellNameTextOnly).Equals(ESpellNames.transmutation3.ToString()) ||
                         byPlayer.WatchedAttributes.GetString(CastingToolCurrentlySelectedSpellNameTextOnly).Equals(ESpellNames.lifetap.ToString()))
                     {
-                        IsInsideOfPrismOfDuplication = false;
+                        DuplicationCastPlayers.Remove(byPlayer.EntityId);
                     }
                 }
 
@@ -505,22 +505,23 @@ namespace dravolor.src.common.item.tool
                         BaseCastTime = SpellcastingModifiersRM.CalculateModifiedSpellAttributeCastTime(byPlayer, GetSelectedSpellForCasting(byPlayer));
 
                         //Spell Scroll Component Check (In this case, it alters the Cast Time)
-                        if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                        if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                         {
                             // Any active array replaces the modified spell cast time with the
                             // configured creation time. That is the value the stop and cancel
                             // comparisons then use.
                             BaseCastTime = DravoLor.config.ITEMSPELLSCROLL_COST_CREATIONCASTTIME;
                         }
+                        BaseCastTimes[byPlayer.EntityId] = BaseCastTime;
 
                         // The recoil flag is only armed here when a recoil debuff timer is
                         // running. It is consumed in OnHeldInteractStep after more than one second
                         // of holding.
                         if(byPlayer.WatchedAttributes.GetInt(DebuffRecoilTimerTextOnly, 0) > 0)
                         {
-                            if(!TryToTriggerDebuffRecoil)
+                            if(!RecoilArmedPlayers.Contains(byPlayer.EntityId))
                             {
-                                TryToTriggerDebuffRecoil = true; 
+                                RecoilArmedPlayers.Add(byPlayer.EntityId); 
                             }
                         }
 
@@ -531,7 +532,7 @@ namespace dravolor.src.common.item.tool
                             // GlobalConstants.DefaultPickingRange.
                             byPlayer.Player.WorldData.PickingRange = DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].Range + 0.5f;
                         }
-                        DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication, BaseCastTime, GetSelectedSpellForCasting((EntityPlayer)byEntity));
+                        DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastStart(itemslot, byEntity, blockSel, entitySel, firstEvent, ref handling, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(byPlayer.EntityId), BaseCastTime, GetSelectedSpellForCasting((EntityPlayer)byEntity));
                         // PreventDefault keeps the hold going so the step, stop and cancel
                         // callbacks run. Every early return above leaves the value set by the base
                         // call instead.
@@ -606,7 +607,7 @@ namespace dravolor.src.common.item.tool
                     // Scroll mode interrupts on any movement or jump, even for spells that allow
                     // moving while casting. This path stops animations and resets picking range
                     // but leaves the casting flag and timer as they are.
-                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                     {
                         if (byPlayer.Controls.TriesToMove || byPlayer.Controls.Jump)
                         {
@@ -632,10 +633,10 @@ namespace dravolor.src.common.item.tool
                 float adjustedSecondsForCastTime = secondsUsed;
 
                 //Recoil Debuff
-                if(TryToTriggerDebuffRecoil && secondsUsed > 1f)
+                if(RecoilArmedPlayers.Contains(byPlayer.EntityId) && secondsUsed > 1f)
                 {
                     EntityPos damageIndicatedEntityPos = byPlayer.Pos.AheadCopy(0.25);
-                    TryToTriggerDebuffRecoil = false;
+                    RecoilArmedPlayers.Remove(byPlayer.EntityId);
                     // Damage is 0.25 of Injury, sourced from a point a quarter block ahead and two
                     // blocks below the player. The knockback strength works out to 1.5.
                     byPlayer.ReceiveDamage(new DamageSource()
@@ -653,10 +654,10 @@ namespace dravolor.src.common.item.tool
                 {
                     byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, adjustedSecondsForCastTime);
                 }
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStep(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting(byPlayer)].OnCastStep(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(byPlayer.EntityId));
 
                 //Evaluating if player's position will return a non-empty block, such that it is the standard duplication array
-                if (!IsInsideOfPrismOfDuplication)
+                if (!DuplicationCastPlayers.Contains(byPlayer.EntityId))
                 {
                     if (api.World.BlockAccessor.GetBlock(byPlayer.Pos.AsBlockPos) != null)
                     {
@@ -664,13 +665,13 @@ namespace dravolor.src.common.item.tool
                         {
                             if (!(byEntity as EntityAgent).LeftHandItemSlot.Empty && (byEntity as EntityAgent).LeftHandItemSlot.Itemstack.Collectible.Code.Path.Equals("toolscrollofbinding"))
                             {
-                                IsInsideOfPrismOfDuplication = true;
+                                DuplicationCastPlayers.Add(byPlayer.EntityId);
                             }
                         }
                     }
                 }
 
-                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                 {
                     // The four particle flags fire once each and are re-armed at every new
                     // interact start. The thresholds are 0, ¼, ½ and ¾ of the creation time; with
@@ -728,7 +729,7 @@ namespace dravolor.src.common.item.tool
                 // the player is moving or jumping. That keeps an inscription running when the API
                 // asks to cancel for other reasons. The ordinary reset below is skipped in that
                 // mode.
-                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                 {
                     if (byPlayer.Controls.TriesToMove || byPlayer.Controls.Jump)
                     {
@@ -742,7 +743,7 @@ namespace dravolor.src.common.item.tool
                 // Restoring the default picking range undoes the spell-range override set when
                 // casting began.
                 byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
-                TryToTriggerDebuffRecoil = false;
+                RecoilArmedPlayers.Remove(byPlayer.EntityId);
                 byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
                 byPlayer.WatchedAttributes.SetFloat(CurrentSpellCastTimerTextOnly, 0f);
                 byEntity?.StopAnimation("sneakidle");
@@ -752,14 +753,14 @@ namespace dravolor.src.common.item.tool
                 // time. Other cancel reasons, and releases after that point, are silent.
                 if (cancelReason == EnumItemUseCancelReason.ReleasedMouse)
                 {
-                    if(adjustedSecondsForCastTime < BaseCastTime)
+                    if(adjustedSecondsForCastTime < BaseCastTimes.GetValueOrDefault(byPlayer.EntityId))
                     {
                         RMHelpers.SendPacketPlayerMessage(byEntity.World, "msg-world-spellcastingstopped");
                     }
                 }
                 // The spell's own cancel handler runs for every non-scroll cancel, whatever the
                 // reason and however long it was held.
-                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastCancel(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication);
+                DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastCancel(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, cancelReason, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(byPlayer.EntityId));
             }
             return true;
         }
@@ -788,7 +789,7 @@ namespace dravolor.src.common.item.tool
                 }
                 else
                 {
-                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                     {
                         // A scroll inscription completes once the hold reaches three seconds short
                         // of the configured creation time. If
@@ -801,15 +802,15 @@ namespace dravolor.src.common.item.tool
                     {
                         if (byEntity.World.Side.IsClient())
                         {
-                            // The client compares against its own BaseCastTime, and the server
-                            // compares secondsUsed. Both sides are set from the same modifier call
-                            // in OnHeldInteractStart. A stop before BaseCastTime returns without
-                            // resetting the casting flag and timer.
-                            if (adjustedSecondsForCastTime < BaseCastTime) { return; }
+                            // The client compares against the cast time it stored for this player,
+                            // and the server compares secondsUsed. Both sides are set from the same
+                            // modifier call in OnHeldInteractStart. A stop before that time returns
+                            // without resetting the casting flag and timer.
+                            if (adjustedSecondsForCastTime < BaseCastTimes.GetValueOrDefault(byPlayer.EntityId)) { return; }
                         }
                         else
                         {
-                            if (secondsUsed < BaseCastTime) { return; }
+                            if (secondsUsed < BaseCastTimes.GetValueOrDefault(byPlayer.EntityId)) { return; }
                         }
                     }
                     byPlayer.WatchedAttributes.SetBool(IsCastingSpellTextOnly, false);
@@ -818,7 +819,7 @@ namespace dravolor.src.common.item.tool
                     byEntity?.StopAnimation("petlarge");
 
                     //Spell Scroll Component Check
-                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || IsInsideOfPrismOfDuplication)
+                    if (IsInsideOfPrismOfEmanation || IsInsideOfPrismOfMagnification || DuplicationCastPlayers.Contains(byPlayer.EntityId))
                     {
                         if (byPlayer.World.Side.IsServer())
                         {
@@ -1052,7 +1053,7 @@ namespace dravolor.src.common.item.tool
                     {
                         // A normal completed cast hands off to the spell's OnCastStop. The
                         // trailing 0f argument is passed unchanged on every call.
-                        DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastStop(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, IsInsideOfPrismOfDuplication, 0f);
+                        DravoLor.FullSpellDictionary[GetSelectedSpellForCasting((EntityPlayer)byEntity)].OnCastStop(adjustedSecondsForCastTime, slot, byEntity, blockSel, entitySel, IsInsideOfPrismOfEmanation, IsInsideOfPrismOfMagnification, DuplicationCastPlayers.Contains(byPlayer.EntityId), 0f);
                     }
                     byPlayer.Player.WorldData.PickingRange = GlobalConstants.DefaultPickingRange;
                     // Every completed cast, scroll or normal, costs the staff one use of
