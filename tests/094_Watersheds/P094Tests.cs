@@ -161,6 +161,26 @@ namespace Tests.P094
         }
 
         [Fact]
+        public void ErosionStripesKeepTheirGullySlopeWhereTheHeightLiesBeyondHalf()
+        {
+            // Height and slope come out of one remap of their length m to 2m - 1, so the height before
+            // the remap is found from them. Where it lies beyond 0.5, the gully's own length does too,
+            // and its slope must not be flattened to zero.
+            int checkedPoints = 0;
+            for (int i = 0; i < 40; i++)
+                for (int j = 0; j < 40; j++)
+                {
+                    var stripe = Watersheds.WorldGen.Terrain.Erosion.ErosionStripeGenerator.Evaluate(i * 0.25f + 0.1f, j * 0.25f + 0.05f, 1f, 0f);
+                    float length = MathF.Sqrt(stripe.CosineHeight * stripe.CosineHeight + stripe.SineSlopeX * stripe.SineSlopeX + stripe.SineSlopeZ * stripe.SineSlopeZ);
+                    if (length == 0 || MathF.Abs(stripe.CosineHeight * (length / 2 + 0.5f) / length) <= 0.55f)
+                        continue;
+                    checkedPoints++;
+                    Assert.NotEqual(0f, stripe.GullySlopeX);
+                }
+            Assert.True(checkedPoints > 100);
+        }
+
+        [Fact]
         public void SeaCreaturesMayNotSpawnInStreamWaterButFreshwaterFishMay()
         {
             using var host = Start();

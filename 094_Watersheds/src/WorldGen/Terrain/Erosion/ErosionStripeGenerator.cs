@@ -84,8 +84,9 @@ public static class ErosionStripeGenerator
         WeightedGullySlopeX *= inverseTotalWeight;
         WeightedGullySlopeZ *= inverseTotalWeight;
 
-        (WeightedCosine, WeightedSlopeX, WeightedSlopeZ) = NormalizeCirclePoint(WeightedCosine, WeightedSlopeX, WeightedSlopeZ);
+        // The gully slopes are normalized first, against the height before it is remapped.
         (_, WeightedGullySlopeX, WeightedGullySlopeZ) = NormalizeCirclePoint(WeightedCosine, WeightedGullySlopeX, WeightedGullySlopeZ);
+        (WeightedCosine, WeightedSlopeX, WeightedSlopeZ) = NormalizeCirclePoint(WeightedCosine, WeightedSlopeX, WeightedSlopeZ);
 
         return new StripeResult(
             WeightedCosine,
