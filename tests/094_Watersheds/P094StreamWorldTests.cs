@@ -17,8 +17,10 @@ using Watersheds;
 using Watersheds.WorldGen;
 using Watersheds.WorldGen.Coordinates;
 using Watersheds.WorldGen.GenMapsReplacement;
+using Watersheds.WorldGen.StreamSystems;
 using Watersheds.WorldGen.StreamSystems.StreamMapping;
 using Watersheds.WorldGen.Water;
+using Watersheds.WorldGen.WatershedGenerationPipeline;
 using Xunit;
 
 namespace Tests.P094
@@ -200,6 +202,26 @@ namespace Tests.P094
             Assert.Equal(1f, near.VolumeMul);
             Assert.Equal(0.5f, faded.VolumeMul, 3);
             Assert.Equal(1f, wind.VolumeMul);
+        }
+
+        [Fact]
+        public void AfterThreeFailedTributariesOnOneSideTheNextIsTriedOnTheOtherSide()
+        {
+            var generation = Traverse.Create(Activator.CreateInstance(typeof(WatershedsMod).Assembly.GetType("Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages.Small.SmallTributaryStreamGeneration"), true));
+            // Fresh stage data picks its side from the stream length (left for 10), and so does
+            // data whose last tributary was made on the right.
+            var fresh = (TributaryStreamStageData)Activator.CreateInstance(typeof(TributaryStreamStageData), true);
+            var afterRight = (TributaryStreamStageData)Activator.CreateInstance(typeof(TributaryStreamStageData), true);
+            afterRight.UseFreeSideSelection = false;
+            afterRight.LastUsedSideInt = 2;
+            foreach (var data in new[] { fresh, afterRight })
+            {
+                TributarySide Pick() => generation.Method("DetermineTributarySide", data, 10).GetValue<TributarySide>();
+                Assert.Equal(TributarySide.Left, Pick());
+                for (int i = 0; i < 3; i++)
+                    generation.Method("HandleTributaryCreationFailure", data, Pick()).GetValue();
+                Assert.Equal(TributarySide.Right, Pick());
+            }
         }
 
         [Fact]

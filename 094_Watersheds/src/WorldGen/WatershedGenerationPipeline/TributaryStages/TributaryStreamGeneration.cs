@@ -844,9 +844,8 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
         }
 
         /// <summary>
-        /// After three failures in a row, the recorded side is set to the opposite of the side just
-        /// tried. The next pick then alternates back to that same side, so it is retried. Free
-        /// selection is not switched on here.
+        /// After three failures in a row, the side just tried is recorded and free selection is
+        /// switched off, so the next pick alternates to the other side.
         /// </summary>
         protected virtual void HandleTributaryCreationFailure(
             TributaryStreamStageData tributaryData, TributarySide currentSide)
@@ -858,13 +857,14 @@ namespace Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages
             {
                 if (currentSide == TributarySide.Left)
                 {
-                    tributaryData.LastUsedSideInt = ConvertSideToInt(TributarySide.Right);
+                    tributaryData.LastUsedSideInt = ConvertSideToInt(TributarySide.Left);
                 }
                 else if (currentSide == TributarySide.Right)
                 {
-                    tributaryData.LastUsedSideInt = ConvertSideToInt(TributarySide.Left);
+                    tributaryData.LastUsedSideInt = ConvertSideToInt(TributarySide.Right);
                 }
 
+                tributaryData.UseFreeSideSelection = false;
                 tributaryData.ConsecutiveFailures = 0; // reset
             }
         }
