@@ -205,6 +205,23 @@ namespace Tests.P094
         }
 
         [Fact]
+        public void AMainStreamCandidateIsScoredForTheChunkItIsApproachedFrom()
+        {
+            using var host = StartCoastWorld();
+            GenerateCoastColumn(host);
+            var generation = WatershedsMod.Instance.watershedGeneration;
+            var pathing = new Watersheds.WorldGen.WatershedGenerationPipeline.PathingStages.Small.SmallMainStreamPathingGeneration { watershedGeneration = generation };
+            var candidate = Enumerable.Range(10, 14).Select(x => new SmallChunkMapCoordinate(x, 16)).First(c => generation.chunkStorage.GetSmall((c.X, c.Z))?.WaterFlowData?.CurrentLastFlowStage.Magnitude > 0);
+            // At the last lookahead level the score is the candidate's flow, weighted 1.25 when the
+            // step leads away from the drain (here far west) and 1 when it leads towards it.
+            var drain = new SmallChunkMapCoordinate(candidate.X - 10, candidate.Z);
+            double Score(int fromX) => (double)AccessTools.Method(pathing.GetType(), "EvaluatePathWithLookahead").Invoke(pathing,
+                new object[] { new SmallChunkMapCoordinate(fromX, candidate.Z), candidate, drain, null, 1, Watersheds.Config.WatershedsConfigAccess.PATHING_LOOKAHEAD_DEPTH - 1, new HashSet<SmallChunkMapCoordinate>() });
+            double away = Score(candidate.X - 1);
+            Assert.Equal(away / 1.25, Score(candidate.X + 1), 6);
+        }
+
+        [Fact]
         public void AfterThreeFailedTributariesOnOneSideTheNextIsTriedOnTheOtherSide()
         {
             var generation = Traverse.Create(Activator.CreateInstance(typeof(WatershedsMod).Assembly.GetType("Watersheds.WorldGen.WatershedGenerationPipeline.TributaryStages.Small.SmallTributaryStreamGeneration"), true));

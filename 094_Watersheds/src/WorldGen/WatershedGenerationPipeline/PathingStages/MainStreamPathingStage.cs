@@ -39,7 +39,7 @@ public abstract class MainStreamPathingStage<
     protected abstract bool AddMainStreamChunkCoordinate(TStreamSystem stream, TStreamSection section);
     protected abstract bool TryAddStream(TPathingData data, int iteration, TCoordinate drainCoordinate);
     protected abstract bool TryAddToFinalPath(TPathingData data, TCoordinate drainCoordinate);
-    protected readonly ConcurrentDictionary<(TCoordinate coord, int depth, int iteration), double> pathScoreCache = new();
+    protected readonly ConcurrentDictionary<(TCoordinate drain, TCoordinate current, TCoordinate coord, int depth, int iteration), double> pathScoreCache = new();
 
     protected abstract GenerationStage GetWaterFlowStage();
     protected abstract GenerationStage GetSlopeSampleStage();
@@ -333,10 +333,9 @@ public abstract class MainStreamPathingStage<
         int currentDepth,
         HashSet<TCoordinate> visitedInPath)
     {
-        // The key omits the current coordinate and the visited set. The first score stored for a
-        // candidate at a given depth and iteration is therefore reused for every approach path,
-        // and the cache is never cleared in this class.
-        var cacheKey = (candidateCoordinate, currentDepth, streamIterationIndex);
+        // The score depends on the stream's drain and the chunk it is approached from, so both are
+        // in the key. The key omits the visited set, and the cache is never cleared in this class.
+        var cacheKey = (drainCoordinate, currentCoordinate, candidateCoordinate, currentDepth, streamIterationIndex);
         if (pathScoreCache.TryGetValue(cacheKey, out var cachedScore))
             return cachedScore;
 
