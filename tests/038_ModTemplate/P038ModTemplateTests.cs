@@ -248,6 +248,13 @@ namespace Tests.P038
             host.Tick(3500);
             weapon.OnAttackingWith(api.World, player.Entity, target.Entity, slot);
             Assert.Single(hits.Hits);
+
+            // A second start before the first tick is ignored, so the effect's one listener ends with it.
+            int listeners = api.EventImpl.ListenerCount;
+            weapon.OnHeldActionAnimStart(slot, player.Entity, EnumHandInteract.HeldItemAttack);
+            weapon.OnHeldActionAnimStart(slot, player.Entity, EnumHandInteract.HeldItemAttack);
+            host.Tick(4500);
+            Assert.Equal(listeners, api.EventImpl.ListenerCount);
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace ModTemplate.assets
             }
                 api.Logger.Event("после ретурна");
             // Регистрируем тик‑листенер и запускаем эффект
+            isActive = true;
             tickListenerId = api.Event.RegisterGameTickListener(SpawnFogTick, 500);
             activeEntity = byEntity;
             // The effect lasts 3500 ms; at one tick per 500 ms that is about seven fog bursts.
@@ -84,7 +85,6 @@ namespace ModTemplate.assets
         /// </summary>
         private void SpawnFogTick(float dt)
         {
-            isActive = true;
             if (!isActive || activeEntity == null ||
                         activeEntity.World.ElapsedMilliseconds >= endTimeMs)
             {
