@@ -17,6 +17,7 @@ using dravolor.src.common.item.resource;
 using dravolor.src.common.item.tool;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
+using Vintagestory.API.Config;
 using Vintagestory.API.Common.Entities;
 using Vintagestory.Common;
 using Xunit;
@@ -140,7 +141,7 @@ namespace Tests.P028
             var keystone = host.Client.WorldImpl.AddItem(new ItemToolKeystoneRM { Code = new AssetLocation("dravolor", "toolkeystone-gateway") });
             me.Controls.Sneak = true;
             keystone.OnHeldInteractStart(new DummySlot(new ItemStack(keystone)), me, null, null, true, ref handling);
-            Opened<GuiDialogToolKeystoneRM>(host);
+            var keystoneDialog = Opened<GuiDialogToolKeystoneRM>(host);
 
             // The server runs the same uses too, where no window opens.
             var server = host.Server.WorldImpl;
@@ -150,6 +151,13 @@ namespace Tests.P028
                 item.OnHeldInteractStart(new DummySlot(new ItemStack(item)), sp.Entity, null, null, true, ref handling);
                 Assert.Equal(EnumHandHandling.NotHandled, handling);
             }
+
+            // Locking the code of a keystone that is not private sends it with no owner, and its tooltip still reads.
+            sp.Entity.RightHandItemSlot = new DummySlot(new ItemStack(server.GetItem(keystone.Code)));
+            Assert.True(keystoneDialog.Composers["guidialog-namechange-main_rm"].Elements.OfType<GuiElementTextButton>().First(b => b.Text == Lang.Get("dravolor:gui-keystone-enable")).Click());
+            var info = new System.Text.StringBuilder();
+            keystone.GetHeldItemInfo(new DummySlot(sp.Entity.RightHandItemSlot.Itemstack), info, host.Client.World, false);
+            Assert.Contains("Private", info.ToString());
         }
 
         static BlockEntity Place(GameHost host, Block block, int x)

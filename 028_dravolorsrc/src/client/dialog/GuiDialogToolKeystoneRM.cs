@@ -37,8 +37,8 @@ namespace dravolor.src.client.dialog
             this.Player = playerIn;
 
             // Each attribute falls back to a default when it is missing: an empty name, the lock
-            // off, digits at 0 and privacy off. A brand-new keystone therefore opens with code
-            // 0000 and no lock.
+            // off, digits at 0, privacy off and no owner. A brand-new keystone therefore opens
+            // with code 0000 and no lock.
             if (ItemKeystone.Attributes.HasAttribute("item-attribute-toolkeystonegateway-name_rm"))
             {
                 Name = ItemKeystone.Attributes.GetString("item-attribute-toolkeystonegateway-name_rm");
@@ -94,6 +94,14 @@ namespace dravolor.src.client.dialog
             else
             {
                 IsLockedToPlayerUID = false;
+            }
+            if (ItemKeystone.Attributes.HasAttribute("item-attribute-toolkeystonegateway-playeruid_rm"))
+            {
+                PlayerUID = ItemKeystone.Attributes.GetString("item-attribute-toolkeystonegateway-playeruid_rm");
+            }
+            else
+            {
+                PlayerUID = "";
             }
 
             // Fires every 500 ms for the life of the client API. The callback itself returns early
