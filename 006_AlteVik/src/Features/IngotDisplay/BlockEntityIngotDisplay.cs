@@ -360,7 +360,7 @@ namespace AlteVik.Features.IngotDisplay
             if (resolvedCustomShape != null)
             {
                 var cacheKey = "displayedShape-" + resolvedCustomShape;
-                meshData = ObjectCacheUtil.GetOrCreate(capi, cacheKey, () => capi.TesselatorManager.CreateMesh("displayed item shape", resolvedCustomShape, new TextureSourceBuilder((shape, name) => new ContainedTextureSource(capi, capi.BlockTextureAtlas, shape.Textures, $"For displayed item {stack.Collectible.Code}")), null));
+                meshData = ObjectCacheUtil.GetOrCreate(capi, cacheKey, () => capi.TesselatorManager.CreateMesh("displayed item shape", resolvedCustomShape, new TextureSourceBuilder((shape, name) => new ContainedTextureSource(capi, capi.BlockTextureAtlas, shape.Textures, $"For displayed item {stack.Collectible.Code}")), null))?.Clone();
             }
             else
             {
@@ -376,8 +376,8 @@ namespace AlteVik.Features.IngotDisplay
                 meshData = getDefaultMesh(stack);
             }
 
-            // Changes meshData in place. A mesh from the displayedShape cache is the shared cached
-            // object, so the transform is applied to that shared mesh.
+            // Changes meshData in place. A mesh from the displayedShape cache was cloned above, so
+            // the shared cached mesh is never changed.
             ApplyHardcodedIngotDisplayMeshTransforms(stack, meshData);
 
             var meshKey = getMeshCacheKey(slot);
