@@ -201,15 +201,12 @@ public class InventoryBrickFurnace : InventoryBase, ISlotProvider
     {
         System.Collections.Generic.List<ItemSlot> modified = [];
         slots = SlotsFromTreeAttributes(tree, slots, modified);
+        // SlotsFromTreeAttributes may return a new array, so the content-slot aliases are rebuilt
+        // from it before the slot-modification hooks can drop them.
+        cookingSlots = [slots[3], slots[4], slots[5], slots[6]];
         for (int i = 0; i < modified.Count; i++)
         {
-            // Slot-modification hooks run before the aliases are rebuilt, so during loading a
-            // missing container can drop contents from the old cooking-slot array.
             DidModifyItemSlot(modified[i]);
         }
-
-        // SlotsFromTreeAttributes may return a new array, so the content-slot aliases are rebuilt
-        // from it.
-        cookingSlots = [slots[3], slots[4], slots[5], slots[6]];
     }
 }

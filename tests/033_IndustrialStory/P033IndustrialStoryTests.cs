@@ -954,6 +954,32 @@ namespace Tests.P033
             Assert.Equal(silver, be.Inventory[3].Itemstack.Collectible);
             Assert.Equal(1, be.Inventory[3].StackSize);
         }
+        [Fact]
+        public void BrickFurnaceLoadingAnOlderSaveWithoutAContainerDropsNoContentsOfTheReplacedSlots()
+        {
+            using var host = Start();
+            var w = host.Server.World;
+            var copper = Add(host, new Item { Code = new AssetLocation("game:metalbit-copper") });
+            var lead = Add(host, new Item { Code = new AssetLocation("game:metalbit-lead") });
+            var furnace = host.Server.WorldImpl.AddBlock(new BlockBrickFurnace { Code = new AssetLocation("industrialstory:brickfurnace-north"), EntityClass = "BrickFurnace" });
+            w.BlockAccessor.SetBlock(furnace.BlockId, At);
+            var be = (BlockEntityBrickFurnace)w.BlockAccessor.GetBlockEntity(At);
+            be.Inventory[3].Itemstack = new ItemStack(copper, 4);
+
+            // A seven-slot save with lead bits heated directly in slot 1 and no contents.
+            var tree = new TreeAttribute();
+            be.ToTreeAttributes(tree);
+            var inv = new TreeAttribute();
+            inv.SetInt("qslots", 7);
+            var saved = new TreeAttribute();
+            saved.SetItemstack("1", new ItemStack(lead, 5));
+            inv["slots"] = saved;
+            tree["inventory"] = inv;
+            be.FromTreeAttributes(tree, w);
+
+            Assert.Equal(lead, be.Inventory[1].Itemstack.Collectible);
+            Assert.DoesNotContain(host.Server.WorldImpl.LoadedEntities.Values.OfType<EntityItem>(), e => e.Itemstack?.Collectible == copper);
+        }
             [Fact]
         public void StackKilnFormsFromItsStructureAndFiresThePotteryStackedInside()
         {
