@@ -1598,12 +1598,11 @@ namespace dravolor.src.common.item
         /// </summary>
         private void RunAttemptConnectionObeliskToArclightFurnace(EntityPlayer playerIn, BlockEntityStationObeliskRM beobeliskIn, BlockEntityStationArclightFurnaceRM bearclightfurnaceIn)
         {
-            // The provider's previous partner is looked up only as the consumer type this method
-            // links to. If the old partner was another consumer type, that cast fails and the old
-            // partner keeps its reference.
+            // The provider's previous partner is looked up as any consumer type, so an old furnace,
+            // oculus core or gateway core partner loses its reference.
             if (beobeliskIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationArclightFurnaceRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1658,11 +1657,11 @@ namespace dravolor.src.common.item
         #region private void RunAttemptConnection????????????????????????????
         private void RunAttemptConnectionObeliskToOculusCore(EntityPlayer playerIn, BlockEntityStationObeliskRM beobeliskIn, BlockEntityStationOculusCoreRM beoculuscoreIn)
         {
-            // The old consumer is cast only as an oculus core. A previous furnace or gateway
-            // partner is not cleared.
+            // The old consumer is cleared whatever its type, a previous furnace or gateway
+            // partner included.
             if (beobeliskIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationOculusCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1715,7 +1714,7 @@ namespace dravolor.src.common.item
         {
             if (beobeliskIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationGatewayCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beobeliskIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1773,7 +1772,7 @@ namespace dravolor.src.common.item
         {
             if (becelestialprismIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationArclightFurnaceRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1825,7 +1824,7 @@ namespace dravolor.src.common.item
         {
             if (becelestialprismIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationOculusCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1872,7 +1871,7 @@ namespace dravolor.src.common.item
         {
             if (becelestialprismIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationGatewayCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(becelestialprismIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1923,7 +1922,7 @@ namespace dravolor.src.common.item
         {
             if (bedevouringvoidIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationArclightFurnaceRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1976,7 +1975,7 @@ namespace dravolor.src.common.item
         {
             if (bedevouringvoidIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationOculusCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2023,7 +2022,7 @@ namespace dravolor.src.common.item
         {
             if (bedevouringvoidIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationGatewayCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(bedevouringvoidIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2078,7 +2077,7 @@ namespace dravolor.src.common.item
         {
             if (beessencenexusIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationArclightFurnaceRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2130,7 +2129,7 @@ namespace dravolor.src.common.item
         {
             if (beessencenexusIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationOculusCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2177,7 +2176,7 @@ namespace dravolor.src.common.item
         {
             if (beessencenexusIn.LeylineBlockPosConnectedStation1 != null)
             {
-                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BlockEntityStationGatewayCoreRM;
+                var grabbedbe = playerIn.World.BlockAccessor.GetBlockEntity(beessencenexusIn.LeylineBlockPosConnectedStation1.AsBlockPos) as BEMSEssenceConsumerRM;
                 if (grabbedbe != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbe.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
