@@ -1612,7 +1612,7 @@ namespace dravolor.src.common.item
                 }
             }
             // The furnace's previous provider may be of several types, so each is tried at the
-            // same position. The essence nexus is not among the types tried here.
+            // same position.
             if (bearclightfurnaceIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, bearclightfurnaceIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1639,6 +1639,14 @@ namespace dravolor.src.common.item
                     //SET CONNECTION TO null
                     grabbedbedevouringvoid.LeylineBlockPosConnectedStation1 = null;
                     grabbedbedevouringvoid.MarkDirty(true);
+                }
+                var grabbedbeessencenexus = playerIn.World.BlockAccessor.GetBlockEntity(bearclightfurnaceIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
+                if (grabbedbeessencenexus != null)
+                {
+                    RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbeessencenexus.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
+                    //SET CONNECTION TO null
+                    grabbedbeessencenexus.LeylineBlockPosConnectedStation1 = null;
+                    grabbedbeessencenexus.MarkDirty(true);
                 }
             }
             // Both sides are written before either is marked dirty, so a sync from either side
@@ -1670,12 +1678,12 @@ namespace dravolor.src.common.item
                     grabbedbe.MarkDirty(true);
                 }
             }
-            // Only an obelisk is tried as the core's previous provider. Another provider type
-            // keeps its pointer to this core.
+            // The core's previous provider is cleared whatever its type, so no prism, void or
+            // nexus keeps its pointer to this core.
             if (beoculuscoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var beobeliskToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationObeliskRM;
+                var beobeliskToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (beobeliskToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beobeliskToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1726,7 +1734,7 @@ namespace dravolor.src.common.item
             if (begatewaycoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var beobeliskToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationObeliskRM;
+                var beobeliskToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (beobeliskToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beobeliskToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1765,8 +1773,8 @@ namespace dravolor.src.common.item
         #region private void RunAttemptConnection????????????????????????????
         /// <summary>
         /// This and the following RunAttemptConnection methods repeat the same steps with another
-        /// provider type. Only the provider field and the types cast when tearing down the old
-        /// partners differ.
+        /// provider type. Only the provider field and the order in which the old provider's types
+        /// are tried differ.
         /// </summary>
         private void RunAttemptConnectionCelestialPrismToArclightFurnace(EntityPlayer playerIn, BlockEntityStationCelestialPrismRM becelestialprismIn, BlockEntityStationArclightFurnaceRM bearclightfurnaceIn)
         {
@@ -1808,6 +1816,14 @@ namespace dravolor.src.common.item
                     grabbedbedevouringvoid.LeylineBlockPosConnectedStation1 = null;
                     grabbedbedevouringvoid.MarkDirty(true);
                 }
+                var grabbedbeessencenexus = playerIn.World.BlockAccessor.GetBlockEntity(bearclightfurnaceIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
+                if (grabbedbeessencenexus != null)
+                {
+                    RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbeessencenexus.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
+                    //SET CONNECTION TO null
+                    grabbedbeessencenexus.LeylineBlockPosConnectedStation1 = null;
+                    grabbedbeessencenexus.MarkDirty(true);
+                }
             }
             bearclightfurnaceIn.ConnectedEssenceProviderPos = becelestialprismIn.Pos.AsVec3i;
             becelestialprismIn.LeylineBlockPosConnectedStation1 = bearclightfurnaceIn.Pos.AsVec3i;
@@ -1836,7 +1852,7 @@ namespace dravolor.src.common.item
             if (beoculuscoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var becelestialprismToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationCelestialPrismRM;
+                var becelestialprismToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (becelestialprismToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, becelestialprismToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1883,7 +1899,7 @@ namespace dravolor.src.common.item
             if (begatewaycoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var becelestialprismToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationCelestialPrismRM;
+                var becelestialprismToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (becelestialprismToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, becelestialprismToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -1958,6 +1974,14 @@ namespace dravolor.src.common.item
                     grabbedbedevouringvoid.LeylineBlockPosConnectedStation1 = null;
                     grabbedbedevouringvoid.MarkDirty(true);
                 }
+                var grabbedbeessencenexus = playerIn.World.BlockAccessor.GetBlockEntity(bearclightfurnaceIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
+                if (grabbedbeessencenexus != null)
+                {
+                    RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbeessencenexus.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
+                    //SET CONNECTION TO null
+                    grabbedbeessencenexus.LeylineBlockPosConnectedStation1 = null;
+                    grabbedbeessencenexus.MarkDirty(true);
+                }
             }
             bearclightfurnaceIn.ConnectedEssenceProviderPos = bedevouringvoidIn.Pos.AsVec3i;
             bedevouringvoidIn.LeylineBlockPosConnectedStation1 = bearclightfurnaceIn.Pos.AsVec3i;
@@ -1987,7 +2011,7 @@ namespace dravolor.src.common.item
             if (beoculuscoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var bedevouringvoidToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationDevouringVoidRM;
+                var bedevouringvoidToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (bedevouringvoidToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, bedevouringvoidToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2034,7 +2058,7 @@ namespace dravolor.src.common.item
             if (begatewaycoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var bedevouringvoidToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationDevouringVoidRM;
+                var bedevouringvoidToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (bedevouringvoidToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, bedevouringvoidToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2070,8 +2094,8 @@ namespace dravolor.src.common.item
         #endregion attempt connection
         #region private void RunAttemptConnection????????????????????????????
         /// <summary>
-        /// For the essence nexus, the furnace's old provider is tried as nexus, prism and void, not
-        /// as obelisk. An old obelisk link therefore keeps its one-sided pointer.
+        /// For the essence nexus, the furnace's old provider is tried as nexus, prism, void and
+        /// then obelisk.
         /// </summary>
         private void RunAttemptConnectionEssenceNexusToArclightFurnace(EntityPlayer playerIn, BlockEntityStationEssenceNexusRM beessencenexusIn, BlockEntityStationArclightFurnaceRM bearclightfurnaceIn)
         {
@@ -2113,6 +2137,14 @@ namespace dravolor.src.common.item
                     grabbedbedevouringvoid.LeylineBlockPosConnectedStation1 = null;
                     grabbedbedevouringvoid.MarkDirty(true);
                 }
+                var grabbedbeobelisk = playerIn.World.BlockAccessor.GetBlockEntity(bearclightfurnaceIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationObeliskRM;
+                if (grabbedbeobelisk != null)
+                {
+                    RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, grabbedbeobelisk.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
+                    //SET CONNECTION TO null
+                    grabbedbeobelisk.LeylineBlockPosConnectedStation1 = null;
+                    grabbedbeobelisk.MarkDirty(true);
+                }
             }
             bearclightfurnaceIn.ConnectedEssenceProviderPos = beessencenexusIn.Pos.AsVec3i;
             beessencenexusIn.LeylineBlockPosConnectedStation1 = bearclightfurnaceIn.Pos.AsVec3i;
@@ -2141,7 +2173,7 @@ namespace dravolor.src.common.item
             if (beoculuscoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var beessencenexusToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
+                var beessencenexusToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(beoculuscoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (beessencenexusToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beessencenexusToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
@@ -2188,7 +2220,7 @@ namespace dravolor.src.common.item
             if (begatewaycoreIn.ConnectedEssenceProviderPos != null)
             {
                 RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
-                var beessencenexusToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BlockEntityStationEssenceNexusRM;
+                var beessencenexusToBeDisconnected = playerIn.World.BlockAccessor.GetBlockEntity(begatewaycoreIn.ConnectedEssenceProviderPos.AsBlockPos) as BEMSEssenceProviderRM;
                 if (beessencenexusToBeDisconnected != null)
                 {
                     RMHelpers.SendPacketSpellEffectBlockPos(playerIn.World, beessencenexusToBeDisconnected.Pos, 3f, EParticleSpellEffects.toolresonatordisconnect.ToString());
