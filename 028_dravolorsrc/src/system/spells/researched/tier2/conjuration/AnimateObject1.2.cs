@@ -120,8 +120,8 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
                 //Get First Empty Slot
                 var freeslot = GetFirstEmptySlot(petsystem,false);
 
-                // With restricttoslot1In false, only slot 1 is checked. So the spell fails
-                // whenever slot 1 is taken, even if slots 2 to 4 are empty.
+                // With restricttoslot1In false, all four slots are checked, so the spell fails
+                // only when none is free.
                 if (freeslot == -1)
                 {
                     PlayerMessageSpellFailed(playerEntity, "-petslotsarefull");
@@ -296,12 +296,11 @@ namespace dravolor.src.system.spells.researched.tier2.conjuration
 
         /// <summary>
         /// Returns a slot number from 1 to 4, or -1 when none is usable. A slot counts as empty
-        /// when its entity id is 0. The flag's effect is reversed from its name: false checks only
-        /// slot 1, true checks all four.
+        /// when its entity id is 0. True checks only slot 1, false checks all four.
         /// </summary>
         public int GetFirstEmptySlot(EntityBehaviorPetSystemRM petsystemIn, bool restricttoslot1In)
         {
-            if(restricttoslot1In == false)
+            if(restricttoslot1In == true)
             {
                 if(petsystemIn.PetSlot1EntityID == 0L){return 1;}else{return -1;}
             }
