@@ -174,8 +174,9 @@ namespace Tests.P028
 
             Assert.Equal(1, wolf.WatchedAttributes.GetInt(Counter));
             Assert.Equal(1, second.WatchedAttributes.GetInt(Counter));
-            // One cast costs its mana once, however many creatures it strikes.
+            // One cast costs its mana and plays its sound once, however many creatures it strikes.
             Assert.Equal(90, caster.WatchedAttributes.GetInt(Mana));
+            Assert.Single(world.Sounds, s => s == spell.SoundAssetLocationSpellCastingSuccessful.ToString());
         }
 
         [Theory]

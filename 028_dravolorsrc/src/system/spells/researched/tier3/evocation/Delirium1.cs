@@ -231,14 +231,6 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                 {
                                     // ### SPAWN PARTICLES ###
                                     RMHelpers.SendPacketSpellEffectEntityPos(targetAgent.World, targetAgent.Pos, targetAgent.EntityId, 6, Id, "");
-
-                                    if (byEntity is EntityPlayer)
-                                    {
-                                        if (player.World.Side.IsServer())
-                                        {
-                                            player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
-                                        }
-                                    }
                                 }
 
                                 currentTargets++;
@@ -251,7 +243,14 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                     }
                 }
 
-                // Consume mana once per cast
+                // Play the sound and consume mana once per cast
+                if (byEntity is EntityPlayer)
+                {
+                    if (player.World.Side.IsServer())
+                    {
+                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1, 16, 0.5f);
+                    }
+                }
                 ConsumeManaForSpell(player, Id, isspellscrollIn);
             }
         }

@@ -186,13 +186,6 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                                 // Particles are sent for every living agent processed, including
                                 // out-of-contact ones.
                                 RMHelpers.SendPacketSpellEffectEntityPos(entity.World, entity.Pos, entity.EntityId, delay: 6, Id); //paket to play paritcles
-                                if (byEntity is EntityPlayer)
-                                {
-                                    if (player.World.Side.IsServer())
-                                    {
-                                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, pitch: 1, range: 16, volume: 0.5f);
-                                    }
-                                }
                                 anzmob++;
                             }
                         }
@@ -202,7 +195,14 @@ namespace dravolor.src.system.spells.researched.tier3.evocation
                         break;
                     }
                 }
-                // Mana is consumed once per cast, whatever the number of targets.
+                // The sound plays and mana is consumed once per cast, whatever the number of targets.
+                if (byEntity is EntityPlayer)
+                {
+                    if (player.World.Side.IsServer())
+                    {
+                        player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, pitch: 1, range: 16, volume: 0.5f);
+                    }
+                }
                 ConsumeManaForSpell(player, Id, isspellscrollIn);
             }
         }

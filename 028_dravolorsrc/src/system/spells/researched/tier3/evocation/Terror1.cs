@@ -215,17 +215,6 @@ public class Terror1 : SpellBase
 
                         }
 
-                        // This block runs for every living entity examined that is not immune, whether
-                        // or not it had contact, so the sound plays once per such entity.
-                        if (byEntity is EntityPlayer)
-                        {
-
-                            if (player.World.Side.IsServer())
-                            {
-                                player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1f, 16f, 0.5f);
-                            }
-                        }
-
                         affectedCount++;
                     }
                 }
@@ -235,7 +224,16 @@ public class Terror1 : SpellBase
                 }
             }
 
-            // Mana is consumed once per cast.
+            // The sound plays and mana is consumed once per cast.
+            if (byEntity is EntityPlayer)
+            {
+
+                if (player.World.Side.IsServer())
+                {
+                    player.World.PlaySoundAt(SoundAssetLocationSpellCastingSuccessful, player.Pos.X, player.Pos.Y, player.Pos.Z, null, 1f, 16f, 0.5f);
+                }
+            }
+
             ConsumeManaForSpell(player, Id, isspellscrollIn);
         }
 
