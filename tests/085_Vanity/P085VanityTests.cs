@@ -118,6 +118,34 @@ namespace Tests.P085
             Assert.Equal(new[] { shirt, bag }, inv.GearOnShape);
         }
 
+        /// <summary>A gear loop whose slot load is a branch target, as at the start of a block.</summary>
+        class LabelledGearLoop : Vintagestory.API.Common.Entities.EntityBehavior
+        {
+            public LabelledGearLoop(Vintagestory.API.Common.Entities.Entity entity) : base(entity) { }
+            public override string PropertyName() => "p085gearloop";
+            public int Count(IInventory inv, bool all)
+            {
+                int a = 0, b = 0, c = 0, d = 0;
+                foreach (ItemSlot slot in inv)
+                {
+                    if (all) a++;
+                    if (slot.Empty || slot.Itemstack.Collectible == null) continue;
+                    b++;
+                }
+                return a + b + c + d;
+            }
+        }
+
+        [Fact]
+        public void GearCheckKeepsTheLabelsOfABranchTargetSlotLoadOnce()
+        {
+            var code = HarmonyLib.PatchProcessor.GetOriginalInstructions(typeof(LabelledGearLoop).GetMethod(nameof(LabelledGearLoop.Count)), out var generator);
+            var inject = typeof(VanitySystem).Assembly.GetType("Vanity.Patch.VintageStory.EntityBehaviorExtraSkinnablePatch").GetMethod("InjectShouldRenderGear");
+            var patched = ((IEnumerable<HarmonyLib.CodeInstruction>)inject.Invoke(null, new object[] { code, generator })).ToList();
+            Assert.Contains(patched, c => c.operand is System.Reflection.MethodInfo m && m.Name == "ShouldRenderSlot");
+            Assert.Equal(code.Sum(c => c.labels.Count), patched.Sum(c => c.labels.Count));
+        }
+
         [Fact]
         public void HotkeyOpensTheOptionsWhoseSwitchHidesTheSlot()
         {

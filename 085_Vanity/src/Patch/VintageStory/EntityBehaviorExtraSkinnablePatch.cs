@@ -29,9 +29,9 @@ namespace Vanity.Patch.VintageStory {
                     new CodeMatch(ci => ci.IsLdloc<ItemSlot>()),
                     new CodeMatch(CodeInstructionExtensions.CallPropertyGetter<ItemSlot>(nameof(ItemSlot.Empty))),
                     new CodeMatch(ci => ci.opcode == OpCodes.Brtrue || ci.opcode == OpCodes.Brtrue_S));
-            // Keeps the matched load instruction itself so the same slot local can be pushed again
-            // as the check's argument.
-            CodeInstruction previous = matcher.Instruction;
+            // Copies the matched load instruction, without its labels, so the same slot local can be
+            // pushed again as the check's argument.
+            CodeInstruction previous = matcher.Instruction.Clone();
             // Taken from the brtrue, so a hidden slot skips the same code that an empty slot
             // skips.
             Label emptyBranch = (Label)matcher.InstructionAt(2).operand;
