@@ -710,8 +710,9 @@ namespace FearTheFireMod
             {
                 // lastMode keeps the mode that was interrupted so it can be re-applied if the
                 // torch comes back while the timer still runs; ClearOverride resets currentMode
-                // but not lastMode.
-                if (fearActive) { lastMode = currentMode; ClearOverride("No fire source nearby: restoring vanilla (timer continues) [" + Remaining() + "]"); Persist(); }
+                // but not lastMode. The fear source is kept too, so a torch fear still grants
+                // firebrave when its timer ends.
+                if (fearActive) { lastMode = currentMode; var source = fearSource; ClearOverride("No fire source nearby: restoring vanilla (timer continues) [" + Remaining() + "]"); fearSource = source; Persist(); }
 
                 if (fearSecRem > 0f)
                 {

@@ -86,24 +86,28 @@ namespace Tests.P053
         [Fact]
         public void BearWatchesTheTorchThenTurnsFirebraveWhenTheTimerEnds()
         {
-            using var host = Start(config: "{\"BearProbIdleWatch\": 1, \"BearProbAttackAnyway\": 0, \"BearProbFlee\": 0, \"FearDurationSeconds\": 1}");
-            PlayerWithTorch(host);
-            var bear = Animal(host, "game:bear-male-brown", 5);
+            // The timer (1 s) runs out while the torch is still up, or after it was lowered.
+            foreach (var lowered in new[] { false, true })
+            {
+                using var host = Start(config: "{\"BearProbIdleWatch\": 1, \"BearProbAttackAnyway\": 0, \"BearProbFlee\": 0, \"FearDurationSeconds\": 1}");
+                var tom = PlayerWithTorch(host);
+                var bear = Animal(host, "game:bear-male-brown", 5);
 
-            host.Tick(300);
+                host.Tick(300);
 
-            Assert.Equal(1, Mode(bear)); // IdleWatch
-            Assert.IsType<AiTaskIdle>(Tasks(bear).ActiveTasksBySlot[7]);
-            Assert.IsType<AiTaskLookAtEntityR>(Tasks(bear).ActiveTasksBySlot[6]);
-            Assert.True(bear.AnimManager.IsAnimationActive("stand"));
-            // Only the fear tasks may start while it watches.
-            Assert.False(Tasks(bear).ShouldExecuteTask(new AiTaskFleeEntity(bear, null, null)));
+                Assert.Equal(1, Mode(bear)); // IdleWatch
+                Assert.IsType<AiTaskIdle>(Tasks(bear).ActiveTasksBySlot[7]);
+                Assert.IsType<AiTaskLookAtEntityR>(Tasks(bear).ActiveTasksBySlot[6]);
+                Assert.True(bear.AnimManager.IsAnimationActive("stand"));
+                // Only the fear tasks may start while it watches.
+                Assert.False(Tasks(bear).ShouldExecuteTask(new AiTaskFleeEntity(bear, null, null)));
 
-            // The timer (1 s) runs out while the torch is still up.
-            host.Tick(1000);
+                if (lowered) tom.Player.InventoryManager.ActiveHotbarSlot.Itemstack = null;
+                host.Tick(1000);
 
-            Assert.False(bear.WatchedAttributes.GetBool("fearTheFire_active"));
-            Assert.True(bear.WatchedAttributes.GetBool("fearTheFire_firebrave"));
+                Assert.False(bear.WatchedAttributes.GetBool("fearTheFire_active"));
+                Assert.True(bear.WatchedAttributes.GetBool("fearTheFire_firebrave"));
+            }
         }
 
         [Fact]
