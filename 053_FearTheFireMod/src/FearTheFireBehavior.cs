@@ -631,7 +631,7 @@ namespace FearTheFireMod
                 CheckThrownTorchTrigger();
             }
 
-            if (firebrave)
+            if (firebrave && !FearTheFireSystem.FIREPITS_IGNORE_FIREBRAVE)
             {
                 if (fearActive)
                 {
@@ -652,8 +652,8 @@ namespace FearTheFireMod
                 if (pitFound)
                     lastFirepitPos = foundPit;
 
-                // firebrave is always false here because the firebrave branch above returns first,
-                // so FIREPITS_IGNORE_FIREBRAVE does not change the outcome on this path.
+                // A firebrave animal only gets here when FIREPITS_IGNORE_FIREBRAVE is set, and
+                // then flees the pit like any other.
                 if (pitFound &&
                     (!firebrave || FearTheFireSystem.FIREPITS_IGNORE_FIREBRAVE))
                 {
@@ -703,7 +703,8 @@ namespace FearTheFireMod
                 lastTorchUp = torchUp;
             }
 
-            bool eligible = (isBear || isWolf) && (torchUp || (thrownTorchFire && fearSecRem > 0f));
+            // A firebrave animal (here only with FIREPITS_IGNORE_FIREBRAVE) ignores torches.
+            bool eligible = !firebrave && (isBear || isWolf) && (torchUp || (thrownTorchFire && fearSecRem > 0f));
 
             // Not eligible
             if (!eligible)

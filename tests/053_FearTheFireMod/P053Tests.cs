@@ -176,6 +176,26 @@ namespace Tests.P053
         }
 
         [Fact]
+        public void LitFirepitScaresAFirebraveBearWhenTheSettingSaysSo()
+        {
+            using var host = Start(config: "{\"BearProbIdleWatch\": 1, \"BearProbAttackAnyway\": 0, \"BearProbFlee\": 0, \"FearDurationSeconds\": 1, \"FirepitsIgnoreFirebrave\": true}");
+            PlayerWithTorch(host);
+            var bear = Animal(host, "game:bear-male-brown", 5);
+            host.Tick(1300);
+            Assert.True(bear.WatchedAttributes.GetBool("fearTheFire_firebrave"));
+            // The setting leaves it brave of the raised torch.
+            host.Tick(500);
+            Assert.False(bear.WatchedAttributes.GetBool("fearTheFire_active"));
+
+            var lit = new BlockPos(512008, 120, 512000);
+            ((BlockAccessor)host.Server.World.BlockAccessor).BlockEntities[lit] = new BlockEntityFirepit { fuelBurnTime = 60 };
+            double before = bear.ServerPos.DistanceTo(lit.ToVec3d());
+            host.Tick(2000);
+
+            Assert.True(bear.ServerPos.DistanceTo(lit.ToVec3d()) > before + 1);
+        }
+
+        [Fact]
         public void ThrownTorchScaresAFirebraveWolfAgain()
         {
             using var host = Start(roll: 0.1, config: "{\"ThrownTorchFleeChance\": 0.2}");
