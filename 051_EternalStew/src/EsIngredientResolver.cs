@@ -523,7 +523,7 @@ public sealed class EsIngredientResolver
         if (path.Contains("fennel")) return AcceptedHeuristic("vegetable", "vegetable.fennel");
         if (path.Contains("vegetable") || path.Contains("pickledvegetable") || path.Contains("pickledlegume")) return AcceptedHeuristic("vegetable", "vegetable.generic");
 
-        if (path.Contains("fruit") || path.Contains("berry") || path.Contains("currant") || path.Contains("apple") || path.Contains("pear") || path.Contains("peach") || path.Contains("cherry") || path.Contains("lychee")) return AcceptedHeuristic("fruit", "fruit.generic");
+        if (path.Contains("fruit") || path.Contains("berry") || path.Contains("currant") || path.Contains("apple") || (path.Contains("pear") && !path.Contains("spear")) || path.Contains("peach") || path.Contains("cherry") || path.Contains("lychee")) return AcceptedHeuristic("fruit", "fruit.generic");
 
         return null;
     }

@@ -276,6 +276,8 @@ namespace Tests.P051
             var onion = resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:onion"), Tags = new TagSet("eternalstew-reject") })));
             Assert.Equal("tag-reject", onion.ReasonCode);
             Assert.Equal("vegetable.onion", resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:onion-wild") }))).VisualToken);
+            Assert.Equal("fruit.generic", resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:pressedmash-pear") }))).VisualToken);
+            Assert.False(resolver.Resolve(new ItemStack(world.AddItem(new Item { Code = new AssetLocation("game:spear-generic-flint") }))).Accepted);
         }
 
         [Fact]
