@@ -709,7 +709,7 @@ namespace EternalStew
             }
 
             // The bowl's actual nutrition is read back from the finished meal block, not from the
-            // estimates. This is the amount deducted from the pot.
+            // estimates. This, less a partly eaten bowl's share, is the amount deducted from the pot.
             float nutritionSatiety = 0f;
             float nutritionHealth = 0f;
             if (soupStack.Block is BlockMeal mealBlock)
@@ -725,6 +725,12 @@ namespace EternalStew
                     }
                 }
             }
+
+            // A partly eaten bowl is topped up to one serving, so the pot gives only the share
+            // that its leftovers don't fill.
+            var topUpShare = 1f - ((bowlStack.Collectible as IBlockMealContainer)?.GetQuantityServings(api.World, bowlStack) ?? 0f);
+            nutritionSatiety *= topUpShare;
+            nutritionHealth *= topUpShare;
 
             // The pot is only charged after the bowl has been handed over. With a stack of several
             // bowls, one is consumed and the filled bowl goes to the inventory, or is dropped at

@@ -150,6 +150,18 @@ namespace Tests.P051
             Assert.NotEmpty(w.MealBowl.GetNonEmptyContents(host.Server.World, hand.Itemstack));
             Assert.True(pot.Stew.ServingsRemaining < 2);
             Assert.Equal(EsMealVisualLayout.MeatyStew, EsVisualDescriptor.FromAttributes(hand.Itemstack.Attributes).Layout);
+
+            // Half the bowl eaten, then topped up: it holds one serving again, and the pot gives
+            // only the half serving that the bowl lacked.
+            var hunger = player.Entity.GetBehavior<EntityBehaviorHunger>();
+            hunger.Saturation = hunger.MaxSaturation - w.MealBowl.GetContentNutritionProperties(host.Server.World, hand, player.Entity).Sum(p => p.Satiety) / 2;
+            w.MealBowl.OnHeldInteractStop(2f, hand, player.Entity, null, null);
+            Assert.Equal(0.5f, w.MealBowl.GetQuantityServings(host.Server.World, hand.Itemstack), 3);
+            var satietyMass = pot.Stew.TotalSatietyMass;
+            Assert.True(w.Use(w.Pot, player, At.UpCopy()));
+            Assert.Equal(1f, w.MealBowl.GetQuantityServings(host.Server.World, hand.Itemstack), 3);
+            var toppedUp = w.MealBowl.GetContentNutritionProperties(host.Server.World, hand, player.Entity).Sum(p => p.Satiety);
+            Assert.Equal(toppedUp / 2, satietyMass - pot.Stew.TotalSatietyMass, 1);
         }
 
         [Fact]
