@@ -442,9 +442,9 @@ namespace WalkingStick
                     }
                 }
 
-                soundStartTime += api.World.ElapsedMilliseconds / 1000.0f;
-                // The loop sound starts once per use; isLoopPlaying keeps later steps from
-                // starting a second copy.
+                soundStartTime = secondsUsed;
+                // The loop sound starts once per use, 14 seconds after the press; isLoopPlaying
+                // keeps later steps from starting a second copy.
                 if (soundStartTime >= 14.0f && !isLoopPlaying)
                 {
                     isLoopPlaying = true;

@@ -290,6 +290,27 @@ namespace Tests.P065
         }
 
         [Fact]
+        public void FlameStickLoopSoundFollowsTheStartSoundAfterFourteenSecondsOfUse()
+        {
+            using var host = Start();
+            host.Join("Burner");
+            host.Tick(20000);
+            var (_, stick) = AddBoth(host, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
+            var user = ClientPlayer(host);
+            var slot = Hotbar(user, 0);
+            slot.Itemstack = new ItemStack(stick);
+            ((ItemFennotraWalkingStick)stick).SetFuelSeconds(slot.Itemstack, 100);
+            var sounds = host.Client.WorldImpl.LoadedSounds;
+
+            var handling = EnumHandHandling.NotHandled;
+            stick.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
+            Assert.True(stick.OnHeldInteractStep(1f, slot, user.Entity, null, null));
+            Assert.DoesNotContain(sounds, s => s.Params.Location.Path == "sounds/fire-loop");
+            Assert.True(stick.OnHeldInteractStep(14.5f, slot, user.Entity, null, null));
+            Assert.Single(sounds, s => s.Params.Location.Path == "sounds/fire-loop" && s.IsPlaying);
+        }
+
+        [Fact]
         public void GasStickLightReachesNearbyPlayersOnly()
         {
             typeof(ItemWalkingStickGas).GetField("clientHandlersRegistered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
