@@ -174,8 +174,8 @@ namespace dravolor.src.system.interfaces
             // removes the stored structure location before the normal transmutation runs.
             if(cs_station_foundry.Any(x=>x.Item1.AsBlockPos == initialpos))
             {
-                Item gottenitem = worldIn.GetItem(new AssetLocation("dravolor:magicstationthaumicfoundry-thaumicfoundry-north"));
-                worldIn.SpawnItemEntity(new ItemStack(gottenitem, 1), new Vec3d((int)initialpos.ToVec3d().X + 0.5, (int)initialpos.ToVec3d().Y + 1, (int)initialpos.ToVec3d().Z + 0.5), null);
+                Block gottenblock = worldIn.GetBlock(new AssetLocation("dravolor:magicstationthaumicfoundry-thaumicfoundry-north"));
+                worldIn.SpawnItemEntity(new ItemStack(gottenblock, 1), new Vec3d((int)initialpos.ToVec3d().X + 0.5, (int)initialpos.ToVec3d().Y + 1, (int)initialpos.ToVec3d().Z + 0.5), null);
                 worldIn.Api.Logger.Notification("deleted entity");
                 var rm_map = Common.blockentity.RMMapComponent.ForPositionCore(playerIn.Entity.Api as ICoreServerAPI, Utilities.Poisiton_StationThaumicFoundry.AsBlockPos);
                 rm_map.DeleteLocation(Utilities.stationLocation_StationThaumicFoundry);
@@ -2319,10 +2319,9 @@ namespace dravolor.src.system.interfaces
             if (player == null)
                 return false;
 
-            // The foundry is placed using an item's id as a block id on the target position, and
-            // neighbours are then updated.
-            Item gottenitem = worldIn.GetItem(new AssetLocation("dravolor:magicstationthaumicfoundry-thaumicfoundry-north"));
-            worldIn.BlockAccessor.SetBlock(gottenitem.Id, targetblockPos.AsBlockPos);
+            // The foundry block is placed on the target position, and neighbours are then updated.
+            Block gottenblock = worldIn.GetBlock(new AssetLocation("dravolor:magicstationthaumicfoundry-thaumicfoundry-north"));
+            worldIn.BlockAccessor.SetBlock(gottenblock.Id, targetblockPos.AsBlockPos);
             worldIn.BlockAccessor.TriggerNeighbourBlockUpdate(targetblockPos.AsBlockPos);
             return true;
         }

@@ -60,12 +60,10 @@ namespace dravolor.src.system.interfaces
         /// <br></br><br></br>
         /// This is a static helper method that can be used by both the SpellBase class and the external helper classes (SpellHelper) its based on.
         /// </summary>
-        public static Vec3i GetBuildDirectionStatic(BlockSelection bs, IWorldAccessor world, BlockPos pos, Block block)
+        public static Vec3i GetBuildDirectionStatic(BlockSelection bs, IWorldAccessor world, BlockPos pos, Block block, EntityPlayer player)
         {
-            // On the server there is no selected player here, so the entity comes from the first
-            // player in the Players list. With several players online, this can be someone other
-            // than the caster, and an empty list throws.
-            EntityPlayer player = world.Side == EnumAppSide.Client ? (world as IClientWorldAccessor).Player.Entity : world.PlayerByUid((world as IServerWorldAccessor).Players[0].PlayerUID).Entity;
+            // The caller hands in the caster, whose facing sets the direction; the server has no
+            // selected player of its own to take it from.
             Vec3i diray;
             // Same per-axis table and facing multiply as GetNewBuildDirection, so the two methods
             // must be changed together.
