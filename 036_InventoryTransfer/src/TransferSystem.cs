@@ -297,7 +297,7 @@ namespace InventoryTransfer
                 .ThenBy(it => it.AttributesBase64 ?? "", StringComparer.Ordinal)
                 .ToList();
 
-            args.Caller.Player.Entity.Api.StoreModConfig<SavedInventoryData>(dataToSave, "calvoza_inventory_transfer.json");
+            args.Caller.Player.Entity.Api.StoreModConfig<SavedInventoryData>(dataToSave, "calvoza_inventory_transfer_" + player.PlayerName + ".json");
 
             // Source breakdown: how many entries each source contributed to the manifest --
             // lets the holder audit the export before relying on it.
@@ -359,7 +359,7 @@ namespace InventoryTransfer
             }
 
             var api = args.Caller.Player.Entity.Api as ICoreServerAPI;
-            var dataToLoad = api.LoadModConfig<SavedInventoryData>("calvoza_inventory_transfer.json");
+            var dataToLoad = api.LoadModConfig<SavedInventoryData>("calvoza_inventory_transfer_" + player.PlayerName + ".json");
 
             if (dataToLoad == null || dataToLoad.Items.Count == 0)
                 return TextCommandResult.Error("No exported data found.");

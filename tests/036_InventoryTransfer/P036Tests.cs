@@ -19,7 +19,7 @@ namespace Tests.P036
 
     public class P036Tests
     {
-        const string Manifest = "calvoza_inventory_transfer.json";
+        const string Manifest = "calvoza_inventory_transfer_P036.json";
 
         static GameHost Start() => TestHost.Start(typeof(TransferSystem), "036_InventoryTransfer");
 
@@ -112,6 +112,12 @@ namespace Tests.P036
             hotbar[0].Itemstack.Attributes.SetString("note", "kept");
             host.RunServerLine("/exportinv", player);
             hotbar[0].Itemstack = null;
+            // A second admin's export afterwards keeps to his own manifest.
+            var admin2 = host.Join("Q036", "admin");
+            var hotbar2 = admin2.InventoryManager.GetOwnInventory("hotbar");
+            hotbar2[0].Itemstack = new ItemStack(AddItem(host, "game:stick"), 2);
+            host.RunServerLine("/exportinv", admin2);
+            hotbar2[0].Itemstack = null;
 
             var result = host.RunServerLine("/importinv", player);
 
@@ -119,9 +125,13 @@ namespace Tests.P036
             Assert.Contains("Result: 100% PERFECT TRANSFER.", result);
             Assert.Equal(5, hotbar[0].StackSize);
             Assert.Equal("kept", hotbar[0].Itemstack.Attributes.GetString("note"));
+            host.RunServerLine("/importinv", admin2);
+            Assert.Equal("game:stick", hotbar2[0].Itemstack.Collectible.Code.ToString());
+            Assert.Equal(2, hotbar2[0].StackSize);
 
-            // The commands are the server keeper's: a plain player gets nothing from the manifest.
+            // The commands are the server keeper's: a plain player gets nothing from a manifest under his name.
             var other = host.Join("Other");
+            host.Server.StoreModConfig(host.Server.LoadModConfig<SavedInventoryData>(Manifest), "calvoza_inventory_transfer_Other.json");
             host.RunServerLine("/importinv", other);
             Assert.True(other.InventoryManager.GetOwnInventory("hotbar")[0].Empty);
         }
