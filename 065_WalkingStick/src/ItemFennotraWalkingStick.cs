@@ -65,10 +65,11 @@ namespace WalkingStick
                 lightColorB = Attributes["lightColorB"].AsFloat(0.2f);
             }
             
-            // Handlers are static and registered once per client process. The flag also guards
-            // against repeat registration when several items share this class. It stays unset
-            // while the channel is null, so a later OnLoaded can still register them.
-            if (api.Side == EnumAppSide.Client && !clientHandlersRegistered)
+            // Handlers are static and registered once per client channel, so a world joined after
+            // leaving another in the same process gets them on its new channel, with its own API.
+            // This also guards against repeat registration when several items share this class.
+            // While the channel is null, a later OnLoaded can still register them.
+            if (api.Side == EnumAppSide.Client && handlersChannel != WalkingStick.FlameClientChannel)
             {
                 staticCapi = api as ICoreClientAPI;
                 var clientChannel = WalkingStick.FlameClientChannel;
@@ -78,7 +79,7 @@ namespace WalkingStick
                     clientChannel.SetMessageHandler<FlameLoopPacket>(OnFlameLoopReceived);
                     clientChannel.SetMessageHandler<FlameStopPacket>(OnFlameStopReceived);
                     clientChannel.SetMessageHandler<FlameEmptyPacket>(OnFlameEmptyReceived);
-                    clientHandlersRegistered = true;
+                    handlersChannel = clientChannel;
                 }
             }
         }
@@ -89,7 +90,7 @@ namespace WalkingStick
         /// </summary>
         private static Dictionary<long, ILoadedSound> otherPlayerStartSounds = new Dictionary<long, ILoadedSound>();
         private static Dictionary<long, ILoadedSound> otherPlayerLoopSounds = new Dictionary<long, ILoadedSound>();
-        private static bool clientHandlersRegistered = false;
+        private static IClientNetworkChannel handlersChannel;
 
         private static void OnFlameStartReceived(FlameStartPacket packet)
         {

@@ -80,9 +80,10 @@ public class ItemWalkingStickGas : Item
             capi = api as ICoreClientAPI;
             LoadTierMeshes();
 
-            // Packet handlers are static and registered only once per process; if the channel is
-            // not available yet, this is tried again on the next load.
-            if (!clientHandlersRegistered)
+            // Packet handlers are static and registered only once per client channel, so a world
+            // joined after leaving another gets them on its new channel; if the channel is not
+            // available yet, this is tried again on the next load.
+            if (handlersChannel != WalkingStick.GasClientChannel)
             {
                 staticCapi = capi;
                 var channel = WalkingStick.GasClientChannel;
@@ -90,7 +91,7 @@ public class ItemWalkingStickGas : Item
                 {
                     channel.SetMessageHandler<GasLightStartPacket>(OnGasLightStartReceived);
                     channel.SetMessageHandler<GasLightStopPacket>(OnGasLightStopReceived);
-                    clientHandlersRegistered = true;
+                    handlersChannel = channel;
                 }
             }
         }
@@ -128,7 +129,7 @@ public class ItemWalkingStickGas : Item
     // -------------------------------------------------------------------------
 
     private static Dictionary<long, IPointLight> otherPlayerLights = new Dictionary<long, IPointLight>();
-    private static bool clientHandlersRegistered = false;
+    private static IClientNetworkChannel handlersChannel;
 
     private static ICoreClientAPI staticCapi;
 

@@ -311,9 +311,28 @@ namespace Tests.P065
         }
 
         [Fact]
+        public void FlameStickStartSoundReachesAWatcherAfterItsClientLeftAnotherWorld()
+        {
+            // The client was in another world earlier in this process.
+            using (var earlier = Start())
+                Add(earlier.Client, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
+            using var host = Start();
+            host.Join("Watcher");
+            var user = host.Join("Burner");
+            var (stick, _) = AddBoth(host, "walkingstick:walkingstick-fennotra", "ItemFennotraWalkingStick");
+            var slot = Hotbar(user, 0);
+            slot.Itemstack = new ItemStack(stick);
+            ((ItemFennotraWalkingStick)stick).SetFuelSeconds(slot.Itemstack, 100);
+
+            var handling = EnumHandHandling.NotHandled;
+            stick.OnHeldInteractStart(slot, user.Entity, null, null, true, ref handling);
+
+            Assert.Single(host.Client.WorldImpl.LoadedSounds, s => s.Params.Location.Path == "sounds/fire" && s.IsPlaying);
+        }
+
+        [Fact]
         public void GasStickLightReachesNearbyPlayersOnly()
         {
-            typeof(ItemWalkingStickGas).GetField("clientHandlersRegistered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             using var host = Start();
             host.Join("Watcher");
             var user = host.Join("Lamplighter");
