@@ -566,6 +566,15 @@ namespace WalkingStick
             byEntity.Attributes.SetDouble(LastUsedTimeKey, 0);
         }
 
+        public override bool OnHeldInteractCancel(float secondsUsed, ItemSlot slot, EntityAgent byEntity, BlockSelection blockSel, EntitySelection entitySel, EnumItemUseCancelReason cancelReason)
+        {
+            // A cancelled use (such as a hotbar slot change) ends like a stop: the light and sounds
+            // go, and the other players get the stop.
+            bool cancelled = base.OnHeldInteractCancel(secondsUsed, slot, byEntity, blockSel, entitySel, cancelReason);
+            if (cancelled) OnHeldInteractStop(secondsUsed, slot, byEntity, blockSel, entitySel);
+            return cancelled;
+        }
+
         private void SpawnFlameParticles(EntityAgent byEntity, float secondsUsed)
         {
             var rand = byEntity.World.Rand;

@@ -308,6 +308,12 @@ namespace Tests.P065
             Assert.DoesNotContain(sounds, s => s.Params.Location.Path == "sounds/fire-loop");
             Assert.True(stick.OnHeldInteractStep(14.5f, slot, user.Entity, null, null));
             Assert.Single(sounds, s => s.Params.Location.Path == "sounds/fire-loop" && s.IsPlaying);
+            Assert.Single(host.Client.RenderImpl.PointLights);
+
+            // Changing the hotbar slot cancels the use, which ends it like a stop.
+            Assert.True(stick.OnHeldInteractCancel(15f, slot, user.Entity, null, null, EnumItemUseCancelReason.ChangeSlot));
+            Assert.Empty(host.Client.RenderImpl.PointLights);
+            Assert.DoesNotContain(sounds, s => s.Params.Location.Path == "sounds/fire-loop" && s.IsPlaying);
         }
 
         [Fact]
